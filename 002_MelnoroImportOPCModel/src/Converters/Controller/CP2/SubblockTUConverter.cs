@@ -1,0 +1,65 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Melnoro.Model.KP.Task.Task_CP2;
+using Melnoro.Model.KP.Task.Task_CP2.HardwareBlock;
+using Grid;
+using OPCBase;
+using Melnoro.ImportExport;
+
+namespace Melnoro.Import.OPC.Model.Converters.Controller.CP2
+{
+    /// <summary>
+    /// Builds a control-command subblock of subtype SB_TU from linked INPUT_TY objects.
+    /// </summary>
+    class SubblockTUConverter : SubblockConverterBase, IObjectConverter
+    {
+
+        public SubblockTUConverter(IDictionary dictionary, bool scada)
+            : base(dictionary,scada)
+        {
+        }
+
+        public IEnumerable<OpcObject> Convert(SmallObject controller, SmallObject srcSubblock)
+        {
+            if (!ValidDefinition(controller, srcSubblock, ObjectSubtype.SB_TU))
+            {
+                return null;
+            }
+
+            OpcObject subblock = CreateObject(ObjectType.TASK_CP2_SUBBLOCK, (short)GblclsNode.TuUser, (short)srcSubblock.Get(PropertyType.OBJECT_NUM, 0));
+            AddProperties(subblock, srcSubblock);
+            AddInputs(subblock, srcSubblock);
+            return new[] { subblock };
+        }
+
+        private void AddInputs(OpcObject subblock, SmallObject srcSubblock)
+        {
+            foreach (var input in srcSubblock.Links.Select(l => l.To))
+            {
+                IObjectDefinition def = Dictionary.GetObjectByID(input.DefinitionId);
+                if (def != null && def.Type == Grid.ObjectType.Input && def.SubType.ID == ObjectSubtype.INPUT_TY)
+                {
+                    OpcObject obj = CreateObject(ObjectType.TASK_CP2_INPUT, (short)GblclsInput.TuUser,
+                        (short)input.Get(PropertyType.INPUT_WORD_TIX_NUM, 0));
+                    AddPropertiesInput(obj, input);
+
+                    // The input's value is exported as its UI identifier, replacing any existing
+                    // one.
+                    AddProperty(obj, PropertyType.INPUT_UI_ID, input[PropertyType.INPUT_VALUE], ImportAction.Replace);
+                    AddPropertyMaskGroup(obj, input);
+                    AddPropertyMaskCenters(obj, input);
+                    AddProperty(obj, PropertyType.INPUT_CALC_DIFFERENTATOR_TU, ImportAction.Add);
+                    
+                    // Yes/no text and the reserve flag are exported only for SCADA targets.
+                    if (Scada)
+                    {
+                        AddPropertyTextYesNo(obj, input);
+                        AddProperty(obj, PropertyType.INPUT_IS_RESERV, ImportAction.Add);//Версия 6016 2016-07-11
+                    }
+                    subblock.Add(obj);
+                }
+            }
+        }
+    }
+}

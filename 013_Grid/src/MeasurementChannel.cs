@@ -1,0 +1,9 @@
+namespace Grid
+{
+    /// <summary>
+    /// Declares no members, so instances carry no state of their own.
+    /// </summary>
+    public class MeasurementChannel
+    {
+    }
+}

@@ -1,0 +1,20 @@
+using System.Linq;
+
+namespace Grid
+{
+    public static class AddressSpaceCommonExtentions
+    {
+        /// <summary>
+        /// Removes every link from 'from' to 'to' and returns how many were removed.
+        /// </summary>
+        public static int RemoveLink(this IAddressSpaceCommon addressSpace, IObject from, IObject to, Relation relation)
+        {
+            var links = from.Links.Where(l => l.To == to).ToList();
+            foreach (var link in links)
+            {
+                addressSpace.RemoveLink(link);
+            }
+            return links.Count;
+        }
+    }
+}

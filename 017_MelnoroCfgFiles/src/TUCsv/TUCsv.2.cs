@@ -1,0 +1,41 @@
+using System;
+
+namespace Melnoro.CfgFiles.TUCsv
+{
+    /// <summary>
+    /// The numeric values are the event codes of the remote-control log, so they must not be
+    /// reordered.
+    /// </summary>
+    enum ERemoteControlEvents
+    {
+        kCommandSuccessful                 = 0,
+        kCommandFailed                     = 1,
+        kCommandFailedDueUnknownReason     = 2,
+        kCommandFailedDueBadCmd            = 3,
+        kActionPermit                      = 4,
+        kCommandLockSuccessful             = 5,
+        kCommandLockFailed                 = 6,
+        kCommandUnlockSuccessful           = 7,
+        kCommandUnlockFailed               = 8,
+        kLostConnection                    = 9,
+        kUnknownPinnum                     = 10,
+        kChannelRoleChanged                = 11,
+        kRemoteControlKeyEnabled           = 12,
+        kRemoteControlKeyDisabled          = 13,
+    };
+
+    /// <summary>
+    /// One remote-control log row. All fields except Index and Time are kept as text as read.
+    /// </summary>
+    public struct TUCsvRecord
+    {
+        public int       Index;
+        public DateTime  Time;
+        public string    SourceItem;
+        public string    Event;
+        public string    KeyDU;
+        public string    Command;
+        public string    ObjectItem;
+        public string    Value;
+    }
+}

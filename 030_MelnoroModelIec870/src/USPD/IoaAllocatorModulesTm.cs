@@ -1,0 +1,117 @@
+using Melnoro.IKPBasis.ObjId;
+
+namespace Melnoro.Model.Iec870.USPD
+{
+    /// <summary>
+    /// Maps USPD module objects to IEC 60870 addresses, and maps addresses back to pin numbers.
+    /// Unmatched module or pin types give 0.
+    /// </summary>
+    static class IoaAllocatorModulesTm
+    {
+        static readonly int ModuleDataStep  = 24; // Шаг адресов ТИТ, ТИИ, ТИУ 
+        static readonly int ModuleStateStep = 8; // Шаг адресов ТС и ТС3
+        /// <summary>
+        /// Twelve is half of the 24-address data step, rounded down. An "in" state therefore lands
+        /// in the upper half of a device's slot, above the "out" state.
+        /// </summary>
+        static readonly int OffsetStateInTU = 12; // (ModuleDataStep - 1) / 2
+      
+        /// <summary>
+        /// Вычислить адрес объекта для модуля (ТС, ТУ, ТИТ)
+        /// </summary>       
+        /// <returns>Значение адреса</returns>
+        internal static int IoaByToi(TOI toi)
+        {
+            // State and DTU ranges advance 8 addresses per device. Data ranges advance 24, so
+            // Devnum 1 and Pinnum 3 give range + 27.
+            int IoaStep8Tm(IoaUspd range) => (int)range + toi.Devnum * ModuleStateStep + toi.Pinnum;
+            int IoaDataTm(IoaUspd range) => (int)range + toi.Devnum * ModuleDataStep + toi.Pinnum;
+
+            if (toi == null)
+                return 0;
+
+            switch (toi.Module)
+            {
+                case EModule.RemoteControl: // Релейняя СДТУ
+                {
+                    // Relay state pins start at 240 and relay control pins start at 282. Anything
+                    // else uses the raw pin number.
+                    if (toi.TypePin == T.StateTu)
+                        return 240 + toi.Pinnum;
+                    if (toi.TypePin == T.Tu)
+                        return 282 + toi.Pinnum;
+                    return toi.Pinnum;
+                }
+                case EModule.ModuleUSO:
+                {
+                    if (toi.TypePin == T.Error)
+                        return IoaStep8Tm(IoaUspd.ModuleUSO_State);                 // Ошибки и Исправность
+                    if (toi.TypePin == T.Ts)
+                        return IoaDataTm(IoaUspd.ModuleUSO_TS);                     // Данные ТС
+                    if (toi.TypePin == T.Tit)
+                        return IoaDataTm(IoaUspd.ModuleUSO_TIT);                    // Данные ТИТ
+                    if (toi.TypePin==T.StateTuAndStateTuIn)
+                        return IoaDataTm(IoaUspd.ModuleUSO_StateTU) + OffsetStateInTU; // Состояние ТУ
+                    if (toi.TypePin == T.StateTuAndStateTuOut)
+                        return IoaDataTm(IoaUspd.ModuleUSO_StateTU);                  // Состояние ТУ
+                    if (toi.TypePin == T.Tu)
+                        return IoaDataTm(IoaUspd.ModuleUSO_TU);                       // Данные ТУ
+                    if (toi.TypePin == T.DtuCode)
+                        return IoaStep8Tm(IoaUspd.ModuleUSO_DTU);                     // Данные коды ДТУ
+                    break;
+                }
+                case EModule.ModuleTS:
+                {
+                    if (toi.TypePin == T.Error)
+                        return IoaStep8Tm(IoaUspd.ModuleTS_State);      // Состояние ТC
+                    if (toi.TypePin == T.StateTs)
+                        return IoaDataTm(IoaUspd.ModuleTS_StateTS);     // Состояние ТC
+                    if (toi.TypePin == T.Ts)
+                        return IoaDataTm(IoaUspd.ModuleTS_TS);          // ТC
+                    break;
+                }
+                case EModule.ModuleTU:
+                {
+                    if (toi.TypePin == T.Error)
+                        return IoaStep8Tm(IoaUspd.ModuleTU_State);   // Состояние ТУ
+                    if (toi.TypePin == T.Ts)
+                        return IoaDataTm(IoaUspd.ModuleTU_TS);       // TC
+                    if (toi.TypePin == T.StateTuAndStateTuIn)
+                        return IoaDataTm(IoaUspd.ModuleTU_StateTU) + OffsetStateInTU; // Состояние ТУ
+                    if (toi.TypePin == T.StateTuAndStateTuOut)
+                        return IoaDataTm(IoaUspd.ModuleTU_StateTU);    // Состояние ТУ
+                    if (toi.TypePin == T.Tu)
+                        return IoaDataTm(IoaUspd.ModuleTU_TU);         // Данные ТУ
+                    if (toi.TypePin == T.DtuCode)
+                        return IoaStep8Tm(IoaUspd.ModuleTU_DTU);       // Данные коды ДТУ
+                    break;
+                }
+                case EModule.ModuleTIT:
+                {
+                    if (toi.TypePin == T.Error)
+                        return IoaStep8Tm(IoaUspd.ModuleTIT_State);  // Состояние ТИТ
+                    if (toi.TypePin == T.Tit)
+                        return IoaDataTm(IoaUspd.ModuleTIT_TIT);        // Данные ТИТ
+                    break;
+                }
+            }
+
+            return 0;
+        }
+
+        /// <summary>
+        /// определить номер объекта в модуле из адреса объекта для модулей
+        /// </summary>
+        /// <param name="ioa">Адрес IOA объекта</param>
+        /// <returns>Номер объекта в модуле</returns>
+        internal static int PinnumByIoa(int ioa)
+        {
+            // At and above 20480 the slots are taken as aligned to 8 modulo 24, and below it as
+            // aligned to 2. For example, 20488 gives pin 0 and 20490 gives pin 2.
+            if (ioa >= 20480)
+                return (ioa - 8) % ModuleDataStep;
+
+            return (ioa - 2) % ModuleDataStep;
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using System.Threading;
+using Melnoro.Model.Services.Commands;
+
+namespace Melnoro.Model.Services.Commands.Channel
+{
+    internal class OperationContext
+    {
+        /// <summary>
+        /// Shared counter; Interlocked keeps IDs unique across threads.
+        /// </summary>
+        private static int _newId;
+
+        public readonly int Id;
+        public Operation Operation;
+        public bool FailIsFine;
+        public int RetryCount;
+
+        public OperationContext()
+        {
+            Id = Interlocked.Increment(ref _newId);
+        }
+    }
+}

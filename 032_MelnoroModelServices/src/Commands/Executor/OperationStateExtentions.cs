@@ -1,0 +1,40 @@
+using System;
+using Grid.Commands;
+using Melnoro.IKPBasis;
+using Melnoro.Strings.Properties;
+
+namespace Melnoro.Model.Services.Commands.Executor
+{
+    /// <summary>
+    /// Расширения для класса ICommandOperation:OperationState
+    /// </summary>
+    internal static class OperationStateExtentions
+    {
+        /// <summary>
+        /// Перевести состояние операции в состояние команды
+        /// </summary>
+        /// <param name="state">Состояние операции</param>
+        /// <returns>Состояние команды</returns>
+        public static CommandResult ToCommandResult(this ICommand.OperationState state)
+        {
+            // Maps each known operation state onto a command result.
+            switch (state)
+            {
+                case ICommand.OperationState.Started:
+                    return CommandResult.Running;
+                // Cancelling is already reported as Cancelled, which is a final state, so Complete
+                // fires before the channel finishes cancelling.
+                case ICommand.OperationState.Cancelling:
+                    return CommandResult.Cancelled;
+                case ICommand.OperationState.Completed:
+                    return CommandResult.Complete;
+                case ICommand.OperationState.Failed:
+                    return CommandResult.Error;
+                case ICommand.OperationState.Waiting:
+                    return CommandResult.Waiting;
+            }
+            // Any state not listed above throws.
+            throw new ArgumentException(string.Format("Неизвестно соотвествие результата команды результату операции {0}", state));
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace Melnoro.Model.Services.Data
+{
+    /// <summary>
+    /// Holds no state and is not used by the collector.
+    /// </summary>
+    class PolledDataCache
+    {
+        public PolledDataCache()
+        {
+            
+        }
+    }
+}

@@ -1,0 +1,39 @@
+namespace Melnoro.Model.KP.Controllers
+{
+    /// <summary>
+    /// Members without an explicit value take the previous one plus one, so RadioClock is bit 4 and
+    /// Role is bit 15.
+    /// </summary>
+    enum ControllerCommonStatusPos
+    {
+        TimeSynchronization,
+        TimeFromControllerPartner = 3,
+        RadioClock,
+        NTP = 6,
+        Controller = 8,
+        TwoControllersWorkInPairs = 12,
+        ControllerWithSecondNumber,
+        EstablishedRole,
+        Role,
+        DataTransferAllowed = 17,
+        NeighboringController = 22,
+        Server = 23,
+    }
+
+    /// <summary>
+    /// Fault bits sit in the gaps of ControllerCommonStatusPos within the same status word;
+    /// FaultControllerFunctioning is 19.
+    /// </summary>
+    enum ControllerCommonStatusFaultPos
+    {
+        FaultRadioClock = 5,
+        FaultNTP = 7,
+        CriticalFaultController = 9,
+        FaultControllerFiles = 18,
+        FaultControllerFunctioning,
+        FaultNetworkSettings,
+        FaultTopLevel = 24,
+        FaultController = 26,
+        FaultFieldLevel = 28
+    }
+}

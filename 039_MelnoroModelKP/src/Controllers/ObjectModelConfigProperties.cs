@@ -1,0 +1,56 @@
+using GridConfig;
+using Grid;
+
+namespace Melnoro.Model.KP.Controllers
+{
+	/// <summary>
+	/// Every property returns null when the controller has no object-model parameters child, so
+	/// callers must allow for that.
+	/// </summary>
+	public class ObjectModelConfigProperties
+	{
+		private readonly IObjectBase _object;
+
+		public ObjectModelConfigProperties(IObjectBase controller)
+		{
+			_object = controller.ChildOfType(GC.O.ObjectModelParameters);
+		}
+
+		public IPropertyBase Activity
+		{
+			get
+			{
+				return _object?[GC.P.Activity];
+			}
+		}
+
+		public IPropertyBase UseBypassSwitch
+		{
+			get
+			{
+				return _object?[GC.P.OmUseBypassSwitch];
+			}
+		}
+
+		public IPropertyBase MaskParameters
+		{
+			get
+			{
+				return _object?[GC.P.OmMaskParametersPart1];
+			}
+		}
+
+		public IPropertyBase MaskParameters2
+		{
+			get
+			{
+				return _object?[GC.P.OmMaskParametersPart2];
+			}
+		}
+
+		public IObjectBase ConfigObject
+		{
+			get { return _object; }
+		}
+	}
+}

@@ -1,0 +1,16 @@
+using Grid;
+using Grid.Annotations;
+using Melnoro.IKPBasis.ObjId;
+
+namespace Melnoro.Model.KP.Task.Common
+{
+    /// <summary>
+    /// Energy variant. It adds nothing to the common signal.
+    /// </summary>
+    public class IuIODefEnergy : IuIODefCommon
+    {
+        internal IuIODefEnergy([NotNull] Device device, [NotNull] IObjectBase inputOutput) : base(device, inputOutput)
+        {
+        }
+    }
+}

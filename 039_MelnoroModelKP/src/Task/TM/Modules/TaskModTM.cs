@@ -1,0 +1,89 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Grid;
+using Grid.Logic;
+using Melnoro.Model.KP.Objects;
+using Melnoro.Model.KP.Objects.Properties;
+
+namespace Melnoro.Model.KP.Task.TM.Modules
+{
+    public class TaskModTM : Controller.Task
+    {
+        public int TimeOut
+        {
+            get
+            {
+                // Stored on the controller, with a default of 3.
+                return Controller.Object.Get(Properties.TimeOut, 3);
+            }
+            set { Controller.Object.Set(Properties.TimeOut, value); }
+        }
+
+        public IEnumerable<AgentModule> GetAgents()
+        {
+            return Controller.Agents<AgentModule>();
+        }
+        // получаем список всех модулей
+        public IEnumerable<ModuleBase> GetModules()
+        {
+            return Controller.devices.OfType<ModuleBase>();
+        }
+        // получаем модуль ТИТ по номеру
+        public ModuleTIT ModuleTITbyDevnum(int devnum, bool createModule)
+        {
+            return ModuleByDevnum<ModuleTIT>(ObjectSubtype.Module_ITC004, devnum, createModule);
+        }
+        // получаем модуль УСО по номеру
+        public ModuleUSO ModuleUSObyDevnum(int devnum, bool createModule)
+        {
+            return ModuleByDevnum<ModuleUSO>(ObjectSubtype.SubtypeKP167M, devnum, createModule);
+        }
+        // получаем модуль ТС по номеру
+        public ModuleTS ModuleTSbyDevnum(int devnum, bool createModule)
+        {
+            return ModuleByDevnum<ModuleTS>(ObjectSubtype.SubtypeKP170M, devnum, createModule);
+        }
+        // получаем модуль ТУ по номеру
+        public ModuleTU ModuleTUbyDevnum(int devnum, bool createModule)
+        {
+            return ModuleByDevnum<ModuleTU>(ObjectSubtype.SubtypeKP171M, devnum, createModule);
+        }
+
+
+        // Добавление модуля в ТМ
+        protected T AddModuleByType<T>(ObjectSubtype type, int number)
+            where T : ModuleBase
+        {
+            // Returns null when adding fails or the new device is not of type T.
+            return AddModuleByType(type, number)?.Device as T;
+        }
+
+        /// <summary>
+        /// Добавление модуля ТМ
+        /// </summary>
+        /// <param name="type"></param>
+        /// <param name="number"></param>
+        /// <returns></returns>
+        AgentDevice AddModuleByType(ObjectSubtype type, int number)
+        {
+            // New modules are created with an undefined interface.
+            return ExtensionsModel.Workspace().AddModuleByType<AgentDevice>(Controller, type, number, Melnoro.IKPBasis.KP.KP_Interface.NOTdefine);
+        }
+
+        // получить модуль устройства по заданному Номеру
+        T ModuleByDevnum<T>(ObjectSubtype type, int devnum, bool createModule)
+            where T : ModuleBase
+        {
+            // Добавляем Модуль если его не было
+            T module = Controller.devices.FirstOrDefault(d => d is T && d.Devnum == devnum) as T;
+            // Devnum is matched directly, but creation passes devnum + 1 as the module number.
+            // Devnum 0 creates module number 1, which lines up with Devnum being derived from
+            // Number.
+            if (module == null && createModule)
+                module = AddModuleByType<T>(type, devnum + 1);
+
+            return module;
+        }
+    }
+}

@@ -1,0 +1,18 @@
+namespace Melnoro.IKPBasis.IKPDispatcher
+{
+    /// <summary>
+    /// Приоритет ключа.
+    /// </summary>
+    public enum KPPriority
+    {
+        /// <summary>
+        /// Обычный.
+        /// </summary>
+        Normal,
+
+        /// <summary>
+        /// Высокий.
+        /// </summary>
+        High,
+    }
+}

@@ -1,0 +1,20 @@
+using Grid;
+
+namespace AddressSpaceStorage.Xml
+{
+    internal static class PropertyStubUtils
+    {
+        public static PropertyBase ToPropertyBase(this PropertyStub propertyStub)
+        {
+            return new PropertyBase()
+            {
+                Id = propertyStub.Id,
+                DefinitionId = propertyStub.TypeId,
+                Value = propertyStub.Value,
+                Timestamp = propertyStub.Timestamp,
+                Quality = propertyStub.Quality == Quality.Bad_SensorNotActive 
+                    ? Quality.Bad_Out_of_Service : propertyStub.Quality
+            };
+        }
+    }
+}

@@ -1,0 +1,31 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using Melnoro.ViewModel.Share.InputToolBar;
+
+
+namespace Melnoro.View.Controls.InOutPut.PU.SubInput
+{
+    /// <summary>
+    /// SubInputTs2View.xaml 的交互逻辑
+    /// </summary>
+    public partial class SubInputTs2View : BaseGridInputView
+    {
+        public SubInputTs2View()
+        {
+            // InitializeComponent creates InputDataGrid, so it must run before the grid is set up
+            // and its SelectionChanged handler attached.
+            InitializeComponent();
+            InitSfDataGrid(InputDataGrid);
+            InputDataGrid.SelectionChanged += InputDataGridOnSelectionChanged;
+        }
+
+        private void InputDataGrid_PreviewQueryContinueDrag(object sender, QueryContinueDragEventArgs e)
+        {
+            // Wired from the XAML. This cancels every drag that starts in the grid and marks it
+            // handled, so rows cannot be dragged out.
+            e.Action = DragAction.Cancel;
+            e.Handled = true;
+        }
+    }
+}

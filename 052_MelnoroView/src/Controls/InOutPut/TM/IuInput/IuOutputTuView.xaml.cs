@@ -1,0 +1,33 @@
+using System.Windows;
+using Melnoro.ViewModel.KP.ShowInput;
+
+namespace Melnoro.View.Controls.InOutPut.TM.IuInput
+{
+    /// <summary>
+    /// Логика взаимодействия для IuOutputTuView.xaml
+    /// </summary>
+    public partial class IuOutputTuView : BaseGridInputView
+    {
+        /// <summary>
+        /// InitializeComponent must run first, since it creates InputDataGrid from the XAML;
+        /// InitSfDataGrid before it would get null.
+        /// </summary>
+        public IuOutputTuView()
+        {
+            InitializeComponent();
+            InitSfDataGrid(this.InputDataGrid);
+
+            InputDataGrid.SelectionChanged += InputDataGridOnSelectionChanged;
+        }
+
+        /// <summary>
+        /// Cancels every drag that starts in the grid, so rows and cells cannot be dragged out or
+        /// reordered.
+        /// </summary>
+        private void InputDataGrid_PreviewQueryContinueDrag(object sender, QueryContinueDragEventArgs e)
+        {
+            e.Action = DragAction.Cancel;
+            e.Handled = true;
+        }
+    }
+}

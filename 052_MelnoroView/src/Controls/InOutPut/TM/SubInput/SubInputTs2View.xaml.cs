@@ -1,0 +1,30 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using Melnoro.ViewModel.TM.SubInput;
+
+namespace Melnoro.View.Controls.InOutPut.TM.SubInput
+{
+    /// <summary>
+    /// Логика взаимодействия для SubInputTs2View.xaml
+    /// </summary>
+    public partial class SubInputTs2View
+    {
+        public SubInputTs2View()
+        {
+            InitializeComponent();
+            // InitializeComponent must run first, since InputDataGrid is null until the XAML is
+            // loaded, then the grid is set up.
+            InitSfDataGrid(InputDataGrid);
+            InputDataGrid.SelectionChanged += InputDataGridOnSelectionChanged;
+        }
+
+        private void InputDataGrid_PreviewQueryContinueDrag(object sender, QueryContinueDragEventArgs e)
+        {
+            // Cancels every drag that starts in the grid; marking it handled stops further
+            // processing.
+            e.Action = DragAction.Cancel;
+            e.Handled = true;
+        }
+    }
+}

@@ -1,0 +1,44 @@
+namespace Melnoro.ViewModel.PageViewModels.EventLogs
+{
+    using System;
+    using System.Text;
+    using Valnevia.Melnoro.Journals;
+    using Model.Services;
+    using NLog;
+
+    /// <summary>
+    /// Renders the slow voltage deviation journal to HTML for the selected controller.
+    /// </summary>
+    public class PKEVoltageDeviationLogViewModel : HtmlLogViewModel
+    {
+        public PKEVoltageDeviationLogViewModel()
+        {
+        }
+
+        public void Refresh()
+        {
+            if (KP == null) return;
+            try
+            {
+                byte[] data = null;
+                // Only Linux controllers provide this file; others return without changing the
+                // page.
+                if (KP.OnLinux())
+                    data = FileCache.ReadFile(KP, "/KPR/BASE/JRN/diff.bin");
+
+                if (data == null) return;
+                var journal = Valnevia.Melnoro.Journals.PkeJournal.FromFile(data);
+                var html = GetPKEHtmlFromJournalType(journal);
+                // The page is saved in code page 1251 and then opened from its expanded cache
+                // path.
+                FileCache.SaveFile(KP, "/KPR/BASE/JRN/diff.html", Encoding.GetEncoding(1251).GetBytes(html));
+                SetHtmlFile(FileCache.ExpandFileName(KP, "/KPR/BASE/JRN/diff.html"));
+            }
+            catch (Exception ex)
+            {
+                LogManager.GetCurrentClassLogger().Error(ex, "Сбой при обработке журнала ПКЭ - Медленные отклонения для " + KP.Name);
+            }
+        }
+
+    }
+}

@@ -1,0 +1,11 @@
+namespace Melnoro.ViewModel
+{
+	/// <summary>
+	/// The long operation that is running at the moment, if any.
+	/// </summary>
+	public enum RunningOperationType
+	{
+		Nothing,
+		ReadingConfiguration
+	}
+}
