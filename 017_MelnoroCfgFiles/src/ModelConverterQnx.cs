@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Grid;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using NLog;
 using Melnoro.CfgFiles.CntCfg;
 using Melnoro.CfgFiles.ConfigIni;

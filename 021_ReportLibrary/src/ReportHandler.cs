@@ -8,7 +8,7 @@ using GalaSoft.MvvmLight.Ioc;
 using Grid;
 using Grid.Measures;
 using Valnevia.ValueTypeExtentions;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using ReportLibrary.Interfaces;
 using ReportLibrary.ViewModel;
 

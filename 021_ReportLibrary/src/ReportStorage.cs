@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using Grid;
 using GalaSoft.MvvmLight.Ioc;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using NLog;
 using ReportLibrary.ViewModel;
 using Telerik.Windows.Controls;

@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Data;
 using Grid;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using ReportLibrary.ViewModel;
 
 namespace ReportLibrary

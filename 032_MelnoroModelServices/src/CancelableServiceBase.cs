@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 using Grid.Commands;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.Model.SharedClasses.ModelExceptions;
 
 namespace Melnoro.Model.Services

@@ -5,7 +5,7 @@ using Melnoro.Model.KP;
 using Melnoro.Model.KP.Controllers;
 using Melnoro.Model.Services.Commands;
 using Melnoro.Model.Services.FileTransfer;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using NLog;
 
 using Melnoro.IKPBasis;

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.CfgFiles.Common.Wrappers;
 using Melnoro.Model.KP;
 using Melnoro.Model.Services.FileTransfer;
@@ -304,7 +304,7 @@ namespace Melnoro.Model.Services
 
         private static IServiceLocator ServiceLocator()
         {
-            return Microsoft.Practices.ServiceLocation.ServiceLocator.Current;
+            return CommonServiceLocator.ServiceLocator.Current;
         }
     }
 }

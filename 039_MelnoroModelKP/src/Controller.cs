@@ -1,5 +1,5 @@
 using Grid.Dictionary;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Grid;
 using Grid.Logic;
 using OPCBase;

@@ -3,7 +3,7 @@ using Grid.Commands;
 using Grid.Dictionary;
 using Grid.Interfaces;
 using Grid.Logic;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.Basis;
 using Melnoro.Common.Maths;
 using Melnoro.Dictionary;

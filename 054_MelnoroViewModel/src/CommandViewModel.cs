@@ -8,7 +8,7 @@ using System.Windows.Forms;
 using System.Windows.Input;
 using System.Windows.Threading;
 
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 using Melnoro.Model.Models;
 using Melnoro.ViewModel.DialogViewModels;

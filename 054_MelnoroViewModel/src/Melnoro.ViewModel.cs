@@ -9,7 +9,7 @@ using Melnoro.Model.KP;
 using System.Linq.Expressions;
 using Grid;
 using Grid.Logic;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;

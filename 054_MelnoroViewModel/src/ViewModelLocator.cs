@@ -6,7 +6,7 @@ namespace Melnoro.ViewModel
 	using GalaSoft.MvvmLight;
     using GalaSoft.MvvmLight.Ioc;
     using GalaSoft.MvvmLight.Messaging;
-	using Microsoft.Practices.ServiceLocation;
+	using CommonServiceLocator;
 	using Model.KP;
     using Model.Services.Audit;
     using Model.Services.Diagnostics;

@@ -7,7 +7,7 @@ using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using System;
 using Melnoro.ViewModel.PageViewModels;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.ViewModel.PageViewModels.Config;
 using Melnoro.ViewModel.PageViewModels.CurrentData;
 using Melnoro.ViewModel.PageViewModels.Main;

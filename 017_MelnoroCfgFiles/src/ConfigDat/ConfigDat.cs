@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Grid;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using NLog;
 using Melnoro.ImportExport;
 using Melnoro.Model.KP;

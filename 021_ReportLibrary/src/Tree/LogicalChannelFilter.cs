@@ -1,5 +1,5 @@
 using Grid;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Telerik.Windows.Controls;
 
 namespace ReportLibrary.Tree

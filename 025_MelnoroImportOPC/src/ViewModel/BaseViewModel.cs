@@ -1,6 +1,6 @@
 using System;
 using GalaSoft.MvvmLight;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace Melnoro.Import.OPC.ViewModel
 {

@@ -17,7 +17,7 @@ namespace Melnoro.Model.Services.Backup
     using Melnoro.Model.Services.CommandLine;
     using Melnoro.IKPBasis.KP;
 
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
 
     using NLog;
 

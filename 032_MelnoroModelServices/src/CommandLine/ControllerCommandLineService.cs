@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Grid;
 using Grid.Commands;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP;
 using Melnoro.Model.Services.Commands;

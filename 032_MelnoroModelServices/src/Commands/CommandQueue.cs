@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Grid;
 using Grid.Commands;
 using Grid.Logging;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP;
 

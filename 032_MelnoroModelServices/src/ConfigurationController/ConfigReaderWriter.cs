@@ -6,7 +6,7 @@ using System.Linq;
 using CfgFilesCommon = Melnoro.CfgFiles.Common;
 using Grid;
 using Grid.Commands;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using lib60870;
 
 using Melnoro.CfgFiles.RAY;

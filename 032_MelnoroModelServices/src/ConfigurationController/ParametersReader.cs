@@ -2,7 +2,7 @@ using Grid;
 using Grid.Commands;
 using Grid.Logging;
 
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP;

@@ -13,7 +13,7 @@ using Melnoro.Model.KP;
 using Melnoro.Model.Services.Commands;
 using Melnoro.Model.Services.CommandLine;
 using Melnoro.Strings.Properties;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using NLog;
 
 namespace Melnoro.Model.Services.FileTransfer

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using Grid;
 using Grid.Commands;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using NLog;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP;

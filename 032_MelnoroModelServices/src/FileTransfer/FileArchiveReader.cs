@@ -9,7 +9,7 @@ using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP;
 using Melnoro.Model.Services.Commands;
 using Melnoro.Strings.Properties;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace Melnoro.Model.Services.FileTransfer
 {

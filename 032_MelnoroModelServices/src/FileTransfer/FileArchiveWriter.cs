@@ -4,7 +4,7 @@ using System.Linq;
 using Common.Strings;
 using Grid;
 using Grid.Commands;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.CfgFiles.Common;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP;

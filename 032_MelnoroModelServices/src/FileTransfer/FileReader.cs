@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using Common.Strings;
 using Grid.Commands;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using NLog;
 using Melnoro.CfgFiles.Common;
 using Melnoro.IecLibrary;

@@ -1,6 +1,6 @@
 using GalaSoft.MvvmLight;
 using Grid;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using NLog;
 using Melnoro.Basis;
 using Melnoro.CfgFiles.RAY;

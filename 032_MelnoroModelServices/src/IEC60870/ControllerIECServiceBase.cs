@@ -1,7 +1,7 @@
 using System.Linq;
 using System.Text;
 using System.Threading;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using NLog;
 using Melnoro.CfgFiles;
 using Melnoro.CfgFiles.Common;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Grid;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.CfgFiles.Common;
 using Melnoro.CfgFiles.RAY;
 using Melnoro.IecLibrary.Iec10X;

@@ -4,7 +4,7 @@ using lib60870;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP;
 using Melnoro.Model.Services.IEC60870;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace Melnoro.Model.Services.IEC60870
 {

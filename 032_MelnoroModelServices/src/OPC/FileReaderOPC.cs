@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Grid;
 using Grid.Interfaces;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using NLog;
 using Melnoro.CfgFiles.Common;
 using Melnoro.Channel.OPC;

@@ -11,7 +11,7 @@ using Melnoro.IKPBasis.Files;
 using Melnoro.IKPBasis.IKP;
 using Melnoro.IKPBasis.ICommand;
 using Melnoro.IKPBasis.KP;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.Model.KP;
 using Melnoro.Strings.Properties;
 

@@ -1,7 +1,7 @@
 namespace Melnoro.Model.Services.Oscillograms
 {
     using lib60870;
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
     using Melnoro.IKPBasis.KP;
     using Melnoro.Model.KP;
     using Melnoro.Model.Services.IEC60870;

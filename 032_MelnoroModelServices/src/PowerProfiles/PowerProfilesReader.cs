@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using Grid;
 using Melnoro.IKPBasis.IKP;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.Model.Services.IEC60870;
 using Melnoro.Strings.Properties;
 using Melnoro.Model.KP;

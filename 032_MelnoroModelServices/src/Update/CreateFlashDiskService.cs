@@ -8,7 +8,7 @@ using NLog;
 using Grid;
 using Grid.Commands;
 
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 using Melnoro.Basis.Properties;
 using Melnoro.Strings.Properties;

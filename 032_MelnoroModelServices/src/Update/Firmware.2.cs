@@ -14,7 +14,7 @@ namespace Melnoro.Model.Services.Update
   using Logic.KP;
   using Logic.KP.Commands;
   using lib60870;
-  using Microsoft.Practices.ServiceLocation;
+  using CommonServiceLocator;
   using NLog;
   using System;
   using System.Collections.Generic;

@@ -9,7 +9,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Grid;
 using Grid.Commands;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.CfgFiles.Common;
 using Melnoro.CfgFiles.RAY;
 using Melnoro.IecLibrary;

@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net.NetworkInformation;
 using Grid.Commands;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using NLog;
 using Melnoro.CfgFiles.Common;
 using Melnoro.CfgFiles.RAY;

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using lib60870.Extensions.EnumerableExtensions;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using NLog;
 using Melnoro.Function.KP;
 using Melnoro.IKPBasis;

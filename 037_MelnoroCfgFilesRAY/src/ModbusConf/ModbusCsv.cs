@@ -9,7 +9,7 @@ using Melnoro.Model.Iec870;
 using Melnoro.Model.KP.Iec101;
 using Melnoro.Strings;
 using Grid;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.Logic.KP;
 using Melnoro.Model.KP.Factories;
 

@@ -200,7 +200,7 @@ namespace Melnoro.View.Pages
     {
         private void Interface_PropertiesChanged(object sender, EventArgs e)
         {
-            var serviceViewModel = Microsoft.Practices.ServiceLocation.ServiceLocator.Current.GetInstance<ServiceViewModel>();
+            var serviceViewModel = CommonServiceLocator.ServiceLocator.Current.GetInstance<ServiceViewModel>();
             serviceViewModel.OnPropertyChanged();
         }
     }

@@ -2,7 +2,7 @@ using System.Linq;
 using System.Windows;
 using Dialogs;
 using GalaSoft.MvvmLight.Messaging;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.CfgFiles;
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.CEE;

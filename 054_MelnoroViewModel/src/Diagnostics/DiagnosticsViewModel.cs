@@ -1,4 +1,4 @@
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Extensions;

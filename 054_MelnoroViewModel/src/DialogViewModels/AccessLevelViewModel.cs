@@ -12,7 +12,7 @@ using System.IO;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.Model.Services.Audit;
 using Melnoro.ViewModel.Properties;
 

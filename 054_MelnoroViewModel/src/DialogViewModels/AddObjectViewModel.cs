@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using Grid;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP;
 using Melnoro.Features;
@@ -585,7 +585,7 @@ namespace Melnoro.ViewModel.DialogViewModels
 				? entities.FirstOrDefault()
 				: null;
 		}
-		private Microsoft.Practices.ServiceLocation.IServiceLocator Locator
+		private CommonServiceLocator.IServiceLocator Locator
 		{
 			get
 			{

@@ -1,6 +1,6 @@
 using Common.Strings.Properties;
 using GalaSoft.MvvmLight.Ioc;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.Model.Services.Audit;
 
 namespace Melnoro.ViewModel.DialogViewModels

@@ -9,7 +9,7 @@ using System.Windows;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using Grid;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Parser;
 using Melnoro.Model.KP.Task;

@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Input;
 using GalaSoft.MvvmLight;
 using Grid;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.CfgFiles;
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.KP;

@@ -197,7 +197,7 @@ namespace Melnoro.ViewModel.DialogViewModels
             var allIPv4 = Dns.GetHostEntry(Dns.GetHostName()).AddressList;
 
             //получить все сконфигурированные контроллеры
-            var configuredControllers = Microsoft.Practices.ServiceLocation.ServiceLocator.Current
+            var configuredControllers = CommonServiceLocator.ServiceLocator.Current
                 .GetInstance<Workspace>().ModelsOfType<Model.KP.Controller>().ToList();
             
             var resultControllerList = e.Result as List<InfoKP>;

@@ -9,7 +9,7 @@ namespace Melnoro.ViewModel.DialogViewModels
     using Grid;
     using GalaSoft.MvvmLight.Threading;
     using Grid.Logic;
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
     using Melnoro.Model.KP;
     using Melnoro.Model.Services;
     using Melnoro.Model.Services.Commands;

@@ -17,7 +17,7 @@ using Melnoro.Model.SharedClasses.MessageBus;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using Grid.Extensions.Collections;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace Melnoro.ViewModel.DialogViewModels
 {

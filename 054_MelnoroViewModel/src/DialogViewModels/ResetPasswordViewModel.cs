@@ -1,7 +1,7 @@
 namespace Melnoro.ViewModel.DialogViewModels
 {
     using GalaSoft.MvvmLight.Ioc;
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
     using Melnoro.Model.Models;
     using Melnoro.Model.Services;
     using Melnoro.Model.Services.AccessLevel;

@@ -12,7 +12,7 @@ using System.Linq;
 using System.Windows.Input;
 using Melnoro.Model.Services.Audit;
 using Melnoro.ViewModel.Properties;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Grid;
 using System.Windows;
 using Melnoro.Model.Services;

@@ -1,6 +1,6 @@
 namespace Melnoro.ViewModel.DialogViewModels
 {
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
     using Grid;
     using Melnoro.Model.KP;
     using Melnoro.ViewModel.Main;

@@ -1,7 +1,7 @@
 using System;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Messaging;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.Model.KP;
 using Melnoro.Model.Services;
 using Melnoro.Model.Services.Import;

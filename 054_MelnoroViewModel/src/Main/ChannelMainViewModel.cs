@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Windows.Input;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.Model.KP;
 using Melnoro.ViewModel.Tools;
 using GalaSoft.MvvmLight.Messaging;

@@ -5,7 +5,7 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Input;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Task;
 using Melnoro.Model.Services.AccessLevel;
@@ -98,7 +98,7 @@ namespace Melnoro.ViewModel.Main
         
         public void RefreshTitle()
         {
-            IAccessLevel accessLevel = Microsoft.Practices.ServiceLocation.ServiceLocator.Current.GetInstance<IAccessLevel>();
+            IAccessLevel accessLevel = CommonServiceLocator.ServiceLocator.Current.GetInstance<IAccessLevel>();
             int startPosAuthName = -1;
             // IndexOf throws ArgumentNullException only for a null argument, and the delimiter
             // constant is never null, so this catch never runs; a null Title throws

@@ -6,7 +6,7 @@ using System.Linq;
 using System.Windows.Input;
 using GalaSoft.MvvmLight.Messaging;
 using Grid;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Objects.Properties;
 using Melnoro.ViewModel.Messages.Dialogs;

@@ -9,7 +9,7 @@ using System.Windows.Forms;
 using System.Windows.Input;
 using GalaSoft.MvvmLight.Messaging;
 using Grid;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.Common.Interface;
 using Melnoro.Features;
 using Melnoro.Logic.KP.ControllerData;

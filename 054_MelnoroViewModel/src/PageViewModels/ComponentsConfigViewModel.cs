@@ -10,7 +10,7 @@ using Grid;
 using Melnoro.Model.KP;
 using Melnoro.Model.Services;
 using Melnoro.ViewModel.Messages;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using NLog;
 using Thread.Utils;
 

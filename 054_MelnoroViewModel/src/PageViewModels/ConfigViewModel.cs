@@ -38,7 +38,7 @@ namespace Melnoro.ViewModel.PageViewModels
 	using GalaSoft.MvvmLight.Threading;
 	using InfoPanel;
 	using Messages;
-	using Microsoft.Practices.ServiceLocation;
+	using CommonServiceLocator;
 	using Model.KP.Objects.Properties;
 	using Model.KP.Objects.Properties.Serialize;
 	using Model.Services.ServicePoll;

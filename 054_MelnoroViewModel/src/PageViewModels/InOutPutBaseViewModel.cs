@@ -1,6 +1,6 @@
 using GalaSoft.MvvmLight.CommandWpf;
 using Grid;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.Model.KP;
 using Melnoro.ViewModel.Manager;
 using Melnoro.ViewModel.PageViewModels.CurrentMeterings;

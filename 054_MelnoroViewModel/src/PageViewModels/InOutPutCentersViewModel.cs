@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Input;
 using Grid;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.IKPBasis;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Controllers.InternalMeasurements;

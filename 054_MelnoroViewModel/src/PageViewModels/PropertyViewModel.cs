@@ -6,7 +6,7 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Windows.Input;
 using System.ComponentModel;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.Model.KP.Objects.Properties;
 using Melnoro.Model.KP;
 

@@ -1,5 +1,5 @@
 using Melnoro.Model.Services;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.Strings.Properties;
 using Melnoro.ViewModel.Main;
 

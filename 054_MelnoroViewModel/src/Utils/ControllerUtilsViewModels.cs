@@ -38,7 +38,7 @@ namespace Melnoro.ViewModel.Utils
 
     using lib60870;
 
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
 
     using NLog;
 

@@ -5,7 +5,7 @@ namespace Melnoro.ViewModel.Utils
   using Grid.Commands;
   using GalaSoft.MvvmLight.Threading;
   using lib60870;
-  using Microsoft.Practices.ServiceLocation;
+  using CommonServiceLocator;
   using NLog;
   using Melnoro.CfgFiles.Common;
   using Melnoro.Common.Utils;

@@ -15,7 +15,7 @@ using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Threading;
 
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 using NLog;
 

@@ -4,7 +4,7 @@ using Common.Strings;
 using Common.Strings.Extentions;
 using Grid;
 using Grid.Commands;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using NLog;
 using Melnoro.CfgFiles;
 using Melnoro.CfgFiles.Etc;

@@ -1,7 +1,7 @@
 using GalaSoft.MvvmLight;
 using Grid;
 using Grid.DictionaryTypes;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using NLog;
 using Melnoro.CfgFiles.Common.Addressing;
 using Melnoro.Model.KP;

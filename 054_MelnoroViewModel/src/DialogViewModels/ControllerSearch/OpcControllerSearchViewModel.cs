@@ -10,7 +10,7 @@ using Melnoro.Strings.Properties;
 
 namespace Melnoro.ViewModel.DialogViewModels.ControllerSearch
 {
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
 
     /// <summary>
     /// Starts the OPC search as soon as it is constructed and fills Controllers when the search

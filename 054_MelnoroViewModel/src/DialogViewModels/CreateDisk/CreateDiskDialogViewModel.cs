@@ -10,7 +10,7 @@ using System.Windows.Input;
 using Dialogs;
 using GalaSoft.MvvmLight;
 using Grid;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Microsoft.Win32;
 using Common.Strings;
 using Melnoro.Basis;

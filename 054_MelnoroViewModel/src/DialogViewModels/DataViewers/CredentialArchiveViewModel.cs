@@ -20,7 +20,7 @@ using Melnoro.Basis;
 using Melnoro.ViewModel.Main;
 using Melnoro.ViewModel.Main.Trees.ControllersTree;
 using Melnoro.ViewModel.Utils;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.Strings;
 
 namespace Melnoro.ViewModel.DialogViewModels.DataViewers

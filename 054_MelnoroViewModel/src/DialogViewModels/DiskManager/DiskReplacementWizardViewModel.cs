@@ -10,7 +10,7 @@ using System.Windows.Input;
 using Dialogs;
 using Grid;
 using Grid.Interfaces;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Microsoft.Win32;
 using NLog;
 using Melnoro.CfgFiles.Common;

@@ -19,7 +19,7 @@ using Grid;
 
 using lib60870;
 
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 using Melnoro.CfgFiles.Common;
 using Melnoro.IKPBasis;

@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Input;
 using Grid;
 using Melnoro.IKPBasis.Interfaces.Network;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.Function.KP;
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.KP;

@@ -4,7 +4,7 @@ using System.Windows.Input;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Messaging;
 using Grid;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.Interfaces;
 using Melnoro.IKPBasis.Interfaces.Network;

@@ -8,7 +8,7 @@ using Melnoro.ViewModel.Messages;
 using Grid;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.ViewModel.PageViewModels.Service;
 using Melnoro.ViewModel;
 using System.Windows.Input;

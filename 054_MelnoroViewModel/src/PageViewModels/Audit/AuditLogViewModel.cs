@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using GalaSoft.MvvmLight;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.Model.Services.Audit;
 using Melnoro.ViewModel.Controls;
 using Melnoro.ViewModel.PageViewModels.Service;

@@ -1,5 +1,5 @@
 using System.Linq.Expressions;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Grid;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Task.TM.Subblocks;

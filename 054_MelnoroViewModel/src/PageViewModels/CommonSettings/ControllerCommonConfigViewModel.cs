@@ -6,7 +6,7 @@ using Melnoro.Model.KP;
 using Melnoro.Model.KP.Controllers;
 using Melnoro.Model.KP.Objects.Properties;
 using Melnoro.ViewModel.PageViewModels.Communication;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.ViewModel.PageViewModels.Service;
 using Grid;
 

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Windows.Input;
 using Common.Strings.Properties;
 using Grid;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.ASUTP;
 using Melnoro.IKPBasis.CEE;

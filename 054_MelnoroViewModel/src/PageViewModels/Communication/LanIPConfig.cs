@@ -2,7 +2,7 @@ using System.Windows.Input;
 using Grid;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.Function.KP;
 using Melnoro.Model.KP.Interfaces;
 using Melnoro.Model.Services;

@@ -1,6 +1,6 @@
 using GalaSoft.MvvmLight.Messaging;
 using Grid;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.Model.KP;
 using Melnoro.Model.Services;
 using Melnoro.ViewModel.Main;

@@ -1,6 +1,6 @@
 using GalaSoft.MvvmLight.Messaging;
 using Grid;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace Melnoro.ViewModel.PageViewModels.CurrentData
 {

@@ -9,7 +9,7 @@ namespace Melnoro.ViewModel.PageViewModels.CurrentMeterings
 
     using Grid;
 
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
 
     using Melnoro.IKPBasis.ObjId;
     using Melnoro.Model.KP;

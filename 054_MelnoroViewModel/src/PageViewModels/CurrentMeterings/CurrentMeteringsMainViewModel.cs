@@ -9,7 +9,7 @@ namespace Melnoro.ViewModel.PageViewModels.CurrentMeterings
 
     using Grid;
 
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
 
     using Melnoro.Model.KP;
     using Melnoro.Model.KP.Channels;

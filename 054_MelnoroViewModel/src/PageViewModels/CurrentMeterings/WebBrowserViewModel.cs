@@ -1,7 +1,7 @@
 using System.Windows.Input;
 using System.Windows.Navigation;
 using GalaSoft.MvvmLight;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.Model.Services;
 using Melnoro.Model.KP;
 using GalaSoft.MvvmLight.Command;

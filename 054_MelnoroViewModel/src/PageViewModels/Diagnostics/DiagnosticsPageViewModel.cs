@@ -4,7 +4,7 @@ using System.Linq;
 using Grid;
 using Grid.Commands;
 using GalaSoft.MvvmLight.Messaging;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.Strings.Properties;
 using Melnoro.ViewModel.Messages;
 using Melnoro.Model.KP;

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Text;
 using GalaSoft.MvvmLight;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Kaitai;
 using Valnevia.Melnoro.Journals;
 using Melnoro.CfgFiles.Common.Journals.Entries;

@@ -17,7 +17,7 @@ namespace Melnoro.ViewModel.PageViewModels.EventLogs
 
     using GalaSoft.MvvmLight;
 
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
 
     using NLog;
 

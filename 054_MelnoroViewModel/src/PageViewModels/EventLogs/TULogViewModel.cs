@@ -5,7 +5,7 @@ using System.Linq;
 using Grid;
 using Grid.Logic;
 using GalaSoft.MvvmLight;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using NLog;
 using Melnoro.CfgFiles.TUCsv;
 using Melnoro.Model.Services;

@@ -9,7 +9,7 @@ using System.Windows;
 using System.Windows.Input;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Ioc;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.CfgFiles.Common.Journals.Wrappers;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Objects;

@@ -6,7 +6,7 @@ using System.Windows.Input;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using lib60870;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.IKPBasis.IEC60870;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP.Objects;

@@ -6,7 +6,7 @@ namespace Melnoro.ViewModel.PageViewModels.Main
 
     using Grid;
 
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
 
     using Melnoro.Model.KP;
 

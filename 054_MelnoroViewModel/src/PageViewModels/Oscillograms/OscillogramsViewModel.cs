@@ -1,5 +1,5 @@
 using Grid;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using GalaSoft.MvvmLight.Messaging;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Objects;

@@ -421,7 +421,7 @@ namespace Melnoro.ViewModel.PageViewModels.Telemechanics
         /// <summary>
         /// The locator is read from ServiceLocator.Current on every access, not cached.
         /// </summary>
-        private Microsoft.Practices.ServiceLocation.IServiceLocator Locator { get { return Microsoft.Practices.ServiceLocation.ServiceLocator.Current; } }
+        private CommonServiceLocator.IServiceLocator Locator { get { return CommonServiceLocator.ServiceLocator.Current; } }
 
         /// <summary>
         /// This is a direct cast. It throws if the agent's device is not a Meter.

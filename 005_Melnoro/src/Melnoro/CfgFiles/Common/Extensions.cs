@@ -1,7 +1,7 @@
 using System;
 using System.Xml.Linq;
 using GalaSoft.MvvmLight.Ioc;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.CfgFiles.Common.HashAlgorithms;
 using Melnoro.CfgFiles.Common.Wrappers;
 using Melnoro.CfgFiles.Common.Wrappers.Uf;

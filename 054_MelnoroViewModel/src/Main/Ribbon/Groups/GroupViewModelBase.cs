@@ -1,7 +1,7 @@
 namespace Melnoro.ViewModel.Main.Ribbon.Groups
 {
 	using GalaSoft.MvvmLight;
-	using Microsoft.Practices.ServiceLocation;
+	using CommonServiceLocator;
 	using Grid;
 	using Melnoro.Model.KP;
 	using System.Collections.ObjectModel;

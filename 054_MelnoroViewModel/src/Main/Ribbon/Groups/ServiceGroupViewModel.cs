@@ -1,6 +1,6 @@
 using GalaSoft.MvvmLight;
 using Grid;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using NLog;
 using Melnoro.Model.Services;
 using Melnoro.Model.Services.Audit;

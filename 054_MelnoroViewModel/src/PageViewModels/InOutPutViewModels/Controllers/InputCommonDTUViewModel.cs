@@ -7,7 +7,7 @@ using Grid;
 using Grid.Commands;
 using Grid.Logic;
 using GalaSoft.MvvmLight;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.CfgFiles;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP;

@@ -11,12 +11,12 @@ using Melnoro.ViewModel.PageViewModels.CurrentMeterings;
 using Melnoro.ViewModel.Utils;
 using System.Windows;
 using System.Windows.Input;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.CommonExtensions;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.Iec870;
-using ServiceLocator = Microsoft.Practices.ServiceLocation.ServiceLocator;
+using ServiceLocator = CommonServiceLocator.ServiceLocator;
 
 namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers
 {

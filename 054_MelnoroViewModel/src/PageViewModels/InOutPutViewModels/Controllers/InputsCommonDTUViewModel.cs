@@ -8,7 +8,7 @@ using Grid;
 using Grid.Commands;
 using Grid.Logic;
 using GalaSoft.MvvmLight;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using NLog;
 using Melnoro.CfgFiles;
 using Melnoro.IKPBasis.KP;

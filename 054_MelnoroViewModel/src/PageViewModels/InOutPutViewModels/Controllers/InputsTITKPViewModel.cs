@@ -5,7 +5,7 @@ using System.ComponentModel;
 using System.Linq;
 using Grid;
 using GalaSoft.MvvmLight;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Controllers.InternalMeasurements;
 using Melnoro.Model.Services;

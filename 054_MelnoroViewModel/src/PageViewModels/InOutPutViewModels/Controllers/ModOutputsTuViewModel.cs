@@ -1,7 +1,7 @@
 using Grid;
 using Grid.Commands;
 using Grid.SmartUI.DataGrid;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.Model.KP;
 using Melnoro.ViewModel.PageViewModels.CurrentMeterings;
 using System.Collections.Generic;

@@ -9,7 +9,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using Grid;
 using Grid.Logic;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using NLog;
 using Melnoro.CfgFiles.Common.IEDCsv;
 using Melnoro.CfgFiles.Common.Wrappers;

@@ -7,7 +7,7 @@ using Grid;
 using Grid.Commands;
 using Grid.Core;
 using GalaSoft.MvvmLight.CommandWpf;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using NLog;
 using Melnoro.CfgFiles;
 using Melnoro.Features;

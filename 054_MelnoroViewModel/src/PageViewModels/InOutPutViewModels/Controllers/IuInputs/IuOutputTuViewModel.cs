@@ -21,7 +21,7 @@ using GalaSoft.MvvmLight.Threading;
 using Grid;
 using Grid.Commands;
 using Grid.PCL.Extension;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Melnoro.Common.MathProcesses.Convertors;
 using Melnoro.Model.Services.Commands.Tc.Controller;
 using Melnoro.ViewModel.Main;

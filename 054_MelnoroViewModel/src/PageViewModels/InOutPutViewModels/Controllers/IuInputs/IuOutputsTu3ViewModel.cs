@@ -5,7 +5,7 @@ using System.Windows.Input;
 using Grid;
 using Grid.Commands;
 using Grid.Logic;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using NLog;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Controllers;

@@ -17,7 +17,7 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.ModInp
     using Grid.Commands;
     using Grid.Interfaces.Commands.Objects;
 
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
 
     using Melnoro.Basis.Module.ViewModel.Input;
     using Melnoro.CfgFiles;

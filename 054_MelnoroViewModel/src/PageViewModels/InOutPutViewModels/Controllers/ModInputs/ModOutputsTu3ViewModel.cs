@@ -43,8 +43,8 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.ModInp
             Title = Resources.ModOutputTu3;
             // The command manager and address space are taken once here and shared by every row
             // built later.
-            _commandManager = Microsoft.Practices.ServiceLocation.ServiceLocator.Current.GetInstance<ICommandManager>();
-            _addressSpace = Microsoft.Practices.ServiceLocation.ServiceLocator.Current.GetInstance<IAddressSpace>();
+            _commandManager = CommonServiceLocator.ServiceLocator.Current.GetInstance<ICommandManager>();
+            _addressSpace = CommonServiceLocator.ServiceLocator.Current.GetInstance<IAddressSpace>();
             _currentMeterings = currentMeterings;
         }
 
@@ -244,7 +244,7 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.ModInp
             connStr = controller.Agent.GetConnectionString(newHotReserveType == KP_HotReserveType.HotReserveStandBy, true, true);
             prepareType = PrepareType.Device;
 
-            Preparer prep = new Preparer(_input.Controller.Agent, Microsoft.Practices.ServiceLocation.ServiceLocator.Current, newHotReserveType, prepareType);
+            Preparer prep = new Preparer(_input.Controller.Agent, CommonServiceLocator.ServiceLocator.Current, newHotReserveType, prepareType);
             ServiceWorkProgressViewModel vm = new ServiceWorkProgressViewModel(title, connStr, prep, false);
 
             var buttonFlags = MessageBoxButton.OK;
@@ -301,7 +301,7 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.ModInp
 
             // Each command carries the current user name and machine name.
             var cmd = new TelecontrolCommand(Input.Parent as Device, answer == MessageBoxResult.Yes ? SelectedInputOn : SelectedInputOff,
-                        true, Microsoft.Practices.ServiceLocation.ServiceLocator.Current.GetInstance<IAccessLevel>().CurrentUser.Username, Environment.MachineName);
+                        true, CommonServiceLocator.ServiceLocator.Current.GetInstance<IAccessLevel>().CurrentUser.Username, Environment.MachineName);
 
             var commandString = cmd.ToString();
 

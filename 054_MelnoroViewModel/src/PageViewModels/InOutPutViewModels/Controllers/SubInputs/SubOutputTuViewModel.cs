@@ -6,7 +6,7 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.SubInp
   using Dialogs;
   using Grid;
   using Grid.Commands;
-  using Microsoft.Practices.ServiceLocation;
+  using CommonServiceLocator;
   using Melnoro.CfgFiles;
   using Melnoro.IKPBasis.KP;
   using Melnoro.Model.KP;

@@ -6,7 +6,7 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.SubInp
   using System.Linq;
   using Grid;
   using Grid.Commands;
-  using Microsoft.Practices.ServiceLocation;
+  using CommonServiceLocator;
   using Melnoro.Model.KP;
   using Melnoro.Model.KP.Task.TM.Subblocks;
   using Melnoro.Model.Services.AccessLevel;
