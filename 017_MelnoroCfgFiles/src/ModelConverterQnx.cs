@@ -646,7 +646,7 @@ namespace Melnoro.CfgFiles
 			postScript = GenerateAccountingPostScript(kp, fileNames);
 			// An accounting write never touches hot-standby, so the pre-script is built for no
 			// reserve.
-			var data = GeneratePredScript(kp, KP_HotReserveType.None);
+			var data = GeneratePredScript(kp, KP_HotReserveType.MainController);
 
             predScript = null;
             if (data != null)
@@ -784,7 +784,7 @@ namespace Melnoro.CfgFiles
 			if (!kp.HotReserveActive && ExtensionsModel.SupportHotReserveOnQNX(kp))
 			{
 				//при неактивном резерве выставляем номер МП в 0 (выключение резерва) вместо полученного из файла netstart
-				script.Append(QNXCommands.SetNumberMPInHotStandby(KP_HotReserveType.None));
+				script.Append(QNXCommands.SetNumberMPInHotStandby(KP_HotReserveType.MainController));
 			}
 			script.Append("rm $0\n");
 			postScript = new FileData { Name = "/tmp/ph_postScript.cmd", Content = Encoding.GetEncoding(1251).GetBytes(script.ToString()) };

@@ -391,7 +391,7 @@ namespace Melnoro.Logic.KP
         public static KP_Interface GetLANInterfaceByNumber(int number)
         {
             // Maps 0 to lan1, 1 to the next LAN value, and so on; no range check is made.
-            return (KP_Interface)((int)KP_Interface.lan1 + number);
+            return (KP_Interface)((int)KP_Interface.LAN1 + number);
         }
 
         /// <summary>
@@ -486,8 +486,8 @@ namespace Melnoro.Logic.KP
             }
             else
             {
-                int mainLANInterfaceNum = KP_Interface.lan1.Number();
-                KitNumber kit = KitNumber.first;
+                int mainLANInterfaceNum = KP_Interface.LAN1.Number();
+                KitNumber kit = KitNumber.FirstDevice;
 
                 LogicNetwork.GetLANInterfaces(controller, kit);
 
@@ -1184,7 +1184,7 @@ namespace Melnoro.Logic.KP
 
             if (!controller.SupportNetConfiguration())
             {
-                KP_Interface mainLANInterface = KP_Interface.lan1;
+                KP_Interface mainLANInterface = KP_Interface.LAN1;
                 int mainLANInterfaceNum = mainLANInterface.Number();
 
                 var mainLANInterfaceObject = controller.InterfacesLan().FirstOrDefault(i => i.SelectInterface == mainLANInterface);
@@ -1259,11 +1259,11 @@ namespace Melnoro.Logic.KP
                     {
                         // Only lan2 and lan3 have their own address parameters; other additional
                         // interfaces are left untouched.
-                        if (item.SelectInterface != KP_Interface.lan2 && item.SelectInterface != KP_Interface.lan3)
+                        if (item.SelectInterface != KP_Interface.LAN2 && item.SelectInterface != KP_Interface.LAN3)
                         {
                             continue;
                         }
-                        var startIPaddr = item.SelectInterface == KP_Interface.lan3 ? IoaKpr.SW_exchKAN_2_IpAdrAddress : IoaKpr.SW_exchKAN_1_IpAdrAddress;
+                        var startIPaddr = item.SelectInterface == KP_Interface.LAN3 ? IoaKpr.SW_exchKAN_2_IpAdrAddress : IoaKpr.SW_exchKAN_1_IpAdrAddress;
                         item.RemoveAllHosts(kit);
 
                         var gateway = LogicNetwork.GetInterfaces(item, kit);

@@ -638,7 +638,7 @@ namespace Melnoro.Logic.KP
                                     // back to 1 and anything else to 0.
                                     if (addresses.Any(addr => addr == (int)IoaKpr.ModbusDP05Start))
                                     {
-                                        s35 = s35 != 0 ? (short)StateOfObject.ON : (short)StateOfObject.OFF;
+                                        s35 = s35 != 0 ? (short)StateOfObject.On : (short)StateOfObject.Off;
                                     }
                                 }
                             }
@@ -1784,7 +1784,7 @@ namespace Melnoro.Logic.KP
                                 // Reverses the write-side mapping: ON reads back as 1 and any
                                 // other state as 0.
                                 StateOfObject currentValue = (StateOfObject)firstParam.ToInt();
-                                firstParam.SetValue(Melnoro.IKPBasis.CommonExtensions.ExtensionsBool.ToInt(currentValue == StateOfObject.ON));
+                                firstParam.SetValue(Melnoro.IKPBasis.CommonExtensions.ExtensionsBool.ToInt(currentValue == StateOfObject.On));
                             }
                         }
                         if (propertItem.IsType(PropertyType.PR_SENSORS_PORT))
@@ -1895,10 +1895,10 @@ namespace Melnoro.Logic.KP
             switch (value)
             {
                 case "E":
-                    numValue = (int)RS_Parity.EVEN;
+                    numValue = (int)RS_Parity.Even;
                     break;
                 case "O":
-                    numValue = (int)RS_Parity.ODD;
+                    numValue = (int)RS_Parity.Odd;
                     break;
                 default:
                     break;

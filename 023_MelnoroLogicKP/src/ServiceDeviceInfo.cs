@@ -267,7 +267,7 @@ namespace Melnoro.Logic.KP
         public static ESWFunctions GetFirmwareFunctions(IDictionary<int, ParamVariant> parameters, DefaultProtoAddresing intendedAddressingType = DefaultProtoAddresing.WithoutDef)
         {
             if (parameters.IsNullOrEmpty())
-                return ESWFunctions.EMPTY;
+                return ESWFunctions.Unknown;
 
             // Copies any IDictionary into a Dictionary so the overload below is used. The empty
             // check keeps the WithoutDef scan from running on nothing.
@@ -303,7 +303,7 @@ namespace Melnoro.Logic.KP
 
             // The 32-bit word is cast through int, so bit 31 gives a negative flag value. A
             // missing value maps to EMPTY and sets no capability flags later.
-            return funcPD.HasValue ? (ESWFunctions)(int)funcPD.Value : ESWFunctions.EMPTY;
+            return funcPD.HasValue ? (ESWFunctions)(int)funcPD.Value : ESWFunctions.Unknown;
         }
 
         public static string GetSerialNumber(Dictionary<int, ParamVariant> parameters)
@@ -416,7 +416,7 @@ namespace Melnoro.Logic.KP
 
         public static string GetConnectionHostNameFor(KitNumber kit, Dictionary<int, ParamVariant> parameters)
         {
-            var key = kit == KitNumber.TWO
+            var key = kit == KitNumber.SecondDevice
                 ? DeviceInfo.DeviceInfoValueType.HS_LinkIpMp2KPR
                 : DeviceInfo.DeviceInfoValueType.HS_LinkIpMp1KPR;
             var rawAddress = GetUInt32From(parameters, key);
@@ -462,7 +462,7 @@ namespace Melnoro.Logic.KP
                         retVal.TypeDevice = ToTypeDevice(type);
                 }
                 var func = GetFirmwareFunctions(parameters, intendedAddressingType);
-                if (func != ESWFunctions.EMPTY)
+                if (func != ESWFunctions.Unknown)
                     retVal.SWFunctions = func;
                 if (retVal.TypeDevice == KP_Modif.MODIF_UNKNOWN)
                 {
@@ -525,7 +525,7 @@ namespace Melnoro.Logic.KP
                             // ConnectionSecondHostname and the reverse.
                             var anotherKit = retVal.NumberInHotReserve.AnotherNumber();
                             var connectionHostname = GetConnectionHostNameFor(anotherKit, parameters);
-                            if (anotherKit == KitNumber.TWO)
+                            if (anotherKit == KitNumber.SecondDevice)
                                 retVal.ConnectionSecondHostname = connectionHostname;
                             else
                                 retVal.ConnectionFirstHostname = connectionHostname;
@@ -571,7 +571,7 @@ namespace Melnoro.Logic.KP
             // Exchangre means this info came from the partner device of the pair. Its MACs and
             // serial then go into the reserve-device fields and never overwrite this controller's
             // own.
-            var isCheckAnotherHotReserve = hotReserveType == KP_HotReserveType.Exchangre;
+            var isCheckAnotherHotReserve = hotReserveType == KP_HotReserveType.Reserve;
 
             // With configuration disabled, the stored hot standby flag is kept, and the
             // availability check below uses that stored value, not the one from the device.
@@ -618,8 +618,8 @@ namespace Melnoro.Logic.KP
             cp.DiskFree = info.DiskFreeBytes;
 
             CapabilitiesController capabilities = cp.ProbeCapabilities();
-            cp.SetStoredCapabilities(capabilities.TypeModuleGSM() != TypeGSMModule.NoModule, KP_Capabilities.GSM);
-            cp.SetStoredCapabilities(capabilities.TypeModuleADE() != TypeADEModule.NoModule, KP_Capabilities.ADE);
+            cp.SetStoredCapabilities(capabilities.TypeModuleGSM() != TypeGSMModule.NoModule, KP_Capabilities.ModuleGSM);
+            cp.SetStoredCapabilities(capabilities.TypeModuleADE() != TypeADEModule.NoModule, KP_Capabilities.ModuleADE);
 
             // Every capability is written explicitly true or false, so flags missing from
             // SWFunctions clear what was stored before.
@@ -651,7 +651,7 @@ namespace Melnoro.Logic.KP
                 var kit = isCheckAnotherHotReserve ? info.NumberInHotReserve.AnotherNumber() : info.NumberInHotReserve;
                 hrConfig?.Properties.HotReserveNumber.Set(kit);
 
-                cp.Agent.ChangeIfNeedContentsHotStandbyPairFor(isCheckAnotherHotReserve ? KitNumber.TWO : KitNumber.ONE, info.ConnectionFirstHostname, info.ConnectionSecondHostname);
+                cp.Agent.ChangeIfNeedContentsHotStandbyPairFor(isCheckAnotherHotReserve ? KitNumber.SecondDevice : KitNumber.FirstDevice, info.ConnectionFirstHostname, info.ConnectionSecondHostname);
             }
         }
 
@@ -975,13 +975,13 @@ namespace Melnoro.Logic.KP
                                 {
                                     // Picks the link IP address of the partner kit, so kit ONE
                                     // reads the MP2 address.
-                                    var me = retVal.NumberInHotReserve.AnotherNumber() == KitNumber.TWO
+                                    var me = retVal.NumberInHotReserve.AnotherNumber() == KitNumber.SecondDevice
                                         ? DeviceInfoIECAddresses[DeviceInfo.DeviceInfoValueType.HS_LinkIpMp2KPR]
                                         : DeviceInfoIECAddresses[DeviceInfo.DeviceInfoValueType.HS_LinkIpMp1KPR];
                                     var otherDataRet = _iecClient.ReadUInt32((int)me);
                                     if (otherDataRet != null)
                                     {
-                                        if (retVal.NumberInHotReserve.AnotherNumber() == KitNumber.TWO)
+                                        if (retVal.NumberInHotReserve.AnotherNumber() == KitNumber.SecondDevice)
                                             retVal.ConnectionSecondHostname = otherDataRet.Value.GetIPString(true);
                                         else
                                             retVal.ConnectionFirstHostname = otherDataRet.Value.GetIPString(true);

@@ -27,7 +27,7 @@ namespace Melnoro.Model.Iec870
 								// The Common table offsets LT and TU pins here, before falling
 								// back to GetIoa; e.g. LT pin 5 gives 8237.
 								return 8232 + toi.Pinnum;
-							case EModule.module_tu: // CC_INFO - 9712
+							case EModule.ModuleTU: // CC_INFO - 9712
 								return 9712 + toi.Pinnum;
 							case EModule.module_dig:
 								// Digital objects have no address in the Common table.
@@ -69,7 +69,7 @@ namespace Melnoro.Model.Iec870
 				case EModule.module_svlevels: // SV_LEVELS_INFO - 256
 					return 256 + toi.Pinnum;
 
-				case EModule.module_tu: // SV_TU_INFO - 320
+				case EModule.ModuleTU: // SV_TU_INFO - 320
 					// TU pins of type 203 are based at 243 rather than 320; e.g. pin 2 gives 245
 					// instead of 322.
 					return (int)toi.TypePin == 203 ? 243 + toi.Pinnum : 320 + toi.Pinnum;

@@ -28,7 +28,7 @@ namespace Melnoro.Model.Services
         protected KP_HotReserveType fz;
         public const string ExecuteBackgroundScriptCmdLine = "/TM/melnoro -runcmd";
 
-        public ControllerServiceBase(AgentController controllerAgent, IServiceLocator services, int stagesCount, KP_HotReserveType hotReserveType = KP_HotReserveType.Master, ProgressType progressType = ProgressType.SubService)
+        public ControllerServiceBase(AgentController controllerAgent, IServiceLocator services, int stagesCount, KP_HotReserveType hotReserveType = KP_HotReserveType.MainController, ProgressType progressType = ProgressType.SubService)
         {
             _controllerAgent = controllerAgent;
             _addressSpace = services.GetInstance<IAddressSpace>();
@@ -43,7 +43,7 @@ namespace Melnoro.Model.Services
             {
                 switch (hotReserveType)
                 {
-                    case KP_HotReserveType.Master:
+                    case KP_HotReserveType.MainController:
                         _agentObject = this.Agent.Object;
                         break;
                     case KP_HotReserveType.Reserve:

@@ -18,15 +18,15 @@ public static class OscillogramInfoExtension
         int sampleSize = 1 + osc.NumChannels * 4;
         switch (osc.OscBits)
         {
-            case SampleBits.Bits8:
+            case SampleBits.E8:
                 sampleSize = 1 + osc.NumChannels;
                 break;
-            case SampleBits.Bits12:
+            case SampleBits.E12:
                 // Two 12-bit channels share three bytes, so an odd channel count rounds up: 5
                 // channels give 1 + 5 + 2 + 1 = 9 bytes.
                 sampleSize = 1 + osc.NumChannels + osc.NumChannels / 2 + osc.NumChannels % 2;
                 break;
-            case SampleBits.Bits16:
+            case SampleBits.E16:
                 sampleSize = 1 + osc.NumChannels * 2;
                 break;
         }

@@ -47,9 +47,9 @@ namespace Melnoro.Channel.OPC
 
             if (_opcCore != null)
             {
-                _opcType = Melnoro.IKPBasis.OPCType.OPCha;
+                _opcType = Melnoro.IKPBasis.OPCType.OPCv5;
             }
-            else { _opcType = Melnoro.IKPBasis.OPCType.OPCda; }
+            else { _opcType = Melnoro.IKPBasis.OPCType.OPCv3; }
 
             // Every channel tag is built as ItemID plus a dotted suffix; OnDataChange splits on
             // the last '.' to recover the same prefix and name, so suffixes must not contain a
@@ -275,10 +275,10 @@ namespace Melnoro.Channel.OPC
                     // удаление потоковой подписки
                     switch (_opcType)
                     {
-                        case Melnoro.IKPBasis.OPCType.OPCda:
+                        case Melnoro.IKPBasis.OPCType.OPCv3:
                             _group.OnDataChange -= OnDataChange;
                             break;
-                        case Melnoro.IKPBasis.OPCType.OPCha:
+                        case Melnoro.IKPBasis.OPCType.OPCv5:
                             _group.OnPropertiesChanged -= OnPropertiesChanged;
                             break;
                     }

@@ -380,7 +380,7 @@ namespace Melnoro.Channel.OPC
                     Command cmd = KPQueueGetCommand();
                     if (cmd == null) continue;
                     // A command already completed elsewhere is dropped without being sent.
-                    if (cmd.State == ICommand.KPCommandState.COMPLETED)
+                    if (cmd.State == ICommand.KPCommandState.Completed)
                     {
                         KPQueueDelCommand(cmd);
                         continue;
@@ -390,11 +390,11 @@ namespace Melnoro.Channel.OPC
                     // Dispose may have cancelled the KP during the send; the command is left alone
                     // then.
                     if (Terminated) break;
-                    if (cmd.State == ICommand.KPCommandState.COMPLETED
-                       || cmd.State == ICommand.KPCommandState.FAILED)
+                    if (cmd.State == ICommand.KPCommandState.Completed
+                       || cmd.State == ICommand.KPCommandState.Error)
                         KPQueueDelCommand(cmd);
                     else
-                        if (cmd.State == ICommand.KPCommandState.ERROR)
+                        if (cmd.State == ICommand.KPCommandState.Error)
                         {
                             // ERROR keeps the command queued and holds it back 5 s before the next
                             // try; COMPLETED and FAILED remove it.
@@ -438,7 +438,7 @@ namespace Melnoro.Channel.OPC
                 }
                 if (Terminated)
                     return;
-                if (cmd.State == ICommand.KPCommandState.COMPLETED || _kp.KpState == IKP.KPState.ERROR_COMMAND)
+                if (cmd.State == ICommand.KPCommandState.Completed || _kp.KpState == IKP.KPState.ERROR_COMMAND)
                     return;
                 // Timed out: the command stays queued and the worker is woken to try again.
                 if (!_kp.Connected) // тайм-аут. Не удалось установить связи

@@ -71,7 +71,7 @@ namespace Melnoro.Channel.OPC
             FType = type;
             FData = data;
             FResultData = null;
-            FState = KPCommandState.ReadyToExec;
+            FState = KPCommandState.Ready;
             readResult = read_result;
             FileName = file_name;
             FileNumber = file_number;
@@ -109,7 +109,7 @@ namespace Melnoro.Channel.OPC
             get
             {
                 // ErrorExec uses the stored text, defaulting to "Error" when it is empty or null.
-                if (FState == KPCommandState.ErrorExec)
+                if (FState == KPCommandState.Error)
                 {
                     if (FStateText == string.Empty || FStateText == null)
                         FStateText = "Error";

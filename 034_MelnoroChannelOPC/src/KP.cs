@@ -157,7 +157,7 @@ namespace Melnoro.Channel.OPC
             opcCore = _opcCore;
             // Which event handler Close unsubscribes depends on opcType: no core client means the
             // Microsoft path, otherwise the core path.
-            opcType = (opcCore == null)?OPCType.Microsoft_OPC_Core_1_0:OPCType.Valnevia_OPC_Core_1_0;
+            opcType = (opcCore == null)?OPCType.OPCv3:OPCType.OPCv5;
 
             _opcId = _OPCID;
             ItemID = _ItemID;
@@ -269,10 +269,10 @@ namespace Melnoro.Channel.OPC
                 {
                     switch (opcType)
                     {
-                        case OPCType.Microsoft_OPC_Core_1_0:
+                        case OPCType.OPCv3:
                             Group.OnDataChange -= OnDataChange;
                             break;
-                        case OPCType.Valnevia_OPC_Core_1_0:
+                        case OPCType.OPCv5:
                             Group.OnPropertiesChanged -= OnPropertiesChanged;
                             break;
                     }
@@ -1129,14 +1129,14 @@ namespace Melnoro.Channel.OPC
                 
                 switch ((KP_FN_QNX)FileNumber)
                 {
-                    case KP_FN_QNX.FileSrvIni:
+                    case KP_FN_QNX.FilesrvIni:
                         if (IsKPOnLinux())
                         {
                             return false;
                         }
                         else
                         {
-                            var fn_qnx_fileSrvIni = KP_FN_QNX_Consts.GetFileName(KP_FN_QNX.FileSrvIni);
+                            var fn_qnx_fileSrvIni = KP_FN_QNX_Consts.GetFileName(KP_FN_QNX.FilesrvIni);
                             if (ExecuteCommand("cp -cv " + fn_qnx_fileSrvIni + " " + FileName, true, out CommandResult, out ErrMsg))
                             {
                                 if (ExecuteCommand("rm -fv " + fn_qnx_fileSrvIni + " ", false, out _, out _))
@@ -2309,7 +2309,7 @@ namespace Melnoro.Channel.OPC
             }
             else
             {
-                return (int)(KP_FN_QNX.FileSrvIni);
+                return (int)(KP_FN_QNX.FilesrvIni);
             }
         }
 #endregion

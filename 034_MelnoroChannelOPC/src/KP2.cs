@@ -100,7 +100,7 @@ namespace Melnoro.Channel.OPC
 
                     // A command can be canceled between GetCommand returning it and this point; it
                     // is removed from the owner's queue instead of being sent.
-                    if (c.State == KPCommandState.KPComm_StateCanceled)
+                    if (c.State == KPCommandState.Canceled)
                     {
                         Owner.KPQueueDelCommand(c);
                         continue;
@@ -114,12 +114,12 @@ namespace Melnoro.Channel.OPC
                     // Only canceled and done commands leave the queue here. A suspended command
                     // stays in it with a resume time five seconds ahead, and GetCommand later
                     // drops it from the owner's queue once that time has passed.
-                    if (c.State == KPCommandState.KPComm_StateCanceled
-                        || c.State == KPCommandState.KPComm_StateDone)
+                    if (c.State == KPCommandState.Canceled
+                        || c.State == KPCommandState.Completed)
                     {
                         Owner.KPQueueDelCommand(c);
                     }
-                    else if (c.State == KPCommandState.KPComm_StateSuspended)
+                    else if (c.State == KPCommandState.Error)
                     {
                         c.resumeTime = DateTime.Now.AddSeconds(5);
                         c.suspended = true;
@@ -172,9 +172,9 @@ namespace Melnoro.Channel.OPC
         {
             Command c = _currCmd;
             if (c != null
-                && c.State != KPCommandState.KPComm_StateCanceled
-                && c.State != KPCommandState.KPComm_StateDone
-                && c.State != KPCommandState.KPComm_StateSuspended
+                && c.State != KPCommandState.Canceled
+                && c.State != KPCommandState.Completed
+                && c.State != KPCommandState.Error
                 )
             {
                 c.Cancel();
@@ -205,11 +205,11 @@ namespace Melnoro.Channel.OPC
         {
             // Any state other than closed becomes server-unavailable while this point or its owner
             // channel is disconnected, so subscribers never see "connected" during an outage.
-            if (value != KPState.KP_Closed)
+            if (value != KPState.Closed)
             {
                 if (!Connected || !owner.Connected)
                 {
-                    value = KPState.KP_ServerNA;
+                    value = KPState.NotConnection;
                 }
             }
             if (FState != value)
@@ -267,7 +267,7 @@ namespace Melnoro.Channel.OPC
         {
             base.Close();
             _stateTimer.Stop();
-            SetState(KPState.KP_Closed);
+            SetState(KPState.Closed);
             Owner.RemoveKP(this);
             Dispose();
             if (OnCloseEvent != null)
@@ -290,7 +290,7 @@ namespace Melnoro.Channel.OPC
                 Command c = _currCmd;
                 if (c != null)
                 {
-                    bool wasConnected = c.State == KPCommandState.KPComm_StateInProgress;
+                    bool wasConnected = c.State == KPCommandState.Executing;
                     c.Cancel();
                     if (!wasConnected)
                     {
@@ -398,7 +398,7 @@ namespace Melnoro.Channel.OPC
                 if (Owner.Terminated)
                 {
                     if ((type != StateMessageType.KPState)
-                        || (KpState != KPState.KP_Closed))
+                        || (KpState != KPState.Closed))
                     {
                         return;
                     }
@@ -428,16 +428,16 @@ namespace Melnoro.Channel.OPC
                             // A non-zero state code while the server is marked unavailable means
                             // the connection has come back, so waiters on the connected event are
                             // released.
-                            if ((FState == KPState.KP_ServerNA) && (stateCode != 0))
+                            if ((FState == KPState.NotConnection) && (stateCode != 0))
                             {
                                 ConnectedEvent.Set();
                             }
 
                             FState = stateCode == 0
-                                        ? KPState.KP_ServerNA
+                                        ? KPState.NotConnection
                                         : (c == null)
-                                            ? KPState.KP_Connected
-                                            : KPState.KP_CommandInProgress;
+                                            ? KPState.Ready
+                                            : KPState.Working;
 
                             FSummaryProgress = SummaryProgress;
                         }
@@ -548,7 +548,7 @@ namespace Melnoro.Channel.OPC
                 }
                 else
                 {
-                    FState = KPState.KP_NoCommand;
+                    FState = KPState.Ready;
                 }
             }
         }
@@ -569,7 +569,7 @@ namespace Melnoro.Channel.OPC
             // command lowers the completed share.
             if (_currCmd == null)
             {
-                SetState(KPState.KP_Connected);
+                SetState(KPState.Ready);
             }
             else
             {
@@ -596,7 +596,7 @@ namespace Melnoro.Channel.OPC
                     Command cmd = (Command)_commands.
                         FirstOrDefault();
                     //remove canceled commands
-                    if (cmd.State == KPCommandState.KPComm_StateCanceled)
+                    if (cmd.State == KPCommandState.Canceled)
                     {
                         // The command is removed through the owner's queue, which must call back
                         // into DelCommand and remove it from this list; otherwise this loop would
@@ -620,9 +620,9 @@ namespace Melnoro.Channel.OPC
                         }
                     }
                     _currCmd = cmd;
-                    if (_currCmd.State != KPCommandState.KPComm_StateCanceled
+                    if (_currCmd.State != KPCommandState.Canceled
                         && !_currCmd.suspended)
-                        SetState(KPState.KP_CommandInProgress);
+                        SetState(KPState.Working);
                     return _currCmd;
                 }
             }
@@ -650,7 +650,7 @@ namespace Melnoro.Channel.OPC
                 // on.
                 if (_commands.Count == 0)
                 {
-                    SetState(KPState.KP_NoCommand);
+                    SetState(KPState.Ready);
                     AddedCommandCount = 0;
                     CompletedCommandCount = 0;
                     _commandsEmptyTime = DateTime.Now.Ticks;
@@ -691,7 +691,7 @@ namespace Melnoro.Channel.OPC
 
                     for (i = 0; i < cnt; i++)
                     {
-                        if (_commands[i].State == KPCommandState.KPComm_StateCanceled)
+                        if (_commands[i].State == KPCommandState.Canceled)
                         {
                             _commands.RemoveAt(i);
                             break;
@@ -705,8 +705,8 @@ namespace Melnoro.Channel.OPC
 
         public void SendCommand(Command cmd)
         {
-            SetState(KPState.KP_CommandInProgress);
-            cmd.SetState(KPCommandState.KPComm_StateInProgress);
+            SetState(KPState.Working);
+            cmd.SetState(KPCommandState.Executing);
 
             bool success = true;
             string error = null;
@@ -750,13 +750,13 @@ namespace Melnoro.Channel.OPC
             if (!Owner.Terminated)
             {
                 if (success)
-                    cmd.SetState(KPCommandState.KPComm_StateDone);
+                    cmd.SetState(KPCommandState.Completed);
                 else
                 {
                     // A failure suspends the command at 100% with the error. The worker then sets
                     // a five-second resume time, after which the command is dropped from the queue
                     // without being sent again.
-                    cmd.SetState(KPCommandState.KPComm_StateSuspended, 100.0D, error);
+                    cmd.SetState(KPCommandState.Error, 100.0D, error);
                 }
             }
         }
@@ -766,7 +766,7 @@ namespace Melnoro.Channel.OPC
             Command c = _currCmd;
             // With no current command, any running operation is treated as canceled, which allows
             // base class operations to stop early.
-            return c == null || c.State == KPCommandState.KPComm_StateCanceled;
+            return c == null || c.State == KPCommandState.Canceled;
         }
 
         public readonly ManualResetEvent ConnectedEvent;

@@ -36,7 +36,7 @@ namespace Melnoro.Channel.OPC
         /// <summary>
         /// Server generation chosen in the constructor; every server call below branches on it.
         /// </summary>
-        private readonly OPCType _opcType = OPCType.OPC3;
+        private readonly OPCType _opcType = OPCType.OPCv3;
         private readonly Logger _logger;
 
         private Dictionary<string, Channel2> _channelMap = new Dictionary<string, Channel2>();
@@ -89,7 +89,7 @@ namespace Melnoro.Channel.OPC
             // Failures return a NullKP in place of null, with state ERROR and error_msg set.
             NullKP retval = new NullKP();
             error_msg = string.Empty;
-            state = ICommand.KPCommandState.ERROR;
+            state = ICommand.KPCommandState.Error;
 
             // Any negative id means failure, including a server check that failed or a tag that
             // was not found.
@@ -117,7 +117,7 @@ namespace Melnoro.Channel.OPC
             KPPriority priority, out ICommand.KPCommandState state, out string error_msg)
         {
             error_msg = string.Empty;
-            state = ICommand.KPCommandState.ERROR;
+            state = ICommand.KPCommandState.Error;
             NullKP retval = new NullKP();
 
             _logger.Trace("Открытие канала с КП OPCID=" + kp_opc_id.ToString() + " ...");
@@ -189,7 +189,7 @@ namespace Melnoro.Channel.OPC
                     kp.AddRef();
                     channel.SetKPPriority(kp, priority);
 
-                    state = ICommand.KPCommandState.DONE;
+                    state = ICommand.KPCommandState.Completed;
                     return kp;
                 }
             }
@@ -216,7 +216,7 @@ namespace Melnoro.Channel.OPC
 
             _logger.Trace("Создан объект КП - " + kp_tag_name);
 
-            state = ICommand.KPCommandState.DONE;
+            state = ICommand.KPCommandState.Completed;
             return kp;
         }//OpenKP
 
@@ -294,8 +294,8 @@ namespace Melnoro.Channel.OPC
             error_msg = string.Empty;
             switch (_opcType)
             {
-                case OPCType.OPC3: return GetKPItemIdFromOPCv3(kp_opc_id, out error_msg);
-                case OPCType.OPC5: return GetKPItemIdFromOPCv5(kp_opc_id, out error_msg);
+                case OPCType.OPCv3: return GetKPItemIdFromOPCv3(kp_opc_id, out error_msg);
+                case OPCType.OPCv5: return GetKPItemIdFromOPCv5(kp_opc_id, out error_msg);
                 default: return string.Empty;
             }
         }
@@ -388,8 +388,8 @@ namespace Melnoro.Channel.OPC
         {
             switch (_opcType)
             {
-                case OPCType.OPC3: return GetIdFromOPCv3(kpItemId);
-                case OPCType.OPC5: return GetIdFromOPCv5(kpItemId);
+                case OPCType.OPCv3: return GetIdFromOPCv3(kpItemId);
+                case OPCType.OPCv5: return GetIdFromOPCv5(kpItemId);
                 default: return -1;
             }
         }
@@ -508,11 +508,11 @@ namespace Melnoro.Channel.OPC
             bool need_init = false;
             switch (_opcType)
             {
-                case OPCType.OPC3:
+                case OPCType.OPCv3:
                     need_init = (_opcRuntime == null);
                     break;
 
-                case OPCType.OPC5:
+                case OPCType.OPCv5:
                     // For the newer server an existing core client is restarted on each check
                     // instead of being rebuilt.
                     need_init = ((_opcCore == null) || (_opcConfig == null));
@@ -531,7 +531,7 @@ namespace Melnoro.Channel.OPC
         {
             switch (_opcType)
             {
-                case OPCType.OPC3:
+                case OPCType.OPCv3:
                     // A failed runtime creation is only logged; the data server connection below
                     // is still attempted, and id lookups fail later.
                     try
@@ -549,7 +549,7 @@ namespace Melnoro.Channel.OPC
                     // VALNEVIA.OPCServerOm3
                     return InitOPC3("VALNEVIA.OPCServerOm3");
 
-                case OPCType.OPC5:
+                case OPCType.OPCv5:
                     if (string.IsNullOrEmpty(_opcHost))
                     {
                         _logger.Error("Задано пустое имя хоста");
@@ -670,10 +670,10 @@ namespace Melnoro.Channel.OPC
         {
             switch (_opcType)
             {
-                case OPCType.OPC3:
+                case OPCType.OPCv3:
                     DisconnectOPCServer3();
                     break;
-                case OPCType.OPC5:
+                case OPCType.OPCv5:
                     DisconnectOPCServer5();
                     break;
             }
@@ -733,7 +733,7 @@ namespace Melnoro.Channel.OPC
         {
             switch (_opcType)
             {
-                case OPCType.OPC3:
+                case OPCType.OPCv3:
                     var groupSender = sender as OPCGroup;
                     if (groupSender == null) return;
                     if (!CheckOPCServerStatus())

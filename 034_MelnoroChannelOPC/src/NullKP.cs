@@ -100,7 +100,7 @@ namespace Melnoro.Channel.OPC
 
         public KPState KpState
         {
-            get { return KPState.ItIsError; }
+            get { return KPState.Error; }
         }
 
         public string StateText

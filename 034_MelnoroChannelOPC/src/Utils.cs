@@ -95,8 +95,8 @@ namespace Melnoro.Channel.OPC
         {
             switch (type)
             {
-                case OPCType.InteropType: return CheckOPCInterop();
-                case OPCType.ComUaType: return CheckOPCv5(HostName, PortNum);
+                case OPCType.OPCv3: return CheckOPCInterop();
+                case OPCType.OPCv5: return CheckOPCv5(HostName, PortNum);
                 default: return false;
             }
         }
@@ -105,8 +105,8 @@ namespace Melnoro.Channel.OPC
         {
             switch (type)
             {
-                case OPCType.InteropType: return OpcAppId;
-                case OPCType.ComUaType: return OpcAppV5Id;
+                case OPCType.OPCv3: return OpcAppId;
+                case OPCType.OPCv5: return OpcAppV5Id;
                 default:
                     // Unknown types yield a display string, not an id usable for connecting.
                     return "Неизвестный";

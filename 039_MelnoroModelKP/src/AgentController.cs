@@ -254,10 +254,10 @@ namespace Melnoro.Model.KP
             // Kits other than First and Second are ignored.
             switch (kit)
             {
-                case KitNumber.First:
+                case KitNumber.FirstDevice:
                     Host = host;
                     break;
-                case KitNumber.Second:
+                case KitNumber.SecondDevice:
                     HostMP2 = host;
                     break;
             }
@@ -286,7 +286,7 @@ namespace Melnoro.Model.KP
 				HostMP2 = Host.ToString();
 				Host = host;
 			    if(hotReserveConfig!=null)
-				  hotReserveConfig.Properties.HotReserveNumber.Set(KitNumber.First);  
+				  hotReserveConfig.Properties.HotReserveNumber.Set(KitNumber.FirstDevice);  
 			    // The serial numbers are exchanged together with the hosts, so each host keeps its
 			    // device's serial.
 			    var serial = hotReserveConfig.SerialNumberSecondDevice;
@@ -380,9 +380,9 @@ namespace Melnoro.Model.KP
 		{
 			if (Physical.TMPData != null)
 			{
-				if (PropertyType.HOST_MP2 != type) Physical.TMPData.ClearConnectionAvailabilityFor(KitNumber.First);
+				if (PropertyType.HOST_MP2 != type) Physical.TMPData.ClearConnectionAvailabilityFor(KitNumber.FirstDevice);
 				if (PropertyType.HOST_MP2 == type || (PropertyType)40 == type || (PropertyType)32 == type)
-					Physical.TMPData.ClearConnectionAvailabilityFor(KitNumber.Second);
+					Physical.TMPData.ClearConnectionAvailabilityFor(KitNumber.SecondDevice);
 			}
 			if (ConnectionPropertyChanged != null) ConnectionPropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(name));
 		}

@@ -146,14 +146,14 @@ namespace Melnoro.Model.KP
 				{
 					// On Linux, choices appear only when the current protocol is one of these
 					// four; any other current protocol leaves the list empty.
-					if (channelPU.TypeChannel == ProtocolChannelCommon.PcClientGsm || channelPU.TypeChannel == ProtocolChannelCommon.Iec101 || channelPU.TypeChannel == ProtocolChannelCommon.Iec104 || channelPU.TypeChannel == ProtocolChannelCommon.Iec103)
+					if (channelPU.TypeChannel == ProtocolChannelCommon.PcClientGsm || channelPU.TypeChannel == ProtocolChannelCommon.IEC101 || channelPU.TypeChannel == ProtocolChannelCommon.IEC104 || channelPU.TypeChannel == ProtocolChannelCommon.Iec103)
 					{
 						_typeProtLists.Add(new ChannelProtList(prop.GetValueDescription(prop.Ranges, (int)ProtocolChannelCommon.PcClientGsm), ProtocolChannelCommon.PcClientGsm));
 						// IEC 104 and IEC 103 are offered only on the KPR01 controller type; other
 						// Linux controllers get PcClientGsm alone.
 						if (isKPR01)
 						{
-							_typeProtLists.Add(new ChannelProtList(prop.GetValueDescription(prop.Ranges, (int)ProtocolChannelCommon.Iec104), ProtocolChannelCommon.Iec104));
+							_typeProtLists.Add(new ChannelProtList(prop.GetValueDescription(prop.Ranges, (int)ProtocolChannelCommon.IEC104), ProtocolChannelCommon.IEC104));
 							_typeProtLists.Add(new ChannelProtList(prop.GetValueDescription(prop.Ranges, (int)ProtocolChannelCommon.Iec103), ProtocolChannelCommon.Iec103));
 						}
 					}
@@ -347,8 +347,8 @@ namespace Melnoro.Model.KP
 			{
 				if (channelPu.TypeChannel != ProtocolChannelCommon.PcClientGsm
 					&& channelPu.TypeChannel != ProtocolChannelCommon.Melnoro
-					&& channelPu.TypeChannel != ProtocolChannelCommon.Iec101
-					&& channelPu.TypeChannel != ProtocolChannelCommon.Iec104
+					&& channelPu.TypeChannel != ProtocolChannelCommon.IEC101
+					&& channelPu.TypeChannel != ProtocolChannelCommon.IEC104
 					&& channelPu.TypeChannel != ProtocolChannelCommon.Iec103)
 				{
 					SetTypeChannel(ProtocolChannelCommon.PcClientGsm);

@@ -998,7 +998,7 @@ namespace Melnoro.Model.KP
                 case KP_InterfaceGroup.POI41: //I41
                     return KP_Interface.POI41_0;
                 case KP_InterfaceGroup.CAN:
-                    return KP_Interface.CAN_1;
+                    return KP_Interface.CAN1;
                 case KP_InterfaceGroup.RS232:
                     return KP_Interface.RS232_1;
                 case KP_InterfaceGroup.Optoport:
@@ -1006,7 +1006,7 @@ namespace Melnoro.Model.KP
                 case KP_InterfaceGroup.RS485:
                     return KP_Interface.RS485_1;
                 case KP_InterfaceGroup.LAN:
-                    return KP_Interface.LAN_1;
+                    return KP_Interface.LAN1;
                 default:
                     return 0;
             }
@@ -1359,12 +1359,12 @@ namespace Melnoro.Model.KP
             
             // Принудительная диактивация
             InterfaceCAN can1;
-            can1 = InterfaceByIndex(KP_Interface.CAN_1) as InterfaceCAN;
+            can1 = InterfaceByIndex(KP_Interface.CAN1) as InterfaceCAN;
             // A CAN interface with no devices in the IU task is deactivated before saving.
             if (can1 != null && !can1.ThereAreDevicesInTaskIU())
                 can1.Activity = false;
 
-            InterfaceCAN can2 = InterfaceByIndex(KP_Interface.CAN_2) as InterfaceCAN;
+            InterfaceCAN can2 = InterfaceByIndex(KP_Interface.CAN2) as InterfaceCAN;
             if (can2 != null && !can2.ThereAreDevicesInTaskIU())
                 can2.Activity = false;
 
@@ -1704,12 +1704,12 @@ namespace Melnoro.Model.KP
             var interfaceLan = this.InterfacesLan();
             if (interfaceLan.IsNullOrEmpty())
             {
-                ExtensionsModel.RefreshDHCPName(this.Object, this.Object, this.GetAdditionalPartOfDNSNameBy(KitNumber.k1));
+                ExtensionsModel.RefreshDHCPName(this.Object, this.Object, this.GetAdditionalPartOfDNSNameBy(KitNumber.FirstDevice));
                 return;
             }
             foreach (var @interface in interfaceLan)
             {
-                for (KitNumber kitNumber = KitNumber.k1; kitNumber <= KitNumber.k2; kitNumber++)
+                for (KitNumber kitNumber = KitNumber.FirstDevice; kitNumber <= KitNumber.SecondDevice; kitNumber++)
                 {
                     // The additional DNS part is used only for the first LAN interface. Both kits
                     // are refreshed for every LAN interface.

@@ -373,11 +373,11 @@ namespace Melnoro.Model.KP
             if (lan >= 0)
             {
                 for (int i = DefaultMaxCntLAN - 1; i >= lan; --i)
-                    RemoveInterface(KP_Interface.LAN_1 + i);
+                    RemoveInterface(KP_Interface.LAN1 + i);
 
                 // The same reverse insertion after the Server entry keeps LAN_1..N in order.
                 for (int i = lan - 1; i >= 0; --i)
-                    AddInterface(KP_Interface.LAN_1 + i, KP_Interface.Server);
+                    AddInterface(KP_Interface.LAN1 + i, KP_Interface.Server);
             }
 
             // The channel count depends on the serial number, so bindings are refreshed here.

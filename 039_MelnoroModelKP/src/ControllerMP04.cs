@@ -347,21 +347,21 @@ namespace Melnoro.Model.KP
             switch (group)
             {
                 case KP_InterfaceGroup.ИнтерфейсыCAN:
-                    return modif == KP_Modif.MP04_03 ? 1 : 2;
+                    return modif == KP_Modif.MP_04_03 ? 1 : 2;
                 case KP_InterfaceGroup.ИнтерфейсыLAN:
                     switch (modif)
                     {
-                        case KP_Modif.MP04_00:
-                        case KP_Modif.MP04_03: return 1;
+                        case KP_Modif.MP_04_00:
+                        case KP_Modif.MP_04_03: return 1;
                         default: return 3;
                     }
 
                 case KP_InterfaceGroup.ИнтерфейсыRS485:
                     switch (modif)
                     {
-                        case KP_Modif.MP04_00:
-                        case KP_Modif.MP04_01: return MP04_00_CountRS485;
-                        case KP_Modif.MP04_02: return MP04_02_CountRS485;
+                        case KP_Modif.MP_04_00:
+                        case KP_Modif.MP_04_01: return MP04_00_CountRS485;
+                        case KP_Modif.MP_04_02: return MP04_02_CountRS485;
                         default:
                             return MP04_03_CountRS485;
                     }

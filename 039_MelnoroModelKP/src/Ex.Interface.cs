@@ -63,21 +63,21 @@ namespace Melnoro.Model.KP
 					return string.Format(Melnoro.Strings.Properties.Resources.LANTemplateName, 3);
 				case KP_Interface.LAN4:
 					return string.Format(Melnoro.Strings.Properties.Resources.LANTemplateName, 4);
-				case KP_Interface.VirtualChannel1:
+				case KP_Interface.VirtualChannel_1:
 					return string.Format(Melnoro.Strings.Properties.Resources.VirtualChannelTemplateName, 1);
-				case KP_Interface.VirtualChannel2:
+				case KP_Interface.VirtualChannel_2:
 					return string.Format(Melnoro.Strings.Properties.Resources.VirtualChannelTemplateName, 2);
-				case KP_Interface.VirtualChannel3:
+				case KP_Interface.VirtualChannel_3:
 					return string.Format(Melnoro.Strings.Properties.Resources.VirtualChannelTemplateName, 3);
-				case KP_Interface.VirtualChannel4:
+				case KP_Interface.VirtualChannel_4:
 					return string.Format(Melnoro.Strings.Properties.Resources.VirtualChannelTemplateName, 4);
-				case KP_Interface.VirtualChannel5:
+				case KP_Interface.VirtualChannel_5:
 					return string.Format(Melnoro.Strings.Properties.Resources.VirtualChannelTemplateName, 5);
-				case KP_Interface.VirtualChannel6:
+				case KP_Interface.VirtualChannel_6:
 					return string.Format(Melnoro.Strings.Properties.Resources.VirtualChannelTemplateName, 6);
-				case KP_Interface.VirtualChannel7:
+				case KP_Interface.VirtualChannel_7:
 					return string.Format(Melnoro.Strings.Properties.Resources.VirtualChannelTemplateName, 7);
-				case KP_Interface.VirtualChannel8:
+				case KP_Interface.VirtualChannel_8:
 					return string.Format(Melnoro.Strings.Properties.Resources.VirtualChannelTemplateName, 8);
 				default:
 					return @interface.ToString();

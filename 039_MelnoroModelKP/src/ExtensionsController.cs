@@ -20,7 +20,7 @@ namespace Melnoro.Model.KP
 
 			// Both kits are merged into one set, so an address used by both kits appears only
 			// once.
-			for (KitNumber kit = KitNumber.Kit1; kit <= KitNumber.Kit2; kit++)
+			for (KitNumber kit = KitNumber.FirstDevice; kit <= KitNumber.SecondDevice; kit++)
 			{
 				IEnumerable<string> hosts = kp.AvailableHostsBy(kit);
 
@@ -67,7 +67,7 @@ namespace Melnoro.Model.KP
 			{
 			// Configured addresses follow the defaults and are not deduplicated here; invalid
 			// entries are skipped.
-			case KitNumber.Kit1:
+			case KitNumber.FirstDevice:
 				// 1-й комплект опроса
 				if (kp != null && kp.IpAddresses != null)
 				{
@@ -76,7 +76,7 @@ namespace Melnoro.Model.KP
 				}
 
 				break;
-			case KitNumber.Kit2:
+			case KitNumber.SecondDevice:
 				// 2-й комплект опроса
 				if (kp != null && kp.IpAddressesMp2 != null)
 				{

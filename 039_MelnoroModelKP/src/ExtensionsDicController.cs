@@ -82,13 +82,13 @@ namespace Melnoro.Model.KP
                     // Any other name in the USPD01 group gives the 01.06 modification.
                     case "USPD-01.06":
                     default:
-                        modif = KP_Modif.USPD01_06;
+                        modif = KP_Modif.USPD_01_06;
                         break;
                     case "USPD-01.12":
-                        modif = KP_Modif.USPD01_12;
+                        modif = KP_Modif.USPD_01_12;
                         break;
                     case "USPD-01.14":
-                        modif = KP_Modif.USPD01_14;
+                        modif = KP_Modif.USPD_01_14;
                         break;
                 }
             }

@@ -1450,7 +1450,7 @@ namespace Melnoro.Model.KP
                 return agent.Physical.GetStoredCapabilities();
             }
 
-            return KP_Capabilities.NONE;
+            return KP_Capabilities.None;
         }
 
         public static bool IsSupportKPCapability(this Base node, KP_Capabilities flag)
@@ -1491,13 +1491,13 @@ namespace Melnoro.Model.KP
         {
             if (!node.IsController(out var kp))
             {
-                return CH_Types.None;
+                return CH_Types.Unknown;
             }
 
             var channel = kp.Object.GetLogicalChannel();
             if (channel == null)
             {
-                return CH_Types.None;
+                return CH_Types.Unknown;
             }
 
             // Only the direct, OPC3 and OPC5 channel definitions are mapped; every other channel
@@ -1511,7 +1511,7 @@ namespace Melnoro.Model.KP
                 case ConstsModel.ConnectionsChannelOPC5:
                     return CH_Types.OPC5;
                 default:
-                    return CH_Types.None;
+                    return CH_Types.Unknown;
             }
         }
 
@@ -1567,7 +1567,7 @@ namespace Melnoro.Model.KP
 
         public static bool SupportGSMModule(this Base node)
         {
-            return node.IsKPRControllerType() && node.IsSupportKPCapability(KP_Capabilities.CAP_GSM_MODULE);
+            return node.IsKPRControllerType() && node.IsSupportKPCapability(KP_Capabilities.ModuleGSM);
         }
 
         public static bool SupportSettingUpCommunicationChannelDLMS(this Base node)
@@ -1577,7 +1577,7 @@ namespace Melnoro.Model.KP
 
         public static bool SupportModuleADE(this Base node)
         {
-            return node.OnLinux() && node.IsSupportKPCapability(KP_Capabilities.CAP_ADE_MODULE);
+            return node.OnLinux() && node.IsSupportKPCapability(KP_Capabilities.ModuleADE);
         }
 
         public static bool SupportRingMode(this Base node)
@@ -1588,7 +1588,7 @@ namespace Melnoro.Model.KP
 
         public static bool SupportOscillograms(this Base node)
         {
-            return ConfiguratorFeatures.IsFeatureUsed(ConfiguratorFeature.CollectionOscillograms) && node.IsSupportKPCapability(KP_Capabilities.CAP_ADE_MODULE) && node.OnLinux();
+            return ConfiguratorFeatures.IsFeatureUsed(ConfiguratorFeature.CollectionOscillograms) && node.IsSupportKPCapability(KP_Capabilities.ModuleADE) && node.OnLinux();
         }
 
         public static bool SupportRetransmissionInAddressingTables(this Base node)
@@ -1598,7 +1598,7 @@ namespace Melnoro.Model.KP
 
         public static bool SupportAddressingTables(this Base node)
         {
-            return ConfiguratorFeatures.IsFeatureUsed(ConfiguratorFeature.AddressingTables) && node.OnLinux() && node.IsSupportKPCapability(KP_Capabilities.CAP_ADDRESSING_TABLE);
+            return ConfiguratorFeatures.IsFeatureUsed(ConfiguratorFeature.AddressingTables) && node.OnLinux() && node.IsSupportKPCapability(KP_Capabilities.ADDRESSING_TABLE);
         }
 
         public static bool SupportSoftwareUpdateWithCheck(this Base node)
@@ -1609,7 +1609,7 @@ namespace Melnoro.Model.KP
         public static bool SupportConfigJson(this Base node)
         {
             return (ConfiguratorFeatures.IsFeatureUsed(ConfiguratorFeature.JsonComponentsConfigs) &&
-                    node.IsSupportKPCapability(KP_Capabilities.CAP_SUPPORT_JSON_CONFIG)) ||
+                    node.IsSupportKPCapability(KP_Capabilities.CONFIG_JSON)) ||
                    node.IsMPControllerType() && node.OnLinux();
         }
 
@@ -1799,7 +1799,7 @@ namespace Melnoro.Model.KP
             return node.IsMPControllerType(out var mp) && 
                    mp.ModificationType != HardwareModificationType.KPZ403 &&
                    node.OnLinux() &&
-                   node.IsSupportKPCapability(KP_Capabilities.CAP_HOT_RESERVE);
+                   node.IsSupportKPCapability(KP_Capabilities.HOT_STANDBY);
         }
 
         public static bool SupportGateawaysByInterfaces(this Base node)

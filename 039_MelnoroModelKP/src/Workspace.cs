@@ -712,7 +712,7 @@ namespace Melnoro.Model.KP
                     foreach (var ip in FunctionNetwork.OrderedIp(ipAddresses).ToList())
                     {
                         var mask = ip.StartsWith("10.") ? "/16" : "/24";
-                        inter.AddIP(KitNumber.IFace1, FunctionNetwork.CreateFullIpAddress(ip, mask));
+                        inter.AddIP(KitNumber.FirstDevice, FunctionNetwork.CreateFullIpAddress(ip, mask));
                     }
                 }
 
@@ -1451,7 +1451,7 @@ namespace Melnoro.Model.KP
                     RemoveExistMeasurementsGroup(kp, (int)paramID);
             }
 
-            if (kp.IsSupportCapability(KP_Capabilities.GSM))
+            if (kp.IsSupportCapability(KP_Capabilities.ModuleGSM))
                 AddIfNotExistObjectKPFromGroup(kp, 200474);
             else
                 RemoveExistMeasurementsGroup(kp, 200474);

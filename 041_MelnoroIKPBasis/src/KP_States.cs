@@ -12,5 +12,9 @@ namespace Melnoro.IKPBasis
         NotInitialized = 2,
 
         NeedToUpdateSystemSettings = 4,
+        Hard_state_time_set = 8,
+        KP_NoInit = 16,
+        RemoteControl = 32,
+        Undef = 64,
     }
 }

@@ -13,6 +13,9 @@ namespace Melnoro.IKPBasis
         High = 0,
 
         Highest = 1,
+        Common = 4,
+        MAIN_STAMP_A = 5,
+        P2 = 6,
     }
 
     /// <summary>
@@ -59,5 +62,17 @@ namespace Melnoro.IKPBasis
 
         [Description("Другой [Пользовательская настройка]")]
         UserSet = 100,
+        ELFU = 101,
+        Gsm = 102,
+        NONE = 103,
+        None = 104,
+        RG500 = 105,
+        Simple = 106,
+        TrimtabTT_56000 = 107,
+        TrimtabTT_56000_v34 = 108,
+        TrimtabTT_56000_v92 = 109,
+        USR_5610 = 110,
+        USR_904 = 111,
+        User = 112,
     }
 }

@@ -67,5 +67,16 @@ namespace Melnoro.IKPBasis
         PC6806 = 3121,
 
         IEC850 = 3122,
+        Auto = 3123,
+        MT3000 = 3124,
+        MT3000IEK = 3125,
+        MT300MDTr = 3126,
+        ProtocolNONE = 3127,
+        ROU = 3128,
+        ROU500k = 3129,
+        SET131 = 3130,
+        VIP = 3131,
+        r = 3132,
+        rs = 3133,
     }
 }

@@ -21,5 +21,24 @@ namespace Melnoro.IKPBasis
 
         [Description("TraceMode6")]
         TraceMode6 = 4,
+        Belvevik = 5,
+        CETC = 6,
+        Cees = 7,
+        Client = 8,
+        IVK = 9,
+        IVK2 = 10,
+        KAP = 11,
+        KTS = 12,
+        NORM = 13,
+        None = 14,
+        NotSelectService = 15,
+        NotUsed = 16,
+        Nothing = 17,
+        OPC = 18,
+        OWEN_ROUTER = 19,
+        Om = 20,
+        Slave = 21,
+        Zalmeren = 22,
+        slave = 23,
     }
 }

@@ -556,7 +556,7 @@ namespace Melnoro.ViewModel
     /// <param name="controller">Controller which address shoud be detected and set</param>
     private void AutoDetectControllerIp(Controller controller)
     {
-      var kit = Locator.GetInstance<ControllersListViewModel>().IsSelectedReserveController(controller.Agent) ? KitNumber.Second : KitNumber.First;
+      var kit = Locator.GetInstance<ControllersListViewModel>().IsSelectedReserveController(controller.Agent) ? KitNumber.SecondDevice : KitNumber.FirstDevice;
       var vmodel = new AutoDetectControllerIpAddressViewModel(controller, kit);
       Service.ShowModal(ViewModelLocator.Instance.CurrentMainVM, vmodel, Melnoro.Strings.Properties.Resources.AutoDetectControllerIpTitle, MessageBoxButton.OK,
         new Config { AutoClosePropertyName = vmodel.AutoClosePropertyName, ConfirmButtonTitle = global::Common.Strings.Properties.Resources.Cancel });

@@ -716,7 +716,7 @@ namespace Melnoro.Import.OPC.Model.Converters
             // Accounting devices must be of type Device or MTU and carry the TaskAccounting
             // capability flag; a missing type reads as Undefined and fails.
             return (type == TypeStation.Device || type == TypeStation.MTU)
-                    && @object.Get<IU_Capabilities>((Grid.PropertyType)1843, IU_Capabilities.Undefined).HasFlag(IU_Capabilities.TaskAccounting);
+                    && @object.Get<IU_Capabilities>((Grid.PropertyType)1843, IU_Capabilities.None).HasFlag(IU_Capabilities.TaskAccounting);
         }
 
         /// <summary>Возвращает признак, что переданный счетчик является активным счетчиком для учета</summary>
@@ -728,7 +728,7 @@ namespace Melnoro.Import.OPC.Model.Converters
             // Here a missing station type defaults to MTU, so objects with no type still qualify
             // when the Asutp flag is set.
             return @object.Get<TypeStation>((Grid.PropertyType)704, TypeStation.MTU) == TypeStation.MTU
-                    && @object.Get<IU_Capabilities>((Grid.PropertyType)1843, IU_Capabilities.Undefined).HasFlag(IU_Capabilities.Asutp);
+                    && @object.Get<IU_Capabilities>((Grid.PropertyType)1843, IU_Capabilities.None).HasFlag(IU_Capabilities.Asutp);
         }
 
         /// <summary>Возвращает признак, что переданный счетчик является активным счетчиком для АСУТП</summary>

@@ -368,7 +368,7 @@ namespace Melnoro.Import.OPC.Model.Converters
 		private bool IsTemplateDeviceWithAnyTask(SmallObject @object) {
 			if (@object.DefinitionId != (int)ObjectConsts.CH_Device) return false;
 
-			var capabilities = @object.Get(PropertyType.IU_Capabilities, IU_Capabilities.Undefined);
+			var capabilities = @object.Get(PropertyType.IU_Capabilities, IU_Capabilities.None);
 			var typeController = @object.Get(PropertyType.PrtType, TypeStation.Primary);
 
 			// Request applies only to a primary station and PeriodicRequest only to a standard

@@ -1692,7 +1692,7 @@ namespace Melnoro.CfgFiles.CntCfg
 					return "АИИС_ЦЭ6850";
 				case TypeCEE.Energomera_CE6850M:
 					return "АИИС_ЦЭ6850М";
-				case TypeCEE.Gama300:
+				case TypeCEE.GAMA300:
 					return "АИИС_GAMA300";
 				case TypeCEE.EPQS1:
 					return "АИИС_EPQS";

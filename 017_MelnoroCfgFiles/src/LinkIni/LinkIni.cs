@@ -1542,7 +1542,7 @@ namespace Melnoro.CfgFiles.LinkIni
                         }
                         else
                         {
-                            cm.SelectInterfaceProperty.Set(KP_Interface.ETHERNET);
+                            cm.SelectInterfaceProperty.Set(KP_Interface.Ethernet);
                         }
 
                         cm.MaximumAcceptedW = ch.MaximumAcceptedW;

@@ -318,7 +318,7 @@ namespace Melnoro.CfgFiles.Netstart
                     isHost = true;
                 }
             }
-            var kit = KitNumber.MP1;
+            var kit = KitNumber.FirstDevice;
             var inter = InterfaceByNumber(kp, lan, kit);
             if (inter == null)
             {
@@ -445,8 +445,8 @@ namespace Melnoro.CfgFiles.Netstart
             InterfacesMP2.Clear();
             foreach (InterfaceLAN lan in lanList)
             {
-                InterfacesMP1.Add(GetInterfaces(lan, KitNumber.MP1));
-                InterfacesMP2.Add(GetInterfaces(lan, KitNumber.MP2));
+                InterfacesMP1.Add(GetInterfaces(lan, KitNumber.FirstDevice));
+                InterfacesMP2.Add(GetInterfaces(lan, KitNumber.SecondDevice));
             }
             Routes = LogicNetwork.GetRoutes(kp).ToList();
             DefaultRoutes = LogicNetwork.GetDefaultGateways(kp).ToList();
@@ -578,7 +578,7 @@ namespace Melnoro.CfgFiles.Netstart
             {
                 Routes.Add(LogicNetwork.AddRoute(kp, FunctionNetwork.GetDefaultRoute(), iniFile.ReadValue(FieldRoute_IP, string.Empty), KP_Interface.UNKNOWN));
             }
-            var prefix = kit == KitNumber.MP2 ? PrefixMP2 : string.Empty;
+            var prefix = kit == KitNumber.SecondDevice ? PrefixMP2 : string.Empty;
 
             if (EnableRoute && VersionFile >= Version17)
             {
@@ -705,9 +705,9 @@ namespace Melnoro.CfgFiles.Netstart
             }
             // Routes from both units collect in one list. A destination already present from MP1
             // is not added again for MP2.
-            for (var kit = KitNumber.MP1; kit <= KitNumber.MP2; kit++)
+            for (var kit = KitNumber.FirstDevice; kit <= KitNumber.SecondDevice; kit++)
             {
-                var prefix = (kit == KitNumber.MP2) ? PrefixMP2 : string.Empty;
+                var prefix = (kit == KitNumber.SecondDevice) ? PrefixMP2 : string.Empty;
                 if (EnableRoute && VersionFile >= Version17)
                 {
                     var route = iniFile.ReadValue(prefix + FieldRouteDefault, string.Empty);
@@ -780,7 +780,7 @@ namespace Melnoro.CfgFiles.Netstart
                 {
                     return null;
                 }
-                if (kit == KitNumber.MP2)
+                if (kit == KitNumber.SecondDevice)
                 {
                     InterfacesMP2.Add(inter);
                 }

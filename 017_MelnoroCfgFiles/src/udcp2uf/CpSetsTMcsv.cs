@@ -86,7 +86,7 @@ namespace Melnoro.CfgFiles.udcp2uf
                         MaskCenters = _csv.GetMaskCenters(row, 1),
                         MaskGroup = _csv.GetMaskGroups(row, 1)
                     };
-                    if (info.Devtype == EOType.Tit || info.Devtype == EOType.Ti)
+                    if (info.Devtype == EOType.TIT || info.Devtype == EOType.TI)
                     {
                         // Dictionary.Add throws on a duplicate key, so two device rows naming the
                         // same DevFileParam make the whole load fail.
@@ -106,7 +106,7 @@ namespace Melnoro.CfgFiles.udcp2uf
                 // A Tit device still present in the file set means the package came from an older
                 // server without separate sensor types. The warning is added or withdrawn
                 // depending on the server version recorded in the file.
-                if (file.Value.Devtype != EOType.Ti)
+                if (file.Value.Devtype != EOType.TI)
                 {
                     existProblemOpc = true;
                     //если старая версия OPC сервера добавляем проблему в список, иначе убираем
@@ -117,7 +117,7 @@ namespace Melnoro.CfgFiles.udcp2uf
                 for (int row = 1; row <= _csv.CountRows(); row++)
                 {
                     var numtype = _csv.GetCellValue(row, "NumType", EOType.None);
-                    if (numtype == EOType.Tit || numtype == EOType.Ti)
+                    if (numtype == EOType.TIT || numtype == EOType.TI)
                     {
                         var sens = new Sensor()
                         {
@@ -185,19 +185,19 @@ namespace Melnoro.CfgFiles.udcp2uf
                     case EOType.None:
                         module = null;
                         break;
-                    case EOType.Tit:
+                    case EOType.TIT:
                         module = tm.SubblocTITbyAdr(file.Value.Address);
                         break;
                     case EOType.Ts2:
                         module = tm.SubblocTS2byAdr(file.Value.Address);
                         break;
-                    case EOType.Ts3:
+                    case EOType.TS3:
                         module = tm.SubblocTS3byAdr(file.Value.Address);
                         break;
-                    case EOType.Tu:
+                    case EOType.TU:
                         module = tm.SubblocTUbyAdr(file.Value.Address);
                         break;
-                    case EOType.Ti:
+                    case EOType.TI:
                         module = tm.SubblocTIbyAdr(file.Value.Address);
                         break;
                     case EOType.Tii2:
@@ -221,24 +221,24 @@ namespace Melnoro.CfgFiles.udcp2uf
                     case EOType.None:
                         GetInputsCP02(cp2, file.Value);
                         break;
-                    case EOType.Tit:
+                    case EOType.TIT:
                         GetInfoTit(module, listSensors, file.Value);
                         break;
                     case EOType.Ts2:
                         GetInfoModule<SubInputTS2>(module, EOType.Ts2, file.Value);
                         break;
-                    case EOType.Ts3:
-                        GetInfoModule<SubInputTS3>(module, EOType.Ts3, file.Value);
+                    case EOType.TS3:
+                        GetInfoModule<SubInputTS3>(module, EOType.TS3, file.Value);
                         break;
-                    case EOType.Tu:
-                        GetInfoModule<SubOutputTU>(module, EOType.Tu, file.Value);
+                    case EOType.TU:
+                        GetInfoModule<SubOutputTU>(module, EOType.TU, file.Value);
                         break;
                     // Pb has no branch in the lookup switch above, so it reaches the default there
                     // and is skipped; this case is never reached.
                     case EOType.Pb:
                         GetInfoModule<SubStateTU>(module, EOType.Pb, file.Value);
                         break;
-                    case EOType.Ti:
+                    case EOType.TI:
                         GetInfoTi(module, listSensors, file.Value);
                         break;
                     case EOType.Tii2:
@@ -560,7 +560,7 @@ namespace Melnoro.CfgFiles.udcp2uf
             {
                 var pinnum = _csv.GetCellValue<int>(rowNum, "Number");
                 var type = _csv.GetCellValue(rowNum, "NumType", EOType.None);
-                if (type == EOType.Ti)
+                if (type == EOType.TI)
                 {
                     // The file Number is zero-based; the analog input is looked up one-based,
                     // while the sensor search below keeps the raw zero-based number.
@@ -575,7 +575,7 @@ namespace Melnoro.CfgFiles.udcp2uf
                         input.MaskCenters = _csv.GetMaskCenters(rowNum, info.MaskCenters);
                         input.MaskGroups = _csv.GetMaskGroups(rowNum, info.MaskGroup);
 
-                        var sens = Sensor.FindSensor(listSensors, (int)ti.Devnum, EOType.Ti, pinnum);
+                        var sens = Sensor.FindSensor(listSensors, (int)ti.Devnum, EOType.TI, pinnum);
                         input.SetSensorInput(sens);
                     }
                 }
@@ -593,7 +593,7 @@ namespace Melnoro.CfgFiles.udcp2uf
             {
                 var pinnum = _csv.GetCellValue<int>(rowNum, "Number");
                 var type = _csv.GetCellValue(rowNum, "NumType", EOType.None);
-                if (type == EOType.Tit)
+                if (type == EOType.TIT)
                 {
                     // The file Number is zero-based; the analog input is looked up one-based,
                     // while the sensor search below keeps the raw zero-based number.
@@ -608,7 +608,7 @@ namespace Melnoro.CfgFiles.udcp2uf
                         input.MaskCenters = _csv.GetMaskCenters(rowNum, info.MaskCenters);
                         input.MaskGroups = _csv.GetMaskGroups(rowNum, info.MaskGroup);
 
-                        var sens = Sensor.FindSensor(listSensors, (int)tit.Devnum, EOType.Tit, pinnum);
+                        var sens = Sensor.FindSensor(listSensors, (int)tit.Devnum, EOType.TIT, pinnum);
                         // Tit06 modules are passed false here, a flag that other modifications get
                         // as true.
                         input.SetSensorInput(tit.Modification != TITModification.Tit06, sens);

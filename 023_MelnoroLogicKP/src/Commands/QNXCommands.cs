@@ -697,7 +697,7 @@ namespace Melnoro.Logic.KP.Commands
             // КП идет работает в обычном режиме
             if (!kp.HotReserveActive && isHotStandbySettings)
             {
-                script.Append(SetNumberMPInHotStandby(KP_HotReserveType.None));
+                script.Append(SetNumberMPInHotStandby(KP_HotReserveType.MainController));
             }
 
             script.Append("rm $0\n");
@@ -776,7 +776,7 @@ namespace Melnoro.Logic.KP.Commands
             // and are not currently in it.
             if (!kp.HotReserveActive && kp.SupportHotReserveOnQNX())
             {
-                script.Append(SetNumberMPInHotStandby(KP_HotReserveType.None));
+                script.Append(SetNumberMPInHotStandby(KP_HotReserveType.MainController));
             }
 
             script.Append("rm $0\n");

@@ -43,7 +43,7 @@ namespace Melnoro.Logic.KP.ConfigurationHandlers
 			// Unlike BeforeGenerate, this runs on any platform and tolerates null callbacks. The
 			// problem is cleared whenever the device supports radio clocks or has no radio-clock
 			// channel.
-			if (!kp.IsSupportCapability(KP_Capabilities.CapabilitySupportRadioClock) && kp.HaveAnyRadioClockChannel())
+			if (!kp.IsSupportCapability(KP_Capabilities.RADIO_CLOCK_AND_PRIORITY) && kp.HaveAnyRadioClockChannel())
 			{
 				if (addProblem != null)
 				{
@@ -79,7 +79,7 @@ namespace Melnoro.Logic.KP.ConfigurationHandlers
 			{
 				return;
 			}
-			if (!kp.IsSupportCapability(KP_Capabilities.CapabilitySupportRadioClock) && kp.HaveAnyRadioClockChannel())
+			if (!kp.IsSupportCapability(KP_Capabilities.RADIO_CLOCK_AND_PRIORITY) && kp.HaveAnyRadioClockChannel())
 			{
 				// The callbacks are invoked without null checks here, so both must be non-null on
 				// Linux controllers.

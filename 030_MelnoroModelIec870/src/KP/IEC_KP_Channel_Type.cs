@@ -24,5 +24,6 @@ namespace Melnoro.Model.Iec870.KP
         size = end - begin,
         ForMelnoro = size,
         AllChannels = Undefined,
+        kp_ChannelDefault = 9,
     }
 }

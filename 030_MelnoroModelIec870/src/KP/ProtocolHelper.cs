@@ -30,22 +30,22 @@ namespace Melnoro.Model.Iec870.KP
             switch (protocol)
             {
                 case IEC_ChannelProtocol.IEC101:
-                    return ProtocolChannelCommon.Iec101;
+                    return ProtocolChannelCommon.IEC101;
 
                 case IEC_ChannelProtocol.IEC104:
-                    return ProtocolChannelCommon.Iec104;
+                    return ProtocolChannelCommon.IEC104;
 
                 case IEC_ChannelProtocol.DLMS_TCP_HDLC:
                     return ProtocolChannelCommon.Dlms;
 
                 case IEC_ChannelProtocol.MODBUS_RTU:
-                    return ProtocolChannelCommon.ModbusRtu;
+                    return ProtocolChannelCommon.MODBUS_RTU;
 
                 case IEC_ChannelProtocol.MI_120_1:
                     return ProtocolChannelCommon.Mi_120;
 
                 case IEC_ChannelProtocol.MI_120_3:
-                    return ProtocolChannelCommon.Mi_120_3;
+                    return ProtocolChannelCommon.MI_120_3;
 
                 default:
                     return (ProtocolChannelCommon)(-1);
@@ -59,22 +59,22 @@ namespace Melnoro.Model.Iec870.KP
         {
             switch (protocol)
             {
-                case ProtocolChannelCommon.Iec101:
+                case ProtocolChannelCommon.IEC101:
                     return IEC_ChannelProtocol.IEC101;
 
-                case ProtocolChannelCommon.Iec104:
+                case ProtocolChannelCommon.IEC104:
                     return IEC_ChannelProtocol.IEC104;
 
                 case ProtocolChannelCommon.Dlms:
                     return IEC_ChannelProtocol.DLMS_TCP_HDLC;
 
-                case ProtocolChannelCommon.ModbusRtu:
+                case ProtocolChannelCommon.MODBUS_RTU:
                     return IEC_ChannelProtocol.MODBUS_RTU;
 
                 case ProtocolChannelCommon.Mi_120:
                     return IEC_ChannelProtocol.MI_120_1;
 
-                case ProtocolChannelCommon.Mi_120_3:
+                case ProtocolChannelCommon.MI_120_3:
                     return IEC_ChannelProtocol.MI_120_3;
 
                 default:

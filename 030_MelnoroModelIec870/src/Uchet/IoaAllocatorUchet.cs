@@ -242,7 +242,7 @@ namespace Melnoro.Model.Iec870.Uchet
                     if (ioa >= (int)IoaCommon.UchetCeeTii && ioa < (int)IoaCommon.UchetCeeFree)
                         return true;
                     break;
-                case UchetSpace.Dos:
+                case UchetSpace.DOS:
                 case UchetSpace.CustomStep:
                     if (ioa >= (int)IoaCommon.UchetCeeTii && ioa < (int)IoaCommon.UchetCeeFree)
                         return true;

@@ -27,5 +27,20 @@ namespace Melnoro.Model.Iec870.Uchet {
         /// Its value is implicitly 5, following GOST. Inserting members earlier would shift it.
         /// </summary>
         GOST_PRDATA,
+        All = 6,
+        Basic = 7,
+        Commands = 8,
+        CustomStep = 9,
+        Enabled = 10,
+        Invalid = 11,
+        KP = 12,
+        LVSFirst = 13,
+        Medium = 14,
+        MinTable = 15,
+        Quality_1 = 16,
+        Reduced = 17,
+        UchetMarshEnergo = 18,
+        UchetSystem = 19,
+        UseFinalEnergy = 20,
     }
 }

@@ -238,7 +238,7 @@ namespace Melnoro.Model.Services.Commands
                 return null;
 
             // не создан, создадим канал через фабрику
-            return ChannelFactory.Create(objectBase.GetDevice().AgentForDevice(), _workspace, hotReserveType == KP_HotReserveType.g_ServerRole_Aside);
+            return ChannelFactory.Create(objectBase.GetDevice().AgentForDevice(), _workspace, hotReserveType == KP_HotReserveType.Reserve);
         }
 
         /// <summary>

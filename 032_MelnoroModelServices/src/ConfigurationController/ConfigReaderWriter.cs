@@ -98,7 +98,7 @@ namespace Melnoro.Model.Services.ConfigurationController
 		/// <summary>
 		/// Создать экземпляр
 		/// </summary>
-		public ConfigReaderWriter(AgentController controllerAgent, ConfigOperationType operationType, IServiceLocator services, Action<IEnumerable<DeviceDescriptor>> detectDeviceTypeHandler, IDictionary<int, ParamVariant> customParameters = null, KP_HotReserveType hotReserveType = KP_HotReserveType.Single, IDictionary<int, TypeSurvey> addresses = null)
+		public ConfigReaderWriter(AgentController controllerAgent, ConfigOperationType operationType, IServiceLocator services, Action<IEnumerable<DeviceDescriptor>> detectDeviceTypeHandler, IDictionary<int, ParamVariant> customParameters = null, KP_HotReserveType hotReserveType = KP_HotReserveType.MainController, IDictionary<int, TypeSurvey> addresses = null)
 			: base(controllerAgent, services, StagesCountBy(operationType), hotReserveType)
 		{
 			this._configOperationType = operationType;
@@ -111,7 +111,7 @@ namespace Melnoro.Model.Services.ConfigurationController
 		/// The command constructor leaves addresses and custom parameters null. RunCommand does not
 		/// use them.
 		/// </summary>
-		public ConfigReaderWriter(AgentController controllerAgent, IServiceLocator services, string command, KP_HotReserveType hotReserveType = KP_HotReserveType.Single)
+		public ConfigReaderWriter(AgentController controllerAgent, IServiceLocator services, string command, KP_HotReserveType hotReserveType = KP_HotReserveType.MainController)
 			: base(controllerAgent, services, StagesCountBy(ConfigOperationType.RunCommand), hotReserveType)
 		{
 			this._configOperationType = ConfigOperationType.RunCommand;
@@ -911,10 +911,10 @@ namespace Melnoro.Model.Services.ConfigurationController
 			}
 
 			bool isActiveDeviceInPair = (HotReserveType.IsMainController()
-										 && Agent.ThereIsConnectionFor(KitNumber.Main)
+										 && Agent.ThereIsConnectionFor(KitNumber.FirstDevice)
 										 && AgentIEC.CommonStatusMain.IsMainRole
 										 || HotReserveType.IsReserveController()
-										 && Agent.ThereIsConnectionFor(KitNumber.Reserve)
+										 && Agent.ThereIsConnectionFor(KitNumber.SecondDevice)
 										 && AgentIEC.CommonStatusReserve.IsMainRole);
 
 			var strActiveDeviceInPair = (isActiveDeviceInPair ? "Основной" : "Резервный");
@@ -960,13 +960,13 @@ namespace Melnoro.Model.Services.ConfigurationController
 						// as active if it holds the main role, or if it is the only device of the
 						// pair with a connection.
 						isActiveDeviceInPair = (HotReserveType.IsMainController()
-													&& Agent.ThereIsConnectionFor(KitNumber.Main)
+													&& Agent.ThereIsConnectionFor(KitNumber.FirstDevice)
 													&& (AgentIEC.CommonStatusMain.IsMainRole
-														|| !Agent.ThereIsConnectionFor(KitNumber.Reserve))
+														|| !Agent.ThereIsConnectionFor(KitNumber.SecondDevice))
 												|| HotReserveType.IsReserveController()
-													&& Agent.ThereIsConnectionFor(KitNumber.Reserve)
+													&& Agent.ThereIsConnectionFor(KitNumber.SecondDevice)
 													&& (AgentIEC.CommonStatusReserve.IsMainRole
-														|| !Agent.ThereIsConnectionFor(KitNumber.Main)));
+														|| !Agent.ThereIsConnectionFor(KitNumber.FirstDevice)));
 					}
 				}
 				else
@@ -974,13 +974,13 @@ namespace Melnoro.Model.Services.ConfigurationController
 					// This uses the same rule as above, applied to the swapped device. A sole
 					// connected device is treated as active even without the main role.
 					TriedOtherDevice = (HotReserveType.IsMainController()
-										&& Agent.ThereIsConnectionFor(KitNumber.Main)
+										&& Agent.ThereIsConnectionFor(KitNumber.FirstDevice)
 										&& (AgentIEC.CommonStatusMain.IsMainRole
-											|| !Agent.ThereIsConnectionFor(KitNumber.Reserve))
+											|| !Agent.ThereIsConnectionFor(KitNumber.SecondDevice))
 										|| HotReserveType.IsReserveController()
-										&& Agent.ThereIsConnectionFor(KitNumber.Reserve)
+										&& Agent.ThereIsConnectionFor(KitNumber.SecondDevice)
 										&& (AgentIEC.CommonStatusReserve.IsMainRole
-											|| !Agent.ThereIsConnectionFor(KitNumber.Main)));
+											|| !Agent.ThereIsConnectionFor(KitNumber.FirstDevice)));
 
 					strActiveDeviceInPair_Current = (TriedOtherDevice ? "Основной" : "Резервный");
 					Logger.Trace("Роль в ГР:<" + strActiveDeviceInPair_Current + "> для " + FullAgentName);
@@ -2116,7 +2116,7 @@ namespace Melnoro.Model.Services.ConfigurationController
 			var writedParameters = jsonReader.GetResultWritedConfig(cachePath);
 			// Success requires a non-empty result file, and every requested key must come back
 			// with spec_result.OK. A missing key counts as a failure.
-			success = !writedParameters.IsNullOrEmpty() && !_customParameters.Any(p => !writedParameters.TryGetValue(p.Key, out var pv) || pv != IKPBasisKP.spec_result.OK);
+			success = !writedParameters.IsNullOrEmpty() && !_customParameters.Any(p => !writedParameters.TryGetValue(p.Key, out var pv) || pv != IKPBasisKP.spec_result.ok);
 			NotifyComplete(success);
 		}
 

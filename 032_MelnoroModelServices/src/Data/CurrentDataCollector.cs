@@ -200,7 +200,7 @@ namespace Melnoro.Model.Services.Data
             CurrentDataCache cache,
             IAddressSpace addressSpace,
             ICommandManager commandManager,
-            KP_HotReserveType hotReserveType = KP_HotReserveType.NotSpecified,
+            KP_HotReserveType hotReserveType = KP_HotReserveType.MainController,
             bool singleSurvey = false)
         {
             // The first constructor serves the command path and checks every dependency, the
@@ -812,7 +812,7 @@ namespace Melnoro.Model.Services.Data
                 {
                     // Every command from this collector is sent with NotSpecified, whatever hot
                     // reserve type the collector was built with.
-                    timeouter.SetHotReserveType(KP_HotReserveType.NotSpecified);
+                    timeouter.SetHotReserveType(KP_HotReserveType.MainController);
                 }
 
                 _commandManager.PushCommand(command);
@@ -871,7 +871,7 @@ namespace Melnoro.Model.Services.Data
                 var timeouter = _commandManager as ICommandManagerTimeout;
                 if (timeouter != null)
                 {
-                    timeouter.SetHotReserveType(KP_HotReserveType.NotSpecified);
+                    timeouter.SetHotReserveType(KP_HotReserveType.MainController);
                 }
 
                 _commandManager.PushCommand(command);

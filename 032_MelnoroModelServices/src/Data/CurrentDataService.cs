@@ -124,7 +124,7 @@ namespace Melnoro.Model.Services.Data
           return collector;
         _dataCollectors[channel][controllerAgent] = collector 
           = new CurrentDataCollector(controllerAgent, centerNumber, GetCache(controllerAgent.Physical, centerNumber),
-                                     _addressSpace, _commandManager, KP_HotReserveType.HCMain, false);
+                                     _addressSpace, _commandManager, KP_HotReserveType.MainController, false);
         return collector;
       }
     }

@@ -103,7 +103,7 @@ namespace Melnoro.Model.Services.FileTransfer
         /// <param name="services">Локатор контейнер IoC</param>
         /// <param name="fileNames">Имена файлов для расчета контрольных сумм</param>
         public CrcCalculator(AgentController controllerAgent, IServiceLocator services, IEnumerable<string> fileNames)
-            : base(controllerAgent, services, 5, KP_HotReserveType.ReserveOrMain, ProgressType.SubService)
+            : base(controllerAgent, services, 5, KP_HotReserveType.MainController, ProgressType.SubService)
         {
             if (fileNames == null)
             {

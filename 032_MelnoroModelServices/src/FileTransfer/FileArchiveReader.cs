@@ -61,7 +61,7 @@ namespace Melnoro.Model.Services.FileTransfer
         /// <param name="services">Сервисы доступные для службы</param>
         /// <param name="files">Имена файлов, из которых требуется сформировать архив</param>
         public FileArchiveReader(AgentController controllerAgent, IServiceLocator services, IEnumerable<string> files)
-            : base(controllerAgent, services, 6, KP_HotReserveType.Default, ProgressType.SubService)
+            : base(controllerAgent, services, 6, KP_HotReserveType.MainController, ProgressType.SubService)
         {
             _files = files.ToArray();
         }

@@ -54,7 +54,7 @@ namespace Melnoro.Model.Services.FileTransfer
 
 		private string _settingsFolderPath;
 
-		public FileReader(AgentController controllerAgent, IServiceLocator services, IEnumerable<string> readingList, KP_HotReserveType hotReserveType = KP_HotReserveType.NoReserve)
+		public FileReader(AgentController controllerAgent, IServiceLocator services, IEnumerable<string> readingList, KP_HotReserveType hotReserveType = KP_HotReserveType.MainController)
 			: base(controllerAgent, services, 2, hotReserveType, ProgressType.SubService)
 		{
 			this._readingList = readingList.ToArray();

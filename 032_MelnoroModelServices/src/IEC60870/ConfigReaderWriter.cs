@@ -32,7 +32,7 @@ namespace Melnoro.Model.Services.IEC60870
 		private readonly IEnumerable<TagID> _typeSurveyTags;
 		private readonly IEnumerable<TagID> _typeSurveyOnWriteTags;
 		public ConfigReaderWriter(AgentController controllerAgent, ConfigOperationType operationType,
-			IServiceLocator services,KP_HotReserveType hotReserveType = KP_HotReserveType.None)
+			IServiceLocator services,KP_HotReserveType hotReserveType = KP_HotReserveType.MainController)
 			: base(controllerAgent, services, StagesCountBy(operationType),hotReserveType)
 		{
 			_logger = LogManager.GetCurrentClassLogger();
@@ -96,7 +96,7 @@ namespace Melnoro.Model.Services.IEC60870
 				// Only the connect attempt with the hot-reserve master flag is made here; its
 				// result is discarded and the method returns Res.ConnectionError whatever it
 				// yields.
-				Agent.GetConnectionString(fz == KP_HotReserveType.MasterKP, true, true);
+				Agent.GetConnectionString(fz == KP_HotReserveType.MainController, true, true);
 				err = Res.ConnectionError;
 				return false;
 			}
@@ -127,8 +127,8 @@ namespace Melnoro.Model.Services.IEC60870
 			// If no firmware functions are decoded, this returns false with err still empty (or
 			// whatever ReadParameters left), so the caller reports a failure with an empty message
 			// and the state stays Unknown.
-			if (state == ESWFunctions.None) return false;
-			if (!state.HasFlag(ESWFunctions.HotReserve))
+			if (state == ESWFunctions.Unknown) return false;
+			if (!state.HasFlag(ESWFunctions.HOT_STANDBY))
 			{
 				KPHotReserveState = HotReserveState.NotAvailable;
 				err = Res.HotStandbyFunctionalityIsNotSupportedOnThisDevice;

@@ -34,7 +34,7 @@ namespace Melnoro.Model.Services.IEC60870
 		private int _directTCPPort;
 		private string _settingsFolderPath;
 
-		public ControllerIECServiceBase(AgentController controllerAgent, IServiceLocator services, int stagesCount, KP_HotReserveType hotReserveType = KP_HotReserveType.SINGLE)
+		public ControllerIECServiceBase(AgentController controllerAgent, IServiceLocator services, int stagesCount, KP_HotReserveType hotReserveType = KP_HotReserveType.MainController)
 			: base(controllerAgent, services, stagesCount, hotReserveType, ProgressType.SubService)
 		{
 			Logger = LogManager.GetCurrentClassLogger(); 
@@ -60,7 +60,7 @@ namespace Melnoro.Model.Services.IEC60870
 		/// </summary>
 		public ControllerIECServiceBase(int deviceAddress, string ipAddress, int tcpPort, string settingsFolderPath,
 			IServiceLocator services, int stagesCount)
-			: base(null, services, stagesCount, KP_HotReserveType.SINGLE, ProgressType.SubService)
+			: base(null, services, stagesCount, KP_HotReserveType.MainController, ProgressType.SubService)
 		{
 			Logger = LogManager.GetCurrentClassLogger(); 
 			_directDeviceAddress = deviceAddress;

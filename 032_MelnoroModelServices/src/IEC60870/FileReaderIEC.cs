@@ -31,7 +31,7 @@ namespace Melnoro.Model.Services.IEC60870
 		private bool _isDirectPath;
 		private string _settingsFolderPath;
 
-		public FileReaderIEC(AgentControllerIEC controllerAgent, IServiceLocator services, IEnumerable<string> fileNames, int stagesCount, bool readOnlyByNumbers = false, bool errOnAnyNotRead = false, KP_HotReserveType hotReserveType = KP_HotReserveType.SINGLE)
+		public FileReaderIEC(AgentControllerIEC controllerAgent, IServiceLocator services, IEnumerable<string> fileNames, int stagesCount, bool readOnlyByNumbers = false, bool errOnAnyNotRead = false, KP_HotReserveType hotReserveType = KP_HotReserveType.MainController)
 			: base(controllerAgent, services, stagesCount, hotReserveType)
 		{
 			if (fileNames == null) throw new ArgumentNullException("fileNames");
@@ -41,7 +41,7 @@ namespace Melnoro.Model.Services.IEC60870
 			_errOnAnyNotRead = errOnAnyNotRead;
 		}
 
-		public FileReaderIEC(AgentControllerIEC controllerAgent, IServiceLocator services, IEnumerable<int> fileNumbers, int stagesCount, bool errOnAnyNotRead = false, KP_HotReserveType hotReserveType = KP_HotReserveType.SINGLE)
+		public FileReaderIEC(AgentControllerIEC controllerAgent, IServiceLocator services, IEnumerable<int> fileNumbers, int stagesCount, bool errOnAnyNotRead = false, KP_HotReserveType hotReserveType = KP_HotReserveType.MainController)
 			: base(controllerAgent, services, stagesCount, hotReserveType)
 		{
 			if (fileNumbers == null) throw new ArgumentNullException("fileNumbers");

@@ -106,7 +106,7 @@ namespace Melnoro.Model.Services.IEC60870
         /// <param name="createDirectory">Признак необходимости создания недостающих директорий при записи файлов</param>
 		/// <param name="hotReserveType">Тип горячего резервирования</param>
         public FileWriterIEC(Local::AgentControllerIEC controllerAgent, IServiceLocator services,
-			IEnumerable<FileData> files, int stagesCount, bool writeFirstWithNum = false, bool completeOnFail = false, bool createDirectory = true, KP_HotReserveType hotReserveType = KP_HotReserveType.CLEAN)
+			IEnumerable<FileData> files, int stagesCount, bool writeFirstWithNum = false, bool completeOnFail = false, bool createDirectory = true, KP_HotReserveType hotReserveType = KP_HotReserveType.MainController)
             : base(controllerAgent, services, stagesCount, hotReserveType)
         {
             if (files == null)

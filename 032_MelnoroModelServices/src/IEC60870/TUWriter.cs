@@ -30,7 +30,7 @@ namespace Melnoro.Model.Services.IEC60870
         /// <param name="services">Сервисы доступные для службы</param>
         /// <param name="stagesCount">Колличество этапов необходимое для выполнения</param>
         /// <param name="hotReserveType">Горячий резерв, с которым работает служба</param>
-        public TUWriter(AgentController controllerAgent, uint address, bool value, IServiceLocator services, int stagesCount, KP_HotReserveType hotReserveType = KP_HotReserveType.Default)
+        public TUWriter(AgentController controllerAgent, uint address, bool value, IServiceLocator services, int stagesCount, KP_HotReserveType hotReserveType = KP_HotReserveType.MainController)
             : base(controllerAgent, services, stagesCount, hotReserveType)
         {
             _addressTU = address;

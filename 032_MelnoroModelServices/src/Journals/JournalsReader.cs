@@ -38,7 +38,7 @@ namespace Melnoro.Model.Services.Journals
 
         private readonly Logger _logger;
 
-        public JournalsReader(AgentController controllerAgent, JournalsReadType operationType, IEnumerable<string> fileNames, DateTime filterStart, DateTime filterEnd, JournalMask filterMask, IServiceLocator services) : base(controllerAgent, services, StagesCount(operationType), KP_HotReserveType.None)
+        public JournalsReader(AgentController controllerAgent, JournalsReadType operationType, IEnumerable<string> fileNames, DateTime filterStart, DateTime filterEnd, JournalMask filterMask, IServiceLocator services) : base(controllerAgent, services, StagesCount(operationType), KP_HotReserveType.MainController)
         {
             _logger = LogManager.GetCurrentClassLogger();
             _readJournalsType = operationType;
@@ -152,7 +152,7 @@ namespace Melnoro.Model.Services.Journals
 
             NextStage();
             bool isEconomic = iec.IsMPControllerType();
-            var subService = new FileReaderIEC(iec, Services, _fileNames, _fileNames.Count(), isEconomic, false, KP_HotReserveType.None);
+            var subService = new FileReaderIEC(iec, Services, _fileNames, _fileNames.Count(), isEconomic, false, KP_HotReserveType.MainController);
             // The subservice reuses this connection and cancellation token; OnComplete and OnFail
             // disconnect once it finishes.
             subService.SetIecConnection(GetConnection());

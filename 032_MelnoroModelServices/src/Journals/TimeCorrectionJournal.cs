@@ -129,7 +129,7 @@ namespace Melnoro.Model.Services.Journals
 		{
 			switch (record.SourceTime)
 			{
-				case TimeSources.NOTIME:
+				case TimeSources.None:
 					return NameChannel(record);
 
 				default:

@@ -108,7 +108,7 @@ namespace Melnoro.Model.Services.OPC
         /// <param name="stagesCount">Количество этапов выполнения сервиса</param>
         /// <param name="completeOnFail">Завершать по успешному сценарию</param>
         /// <param name="hotReserveType">Передавать ли трафик на схему горячего резерва</param>
-        public FileReaderOPC(AgentController agent, IServiceLocator services, IEnumerable<string> fileNames, int stagesCount, bool completeOnFail = false, KP_HotReserveType hotReserveType = KP_HotReserveType.NoHotReserve)
+        public FileReaderOPC(AgentController agent, IServiceLocator services, IEnumerable<string> fileNames, int stagesCount, bool completeOnFail = false, KP_HotReserveType hotReserveType = KP_HotReserveType.MainController)
             : base(agent, services, stagesCount, hotReserveType, ProgressType.SubService)
         {
             if (fileNames == null)
@@ -134,7 +134,7 @@ namespace Melnoro.Model.Services.OPC
         /// <param name="stagesCount">Количество стадий прогресса в процессе выполнения</param>
         /// <param name="completeOnFail">Сервис успешно выполнится если чтение файла не удалось</param>
         /// <param name="hotReserveType">Передавать ли трафик на схему горячего резерва</param>
-        public FileReaderOPC(AgentController agent, IServiceLocator services, IEnumerable<int> fileNumbers, int stagesCount, bool completeOnFail = false, KP_HotReserveType hotReserveType = KP_HotReserveType.NoHotReserve)
+        public FileReaderOPC(AgentController agent, IServiceLocator services, IEnumerable<int> fileNumbers, int stagesCount, bool completeOnFail = false, KP_HotReserveType hotReserveType = KP_HotReserveType.MainController)
             : base(agent, services, stagesCount, hotReserveType, ProgressType.SubService)
         {
             if (fileNumbers == null)
@@ -379,24 +379,24 @@ namespace Melnoro.Model.Services.OPC
 
             switch (e.State)
             {
-                case KPCommandState.Send:
-                case KPCommandState.Pend:
-                case KPCommandState.Abeyance:
+                case KPCommandState.Ready:
+                case KPCommandState.WaitingInQueue:
+                case KPCommandState.ReturnedToQueue:
                     OperationState = OperationState.Wait;
                     break;
-                case KPCommandState.Work:
+                case KPCommandState.Executing:
                     OperationState = OperationState.InProgress;
                     break;
                 // A cancel of any single command stops the whole service and reports success; the
                 // other commands stay in _commands.
-                case KPCommandState.Cancel:
+                case KPCommandState.Canceled:
                     OperationState = OperationState.Cancelling;
                     SaveResult(e.Command, OperationState);
                     Remove(cmdId);
                     Stop();
                     NotifyComplete(true);
                     break;
-                case KPCommandState.NoError:
+                case KPCommandState.Completed:
                     OperationState = OperationState.Completed;
                     SaveResult(e.Command, OperationState);
                     SaveDataFrom(e.Command);
@@ -480,7 +480,7 @@ namespace Melnoro.Model.Services.OPC
 
                 KPCommandState state = default(KPCommandState);
                 string description = null;
-                _kpChannel = _opcDispatcher.OpenKP(tag, password, KPPriority.normal, ref state, ref description);
+                _kpChannel = _opcDispatcher.OpenKP(tag, password, KPPriority.Normal, ref state, ref description);
 
                 // On error the dispatcher is disposed and cleared, and the channel returned here
                 // is null after Disconnect, so callers see the failure as a null connection.
@@ -589,21 +589,21 @@ namespace Melnoro.Model.Services.OPC
 
             switch (command.State)
             {
-                case KPCommandState.Cancel:
+                case KPCommandState.Canceled:
                     State = "Чтение файла " + fileData.CacheName + " отменено!";
                     break;
-                case KPCommandState.Send:
-                case KPCommandState.Pend:
-                case KPCommandState.Abeyance:
+                case KPCommandState.Ready:
+                case KPCommandState.WaitingInQueue:
+                case KPCommandState.ReturnedToQueue:
                     State = "Подготовка к чтению файла " + fileData.CacheName;
                     break;
                 case KPCommandState.Error:
                     State = "Файл " + fileData.CacheName + " не прочитан";
                     break;
-                case KPCommandState.Work:
+                case KPCommandState.Executing:
                     State = "Чтение " + fileData.CacheName;
                     break;
-                case KPCommandState.NoError:
+                case KPCommandState.Completed:
                     State = "Файл " + fileData.CacheName + " прочитан";
                     break;
             }
@@ -628,21 +628,21 @@ namespace Melnoro.Model.Services.OPC
 
             switch (command.State)
             {
-                case KPCommandState.Cancel:
+                case KPCommandState.Canceled:
                     State = string.Format("Чтение файла №{0} отменено!", fileNumber);
                     break;
-                case KPCommandState.Send:
-                case KPCommandState.Pend:
-                case KPCommandState.Abeyance:
+                case KPCommandState.Ready:
+                case KPCommandState.WaitingInQueue:
+                case KPCommandState.ReturnedToQueue:
                     State = string.Format("Подготовка к чтению файла №{0}", fileNumber);
                     break;
                 case KPCommandState.Error:
                     State = string.Format("Файл №{0} не прочитан", fileNumber);
                     break;
-                case KPCommandState.Work:
+                case KPCommandState.Executing:
                     State = string.Format("Чтение файла №{0}", fileNumber);
                     break;
-                case KPCommandState.NoError:
+                case KPCommandState.Completed:
                     State = string.Format("Файл №{0} прочитан", fileNumber);
                     break;
             }

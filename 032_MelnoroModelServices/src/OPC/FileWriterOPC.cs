@@ -50,7 +50,7 @@ namespace Melnoro.Model.Services.OPC
         /// Names and contents are sent in the given order. The by-number map stays null, so every
         /// branch tests it with IsNullOrEmpty.
         /// </summary>
-        public FileWriterOPC(AgentController agent, IServiceLocator services, IEnumerable<FileData> files, int stagesCount, bool completeOnFail = false, bool createDirectory = true, KP_HotReserveType hotReserveType = KP_HotReserveType.None)
+        public FileWriterOPC(AgentController agent, IServiceLocator services, IEnumerable<FileData> files, int stagesCount, bool completeOnFail = false, bool createDirectory = true, KP_HotReserveType hotReserveType = KP_HotReserveType.MainController)
             : base(agent, services, stagesCount, hotReserveType, ProgressType.SubService)
         {
             if (files == null)
@@ -72,7 +72,7 @@ namespace Melnoro.Model.Services.OPC
         /// The map is copied, so later changes to the caller's dictionary do not affect the upload.
         /// In this form _files stays null.
         /// </summary>
-        public FileWriterOPC(AgentController agent, IServiceLocator services, IDictionary<int, byte[]> files, int stagesCount, bool completeOnFail = false, bool createDirectory = true, KP_HotReserveType hotReserveType = KP_HotReserveType.None)
+        public FileWriterOPC(AgentController agent, IServiceLocator services, IDictionary<int, byte[]> files, int stagesCount, bool completeOnFail = false, bool createDirectory = true, KP_HotReserveType hotReserveType = KP_HotReserveType.MainController)
             : base(agent, services, stagesCount, hotReserveType, ProgressType.SubService)
         {
             if (files == null)
@@ -278,8 +278,8 @@ namespace Melnoro.Model.Services.OPC
             switch (e.State)
             {
                 case KPCommandState.Error:
-                case KPCommandState.Free:
-                case KPCommandState.Rejected:
+                case KPCommandState.Ready:
+                case KPCommandState.ReturnedToQueue:
                     OperationState = OperationState.Running;
                     break;
 
@@ -289,7 +289,7 @@ namespace Melnoro.Model.Services.OPC
                     break;
 
                 // Команда не выполнена
-                case KPCommandState.Completed:
+                case KPCommandState.Canceled:
                     OperationState = OperationState.Canceled;
                     Stop();
                     Remove(cmdId);
@@ -297,7 +297,7 @@ namespace Melnoro.Model.Services.OPC
                     break;
 
                 // Команда выполнена успешно.
-                case KPCommandState.Done:
+                case KPCommandState.Completed:
                     OperationState = OperationState.Succeded;
                     Remove(cmdId);
                     // Success is reported only after the last command is removed, so it is

@@ -977,7 +977,7 @@ namespace Melnoro.Model.Services.Oscillograms
     public struct OscillogramInfo
     {
         public OscillogramInfo(uint numChannels, uint sampleRate, int durationMS,
-            Melnoro.IKPBasis.Oscillograms.SampleBits oscBits = Melnoro.IKPBasis.Oscillograms.SampleBits.BITS16)
+            Melnoro.IKPBasis.Oscillograms.SampleBits oscBits = Melnoro.IKPBasis.Oscillograms.SampleBits.E16)
         {
             NumChannels = numChannels;
             SampleRate = sampleRate;

@@ -29,7 +29,7 @@ namespace Melnoro.Model.Services.Oscillograms
         public OscillogramsReader(AgentController controllerAgent,
                                   IServiceLocator services,
                                   IEnumerable<OscillogramCommonInformation> readingList,
-                                  KP_HotReserveType hotReserveType = KP_HotReserveType.Off)
+                                  KP_HotReserveType hotReserveType = KP_HotReserveType.MainController)
             : base(controllerAgent, services, readingList.Count() * 2, hotReserveType)
         {
             // This check runs after the base call has already enumerated readingList for its

@@ -446,7 +446,7 @@ namespace Melnoro.Model.Services.PowerProfiles
         public PowerProfilesReader(Melnoro.Model.KP.AgentController controllerAgent,
             RangeDate rangeDate, 
             IServiceLocator services, int stagesCount)
-            : base(controllerAgent, services, stagesCount, Melnoro.IKPBasis.KP.KP_HotReserveType.None, ProgressType.SubService)
+            : base(controllerAgent, services, stagesCount, Melnoro.IKPBasis.KP.KP_HotReserveType.MainController, ProgressType.SubService)
         {
             _logger = LogManager.GetCurrentClassLogger();
             _rangeDate = rangeDate;

@@ -84,7 +84,7 @@ namespace Melnoro.Model.Services.Update
 			: base(controllerAgent, services, stagesCount, hotReserveType, ProgressType.SubService)
         {
             _logger = LogManager.GetCurrentClassLogger();
-            _agentHost = hotReserveType == KP_HotReserveType.None ? controllerAgent.Host : controllerAgent.HostMP2;
+            _agentHost = hotReserveType == KP_HotReserveType.MainController ? controllerAgent.Host : controllerAgent.HostMP2;
             _agentName = controllerAgent.Name;
         }
 
@@ -155,7 +155,7 @@ namespace Melnoro.Model.Services.Update
                 "FS/Fsys.umass fsys -m5 -n0=usb\n";
 
             var command = CommandFactory.CreateCommandLineCommand(AddressSpace,
-                                                                    HotReserveType == KP_HotReserveType.None ? Agent.Object : ((AgentController)Agent).Object2, true, false,
+                                                                    HotReserveType == KP_HotReserveType.MainController ? Agent.Object : ((AgentController)Agent).Object2, true, false,
                                                                                                                                                                 commandLines);
             State = Resources.LoadUSBDeviceIdentifications;
             RunCommandWithExTimeout(command, HotReserveType, tryTime, (s, e) =>
@@ -228,7 +228,7 @@ namespace Melnoro.Model.Services.Update
             _logger.Info(Melnoro.Strings.Properties.Resources.StateCreatePartitions + "... " + _agentName + "," + _agentHost);
             var converter = new ModelConverterQnx();
             var command = CommandFactory.CreateCommandLineCommand(AddressSpace,
-                                                                    HotReserveType == KP_HotReserveType.None ? Agent.Object : ((AgentController)Agent).Object2, true, false,
+                                                                    HotReserveType == KP_HotReserveType.MainController ? Agent.Object : ((AgentController)Agent).Object2, true, false,
                                                                                                                                                                 QNXCommands.GetCreatePartitionsScript(deviceCode, usb));
 			State = Melnoro.Strings.Properties.Resources.StateCreatePartitions;
             // Fake progress moves up to 0.47 while the script runs, because the command reports no
@@ -262,7 +262,7 @@ namespace Melnoro.Model.Services.Update
 
             _logger.Info(Melnoro.Strings.Properties.Resources.StateSystemFiles + "... " + _agentName + "," + _agentHost);
             var commandSysinit = CommandFactory.CreateCommandLineCommand(AddressSpace,
-                                                                    HotReserveType == KP_HotReserveType.None ? Agent.Object : ((AgentController)Agent).Object2, true, false,
+                                                                    HotReserveType == KP_HotReserveType.MainController ? Agent.Object : ((AgentController)Agent).Object2, true, false,
                                                                                                                                                     ControllerCommands.ViewSysinitFile());
             State = Melnoro.Strings.Properties.Resources.StateSystemFiles;
             EmulateProgress(0.5, 1000);
@@ -300,7 +300,7 @@ namespace Melnoro.Model.Services.Update
         private void FinishCreatePartitionsOnController(bool success, string clearDataScript)
         {
             var commandClear = CommandFactory.CreateCommandLineCommand(AddressSpace,
-                                                                    HotReserveType == KP_HotReserveType.None ? Agent.Object : ((AgentController)Agent).Object2, false, false,
+                                                                    HotReserveType == KP_HotReserveType.MainController ? Agent.Object : ((AgentController)Agent).Object2, false, false,
                                                                                                                                                                 clearDataScript);
             RunCommand(commandClear, HotReserveType, (senderClear, argsClear) =>
             {
@@ -460,7 +460,7 @@ namespace Melnoro.Model.Services.Update
                     NextStage();
 
                     var commandCreatePartitions = CommandFactory.CreateCommandLineCommand(AddressSpace,
-                                                                    HotReserveType == KP_HotReserveType.None ? Agent.Object : ((AgentController)Agent).Object2, true, false,
+                                                                    HotReserveType == KP_HotReserveType.MainController ? Agent.Object : ((AgentController)Agent).Object2, true, false,
                                                                                                                                                                 createPartsScript);
 
                     State = Melnoro.Strings.Properties.Resources.StateCreatePartitions;
@@ -502,7 +502,7 @@ namespace Melnoro.Model.Services.Update
         {
             _logger.Info(Melnoro.Strings.Properties.Resources.InstallingNecessaryDiskPartitioningUtilities + "... " + Melnoro.Strings.Properties.Resources.StateSuccess + " " + _agentName + "," + _agentHost);
             var commandUtils = CommandFactory.CreateCommandLineCommand(AddressSpace,
-                                                                    HotReserveType == KP_HotReserveType.None ? Agent.Object : ((AgentController)Agent).Object2, true, false,
+                                                                    HotReserveType == KP_HotReserveType.MainController ? Agent.Object : ((AgentController)Agent).Object2, true, false,
                                                                                                                                                                 scriptUtils);
             RunCommand(commandUtils, HotReserveType, (sender, args) =>
             {
@@ -606,7 +606,7 @@ namespace Melnoro.Model.Services.Update
         {
             _logger.Info(Melnoro.Strings.Properties.Resources.RestartCommandTitle + " " + _agentName + "," + _agentHost);
             var command = CommandFactory.CreateCommandLineCommand(AddressSpace,
-                                    HotReserveType == KP_HotReserveType.None ? Agent.Object : ((AgentController)Agent).Object2, false, true,
+                                    HotReserveType == KP_HotReserveType.MainController ? Agent.Object : ((AgentController)Agent).Object2, false, true,
                                                                                                 ControllerCommands.Shutdown());
             State = Melnoro.Strings.Properties.Resources.RestartCommandTitle;
             EmulateProgress(0.97, 300);

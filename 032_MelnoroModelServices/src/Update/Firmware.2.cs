@@ -120,7 +120,7 @@ namespace Melnoro.Model.Services.Update
           HotStandbySetRoleKP(KP_HotReserveType.MainController);
           break;
         case PrepareType.HotStandbySetReserveRole:
-          HotStandbySetRoleKP(KP_HotReserveType.ReserveController);
+          HotStandbySetRoleKP(KP_HotReserveType.Reserve);
           break;
         case PrepareType.ServiceModeEnable:
           SetServiceMode(true);

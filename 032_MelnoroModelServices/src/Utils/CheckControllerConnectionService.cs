@@ -98,7 +98,7 @@ namespace Melnoro.Model.Services.Utils
                 ChangeState(IpProtocolName);
 
                 // Any reserve type other than NoReserveMP pings the second host.
-                ControllerUtils.PingAsync(HotReserveType == KP_HotReserveType.NoReserveMP ? Agent.Host : Agent.HostMP2, OnPingCompleted);
+                ControllerUtils.PingAsync(HotReserveType == KP_HotReserveType.MainController ? Agent.Host : Agent.HostMP2, OnPingCompleted);
             }
             else
             {
@@ -372,7 +372,7 @@ namespace Melnoro.Model.Services.Utils
         /// <returns>Строка соединения, либо пустая строка</returns>
         private string GetCurrentConnectionString(bool withName = false)
         {
-            return Agent.GetConnectionString(HotReserveType == KP_HotReserveType.ReserveKP, withName, true);
+            return Agent.GetConnectionString(HotReserveType == KP_HotReserveType.Reserve, withName, true);
         }
 
         /// <summary>

@@ -184,7 +184,7 @@ namespace Melnoro.Model.Services.Utils
             var tcpIpPort = controllerAgent.DefaultOrSelectedTCPIPPort(KP_EthernetConnectionType.IEC104);
             var telnetPort = (ushort)CfgFiles.Common.Extensions.Settings().AppConfig_Protocol_Telnet_PortNumber;
 
-            var host = kit == KitNumber.Second ? controllerAgent.HostMP2 : controllerAgent.Host;
+            var host = kit == KitNumber.SecondDevice ? controllerAgent.HostMP2 : controllerAgent.Host;
             var socketTelnet = new SocketConnection(host, telnetPort);
             var socketTcp = new SocketConnection(host, tcpIpPort);
 

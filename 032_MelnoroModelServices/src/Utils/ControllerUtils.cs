@@ -17,7 +17,7 @@ namespace Melnoro.Model.Services.Utils
     public static bool ChangeControllerIp(
       AgentController agentController, 
       string host = "",
-      KP_HotReserveType hotReserveType = KP_HotReserveType.Master
+      KP_HotReserveType hotReserveType = KP_HotReserveType.MainController
       )
     {
       var hostname = string.IsNullOrWhiteSpace(host ) ? (hotReserveType.IsMainController()) ? agentController.Host : agentController.HostMP2 : host;

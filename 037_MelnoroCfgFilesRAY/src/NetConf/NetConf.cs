@@ -123,11 +123,11 @@ namespace Melnoro.CfgFiles.RAY.NetConf
 
 			switch (kit)
 			{
-				case KitNumber.MPS1:
+				case KitNumber.FirstDevice:
 					InterfacesMP1 = LogicNetwork.GetLANInterfaces(kp, kit);
 					InterfacesMP2.Clear();
 					break;
-				case KitNumber.MPS2:
+				case KitNumber.SecondDevice:
 					InterfacesMP2 = LogicNetwork.GetLANInterfaces(kp, kit);
 					InterfacesMP1.Clear();
 					break;
@@ -141,7 +141,7 @@ namespace Melnoro.CfgFiles.RAY.NetConf
 			var dhcpOnInterface = new Dictionary<int, bool>();
 			// Only the kit being exported is written; the other kit's list was cleared in the
 			// switch above.
-			var interfaceForRead = kit == KitNumber.MPS2 ? InterfacesMP2 : InterfacesMP1;
+			var interfaceForRead = kit == KitNumber.SecondDevice ? InterfacesMP2 : InterfacesMP1;
 			foreach (InterfaceSettings lan in interfaceForRead)
 			{
 				dhcpOnInterface[lan.Lan.Number()] = WriteInterface(lan, netFile);

@@ -1479,10 +1479,10 @@ namespace Melnoro.CfgFiles.RAY.UchetXml
             {
                 switch (rsChannel.SelectInterface.Group())
                 {
-                    case KP_InterfaceGroup.RS_232:
+                    case KP_InterfaceGroup.RS232:
                         strDevice = "RS-232-" + rsChannel.SelectInterface.Number();
                         break;
-                    case KP_InterfaceGroup.RS_485:
+                    case KP_InterfaceGroup.RS485:
                         strDevice = "RS-485-" + rsChannel.SelectInterface.Number();
                         break;
                     default:

@@ -34,11 +34,11 @@ namespace Melnoro.Model.KP.Controllers
         }
 
         /// <summary>
-        /// Falls back to KitNumber.b1 when the kit number property is absent, so the partner number
+        /// Falls back to KitNumber.FirstDevice when the kit number property is absent, so the partner number
         /// below is always derivable.
         /// </summary>
         public KitNumber HotReserveNumber
-        { get { return ObjectBaseExtentions.Get(Properties.HotReserveNumber, KitNumber.b1); } }
+        { get { return ObjectBaseExtentions.Get(Properties.HotReserveNumber, KitNumber.FirstDevice); } }
 
         /// <summary>
         /// Always the other kit of the pair, computed from HotReserveNumber rather than stored, so

@@ -22,7 +22,7 @@ namespace Melnoro.Model.KP.Controllers
 	public class OscillographyConfig : IConfigurationObject
 	{
 		private const int DefaultFrequency = 2000;
-		private const SampleBits DefaultDataBits = SampleBits.Bits8;
+		private const SampleBits DefaultDataBits = SampleBits.E8;
 
 		#region -------- конструктор --------
 		/// <summary> 

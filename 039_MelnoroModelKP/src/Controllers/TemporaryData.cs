@@ -144,9 +144,9 @@ namespace Melnoro.Model.KP.Controllers
 			// Second read NotInicialized and are ignored when set.
 			switch (kit)
 			{
-				case KitNumber.First:
+				case KitNumber.FirstDevice:
 					return FirstDeviceIECVer;
-				case KitNumber.Second:
+				case KitNumber.SecondDevice:
 					return SecondDeviceIECVer;
 			}
 
@@ -162,10 +162,10 @@ namespace Melnoro.Model.KP.Controllers
 		{
 			switch (kit)
 			{
-				case KitNumber.First:
+				case KitNumber.FirstDevice:
 					FirstDeviceIECVer = version;
 					break;
-				case KitNumber.Second:
+				case KitNumber.SecondDevice:
 					SecondDeviceIECVer = version;
 					break;
 			}
@@ -200,7 +200,7 @@ namespace Melnoro.Model.KP.Controllers
         }
         public string GetDHCPIPAddressFor(KP_Interface @interface, KitNumber kit)
         {
-            if (kit == KitNumber.Second)
+            if (kit == KitNumber.SecondDevice)
             {
                 switch (@interface)
                 {
@@ -232,7 +232,7 @@ namespace Melnoro.Model.KP.Controllers
             }
             // Only Second uses the second-device slots; every other kit value writes the
             // first-device slots.
-            if (kit == KitNumber.Second)
+            if (kit == KitNumber.SecondDevice)
             {
                 switch (@interface)
                 {

@@ -207,7 +207,7 @@ namespace Melnoro.Model.KP.Interfaces
 			var ips = new List<IIPConfig>();
 			// The Second kit reads the hot-standby child, and any other kit reads the interface
 			// object itself.
-			var target = (kit == KitNumber.Second) ? HotReserveObject : Object;
+			var target = (kit == KitNumber.SecondDevice) ? HotReserveObject : Object;
 
 			if (target == null)
 			{
@@ -306,7 +306,7 @@ namespace Melnoro.Model.KP.Interfaces
 		/// </summary>
 		public void RemoveAllHosts(KitNumber kit)
 		{
-			IObjectBase target = (kit == KitNumber.Second) ? HotReserveObject : Object;
+			IObjectBase target = (kit == KitNumber.SecondDevice) ? HotReserveObject : Object;
 
 			if (target == null) return;
 
@@ -337,7 +337,7 @@ namespace Melnoro.Model.KP.Interfaces
 		/// </summary>
 		public String[] IPAddress
 		{
-			get { return GetAllConfigIp(KitNumber.Main).Where(o => o.IpAddressOnly != "0.0.0.0").Select(sets => sets.IpAddressOnly).ToArray(); }
+			get { return GetAllConfigIp(KitNumber.FirstDevice).Where(o => o.IpAddressOnly != "0.0.0.0").Select(sets => sets.IpAddressOnly).ToArray(); }
 		}
 
 		/// <summary>
@@ -345,7 +345,7 @@ namespace Melnoro.Model.KP.Interfaces
 		/// </summary>
 		public String[] IPAddressMP2
 		{
-			get { return GetAllConfigIp(KitNumber.Second).Where(o => o.IpAddressOnly != "0.0.0.0").Select(sets => sets.IpAddressOnly).ToArray(); }
+			get { return GetAllConfigIp(KitNumber.SecondDevice).Where(o => o.IpAddressOnly != "0.0.0.0").Select(sets => sets.IpAddressOnly).ToArray(); }
 		}
 
 		#endregion
@@ -482,7 +482,7 @@ namespace Melnoro.Model.KP.Interfaces
 		/// <param name="host">Ip адрес.</param>
 		private IpConfig IntAddHost(KitNumber kit, String host)
 		{
-			var target = (kit == KitNumber.Second) ? HotReserveObject : Object;
+			var target = (kit == KitNumber.SecondDevice) ? HotReserveObject : Object;
 			var relation = target?.FirstRelation(IsSettingsIp);
 
 			// Returns null when the kit's object is missing or no settings-IP relation is defined.

@@ -63,7 +63,7 @@ namespace Melnoro.Model.KP.Interfaces
         /// </summary>
         public RS_Parity Parity
         {
-            get => ParityProperty.Get(RS_Parity.RS_PARITY_None);
+            get => ParityProperty.Get(RS_Parity.None);
             set
             {
                 ParityProperty.Set(value);

@@ -767,7 +767,7 @@ namespace Melnoro.Model.KP.Task
         public IU_Capabilities Capabilities {
             get
             {
-                return Object.Get<IU_Capabilities>(PropertyType.DECC_IED_CAPABILITIES, IU_Capabilities.NoConnection);
+                return Object.Get<IU_Capabilities>(PropertyType.DECC_IED_CAPABILITIES, IU_Capabilities.None);
             }
 
             set

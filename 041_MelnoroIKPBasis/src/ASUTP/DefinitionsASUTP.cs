@@ -148,6 +148,35 @@ namespace Melnoro.IKPBasis.ASUTP
 
         [Description("Меркурий")]
         Mercury = 41,
+        DefaultValueForCCtype_ICCC4 = 42,
+        DefaultValueForCCtype_ICCC8plus = 43,
+        IU_TYPE_2 = 44,
+        IU_TYPE_20 = 45,
+        IU_TYPE_25 = 46,
+        IU_TYPE_3 = 47,
+        KPR01_PR24 = 48,
+        KPR01_PR24_IEC104 = 49,
+        KP_ST4 = 50,
+        None = 51,
+        RetranslatorIntensity = 52,
+        TM_IU = 53,
+        TransitiveSchems = 54,
+        VALNEVIA_PR24 = 55,
+        Valnevia_C06 = 56,
+        Valnevia_C08 = 57,
+        r_07m = 58,
+        r_07m1 = 59,
+        r_07m_1 = 60,
+        r_07m_131 = 61,
+        r_07m_mdtr = 62,
+        r_07m_mvv = 63,
+        r_07s = 64,
+        r_07tciph = 65,
+        r_08 = 66,
+        r_08_500k = 67,
+        r_08m = 68,
+        r_08m_2 = 69,
+        r_08m_mvv = 70,
     }
 
     /// <summary>
@@ -169,7 +198,8 @@ namespace Melnoro.IKPBasis.ASUTP
 
         // Резервированная сеть LAN
         RingLAN = 10,
-
+        Absent = 11,
+        Empty = 12,
     }
 
     /// <summary>
@@ -386,5 +416,24 @@ namespace Melnoro.IKPBasis.ASUTP
         /// One past CheckIedSetsFile, so time numbers run from 20000 up to but not including 20066.
         /// </summary>
         TimeIntervalEnd = 20066,
+        CounterRec = 20067,
+        DateTimeFix = 20068,
+        DeviceTimeSynch = 20069,
+        EventsPollInterval = 20070,
+        FCN = 20071,
+        LastErrors = 20072,
+        Level1InS1 = 20073,
+        Level1InS2 = 20074,
+        Level2InS1 = 20075,
+        Level2InS2 = 20076,
+        OscList = 20077,
+        OscListOscCounter = 20078,
+        Phases = 20079,
+        Response850 = 20080,
+        TimeDecp = 20081,
+        VTI = 20082,
+        VTKCMD = 20083,
+        VTU = 20084,
+        Valarms = 20085,
     }
 }

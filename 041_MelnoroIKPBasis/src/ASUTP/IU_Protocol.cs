@@ -24,5 +24,12 @@ namespace Melnoro.IKPBasis.ASUTP
         ValneviaC = 9,
 
         ModbusSirius = 20,
+        MT118 = 21,
+        MT3000 = 22,
+        MT3000IEK = 23,
+        MT3000MDTr = 24,
+        MT3000TcP05 = 25,
+        MT3000svpb = 26,
+        MT3000vip = 27,
     }
 }

@@ -12,5 +12,11 @@ namespace Melnoro.IKPBasis.ASUTP
         Correct = 1,
 
         Set = 2,
+        CorrectEvents = 3,
+        CorrectHour = 4,
+        FirstEventCorrect = 5,
+        NoCorrect = 6,
+        NoCorrectPlus = 7,
+        NotSet = 8,
     }
 }

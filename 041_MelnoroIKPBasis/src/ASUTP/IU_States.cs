@@ -11,5 +11,9 @@ namespace Melnoro.IKPBasis.ASUTP
         None = 0,
 
         JustBeenCreated = 1,
+        CurrentData = 2,
+        STATE_NO_ERRORS = 4,
+        Taken = 8,
+        Virgin = 16,
     }
 }

@@ -42,6 +42,33 @@ namespace Melnoro.IKPBasis.ASUTP
         i136,
 
         Max = 17,
+        DTS = 18,
+        DirectCMD_DTS = 19,
+        IU_TDATA_F16FLOAT = 20,
+        IU_TDATA_F16INT = 21,
+        IU_TDATA_F16LIST = 22,
+        IU_TData_A = 23,
+        IU_TData_F = 24,
+        IU_TData_I = 25,
+        IU_TData_MA = 26,
+        IU_TData_V = 27,
+        IU_TData_none = 28,
+        QueueCMD_DTS = 29,
+        SetPoint = 30,
+        TC_Invalid = 31,
+        TI_Float = 32,
+        TI_Normalized = 33,
+        TI_Scaled = 34,
+        TS_and_QF = 35,
+        TS_and_UutUitQF = 36,
+        TS_cp24_and_QF = 37,
+        TS_cp56_and_QF = 38,
+        Unknown = 39,
+        WithWaitingTime_TC = 40,
+        WithoutCode4_TC = 41,
+        integervalue = 42,
+        with_QF = 43,
+        without_Flags = 44,
     }
 
     /// <summary>
@@ -72,6 +99,7 @@ namespace Melnoro.IKPBasis.ASUTP
         String,
 
         Max,
+        IU_ANALOG_TDATA_F16NUM = 11,
     }
 
 
@@ -87,5 +115,7 @@ namespace Melnoro.IKPBasis.ASUTP
         Bool2b = 11,
 
         Max = 12,
+        IU_DISCRETE_TDATA_TS = 13,
+        IU_DISCRETE_TDATA_TSCONTROL = 14,
     }
 }

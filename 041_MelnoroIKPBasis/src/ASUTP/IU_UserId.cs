@@ -137,6 +137,12 @@ namespace Melnoro.IKPBasis.ASUTP
         JournalGroup = 579,
         JournalItem = 580,
         Account = 656,
-        AccountKPR = 823
+        AccountKPR = 823,
+        ID_AIS_USPD = 828,
+        ID_BMZFLASH_USPD_M = 829,
+        ID_KP_AK_IP = 830,
+        ID_USPD = 831,
+        ID_USPD_II = 832,
+        ID_USPD_II_8S = 833,
     }
 }

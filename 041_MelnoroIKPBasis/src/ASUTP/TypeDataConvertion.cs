@@ -71,7 +71,7 @@ namespace Melnoro.IKPBasis.ASUTP
     }
 
     [Flags]
-    public enum IU_Capabilities
+    public enum IU_Capabilities : long
     {
         None = 0,
         OscillogramsIU = 1 << 0,
@@ -81,6 +81,32 @@ namespace Melnoro.IKPBasis.ASUTP
         JournalsIU = 1 << 4,
         OriginAdrHiadr = 1 << 7,
         SPARK = 1 << 8,
-        IEC61850 = 1 << 9
+        IEC61850 = 1 << 9,
+        ASKUE = 32,
+        AdrITKSN = 64,
+        CanAccounting = 1024,
+        CanIU = 2048,
+        DATA_CHART = 4096,
+        IEC104 = 8192,
+        IU_Common = 16384,
+        IU_CyclicEvents = 32768,
+        IU_Input = 65536,
+        IU_OscList = 131072,
+        IU_Supports_Channel_Configuration = 262144,
+        IU_Supports_CommercialCycles = 524288,
+        IU_Supports_DFC = 1048576,
+        IU_Supports_IKP_ASUTP = 2097152,
+        IU_Supports_OPC_Configuration = 4194304,
+        IU_Supports_TimeTag = 8388608,
+        IU_Supports_TimeTransformations = 16777216,
+        Measuring = 33554432,
+        Metering = 67108864,
+        OSCRec = 134217728,
+        PeriodicRequest = 268435456,
+        RelayProtection = 536870912,
+        Request = 1073741824,
+        Signaling = 2147483648,
+        SupportJournals = 4294967296,
+        TaskAccounting = 8589934592,
     }
 }

@@ -16,14 +16,3 @@ namespace Melnoro.IKPBasis.Centers
         Odd     = 2
     }
 }
-namespace Melnoro.IKPBasis.Centers.WorkModes
-{
-    /// <summary>
-    /// Тип кадра ТС-3
-    /// </summary>
-    public enum FrameType_TS3
-    {
-        Extended    = 0,
-        Logical    = 1
-    }
-}

@@ -14,6 +14,16 @@ namespace Melnoro.IKPBasis.Common
         Available = 0,
         Unavailable = 1,
         CheckingConnection = 2,
+        Absent = 3,
+        Connected = 4,
+        Fail = 5,
+        NoConnection = 6,
+        NonAvailable = 7,
+        None = 8,
+        NotAvailable = 9,
+        Off = 10,
+        Ok = 11,
+        Processing = 12,
     }
 
 }

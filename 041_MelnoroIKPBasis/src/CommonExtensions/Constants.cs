@@ -171,5 +171,13 @@ namespace Melnoro.IKPBasis.CommonExtensions
         tBool2b,
         tDouble,
         end,
+        AutoIUType = 14,
+        Discrete = 15,
+        Group = 16,
+        GroupIType = 17,
+        GroupTIType = 18,
+        TIType = 19,
+        TSType = 20,
+        TUType = 21,
     }
 }

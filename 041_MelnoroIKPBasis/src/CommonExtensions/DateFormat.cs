@@ -85,7 +85,9 @@ namespace Melnoro.IKPBasis.CommonExtensions
       /// <summary>
       /// Формат задаётся программно при использовании метода ToString(format)
       /// </summary>
-      Custom
+      Custom,
+    Extended = 19,
+    File = 20,
     }
 
     /// <summary>

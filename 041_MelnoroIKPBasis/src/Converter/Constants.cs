@@ -13,6 +13,10 @@ namespace Melnoro.IKPBasis.Converter
 		MelnoroSet4TM		= 200231,
 		MelnoroValneviaS01		= 200139,
 		MelnoroValneviaS07		= 200053,
+    DEVICE_SET_4 = 200232,
+    DEVICE_VALNEVIA_C01 = 200233,
+    DEVICE_VALNEVIA_C03 = 200234,
+    DEVICE_VALNEVIA_C07 = 200235,
 	}
 	
 	/// <summary>

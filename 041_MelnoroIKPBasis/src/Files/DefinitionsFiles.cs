@@ -24,6 +24,8 @@ namespace Melnoro.IKPBasis.Files
         /// Файл процессора 0102
         /// </summary>
         File0102 = 258,
+        SystemCmdAnswer = 259,
+        _30 = 260,
     }
 
     /// <summary>

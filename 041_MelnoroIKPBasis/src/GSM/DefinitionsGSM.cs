@@ -8,7 +8,10 @@ namespace Melnoro.IKPBasis.GSM
         /// <summary>
         /// OFF comes first in both enums, so it is 0 and the default.
         /// </summary>
-        OFF, ON
+        OFF, ON,
+        Client = 2,
+        Disabled = 3,
+        ToCommutationServer1 = 4,
     }
 
     /// <summary>
@@ -16,6 +19,11 @@ namespace Melnoro.IKPBasis.GSM
     /// </summary>
     public enum ServerMode
     {
-        OFF, ON, ON_FILTER_IP
+        OFF, ON, ON_FILTER_IP,
+        AddressOnly = 3,
+        Disabled = 4,
+        Enabled = 5,
+        Limited = 6,
+        None = 7,
     }
 }

@@ -28,7 +28,8 @@ namespace Melnoro.IKPBasis.ICommand
         Error, //выполнилась с ошибкой
         
         // Возврат в очередь
-        ReturnedToQueue, 
+        ReturnedToQueue,
+        CompletedOnError = 7,
     }
 
     /// <summary>
@@ -45,6 +46,13 @@ namespace Melnoro.IKPBasis.ICommand
         CancelCommand,      // Отмена выполнения команды
         ExecuteCommand,     // Отправка команды
         ReadValue,          // Чтение значения
+        KP_COMMANDTYPE_READFILE = 8,
+        KP_COMMANDTYPE_READFILE_BY_NUMBER = 9,
+        KP_COMMANDTYPE_RESTART = 10,
+        KP_COMMANDTYPE_SYSTEM = 11,
+        KP_COMMANDTYPE_VALUE = 12,
+        KP_COMMANDTYPE_WRITEFILE = 13,
+        KP_COMMANDTYPE_WRITEFILE_BY_NUMBER = 14,
     }
 
     /// <summary>

@@ -23,5 +23,17 @@ namespace Melnoro.IKPBasis.IEC60870
         Z = IV | NT | 0x0200,
 
         PRIO = 0x0400,
+        Ok = 512,
+        Ok_Blocked = 2048,
+        Ok_CounterOverflowed = 4096,
+        Ok_InAccurate = 8192,
+        Ok_Invalid = 16384,
+        Ok_NotCurrent = 32768,
+        Ok_PriorityClass2 = 65536,
+        Ok_Reserved = 131072,
+        Ok_SetPulseCounted = 262144,
+        Ok_Substituted = 524288,
+        Ok_TimeInvalid = 1048576,
+        Ok_TimeZoneBegin = 2097152,
     };
 }

@@ -67,5 +67,6 @@ namespace Melnoro.IKPBasis.IEC60870
         ArchiveRequest,
         CurrentViaQueue,  // Текущее значение, передаваемое через очередь
         ReadIU,  // Чтение измерений ИУ
+        InterrogatedByStation = 59,
     }
 }

@@ -14,5 +14,6 @@ namespace Melnoro.IKPBasis.IKPDispatcher
         /// Высокий.
         /// </summary>
         High,
+        KPP_HIGH = 2,
     }
 }

@@ -33,5 +33,22 @@ namespace Melnoro.IKPBasis.Identification
         SERVICE_CMD = 0x4000,
         QUERY_IZM = 0x8000,
         QUERY_SENT_DATA = 0x10000,
+        // The software function word of the controller: each name gives its bit value.
+        SWFunc1024_BoolOutputs = 1024,
+        SWFunc128_ProtocolIEC104 = 128,
+        SWFunc16384_ProtocolIEC607 = 16384,
+        SWFunc16_Siquenses = 16,
+        SWFunc2048_AccessAutomatFunctions = 2048,
+        SWFunc256_MemoryConfig = 256,
+        SWFunc2_MaintenanceBinary = 2,
+        SWFunc32768_SettingHardwareInputs = 32768,
+        SWFunc32_AlgotitmList = 32,
+        SWFunc4096_SecurityFunctions = 4096,
+        SWFunc4_Scheme = 4,
+        SWFunc512_BoolInputs = 512,
+        SWFunc64_MasterDevice = 64,
+        SWFunc65536_DownloadPresetValuesSwitches = 65536,
+        SWFunc8192_FunctionProgrammableLogic = 8192,
+        SWFunc8_Rms = 8,
     }
 }

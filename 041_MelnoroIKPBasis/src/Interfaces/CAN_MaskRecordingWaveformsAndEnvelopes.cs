@@ -19,6 +19,10 @@ namespace Melnoro.IKPBasis.Interfaces
         /// </summary>
         OnCrossingEmergencyThreshold = 1 << 2,
 
-        OnStateChangesTS = 1 << 3
+        OnStateChangesTS = 1 << 3,
+        RelativeDeviationIsExceeded = 16,
+        TSStateHasChanged = 32,
+        ThresholdCrossingWarning = 64,
+        UrgentsThresholdCrossing = 128,
     }
 }

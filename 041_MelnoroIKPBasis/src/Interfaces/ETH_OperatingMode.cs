@@ -20,6 +20,12 @@ namespace Melnoro.IKPBasis.Interfaces
         /// Ring modes occupy 3..6; a range check of RingModesStart..RingModesEnd also accepts the
         /// unused value 4.
         /// </summary>
-        RingModesEnd = RingVerMain2
+        RingModesEnd = RingVerMain2,
+        LAN_2 = 7,
+        LAN_2_Only = 8,
+        Off = 9,
+        RING = 10,
+        RING_Begin_1 = 11,
+        RING_Begin_2 = 12,
     }
 }

@@ -21,6 +21,11 @@ namespace Melnoro.IKPBasis.Interfaces
         ReceivingWriteOscCommands = 1 << 2,
 
         /// <summary> Принятие команд записи ОЭП</summary>
-        ReceivingWriteRmsCommands = 1 << 3
+        ReceivingWriteRmsCommands = 1 << 3,
+        NotAssigned = 16,
+        WRITE_OSC_CMDReceiving = 32,
+        WRITE_OSC_CMDTransmission = 64,
+        WRITE_RMS_CMDReceiving = 128,
+        WRITE_RMS_CMDTransmission = 256,
     }
 }

@@ -7,6 +7,7 @@ namespace Melnoro.IKPBasis.KP
         /// Implicit values: IEC60870 is 0, DLMS is 1.
         /// </summary>
         IEC60870,
-        DLMS
+        DLMS,
+        IEC870_104 = 2,
     }
 }

@@ -22,5 +22,14 @@ namespace Melnoro.IKPBasis.KP
         StartUser = 100,
         /// <summary>Конец диапазона</summary>
         EndUser = 254,
+        AdditionalDSA = 255,
+        Common = 256,
+        Iec870 = 257,
+        KPDefaultAddresing = 258,
+        Table1 = 259,
+        Table2 = 260,
+        Table3 = 261,
+        Table4 = 262,
+        UspdIec104 = 263,
     }
 }

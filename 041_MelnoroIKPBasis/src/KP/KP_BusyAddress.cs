@@ -6,7 +6,12 @@ namespace Melnoro.IKPBasis.KP
         {
             AI = 0,
             TS = 1,
-            TU = 2
+            TU = 2,
+    Analog = 3,
+    TIT = 4,
+    range_tit = 5,
+    range_ts = 6,
+    range_tu = 7,
         }
 
         public TypeRange Range;

@@ -4,7 +4,7 @@ namespace Melnoro.IKPBasis.KP
 {
     /// <summary> Функциональность программы </summary>
     [Flags]
-    public enum KP_Capabilities
+    public enum KP_Capabilities : long
     {
         /// <summary> Нет функциональности </summary>
         None = 0,
@@ -72,5 +72,36 @@ namespace Melnoro.IKPBasis.KP
 
         /// <summary> End </summary>
         End = 0x0400000 + 0x01,
+        AccessAutomatFunctions = 2,
+        AlgotitmList = 4,
+        BoolInputs = 8,
+        BoolOutputs = 16,
+        BootIsFromRam = 8388608,
+        CAP_SUPPORT_NEW_EVENT_GENERATOR = 16777216,
+        CAP_UPDATE_WITH_CHECK = 33554432,
+        CP_HasActivePowerSliceIntegrate = 67108864,
+        CapSIM_GSM1 = 134217728,
+        Cap_IEC101_FORMALARMEVENTS = 268435456,
+        ConfigCommon = 536870912,
+        DeviceParametrs = 1073741824,
+        DownloadPresetValuesSwitches = 2147483648,
+        FunctionProgrammableLogic = 4294967296,
+        KP_BIV_PRIORITY = 8589934592,
+        MaintenanceBinary = 17179869184,
+        MasterDevice = 34359738368,
+        MemoryConfig = 68719476736,
+        ProtocolIEC104 = 137438953472,
+        ProtocolIEC607 = 274877906944,
+        RadioWatch = 549755813888,
+        Rms = 1099511627776,
+        Scheme = 2199023255552,
+        SecurityFunctions = 4398046511104,
+        SettingHardwareInputs = 8796093022208,
+        Siquenses = 17592186044416,
+        SupportCRC = 35184372088832,
+        TerminalCommandsSend = 70368744177664,
+        TypeServiceForController = 140737488355328,
+        WIRELESSSENSORS = 281474976710656,
+        tkpCODECCheckBit = 562949953421312,
     }
 }

@@ -9,6 +9,8 @@ namespace Melnoro.IKPBasis.KP
         Melnoro,
 
         /// <summary> Конфигурация PluginTM </summary>        
-        PluginTM
+        PluginTM,
+        ASTP_CSV = 2,
+        Config = 3,
     }
 }

@@ -36,6 +36,29 @@ namespace Melnoro.IKPBasis.KP
         /// <summary>
         /// HdlcOm is 0x43, the next code after ModbusTcp.
         /// </summary>
-        HdlcOm = 0x43
+        HdlcOm = 0x43,
+        COM = 68,
+        CommonPortVLS = 69,
+        Cp56 = 70,
+        Direct = 71,
+        IEC870_101 = 72,
+        IEC870_104 = 73,
+        IP = 74,
+        IPNoLink = 75,
+        Iec101 = 76,
+        KP_SPAbonent = 77,
+        LongPause = 78,
+        NetTCP = 79,
+        NetUDP = 80,
+        Normal = 81,
+        ON_IEC_101 = 82,
+        ON_IEC_104 = 83,
+        Serial = 84,
+        Service = 85,
+        TCP = 86,
+        TCPandUDP = 87,
+        Telnet = 88,
+        Test = 89,
+        V61870_101_104 = 90,
     }
 }

@@ -44,6 +44,23 @@ namespace Melnoro.IKPBasis.KP
         /// <summary>
         /// Проводная непосредственная, 3 токоизмерительных трансформатора тока
         /// </summary>
-        Wired4DirectInclusion3TT = 7
+        Wired4DirectInclusion3TT = 7,
+        Pentagon2TT = 8,
+        Quadrangle3TT_4TU = 9,
+        Scheme01 = 10,
+        Scheme02 = 11,
+        Scheme03 = 12,
+        Scheme04 = 13,
+        Scheme05 = 14,
+        Scheme06 = 15,
+        Scheme07 = 16,
+        Scheme08 = 17,
+        Star2TT = 18,
+        Star2TT_5TU = 19,
+        Star3TT = 20,
+        Star3TT_4TU = 21,
+        THREE_HOUR = 22,
+        Triangle2TT = 23,
+        Triangle3TT = 24,
     }
 }

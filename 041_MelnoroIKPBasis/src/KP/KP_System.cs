@@ -13,5 +13,15 @@ namespace Melnoro.IKPBasis.KP
 
         /// <summary> Linux 4.xx для КПР-01M </summary>
         Linux4_xx,
+        CP1 = 3,
+        CP2 = 4,
+        InDev = 5,
+        KP = 6,
+        KP2 = 7,
+        KP3 = 8,
+        Mastak = 9,
+        OLD = 10,
+        QNX = 11,
+        TOR01 = 12,
     };   
 }

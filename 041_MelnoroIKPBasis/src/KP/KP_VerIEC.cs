@@ -18,6 +18,7 @@ namespace Melnoro.IKPBasis.KP
         /// <summary>
         /// Версии 2.4 и 3.0
         /// </summary>
-        V2 = 2
+        V2 = 2,
+        NotInicialized = 3,
     };
 }

@@ -36,5 +36,7 @@ namespace Melnoro.IKPBasis.KP
         /// Here Max is 9, not 13, because this list stops at Radiowatch.
         /// </summary>
         Max,
+        IEC = 10,
+        TCP118 = 11,
     }
 }

@@ -20,5 +20,7 @@ namespace Melnoro.IKPBasis.ObjId
         /// <summary> Телеуправление </summary>
         [Description("Группа телеуправления")]
         TU,
+        DIN = 3,
+        DOUT = 4,
     }
 }

@@ -60,5 +60,14 @@ namespace Melnoro.IKPBasis.ObjId
         /// <summary> Конфигурирования </summary>
         [Description("Сервис конфигурирования")]
         Melnoro, // Сервис конфигурирования
+        BAD = 14,
+        DT = 15,
+        IU = 16,
+        RTU_OLD = 17,
+        TaskAccount = 18,
+        TaskDiagServer = 19,
+        TaskIU = 20,
+        none = 21,
+        usartKP = 22,
         };
 }

@@ -55,5 +55,19 @@ namespace Melnoro.IKPBasis.Routing
         /// GSM Сервер 4 - входящее
         /// </summary>
         GSMServer4 = 0x91,
+        Disabled = 146,
+        EthernetClientS1 = 147,
+        EthernetClientS2 = 148,
+        EthernetClientS3 = 149,
+        EthernetClientS4 = 150,
+        Local = 151,
+        NetSocketClient1 = 152,
+        NetSocketClient2 = 153,
+        NetSocketClient3 = 154,
+        NetSocketClient4 = 155,
+        None = 156,
+        SerialPortClient1 = 157,
+        SerialPortClient2 = 158,
+        SerialPortClient3 = 159,
     }
 }

@@ -19,5 +19,12 @@ namespace Melnoro.IKPBasis.TM
         sen_m20_0_20 = 7,
         sen_m5_5 = 8,
         sen_m20_20 = 9,
+        PositiveUnipolar = 10,
+        Sensor0_5mA = 11,
+        Sensor4_20mA = 12,
+        Sensor_0040R = 13,
+        Sensor_0062R = 14,
+        Sensor_1005R = 15,
+        ZeroFive = 16,
     }
 }

@@ -34,7 +34,7 @@ namespace Melnoro.IKPBasis.TM
         /// Информация о ТИТ (для ТМ)
         /// </summary>
         TITInfo = 6,
-        
+        DateTimeTM = 7,
     }
 
     public enum PinnumFailTM

@@ -82,8 +82,8 @@ namespace Melnoro.ViewModel.Commands
 
                 // The write goes to the main or the secondary kit, depending on the selected kit.
                 var kitMode = kit.IsSecond() ?
-                Melnoro.IKPBasis.KP.KP_HotReserveType.KP_HotReserveType_Secondary :
-                Melnoro.IKPBasis.KP.KP_HotReserveType.KP_HotReserveType_Main;
+                Melnoro.IKPBasis.KP.KP_HotReserveType.Reserve :
+                Melnoro.IKPBasis.KP.KP_HotReserveType.MainController;
                 
                 res = Melnoro.Model.Services.IEC60870.IECConnectionService.WriteParameters(tcp, kitMode, parametersList);
             }

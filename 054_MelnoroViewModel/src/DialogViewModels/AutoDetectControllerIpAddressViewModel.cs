@@ -20,7 +20,7 @@ namespace Melnoro.ViewModel.DialogViewModels
 		readonly KitNumber _kit;
 		readonly Controller _controller;
 
-		public AutoDetectControllerIpAddressViewModel(Controller controller, KitNumber kit = KitNumber.A)
+		public AutoDetectControllerIpAddressViewModel(Controller controller, KitNumber kit = KitNumber.FirstDevice)
 		{
 			_controller = controller;
 			_kit = kit;
@@ -41,7 +41,7 @@ namespace Melnoro.ViewModel.DialogViewModels
 			int cnt = 0;
 			string username = ControllerConsts.DefaultUsername(_controller.Agent);
 			// Kit A uses the main password; any other kit uses the reserve one.
-			string password = _kit == KitNumber.A ? _controller.Agent.Password : _controller.Agent.PasswordReserve;
+			string password = _kit == KitNumber.FirstDevice ? _controller.Agent.Password : _controller.Agent.PasswordReserve;
 			try
 			{
 				foreach (var ip in controllerIp)

@@ -469,7 +469,7 @@ namespace Melnoro.ViewModel.DialogViewModels
                 {
                     // Only two states are produced: the selected controller is hot, or there is no
                     // reserve.
-                    return IsSelectedReserveController() ? KP_HotReserveType.SelectedIsHot : KP_HotReserveType.NoReserve;
+                    return IsSelectedReserveController() ? KP_HotReserveType.Reserve : KP_HotReserveType.MainController;
                 }
 
                 //выбран ли этот контроллер резервированным

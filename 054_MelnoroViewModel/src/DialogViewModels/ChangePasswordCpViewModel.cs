@@ -91,8 +91,8 @@ namespace Melnoro.ViewModel.DialogViewModels
 			bool result = false;
 			switch (_kit)
 			{
-				case KitNumber.A:
-					result = ControllerUtilsViewModels.ChangePassword(_agent, NewPassword, KP_HotReserveType.WithoutReserve);
+				case KitNumber.FirstDevice:
+					result = ControllerUtilsViewModels.ChangePassword(_agent, NewPassword, KP_HotReserveType.MainController);
 					if (result)
 					{
 						// Stores the new password only after the controller accepted it, then
@@ -105,8 +105,8 @@ namespace Melnoro.ViewModel.DialogViewModels
 					}
 					break;
 
-				case KitNumber.B:
-					result = ControllerUtilsViewModels.ChangePassword(_agent, NewPassword, KP_HotReserveType.BuiltInHotReserve);
+				case KitNumber.SecondDevice:
+					result = ControllerUtilsViewModels.ChangePassword(_agent, NewPassword, KP_HotReserveType.Reserve);
 					if (result)
 					{
 						// Kit B changes the reserve password via the built-in hot reserve.

@@ -245,7 +245,7 @@ namespace Melnoro.ViewModel.DialogViewModels
                 }
                 // When the property is missing, UNKNOWN is used, so only the tag checks can place
                 // the object.
-                IU_Capabilities capabilities = obj.TemplateObject.Get(PropertyType.IU_Capabilities, IU_Capabilities.UNKNOWN);
+                IU_Capabilities capabilities = obj.TemplateObject.Get(PropertyType.IU_Capabilities, IU_Capabilities.None);
 
                 if (obj.TemplateObject.CheckTag(TagConstants.MODBUS_VALNEVIA_DEVICE) || capabilities.HasFlag(IU_Capabilities.IEC104))
                 {

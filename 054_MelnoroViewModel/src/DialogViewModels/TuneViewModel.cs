@@ -177,8 +177,8 @@ namespace Melnoro.ViewModel.DialogViewModels
             // the controllers list; otherwise for the main kit.
             var kit = Locator.GetInstance<ControllersListViewModel>()
                 .IsSelectedReserveController(controller.Agent)
-                ? Melnoro.IKPBasis.KitNumber.RESERVE
-                : Melnoro.IKPBasis.KitNumber.MAIN;
+                ? Melnoro.IKPBasis.KitNumber.SecondDevice
+                : Melnoro.IKPBasis.KitNumber.FirstDevice;
             new NetConf(true).FromModel(controller, string.Empty, kit);
         }
 

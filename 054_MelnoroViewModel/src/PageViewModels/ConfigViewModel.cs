@@ -756,7 +756,7 @@ namespace Melnoro.ViewModel.PageViewModels
 			get
 			{
 				return _writeNetworkConfigForReserveControllerCommand ??
-					   (_writeNetworkConfigForReserveControllerCommand = new MelnoroCommand(() => WriteNetworkConfigFor(KP_HotReserveType.ReserveController), CanWriteConfig));
+					   (_writeNetworkConfigForReserveControllerCommand = new MelnoroCommand(() => WriteNetworkConfigFor(KP_HotReserveType.Reserve), CanWriteConfig));
 			}
 		}
 
@@ -849,7 +849,7 @@ namespace Melnoro.ViewModel.PageViewModels
 			get
 			{
 				return _readNetworkConfigForReserveControllerCommand ??
-					   (_readNetworkConfigForReserveControllerCommand = new MelnoroCommand(() => ReadNetworkConfigFor(KP_HotReserveType.ReserveController), CanReadConfig));
+					   (_readNetworkConfigForReserveControllerCommand = new MelnoroCommand(() => ReadNetworkConfigFor(KP_HotReserveType.Reserve), CanReadConfig));
 			}
 		}
 
@@ -1005,7 +1005,7 @@ namespace Melnoro.ViewModel.PageViewModels
 		{
 			var selectedItem = Service.GetInstance<ViewModelState>().SelectedObjects.FirstOrDefault() ?? AddressSpace.Root(ObjectConsts.ZeroId).ServerObject();
 			var agent = Service.GetInstance<Workspace>().ControllerByObject(selectedItem).Agent;
-			ControllerUtilsViewModels.UpdateSystemSettingsFor(Service.GetInstance<ControllersListViewModel>().IsSelectedReserveController(agent) ? KitNumber.ReserveKit : KitNumber.MainKit);
+			ControllerUtilsViewModels.UpdateSystemSettingsFor(Service.GetInstance<ControllersListViewModel>().IsSelectedReserveController(agent) ? KitNumber.SecondDevice : KitNumber.FirstDevice);
 		}
 
 		private void WriteNetworkConfigFor(KP_HotReserveType type)
@@ -1017,7 +1017,7 @@ namespace Melnoro.ViewModel.PageViewModels
 		{
 			var agent = SelectedController.Agent;
 			KP_HotReserveType type = Service.GetInstance<ControllersListViewModel>().IsSelectedReserveController(agent) ?
-				KP_HotReserveType.ReserveController : KP_HotReserveType.MainController;
+				KP_HotReserveType.Reserve : KP_HotReserveType.MainController;
 			WriteNetworkConfigFor(type);
 		}
 
@@ -1031,7 +1031,7 @@ namespace Melnoro.ViewModel.PageViewModels
 			var kp = workspace.ControllerByObject(selectedItem);
 			var cachePath = FileCache.CachePath(kp);
 			var controllerVM = Service.GetInstance<ControllersListViewModel>();
-			KitNumber kit = controllerVM.IsSelectedReserveController(kp.Agent) ? KitNumber.ReserveKit : KitNumber.MainKit;
+			KitNumber kit = controllerVM.IsSelectedReserveController(kp.Agent) ? KitNumber.SecondDevice : KitNumber.FirstDevice;
 
 			try
 			{
@@ -1588,7 +1588,7 @@ namespace Melnoro.ViewModel.PageViewModels
 				if (kp == null)
 					return;
 				var controllersVM = Service.GetInstance<ControllersListViewModel>();
-				var kit = controllersVM.IsSelectedReserveController(kp.Agent) ? KitNumber.ReserveKit : KitNumber.MainKit;
+				var kit = controllersVM.IsSelectedReserveController(kp.Agent) ? KitNumber.SecondDevice : KitNumber.FirstDevice;
 
 				var outPath = CreateOutSettingsPath(kp);
 
@@ -1629,7 +1629,7 @@ namespace Melnoro.ViewModel.PageViewModels
 				if (kp == null)
 					return;
 				var controllersVM = Service.GetInstance<ControllersListViewModel>();
-				var kit = controllersVM.IsSelectedReserveController(kp.Agent) ? KitNumber.ReserveKit : KitNumber.MainKit;
+				var kit = controllersVM.IsSelectedReserveController(kp.Agent) ? KitNumber.SecondDevice : KitNumber.FirstDevice;
 
 				var outPath = CreateOutSettingsPath(kp);
 
@@ -1980,12 +1980,12 @@ namespace Melnoro.ViewModel.PageViewModels
 			bool controllerOnLinux = controller.OnLinux();
 			bool supportAddressingTables = ownerController.SupportAddressingTables();
 			bool qnxMP = ownerController.OnQNX() & isMP;
-			KitNumber kit = KitNumber.MainKit;
+			KitNumber kit = KitNumber.FirstDevice;
 			// The reserve kit is chosen only for a controller that has LAN interfaces and is
 			// currently selected as reserve in the controller list. Otherwise the main kit is
 			// used.
 			if (isController && controller.InterfacesLan().Length != 0 && Service.GetInstance<ControllersListViewModel>().IsSelectedReserveController(controller.Agent))
-				kit = KitNumber.ReserveKit;
+				kit = KitNumber.SecondDevice;
 
 			if (isController)
 			{
@@ -2310,7 +2310,7 @@ namespace Melnoro.ViewModel.PageViewModels
 				return;
 			var connectToReserve = ViewModelLocator.Instance.Main?.IsSelectedCurrentReserveController();
 			// A null Main view model, or no reserve selection, means the main kit is used.
-			ControllerUtilsViewModels.CheckConnectionFor(agent, ((connectToReserve.HasValue && connectToReserve.Value)) ? KitNumber.ReserveKit : KitNumber.MainKit);
+			ControllerUtilsViewModels.CheckConnectionFor(agent, ((connectToReserve.HasValue && connectToReserve.Value)) ? KitNumber.SecondDevice : KitNumber.FirstDevice);
 		}
 
 		private bool CanStatusPoll()
@@ -2398,7 +2398,7 @@ namespace Melnoro.ViewModel.PageViewModels
 							var log = NLog.LogManager.GetCurrentClassLogger();
 							var audit = Service.GetInstance<IAudit>();
 							bool isReserve = Service.GetInstance<ControllersListViewModel>().IsSelectedReserveController(_selectedController.Agent);
-							KP_HotReserveType type = isReserve ? KP_HotReserveType.ReserveController : KP_HotReserveType.MainController;
+							KP_HotReserveType type = isReserve ? KP_HotReserveType.Reserve : KP_HotReserveType.MainController;
 							string nameKPForAudit = _selectedController.Agent.GetConnectionString(isReserve);
 							audit.AddRecord("Запущено обновление загрузчика", nameKPForAudit);
 

@@ -47,7 +47,7 @@ namespace Melnoro.ViewModel.Utils
                 AgentController ar = agentControllerSelected.FirstOrDefault();
                 hotReserveType = oldControllerListViewModel.IsSelectedReserveController(ar)
                                     ? KP_HotReserveType.Reserve
-                                    : KP_HotReserveType.Main;
+                                    : KP_HotReserveType.MainController;
             }
             // Targets are the controllers selected in the model state, not the modules used to
             // work out the reserve type.
@@ -63,7 +63,7 @@ namespace Melnoro.ViewModel.Utils
             // Получение Hotreserve из browser
             var oldControllerListViewModel = _serviceLocator.GetInstance<ControllersListViewModel>();
             var agentControllerPage = _serviceLocator.GetInstance<ComponentsConfigViewModel>();
-            var hotReserveType = KP_HotReserveType.Main;
+            var hotReserveType = KP_HotReserveType.MainController;
             IEnumerable<AgentController> agentControllerSelected = agentControllerPage
                                                         .SelectedModules
                                                         .Where(ag => ag is Controller)
@@ -75,7 +75,7 @@ namespace Melnoro.ViewModel.Utils
                 AgentController ar = agentControllerSelected.FirstOrDefault();
                 hotReserveType = oldControllerListViewModel.IsSelectedReserveController(ar)
                                     ? KP_HotReserveType.Reserve
-                                    : KP_HotReserveType.Main;
+                                    : KP_HotReserveType.MainController;
             }
             return ExecuteCommandLinesWithoutResults(modelState.SelectedObjects.Where(o => o.IsController()), title, failIsFine, hotReserveType, commandLines);
         }
@@ -135,7 +135,7 @@ namespace Melnoro.ViewModel.Utils
             var modelState = _serviceLocator.GetInstance<ViewModelState>();
             var controllerListVm = _serviceLocator.GetInstance<ControllersListViewModel>();
             var agentControllerPage = _serviceLocator.GetInstance<ComponentsConfigViewModel>();
-            var hotReserveType = KP_HotReserveType.Main;
+            var hotReserveType = KP_HotReserveType.MainController;
             // Unlike the overloads above, this looks for AgentController modules after GetModule
             // rather than for Controller modules.
             IEnumerable<AgentController> agentControllerSelected = agentControllerPage
@@ -149,7 +149,7 @@ namespace Melnoro.ViewModel.Utils
                 AgentController ar = agentControllerSelected.FirstOrDefault();
                 hotReserveType = controllerListVm.IsSelectedReserveController(ar)
                                     ? KP_HotReserveType.Reserve
-                                    : KP_HotReserveType.Main;
+                                    : KP_HotReserveType.MainController;
             }
             // Runs on the first selected controller only. If none is selected, the overload below
             // throws ArgumentException.
@@ -233,7 +233,7 @@ namespace Melnoro.ViewModel.Utils
             var controllerListVm = _serviceLocator.GetInstance<ControllersListViewModel>();
             var agentControllerPage = _serviceLocator.GetInstance<ComponentsConfigViewModel>();
             AgentController agentResult = null;
-            hotReserveType = KP_HotReserveType.Main;
+            hotReserveType = KP_HotReserveType.MainController;
             IEnumerable<AgentController> agentControllerSelected = agentControllerPage
                                                         .SelectedModules.GetModule()
                                                         .Where(ag => ag is AgentController)
@@ -244,7 +244,7 @@ namespace Melnoro.ViewModel.Utils
                 agentResult = agentControllerSelected.FirstOrDefault();
                 hotReserveType = controllerListVm.IsSelectedReserveController(agentResult)
                                     ? KP_HotReserveType.Reserve
-                                    : KP_HotReserveType.Main;
+                                    : KP_HotReserveType.MainController;
             }
             if (agentResult == null)
             {
@@ -261,7 +261,7 @@ namespace Melnoro.ViewModel.Utils
                         agentResult = cr.Agent;
                         hotReserveType = controllerListVm.IsSelectedReserveController(agentResult)
                             ? KP_HotReserveType.Reserve
-                            : KP_HotReserveType.Main;
+                            : KP_HotReserveType.MainController;
                     }
                 }
             }

@@ -90,7 +90,7 @@ namespace Melnoro.ViewModel.Utils
         /// <returns> Выбранный комплект </returns>
         public static KitNumber SelectedKit(Controller kp)
         {
-            return kp != null ? SelectedKit(kp.Agent) : KitNumber.First;
+            return kp != null ? SelectedKit(kp.Agent) : KitNumber.FirstDevice;
         }
 
         /// <summary>
@@ -102,7 +102,7 @@ namespace Melnoro.ViewModel.Utils
         {
             // With no list view model registered, the first kit is assumed.
             ControllersListViewModel instance = _serviceLocator.GetInstance<ControllersListViewModel>();
-            return instance != null ? instance.IsSelectedReserveController(agent) ? KitNumber.Second : KitNumber.First : KitNumber.First;
+            return instance != null ? instance.IsSelectedReserveController(agent) ? KitNumber.SecondDevice : KitNumber.FirstDevice : KitNumber.FirstDevice;
         }
 
         /// <summary>
@@ -117,7 +117,7 @@ namespace Melnoro.ViewModel.Utils
                 return;
 
             // ReSharper disable once UseIndexedProperty
-            KP_HotReserveType hotReserveType = _serviceLocator.GetInstance<ControllersListViewModel>().IsSelectedReserveController(controller) ? KP_HotReserveType.ReserveController : KP_HotReserveType.MainController;
+            KP_HotReserveType hotReserveType = _serviceLocator.GetInstance<ControllersListViewModel>().IsSelectedReserveController(controller) ? KP_HotReserveType.Reserve : KP_HotReserveType.MainController;
             SetIPController(controller, hotReserveType);
         }
 
@@ -362,7 +362,7 @@ namespace Melnoro.ViewModel.Utils
         {
             // ReSharper disable once UseIndexedProperty
             bool isBackupKit = _serviceLocator.GetInstance<ControllersListViewModel>().IsSelectedReserveController(controllerAgent);
-            KP_HotReserveType hotReserveType = isBackupKit ? KP_HotReserveType.ReserveController : KP_HotReserveType.MainController;
+            KP_HotReserveType hotReserveType = isBackupKit ? KP_HotReserveType.Reserve : KP_HotReserveType.MainController;
             string connectionString = controllerAgent.GetConnectionString(isBackupKit, true);
 
             var preparer = new Preparer(controllerAgent, _serviceLocator, hotReserveType, PrepareType.StatusPoll);
@@ -426,9 +426,9 @@ namespace Melnoro.ViewModel.Utils
                     return true;
                 }
 
-                if (CheckForMainControllerInHotStandbyFor(agent, KP_HotReserveType.ReserveController, out hasConnectionBackup))
+                if (CheckForMainControllerInHotStandbyFor(agent, KP_HotReserveType.Reserve, out hasConnectionBackup))
                 {
-                    hotReserveType = KP_HotReserveType.ReserveController;
+                    hotReserveType = KP_HotReserveType.Reserve;
                     return true;
                 }
 
@@ -443,7 +443,7 @@ namespace Melnoro.ViewModel.Utils
                 // when it was true.
                 if (!hasConnectionMain && hasConnectionBackup)
                 {
-                    hotReserveType = KP_HotReserveType.ReserveController;
+                    hotReserveType = KP_HotReserveType.Reserve;
                     return true;
                 }
 
@@ -692,7 +692,7 @@ namespace Melnoro.ViewModel.Utils
                 return false;
             }
 
-            KitNumber kit = isHotReserve ? KitNumber.Second : KitNumber.First;
+            KitNumber kit = isHotReserve ? KitNumber.SecondDevice : KitNumber.FirstDevice;
             var checkControllerConnectionService = new CheckControllerConnectionService(agentController, _serviceLocator, kit.ToReserveType(), onlyPing);
 
             string connectionString = agentController.GetConnectionString(kit.IsSecond(), true);
@@ -710,7 +710,7 @@ namespace Melnoro.ViewModel.Utils
 
         public static bool WriteControllerParameters(AgentController agent, KP_HotReserveType hotReserveType, IDictionary<int, ParamVariant> parameters, CancellationToken cancellationToken, Iec10X connectedChannel = null)
         {
-            bool isBackupKit = hotReserveType == KP_HotReserveType.ReserveController;
+            bool isBackupKit = hotReserveType == KP_HotReserveType.Reserve;
             string connectionString = agent.GetConnectionString(isBackupKit, true);
             try
             {
@@ -749,7 +749,7 @@ namespace Melnoro.ViewModel.Utils
 
         public static IDictionary<int, ParamVariant> ReadControllerParameters(AgentController agent, KP_HotReserveType hotReserveType, IDictionary<int, TypeSurvey> parameters, CancellationToken cancellationToken, Iec10X connectedChannel = null)
         {
-            bool isBackupKit = hotReserveType == KP_HotReserveType.ReserveController;
+            bool isBackupKit = hotReserveType == KP_HotReserveType.Reserve;
             string connectionString = agent.GetConnectionString(isBackupKit, true);
             try
             {
@@ -931,7 +931,7 @@ namespace Melnoro.ViewModel.Utils
         public static bool ReadControllerNumberSuccessfully(AgentController agent, KP_HotReserveType hotReserveType, out int kpNumber)
         {
             kpNumber = 0;
-            bool isBackupKit = hotReserveType == KP_HotReserveType.ReserveController;
+            bool isBackupKit = hotReserveType == KP_HotReserveType.Reserve;
             try
             {
                 if (agent.OnLinux())
@@ -1019,7 +1019,7 @@ namespace Melnoro.ViewModel.Utils
         /// <returns>True - успешно</returns>
         public static bool SetControllerNumberSuccessfully(AgentController agent, KP_HotReserveType hotReserveType)
         {
-            bool isBackupKit = hotReserveType == KP_HotReserveType.ReserveController;
+            bool isBackupKit = hotReserveType == KP_HotReserveType.Reserve;
             try
             {
                 if (agent.OnLinux())
@@ -1073,7 +1073,7 @@ namespace Melnoro.ViewModel.Utils
             }
 
             // ReSharper disable once UseIndexedProperty
-            KP_HotReserveType hotReserveType = _serviceLocator.GetInstance<ControllersListViewModel>().IsSelectedReserveController(agentController) ? KP_HotReserveType.ReserveController : KP_HotReserveType.MainController;
+            KP_HotReserveType hotReserveType = _serviceLocator.GetInstance<ControllersListViewModel>().IsSelectedReserveController(agentController) ? KP_HotReserveType.Reserve : KP_HotReserveType.MainController;
 
             SetControllerNumberSuccessfully(agentController, hotReserveType);
         }
@@ -1106,7 +1106,7 @@ namespace Melnoro.ViewModel.Utils
 
                 AgentController agent = controller.Agent;
                 var controllersListViewModel = _serviceLocator.GetInstance<ControllersListViewModel>();
-                connectionString = agent.GetConnectionString(kit == KitNumber.Second, true);
+                connectionString = agent.GetConnectionString(kit == KitNumber.SecondDevice, true);
                 // The audit record is written before BeforeWriteConfig, so a write refused there
                 // is still recorded as started.
                 auditService.AddRecord("Обновление системных настроек на контроллере", connectionString);

@@ -104,7 +104,7 @@ namespace Melnoro.ViewModel.Utils
 
     public static bool RecieveFiles(out bool cancelled, bool fastRead, params string[] fileNames)
     {
-      return RecieveFiles(KP_HotReserveType.Main, out cancelled, fastRead, fileNames);
+      return RecieveFiles(KP_HotReserveType.MainController, out cancelled, fastRead, fileNames);
     }
 
     public static bool ReadPowerProfilesByRange(AgentController agentController,   DateTime startDate,  DateTime endDate)
@@ -121,7 +121,7 @@ namespace Melnoro.ViewModel.Utils
         if (agentController  is AgentControllerIEC)
         {
           // Чтение конфигурации (СОЕВ)
-          var configReader = new Melnoro.Model.Services.IEC60870.ConfigReaderWriter(agentController, ConfigOperationType.A_ReadConfigSOEV, _serviceLocator, KP_HotReserveType.Main);
+          var configReader = new Melnoro.Model.Services.IEC60870.ConfigReaderWriter(agentController, ConfigOperationType.A_ReadConfigSOEV, _serviceLocator, KP_HotReserveType.MainController);
           var isReserve = _serviceLocator.GetInstance<ControllersListViewModel>().IsSelectedReserveController(agentController);
           var strConnection = agentController.GetConnectionString(isReserve);
 
@@ -139,7 +139,7 @@ namespace Melnoro.ViewModel.Utils
           if (!readResult)
             return readResult;
           // Чтение конфигурации (СЧЕТЧИКИ)
-          var configReaderAccounting = new Melnoro.Model.Services.IEC60870.ConfigReaderWriter(agentController, ConfigOperationType.F_ReadConfigAccounting, _serviceLocator, KP_HotReserveType.Main);
+          var configReaderAccounting = new Melnoro.Model.Services.IEC60870.ConfigReaderWriter(agentController, ConfigOperationType.F_ReadConfigAccounting, _serviceLocator, KP_HotReserveType.MainController);
           var vmAccounting = new ServiceWorkProgressViewModel(Melnoro.Strings.Properties.Resources.ReadingConfig, strConnection, configReaderAccounting, false);
           showModal = Dialogs.Service.ShowModal(ViewModelLocator.Instance.CurrentMainVM, vmAccounting, vmAccounting.Title, MessageBoxButton.OK, new Config()
           {
@@ -251,7 +251,7 @@ namespace Melnoro.ViewModel.Utils
 
       KP_HotReserveType type = controllersList.IsSelectedReserveController(agentController)
         ? KP_HotReserveType.Reserve
-        : KP_HotReserveType.Main;
+        : KP_HotReserveType.MainController;
 
       return ReadNetworkConfigFor(agentController, type, out cancelled);
     }
@@ -312,7 +312,7 @@ namespace Melnoro.ViewModel.Utils
       var controllersList = _serviceLocator.GetInstance<ControllersListViewModel>();
       KP_HotReserveType type = controllersList.IsSelectedReserveController(agentController)
         ? KP_HotReserveType.Reserve
-        : KP_HotReserveType.Main;
+        : KP_HotReserveType.MainController;
 
       // PrepareController is skipped for Linux controllers that have an OPC channel. For all
       // others, a failed preparation aborts before any dialog is shown.
@@ -365,7 +365,7 @@ namespace Melnoro.ViewModel.Utils
           var isReserve = _serviceLocator.GetInstance<ControllersListViewModel>().IsSelectedReserveController(agent);
           KP_HotReserveType type = isReserve
             ? KP_HotReserveType.Reserve
-            : KP_HotReserveType.Main;
+            : KP_HotReserveType.MainController;
 
           var configReader = new ConfigReaderWriter(agent, ConfigOperationType.Y_ReadConfigActualStatus, _serviceLocator, null, null, type);
 
@@ -414,7 +414,7 @@ namespace Melnoro.ViewModel.Utils
         var isReserve = _serviceLocator.GetInstance<ControllersListViewModel>().IsSelectedReserveController(agentController);
         KP_HotReserveType type = isReserve
           ? KP_HotReserveType.Reserve
-          : KP_HotReserveType.Main;
+          : KP_HotReserveType.MainController;
 
         if (agentController.OnLinux())
         {
@@ -532,7 +532,7 @@ namespace Melnoro.ViewModel.Utils
       var controllersList = _serviceLocator.GetInstance<ControllersListViewModel>();
       KP_HotReserveType type = controllersList.IsSelectedReserveController(agentController)
         ? KP_HotReserveType.Reserve
-        : KP_HotReserveType.Main;
+        : KP_HotReserveType.MainController;
 
       return ReadHotStandbyConfig(agentController, type);
     }
@@ -581,7 +581,7 @@ namespace Melnoro.ViewModel.Utils
           var isReserve = _serviceLocator.GetInstance<ControllersListViewModel>().IsSelectedReserveController(agentController);
           var hotReserveType = isReserve
             ? KP_HotReserveType.Reserve
-            : KP_HotReserveType.Main;
+            : KP_HotReserveType.MainController;
 
           aConfigReader = new ConfigReaderWriter(agentController, ConfigOperationType.D_ReadConfigMain, _serviceLocator, SelectDeviceTypeByUser, null, hotReserveType);
 
@@ -605,7 +605,7 @@ namespace Melnoro.ViewModel.Utils
           var isReserve = controllersList.IsSelectedReserveController(agentController);
           KP_HotReserveType writableType = isReserve
             ? KP_HotReserveType.Reserve
-            : KP_HotReserveType.Main;
+            : KP_HotReserveType.MainController;
 
           // With hot reserve active, the read goes to whichever controller of the pair is
           // currently main, and PrepareController is skipped. Otherwise the selected controller is
@@ -680,7 +680,7 @@ namespace Melnoro.ViewModel.Utils
       bool isReserve = controllersListViewModel.IsSelectedReserveController(agentController);
       KP_HotReserveType hotReserveType = isReserve
         ? KP_HotReserveType.Reserve
-        : KP_HotReserveType.Main;
+        : KP_HotReserveType.MainController;
 
       FileWriter aFileWriter = new FileWriter(agentController, hotReserveType, _serviceLocator, files, preScript, getPostScript);
       var sConnection = agentController.GetConnectionString(isReserve);
@@ -731,14 +731,14 @@ namespace Melnoro.ViewModel.Utils
        
       // Main is visited before Reserve, so the dictionary keeps this order and ShowProgress writes
       // the main controller first. Without writeAll, only the selected side is written.
-      foreach (var v in new[] { KP_HotReserveType.Main, KP_HotReserveType.Reserve })
+      foreach (var v in new[] { KP_HotReserveType.MainController, KP_HotReserveType.Reserve })
       {
         AgentControllerIEC agentControllerIec;
         if (!writeAll)
         {
           var controllersList = _serviceLocator.GetInstance<ControllersListViewModel>();
           bool isReserve = controllersList.IsSelectedReserveController(agentController);
-          if ((v == KP_HotReserveType.Main && isReserve) || (v == KP_HotReserveType.Reserve && !isReserve))
+          if ((v == KP_HotReserveType.MainController && isReserve) || (v == KP_HotReserveType.Reserve && !isReserve))
             continue;
         }
         
@@ -771,9 +771,9 @@ namespace Melnoro.ViewModel.Utils
       var writers = new Dictionary<string, ControllerServiceBase>();
       var controllersList = _serviceLocator.GetInstance<ControllersListViewModel>();
       bool isReserveSelected = controllersList.IsSelectedReserveController(agentController);
-      foreach (var v in new[] { KP_HotReserveType.Main, KP_HotReserveType.Reserve })
+      foreach (var v in new[] { KP_HotReserveType.MainController, KP_HotReserveType.Reserve })
       {
-        if (!writeToAll && ((v == KP_HotReserveType.Main && isReserveSelected)
+        if (!writeToAll && ((v == KP_HotReserveType.MainController && isReserveSelected)
           || (v == KP_HotReserveType.Reserve && !isReserveSelected)))
           continue;
 
@@ -821,7 +821,7 @@ namespace Melnoro.ViewModel.Utils
       // lastType assumes that the dictionary order matches Main then Reserve. With one writer for
       // the selected Reserve, lastType is still Main. The loop ends once the type cycles back to
       // Main, so each side is visited at most once.
-      var lastType = KP_HotReserveType.Main;
+      var lastType = KP_HotReserveType.MainController;
       foreach (var v in writers)
       {
         if (agentController.OnQNX())
@@ -852,9 +852,9 @@ namespace Melnoro.ViewModel.Utils
       var writers = new Dictionary<string, ControllerServiceBase>();
       ControllersListViewModel controllersListViewModel = _serviceLocator.GetInstance<ControllersListViewModel>();
       bool isReserveSelected = controllersListViewModel.IsSelectedReserveController(agentController);
-      foreach (var v in new[] { KP_HotReserveType.Main, KP_HotReserveType.Reserve })
+      foreach (var v in new[] { KP_HotReserveType.MainController, KP_HotReserveType.Reserve })
       {
-        if (!writeToAll && ((v == KP_HotReserveType.Main && isReserveSelected)
+        if (!writeToAll && ((v == KP_HotReserveType.MainController && isReserveSelected)
           || (v == KP_HotReserveType.Reserve && !isReserveSelected)))
           continue;
 
@@ -899,7 +899,7 @@ namespace Melnoro.ViewModel.Utils
       var writer = new ConfigWriter(agentController, _serviceLocator,
         ConfigOperationType.E_WriteConfigMain, hotReserveType);
       // This overload skips CanWrite and always uses the legacy ConfigWriter for the given side.
-      writers.Add(hotReserveType == KP_HotReserveType.Main ? agentController.Host : agentController.HostMP2, writer);
+      writers.Add(hotReserveType == KP_HotReserveType.MainController ? agentController.Host : agentController.HostMP2, writer);
 
       bool isCancelled;
       return ShowProgress(writers, out isCancelled);
@@ -917,7 +917,7 @@ namespace Melnoro.ViewModel.Utils
 
       var writer = new ConfigWriter(agentController, _serviceLocator,
         ConfigOperationType.F_WriteOnlyNetworkConfig, hotReserveType);
-      writers.Add(hotReserveType == KP_HotReserveType.Main ? agentController.Host : agentController.HostMP2, writer);
+      writers.Add(hotReserveType == KP_HotReserveType.MainController ? agentController.Host : agentController.HostMP2, writer);
 
       bool isCancelled;
       return ShowProgress(writers, out isCancelled);
@@ -929,7 +929,7 @@ namespace Melnoro.ViewModel.Utils
       var controllersList = _serviceLocator.GetInstance<ControllersListViewModel>();
       KP_HotReserveType type = controllersList.IsSelectedReserveController(agentController)
         ? KP_HotReserveType.Reserve
-        : KP_HotReserveType.Main;
+        : KP_HotReserveType.MainController;
 
       var hostname = type.IsReserveController() ? agentController.HostMP2 : agentController.Host;
       var writer = new ConfigWriter(agentController, _serviceLocator, ConfigOperationType.J_WriteLogRDU, type);
@@ -981,7 +981,7 @@ namespace Melnoro.ViewModel.Utils
         // commands never target the reserve host.
         var commandManagerConcrete = commandManager as Melnoro.Model.Services.Commands.CommandManager;
         if (commandManagerConcrete != null)
-          commandManagerConcrete.SetHotReserveType(IKPBasis.KP.KP_HotReserveType.Main);
+          commandManagerConcrete.SetHotReserveType(IKPBasis.KP.KP_HotReserveType.MainController);
 
 
         commandManager.PushCommand(command);
@@ -1228,9 +1228,9 @@ namespace Melnoro.ViewModel.Utils
       cancelled = false;
       var writers = new Dictionary<string, ControllerServiceBase>();
 
-      KP_HotReserveType hotReserveType = kit == KitNumber.MP2
+      KP_HotReserveType hotReserveType = kit == KitNumber.SecondDevice
         ? KP_HotReserveType.Reserve
-        : KP_HotReserveType.Main;
+        : KP_HotReserveType.MainController;
 
       var host = hotReserveType.IsReserveController() ? agentController.HostMP2 : agentController.Host;
 
@@ -1260,7 +1260,7 @@ namespace Melnoro.ViewModel.Utils
       var controller = agentController.Physical;
       KP_HotReserveType hotReserveType = kit.IsSecond()
         ? KP_HotReserveType.Reserve
-        : KP_HotReserveType.Main;
+        : KP_HotReserveType.MainController;
 
       var host = hotReserveType.IsReserveController() ? agentController.HostMP2 : agentController.Host;
 

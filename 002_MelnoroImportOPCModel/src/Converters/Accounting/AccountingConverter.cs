@@ -77,7 +77,7 @@ namespace Melnoro.Import.OPC.Model.Converters.Accounting
     {
       var objDef = dictionary.GetObjectByID(@object.DefinitionId);
 
-      var capabilities = @object.Get(PropertyHash.Capabilities, IU_Capabilities.NOTHING);
+      var capabilities = @object.Get(PropertyHash.Capabilities, IU_Capabilities.None);
       var type = @object.Get(PropertyHash.Typestation, TypeStation.None);
 
       // A device qualifies only when it is a Reserve station of one of the two types IsKPR
@@ -93,7 +93,7 @@ namespace Melnoro.Import.OPC.Model.Converters.Accounting
     {
       var objDef = dictionary.GetObjectByID(@object.DefinitionId);
 
-      var capabilities = @object.Get(PropertyHash.Capabilities, IU_Capabilities.NOTHING);
+      var capabilities = @object.Get(PropertyHash.Capabilities, IU_Capabilities.None);
       var type = @object.Get(PropertyHash.Typestation, TypeStation.None);
       // With onlyFromBase the Fkp tag is required; without it either the tag or DATA_CHART
       // capability is enough. Only objects whose definition is a device are considered.

@@ -42,13 +42,13 @@ namespace Melnoro.Model.Services.Commands.Channel
                     }
                 case ObjectConsts.KP_OPCChannelPluginObject:
                     {
-                        return new OpcChannel(agent, secondChannel, OPCType.Old);
+                        return new OpcChannel(agent, secondChannel, OPCType.OPCv3);
                     }
                 // Both OPC plugins use OpcChannel and differ only in the OPC type handed to the
                 // dispatcher.
                 case ObjectConsts.KP_OPCChannelV5PluginObject:
                     {
-                        return new OpcChannel(agent, secondChannel, OPCType.V5);
+                        return new OpcChannel(agent, secondChannel, OPCType.OPCv5);
                     }
                 default:
                     throw new InvalidOperationException(string.Format("Неподдерживаемый тип канала связи: {0}", channel.Definition.Name));

@@ -54,7 +54,7 @@ namespace Melnoro.Model.Services.Commands.Channel
             // Every Begin method overwrites the shared channel selection, so the host and password
             // picked for a connection follow the most recent request, not necessarily this one's
             // caller.
-            _secondChannel = hotReserveType == KP_HotReserveType.Second;
+            _secondChannel = hotReserveType == KP_HotReserveType.Reserve;
             var ctx = new OperationContext { Operation = new Operation() };
             ctx.Operation.StateChanged += handler;
 
@@ -89,7 +89,7 @@ namespace Melnoro.Model.Services.Commands.Channel
 
         public IOperation BeginRemoveFile(string fileName, EventHandler<OperationStateChangedArgs> handler, KP_HotReserveType hotReserveType)
         {
-            _secondChannel = hotReserveType == KP_HotReserveType.Second;
+            _secondChannel = hotReserveType == KP_HotReserveType.Reserve;
             var ctx = new OperationContext { Operation = new Operation() };
             ctx.Operation.StateChanged += handler;
 
@@ -116,7 +116,7 @@ namespace Melnoro.Model.Services.Commands.Channel
 
         public IOperation BeginSendFile(string fileName, byte[] data, EventHandler<OperationStateChangedArgs> handler, KP_HotReserveType hotReserveType)
         {
-            _secondChannel = hotReserveType == KP_HotReserveType.Second;
+            _secondChannel = hotReserveType == KP_HotReserveType.Reserve;
 
             var dstFileName = FileSrv.GetDstFilePath(fileName);
             // A null data array is sent as an empty file rather than rejected.
@@ -157,7 +157,7 @@ namespace Melnoro.Model.Services.Commands.Channel
 
         public IOperation BeginExecuteCmd(string commandLine, bool getOutput, bool failIsFine, EventHandler<OperationStateChangedArgs> handler, KP_HotReserveType hotReserveType)
         {
-            _secondChannel = hotReserveType == KP_HotReserveType.Second;
+            _secondChannel = hotReserveType == KP_HotReserveType.Reserve;
             var ctx = new OperationContext { Operation = new Operation() };
             ctx.Operation.StateChanged += handler;
             // With FailIsFine set, the first error ends the command and it is reported as Success
@@ -176,7 +176,7 @@ namespace Melnoro.Model.Services.Commands.Channel
         public IOperation BeginExecuteCmdWithExTimeout(string commandLine, bool getOutput, bool failIsFine, long exTimeoutMs,
             EventHandler<OperationStateChangedArgs> handler, KP_HotReserveType hotReserveType)
         {
-            _secondChannel = hotReserveType == KP_HotReserveType.Second;
+            _secondChannel = hotReserveType == KP_HotReserveType.Reserve;
             var ctx = new OperationContext { Operation = new Operation() };
             ctx.Operation.StateChanged += handler;
             ctx.FailIsFine = failIsFine;

@@ -53,7 +53,7 @@ namespace Melnoro.Model.Services.Commands.Channel
         /// Throws InvalidOperationException with the command's state text when the write cannot be
         /// queued, or with no message when no channel opens.
         /// </summary>
-        public IOperation BeginSendFile(string fileName, byte[] data, EventHandler<OperationStateChangedArgs> handler, KP_HotReserveType hotReserveType = KP_HotReserveType.NoReserve)
+        public IOperation BeginSendFile(string fileName, byte[] data, EventHandler<OperationStateChangedArgs> handler, KP_HotReserveType hotReserveType = KP_HotReserveType.MainController)
         {
             var context = new OperationContext { Operation = new Operation() };
             context.Operation.StateChanged += handler;
@@ -78,7 +78,7 @@ namespace Melnoro.Model.Services.Commands.Channel
             return context.Operation;
         }
 
-        public IOperation BeginRemoveFile(string fileName, EventHandler<OperationStateChangedArgs> handler, KP_HotReserveType hotReserveType = KP_HotReserveType.NoReserve)
+        public IOperation BeginRemoveFile(string fileName, EventHandler<OperationStateChangedArgs> handler, KP_HotReserveType hotReserveType = KP_HotReserveType.MainController)
         {
             OperationContext context = new OperationContext { Operation = new Operation() };
             context.Operation.StateChanged += handler;
@@ -100,7 +100,7 @@ namespace Melnoro.Model.Services.Commands.Channel
             return context.Operation;
         }
 
-        public IOperation BeginRecieveFile(string fileName, EventHandler<OperationStateChangedArgs> handler, KP_HotReserveType hotReserveType = KP_HotReserveType.NoReserve)
+        public IOperation BeginRecieveFile(string fileName, EventHandler<OperationStateChangedArgs> handler, KP_HotReserveType hotReserveType = KP_HotReserveType.MainController)
         {
             OperationContext context = new OperationContext { Operation = new Operation() };
             context.Operation.StateChanged += handler;
@@ -122,7 +122,7 @@ namespace Melnoro.Model.Services.Commands.Channel
         }
 
         public IOperation BeginExecuteCmd(string commandLine, bool getOutput, bool failIsFine,
-            EventHandler<OperationStateChangedArgs> handler, KP_HotReserveType hotReserveType = KP_HotReserveType.NoReserve)
+            EventHandler<OperationStateChangedArgs> handler, KP_HotReserveType hotReserveType = KP_HotReserveType.MainController)
         {
             OperationContext context = new OperationContext { Operation = new Operation(), FailIsFine = failIsFine };
             context.Operation.StateChanged += handler;
@@ -191,28 +191,28 @@ namespace Melnoro.Model.Services.Commands.Channel
 
             switch (e.State)
             {
-                case KPCommandState.Init:
-                case KPCommandState.Queued:
-                case KPCommandState.Wait:
+                case KPCommandState.Ready:
+                case KPCommandState.WaitingInQueue:
+                case KPCommandState.ReturnedToQueue:
                     {
                         context.Operation.State = OperationState.Active;
                         break;
                     }
                 // Start maps to Completing, not Active: the command is already executing on the
                 // controller.
-                case KPCommandState.Start:
+                case KPCommandState.Executing:
                     {
                         context.Operation.State = OperationState.Completing;
                         break;
                     }
-                case KPCommandState.Absent:
+                case KPCommandState.Canceled:
                     {
                         context.Operation.State = OperationState.Failed;
                         Remove(e.Command.ID);
                         CheckAndClose();
                         break;
                     }
-                case KPCommandState.Complete:
+                case KPCommandState.Completed:
                     {
                         // A missing result yields an empty string rather than null.
                         context.Operation.ResultData = e.Command.ResultData != null ? e.Command.ResultData.ToObject() : String.Empty;
@@ -315,25 +315,25 @@ namespace Melnoro.Model.Services.Commands.Channel
 
             switch (e.State)
             {
-                case KPCommandState.Init:
-                case KPCommandState.Queued:
-                case KPCommandState.Wait:
+                case KPCommandState.Ready:
+                case KPCommandState.WaitingInQueue:
+                case KPCommandState.ReturnedToQueue:
                     {
                         context.Operation.State = OperationState.Active;
                         break;
                     }
-                case KPCommandState.Start:
+                case KPCommandState.Executing:
                     {
                         context.Operation.State = OperationState.Completing;
                         break;
                     }
-                case KPCommandState.Absent:
+                case KPCommandState.Canceled:
                     {
                         context.Operation.State = OperationState.Failed;
                         Remove(e.Command.ID);
                         break;
                     }
-                case KPCommandState.Complete:
+                case KPCommandState.Completed:
                     {
                         context.Operation.State = OperationState.Successful;
                         Remove(e.Command.ID);
@@ -366,25 +366,25 @@ namespace Melnoro.Model.Services.Commands.Channel
 
             switch (e.State)
             {
-                case KPCommandState.Init:
-                case KPCommandState.Queued:
-                case KPCommandState.Wait:
+                case KPCommandState.Ready:
+                case KPCommandState.WaitingInQueue:
+                case KPCommandState.ReturnedToQueue:
                     {
                         context.Operation.State = OperationState.Active;
                         break;
                     }
-                case KPCommandState.Start:
+                case KPCommandState.Executing:
                     {
                         context.Operation.State = OperationState.Completing;
                         break;
                     }
-                case KPCommandState.Absent:
+                case KPCommandState.Canceled:
                     {
                         context.Operation.State = OperationState.Failed;
                         Remove(e.Command.ID);
                         break;
                     }
-                case KPCommandState.Complete:
+                case KPCommandState.Completed:
                     {
                         context.Operation.ResultData = e.Command.ResultData;
                         context.Operation.State = OperationState.Successful;
@@ -429,25 +429,25 @@ namespace Melnoro.Model.Services.Commands.Channel
 
             switch (e.State)
             {
-                case KPCommandState.Init:
-                case KPCommandState.Queued:
-                case KPCommandState.Wait:
+                case KPCommandState.Ready:
+                case KPCommandState.WaitingInQueue:
+                case KPCommandState.ReturnedToQueue:
                     {
                         context.Operation.State = OperationState.Active;
                         break;
                     }
-                case KPCommandState.Start:
+                case KPCommandState.Executing:
                     {
                         context.Operation.State = OperationState.Completing;
                         break;
                     }
-                case KPCommandState.Absent:
+                case KPCommandState.Canceled:
                     {
                         context.Operation.State = OperationState.Failed;
                         Remove(e.Command.ID);
                         break;
                     }
-                case KPCommandState.Complete:
+                case KPCommandState.Completed:
                     {
                         context.Operation.State = OperationState.Successful;
                         Remove(e.Command.ID);
@@ -481,25 +481,25 @@ namespace Melnoro.Model.Services.Commands.Channel
 
             switch (e.State)
             {
-                case KPCommandState.Init:
-                case KPCommandState.Queued:
-                case KPCommandState.Wait:
+                case KPCommandState.Ready:
+                case KPCommandState.WaitingInQueue:
+                case KPCommandState.ReturnedToQueue:
                     {
                         context.Operation.State = OperationState.Active;
                         break;
                     }
-                case KPCommandState.Start:
+                case KPCommandState.Executing:
                     {
                         context.Operation.State = OperationState.Completing;
                         break;
                     }
-                case KPCommandState.Absent:
+                case KPCommandState.Canceled:
                     {
                         context.Operation.State = OperationState.Failed;
                         Remove(e.Command.ID);
                         break;
                     }
-                case KPCommandState.Complete:
+                case KPCommandState.Completed:
                     {
                         byte[] bytes;
                         var cmd = e.Command as Melnoro.Channel.OPC.Command;

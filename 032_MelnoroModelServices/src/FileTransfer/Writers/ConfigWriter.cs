@@ -481,7 +481,7 @@ namespace Melnoro.Model.Services.FileTransfer.Writers
             {
                 var converter = new ModelConverterQnx();
                 // System settings are generated differently for the primary of a hot-reserve pair.
-                return converter.FromModelSystemSettings(outPath, kp, sysFile, out predScript, out postScript, (HotReserveType == KP_HotReserveType.KP_HOT_PRIMARY));
+                return converter.FromModelSystemSettings(outPath, kp, sysFile, out predScript, out postScript, (HotReserveType == KP_HotReserveType.MainController));
             }
             catch (Exception e)
             {

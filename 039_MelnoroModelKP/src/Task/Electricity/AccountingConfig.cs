@@ -88,7 +88,7 @@ namespace Melnoro.Model.KP.Task.Electricity
 
 		public PriorityQueueQnx CommonDataPriority
 		{
-			get { return Properties.CommonDataPriority.Get(PriorityQueueQnx.LOW); }
+			get { return Properties.CommonDataPriority.Get(PriorityQueueQnx.Low); }
 			set
 			{
 				Properties.CommonDataPriority.Set(value);
@@ -133,35 +133,35 @@ namespace Melnoro.Model.KP.Task.Electricity
         }
 
 	    public PriorityQueueQnx AuxDataPriority {
-	        get { return Properties.AuxDataPriority.Get(PriorityQueueQnx.LOW); }
+	        get { return Properties.AuxDataPriority.Get(PriorityQueueQnx.Low); }
 	        set {
                 Properties.AuxDataPriority.Set(value);
 	            SetPropertiesChangedEvent();
 	        }
 	    }
 	    public PriorityQueueQnx CommProfilePriority {
-	        get { return Properties.CommProfilePriority.Get(PriorityQueueQnx.LOW); }
+	        get { return Properties.CommProfilePriority.Get(PriorityQueueQnx.Low); }
 	        set {
                 Properties.CommProfilePriority.Set(value);
 	            SetPropertiesChangedEvent();
 	        }
 	    }
 	    public PriorityQueueQnx IndicationPriority {
-            get { return Properties.IndicationPriority.Get(PriorityQueueQnx.LOW); }
+            get { return Properties.IndicationPriority.Get(PriorityQueueQnx.Low); }
 	        set {
                 Properties.IndicationPriority.Set(value);
                 SetPropertiesChangedEvent();
 	        }
 	    }
 	    public PriorityQueueQnx EventsPriority {
-            get { return Properties.EventsPriority.Get(PriorityQueueQnx.LOW); }
+            get { return Properties.EventsPriority.Get(PriorityQueueQnx.Low); }
 	        set {
                 Properties.EventsPriority.Set(value);
                 SetPropertiesChangedEvent();
 	        }
 	    }
 	    public PriorityQueueQnx TechProfilePriority {
-            get { return Properties.TechProfilePriority.Get(PriorityQueueQnx.LOW); }
+            get { return Properties.TechProfilePriority.Get(PriorityQueueQnx.Low); }
 	        set {
                 Properties.TechProfilePriority.Set(value);
                 SetPropertiesChangedEvent();

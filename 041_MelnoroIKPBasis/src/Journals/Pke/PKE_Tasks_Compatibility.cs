@@ -15,6 +15,15 @@ namespace Melnoro.IKPBasis.Journals.Pke
         ShortFlicker,
         LongFlicker,
         V_Rms,
-        Protocol
+        Protocol,
+        PKE_Type_Compatibility_FU = 8,
+        PKE_Type_Compatibility_KU = 9,
+        PKE_Type_Compatibility_KU2 = 10,
+        PKE_Type_Compatibility_UrmsV1 = 11,
+        PKE_Type_Compatibility_dU = 12,
+        diff_u = 13,
+        fluctuations = 14,
+        u_rms = 15,
+        un_sin = 16,
     }
 }

@@ -56,5 +56,6 @@ namespace Melnoro.IKPBasis.ObjId.Linux
         /// <summary> Задача Учет ЭЭ </summary>        
         [Description("Задача Учет ЭЭ")]
         Uchet = 10,
+        ApolloManual = 12,
     }
 }

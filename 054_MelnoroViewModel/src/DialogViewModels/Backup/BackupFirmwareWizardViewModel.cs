@@ -118,7 +118,7 @@ namespace Melnoro.ViewModel.DialogViewModels.Backup
                 return false;
             }
             bool isReserve = Service.GetInstance<ControllersListViewModel>().IsSelectedReserveController(_agentController);
-            KP_HotReserveType hotReserve = isReserve ? KP_HotReserveType.ReserveKP : KP_HotReserveType.PrimaryKP;
+            KP_HotReserveType hotReserve = isReserve ? KP_HotReserveType.Reserve : KP_HotReserveType.MainController;
             _audit.AddRecord(CreateAuditRecord(backupOperation, path), null);
             var backupService = new BackupControllersFirmware(_agentController, path, Service, backupOperation, hotReserve);
             string title;

@@ -296,7 +296,7 @@ namespace Melnoro.ViewModel.DialogViewModels.CreateDisk
 
         private KP_HotReserveType GetControllerType()
         {
-            return _service.GetInstance<ControllersListViewModel>().IsSelectedReserveController(_agent) ? KP_HotReserveType.ReserveKP : KP_HotReserveType.PrimaryKP;
+            return _service.GetInstance<ControllersListViewModel>().IsSelectedReserveController(_agent) ? KP_HotReserveType.Reserve : KP_HotReserveType.MainController;
         }
 
         private string GetConnectionStr(bool withName = true)

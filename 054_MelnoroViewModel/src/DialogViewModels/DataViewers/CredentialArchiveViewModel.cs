@@ -314,14 +314,14 @@ namespace Melnoro.ViewModel.DialogViewModels.DataViewers
 
             // The same reserve-controller check chooses both the kit and the connection string, so
             // the reader and the connection always point at the same controller.
-            var controllerNum = controllersVM.IsSelectedReserveController(_agent) ? KitNumber.Kit2 : KitNumber.Kit1;
+            var controllerNum = controllersVM.IsSelectedReserveController(_agent) ? KitNumber.SecondDevice : KitNumber.FirstDevice;
             var connectionString = _agent.GetConnectionString(controllersVM.IsSelectedReserveController(_agent), true, true);
             var parameterReader = new ParametersReader(
                                     parametersNames: tags.ToArray(),
                                     agent: _agent,
                                     serviceLocator: ServiceLocator.Current,
                                     device: 1,
-                                    controller: controllerNum == KitNumber.Kit1 ? KP_HotReserveType.Main : KP_HotReserveType.Hot);
+                                    controller: controllerNum == KitNumber.FirstDevice ? KP_HotReserveType.MainController : KP_HotReserveType.Reserve);
             var workViewModel = new ServiceWorkProgressViewModel("Опрос данных счетчиков", connectionString, parameterReader, false);
             Service.ShowModal(ViewModelLocator.Instance.CurrentMainVM, workViewModel, workViewModel.Title, MessageBoxButton.OK,
                 new Config

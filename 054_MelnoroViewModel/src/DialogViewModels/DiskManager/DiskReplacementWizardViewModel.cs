@@ -85,7 +85,7 @@ namespace Melnoro.ViewModel.DialogViewModels.DiskManager
             var controllerLsv = _service.GetInstance<ControllersListViewModel>();
             // The first Main or Reserve choice follows the controller list selection; the two
             // selector properties below change it afterwards.
-            _hotReserveType = controllerLsv.IsSelectedReserveController(_agentController) ? KP_HotReserveType.Reserv : KP_HotReserveType.Main;
+            _hotReserveType = controllerLsv.IsSelectedReserveController(_agentController) ? KP_HotReserveType.Reserve : KP_HotReserveType.MainController;
 
             // Starts from the first page. OnPageChanged only ever raises this value, and
             // ClosingHandler uses it.
@@ -213,17 +213,17 @@ namespace Melnoro.ViewModel.DialogViewModels.DiskManager
 
         public bool MainControllerSelected
         {
-            get { return _hotReserveType == KP_HotReserveType.Main; }
+            get { return _hotReserveType == KP_HotReserveType.MainController; }
             // Setting false here picks Reserve. It and HotReserveControllerSelected are two views
             // of the same field, and whichever is set last wins.
-            set { _hotReserveType = value ? KP_HotReserveType.Main : KP_HotReserveType.Reserv; }
+            set { _hotReserveType = value ? KP_HotReserveType.MainController : KP_HotReserveType.Reserve; }
         }
 
         public bool HotReserveControllerSelected
         {
             //В VM настоящий контроллер MainController всегда равен 0, горячий резерв = 1
-            get { return (_hotReserveType==KP_HotReserveType.Reserv); }
-            set { _hotReserveType = value ? KP_HotReserveType.Reserv : KP_HotReserveType.Main; }
+            get { return (_hotReserveType==KP_HotReserveType.Reserve); }
+            set { _hotReserveType = value ? KP_HotReserveType.Reserve : KP_HotReserveType.MainController; }
         }
 
         public string PathToFirmwareArchive
@@ -499,7 +499,7 @@ namespace Melnoro.ViewModel.DialogViewModels.DiskManager
             var connectionString = _agentController.GetConnectionString(reserv);
             // This overwrites the wizard-wide controller choice with the list selection, so a Main
             // or Reserve choice made through the selector properties is lost for every later step.
-            _hotReserveType= (reserv) ? KP_HotReserveType.Reserv : KP_HotReserveType.Main;
+            _hotReserveType= (reserv) ? KP_HotReserveType.Reserve : KP_HotReserveType.MainController;
 
             var service = new FileWriter(_agentController, _hotReserveType, _service, new[] { fd }, null, null, null,true);
 	        var serviceProgressViewModel = new ServiceWorkProgressViewModel("Подготавливаем к опросу устройство", connectionString, service, false);
@@ -766,7 +766,7 @@ namespace Melnoro.ViewModel.DialogViewModels.DiskManager
 
                 // The shutdown is sent only to the object that matches the chosen side: Object for
                 // the main controller, Object2 for the reserve.
-                CommandLineService.Shutdown(((_hotReserveType == KP_HotReserveType.Main) ?
+                CommandLineService.Shutdown(((_hotReserveType == KP_HotReserveType.MainController) ?
                                                 new IObjectBase[] { _agentController.Object } :
                                                 new IObjectBase[] { _agentController.Object2 }));
 

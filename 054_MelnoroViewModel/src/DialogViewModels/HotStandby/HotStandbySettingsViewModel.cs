@@ -320,14 +320,14 @@ namespace Melnoro.ViewModel.DialogViewModels.HotStandby
         {
             switch (kit)
             {
-                case KitNumber.First:
+                case KitNumber.FirstDevice:
                     return string.Format(
                         DeviceFullNameTemplate,
                         _kp.NameView,
                         FirstControllerConnectionHost,
                         FirstControllerTCPIPPort,
                         FirstControllerAddressIEC);
-                case KitNumber.Second:
+                case KitNumber.SecondDevice:
                     return string.Format(
                         DeviceFullNameTemplate,
                         _kp.NameView,
@@ -654,7 +654,7 @@ namespace Melnoro.ViewModel.DialogViewModels.HotStandby
             // the agent, and the others write custom parameter CustomParamServiceModeEnable.
             ServiceModeEnabled = null;
             // The kit maps to its reserve type, with Main as the fallback.
-            KP_HotReserveType hotReserveType = kit.ToReserveType(KP_HotReserveType.Main);
+            KP_HotReserveType hotReserveType = kit.ToReserveType(KP_HotReserveType.MainController);
             
             if (OnQNX)
             {
@@ -746,7 +746,7 @@ namespace Melnoro.ViewModel.DialogViewModels.HotStandby
         {
             // The out value is null unless the write is confirmed.
             HotStandbyRoleIsMainWrited = null;
-            KP_HotReserveType hotReserveType = kit.ToReserveType(KP_HotReserveType.Main);
+            KP_HotReserveType hotReserveType = kit.ToReserveType(KP_HotReserveType.MainController);
             
             if (OnQNX)
             {
@@ -754,8 +754,8 @@ namespace Melnoro.ViewModel.DialogViewModels.HotStandby
                 if (agent.HotStandbySetRoleFor(
                         hotReserveType,
                         isMainRole
-                            ? KP_HotReserveType.Main
-                            : KP_HotReserveType.Server,
+                            ? KP_HotReserveType.MainController
+                            : KP_HotReserveType.MainController,
                         false))
                 {
                     HotStandbyRoleIsMainWrited = isMainRole;
@@ -916,7 +916,7 @@ namespace Melnoro.ViewModel.DialogViewModels.HotStandby
         /// <summary>
         ///     Имя первого контрллера
         /// </summary>
-        public string FirstControllerDeviceName => GetFullNameFor(KitNumber.First);
+        public string FirstControllerDeviceName => GetFullNameFor(KitNumber.FirstDevice);
 
         /// <summary>
         ///     Адрес V-локальной сети первого контроллера
@@ -1118,7 +1118,7 @@ namespace Melnoro.ViewModel.DialogViewModels.HotStandby
         /// </summary>
         private void OpenNetworkSettingsForFirstController()
         {
-            OpenNetworkSettingsFor(KitNumber.First);
+            OpenNetworkSettingsFor(KitNumber.FirstDevice);
         }
 
         /// <summary>
@@ -1127,7 +1127,7 @@ namespace Melnoro.ViewModel.DialogViewModels.HotStandby
         /// <returns><c>True</c> - доступен, <c>Fasle</c> - недоступен</returns>
         private bool CanFirstControllerHotStandbyStatusQuery()
         {
-            return HasConnectionData(KP_HotReserveType.Main);
+            return HasConnectionData(KP_HotReserveType.MainController);
         }
 
         /// <summary>
@@ -1137,7 +1137,7 @@ namespace Melnoro.ViewModel.DialogViewModels.HotStandby
         {
             HotReserveState state = GetHotReserveState(
                 _agent,
-                KP_HotReserveType.Main,
+                KP_HotReserveType.MainController,
                 out ControllerCommonStatus kpStatus,
                 out HotStandbyCommonStatus hsStatus,
                 out bool? serviceModeEnabled);
@@ -1184,7 +1184,7 @@ namespace Melnoro.ViewModel.DialogViewModels.HotStandby
 
             FirstControllerServiceModeEnabled = serviceModeEnabled;
 
-            HotStandbyStateUpdateFor(KitNumber.First);
+            HotStandbyStateUpdateFor(KitNumber.FirstDevice);
         }
 
         /// <summary>
@@ -1215,7 +1215,7 @@ namespace Melnoro.ViewModel.DialogViewModels.HotStandby
             HotStandbyManagement(
                 _agent, 
                 needEnable, 
-                KP_HotReserveType.Main, out var HotReserveState);
+                KP_HotReserveType.MainController, out var HotReserveState);
 
             // The state is queried again after the switch rather than trusting the out value, so
             // the display shows what the controller reports. The audit record above is written
@@ -1259,7 +1259,7 @@ namespace Melnoro.ViewModel.DialogViewModels.HotStandby
 
             HotStandbyRoleManagement(
                 _agent, 
-                enableRole, KitNumber.First, 
+                enableRole, KitNumber.FirstDevice, 
                 out var HotStandbyRoleIsMainWrited);
 
             // The role is re-read from the device after the write, and the role command stays
@@ -1289,7 +1289,7 @@ namespace Melnoro.ViewModel.DialogViewModels.HotStandby
             ServiceModeManagement(
                 _agent, 
                 FirstControllerServiceModeNextActionValue, 
-                KitNumber.First, 
+                KitNumber.FirstDevice, 
                 out var ServiceModeEnabled);
 
             // The next-action value and name are derived from the mode, so they are raised
@@ -1309,7 +1309,7 @@ namespace Melnoro.ViewModel.DialogViewModels.HotStandby
         /// <summary>
         ///     Имя второго контрллера
         /// </summary>
-        public string SecondControllerDeviceName => GetFullNameFor(KitNumber.Second);
+        public string SecondControllerDeviceName => GetFullNameFor(KitNumber.SecondDevice);
 
         /// <summary>
         ///     Адрес V-локальной сети второго контроллера
@@ -1512,7 +1512,7 @@ namespace Melnoro.ViewModel.DialogViewModels.HotStandby
         /// </summary>
         private void OpenNetworkSettingsForSecondController()
         {
-            OpenNetworkSettingsFor(KitNumber.Second);
+            OpenNetworkSettingsFor(KitNumber.SecondDevice);
         }
 
         /// <summary>
@@ -1521,7 +1521,7 @@ namespace Melnoro.ViewModel.DialogViewModels.HotStandby
         /// <returns><c>True</c> - доступен, <c>Fasle</c> - недоступен</returns>
         private bool CanSecondControllerHotStandbyStatusQuery()
         {
-            return HasConnectionData(KP_HotReserveType.Server);
+            return HasConnectionData(KP_HotReserveType.MainController);
         }
 
         /// <summary>
@@ -1531,7 +1531,7 @@ namespace Melnoro.ViewModel.DialogViewModels.HotStandby
         {
             HotReserveState state = GetHotReserveState(
                 _agent,
-                KP_HotReserveType.Server,
+                KP_HotReserveType.MainController,
                 out ControllerCommonStatus kpStatus,
                 out HotStandbyCommonStatus hsStatus,
                 out bool? serviceModeEnabled);
@@ -1569,7 +1569,7 @@ namespace Melnoro.ViewModel.DialogViewModels.HotStandby
 
             SecondControllerServiceModeEnabled = serviceModeEnabled;
 
-            HotStandbyStateUpdateFor(KitNumber.Second);
+            HotStandbyStateUpdateFor(KitNumber.SecondDevice);
         }
 
         /// <summary>
@@ -1600,7 +1600,7 @@ namespace Melnoro.ViewModel.DialogViewModels.HotStandby
             HotStandbyManagement(
                 _agent, 
                 needEnable, 
-                KP_HotReserveType.Server, out var HotReserveState);
+                KP_HotReserveType.MainController, out var HotReserveState);
 
             // The second controller's state is re-read after the switch. That query does not touch
             // _kp.HotReserveActive.
@@ -1644,7 +1644,7 @@ namespace Melnoro.ViewModel.DialogViewModels.HotStandby
             HotStandbyRoleManagement(
                 _agent, 
                 enableRole, 
-                KitNumber.Second, 
+                KitNumber.SecondDevice, 
                 out var HotStandbyRoleIsMainWrited);
 
             SecondControllerHotStandbyStatusQuery();
@@ -1669,7 +1669,7 @@ namespace Melnoro.ViewModel.DialogViewModels.HotStandby
             ServiceModeManagement(
                 _agent, 
                 SecondControllerServiceModeNextActionValue, 
-                KitNumber.Second, 
+                KitNumber.SecondDevice, 
                 out var ServiceModeEnabled);
 
             // The next-action value and name are derived from the mode, so they are raised

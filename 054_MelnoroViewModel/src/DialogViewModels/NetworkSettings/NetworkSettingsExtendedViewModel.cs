@@ -184,7 +184,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
                 if (_agent?.Physical == null)
                     return null;
                 return _agent.Physical
-                    .AvailableHostsBy(KitNumber.First)
+                    .AvailableHostsBy(KitNumber.FirstDevice)
                     .Select(ip => new IpEntryViewModel(ip));
             }
         }
@@ -195,7 +195,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
             {
                 if (_agent?.Physical == null)
                     return null;
-                return _agent.Physical.AvailableHostsBy(KitNumber.Second)
+                return _agent.Physical.AvailableHostsBy(KitNumber.SecondDevice)
                              .Select(ip => new IpEntryViewModel(ip));
             }
         }
@@ -436,8 +436,8 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
             // the hot-reserve kit.
             var typeKit = Service.GetInstance<ControllersListViewModel>()
                                         .IsSelectedReserveController(_agent)
-                              ? KP_HotReserveType.HotReserve
-                              : KP_HotReserveType.OK;
+                              ? KP_HotReserveType.Reserve
+                              : KP_HotReserveType.MainController;
 
             var result = ControllerUtilsViewModels.SetIPController(_agent, typeKit, newHost);
 

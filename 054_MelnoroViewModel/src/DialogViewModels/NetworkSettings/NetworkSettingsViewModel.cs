@@ -417,7 +417,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
         {
             get
             {
-                return GetDHCPIPAddressFor(KP_Interface.LAN_1);
+                return GetDHCPIPAddressFor(KP_Interface.LAN1);
             }
         }
 
@@ -433,7 +433,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
         {
             get
             {
-                return GetDHCPIPAddressFor(KP_Interface.LAN_2);
+                return GetDHCPIPAddressFor(KP_Interface.LAN2);
             }
         }
 
@@ -449,7 +449,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
         {
             get
             {
-                return GetDHCPIPAddressFor(KP_Interface.LAN_3);
+                return GetDHCPIPAddressFor(KP_Interface.LAN3);
             }
         }
 
@@ -746,7 +746,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
         {
             get
             {
-                return GetIpSettingsByLan(Interface_LAN.LAN_1);
+                return GetIpSettingsByLan(Interface_LAN.LAN1);
             }
         }
 
@@ -754,7 +754,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
         {
             get
             {
-                return GetIpSettingsByLan(Interface_LAN.LAN_2);
+                return GetIpSettingsByLan(Interface_LAN.LAN2);
             }
         }
 
@@ -762,7 +762,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
         {
             get
             {
-                return GetIpSettingsByLan(Interface_LAN.LAN_3);
+                return GetIpSettingsByLan(Interface_LAN.LAN3);
             }
         }
 
@@ -770,7 +770,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
         {
             get
             {
-                return GetAdditionalIpSettingsByLan(Interface_LAN.LAN_1);
+                return GetAdditionalIpSettingsByLan(Interface_LAN.LAN1);
             }
         }
 
@@ -778,7 +778,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
         {
             get
             {
-                return GetAdditionalIpSettingsByLan(Interface_LAN.LAN_2);
+                return GetAdditionalIpSettingsByLan(Interface_LAN.LAN2);
             }
         }
 
@@ -786,7 +786,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
         {
             get
             {
-                return GetAdditionalIpSettingsByLan(Interface_LAN.LAN_3);
+                return GetAdditionalIpSettingsByLan(Interface_LAN.LAN3);
             }
         }
 
@@ -795,7 +795,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
         {
             get
             {
-                return _testCommunicationForLAN1Command ?? (_testCommunicationForLAN1Command = new MelnoroCommand(() => TestCommunicationFor(KP_Interface.LAN_1)));
+                return _testCommunicationForLAN1Command ?? (_testCommunicationForLAN1Command = new MelnoroCommand(() => TestCommunicationFor(KP_Interface.LAN1)));
             }
         }
 
@@ -804,7 +804,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
         {
             get
             {
-                return _testCommunicationForLAN2Command ?? (_testCommunicationForLAN2Command = new MelnoroCommand(() => TestCommunicationFor(KP_Interface.LAN_2)));
+                return _testCommunicationForLAN2Command ?? (_testCommunicationForLAN2Command = new MelnoroCommand(() => TestCommunicationFor(KP_Interface.LAN2)));
             }
         }
 
@@ -813,7 +813,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
         {
             get
             {
-                return _testCommunicationForLAN3Command ?? (_testCommunicationForLAN3Command = new MelnoroCommand(() => TestCommunicationFor(KP_Interface.LAN_3)));
+                return _testCommunicationForLAN3Command ?? (_testCommunicationForLAN3Command = new MelnoroCommand(() => TestCommunicationFor(KP_Interface.LAN3)));
             }
         }
 
@@ -821,19 +821,19 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
         {
             switch (lan)
             {
-                case KP_Interface.LAN_1:
+                case KP_Interface.LAN1:
                     if (Lan1CommunicationKpConfig == null)
                     {
                         return false;
                     }
                     return Lan1CommunicationKpConfig.DhcpActive;
-                case KP_Interface.LAN_2:
+                case KP_Interface.LAN2:
                     if (Lan2CommunicationKpConfig == null)
                     {
                         return false;
                     }
                     return Lan2CommunicationKpConfig.DhcpActive;
-                case KP_Interface.LAN_3:
+                case KP_Interface.LAN3:
                     if (Lan3CommunicationKpConfig == null)
                     {
                         return false;
@@ -891,7 +891,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
             var result = new List<ILanIPConfig>();
             switch (lan)
             {
-                case Interface_LAN.LAN_1:
+                case Interface_LAN.LAN1:
                     {
                         var defConfig = new LanIPConfig(DefaultIpLan1);
                         result.Add(defConfig);
@@ -901,7 +901,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
                             result.AddRange(Lan1CommunicationKpConfig.IpSettings);
                         }
                     } break;
-                case Interface_LAN.LAN_2:
+                case Interface_LAN.LAN2:
                     {
                         var defConfig = new LanIPConfig(DefaultIpLan2);
                         result.Add(defConfig);
@@ -911,7 +911,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
                             result.AddRange(Lan2CommunicationKpConfig.IpSettings);
                         }
                     } break;
-                case Interface_LAN.LAN_3:
+                case Interface_LAN.LAN3:
                     {
                         var defConfig = new LanIPConfig(DefaultIpLan3);
                         result.Add(defConfig);
@@ -936,7 +936,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
             var result = new List<ILanIPConfig>();
             switch (lan)
             {
-                case Interface_LAN.LAN_1:
+                case Interface_LAN.LAN1:
                     {
                         var defConfig = new LanIPConfig(DefaultIpLan1);
                         result.Add(defConfig);
@@ -946,7 +946,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
                             result.AddRange(Lan1CommunicationKpConfig.AdditionalIpSettings);
                         }
                     } break;
-                case Interface_LAN.LAN_2:
+                case Interface_LAN.LAN2:
                     {
                         var defConfig = new LanIPConfig(DefaultIpLan2);
                         result.Add(defConfig);
@@ -956,7 +956,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
                             result.AddRange(Lan2CommunicationKpConfig.AdditionalIpSettings);
                         }
                     } break;
-                case Interface_LAN.LAN_3:
+                case Interface_LAN.LAN3:
                     {
                         var defConfig = new LanIPConfig(DefaultIpLan3);
                         result.Add(defConfig);
@@ -1608,7 +1608,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
             }
             // The address change is always sent for the main reserve type of the current kit,
             // whichever kit the dialog shows.
-            var kit = _kit.ToReserveType(KP_HotReserveType.Main);
+            var kit = _kit.ToReserveType(KP_HotReserveType.MainController);
             var isSuccess = ControllerUtilsViewModels.SetIPController(_agent, kit, newHost);
             DialogServiceExtentions.MessageBox(isSuccess ? Strings.Properties.Resources.PingSuccess : Strings.Properties.Resources.PingFail, Strings.Properties.Resources.ChangeIpController, System.Windows.MessageBoxButton.OK, isSuccess ? System.Windows.MessageBoxImage.Information : System.Windows.MessageBoxImage.Error, System.Windows.MessageBoxResult.None);
         }
@@ -1715,11 +1715,11 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
             {
                 // Always kit one's host, whatever kit the dialog was opened for. The reserve kit's
                 // host is in ReserveHostString.
-                return _agent.GetHostFor(KitNumber.One);
+                return _agent.GetHostFor(KitNumber.FirstDevice);
             }
             set
             {
-                _agent.SetHostFor(KitNumber.One, value);
+                _agent.SetHostFor(KitNumber.FirstDevice, value);
             }
         }
 
@@ -1739,11 +1739,11 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
         {
             get
             {
-                return _agent.GetHostFor(KitNumber.Two);
+                return _agent.GetHostFor(KitNumber.SecondDevice);
             }
             set
             {
-                _agent.SetHostFor(KitNumber.Two, value);
+                _agent.SetHostFor(KitNumber.SecondDevice, value);
             }
         }
 
@@ -1760,7 +1760,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
 
                 // The addresses are wrapped again on every read. UpdateAvailablesHosts only raises
                 // the notification so the view fetches a fresh list.
-                return _agent.Physical.AvailableHostsBy(KitNumber.One).Select(ip => new ViewModel.PageViewModels.Main.IpEntryViewModel(ip));
+                return _agent.Physical.AvailableHostsBy(KitNumber.FirstDevice).Select(ip => new ViewModel.PageViewModels.Main.IpEntryViewModel(ip));
             }
         }
 
@@ -1773,7 +1773,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
                     return null;
                 }
 
-                return _agent.Physical.AvailableHostsBy(KitNumber.Two).Select(ip => new ViewModel.PageViewModels.Main.IpEntryViewModel(ip));
+                return _agent.Physical.AvailableHostsBy(KitNumber.SecondDevice).Select(ip => new ViewModel.PageViewModels.Main.IpEntryViewModel(ip));
             }
         }
 

@@ -217,7 +217,7 @@ namespace Melnoro.ViewModel.PageViewModels.Communication
         {
             get
             {
-                return ModemTypeVal == Melnoro.IKPBasis.ModemType.Radioline;
+                return ModemTypeVal == Melnoro.IKPBasis.ModemType.RadioLine;
             }
         }
 

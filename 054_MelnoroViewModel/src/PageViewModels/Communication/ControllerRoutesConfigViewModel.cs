@@ -183,7 +183,7 @@ namespace Melnoro.ViewModel.PageViewModels.Communication
             {
                 return _addNewRouteEthernetCommand ?? (_addNewRouteEthernetCommand = new MelnoroCommand(() =>
                 {
-                    var route = Controller.Config.AddRoute(defaultAddHost, FunctionNetwork.DefaultGateway, KP_Interface.ETHERNET);
+                    var route = Controller.Config.AddRoute(defaultAddHost, FunctionNetwork.DefaultGateway, KP_Interface.Ethernet);
                     _routesEthernet.Value.Add(new ControllerRouteEntryViewModel(route, _lan));
                 },
                                                                                                    () =>

@@ -231,7 +231,7 @@ namespace Melnoro.ViewModel.PageViewModels.Communication
             {
                 // Unlike the other members, this compares the kit with First directly rather than
                 // calling IsSecond.
-                return _kit == KitNumber.First ? _lan.MACAddress : _lan.MACAddressMP2;
+                return _kit == KitNumber.FirstDevice ? _lan.MACAddress : _lan.MACAddressMP2;
             }
         }
 

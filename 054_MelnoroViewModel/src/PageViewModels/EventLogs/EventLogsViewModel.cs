@@ -535,7 +535,7 @@ namespace Melnoro.ViewModel.PageViewModels.EventLogs
                 // OnLinux is false and the && stops before SelectedController is dereferenced.
                 return (!FilterIsVisible || KPTULinuxActive) &&
                        OnLinux &&
-                       _components.SelectedController.IsSupportCapability(KP_Capabilities.Log_TU);
+                       _components.SelectedController.IsSupportCapability(KP_Capabilities.JOURNAL_TU);
             }
         }
 

@@ -345,8 +345,8 @@ namespace Melnoro.ViewModel.PageViewModels.Iec61850
                                                 var hotReserve =
                                                     Service.GetInstance<ControllersListViewModel>()
                                                         .IsSelectedReserveController(controller)
-                                                        ? KP_HotReserveType.Master
-                                                        : KP_HotReserveType.Slave;
+                                                        ? KP_HotReserveType.MainController
+                                                        : KP_HotReserveType.Reserve;
                                             
                                                 vm.Message = "Отправка...";
 
@@ -407,8 +407,8 @@ namespace Melnoro.ViewModel.PageViewModels.Iec61850
                                             var hotReserve =
                                                 Service.GetInstance<ControllersListViewModel>()
                                                     .IsSelectedReserveController(controller)
-                                                    ? KP_HotReserveType.Master
-                                                    : KP_HotReserveType.Slave;
+                                                    ? KP_HotReserveType.MainController
+                                                    : KP_HotReserveType.Reserve;
                                             
                                             byte[] content;
                                             IECConnectionService.ReadFile(controller as AgentControllerIEC,(uint)KP_RegistratorType.kt61850, hotReserve, out content);

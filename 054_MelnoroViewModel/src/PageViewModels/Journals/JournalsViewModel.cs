@@ -118,8 +118,8 @@ namespace Melnoro.ViewModel.PageViewModels.Journals
 
             var hotReserveType = SimpleIoc.Default.GetInstance<ControllersListViewModel>()
                     .IsSelectedReserveController(agentController)
-                ? KP_HotReserveType.RESERVE_CONTROLLER
-                : KP_HotReserveType.NOT_RESERVE_CONTROLLER;
+                ? KP_HotReserveType.Reserve
+                : KP_HotReserveType.MainController;
 
             // If the selected controller is not an IEC controller, the cast gives null, and
             // ReadFile receives null.
@@ -283,8 +283,8 @@ namespace Melnoro.ViewModel.PageViewModels.Journals
             var agentController = Service.GetInstance<ViewModelState>().GetFirstSelectedAgentController();
 
             var hotReserveType = Service.GetInstance<ControllersListViewModel>().IsSelectedReserveController(agentController)
-                                 ? KP_HotReserveType.RESERVE_CONTROLLER
-                                 : KP_HotReserveType.NOT_RESERVE_CONTROLLER;
+                                 ? KP_HotReserveType.Reserve
+                                 : KP_HotReserveType.MainController;
 
             return IECConnectionService.ReadFile(agentController as AgentControllerIEC, (int) type, hotReserveType, out result);
         }

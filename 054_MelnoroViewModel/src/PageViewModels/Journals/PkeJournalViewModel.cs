@@ -80,7 +80,7 @@ namespace Melnoro.ViewModel.PageViewModels.Journals
 
 			// If the selected controller is the reserve one, the request goes through the Second
 			// hot-reserve channel; otherwise it uses Master.
-			var hot = Locator().GetInstance<ControllersListViewModel>().IsSelectedReserveController(controller) ? KP_HotReserveType.Second : KP_HotReserveType.Master;
+			var hot = Locator().GetInstance<ControllersListViewModel>().IsSelectedReserveController(controller) ? KP_HotReserveType.Reserve : KP_HotReserveType.MainController;
 
 			if(IECConnectionService.WriteParameters(controller as AgentControllerIEC, hot, par))
 			{

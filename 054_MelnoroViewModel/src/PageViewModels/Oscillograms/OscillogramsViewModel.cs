@@ -600,7 +600,7 @@ namespace Melnoro.ViewModel.PageViewModels.Oscillograms
             var controllersList = Service.GetInstance<ControllersListViewModel>();
             var hotReserve = controllersList.IsSelectedReserveController(agentControllerIEC)
                 ? IKPBasis.KP.KP_HotReserveType.Reserve
-                : IKPBasis.KP.KP_HotReserveType.Main;
+                : IKPBasis.KP.KP_HotReserveType.MainController;
             var blockedIfBackup = hotReserve == IKPBasis.KP.KP_HotReserveType.Reserve;
 
             string connectionString = agentControllerIEC.GetConnectionString(blockedIfBackup);

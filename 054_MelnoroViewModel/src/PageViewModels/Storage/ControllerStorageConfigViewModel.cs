@@ -268,8 +268,8 @@ namespace Melnoro.ViewModel.PageViewModels.Storage
                                  };
 
             KP_HotReserveType hotReserveType = Service.GetInstance<ControllersListViewModel>().IsSelectedReserveController(_controller.Agent)
-                                                   ? KP_HotReserveType.UPRG_WITH_HOT_RESERVA
-                                                   : KP_HotReserveType.AS_SINGLE;
+                                                   ? KP_HotReserveType.Reserve
+                                                   : KP_HotReserveType.MainController;
 
             // SetHotReserveType is available only on the concrete CommandManager; other
             // implementations get the command without it.

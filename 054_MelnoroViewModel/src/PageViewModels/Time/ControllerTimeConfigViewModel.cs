@@ -118,8 +118,8 @@ namespace Melnoro.ViewModel.PageViewModels.Time
             get
             {
                 return Service.GetInstance<ControllersListViewModel>().IsSelectedReserveController(_controller.Agent)
-                       ? KP_HotReserveType.KP_HR_RESERVED
-                       : KP_HotReserveType.KP_HR_MAIN;
+                       ? KP_HotReserveType.Reserve
+                       : KP_HotReserveType.MainController;
             }
         }
         /// <summary>

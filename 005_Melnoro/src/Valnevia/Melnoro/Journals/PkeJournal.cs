@@ -60,7 +60,7 @@ namespace Valnevia.Melnoro.Journals
                 // nothing is added, and the seek still skips the body.
                 switch (Header.Type)
                 {
-                    case global::Melnoro.IKPBasis.Journals.Pke.PKE_Tasks_Compatibility.unsymmetry:
+                    case global::Melnoro.IKPBasis.Journals.Pke.PKE_Tasks_Compatibility.UnSymmetry:
                         _items.Add(new PkeUnSymmetry(m_io, null, null));
                         break;
                     case global::Melnoro.IKPBasis.Journals.Pke.PKE_Tasks_Compatibility.u_rms:

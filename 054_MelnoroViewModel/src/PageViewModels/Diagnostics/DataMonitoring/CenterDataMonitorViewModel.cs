@@ -85,7 +85,7 @@ namespace Melnoro.ViewModel.PageViewModels.Diagnostics.DataMonitoring
 			// When the selected controller is the reserve one, scans are tagged as the second
 			// hot-reserve stream; otherwise no tag.
 			var hotReserveType = Service.GetInstance<ControllersListViewModel>().IsSelectedReserveController(controller.Agent) ?
-				KP_HotReserveType.Second : KP_HotReserveType.None;
+				KP_HotReserveType.Reserve : KP_HotReserveType.MainController;
 
 			return new DataMonitorViewModel(MessengerInstance, controller, _channel, _commandManager, _addressSpace, _workspace, hotReserveType);
 		}

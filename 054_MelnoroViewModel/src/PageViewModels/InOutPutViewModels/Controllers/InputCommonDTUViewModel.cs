@@ -196,7 +196,7 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers
             string workCaption = string.Format(Melnoro.Strings.Properties.Resources.PreparingControllerTitle, control.Name);
             var reserveType = this.Service.GetInstance<ControllersListViewModel>().IsSelectedReserveController(control.Agent)
                     ? KP_HotReserveType.Reserve
-                    : KP_HotReserveType.Main;
+                    : KP_HotReserveType.MainController;
             var notes = control.Agent.GetConnectionString(reserveType == KP_HotReserveType.Reserve);
             Preparer ping = new Preparer(Input.Controller.Agent, ServiceLocator.Current, reserveType);
             ServiceWorkProgressViewModel pingVm = new ServiceWorkProgressViewModel(workCaption, notes, ping, false);
@@ -265,7 +265,7 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers
             command.Completed += OnPrepareCurrentDataCompleted;
             // The hot-reserve side is computed again here because the selection may have changed
             // during the dialogs.
-            KP_HotReserveType rt1 = this.Service.GetInstance<ControllersListViewModel>().IsSelectedReserveController(Input.Controller.Agent) ? KP_HotReserveType.Reserve : KP_HotReserveType.Main;
+            KP_HotReserveType rt1 = this.Service.GetInstance<ControllersListViewModel>().IsSelectedReserveController(Input.Controller.Agent) ? KP_HotReserveType.Reserve : KP_HotReserveType.MainController;
             var command1 = _commandManager as Melnoro.Model.Services.Commands.CommandManager;
             // The side is set only when the manager is the concrete CommandManager; other
             // implementations get the command without it.

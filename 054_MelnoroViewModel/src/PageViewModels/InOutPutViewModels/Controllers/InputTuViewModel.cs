@@ -104,7 +104,7 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers
             // else to the main one.
             var hotReserveType = this.Service.GetInstance<ControllersListViewModel>().IsSelectedReserveController(Input.Controller.Agent) 
                 ? KP_HotReserveType.Reserve
-                : KP_HotReserveType.MainService;
+                : KP_HotReserveType.MainController;
             bool onHotStandby = hotReserveType == KP_HotReserveType.Reserve;
 
             var conStr = Input.Controller?.Agent.GetConnectionString(onHotStandby, true, true);

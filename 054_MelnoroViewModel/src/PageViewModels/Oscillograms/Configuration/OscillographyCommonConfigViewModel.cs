@@ -683,7 +683,7 @@ namespace Melnoro.ViewModel.PageViewModels.Oscillograms.Configuration
                 numChannels: numChannels,
                 numSamples: 50,
                 durationMS: durationMS,
-                sampleBits: SampleBits.Bits16).RmsBinSize().BytesToKBytes();
+                sampleBits: SampleBits.E16).RmsBinSize().BytesToKBytes();
         }
 
         /// <summary>

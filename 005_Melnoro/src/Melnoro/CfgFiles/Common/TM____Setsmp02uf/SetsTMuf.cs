@@ -573,7 +573,7 @@ namespace Melnoro.CfgFiles.Common.TM_МП_Setsmp02uf
                 result.Address = device.DeviceAddressProperty.Get((byte)0);
                 // CAN is stored as an offset from Can1; the load methods add it back to Can1.
                 // Interfaces numbered below Can1 would wrap when cast to byte.
-                result.CAN = (byte)(((ModuleBase)device).SelectInterface - KP_Interface.Can1);
+                result.CAN = (byte)(((ModuleBase)device).SelectInterface - KP_Interface.CAN1);
             }
 
             return result;
@@ -789,7 +789,7 @@ namespace Melnoro.CfgFiles.Common.TM_МП_Setsmp02uf
         /// <param name="dev">Контейнер с данными uf</param>
         private bool GetDevInfoTs(ModuleTS ts, UfPartMP04 dev)
         {
-            ts.SelectInterface = KP_Interface.Can1 + dev.CAN;
+            ts.SelectInterface = KP_Interface.CAN1 + dev.CAN;
             ts.DeviceAddressProperty.Set((byte)dev.Address);
 
             return this.GetInfoTs(ts, new MemoryStream(dev.FileData), 24);
@@ -804,7 +804,7 @@ namespace Melnoro.CfgFiles.Common.TM_МП_Setsmp02uf
         private bool GetDevInfoUso(ModuleUSO uso, UfPartMP04 dev, IList<Sensor> sensors)
         {
             bool result = true;
-            uso.SelectInterface = KP_Interface.Can1 + dev.CAN;
+            uso.SelectInterface = KP_Interface.CAN1 + dev.CAN;
             uso.DeviceAddressProperty.Set((byte)dev.Address);
             // Reset before reading outputs so that the flag ends up true only if some output in
             // this file has bit 7 set.
@@ -852,7 +852,7 @@ namespace Melnoro.CfgFiles.Common.TM_МП_Setsmp02uf
             const int endTs = 18;
             const int endTu = 30;
 
-            tu.SelectInterface = KP_Interface.Can1 + dev.CAN;
+            tu.SelectInterface = KP_Interface.CAN1 + dev.CAN;
             tu.DeviceAddressProperty.Set((byte)dev.Address);
             tu.ControlWorkTU = false;
 
@@ -884,7 +884,7 @@ namespace Melnoro.CfgFiles.Common.TM_МП_Setsmp02uf
         /// <param name="sensors">Список информации из конфигурации на датчики связанные с модулями</param>
         private bool GetDevInfoTit(ModuleTIT tit, UfPartMP04 dev, IList<Sensor> sensors)
         {
-            tit.SelectInterface = KP_Interface.Can1 + dev.CAN;
+            tit.SelectInterface = KP_Interface.CAN1 + dev.CAN;
             tit.DeviceAddressProperty.Set((byte)dev.Address);
 
             return this.GetInfoTit(tit, new MemoryStream(dev.FileData), 24, sensors);

@@ -162,7 +162,7 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.IuInpu
             string preparerTitle = string.Format(Resources.PreparingControllerTitle, controller.Name);
             // The reserve or master choice follows the controller selected in the controller list
             // and must match the one used when the command is sent.
-            KP_HotReserveType hotReserveType = Service.GetInstance<ControllersListViewModel>().IsSelectedReserveController(controller.Agent) ? KP_HotReserveType.Reserve : KP_HotReserveType.Master;
+            KP_HotReserveType hotReserveType = Service.GetInstance<ControllersListViewModel>().IsSelectedReserveController(controller.Agent) ? KP_HotReserveType.Reserve : KP_HotReserveType.MainController;
             string connectionString = controller.Agent.GetConnectionString(hotReserveType == KP_HotReserveType.Reserve, true, true);
             PrepareType prepareType = PrepareType.Partial;
             var preparer = new Preparer(Input.Controller.Agent, ServiceLocator.Current, hotReserveType, prepareType);
@@ -243,7 +243,7 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.IuInpu
             command.Completed += OnPrepareCurrentDataCompleted;
             KP_HotReserveType hotReserveType = Service.GetInstance<ControllersListViewModel>().IsSelectedReserveController(Input.Controller.Agent)
                                                ? KP_HotReserveType.Reserve
-                                               : KP_HotReserveType.Master;
+                                               : KP_HotReserveType.MainController;
             // The hot-reserve type can only be set on the concrete CommandManager; any other
             // implementation sends with its own setting.
             var commandManager = _commandManager as CommandManager;

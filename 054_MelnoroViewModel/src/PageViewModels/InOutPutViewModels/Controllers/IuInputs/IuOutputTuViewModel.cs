@@ -158,7 +158,7 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.IuInpu
             // Preparation targets whichever half of a hot-reserve pair is selected in the
             // controller list, and the connection string matches it.
             var preparedType = Service.GetInstance<ControllersListViewModel>().IsSelectedReserveController(controller.Agent) ?
-                KP_HotReserveType.Reserve : KP_HotReserveType.Primary;
+                KP_HotReserveType.Reserve : KP_HotReserveType.MainController;
             var connectionString = controller.Agent.GetConnectionString(preparedType == KP_HotReserveType.Reserve, true);
             var preparer = new Preparer(Input.Controller.Agent, ServiceLocator.Current, preparedType);
 
@@ -229,7 +229,7 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.IuInpu
             // The handler is attached before pushing so a fast completion is not missed.
             objectCommand.Completed += OnPrepareCurrentDataCompleted;
             var preparedType = Service.GetInstance<ControllersListViewModel>().IsSelectedReserveController(Input.Controller.Agent) ?
-                KP_HotReserveType.Reserve : KP_HotReserveType.Primary;
+                KP_HotReserveType.Reserve : KP_HotReserveType.MainController;
             // The reserve type is set only when the manager is the concrete CommandManager; other
             // implementations run the command without it.
             if (_commandManager is Melnoro.Model.Services.Commands.CommandManager)

@@ -190,11 +190,11 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.ModInp
             var title = string.Format(Resources.PreparingControllerTitle, controller.Name);
 
             var hotReserveType = Service.GetInstance<ControllersListViewModel>().IsSelectedReserveController(controller.Agent)
-                ? KP_HotReserveType.Backup
-                : KP_HotReserveType.Master;
+                ? KP_HotReserveType.Reserve
+                : KP_HotReserveType.MainController;
             // The connection string has to name the same hot-reserve side that the Preparer is
             // given, or the dialog would show one controller while another is prepared.
-            var connectionString = controller.Agent.GetConnectionString(hotReserveType == KP_HotReserveType.Backup, true);
+            var connectionString = controller.Agent.GetConnectionString(hotReserveType == KP_HotReserveType.Reserve, true);
 
             var prepare = new Preparer(Input.Controller.Agent, ServiceLocator.Current, hotReserveType);
             var prepareVM = new ServiceWorkProgressViewModel(title, connectionString, prepare, false);
@@ -249,8 +249,8 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.ModInp
             var hotReserveType = Service
                 .GetInstance<ControllersListViewModel>()
                 .IsSelectedReserveController(Input.Controller.Agent)
-                    ? KP_HotReserveType.Backup
-                    : KP_HotReserveType.Master;
+                    ? KP_HotReserveType.Reserve
+                    : KP_HotReserveType.MainController;
             // SetHotReserveType exists only on the concrete CommandManager; other ICommandManager
             // implementations send to their default side.
             var commandManager = _commandManager as CommandManager;

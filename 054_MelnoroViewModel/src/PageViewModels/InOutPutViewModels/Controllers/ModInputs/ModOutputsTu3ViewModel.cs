@@ -240,8 +240,8 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.ModInp
             title = string.Format(Resources.PreparingControllerTitle, controller.Name);
             // A selected reserve controller is prepared as hot standby, otherwise as main; the
             // connection string follows the same choice.
-            newHotReserveType = Service.GetInstance<ControllersListViewModel>().IsSelectedReserveController(controller.Agent) ? KP_HotReserveType.HotReserveStandBy : KP_HotReserveType.Main;
-            connStr = controller.Agent.GetConnectionString(newHotReserveType == KP_HotReserveType.HotReserveStandBy, true, true);
+            newHotReserveType = Service.GetInstance<ControllersListViewModel>().IsSelectedReserveController(controller.Agent) ? KP_HotReserveType.Reserve : KP_HotReserveType.MainController;
+            connStr = controller.Agent.GetConnectionString(newHotReserveType == KP_HotReserveType.Reserve, true, true);
             prepareType = PrepareType.Device;
 
             Preparer prep = new Preparer(_input.Controller.Agent, CommonServiceLocator.ServiceLocator.Current, newHotReserveType, prepareType);
@@ -311,7 +311,7 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.ModInp
             // The command manager gets the same hot reserve choice as preparation, so the command
             // goes over the same link. This applies only when the manager is the concrete
             // CommandManager.
-            var newHotReserveType = Service.GetInstance<ControllersListViewModel>().IsSelectedReserveController(_input.Controller.Agent) ? KP_HotReserveType.HotReserveStandBy : KP_HotReserveType.Main;
+            var newHotReserveType = Service.GetInstance<ControllersListViewModel>().IsSelectedReserveController(_input.Controller.Agent) ? KP_HotReserveType.Reserve : KP_HotReserveType.MainController;
             Melnoro.Model.Services.Commands.CommandManager cmdManager = _commandManager as Melnoro.Model.Services.Commands.CommandManager;
             if (cmdManager != null)
                 cmdManager.SetHotReserveType(newHotReserveType);

@@ -109,8 +109,8 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.SubInp
       var title = string.Format(Resources.PreparingControllerTitle, controller.Name);
       // The selected reserve controller is treated as hot, any other as cold; this decides both
       // the connection string and the preparer mode.
-      var kpType = Service.GetInstance<ControllersListViewModel>().IsSelectedReserveController(controller.Agent) ? KP_HotReserveType.Hot : KP_HotReserveType.Cold;
-      var withTest = controller.Agent.GetConnectionString(kpType == KP_HotReserveType.Hot, true, true);
+      var kpType = Service.GetInstance<ControllersListViewModel>().IsSelectedReserveController(controller.Agent) ? KP_HotReserveType.Reserve : KP_HotReserveType.MainController;
+      var withTest = controller.Agent.GetConnectionString(kpType == KP_HotReserveType.Reserve, true, true);
       var service = new Preparer(Input.Controller.Agent, ServiceLocator.Current, kpType, PrepareType.FromBrowser);
       var prepareVm = new ServiceWorkProgressViewModel(title, withTest, service, false);
       // The OK button acts as Cancel, so a Cancel result means the user stopped preparation.
@@ -182,7 +182,7 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.SubInp
 
 
       // The hot or cold choice is recomputed here because it may have changed since preparation.
-      var kpType = Service.GetInstance<ControllersListViewModel>().IsSelectedReserveController(Input.Controller.Agent) ? KP_HotReserveType.Hot : KP_HotReserveType.Cold;
+      var kpType = Service.GetInstance<ControllersListViewModel>().IsSelectedReserveController(Input.Controller.Agent) ? KP_HotReserveType.Reserve : KP_HotReserveType.MainController;
       // The reserve type can only be set on the concrete manager; other implementations push the
       // command without it.
       var commandManager = _commandManager as Melnoro.Model.Services.Commands.CommandManager;
