@@ -74,7 +74,7 @@ namespace Melnoro.Logic.KP
         /// <param name="toi">Идентификатор телеизмерения.</param>
         /// <param name="kp">Контроллер присоединения.</param>
         /// <returns>Вычисленный диапазон значения для телеизмерения.</returns>
-        public static double GetDeltaRange(TOI toi, Controller kp)
+        public static double GetDeltaRange(this TOI toi, Controller kp)
         {
             return GetDeltaRange(toi, GetConstants(kp));
         }
@@ -85,7 +85,7 @@ namespace Melnoro.Logic.KP
         /// <param name="toi">Идентификатор телеизмерения.</param>
         /// <param name="values">Словарь наименование шаблона и его значения.</param>
         /// <returns>Вычисленный диапазон значения для телеизмерения.</returns>
-        public static double GetDeltaRange(TOI toi, IDictionary<string, double> values)
+        public static double GetDeltaRange(this TOI toi, IDictionary<string, double> values)
         {
             // 0 is returned for a null identifier, another module, an unlisted pin, or a missing
             // required setting.

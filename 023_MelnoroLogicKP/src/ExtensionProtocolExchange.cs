@@ -567,7 +567,7 @@ namespace Melnoro.Logic.KP
         /// <summary>
         /// Получить значения по умолчанию для настройки интерфейса IEC101.
         /// </summary>
-        public static IDictionary<int, ParamVariant> GetDefaultIECAddrAndValues(Controller controller, Encoding encoding, FilterConfigurationAddresses filter)
+        public static IDictionary<int, ParamVariant> GetDefaultIECAddrAndValues(this Controller controller, Encoding encoding, FilterConfigurationAddresses filter)
         {
             Dictionary<int, ParamVariant> keyValuePairs = new Dictionary<int, ParamVariant>();
             // Returns an empty set off Linux or for hot-standby-only requests; common and network
@@ -1285,7 +1285,7 @@ namespace Melnoro.Logic.KP
         /// Linux or when the filter asks only for hot-standby settings, then applies common and
         /// network groups independently as the filter allows.
         /// </summary>
-        public static void CreateOrUpdateDataIfNeed(Controller controller, KitNumber kit, Encoding encoding, IDictionary<int, ParamVariant> paramData, bool handleMissedParams, FilterConfigurationAddresses filter)
+        public static void CreateOrUpdateDataIfNeed(this Controller controller, KitNumber kit, Encoding encoding, IDictionary<int, ParamVariant> paramData, bool handleMissedParams, FilterConfigurationAddresses filter)
         {
             if (!controller.OnLinux() || filter.HasFlag(FilterConfigurationAddresses.OnlyHotStandbySettings))
             {

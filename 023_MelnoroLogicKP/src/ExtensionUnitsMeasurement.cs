@@ -22,7 +22,7 @@ namespace Melnoro.Logic.KP
         /// </summary>
         /// <param name="toi"></param>
         /// <returns></returns>
-        public static string GetUnitMeasurement(TOI toi)
+        public static string GetUnitMeasurement(this TOI toi)
         {
             // A null object or one from another module gets an empty label, because its Pinnum is
             // not an IoaKpr value.

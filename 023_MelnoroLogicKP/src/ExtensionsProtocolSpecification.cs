@@ -106,7 +106,7 @@ namespace Melnoro.Logic.KP
         /// <param name="stringsDirectly">Структурированные параметры IP конвертируем в строки</param>
         /// <returns>Словарь ключ - адрес, значение - тип</returns>
         public static IDictionary<int, ParamVariant> GetAllAddrAndValuesByProtocolAndTags(
-            AgentController agent,
+            this AgentController agent,
             IEnumerable<IPropertyBase> properties,
             IEnumerable<string> usedSpecifications,
             IEnumerable<TagID> tags,
@@ -151,7 +151,7 @@ namespace Melnoro.Logic.KP
         /// kept. An empty include list leaves everything, because UpdateValuesByRanges returns
         /// early on empty ranges; it does not drop all values.
         /// </summary>
-        public static void UpdateUsedAddressValuePairsBy(AgentController agent, FilterConfigurationAddresses filterAddresses, ref Dictionary<int, ParamVariant> values)
+        public static void UpdateUsedAddressValuePairsBy(this AgentController agent, FilterConfigurationAddresses filterAddresses, ref Dictionary<int, ParamVariant> values)
         {
             var rangesForExclude = GetFilteredRangesByFilterAndCapabilitiesForExclude(agent, filterAddresses);
             UpdateValuesByRanges(false, rangesForExclude, ref values);
@@ -798,7 +798,7 @@ namespace Melnoro.Logic.KP
         /// <param name="properties">Список свойств</param>
         /// <param name="tags">Список тегов</param>
         /// <returns>Возвращает словарь ключ - адрес, значение - тип</returns>
-        public static IDictionary<int, TypeSurvey> GetAllAddrAndTypeSurveyByProtocolAndTags(AgentController agent, IEnumerable<IPropertyBase> properties, IEnumerable<string> usedSpecifications, IEnumerable<TagID> tags, bool useDefAddr = false,
+        public static IDictionary<int, TypeSurvey> GetAllAddrAndTypeSurveyByProtocolAndTags(this AgentController agent, IEnumerable<IPropertyBase> properties, IEnumerable<string> usedSpecifications, IEnumerable<TagID> tags, bool useDefAddr = false,
             FilterConfigurationAddresses filterAddresses = FilterConfigurationAddresses.All)
         {
             // "МЭК" and "МЭК_З" share one loader, which takes the specification name as a filter.
@@ -1847,7 +1847,7 @@ namespace Melnoro.Logic.KP
         /// Each specification of each property is applied in turn. A later specification that
         /// updates the same property overwrites the earlier result.
         /// </summary>
-        public static void UpdateAllProperties(AgentController agent, IEnumerable<IPropertyBase> properties, IDictionary<int, ParamVariant> updateValues, CancellationToken cancellationToken)
+        public static void UpdateAllProperties(this AgentController agent, IEnumerable<IPropertyBase> properties, IDictionary<int, ParamVariant> updateValues, CancellationToken cancellationToken)
         {
             foreach (var item in properties)
             {
@@ -2339,7 +2339,7 @@ namespace Melnoro.Logic.KP
         /// Any and unknown values return the input sequence unfiltered. The other cases are
         /// filtered lazily, each time the result is enumerated.
         /// </summary>
-        public static IEnumerable<IPropertyBase> GetPropertiesByRights(IEnumerable<IPropertyBase> properties, ExtensionsProtocolSpecification.RWModif rW)
+        public static IEnumerable<IPropertyBase> GetPropertiesByRights(this IEnumerable<IPropertyBase> properties, ExtensionsProtocolSpecification.RWModif rW)
         {
             switch(rW)
             {
@@ -2355,7 +2355,7 @@ namespace Melnoro.Logic.KP
             }
         }
 
-        public static IEnumerable<IPropertyBase> GetPropertiesByRights(IEnumerable<IPropertyBase> properties, bool canRead, bool canWrite)
+        public static IEnumerable<IPropertyBase> GetPropertiesByRights(this IEnumerable<IPropertyBase> properties, bool canRead, bool canWrite)
         {
             // Asking for neither right returns the input as it is, which matches
             // CanReadWriteSpecificationProperty returning true in that case.

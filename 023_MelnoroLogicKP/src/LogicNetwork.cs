@@ -139,7 +139,7 @@ namespace Melnoro.Logic.KP
     
     public static class LogicNetwork
     {
-        public static RouteSettings AddRoute(Controller kp, string network, string gateway, KP_Interface iface = KP_Interface.Noknow)
+        public static RouteSettings AddRoute(this Controller kp, string network, string gateway, KP_Interface iface = KP_Interface.Noknow)
         {
             return new RouteSettings(kp.Config.AddRoute(network, gateway, iface));
         }
@@ -149,7 +149,7 @@ namespace Melnoro.Logic.KP
             kp.Config.InitRoutes();
         }
 
-        public static IList<IpConfig> GetAllConfigIp(InterfaceLAN lan, KitNumber kit)
+        public static IList<IpConfig> GetAllConfigIp(this InterfaceLAN lan, KitNumber kit)
         {
             return (lan.GetAllConfigIp(kit));
         }
@@ -213,7 +213,7 @@ namespace Melnoro.Logic.KP
             return result;
         }
 
-        public static InterfaceSettings GetInterfaces(InterfaceLAN lan, KitNumber kit)
+        public static InterfaceSettings GetInterfaces(this InterfaceLAN lan, KitNumber kit)
         {
             var ips = lan.GetAllConfigIp(kit);
             var settings = new InterfaceSettings(lan, kit);
@@ -284,7 +284,7 @@ namespace Melnoro.Logic.KP
             return routes.Where((r) => !FunctionNetwork.IsLanInterface(r.Iface));
         }
         
-        public static void RefreshDHCPName(Controller kp)
+        public static void RefreshDHCPName(this Controller kp)
         {
             if (kp?.Config == null) return;
             // The controller regenerates the DHCP name only when none is set, so a name already

@@ -23,7 +23,7 @@ namespace Melnoro.Model.KP
 		/// </summary>
 		/// <param name="kp">КП</param>
 		/// <param name="onPrepareToSave">Вызов из события "Подготовки к сохранению"</param>
-		public static void InitPinnumsIED(Controller kp, bool onPrepareToSave = false)
+		public static void InitPinnumsIED(this Controller kp, bool onPrepareToSave = false)
 		{
 			// onPrepareToSave is not passed on; each meter is re-laid out only when it is in the
 			// Virgin state.
@@ -35,7 +35,7 @@ namespace Melnoro.Model.KP
 		/// </summary>
 		/// <param name="meter">Агент измерений</param>
 		/// <param name="onPrepareToSave">Вызов из события "Подготовки к сохранению"</param>
-		public static void InitPinnumsIED(AgentMeter meter, bool onPrepareToSave = false)
+		public static void InitPinnumsIED(this AgentMeter meter, bool onPrepareToSave = false)
 		{
 			// false means a meter that is not Virgin keeps its pins.
 			ReallocPinnumsIED(meter, false);
@@ -171,7 +171,7 @@ namespace Melnoro.Model.KP
 		/// Распределить ids для 'ID_IED' всех агентов измерений задачи ИУ КП
 		/// </summary>
 		/// <param name="kp">КП</param>
-		public static void InitIdentificatorsIed(Controller kp)
+		public static void InitIdentificatorsIed(this Controller kp)
 		{
 			AgentMeter[] agentsMeter = kp.IU.AllMeters().ToArray();
 			List<int> ids = agentsMeter.Select(a => a.ID_IED).ToList();
@@ -195,7 +195,7 @@ namespace Melnoro.Model.KP
 		/// Распределить ids для 'ID_CEE' всех агентов измерений всех объектов во всех комментариях связанных с одним ОИК
 		/// </summary>
 		/// <param name="kp">КП</param>
-		public static void InitIdentificatorsCee(Controller kp)
+		public static void InitIdentificatorsCee(this Controller kp)
 		{
 			AgentMeter[] agentsMeter = kp.Accounting.AllMeters().ToArray();
 			List<int> ids = agentsMeter.Select(a => a.ID_CEE).ToList();
@@ -217,7 +217,7 @@ namespace Melnoro.Model.KP
 		/// <param name="meter">Агент Комаинды или Измерения</param>
 		/// <param name="updIDCEE">Новый идентификатор объекта</param>
 		/// <returns>true - переопределен</returns>
-		public static bool ChangeIdentificatorsCEE(Meter meter, int updIDCEE)
+		public static bool ChangeIdentificatorsCEE(this Meter meter, int updIDCEE)
 		{
 			// Same 1..1000 range that InitIdentificatorsCee enforces.
 			if (updIDCEE <= 0 || updIDCEE > 1000)
@@ -241,7 +241,7 @@ namespace Melnoro.Model.KP
 		/// <summary>
 		/// Редактор 'pinnum' при нажатии кнопки "Упорядочить pinnum" в свойствах (проходит от 30 до "плавающей границы", 'capacity' <= "плавающей границы")
 		/// </summary>
-		public static void ReallocPinnumsIED(AgentMeter agent, bool reallocOverPin)
+		public static void ReallocPinnumsIED(this AgentMeter agent, bool reallocOverPin)
 		{
 			// Unless reallocOverPin is set, only meters in the Virgin state are re-laid out.
 			if (!reallocOverPin && !agent.IsCurrentState(IU_States.Virgin)) // для задачи не Virgin pin не переназначаем
@@ -300,21 +300,21 @@ namespace Melnoro.Model.KP
 		/// <summary>
 		/// Фактическое количество 'pinnum' занимаемых измерениями ИУ
 		/// </summary>
-		public static int ActualCountPinnums(IEnumerable<InputOutput> inputOutputs)
+		public static int ActualCountPinnums(this IEnumerable<InputOutput> inputOutputs)
 		{
 			return inputOutputs.Sum(io => io.CapacityPins());
 		}
 		/// <summary>
 		/// Фактическая емкость ячейки для измерений 'capacity'
 		/// </summary>
-		public static int ActualCapacityCellOfMeterPins(IEnumerable<InputOutput> inputOutputs)
+		public static int ActualCapacityCellOfMeterPins(this IEnumerable<InputOutput> inputOutputs)
 		{
 			return 30 + ExtensionsIdentifcation.ActualCountPinnums(inputOutputs);
 		}
 		/// <summary>
 		/// Последний использованный 'Pinnum' IEnumerable<InputOutput>
 		/// </summary>
-		public static int LastUsedPinnum(IEnumerable<InputOutput> inputOutputs)
+		public static int LastUsedPinnum(this IEnumerable<InputOutput> inputOutputs)
 		{
 			// Max throws on an empty sequence.
 			int MaxPinnum = inputOutputs.Max((io) => { return io.Pinnum; });
@@ -355,7 +355,7 @@ namespace Melnoro.Model.KP
 		/// <summary>
 		/// Перераспределяет номера pin для ДТУ
 		/// </summary>
-		public static void RePinnumIuDTU(InputOutput ioRePinnum)
+		public static void RePinnumIuDTU(this InputOutput ioRePinnum)
 		{
 			Meter meter = ioRePinnum.Parent as Meter;
 			if (meter == null)
@@ -379,7 +379,7 @@ namespace Melnoro.Model.KP
 		/// <summary>
 		/// Перераспределяет номера pin для измерений
 		/// </summary>
-		public static void RePinnum(InputOutput ioRePinnum)
+		public static void RePinnum(this InputOutput ioRePinnum)
 		{
 			Meter meter = ioRePinnum.Parent as Meter;
 			if (meter == null)

@@ -19,7 +19,7 @@ namespace Melnoro.Model.KP
 		/// <summary>
 		/// Отображаемое имя интерфейса КП
 		/// </summary>
-		public static string GetName(KP_Interface @interface)
+		public static string GetName(this KP_Interface @interface)
 		{
 			// Numbered ports take their names from localized templates; any value not listed here
 			// falls back to the enum name.

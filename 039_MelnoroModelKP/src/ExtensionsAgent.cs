@@ -135,7 +135,7 @@ namespace Melnoro.Model.KP
 		/// The result is «Name (local) [definition] #N», where #2 marks the reserve and #1 the main
 		/// kit of a hot-reserve pair.
 		/// </summary>
-		public static string GetNameString(AgentController agent, bool isReserve = false, bool withDesignation = true, bool withHotReserveNum = true)
+		public static string GetNameString(this AgentController agent, bool isReserve = false, bool withDesignation = true, bool withHotReserveNum = true)
 		{
 			StringBuilder sb = new StringBuilder();
 
@@ -181,13 +181,13 @@ namespace Melnoro.Model.KP
 		}
 
 
-		public static string GetEthernetConnectionString(string ipAddres, int tcpPort)
+		public static string GetEthernetConnectionString(this string ipAddres, int tcpPort)
 		{
 			return String.Format(IPAddressPortTemplate, ipAddres, tcpPort);
 		}
 
 
-		public static string GetConnectionString(AgentController agent, string currentHostName, bool isReserve = false, bool withName = true, bool withDesignation = true, bool withHotReserveNum = true)
+		public static string GetConnectionString(this AgentController agent, string currentHostName, bool isReserve = false, bool withName = true, bool withDesignation = true, bool withHotReserveNum = true)
 		{
 			StringBuilder sb = new StringBuilder();
 
@@ -295,20 +295,20 @@ namespace Melnoro.Model.KP
 			}
 		}
 
-		public static string GetConnectionString(AgentController agent, bool isReserve = false, bool withName = true, bool withHotReserveNum = true)
+		public static string GetConnectionString(this AgentController agent, bool isReserve = false, bool withName = true, bool withHotReserveNum = true)
 		{
 			// This overload always leaves out the local name designation.
 			return GetConnectionString(agent, String.Empty, isReserve, withName, false, withHotReserveNum);
 		}
 
 
-		public static string GetFullInfo(AgentController agent, bool isReserve = false)
+		public static string GetFullInfo(this AgentController agent, bool isReserve = false)
 		{
 			return GetConnectionString(agent, String.Empty, isReserve);
 		}
 
 
-		public static bool IsDeviceSupportLinuxDiagnosticService(AgentController agent, out AgentControllerIEC agentIEC)
+		public static bool IsDeviceSupportLinuxDiagnosticService(this AgentController agent, out AgentControllerIEC agentIEC)
 		{
 			agentIEC = null;
 
@@ -330,14 +330,14 @@ namespace Melnoro.Model.KP
 		}
 
 
-		public static bool IsDeviceOnLinux(Controller kp, out AgentControllerIEC agentIEC)
+		public static bool IsDeviceOnLinux(this Controller kp, out AgentControllerIEC agentIEC)
 		{
 			agentIEC = null;
 			return kp != null && ExtensionsAgent.IsDeviceOnLinux(kp.Agent, out agentIEC);
 		}
 
 
-		public static bool IsDeviceOnLinux(AgentController agent, out AgentControllerIEC agentIEC)
+		public static bool IsDeviceOnLinux(this AgentController agent, out AgentControllerIEC agentIEC)
 		{
 			if (agent != null && agent.Physical != null && agent is AgentControllerIEC)
 			{

@@ -79,12 +79,12 @@ namespace Melnoro.Model.KP
         /// <summary>
         /// Returns the part before the first '.', or the whole string when there is no dot.
         /// </summary>
-        internal static string NameProperty(string property)
+        internal static string NameProperty(this string property)
         {
             return property.Split('.')[0];
         }
 
-        internal static string GetNameFromTemplate(IObjectBase template)
+        internal static string GetNameFromTemplate(this IObjectBase template)
         {
             string sBasename = template.Name;
             IPropertyBase prop = template[PropertyType.Prop_Name];
@@ -96,14 +96,14 @@ namespace Melnoro.Model.KP
             return sBasename;
         }
 
-        internal static void SetDescriptionFor(IObjectBase device, string description)
+        internal static void SetDescriptionFor(this IObjectBase device, string description)
         {
             if (device == null) return;
             var prop = device[PropertyType.Prop_Parameters];
             if (prop != null) prop.Set(description);
         }
 
-        internal static string GetDescriptionFrom(IObjectBase device)
+        internal static string GetDescriptionFrom(this IObjectBase device)
         {
             string description = String.Empty;
             if (device == null) return description;
@@ -128,7 +128,7 @@ namespace Melnoro.Model.KP
             }
         }
 
-        internal static bool IsChannelDevice(IObjectDefinition definition, IObjectBase device)
+        internal static bool IsChannelDevice(this IObjectDefinition definition, IObjectBase device)
         {
             return definition.Type == ObjectType.ManualDevice &&
                    definition.Relations.Any(r => r.Object == device.Definition);
@@ -269,7 +269,7 @@ namespace Melnoro.Model.KP
         /// <summary>
         /// Returns a child only when the relation allows exactly one instance of that definition.
         /// </summary>
-        internal static IObjectBase GetSimpleChild(IObjectBase parent, IObjectDefinition definition)
+        internal static IObjectBase GetSimpleChild(this IObjectBase parent, IObjectDefinition definition)
         {
             if (FnDictionary.FirstRelationByObjectDefinition(parent, definition).LimitCount != 1)
             {

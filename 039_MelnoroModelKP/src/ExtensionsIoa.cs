@@ -226,7 +226,7 @@ namespace Melnoro.Model.KP
         /// <summary>
         /// Null entries are skipped; a null or empty sequence gives an empty dictionary.
         /// </summary>
-        public static Dictionary<InputOutput, int> GetAllIoaIec870Default(IEnumerable<InputOutput> ios, int indexCenter)
+        public static Dictionary<InputOutput, int> GetAllIoaIec870Default(this IEnumerable<InputOutput> ios, int indexCenter)
         {
             Dictionary<InputOutput, int> result = new Dictionary<InputOutput, int>();
             if (!ios.IsNullOrEmpty())

@@ -108,7 +108,7 @@ namespace Melnoro.Model.KP
         /// <summary>
         /// Декрементирует значение (нижняя граница - 0)
         /// </summary>
-        public static int DecPlusValue(int value)
+        public static int DecPlusValue(this int value)
         {
             if (value > 0)
             {
@@ -132,7 +132,7 @@ namespace Melnoro.Model.KP
             return val;
         }
 
-        public static bool IsEqualMac(string mac1, string mac2)
+        public static bool IsEqualMac(this string mac1, string mac2)
         {
             if (string.IsNullOrWhiteSpace(mac1) || string.IsNullOrWhiteSpace(mac2))
             {
@@ -458,7 +458,7 @@ namespace Melnoro.Model.KP
 
         }
 
-        public static bool IsActive(InputOutput inputOutput)
+        public static bool IsActive(this InputOutput inputOutput)
         {
             var activityBase = false;
             if (inputOutput.Parent is Device device)
@@ -665,7 +665,7 @@ namespace Melnoro.Model.KP
             return string.Format(InputOutputFullNameTemplate, parentName, name);
         }
 
-        public static string NameFully(string parentName, string ioName, string ioDescription, int index = -1)
+        public static string NameFully(this string parentName, string ioName, string ioDescription, int index = -1)
         {
             var rez = !string.IsNullOrWhiteSpace(parentName) ? string.Format(InputOutputNameTemplate, parentName, ioName) : ioName;
             // A negative index means "no index"; e.g. parent "P", name "I", index 2 and
@@ -710,7 +710,7 @@ namespace Melnoro.Model.KP
         /// <summary>
         /// Создает словарь резервных каналов и рабочих. Ключом для словаря выступает резервный канал, а значением рабочий
         /// </summary>
-        public static Dictionary<AgentMeter, AgentMeter> PairAgentReserveChannel(IEnumerable<AgentMeter> modules)
+        public static Dictionary<AgentMeter, AgentMeter> PairAgentReserveChannel(this IEnumerable<AgentMeter> modules)
         {
             var pairAgentReserve = new Dictionary<AgentMeter, AgentMeter>();
             foreach (var module in modules)
@@ -751,7 +751,7 @@ namespace Melnoro.Model.KP
         /// <summary>
         /// Возвращает устройства подходящие под заданные настройки
         /// </summary>
-        public static IEnumerable<IObjectBase> CompatableDevices(TypeIU typeIu, InterfaceKP iface)
+        public static IEnumerable<IObjectBase> CompatableDevices(this TypeIU typeIu, InterfaceKP iface)
         {
             var devices = iface.Object.Definition.Relations.Where(r => r.CheckTag(ConstsModel.UsedInIUConfigDevice))
                 .Select(r => r.Object).OrderBy(o => o.Name).ToArray();
@@ -787,7 +787,7 @@ namespace Melnoro.Model.KP
             }
         }
 
-        public static IEnumerable<IObjectBase> TemplatesDeviceIU(IObjectBase templates, Func<IObjectBase, bool> selectorGroup = null)
+        public static IEnumerable<IObjectBase> TemplatesDeviceIU(this IObjectBase templates, Func<IObjectBase, bool> selectorGroup = null)
         {
             foreach (var group in templates.ChildrenWithTag(ConstsModel.UnitConcentrator))
             {
@@ -803,7 +803,7 @@ namespace Melnoro.Model.KP
             }
         }
 
-        public static IEnumerable<IObjectBase> TemplatesMeters(IAddressSpace space, bool createIfAbsent = false)
+        public static IEnumerable<IObjectBase> TemplatesMeters(this IAddressSpace space, bool createIfAbsent = false)
         {
             var templates = space.MelnoroTemplates();
             var groups = templates.ChildrenWithTag(ConstsModel.UnitConcentrator).ToList();
@@ -929,7 +929,7 @@ namespace Melnoro.Model.KP
             return null;
         }
 
-        public static IObjectBase TemplateIUByTemplateCsv(IEnumerable<IObjectBase> templatesDevice, string templateCsv)
+        public static IObjectBase TemplateIUByTemplateCsv(this IEnumerable<IObjectBase> templatesDevice, string templateCsv)
         {
             if (!string.IsNullOrWhiteSpace(templateCsv))
             {
@@ -941,7 +941,7 @@ namespace Melnoro.Model.KP
             return null;
         }
 
-        public static IObjectBase TemplateIUByTypeMeter(IEnumerable<IObjectBase> templatesDevice, string templateCsv, TypeIU devType, int devMod, bool canIu, bool canUchet = false)
+        public static IObjectBase TemplateIUByTypeMeter(this IEnumerable<IObjectBase> templatesDevice, string templateCsv, TypeIU devType, int devMod, bool canIu, bool canUchet = false)
         {
             if (string.IsNullOrWhiteSpace(templateCsv))
             {
@@ -972,7 +972,7 @@ namespace Melnoro.Model.KP
             });
         }
 
-        public static IObjectBase TemplateCeeByTypeMeter(IObjectBase[] templatesDevice, string templateCsv, TypeCEE typeCee, int subTypeCee)
+        public static IObjectBase TemplateCeeByTypeMeter(this IObjectBase[] templatesDevice, string templateCsv, TypeCEE typeCee, int subTypeCee)
         {
             return TemplateByManySimilarity(templatesDevice, dev => string.Equals(
                 dev.Get(ConstsKP.PropertyTypes.TemplateName, string.Empty), templateCsv,
@@ -1019,7 +1019,7 @@ namespace Melnoro.Model.KP
             (AddressSpace().Dictionary as DictionaryMelnoro).Templates.LoadTemplates(filename, templatesCsv);
         }
 
-        public static bool IsLocationInfoName(string locationName)
+        public static bool IsLocationInfoName(this string locationName)
         {
             return !string.IsNullOrWhiteSpace(locationName) && (locationName == "Из дистрибутива" || locationName == "Пользовательский");
         }
@@ -1174,22 +1174,22 @@ namespace Melnoro.Model.KP
             return (TypeStation)(-1);
         }
 
-        public static IEnumerable<InputOutput> InputOutputs(Device meter)
+        public static IEnumerable<InputOutput> InputOutputs(this Device meter)
         {
             return meter.InputOutputs();
         }
 
-        public static IEnumerable<InputOutput> InputOutputs(AgentMeter meter)
+        public static IEnumerable<InputOutput> InputOutputs(this AgentMeter meter)
         {
             return InputOutputs(meter.Device);
         }
 
-        public static IEnumerable<InputOutput> InputOutputsActivity(Device meter)
+        public static IEnumerable<InputOutput> InputOutputsActivity(this Device meter)
         {
             return meter.InputOutputs().Where(i => i.Activity);
         }
 
-        public static IEnumerable<InputOutput> InputOutputsActivity(AgentMeter meter)
+        public static IEnumerable<InputOutput> InputOutputsActivity(this AgentMeter meter)
         {
             return InputOutputsActivity(meter.Device);
         }
@@ -2038,12 +2038,12 @@ namespace Melnoro.Model.KP
             return serialNumber.Substring(serialNumber.Length - SecondPartOfDHCPNameLength);
         }
 
-        public static void RefreshDHCPName(IObjectBase controllerObj)
+        public static void RefreshDHCPName(this IObjectBase controllerObj)
         {
             RefreshDHCPName(controllerObj, controllerObj, string.Empty);
         }
 
-        public static void RefreshDHCPName(IObjectBase controllerObj, IObjectBase withHostNameObj, string additionalName)
+        public static void RefreshDHCPName(this IObjectBase controllerObj, IObjectBase withHostNameObj, string additionalName)
         {
             // Only objects of type DeviceGroup are handled; for any other type, or a null
             // argument, the method does nothing.

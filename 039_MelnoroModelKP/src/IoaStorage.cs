@@ -153,7 +153,7 @@ namespace Melnoro.Model.KP
 		/// their outputs; address 0 means none and is skipped. Duplicate addresses pile up in one
 		/// list.
 		/// </summary>
-		public static Dictionary<int, List<object>> GetMapIoaCommandIec870(Controller controller)
+		public static Dictionary<int, List<object>> GetMapIoaCommandIec870(this Controller controller)
 		{
 			Dictionary<int, List<object>> mapIoa = new Dictionary<int, List<object>>();
 			var devicesCcu = controller.Devices().Concat<Device>(new[] { controller });
@@ -179,7 +179,7 @@ namespace Melnoro.Model.KP
 		/// so that collisions stay visible instead of being overwritten. With no exported channels
 		/// all eight maps come back empty.
 		/// </summary>
-		public static Dictionary<int, List<object>>[] GetMapIoaIec870(Controller kp, IoaStorage.ModeMap mode)
+		public static Dictionary<int, List<object>>[] GetMapIoaIec870(this Controller kp, IoaStorage.ModeMap mode)
 		{
 			var mapIoa = new[]
 			{

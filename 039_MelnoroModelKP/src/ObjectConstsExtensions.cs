@@ -136,7 +136,7 @@ namespace Melnoro.Model.KP
         /// True when the definition ID lies inside any Linux (CP2) internal measurement range. For
         /// example, 200703 and 200714 both match, while 200715 falls between ranges and does not.
         /// </summary>
-        public static bool IsInternalTITMeasurementsKPOnLinux(int definitionID)
+        public static bool IsInternalTITMeasurementsKPOnLinux(this int definitionID)
         {
             return InRanges(InternalTITRangesKPOnLinux, definitionID);
         }
@@ -145,7 +145,7 @@ namespace Melnoro.Model.KP
         /// The KP ranges touch end to end. For example, 200789 closes the first range and 200790
         /// opens the second, so the whole span 200783–200893 matches.
         /// </summary>
-        public static bool IsInternalTITRangesKP(int definitionID)
+        public static bool IsInternalTITRangesKP(this int definitionID)
         {
             return InRanges(InternalTITRangesKP, definitionID);
         }
@@ -153,7 +153,7 @@ namespace Melnoro.Model.KP
         /// <summary>
         /// True for IDs in 200904–200907, 200925–200936 or 200502–200505.
         /// </summary>
-        public static bool IsIUDefaultIOEnergy(int definitionID)
+        public static bool IsIUDefaultIOEnergy(this int definitionID)
         {
             return InRanges(IUDefaultIOEnergy, definitionID);
         }
@@ -162,7 +162,7 @@ namespace Melnoro.Model.KP
         /// The two ranges leave a gap: 200897–200902 and 200903–200936 are contiguous, so any ID
         /// from 200897 to 200936 matches.
         /// </summary>
-        public static bool IsIUDefaultIO(int definitionID)
+        public static bool IsIUDefaultIO(this int definitionID)
         {
             return InRanges(IUDefaultIO, definitionID);
         }

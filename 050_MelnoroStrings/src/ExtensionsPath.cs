@@ -9,17 +9,17 @@ namespace Melnoro.Strings
     /// </summary>
     public static class ExtensionsPath
     {
-        public static string CombineWin(string path1, string path2)
+        public static string CombineWin(this string path1, string path2)
         {
             return PathCombine(path1, path2).PathWinStyle();
         }
 
-        public static string CombineWin(string path1, string path2, string path3)
+        public static string CombineWin(this string path1, string path2, string path3)
         {
             return PathCombine(path1, path2, path3).PathWinStyle();
         }
 
-        public static string CombineWin(string path1, string path2, string path3, string path4)
+        public static string CombineWin(this string path1, string path2, string path3, string path4)
         {
             return PathCombine(path1, path2, path3, path4).PathWinStyle();
         }
@@ -31,17 +31,17 @@ namespace Melnoro.Strings
             return path.StartsWith("/") ? path : "/" + path;
         }
 
-        public static string CombineUnix(string path1, string path2)
+        public static string CombineUnix(this string path1, string path2)
         {
             return PathCombine(path1, path2).PathUnixStyle();
         }
 
-        public static string CombineUnix(string path1, string path2, string path3)
+        public static string CombineUnix(this string path1, string path2, string path3)
         {
             return PathCombine(path1, path2, path3).PathUnixStyle();
         }
 
-        public static string CombineUnix(string path1, string path2, string path3, string path4)
+        public static string CombineUnix(this string path1, string path2, string path3, string path4)
         {
             return PathCombine(path1, path2, path3, path4).PathUnixStyle();
         }

@@ -19,7 +19,7 @@ namespace Melnoro.Logic.KP.Channels
         /// <summary>
         /// Values outside 0 to 2 fail, and the out value stays Unknown.
         /// </summary>
-        public static Boolean TryGetChannelInterface(Int32 value, out Channel_Eth_Interface eth)
+        public static Boolean TryGetChannelInterface(this Int32 value, out Channel_Eth_Interface eth)
         {
             eth = Channel_Eth_Interface.Unknown;
             if (!Enum.IsDefined(typeof (Channel_Eth_Interface), value))

@@ -35,7 +35,7 @@ namespace Melnoro.Logic.KP.Channels
         /// Only defined values succeed; for example 11 gives RS232_2, while 12 or -5 return false
         /// and leave Unknown in the out value.
         /// </summary>
-        public static Boolean TryGetChannelInterface(Int32 value, out Channel_RS_Interface eth)
+        public static Boolean TryGetChannelInterface(this Int32 value, out Channel_RS_Interface eth)
         {
             eth = Channel_RS_Interface.Unknown;
             if (!Enum.IsDefined(typeof(Channel_RS_Interface), value))

@@ -163,7 +163,7 @@ namespace Melnoro.CfgFiles.RAY.ConfigJson
         /// </summary>
         /// <param name="data"></param>
         /// <returns></returns>
-        public static string GetCRC32(IEnumerable<byte> data, int offset, int length)
+        public static string GetCRC32(this IEnumerable<byte> data, int offset, int length)
         {
             // An empty result from CRC32_IEEE gives an empty checksum string rather than an
             // exception.
@@ -185,7 +185,7 @@ namespace Melnoro.CfgFiles.RAY.ConfigJson
         /// <param name="data"></param>
         /// <param name="decodeParam"></param>
         /// <returns></returns>
-        public static Dictionary<int, ParamVariant> LoadParametersFrom(byte[] data, Func<byte[], byte[]> decodeParam)
+        public static Dictionary<int, ParamVariant> LoadParametersFrom(this byte[] data, Func<byte[], byte[]> decodeParam)
         {
             var result = new Dictionary<int, ParamVariant>();
             // The whole file is decoded as code page 1251, the same code page used when writing
@@ -490,7 +490,7 @@ namespace Melnoro.CfgFiles.RAY.ConfigJson
         /// <summary>
         /// Генерация файла config.json 
         /// </summary>
-        public static byte[] GenerateJsonConfigFile(IEnumerable<JsonIecParameter> parameters)
+        public static byte[] GenerateJsonConfigFile(this IEnumerable<JsonIecParameter> parameters)
         {
             var result = new List<byte>();
             var jsonFile = new JsonIntegerParameter(0, VersionName, Version);
@@ -536,7 +536,7 @@ namespace Melnoro.CfgFiles.RAY.ConfigJson
 
             return result.ToArray();
         }
-        public static void LoadIecParameters(IDictionary<int, ParamVariant> keyValuePairs, bool ipAsString, Func<byte[], byte[]> encodeParam, ref List<JsonIecParameter> iecParameters, bool isShiftedAddress = false)
+        public static void LoadIecParameters(this IDictionary<int, ParamVariant> keyValuePairs, bool ipAsString, Func<byte[], byte[]> encodeParam, ref List<JsonIecParameter> iecParameters, bool isShiftedAddress = false)
         {
             if (keyValuePairs.IsNullOrEmpty() || iecParameters == null)
                 return;

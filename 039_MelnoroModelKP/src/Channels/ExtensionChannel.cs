@@ -189,7 +189,7 @@ namespace Melnoro.Model.KP.Channels
     /// Shifts center ID to 100 for PU on remote Ethernet coms.
     /// </summary>
     /// <param name="comID">0..2999.</param>
-    public static int ShiftComIDOnLan( int comID )
+    public static int ShiftComIDOnLan( this int comID )
     {
       // Example: comID 5 becomes 105. There is no range check, so any input is shifted.
       return ShiftComIDValue + comID;

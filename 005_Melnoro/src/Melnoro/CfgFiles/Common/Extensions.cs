@@ -137,7 +137,7 @@ namespace Melnoro.CfgFiles.Common
         /// <summary>
         /// Returns null for null input or fewer than 10 bytes, too short for a usable document.
         /// </summary>
-        public static XDocument XDocumentFromBytes(byte[] bytesXml)
+        public static XDocument XDocumentFromBytes(this byte[] bytesXml)
         {
             if (bytesXml == null || bytesXml.Length < 10)
             {
@@ -254,7 +254,7 @@ namespace Melnoro.CfgFiles.Common
         /// True for the fixed list of coefficient names and for any name starting with "novar";
         /// matching is case-sensitive.
         /// </summary>
-        public static bool KnownNameKoefficients(string name)
+        public static bool KnownNameKoefficients(this string name)
         {
             switch (name)
             {

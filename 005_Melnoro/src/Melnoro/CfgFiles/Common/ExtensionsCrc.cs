@@ -11,7 +11,7 @@ namespace Melnoro.CfgFiles.Common
     /// </summary>
     public static class ExtensionsCrc
     {
-        public static byte[] CRC16_CCITT_X25(byte[] data)
+        public static byte[] CRC16_CCITT_X25(this byte[] data)
         {
             var crc = new X25();
             return crc.ComputeHash(data);
@@ -20,7 +20,7 @@ namespace Melnoro.CfgFiles.Common
         /// Only the first sizeData bytes are hashed; sizeData larger than data.Length throws in
         /// Array.Copy.
         /// </summary>
-        public static byte[] CRC16_IBM_MODBUS(byte[] data, int sizeData)
+        public static byte[] CRC16_IBM_MODBUS(this byte[] data, int sizeData)
         {
             var byteSize = new byte[sizeData];
 
@@ -29,20 +29,20 @@ namespace Melnoro.CfgFiles.Common
             var crc = new MODBUS();
             return crc.ComputeHash(byteSize);
         }
-        public static byte[] CRC32(byte[] data)
+        public static byte[] CRC32(this byte[] data)
         {
             var crc = new CRC32();
             return crc.ComputeHash(data);
         }
         //crc32 алгоритм, который wot-71 был 
-        public static byte[] CRC32_IEEE(byte[] data)
+        public static byte[] CRC32_IEEE(this byte[] data)
         {
             return CRC32_IEEE(data, 0, data.Length);
         }
         /// <summary>
         /// Hashes length bytes starting at offset.
         /// </summary>
-        public static byte[] CRC32_IEEE(byte[] data,int offset,int length)
+        public static byte[] CRC32_IEEE(this byte[] data,int offset,int length)
         {
             var crc = new Crc32Algorithm();
             var iv = crc.ComputeHash(data, offset, length);

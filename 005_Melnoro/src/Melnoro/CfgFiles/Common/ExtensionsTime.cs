@@ -38,7 +38,7 @@ namespace Melnoro.CfgFiles.Common
         public static int SecondsInHour = SecondsInMinute*MinutesInHour;
         public static int SecondsInDay = SecondsInHour*HoursInDay;
         // в формате 09/12/15 00:00:00.000
-        public static DateTime ParseDateTime(string dateTime)
+        public static DateTime ParseDateTime(this string dateTime)
         {
             // Only the listed day-first formats are accepted, with '/' or '.'; anything else,
             // including null, gives DateTime.MinValue.

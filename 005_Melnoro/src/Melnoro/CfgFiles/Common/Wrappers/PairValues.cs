@@ -5,7 +5,7 @@ namespace Melnoro.CfgFiles.Common.Wrappers
 
   public static class PairValues
   {
-    public static T GetValue<T>(Dictionary<string, string> pairs, string key, T defaultValue = default(T))
+    public static T GetValue<T>(this Dictionary<string, string> pairs, string key, T defaultValue = default(T))
     {
       var strValue = GetValue(pairs, key, defaultValue != null ? defaultValue.ToString() : null);
       if (string.IsNullOrWhiteSpace(strValue))
@@ -22,7 +22,7 @@ namespace Melnoro.CfgFiles.Common.Wrappers
       return (T)Convert.ChangeType(strValue, typeof(T));
     }
 
-    public static string GetValue(Dictionary<string, string> pairs, string key, string defaultValue = null)
+    public static string GetValue(this Dictionary<string, string> pairs, string key, string defaultValue = null)
     {
       return pairs.TryGetValue(key, out var value) ? value : defaultValue;
     }

@@ -449,7 +449,7 @@ namespace Melnoro.CfgFiles.Common.Journals.Enums
         /// <summary>
         /// Maps a raw code to IvkeEventCodes, and undeclared values give EvNone.
         /// </summary>
-        public static IvkeEventCodes GetEventCode(int code)
+        public static IvkeEventCodes GetEventCode(this int code)
         {
             if (!System.Enum.IsDefined(typeof(IvkeEventCodes), code))
                 return IvkeEventCodes.EvNone;
