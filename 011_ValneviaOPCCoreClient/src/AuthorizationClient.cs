@@ -5,6 +5,8 @@ using Valnevia.Auth.Client.Proxy;
 using Valnevia.OPC.Core.Client.Authorization;
 using Valnevia.OPC.Core.Service.Authorization;
 using Valnevia.OPC.Core.Service.Config;
+using IAuthorization = Valnevia.OPC.Core.Client.Authorization.IAuthorization;
+using IAuthorizationCallback = Valnevia.OPC.Core.Client.Authorization.IAuthorizationCallback;
 using System.Threading;
 
 using Thread.Utils;

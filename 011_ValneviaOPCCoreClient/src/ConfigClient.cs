@@ -6,6 +6,8 @@ using Valnevia.OPC.Core.Searching;
 using Valnevia.OPC.Core.Service.Config;
 using Thread.Utils;
 using Valnevia.Wcf;
+using IServiceConfig = Valnevia.OPC.Core.Client.Config.IServiceConfig;
+using IServiceConfigCallback = Valnevia.OPC.Core.Client.Config.IServiceConfigCallback;
 
 namespace Valnevia.OPC.Core.Client
 {

@@ -1,5 +1,7 @@
 using Valnevia.OPC.Core.Client.Statistics;
 using Valnevia.OPC.Core.Service.Statistics;
+using IStatistics = Valnevia.OPC.Core.Client.Statistics.IStatistics;
+using IStatisticsCallback = Valnevia.OPC.Core.Client.Statistics.IStatisticsCallback;
 
 using System.ServiceModel;
 using System.Threading;

@@ -14,7 +14,7 @@ namespace Valnevia.Journal {
     /// handlers can fire on any thread and overlap.
     /// </summary>
     [CallbackBehavior(ConcurrencyMode = ConcurrencyMode.Multiple, UseSynchronizationContext = false)]
-    public class JournalClient : BaseClient<Valnevia.Journal.JournalService.JournalClient, IJournal>, IJournalCallback {
+    public class JournalClient : BaseClient<Valnevia.Journal.JournalService.JournalClient, JournalService.IJournal>, IJournalCallback {
 
         private int _inPooling;
 

@@ -112,7 +112,7 @@ namespace Valnevia.OPC.Plugin.Om.ObroTia
 						var message ="Обнаружено окно с заголовком '" + title + "' и текстом '" + text + "'";
 						_logger.Error(message + ". Требуется завершение работы");
 						LogManager.Flush();
-						var data = new SelfDiagnosticData(TSelfDiagnosticCode.WindowFound,
+						var data = new SelfDiagnosticData(TSelfDiagnosticCode.sdcWindowDetected,
 										Path.GetFileName(Assembly.GetExecutingAssembly().Location), _host.HostId, message);
 						// Raised before Kill so the client can receive WindowFound while the
 						// channel is still up.
@@ -255,7 +255,7 @@ namespace Valnevia.OPC.Plugin.Om.ObroTia
 			if (privateSize > _startMemorySize * 3) // по сравение со стартовой памятью?
 			{
 				var message = string.Format("Размер на старте - {0} КБ, текущий - {1} КБ", _startMemorySize, privateSize);
-				var data = new SelfDiagnosticData(TSelfDiagnosticCode.MemoryGrow,
+				var data = new SelfDiagnosticData(TSelfDiagnosticCode.sdcMemoryLeak,
 									Path.GetFileName(Assembly.GetExecutingAssembly().Location), _host.HostId, message);
 				RaiseDiagnosticEvent(data);
 			}
@@ -288,26 +288,26 @@ namespace Valnevia.OPC.Plugin.Om.ObroTia
 
 			switch (e.Data.Code)
 			{
-				case TSelfDiagnosticCode.Hang:
+				case TSelfDiagnosticCode.sdcTimerProcHangs:
 					_logger.Trace("Получено событие зависания плагина " + e.Data.PluginModule +
 																			 " - процесс убил себя сам");
 					LogManager.Flush();
 					Process.GetCurrentProcess().Kill();
 					break;
-				case TSelfDiagnosticCode.Exception:
+				case TSelfDiagnosticCode.sdcException:
 					_logger.Trace("Получено событие исключения в " + e.Data.PluginModule + " " + Convert.ToString(e.Data.Data) +
 																			 " - процесс убил себя сам");
 					LogManager.Flush();
 					Process.GetCurrentProcess().Kill();
 					break;
-				case TSelfDiagnosticCode.CSharpException: // ошибка модуля - решили не отрабатывать в принципе
+				case TSelfDiagnosticCode.sdcStdException: // ошибка модуля - решили не отрабатывать в принципе
 					_logger.Trace("Получено событие std исключения в " + e.Data.PluginModule + " " +
 																			 Convert.ToString(e.Data.Data));
 					break;
-				case TSelfDiagnosticCode.MemoryGrow:
+				case TSelfDiagnosticCode.sdcMemoryLeak:
 					_logger.Trace("Получено событие роста памяти в " + e.Data.PluginModule + " " + Convert.ToString(e.Data.Data));
 					break;
-				case TSelfDiagnosticCode.WindowFound:
+				case TSelfDiagnosticCode.sdcWindowDetected:
 					break; // уже логгировали
 			}
 		}
