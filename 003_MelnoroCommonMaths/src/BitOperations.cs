@@ -7,7 +7,7 @@ namespace Melnoro.Common.Maths
         /// </summary>
         public const int BitsInByte = 8;
 
-        public static bool GetBitValueByIndex(int mask, int index, int maxIndex = 32)
+        public static bool GetBitValueByIndex(this int mask, int index, int maxIndex = 32)
         {
             var maxInt = sizeof(int) * BitsInByte;
             // If maxIndex is between 0 and 31, index may equal maxIndex, so the bound is
@@ -19,20 +19,20 @@ namespace Melnoro.Common.Maths
             // to 5 bits. Without it, index -1 would test bit 31.
             return (index >= 0) && en && ((mask & (1 << index)) != 0);
         }
-        public static bool GetBitValueByIndex(uint mask, int index, int maxIndex = 32)
+        public static bool GetBitValueByIndex(this uint mask, int index, int maxIndex = 32)
         {
             var maxInt = sizeof(int) * BitsInByte;
             var en = (maxIndex < maxInt) && (maxIndex >= 0) ? (index <= maxIndex) : index < maxInt;
             return (index >= 0) && en && ((mask & (1 << index)) != 0);
         }
-        public static bool GetBitValueByIndex(byte mask, int index, int maxIndex = 8)
+        public static bool GetBitValueByIndex(this byte mask, int index, int maxIndex = 8)
         {
             var maxInt = sizeof(byte) * BitsInByte;
             // The default maxIndex of 8 is not below 8, so this falls back to index < 8.
             var en = (maxIndex < maxInt) && (maxIndex >= 0) ? (index <= maxIndex) : index < maxInt;
             return (index >= 0) && en && ((mask & (1 << index)) != 0);
         }
-        public static void UpdateMaskByValue(ref int mask, int index, bool value)
+        public static void UpdateMaskByValue(ref this int mask, int index, bool value)
         {
             // An index outside 0 to 31 leaves mask unchanged, with no exception.
             if ((index < 0) || (index >= sizeof(int) * BitsInByte))
@@ -46,13 +46,13 @@ namespace Melnoro.Common.Maths
         /// <summary>
         /// This is the value form of the ref overload, with the same out-of-range behaviour.
         /// </summary>
-        public static int UpdatedMaskByValue(int mask, int index, bool value)
+        public static int UpdatedMaskByValue(this int mask, int index, bool value)
         {
             var resultMask = mask;
             UpdateMaskByValue(ref resultMask, index, value);
             return resultMask;
         }
-        public static void UpdateMaskByValue(ref uint mask, int index, bool value)
+        public static void UpdateMaskByValue(ref this uint mask, int index, bool value)
         {
             if ((index < 0) || (index >= sizeof(uint) * BitsInByte))
                 return;
@@ -64,13 +64,13 @@ namespace Melnoro.Common.Maths
             else
                 mask = mask & ~(uint)(1 << index);
         }
-        public static uint UpdatedMaskByValue(uint mask, int index, bool value)
+        public static uint UpdatedMaskByValue(this uint mask, int index, bool value)
         {
             var resultMask = mask;
             UpdateMaskByValue(ref resultMask, index, value);
             return resultMask;
         }
-        public static void UpdateMaskByValue(ref ushort mask, int index, bool value)
+        public static void UpdateMaskByValue(ref this ushort mask, int index, bool value)
         {
             if ((index < 0) || (index >= sizeof(ushort) * BitsInByte))
                 return;
@@ -80,13 +80,13 @@ namespace Melnoro.Common.Maths
             else
                 mask = (ushort)(mask & ~(1 << index));
         }
-        public static ushort UpdatedMaskByValue(ushort mask, int index, bool value)
+        public static ushort UpdatedMaskByValue(this ushort mask, int index, bool value)
         {
             var resultMask = mask;
             UpdateMaskByValue(ref resultMask, index, value);
             return resultMask;
         }
-        public static void UpdateMaskByValue(ref short mask, int index, bool value)
+        public static void UpdateMaskByValue(ref this short mask, int index, bool value)
         {
             if ((index < 0) || (index >= sizeof(short) * BitsInByte))
                 return;
@@ -96,13 +96,13 @@ namespace Melnoro.Common.Maths
             else
                 mask = (short)(mask & ~(1 << index));
         }
-        public static short UpdatedMaskByValue(short mask, int index, bool value)
+        public static short UpdatedMaskByValue(this short mask, int index, bool value)
         {
             var resultMask = mask;
             UpdateMaskByValue(ref resultMask, index, value);
             return resultMask;
         }
-        public static void UpdateMaskByValue(ref byte mask, int index, bool value)
+        public static void UpdateMaskByValue(ref this byte mask, int index, bool value)
         {
             if ((index < 0) || (index >= sizeof(byte) * BitsInByte))
                 return;
@@ -112,13 +112,13 @@ namespace Melnoro.Common.Maths
             else
                 mask = (byte)(mask & ~(1 << index));
         }
-        public static byte UpdatedMaskByValue(byte mask, int index, bool value)
+        public static byte UpdatedMaskByValue(this byte mask, int index, bool value)
         {
             var resultMask = mask;
             UpdateMaskByValue(ref resultMask, index, value);
             return resultMask;
         }
-        public static bool BitByOffset(ushort val, ushort offsBit)
+        public static bool BitByOffset(this ushort val, ushort offsBit)
         {
             // BitArray numbers bits from bit 0 of byte 0 upward, so on a little-endian machine
             // offsBit matches bit significance. An offsBit of 16 or more throws
@@ -126,12 +126,16 @@ namespace Melnoro.Common.Maths
             System.Collections.BitArray ba = new System.Collections.BitArray(System.BitConverter.GetBytes(val));
             return ba[offsBit];
         }
+        public static bool BitByOffset(this byte val, ushort offsBit)
+        {
+            return BitByOffset((ushort)val, offsBit);
+        }
         /// <summary>
         /// This extracts countBits bits starting at offsBits and returns them right-aligned.
         /// Example: val 0x00F0, offsBits 4, countBits 4 gives 0x000F. If offsBits + countBits is
         /// over 16, the read throws.
         /// </summary>
-        public static ushort BitsByOffset(ushort val, ushort offsBits, ushort countBits)
+        public static ushort BitsByOffset(this ushort val, ushort offsBits, ushort countBits)
         {
             System.Collections.BitArray baSrc = new System.Collections.BitArray(System.BitConverter.GetBytes(val));
             System.Collections.BitArray baDest = new System.Collections.BitArray(countBits);
@@ -146,7 +150,7 @@ namespace Melnoro.Common.Maths
             baDest.CopyTo(data, 0);
             return System.BitConverter.ToUInt16(data, 0);
         }
-        public static uint BitsByOffset(uint val, ushort offsBits, ushort countBits)
+        public static uint BitsByOffset(this uint val, ushort offsBits, ushort countBits)
         {
             System.Collections.BitArray baSrc = new System.Collections.BitArray(System.BitConverter.GetBytes(val));
             System.Collections.BitArray baDest = new System.Collections.BitArray(countBits);

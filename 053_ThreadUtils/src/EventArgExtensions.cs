@@ -56,5 +56,81 @@ namespace Thread.Utils
             if (handler != null)
                 handler(sender, e);
         }
+
+        /// <summary>
+        /// Событие с аргументом, вызываемое от делегата</summary>
+        /// <typeparam name="TEventArgs">Аргументы события</typeparam>
+        /// <param name="eventDelegate">Делегат для обработки</param>
+        /// <param name="e">Событие</param>
+        /// <param name="sender">Отправитель события</param>
+        public static void Raise<TEventArgs>(this EventHandler<TEventArgs> eventDelegate, TEventArgs e, Object sender)
+          where TEventArgs : EventArgs
+        {
+            if (eventDelegate != null)
+                eventDelegate(sender, e);
+        }
+
+        /// <summary>
+        /// Событие с аргументом, вызываемое от делегата (отправитель первым)</summary>
+        public static void Raise<TEventArgs>(this EventHandler<TEventArgs> eventDelegate, Object sender, TEventArgs e)
+          where TEventArgs : EventArgs
+        {
+            if (eventDelegate != null)
+                eventDelegate(sender, e);
+        }
+
+        /// <summary>
+        /// Обычное событие, вызываемое от делегата
+        /// </summary>
+        public static void Raise(this EventHandler eventDelegate, EventArgs e, Object sender)
+        {
+            if (eventDelegate != null)
+                eventDelegate(sender, e);
+        }
+
+        /// <summary>
+        /// Обычное событие, вызываемое от делегата (отправитель первым)
+        /// </summary>
+        public static void Raise(this EventHandler eventDelegate, Object sender, EventArgs e)
+        {
+            if (eventDelegate != null)
+                eventDelegate(sender, e);
+        }
+
+        /// <summary>
+        /// Обычное событие без аргументов (EventArgs.Empty)
+        /// </summary>
+        public static void Raise(this EventHandler eventDelegate, Object sender)
+        {
+            if (eventDelegate != null)
+                eventDelegate(sender, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Обычное событие без отправителя и аргументов (статические события)
+        /// </summary>
+        public static void Raise(this EventHandler eventDelegate)
+        {
+            if (eventDelegate != null)
+                eventDelegate(null, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Событие PropertyChanged, вызываемое от делегата
+        /// </summary>
+        public static void Raise(this PropertyChangedEventHandler eventDelegate, PropertyChangedEventArgs e, Object sender)
+        {
+            if (eventDelegate != null)
+                eventDelegate(sender, e);
+        }
+
+        /// <summary>
+        /// Событие PropertyChanged, вызываемое от делегата (отправитель первым)
+        /// </summary>
+        public static void Raise(this PropertyChangedEventHandler eventDelegate, Object sender, PropertyChangedEventArgs e)
+        {
+            if (eventDelegate != null)
+                eventDelegate(sender, e);
+        }
     }
 }
