@@ -32,7 +32,7 @@ namespace Melnoro.Common.Maths
             var en = (maxIndex < maxInt) && (maxIndex >= 0) ? (index <= maxIndex) : index < maxInt;
             return (index >= 0) && en && ((mask & (1 << index)) != 0);
         }
-        public static void UpdateMaskByValue(this ref int mask, int index, bool value)
+        public static void UpdateMaskByValue(ref this int mask, int index, bool value)
         {
             // An index outside 0 to 31 leaves mask unchanged, with no exception.
             if ((index < 0) || (index >= sizeof(int) * BitsInByte))
@@ -52,7 +52,7 @@ namespace Melnoro.Common.Maths
             UpdateMaskByValue(ref resultMask, index, value);
             return resultMask;
         }
-        public static void UpdateMaskByValue(this ref uint mask, int index, bool value)
+        public static void UpdateMaskByValue(ref this uint mask, int index, bool value)
         {
             if ((index < 0) || (index >= sizeof(uint) * BitsInByte))
                 return;
@@ -70,7 +70,7 @@ namespace Melnoro.Common.Maths
             UpdateMaskByValue(ref resultMask, index, value);
             return resultMask;
         }
-        public static void UpdateMaskByValue(this ref ushort mask, int index, bool value)
+        public static void UpdateMaskByValue(ref this ushort mask, int index, bool value)
         {
             if ((index < 0) || (index >= sizeof(ushort) * BitsInByte))
                 return;
@@ -86,7 +86,7 @@ namespace Melnoro.Common.Maths
             UpdateMaskByValue(ref resultMask, index, value);
             return resultMask;
         }
-        public static void UpdateMaskByValue(this ref short mask, int index, bool value)
+        public static void UpdateMaskByValue(ref this short mask, int index, bool value)
         {
             if ((index < 0) || (index >= sizeof(short) * BitsInByte))
                 return;
@@ -102,7 +102,7 @@ namespace Melnoro.Common.Maths
             UpdateMaskByValue(ref resultMask, index, value);
             return resultMask;
         }
-        public static void UpdateMaskByValue(this ref byte mask, int index, bool value)
+        public static void UpdateMaskByValue(ref this byte mask, int index, bool value)
         {
             if ((index < 0) || (index >= sizeof(byte) * BitsInByte))
                 return;
@@ -125,6 +125,10 @@ namespace Melnoro.Common.Maths
             // ArgumentOutOfRangeException.
             System.Collections.BitArray ba = new System.Collections.BitArray(System.BitConverter.GetBytes(val));
             return ba[offsBit];
+        }
+        public static bool BitByOffset(this byte val, ushort offsBit)
+        {
+            return BitByOffset((ushort)val, offsBit);
         }
         /// <summary>
         /// This extracts countBits bits starting at offsBits and returns them right-aligned.
