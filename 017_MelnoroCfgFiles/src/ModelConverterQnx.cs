@@ -227,7 +227,7 @@ namespace Melnoro.CfgFiles
 		{
 			var settings = Extensions.Settings();
 			var activity = QNXConfigurationActivity.None;
-			if (settings.AppConfig_CEE) activity |= QNXConfigurationActivity.Cee;
+			if (settings.AppConfig_CEE) activity |= QNXConfigurationActivity.Config_CEE;
 			var isNew = kp.IsNewQnxVersion14();
 			var predScript = isNew
 				? QNXCommands.GeneratePostScriptNS(kp, fileNames, activity, sessionConfig)
@@ -247,11 +247,11 @@ namespace Melnoro.CfgFiles
 		{
 			var settings = Extensions.Settings();
 			var activity = QNXConfigurationActivity.None;
-			if (settings.AppConfig_IU) activity |= QNXConfigurationActivity.Iu;
-			if (settings.AppConfig_CEE) activity |= QNXConfigurationActivity.Cee;
-			if (settings.AppConfig_TM) activity |= QNXConfigurationActivity.Tm;
-			if (settings.WriteRducfgIni) activity |= QNXConfigurationActivity.Rducfg;
-			if (settings.WriteAddrconvIni) activity |= QNXConfigurationActivity.Addrconv;
+			if (settings.AppConfig_IU) activity |= QNXConfigurationActivity.Config_IU;
+			if (settings.AppConfig_CEE) activity |= QNXConfigurationActivity.Config_CEE;
+			if (settings.AppConfig_TM) activity |= QNXConfigurationActivity.Config_TM;
+			if (settings.WriteRducfgIni) activity |= QNXConfigurationActivity.RducfgIni;
+			if (settings.WriteAddrconvIni) activity |= QNXConfigurationActivity.AddrconvIni;
 			var isNew = kp.IsNewQnxVersion14();
 			var predScript = (isNew) 
 				? QNXCommands.GeneratePostScriptNS(kp, fileNames, activity, sessionConfig) 
@@ -428,7 +428,7 @@ namespace Melnoro.CfgFiles
 			// A network-only write produces hotserver, link and godbless files only for MP
 			// controllers on the new QNX version. For any other controller it produces no files,
 			// only the scripts.
-			if (filter.HasFlag(FilterConfigurationAddresses.Network))
+			if (filter.HasFlag(FilterConfigurationAddresses.WithoutCommonSettings))
 			{
 				if (kp.IsNewQnxVersion14() && kp.IsMPControllerType())
 				{
@@ -504,7 +504,7 @@ namespace Melnoro.CfgFiles
 				facade.ConfigDat();
 				// The System filter leaves netstart out, so network startup settings on the
 				// controller stay untouched.
-				if (!filter.HasFlag(FilterConfigurationAddresses.System))
+				if (!filter.HasFlag(FilterConfigurationAddresses.WithoutNetworkSettings))
 				{
 					facade.Netstart();
 				}
@@ -538,7 +538,7 @@ namespace Melnoro.CfgFiles
 			postScript = GeneratePostScript(kp, fileNames);
 			// The last flag tells the pre-script that hot-standby settings are being written, and
 			// it is set only for a network-only write.
-			var data = GeneratePredScript(kp, hotReserveType, false, filter.HasFlag(FilterConfigurationAddresses.Network));
+			var data = GeneratePredScript(kp, hotReserveType, false, filter.HasFlag(FilterConfigurationAddresses.WithoutCommonSettings));
 
 			predScript = null;
 			if (data != null)

@@ -70,7 +70,7 @@ namespace Melnoro.CfgFiles.RAY
 		/// refreshController is set.
 		/// </summary>
 		public bool ToModelPhase2(Controller kp, string dir, Action<IEnumerable<DeviceDescriptor>> detectDeviceTypeHandler, KitNumber kit, bool fullyLoad = true,
-			FilterConfigurationAddresses filter = FilterConfigurationAddresses.ENull, bool refreshController = true)
+			FilterConfigurationAddresses filter = FilterConfigurationAddresses.All, bool refreshController = true)
 		{
 			_logger.Trace("[{0}] Обработка файлов контроллера и наполнение модели", kp.Name);
 			if (!kp.System.IsLinuxSystem())
@@ -259,9 +259,9 @@ namespace Melnoro.CfgFiles.RAY
 					f.SetsIecBin(filter);
 				}
 
-				// A filter with the ENetwork flag writes only the common parameter files. A filter
-				// with ECommon also skips NetConf.
-				if (!filter.HasFlag(FilterConfigurationAddresses.ENetwork))
+				// A filter with the WithoutCommonSettings flag skips the files below, leaving only the
+				// parameter files. A filter with WithoutNetworkSettings also skips NetConf.
+				if (!filter.HasFlag(FilterConfigurationAddresses.WithoutCommonSettings))
 				{
 					if (kp.IsMPControllerType() && settings.AppConfig_TM) f.Mp04_Modules();
 					if (settings.AppConfig_IU) f.Asutp();
@@ -269,7 +269,7 @@ namespace Melnoro.CfgFiles.RAY
 
 					f.MelnoroCsv();
 
-					if (!filter.HasFlag(FilterConfigurationAddresses.ECommon) && kp.SupportNetConfiguration())
+					if (!filter.HasFlag(FilterConfigurationAddresses.WithoutNetworkSettings) && kp.SupportNetConfiguration())
 					{
 						f.NetConf(kit);
 					}

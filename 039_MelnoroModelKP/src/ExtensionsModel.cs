@@ -1588,17 +1588,17 @@ namespace Melnoro.Model.KP
 
         public static bool SupportOscillograms(this Base node)
         {
-            return ConfiguratorFeatures.IsFeatureUsed(ConfiguratorFeature.CollectionOscillograms) && node.IsSupportKPCapability(KP_Capabilities.CAP_ADE_MODULE) && node.OnLinux();
+            return ConfiguratorFeatures.IsFeatureUsed(ConfiguratorFeature.OscillogramInComtrade) && node.IsSupportKPCapability(KP_Capabilities.CAP_ADE_MODULE) && node.OnLinux();
         }
 
         public static bool SupportRetransmissionInAddressingTables(this Base node)
         {
-            return node.SupportAddressingTables() && ConfiguratorFeatures.IsFeatureUsed(ConfiguratorFeature.RetransmissionInAddressingTables);
+            return node.SupportAddressingTables() && ConfiguratorFeatures.IsFeatureUsed(ConfiguratorFeature.AddressingTableRetransmission);
         }
 
         public static bool SupportAddressingTables(this Base node)
         {
-            return ConfiguratorFeatures.IsFeatureUsed(ConfiguratorFeature.AddressingTables) && node.OnLinux() && node.IsSupportKPCapability(KP_Capabilities.CAP_ADDRESSING_TABLE);
+            return ConfiguratorFeatures.IsFeatureUsed(ConfiguratorFeature.AddressingTable) && node.OnLinux() && node.IsSupportKPCapability(KP_Capabilities.CAP_ADDRESSING_TABLE);
         }
 
         public static bool SupportSoftwareUpdateWithCheck(this Base node)
@@ -1608,7 +1608,7 @@ namespace Melnoro.Model.KP
 
         public static bool SupportConfigJson(this Base node)
         {
-            return (ConfiguratorFeatures.IsFeatureUsed(ConfiguratorFeature.JsonComponentsConfigs) &&
+            return (ConfiguratorFeatures.IsFeatureUsed(ConfiguratorFeature.CommonConfigJson) &&
                     node.IsSupportKPCapability(KP_Capabilities.CAP_SUPPORT_JSON_CONFIG)) ||
                    node.IsMPControllerType() && node.OnLinux();
         }
@@ -1638,7 +1638,7 @@ namespace Melnoro.Model.KP
         public static bool SupportAccountingModeOnLinux(this Base node)
         {
 
-            return ConfiguratorFeatures.IsFeatureUsed(ConfiguratorFeature.AccountingModeMpOnLinux) &&
+            return ConfiguratorFeatures.IsFeatureUsed(ConfiguratorFeature.AccountingModeOnLinux) &&
                            node.OnLinux();
         }
 
@@ -1702,12 +1702,12 @@ namespace Melnoro.Model.KP
         
         public static bool SupportCollectionAnyDiagnostics()
         {
-            return ConfiguratorFeatures.IsFeatureUsed(ConfiguratorFeature.CollectionDiagnostics);
+            return ConfiguratorFeatures.IsFeatureUsed(ConfiguratorFeature.CollectionAnyDiagnostics);
         }
 
         public static bool SupportDLMSConfig(this Base node)
         {
-            return node.OnLinux() && ConfiguratorFeatures.IsFeatureUsed(ConfiguratorFeature.DLMSConfig);
+            return node.OnLinux() && ConfiguratorFeatures.IsFeatureUsed(ConfiguratorFeature.DLMSConfigOnLinux);
         }
 
         public static bool SupportCredentialArchiveViewer(this Base node)

@@ -40,5 +40,7 @@ namespace Melnoro.Features
 		DLMSConfigOnLinux,
 
 		CollectionAnyDiagnostics,
+
+		IskraM2M,
 	}
 }

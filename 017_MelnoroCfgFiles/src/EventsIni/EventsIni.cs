@@ -28,7 +28,7 @@ namespace Melnoro.CfgFiles.EventsIni
         /// <returns>получилось\нет заполнить</returns>
         public bool ToModel(Controller kp, string dir)
         {
-            IniWrapper ini = new IniWrapper(ExtensionsPath.CombineWin(dir, "/TM/events.ini"), IniWrapper.TypeSort.buidInOrder);
+            IniWrapper ini = new IniWrapper(ExtensionsPath.CombineWin(dir, "/TM/events.ini"), IniWrapper.TypeSort.None);
             if (!ini.LoadFile())
             {
                 return false;//неудача чтения файла буфера и т.д.
@@ -60,7 +60,7 @@ namespace Melnoro.CfgFiles.EventsIni
         {
             const string fileName = "/TM/events.ini";
             NLog.LogManager.GetCurrentClassLogger().Info("Формируем файл " + fileName);
-            IniWrapper ini = new IniWrapper(ExtensionsPath.CombineWin(dir, fileName), IniWrapper.TypeSort.buidInOrder);
+            IniWrapper ini = new IniWrapper(ExtensionsPath.CombineWin(dir, fileName), IniWrapper.TypeSort.None);
 
             ini.WriteValue(SectionMain, "WriteDebug", kp.Log.LevelDebugQueue);
             ini.WriteValue(SectionMain, "PathEvent", kp.Storage.PathEvent);

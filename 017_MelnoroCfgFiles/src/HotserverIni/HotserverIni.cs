@@ -48,7 +48,7 @@ namespace Melnoro.CfgFiles.HotserverIni
             if (kp.HotReserveAvailable(out config))
             {
                 NLog.LogManager.GetCurrentClassLogger().Info("Формируем файл /TM/hotserver.ini");
-                IniWrapper ini = new IniWrapper(ExtensionsPath.CombineWin(dir, "/TM/hotserver.ini"), IniWrapper.TypeSort.buidInOrder);
+                IniWrapper ini = new IniWrapper(ExtensionsPath.CombineWin(dir, "/TM/hotserver.ini"), IniWrapper.TypeSort.None);
                 //заполняем
                 ini.WriteValue(SectionLog, "Path", kp.Log.Path);
                 //уровни сох. логов
@@ -99,7 +99,7 @@ namespace Melnoro.CfgFiles.HotserverIni
             {
                 return false;
             }
-            IniWrapper ini = new IniWrapper(ExtensionsPath.CombineWin(dir, "/TM/hotserver.ini"), IniWrapper.TypeSort.buidInOrder);
+            IniWrapper ini = new IniWrapper(ExtensionsPath.CombineWin(dir, "/TM/hotserver.ini"), IniWrapper.TypeSort.None);
             if (!ini.LoadFile())
             {
                 return false;//неудача чтения файла буфера и т.д.

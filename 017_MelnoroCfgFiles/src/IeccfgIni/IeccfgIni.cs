@@ -52,7 +52,7 @@ namespace Melnoro.CfgFiles.IeccfgIni
             {
                 // VaueInSectionOnly is used here as well as in both export paths, so loading and
                 // saving build the ini the same way.
-                var ini = new IniWrapper(ieccfgConfigData, IniWrapper.TypeSort.VaueInSectionOnly);
+                var ini = new IniWrapper(ieccfgConfigData, IniWrapper.TypeSort.ByValueString);
                 if (!ini.IsEmpty())
                 {
                     var ios = kp.TotalInputOutputs().ToArray();
@@ -369,7 +369,7 @@ namespace Melnoro.CfgFiles.IeccfgIni
                 var fileName = ExtensionsPath.CombineWin(dir, "/TM/ieccfg.ini");
                 if (File.Exists(fileName))
                 {
-                    var ini = new IniWrapper(fileName, IniWrapper.TypeSort.VaueInSectionOnly);
+                    var ini = new IniWrapper(fileName, IniWrapper.TypeSort.ByValueString);
                     // It returns false if the file is missing or fails to load. It returns true
                     // once the file is loaded, whatever the sections contain.
                     if (ini.LoadFile())
@@ -676,7 +676,7 @@ namespace Melnoro.CfgFiles.IeccfgIni
         {
             // The first pass writes one TU_ section per active DTU. The second pass writes MAIN
             // overrides for plain TUs, and the meter is added last.
-            var ini = new IniWrapper(IniWrapper.TypeSort.VaueInSectionOnly);
+            var ini = new IniWrapper(IniWrapper.TypeSort.ByValueString);
 
             var ios = kp.TotalInputOutputs().ToArray();
             foreach (var io in ios.OfType<IOutputDtu>())

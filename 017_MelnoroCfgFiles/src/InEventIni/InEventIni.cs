@@ -35,7 +35,7 @@ namespace Melnoro.CfgFiles.InEventIni
             ControllerMP04 kpMp;//Конкретно для Мастер-пакет
             if (kp.IsMPControllerType(out kpMp))
             {
-                IniWrapper ini = new IniWrapper(ExtensionsPath.CombineWin(dir, "/TM/in_event.ini"), IniWrapper.TypeSort.buidInOrder);
+                IniWrapper ini = new IniWrapper(ExtensionsPath.CombineWin(dir, "/TM/in_event.ini"), IniWrapper.TypeSort.None);
                 if (!ini.LoadFile())
                 {
                     return false;//неудача чтения файла буфера и т.д.
@@ -91,7 +91,7 @@ namespace Melnoro.CfgFiles.InEventIni
 
                 NLog.LogManager.GetCurrentClassLogger().Info("Формируем файл " + fileName);
 
-                IniWrapper ini = new IniWrapper(ExtensionsPath.CombineWin(dir, fileName), IniWrapper.TypeSort.buidInOrder);
+                IniWrapper ini = new IniWrapper(ExtensionsPath.CombineWin(dir, fileName), IniWrapper.TypeSort.None);
                 var ts = kpMp.InputsTS_KP().ToArray();
                 string mask()
                 {

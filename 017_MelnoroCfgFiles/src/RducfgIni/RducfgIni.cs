@@ -437,12 +437,12 @@ namespace Melnoro.CfgFiles.RducfgIni
             // первый индекс: 0, 1, 2, 3, 4, 5, 6, 7 - групповой сбор при опросе в режиме ABSOLUTE
             // второй индекс: Группа по типу сигнала - 1, 3, 5, 7, 9, 11, 13, 16
             // список: входы/выходы для привязки
-            var mapIoaIec870 = kp.GetMapIoaIec870(IoaStorage.ModeMap.ByCenter);
+            var mapIoaIec870 = kp.GetMapIoaIec870(IoaStorage.ModeMap.ForRducfgIni);
             
 			// объекты работы с файлами конфигураций
             var iniFileWrapper = new IniWrapper (orderByValue ? 
-                IniWrapper.TypeSort.ByValueOrderSections : 
-                isNewRduCfg ? IniWrapper.TypeSort.Normal : IniWrapper.TypeSort.Disable);
+                IniWrapper.TypeSort.ByValueNumber : 
+                isNewRduCfg ? IniWrapper.TypeSort.ByParamString : IniWrapper.TypeSort.None);
 
             // The service section is written before the center sections; with the sorting modes
             // the wrapper may reorder them.

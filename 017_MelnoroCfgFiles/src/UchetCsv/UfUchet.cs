@@ -9,7 +9,7 @@ namespace Melnoro.CfgFiles.UchetCsv
     public class UfUchet : UfPackage
     {
         public UfUchet(string filename)
-            : base(TypeUf.UCHERP, filename)
+            : base(TypeUf.ACCOUNT, filename)
         {
         }
     }

@@ -64,7 +64,7 @@ namespace Melnoro.CfgFiles.UchetIni
 
         public bool ToModel(Controller kp, string dir)
         {
-            IniWrapper iniWrapper = new IniWrapper(ExtensionsPath.CombineWin(dir, "/TM/uchet.ini"), IniWrapper.TypeSort.Off);
+            IniWrapper iniWrapper = new IniWrapper(ExtensionsPath.CombineWin(dir, "/TM/uchet.ini"), IniWrapper.TypeSort.None);
 
             if (iniWrapper.LoadFile())
             {

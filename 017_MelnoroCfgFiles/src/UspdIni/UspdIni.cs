@@ -65,7 +65,7 @@ namespace Melnoro.CfgFiles.UspdIni
         /// </summary>
         public bool ToModelSOEV(Controller kp, string dir)
         {
-            IniWrapper iniFile = new IniWrapper(ExtensionsPath.CombineWin(dir, "/TM/uspd.ini"), IniWrapper.TypeSort.Off); 
+            IniWrapper iniFile = new IniWrapper(ExtensionsPath.CombineWin(dir, "/TM/uspd.ini"), IniWrapper.TypeSort.None); 
 
             if (!iniFile.LoadFile())
             {
@@ -87,7 +87,7 @@ namespace Melnoro.CfgFiles.UspdIni
         /// </summary>
         public bool ToModel(Controller kp, string dir)
         {
-            IniWrapper iniFile = new IniWrapper(ExtensionsPath.CombineWin(dir, "/TM/uspd.ini"), IniWrapper.TypeSort.Off);
+            IniWrapper iniFile = new IniWrapper(ExtensionsPath.CombineWin(dir, "/TM/uspd.ini"), IniWrapper.TypeSort.None);
 
             if (!iniFile.LoadFile())
             {
@@ -188,7 +188,7 @@ namespace Melnoro.CfgFiles.UspdIni
             var path = "/TM/uspd.ini";
             LogManager.GetCurrentClassLogger().Info("Формируем файл " + path);
             
-			var iniFile = new IniWrapper(ExtensionsPath.CombineWin(dir, path), IniWrapper.TypeSort.Off);
+			var iniFile = new IniWrapper(ExtensionsPath.CombineWin(dir, path), IniWrapper.TypeSort.None);
 
             ControllerUSPD tempUspd;
 			if (kp.IsUSPDControllerType(out tempUspd))

@@ -17,12 +17,12 @@ namespace Melnoro.CfgFiles.udcp2uf
 		/// </summary>
 		private readonly Dictionary<TypeUf, string> _filenames = new Dictionary<TypeUf, string>
 		{
-			{ TypeUf.UTS, "uts.uf" }, // ТС / ТИТ
-			{ TypeUf.UTI, "uti.uf" }, // ТИ
-			{ TypeUf.UTU, "utu.uf" }, // ТУ
-			{ TypeUf.UTIT, "utit.uf" }, // Таймауты
-			{ TypeUf.UTS3, "uts3.uf" }, // ТС3
-			{ TypeUf.UTII2, "utii2.uf" } // ТИИ2
+			{ TypeUf.SB_TS, "uts.uf" }, // ТС / ТИТ
+			{ TypeUf.SB_TI, "uti.uf" }, // ТИ
+			{ TypeUf.SB_TU, "utu.uf" }, // ТУ
+			{ TypeUf.SB_TIT, "utit.uf" }, // Таймауты
+			{ TypeUf.SB_TS3, "uts3.uf" }, // ТС3
+			{ TypeUf.SB_TII2, "utii2.uf" } // ТИИ2
 		};
 
 		/// <summary>
@@ -66,42 +66,42 @@ namespace Melnoro.CfgFiles.udcp2uf
 							byte shDevAdr = device.Address;
 							switch (device.Type)
 							{
-								case SubblokType.SubblockTIT:
+								case SubblokType.TIT:
 									agentDevices.RemoveAll(delegate(AgentModule m)
 									{
 										return ((AgentDevice)m).Device is SubblocTIT && ((SubblocBase)(object)((AgentDevice)m).Device).DeviceAddress == shDevAdr;
 									});
 									break;
 
-								case SubblokType.SubblockTS2:
+								case SubblokType.TS2:
 									agentDevices.RemoveAll(delegate(AgentModule m)
 									{
 										return ((AgentDevice)m).Device is SubblocTS2 && ((SubblocBase)(object)((AgentDevice)m).Device).DeviceAddress == shDevAdr;
 									});
 									break;
 
-								case SubblokType.SubblockTS3:
+								case SubblokType.TS3:
 									agentDevices.RemoveAll(delegate(AgentModule m)
 									{
 										return ((AgentDevice)m).Device is SubblocTS3 && ((SubblocBase)(object)((AgentDevice)m).Device).DeviceAddress == shDevAdr;
 									});
 									break;
 
-								case SubblokType.SubblockTU:
+								case SubblokType.TU:
 									agentDevices.RemoveAll(delegate(AgentModule m)
 									{
 										return ((AgentDevice)m).Device is SubblocTU && ((SubblocBase)(object)((AgentDevice)m).Device).DeviceAddress == shDevAdr;
 									});
 									break;
 
-								case SubblokType.SubblockTI:
+								case SubblokType.TI:
 									agentDevices.RemoveAll(delegate(AgentModule m)
 									{
 										return ((AgentDevice)m).Device is SubblocTI && ((SubblocBase)(object)((AgentDevice)m).Device).DeviceAddress == shDevAdr;
 									});
 									break;
 
-								case SubblokType.SubblockTII2:
+								case SubblokType.TII2:
 									agentDevices.RemoveAll(delegate(AgentModule m)
 									{
 										return ((AgentDevice)m).Device is SubblocTII2 && ((SubblocBase)(object)((AgentDevice)m).Device).DeviceAddress == shDevAdr;
@@ -140,22 +140,22 @@ namespace Melnoro.CfgFiles.udcp2uf
 
 			switch (module.Type)
 			{
-				case SubblokType.SubblockTIT:
+				case SubblokType.TIT:
 					return new CP_TIT_UData().ToModel(module, tm, sensors);
 
-				case SubblokType.SubblockTU:
+				case SubblokType.TU:
 					return new CP_TU_UData().ToModel(module, tm);
 					
-				case SubblokType.SubblockTII2:
+				case SubblokType.TII2:
 					return new CP_TII2_UData().ToModel(module, tm);
 					
-				case SubblokType.SubblockTI:
+				case SubblokType.TI:
 					return new CP_TI_UData().ToModel(module, tm, sensors);
 					
-				case SubblokType.SubblockTS3:
+				case SubblokType.TS3:
 					return new CP_TS3_UData().ToModel(module, tm);
 					
-				case SubblokType.SubblockTS2:
+				case SubblokType.TS2:
 					return new CP_TS2_UData().ToModel(module, tm);
 
 				default:
@@ -182,32 +182,32 @@ namespace Melnoro.CfgFiles.udcp2uf
 
 					if (device is SubblocTS2)
 					{
-						typeUf = TypeUf.UTS;
+						typeUf = TypeUf.SB_TS;
 						data = new CP_TS2_UData().FromModel(device);
 					}
 					else if (device is SubblocTS3)
 					{
-						typeUf = TypeUf.UTS3;
+						typeUf = TypeUf.SB_TS3;
 						data = new CP_TS3_UData().FromModel(device);
 					}
 					else if (device is SubblocTU)
 					{
-						typeUf = TypeUf.UTU;
+						typeUf = TypeUf.SB_TU;
 						data = new CP_TU_UData().FromModel(device);
 					}
 					else if (device is SubblocTI)
 					{
-						typeUf = TypeUf.UTI;
+						typeUf = TypeUf.SB_TI;
 						data = new CP_TI_UData().FromModel(device);
 					}
 					else if (device is SubblocTII2)
 					{
-						typeUf = TypeUf.UTII2;
+						typeUf = TypeUf.SB_TII2;
 						data = new CP_TII2_UData().FromModel(device);
 					}
 					else if (device is SubblocTIT)
 					{
-						typeUf = TypeUf.UTIT;
+						typeUf = TypeUf.SB_TIT;
 						data = new CP_TIT_UData().FromModel(device);
 					}
 					//если не определили тип, то не обрабатываем

@@ -88,7 +88,7 @@ namespace Melnoro.CfgFiles.udcp2uf {
                 }
             }
 
-            return new UfPartCP2 { Address = (byte)adrus, Type = SubblokType.UII2, FileData = GetBytes() };
+            return new UfPartCP2 { Address = (byte)adrus, Type = SubblokType.TII2, FileData = GetBytes() };
 		}
 
         public byte[] GetBytes() {

@@ -118,15 +118,15 @@ namespace Melnoro.CfgFiles.udcp2uf
             // assigning it.
             if (trend500_20)
             {
-                if (tit.Modification == TITModification.Threshold)
-                    tit.Modification = TITModification.ThresholdTrend;
+                if (tit.Modification == TITModification.TIT2_5)
+                    tit.Modification = TITModification.TIT2_20;
                 else
                     tit.ModificationChange();
             }
             else
             {
-                if (tit.Modification != TITModification.Threshold)
-                    tit.Modification = TITModification.Threshold;
+                if (tit.Modification != TITModification.TIT2_5)
+                    tit.Modification = TITModification.TIT2_5;
                 else
                     tit.ModificationChange();
             }

@@ -127,7 +127,7 @@ namespace Melnoro.CfgFiles.udcp2uf {
 					SetThresholdFromEU(curTi.Properties.Threshold6, ts, ref id, count, curTi);
 				}
 			}
-			return new UfPartCP2 { Address = (byte)address, Type = SubblokType.UI2, FileData = GetBytes() };
+			return new UfPartCP2 { Address = (byte)address, Type = SubblokType.TI, FileData = GetBytes() };
 		}
 
 		private void SetThresholdFromEU(Grid.IPropertyBase property, byte[] thresholds,

@@ -78,7 +78,7 @@ namespace Melnoro.CfgFiles.udcp2uf {
                 };
             }
 
-            return new UfPartCP2 { Address = (byte)adrus, Type = SubblokType.US2, FileData = GetBytes() };
+            return new UfPartCP2 { Address = (byte)adrus, Type = SubblokType.TS2, FileData = GetBytes() };
         }
 
         private byte[] GetBytes() {

@@ -81,7 +81,7 @@ namespace Melnoro.CfgFiles.udcp2uf {
                 };
             }
 
-            return new UfPartCP2 { Address = (byte)adrus, Type = SubblokType.US3, FileData = GetBytes() };
+            return new UfPartCP2 { Address = (byte)adrus, Type = SubblokType.TS3, FileData = GetBytes() };
 		}
 
         /// <summary>

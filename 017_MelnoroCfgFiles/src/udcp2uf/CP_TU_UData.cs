@@ -70,7 +70,7 @@ namespace Melnoro.CfgFiles.udcp2uf
             return new UfPartCP2()
             {
                 Address = (byte)address,
-                Type = SubblokType.DigitalOutput,
+                Type = SubblokType.TU,
                 FileData = GetBytes(),
             };
         }

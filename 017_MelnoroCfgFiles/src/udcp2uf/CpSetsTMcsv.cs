@@ -609,9 +609,9 @@ namespace Melnoro.CfgFiles.udcp2uf
                         input.MaskGroups = _csv.GetMaskGroups(rowNum, info.MaskGroup);
 
                         var sens = Sensor.FindSensor(listSensors, (int)tit.Devnum, EOType.Tit, pinnum);
-                        // Tit06 modules are passed false here, a flag that other modifications get
+                        // Plain TIT modules are passed false here, a flag that other modifications get
                         // as true.
-                        input.SetSensorInput(tit.Modification != TITModification.Tit06, sens);
+                        input.SetSensorInput(tit.Modification != TITModification.TIT, sens);
                     }
                 }
                 else if (type == EOType.MelnoroPar || type == EOType.MelnoroSys)

@@ -44,14 +44,14 @@ namespace Melnoro.Logic.KP.Measurements
     {
       if (io == null) return string.Empty;
       string name = isNameView ? io.NameView : io.Name;
-      // Only TU outputs get a decorated name: DO becomes "Сост. выхода X" and TU becomes "Команда
+      // Only TU outputs get a decorated name: Common becomes "Сост. выхода X" and Command becomes "Команда
       // X"; every other case returns the bare name.
       if (io is ModOutputTU)
       {
         switch (type)
         {
-          case ExtensionsIoa.TOIType.DO: return string.Format(IOOutputStatesNameTemplate, name);
-          case ExtensionsIoa.TOIType.TU: return string.Format(IOCommandNameTemplate, name);
+          case ExtensionsIoa.TOIType.Common: return string.Format(IOOutputStatesNameTemplate, name);
+          case ExtensionsIoa.TOIType.Command: return string.Format(IOCommandNameTemplate, name);
         }
       }
       return name;

@@ -211,7 +211,7 @@ namespace Melnoro.Model.Services.Addressing
             else
             {
                 var channels = kp.Channels.Centers.ToArray();
-                var mapIoaIec870 = kp.GetMapIoaIec870(KP.IoaStorage.ModeMap.StatusGo);
+                var mapIoaIec870 = kp.GetMapIoaIec870(KP.IoaStorage.ModeMap.AnyData);
                 var mapIoaCommandIec870 = kp.GetMapIoaCommandIec870();
                 for (int i = 0; i < kp.MaxChannels(); i++)
                 {
@@ -240,7 +240,7 @@ namespace Melnoro.Model.Services.Addressing
                                 if (io == null)
                                     continue;
                                 var toi = io.GetToi();
-                                var type = ExtensionsIoa.TOIType.Status;
+                                var type = ExtensionsIoa.TOIType.Common;
                                 MeasurementAddressingData data = new MeasurementAddressingData(toi);
                                 data.Address = (uint)mapElement.Key;
                                 data.ModuleName = io.ParentName(false);

@@ -474,7 +474,7 @@ namespace Melnoro.Model.Services.FileTransfer
 
             State = "Обработка конфигурации";
 
-            bool result = _interpreterLinux.ToModelPhase2(Agent.Physical, _cachePath, _detectDeviceTypeHandler, Kit, true, FilterConfigurationAddresses.None, true);
+            bool result = _interpreterLinux.ToModelPhase2(Agent.Physical, _cachePath, _detectDeviceTypeHandler, Kit, true, FilterConfigurationAddresses.All, true);
 
             var message = String.Format("Загрузка уставок: {0}", result ? Resources.Successfully : Resources.Unsuccessfully);
 

@@ -442,7 +442,7 @@ namespace Melnoro.Model.Services.IEC60870
 			try
 			{
 				// Получение параметров для записи
-				var filter = FilterConfigurationAddresses.None;
+				var filter = FilterConfigurationAddresses.All;
 				var protocolSpec = ConstsDictionary.GetSpecificationByTypeConnect(agent104.TypeProtocol);
 				IDictionary<int, lib60870.ParamVariant> allParams = agent104.GetAllAddrAndValuesByProtocolAndTags(allProperties, protocolSpec, _typeSurveyOnWriteTags, filter,false);
 

@@ -299,7 +299,7 @@ namespace Melnoro.Model.Services.Update
         }
         else
         {
-          var ini = new IniWrapper(IniWrapper.TypeSort.WithoutOrder, text);
+          var ini = new IniWrapper(IniWrapper.TypeSort.None, text);
           // Either status object may be missing for this kit number; the null-conditional calls
           // then just skip the update.
           var hsStatus = _agentController.HotStandbyStatusFrom(KitNumber);

@@ -384,7 +384,7 @@ namespace Melnoro.Model.Services.Update
             memStream.Seek(0, SeekOrigin.Begin);
 
             var updaterInfo = new StreamReader(memStream).ReadToEnd();
-            var updateIni   = new IniWrapper(IniWrapper.TypeSort.ByAppearance);
+            var updateIni   = new IniWrapper(IniWrapper.TypeSort.None);
             updateIni.LoadFromMemory(updaterInfo);
 
             var countUpdateItem = 0;

@@ -134,33 +134,33 @@ namespace Melnoro.ViewModel.DialogViewModels
         /// </summary>
         private void GetToi()
         {
-            _workspace.DevelopTest(_selectedObj, Workspace.Test_KPModes.NAME);
+            _workspace.DevelopTest(_selectedObj, Workspace.Test_KPModes.PrintAllIOWithTOIAndOID);
         }
 
         private void GetIOA()
         {
-            _workspace.DevelopTest(_selectedObj, Workspace.Test_KPModes.IOA);
+            _workspace.DevelopTest(_selectedObj, Workspace.Test_KPModes.PrintAllIOWithCustomIOAForFirstCenter);
         }
 
         private void GetMapObjects()
         {
-            _workspace.DevelopTest(_selectedObj, Workspace.Test_KPModes.MAP, GetDevelopPath());
+            _workspace.DevelopTest(_selectedObj, Workspace.Test_KPModes.PrintAndSaveInXMLObjects, GetDevelopPath());
         }
 
         private void GetMapObjectsProp()
         {
-            _workspace.DevelopTest(_selectedObj, Workspace.Test_KPModes.PROP, GetDevelopPath());
+            _workspace.DevelopTest(_selectedObj, Workspace.Test_KPModes.PrintAndSaveInXMLObjectsAndProperties, GetDevelopPath());
         }
         
         private void GetFullMapObjects()
         {
             // Same as the single-gateway exports, but with ALL capabilities for every gateway.
-            _workspace.DevelopTest(_selectedObj, Workspace.Test_KPModes.MAP, GetDevelopPath(), Workspace.Test_Capabilities.ALL);
+            _workspace.DevelopTest(_selectedObj, Workspace.Test_KPModes.PrintAndSaveInXMLObjects, GetDevelopPath(), Workspace.Test_Capabilities.FullKPCapabilities);
         }
 
         private void GetFullMapObjectsProp()
         {
-            _workspace.DevelopTest(_selectedObj, Workspace.Test_KPModes.PROP, GetDevelopPath(), Workspace.Test_Capabilities.ALL);
+            _workspace.DevelopTest(_selectedObj, Workspace.Test_KPModes.PrintAndSaveInXMLObjectsAndProperties, GetDevelopPath(), Workspace.Test_Capabilities.FullKPCapabilities);
         }
 
         private void ToNetstart()

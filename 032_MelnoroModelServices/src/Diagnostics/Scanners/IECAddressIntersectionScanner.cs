@@ -42,7 +42,7 @@ namespace Melnoro.Model.Services.Diagnostics.Scanners
 
       List<Problem> result = new List<Problem>();
 
-      var maps = IoaStorage.GetMapIoaIec870(controller, IoaStorage.ModeMap.Root);
+      var maps = IoaStorage.GetMapIoaIec870(controller, IoaStorage.ModeMap.FullMap);
 
       for (var channel = 0; channel < ExtensionBaseInfo.MaxChannels(controller); channel++)
       {

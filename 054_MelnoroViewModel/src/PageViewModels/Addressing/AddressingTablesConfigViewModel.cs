@@ -649,7 +649,7 @@ namespace Melnoro.ViewModel.PageViewModels.Addressing
                 return;
             }
             var newMeasurement = new MeasurementAddressingConfigViewModel(input, source, 
-                ExtensionsIoa.TOIType.InputOutputStateCommand);
+                ExtensionsIoa.TOIType.Command);
             newMeasurement.ActiveChanged += Measurement_ActiveAnyChanged;
             _dicMeasurementAddressing.Add(toiCommand, newMeasurement);
         }
@@ -694,7 +694,7 @@ namespace Melnoro.ViewModel.PageViewModels.Addressing
                 return;
             }
             var newMeasurement = new MeasurementAddressingConfigViewModel(input, source, 
-                ExtensionsIoa.TOIType.InputOutputStateLevel);
+                ExtensionsIoa.TOIType.Common);
             newMeasurement.ActiveChanged += Measurement_ActiveAnyChanged;
             _dicMeasurementAddressing.Add(toi, newMeasurement);
         }

@@ -185,7 +185,7 @@ namespace Melnoro.ViewModel.PageViewModels.Addressing
 		public bool InputOutputUsed(InputOutput io, bool isCommand)
 		{
 			if(io == null) return false;
-			var type = isCommand ? ExtensionsIoa.TOIType.Command : ExtensionsIoa.TOIType.Data;
+			var type = isCommand ? ExtensionsIoa.TOIType.Command : ExtensionsIoa.TOIType.Common;
 			if(FixedTable)
 			{
 				return io.SupportTableAddressing(type, Addressing());
@@ -203,7 +203,7 @@ namespace Melnoro.ViewModel.PageViewModels.Addressing
 		public uint InputOutputAddress(InputOutput io, bool isCommand)
 		{
 			if(io == null) return 0;
-			var type = isCommand ? ExtensionsIoa.TOIType.Command : ExtensionsIoa.TOIType.Data;
+			var type = isCommand ? ExtensionsIoa.TOIType.Command : ExtensionsIoa.TOIType.Common;
 			// If a fixed table does not support the object, the code falls through. A fixed table
 			// has no table object, so the result is 0.
 			if(FixedTable && io.SupportTableAddressing(type, Addressing()))

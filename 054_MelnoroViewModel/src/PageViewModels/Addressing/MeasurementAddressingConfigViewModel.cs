@@ -27,7 +27,7 @@ namespace Melnoro.ViewModel.PageViewModels.Addressing
 	public class MeasurementAddressingConfigViewModel : ViewModelBase, IDisposable
 	{
 		#region ====Инициализация
-		public readonly ExtensionsIoa.TOIType TypeTOI = ExtensionsIoa.TOIType.ToiInformation;
+		public readonly ExtensionsIoa.TOIType TypeTOI = ExtensionsIoa.TOIType.Common;
 	    private bool LastActivity;
         /// <summary>
         /// Static cache shared by every instance and keyed only by GMeasurement, so entries live
@@ -56,7 +56,7 @@ namespace Melnoro.ViewModel.PageViewModels.Addressing
 			Init();
 		}
 
-		public MeasurementAddressingConfigViewModel(InputOutput input, SourceMeasurementViewModel source, ExtensionsIoa.TOIType typeTOI = ExtensionsIoa.TOIType.ToiInformation)
+		public MeasurementAddressingConfigViewModel(InputOutput input, SourceMeasurementViewModel source, ExtensionsIoa.TOIType typeTOI = ExtensionsIoa.TOIType.Common)
 		{
 			this.TypeTOI = typeTOI;
 			this.Input = input;
@@ -426,7 +426,7 @@ namespace Melnoro.ViewModel.PageViewModels.Addressing
         internal InputOutput Input { get; private set; }
 		internal Controller Controller { get; private set; }
 		public TOI CurrentTOI { get; private set; }
-	    public bool IsCommand { get { return this.TypeTOI == ExtensionsIoa.TOIType.ToiCommand; } }
+	    public bool IsCommand { get { return this.TypeTOI == ExtensionsIoa.TOIType.Command; } }
         /// <summary>
         /// Treated as retransmission only when the input TOI is missing or has module 255 and the
         /// relayed object's TOI itself reports retransmission.

@@ -30,9 +30,9 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller.CP2
             }
 
             OpcObject subblock;
-            // Any value other than TIT1, including a missing property read as 0, takes the TIT2
+            // Any value other than TIT, including a missing property read as 0, takes the TIT2
             // branch.
-            if (srcSubblock.Get(PropertyType.TIT_MODIFICATION, (TITModification)0) == TITModification.TIT1)
+            if (srcSubblock.Get(PropertyType.TIT_MODIFICATION, (TITModification)0) == TITModification.TIT)
             {
                 subblock = CreateObject(ObjectType.TASK_CP2_SUBBLOCK, (short)GblclsNode.TitUser, (short)srcSubblock.Get(PropertyType.OBJECT_NUM, 0));
                 AddTitProperties(subblock, srcSubblock);

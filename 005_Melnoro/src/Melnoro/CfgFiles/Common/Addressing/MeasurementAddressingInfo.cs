@@ -120,13 +120,13 @@ namespace Melnoro.CfgFiles.Common.Addressing
             IsRetransmission = false;
             IsDTU = true;
 
-                // DTU in a default table: the TOI type IpTOI is tried first, then IpTIT; the type
+                // DTU in a default table: the TOI type Common is tried first, then Command; the type
                 // that is found also selects the address and name.
-                ExtensionsIoa.TOIType useAddressingType = ExtensionsIoa.TOIType.IpTOI;
+                ExtensionsIoa.TOIType useAddressingType = ExtensionsIoa.TOIType.Common;
                 TOI = io.GetToiBy(useAddressingType);
                 if (TOI == null)
                 {
-                    useAddressingType = ExtensionsIoa.TOIType.IpTIT;
+                    useAddressingType = ExtensionsIoa.TOIType.Command;
                     TOI = io.GetToiBy(useAddressingType);
                 }
 

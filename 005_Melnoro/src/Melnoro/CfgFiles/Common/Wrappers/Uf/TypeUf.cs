@@ -6,6 +6,10 @@ namespace Melnoro.CfgFiles.Common.Wrappers.Uf
     public enum TypeUf
     {
         /// <summary>
+        /// Тип не определён
+        /// </summary>
+        Invalid = 0,
+        /// <summary>
         /// Конфигурация сублока ТС2
         /// </summary>
         SB_TS = 0x10,
