@@ -13,31 +13,31 @@ namespace Melnoro.Model.Services.Journals
             // numeric switch below.
             switch (record.Code)
             {
-                case DiagCode.InfoGenerateErr://контрольная сумма файла не совпадает
+                case DiagCode.MD5Diff://контрольная сумма файла не совпадает
                     return "Отличается контрольная сумма файла " + record.ObjectName;
-                case DiagCode.StorageFileRestored://наличие на диске более старой версии программы
+                case DiagCode.Restored://наличие на диске более старой версии программы
                     return "Восстановление из резервной копии файла " + record.ObjectName;
-                case DiagCode.StorageFileRestoreErr://потеряны данные о версии программы(в info.csv)
+                case DiagCode.NoRestored://потеряны данные о версии программы(в info.csv)
                     return "Сбой восстановления из резервной копии файла " + record.ObjectName;
-                case DiagCode.FileIsInInfoButNotOnStorage://не о чем не сообщается
+                case DiagCode.NotExist://не о чем не сообщается
                     return "На диске отсутствует файл " + record.ObjectName;
 
                 //Аналогично для суммы файла info.csv
-                case DiagCode.IVKESumLoad:
+                case DiagCode.FailInfo:
                     return "Отличается контрольная сумма файла info.csv";
 
-                case DiagCode.CAStartErr://сбой старта программы god, плохая версия БИСК 
+                case DiagCode.NoStartedPO://сбой старта программы god, плохая версия БИСК 
                     return "Сбой запуска программы " + record.ObjectName;
-                case DiagCode.CAHangedBefore://приводит к перезагрузке МП 
+                case DiagCode.LockupsPO://приводит к перезагрузке МП 
                     return "Зависание программы " + record.ObjectName;
-                case DiagCode.CAOK://только сообщение в журнал
+                case DiagCode.OkPO://только сообщение в журнал
                     return "В норме программа " + record.ObjectName;
-                case DiagCode.CAReloadedGood://только сообщение в журнал (после перепрошивки)
+                case DiagCode.PidChangedPO://только сообщение в журнал (после перепрошивки)
                     return "Перезапуск программы " + record.ObjectName;
-                case DiagCode.CAReloadedLoadBad://только сообщение в журнал (ошибка перепрошивки)
+                case DiagCode.ZombiePO://только сообщение в журнал (ошибка перепрошивки)
                     return "Сбой выгрузки программы " + record.ObjectName;
 
-                case DiagCode.IVKEnotLoaded2:
+                case DiagCode.ErrIO:
                     return "Ошибка ввода/вывода при работе с файлом " + record.ObjectName;
             }
             // Codes 33..51 are hot-reserve events matched by number. Codes 46 and 47 give the same
@@ -115,9 +115,9 @@ namespace Melnoro.Model.Services.Journals
 
         public static string EventSource(DiagCsvRecord record)
         {
-            // The order of these checks matters: codes up to IVKEnotLoaded2 are always
+            // The order of these checks matters: codes up to ErrIO are always
             // diagnostics, even if they also lie in 33..59.
-            if ((int) record.Code <= (int) DiagCode.IVKEnotLoaded2)
+            if ((int) record.Code <= (int) DiagCode.ErrIO)
             {
                 return "Диагностика";
             }

@@ -167,13 +167,13 @@ namespace Melnoro.Model.Services.Journals
                 }
                 //Для событий пуска (8) и останова (9) в адресе передаётся код файла, соответствие кодов и файлов задано таблицами выше
                 int fileNumber = (record.Address & 0x7FFF);
-                if (record.ErrorCode == IvkeEventCodes.RunServer)
+                if (record.ErrorCode == IvkeEventCodes.EvKPChangePO)
                 {
                     // File codes past the end of the array, other than 100, leave only a trailing
                     // space after the name.
                     return originalName + " " + (fileNumber < Evn8POfiles.Length ? Evn8POfiles[fileNumber] : (fileNumber == 100 ? Evn8POFile100 : string.Empty));
                 }
-                if (record.ErrorCode == IvkeEventCodes.StopServer)
+                if (record.ErrorCode == IvkeEventCodes.EvKPChangeUst)
                 {
                     return originalName + " " + (fileNumber < Evn9Ustfiles.Length ? Evn9Ustfiles[fileNumber] : (fileNumber == 100 ? Evn9UstFile100 : string.Empty));
                 }

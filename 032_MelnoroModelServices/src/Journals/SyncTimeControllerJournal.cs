@@ -11,57 +11,57 @@ namespace Melnoro.Model.Services.Journals
         {
             switch (sourceTime)
             {
-                case TimeSources.Unknown:
+                case TimeSources.SrcUnkn:
                     return "Неизвестный источник";
-                case TimeSources.Keyboard:
+                case TimeSources.SrcLCD:
                     return "Клавиатура УСПД";
-                case TimeSources.SelfCorrTurnedOn:
+                case TimeSources.SrcPwrOn:
                     return "Самокоррекция во включенном состоянии";
-                case TimeSources.SelfCorrTurnedOff:
+                case TimeSources.SrcPwrOff:
                     return "Самокоррекция после выключения";
-                case TimeSources.Configurator:
+                case TimeSources.SrcKKM:
                     return "Конфигуратор";
-                case TimeSources.SKZRadioClock:
+                case TimeSources.SrcRCH:
                     return "Радиочасы";
-                case TimeSources.FourByteChannel1:
-                case TimeSources.FourByteChannel2:
-                case TimeSources.FourByteChannel3:
-                case TimeSources.FourByteChannel4:
-                case TimeSources.FourByteChannel5:
-                case TimeSources.FourByteChannel6:
-                case TimeSources.FourByteChannel7:
-                case TimeSources.FourByteChannel8:
+                case TimeSources.Src4Ch1:
+                case TimeSources.Src4Ch2:
+                case TimeSources.Src4Ch3:
+                case TimeSources.Src4Ch4:
+                case TimeSources.Src4Ch5:
+                case TimeSources.Src4Ch6:
+                case TimeSources.Src4Ch7:
+                case TimeSources.Src4Ch8:
                     // Channel numbers are 1-based offsets from the first enum value of each group,
                     // so the channel values in each group must stay consecutive.
-                    return "4-байтовое время канала #K" + ((int)sourceTime - (int)TimeSources.FourByteChannel1 + 1);
-                case TimeSources.FiveByteChannel1:
-                case TimeSources.FiveByteChannel2:
-                case TimeSources.FiveByteChannel3:
-                case TimeSources.FiveByteChannel4:
-                case TimeSources.FiveByteChannel5:
-                case TimeSources.FiveByteChannel6:
-                case TimeSources.FiveByteChannel7:
-                case TimeSources.FiveByteChannel8:
-                    return "5-байтовое время канала #K" + ((int)sourceTime - (int)TimeSources.FiveByteChannel1 + 1);
-                case TimeSources.SR56Time2asChannel1:
-                case TimeSources.SR56Time2asChannel2:
-                case TimeSources.SR56Time2asChannel3:
-                case TimeSources.SR56Time2asChannel4:
-                case TimeSources.SR56Time2asChannel5:
-                case TimeSources.SR56Time2asChannel6:
-                case TimeSources.SR56Time2asChannel7:
-                case TimeSources.SR56Time2asChannel8:
-                    return "СР56Время2а время канала #K" + ((int)sourceTime - (int)TimeSources.SR56Time2asChannel1 + 1);
-                case TimeSources.SR56Time2asCorrChannel1:
-                case TimeSources.SR56Time2asCorrChannel2:
-                case TimeSources.SR56Time2asCorrChannel3:
-                case TimeSources.SR56Time2asCorrChannel4:
-                case TimeSources.SR56Time2asCorrChannel5:
-                case TimeSources.SR56Time2asCorrChannel6:
-                case TimeSources.SR56Time2asCorrChannel7:
-                case TimeSources.SR56Time2asCorrChannel8:
-                    return "Корректировка времени канала #K" + ((int)sourceTime - (int)TimeSources.SR56Time2asCorrChannel1 + 1);
-                case TimeSources.NTPclient:
+                    return "4-байтовое время канала #K" + ((int)sourceTime - (int)TimeSources.Src4Ch1 + 1);
+                case TimeSources.Src5Ch1:
+                case TimeSources.Src5Ch2:
+                case TimeSources.Src5Ch3:
+                case TimeSources.Src5Ch4:
+                case TimeSources.Src5Ch5:
+                case TimeSources.Src5Ch6:
+                case TimeSources.Src5Ch7:
+                case TimeSources.Src5Ch8:
+                    return "5-байтовое время канала #K" + ((int)sourceTime - (int)TimeSources.Src5Ch1 + 1);
+                case TimeSources.Src56Ch1:
+                case TimeSources.Src56Ch2:
+                case TimeSources.Src56Ch3:
+                case TimeSources.Src56Ch4:
+                case TimeSources.Src56Ch5:
+                case TimeSources.Src56Ch6:
+                case TimeSources.Src56Ch7:
+                case TimeSources.Src56Ch8:
+                    return "СР56Время2а время канала #K" + ((int)sourceTime - (int)TimeSources.Src56Ch1 + 1);
+                case TimeSources.SrcCorrCh1:
+                case TimeSources.SrcCorrCh2:
+                case TimeSources.SrcCorrCh3:
+                case TimeSources.SrcCorrCh4:
+                case TimeSources.SrcCorrCh5:
+                case TimeSources.SrcCorrCh6:
+                case TimeSources.SrcCorrCh7:
+                case TimeSources.SrcCorrCh8:
+                    return "Корректировка времени канала #K" + ((int)sourceTime - (int)TimeSources.SrcCorrCh1 + 1);
+                case TimeSources.SrcNTP:
                     return "NTP-клиент";
                 default:
                     // Unlisted values are shown as their hex number after the text.

@@ -35,8 +35,8 @@ namespace Melnoro.Model.Services.Journals
 		{
 			switch (season)
 			{
-				case ESeason.WINTER: return Resources.Winter;
-				case ESeason.SUMMER: return Resources.Summer;
+				case ESeason.Winter: return Resources.Winter;
+				case ESeason.Summer: return Resources.Summer;
 			}
 			return string.Empty;
 		}
@@ -129,7 +129,7 @@ namespace Melnoro.Model.Services.Journals
 		{
 			switch (record.SourceTime)
 			{
-				case TimeSources.NOTIME:
+				case TimeSources.None:
 					return NameChannel(record);
 
 				default:
@@ -147,7 +147,7 @@ namespace Melnoro.Model.Services.Journals
 		{
 			// SETTING is written without the correction target, because only corrections carry a
 			// target (hour array or device time).
-			if (recordCEE.ModeSet == TdiffTblRecord.EModeSet.SETTING)
+			if (recordCEE.ModeSet == TdiffTblRecord.EModeSet.Set)
 				return NameModeSet(recordCEE);
 			return NameModeSet(recordCEE) + " " + TypeCorrectCEE(recordCEE);
 		}

@@ -59,7 +59,7 @@ namespace Melnoro.CfgFiles.RAY.ConfigJson
                 return null;
             }
 
-            IEnumerable<IPropertyBase> props = IoaConverterLinux.GetAllProperties(kp.Agent, ExtensionsProtocolSpecification.RWModif.Read);
+            IEnumerable<IPropertyBase> props = IoaConverterLinux.GetAllProperties(kp.Agent, ExtensionsProtocolSpecification.RWModif.OnlyRead);
             IDictionary<int, ParamVariant> structMap = kp.GetDefaultIECAddrAndValues(Encoding(), filter);
             IDictionary<int, ParamVariant> addrValsUseageByProtocol =
                 agentIec.GetAllAddrAndValuesByProtocolAndTags(props, ConstsDictionary.GetSpecificationByTypeConnect(agentIec.TypeProtocol), this.GetTypeSurveyTags(true), filter, true);
@@ -181,7 +181,7 @@ namespace Melnoro.CfgFiles.RAY.ConfigJson
 
             kp.CreateOrUpdateDataIfNeed(kit, Encoding(), structMap, true, filter);
 
-            IEnumerable<IPropertyBase> props = IoaConverterLinux.GetAllProperties(kp.Agent, ExtensionsProtocolSpecification.RWModif.Write);
+            IEnumerable<IPropertyBase> props = IoaConverterLinux.GetAllProperties(kp.Agent, ExtensionsProtocolSpecification.RWModif.OnlyWrite);
             // With no writable properties this returns success without calling AfterRead.
             if (props == null || props.Count() == 0)
             {

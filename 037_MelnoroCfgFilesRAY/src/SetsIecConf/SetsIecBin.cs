@@ -98,7 +98,7 @@ namespace Melnoro.CfgFiles.RAY.SetsIecConf
             // update below can find them.
             ExtensionProtocolExchange.CreateOrUpdateDataIfNeed(kp, kit, Encoding(), addrAndValues, concatDefault: true, filter: filter);
 
-            var allProperties = kp.Agent.GetAllProperties(ExtensionsProtocolSpecification.RWModif.Write);
+            var allProperties = kp.Agent.GetAllProperties(ExtensionsProtocolSpecification.RWModif.OnlyWrite);
             if (allProperties == null || allProperties.Count() == 0)
             {
                 return true;
@@ -128,7 +128,7 @@ namespace Melnoro.CfgFiles.RAY.SetsIecConf
 
             _logger.Info(@"Формируем файл /KPR/BASE/CFG/iecsets.bin");
 
-            var properties = kp.Agent.GetAllProperties(ExtensionsProtocolSpecification.RWModif.Read);
+            var properties = kp.Agent.GetAllProperties(ExtensionsProtocolSpecification.RWModif.OnlyRead);
             var useDefault = ExtensionProtocolExchange.GetDefaultIECAddrAndValues(kp, Encoding(), filter);
             var addrAndValues = ExtensionsProtocolSpecification.GetAllAddrAndValuesByProtocolAndTags( agentIec, properties, ConstsDictionary.GetSpecificationByTypeConnect(agentIec.TypeProtocol), GetTypeSurveyTags(true), filter, false);
 

@@ -57,14 +57,14 @@ namespace Melnoro.Model.KP.Services
                 // The left-to-right link is added and its value copied first, so with
                 // Bidirectional the right value then copied back equals the left one and the left
                 // value wins.
-                if (direction == SynchronizationDirection.LeftToRight || direction == SynchronizationDirection.Bidirectional)
+                if (direction == SynchronizationDirection.LeftToRight || direction == SynchronizationDirection.Both)
                 {
                     Add(left, right);
 
                     right.Value = left.Value;
                 }
 
-                if (direction == SynchronizationDirection.RightToLeft || direction == SynchronizationDirection.Bidirectional)
+                if (direction == SynchronizationDirection.RightToLeft || direction == SynchronizationDirection.Both)
                 {
                     Add(right, left);
 

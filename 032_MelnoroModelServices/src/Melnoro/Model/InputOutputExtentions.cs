@@ -82,46 +82,46 @@ namespace Melnoro.Model
         public static Logic.KP.Groups.GMeasurement GroupType(this InputOutput inputOutput, bool isCommand)
         {
             if (inputOutput == null)
-                return Logic.KP.Groups.GMeasurement.None;
+                return Logic.KP.Groups.GMeasurement.Undefined;
 
             if (inputOutput is IuAnalogInput || inputOutput is ModInputTIT || inputOutput is SubInputTIT ||
                 inputOutput is IuEnergyOutput || inputOutput is InputTIT_KPR || inputOutput is InputTITNumbered_KPR
                 || inputOutput is InputMeasurement_TIT || inputOutput is IOControllerTIT)
-                return Logic.KP.Groups.GMeasurement.TI;
+                return Logic.KP.Groups.GMeasurement.TIT;
             if (inputOutput is IuIODefEnergy)
-                return Logic.KP.Groups.GMeasurement.TE;
+                return Logic.KP.Groups.GMeasurement.Energy;
             if (inputOutput is DevState || inputOutput is IuIODefCommon)
-                return Logic.KP.Groups.GMeasurement.Common;
+                return Logic.KP.Groups.GMeasurement.State;
             if (inputOutput is ModInputTS || inputOutput is SubInputTS2 || inputOutput is IuDiscreteInput ||
                 inputOutput is InputTS_CP2 || inputOutput is InputTS_MP ||
                 inputOutput is InputTSTII_USPD || inputOutput is InputTS_CTS ||
                 inputOutput is InputMeasurement_TS || inputOutput is InputTS_KPR)
                 return Logic.KP.Groups.GMeasurement.TS;
             if (inputOutput is SubInputTS3)
-                return Logic.KP.Groups.GMeasurement.TSS;
+                return Logic.KP.Groups.GMeasurement.TS3;
             if (inputOutput is ModInputDTS || inputOutput is InputDTS_KPR || inputOutput is IuInputDTS)
-                return Logic.KP.Groups.GMeasurement.TSD;
+                return Logic.KP.Groups.GMeasurement.DTS;
             if (inputOutput is IOutputDtu)
-                return Logic.KP.Groups.GMeasurement.TUV;
+                return Logic.KP.Groups.GMeasurement.DTU;
             if (inputOutput is SubInputTI || inputOutput is Input_MeterTI)
                 return Logic.KP.Groups.GMeasurement.TII;
             if (inputOutput is SubInputTII)
-                return Logic.KP.Groups.GMeasurement.TIIS;
+                return Logic.KP.Groups.GMeasurement.TII;
             if (inputOutput is SubStateTU || inputOutput is ModStateTU)
-                return Logic.KP.Groups.GMeasurement.TUR;
+                return Logic.KP.Groups.GMeasurement.StateTU;
             // Control outputs split into command and plain groups: the isCommand flag or a
-            // command-style name selects TUC, otherwise TUU.
+            // command-style name selects CmdTU, otherwise TU.
             if (inputOutput is IuOutputTU || inputOutput is SubOutputTU || inputOutput is ModOutputTU ||
                 inputOutput is OutputTU_KPR || inputOutput is OutputTU_MP)
             {
                 if (ExtensionMeasurements.IsCmdTUMeasurement(inputOutput.Name) || isCommand)
-                    return Logic.KP.Groups.GMeasurement.TUC;
-                return Logic.KP.Groups.GMeasurement.TUU;
+                    return Logic.KP.Groups.GMeasurement.CmdTU;
+                return Logic.KP.Groups.GMeasurement.TU;
             }
             if (inputOutput is IuState || inputOutput is InputTIT_Special || inputOutput is InputTS_Special)
-                return Logic.KP.Groups.GMeasurement.SI;
+                return Logic.KP.Groups.GMeasurement.Different;
 
-            return Logic.KP.Groups.GMeasurement.None;
+            return Logic.KP.Groups.GMeasurement.Undefined;
         }
 
         /// <summary>

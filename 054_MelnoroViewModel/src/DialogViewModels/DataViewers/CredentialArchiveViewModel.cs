@@ -239,7 +239,7 @@ namespace Melnoro.ViewModel.DialogViewModels.DataViewers
                     intervalProfile.UpdateUnits(null);
                 else
                 {
-                    var intervalUnits = units.Where(u => u.IndicationType == EIndicationType.IndicationType3_IntervalProfile);
+                    var intervalUnits = units.Where(u => u.IndicationType == EIndicationType.Prof1);
                    
                     if (!intervalUnits.IsNullOrEmpty())
                     {
@@ -257,7 +257,7 @@ namespace Melnoro.ViewModel.DialogViewModels.DataViewers
                     dailyProfile.UpdateUnits(null);
                 else
                 {
-                    var dailyUnits = units.Where(u => u.IndicationType == EIndicationType.IndicationType1_StandForDailyProfile);
+                    var dailyUnits = units.Where(u => u.IndicationType == EIndicationType.Day);
 
                     if (!dailyUnits.IsNullOrEmpty())
                     {
@@ -275,7 +275,7 @@ namespace Melnoro.ViewModel.DialogViewModels.DataViewers
                     monthlyProfile.UpdateUnits(null);
                 else
                 {
-                    var monthlyUnits = units.Where(u => u.IndicationType == EIndicationType.IndicationType2_StandForMonthlyProfile);
+                    var monthlyUnits = units.Where(u => u.IndicationType == EIndicationType.Month);
                     if (!monthlyUnits.IsNullOrEmpty())
                     {
                         monthlyUnits = monthlyUnits.OrderByDescending(u => u.Timestamp);

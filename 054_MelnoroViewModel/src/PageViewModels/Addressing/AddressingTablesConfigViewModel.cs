@@ -347,8 +347,8 @@ namespace Melnoro.ViewModel.PageViewModels.Addressing
                     }
                 }
                 // Relay objects are added only when no type filter is set or the filter is
-                // RelayPoint; under any other filter they stay in the leftover set and get hidden.
-                if (useFilterTypeMeas&&FilterMeasurementType!=(int)SimilarGMeasurement.RelayPoint)
+                // Retransmition; under any other filter they stay in the leftover set and get hidden.
+                if (useFilterTypeMeas&&FilterMeasurementType!=(int)SimilarGMeasurement.Retransmition)
                 {
                     HideMeasurementAddressing(hsTOImeasurement);
                     return;
@@ -809,7 +809,7 @@ namespace Melnoro.ViewModel.PageViewModels.Addressing
             _measurementTypes[DefaultFilterMeasurementType] = global::Common.Strings.Properties.Resources.All;
             foreach (var el in GMeasExtension.SimilarGroupNames)
             {
-                if (el.Key == SimilarGMeasurement.Undifined) continue;
+                if (el.Key == SimilarGMeasurement.Undefined) continue;
                 if (all || includeTypes.Contains(el.Key))
                     _measurementTypes[(int)el.Key] = el.Value;
             }

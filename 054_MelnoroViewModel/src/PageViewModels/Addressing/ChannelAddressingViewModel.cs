@@ -292,11 +292,11 @@ namespace Melnoro.ViewModel.PageViewModels.Addressing
 		{
 			switch (e.State)
 			{
-				case AddressingTableStates.Add:
+				case AddressingTableStates.Added:
 					// Add checks for a null table, while Delete assumes one is supplied.
 					if (e.TableAddressing != null) e.TableAddressing.PropertyChanged += Table_PropertyChanged;
 					break;
-				case AddressingTableStates.Delete:
+				case AddressingTableStates.BeforeDelete:
 					e.TableAddressing.PropertyChanged -= Table_PropertyChanged;
 					break;
 			}

@@ -442,11 +442,11 @@ namespace Melnoro.ViewModel.PageViewModels.EventLogs
             for (int i = 0; i < header.Length; ++i)
                 htmlSB.AppendLine(header[i]);
 
-            for (var index = HARM_INDEX.SUM; index < HARM_INDEX.IMax; ++index)
+            for (var index = HARM_INDEX.Summ; index < HARM_INDEX.End; ++index)
             {
                 // SUM is labelled "Сумма"; other harmonics are shown one-based, so an index value
                 // of 1 prints as "2".
-                string sKunum = index == HARM_INDEX.SUM ? "Сумма" : ((int)index + 1).ToString();
+                string sKunum = index == HARM_INDEX.Summ ? "Сумма" : ((int)index + 1).ToString();
                 // Fifteen cells: the number, four per phase for three phases (positions 1..12),
                 // then two normative values at 13 and 14.
                 var cells = new string[15];
@@ -475,7 +475,7 @@ namespace Melnoro.ViewModel.PageViewModels.EventLogs
                 string row = HTMLExtensions.GenereateTableRow(cells);
                 // The last harmonic row also closes the table and adds the trailing horizontal
                 // line.
-                if (((int)index + 1) == (int)HARM_INDEX.IMax)
+                if (((int)index + 1) == (int)HARM_INDEX.End)
                 {
                     htmlSB.AppendLine(HTMLExtensions.LineHorizont(HTMLExtensions.EndOfTable(row)));
                 }
@@ -519,7 +519,7 @@ namespace Melnoro.ViewModel.PageViewModels.EventLogs
                 "Тип", "Максимум", "Максимум 95", "Порог 1 / Длительность", "Порог 2 / Длительность"
             }
             ));
-            for (var index = ePkeSymm.ToZero; index < ePkeSymm.END; ++index)
+            for (var index = ePkeSymm.K0u; index < ePkeSymm.Max; ++index)
             {
                 // Thr holds two entries per symmetry kind, so kind k uses Thr[2k] and Thr[2k+1];
                 // Thr and Duration are read without length checks.
@@ -542,12 +542,12 @@ namespace Melnoro.ViewModel.PageViewModels.EventLogs
                 // Append, not AppendLine: rows are concatenated without newlines, which HTML
                 // ignores.
                 htmlSB.Append(row);
-                // After the zero-reverse and phase-reverse rows a total-duration row is added,
+                // After the K2u and K2i rows a total-duration row is added,
                 // using Duration[0..1] for zero and Duration[2..3] for phase; the phase row also
-                // closes the table, so PhaseReverse is expected to be the last kind before END.
-                if (index == ePkeSymm.ZeroReverse || index == ePkeSymm.PhaseReverse)
+                // closes the table, so K2i is expected to be the last kind before Max.
+                if (index == ePkeSymm.K2u || index == ePkeSymm.K2i)
                 {
-                    bool bIsPhase = index == ePkeSymm.PhaseReverse;
+                    bool bIsPhase = index == ePkeSymm.K2i;
                     int iDurationIndex = bIsPhase ? 1 * 2 : 0 * 2;
                     string sTitle = HTMLExtensions.TaggedTdForColumns("Общая длительность:", 3);
                     string sThr1 = HTMLExtensions.TaggedTd(GetSecondsString(record.Check.Duration.ElementAt<int>(iDurationIndex)));

@@ -164,19 +164,19 @@ namespace Melnoro.ViewModel.DialogViewModels.DataViewers.CredentialArchive
             // error.
             switch (tarifType)
             {
-                case ETypeTarifs.Summa:
+                case ETypeTarifs.TarifSum:
                     return TarifSumm;
 
-                case ETypeTarifs.Tarif_1:
+                case ETypeTarifs.Tarif1:
                     return Tarif1;
 
-                case ETypeTarifs.Tarif_2:
+                case ETypeTarifs.Tarif2:
                     return Tarif2;
 
-                case ETypeTarifs.Tarif_3:
+                case ETypeTarifs.Tarif3:
                     return Tarif3;
 
-                case ETypeTarifs.Tarif_4:
+                case ETypeTarifs.Tarif4:
                     return Tarif4;
 
                 case ETypeTarifs.TarifReserve:
