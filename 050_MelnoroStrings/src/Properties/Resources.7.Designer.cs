@@ -584,6 +584,12 @@ namespace Melnoro.Strings.Properties {
             }
         }
 
+        public static string StateUSBVirtualWrongTransmittingData {
+            get {
+                return ResourceManager.GetString("StateUSBVirtualWrongTransmittingData", resourceCulture);
+            }
+        }
+
         public static string StateLoadSystemArchiveFromCache {
             get {
                 return ResourceManager.GetString("StateLoadSystemArchiveFromCache", resourceCulture);
