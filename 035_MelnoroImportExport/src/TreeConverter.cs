@@ -11,12 +11,11 @@ namespace Melnoro.ImportExport
   using Model.KP.Channels;
   using ProtoBuf;
   using SharpCompress.Common;
-  using SharpCompress.Reader;
-  using SharpCompress.Reader.Tar;
-  using SharpCompress.Reader.Zip;
-  using SharpCompress.Writer;
-  using SharpCompress.Writer.Tar;
-  using System.Data.HashFunction.CRCStandards;
+  using SharpCompress.Readers;
+  using SharpCompress.Readers.Tar;
+  using SharpCompress.Readers.Zip;
+  using SharpCompress.Writers;
+  using SharpCompress.Writers.Tar;
   using Common.Maths;
 
   public static class TreeConverter 
@@ -204,7 +203,7 @@ namespace Melnoro.ImportExport
 
         using (var fs = File.Create(archiveName))
         {
-          using (var writer = WriterFactory.Open(fs, ArchiveType.Zip, CompressionType.LZMA))
+          using (var writer = WriterFactory.Open(fs, ArchiveType.Zip, new WriterOptions(CompressionType.LZMA)))
           {
             writer.Write(fileName, stream);
           }
@@ -242,7 +241,7 @@ namespace Melnoro.ImportExport
         }
         // The checksum covers the compressed archive bytes as read from disk, not the decompressed
         // tree, so repacking identical content can change it.
-        crc = new CRC32().ComputeHash(fromFile);
+        crc = BitConverter.GetBytes(Force.Crc32.Crc32Algorithm.Compute(fromFile));
       }
 
       return obj;
