@@ -6,7 +6,6 @@ namespace TemplateSelectorControl {
     using System.Windows.Controls;
     using System.Windows.Markup;
     using Grid;
-    using Telerik.Windows.Controls.Data.DataForm;
     using Telerik.Windows.Controls.Data.PropertyGrid;
     /// <summary>
     /// Interaction logic for PropertiesControl.xaml
