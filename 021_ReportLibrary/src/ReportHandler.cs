@@ -7,7 +7,6 @@ using System.Data;
 using GalaSoft.MvvmLight.Ioc;
 using Grid;
 using Grid.Measures;
-using Valnevia.ValueTypeExtentions;
 using CommonServiceLocator;
 using ReportLibrary.Interfaces;
 using ReportLibrary.ViewModel;

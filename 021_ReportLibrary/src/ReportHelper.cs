@@ -4,14 +4,10 @@ using System.Data;
 using System.Linq;
 using GalaSoft.MvvmLight;
 using Grid;
-using MeteringsStorageInterfaces;
 using NLog;
 using ReportLibrary.ViewModel;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.SpreadsheetUI;
-using Telerik.Windows.Controls.SpreadsheetUI.Native;
 using Telerik.Windows.Documents.Spreadsheet.Model;
-using Telerik.Windows.Documents.Spreadsheet.Utilities;
 using Grid.Measures;
 
 namespace ReportLibrary

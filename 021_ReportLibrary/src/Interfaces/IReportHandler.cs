@@ -1,7 +1,6 @@
 using System.Collections.ObjectModel;
 using Grid;
 using ReportLibrary;
-using ReportLibrary.Nodes;
 
 namespace ReportLibrary.Interfaces
 {

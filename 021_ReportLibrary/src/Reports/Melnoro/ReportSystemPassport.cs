@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Windows.Media;
-using Telerik.Windows.Controls.Spreadsheet.Headers;
 using Telerik.Windows.Documents.Spreadsheet.Model;
 using NLog;
 
