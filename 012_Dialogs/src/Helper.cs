@@ -94,7 +94,7 @@ namespace Dialogs
 				Owner = null,
 				Title = msg.Caption,
 				DataContext = host_vm,
-				DialogContent = { DataContext = msg.DataContext }
+				DialogContent = { DataContext = msg.DataContext, Content = msg.DataContext }
 			};
 			v.Show();
 		}
@@ -144,6 +144,9 @@ namespace Dialogs
 			// Внутренний хозяин - WpfDialogView - представляет панель с partial формой и кнопками.
 			T v = new T { Owner = this._dialogParent, Title = msg.Caption, DataContext = host_vm };
 			v.DialogContent.DataContext = msg.DataContext;
+			// The hosted view model is the content; the view for it comes from the DataTemplates
+			// of the dialog resources.
+			v.DialogContent.Content = msg.DataContext;
 
 			bool is_modal_show = msg.IsModal;
 			if (is_modal_show)
