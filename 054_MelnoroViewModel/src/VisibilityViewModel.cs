@@ -8,13 +8,11 @@ using GalaSoft.MvvmLight.Messaging;
 using System;
 using Melnoro.ViewModel.PageViewModels;
 using CommonServiceLocator;
-using Melnoro.ViewModel.PageViewModels.Config;
 using Melnoro.ViewModel.PageViewModels.CurrentData;
 using Melnoro.ViewModel.PageViewModels.Main;
 using Melnoro.ViewModel.PageViewModels.Oscillograms;
 using Melnoro.ViewModel.PageViewModels.EventLogs;
 using Melnoro.ViewModel.PageViewModels.Diagnostics;
-using Melnoro.ViewModel.PageViewModels.Calculations;
 
 namespace Melnoro.ViewModel
 {

@@ -1,7 +1,6 @@
 using CommonServiceLocator;
 
 using Melnoro.Model.KP;
-using Melnoro.Model.KP.Extensions;
 using Melnoro.Model.Services;
 using Melnoro.Model.Services.Diagnostics;
 using Melnoro.ViewModel.Main;

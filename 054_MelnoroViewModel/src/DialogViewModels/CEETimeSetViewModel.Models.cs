@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using Common.Strings.Properties;
 using GalaSoft.MvvmLight;
 using Melnoro.Model.Services;
-using Melnoro.Model.KP.Task.Commands;
 using Melnoro.ViewModel.Commands;
 
 namespace Melnoro.ViewModel.DialogViewModels

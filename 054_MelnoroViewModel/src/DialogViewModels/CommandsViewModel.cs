@@ -1,13 +1,9 @@
 using System.Dynamic;
 using Grid.Commands;
-using Valnevia.Controls.Smart.ViewModel;
 using Valnevia.Controls.ViewModel;
 using System.Windows;
 using Melnoro.Model.KP;
 using Melnoro.Model.Services.Commands;
-using Melnoro.Model.Services.MessageBus;
-using Melnoro.ViewModel.ChannelConfigurators;
-using Melnoro.ViewModel.KPConfigurators;
 using Melnoro.IKPBasis.KP;
 using Grid;
 using NLog;

@@ -4,19 +4,14 @@ using System.Windows;
 using System.Windows.Controls;
 using Melnoro.Model;
 using Melnoro.Model.Services;
-using Melnoro.Model.Services.MessageBus;
 using Melnoro.Model.SharedClasses.Extensions;
-using Melnoro.ViewModel.ChannelConfigurators;
-using Melnoro.ViewModel.KPConfigurators;
 using Melnoro.Model.KP;
 using Melnoro.Strings;
 using Melnoro.ViewModel.DialogViewModels;
 using Melnoro.IKPBasis.KP;
 using Grid;
-using Melnoro.Model.SharedClasses.MessageBus;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using Grid.Extensions.Collections;
 using CommonServiceLocator;
 
 namespace Melnoro.ViewModel.DialogViewModels

@@ -1,7 +1,5 @@
 using NLog;
 using Melnoro.Dictionary;
-using Melnoro.Dictionary.Base;
-using Melnoro.Iu;
 using Melnoro.Model.KP;
 using Melnoro.Strings.Properties;
 using System;

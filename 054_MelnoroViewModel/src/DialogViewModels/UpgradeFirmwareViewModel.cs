@@ -4,7 +4,6 @@ using GalaSoft.MvvmLight.Messaging;
 using CommonServiceLocator;
 using Melnoro.Model.KP;
 using Melnoro.Model.Services;
-using Melnoro.Model.Services.Import;
 using Melnoro.Model.Services.Update;
 using Melnoro.Strings.Properties;
 

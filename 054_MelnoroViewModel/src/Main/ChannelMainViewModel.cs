@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows.Input;
 using CommonServiceLocator;
 using Melnoro.Model.KP;
-using Melnoro.ViewModel.Tools;
 using GalaSoft.MvvmLight.Messaging;
 using Melnoro.ViewModel.PageViewModels;
 

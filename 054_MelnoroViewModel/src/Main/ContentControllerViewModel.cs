@@ -19,7 +19,6 @@ using Melnoro.ViewModel.PageViewModels.Journals;
 using Melnoro.ViewModel.PageViewModels.Main;
 using Melnoro.ViewModel.PageViewModels.Oscillograms;
 using Melnoro.ViewModel.PageViewModels.Service;
-using Melnoro.ViewModel.Tools;
 using Melnoro.ViewModel.Main.Ribbon;
 using Melnoro.ViewModel.Main.DataTracker;
 using Melnoro.Model.KP.Objects;

@@ -14,7 +14,6 @@ using Melnoro.ViewModel.PageViewModels.EventLogs;
 using Melnoro.ViewModel.PageViewModels.Main;
 using Melnoro.ViewModel.PageViewModels.Oscillograms;
 using Melnoro.ViewModel.PageViewModels.Service;
-using Melnoro.ViewModel.Tools;
 using GalaSoft.MvvmLight.Messaging;
 
 

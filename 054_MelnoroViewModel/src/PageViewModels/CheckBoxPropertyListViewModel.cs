@@ -1,7 +1,6 @@
 using Grid;
 using Melnoro.Model.KP;
 using System.Windows.Controls;
-using Melnoro.ViewModel.PageViewModels.Commands;
 using Melnoro.Features;
 
 namespace Melnoro.ViewModel.PageViewModels

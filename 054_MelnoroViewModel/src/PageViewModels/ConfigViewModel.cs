@@ -30,7 +30,6 @@ namespace Melnoro.ViewModel.PageViewModels
 	using Model.Services.Data;
 	using Model.Services.FileTransfer;
 	using Model.Services.WarningManager;
-	using Model.Templates;
 
 	using Dialogs;
 	using GalaSoft.MvvmLight;
@@ -40,29 +39,20 @@ namespace Melnoro.ViewModel.PageViewModels
 	using Messages;
 	using CommonServiceLocator;
 	using Model.KP.Objects.Properties;
-	using Model.KP.Objects.Properties.Serialize;
-	using Model.Services.ServicePoll;
 	using NLog;
 	using OPCBase;
-	using OPCBase.Base;
 	using PageViewModels.CommonSettings;
-	using Melnoro.Addressing;
-	using Melnoro.Debug;
-	using Melnoro.Iec61850;
 	using Melnoro.Import.OPC.Model;
-	using Melnoro.Import.OPC.Model.Base;
 	using Melnoro.Model;
 	using Melnoro.Model.Services;
 	using Melnoro.Model.Services.Data;
 	using Melnoro.Strings;
 	using Melnoro.ViewModel.Main;
 	using Melnoro.ViewModel.DialogViewModels;
-	using PageViewModels.Abstract;
 	using PageViewModels.Accounting;
 	using PageViewModels.Addressing;
 	using PageViewModels.Communication;
 	using PageViewModels.Iec61850;
-	using PageViewModels.InputOutput;
 	using PageViewModels.Measurer;
 	using PageViewModels.ObjectModel;
 	using PageViewModels.Oscillograms.Configuration;
@@ -79,8 +69,6 @@ namespace Melnoro.ViewModel.PageViewModels
 	using Melnoro.Model.KP.Task.TM.Subblocks;
 	using Thread.Utils;
 	using Utils;
-	using Grid.Base;
-	using Melnoro.Model.Templates;
 
 	public class ConfigViewModel : PageViewModel
 	{

@@ -2,7 +2,6 @@ using GalaSoft.MvvmLight.CommandWpf;
 using Grid;
 using CommonServiceLocator;
 using Melnoro.Model.KP;
-using Melnoro.ViewModel.Manager;
 using Melnoro.ViewModel.PageViewModels.CurrentMeterings;
 using Controllers = Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers;
 using System.Windows.Controls;

@@ -26,11 +26,8 @@ using Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers;
 using Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.ModInputs;
 using Melnoro.ViewModel.PageViewModels.Telemechanics;
 using Melnoro.ViewModel.Properties;
-using Melnoro.Model.KP.Controllers.IU;
 using System.Windows.Forms;
 using System.Windows.Input;
-using Melnoro.Model.KP.Task.Ext;
-using Melnoro.Model.KP.Task.TM.Subblocks.IU;
 
 namespace Melnoro.ViewModel.PageViewModels
 {

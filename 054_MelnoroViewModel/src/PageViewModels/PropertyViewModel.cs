@@ -1,6 +1,4 @@
 using Grid;
-using Melnoro.Strings.KP;
-using Valnevia.Controls.Smart.ViewModel;
 using System;
 using System.Linq;
 using System.Collections.Generic;

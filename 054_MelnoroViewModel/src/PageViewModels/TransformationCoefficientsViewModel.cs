@@ -1,7 +1,6 @@
 using GalaSoft.MvvmLight;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Task;
-using Melnoro.Strings.KP;
 using System;
 
 namespace Melnoro.ViewModel.PageViewModels

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Objects.Properties;
-using Valnevia.Controls.Smart.ViewModel;
 using System.Collections.ObjectModel;
 using GalaSoft.MvvmLight;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using GalaSoft.MvvmLight.Messaging;
-using Melnoro.ImportExport.Import.Melnoro;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Channels;
 using Melnoro.Model.Services.Diagnostics;

@@ -1,13 +1,11 @@
 using GalaSoft.MvvmLight;
 using Grid;
-using Grid.DictionaryTypes;
 using CommonServiceLocator;
 using NLog;
 using Melnoro.CfgFiles.Common.Addressing;
 using Melnoro.Model.KP;
 using Melnoro.Model.Services;
 using Melnoro.Model.Services.Addressing;
-using Melnoro.Model.Services.Addressing.Interfaces;
 using Melnoro.Strings;
 using System;
 using System.Collections.Generic;

@@ -4,8 +4,6 @@ using System.Linq;
 using GalaSoft.MvvmLight;
 using Melnoro.CfgFiles.Common.Addressing;
 using Melnoro.IKPBasis.CommonExtensions.EnumerableExtensions;
-using Melnoro.IKPBasis.KP.Ids;
-using Melnoro.Model.Services.Addressing.Interfaces;
 
 namespace Melnoro.ViewModel.DialogViewModels.Addressing
 {

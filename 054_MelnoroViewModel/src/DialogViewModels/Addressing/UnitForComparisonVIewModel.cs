@@ -1,6 +1,5 @@
 using Melnoro.CfgFiles.Common.Addressing;
 using Melnoro.IKPBasis.ObjId;
-using Melnoro.Model.Services.Addressing.Interfaces;
 using GalaSoft.MvvmLight;
 
 namespace Melnoro.ViewModel.DialogViewModels.Addressing

@@ -13,7 +13,6 @@ using Grid;
 using CommonServiceLocator;
 using Microsoft.Win32;
 using Common.Strings;
-using Melnoro.Basis;
 using Melnoro.IKPBasis.KP;
 using Melnoro.IKPBasis.MelnoroProject;
 using Melnoro.Model.KP;

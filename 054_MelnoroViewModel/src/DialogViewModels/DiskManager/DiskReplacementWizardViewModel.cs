@@ -9,7 +9,6 @@ using System.Windows;
 using System.Windows.Input;
 using Dialogs;
 using Grid;
-using Grid.Interfaces;
 using CommonServiceLocator;
 using Microsoft.Win32;
 using NLog;

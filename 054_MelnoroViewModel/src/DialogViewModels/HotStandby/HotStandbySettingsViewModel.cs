@@ -29,7 +29,6 @@ using Melnoro.IKPBasis.KP;
 using Melnoro.Logic.KP.ControllerData;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Controllers;
-using Melnoro.Model.KP.Logic;
 using Melnoro.Model.KP.Objects;
 using Melnoro.Model.Services;
 using Melnoro.Model.Services.Audit;

@@ -9,8 +9,6 @@ using Melnoro.Function.KP;
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Logic.KP.ControllerData;
-using Melnoro.Model.eScada.Base;
-using Melnoro.Model.eScada.Model.Controllers;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Objects;
 using Melnoro.Model.Services;

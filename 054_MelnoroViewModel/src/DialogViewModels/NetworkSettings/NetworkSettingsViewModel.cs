@@ -11,7 +11,6 @@ using Melnoro.IKPBasis.Interfaces.Network;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP.Controllers;
 using Melnoro.Model.KP.Objects;
-using Melnoro.Model.KP.Objects.Controller;
 using Melnoro.Model.KP.Objects.Properties;
 using Melnoro.Model.Services;
 using Melnoro.Model.Services.AccessLevel;

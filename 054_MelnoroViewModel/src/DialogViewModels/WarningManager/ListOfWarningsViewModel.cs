@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Grid;
-using Melnoro.Model.eScada.Base;
 using Melnoro.Model.Services.WarningManager;
 
 namespace Melnoro.ViewModel.DialogViewModels.WarningManager

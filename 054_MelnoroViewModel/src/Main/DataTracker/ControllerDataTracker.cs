@@ -2,7 +2,6 @@ namespace Melnoro.ViewModel.Main.DataTracker
 {
 	using GalaSoft.MvvmLight.Messaging;
 	using Grid;
-	using Melnoro.Common.Values;
 	using Melnoro.IKPBasis.KP;
 	using Melnoro.Model.KP;
 	using Melnoro.Model.KP.Channels;

@@ -6,7 +6,6 @@ using Grid;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Task;
 using Melnoro.Strings.Properties;
-using Melnoro.ViewModel.Controls;
 using Melnoro.ViewModel.PageViewModels.Service;
 using Melnoro.IKPBasis.CEE;
 using Melnoro.Model.KP.Controllers;

@@ -9,7 +9,6 @@ using Dialogs;
 using Grid;
 using GalaSoft.MvvmLight.Command;
 using NLog;
-using Melnoro.Function.KP.Agent.Tasks;
 using Melnoro.IKPBasis.CEE;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Objects.Properties;

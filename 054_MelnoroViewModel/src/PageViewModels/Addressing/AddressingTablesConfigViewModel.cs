@@ -19,7 +19,6 @@ using Melnoro.Strings.Properties;
 using Dialogs;
 using Melnoro.CfgFiles.RAY.AddressingTableXml;
 using System.Windows;
-using Melnoro.Model.InputOutput.IOInfo;
 using Melnoro.Model.Iec870;
 using Melnoro.Dictionary;
 using Melnoro.Logic.KP.Groups;

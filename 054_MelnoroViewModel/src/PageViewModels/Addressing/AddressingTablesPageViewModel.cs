@@ -6,24 +6,18 @@ using System.Text;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
-using Melnoro.WpfCommon.Commands;
 using Melnoro.Function.KP;
 using Melnoro.IKPBasis.KP;
-using Melnoro.ViewModel.Services;
 using Grid;
 using Melnoro.IKPBasis.ObjId;
-using Melnoro.IKPBasis.Settings;
 using Melnoro.IKPBasis;
 using Melnoro.Logic.KP;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Channels;
-using Melnoro.Model.KP.Communication;
 using Melnoro.Model.KP.Controllers;
 using Melnoro.Model.KP.Controllers.Addressing;
 using Melnoro.Strings.Properties;
 using Melnoro.ViewModel.PageViewModels.Communication;
-using Melnoro.ViewModel.PageViewModels.Communication.Channels;
-using Melnoro.WpfCommon.ViewModel;
 
 namespace Melnoro.ViewModel.PageViewModels.Addressing
 {

@@ -8,12 +8,10 @@ using Melnoro.Model.Iec870;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Controllers.Addressing;
 using Melnoro.Model.KP.Controllers;
-using Melnoro.Status.Status;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq.Expressions;
-using Melnoro.Model.KP.Exchanges;
 using Thread.Utils;
 using GalaSoft.MvvmLight;
 

@@ -5,7 +5,6 @@ using System.Linq.Expressions;
 using GalaSoft.MvvmLight;
 using CommonServiceLocator;
 using Melnoro.Model.Services.Audit;
-using Melnoro.ViewModel.Controls;
 using Melnoro.ViewModel.PageViewModels.Service;
 using NLog;
 

@@ -9,7 +9,6 @@ using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using Grid;
 using NLog;
-using Melnoro.Basis;
 using Melnoro.CfgFiles;
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.KP;

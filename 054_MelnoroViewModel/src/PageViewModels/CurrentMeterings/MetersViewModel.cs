@@ -9,7 +9,6 @@ using Grid;
 using CommonServiceLocator;
 using Melnoro.IKPBasis.ObjId;
 using Melnoro.Model.KP;
-using Melnoro.Model.KP.Extensions;
 using Melnoro.Model.KP.Task;
 using Melnoro.Model.Services.Data;
 using Melnoro.ViewModel.Messages;

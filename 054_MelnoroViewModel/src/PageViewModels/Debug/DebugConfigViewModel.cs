@@ -8,7 +8,6 @@ using Melnoro.Model.KP.Channels;
 using Melnoro.Model.KP.Task;
 using Melnoro.Strings.Properties;
 using Common.Strings;
-using Melnoro.ViewModel.Controls;
 using Melnoro.ViewModel.PageViewModels.Service;
 using Melnoro.ViewModel.Properties;
 using System.Linq;

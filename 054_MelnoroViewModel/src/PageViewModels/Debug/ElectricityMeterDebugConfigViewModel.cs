@@ -3,7 +3,6 @@ using Grid;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Task;
 using Melnoro.Strings.Properties;
-using Melnoro.ViewModel.Controls;
 
 namespace Melnoro.ViewModel.PageViewModels.Debug
 {

@@ -2,7 +2,6 @@ using System;
 using Grid;
 using Melnoro.Model.KP;
 using Melnoro.Strings.Properties;
-using Melnoro.ViewModel.Controls;
 
 namespace Melnoro.ViewModel.PageViewModels.Debug
 {

@@ -4,7 +4,6 @@ using Grid;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Channels;
 using Melnoro.Strings.Properties;
-using Melnoro.ViewModel.Controls;
 
 namespace Melnoro.ViewModel.PageViewModels.Debug
 {

@@ -9,8 +9,6 @@ using GalaSoft.MvvmLight.Command;
 using Grid;
 using CommonServiceLocator;
 using NLog;
-using Melnoro.Common.Tools;
-using Melnoro.Common.Types;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP;
 using Melnoro.Model.Services;

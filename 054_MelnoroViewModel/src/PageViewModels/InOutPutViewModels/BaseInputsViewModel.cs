@@ -10,7 +10,6 @@ using Melnoro.IKPBasis;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Controllers.Extensions;
 using Melnoro.Model.KP.Task;
-using Melnoro.Model.KP.Task.Expression;
 
 namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels
 {

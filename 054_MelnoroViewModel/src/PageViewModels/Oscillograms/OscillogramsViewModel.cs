@@ -16,7 +16,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Input;
-using Melnoro.Model.KP.Objects.Telemechanics;
 using Melnoro.Strings.Properties;
 using Melnoro.IKPBasis.Oscillograms;
 using System.IO;

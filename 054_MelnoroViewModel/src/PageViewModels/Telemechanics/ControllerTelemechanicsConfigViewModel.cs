@@ -1,7 +1,6 @@
 using Grid;
 using Melnoro.Model.KP;
 using Melnoro.Strings.Properties;
-using Melnoro.ViewModel.Details;
 using Melnoro.ViewModel.Main;
 
 namespace Melnoro.ViewModel.PageViewModels.Telemechanics

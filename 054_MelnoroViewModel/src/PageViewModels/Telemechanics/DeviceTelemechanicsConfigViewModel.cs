@@ -5,19 +5,13 @@ using System.Windows.Input;
 using Grid;
 using OPCBase;
 using Melnoro.Model.KP;
-using Melnoro.Model.KP.Dictionaries;
-using Melnoro.Model.KP.DLMS;
-using Melnoro.Model.KP.IEC10X;
 using Melnoro.Model.KP.Task;
 using Melnoro.Model.KP.Task.TM.Modules;
 using Melnoro.Model.KP.Task.TM.Subblocks;
 using Melnoro.Model.Services;
 using Melnoro.ViewModel.PageViewModels.Service;
 using Melnoro.Strings;
-using Melnoro.Strings.KPR;
 using Common.Strings.Properties;
-using Melnoro.Model.KP.Modbus;
-using Melnoro.Model.KP.ASDU;
 
 namespace Melnoro.ViewModel.PageViewModels.Telemechanics
 {

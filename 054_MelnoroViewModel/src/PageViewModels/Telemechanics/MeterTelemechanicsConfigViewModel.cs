@@ -9,7 +9,6 @@ using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.ASUTP;
 using Melnoro.Model;
 using Melnoro.Model.KP;
-using Melnoro.Model.KP.Logic;
 using Melnoro.Model.KP.Task;
 using Melnoro.Model.KP.Task.IU;
 using Melnoro.Model.Services;

@@ -7,10 +7,8 @@ namespace Melnoro.ViewModel.Main.Ribbon.Groups
 	using Melnoro.ViewModel.Messages;
 	using Melnoro.ViewModel.PageViewModels;
 	using Melnoro.ViewModel.PageViewModels.Service;
-	using Melnoro.Widget;
 	using System.Collections.Generic;
 	using System.Linq;
-	using WPFUtilities;
 	using MelnoroCommand = Melnoro.Model.Services.MelnoroCommand;
 
     public class ConfigGroupViewModel : GroupViewModelBase

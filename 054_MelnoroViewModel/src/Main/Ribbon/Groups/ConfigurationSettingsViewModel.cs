@@ -2,9 +2,7 @@ namespace Melnoro.ViewModel.Main.Ribbon.Groups
 {
 	using Grid;
 	using Melnoro.ImportExport;
-	using Melnoro.Strings.Strings;
 	using Melnoro.ViewModel.PageViewModels.Service;
-	using Melnoro.Widget;
 	using System.Collections.Generic;
 	using System.Linq;
 

@@ -1,23 +1,17 @@
 namespace Melnoro.ViewModel.Main.Ribbon.Groups
 {
 	using Grid;
-	using Grid.Interfaces;
-	using Melnoro.Basis.Basis;
 	using Melnoro.CfgFiles.Common;
 	using Melnoro.CfgFiles.RAY;
 	using Melnoro.Common.Maths;
 	using Melnoro.ImportExport;
 	using Melnoro.Model.KP;
-	using Melnoro.Model.Meterings;
-	using Melnoro.Strings.Strings;
 	using Melnoro.ViewModel.Main.DataTracker;
 	using Melnoro.ViewModel.PageViewModels;
 	using Melnoro.ViewModel.PageViewModels.CurrentData.PowerProfiles;
 	using Melnoro.ViewModel.PageViewModels.CurrentMeterings;
 	using System.Windows;
 	using System.Windows.Input;
-	using Widget;
-	using WPFUtilities;
 	using Strings = global::Common.Strings.Properties.Resources;
 
 	public class CurrentDataGroupViewModel : GroupViewModelBase

@@ -1,7 +1,6 @@
 namespace Melnoro.ViewModel.Main.Ribbon.Groups
 {
 	using Melnoro.ViewModel.PageViewModels;
-	using Melnoro.Widget;
 
 	public class DeveloperGroupViewModel : GroupViewModelBase
 	{

@@ -3,10 +3,8 @@ namespace Melnoro.ViewModel.Main.Ribbon.Groups
 	using Grid;
 	using Melnoro.ImportExport;
 	using Melnoro.Model.KP;
-	using Melnoro.Strings.Strings;
 	using Melnoro.ViewModel.PageViewModels;
 	using Melnoro.ViewModel.PageViewModels.Service;
-	using Melnoro.Widget;
 	using Strings = global::Common.Strings.Properties.Resources;
 
 	public class DevicesGroupViewModel : GroupViewModelBase

@@ -1,9 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Windows.Input;
 using GalaSoft.MvvmLight;
-using Melnoro.View.Wpf.Controls;
 using Melnoro.ViewModel.Commands;
-using Melnoro.ViewModel.Localization;
 using Melnoro.ViewModel.PageViewModels;
 using Melnoro.ViewModel.PageViewModels.EventLogs;
 using Common.Strings.Properties;

@@ -1,7 +1,5 @@
 using GalaSoft.MvvmLight;
-using Melnoro.View.Wpf.Controls;
 using Melnoro.ViewModel.Commands;
-using Melnoro.ViewModel.Localization;
 using Melnoro.ViewModel.PageViewModels;
 using Melnoro.ViewModel.PageViewModels.EventLogs;
 using System.Collections.ObjectModel;

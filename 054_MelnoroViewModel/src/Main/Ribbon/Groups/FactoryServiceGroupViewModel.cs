@@ -1,8 +1,6 @@
 using GalaSoft.MvvmLight;
 using Melnoro.Strings.Properties;
-using Melnoro.View.Wpf.Controls;
 using Melnoro.ViewModel.Commands;
-using Melnoro.ViewModel.Localization;
 using Melnoro.ViewModel.PageViewModels.Service;
 using Melnoro.ViewModel.Properties;
 using System.Collections.ObjectModel;

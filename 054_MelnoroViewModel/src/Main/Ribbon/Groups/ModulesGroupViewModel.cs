@@ -3,9 +3,6 @@ namespace Melnoro.ViewModel.Main.Ribbon.Groups
 	using Grid;
 	using Melnoro.ImportExport;
 	using Melnoro.Model.KP;
-	using Melnoro.Strings.Strings;
-	using Widget;
-	using WPFUtilities;
 	using Strings = global::Common.Strings.Properties.Resources;
 
 	public class ModulesGroupViewModel : GroupViewModelBase

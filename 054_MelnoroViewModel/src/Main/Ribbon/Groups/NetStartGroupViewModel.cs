@@ -3,7 +3,6 @@ using System.Windows.Input;
 using GalaSoft.MvvmLight;
 using Melnoro.Strings.Properties;
 using Melnoro.ViewModel.Commands;
-using Melnoro.ViewModel.Localization;
 using Melnoro.ViewModel.PageViewModels;
 using Melnoro.ViewModel.Properties;
 

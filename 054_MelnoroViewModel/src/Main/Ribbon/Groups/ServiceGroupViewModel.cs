@@ -5,8 +5,6 @@ using NLog;
 using Melnoro.Model.Services;
 using Melnoro.Model.Services.Audit;
 using Melnoro.ViewModel.Commands;
-using Melnoro.ViewModel.Dictionary;
-using Melnoro.ViewModel.Localization;
 using Melnoro.ViewModel.Utils;
 using System;
 using System.Collections.ObjectModel;

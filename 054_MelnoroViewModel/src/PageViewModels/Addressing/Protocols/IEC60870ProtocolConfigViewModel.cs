@@ -6,7 +6,6 @@ using System.Windows.Input;
 using GalaSoft.MvvmLight;
 using Grid;
 using Melnoro.IKPBasis.TM;
-using Melnoro.Model.Definition;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Controllers.ProtocolsConfig;
 using Melnoro.Model.Services;

@@ -5,7 +5,6 @@ using GalaSoft.MvvmLight.Command;
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP.Channels;
-using Melnoro.Model.KP.Communication;
 using Melnoro.Strings.Properties;
 using Grid;
 using Melnoro.Logic.KP;
@@ -13,13 +12,8 @@ using Melnoro.Model.KP;
 using Melnoro.Model.KP.Controllers;
 using Melnoro.Model.KP.Controllers.Addressing;
 using Melnoro.ViewModel.PageViewModels.Addressing;
-using Melnoro.ViewModel.Services;
-using Melnoro.WpfCommon.Commands;
-using Melnoro.WpfCommon.ViewModel;
 using Length = Melnoro.Basis.Length;
-using Melnoro.Model.KP.Commands;
 using Module = Melnoro.IKPBasis.Module;
-using Melnoro.Basis;
 
 namespace Melnoro.ViewModel.PageViewModels.Communication.IU
 {

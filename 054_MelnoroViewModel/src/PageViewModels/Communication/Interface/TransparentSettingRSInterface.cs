@@ -5,8 +5,6 @@ namespace Melnoro.ViewModel.PageViewModels.Communication.Interface
 	using Model.KP.Interfaces.Config;
 	using System;
 	using Strings.Properties;
-	using Wpf.ViewModel.CommandManagement;
-    using WpfCommon.ViewModel;
 
     #region Transparent Setting
 

@@ -1,14 +1,9 @@
 using Grid;
 using Melnoro.Model;
 using Melnoro.Model.KP;
-using Melnoro.Model.KP.Config;
-using Melnoro.Model.KP.Config.Cp2;
 using Melnoro.Model.KP.Task;
 using Melnoro.Model.KP.Task.IU;
-using Melnoro.Model.KP.Task.TI;
 using Melnoro.Model.KP.Task.TM;
-using Melnoro.Model.KP.Task.TS;
-using Melnoro.Model.KP.Task.TU;
 using Melnoro.ViewModel.PageViewModels.CurrentMeterings;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

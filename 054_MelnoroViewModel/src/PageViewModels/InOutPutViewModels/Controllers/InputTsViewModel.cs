@@ -3,13 +3,7 @@ using Grid;
 using Melnoro.IKPBasis.CommonExtensions;
 using Melnoro.Model;
 using Melnoro.Model.KP;
-using Melnoro.Model.KP.Config;
-using Melnoro.Model.KP.Config.Cp2;
-using Melnoro.Model.KP.Config.Tm;
-using Melnoro.Model.KP.Task.TI;
 using Melnoro.Model.KP.Task.TM;
-using Melnoro.Model.KP.Task.TS;
-using Melnoro.Model.KP.Task.TU;
 using Melnoro.ViewModel.PageViewModels.CurrentMeterings;
 using System.Linq;
 

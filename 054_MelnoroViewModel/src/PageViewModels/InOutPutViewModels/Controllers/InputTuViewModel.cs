@@ -1,5 +1,4 @@
 using Grid;
-using Melnoro.Basis;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Controllers.InternalMeasurements;
 using Melnoro.Model.Services;

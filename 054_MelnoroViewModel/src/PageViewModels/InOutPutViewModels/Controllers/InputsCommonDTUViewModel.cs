@@ -18,7 +18,6 @@ using Melnoro.Model.KP.Task.IU;
 using Melnoro.Model.Services;
 using Melnoro.Model.Services.AccessLevel;
 using Melnoro.Model.Services.Update;
-using Melnoro.Model.Utils;
 using Melnoro.ViewModel.DialogViewModels;
 using Melnoro.ViewModel.Main;
 using Melnoro.ViewModel.PageViewModels.CurrentMeterings;

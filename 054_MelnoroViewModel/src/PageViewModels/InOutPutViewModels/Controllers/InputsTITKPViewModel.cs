@@ -10,7 +10,6 @@ using Melnoro.Model.KP;
 using Melnoro.Model.KP.Controllers.InternalMeasurements;
 using Melnoro.Model.Services;
 using Melnoro.Model.Services.AccessLevel;
-using Melnoro.Model.Utils;
 using Melnoro.ViewModel.Main;
 using Melnoro.ViewModel.PageViewModels.CurrentMeterings;
 

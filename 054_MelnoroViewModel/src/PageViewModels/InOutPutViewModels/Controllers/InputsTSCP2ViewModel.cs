@@ -1,9 +1,6 @@
 using Grid;
 using Melnoro.Model;
 using Melnoro.Model.KP;
-using Melnoro.Model.KP.Config.Cp2;
-using Melnoro.Model.KP.Task.TS.Cp2;
-using Melnoro.Model.KP.Task.TU;
 using Melnoro.ViewModel.PageViewModels.CurrentMeterings;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,6 +1,5 @@
 using Grid;
 using Grid.Commands;
-using Grid.SmartUI.DataGrid;
 using CommonServiceLocator;
 using Melnoro.Model.KP;
 using Melnoro.ViewModel.PageViewModels.CurrentMeterings;

@@ -4,11 +4,8 @@ using Melnoro.IKPBasis.Interfaces;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Controllers;
-using Melnoro.ViewModel.Framework;
 using Melnoro.IKPBasis.Oscillograms;
 using Melnoro.Model.KP.Interfaces;
-using Melnoro.Dictionary.Description;
-using Melnoro.Dictionary.Description.Controllers;
 using Melnoro.Strings.Properties;
 
 namespace Melnoro.ViewModel.PageViewModels.Oscillograms.Configuration

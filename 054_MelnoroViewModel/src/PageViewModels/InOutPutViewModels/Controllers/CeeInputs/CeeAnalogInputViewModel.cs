@@ -1,7 +1,5 @@
 using Melnoro.Model.KP;
-using Melnoro.Model.KP.Meters;
 using Melnoro.Model.KP.Task.IU;
-using Melnoro.Model.KP.Task.Tu;
 using Melnoro.ViewModel.PageViewModels.CurrentMeterings;
 using Grid;
 using Melnoro.IKPBasis.CEE;

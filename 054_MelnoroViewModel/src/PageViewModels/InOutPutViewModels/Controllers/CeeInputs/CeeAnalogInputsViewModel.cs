@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Melnoro.Model.KP;
-using Melnoro.Model.KP.Meters;
 using Melnoro.Model.KP.Task.IU;
 using Melnoro.Strings.Properties;
 using System.Linq;

@@ -2,7 +2,6 @@ using Grid;
 using Melnoro.IKPBasis.CEE;
 using Melnoro.IKPBasis.ObjId;
 using Melnoro.Model.KP;
-using Melnoro.Model.KP.Meters;
 using Melnoro.Model.KP.Task.Common;
 using Melnoro.Model.KP.Task.IU;
 

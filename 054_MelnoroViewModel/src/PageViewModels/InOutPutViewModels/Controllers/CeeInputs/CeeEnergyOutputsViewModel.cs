@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using Melnoro.Model.KP;
-using Melnoro.Model.KP.Meters;
 using Melnoro.Model.KP.Task.Common;
 using Melnoro.Strings.Properties;
 using System.Linq;
-using Common.Strings.Localizations;
 using Grid;
 using NLog;
 using Melnoro.IKPBasis.CEE;

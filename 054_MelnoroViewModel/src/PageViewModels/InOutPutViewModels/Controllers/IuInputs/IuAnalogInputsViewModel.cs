@@ -14,7 +14,6 @@ using Melnoro.Model.KP.Task;
 using Melnoro.Model.KP.Task.IU;
 using Melnoro.ViewModel.Messages;
 using Melnoro.ViewModel.PageViewModels.CurrentMeterings;
-using Melnoro.Basis;
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.KP;
 

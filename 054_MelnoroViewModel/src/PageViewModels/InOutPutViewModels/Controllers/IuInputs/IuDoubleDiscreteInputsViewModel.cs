@@ -9,13 +9,11 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.IuInpu
 
     using Grid;
 
-    using Melnoro.Basis.Module.ViewModel.Input;
     using Melnoro.Model.KP;
     using Melnoro.Model.KP.Task;
     using Melnoro.Model.KP.Task.IU;
     using Melnoro.Model.Services;
     using Melnoro.Strings.Properties;
-    using Melnoro.ViewModel.BaseLogicViewModels;
     using Melnoro.ViewModel.PageViewModels.CurrentMeterings;
 
     using NLog;

@@ -5,7 +5,6 @@ using NLog;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Task.IU;
 using Melnoro.ViewModel.PageViewModels.CurrentMeterings;
-using Melnoro.ViewModel.PageViewModels.TaskViewModels;
 
 namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.IuInputs
 {

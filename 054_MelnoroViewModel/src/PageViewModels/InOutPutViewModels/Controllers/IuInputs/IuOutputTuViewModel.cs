@@ -15,15 +15,11 @@ using Melnoro.ViewModel.PageViewModels.CurrentMeterings;
 using Melnoro.ViewModel.Utils;
 using System.Collections.Generic;
 using System.Linq;
-using Common.Strings.Localizations;
 using Dialogs;
 using GalaSoft.MvvmLight.Threading;
 using Grid;
 using Grid.Commands;
-using Grid.PCL.Extension;
 using CommonServiceLocator;
-using Melnoro.Common.MathProcesses.Convertors;
-using Melnoro.Model.Services.Commands.Tc.Controller;
 using Melnoro.ViewModel.Main;
 
 namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.IuInputs

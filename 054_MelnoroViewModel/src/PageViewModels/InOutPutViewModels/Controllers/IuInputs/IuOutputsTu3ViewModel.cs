@@ -13,7 +13,6 @@ using Melnoro.Model.KP.Task;
 using Melnoro.Model.KP.Task.IU;
 using Melnoro.Model.Services;
 using Melnoro.ViewModel.PageViewModels.CurrentMeterings;
-using Melnoro.ViewModel.PageViewModels.TaskViewModels;
 using Strings = Melnoro.Strings.Properties.Resources;
 
 

@@ -5,7 +5,6 @@ using System.Linq;
 using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
 using Grid;
-using Melnoro.ComplexModels;
 using Melnoro.Function.KP;
 using Melnoro.IKPBasis.ObjId;
 using Melnoro.Model.KP;
@@ -13,11 +12,7 @@ using Melnoro.Model.KP.Channels;
 using Melnoro.Model.KP.Controllers.Extensions;
 using Melnoro.Model.KP.Task.TM.Modules;
 using Melnoro.Strings.Properties;
-using Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.ModInputs.Pu8Views;
-using Melnoro.ViewModel.PageViewModels.CovSuppression;
 using Melnoro.ViewModel.PageViewModels.CurrentMeterings;
-using Melnoro.ViewModel.PageViewModels.Groups.ModGroupUavrControlPages.SuppressionCov;
-using Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.ModInputs.AnalogInputViewModels;
 
 
 namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.ModInputs

@@ -15,16 +15,12 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.ModInp
 
     using Grid;
     using Grid.Commands;
-    using Grid.Interfaces.Commands.Objects;
 
     using CommonServiceLocator;
 
-    using Melnoro.Basis.Module.ViewModel.Input;
     using Melnoro.CfgFiles;
     using Melnoro.IKPBasis.KP;
     using Melnoro.IKPBasis.ObjId;
-    using Melnoro.Logic.KP.Common;
-    using Melnoro.Logic.KP.Common.Entities;
     using Melnoro.Model.KP;
     using Melnoro.Model.KP.Task.TM.Modules;
     using Melnoro.Model.Services;
@@ -32,8 +28,6 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.ModInp
     using Melnoro.Model.Services.Commands;
     using Melnoro.Model.Services.Update;
     using Melnoro.Strings.Properties;
-    using Melnoro.ViewModel.Actions;
-    using Melnoro.ViewModel.BaseLogicViewModels;
     using Melnoro.ViewModel.DialogViewModels;
     using Melnoro.ViewModel.Main;
     using Melnoro.ViewModel.PageViewModels.CurrentMeterings;
