@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using Grid;
+using Object = System.Object;
 using CommonServiceLocator;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP;

@@ -6,7 +6,7 @@ using Melnoro.Model.KP;
 using Melnoro.Model.Services;
 using Melnoro.ViewModel.Utils;
 using SharpCompress.Common;
-using SharpCompress.Writer;
+using SharpCompress.Writers;
 
 namespace Melnoro.ViewModel.DialogViewModels
 {

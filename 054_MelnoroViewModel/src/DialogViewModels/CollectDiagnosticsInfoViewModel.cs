@@ -7,7 +7,7 @@ using NLog;
 using Melnoro.Model.KP;
 using Melnoro.ViewModel.Utils;
 using SharpCompress.Common;
-using SharpCompress.Writer;
+using SharpCompress.Writers;
 
 namespace Melnoro.ViewModel.DialogViewModels
 {

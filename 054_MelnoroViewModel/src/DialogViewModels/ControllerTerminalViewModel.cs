@@ -14,7 +14,6 @@ namespace Melnoro.ViewModel.DialogViewModels
     using Melnoro.Model.Services;
     using Melnoro.Model.Services.Commands;
     using Melnoro.Strings.Properties;
-    using Grid.Dictionary;
     using Melnoro.IKPBasis.KP;
 
     /// <summary>

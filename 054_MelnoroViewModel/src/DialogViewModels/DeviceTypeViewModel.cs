@@ -1,3 +1,4 @@
+using Grid;
 using System.Collections.Generic;
 using System.Linq;
 using GalaSoft.MvvmLight;

@@ -7,6 +7,7 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using Grid;
+using Object = System.Object;
 using Melnoro.Model.KP;
 using Melnoro.Model.Services;
 using Melnoro.ViewModel.Messages;

@@ -15,6 +15,9 @@ namespace Melnoro.ViewModel.PageViewModels
 	using DialogViewModels;
 	using GalaSoft.MvvmLight.Command;
 	using Grid;
+	using PropertyType = Grid.PropertyType;
+	using IAddressSpace = Grid.IAddressSpace;
+	using IDictionary = Grid.IDictionary;
 	using Import.OPC.Model.Converters;
 	using IKPBasis;
 	using IKPBasis.ASUTP;

@@ -19,7 +19,7 @@ namespace Melnoro.ViewModel.PageViewModels
 
         protected Controllers.ModInputs.ModInputsTitViewModel _modInputTitVm;
         protected Controllers.ModInputs.ModInputsTsViewModel _modInputTsVm;
-        protected Controllers.ModInputs.ModOutputsTuViewModel _modOutputTuVm;
+        protected Controllers.ModOutputsTuViewModel _modOutputTuVm;
         protected Controllers.ModInputs.ModOutputsTu3ViewModel _modOutputTu3Vm;
         protected Controllers.ModInputs.ModInputsTs3ViewModel _modInputTs3Vm;
         protected Controllers.ModStatesTuViewModel _modStateTuVm;
@@ -76,7 +76,7 @@ namespace Melnoro.ViewModel.PageViewModels
             _modInputTitVm = new Controllers.ModInputs.ModInputsTitViewModel(Components, CurrentMetering);
             _modInputTsVm = new Controllers.ModInputs.ModInputsTsViewModel(Components, CurrentMetering);
 
-            _modOutputTuVm = new Controllers.ModInputs.ModOutputsTuViewModel(Components, CurrentMetering);
+            _modOutputTuVm = new Controllers.ModOutputsTuViewModel(Components, CurrentMetering);
 
             _modInputTs3Vm = new Controllers.ModInputs.ModInputsTs3ViewModel(Components, CurrentMetering);
 

@@ -16,12 +16,18 @@ namespace Melnoro.ViewModel.PageViewModels
         private bool _isSelected;
         private string _title;
         private readonly IServiceLocator _locator;
-        public abstract void NavigateTo(IObjectBase @object, PropertyType? propertyType = null);
-        public abstract bool FunctionSupported(TagID tagID = TagID.Undefined);
+        public virtual void NavigateTo(IObjectBase @object, PropertyType? propertyType = null) { }
+        public virtual bool FunctionSupported(TagID tagID = TagID.Undefined) { return tagID == Function; }
 
-        public abstract TagID Function { get; }
+        /// <summary>
+        /// Pages without a function tag of their own (the input/output grids) report NoTag.
+        /// </summary>
+        public virtual TagID Function { get { return TagID.NoTag; } }
 
-        internal abstract PageID ID { get; }
+        /// <summary>
+        /// Pages without an identifier of their own report EmptyPage.
+        /// </summary>
+        internal virtual PageID ID { get { return PageID.EmptyPage; } }
         protected PageViewModel(IServiceLocator locator, IMessenger messegner) : base(messegner)
         {
             _locator = locator;

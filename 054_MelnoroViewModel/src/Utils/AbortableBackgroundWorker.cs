@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using System.Threading;
+using Thread = System.Threading.Thread;
 
 namespace Melnoro.ViewModel.Utils
 {

@@ -6,7 +6,7 @@ using GalaSoft.MvvmLight.CommandWpf;
 using Grid;
 using Melnoro.CfgFiles.CntCfg;
 using Melnoro.CfgFiles.Common.CredentialArchive2arc;
-using Melnoro.CfgFiles.Common.IEDCsv.IEDDeviceCsv;
+using static Melnoro.CfgFiles.Common.IEDCsv.IEDDeviceCsv;
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP;

@@ -7,6 +7,7 @@ using System.Windows;
 using System.Windows.Input;
 using Dialogs;
 using Grid;
+using PropertyType = Grid.PropertyType;
 using GalaSoft.MvvmLight.Command;
 using NLog;
 using Melnoro.IKPBasis.CEE;

@@ -1,3 +1,4 @@
+using Grid;
 using GalaSoft.MvvmLight;
 using Melnoro.IKPBasis.KP;
 using Melnoro.IKPBasis.ObjId;

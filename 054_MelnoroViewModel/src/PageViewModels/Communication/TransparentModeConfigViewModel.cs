@@ -4,6 +4,8 @@ using Melnoro.IKPBasis.KP;
 using Melnoro.IKPBasis.Routing;
 using System.Linq;
 using Grid;
+using PropertyType = Grid.PropertyType;
+using IPropertyDefinition = Grid.IPropertyDefinition;
 using OPCBase;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Interfaces;

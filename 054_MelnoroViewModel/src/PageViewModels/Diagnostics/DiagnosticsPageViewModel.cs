@@ -64,9 +64,9 @@ namespace Melnoro.ViewModel.PageViewModels.Diagnostics
 			base.Cleanup();
 		}
 
-		internal override PageViewModel.PageID ID
+		internal override PageID ID
 		{
-			get { return PageViewModel.PageID.DiagnosticsPage; }
+			get { return PageID.DiagnosticsPage; }
 		}
 
 		#region IPage members

@@ -17,7 +17,7 @@ using Melnoro.Model.Services.Iec61850;
 using Melnoro.Strings.Properties;
 using Melnoro.ViewModel.DialogViewModels;
 using Melnoro.ViewModel.Utils;
-using SharpCompress.Archive.Tar;
+using SharpCompress.Archives.Tar;
 using SharpCompress.Common;
 using Grid;
 using Melnoro.Model.KP;

@@ -1,3 +1,4 @@
+using Grid;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -21,8 +22,8 @@ using Melnoro.ViewModel.Main;
 using Valnevia.Melnoro.Journals;
 using Kaitai;
 using Melnoro.Strings.Properties;
-using SharpCompress.Archive;
-using SharpCompress.Archive.Tar;
+using SharpCompress.Archives;
+using SharpCompress.Archives.Tar;
 using Melnoro.IKPBasis.KP;
 using Common.Strings.Properties;
 

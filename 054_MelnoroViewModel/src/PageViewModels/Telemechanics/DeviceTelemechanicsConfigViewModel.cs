@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
 using Grid;
+using PropertyType = Grid.PropertyType;
 using OPCBase;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Task;

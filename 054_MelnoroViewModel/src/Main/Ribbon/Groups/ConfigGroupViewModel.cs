@@ -1,7 +1,6 @@
 namespace Melnoro.ViewModel.Main.Ribbon.Groups
 {
 	using Grid;
-	using GalaSoft.MvvmLight.Input;
 	using Using = global::Common.Strings.Properties.Resources;
 	using Melnoro.ImportExport;
 	using Melnoro.ViewModel.Messages;

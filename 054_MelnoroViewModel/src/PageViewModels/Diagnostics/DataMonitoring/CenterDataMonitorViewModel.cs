@@ -41,9 +41,9 @@ namespace Melnoro.ViewModel.PageViewModels.Diagnostics.DataMonitoring
 			Visible = true;
 		}
 
-		internal override PageViewModel.PageID ID
+		internal override PageID ID
 		{
-			get { return PageViewModel.PageID.CenterDataMonitor; }
+			get { return PageID.CenterDataMonitor; }
 		}
 
 		public override void NavigateTo(IObjectBase @object, PropertyType? propertyType = null)

@@ -34,9 +34,9 @@ namespace Melnoro.ViewModel.PageViewModels.Diagnostics.DataMonitoring
 			_channel = channel;
 		}
 
-		internal override PageViewModel.PageID ID
+		internal override PageID ID
 		{
-			get { return PageViewModel.PageID.CentersDataExchangeLogDisabled; }
+			get { return PageID.CentersDataExchangeLogDisabled; }
 		}
 
 		public override void NavigateTo(IObjectBase @object, PropertyType? propertyType = null)

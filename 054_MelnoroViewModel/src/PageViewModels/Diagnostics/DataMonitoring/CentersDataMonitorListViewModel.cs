@@ -76,9 +76,9 @@ namespace Melnoro.ViewModel.PageViewModels.Diagnostics.DataMonitoring
 			}
 		}
 
-		internal override PageViewModel.PageID ID
+		internal override PageID ID
 		{
-			get { return PageViewModel.PageID.CentersDataMonitorList; }
+			get { return PageID.CentersDataMonitorList; }
 		}
 
 		public override void NavigateTo(IObjectBase @object, PropertyType? propertyType = null)

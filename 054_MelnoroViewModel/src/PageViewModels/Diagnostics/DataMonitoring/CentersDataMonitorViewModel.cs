@@ -48,9 +48,9 @@ namespace Melnoro.ViewModel.PageViewModels.Diagnostics.DataMonitoring
 			MessengerInstance.Register<ObjectsAddedByUserMessage>(this, OnObjectAdded);
 		}
 
-		internal override PageViewModel.PageID ID
+		internal override PageID ID
 		{
-			get { return PageViewModel.PageID.CentersDataMonitor; }
+			get { return PageID.CentersDataMonitor; }
 		}
 
 		public override void NavigateTo(IObjectBase @object, PropertyType? propertyType = null)

@@ -83,9 +83,9 @@ namespace Melnoro.ViewModel.PageViewModels.Diagnostics.DataMonitoring
 			MessengerInstance.Register<ShutdownNotifyMessage>(this, OnShutdown);
 		}
 
-		internal override PageViewModel.PageID ID
+		internal override PageID ID
 		{
-			get { return PageViewModel.PageID.DataMonitor; }
+			get { return PageID.DataMonitor; }
 		}
 
 		public override bool FunctionSupported(TagID tagID = TagID.None)

@@ -7,6 +7,8 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 
+using Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.ModInputs;
+
 namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers
 {
     public class ModOutputsTuViewModel : BaseInputsViewModel<Melnoro.Model.KP.Task.TM.Modules.ModOutputTU>

@@ -20,7 +20,6 @@ using Melnoro.ViewModel.DialogViewModels;
 using Melnoro.ViewModel.Main;
 using Melnoro.ViewModel.PageViewModels.CurrentMeterings;
 using Melnoro.ViewModel.Utils;
-using DialogResult = Dialogs.DialogResult;
 using Expression = System.Linq.Expressions.Expression;
 using ICommand = System.Windows.Input.ICommand;
 using IP = Grid.IPropertyBase;
