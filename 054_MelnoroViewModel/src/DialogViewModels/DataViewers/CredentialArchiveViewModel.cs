@@ -6,7 +6,7 @@ using GalaSoft.MvvmLight.CommandWpf;
 using Grid;
 using Melnoro.CfgFiles.CntCfg;
 using Melnoro.CfgFiles.Common.CredentialArchive2arc;
-using Melnoro.CfgFiles.Common.IEDCsv.IEDDeviceCsv;
+using static Melnoro.CfgFiles.Common.IEDCsv.IEDDeviceCsv;
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP;
@@ -16,9 +16,7 @@ using Melnoro.ViewModel.DialogViewModels.DataViewers.CredentialArchive;
 using Melnoro.ViewModel.PageViewModels;
 using Dialogs;
 using System.Windows;
-using Melnoro.Basis;
 using Melnoro.ViewModel.Main;
-using Melnoro.ViewModel.Main.Trees.ControllersTree;
 using Melnoro.ViewModel.Utils;
 using CommonServiceLocator;
 using Melnoro.Strings;
@@ -239,7 +237,7 @@ namespace Melnoro.ViewModel.DialogViewModels.DataViewers
                     intervalProfile.UpdateUnits(null);
                 else
                 {
-                    var intervalUnits = units.Where(u => u.IndicationType == EIndicationType.IndicationType3_IntervalProfile);
+                    var intervalUnits = units.Where(u => u.IndicationType == EIndicationType.Prof1);
                    
                     if (!intervalUnits.IsNullOrEmpty())
                     {
@@ -257,7 +255,7 @@ namespace Melnoro.ViewModel.DialogViewModels.DataViewers
                     dailyProfile.UpdateUnits(null);
                 else
                 {
-                    var dailyUnits = units.Where(u => u.IndicationType == EIndicationType.IndicationType1_StandForDailyProfile);
+                    var dailyUnits = units.Where(u => u.IndicationType == EIndicationType.Day);
 
                     if (!dailyUnits.IsNullOrEmpty())
                     {
@@ -275,7 +273,7 @@ namespace Melnoro.ViewModel.DialogViewModels.DataViewers
                     monthlyProfile.UpdateUnits(null);
                 else
                 {
-                    var monthlyUnits = units.Where(u => u.IndicationType == EIndicationType.IndicationType2_StandForMonthlyProfile);
+                    var monthlyUnits = units.Where(u => u.IndicationType == EIndicationType.Month);
                     if (!monthlyUnits.IsNullOrEmpty())
                     {
                         monthlyUnits = monthlyUnits.OrderByDescending(u => u.Timestamp);

@@ -6,24 +6,18 @@ using System.Text;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
-using Melnoro.WpfCommon.Commands;
 using Melnoro.Function.KP;
 using Melnoro.IKPBasis.KP;
-using Melnoro.ViewModel.Services;
 using Grid;
 using Melnoro.IKPBasis.ObjId;
-using Melnoro.IKPBasis.Settings;
 using Melnoro.IKPBasis;
 using Melnoro.Logic.KP;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Channels;
-using Melnoro.Model.KP.Communication;
 using Melnoro.Model.KP.Controllers;
 using Melnoro.Model.KP.Controllers.Addressing;
 using Melnoro.Strings.Properties;
 using Melnoro.ViewModel.PageViewModels.Communication;
-using Melnoro.ViewModel.PageViewModels.Communication.Channels;
-using Melnoro.WpfCommon.ViewModel;
 
 namespace Melnoro.ViewModel.PageViewModels.Addressing
 {
@@ -185,7 +179,7 @@ namespace Melnoro.ViewModel.PageViewModels.Addressing
 		public bool InputOutputUsed(InputOutput io, bool isCommand)
 		{
 			if(io == null) return false;
-			var type = isCommand ? ExtensionsIoa.TOIType.Command : ExtensionsIoa.TOIType.Data;
+			var type = isCommand ? ExtensionsIoa.TOIType.Command : ExtensionsIoa.TOIType.Common;
 			if(FixedTable)
 			{
 				return io.SupportTableAddressing(type, Addressing());
@@ -203,7 +197,7 @@ namespace Melnoro.ViewModel.PageViewModels.Addressing
 		public uint InputOutputAddress(InputOutput io, bool isCommand)
 		{
 			if(io == null) return 0;
-			var type = isCommand ? ExtensionsIoa.TOIType.Command : ExtensionsIoa.TOIType.Data;
+			var type = isCommand ? ExtensionsIoa.TOIType.Command : ExtensionsIoa.TOIType.Common;
 			// If a fixed table does not support the object, the code falls through. A fixed table
 			// has no table object, so the result is 0.
 			if(FixedTable && io.SupportTableAddressing(type, Addressing()))
