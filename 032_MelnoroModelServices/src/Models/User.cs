@@ -3,6 +3,10 @@ namespace Melnoro.Model.Models
     /// <summary>
     /// Пользователь программы.
     /// </summary>
+    /// <remarks>
+    /// The users dialog edits UserObservable items and saves them as the list of users.
+    /// </remarks>
+    [System.Xml.Serialization.XmlInclude(typeof(Observables.UserObservable))]
     public class User
     {
         public string Username { get; set; }

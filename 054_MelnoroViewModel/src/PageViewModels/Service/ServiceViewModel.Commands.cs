@@ -14,6 +14,7 @@ namespace Melnoro.ViewModel.PageViewModels.Service
 	using Melnoro.IKPBasis.KP;
 	using Melnoro.CfgFiles.Common;
 	using Melnoro.Model.KP;
+	using Melnoro.Model.Models;
 	using Melnoro.Model.Services;
 	using Melnoro.Model.Services.AccessLevel;
 	using Melnoro.Model.Services.Audit;
