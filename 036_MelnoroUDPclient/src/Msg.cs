@@ -498,5 +498,25 @@ namespace Melnoro.UDPclient
         }
 
         #endregion
+    
+        /// <summary>
+        /// Коды команд в поле cmd (см. UDPCommands)
+        /// </summary>
+        public static class Command
+        {
+            public const byte CMD_HELLO = (byte)UDPCommands.HELLO;
+            public const byte CMD_STRING = (byte)UDPCommands.RUN;
+            public const byte CMD_GET_FILE = (byte)UDPCommands.GET_FILE;
+            public const byte CMD_CLT_DIR = (byte)UDPCommands.GET_CLTDIR;
+        }
+
+        /// <summary>
+        /// Типы сообщения в поле cmd_type (см. CmdType)
+        /// </summary>
+        public static class cmdType
+        {
+            public const byte CMD_TYPE_QUERY = (byte)CmdType.QUERY;
+            public const byte CMD_TYPE_REPLY = (byte)CmdType.REPLY_OK;
+        }
     }
 }
