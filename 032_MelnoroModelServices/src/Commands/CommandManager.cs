@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using Grid;
 using Grid.Commands;
@@ -206,7 +207,14 @@ namespace Melnoro.Model.Services.Commands
         /// <returns>Список команд для пользователя</returns>
         public IEnumerable<IObjectCommand> GetCommands(string userId, IEnumerable<CommandType> types)
         {
-            throw new NotImplementedException();
+            lock (_guard)
+            {
+                // The manager knows only the commands it still holds (waiting or running); a
+                // command keeps no user id, so the commands of every user are returned.
+                return _executors.Values.Select(e => e.Command)
+                    .Where(c => types == null || types.Contains(c.Type))
+                    .ToList();
+            }
         }
 
         /// <summary>

@@ -45,30 +45,33 @@ namespace Melnoro.Model.Services.Commands
         /// </summary>
         public override void Run()
         {
-            // Each command runs only a platform check; on a platform that is neither Linux nor
-            // QNX, every command reports a failure.
+            // Commands run one after another; the first one that fails ends the service as failed.
             base.Run();
             foreach (string command in _commands)
             {
-                RunCommand(command);
+                if (IsStopRequestedNotify() || !RunCommand(command))
+                    return;
             }
+            NotifyComplete(true);
         }
         #endregion
 
 
         /// <summary>
-        /// Проверяет, поддержано ли выполнение команд в устройстве
+        /// Проверяет, поддержано ли выполнение команд в устройстве, и выполняет команду
         /// </summary>
         /// <param name="command"></param>
-        private void RunCommand(string command)
+        private bool RunCommand(string command)
         {
             // On Linux with an OPC channel no check is done at all.
             if (!Agent.OnLinuxWithOPCChannel())
             {
                 if (Agent.OnLinux())
                 {
-                    // The boolean results of these capability checks are discarded.
-                    Agent.IsSupportKPCapability(KP_Capabilities.TerminalCommandsSend);
+                    // A device that can take terminal commands gets the command through its
+                    // command file over IEC 60870.
+                    if (Agent.IsSupportKPCapability(KP_Capabilities.TerminalCommandsSend))
+                        return SendCommand(command);
                 }
                 else if (Agent.OnQNX())
                 {
@@ -76,11 +79,32 @@ namespace Melnoro.Model.Services.Commands
                 }
                 else
                 {
-                    // Reported once per command, so several commands give several fail
-                    // notifications.
+                    // Reported once: the run stops at the first command that fails.
                     NotifyFail("Функционал выполнения команд не поддержан в устройстве: " + FullAgentName);
+                    return false;
                 }
             }
+            return true;
+        }
+
+        /// <summary>
+        /// Выполняет команду в устройстве и сохраняет её ответ
+        /// </summary>
+        private bool SendCommand(string command)
+        {
+            var connection = GetConnection();
+            if (connection == null)
+                return false;
+
+            var result = connection.ExecuteSystemCommand(command);
+            if (result == null)
+            {
+                HandleErrorWithConnection("Не удалось выполнить команду '" + command + "' на устройстве " + FullAgentName);
+                return false;
+            }
+
+            _resultCommands.Add(result);
+            return true;
         }
 
         public IEnumerable<string> ResultsCommands { get { return _resultCommands; } }

@@ -150,7 +150,7 @@ namespace Melnoro.Model.Services.IEC60870
 			// With an external connection, only its state is reported; no connect, notify or
 			// first-connection hook runs.
 			if (_externalIecConnection != null)
-				return _externalIecConnection.Connected();
+				return _externalIecConnection.IsConnected();
 
 			AgentControllerIEC controller;
 			if (!Agent.OnLinux(out controller) && !HasDirectEthernetConnection)

@@ -3,6 +3,7 @@ namespace Melnoro.Model.Services.Commands.Executor
     using Grid;
     using Grid.Commands;
     using Melnoro.IKPBasis;
+    using Melnoro.IKPBasis.KP;
     using Melnoro.Model.Services.Commands.Channel;
     using Melnoro.Strings.Properties;
     using System;
@@ -35,19 +36,19 @@ namespace Melnoro.Model.Services.Commands.Executor
         {
             lock (base.Guard)
             {
-                // Under the guard, only a command still in Created with no operation running is
+                // Under the guard, only a command still Waiting with no operation running is
                 // started, so a repeated Run call never starts the command twice.
-                if (((base.Command.Result == CommandResult.Created) && (base.Operation == null)))
+                if (((base.Command.Result == CommandResult.Waiting) && (base.Operation == null)))
                 {
                     base.Run();
                     if (this._timeoutWaitMs.HasValue)
                     {
-                        reserveType hotReserveType = base.HotReserveType;
+                        KP_HotReserveType hotReserveType = base.HotReserveType;
                         base.Operation = base.Channel.BeginExecuteCmdWithExTimeout(this._commandLine, true, false, this._timeoutWaitMs.Value, new EventHandler<OperationStateChangedArgs>(this.OnStateChanged), hotReserveType);
                     }
                     else
                     {
-                        reserveType hotReserveType = base.HotReserveType;
+                        KP_HotReserveType hotReserveType = base.HotReserveType;
                         base.Operation = base.Channel.BeginExecuteCmd(this._commandLine, true, false, new EventHandler<OperationStateChangedArgs>(this.OnStateChanged), hotReserveType);
                     }
                 }
