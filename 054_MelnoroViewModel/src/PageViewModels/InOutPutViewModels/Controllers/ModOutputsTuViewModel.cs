@@ -1,12 +1,13 @@
 using Grid;
 using Grid.Commands;
-using Grid.SmartUI.DataGrid;
 using CommonServiceLocator;
 using Melnoro.Model.KP;
 using Melnoro.ViewModel.PageViewModels.CurrentMeterings;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+
+using Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.ModInputs;
 
 namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers
 {
