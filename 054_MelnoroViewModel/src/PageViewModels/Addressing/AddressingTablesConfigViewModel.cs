@@ -346,8 +346,8 @@ namespace Melnoro.ViewModel.PageViewModels.Addressing
                     }
                 }
                 // Relay objects are added only when no type filter is set or the filter is
-                // RelayPoint; under any other filter they stay in the leftover set and get hidden.
-                if (useFilterTypeMeas&&FilterMeasurementType!=(int)SimilarGMeasurement.RelayPoint)
+                // Retransmition; under any other filter they stay in the leftover set and get hidden.
+                if (useFilterTypeMeas&&FilterMeasurementType!=(int)SimilarGMeasurement.Retransmition)
                 {
                     HideMeasurementAddressing(hsTOImeasurement);
                     return;
@@ -648,7 +648,7 @@ namespace Melnoro.ViewModel.PageViewModels.Addressing
                 return;
             }
             var newMeasurement = new MeasurementAddressingConfigViewModel(input, source, 
-                ExtensionsIoa.TOIType.InputOutputStateCommand);
+                ExtensionsIoa.TOIType.Command);
             newMeasurement.ActiveChanged += Measurement_ActiveAnyChanged;
             _dicMeasurementAddressing.Add(toiCommand, newMeasurement);
         }
@@ -693,7 +693,7 @@ namespace Melnoro.ViewModel.PageViewModels.Addressing
                 return;
             }
             var newMeasurement = new MeasurementAddressingConfigViewModel(input, source, 
-                ExtensionsIoa.TOIType.InputOutputStateLevel);
+                ExtensionsIoa.TOIType.Common);
             newMeasurement.ActiveChanged += Measurement_ActiveAnyChanged;
             _dicMeasurementAddressing.Add(toi, newMeasurement);
         }
@@ -808,7 +808,7 @@ namespace Melnoro.ViewModel.PageViewModels.Addressing
             _measurementTypes[DefaultFilterMeasurementType] = global::Common.Strings.Properties.Resources.All;
             foreach (var el in GMeasExtension.SimilarGroupNames)
             {
-                if (el.Key == SimilarGMeasurement.Undifined) continue;
+                if (el.Key == SimilarGMeasurement.Undefined) continue;
                 if (all || includeTypes.Contains(el.Key))
                     _measurementTypes[(int)el.Key] = el.Value;
             }
