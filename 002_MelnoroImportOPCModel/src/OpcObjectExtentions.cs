@@ -138,7 +138,7 @@ namespace Melnoro.Import.OPC.Model
 					var linkedProperty = smallObject.Properties.FirstOrDefault(p => p.Definition.ID.Equals(property.Value));
 
 					if (linkedProperty != null)
-						properties.Add(new Property(-1, owner, dictionary.GetPropertyByID((int) PropertyType.LINK_OBJECT_ID_VALUE), linkedProperty.Value, DateTime.Now, QualityType.Normal));
+						properties.Add(new Property(-1, owner, dictionary.GetPropertyByID((int) PropertyType.LINK_OBJECT_ID_VALUE), linkedProperty.Value, DateTime.Now, QualityType.Good));
 				}
 
 				if (property.Action == ImportAction.Nothing)
@@ -151,13 +151,13 @@ namespace Melnoro.Import.OPC.Model
 						// Protocol values above 255 are stored as 255.
 						if (Convert.ToInt64(property.Value) > 255)
 						{
-							properties.Add(new Property(-1, owner, property.Definition, 255, DateTime.Now, QualityType.Normal));
+							properties.Add(new Property(-1, owner, property.Definition, 255, DateTime.Now, QualityType.Good));
 							continue;
 						}
 						break;
 				}
 				
-				properties.Add(new Property(-1, owner, property.Definition, property.Value, DateTime.Now, QualityType.Normal));
+				properties.Add(new Property(-1, owner, property.Definition, property.Value, DateTime.Now, QualityType.Good));
 			}
 		}
 	}

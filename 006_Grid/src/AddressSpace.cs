@@ -113,7 +113,7 @@ namespace Grid
             {
                 // A Native insert counts as an external call, and any other insert type as
                 // internal.
-                var callSource = typeInsert == TLTypeInsert.Native ? CallSource.External : CallSource.Internal;
+                var callSource = typeInsert == TLTypeInsert.PushBack ? CallSource.External : CallSource.Internal;
                 return (IObject)AddObject((IObjectBase)parent, definition, startNumber, callSource, typeInsert);
             }
         }
@@ -563,7 +563,7 @@ namespace Grid
                     if (owner == null)
                     {
                         //проверим тип объекта, который хотим добавить в корень
-                        if (objectDefinition.Type != Relation.Root)
+                        if (objectDefinition.Type != ObjectType.Root)
                             throw new AddressSpaceException(string.Format(
                                 "Добавляемый в корень объект, с определением {0} не является корневым", objectDefinition.ID));
                         IObjectBase existRoot = null;
@@ -662,7 +662,7 @@ namespace Grid
 
                         AddToCache(newInstance);
 
-                        if (newInstance.Definition.Type == Relation.Root && !_roots.Any(r => r.Definition.ID == newInstance.Definition.ID))
+                        if (newInstance.Definition.Type == ObjectType.Root && !_roots.Any(r => r.Definition.ID == newInstance.Definition.ID))
                             _roots.Add(newInstance);
                         return newInstance;
                     }
@@ -698,7 +698,7 @@ namespace Grid
             if (owner == null)
             {
                 //проверим тип объекта, который хотим добавить в корень
-                if (objectDefinition.Type != Relation.Root)
+                if (objectDefinition.Type != ObjectType.Root)
                     throw new AddressSpaceException(string.Format(
                         "Добавляемый в корень объект, с определением {0} не является корневым", objectDefinition.ID));
 
@@ -752,7 +752,7 @@ namespace Grid
                 // When no insert type is given, it follows the call source: external calls count
                 // as Native and internal calls as Internal.
                 if (!tlInsertType.HasValue)
-                    tlInsertType = callSource == CallSource.External ? TLTypeInsert.Native : TLTypeInsert.Internal;
+                    tlInsertType = callSource == CallSource.External ? TLTypeInsert.PushBack : TLTypeInsert.Internal;
 
                 if (_trickyLogic == null)
                 {
@@ -841,7 +841,7 @@ namespace Grid
                     number = relation.DefaultNumber;
 
                 if (!tlInsertType.HasValue)
-                    tlInsertType = callSource == CallSource.External ? TLTypeInsert.Native : TLTypeInsert.Internal;
+                    tlInsertType = callSource == CallSource.External ? TLTypeInsert.PushBack : TLTypeInsert.Internal;
 
                 if (_trickyLogic == null)
                 {
@@ -1171,7 +1171,7 @@ namespace Grid
             using (new WriteSync(this))
             {
                 _objects.Remove(@object.Id);
-                if(@object.Definition.Type == Relation.Root)
+                if(@object.Definition.Type == ObjectType.Root)
                     _roots.Remove(@object);
 
                 using (new WriteSync(@object as ISynchronizable))
@@ -1714,7 +1714,7 @@ namespace Grid
             {
                 using (new WriteSync(this))
                 {
-                    if (@object.Definition.Type == Relation.Root && !_roots.Contains(@object))
+                    if (@object.Definition.Type == ObjectType.Root && !_roots.Contains(@object))
                         _roots.Add(@object);
                 }
                 return;
@@ -1859,7 +1859,7 @@ namespace Grid
         public void ProcessPropertyChanges(IPropertyBase property, object newValue, DateTime newTimestamp, Quality newQuality)
         {
             // Changes to read-only properties are not pushed to storage.
-            if (property.Definition.AccessRight == AccessRight.Reading)
+            if (property.Definition.AccessRight == AccessRight.Read)
                 return;
 
             _storageStrategy.PushPropertyChanges(property, newValue, newTimestamp, newQuality);

@@ -49,7 +49,7 @@ namespace Grid
             get
             {
                 // Always reports Unchanged; this class keeps no change state.
-                return ChangesState.Unchanged;
+                return ChangesState.Unmodified;
             }
         }
         #endregion

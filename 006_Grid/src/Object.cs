@@ -142,7 +142,7 @@ namespace Grid
         SetValueResult IObject.SetPropertyValue(PropertyType property, object newValue)
         {
             this.Set(property, newValue);
-            return SetValueResult.Ok;
+            return SetValueResult.Success;
         }
         ILink IObject.AddChild(IObject child, Relation relation)
         {
@@ -217,8 +217,8 @@ namespace Grid
             _handle = handle;
             _definition = definition;
             _needLoadLinks = true;
-            _needLoadIncomingLinks = source == Source.Database;
-            _needLoadProperties = source == Source.Database;
+            _needLoadIncomingLinks = source == Source.Dependencies;
+            _needLoadProperties = source == Source.Dependencies;
             _links = new List<ILinkBase>();
             _incomingLinks = new List<ILinkBase>();
         }

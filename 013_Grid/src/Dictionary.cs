@@ -158,7 +158,7 @@ namespace Grid {
 
         public IEnumerable<IObjectDefinition> SupportedSubObjects(IObjectDefinition obj) {
             // Only owner relations count as sub-objects here.
-            return obj.Relations.Where(r => r.Type == Relation.OwnerRelation).Select(rel => rel.Object);
+            return obj.Relations.Where(r => r.Type == Relation.Contains).Select(rel => rel.Object);
         }
 
         public IEnumerable<IObjectDefinition> SupportedSubObjects(IObjectDefinition obj, ObjectType subObjectType) {
@@ -259,7 +259,7 @@ namespace Grid {
         /// Parents are found through incoming owner relations.
         /// </summary>
         public IEnumerable<IObjectDefinition> Parents(IObjectDefinition Object) {
-            foreach (IObjectRelation r in Object.IncomingRelations.Where(r => r.Type == Relation.OwnerRelation)) {
+            foreach (IObjectRelation r in Object.IncomingRelations.Where(r => r.Type == Relation.Contains)) {
                 yield return r.FirstObject;
             }
         }
@@ -607,15 +607,15 @@ namespace Grid {
                     propertyDefValueString = stringValue;
                     // Table defaults are decoded from their string form, and every other type is
                     // converted through its OPC value type.
-                    if (baseDefinition.ValueType == PropertyValueType.Table) {
+                    if (baseDefinition.ValueType == PropertyValueType.Array) {
                         defaultValue = PropertyExtensions.DecodeValue(stringValue, baseDefinition.ValueType);
                     } else {
                         defaultValue = Utils.GetTypedValue(stringValue, baseDefinition.ValueType.OPCValueType());
                     }
                 } else {
-                    if (baseDefinition.ValueType == PropertyValueType.VString) {
+                    if (baseDefinition.ValueType == PropertyValueType.String) {
                         defaultValue = string.Empty;
-                    } else if (baseDefinition.ValueType == PropertyValueType.Table) {
+                    } else if (baseDefinition.ValueType == PropertyValueType.Array) {
                         defaultValue = emptyBinaryArray;
                     }
                 }
@@ -633,7 +633,7 @@ namespace Grid {
                                                          record.IsDBNull((int)PropertyRelationsColumn.MeasureUnitsID) ? null : this._units[record.GetInt16((int)PropertyRelationsColumn.MeasureUnitsID)],
                                                          this._enumsDefinition[record.GetInt32((int)PropertyRelationsColumn.InterpretationID)],
                                                          record.SafeGetString((int)PropertyRelationsColumn.ConstraintValue).Trim(),
-                                                         (AccessRight)record.SafeGetInt((int)PropertyRelationsColumn.AccessRight, (int)AccessRight.NoAccess),
+                                                         (AccessRight)record.SafeGetInt((int)PropertyRelationsColumn.AccessRight, (int)AccessRight.None),
                                                          record.IsDBNull((int)PropertyRelationsColumn.DictPropertyID) ? -1 : record.GetInt32((int)PropertyRelationsColumn.DictPropertyID),
                                                          this.GetProtoSpecs(record.SafeGetString((int)PropertyRelationsColumn.ProtocolSpecifications)),
                                                          record.IsDBNull((int)PropertyRelationsColumn.SortGroupID) ? 0 : record.GetInt32((int)PropertyRelationsColumn.SortGroupID)

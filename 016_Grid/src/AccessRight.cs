@@ -9,6 +9,10 @@ namespace Grid
         None = 0,
         Read = 1,
         Write = 2,
-        ReadWrite = Read | Write
+        ReadWrite = Read | Write,
+        /// <summary>
+        /// 4 stands apart from Read and Write: the value may only be overridden, not edited.
+        /// </summary>
+        OverrideOnly = 4
     }
 }

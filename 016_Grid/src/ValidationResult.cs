@@ -12,6 +12,10 @@ namespace Grid
         Invalid,
         OutOfRange,
         TooLong,
-        TooShort
+        TooShort,
+        /// <summary>
+        /// The value is not one the definition knows, so the default is put in its place.
+        /// </summary>
+        UndefinedValue
     }
 }

@@ -171,7 +171,7 @@ namespace ReportLibrary
 			IObjectBase cp;
 			if (agentOrCP.IsConnectionPoint())
 			{
-				Agent = agentOrCP.ChildOfType(ObjectType.Agent);
+				Agent = agentOrCP.ChildOfType(ObjectType.AGENT);
 				cp = agentOrCP;
 			}
 			else

@@ -105,7 +105,7 @@ namespace Valnevia.Controls.ViewModel
         {
             // Any single failed or still running operation keeps the panel open; with an empty
             // list All returns true.
-            if (_commands.All( cmd => cmd.Command.Result == CommandResult.Completed))
+            if (_commands.All( cmd => cmd.Command.Result == CommandResult.Successed))
             {
                 NeedClose = true;
             }

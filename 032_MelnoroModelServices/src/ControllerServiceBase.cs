@@ -513,7 +513,7 @@ namespace Melnoro.Model.Services
             }
             var commandResult = e.Command.Result;
             if ((commandResult == CommandResult.None) ||
-                (commandResult == CommandResult.Error) ||
+                (commandResult == CommandResult.Failed) ||
                 (commandResult == CommandResult.Timeout))
             {
                 if (e.Command.Result != CommandResult.None)

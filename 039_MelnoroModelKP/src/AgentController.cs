@@ -161,7 +161,7 @@ namespace Melnoro.Model.KP
 		}
 		public IPropertyBase HostProp
 		{
-			get { return Object[PropertyType.HOST]; }
+			get { return Object[PropertyType.Host]; }
 		}
 		public IPropertyBase HostMP2Prop
 		{
@@ -177,7 +177,7 @@ namespace Melnoro.Model.KP
 		}
 		public IPropertyBase MACAddressProp
 		{
-			get { return Object[PropertyType.MAC_ADDRESS]; }
+			get { return Object[PropertyType.MACAddress]; }
 		}
         public IPropertyBase OpcTagProp
         {
@@ -186,7 +186,7 @@ namespace Melnoro.Model.KP
 		#region Параметры реализованы через IPropertyBase
 		public IPropertyBase UserNameProp
 		{
-			get { return Object[PropertyType.USER_NAME]; }
+			get { return Object[PropertyType.UserName]; }
 		}
 		public IPropertyBase PasswordProp
 		{

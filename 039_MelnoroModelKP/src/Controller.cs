@@ -1,4 +1,3 @@
-using Grid.Dictionary;
 using CommonServiceLocator;
 using Grid;
 using Grid.Logic;

@@ -87,7 +87,7 @@ namespace Melnoro.Model.KP
         internal static string GetNameFromTemplate(IObjectBase template)
         {
             string sBasename = template.Name;
-            IPropertyBase prop = template[PropertyType.Prop_Name];
+            IPropertyBase prop = template[PropertyType.Name];
             if (prop != null)
             {
                 // A Prop_Name property, when present, wins over the template's own Name.

@@ -1,6 +1,5 @@
 using Grid;
 using Grid.Commands;
-using Grid.Dictionary;
 using Grid.Interfaces;
 using Grid.Logic;
 using CommonServiceLocator;

@@ -352,7 +352,7 @@ namespace Melnoro.Model.KP
             {
                 // First throws when there is no Out relation, so the null check below never skips
                 // anything; agents are counted by the object they point to.
-                var act = definition.Relations.First(r => r.Type == Relation.Out);
+                var act = definition.Relations.First(r => r.Type == Relation.Attach);
                 if (act != null)
                     definition = act.Object;
             }
@@ -455,7 +455,7 @@ namespace Melnoro.Model.KP
         {
             if (definition.CheckTag(TagID.Agent))
             {
-                var act = definition.Relations.First(r => r.Type == Relation.Out);
+                var act = definition.Relations.First(r => r.Type == Relation.Attach);
                 if (act != null)
                     definition = act.Object;
             }
@@ -477,7 +477,7 @@ namespace Melnoro.Model.KP
         {
             var existObjs = objectBase.Links.Where(l => l.To.Definition.ID == definitionID).ToList();
 
-            foreach (var relation in objectBase.Definition.Relations.Where(r => r.Object.ID == definitionID && r.RequiredCount < r.LimitCount && r.Type == Relation.Out))
+            foreach (var relation in objectBase.Definition.Relations.Where(r => r.Object.ID == definitionID && r.RequiredCount < r.LimitCount && r.Type == Relation.Attach))
             {
                 // Tops the count up to LimitCount, numbering new objects from MinNumber plus the
                 // existing count; existing objects are counted across all matching relations
@@ -499,21 +499,21 @@ namespace Melnoro.Model.KP
                 case ObjectSubtype.ControllerCP2:
                 case ObjectSubtype.ControllerCP2P:
                 case ObjectSubtype.ControllerCP2ZU:
-                case ObjectSubtype.ControllerKPR01M:
-                case ObjectSubtype.ControllerMP04:
+                case ObjectSubtype.Controller_KPR_01M:
+                case ObjectSubtype.Controller_MP_04:
                 case ObjectSubtype.ControllerKP:
-                case ObjectSubtype.ModuleUSO:
-                case ObjectSubtype.ModuleTS:
-                case ObjectSubtype.ModuleTIT:
+                case ObjectSubtype.Module_USO:
+                case ObjectSubtype.Module_TS:
+                case ObjectSubtype.Module_TIT:
                 case ObjectSubtype.TII_SUBTYPE:
-                case ObjectSubtype.ModuleTU:
+                case ObjectSubtype.Module_TU:
                 case ObjectSubtype.VI_SUBTYPE:
                 case ObjectSubtype.DIS:
                 case ObjectSubtype.ControlToReference:
                 case ObjectSubtype.MeterAgent:
                     // Only Available children whose limit is above the required count are filled;
                     // required children are left to the dictionary.
-                    IEnumerable<IObjectRelation> tempRel = objectBase.Definition.Relations.Where(r => r.Object.CheckTag(TagID.Available) && r.RequiredCount < r.LimitCount && r.Type == Relation.Out).ToList();
+                    IEnumerable<IObjectRelation> tempRel = objectBase.Definition.Relations.Where(r => r.Object.CheckTag(TagID.Available) && r.RequiredCount < r.LimitCount && r.Type == Relation.Attach).ToList();
                     List<ILinkBase> existLinks = objectBase.Links.ToList();
 
                     foreach (var newLink in tempRel)
@@ -537,7 +537,7 @@ namespace Melnoro.Model.KP
             // does not shrink with depth; it ends only when the tree has no more children.
             maxDepth--;
 
-            foreach (var child in objectBase.Children(Relation.Out))
+            foreach (var child in objectBase.Children(Relation.Attach))
             {
                 RefreshObjectDataIfNeed(child, parentMaxDepth);
             }
@@ -551,7 +551,7 @@ namespace Melnoro.Model.KP
                     if (link.To.Definition.Type == ObjectType.Kit)
                     {
                         RefreshObjectDataIfNeed(link.To, parentMaxDepth);
-                        foreach (var child in link.To.Children(Relation.Out))
+                        foreach (var child in link.To.Children(Relation.Attach))
                         {
                             RefreshObjectDataIfNeed(child, parentMaxDepth);
                         }
@@ -900,7 +900,7 @@ namespace Melnoro.Model.KP
             if (controller?.Object == null)
                 return;
 
-            var contAgent = controller.Object.ChildrenOfType(ObjectType.LOGIC_CHANNEL).ToArray();
+            var contAgent = controller.Object.ChildrenOfType(ObjectType.LogicChannel).ToArray();
             if (!contAgent.IsNullOrEmpty())
             {
                 foreach (var remove in contAgent)
@@ -930,8 +930,8 @@ namespace Melnoro.Model.KP
                 PrepareToLoadController(controller);
 
                 // Devices come first so the agents created next can find their device models.
-                RefreshBase(controller, controller.Children, () => controller.EquipmentSetObject().Children(Relation.Out), CreateModelDevice, m => m.Object.IsDevice());
-                foreach (var deviceObj in controller.EquipmentSetObject().Children(Relation.Out))
+                RefreshBase(controller, controller.Children, () => controller.EquipmentSetObject().Children(Relation.Attach), CreateModelDevice, m => m.Object.IsDevice());
+                foreach (var deviceObj in controller.EquipmentSetObject().Children(Relation.Attach))
                 {
                     // Each device model is refreshed explicitly, because models that already
                     // existed raised no Add event.
@@ -999,7 +999,7 @@ namespace Melnoro.Model.KP
 
         private void RefreshAgentDevice(AgentDevice agent)
         {
-            RefreshBase(agent, agent.Children, () => agent.Object.ChildrenOfType(ObjectType.LOGIC_CHANNEL), CreateModelChannel, m => m.Object.Definition.Type == ObjectType.LOGIC_CHANNEL);
+            RefreshBase(agent, agent.Children, () => agent.Object.ChildrenOfType(ObjectType.LogicChannel), CreateModelChannel, m => m.Object.Definition.Type == ObjectType.LogicChannel);
         }
 
         public void RefreshDevice(Device device)
@@ -1356,7 +1356,7 @@ namespace Melnoro.Model.KP
             {
                 if (tempParent == null)
                     return null;
-                tempParent = tempParent.Children(Relation.Out).FirstOrDefault(o => o.Definition.ID == defId);
+                tempParent = tempParent.Children(Relation.Attach).FirstOrDefault(o => o.Definition.ID == defId);
             }
             return tempParent;
         }
@@ -1489,7 +1489,7 @@ namespace Melnoro.Model.KP
             {
                 var physicalContObj = FnController.GetDeviceController(controllerObject);
                 var subtype = physicalContObj.Definition.SubType.ID;
-                if (subtype == ObjectSubtype.ControllerMP04)
+                if (subtype == ObjectSubtype.Controller_MP_04)
                 {
                     var mp = new ControllerMP04(agent, physicalContObj);
                     SubscribeAddressingConfig(mp.Addressing);
@@ -1499,7 +1499,7 @@ namespace Melnoro.Model.KP
                 {
                     controller = new ControllerUSPD(agent, physicalContObj);
                 }
-                else if (subtype == ObjectSubtype.ControllerKPR01M)
+                else if (subtype == ObjectSubtype.Controller_KPR_01M)
                 {
                     var kpr = new ControllerKPR01M(agent, physicalContObj);
                     SubscribeAddressingConfig(kpr.Addressing);
@@ -1688,7 +1688,7 @@ namespace Melnoro.Model.KP
         private IObjectBase CreateChannelByParams(IObjectBase owner, IObjectBase interfaceKp, IObjectBase deviceObj, IObjectBase template)
         {
             Predicate<IObjectDefinition> predicate;
-            if (deviceObj.Definition.Type == ObjectType.DEVICE)
+            if (deviceObj.Definition.Type == ObjectType.Device)
             {
                 if (deviceObj.Definition.SubType.ID == ObjectSubtype.MeterAgent)
                 {
@@ -1710,11 +1710,11 @@ namespace Melnoro.Model.KP
                                             default(ProtocolChannelQnx)
                                                 ? ObjectSubtype.ProtCheanelOM
                                                 : ObjectSubtype.ProtCheanel101Server);
-                predicate = def => def.Type == ObjectType.LOGIC_CHANNEL && def.SubType.ID == channelSubtype;
+                predicate = def => def.Type == ObjectType.LogicChannel && def.SubType.ID == channelSubtype;
             }
             else
             {
-                predicate = def => def.Type == ObjectType.LOGIC_CHANNEL;
+                predicate = def => def.Type == ObjectType.LogicChannel;
             }
 
             var childRelation = FnDictionary.FirstRelation(owner.Definition, predicate);
@@ -1756,7 +1756,7 @@ namespace Melnoro.Model.KP
                 {
                 }
             }
-            AddLink(agentObj, deviceObj, Relation.In);
+            AddLink(agentObj, deviceObj, Relation.Attach);
             return agentObj;
         }
 
@@ -1849,10 +1849,10 @@ namespace Melnoro.Model.KP
 
             switch (deviceObj.Definition.SubType.ID)
             {
-                case ObjectSubtype.ModuleTIT: return new SubblocTIT(controller, deviceObj);
-                case ObjectSubtype.ModuleTS: return new SubblocTS2(controller, deviceObj);
+                case ObjectSubtype.Module_TIT: return new SubblocTIT(controller, deviceObj);
+                case ObjectSubtype.Module_TS: return new SubblocTS2(controller, deviceObj);
                 case ObjectSubtype.DIS: return new SubblocTS3(controller, deviceObj);
-                case ObjectSubtype.ModuleTU: return new SubblocTU(controller, deviceObj);
+                case ObjectSubtype.Module_TU: return new SubblocTU(controller, deviceObj);
                 case ObjectSubtype.TII_SUBTYPE: return new SubblocTII2(controller, deviceObj);
                 case ObjectSubtype.VI_SUBTYPE: return new SubblocTI(controller, deviceObj);
                 default:
@@ -1868,16 +1868,16 @@ namespace Melnoro.Model.KP
                 return false;
             switch (@object.SubType.ID)
             {
-                case ObjectSubtype.ModuleUSO:
+                case ObjectSubtype.Module_USO:
                     var devices = controller.Devices<ModuleUSO>();
                     return devices == null || devices.Count() < 31;
-                case ObjectSubtype.ModuleTIT:
+                case ObjectSubtype.Module_TIT:
                     var devices1 = controller.Devices<ModuleTIT>();
                     return devices1 == null || devices1.Count() < 31;
-                case ObjectSubtype.ModuleTS:
+                case ObjectSubtype.Module_TS:
                     var devices2 = controller.Devices<ModuleTS>();
                     return devices2 == null || devices2.Count() < 31;
-                case ObjectSubtype.ModuleTU:
+                case ObjectSubtype.Module_TU:
                     var devices3 = controller.Devices<ModuleTU>();
                     return devices3 == null || devices3.Count() < 31;
                 default:
@@ -1889,10 +1889,10 @@ namespace Melnoro.Model.KP
         {
             switch (deviceObj.Definition.SubType.ID)
             {
-                case ObjectSubtype.ModuleUSO: return new ModuleUSO(controller, deviceObj);
-                case ObjectSubtype.ModuleTIT: return new ModuleTIT(controller, deviceObj);
-                case ObjectSubtype.ModuleTS: return new ModuleTS(controller, deviceObj);
-                case ObjectSubtype.ModuleTU: return new ModuleTU(controller, deviceObj);
+                case ObjectSubtype.Module_USO: return new ModuleUSO(controller, deviceObj);
+                case ObjectSubtype.Module_TIT: return new ModuleTIT(controller, deviceObj);
+                case ObjectSubtype.Module_TS: return new ModuleTS(controller, deviceObj);
+                case ObjectSubtype.Module_TU: return new ModuleTU(controller, deviceObj);
                 default:
                     return null;
             }
@@ -2243,7 +2243,7 @@ namespace Melnoro.Model.KP
                         model = new ModOutputTU(module, inputOutput);
                         break;
 
-                    case ObjectSubtype.StateTU:
+                    case ObjectSubtype.State_TU:
                         foreach (var link in inputOutput.Links.ToArray())
                         {
                             RemoveObject(link.To);
@@ -2292,7 +2292,7 @@ namespace Melnoro.Model.KP
                     model = new SubOutputTU(module, param);
                     break;
 
-                case ObjectSubtype.StateTU:
+                case ObjectSubtype.State_TU:
                     model = new SubStateTU(module, param);
                     break;
 
@@ -2355,7 +2355,7 @@ namespace Melnoro.Model.KP
 
         internal T AddModuleByType<T>(Controller controller, ObjectSubtype subtype, int number, KP_Interface interfaceKP) where T : AgentDevice
         {
-            var rel = FnDictionary.FirstRelationByTypeSubType(controller.EquipmentSetObject(), ObjectType.DEVICE, subtype);
+            var rel = FnDictionary.FirstRelationByTypeSubType(controller.EquipmentSetObject(), ObjectType.Device, subtype);
             if (rel != null)
             {
                 var newServer = InstanceCasket.GetInstance().Logic.AddObject(controller.Object, rel.Object, number);
@@ -2535,7 +2535,7 @@ namespace Melnoro.Model.KP
             if (device.Definition.Is(ObjectConsts.DeviceIU))
             {
                 var ch_pass = device[PropertyType.CH_PASS];
-                var template = device[PropertyType.TEMPLATE_CSV].Get(string.Empty);
+                var template = device[PropertyType.TemplateCsv].Get(string.Empty);
                 if (string.IsNullOrWhiteSpace(ch_pass.Get(string.Empty)))
                 {
                     // Empty passwords get the template's default.

@@ -13,7 +13,7 @@ namespace AddressSpaceStorage.Xml
                 Value = propertyStub.Value,
                 Timestamp = propertyStub.Timestamp,
                 Quality = propertyStub.Quality == Quality.Bad_SensorNotActive 
-                    ? Quality.Bad_Out_of_Service : propertyStub.Quality
+                    ? Quality.OutOfService : propertyStub.Quality
             };
         }
     }

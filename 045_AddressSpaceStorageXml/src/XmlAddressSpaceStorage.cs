@@ -342,7 +342,7 @@ namespace AddressSpaceStorage.Xml
 				else if (propType.IsArray)
 				{
 					if (String.IsNullOrEmpty(val)) resultValue = new byte[0];
-					else resultValue = val.DecodeValue(PropertyValueType.B64Array);
+					else resultValue = val.DecodeValue(PropertyValueType.Array);
 				}
 				else resultValue = Convert.ChangeType(val, propType, System.Globalization.CultureInfo.InvariantCulture);
 

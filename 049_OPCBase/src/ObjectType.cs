@@ -24,6 +24,30 @@ namespace OPCBase
         [EnumMember]
         Input = 5,
         [EnumMember]
-        Link = 6
+        Link = 6,
+
+		/// <summary>
+		/// Members the code uses that the list lacked. Their codes start at 7, clear of the codes above,
+		/// and are the ids the shipped dictionary (dictionary/MelnoroDic.sql) gives them.
+		/// </summary>
+		Device = 7,
+		eChannel = 8,
+		eDevice = 9,
+		eDeviceAgent = 10,
+		eMeasurement = 11,
+		GO = 12,
+		Hardware = 13,
+		IObject = 14,
+		IU = 15,
+		otDts = 16,
+		OTYPE_CFG_GROUP = 17,
+		REFERENCE = 18,
+		SETTING_ITEM = 19,
+		Stuff = 20,
+		TASK_CP2_INPUT = 21,
+		TASK_CP2_SUBBLOCK = 22,
+		TMIU = 23,
+		Группа = 24,
+		Тег = 25,
     }
 }

@@ -14,6 +14,10 @@ namespace OPCBase
         CP2NewStructure,
         Mp2_4,
         Mp1_3,
-        Kpr = 10
+        Kpr = 10,
+        /// <summary>
+        /// A test controller run on Windows.
+        /// </summary>
+        WinTest = 11
     }
 }

@@ -959,28 +959,28 @@ namespace Grid
                     MaxValue = (long)sbyte.MaxValue;
                     result = true;
                     break;
-                case PropertyValueType.short16:
+                case PropertyValueType.I2:
                     MinValue = short.MinValue;
                     MaxValue = short.MaxValue;
                     result = true;
                     break;
-                case PropertyValueType.short32:
+                case PropertyValueType.I4:
                     MinValue = int.MinValue;
                     MaxValue = int.MaxValue;
                     result = true;
                     break;
 
-                case PropertyValueType.byte8:
+                case PropertyValueType.UI1:
                     MinValue = (long)byte.MinValue;
                     MaxValue = (long)byte.MaxValue;
                     result = true;
                     break;
-                case PropertyValueType.ushort16:
+                case PropertyValueType.UI2:
                     MinValue = (long)ushort.MinValue;
                     MaxValue = (long)ushort.MaxValue;
                     result = true;
                     break;
-                case PropertyValueType.ushort32:
+                case PropertyValueType.UI4:
                     MinValue = (long)uint.MinValue;
                     MaxValue = (long)uint.MaxValue;
                     result = true;
@@ -995,12 +995,11 @@ namespace Grid
             switch (property.Definition.ValueType)
             {
 
-                case PropertyValueType.float32:
+                case PropertyValueType.R4:
                     MinValue = (double)float.MinValue;
                     MaxValue = (double)float.MaxValue;
                     break;
-                case PropertyValueType.real64:
-                case PropertyValueType.float64:
+                case PropertyValueType.R8:
                     MinValue = double.MinValue;
                     MaxValue = double.MaxValue;
                     break;

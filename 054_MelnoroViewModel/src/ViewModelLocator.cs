@@ -240,10 +240,10 @@ namespace Melnoro.ViewModel
 				        // Configurations, oscillogram journals, oscillograms and power-profile
 				        // subgroups are removed with all descendants, so the next conversion
 				        // rebuilds them from the file without duplicates.
-				        var configurations = oldAddrSpace.ObjectsByDefinitionId(ObjectConsts.OBJTYPE_SOFTWARE_CONFIGURATION).SelectMany(o => o.Children(Relation.WITH_DESCENDANT));
-				        var journals = oldAddrSpace.ObjectsByDefinitionId(ObjectConsts.OBJTYPE_OSCILLOGRAMS_JOURNAL).SelectMany(o => o.Children(Relation.WITH_DESCENDANT));
-				        var oscillograms = oldAddrSpace.ObjectsByDefinitionId(ObjectConsts.OBJTYPE_OSCILLOGRAMS).SelectMany(o => o.Children(Relation.WITH_DESCENDANT));
-                        var powerProfile = oldAddrSpace.ObjectsByDefinitionId(ObjectConsts.OBJTYPE_POWER_SUBGROUP_1).SelectMany(o => o.Children(Relation.WITH_DESCENDANT));
+				        var configurations = oldAddrSpace.ObjectsByDefinitionId(ObjectConsts.OBJTYPE_SOFTWARE_CONFIGURATION).SelectMany(o => o.Children(Relation.Contains));
+				        var journals = oldAddrSpace.ObjectsByDefinitionId(ObjectConsts.OBJTYPE_OSCILLOGRAMS_JOURNAL).SelectMany(o => o.Children(Relation.Contains));
+				        var oscillograms = oldAddrSpace.ObjectsByDefinitionId(ObjectConsts.OBJTYPE_OSCILLOGRAMS).SelectMany(o => o.Children(Relation.Contains));
+                        var powerProfile = oldAddrSpace.ObjectsByDefinitionId(ObjectConsts.OBJTYPE_POWER_SUBGROUP_1).SelectMany(o => o.Children(Relation.Contains));
                         foreach (var config in configurations)
 					        oldAddrSpace.RemoveObject(config);
 				        foreach (var journal in journals)
@@ -571,21 +571,21 @@ namespace Melnoro.ViewModel
 		private static void RegisterCommandExecutors()
 		{
 			// регистрация обработчика команды передачи файла; в контроллер вставлять не нужно, она мгновенная
-			ExecutorFactory.Register(CommandType.SEND_REAL_TIME_DATA_FILE, SendFileExecutor.Create);
+			ExecutorFactory.Register(CommandType.SendFile, SendFileExecutor.Create);
 			// регистрация обработчика команды приема файла; в контроллер вставлять не нужно, она мгновенная
-			ExecutorFactory.Register(CommandType.RECIEVE_REAL_TIME_DATA_FILE, RecieveFileExecutor.Create);
+			ExecutorFactory.Register(CommandType.RecieveFile, RecieveFileExecutor.Create);
 			// регистрация обработчика команды выполнения внешнего приложения с подождать конца его работы; в контроллер вставлять не нужно, она ожидающая
-			ExecutorFactory.Register(CommandType.WAIT_EXECUTE_COMMAND_LINE_APP, CommandLineExecutor.Create);
+			ExecutorFactory.Register(CommandType.ExecuteCommandLine, CommandLineExecutor.Create);
 			// регистрация обработчика команды выполнения внешнего приложения тихо; в контроллер вставлять не нужно, она мгновенная
-			ExecutorFactory.Register(CommandType.EXECUTE_COMMAND_LINE_APP_SILENT, SilentCommandLineExecutor.Create);
+			ExecutorFactory.Register(CommandType.ExecuteCommandLineWithoutResult, SilentCommandLineExecutor.Create);
 			// регистрация обработчика команды удаления переданных файлов; в контроллер вставлять не нужно, она мгновенная
-			ExecutorFactory.Register(CommandType.REMOVE_TRANSFERED_FILES, RemoveFileExecutor.Create);
+			ExecutorFactory.Register(CommandType.RemoveFile, RemoveFileExecutor.Create);
 			// регистрация обработчика команды записи параметра
-			ExecutorFactory.Register(CommandType.WRITE_PARAMETER, WriteParameterExecutor.Create);
+			ExecutorFactory.Register(CommandType.WriteParameter, WriteParameterExecutor.Create);
 			// регистрация обработчика команды чтения параметра
-			ExecutorFactory.Register(CommandType.READ_PARAMETER, ReadParameterExecutor.Create);
+			ExecutorFactory.Register(CommandType.ReadParameter, ReadParameterExecutor.Create);
 	        // регистрация обработчика команды управления
-	        ExecutorFactory.Register(CommandType.COMMAND_TU, SendCommandTUExecutor.Create);
+	        ExecutorFactory.Register(CommandType.SendCommandTu, SendCommandTUExecutor.Create);
         }
 
 		/// <summary> Конвертация адресного пространства </summary>

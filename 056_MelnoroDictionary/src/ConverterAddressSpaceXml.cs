@@ -10,7 +10,6 @@ using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
 using Grid;
-using Grid.Dictionary;
 using NLog;
 using SharpCompress.Common.Zip;
 using SharpCompress.Reader.Zip;

@@ -78,8 +78,8 @@ namespace Melnoro.Dictionary
         private static readonly Dictionary<ObsoleteConstsObjects, TypeConversionConstsObject> DicObjectObsoleteDicIdToDicId = new Dictionary
             <ObsoleteConstsObjects, TypeConversionConstsObject>
         {
-            { ObsoleteConstsObjects.MelnoroPeriodsGroups, new TypeConversionConstsObject(ObjectConsts.objMelnoroPeriodsGroups, DictionaryTypeConversionObjects.MinToSeconds)},
-            { ObsoleteConstsObjects.MelnoroPeriodsJournals, new TypeConversionConstsObject(ObjectConsts.objMelnoroPeriodsJournals, DictionaryTypeConversionObjects.MinToSeconds)}
+            { ObsoleteConstsObjects.MelnoroPeriodsGroups, new TypeConversionConstsObject(ObjectConsts.MelnoroPeriodsGroups, DictionaryTypeConversionObjects.MinToSeconds)},
+            { ObsoleteConstsObjects.MelnoroPeriodsJournals, new TypeConversionConstsObject(ObjectConsts.MelnoroPeriodsJournals, DictionaryTypeConversionObjects.MinToSeconds)}
         };
 
         public static bool IsObsoleteObjectType(this ObjectConsts objectId)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Grid.Dictionary;
 using Melnoro.IKPBasis.ASUTP;
 using Int32  = System.Int32;
 

@@ -184,7 +184,7 @@ namespace Melnoro.Dictionary
             {
                 // Upper-casing the template name matches the cache rule that keys are template
                 // names in upper case.
-                string templateCsv = device.Get<string>(PropertyType.TEMPLATE_CSV, string.Empty).ToUpper();
+                string templateCsv = device.Get<string>(PropertyType.TemplateCsv, string.Empty).ToUpper();
                 OPCBase.IObject template = this.CacheXml.OpcDevice(filename, templateCsv);
                 
                 var devices = CacheXml.DeviceInfoToTemplate(filename, isUserFile);
@@ -263,9 +263,9 @@ namespace Melnoro.Dictionary
             // The description joins the name and the extra name through GetFullNameDevice, while
             // the object name stays the plain name.
             device.Set(PropertyType.Description, ExtensionMain.GetFullNameDevice(deviceInfo.Name, deviceInfo.NameExtra));
-            device.Set(PropertyType.FILENAME, deviceInfo.Filename);
-            device.Set(PropertyType.TEMPLATE_CSV, deviceInfo.TemplateCsv);
-            device.Set(PropertyType.__TypeBMRZ, deviceInfo.TypeBmrz);
+            device.Set(PropertyType.FileName, deviceInfo.Filename);
+            device.Set(PropertyType.TemplateCsv, deviceInfo.TemplateCsv);
+            device.Set(PropertyType.TypeBMRZ, deviceInfo.TypeBmrz);
             device.Set(PropertyType.MODIFICATION, deviceInfo.Modification);
             device.Set(PropertyType.PROTOCOL, deviceInfo.Protocol);
             device.Set(PropertyType.LOCATION, deviceInfo.Location);
@@ -287,7 +287,7 @@ namespace Melnoro.Dictionary
             // Имя шаблона == имя ИУ
             device.Name = templateType.Name;
             
-            string templateCsv = device.Get(PropertyType.TEMPLATE_CSV, string.Empty).ToUpper();
+            string templateCsv = device.Get(PropertyType.TemplateCsv, string.Empty).ToUpper();
             string name = templateType.GetFilename();
 
             var startTime = System.Diagnostics.Stopwatch.StartNew();

@@ -229,7 +229,7 @@ namespace Melnoro.Import.OPC.Model.Converters
             // definition default. For example, "300" for BYTE falls back to the default.
             if (!string.IsNullOrWhiteSpace(property.StringValue))
             {
-                if (propertyDefinition.ValueType == PropertyValueType.BYTE)
+                if (propertyDefinition.ValueType == PropertyValueType.UI1)
                 {
                     byte typedValue;
                     if (byte.TryParse(property.StringValue.Trim(), out typedValue))
@@ -242,7 +242,7 @@ namespace Melnoro.Import.OPC.Model.Converters
                     }
                 }
 
-                if (propertyDefinition.ValueType == PropertyValueType.WORD)
+                if (propertyDefinition.ValueType == PropertyValueType.UI2)
                 {
                     ushort typedValue;
                     if (ushort.TryParse(property.StringValue.Trim(), out typedValue))
@@ -255,7 +255,7 @@ namespace Melnoro.Import.OPC.Model.Converters
                     }
                 }
 
-                if (propertyDefinition.ValueType == PropertyValueType.DWORD)
+                if (propertyDefinition.ValueType == PropertyValueType.UI4)
                 {
                     uint typedValue;
                     if (uint.TryParse(property.StringValue.Trim(), out typedValue))
@@ -268,7 +268,7 @@ namespace Melnoro.Import.OPC.Model.Converters
                     }
                 }
 
-                if (propertyDefinition.ValueType == PropertyValueType.CHAR)
+                if (propertyDefinition.ValueType == PropertyValueType.I1)
                 {
                     sbyte typedValue;
                     if (sbyte.TryParse(property.StringValue.Trim(), out typedValue))
@@ -281,7 +281,7 @@ namespace Melnoro.Import.OPC.Model.Converters
                     }
                 }
 
-                if (propertyDefinition.ValueType == PropertyValueType.SHORT)
+                if (propertyDefinition.ValueType == PropertyValueType.I2)
                 {
                     short typedValue;
                     if (short.TryParse(property.StringValue.Trim(), out typedValue))
@@ -294,7 +294,7 @@ namespace Melnoro.Import.OPC.Model.Converters
                     }
                 }
 
-                if (propertyDefinition.ValueType == PropertyValueType.INT)
+                if (propertyDefinition.ValueType == PropertyValueType.I4)
                 {
                     int typedValue;
                     if (int.TryParse(property.StringValue.Trim(), out typedValue))

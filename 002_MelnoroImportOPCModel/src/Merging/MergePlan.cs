@@ -246,8 +246,8 @@ namespace Melnoro.Import.OPC.Model.Merging
                         return ChangesLevel.UnsafeChanges;
 
                     // в случае OpcObjectDefinition.ACCESS_ReadOnly надо стопить ЭЛТК
-                    if (!Equals(property.Definition.AccessRight, PropertyAccessRight.PROPRIGHT_WRITE) &&
-                        !Equals(property.Definition.AccessRight, PropertyAccessRight.PROPRIGHT_READWRITE))
+                    if (!Equals(property.Definition.AccessRight, PropertyAccessRight.Write) &&
+                        !Equals(property.Definition.AccessRight, PropertyAccessRight.ReadWrite))
                         return ChangesLevel.UnsafeChanges;
 
                     // A writable replaced property is safe; later properties can still raise the

@@ -65,7 +65,7 @@ namespace Grid
 
 		public static string Title(this ChannelDescription description, IDictionary dictionary = null)
 		{
-			if (description.Type == Grid.Measures.Type.NoType)
+			if (description.Type == Grid.Measures.Type.None)
 				return "Отсутствует канал измерений";
 			// The dictionary is looked up by the numeric value of the type. With no dictionary or
 			// no match, the Description attribute text is used.

@@ -31,6 +31,16 @@ namespace Grid.Commands
         /// <summary>
         /// В процессе опроса. 
         /// </summary>
-        Processing
+        Processing,
+        /// <summary>
+        /// Results the services use that the list lacked: not run yet, created, busy, timed out,
+        /// rejected, refused for a wrong firmware version.
+        /// </summary>
+        None,
+        Created,
+        Busy,
+        Timeout,
+        Rejected,
+        Error_WrongVersion
     }
 }

@@ -72,7 +72,7 @@ namespace Grid.Commands
                 // notification already reads the new result.
                 if (value == CommandResult.Canceled
                     || value == CommandResult.Failed
-                    || value == CommandResult.Success
+                    || value == CommandResult.Successed
                     || value == CommandResult.Unsupported)
                 {
                     if (Progress != 1d)

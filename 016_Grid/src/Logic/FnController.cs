@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Cydanex;
-using Grid.Dictionary;
 using Thread.Utils;
 
 namespace Grid.Logic

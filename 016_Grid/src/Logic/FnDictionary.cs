@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Cydanex;
-using Grid.Dictionary;
 
 namespace Grid.Logic
 {

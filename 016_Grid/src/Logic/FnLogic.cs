@@ -1,5 +1,3 @@
-using Cydanex;
-using Grid.Dictionary;
 using Thread.Utils;
 
 namespace Grid.Logic

@@ -1,7 +1,5 @@
 using System;
 using System.Security;
-using Cydanex;
-using Grid.Dictionary;
 
 namespace Grid.Logic
 {

@@ -1,5 +1,3 @@
-using Cydanex;
-using Grid.Dictionary;
 
 namespace Grid.Logic
 {

@@ -68,6 +68,19 @@ namespace Grid.Measures
         /// Текущий годовой
         /// </summary>
         [Description( "Годовой архив" )]
-        Year
+        Year,
+        /// <summary>
+        /// Kinds the metering code and reports use that the list lacked; numbered on from Year.
+        /// </summary>
+        HalfHour,
+        SubDay,
+        SubMonth,
+        Fixed,
+        Slice,
+        LimitMin,
+        LimitMax,
+        OverLoad,
+        StatusChange,
+        Availability
     }
 }

@@ -42,5 +42,26 @@ namespace Grid.Measures
         [Description("Значение по умолчанию")]
 		[EnumMember()]
 		Default = 10,
+		/// <summary>
+		/// States the metering code and reports use that the list lacked, from 11 on.
+		/// </summary>
+		[EnumMember()]
+		Good = 11,
+		[EnumMember()]
+		GoodEdit = 12,
+		[EnumMember()]
+		Normal = 13,
+		[EnumMember()]
+		Reliable = 14,
+		[EnumMember()]
+		Repair = 15,
+		[EnumMember()]
+		Error = 16,
+		[EnumMember()]
+		Emergency = 17,
+		[EnumMember()]
+		Unknown = 18,
+		[EnumMember()]
+		CloseOpen = 19
 	}
 }

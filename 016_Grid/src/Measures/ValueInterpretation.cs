@@ -11,6 +11,13 @@ namespace Grid.Measures
 		ConsumptionWithK = 0,
 
 		[Description("Показание")]
-		Indication = 1
+		Indication = 1,
+		/// <summary>
+		/// Interpretations the reports use that the list lacked, from 2 on.
+		/// </summary>
+		Absolute = 2,
+		Relative = 3,
+		CurrentValue = 4,
+		Equal = 5
 	}
 }

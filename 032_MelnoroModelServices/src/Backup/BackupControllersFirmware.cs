@@ -466,14 +466,14 @@ namespace Melnoro.Model.Services.Backup
             {
                 foreach (var command in commandsRestoreBackup)
                 {
-                    if (command.Type == CommandType.EnterConfigurationMode)
+                    if (command.Type == CommandType.ExecuteCommandLine)
                     {
                         var s = command.CommandData.Get(CommandLinePropertyType, string.Empty);
                         this._logger.Info(s);
                     }
-                    else if (command.Type == CommandType.OutputFile)
+                    else if (command.Type == CommandType.SendFile)
                     {
-                        var s = command.CommandData.Get(Grid.PropertyType.PROP_FILENAME, string.Empty);
+                        var s = command.CommandData.Get(Grid.PropertyType.FileName, string.Empty);
                         this._logger.Info(s);
                     }
                 }
@@ -490,7 +490,7 @@ namespace Melnoro.Model.Services.Backup
                     {
                         // Each failed command that carries result data is reported. The overall
                         // success still depends only on the search for unconfirmed files.
-                        if (c.Result != CommandResult.Success && c.ResultData != null)
+                        if (c.Result != CommandResult.Successed && c.ResultData != null)
                         {
                             var eMsg = c.ResultData.Get(Grid.PropertyType.VT_Byte, string.Empty);
                             this._logger.Error(eMsg);
@@ -505,7 +505,7 @@ namespace Melnoro.Model.Services.Backup
                     // Success means the search command succeeded and returned no _not_confirmed
                     // entries. If grep finds nothing, the command itself may report failure, which
                     // would mark the restore as failed.
-                    if (findNotConfirmedFilesCmd.Result == CommandResult.Success &&
+                    if (findNotConfirmedFilesCmd.Result == CommandResult.Successed &&
                         (filesDef.BackupFilesInfos == null || filesDef.BackupFilesInfos.Length == 0))
                     {
                         readingFeArchiveSuccessfully = Resources.RestoreFirmwareBackup + " " + Resources.StateSuccess;
@@ -806,14 +806,14 @@ namespace Melnoro.Model.Services.Backup
 
             foreach (var command in commands)
                 {
-                    if (command.Type == CommandType.EnterConfigurationMode)
+                    if (command.Type == CommandType.ExecuteCommandLine)
                     {
                         var s = command.CommandData.Get(CommandLinePropertyType, string.Empty);
                         sb.AppendLine(s + " " + command.State.Trim());
                     }
-                    else if (command.Type == CommandType.OutputFile)
+                    else if (command.Type == CommandType.SendFile)
                     {
-                        var s = command.CommandData.Get(Grid.PropertyType.PROP_FILENAME, string.Empty);
+                        var s = command.CommandData.Get(Grid.PropertyType.FileName, string.Empty);
                         sb.AppendLine(s + " " + command.State.Trim());
                     }
                 }
@@ -837,7 +837,7 @@ namespace Melnoro.Model.Services.Backup
                 this.HotReserveType,
                 (s, e) =>
                     {
-                        var success = e.Command.Result == CommandResult.Success;
+                        var success = e.Command.Result == CommandResult.Successed;
                         if (success)
                         {
                             var resultData = e.Command.ResultData.Get(Grid.PropertyType.VT_Byte, new byte[0]);
@@ -885,7 +885,7 @@ namespace Melnoro.Model.Services.Backup
                             (s, e) =>
                         {
                             var result = e.Command.ResultData.Get(Grid.PropertyType.VT_Byte, string.Empty);
-                            if (string.IsNullOrWhiteSpace(result) || e.Command.Result != CommandResult.Success)
+                            if (string.IsNullOrWhiteSpace(result) || e.Command.Result != CommandResult.Successed)
                             {
                                 msg = Resources.RetrievingBackupFileList + "..." + Resources.StateFail + " " + this.FullAgentName;
                                 this.NotifyFail(msg);
@@ -941,7 +941,7 @@ namespace Melnoro.Model.Services.Backup
                 // ToDictionary throws if two commands share a filename. That exception is reported
                 // as a read failure.
                 readFilesData = commands.ToDictionary(
-                    cmd => cmd.CommandData.Get(Grid.PropertyType.PROP_FILENAME, string.Empty),
+                    cmd => cmd.CommandData.Get(Grid.PropertyType.FileName, string.Empty),
                     cmd => cmd.ResultData.Get(Grid.PropertyType.VT_Byte, (byte[])null));
 
                 foreach (var fi in backupFilesDefinitions.BackupFilesInfos)

@@ -71,7 +71,7 @@ namespace Melnoro.Model.Services.CommandLine
             // A missing command line or answer is recorded as an empty string rather than null.
             var comandLine = cmd.CommandData.Get(PropertyType.CommandLine, string.Empty);
             var resultCommand = cmd.ResultData.Get(PropertyType.Result, string.Empty);
-            _results.Add( new CommandLineResult(comandLine, resultCommand, cmd.Result == CommandResult.Success));
+            _results.Add( new CommandLineResult(comandLine, resultCommand, cmd.Result == CommandResult.Successed));
         }
     }
 }

@@ -35,7 +35,7 @@ namespace Melnoro.Model.Services.Commands
         /// <param name="fileName">Имя принимаемого файла</param>
         public static IObjectCommand CreateRecieveFileCommand(IAddressSpace addressSpace, IObjectBase controllerAgent, string fileName)
         {
-            IObjectCommand result = ObjectCommandFactory.Create(addressSpace, controllerAgent, CommandType.Open);
+            IObjectCommand result = ObjectCommandFactory.Create(addressSpace, controllerAgent, CommandType.RecieveFile);
             result.CommandData.Set(PropertyType.FileName, fileName);
             return result;
         }
@@ -49,7 +49,7 @@ namespace Melnoro.Model.Services.Commands
         /// <param name="fileContent">Содержимое файла</param>
         public static IObjectCommand CreateSendFileCommand(IAddressSpace addressSpace, IObjectBase controllerAgent, string fileName, byte[] fileContent)
         {
-            IObjectCommand result = ObjectCommandFactory.Create(addressSpace, controllerAgent, CommandType.Create);
+            IObjectCommand result = ObjectCommandFactory.Create(addressSpace, controllerAgent, CommandType.SendFile);
             result.CommandData.Set(PropertyType.FileName, fileName);
             result.CommandData.Set(PropertyType.Data, fileContent);
             return result;
@@ -71,7 +71,7 @@ namespace Melnoro.Model.Services.Commands
             {
                 throw new ArgumentException("Команда с результатом не может быть помечена как принимающая сбой как успех");
             }
-            CommandType commandCode = getOutput ? CommandType.CmdCommand : CommandType.ShellCommand;
+            CommandType commandCode = getOutput ? CommandType.ExecuteCommandLine : CommandType.ExecuteCommandLineWithoutResult;
             IObjectCommand result = ObjectCommandFactory.Create(addressSpace, controllerAgent, commandCode);
             result.CommandData.Set(PropertyType.Int, failIsFine ? FailIsFineMode : FailIsFailMode);
             // Commands are joined with ';' into one shell line ending in '\n', for example
@@ -95,7 +95,7 @@ namespace Melnoro.Model.Services.Commands
 
         public static IObjectCommand CreateRemoveFileCommand(IAddressSpace addressSpace, IObjectBase controllerAgent, string fileName)
         {
-            IObjectCommand result = ObjectCommandFactory.Create(addressSpace, controllerAgent, CommandType.DeleteFile);
+            IObjectCommand result = ObjectCommandFactory.Create(addressSpace, controllerAgent, CommandType.RemoveFile);
             result.CommandData.Set(PropertyType.FileName, fileName);
             return result;
         }
@@ -127,7 +127,7 @@ namespace Melnoro.Model.Services.Commands
         /// <param name="value"></param>
         public static IObjectCommand CreateSendCommandTUCommand(IAddressSpace addressSpace, IObjectBase controllerAgent, uint parameterAddress, bool value, bool selectAcceptCommandTu)
         {
-            IObjectCommand result = ObjectCommandFactory.Create(addressSpace, controllerAgent, CommandType.SendCommandTU);
+            IObjectCommand result = ObjectCommandFactory.Create(addressSpace, controllerAgent, CommandType.SendCommandTu);
             result.CommandData.Set(PropertyType.MelnoroAddr, parameterAddress);
             // The value is sent as a single byte: 1 for true, 0 for false.
             result.CommandData.Set(PropertyType.Data, new byte[1] { Convert.ToByte(value) });

@@ -330,7 +330,7 @@ namespace Melnoro.Model.Services.Commands
                     }
                     if (command != null)
                     {
-                        command.SetState(CommandResult.Error, string.Empty, 0);
+                        command.SetState(CommandResult.Failed, string.Empty, 0);
                     }
                 }
             }
@@ -375,7 +375,7 @@ namespace Melnoro.Model.Services.Commands
 
                 // Waiting must be set before Push, because every executor's Run returns early
                 // unless Result is Waiting.
-                command.SetState(CommandResult.Waiting, string.Empty, 0);
+                command.SetState(CommandResult.Queued, string.Empty, 0);
                 queue = GetQueue(command, channel);
             }
 

@@ -100,7 +100,7 @@ namespace Melnoro.Model.Services.Commands
         {
             // On failure with stopOnFail the rest of the queue is skipped. Otherwise failures are
             // ignored and the next command runs.
-            if (e.Command.Result != CommandResult.Complete && _stopOnFail)
+            if (e.Command.Result != CommandResult.Successed && _stopOnFail)
             {
                 NotifyComplete(false);
             }

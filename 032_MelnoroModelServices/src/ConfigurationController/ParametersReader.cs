@@ -79,7 +79,7 @@ namespace Melnoro.Model.Services.ConfigurationController
         }
         private void Command_StateChanged(object sender, ObjectCommandStateChangedEventArgs e)
         {
-            if (e.Command.Result == CommandResult.Fail)
+            if (e.Command.Result == CommandResult.Failed)
             {
                 AddErrorMsg(e.Command.State);
             }

@@ -835,10 +835,10 @@ namespace Melnoro.Model.Services.Data
 
             // Cancelled commands end the cycle with no retry and no error, which is how Stop ends
             // it.
-            if (e.Command.Result == CommandResult.Cancelled)
+            if (e.Command.Result == CommandResult.Canceled)
                 return;
 
-            if (e.Command.Result == CommandResult.Error)
+            if (e.Command.Result == CommandResult.Failed)
             {
                 Error = true;
                 LatestSurveyStatus = CurrentDataCollectionStatus.PollingError;
@@ -889,10 +889,10 @@ namespace Melnoro.Model.Services.Data
                 if (_stopRequested) return;
             }
 
-            if (e.Command.Result == CommandResult.Cancelled)
+            if (e.Command.Result == CommandResult.Canceled)
                 return;
 
-            if (e.Command.Result == CommandResult.Error)
+            if (e.Command.Result == CommandResult.Failed)
             {
                 Error = true;
                 LatestSurveyStatus = CurrentDataCollectionStatus.PollingError;

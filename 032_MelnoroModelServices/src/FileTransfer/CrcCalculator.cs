@@ -171,7 +171,7 @@ namespace Melnoro.Model.Services.FileTransfer
                 return;
             }
 
-            if (e.Command.Result != CommandResult.Complete)
+            if (e.Command.Result != CommandResult.Successed)
             {
                 NotifyComplete(false);
                 return;
@@ -205,7 +205,7 @@ namespace Melnoro.Model.Services.FileTransfer
         /// <param name="e">Параметры события</param>
         private void OnCrcCalcScriptSendResult(object sender, ObjectCommandCompleteEventArgs e)
         {
-            if (e.Command.Result != CommandResult.Complete)
+            if (e.Command.Result != CommandResult.Successed)
             {
                 NotifyComplete(false);
                 return;
@@ -238,7 +238,7 @@ namespace Melnoro.Model.Services.FileTransfer
         /// <param name="e">Параметры события</param>
         private void OnCrcSrciptRenameResult(object sender, ObjectCommandCompleteEventArgs e)
         {
-            if (e.Command.Result != CommandResult.Complete)
+            if (e.Command.Result != CommandResult.Successed)
             {
                 NotifyComplete(false);
                 return;
@@ -300,7 +300,7 @@ namespace Melnoro.Model.Services.FileTransfer
                 return;
             }
 
-            if (e.Command.Result != CommandResult.Complete)
+            if (e.Command.Result != CommandResult.Successed)
             {
                 _watchCalculateCRC.Stop();
                 NotifyComplete(false);
@@ -362,7 +362,7 @@ namespace Melnoro.Model.Services.FileTransfer
                 return;
             }
 
-            if (e.Command.Result != CommandResult.Complete)
+            if (e.Command.Result != CommandResult.Successed)
             {
                 NotifyComplete(false);
                 return;

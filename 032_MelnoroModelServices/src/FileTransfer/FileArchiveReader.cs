@@ -126,7 +126,7 @@ namespace Melnoro.Model.Services.FileTransfer
         /// <param name="e">Набор данных события</param>
         private void OnRemovedPreviousLastFileArchive(object sender, ObjectCommandCompleteEventArgs e)
         {
-            if ((e.Command.Result != CommandResult.Ok) || (StopRequested))
+            if ((e.Command.Result != CommandResult.Successed) || (StopRequested))
             {
                 NotifyComplete(false);
                 return;
@@ -160,7 +160,7 @@ namespace Melnoro.Model.Services.FileTransfer
         /// <param name="e">Набор данных события</param>
         private void OnCompressScriptSendResult(object sender, ObjectCommandCompleteEventArgs e)
         {
-            if ((e.Command.Result != CommandResult.Ok) || (StopRequested))
+            if ((e.Command.Result != CommandResult.Successed) || (StopRequested))
             {
                 NotifyComplete(false);
                 return;
@@ -179,7 +179,7 @@ namespace Melnoro.Model.Services.FileTransfer
         /// <param name="e">Набор данных события</param>
         private void OnScriptRenameResult(object sender, ObjectCommandCompleteEventArgs e)
         {
-            if ((e.Command.Result != CommandResult.Ok) || (StopRequested))
+            if ((e.Command.Result != CommandResult.Successed) || (StopRequested))
             {
                 NotifyComplete(false);
                 return;
@@ -207,7 +207,7 @@ namespace Melnoro.Model.Services.FileTransfer
         /// <param name="e">Набор данных события</param>
         private void OnWaitFileArchiveResult(object sender, ObjectCommandCompleteEventArgs e)
         {
-            if ((e.Command.Result != CommandResult.Ok) || (StopRequested))
+            if ((e.Command.Result != CommandResult.Successed) || (StopRequested))
             {
                 NotifyComplete(false);
                 return;
@@ -245,7 +245,7 @@ namespace Melnoro.Model.Services.FileTransfer
         /// <param name="e">Набор данных события</param>
         private void OnReadFileArchiveResult(object sender, ObjectCommandCompleteEventArgs e)
         {
-            if ((e.Command.Result != CommandResult.Ok) || (StopRequested))
+            if ((e.Command.Result != CommandResult.Successed) || (StopRequested))
             {
                 NotifyComplete(false);
                 return;
@@ -285,7 +285,7 @@ namespace Melnoro.Model.Services.FileTransfer
         {
             // Stop requests are not checked here, so the archive on the controller is still
             // removed after a stop.
-            if (e.Command.Result != CommandResult.Ok)
+            if (e.Command.Result != CommandResult.Successed)
             {
                 NotifyComplete(false);
                 return;

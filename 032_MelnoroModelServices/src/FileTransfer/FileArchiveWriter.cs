@@ -143,7 +143,7 @@ namespace Melnoro.Model.Services.FileTransfer
 		/// <param name="e"></param>
 		private void OnFileArchiveSendResult(object sender, ObjectCommandCompleteEventArgs e)
 		{
-			if (e.Command.Result != CommandResult.Ok || StopRequested)
+			if (e.Command.Result != CommandResult.Successed || StopRequested)
 			{
 				NotifyComplete(false);
 				return;
@@ -194,7 +194,7 @@ namespace Melnoro.Model.Services.FileTransfer
 		/// <param name="e"></param>
 		private void OnCompressScriptSendResult(object sender, ObjectCommandCompleteEventArgs e)
 		{
-			if (e.Command.Result != CommandResult.Ok || StopRequested)
+			if (e.Command.Result != CommandResult.Successed || StopRequested)
 			{
 				NotifyComplete(false);
 				return;
@@ -211,7 +211,7 @@ namespace Melnoro.Model.Services.FileTransfer
 		/// <param name="e"></param>
 		private void OnScriptRenameResult(object sender, ObjectCommandCompleteEventArgs e)
 		{
-			if (e.Command.Result != CommandResult.Ok || StopRequested)
+			if (e.Command.Result != CommandResult.Successed || StopRequested)
 			{
 				NotifyComplete(false);
 				return;
@@ -243,7 +243,7 @@ namespace Melnoro.Model.Services.FileTransfer
 
 		private void OnCheckFileArchiveExistResult(object sender, ObjectCommandCompleteEventArgs e)
 		{
-			if (e.Command.Result != CommandResult.Ok || StopRequested)
+			if (e.Command.Result != CommandResult.Successed || StopRequested)
 			{
 				NotifyComplete(false);
 				return;

@@ -58,7 +58,7 @@ namespace Melnoro.Model.Services.FileTransfer
 			var anyFail = false;
 			foreach (var item in filesCommands)
 			{
-				if (item.Command.Result == CommandResult.Ok)
+				if (item.Command.Result == CommandResult.Successed)
 				{
 					if (item.File != null && !string.IsNullOrEmpty(item.File.CacheName))
 					{
@@ -221,7 +221,7 @@ namespace Melnoro.Model.Services.FileTransfer
 		private static void OnFileReadCommandCompleted(object sender, ObjectCommandCompleteEventArgs e)
 		{
 			var command = e.Command;
-			if (command.Result != CommandResult.Ok)
+			if (command.Result != CommandResult.Successed)
 				return;
 
 			// An unassigned data block means the file is absent on the device, so its cached copy

@@ -712,14 +712,14 @@ namespace Melnoro.Model.Services.FileTransfer
                 // The mask is tested with Match, so a match anywhere in the name counts, unless
                 // the pattern is anchored.
                 bool ignoreWriteResult = regex != null && regex.Match(file.File.Name).Success;
-                if (file.Command.Result != CommandResult.OK)
+                if (file.Command.Result != CommandResult.Successed)
                 {
                     allWrited = false;
                     if(!ignoreWriteResult)
                         allImportantWrited = false;
                 }
 
-                var writeResultPostMessage = file.Command.Result == CommandResult.OK ? Melnoro.Strings.Properties.Resources.Successfully 
+                var writeResultPostMessage = file.Command.Result == CommandResult.Successed ? Melnoro.Strings.Properties.Resources.Successfully 
                                             : ignoreWriteResult ? Melnoro.Strings.Properties.Resources.UnsuccessfullySkip 
                                                                 : Melnoro.Strings.Properties.Resources.Unsuccessfully;
                 _logger.Info(file.File.Name + " " + writeResultPostMessage);

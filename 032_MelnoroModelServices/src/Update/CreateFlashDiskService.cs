@@ -161,7 +161,7 @@ namespace Melnoro.Model.Services.Update
             RunCommandWithExTimeout(command, HotReserveType, tryTime, (s, e) =>
             {
                 ScriptOutput = command.ResultData.Get<string>(Grid.DataCommon.MsgOut, string.Empty);
-                var state = e.Command.Result == CommandResult.Success;
+                var state = e.Command.Result == CommandResult.Successed;
                 if (state)
                 {
                     _logger.Info(Resources.LoadUSBDeviceIdentifications + "... " + Resources.StateSuccess + " " + _agentName + "," + _agentHost);
@@ -237,7 +237,7 @@ namespace Melnoro.Model.Services.Update
 			RunCommand(command, HotReserveType, (s,e) =>
 			{
                 ScriptOutput = command.ResultData.Get<string>(Grid.DataCommon.MsgOut, string.Empty);
-                var state = e.Command.Result == CommandResult.Success && ScriptOutput.Contains(string.Format(CreatePartitionsScriptSuccess, deviceCode));
+                var state = e.Command.Result == CommandResult.Successed && ScriptOutput.Contains(string.Format(CreatePartitionsScriptSuccess, deviceCode));
                 if (state)
                 {
                     _logger.Info(Melnoro.Strings.Properties.Resources.StateCreatePartitions + "... " + Melnoro.Strings.Properties.Resources.StateSuccess + " " + _agentName + "," + _agentHost);
@@ -269,7 +269,7 @@ namespace Melnoro.Model.Services.Update
             RunCommand(commandSysinit, HotReserveType, (s, e) =>
              {
                  var outStr = commandSysinit.ResultData.Get<string>(Grid.DataCommon.MsgOut, string.Empty);
-                 var state = e.Command.Result == CommandResult.Success;
+                 var state = e.Command.Result == CommandResult.Successed;
                  _logger.Info(outStr);
                  if (state)
                  {
@@ -328,7 +328,7 @@ namespace Melnoro.Model.Services.Update
             ScriptOutput = args.Command.ResultData.Get<string>(Grid.DataCommon.MsgOut, string.Empty);
             _logger.Info(Resources.CreatePartitionsOnController + "...Результат:" + ScriptOutput);
 
-            var state = args.Command.Result == CommandResult.Success && ScriptOutput.Contains(string.Format(CreatePartitionsScriptSuccess, deviceCode));
+            var state = args.Command.Result == CommandResult.Successed && ScriptOutput.Contains(string.Format(CreatePartitionsScriptSuccess, deviceCode));
             FinishCreatePartitionsOnController(state, clearDataScript);
         }
 
@@ -343,7 +343,7 @@ namespace Melnoro.Model.Services.Update
             _logger.Info(checkMessage + "...Результат:" + ScriptOutput);
 
             var regExpVDIR = new Regex(VDIRNotExistPattern);
-            var state = (args.Command.Result == CommandResult.Success && !regExpVDIR.Match(ScriptOutput).Success);
+            var state = (args.Command.Result == CommandResult.Successed && !regExpVDIR.Match(ScriptOutput).Successed);
 
             // возвращаем обратно настройки коммуникационного интерфейса на контроллере
             Extensions.Settings().SetDefaultConnectionTimeout();

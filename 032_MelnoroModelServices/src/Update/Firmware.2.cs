@@ -256,7 +256,7 @@ namespace Melnoro.Model.Services.Update
 
     private void OnSetServiceModeCompleted(bool enable, object sender, ObjectCommandCompleteEventArgs e)
     {
-      var isSuccess = e.Command.Result == CommandResult.Success;
+      var isSuccess = e.Command.Result == CommandResult.Successed;
       var operation = enable ? "включения" : "отключения";
       var successText = isSuccess ? Strings.Properties.Resources.Successfully : Strings.Properties.Resources.Unsuccessfully;
       _logger.Info($"Результат {operation} сервисного режима контроллера {FullAgentName} - {successText}");
@@ -273,7 +273,7 @@ namespace Melnoro.Model.Services.Update
     private void OnSetHSRoleCompleted(KP_HotReserveType type, object sender, ObjectCommandCompleteEventArgs e)
     {
       var text = type.IsReserveController() ? "Резервного" : "Основного";
-      var isSuccess = e.Command.Result == CommandResult.Success;
+      var isSuccess = e.Command.Result == CommandResult.Successed;
       var successText = isSuccess ? Strings.Properties.Resources.Successfully : Strings.Properties.Resources.Unsuccessfully;
       _logger.Info($"Результат установки роли в ГР контроллера {FullAgentName} как {text} - {successText}");
       if (isSuccess)
@@ -290,7 +290,7 @@ namespace Melnoro.Model.Services.Update
     {
       _logger.Info($"Чтение статуса в ГР контроллера {FullAgentName}");
       var hasError = false;
-      if (e.Command.Result == CommandResult.Success)
+      if (e.Command.Result == CommandResult.Successed)
       {
         var text = e.Command.ResultData.Get<string>((int)DataType.DevExt_Buffer, string.Empty);
         if (string.IsNullOrWhiteSpace(text))
@@ -334,7 +334,7 @@ namespace Melnoro.Model.Services.Update
     {
       _logger.Info($"Идентификация контроллера {FullAgentName}");
       var hasError = false;
-      if (e.Command.Result == CommandResult.Success)
+      if (e.Command.Result == CommandResult.Successed)
       {
         var parser = new ConfigIni();
         var text = e.Command.ResultData.Get<string>((int)DataType.DevExt_Buffer, string.Empty);
@@ -403,7 +403,7 @@ namespace Melnoro.Model.Services.Update
       var hasError = fileName != "/etc/config/sysinit";
       var hasSuccess = false;
 
-      if (e.Command.Result == CommandResult.Success)
+      if (e.Command.Result == CommandResult.Successed)
       {
         if (e.Command.ResultData[(int)DataType.DevExt_Buffer].Assigned == false)
         {
@@ -464,7 +464,7 @@ namespace Melnoro.Model.Services.Update
 
     private void OnGetVersionMelnoro(object sender, ObjectCommandCompleteEventArgs e)
     {
-      if (e.Command.Result != CommandResult.Success)
+      if (e.Command.Result != CommandResult.Successed)
       {
         State = Strings.Properties.Resources.GetVersionMelnoroServiceFailed;
         NotifyFail(State);
@@ -599,7 +599,7 @@ namespace Melnoro.Model.Services.Update
 
     private void OnStatusPollRequestFileSended(object sender, ObjectCommandCompleteEventArgs e)
     {
-      if (e.Command.Result != CommandResult.Success)
+      if (e.Command.Result != CommandResult.Successed)
       {
         NotifyFail($"Не удалось запросить статус устройства {FullAgentName}");
         return;
@@ -611,7 +611,7 @@ namespace Melnoro.Model.Services.Update
 
     private void OnIdentificationRequestFileSended(object sender, ObjectCommandCompleteEventArgs e)
     {
-      if (e.Command.Result != CommandResult.Success)
+      if (e.Command.Result != CommandResult.Successed)
       {
         NotifyFail($"Не удалось запросить параметры, необходимые для идентификации устройства {FullAgentName}");
         return;
@@ -624,7 +624,7 @@ namespace Melnoro.Model.Services.Update
     private void OnStatisPollFileReaded(object sender, ObjectCommandCompleteEventArgs e)
     {
       var length = 0;
-      if (e.Command.Result != CommandResult.Success)
+      if (e.Command.Result != CommandResult.Successed)
       {
         NotifyFail($"Не удалось прочитать статус устройства {FullAgentName}");
         return;
@@ -661,7 +661,7 @@ namespace Melnoro.Model.Services.Update
     private void OnIdentificationFileReaded(object sender, ObjectCommandCompleteEventArgs e)
     {
       var length = 0;
-      if (e.Command.Result != CommandResult.Success)
+      if (e.Command.Result != CommandResult.Successed)
       {
         NotifyFail($"Не удалось прочитать параметры идентификации");
         return;
@@ -745,7 +745,7 @@ namespace Melnoro.Model.Services.Update
 
     private void OnMelnoroServiceSended(object sender, ObjectCommandCompleteEventArgs e)
     {
-      if (e.Command.Result != CommandResult.Success)
+      if (e.Command.Result != CommandResult.Successed)
       {
         // A failed upload ends the run with NotifyComplete(false) rather than NotifyFail, so no
         // failure text is set.
@@ -764,7 +764,7 @@ namespace Melnoro.Model.Services.Update
 
     private void OnChmodMelnoroServiceCompleted(object sender, ObjectCommandCompleteEventArgs e)
     {
-      var isSuccess = e.Command.Result == CommandResult.Success;
+      var isSuccess = e.Command.Result == CommandResult.Successed;
       if (isSuccess)
       {
         OnSuccessCheckMelnoroService();

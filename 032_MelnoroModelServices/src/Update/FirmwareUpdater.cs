@@ -1068,7 +1068,7 @@ namespace Melnoro.Model.Services.Update
 
         private void OnScriptFileReaded(object sender, ObjectCommandCompleteEventArgs e)
         {
-            if (e.Command.Result != CommandResult.Normal)
+            if (e.Command.Result != CommandResult.Successed)
             {
                 _stageIsPassed = false;
                 Status = Properties.FirmwareCheckScriptRunningStateFail;
@@ -1134,7 +1134,7 @@ namespace Melnoro.Model.Services.Update
 
         private void OnScriptFileReadedIfNotExist(object sender, ObjectCommandCompleteEventArgs e)
         {
-            if (e.Command.Result != CommandResult.Normal)
+            if (e.Command.Result != CommandResult.Successed)
             {
                 _stageIsPassed = false;
                 Status = Properties.FirmwareCheckScriptRunningStateFail;
@@ -1171,7 +1171,7 @@ namespace Melnoro.Model.Services.Update
             var fileData = e.Command.ResultData.Get<byte[]>(PropertyID.BRAVETRODataItemObjectName, new byte[0]);
             if (fileData == null || fileData.Length == 0)
             {
-                if (e.Command.Result == CommandResult.Normal)
+                if (e.Command.Result == CommandResult.Successed)
                 {
                     _logger.Warn("Статус обновления: пусто");
                     _stageCompletedEvent.Set();
@@ -1260,7 +1260,7 @@ namespace Melnoro.Model.Services.Update
         private void OnVersionTypeChecked(object sender, ObjectCommandCompleteEventArgs e)
         {
             var fileData = e.Command.ResultData.Get<byte[]>(PropertyID.BRAVETRODataItemObjectName, new byte[0]);
-            if (e.Command.Result == CommandResult.Normal)
+            if (e.Command.Result == CommandResult.Successed)
             {
                 // Only the first line of /TM/ver is compared. The trimming removes a trailing CR
                 // left from CRLF endings.
@@ -1473,7 +1473,7 @@ namespace Melnoro.Model.Services.Update
         private void OnUpdateScriptRunCompleted(object sender, ObjectCommandCompleteEventArgs e)
         {
             // Only the start of the script is confirmed here; its end is watched separately.
-            _stageIsPassed = e.Command.Result == CommandResult.Normal;
+            _stageIsPassed = e.Command.Result == CommandResult.Successed;
 
             if (!_stageIsPassed)
             {
@@ -1647,14 +1647,14 @@ namespace Melnoro.Model.Services.Update
         private void OnCheckVdirUtil(object sender, ObjectCommandCompleteEventArgs e)
         {
             string actionName = "Проверка системных утилит, необходимых для обновления ПО";
-            if (e.Command.Result == CommandResult.Normal)
+            if (e.Command.Result == CommandResult.Successed)
             {
                 var resultData = e.Command.ResultData == null ? string.Empty : e.Command.ResultData.Get<string>(PropertyID.BRAVETRODataItemObjectName, string.Empty);
                 _logger.Info(actionName + "...Результат:" + resultData);
                 var regex = new Regex(VDIRNotExistPattern);
                 // Any "not exist", "not found" or "read-only file system" message from vdir leads
                 // to installing the utility.
-                if (!(e.Command.Result == CommandResult.Normal && !regex.Match(resultData).Success))
+                if (!(e.Command.Result == CommandResult.Successed && !regex.Match(resultData).Success))
                 {
                     TryWriteVDirUtil();
                     return;
@@ -1683,7 +1683,7 @@ namespace Melnoro.Model.Services.Update
             string actionName = "Проверка запуска установленной утилиты";
             var regex = new Regex(VDIRNotExistPattern);
             var resultData = e.Command.ResultData == null ? string.Empty : e.Command.ResultData.Get<string>(PropertyID.BRAVETRODataItemObjectName, string.Empty);
-            if (e.Command.Result == CommandResult.Normal && !regex.Match(resultData).Success)
+            if (e.Command.Result == CommandResult.Successed && !regex.Match(resultData).Success)
                 {
                     _logger.Info(actionName + "...Результат:" + resultData);
                     _stageIsPassed = true;
@@ -2187,7 +2187,7 @@ namespace Melnoro.Model.Services.Update
         private void OnFirmwareSendCompleted(object sender, ObjectCommandCompleteEventArgs e)
         {
             // Any result other than Normal fails the stage, and the status names the part number.
-            _stageIsPassed = e.Command.Result == CommandResult.Normal;
+            _stageIsPassed = e.Command.Result == CommandResult.Successed;
 
             if (!_stageIsPassed)
             {
@@ -2200,7 +2200,7 @@ namespace Melnoro.Model.Services.Update
         {
             var utilData = GetVDirUtilData();
             var utilName = utilData != null ? utilData.Name : "vdir";
-            if (e.Command.Result == CommandResult.Normal)
+            if (e.Command.Result == CommandResult.Successed)
             {
                 _logger.Info("Утилита {0} успешно установлена", utilName);
                 // After a successful write the check runs again, so the follow-up action runs only
@@ -2215,7 +2215,7 @@ namespace Melnoro.Model.Services.Update
 
         private void OnUpdateScriptSendCompleted(object sender, ObjectCommandCompleteEventArgs e)
         {
-            _stageIsPassed = e.Command.Result == CommandResult.Normal;
+            _stageIsPassed = e.Command.Result == CommandResult.Successed;
 
             if (!_stageIsPassed)
             {
@@ -2512,7 +2512,7 @@ namespace Melnoro.Model.Services.Update
         {
             _stageIsPassed = false;
             // проверяем
-            if (e.Command.Result == CommandResult.Normal)
+            if (e.Command.Result == CommandResult.Successed)
             {
                 var resultdata = e.Command.ResultData == null ? string.Empty : e.Command.ResultData.Get<string>(PropertyID.BRAVETRODataItemObjectName, string.Empty);
                 // Lines echoing the "ls" command itself are dropped before parsing.
@@ -2592,7 +2592,7 @@ namespace Melnoro.Model.Services.Update
         private void OnGetDiskInfo(object sender, ObjectCommandCompleteEventArgs e)
         {
             _stageIsPassed = false;
-            if (e.Command.Result == CommandResult.Normal)
+            if (e.Command.Result == CommandResult.Successed)
             {
                 var resultdata = e.Command.ResultData == null ? string.Empty : e.Command.ResultData.Get<string>(PropertyID.BRAVETRODataItemObjectName, string.Empty);
                 var strings = resultdata.Split(new[] { '\n' })?.Select(l => l.TrimEnd('\r'));
@@ -2635,7 +2635,7 @@ namespace Melnoro.Model.Services.Update
         {
             _stageIsPassed = false;
             // проверяем
-            if (e.Command.Result == CommandResult.Normal)
+            if (e.Command.Result == CommandResult.Successed)
             {
                 _stageIsPassed = true;
                 var resultdata = e.Command.ResultData == null ? string.Empty : e.Command.ResultData.Get<string>(PropertyID.BRAVETRODataItemObjectName, string.Empty);
@@ -2656,7 +2656,7 @@ namespace Melnoro.Model.Services.Update
         {
             _stageIsPassed = false;
             // проверяем
-            if (e.Command.Result == CommandResult.Normal)
+            if (e.Command.Result == CommandResult.Successed)
             {
                 _stageIsPassed = true;
                 var resultdata = e.Command.ResultData == null ? string.Empty : e.Command.ResultData.Get<string>(PropertyID.BRAVETRODataItemObjectName, string.Empty);
@@ -2675,7 +2675,7 @@ namespace Melnoro.Model.Services.Update
         {
             _stageIsPassed = false;
 
-            if (e.Command.Result == CommandResult.Normal)
+            if (e.Command.Result == CommandResult.Successed)
             {
                 var resultdata = e.Command.ResultData == null ? string.Empty : e.Command.ResultData.Get<string>(PropertyID.BRAVETRODataItemObjectName, string.Empty);
                 var strings = resultdata.Split(new[] { '\n' })?.Select(l => l.TrimEnd('\r'));
@@ -2720,7 +2720,7 @@ namespace Melnoro.Model.Services.Update
         {
             _stageIsPassed = false;
 
-            if (e.Command.Result == CommandResult.Normal)
+            if (e.Command.Result == CommandResult.Successed)
             {
                 var resultdata = e.Command.ResultData == null ? string.Empty : e.Command.ResultData.Get<string>(PropertyID.BRAVETRODataItemObjectName, string.Empty);
                 var strings = resultdata.Split(new[] { '\n' })?.Select(l => l.TrimEnd('\r'));
@@ -2783,7 +2783,7 @@ namespace Melnoro.Model.Services.Update
 
         private void OnCheckFirmwareStructureCommandLine(object sender, ObjectCommandCompleteEventArgs e)
         {
-            if (e.Command.Result == CommandResult.Normal)
+            if (e.Command.Result == CommandResult.Successed)
             {
                 string result = e.Command.ResultData.Get<string>(PropertyID.BRAVETRODataItemObjectName, string.Empty);
                 // The shell echoes the command line and error messages such as "(/TM/auth)".

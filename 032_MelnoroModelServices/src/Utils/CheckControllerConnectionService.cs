@@ -303,7 +303,7 @@ namespace Melnoro.Model.Services.Utils
         {
             // FTP is checked only after the Telnet command succeeds, so a Telnet failure skips the
             // FTP stage.
-            if (e.Command.Result == CommandResult.Succeded)
+            if (e.Command.Result == CommandResult.Successed)
             {
                 CheckFtpConnection();
             }
@@ -328,7 +328,7 @@ namespace Melnoro.Model.Services.Utils
         {
             ChangeState(FtpProtocolName);
 
-            if (e.Command.Result == CommandResult.Succeded)
+            if (e.Command.Result == CommandResult.Successed)
             {
                 NotifyConnectionSuccess(FtpProtocolName);
             }

@@ -248,7 +248,7 @@ namespace Melnoro.Model.KP.Channels
 
 		public IPropertyBase IpAddress
 		{
-			get { return _channel[PropertyType.IpAddress]; }
+			get { return _channel[PropertyType.IPAddress]; }
 		}
 
 		public IPropertyBase Port

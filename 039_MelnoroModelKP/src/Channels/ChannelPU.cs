@@ -101,19 +101,19 @@ namespace Melnoro.Model.KP.Channels
 
         public string NameProtocol
         {
-            get { return Object.PropertyStaticByType(PropertyType.TYPE_CHANNEL).GetValueDescription(); }
+            get { return Object.PropertyStaticByType(PropertyType.TypeChannel).GetValueDescription(); }
         }
 
         public IPropertyBase NameProtocolProp
         {
-            get { return Object[PropertyType.TYPE_CHANNEL]; }
+            get { return Object[PropertyType.TypeChannel]; }
         }
 
         public ProtocolChannelCommon TypeChannel
         {
             // When the protocol property is absent, -1 is returned as the protocol, the same
             // sentinel as DisableBaseChannel.
-            get { return FnProperty.GetPropStatic<ProtocolChannelCommon>(Object, PropertyType.TYPE_CHANNEL, (ProtocolChannelCommon)DisableBaseChannel); }
+            get { return FnProperty.GetPropStatic<ProtocolChannelCommon>(Object, PropertyType.TypeChannel, (ProtocolChannelCommon)DisableBaseChannel); }
         }
 
         public string NameType
@@ -305,7 +305,7 @@ namespace Melnoro.Model.KP.Channels
             {
                 // An invalid value is not written. The property's default is stored in its place,
                 // so a bad input silently resets the setting.
-                if(RemoteControlPUTypeProp.Definition.ValidateValue(value) != ValidationResult.OK)
+                if(RemoteControlPUTypeProp.Definition.ValidateValue(value) != ValidationResult.Valid)
                 {
                     RemoteControlPUTypeProp.Set(RemoteControlPUTypeProp.Definition.DefaultValue);
                     return;
@@ -357,17 +357,17 @@ namespace Melnoro.Model.KP.Channels
 
         public IPropertyBase MonStateProperty
         {
-            get { return Object[PropertyType.MONSTATE]; }
+            get { return Object[PropertyType.MonState]; }
         }
 
         public IPropertyBase GiveStateProperty
         {
-            get { return Object[PropertyType.GIVESTATE]; }
+            get { return Object[PropertyType.GiveState]; }
         }
 
         public IPropertyBase DiagChannelsProperty
         {
-            get { return Object[PropertyType.DIAG_CHANNELS]; }
+            get { return Object[PropertyType.DiagChannels]; }
         }
 
         public int DiagChannels
@@ -402,7 +402,7 @@ namespace Melnoro.Model.KP.Channels
 
         public IPropertyBase CurrStatProp
         {
-            get { return Object[PropertyType.CURRSTAT]; }
+            get { return Object[PropertyType.CurrStat]; }
         }
 
         /// <summary>

@@ -131,7 +131,7 @@ namespace Melnoro.Model.KP.Channels
             // Good_Use quality. The getter default of true must stay in step with the
             // DefaultValue(true) attribute, or the grid will show a non-default value as default.
             get { return Object.Get<bool>(PropertyType._165_TimestampCurr, true); }
-            set { Object.Set(PropertyType._165_TimestampCurr, value, default(DateTime?), Quality.Good_Use); }
+            set { Object.Set(PropertyType._165_TimestampCurr, value, default(DateTime?), Quality.Good); }
         }
 
         /// <summary>
@@ -159,7 +159,7 @@ namespace Melnoro.Model.KP.Channels
         public bool ConfirmIC
         {
             get { return Object.Get<bool>(PropertyType._162_ConfirmIC, true); }
-            set { Object.Set(PropertyType._162_ConfirmIC, value, default(DateTime?), Quality.Good_Use); }
+            set { Object.Set(PropertyType._162_ConfirmIC, value, default(DateTime?), Quality.Good); }
         }
 
         /// <summary>
@@ -173,7 +173,7 @@ namespace Melnoro.Model.KP.Channels
         public bool ConfirmCS
         {
             get { return Object.Get<bool>(PropertyType._163_ConfirmCS, true); }
-            set { Object.Set(PropertyType._163_ConfirmCS, value, default(DateTime?), Quality.Good_Use); }
+            set { Object.Set(PropertyType._163_ConfirmCS, value, default(DateTime?), Quality.Good); }
         }
 
         /// <summary>
@@ -187,7 +187,7 @@ namespace Melnoro.Model.KP.Channels
         public bool TerminateIC
         {
             get { return Object.Get<bool>(PropertyType._160_TerminateIC, true); }
-            set { Object.Set(PropertyType._160_TerminateIC, value, default(DateTime?), Quality.Good_Use); }
+            set { Object.Set(PropertyType._160_TerminateIC, value, default(DateTime?), Quality.Good); }
         }
 
         /// <summary>
@@ -201,7 +201,7 @@ namespace Melnoro.Model.KP.Channels
         public bool FormEI
         {
             get { return Object.Get<bool>(PropertyType._161_FormEI, true); }
-            set { Object.Set(PropertyType._161_FormEI, value, default(DateTime?), Quality.Good_Use); }
+            set { Object.Set(PropertyType._161_FormEI, value, default(DateTime?), Quality.Good); }
         }
 
         /// <summary>
@@ -218,7 +218,7 @@ namespace Melnoro.Model.KP.Channels
             // Unlike the neighbouring flags, this defaults to false, meaning lower-priority tasks
             // are not suspended unless the user enables it.
             get { return Object.Get<bool>(PropertyType._599_IECPrioPolicy, false); }
-            set { Object.Set(PropertyType._599_IECPrioPolicy, value, default(DateTime?), Quality.Good_Use); }
+            set { Object.Set(PropertyType._599_IECPrioPolicy, value, default(DateTime?), Quality.Good); }
         }
 
         /// <summary>
@@ -237,7 +237,7 @@ namespace Melnoro.Model.KP.Channels
         public bool ClearBufferData
         {
             get { return Object.Get<bool>(PropertyType._443_ClearBufferData, true); }
-            set { Object.Set(PropertyType._443_ClearBufferData, value, default(DateTime?), Quality.Good_Use); }
+            set { Object.Set(PropertyType._443_ClearBufferData, value, default(DateTime?), Quality.Good); }
         }
 
         /// <summary>
@@ -283,7 +283,7 @@ namespace Melnoro.Model.KP.Channels
         {
             // This has no Category attribute, so the grid lists it outside the IEC groups.
             get { return Object.Get<bool>(PropertyType._593_CP24, false); }
-            set { Object.Set(PropertyType._593_CP24, value, default(DateTime?), Quality.Good_Use); }
+            set { Object.Set(PropertyType._593_CP24, value, default(DateTime?), Quality.Good); }
         }
         #endregion Properties &  Fields
 

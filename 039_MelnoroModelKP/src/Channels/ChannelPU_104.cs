@@ -52,7 +52,7 @@ namespace Melnoro.Model.KP.Channels
             set { MaximumTransmitedKProp.Set(value); }
         }
 
-        public IPropertyBase MaximumTransmitedKProp => Object[PropertyType.PROP_MaximumTransmitedK];
+        public IPropertyBase MaximumTransmitedKProp => Object[PropertyType.MaximumTransmitedK];
 
         public int MaximumAcceptedW
         {
@@ -60,7 +60,7 @@ namespace Melnoro.Model.KP.Channels
             set { MaximumAcceptedWProp.Set(value); }
         }
 
-        public IPropertyBase MaximumAcceptedWProp => Object[PropertyType.PROP_MaximumAcceptedW];
+        public IPropertyBase MaximumAcceptedWProp => Object[PropertyType.MaximumAcceptedW];
 
         public int TimeoutT0
         {
@@ -94,7 +94,7 @@ namespace Melnoro.Model.KP.Channels
 
         public IPropertyBase TimeoutT3Prop => Object[PropertyType.PROP_TimeoutT3TestFrameAlive];
 
-        public IPropertyBase IECObjAddrSizeProp => Object[PropertyType.PROP_IECObjAddrSize];
+        public IPropertyBase IECObjAddrSizeProp => Object[PropertyType.IECObjAddrSize];
 
         public int LogicalSubtype
         {
@@ -102,7 +102,7 @@ namespace Melnoro.Model.KP.Channels
             set { LogicalSubtypeProp.Set(value); }
         }
 
-        public IPropertyBase LogicalSubtypeProp => Object[PropertyType.PROP_LogicalSubtype];        
+        public IPropertyBase LogicalSubtypeProp => Object[PropertyType.LogicalSubtype];        
 
         public FrameType_TS3 FrameTypeTS3
         {
@@ -120,11 +120,11 @@ namespace Melnoro.Model.KP.Channels
 
         public bool IECTitSVA
         {
-            get { return Object.Get(PropertyType.PROP_IECTitSVA, false); }
-            set { Object.Set(PropertyType.PROP_IECTitSVA, value); }
+            get { return Object.Get(PropertyType.IECTitSVA, false); }
+            set { Object.Set(PropertyType.IECTitSVA, value); }
         }
 
-        public IPropertyBase IECTitSVAProp => Object[PropertyType.PROP_IECTitSVA];
+        public IPropertyBase IECTitSVAProp => Object[PropertyType.IECTitSVA];
                 
         public bool ConfirmIC
         {
@@ -152,16 +152,16 @@ namespace Melnoro.Model.KP.Channels
 
         public bool IECPrioPolicy
         {
-            get { return Object.Get(PropertyType.PROP_IECPrioPolicy, false); }
-            set { Object.Set(PropertyType.PROP_IECPrioPolicy, value); }
+            get { return Object.Get(PropertyType.IECPrioPolicy, false); }
+            set { Object.Set(PropertyType.IECPrioPolicy, value); }
         }
 
-        public IPropertyBase MinCycCycleProp => Object[PropertyType.PROP_MinCycCycle];
+        public IPropertyBase MinCycCycleProp => Object[PropertyType.MinCycCycle];
 
         public bool ClearBufferData
         {
-            get { return Object.Get(PropertyType.PROP_ClearBufferData, true); }
-            set { Object.Set(PropertyType.PROP_ClearBufferData, value); }
+            get { return Object.Get(PropertyType.ClearBufferData, true); }
+            set { Object.Set(PropertyType.ClearBufferData, value); }
         }
 
         public bool IECGOSTCOTs
@@ -170,7 +170,7 @@ namespace Melnoro.Model.KP.Channels
             set { IECGOSTCOTsProp.Set(value); }
         }
 
-        public IPropertyBase IECGOSTCOTsProp => Object[PropertyType.PROP_IECGOSTCOTs];
+        public IPropertyBase IECGOSTCOTsProp => Object[PropertyType.IECGOSTCOTs];
 
         public IPropertyBase EDTProp => Object[(PropertyType) UserParam.EDT];
 
@@ -180,12 +180,12 @@ namespace Melnoro.Model.KP.Channels
             set { BkScanCotProp.Set(value); }
         }
 
-        public IPropertyBase BkScanCotProp => Object[PropertyType.PROP_BkScanCot];
+        public IPropertyBase BkScanCotProp => Object[PropertyType.BkScanCOT];
 
         public bool CP24
         {
-            get { return Object.Get(PropertyType.PROP_CP24, false); }
-            set { Object.Set(PropertyType.PROP_CP24, value); }
+            get { return Object.Get(PropertyType.CP24, false); }
+            set { Object.Set(PropertyType.CP24, value); }
         }
 
         /// <summary>

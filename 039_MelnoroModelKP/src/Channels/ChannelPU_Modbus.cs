@@ -8,7 +8,6 @@ using Melnoro.Model.KP.Task.Common;
 using Grid.Interfaces;
 using Melnoro.Model.KP.Task.SC;
 using Melnoro.Strings;
-using Grid.Dictionary;
 using Melnoro.Model.KP.Controllers.Addressing;
 using Melnoro.Common.Maths;
 
@@ -30,7 +29,7 @@ namespace Melnoro.Model.KP.Channels
     /// </summary>
     public IPropertyBase IECAckFormat
     {
-      get { return Object[PropertyType.PROP_IEC_ACK_FORMAT]; }
+      get { return Object[PropertyType.IECAckFormat]; }
     }
 
     /// <summary>
@@ -38,7 +37,7 @@ namespace Melnoro.Model.KP.Channels
     /// </summary>
     public IPropertyBase IECObjAddrSize
     {
-      get { return Object[PropertyType.PROP_IEC_OBJ_ADDR_SIZE]; }
+      get { return Object[PropertyType.IECObjAddrSize]; }
     }
 
     /// <summary>
@@ -56,7 +55,7 @@ namespace Melnoro.Model.KP.Channels
     /// </summary>
     public IPropertyBase LogicalSubtypeProp
     {
-      get { return Object[PropertyType.logical_subtype]; }
+      get { return Object[PropertyType.LogicalSubtype]; }
     }
 
     /// <summary>
@@ -84,7 +83,7 @@ namespace Melnoro.Model.KP.Channels
     /// </summary>
     public IPropertyBase IECTitSVAProp
     {
-      get { return Object[PropertyType.PROP_IEC_TIT_SVA]; }
+      get { return Object[PropertyType.IECTitSVA]; }
     }
 
     /// <summary>
@@ -119,8 +118,8 @@ namespace Melnoro.Model.KP.Channels
     /// </summary>
     public Boolean FormEI
     {
-      get { return Object.Get( PropertyType.PROP_FORM_EI, true ); }
-      set { Object.Set( PropertyType.PROP_FORM_EI, value ); }
+      get { return Object.Get( PropertyType.FormEI, true ); }
+      set { Object.Set( PropertyType.FormEI, value ); }
     }
 
     /// <summary>
@@ -130,11 +129,11 @@ namespace Melnoro.Model.KP.Channels
     {
       get
       {
-        return Object.Get( PropertyType.PROP_IEC_PRIO_POLICY, false );
+        return Object.Get( PropertyType.IECPrioPolicy, false );
       }
       set
       {
-        Object.Set( PropertyType.PROP_IEC_PRIO_POLICY, value );
+        Object.Set( PropertyType.IECPrioPolicy, value );
       }
     }
 
@@ -179,7 +178,7 @@ namespace Melnoro.Model.KP.Channels
     /// </summary>
     public IPropertyBase EDT
     {
-      get { return Object[PropertyType.PROP_EDT]; }
+      get { return Object[PropertyType.EDT]; }
     }
 
     /// <summary>

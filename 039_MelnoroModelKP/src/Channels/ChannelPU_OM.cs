@@ -99,7 +99,7 @@ namespace Melnoro.Model.KP.Channels
         public bool NotifyDataQueue
         {
             get { return Object.Get(PropertyType._367_NotifyDataQueue, true); }
-            set { Object.Set(PropertyType._367_NotifyDataQueue, value, default(System.DateTime?), Quality.Good_Use); }
+            set { Object.Set(PropertyType._367_NotifyDataQueue, value, default(System.DateTime?), Quality.Good); }
         }
         #endregion Properties &  Fields
 

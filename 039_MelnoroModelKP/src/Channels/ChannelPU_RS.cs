@@ -189,7 +189,7 @@ namespace Melnoro.Model.KP.Channels
             if (type == ModemType.Not_use)
             {
                 Modem = null;
-                IObjectBase objModem = Object.FindChild(FnController.IsChannelConfigModem, SearchMode.Std);
+                IObjectBase objModem = Object.FindChild(FnController.IsChannelConfigModem, SearchMode.OneLevel);
                 if (objModem != null)
                     RemoveObject(objModem);
             }

@@ -27,7 +27,7 @@ namespace Melnoro.Model.KP.Channels
 
         public IPropertyBase SyncPeriod => Object[PropertyType.PROP_TimeSyncCycles];
 
-        public IPropertyBase TimeZone => Object[PropertyType.PROP_TimeZone];
+        public IPropertyBase TimeZone => Object[PropertyType.TimeZone];
 
         public IPropertyBase InitialZoneLong => Object[PropertyType.PROP_SA_TransportType];
 

@@ -250,7 +250,7 @@ namespace Melnoro.Model.KP.Controllers
 		{
 			get
 			{
-			    return _configObject?[PropertyType.PROP_NOMINAL_CURRENT];
+			    return _configObject?[PropertyType.NominalCurrent];
 			}
 		}
 

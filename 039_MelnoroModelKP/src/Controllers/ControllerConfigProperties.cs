@@ -166,7 +166,7 @@ namespace Melnoro.Model.KP.Controllers
         {
             get
             {
-                return this._object[PropertyType.need_wdt];
+                return this._object[PropertyType.NeedWDT];
             }
         }
 
@@ -177,7 +177,7 @@ namespace Melnoro.Model.KP.Controllers
         {
             get
             {
-                return this._object[PropertyType.hot_reserve_active];
+                return this._object[PropertyType.HOT_RESERVE_ACTIVE];
             }
         }
 
@@ -221,7 +221,7 @@ namespace Melnoro.Model.KP.Controllers
         {
             get
             {
-                return this._object[PropertyType.enable_ack_queue];
+                return this._object[PropertyType.EnableAckQueue];
             }
         }
 
@@ -277,7 +277,7 @@ namespace Melnoro.Model.KP.Controllers
         {
             get
             {
-                return this._object[PropertyType.network_interface_operating_mode];
+                return this._object[PropertyType.NetworkInterfaceOperatingMode];
             }
         }
 
@@ -288,7 +288,7 @@ namespace Melnoro.Model.KP.Controllers
         {
             get
             {
-                return this._object[PropertyType.ring_id];
+                return this._object[PropertyType.RingId];
             }
         }
 
@@ -299,7 +299,7 @@ namespace Melnoro.Model.KP.Controllers
         {
             get
             {
-                return this._object[PropertyType.multicast_period];
+                return this._object[PropertyType.MulticastPeriod];
             }
         }
 
@@ -310,7 +310,7 @@ namespace Melnoro.Model.KP.Controllers
         {
             get
             {
-                return this._object[PropertyType.port_read_mode];
+                return this._object[PropertyType.PortReadMode];
             }
         }
 
@@ -332,7 +332,7 @@ namespace Melnoro.Model.KP.Controllers
         {
             get
             {
-                return this._object[PropertyType.teplo_energetic];
+                return this._object[PropertyType.Teploenergetic];
             }
         }
 

@@ -23,9 +23,9 @@ namespace Melnoro.Model.KP.Controllers
             Properties = new GSMModuleConfigProperties(controller.Object);
             // Null when the controller has no GSMModule child; the ?. calls below then leave every
             // sub-configuration null.
-            var parentObject = _controller.Object.ChildOfType(ObjectConsts.GSMModule);
-            var configSim1 = parentObject?.Child(o => o.Definition.ID == (int)ObjectConsts.GSMModuleSIM1);
-            var configSim2 = parentObject?.Child(o => o.Definition.ID == (int)ObjectConsts.GSMModuleSIM2);
+            var parentObject = _controller.Object.ChildOfType(ObjectConsts.MelnoroGSMModule);
+            var configSim1 = parentObject?.Child(o => o.Definition.ID == (int)ObjectConsts.MelnoroSIM1);
+            var configSim2 = parentObject?.Child(o => o.Definition.ID == (int)ObjectConsts.MelnoroSIM2);
             // Each sub-configuration is created only when its child object exists, so SIM1, SIM2,
             // Server and Client1 to Client4 can stay null and callers must check them.
             if (configSim1 != null)
@@ -37,31 +37,31 @@ namespace Melnoro.Model.KP.Controllers
                 SIM2 = new SimCardConfig(configSim2);
             }
 
-            var configServer = parentObject?.Child(o => o.Definition.ID == (int)ObjectConsts.GSMModuleServer);
+            var configServer = parentObject?.Child(o => o.Definition.ID == (int)ObjectConsts.MelnoroGSMServer);
             if (configServer != null)
             {
                 Server = new ServerConfig(configServer);
             }
 
-            var configClient1 = parentObject?.Child(o => o.Definition.ID == (int)ObjectConsts.GSMModuleClient1);
+            var configClient1 = parentObject?.Child(o => o.Definition.ID == (int)ObjectConsts.MelnoroGSMClient1);
             if (configClient1 != null)
             {
                 Client1 = new ClientConfig(configClient1);
             }
 
-            var configClient2 = parentObject?.Child(o => o.Definition.ID == (int)ObjectConsts.GSMModuleClient2);
+            var configClient2 = parentObject?.Child(o => o.Definition.ID == (int)ObjectConsts.MelnoroGSMClient2);
             if (configClient2 != null)
             {
                 Client2 = new ClientConfig(configClient2);
             }
 
-            var configClient3 = parentObject?.Child(o => o.Definition.ID == (int)ObjectConsts.GSMModuleClient3);
+            var configClient3 = parentObject?.Child(o => o.Definition.ID == (int)ObjectConsts.MelnoroGSMClient3);
             if (configClient3 != null)
             {
                 Client3 = new ClientConfig(configClient3);
             }
 
-            var configClient4 = parentObject?.Child(o => o.Definition.ID == (int)ObjectConsts.GSMModuleClient4);
+            var configClient4 = parentObject?.Child(o => o.Definition.ID == (int)ObjectConsts.MelnoroGSMClient4);
             if (configClient4 != null)
             {
                 Client4 = new ClientConfig(configClient4);
@@ -210,7 +210,7 @@ namespace Melnoro.Model.KP.Controllers
         /// </summary>
         public GSMModuleConfigProperties(IObjectBase controller)
         {
-            _object = controller.ChildOfType(ObjectConsts.GSMModule);
+            _object = controller.ChildOfType(ObjectConsts.MelnoroGSMModule);
         }
 
         public IPropertyBase Active => _object?[PropertyType.Active];   // Активно (ObjectConsts.GSMModule)

@@ -190,7 +190,7 @@ namespace Melnoro.Model.KP.Controllers
         {
             return ips.Where(ip => (!FunctionNetwork.IsSkipIp(ip))
                 && Properties.IP_MP1 != null
-                && (ValueValidation.ValidateValue(Properties.IP_MP1.Definition, ip, null) == ValidationResult.Ok));
+                && (ValueValidation.ValidateValue(Properties.IP_MP1.Definition, ip, null) == ValidationResult.Valid));
         }
         public int LogHotserver
         {

@@ -21,14 +21,14 @@ namespace Melnoro.Model.KP.Controllers
 			var inputObj = controller.Object.Child(o => o.Definition.ID == (int)ObjectConsts.Integration_Params);
             if (inputObj == null) return;
 
-			var modeObj1 = inputObj.Child(o => o.Definition.ID == (int)ObjectConsts.TransparentModeRouter1);
+			var modeObj1 = inputObj.Child(o => o.Definition.ID == (int)ObjectConsts.MelnoroTransparentMode1);
 			// Each router mode is created only if its node exists, so either mode can be null on
 			// its own.
 			if (modeObj1 != null)
 			{
 				TransparentMode1 = new TransparentModeConfig(modeObj1);
 			}
-			var modeObj2 = inputObj.Child(o => o.Definition.ID == (int)ObjectConsts.TransparentModeRouter2);
+			var modeObj2 = inputObj.Child(o => o.Definition.ID == (int)ObjectConsts.MelnoroTransparentMode2);
 			if (modeObj2 != null)
 			{
 				TransparentMode2 = new TransparentModeConfig(modeObj2);

@@ -97,7 +97,7 @@ namespace Melnoro.Model.KP.Controllers
         public IPropertyBase UserName =>
             _simObject?[PropertyType.UserName]; //имя пользователя PPP (GSMModule.SIM1,SIM2)
 
-        public IPropertyBase Password => _simObject?[PropertyType.Password]; //пароль PPP
+        public IPropertyBase Password => _simObject?[PropertyType.PASSWORD]; //пароль PPP
 
         public IObjectBase ConfigObject => _simObject;
 

@@ -220,7 +220,7 @@ namespace Melnoro.Model.KP.Controllers
     /// </summary>
     public IPropertyBase DelaySaveInDB
     {
-      get { return _object[PropertyType.DelaySaveInDB]; }
+      get { return _object[PropertyType.DelaySaveInDb]; }
     }
     
     /// <summary>

@@ -22,7 +22,7 @@ namespace Melnoro.Model.KP.InternalMeasurements
 
         private int DicPinnum
         {
-            get { return Object.GetPropStatic(PropertyType.PROP_NUMBER, 1); }
+            get { return Object.GetPropStatic(PropertyType.PROP_Number, 1); }
         }
 
         public override int Pinnum

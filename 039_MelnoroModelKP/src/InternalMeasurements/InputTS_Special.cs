@@ -21,7 +21,7 @@ namespace Melnoro.Model.KP.InternalMeasurements
 
         private int DicPinnum
         {
-            get { return Object.GetPropStatic(PropertyType.PROP_NUMBER, 139); }
+            get { return Object.GetPropStatic(PropertyType.PROP_Number, 139); }
         }
 
         public override int Pinnum

@@ -215,7 +215,7 @@ namespace Melnoro.ViewModel.DialogViewModels
             var errorLine = string.Empty;
             lock (_guard)
             {
-                if (e.Command.Result == CommandResult.Succeeded)
+                if (e.Command.Result == CommandResult.Successed)
                 {
                     ErrorText = string.Empty;
                     newLines = e.Command.ResultData.Get(Grid.PropertyType.PropertyCommandsTextResult, string.Empty);

@@ -178,7 +178,7 @@ namespace Melnoro.ViewModel.DialogViewModels
 				}
 				else
 				{
-					_devices = UpdateTemplates(_templatesViewModel, this, _devices, Object.ChildrenWithTag(Tag.Template));
+					_devices = UpdateTemplates(_templatesViewModel, this, _devices, Object.ChildrenWithTag(TagID.MelnoroTemplateIuXml));
 				}
 				RaisePropertyChanged("TemplateNode");
 					return _devices;
@@ -191,7 +191,7 @@ namespace Melnoro.ViewModel.DialogViewModels
 		/// <summary>
 		/// Является ли группой нода
 		/// </summary>
-		public bool IsGroup => Object.CheckTag(Tag.Folder);
+		public bool IsGroup => Object.CheckTag(TagID.MelnoroGroupTemplatesIu);
 
 		/// <summary>
 		/// Необходимо определить какие ноды можно переименовывать
@@ -298,7 +298,7 @@ namespace Melnoro.ViewModel.DialogViewModels
 			var result = false;
 			if (groupBase != null)
 			{
-				result =  groupBase.ChildrenWithTag(Tag.Template).Any(o => !IsUserObject(o));
+				result =  groupBase.ChildrenWithTag(TagID.MelnoroTemplateIuXml).Any(o => !IsUserObject(o));
 			}
 
 			return groupBase != null && ((groupBase.Name != groupBase.Definition.Name && !result) || !result);

@@ -54,7 +54,7 @@ namespace Melnoro.ViewModel.PageViewModels
             RefreshChannels();
         }
 
-        public override bool FunctionSupported(TagID tagID = TagID.undefined)
+        public override bool FunctionSupported(TagID tagID = TagID.Undefined)
         {
             // Function is always TagID.undefined, so this is true only for the default argument.
             return tagID == Function;
@@ -62,7 +62,7 @@ namespace Melnoro.ViewModel.PageViewModels
 
         public override TagID Function
         {
-            get { return TagID.undefined; }
+            get { return TagID.Undefined; }
         }
 
         public void RefreshChannels(bool onlyIfSelectedChanged = true)

@@ -390,7 +390,7 @@ namespace Melnoro.ViewModel.PageViewModels
 		/// <returns>
 		/// true - функция работоспособна; false - функция не работоспособна;
 		/// </returns>
-		public override bool FunctionSupported(TagID tagID = TagID.Null)
+		public override bool FunctionSupported(TagID tagID = TagID.NULL)
 		{
 			return tagID == Function;
 		}

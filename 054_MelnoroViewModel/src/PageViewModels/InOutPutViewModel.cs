@@ -267,7 +267,7 @@ namespace Melnoro.ViewModel.PageViewModels
 
         public override TagID Function
         {
-            get { return TagID.TM; }
+            get { return TagID.FunctionTM; }
         }
 
         public string State

@@ -46,7 +46,7 @@ namespace Melnoro.ViewModel.PageViewModels
             _command = commandCLear;
         }
         public PropertyViewModel(string name, ushort indexSelectedValue, IEnumerable<OPCBase.IEnumValue> AllValues, Length length = Length.Normal)
-            : base(indexSelectedValue, new PropertyDefinition(PropertyValueType.Int32_value, new OPCBase.EnumDefinition(1, string.Empty, AllValues.ToList())), false)
+            : base(indexSelectedValue, new PropertyDefinition(PropertyValueType.I4, new OPCBase.EnumDefinition(1, string.Empty, AllValues.ToList())), false)
         {
             _name = name;
             _isEnabled = false;
@@ -208,16 +208,16 @@ namespace Melnoro.ViewModel.PageViewModels
             // types get none.
             switch (definition.ValueType)
             {
-                case PropertyValueType.Int32_value:
+                case PropertyValueType.I4:
                     result = new ValueRange(string.Empty, Int32.MinValue, Int32.MaxValue, 1);
                     break;
-                case PropertyValueType.UInt32_value:
+                case PropertyValueType.UI4:
                     result = new ValueRange(string.Empty, UInt32.MinValue, UInt32.MaxValue, 1);
                     break;
-                case PropertyValueType.Int16_value:
+                case PropertyValueType.I2:
                     result = new ValueRange(string.Empty, Int16.MinValue, Int16.MaxValue, 1);
                     break;
-                case PropertyValueType.UInt16_value:
+                case PropertyValueType.UI2:
                     result = new ValueRange(string.Empty, UInt16.MinValue, UInt16.MaxValue, 1);
                     break;
             }

@@ -111,11 +111,11 @@ namespace Melnoro.ViewModel.Utils
                 // raises NeedClose, so results are read only after that.
                 Service.ShowModal(ViewModelLocator.Instance.CurrentMainVM, commandsVM, title, System.Windows.MessageBoxButton.OK, new Config { AutoClosePropertyName = "NeedClose", ConfirmButtonTitle = global::Common.Strings.Properties.Resources.Close });
                 foreach (var command in commands)
-                    if (command.Result == CommandResult.Success || command.Result == CommandResult.Fail)
+                    if (command.Result == CommandResult.Successed || command.Result == CommandResult.Failed)
                     {
                         // Fail is a final state, so it needs no cancel but still makes the whole
                         // call report failure.
-                        if (command.Result == CommandResult.Fail)
+                        if (command.Result == CommandResult.Failed)
                             failed = true;
                     }
                     else
@@ -178,7 +178,7 @@ namespace Melnoro.ViewModel.Utils
                 commandsVM.Add(command, true);
                 commandsVM.Run();
                 Service.ShowModal(ViewModelLocator.Instance.CurrentMainVM, commandsVM, title, System.Windows.MessageBoxButton.OK, new Config { AutoClosePropertyName = "NeedClose", ConfirmButtonTitle = global::Common.Strings.Properties.Resources.Close });
-                if (command.Result == CommandResult.Success)
+                if (command.Result == CommandResult.Successed)
                     return command.ResultData.Get<string>(PropertyType.Output, string.Empty);
                 if (!command.IsCompleted())
                     commandManager.CancelCommand(command);

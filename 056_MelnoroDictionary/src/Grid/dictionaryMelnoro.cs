@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Grid.Dictionary;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -206,7 +205,7 @@ namespace Grid
         /// <param name="Object">обьект</param>
         /// <param name="relationType">тип связи</param>
         /// <returns>связи</returns>
-        public IEnumerable<IObjectRelation> ObjectRelations(IObjectDefinition Object, Relation relationType = Relation.Undefined)
+        public IEnumerable<IObjectRelation> ObjectRelations(IObjectDefinition Object, Relation relationType = Relation.Any)
         {
             return this.Adapter.ObjectRelations(Object, relationType);
         }

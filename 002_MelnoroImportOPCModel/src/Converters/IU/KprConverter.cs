@@ -86,7 +86,7 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
             // a source value replace any existing one.
             AddProperty(device, PropertyType.PROP_ACTIONS_KPR_DEVICE, ImportAction.Add);
 
-            AddProperty(device, PropertyType.PROP_SERIAL_NUMBER, srcDevice[Grid.PropertyType.PROP_SERIAL], ImportAction.Replace);
+            AddProperty(device, PropertyType.SerialNumber, srcDevice[Grid.PropertyType.PROP_SERIAL], ImportAction.Replace);
             AddProperty(device, PropertyType.PROP_REGISTRATION_NUMBER_READ, srcDevice[Grid.PropertyType.PROP_REGISTRATION_NUMBER], ImportAction.Replace);
 
             AddProperty(device, PropertyType.PROP_DATA_EXCHANGE_PERIOD, ImportAction.Add);
@@ -111,12 +111,12 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
                 {
                     // The null check on the channel covers only the priority; the logical number
                     // below still indexes the channel unguarded.
-                    AddProperty(device, PropertyType.PROP_RESERV_PRIORITY, channel[Grid.PropertyType.PROP_PRIORITY], ImportAction.Replace);
+                    AddProperty(device, PropertyType.PROP_RESERV_PRIORITY, channel[Grid.PropertyType.Priority], ImportAction.Replace);
                 }
                 // Reserve state is set to 1 for every archive channel, whether or not reservation
                 // is being checked.
                 AddProperty(device, 1, PropertyType.PROP_RESERV_STATE, ImportAction.Add);
-                AddProperty(device, PropertyType.PROP_LOGICAL_NUMBER, channel[Grid.PropertyType.PROP_NUMBER], ImportAction.Replace);
+                AddProperty(device, PropertyType.PROP_LOGICAL_NUMBER, channel[Grid.PropertyType.PROP_Number], ImportAction.Replace);
             }
         }
 
@@ -199,7 +199,7 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
             }
             AddProperty(cfgTsp, PropertyType.PROP_NOM_VALUES_U_KPR, ImportAction.Add);
             AddProperty(cfgTsp, PropertyType.PROP_SET_PATTERN_CONFIG, ImportAction.Add);
-            AddProperty(cfgTsp, PropertyType.PROP_DESCRIPTION, ImportAction.Add);
+            AddProperty(cfgTsp, PropertyType.Description, ImportAction.Add);
 
             // Same contiguous-enum rule: K0..K5 gives six properties.
             for (PropertyType prop = PropertyType.PROP_VALUE_KTN_K0; prop <= PropertyType.PROP_VALUE_KTN_K5; ++prop)
@@ -249,7 +249,7 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
             AddProperty(kprConfig, PropertyType.PROP_DELETE_KPR_DEVICE_CONFIG, ImportAction.Add);
             AddProperty(kprConfig, PropertyType.PROP_KPR_DEVICE_CONFIG_UTILITY, ImportAction.Add);
             // Replace makes this fixed text overwrite any existing description on re-import.
-            AddProperty(kprConfig, "Используйте Конфигуратор КПР для редактирования заданного файла уставок", PropertyType.PROP_DESCRIPTION, ImportAction.Replace);
+            AddProperty(kprConfig, "Используйте Конфигуратор КПР для редактирования заданного файла уставок", PropertyType.Description, ImportAction.Replace);
             device.Add(kprConfig);
         }
 
@@ -265,7 +265,7 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
             AddProperty(pkeEventLogs, PropertyType.PROP_ID_GROUP, ImportAction.Add);
             AddProperty(pkeEventLogs, PropertyType.PROP_NOM_VALUES_U_KPR, ImportAction.Add);
             AddProperty(pkeEventLogs, PropertyType.PROP_PKE_EVENT_LOG_FORMAT, ImportAction.Add);
-            AddProperty(pkeEventLogs, PropertyType.PROP_DESCRIPTION, ImportAction.Add);
+            AddProperty(pkeEventLogs, PropertyType.Description, ImportAction.Add);
             AddProperty(pkeEventLogs, PropertyType.PROP_NOM_FREQ, ImportAction.Add);
             AddProperty(pkeEventLogs, PropertyType.PROP_NOM_U, ImportAction.Add);
             AddProperty(pkeEventLogs, PropertyType.PROP_EVENT_JOURNAL_ARCHIN_MAX, ImportAction.Add);
@@ -295,7 +295,7 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
             AddProperty(pkeEventLog, PropertyType.PROP_ID_GROUP, ImportAction.Add);
             AddProperty(pkeEventLog, PropertyType.PROP_NOM_VALUES_U_KPR, ImportAction.Add);
             AddProperty(pkeEventLog, PropertyType.PROP_PKE_EVENT_LOG_FORMAT, ImportAction.Add);
-            AddProperty(pkeEventLog, description, PropertyType.PROP_DESCRIPTION, ImportAction.Add);
+            AddProperty(pkeEventLog, description, PropertyType.Description, ImportAction.Add);
             AddProperty(pkeEventLog, PropertyType.PROP_EVENT_JOURNAL_ARCHIN_MAX, ImportAction.Add);
             AddProperty(pkeEventLog, PropertyType.PROP_NUM_UST_SIGNAL, ImportAction.Add);
             group.Add(pkeEventLog);

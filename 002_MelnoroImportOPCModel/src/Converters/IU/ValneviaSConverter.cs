@@ -135,7 +135,7 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
             OpcObject mirsConfig = CreateObject(ObjectType.OTYPE_CFG_GROUP, 578, -1);
 
             AddProperty(mirsConfig, PropertyType.PROP_CONFIG_FILE_PATH, ImportAction.None);
-            AddProperty(mirsConfig, "Параметры для настройки в самом счетчике", PropertyType.PROP_DESCRIPTION, ImportAction.Replace);
+            AddProperty(mirsConfig, "Параметры для настройки в самом счетчике", PropertyType.Description, ImportAction.Replace);
             device.Add(mirsConfig);
 
             // Each number becomes the child group's index and must stay unique under group 578.
@@ -162,7 +162,7 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
             configGroup.Add(mirsConfig);
 
             AddProperty(mirsConfig, PropertyType.PROP_CONFIG_FILE_PATH, ImportAction.None);
-            AddProperty(mirsConfig, Description, PropertyType.PROP_DESCRIPTION, ImportAction.Replace);
+            AddProperty(mirsConfig, Description, PropertyType.Description, ImportAction.Replace);
         }
         #endregion AddMethods
 

@@ -73,7 +73,7 @@ namespace ReportLibrary.Reports.NextGenPTKReports
                         EndTime = reportHandler.DateHandler.EndTime,
                         ObjectList = MeterList,
                         IntervalType = channel.IntervalType,
-                        ValueInterpretation = ValueInterpretation.Consumption,
+                        ValueInterpretation = ValueInterpretation.ConsumptionWithK,
                         Type = channel.Type
                     };
 
@@ -83,7 +83,7 @@ namespace ReportLibrary.Reports.NextGenPTKReports
 
                     LogManager.GetCurrentClassLogger().Trace("Полученно " + _meteringsConsume.Count().ToString() + " измерений потребления");
 
-                    parameters.ValueInterpretation = ValueInterpretation.Indications;
+                    parameters.ValueInterpretation = ValueInterpretation.Indication;
                     parameters.BeginTime = reportHandler.DateHandler.StartTime;
 
                     _meteringsIndicate = new List<Metering>(ReportHelper.GetMeterings(parameters));

@@ -102,7 +102,7 @@ namespace Melnoro.Model.Services.Commands.Executor
                 // callback.
                 if (Operation == null)
                 {
-                    Command.SetState(CommandResult.Cancelled, Resources.CommandIsCanceled);
+                    Command.SetState(CommandResult.Canceled, Resources.CommandIsCanceled);
                     Command.Complete();
                     return;
                 }

@@ -20,7 +20,7 @@ namespace Melnoro.Model.Services.Commands.Executor
         private long? _timeoutWaitMs;
         private readonly string _commandLine;
 
-        public CommandLineExecutor(IObjectCommand command, IChannel channel) : base(CommandType.C_COMMAND_LINE, command, channel)
+        public CommandLineExecutor(IObjectCommand command, IChannel channel) : base(CommandType.ExecuteCommandLine, command, channel)
         {
             // A missing command line becomes an empty string and is still sent.
             this._commandLine = command.CommandData.Get<string>(PropertyType.CMD_STR_CMDLINE, string.Empty);
@@ -69,7 +69,7 @@ namespace Melnoro.Model.Services.Commands.Executor
             base.Command.SetState(args.Operation.State.ToCommandResult(), message, args.Operation.Progress);
             if (base.Command.IsCompleted())
             {
-                if (base.Command.Result == CommandResult.Success)
+                if (base.Command.Result == CommandResult.Successed)
                 {
                     // Device output is stored only on success; a failed command leaves no output
                     // in the result data.

@@ -21,17 +21,17 @@ namespace Melnoro.Model.Services.Commands.Executor
             switch (state)
             {
                 case ICommand.OperationState.Started:
-                    return CommandResult.Running;
+                    return CommandResult.Processing;
                 // Cancelling is already reported as Cancelled, which is a final state, so Complete
                 // fires before the channel finishes cancelling.
                 case ICommand.OperationState.Cancelling:
-                    return CommandResult.Cancelled;
+                    return CommandResult.Canceled;
                 case ICommand.OperationState.Completed:
-                    return CommandResult.Complete;
+                    return CommandResult.Successed;
                 case ICommand.OperationState.Failed:
-                    return CommandResult.Error;
+                    return CommandResult.Failed;
                 case ICommand.OperationState.Waiting:
-                    return CommandResult.Waiting;
+                    return CommandResult.Queued;
             }
             // Any state not listed above throws.
             throw new ArgumentException(string.Format("Неизвестно соотвествие результата команды результату операции {0}", state));

@@ -19,7 +19,7 @@ namespace Melnoro.Model.Services.Commands.Executor
 
         #region Constructors
         public ReadParameterExecutor(IObjectCommand command, IChannel channel)
-            : base(CommandType.KP_ReadParameter, command, channel)
+            : base(CommandType.ReadParameter, command, channel)
         {
             // The address is stored as int and cast to uint, so for example -1 becomes 4294967295.
             _parameterAddress = (uint) command.CommandData.Get<int>(PropertyType.C_PropType_Object_Address);
@@ -44,7 +44,7 @@ namespace Melnoro.Model.Services.Commands.Executor
             {
                 // Run does nothing unless the command is still Waiting and not yet started. This
                 // makes a repeated call from the queue harmless.
-                if (Command.Result != CommandResult.Waiting || Operation != null) return;
+                if (Command.Result != CommandResult.Queued || Operation != null) return;
                 base.Run();
 
                 // A non-blank path takes precedence over the address.
@@ -59,10 +59,10 @@ namespace Melnoro.Model.Services.Commands.Executor
             var text = StateToText(args);
             // The state is set first, so the Result checks below see the new value.
             Command.SetState(args.Operation.State.ToCommandResult(), text, args.Operation.Progress);
-            if (Command.Result == CommandResult.Complete)
+            if (Command.Result == CommandResult.Successed)
                 Command.CommandData.Set(PropertyType.C_PropType_Configuration_Data, args.Operation.ResultData.ToByteArray());
             // On error, the text is replaced with the operation's own message.
-            if(Command.Result == CommandResult.Error)
+            if(Command.Result == CommandResult.Failed)
                 Command.SetState(args.Operation.StateMessage);
             // Complete is raised once the command reaches a final state, and this advances the
             // device queue.

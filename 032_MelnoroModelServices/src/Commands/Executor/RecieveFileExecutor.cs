@@ -17,7 +17,7 @@ namespace Melnoro.Model.Services.Commands.Executor
 
         #region Constructors
         public RecieveFileExecutor(IObjectCommand command, IChannel channel)
-            : base(CommandType.KP_RecieveFile, command, channel)
+            : base(CommandType.RecieveFile, command, channel)
         {
             // The path defaults to an empty string when none is given.
             _fileName = command.CommandData.Get<string>(PropertyType.F_KP_File_Path, string.Empty);
@@ -34,7 +34,7 @@ namespace Melnoro.Model.Services.Commands.Executor
         {
             lock (Guard)
             {
-                if (Command.Result != CommandResult.Waiting || Operation != null) return;
+                if (Command.Result != CommandResult.Queued || Operation != null) return;
 
                 // This only starts a Waiting command that has no operation yet.
                 base.Run();     
@@ -50,7 +50,7 @@ namespace Melnoro.Model.Services.Commands.Executor
             Command.SetState(result, text, args.Operation.Progress);
             // The received bytes go into ResultData, whereas a parameter read stores its bytes in
             // CommandData.
-            if (Command.Result == CommandResult.Complete)
+            if (Command.Result == CommandResult.Successed)
                 Command.ResultData.Set(PropertyType.C_PropType_Configuration_Data, (byte[]) args.Operation.ResultData);
             if (Command.IsCompleted())
                 Command.Complete();

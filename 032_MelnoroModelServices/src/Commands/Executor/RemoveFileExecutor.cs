@@ -17,7 +17,7 @@ namespace Melnoro.Model.Services.Commands.Executor
 
         #region Constructors
         public RemoveFileExecutor(IObjectCommand command, IChannel channel)
-            : base(CommandType.KP_RemoveFile, command, channel)
+            : base(CommandType.RemoveFile, command, channel)
         {
             // The path defaults to an empty string if the command carries none.
             _fileName = command.CommandData.Get<string>(PropertyType.F_KP_File_Path, string.Empty);
@@ -38,7 +38,7 @@ namespace Melnoro.Model.Services.Commands.Executor
             lock (Guard)
             {
                 // This only starts a Waiting command that has no operation yet.
-                if (Command.Result != CommandResult.Waiting || Operation != null) return;
+                if (Command.Result != CommandResult.Queued || Operation != null) return;
 
                 // The base check throws if an operation already exists, but the guard above has
                 // already excluded that case.

@@ -20,7 +20,7 @@ namespace Melnoro.Model.Services.Commands.Executor
 
         #region Constructors
         public SendCommandTUExecutor(IObjectCommand command, IChannel channel)
-            : base(CommandType.KP_SendCommandTU, command, channel)
+            : base(CommandType.SendCommandTu, command, channel)
         {
             // The address is stored as int and cast to uint. A negative value wraps to a large
             // unsigned number.
@@ -44,7 +44,7 @@ namespace Melnoro.Model.Services.Commands.Executor
         {
             lock (Guard)
             {
-                if (Command.Result != CommandResult.Waiting || Operation != null) return;
+                if (Command.Result != CommandResult.Queued || Operation != null) return;
                 // This is reached only for a Waiting command with no operation yet. The address
                 // and state go to the channel.
                 base.Run();

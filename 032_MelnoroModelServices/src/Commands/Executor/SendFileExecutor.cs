@@ -18,7 +18,7 @@ namespace Melnoro.Model.Services.Commands.Executor
 
         #region Constructors
         public SendFileExecutor(IObjectCommand command, IChannel channel)
-            : base(CommandType.KP_SendFile, command, channel)
+            : base(CommandType.SendFile, command, channel)
         {
             _fileName = command.CommandData.Get<string>(PropertyType.F_KP_File_Path, string.Empty);
             // The file content defaults to an empty array when the command carries none.
@@ -39,7 +39,7 @@ namespace Melnoro.Model.Services.Commands.Executor
         {
             lock (Guard)
             {
-                if (Command.Result != CommandResult.Waiting || Operation != null) return;
+                if (Command.Result != CommandResult.Queued || Operation != null) return;
 
                 // This only starts a Waiting command that has no operation yet. The name and
                 // content are handed to the channel.

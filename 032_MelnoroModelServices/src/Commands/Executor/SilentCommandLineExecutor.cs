@@ -17,7 +17,7 @@ namespace Melnoro.Model.Services.Commands.Executor
         private readonly string _commandLine;
         private readonly bool _failIsFine;
 
-        public SilentCommandLineExecutor(IObjectCommand command, IChannel channel) : base(CommandType.C_COMMAND_SILENT_COMMAND_LINE, command, channel)
+        public SilentCommandLineExecutor(IObjectCommand command, IChannel channel) : base(CommandType.ExecuteCommandLineWithoutResult, command, channel)
         {
             this._commandLine = command.CommandData.Get<string>(PropertyType.CMD_STR_CMDLINE, string.Empty);
             // Only the value 1 turns on accepting failure; a missing field defaults to 0, so

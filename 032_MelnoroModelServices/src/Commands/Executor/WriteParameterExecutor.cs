@@ -19,7 +19,7 @@ namespace Melnoro.Model.Services.Commands.Executor
         #region Constructors
 
         public WriteParameterExecutor(IObjectCommand command, IChannel channel)
-            : base(CommandType.KP_WriteParameter, command, channel)
+            : base(CommandType.WriteParameter, command, channel)
         {
             // The address is cast from int to uint, so negative values wrap.
             _parameterAddress = (uint) command.CommandData.Get<int>(PropertyType.C_PropType_Object_Address);
@@ -39,7 +39,7 @@ namespace Melnoro.Model.Services.Commands.Executor
             lock (Guard)
             {
                 // Run starts the write only for a Waiting command that has no operation yet.
-                if (Command.Result != CommandResult.Waiting || Operation != null) return;
+                if (Command.Result != CommandResult.Queued || Operation != null) return;
                 base.Run();
                 Operation = Channel.BeginWriteParameter(_parameterAddress, _value, OnWriteParameterChanged, HotReserveType);
             }

@@ -36,11 +36,11 @@ namespace Melnoro.Model.Services.Diagnostics.Scanners
             yield return new Problem(this, controller.Object, Severity.Error,
               ProblemType.OutOfRange, @object, property.Definition.Type);
             break;
-          case ValidationResult.TooBig:
+          case ValidationResult.TooLong:
             yield return new Problem(this, controller.Object, Severity.Error,
               ProblemType.ValueIsTooLong, @object, property.Definition.Type);
             break;
-          case ValidationResult.TooSmall:
+          case ValidationResult.TooShort:
             yield return new Problem(this, controller.Object, Severity.Error,
               ProblemType.ValueIsTooShort, @object, property.Definition.Type);
             break;

@@ -190,7 +190,7 @@ namespace Melnoro.Model.Services.FileTransfer.Writers
             // prevents an endless loop on /etc/config/sysinit.
             bool nextAttempt = fileName != "/etc/config/sysinit";
             bool success = false;
-            if (e.Command.Result == CommandResult.Success)
+            if (e.Command.Result == CommandResult.Successed)
             {
                 if (!e.Command.ResultData[PropertyType.PT_DATA].Assigned)
                 {

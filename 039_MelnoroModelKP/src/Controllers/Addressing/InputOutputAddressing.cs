@@ -200,6 +200,6 @@ namespace Melnoro.Model.KP.Controllers.Addressing
         /// <summary>
         /// Битовая маска для распознавания источника
         /// </summary>
-        public IPropertyBase MaskPermission { get { return _object[PropertyType.P_MASK_PERMISSION]; } }
+        public IPropertyBase MaskPermission { get { return _object[PropertyType.MaskPermission]; } }
     }
 }

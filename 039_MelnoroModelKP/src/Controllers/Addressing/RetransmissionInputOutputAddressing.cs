@@ -257,7 +257,7 @@ namespace Melnoro.Model.KP.Controllers.Addressing
         /// <summary>
         /// Имя базы данных для получения сигнала
         /// </summary>
-        public IPropertyBase DataSourceName { get { return _object[PropertyType.P_DATA_SOURCE_NAME]; } }
+        public IPropertyBase DataSourceName { get { return _object[PropertyType.DataSourceName]; } }
 
         /// <summary>
         /// Адрес, по которому объект адресуется в КП
@@ -272,6 +272,6 @@ namespace Melnoro.Model.KP.Controllers.Addressing
         /// <summary>
         /// Битовая маска для распознавания источника
         /// </summary>
-        public IPropertyBase MaskPermission { get { return _object[PropertyType.P_MASK_PERMISSION]; } }
+        public IPropertyBase MaskPermission { get { return _object[PropertyType.MaskPermission]; } }
     }
 }

@@ -74,14 +74,14 @@ namespace Melnoro.ViewModel.PageViewModels.CommonSettings
         {
         }
 
-        public override bool FunctionSupported(TagID tagID = TagID.NONE)
+        public override bool FunctionSupported(TagID tagID = TagID.None)
         {
             return tagID == Function;
         }
 
         public override TagID Function
         {
-            get { return TagID.NONE; }
+            get { return TagID.None; }
         }
 
         public override void Cleanup()

@@ -18,11 +18,11 @@ namespace Melnoro.ViewModel.PageViewModels.Communication
         public override void NavigateTo(IObjectBase @object, PropertyType? propertyType = null)
         {
         }
-        public override bool FunctionSupported(TagID tagID = TagID.Null)
+        public override bool FunctionSupported(TagID tagID = TagID.NULL)
         {
             return tagID == Function;
         }
-        public override TagID Function { get { return TagID.Null; } }
+        public override TagID Function { get { return TagID.NULL; } }
         public Base Module { get; private set; }
     }
 }

@@ -244,7 +244,7 @@ namespace Melnoro.ViewModel.PageViewModels.Communication
         #region override
         internal override PageID ID => PageID.CommunicationChannelDLMSConfig;
 
-        public override TagID Function => TagID.NONE;
+        public override TagID Function => TagID.None;
         public override bool FunctionSupported(TagID tagID = default(TagID))
         {
             return true;

@@ -45,7 +45,7 @@ namespace Melnoro.ViewModel.PageViewModels.Communication
             if (_content != null)
                 _content.Refresh();
         }
-        public override bool FunctionSupported(TagID tagID = TagID.Null)
+        public override bool FunctionSupported(TagID tagID = TagID.NULL)
         {
             return tagID == Function;
         }

@@ -159,7 +159,7 @@ namespace Melnoro.ViewModel.PageViewModels.CurrentData
 
                 // A subpage is listed only when the controller's object carries the matching tag;
                 // a controller without a Physical part gets an empty list.
-                if (_currentController.Physical != null && _currentController.Physical.Object.CheckTag(Grid.TagID.CurrentData))
+                if (_currentController.Physical != null && _currentController.Physical.Object.CheckTag(Grid.TagID.FunctionCurrentData))
                     newCurrentData.Add(currentMeterings);
 
                 if (_currentController.Physical != null && _currentController.Physical.Object.CheckTag(Grid.TagID.ProfileMeas))

@@ -112,7 +112,7 @@ namespace Melnoro.ViewModel.PageViewModels.Debug
 
         public override TagID Function
         {
-            get { return TagID.Diagnostics; }
+            get { return TagID.FunctionDiagnostics; }
         }
         #endregion
 

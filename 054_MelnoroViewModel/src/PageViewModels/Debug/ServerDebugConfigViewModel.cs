@@ -54,7 +54,7 @@ namespace Melnoro.ViewModel.PageViewModels.Debug
             return tagID == Function;
         }
 
-        public override TagID Function { get { return TagID.Diagnostics; } }
+        public override TagID Function { get { return TagID.FunctionDiagnostics; } }
 
         #endregion
 

@@ -123,7 +123,7 @@ namespace Melnoro.ViewModel.PageViewModels.Diagnostics
 
 		public override TagID Function
 		{
-			get { return TagID.Diagnostics; }
+			get { return TagID.FunctionDiagnostics; }
 		}
 		#endregion
 

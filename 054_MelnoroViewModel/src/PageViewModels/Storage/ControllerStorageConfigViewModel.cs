@@ -239,7 +239,7 @@ namespace Melnoro.ViewModel.PageViewModels.Storage
         private void OnGetFreeSpaceCommandCompleted(object sender, ObjectCommandCompleteEventArgs e)
         {
             LogManager.GetCurrentClassLogger().Trace(_commandScriptName);
-            if (e.Command.Result == CommandResult.SUCCESSFUL)
+            if (e.Command.Result == CommandResult.Successed)
             {
                 var ci = new ConfigIni();
                 string resultInBase64 = e.Command.ResultData.Get<string>(PropertyType.HASH__NOT_CALCULATED, String.Empty);

@@ -189,7 +189,7 @@ namespace Melnoro.ViewModel.PageViewModels.Telemechanics
             var props = new PropertyListViewModel(module as Base);
 
             props.AddProperties(new PropertyViewModel(
-                    module.Object[PropertyType.NUMBER],
+                    module.Object[PropertyType.Number],
                     global::Common.Strings.Properties.Resources.Number,
                     Length.Middle,
                     null));

@@ -38,7 +38,7 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller.CP2
         
         protected void AddPropertiesInput(OpcObject input, SmallObject srcInput)
         {
-            AddProperty(input, PropertyType.prpDescription, srcInput[Grid.PropertyType.prpParam_GroupItemRelay], ImportAction.Replace);            
+            AddProperty(input, PropertyType.Description, srcInput[Grid.PropertyType.prpParam_GroupItemRelay], ImportAction.Replace);            
             AddPropertyDescription(input, srcInput);
         }
 
@@ -48,7 +48,7 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller.CP2
         /// </summary>
         protected virtual void AddProperties(OpcObject node, SmallObject subblock)
         {
-            AddProperty(node, PropertyType.prpDescription, subblock[Grid.PropertyType.prpName], ImportAction.Replace);            
+            AddProperty(node, PropertyType.Description, subblock[Grid.PropertyType.Name], ImportAction.Replace);            
             AddProperty(node, 0, PropertyType.prpPKRelaySJ_module_type, ImportAction.Replace);
             AddProperty(node, 0, PropertyType.prpCreationMask, ImportAction.Replace);
             AddProperty(node, PropertyType.prpRelayCP1_min_y, ImportAction.Add);

@@ -46,7 +46,7 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller.CP2
 
                     // The input's value is exported as its UI identifier, replacing any existing
                     // one.
-                    AddProperty(obj, PropertyType.INPUT_UI_ID, input[PropertyType.INPUT_VALUE], ImportAction.Replace);
+                    AddProperty(obj, PropertyType.INPUT_UI_ID, input[PropertyType.InputValue], ImportAction.Replace);
                     AddPropertyMaskGroup(obj, input);
                     AddPropertyMaskCenters(obj, input);
                     AddProperty(obj, PropertyType.INPUT_CALC_DIFFERENTATOR_TU, ImportAction.Add);

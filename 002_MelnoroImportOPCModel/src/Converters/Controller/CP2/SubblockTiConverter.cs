@@ -26,7 +26,7 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller.CP2
                 return null;
             // The node number comes from prpDesc_GroupItemRelay, not from the position; a missing
             // value gives 0.
-            OpcObject node = CreateObject(ObjectType.otModule, 1, (short)srcSubblock.Get(Grid.PropertyType.prpDesc_GroupItemRelay, 0));            
+            OpcObject node = CreateObject(ObjectType.Module, 1, (short)srcSubblock.Get(Grid.PropertyType.prpDesc_GroupItemRelay, 0));            
             AddProperties(node, srcSubblock);
             AddInputs(node, srcSubblock);
             return new[] { node };
@@ -71,7 +71,7 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller.CP2
                 
                 // The source position is one-based and the node number is zero-based; a missing
                 // position is taken as 1 and becomes node 0.
-                OpcObject node = CreateObject(ObjectType.otInput, 1, (short)(input.Get(Grid.PropertyType.prpPosition, 1) - 1));
+                OpcObject node = CreateObject(ObjectType.Input, 1, (short)(input.Get(Grid.PropertyType.prpPosition, 1) - 1));
                 AddPropertiesInput(node, input);
                 AddPropertyMeasureUnit(node, input);
                 // Unlike MP analog inputs, this flag is always added, with the value true.

@@ -62,7 +62,7 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller.MP
             int slot = module.NumberInterface();
             AddProperty(node, slot - 1, PropertyType.prpLINK_NET_NODE_number, ImportAction.Replace);  
             AddProperty(node, PropertyType.prpOwnObjects, module[Grid.PropertyType.prpDesc_GroupItemRelay], ImportAction.Replace);
-            AddProperty(node, PropertyType.prpDescription, module[Grid.PropertyType.prpName], ImportAction.Replace);
+            AddProperty(node, PropertyType.Description, module[Grid.PropertyType.Name], ImportAction.Replace);
             AddProperty(node, 0, PropertyType.prpPKRelaySJ_module_type, ImportAction.Replace);
             AddProperty(node, PropertyType.prpRelayCP1_min_y, ImportAction.Add);
             AddProperty(node, PropertyType.prpDataMapping, ImportAction.Add);
@@ -107,7 +107,7 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller.MP
                 short slot = (short)(digiInput.Get<int>(Grid.PropertyType.prpSmvOutord, 0) + 1);//слот сдвиг на еденицу
                 
                 OpcObject input = CreateObject(ObjectType.otDts, objType, slot);
-                AddProperty(input, PropertyType.prpDescription, digiInput[Grid.PropertyType.prpParam_GroupItemRelay], ImportAction.Replace);
+                AddProperty(input, PropertyType.Description, digiInput[Grid.PropertyType.prpParam_GroupItemRelay], ImportAction.Replace);
                 AddProperty(input, PropertyType.prpIMPAlarmMask, digiInput[centerAlarmPropertyType], ImportAction.Replace);
                 AddProperty(input, PropertyType.prpCreationFlag, ImportAction.Add);
                 AddProperty(input, PropertyType.prpMaskUpdate, ImportAction.Add);
@@ -152,8 +152,8 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller.MP
 
                 // A missing position gives position 0; positions beyond the short range wrap when
                 // cast.
-                OpcObject input = CreateObject(ObjectType.otInput, subType, (short)ts.Get<int>(Grid.PropertyType.prpPosition, 0));
-                AddProperty(input, PropertyType.prpDescription, ts[Grid.PropertyType.prpParam_GroupItemRelay], ImportAction.Replace);
+                OpcObject input = CreateObject(ObjectType.Input, subType, (short)ts.Get<int>(Grid.PropertyType.prpPosition, 0));
+                AddProperty(input, PropertyType.Description, ts[Grid.PropertyType.prpParam_GroupItemRelay], ImportAction.Replace);
                 AddProperty(input, PropertyType.prpAlarmMask, ts[Grid.PropertyType.prpAlarm], ImportAction.Replace);
                 AddProperty(input, PropertyType.prpSimpleAlarmMask, ts[Grid.PropertyType.prpAL_priznak], ImportAction.Replace);
                 AddProperty(input, 0, PropertyType.pIOState, ImportAction.Replace);
@@ -195,9 +195,9 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller.MP
                 else //56 UsoIOAnalogTree
                     subType = 56;
 
-                OpcObject input = CreateObject(ObjectType.otInput, subType, (short)tit.Get<int>(Grid.PropertyType.prpPosition, 0));
+                OpcObject input = CreateObject(ObjectType.Input, subType, (short)tit.Get<int>(Grid.PropertyType.prpPosition, 0));
                 
-                AddProperty(input, PropertyType.prpDescription, tit[Grid.PropertyType.prpParam_GroupItemRelay], ImportAction.Replace);
+                AddProperty(input, PropertyType.Description, tit[Grid.PropertyType.prpParam_GroupItemRelay], ImportAction.Replace);
                 AddProperty(input, PropertyType.prpLOlimitValue, tit[Grid.PropertyType.prpVardlazn], ImportAction.Replace);
                 AddProperty(input, PropertyType.prpLowLowLimitValue, tit[Grid.PropertyType.prpAknpazlim], ImportAction.Replace);
                 AddProperty(input, PropertyType.prpHIlimitValue, tit[Grid.PropertyType.prpVverhdlazn], ImportAction.Replace);
@@ -255,9 +255,9 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller.MP
                 else //57 UsoIOdigiTUTree
                     subType = 57;
 
-                OpcObject output = CreateObject(ObjectType.otInput, subType, (short)tu.Get<int>(Grid.PropertyType.prpPosition, 0));
-                AddProperty(output, PropertyType.prpDescription, tu[Grid.PropertyType.prpParam_GroupItemRelay], ImportAction.Replace);
-                AddProperty(output, PropertyType.prpState, tu[Grid.PropertyType.prpLogicDigiSignalTDU], ImportAction.Replace);
+                OpcObject output = CreateObject(ObjectType.Input, subType, (short)tu.Get<int>(Grid.PropertyType.prpPosition, 0));
+                AddProperty(output, PropertyType.Description, tu[Grid.PropertyType.prpParam_GroupItemRelay], ImportAction.Replace);
+                AddProperty(output, PropertyType.State, tu[Grid.PropertyType.prpLogicDigiSignalTDU], ImportAction.Replace);
                 AddPropertyMaskGroup(output, tu);
                 AddPropertyMaskCenters(output, tu);
                 AddPropertyDescription(output, tu);//оп
@@ -291,7 +291,7 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller.MP
             var input = this.Dictionary.GetObjectByID(smallObject.DefinitionId);
             if (input == null || input.Type != Grid.ObjectType.Input)
                 return false;
-            return input.SubType.ID == ObjectSubtype.InputTS;
+            return input.SubType.ID == ObjectSubtype.Input_TS;
         }
 
         private bool IsTitInput(SmallObject smallObject)
@@ -299,7 +299,7 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller.MP
             var input = this.Dictionary.GetObjectByID(smallObject.DefinitionId);
             if (input == null || input.Type != Grid.ObjectType.Input)
                 return false;
-            return input.SubType.ID == ObjectSubtype.InputTIT;
+            return input.SubType.ID == ObjectSubtype.INPUT_TIT;
         }
         /// <summary>
         /// TU outputs are stored as Input definitions with an output subtype, so the Input type

@@ -29,7 +29,7 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller.MP
             if (!ValidDefinition(kp, srcObj, ObjectConsts.prmUSTDevice))
                 return null;
             int positionIndex = srcObj.Get(Grid.PropertyType.prpPosition, 0);
-            OpcObject module = CreateObject(ObjectType.otModule, 19, (short)positionIndex);
+            OpcObject module = CreateObject(ObjectType.Module, 19, (short)positionIndex);
             AddProperty(module, positionIndex, PropertyType.prpUseExFlags, ImportAction.None);
             AddProperties(module, srcObj);
             AddTuOutputs(module, srcObj);

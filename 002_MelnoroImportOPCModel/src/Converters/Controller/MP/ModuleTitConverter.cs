@@ -24,7 +24,7 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller.MP
             if (!ValidDefinition(kp, srcObj, ObjectConsts.prmUSIAnalog))
                 return null;
             int positionIndex = srcObj.Get(Grid.PropertyType.prpPosition, 0);
-            OpcObject module = CreateObject(ObjectType.otModule, 20, (short)positionIndex);                        
+            OpcObject module = CreateObject(ObjectType.Module, 20, (short)positionIndex);                        
             // The position is written with ImportAction.None, so it is available to the import
             // without adding or replacing a property.
             AddProperty(module, positionIndex, PropertyType.prpUseExFlags, ImportAction.None);

@@ -19,8 +19,8 @@ namespace Melnoro.Model.KP.Task.TM.Modules
 
 		public bool UseRatioAllTIT
 		{
-			get => Controller.Object.Get(PropertyType.UseRatioAllTIT, false);
-			set => Controller.Object.Set(PropertyType.UseRatioAllTIT, value);
+			get => Controller.Object.Get(PropertyType.Use_ratio_all_Tit, false);
+			set => Controller.Object.Set(PropertyType.Use_ratio_all_Tit, value);
 		}
 
 		public uint ModeReceiveSettTIT

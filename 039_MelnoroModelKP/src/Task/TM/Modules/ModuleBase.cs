@@ -46,7 +46,7 @@ namespace Melnoro.Model.KP.Task.TM.Modules
 
         public IPropertyBase ManualDataProperty
         {
-            get { return Object[PropertyType.pManualData]; }
+            get { return Object[PropertyType.ManualData]; }
         }
 
         /// <summary>

@@ -57,7 +57,7 @@ namespace Melnoro.Model.KP.Task.TM.Subblocks
         /// </summary>
         public IPropertyBase ModificationProp
         {
-            get { return this.Object[PropertyType.Modification]; }
+            get { return this.Object[PropertyType.MODIFICATION]; }
         }
 
         /// <summary>

@@ -36,7 +36,7 @@ namespace Melnoro.ViewModel.Main.Ribbon.Groups
 
 			// Starts with no configuration tab selected, until a
 			// SelectedConfigurationTabChangedMessage arrives.
-			_selectedConfigurationTabID = TagID.null_;
+			_selectedConfigurationTabID = TagID.NULL;
 
 			// Each tab appearing or disappearing rebuilds the button group through Init.
 			MessengerInstance.Register<SelectedConfigurationTabChangedMessage>(this, OnSelectedConfigurationTabChanged);
@@ -97,7 +97,7 @@ namespace Melnoro.ViewModel.Main.Ribbon.Groups
 
 			// A tab that disappears resets the selection to null_ instead of keeping the last tab.
 			if (!msg.Appeared)
-				_selectedConfigurationTabID = TagID.null_;
+				_selectedConfigurationTabID = TagID.NULL;
 			else
 				_selectedConfigurationTabID = msg.ConfigurationTab;
 

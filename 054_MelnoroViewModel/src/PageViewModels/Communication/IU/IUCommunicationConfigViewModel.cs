@@ -49,7 +49,7 @@ namespace Melnoro.ViewModel.PageViewModels.Communication.IU
 				var factory = new MelnoroPropertyFactory();
 				// The copy is marked as user input, so edits on this page go through the copy
 				// rather than the channel's own instance.
-				_reserveProperty = factory.CreateInstance(tmpReserve.Definition, Grid.Source.UserInput);
+				_reserveProperty = factory.CreateInstance(tmpReserve.Definition, Grid.Source.User);
 				var ranges = tmpReserve.Definition.Ranges;
 				// Ranges whose Min is 0 are left out, so the copy offers a smaller choice than the
 				// original. For example, with ranges of Min 0 and Min 1, only the Min 1 range is

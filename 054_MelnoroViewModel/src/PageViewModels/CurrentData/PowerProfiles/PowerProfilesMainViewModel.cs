@@ -123,7 +123,7 @@ namespace Melnoro.ViewModel.PageViewModels.CurrentData.PowerProfiles
 
         public override TagID Function
         {
-            get { return TagID.PowerProfiles; }
+            get { return TagID.FunctionPowerProfiles; }
         }
 
         public ICommand QueryPowerProfilesByDay

@@ -277,7 +277,7 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers
         {
             // A failed command result or empty standard output shows nothing. Otherwise the output
             // is searched for the text "Result=OK".
-            if (e.Command.Result != CommandResult.Ok) { return; }
+            if (e.Command.Result != CommandResult.Successed) { return; }
             var res = e.Command.ResultData.Get<string>(PropertyType.std, string.Empty);
 
             if (string.IsNullOrWhiteSpace(res))

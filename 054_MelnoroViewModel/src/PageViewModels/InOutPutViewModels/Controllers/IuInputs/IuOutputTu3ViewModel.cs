@@ -268,7 +268,7 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.IuInpu
         {
             // Failed or cancelled commands, and empty replies, end silently with no message to the
             // operator.
-            if (e.Command.Result != CommandResult.Succeded)
+            if (e.Command.Result != CommandResult.Successed)
                 return;
 
             string command = e.Command.ResultData.Get(PropertyType.CommandLine, string.Empty);

@@ -240,7 +240,7 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.IuInpu
         /// <summary> Обработчик завершения команды телеуправления </summary>
         private void OnPrepareCurrentDataCompleted(object sender, ObjectCommandCompleteEventArgs e)
         {
-            if (e.Command.Result != CommandResult.Success)
+            if (e.Command.Result != CommandResult.Successed)
             {
                 return;
             }

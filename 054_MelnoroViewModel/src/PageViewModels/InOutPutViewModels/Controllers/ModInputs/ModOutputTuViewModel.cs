@@ -266,7 +266,7 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.ModInp
         /// </summary>
         void OnPrepareCurrentDataCompleted(object sender, ObjectCommandCompleteEventArgs e)
         {
-            if (e.Command.Result != CommandResult.Ok) return;
+            if (e.Command.Result != CommandResult.Successed) return;
             var output = e.Command.ResultData.Get((PropertyType)184, string.Empty);
             if (string.IsNullOrWhiteSpace(output)) return;
             if (output.Contains("Result=OK"))

@@ -326,7 +326,7 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.ModInp
         /// </summary>
         private void OnPrepareCurrentDataCompleted(object sender, ObjectCommandCompleteEventArgs e)
         {
-            if (e.Command.Result != CommandResult.Success)
+            if (e.Command.Result != CommandResult.Successed)
                 return;
             
             var result = e.Command.ResultData.Get(PropertyType.StringResultData, string.Empty);

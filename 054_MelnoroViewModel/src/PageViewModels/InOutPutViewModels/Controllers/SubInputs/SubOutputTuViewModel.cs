@@ -197,7 +197,7 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.SubInp
     /// </summary>
     private void OnPrepareCurrentDataCompleted(object sender, ObjectCommandCompleteEventArgs e)
     {
-      if (e.Command.Result != CommandResult.Success) return;
+      if (e.Command.Result != CommandResult.Successed) return;
       var resultText = e.Command.ResultData.Get(PropertyType.PT_COMMAND_RESULT, string.Empty);
       if (string.IsNullOrWhiteSpace(resultText)) return;
 
