@@ -1,16 +1,13 @@
 namespace Melnoro.ViewModel.Main.Ribbon.Groups
 {
 	using Grid;
-	using GalaSoft.MvvmLight.Input;
 	using Using = global::Common.Strings.Properties.Resources;
 	using Melnoro.ImportExport;
 	using Melnoro.ViewModel.Messages;
 	using Melnoro.ViewModel.PageViewModels;
 	using Melnoro.ViewModel.PageViewModels.Service;
-	using Melnoro.Widget;
 	using System.Collections.Generic;
 	using System.Linq;
-	using WPFUtilities;
 	using MelnoroCommand = Melnoro.Model.Services.MelnoroCommand;
 
     public class ConfigGroupViewModel : GroupViewModelBase
