@@ -55,7 +55,7 @@ namespace Melnoro.ViewModel.PageViewModels
             RefreshChannels();
         }
 
-        public override bool FunctionSupported(TagID tagID = TagID.undefined)
+        public override bool FunctionSupported(TagID tagID = TagID.Undefined)
         {
             // Function is always TagID.undefined, so this is true only for the default argument.
             return tagID == Function;
@@ -63,7 +63,7 @@ namespace Melnoro.ViewModel.PageViewModels
 
         public override TagID Function
         {
-            get { return TagID.undefined; }
+            get { return TagID.Undefined; }
         }
 
         public void RefreshChannels(bool onlyIfSelectedChanged = true)
