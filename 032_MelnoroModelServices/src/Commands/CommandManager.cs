@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using Grid;
 using Grid.Commands;
@@ -206,7 +207,14 @@ namespace Melnoro.Model.Services.Commands
         /// <returns>Список команд для пользователя</returns>
         public IEnumerable<IObjectCommand> GetCommands(string userId, IEnumerable<CommandType> types)
         {
-            throw new NotImplementedException();
+            lock (_guard)
+            {
+                // The manager knows only the commands it still holds (waiting or running); a
+                // command keeps no user id, so the commands of every user are returned.
+                return _executors.Values.Select(e => e.Command)
+                    .Where(c => types == null || types.Contains(c.Type))
+                    .ToList();
+            }
         }
 
         /// <summary>
@@ -330,7 +338,7 @@ namespace Melnoro.Model.Services.Commands
                     }
                     if (command != null)
                     {
-                        command.SetState(CommandResult.Error, string.Empty, 0);
+                        command.SetState(CommandResult.Failed, string.Empty, 0);
                     }
                 }
             }
@@ -375,7 +383,7 @@ namespace Melnoro.Model.Services.Commands
 
                 // Waiting must be set before Push, because every executor's Run returns early
                 // unless Result is Waiting.
-                command.SetState(CommandResult.Waiting, string.Empty, 0);
+                command.SetState(CommandResult.Queued, string.Empty, 0);
                 queue = GetQueue(command, channel);
             }
 
