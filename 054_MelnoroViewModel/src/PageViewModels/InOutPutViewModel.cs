@@ -264,7 +264,7 @@ namespace Melnoro.ViewModel.PageViewModels
 
         public override TagID Function
         {
-            get { return TagID.TM; }
+            get { return TagID.FunctionTM; }
         }
 
         public string State
