@@ -10,17 +10,12 @@ using Melnoro.CfgFiles.CntCfg;
 using Melnoro.CfgFiles.ConfigIni;
 using Melnoro.CfgFiles.Common;
 using Melnoro.CfgFiles.Common.AsutpCsv;
-using Melnoro.CfgFiles.Common.IEDCsv.IEDDeviceCsv;
 using Melnoro.CfgFiles.Common.Lorap;
-using Melnoro.CfgFiles.Common.ModBusCsv;
-using Melnoro.CfgFiles.Common.Settings;
 using Melnoro.CfgFiles.Common.Wrappers;
 using Melnoro.CfgFiles.GodblessIni;
 using Melnoro.CfgFiles.LinkIni;
 using Melnoro.CfgFiles.MaxtimeIni;
 using Melnoro.CfgFiles.Netstart;
-using Melnoro.CfgFiles.Sysinit;
-using Melnoro.CfgFiles.Uchet;
 using Melnoro.CfgFiles.UspdIni;
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.ASUTP;
@@ -29,23 +24,13 @@ using Melnoro.IKPBasis.KP;
 using Melnoro.Logic.KP;
 using Melnoro.Logic.KP.Commands;
 using Melnoro.Model.KP;
-using Melnoro.Model.KP.Common;
-using Melnoro.Logic.KP.Helper;
-using Melnoro.Model.KP.Common.Fabrica;
-using Melnoro.Model.KP.Controllers.AnalogChannels.ProtectionSettings;
 using Melnoro.Model.KP.Controllers.Extensions;
-using Melnoro.Model.KP.Controllers.Firmware;
-using Melnoro.Model.KP.Controllers.Firmware.Channels;
-using Melnoro.Model.KP.Controllers.GroupIndicators;
-using Melnoro.Model.KP.Controllers.InOut;
-using Melnoro.Model.KP.Controllers.LogicChannels;
-using Melnoro.Model.KP.Devices;
-using Melnoro.Model.KP.InEvents;
 using Melnoro.Model.Iec870;
 using Melnoro.Model.Iec870.Uchet;
 using Melnoro.Strings;
-using SharpCompress.Archive;
+using SharpCompress.Archives;
 using SharpCompress.Common;
+using SharpCompress.Readers;
 
 namespace Melnoro.CfgFiles
 {
@@ -849,7 +834,7 @@ namespace Melnoro.CfgFiles
 				using (var memoryStreamTar = new MemoryStream(systemTarContent))
 				{
 					//Распаковка tar
-					using (var tarArchive = ArchiveFactory.Open(memoryStreamTar, Options.KeepStreamsOpen))
+					using (var tarArchive = ArchiveFactory.Open(memoryStreamTar, new ReaderOptions { LeaveStreamOpen = true }))
 					{
 						//Распаковка gzip
 						if ((tarArchive != null) && (!tarArchive.Entries.IsNullOrEmpty()))
@@ -864,7 +849,7 @@ namespace Melnoro.CfgFiles
 							{
 								gzipEntryStream.CopyTo(memoryStreamGzip);
 							}
-							using (var gzipArchive = ArchiveFactory.Open(memoryStreamGzip, Options.KeepStreamsOpen))
+							using (var gzipArchive = ArchiveFactory.Open(memoryStreamGzip, new ReaderOptions { LeaveStreamOpen = true }))
 							{
 								if ((gzipArchive != null) && (!gzipArchive.Entries.IsNullOrEmpty()))
 								{

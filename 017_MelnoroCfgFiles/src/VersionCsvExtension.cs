@@ -1,4 +1,3 @@
-using Grid.Interfaces;
 using Melnoro.CfgFiles.InfoCsv;
 
 namespace Melnoro.CfgFiles

@@ -4,7 +4,6 @@ namespace Melnoro.Logic.KP
     using lib60870;
     using Melnoro.Common.Maths;
     using Melnoro.Function.KP;
-    using Melnoro.Iec10X;
     using Melnoro.IKPBasis;
     using Melnoro.IKPBasis.CommonExtensions;
     using Melnoro.IKPBasis.IEC60870;

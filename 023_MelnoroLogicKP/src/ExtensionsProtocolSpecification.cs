@@ -17,7 +17,6 @@ using Melnoro.IKPBasis.PU;
 using Grid.Logic;
 using Melnoro.Function.KP;
 using Melnoro.IKPBasis.Centers;
-using Melnoro.Model.KP.Factory;
 using NLog;
 using Melnoro.IKPBasis.IEC60870;
 using Melnoro.IKPBasis.KP;

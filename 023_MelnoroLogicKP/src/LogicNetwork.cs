@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Grid;
 using NLog;
-using Melnoro.Basis;
 using Melnoro.Function.KP;
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.KP;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Melnoro.Basis;
 using Melnoro.Function.KP;
 using Melnoro.IKPBasis.Identification;
 using Melnoro.IKPBasis.KP;

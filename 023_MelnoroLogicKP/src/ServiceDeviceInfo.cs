@@ -1,6 +1,5 @@
 using lib60870.CS101;
 using NLog;
-using Melnoro.Basis;
 using Melnoro.Function.KP;
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.CommonExtensions;
@@ -12,8 +11,6 @@ using Melnoro.Model.Iec870;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Objects.Properties;
 using Melnoro.Model.KP.Controllers;
-using Melnoro.Model.KP.Parameters.NetabilityViaCts;
-using Melnoro.Model.KP.Parameters.NetabilityViaCts.TCPETH64;
 using System;
 using System.Collections.Generic;
 using System.Linq;

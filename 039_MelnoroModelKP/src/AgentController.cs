@@ -8,7 +8,6 @@ using Melnoro.Model.KP.Controllers;
 using Melnoro.Model.KP.Channels;
 using Melnoro.Model.KP.Interfaces;
 using Melnoro.Model.KP.Objects.Properties;
-using Melnoro.Model.Objects;
 using Melnoro.Model.Services;
 using System;
 using System.Collections.Generic;

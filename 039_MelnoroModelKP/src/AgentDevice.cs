@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Grid.GridBaseType.Extensions;
-using Grid.Interfaces.Extensions;
 using Grid.Logic;
 using Melnoro.IKPBasis;
-using Melnoro.IKPBasis.Extensions;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP.Interfaces;
 using Melnoro.Model.KP.Objects.Properties;

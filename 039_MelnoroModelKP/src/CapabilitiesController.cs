@@ -4,7 +4,6 @@ using System;
 using Melnoro.IKPBasis.Identification;
 using Melnoro.IKPBasis.KP;
 using Melnoro.IKPBasis.CommonExtensions;
-using Melnoro.Basis;
 
 #endregion
 

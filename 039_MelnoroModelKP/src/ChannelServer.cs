@@ -1,30 +1,14 @@
 using System;
 using System.Linq;
 using Grid;
-using Grid.Clients;
-using Grid.Interfaces;
 using Grid.Logic;
-using Grid.Utility;
 using NLog;
 using Melnoro.IKPBasis.Files;
 using Melnoro.IKPBasis.KP;
-using Melnoro.Model.KP.Channels.Struct;
-using Melnoro.Model.KP.Codes;
-using Melnoro.Model.KP.Codes.Channels;
-using Melnoro.Model.KP.Codes.Channels.Modbus;
-using Melnoro.Model.KP.Codes.Channels.OPC;
-using Melnoro.Model.KP.Codes.Channels.Serial;
-using Melnoro.Model.KP.Files;
 using Melnoro.Model.KP.Interfaces;
 using Melnoro.Model.KP.Objects;
-using Melnoro.Model.KP.Objects.Parameters;
-using Melnoro.Model.KP.Profiles;
-using Melnoro.Model.KP.Task.TO;
-using Melnoro.Model.KP.Task.TO.ScriptItems.SubFunction;
-using Melnoro.Model.KP.Task.TO.SubFunction;
 using Melnoro.Strings;
 using Melnoro.Model.KP.Task.TM.Modules;
-using Melnoro.Model.KP.Files.AnnotationItem;
 
 namespace Melnoro.Model.KP
 {

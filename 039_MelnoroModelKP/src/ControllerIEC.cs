@@ -4,18 +4,12 @@ using System.Linq;
 using Grid;
 using lib60870;
 using OPCBase;
-using Melnoro.Basis;
 using Melnoro.Function.KP;
-using Melnoro.Function.KP.Controller;
 using Melnoro.IKPBasis.KP;
-using Melnoro.Model.KP.Controller.Items;
-using Melnoro.Model.KP.Features;
 using Melnoro.Model.KP.Interfaces;
 using Melnoro.Model.KP.InternalMeasurements;
 using Melnoro.Model.KP.Objects;
 using Melnoro.Model.KP.Objects.Properties;
-using Melnoro.Model.KP.TelemechanicsGroupDefinitions;
-using Melnoro.Thread.Utils;
 
 namespace Melnoro.Model.KP
 {

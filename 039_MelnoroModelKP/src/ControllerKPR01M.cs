@@ -3,14 +3,12 @@ using global::System.Collections.Generic;
 using global::System.Linq;
 using Grid;
 using Grid.Logic;
-using Melnoro.IKPBasis.Basis;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP.Task.TM;
 using Melnoro.Model.KP.Interfaces;
 using Melnoro.Model.KP.InternalMeasurements;
 using Melnoro.Model.KP.Task.TM.Modules;
 using Melnoro.Model.KP.Controllers;
-using Melnoro.Model.KP.Task.TM.Modules.Iec870;
 using Melnoro.Model.KP.Controllers.InternalMeasurements;
 
 namespace Melnoro.Model.KP

@@ -2,24 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Grid;
-using Grid.Clients;
-using Grid.CodeGeneration;
-using Grid.Interfaces;
 using Grid.Logic;
-using Grid.Logic.Utility;
 using Melnoro.IKPBasis.CEE;
 using Melnoro.IKPBasis.Files;
 using Melnoro.IKPBasis.KP;
-using Melnoro.IKPBasis.KP.KP_Enums;
 using Melnoro.Model.KP.Controllers;
 using Melnoro.Model.KP.Controllers.InternalMeasurements;
 using Melnoro.Model.KP.InternalMeasurements;
 using Melnoro.Model.KP.Interfaces;
 using Melnoro.Model.KP.Objects;
-using Melnoro.Model.KP.Objects.Parameters;
 using Melnoro.Model.KP.Objects.Properties;
 using Melnoro.Model.KP.Task.TM.Modules;
-using Melnoro.Model.Server;
 
 namespace Melnoro.Model.KP
 {

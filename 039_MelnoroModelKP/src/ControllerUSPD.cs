@@ -2,17 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Grid;
-using Grid.Clients;
-using Grid.CodeGeneration;
-using Grid.Interfaces;
-using Grid.Interfaces.Logic;
 using Grid.Logic;
-using Grid.Logic.Utility;
 using NLog;
 using Melnoro.IKPBasis.KP;
-using Melnoro.IKPBasis.KP.Connect1_v181.Message;
 using Melnoro.Model.KP.InternalMeasurements;
-using Melnoro.Model.Server;
 
 namespace Melnoro.Model.KP
 {

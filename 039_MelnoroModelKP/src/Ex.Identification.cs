@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Melnoro.Model;
-using Melnoro.Model.KP.Channel;
 using Melnoro.Model.KP.Task;
 using Melnoro.IKPBasis.KP;
 using Melnoro.IKPBasis.ASUTP;

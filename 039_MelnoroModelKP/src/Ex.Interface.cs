@@ -4,7 +4,6 @@ using System.Linq;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP.Interfaces;
 using Melnoro.Model.KP.Task;
-using Melnoro.Model.KP.Channel;
 using Grid;
 using Melnoro.Function.KP;
 using NLog;

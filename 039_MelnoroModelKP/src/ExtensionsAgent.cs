@@ -11,7 +11,6 @@ using Melnoro.IKPBasis.KP;
 using Melnoro.Model;
 using Melnoro.Model.KP.Channels;
 using Melnoro.Model.KP.Objects;
-using Melnoro.Model.KP.Objects.Domain;
 using Melnoro.Model.KP.Objects.Properties;
 using Melnoro.Model.KP.Task;
 

@@ -6,7 +6,6 @@ using Grid;
 using Melnoro.Function.KP;
 using Melnoro.IKPBasis;
 using Melnoro.Model.KP.Objects;
-using Melnoro.Model.KP.Objects.Device.Common.Request;
 
 namespace Melnoro.Model.KP
 {

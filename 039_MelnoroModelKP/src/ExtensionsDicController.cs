@@ -4,7 +4,6 @@ using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.CEE;
 using Melnoro.IKPBasis.KP;
 using Melnoro.IKPBasis.ObjId;
-using Melnoro.Model.KP.ChannelLevel;
 using Melnoro.Strings;
 using ObjectDefinitionExtensions = Melnoro.Model.KP.Channels.ObjectDefinitionExtensions;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Grid;
-using Melnoro.Basis;
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.KP;
 using Melnoro.IKPBasis.ObjId;

@@ -1,10 +1,7 @@
 using Grid;
 using Grid.Commands;
-using Grid.Dictionary;
-using Grid.Interfaces;
 using Grid.Logic;
 using CommonServiceLocator;
-using Melnoro.Basis;
 using Melnoro.Common.Maths;
 using Melnoro.Dictionary;
 using Melnoro.Features;
@@ -29,7 +26,6 @@ using Melnoro.Model.KP.Task.IU;
 using Melnoro.Model.KP.Task.TM;
 using Melnoro.Model.KP.Task.TM.Modules;
 using Melnoro.Model.KP.Task.TM.Subblocks;
-using Melnoro.StringsTable;
 using System;
 using System.Collections.Generic;
 using System.Linq;

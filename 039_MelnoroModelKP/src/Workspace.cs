@@ -8,7 +8,6 @@ using System.Xml.Linq;
 using Grid;
 using Grid.Logic;
 using NLog;
-using Melnoro.Basis;
 using Melnoro.Function.KP;
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.ASUTP;

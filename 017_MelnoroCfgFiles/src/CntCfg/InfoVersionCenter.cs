@@ -1,5 +1,6 @@
 using Melnoro.Model.Iec870.Uchet;
 using Melnoro.IKPBasis.KP;
+using static Melnoro.CfgFiles.CntCfg.CntCfg;
 
 namespace Melnoro.CfgFiles.CntCfg {
 

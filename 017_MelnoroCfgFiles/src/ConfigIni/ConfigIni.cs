@@ -12,7 +12,6 @@ using Melnoro.Common.Maths;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Controllers.Extensions;
-using Melnoro.Model.KP.Logic.DataTransferObjects;
 using Melnoro.Model.KP.Objects;
 using Melnoro.Model.KP.Objects.Properties;
 using Melnoro.Strings;

@@ -6,7 +6,6 @@ using System.Text.RegularExpressions;
 using Melnoro.CfgFiles.Common.Wrappers;
 using Melnoro.CfgFiles.Common.Wrappers.Ini;
 using Melnoro.IKPBasis.KP;
-using Melnoro.Logic.Agents;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Channels;
 using Melnoro.Model.KP.Task;

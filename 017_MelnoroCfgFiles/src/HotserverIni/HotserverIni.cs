@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Melnoro.CfgFiles.Common.Wrappers.Ini;
 using Melnoro.IKPBasis.KP;
-using Melnoro.Logic.Agents;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Channels;
 using Melnoro.Model.KP.Controllers;

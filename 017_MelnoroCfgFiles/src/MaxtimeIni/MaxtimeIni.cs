@@ -10,7 +10,7 @@ using Melnoro.CfgFiles.Common.Wrappers.Ini;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Controllers.Extensions;
 using Melnoro.Strings;
-using RangesTime;
+using static Melnoro.CfgFiles.MaxtimeIni.RangesTime;
 
 namespace Melnoro.CfgFiles.MaxtimeIni
 {

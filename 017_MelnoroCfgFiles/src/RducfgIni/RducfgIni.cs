@@ -13,9 +13,6 @@ using Melnoro.Model.KP.Controllers.Extensions;
 using Melnoro.Model.KP.Task.Common;
 using Melnoro.Model.KP.Task.TM.Modules;
 using Grid;
-using Grid.Extensions;
-using Grid.Utils.StringConverter;
-using Melnoro.Model.KP.Channels.ChannelIec870;
 using Melnoro.Strings;
 
 namespace Melnoro.CfgFiles.RducfgIni

@@ -14,7 +14,7 @@ namespace Melnoro.CfgFiles.TimeCsv
         public DateTime  TimeBefore;
         public bool      TimeAfterSummer;
         public bool      TimeBeforeSummer;
-        public TdiffTbl.TimeSources SourceTime;
+        public Common.TdiffTbl.TimeSources SourceTime;
         public short     TimeZone;
     }
 }

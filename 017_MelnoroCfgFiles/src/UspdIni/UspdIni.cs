@@ -6,14 +6,11 @@ using Grid;
 using NLog;
 using Melnoro.CfgFiles.Common.Wrappers.Ini;
 using Melnoro.CfgFiles.Common.Wrappers;
-using Melnoro.CfgFiles.Common.FileManage;
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.Iec870.Uchet;
-using Melnoro.Model.Iec870.JpsTimer;
 using Melnoro.Model.KP;
 using Melnoro.Strings;
-using Melnoro.Model.Iec870.WatchDog;
 
 namespace Melnoro.CfgFiles.UspdIni
 {

@@ -5,7 +5,6 @@ using Grid;
 
 using OPCBase;
 
-using Melnoro.Basis;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Logic.KP.Channels.AddressingTables;
 using Melnoro.Model.KP;

@@ -1,6 +1,5 @@
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.ASUTP;
-using Melnoro.Model.ASUTP.Common;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Task;
 using Melnoro.Model.KP.Task.TM;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using Melnoro.IKPBasis.CommonExtensions;
 using Melnoro.IKPBasis.KP;
-using Melnoro.IKPBasis.ModelKP;
 using Melnoro.CfgFiles.Common.Wrappers.Ini;
 using Melnoro.Model.KP;
 using Melnoro.Strings;

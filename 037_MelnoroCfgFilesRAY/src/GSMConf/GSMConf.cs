@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 
 using Melnoro.Model.KP;
-using Melnoro.IKPBasis.ModelKP;
 using Melnoro.IKPBasis.Routing;
 using Melnoro.IKPBasis.GSM;
 

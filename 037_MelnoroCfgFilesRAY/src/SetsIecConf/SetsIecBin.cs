@@ -9,7 +9,6 @@ using lib60870;
 using lib60870.CS101;
 using NLog;
 using Melnoro.Dictionary;
-using Melnoro.Dictionary.Module.Iec.Base;
 using Melnoro.Function.KP;
 using Melnoro.IKPBasis;
 using Melnoro.Logic.KP;
@@ -18,7 +17,6 @@ using Melnoro.Model.Iec870.KP;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Objects;
 using Melnoro.Strings;
-using Melnoro.Strings.Text;
 
 namespace Melnoro.CfgFiles.RAY.SetsIecConf
 {

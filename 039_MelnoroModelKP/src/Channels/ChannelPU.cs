@@ -3,25 +3,18 @@ using System.Collections;
 
 using Grid;
 using Grid.Logic;
-using Grid.Interfaces;
-using Grid.Common.ObjectBase;
 
 using Melnoro.IKPBasis;
-using Melnoro.Basis;
-using Melnoro.Basis.Extensions.General;
-using Melnoro.Basis.Extensions.ValueTransformer;
 using Melnoro.IKPBasis.CommonExtensions;
 using Melnoro.IKPBasis.KP;
 using Melnoro.IKPBasis.PU;
 
-using Melnoro.Features.DynamicAssociation.Interface;
 
 using Melnoro.Model.KP.Controllers;
 using Melnoro.Model.KP.Controllers.Extensions;
 using Melnoro.Model.KP.Interfaces;
 using Melnoro.Model.KP.Objects;
 using Melnoro.Model.KP.Objects.Properties;
-using Melnoro.Model.App.Service;
 
 namespace Melnoro.Model.KP.Channels
 {

@@ -8,11 +8,8 @@ using Melnoro.Model.KP.Interfaces;
 using Grid;
 using Melnoro.Strings;
 using Melnoro.Function.KP;
-using Melnoro.XKP;
 using Melnoro.Dictionary;
 using Grid.Logic;
-using Melnoro.Common.Log;
-using Melnoro.Common.Strings;
 
 namespace Melnoro.Model.KP.Channels
 {

@@ -2,7 +2,6 @@ using System;
 using Grid;
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.Centers.WorkModes;
-using Melnoro.IKPBasis.Constants;
 using Melnoro.Model.KP.Channels;
 using Melnoro.Model.KP.Objects.Properties;
 

@@ -3,12 +3,8 @@ using Grid;
 using System;
 using Melnoro.Dictionary;
 using Melnoro.Model.KP.Task;
-using Melnoro.Model.KP.Task.Real;
 using Melnoro.Model.KP.Task.Common;
-using Grid.Interfaces;
-using Melnoro.Model.KP.Task.SC;
 using Melnoro.Strings;
-using Grid.Dictionary;
 using Melnoro.Model.KP.Controllers.Addressing;
 using Melnoro.Common.Maths;
 

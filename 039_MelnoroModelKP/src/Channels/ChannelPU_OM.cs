@@ -1,4 +1,3 @@
-using Melnoro.Common.Io;
 using Melnoro.Features;
 using Melnoro.IKPBasis;
 using Melnoro.Model.KP.Interfaces;

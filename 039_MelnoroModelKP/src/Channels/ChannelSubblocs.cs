@@ -1,17 +1,10 @@
 using Melnoro.Features;
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.KP;
-using Melnoro.IKPBasis.TMK;
 using Melnoro.Model.KP.Attributes;
 using Grid;
 using Grid.Logic;
-using Melnoro.Xml;
-using Melnoro.Common.Io;
-using Melnoro.Common.ServiceLocator;
-using Melnoro.Service.IShell;
-using Melnoro.Common.Log;
 using Melnoro.Strings;
-using Melnoro.XKP;
 using Melnoro.Dictionary;
 using Melnoro.Function.KP;
 

@@ -1,10 +1,8 @@
 using System.Linq;
 using Grid;
-using Grid.AddressSpace;
 using Grid.Logic;
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.KP;
-using Melnoro.IKPBasis.Maths;
 using Melnoro.Model.KP.Channels;
 using Melnoro.Model.KP.Objects;
 using Property = Grid.AddressSpace.Property;

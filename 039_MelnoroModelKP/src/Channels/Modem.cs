@@ -2,17 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using NLog;
-using Melnoro.Common.Io;
-using Melnoro.Common.Log;
 using Melnoro.Dictionary;
 using Melnoro.Features;
 using Melnoro.Function.KP;
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.KP;
-using Melnoro.IKPBasis.Stations;
 using Melnoro.Model.KP.Attributes;
 using Melnoro.Strings;
-using Melnoro.Xml;
 using Grid;
 using Grid.Logic;
 

@@ -1,6 +1,4 @@
-using GridConfig;
 using Grid;
-using Melnoro.IKPBasis.Impl;
 
 namespace Melnoro.Model.KP.Controllers
 {

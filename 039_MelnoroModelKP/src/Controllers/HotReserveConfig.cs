@@ -6,7 +6,6 @@ using Thread.Utils;
 using Melnoro.Function.KP;
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.KP;
-using Melnoro.Model.Iec870.Channels;
 
 namespace Melnoro.Model.KP.Controllers
 {

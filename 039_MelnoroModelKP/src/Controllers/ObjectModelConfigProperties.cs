@@ -1,4 +1,3 @@
-using GridConfig;
 using Grid;
 
 namespace Melnoro.Model.KP.Controllers

@@ -11,7 +11,6 @@ using Grid;
 using Melnoro.IKPBasis.Interfaces;
 using Melnoro.IKPBasis.Oscillograms;
 
-using Grid.Dictionary;
 
 namespace Melnoro.Model.KP.Controllers
 {

@@ -4,7 +4,6 @@ using Grid;
 using Melnoro.Function.KP;
 using Melnoro.Model.KP.Channels;
 using Melnoro.IKPBasis;
-using Melnoro.Dictionary.Reader;
 using Thread.Utils;
 
 namespace Melnoro.Model.KP.Controllers

@@ -1,6 +1,5 @@
 using Grid;
 using Melnoro.IKPBasis.KP;
-using Melnoro.IKPBasis.KP.STANDARDS_Metrology;
 using Thread.Utils;
 
 

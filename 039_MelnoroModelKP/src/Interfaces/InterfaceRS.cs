@@ -5,10 +5,6 @@ using System.Text;
 using Grid;
 using Melnoro.IKPBasis.Centers;
 using Melnoro.IKPBasis.KP;
-using Melnoro.IKPBasis.KP.Interfaces;
-using Melnoro.IKPBasis.KP.STANDARDS_Metrology;
-using Melnoro.Model.KP.ADSTuning;
-using Melnoro.Model.KP.ADSTuning.Folders;
 using Melnoro.Model.KP.Interfaces.Config;
 using Thread.Utils;
 

@@ -1,7 +1,6 @@
 using System;
 using Grid;
 using Melnoro.IKPBasis.KP;
-using Melnoro.IKPBasis.KP.STANDARDS_Metrology;
 
 namespace Melnoro.Model.KP.Interfaces
 {

@@ -1,7 +1,6 @@
 using System;
 using Grid;
 using Melnoro.IKPBasis.KP;
-using Melnoro.IKPBasis.KP.STANDARDS_Metrology;
 using Melnoro.Model.KP.Interfaces.Config;
 using Thread.Utils;
 

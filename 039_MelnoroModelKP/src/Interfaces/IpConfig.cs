@@ -2,7 +2,6 @@ using System;
 using Grid;
 using Melnoro.Function.KP;
 using Melnoro.IKPBasis.Interfaces.Network;
-using Melnoro.IKPBasis.KP.STANDARDS_Metrology;
 using Thread.Utils;
 
 

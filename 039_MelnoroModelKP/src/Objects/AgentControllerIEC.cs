@@ -6,7 +6,6 @@ namespace Melnoro.Model.KP.Objects
     using Melnoro.Dictionary;
     using Melnoro.IKPBasis.KP;
     using Melnoro.Model.KP.Channels;
-    using Melnoro.Model.KP.ObjLogics;
     using Melnoro.Model.KP.Objects.Properties;
     using System.Linq;
     using Thread.Utils;

@@ -4,8 +4,6 @@ using System.Linq;
 using Grid;
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.KP;
-using Melnoro.IKPBasis.Protocols;
-using Melnoro.Model.KP.Controller;
 using PropId = Melnoro.IKPBasis.ObjId.PropId;
 using TagId = Melnoro.IKPBasis.ObjId.TagId;
 using No = Melnoro.IKPBasis.TypeStation;

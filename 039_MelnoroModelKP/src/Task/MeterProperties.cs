@@ -2,12 +2,9 @@
 
 using System;
 using Grid;
-using Grid.Utils;
-using Melnoro.Basis;
 using Melnoro.Function.KP;
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.KP;
-using Melnoro.IKPBasis.Protocols;
 using NBasis = Melnoro.Basis;
 using PropId = Melnoro.IKPBasis.ObjId.PropId;
 using TagId = Melnoro.IKPBasis.ObjId.TagId;

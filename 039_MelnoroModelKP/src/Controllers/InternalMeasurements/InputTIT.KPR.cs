@@ -5,7 +5,6 @@ namespace Melnoro.Model.KP.Controllers.InternalMeasurements
     using Grid.Logic;
     using Melnoro.IKPBasis.KP;
     using Melnoro.IKPBasis.ObjId;
-    using Melnoro.Model.Iec870.Properties;
 
     /// <summary>
     /// Внутренний телеизмерительный вход

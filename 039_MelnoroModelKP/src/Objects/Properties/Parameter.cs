@@ -1,9 +1,6 @@
 using System;
 using System.ComponentModel;
 using Grid;
-using Melnoro.Function.KP.FunctionsConfigurationString;
-using Melnoro.IKPBasis.IEC61850_2_4.Objects;
-using Melnoro.IKPBasis.KP.STANDARDS_Metrology;
 using Thread.Utils;
 
 namespace Melnoro.Model.KP.Objects.Properties

@@ -4,9 +4,7 @@ using System.Linq;
 using Grid;
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.CEE;
-using Melnoro.IKPBasis.Global;
 using Melnoro.IKPBasis.KP;
-using Melnoro.IKPBasis.Model;
 using Melnoro.Model.Iec870.Uchet;
 using Thread.Utils;
 

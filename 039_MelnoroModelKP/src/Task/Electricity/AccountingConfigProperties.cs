@@ -1,6 +1,5 @@
 using System;
 using Grid;
-using Melnoro.IKPBasis.Global;
 
 namespace Melnoro.Model.KP.Task.Electricity
 {

@@ -4,7 +4,6 @@ using Grid.Annotations;
 using Grid.Logic;
 using Melnoro.IKPBasis.ASUTP;
 using Melnoro.IKPBasis.CEE;
-using Melnoro.Model.GSM;
 using Melnoro.Model.KP.Objects.Properties;
 using Melnoro.Model.KP.Task.Electricity;
 

@@ -1,7 +1,6 @@
 using System;
 using Grid;
 using Grid.Logic;
-using Melnoro.IKPBasis.Protocols;
 using PropId = Melnoro.IKPBasis.ObjId.PropId;
 
 namespace Melnoro.Model.KP.Task.TM

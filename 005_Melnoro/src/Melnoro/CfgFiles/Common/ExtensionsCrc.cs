@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.HashFunction.CRCStandards;
 using Grid;
 using Melnoro.CfgFiles.Common.HashAlgorithms;
+using Force.Crc32;
 
 namespace Melnoro.CfgFiles.Common
 {

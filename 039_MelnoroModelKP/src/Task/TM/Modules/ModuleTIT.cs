@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Grid;
-using Melnoro.IKPBasis.Global;
 
 namespace Melnoro.Model.KP.Task.TM.Modules {
     /// <summary>

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Grid;
-using Melnoro.IKPBasis.Global;
-using Melnoro.Model.Iec870.Base;
 
 namespace Melnoro.Model.KP.Task.TM.Modules
 {

@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Grid;
-using Melnoro.Basis.Logical;
-using Melnoro.IKPBasis.Global;
-using Melnoro.IKPBasis.Model;
 
 namespace Melnoro.Model.KP.Task.TM.Modules
 {

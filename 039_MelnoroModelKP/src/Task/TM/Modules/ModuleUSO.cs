@@ -4,8 +4,6 @@ using System.Collections.Specialized;
 using System.Linq;
 using Grid;
 using Melnoro.Common.Maths;
-using Melnoro.IKPBasis.Global;
-using Melnoro.Model.Iec870.Base;
 
 namespace Melnoro.Model.KP.Task.TM.Modules {
     /// <summary>

@@ -1,4 +1,3 @@
-using Melnoro.Basis;
 using Melnoro.IKPBasis.ObjId;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Controllers.Addressing;

@@ -4,7 +4,6 @@ using NLog;
 using Melnoro.CfgFiles.Common.Wrappers.Ini;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP;
-using Melnoro.Model.KP.Telemechanics;
 using Melnoro.Strings;
 
 namespace Melnoro.CfgFiles.Common.AsutpIni

@@ -9,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Grid.Interfaces;
 using Grid;
 using Melnoro.IKPBasis.CommonExtensions;
 using Melnoro.CfgFiles.Common.TM_csv_udmp2uf;

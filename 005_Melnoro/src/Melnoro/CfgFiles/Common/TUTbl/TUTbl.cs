@@ -3,8 +3,6 @@ using System.IO;
 using Melnoro.CfgFiles.Common.Wrappers.Tbl;
 using Melnoro;
 using NLog;
-using Melnoro.Model.KP.Task.TU;
-using Melnoro.Model.KP.Task.TU.Modules;
 using Melnoro.Model.KP;
 using Melnoro.CfgFiles.Common.Wrappers;
 

@@ -4,7 +4,6 @@ using System.Data.HashFunction;
 using System.IO;
 using System.Linq;
 using NLog;
-using Melnoro.CfgFiles.Common.Algorithms.CRC.Temporary;
 using Melnoro.CfgFiles.Common.Wrappers.Tbl;
 using Melnoro.IKPBasis.ObjId;
 

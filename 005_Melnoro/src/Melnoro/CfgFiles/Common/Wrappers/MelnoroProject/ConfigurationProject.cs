@@ -1,5 +1,4 @@
 using Melnoro.IKPBasis.MelnoroProject;
-using Melnoro.Logic.KP.Export;
 using Melnoro.Strings;
 using System;
 using System.Collections.Generic;

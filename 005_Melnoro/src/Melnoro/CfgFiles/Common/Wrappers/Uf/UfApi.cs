@@ -7,9 +7,7 @@ namespace Melnoro.CfgFiles.Common.Wrappers.Uf
   using System.Linq;
   using System.Text;
   using NLog;
-  using Melnoro.Dictionary.Factories;
-  using Melnoro.Dictionary.IEC101.Factories;
-  using Extensions;
+  using static Extensions;
 
   [DebuggerDisplay("Type={TypeConfig} State={State} Len={LengthData}")]
   public class UfHeader

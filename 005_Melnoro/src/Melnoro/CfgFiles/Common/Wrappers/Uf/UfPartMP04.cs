@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using Melnoro.CfgFiles.Common.Wrappers.Mp04;
 
 namespace Melnoro.CfgFiles.Common.Wrappers.Uf
 {
