@@ -160,7 +160,7 @@ namespace Melnoro.Model.KP
 		}
 		public IPropertyBase HostProp
 		{
-			get { return Object[PropertyType.HOST]; }
+			get { return Object[PropertyType.Host]; }
 		}
 		public IPropertyBase HostMP2Prop
 		{
@@ -176,7 +176,7 @@ namespace Melnoro.Model.KP
 		}
 		public IPropertyBase MACAddressProp
 		{
-			get { return Object[PropertyType.MAC_ADDRESS]; }
+			get { return Object[PropertyType.MACAddress]; }
 		}
         public IPropertyBase OpcTagProp
         {
@@ -185,7 +185,7 @@ namespace Melnoro.Model.KP
 		#region Параметры реализованы через IPropertyBase
 		public IPropertyBase UserNameProp
 		{
-			get { return Object[PropertyType.USER_NAME]; }
+			get { return Object[PropertyType.UserName]; }
 		}
 		public IPropertyBase PasswordProp
 		{

@@ -1,5 +1,6 @@
 using Grid;
 using Grid.Commands;
+using Grid.Interfaces;
 using Grid.Logic;
 using CommonServiceLocator;
 using Melnoro.Common.Maths;

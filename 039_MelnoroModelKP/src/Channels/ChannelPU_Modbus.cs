@@ -26,7 +26,7 @@ namespace Melnoro.Model.KP.Channels
     /// </summary>
     public IPropertyBase IECAckFormat
     {
-      get { return Object[PropertyType.PROP_IEC_ACK_FORMAT]; }
+      get { return Object[PropertyType.IECAckFormat]; }
     }
 
     /// <summary>
@@ -34,7 +34,7 @@ namespace Melnoro.Model.KP.Channels
     /// </summary>
     public IPropertyBase IECObjAddrSize
     {
-      get { return Object[PropertyType.PROP_IEC_OBJ_ADDR_SIZE]; }
+      get { return Object[PropertyType.IECObjAddrSize]; }
     }
 
     /// <summary>
@@ -52,7 +52,7 @@ namespace Melnoro.Model.KP.Channels
     /// </summary>
     public IPropertyBase LogicalSubtypeProp
     {
-      get { return Object[PropertyType.logical_subtype]; }
+      get { return Object[PropertyType.LogicalSubtype]; }
     }
 
     /// <summary>
@@ -80,7 +80,7 @@ namespace Melnoro.Model.KP.Channels
     /// </summary>
     public IPropertyBase IECTitSVAProp
     {
-      get { return Object[PropertyType.PROP_IEC_TIT_SVA]; }
+      get { return Object[PropertyType.IECTitSVA]; }
     }
 
     /// <summary>
@@ -115,8 +115,8 @@ namespace Melnoro.Model.KP.Channels
     /// </summary>
     public Boolean FormEI
     {
-      get { return Object.Get( PropertyType.PROP_FORM_EI, true ); }
-      set { Object.Set( PropertyType.PROP_FORM_EI, value ); }
+      get { return Object.Get( PropertyType.FormEI, true ); }
+      set { Object.Set( PropertyType.FormEI, value ); }
     }
 
     /// <summary>
@@ -126,11 +126,11 @@ namespace Melnoro.Model.KP.Channels
     {
       get
       {
-        return Object.Get( PropertyType.PROP_IEC_PRIO_POLICY, false );
+        return Object.Get( PropertyType.IECPrioPolicy, false );
       }
       set
       {
-        Object.Set( PropertyType.PROP_IEC_PRIO_POLICY, value );
+        Object.Set( PropertyType.IECPrioPolicy, value );
       }
     }
 
@@ -175,7 +175,7 @@ namespace Melnoro.Model.KP.Channels
     /// </summary>
     public IPropertyBase EDT
     {
-      get { return Object[PropertyType.PROP_EDT]; }
+      get { return Object[PropertyType.EDT]; }
     }
 
     /// <summary>
