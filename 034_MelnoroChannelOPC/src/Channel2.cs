@@ -54,7 +54,7 @@ namespace Melnoro.Channel.OPC
         /// a turn; -1 means no scan has happened yet.
         /// </summary>
         private int     CurrIndex = -1;
-        private Thread  thread;
+        private System.Threading.Thread  thread;
         private bool    serialMode = true;
         /// <summary>
         /// KP whose command is being sent in serial mode, so Dispose can cancel it and unblock the
@@ -157,7 +157,7 @@ namespace Melnoro.Channel.OPC
                     foreach (KP2 _kp in KP2Map.Values)
                         try
                         {
-                            _kp.SetState(IKP.KPState.ERROR_COMMAND);
+                            _kp.SetState(global::Melnoro.IKPBasis.IKP.KPState.ERROR_COMMAND);
                             _kp.Dispose();
                         }
                         catch (Exception dispose_ex)
@@ -438,7 +438,7 @@ namespace Melnoro.Channel.OPC
                 }
                 if (Terminated)
                     return;
-                if (cmd.State == ICommand.KPCommandState.COMPLETED || _kp.KpState == IKP.KPState.ERROR_COMMAND)
+                if (cmd.State == ICommand.KPCommandState.COMPLETED || _kp.KpState == global::Melnoro.IKPBasis.IKP.KPState.ERROR_COMMAND)
                     return;
                 // Timed out: the command stays queued and the worker is woken to try again.
                 if (!_kp.Connected) // тайм-аут. Не удалось установить связи
@@ -460,7 +460,7 @@ namespace Melnoro.Channel.OPC
         // StartExecute()
         private void StartExecute()
         {
-            thread = new Thread(Execute);
+            thread = new System.Threading.Thread(Execute);
             thread.IsBackground = true;
             thread.Start();
         }

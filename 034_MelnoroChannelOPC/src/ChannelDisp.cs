@@ -261,7 +261,7 @@ namespace Melnoro.Channel.OPC
             }
 
             // A fixed 1 s pause after connecting before the client name is set.
-            Thread.Sleep(1000);
+            System.Threading.Thread.Sleep(1000);
 
             try
             {

@@ -5,8 +5,8 @@ namespace Melnoro.Channel.OPC
     using System.Linq;
     using System.Threading;
 
-    using OPC.Data;
-    using OPC.Wrappers;
+    using global::OPC.Data;
+    using global::OPC.Wrappers;
     using OPCBase;
 
     /// <summary>

@@ -236,7 +236,7 @@ namespace Melnoro.Channel.OPC
                 {                    
                     break;
                 }
-                Thread.Sleep(1000);
+                System.Threading.Thread.Sleep(1000);
             } while (waitOPCChannel-- > 0);
 
             bool result;
@@ -772,7 +772,7 @@ namespace Melnoro.Channel.OPC
                                         {
                                             TraceMsg("Операция пересылки пароля: Нет ответа КП\r\n");
 
-                                            Thread.Sleep(2000);
+                                            System.Threading.Thread.Sleep(2000);
 
                                             return SendPasswordInternal(_Password, out ErrMsg, out IsCanceled, --numberAttemps);
                                         }
@@ -796,7 +796,7 @@ namespace Melnoro.Channel.OPC
                             if (numberAttemps > 1)
                             {
                                 TraceMsg("Операция пересылки пароля: Соединение с КП утеряно\r\n");
-                                Thread.Sleep(2000);
+                                System.Threading.Thread.Sleep(2000);
                                 return SendPasswordInternal(_Password, out ErrMsg, out IsCanceled, --numberAttemps);
                             }
                             else
@@ -818,7 +818,7 @@ namespace Melnoro.Channel.OPC
                                 {
                                     TraceMsg("Повтор операции пересылки пароля: По истечении таймаута\r\n");
 
-                                    Thread.Sleep(2000);
+                                    System.Threading.Thread.Sleep(2000);
 
                                     return SendPasswordInternal(_Password, out ErrMsg, out IsCanceled, --numberAttemps);
                                 }
@@ -994,7 +994,7 @@ namespace Melnoro.Channel.OPC
                                     {
                                         TraceMsg("Операция пересылки файла номер"+ FileNumber + ": Нет ответа КП\r\n");
 
-                                        Thread.Sleep(2000);
+                                        System.Threading.Thread.Sleep(2000);
 
                                         return SendFile(FileNumber, FileData, out ErrMsg, aux, --numberAttemps);
                                     }
@@ -1016,7 +1016,7 @@ namespace Melnoro.Channel.OPC
                             {
                                 TraceMsg("Операция пересылки файла номер" + FileNumber + ": Соединение с КП утеряно\r\n");
 
-                                Thread.Sleep(2000);
+                                System.Threading.Thread.Sleep(2000);
 
                                 return SendFile(FileNumber, FileData, out ErrMsg, aux, --numberAttemps);
                             }
@@ -1039,7 +1039,7 @@ namespace Melnoro.Channel.OPC
                                 {
                                     TraceMsg("Повтор операции пересылки файла номер" + FileNumber + ": По истечении таймаута\r\n");
 
-                                    Thread.Sleep(2000);
+                                    System.Threading.Thread.Sleep(2000);
 
                                     return SendFile(FileNumber, FileData, out ErrMsg, aux, --numberAttemps);
                                 }
@@ -1614,7 +1614,7 @@ namespace Melnoro.Channel.OPC
                                     {
                                         TraceMsg("Операция приема файла номер" + FileNumber + ": Нет ответа КП\r\n");
 
-                                        Thread.Sleep(2000);
+                                        System.Threading.Thread.Sleep(2000);
 
                                         return ReadFile(FileNumber, out FileData, out ErrMsg, aux, --numberAttemps);
                                     }
@@ -1636,7 +1636,7 @@ namespace Melnoro.Channel.OPC
                             {
                                 TraceMsg("Операция приема файла номер" + FileNumber + ": Соединение с КП утеряно\r\n");
 
-                                Thread.Sleep(2000);
+                                System.Threading.Thread.Sleep(2000);
 
                                 return ReadFile(FileNumber, out FileData, out ErrMsg, aux, --numberAttemps);
                             }
@@ -1650,7 +1650,7 @@ namespace Melnoro.Channel.OPC
                             if ((FileProgressRecvTime == 0) && (numberAttemps > 1))
                             {
                                 TraceMsg("Повтор операции приема файла номер" + FileNumber + ": По истечении таймаута\r\n");
-                                Thread.Sleep(2000);
+                                System.Threading.Thread.Sleep(2000);
 
                                 return ReadFile(FileNumber, out FileData, out ErrMsg, aux, --numberAttemps);
                                 
@@ -1809,7 +1809,7 @@ namespace Melnoro.Channel.OPC
                             TraceMsg(ErrMsg + "\r\n");
                             return result;
                         }
-                        Thread.Sleep(1000);
+                        System.Threading.Thread.Sleep(1000);
                         k++;
                     } while (k <= N && !res);
                     if (!res)

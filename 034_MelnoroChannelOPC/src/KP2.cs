@@ -8,17 +8,14 @@ using Melnoro.IKPBasis.ICommand;
 using Melnoro.IKPBasis.IKP;
 using Melnoro.IKPBasis.IKPDispatcher;
 using Valnevia.OPC.Core.Client;
-using Melnoro.IKPBasis.Logging;
 using Melnoro.IKPBasis.CommonExtensions;
 using Melnoro.IKPBasis.CommonExtensions.EnumerableExtensions;
-using Melnoro.IKPBasis.CommonExtensions.EnumExtensions;
-using Melnoro.IKPBasis.Loging;
 using ICommand = Melnoro.IKPBasis.ICommand;
 using IKP = Melnoro.IKPBasis.IKP;
 
 namespace Melnoro.Channel.OPC
 {
-    public class KP2 : KP, IKP.IKP2
+    public class KP2 : KP, global::Melnoro.IKPBasis.IKP.IKP2
     {
         private readonly int FHandle;
         private KPState FState;
@@ -41,7 +38,7 @@ namespace Melnoro.Channel.OPC
 
         public KPPriority Priority;
 
-        Thread thread = null;
+        System.Threading.Thread thread = null;
         bool terminated = false;
 
         public bool TUModeOn = false;
@@ -53,7 +50,7 @@ namespace Melnoro.Channel.OPC
         public void StartThread()
         {
             if (thread != null) return;
-            thread = new Thread(Execute);
+            thread = new System.Threading.Thread(Execute);
             thread.IsBackground = true;
             terminated = false;
             thread.Start();

@@ -83,7 +83,7 @@ namespace Melnoro.Channel.OPC
         /// <param name="state"></param>
         /// <param name="error_msg"></param>
         /// <returns></returns>
-        public IKP.IKP2 OpenKP(string kpOpcTag, string password,
+        public global::Melnoro.IKPBasis.IKP.IKP2 OpenKP(string kpOpcTag, string password,
             KPPriority priority, out ICommand.KPCommandState state, out string error_msg)
         {
             // Failures return a NullKP in place of null, with state ERROR and error_msg set.
@@ -113,7 +113,7 @@ namespace Melnoro.Channel.OPC
         /// <param name="state"></param>
         /// <param name="error_msg"></param>
         /// <returns></returns>
-        public IKP.IKP2 OpenKP(int kp_opc_id, string password,
+        public global::Melnoro.IKPBasis.IKP.IKP2 OpenKP(int kp_opc_id, string password,
             KPPriority priority, out ICommand.KPCommandState state, out string error_msg)
         {
             error_msg = string.Empty;

@@ -8,7 +8,7 @@ namespace Melnoro.Channel.OPC
     using System.Linq;
     using System.Reflection;
 
-    using OPC.Data;
+    using global::OPC.Data;
     using System.Text.RegularExpressions;
 
     using OPCBase;
