@@ -5,8 +5,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Text.RegularExpressions;
-using Grid.Common.Billing;
-using Grid.Common.Tools;
 
 namespace GARRIREL
 {

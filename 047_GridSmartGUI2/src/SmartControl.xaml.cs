@@ -73,7 +73,7 @@ namespace Grid.SmartGUI2 {
             // or render pass sees a half-configured control.
             using (sc.Dispatcher.DisableProcessing())
             {
-                var smartGUI = _smartGui.Generate((IProperty)newVal, ref extended);
+                var smartGUI = _smartGui.Generate((IProperty)newVal, out extended);
                 if (smartGUI is ContentControl)
                 {
                     // The inner content is either a Control or a Panel. Each SetVisual overload

@@ -31,7 +31,7 @@ namespace Valnevia.Controls.CenterGroupGui
             if ((byte)value != 0)
                 return stringVal;
             else
-                return Melnoro.Strings.Properties.Resources.CentersDoesNotSelected;
+                return global::Melnoro.Strings.Properties.Resources.CentersDoesNotSelected;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
@@ -39,7 +39,7 @@ namespace Valnevia.Controls.CenterGroupGui
             var tempVal = new bool[8];
             var selVal = value as string;
             // That resource text or null maps back to the empty mask.
-            if (selVal == null || selVal.Equals(Melnoro.Strings.Properties.Resources.CentersDoesNotSelected))
+            if (selVal == null || selVal.Equals(global::Melnoro.Strings.Properties.Resources.CentersDoesNotSelected))
                 return MasksCenters.MaskCentersFromArray(tempVal);
             // Each comma part must be an index 0 to 7; Convert.ToInt32 tolerates the space after
             // the comma. A repeated index toggles the bit off again.
@@ -67,14 +67,14 @@ namespace Valnevia.Controls.CenterGroupGui
                 if ((uint)value != 0)
                     return stringVal;
                 else
-                    return Melnoro.Strings.Properties.Resources.GroupsDoesNotSelected;
+                    return global::Melnoro.Strings.Properties.Resources.GroupsDoesNotSelected;
             }
 
             public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
             {
                 var tempVal = new bool[17];
                 var selVal = value as string;
-                if (selVal == null || selVal.Equals(Melnoro.Strings.Properties.Resources.GroupsDoesNotSelected))
+                if (selVal == null || selVal.Equals(global::Melnoro.Strings.Properties.Resources.GroupsDoesNotSelected))
                     return MasksCenters.MaskGroupsFromArray(tempVal);
                 // Parts must be indices 0 to 16, and a repeated index cancels itself.
                 foreach (var number in selVal.Split(','))

@@ -260,8 +260,8 @@ namespace Melnoro.View.Pages
             _parserContext.XmlnsDictionary.Add(string.Empty, "http://schemas.microsoft.com/winfx/2006/xaml/presentation");
             _parserContext.XmlnsDictionary.Add("x", "http://schemas.microsoft.com/winfx/2006/xaml");
 
-            _parserContext.XmlnsDictionary.Add("smartGui2", "clr-namespace:Grid.SmartGUI2;assembly=Grid.SmartGUI2");
-            _parserContext.XmlnsDictionary.Add("controls", "clr-namespace:Valnevia.Controls;assembly=Valnevia.Controls.Validation");
+            _parserContext.XmlnsDictionary.Add("smartGui2", "clr-namespace:Grid.SmartGUI2;assembly=Melnoro.Library");
+            _parserContext.XmlnsDictionary.Add("controls", "clr-namespace:Valnevia.Controls;assembly=Melnoro.Library");
 
             UpdateExtendedColumns();
         }
