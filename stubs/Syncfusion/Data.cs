@@ -61,3 +61,12 @@ namespace Syncfusion.Data
         }
     }
 }
+
+namespace Syncfusion.Data
+{
+    /// <summary>A comparer told the direction the grid sorts in.</summary>
+    public interface ISortDirection
+    {
+        System.ComponentModel.ListSortDirection SortDirection { get; set; }
+    }
+}

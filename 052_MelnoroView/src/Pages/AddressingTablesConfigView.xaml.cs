@@ -10,7 +10,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Xps;
-using Grid.Libs.Wpf.Attributes;
 using Melnoro.View.Comparers;
 using Syncfusion.UI.Xaml.Grid;
 using Syncfusion.UI.Xaml.Grid.Helpers;
@@ -26,7 +25,6 @@ using Dialogs;
 using Grid;
 using Melnoro.ViewModel.DialogViewModels;
 using Syncfusion.Data;
-using Syncfusion.Data.Extensions;
 using Melnoro.View.Controls.InOutPut;
 #pragma warning disable SA1402 // File may only contain a single type
 #pragma warning disable SA1649 // File name must match first type name

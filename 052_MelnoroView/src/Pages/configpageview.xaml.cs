@@ -11,7 +11,6 @@ namespace Melnoro.View.Pages
     using Telerik.Windows.Controls.TreeView;
     using Telerik.Windows.Controls;
     using Telerik.Windows.DragDrop;
-    using WPF.Controls.Controls;
     using DragEventArgs = Telerik.Windows.DragDrop.DragEventArgs;
     using DragEventHandler = Telerik.Windows.DragDrop.DragEventHandler;
     /// <summary>

@@ -7,12 +7,10 @@ namespace Melnoro.View.Pages
 
     using Melnoro.IKPBasis;
 
-    using Syncfusion.SfChart.WPF;
 
     using Syncfusion.UI.Xaml.Grid;
 
     using Syncfusion.Windows.Controls.Input;
-    using Syncfusion.Windows.Controls.Input.CalendarControl;
 
     using Telerik.Windows.Controls;
 

@@ -1,5 +1,4 @@
 using System.Windows;
-using Melnoro.ViewModel.KP.ShowInput;
 
 namespace Melnoro.View.Controls.InOutPut.PU
 {

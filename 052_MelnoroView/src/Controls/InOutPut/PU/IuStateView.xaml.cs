@@ -3,7 +3,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Melnoro.ViewModel.Credential.Main;
 
 
 #endregion

@@ -4,11 +4,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using Syncfusion.Data.Extensions;
-using Melnoro.Model.KP.InOutPut;
 using Melnoro.ViewModel;
-using Melnoro.ViewModel.Credential.Main;
-using Telerik.Windows.Controls.GridView;
 
 #endregion
 

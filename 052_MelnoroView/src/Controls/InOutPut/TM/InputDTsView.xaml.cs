@@ -1,7 +1,5 @@
 using System;
 using System.Windows;
-using Melnoro.View.InputWindow.Custom;
-using Melnoro.View.Utils;
 
 namespace Melnoro.View.Controls.InOutPut.TM
 {

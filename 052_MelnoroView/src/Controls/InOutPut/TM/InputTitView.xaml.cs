@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using Melnoro.View.InputWindow.Custom;
 
 namespace Melnoro.View.Controls.InOutPut.TM
 {

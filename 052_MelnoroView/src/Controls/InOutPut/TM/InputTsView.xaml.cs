@@ -1,5 +1,4 @@
 using System.Windows;
-using Melnoro.View.InputWindow.Custom;
 
 namespace Melnoro.View.Controls.InOutPut.TM
 {

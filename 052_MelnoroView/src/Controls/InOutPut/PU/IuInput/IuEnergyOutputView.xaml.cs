@@ -1,5 +1,4 @@
 using System.Windows;
-using Melnoro.ViewModel.Controls.InOutput.PU.IuInput;
 using Syncfusion.UI.Xaml.Grid;
 
 namespace Melnoro.View.Controls.InOutPut.PU.IuInput

@@ -3,7 +3,6 @@ using Syncfusion.UI.Xaml.Grid;
 
 namespace Melnoro.View.Controls.InOutPut.PU.IuInput
 {
-    using Melnoro.ViewModel.Controls.InOutput.PU.IuInput;
 
     /// <summary>
     /// Логика взаимодействия для IuInputAnalogView.xaml

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Melnoro.ViewModel.Share.InputToolBar;
 
 
 namespace Melnoro.View.Controls.InOutPut.PU.ModInput

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Melnoro.ViewModel.Controls.InOutput.PU.ModInput;
 using Syncfusion.UI.Xaml.Grid;
 
 namespace Melnoro.View.Controls.InOutPut.PU.ModInput

@@ -5,9 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using Syncfusion.UI.Xaml.Grid;
-using Melnoro.Model.KP.InOutPut;
 using Melnoro.ViewModel;
-using Melnoro.ViewModel.Credential.Main;
 
 #endregion
 

@@ -1,11 +1,7 @@
 using System;
-using Melnoro.Model.PU;
-using Melnoro.ViewModel.PU;
-using Melnoro.ViewModel.PU.SubInput;
 using System.Windows;
 using System.Windows.Controls;
 using Melnoro.ViewModel;
-using Melnoro.ViewModel.Share.InputToolBar;
 
 namespace Melnoro.View.Controls.InOutPut.PU.SubInput
 {

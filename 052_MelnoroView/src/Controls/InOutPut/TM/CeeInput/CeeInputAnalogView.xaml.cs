@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using Melnoro.Model;
-using Melnoro.ViewModel.KP.ShowInput;
 
 namespace Melnoro.View.Controls.InOutPut.TM.CeeInput
 {

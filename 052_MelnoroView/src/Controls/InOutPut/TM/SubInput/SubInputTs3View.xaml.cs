@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Melnoro.ViewModel.TM.SubInput;
 
 namespace Melnoro.View.Controls.InOutPut.TM.SubInput
 {
