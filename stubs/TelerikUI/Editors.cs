@@ -17,10 +17,47 @@ namespace Telerik.Windows.Controls
             DependencyProperty.Register("IsOpen", typeof(bool), typeof(RadSplitButton),
                 new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
 
+        public static readonly DependencyProperty DropDownContentProperty =
+            DependencyProperty.Register("DropDownContent", typeof(object), typeof(RadSplitButton), new PropertyMetadata(null, OnDropDownContentChanged));
+
+        /// <summary>The drop-down content is a logical child, so it finds the button among its parents.</summary>
+        private static void OnDropDownContentChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var button = (RadSplitButton)d;
+            if (e.OldValue != null) button.RemoveLogicalChild(e.OldValue);
+            if (e.NewValue != null) button.AddLogicalChild(e.NewValue);
+        }
+
         public bool IsOpen
         {
             get { return (bool)GetValue(IsOpenProperty); }
             set { SetValue(IsOpenProperty, value); }
+        }
+
+        /// <summary>What the drop-down part shows while IsOpen is set.</summary>
+        public object DropDownContent
+        {
+            get { return GetValue(DropDownContentProperty); }
+            set { SetValue(DropDownContentProperty, value); }
+        }
+    }
+
+    /// <summary>A menu that raises ItemClick for a click on any of its items.</summary>
+    public class RadMenu : Menu
+    {
+        public static readonly RoutedEvent ItemClickEvent =
+            EventManager.RegisterRoutedEvent("ItemClick", RoutingStrategy.Bubble, typeof(Telerik.Windows.RadRoutedEventHandler), typeof(RadMenu));
+
+        public RadMenu()
+        {
+            AddHandler(MenuItem.ClickEvent, new RoutedEventHandler((s, e) =>
+                RaiseEvent(new Telerik.Windows.RadRoutedEventArgs(ItemClickEvent, e.OriginalSource))));
+        }
+
+        public event Telerik.Windows.RadRoutedEventHandler ItemClick
+        {
+            add { AddHandler(ItemClickEvent, value); }
+            remove { RemoveHandler(ItemClickEvent, value); }
         }
     }
 

@@ -192,6 +192,8 @@ namespace Telerik.Windows.Controls
 
 namespace Telerik.Windows
 {
+    public delegate void RadRoutedEventHandler(object sender, RadRoutedEventArgs e);
+
     public class RadRoutedEventArgs : RoutedEventArgs
     {
         public RadRoutedEventArgs()
