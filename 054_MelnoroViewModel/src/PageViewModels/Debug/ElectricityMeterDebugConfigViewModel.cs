@@ -3,7 +3,6 @@ using Grid;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Task;
 using Melnoro.Strings.Properties;
-using Melnoro.ViewModel.Controls;
 
 namespace Melnoro.ViewModel.PageViewModels.Debug
 {
@@ -65,7 +64,7 @@ namespace Melnoro.ViewModel.PageViewModels.Debug
 
         public override TagID Function
         {
-            get { return TagID.Diagnostics; }
+            get { return TagID.FunctionDiagnostics; }
         }
         #endregion
 

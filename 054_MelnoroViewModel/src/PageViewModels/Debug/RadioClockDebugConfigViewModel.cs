@@ -2,7 +2,6 @@ using System;
 using Grid;
 using Melnoro.Model.KP;
 using Melnoro.Strings.Properties;
-using Melnoro.ViewModel.Controls;
 
 namespace Melnoro.ViewModel.PageViewModels.Debug
 {
@@ -44,7 +43,7 @@ namespace Melnoro.ViewModel.PageViewModels.Debug
 
         public override TagID Function
         {
-            get { return TagID.Diagnostics; }
+            get { return TagID.FunctionDiagnostics; }
         }
         #endregion
 

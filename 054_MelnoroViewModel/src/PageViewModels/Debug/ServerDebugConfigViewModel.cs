@@ -4,7 +4,6 @@ using Grid;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Channels;
 using Melnoro.Strings.Properties;
-using Melnoro.ViewModel.Controls;
 
 namespace Melnoro.ViewModel.PageViewModels.Debug
 {
@@ -54,7 +53,7 @@ namespace Melnoro.ViewModel.PageViewModels.Debug
             return tagID == Function;
         }
 
-        public override TagID Function { get { return TagID.Diagnostics; } }
+        public override TagID Function { get { return TagID.FunctionDiagnostics; } }
 
         #endregion
 

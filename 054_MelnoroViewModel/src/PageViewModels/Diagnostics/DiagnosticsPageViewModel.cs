@@ -64,9 +64,9 @@ namespace Melnoro.ViewModel.PageViewModels.Diagnostics
 			base.Cleanup();
 		}
 
-		internal override PageViewModel.PageID ID
+		internal override PageID ID
 		{
-			get { return PageViewModel.PageID.DiagnosticsPage; }
+			get { return PageID.DiagnosticsPage; }
 		}
 
 		#region IPage members
@@ -123,7 +123,7 @@ namespace Melnoro.ViewModel.PageViewModels.Diagnostics
 
 		public override TagID Function
 		{
-			get { return TagID.Diagnostics; }
+			get { return TagID.FunctionDiagnostics; }
 		}
 		#endregion
 

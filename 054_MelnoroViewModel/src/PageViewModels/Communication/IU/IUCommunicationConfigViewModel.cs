@@ -5,7 +5,6 @@ using GalaSoft.MvvmLight.Command;
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP.Channels;
-using Melnoro.Model.KP.Communication;
 using Melnoro.Strings.Properties;
 using Grid;
 using Melnoro.Logic.KP;
@@ -13,13 +12,8 @@ using Melnoro.Model.KP;
 using Melnoro.Model.KP.Controllers;
 using Melnoro.Model.KP.Controllers.Addressing;
 using Melnoro.ViewModel.PageViewModels.Addressing;
-using Melnoro.ViewModel.Services;
-using Melnoro.WpfCommon.Commands;
-using Melnoro.WpfCommon.ViewModel;
 using Length = Melnoro.Basis.Length;
-using Melnoro.Model.KP.Commands;
 using Module = Melnoro.IKPBasis.Module;
-using Melnoro.Basis;
 
 namespace Melnoro.ViewModel.PageViewModels.Communication.IU
 {
@@ -49,7 +43,7 @@ namespace Melnoro.ViewModel.PageViewModels.Communication.IU
 				var factory = new MelnoroPropertyFactory();
 				// The copy is marked as user input, so edits on this page go through the copy
 				// rather than the channel's own instance.
-				_reserveProperty = factory.CreateInstance(tmpReserve.Definition, Grid.Source.UserInput);
+				_reserveProperty = factory.CreateInstance(tmpReserve.Definition, Grid.Source.User);
 				var ranges = tmpReserve.Definition.Ranges;
 				// Ranges whose Min is 0 are left out, so the copy offers a smaller choice than the
 				// original. For example, with ranges of Min 0 and Min 1, only the Min 1 range is

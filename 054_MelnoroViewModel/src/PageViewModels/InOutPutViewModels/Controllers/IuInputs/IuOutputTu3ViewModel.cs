@@ -5,7 +5,6 @@ using System.Linq.Expressions;
 using System.Windows;
 using Grid;
 using Grid.Commands;
-using Grid.Core;
 using GalaSoft.MvvmLight.CommandWpf;
 using CommonServiceLocator;
 using NLog;
@@ -13,7 +12,6 @@ using Melnoro.CfgFiles;
 using Melnoro.Features;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Task.IU;
-using Melnoro.Model.Kernel;
 using Melnoro.Model.Services;
 using Melnoro.Model.Services.AccessLevel;
 using Melnoro.Model.Services.Commands;
@@ -22,7 +20,6 @@ using Melnoro.ViewModel.DialogViewModels;
 using Melnoro.ViewModel.Main;
 using Melnoro.ViewModel.PageViewModels.CurrentMeterings;
 using Melnoro.ViewModel.Utils;
-using DialogResult = Dialogs.DialogResult;
 using Expression = System.Linq.Expressions.Expression;
 using ICommand = System.Windows.Input.ICommand;
 using IP = Grid.IPropertyBase;
@@ -268,7 +265,7 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.IuInpu
         {
             // Failed or cancelled commands, and empty replies, end silently with no message to the
             // operator.
-            if (e.Command.Result != CommandResult.Succeded)
+            if (e.Command.Result != CommandResult.Successed)
                 return;
 
             string command = e.Command.ResultData.Get(PropertyType.CommandLine, string.Empty);

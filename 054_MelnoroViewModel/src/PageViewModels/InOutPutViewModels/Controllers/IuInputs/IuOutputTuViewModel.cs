@@ -15,15 +15,11 @@ using Melnoro.ViewModel.PageViewModels.CurrentMeterings;
 using Melnoro.ViewModel.Utils;
 using System.Collections.Generic;
 using System.Linq;
-using Common.Strings.Localizations;
 using Dialogs;
 using GalaSoft.MvvmLight.Threading;
 using Grid;
 using Grid.Commands;
-using Grid.PCL.Extension;
 using CommonServiceLocator;
-using Melnoro.Common.MathProcesses.Convertors;
-using Melnoro.Model.Services.Commands.Tc.Controller;
 using Melnoro.ViewModel.Main;
 
 namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.IuInputs
@@ -240,7 +236,7 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.IuInpu
         /// <summary> Обработчик завершения команды телеуправления </summary>
         private void OnPrepareCurrentDataCompleted(object sender, ObjectCommandCompleteEventArgs e)
         {
-            if (e.Command.Result != CommandResult.Success)
+            if (e.Command.Result != CommandResult.Successed)
             {
                 return;
             }
