@@ -94,7 +94,7 @@ namespace Melnoro
             {
                 TurnOffIndexing();
                 base.OnStartup(e);
-                LocalizationManager.Manager = new LocalizationManager { ResourceManager = Localization.RadResources.ResourceManager};
+                LocalizationManager.Manager = new LocalizationManager { ResourceManager = global::Localization.RadResources.ResourceManager};
                 // Must run on the UI thread before StartViewModel is built, because its
                 // constructor starts loading on a background task.
                 DispatcherHelper.Initialize(); //инциализация диспетчера для поддержки многопоточности
@@ -122,7 +122,7 @@ namespace Melnoro
                 // The folder is CommonDocuments combined with the ValneviaFolder setting. Any
                 // failure here is only logged, and startup continues.
                 var folder = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments),
-                                                    Properties.Settings.Default.ValneviaFolder);
+                                                    global::Melnoro.Properties.Settings.Default.ValneviaFolder);
 
                 // ORs the flag into the current attributes so the existing ones are kept.
                 System.IO.File.SetAttributes(folder, System.IO.File.GetAttributes(folder) | System.IO.FileAttributes.NotContentIndexed);
