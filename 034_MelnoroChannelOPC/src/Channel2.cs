@@ -54,7 +54,7 @@ namespace Melnoro.Channel.OPC
         /// a turn; -1 means no scan has happened yet.
         /// </summary>
         private int     CurrIndex = -1;
-        private Thread  thread;
+        private System.Threading.Thread  thread;
         private bool    serialMode = true;
         /// <summary>
         /// KP whose command is being sent in serial mode, so Dispose can cancel it and unblock the
@@ -152,12 +152,12 @@ namespace Melnoro.Channel.OPC
             {
                 lock (KP2Map)
                 {
-                    // Each KP is marked ERROR_COMMAND before disposal so a SendCommand still
+                    // Each KP is marked Error before disposal so a SendCommand still
                     // waiting on it returns without sending.
                     foreach (KP2 _kp in KP2Map.Values)
                         try
                         {
-                            _kp.SetState(IKP.KPState.ERROR_COMMAND);
+                            _kp.SetState(global::Melnoro.IKPBasis.IKP.KPState.Error);
                             _kp.Dispose();
                         }
                         catch (Exception dispose_ex)
@@ -438,7 +438,7 @@ namespace Melnoro.Channel.OPC
                 }
                 if (Terminated)
                     return;
-                if (cmd.State == ICommand.KPCommandState.Completed || _kp.KpState == IKP.KPState.ERROR_COMMAND)
+                if (cmd.State == ICommand.KPCommandState.Completed || _kp.KpState == global::Melnoro.IKPBasis.IKP.KPState.Error)
                     return;
                 // Timed out: the command stays queued and the worker is woken to try again.
                 if (!_kp.Connected) // тайм-аут. Не удалось установить связи
@@ -460,7 +460,7 @@ namespace Melnoro.Channel.OPC
         // StartExecute()
         private void StartExecute()
         {
-            thread = new Thread(Execute);
+            thread = new System.Threading.Thread(Execute);
             thread.IsBackground = true;
             thread.Start();
         }
