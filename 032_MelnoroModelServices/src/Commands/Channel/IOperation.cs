@@ -1,5 +1,6 @@
 using System;
 using Melnoro.IKPBasis;
+using ICommand = Melnoro.IKPBasis.ICommand;
 
 namespace Melnoro.Model.Services.Commands.Channel
 {

@@ -1,6 +1,7 @@
 using System;
 using Grid.Commands;
 using Melnoro.IKPBasis;
+using ICommand = Melnoro.IKPBasis.ICommand;
 using Melnoro.Strings.Properties;
 
 namespace Melnoro.Model.Services.Commands.Executor

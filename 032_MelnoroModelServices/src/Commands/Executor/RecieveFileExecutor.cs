@@ -1,6 +1,7 @@
 using Grid;
 using Grid.Commands;
 using Melnoro.IKPBasis;
+using ICommand = Melnoro.IKPBasis.ICommand;
 using Melnoro.Model.Services.Commands.Channel;
 using Melnoro.Strings.Properties;
 

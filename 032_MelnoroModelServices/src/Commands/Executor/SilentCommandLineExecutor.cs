@@ -3,6 +3,7 @@ namespace Melnoro.Model.Services.Commands.Executor
     using Grid;
     using Grid.Commands;
     using Melnoro.IKPBasis;
+    using ICommand = Melnoro.IKPBasis.ICommand;
     using Melnoro.Model.Services.Commands.Channel;
     using Melnoro.Strings.Properties;
     using System;

@@ -1,0 +1,11 @@
+namespace Melnoro.Model.Services.CommonFeatures
+{
+    /// <summary>
+    /// Учитывать ли кавычки: разделители внутри "..." не делят строку (begin - не учитывать, по умолчанию)
+    /// </summary>
+    public enum quoted_tokens
+    {
+        begin,
+        Yes
+    }
+}
