@@ -859,6 +859,48 @@ namespace Melnoro.Model.KP
         }
 
         /// <summary>
+        /// Обновление модели: каналы сервера и всё, что под ними (контроллеры, устройства, входы/выходы)
+        /// </summary>
+        /// <param name="createTemplates">Создать недостающие шаблоны устройств (один раз на адресное пространство)</param>
+        public void Refresh(bool createTemplates)
+        {
+            if (createTemplates && !_createdTemplates)
+            {
+                AddressSpace.TemplatesMeters(true).ToArray();
+                _createdTemplates = true;
+            }
+
+            // New channel models load their own children through the Add event of Children.
+            RefreshBase(this, Children, () => Object.ChildrenOfType(ObjectType.Channel), CreateModelChannelServer, m => m.Object.Definition.Type == ObjectType.Channel);
+            foreach (var channel in Channels().ToArray())
+            {
+                RefreshChannel(channel);
+            }
+            RaisePropertyChanged("Channels");
+        }
+
+        /// <summary>
+        /// Применить к модулю ИУ актуальный шаблон: свойства устройства берутся из шаблона с тем же именем шаблона CSV
+        /// </summary>
+        public void ReloadTemplateIu(Base module)
+        {
+            var meter = (module as AgentMeter)?.Device as Meter;
+            if (meter == null)
+                return;
+
+            var template = Templates()?.TemplatesDeviceIU().TemplateIUByTemplateCsv(meter.TemplateCsv);
+            if (template == null)
+            {
+                _log.Warn("Шаблон {0} для {1} не найден", meter.TemplateCsv, meter.NameView);
+                return;
+            }
+
+            CopyObjects.CopyPropertsObjects(meter.Object, template);
+            RefreshObjectDataIfNeed(meter.Object);
+            RefreshTyped(meter);
+        }
+
+        /// <summary>
         /// Обновление контроллеров
         /// </summary>
         private void RefreshChannel(ChannelServer channel)

@@ -61,7 +61,7 @@ namespace Melnoro.IKPBasis
         /// <returns>true - если <paramref name="tcpPort"/> входит в допустимый диапазон
         /// false - если <paramref name="tcpPort"/> не входит в минимально/максимально возможный диапазон 
         /// </returns>
-        public static bool IsValidTCPPort(int tcpPort)
+        public static bool IsValidTCPPort(this int tcpPort)
         {
             // Inclusive range 1..65535; 0 and negatives are invalid.
             return !(tcpPort < MinTCPPort || tcpPort > MaxTCPPort);

@@ -14,7 +14,7 @@ namespace Melnoro.IKPBasis.CommonExtensions
         /// </summary>
         /// <param name="ms">милисекунды</param>
         /// <returns>формат [Д Ч М С мс] с ненулевым значением</returns>
-        public static string GetInHumanRepresentationFromMs(long ms)
+        public static string GetInHumanRepresentationFromMs(this long ms)
         {
             var interval = ms;
 

@@ -60,20 +60,20 @@ namespace Valnevia.Melnoro.Journals
                 // nothing is added, and the seek still skips the body.
                 switch (Header.Type)
                 {
-                    case global::Melnoro.IKPBasis.Journals.Pke.PKE_Tasks_Compatibility.unsymmetry:
+                    case global::Melnoro.IKPBasis.Journals.Pke.PKE_Tasks_Compatibility.UnSymmetry:
                         _items.Add(new PkeUnSymmetry(m_io, null, null));
                         break;
-                    case global::Melnoro.IKPBasis.Journals.Pke.PKE_Tasks_Compatibility.u_rms:
+                    case global::Melnoro.IKPBasis.Journals.Pke.PKE_Tasks_Compatibility.V_Rms:
                         _items.Add(new PkeURms(m_io, null, null));
                         break;
-                    case global::Melnoro.IKPBasis.Journals.Pke.PKE_Tasks_Compatibility.fluctuations:
-                        // The fluctuations type is parsed with the frequency layout.
+                    case global::Melnoro.IKPBasis.Journals.Pke.PKE_Tasks_Compatibility.Frequency:
+                        // The frequency type is parsed with the frequency layout.
                         _items.Add(new PkeFrequency(m_io, null, null));
                         break;
-                    case global::Melnoro.IKPBasis.Journals.Pke.PKE_Tasks_Compatibility.un_sin:
+                    case global::Melnoro.IKPBasis.Journals.Pke.PKE_Tasks_Compatibility.UniSin:
                         _items.Add(new PkeUnSin(m_io, null, null));
                         break;
-                    case global::Melnoro.IKPBasis.Journals.Pke.PKE_Tasks_Compatibility.diff_u:
+                    case global::Melnoro.IKPBasis.Journals.Pke.PKE_Tasks_Compatibility.DiffV:
                         _items.Add(new PkeDiffU(m_io, null, null));
                         break;
                 }

@@ -22,7 +22,7 @@ namespace Melnoro.CfgFiles.Common.Journals.Utils
         public static DateTime Parse4b(Valnevia.Melnoro.Journals.Time4b time)
         {
             // The year is stored as an offset from 2000, so 24 gives 2024.
-            return new DateTime(time.Year + 2000, time.Mounth, time.Day, time.Hour, time.Minutes, time.Seconds);
+            return new DateTime((int)time.Year + 2000, (int)time.Mounth, (int)time.Day, (int)time.Hour, (int)time.Minutes, (int)time.Seconds);
         }
     }
 }

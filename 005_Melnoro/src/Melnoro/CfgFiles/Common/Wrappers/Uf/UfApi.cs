@@ -7,7 +7,7 @@ namespace Melnoro.CfgFiles.Common.Wrappers.Uf
   using System.Linq;
   using System.Text;
   using NLog;
-  using static Extensions;
+  using static Melnoro.CfgFiles.Common.Extensions;
 
   [DebuggerDisplay("Type={TypeConfig} State={State} Len={LengthData}")]
   public class UfHeader
