@@ -17,9 +17,9 @@ namespace GARRIREL
             if (Text == null) return "";
 
             StringBuilder sb = new StringBuilder(Text);
-            for (int i = 2; i < Text.Length; i++)
+            for (int i = 2; i < sb.Length; i++)
             {
-                if ((Text[i] != ' ') && (Text[i - 1] != ' ') && (Text[i - 2] != ' '))
+                if ((sb[i] != ' ') && (sb[i - 1] != ' ') && (sb[i - 2] != ' '))
                     sb.Insert(i, ' ');
             }
 
