@@ -79,7 +79,7 @@ namespace Melnoro.CfgFiles.Common.Lorap
                 // Уровень доступа
                 binWriter.Write((Byte)acc.Level);
 
-                for (int i = 0; i < 5; i++)
+                for (int i = 0; i < 7; i++)
                     binWriter.Write((UInt16) 0xFFFF);
 
                 // Имя
@@ -90,7 +90,7 @@ namespace Melnoro.CfgFiles.Common.Lorap
                 for (Int32 i = 0; i < size; i++)
                     binWriter.Write((Byte)0);
             }
-            return false;
+            return true;
         }
 
         private String TrimString(Byte[] bytesStr)

@@ -1,0 +1,84 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Melnoro.CfgFiles.Common.Lorap;
+using Melnoro.CfgFiles.Common.Wrappers;
+using Melnoro.CfgFiles.Common.Wrappers.MelnoroProject;
+using Xunit;
+
+namespace Melnoro.Tests.CfgFiles
+{
+    public class ContainersTests : IDisposable
+    {
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "melnoro-cfg-" + Guid.NewGuid().ToString("N"));
+
+        public ContainersTests()
+        {
+            Directory.CreateDirectory(_dir);
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(_dir, true); } catch (IOException) { }
+        }
+
+        [Fact]
+        public void TgzPackageKeepsFilesAndTheirModesThroughTarGz()
+        {
+            var package = new TgzPackage("/tmp/cfg.tar.gz");
+            package.AddFile("./TM/link.ini", Encoding.ASCII.GetBytes("[LINK]\nA=1\n"), Convert.ToInt32("600", 8));
+            package.AddFile("./etc/netstart", Encoding.ASCII.GetBytes("#!/bin/sh\n"));
+            var file = Path.Combine(_dir, "pkg", "cfg.tar.gz");
+            Assert.True(package.SavePackage(file, true));
+
+            var loaded = new TgzPackage("/tmp/cfg.tar.gz");
+            Assert.True(loaded.LoadPackage(file, true));
+            Assert.Equal(2, loaded.CountFiles());
+            Assert.Equal("[LINK]\nA=1\n", Encoding.ASCII.GetString(loaded.GetFile("./TM/link.ini")));
+            Assert.Equal(Convert.ToInt32("600", 8), loaded.GetChmod("TM/link.ini"));
+            Assert.Equal("#!/bin/sh\n", Encoding.ASCII.GetString(loaded.GetFile("./etc/netstart")));
+        }
+
+        [Fact]
+        public void LorapAccountsReadBackAsWritten()
+        {
+            var accounts = new[]
+            {
+                new Account { Username = "admin", Password = "12345678", Level = AccessLevel.High },
+                new Account { Username = "engineer", Password = "87654321", Level = AccessLevel.Low }
+            };
+            var stream = new MemoryStream();
+            Assert.True(new Lorap().SaveAccounts(stream, accounts));
+            Assert.Equal(2 * 64, stream.Length);
+
+            stream.Position = 0;
+            var read = new Lorap().GetAccounts(stream).ToList();
+            Assert.Equal("admin", read[0].Username);
+            Assert.Equal(AccessLevel.High, read[0].Level);
+            Assert.Equal("engineer", read[1].Username);
+            Assert.Equal(AccessLevel.Low, read[1].Level);
+            // The stored password is the 32-byte expansion of the written one.
+            Assert.StartsWith("87654321", read[1].Password);
+            Assert.Equal("User2", read[2].Username);
+        }
+
+        [Fact]
+        public void ProjectSettingsSurviveSaveAndLoad()
+        {
+            var file = Path.Combine(_dir, "Project.config");
+            var config = new ConfigurationProject();
+            config.AppConfig_OPCChannelV5_Host = "127.0.0.1";
+            config.AppConfig_OPCChannelV5_PortNumber = 7090;
+            config.AppConfig_TM = false;
+            Assert.True(config.Save(file));
+
+            var loaded = new ConfigurationProject();
+            Assert.True(loaded.Load(file));
+            Assert.Equal("127.0.0.1", loaded.AppConfig_OPCChannelV5_Host);
+            Assert.Equal(7090, loaded.AppConfig_OPCChannelV5_PortNumber);
+            Assert.False(loaded.AppConfig_TM);
+            Assert.False(new ConfigurationProject().Load(Path.Combine(_dir, "missing.config")));
+        }
+    }
+}

@@ -1,0 +1,94 @@
+using System;
+using System.IO;
+using Melnoro.CfgFiles.Common.Journals.Utils;
+using Valnevia.Melnoro.Journals;
+using Xunit;
+
+namespace Melnoro.Tests.CfgFiles
+{
+    public class JournalsTests
+    {
+        private static byte[] KpJournalBytes()
+        {
+            var ms = new MemoryStream();
+            var w = new BinaryWriter(ms);
+            w.Write((byte)2); w.Write((byte)1); w.Write(new byte[2]);
+            for (var i = 0; i < 8; i++) w.Write(i);
+            w.Write(1);      // last record
+            w.Write(20);     // record size
+            w.Write(100);    // max records
+            w.Write(2);      // count
+            w.Write(new byte[14]);
+            w.Write((ushort)0xBEEF);
+            // record 1: 1.5 s after 1600000000, summer, local, zone +3
+            w.Write(1600000000u); w.Write((ushort)500);
+            w.Write((byte)0xA3);  // Su=1 Dev=0 IsLocal=1 SelfTz=0 TzValue=3
+            w.Write((byte)0x00);
+            w.Write(7); w.Write((0x0012 << 16) | 0x0101); w.Write(0xCAFEu);
+            // record 2
+            w.Write(1600000060u); w.Write((ushort)0); w.Write((byte)0); w.Write((byte)0);
+            w.Write(8); w.Write(0x0202); w.Write(0u);
+            return ms.ToArray();
+        }
+
+        [Fact]
+        public void KpJournalReadsHeaderAndRingOrderedRecords()
+        {
+            var journal = KpJournal.FromFile(KpJournalBytes());
+            Assert.Equal(2, journal.Header.Version);
+            Assert.Equal(7, journal.Header.FirstRecord[7]);
+            Assert.Equal(0xBEEF, journal.Header.Crc);
+            Assert.Equal(2, journal.Items.Count);
+
+            var first = journal.Items[0];
+            Assert.Equal(1600000000u, first.TimeRecord.Ut);
+            Assert.Equal(500, first.TimeRecord.Ms);
+            Assert.True(first.TimeRecord.Su);
+            Assert.False(first.TimeRecord.Dev);
+            Assert.True(first.TimeRecord.IsLocal);
+            Assert.Equal(3ul, first.TimeRecord.TzValue);
+            Assert.Equal(7, first.SourceCode);
+            Assert.Equal(0x0101, first.Code);
+            Assert.Equal(0x12, first.CodeData);
+            // Slots count back from the last record and wrap to the end of the ring.
+            Assert.Equal(1, first.Id);
+            Assert.Equal(100 + 1 - 1, journal.Items[1].Id);
+            Assert.Null(KpJournal.FromFile((byte[])null));
+        }
+
+        [Fact]
+        public void IvkeJournalDecodesPackedDateOfItsEvents()
+        {
+            var ms = new MemoryStream();
+            var w = new BinaryWriter(ms);
+            w.Write(new byte[] { 1, 2, 3, 4 }); w.Write(0u); w.Write((ushort)64);
+            w.Write((ushort)6);   // events only
+            w.Write((ushort)11); w.Write((ushort)11); w.Write(10u);
+            w.Write(1u);          // one record
+            w.Write(0u);
+            for (var i = 0; i < 8; i++) w.Write(0u);
+            w.Write(new byte[3]); w.Write((byte)0);
+            // event: 2024-05-17 13:45:30, then 250 ms, summer
+            w.Write((byte)0x5A); w.Write((ushort)0x0102); w.Write((ushort)9);
+            uint packed = 30u | (45u << 6) | (13u << 12) | (17u << 17) | (5u << 22) | (24u << 26);
+            w.Write(packed);
+            w.Write((ushort)(250 | (1 << 10)));
+
+            var journal = IvkeJournal.FromFile(ms.ToArray());
+            Assert.Null(journal.CorrItems);
+            var item = Assert.Single(journal.Items);
+            Assert.Equal(0x0102, item.Address);
+            Assert.Equal(new DateTime(2024, 5, 17, 13, 45, 30), TimeX.Parse4b(item.Time4b));
+            Assert.Equal(250ul, item.MsAndSeason.Msec);
+            Assert.True(item.MsAndSeason.Su);
+        }
+
+        [Fact]
+        public void ShortJournalFailsInsteadOfInventingRecords()
+        {
+            var bytes = KpJournalBytes();
+            Array.Resize(ref bytes, bytes.Length - 5);
+            Assert.Throws<EndOfStreamException>(() => KpJournal.FromFile(bytes));
+        }
+    }
+}
