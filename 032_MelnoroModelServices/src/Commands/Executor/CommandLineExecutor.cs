@@ -3,6 +3,7 @@ namespace Melnoro.Model.Services.Commands.Executor
     using Grid;
     using Grid.Commands;
     using Melnoro.IKPBasis;
+    using Melnoro.IKPBasis.KP;
     using Melnoro.Model.Services.Commands.Channel;
     using Melnoro.Strings.Properties;
     using System;
@@ -20,7 +21,7 @@ namespace Melnoro.Model.Services.Commands.Executor
         private long? _timeoutWaitMs;
         private readonly string _commandLine;
 
-        public CommandLineExecutor(IObjectCommand command, IChannel channel) : base(CommandType.C_COMMAND_LINE, command, channel)
+        public CommandLineExecutor(IObjectCommand command, IChannel channel) : base(CommandType.ExecuteCommandLine, command, channel)
         {
             // A missing command line becomes an empty string and is still sent.
             this._commandLine = command.CommandData.Get<string>(PropertyType.CMD_STR_CMDLINE, string.Empty);
@@ -35,19 +36,19 @@ namespace Melnoro.Model.Services.Commands.Executor
         {
             lock (base.Guard)
             {
-                // Under the guard, only a command still in Created with no operation running is
+                // Under the guard, only a command still Waiting with no operation running is
                 // started, so a repeated Run call never starts the command twice.
-                if (((base.Command.Result == CommandResult.Created) && (base.Operation == null)))
+                if (((base.Command.Result == CommandResult.Waiting) && (base.Operation == null)))
                 {
                     base.Run();
                     if (this._timeoutWaitMs.HasValue)
                     {
-                        reserveType hotReserveType = base.HotReserveType;
+                        KP_HotReserveType hotReserveType = base.HotReserveType;
                         base.Operation = base.Channel.BeginExecuteCmdWithExTimeout(this._commandLine, true, false, this._timeoutWaitMs.Value, new EventHandler<OperationStateChangedArgs>(this.OnStateChanged), hotReserveType);
                     }
                     else
                     {
-                        reserveType hotReserveType = base.HotReserveType;
+                        KP_HotReserveType hotReserveType = base.HotReserveType;
                         base.Operation = base.Channel.BeginExecuteCmd(this._commandLine, true, false, new EventHandler<OperationStateChangedArgs>(this.OnStateChanged), hotReserveType);
                     }
                 }
@@ -69,7 +70,7 @@ namespace Melnoro.Model.Services.Commands.Executor
             base.Command.SetState(args.Operation.State.ToCommandResult(), message, args.Operation.Progress);
             if (base.Command.IsCompleted())
             {
-                if (base.Command.Result == CommandResult.Success)
+                if (base.Command.Result == CommandResult.Successed)
                 {
                     // Device output is stored only on success; a failed command leaves no output
                     // in the result data.
