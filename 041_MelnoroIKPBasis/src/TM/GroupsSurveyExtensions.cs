@@ -106,39 +106,39 @@ namespace Melnoro.IKPBasis.TM
 			// Group titles are fixed strings for 1 to 16 and the general poll.
 			switch (groupsSurvey)
 			{
-				case GroupsSurvey.General:
+				case GroupsSurvey.GENERAL:
 					return GroupsSurveyExtensions.GroupsSurveyCommon;
-				case GroupsSurvey.Group1:
+				case GroupsSurvey.GROUP1:
 					return GroupsSurveyExtensions.GroupsSurveyGroup1;
-				case GroupsSurvey.Group2:
+				case GroupsSurvey.GROUP2:
 					return GroupsSurveyExtensions.GroupsSurveyGroup2;
-				case GroupsSurvey.Group3:
+				case GroupsSurvey.GROUP3:
 					return GroupsSurveyExtensions.GroupsSurveyGroup3;
-				case GroupsSurvey.Group4:
+				case GroupsSurvey.GROUP4:
 					return GroupsSurveyExtensions.GroupsSurveyGroup4;
-				case GroupsSurvey.Group5:
+				case GroupsSurvey.GROUP5:
 					return GroupsSurveyExtensions.GroupsSurveyGroup5;
-				case GroupsSurvey.Group6:
+				case GroupsSurvey.GROUP6:
 					return GroupsSurveyExtensions.GroupsSurveyGroup6;
-				case GroupsSurvey.Group7:
+				case GroupsSurvey.GROUP7:
 					return GroupsSurveyExtensions.GroupsSurveyGroup7;
-				case GroupsSurvey.Group8:
+				case GroupsSurvey.GROUP8:
 					return GroupsSurveyExtensions.GroupsSurveyGroup8;
-				case GroupsSurvey.Group9:
+				case GroupsSurvey.GROUP9:
 					return GroupsSurveyExtensions.GroupsSurveyGroup9;
-				case GroupsSurvey.Group10:
+				case GroupsSurvey.GROUP10:
 					return GroupsSurveyExtensions.GroupsSurveyGroup10;
-				case GroupsSurvey.Group11:
+				case GroupsSurvey.GROUP11:
 					return GroupsSurveyExtensions.GroupsSurveyGroup11;
-				case GroupsSurvey.Group12:
+				case GroupsSurvey.GROUP12:
 					return GroupsSurveyExtensions.GroupsSurveyGroup12;
-				case GroupsSurvey.Group13:
+				case GroupsSurvey.GROUP13:
 					return GroupsSurveyExtensions.GroupsSurveyGroup13;
-				case GroupsSurvey.Group14:
+				case GroupsSurvey.GROUP14:
 					return GroupsSurveyExtensions.GroupsSurveyGroup14;
-				case GroupsSurvey.Group15:
+				case GroupsSurvey.GROUP15:
 					return GroupsSurveyExtensions.GroupsSurveyGroup15;
-				case GroupsSurvey.Group16:
+				case GroupsSurvey.GROUP16:
 					return GroupsSurveyExtensions.GroupsSurveyGroup16;
 				// Any value without a title returns an empty string, not the enum name, unlike the
 				// server names.

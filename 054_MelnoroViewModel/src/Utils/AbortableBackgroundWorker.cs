@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using System.Threading;
-using Thread = System.Threading.Thread;
 
 namespace Melnoro.ViewModel.Utils
 {
@@ -13,10 +12,10 @@ namespace Melnoro.ViewModel.Utils
         /// Set on the worker thread when the work starts; Abort only has an effect while this is
         /// non-null.
         /// </summary>
-        private Thread _workerThread; 
+        private System.Threading.Thread _workerThread; 
         protected override void OnDoWork(DoWorkEventArgs e)
         {
-            _workerThread = Thread.CurrentThread;
+            _workerThread = System.Threading.Thread.CurrentThread;
             try
             {
                 base.OnDoWork(e);
@@ -28,7 +27,7 @@ namespace Melnoro.ViewModel.Utils
                 e.Cancel = true; //We must set Cancel property to true!
                 // Without ResetAbort the ThreadAbortException is rethrown at the end of the catch
                 // block and escapes the worker.
-                Thread.ResetAbort(); //Prevents ThreadAbortException propagation
+                System.Threading.Thread.ResetAbort(); //Prevents ThreadAbortException propagation
             } 
         } 
         /// <summary>

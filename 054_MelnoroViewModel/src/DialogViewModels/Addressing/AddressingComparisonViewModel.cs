@@ -13,6 +13,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
+using Melnoro.Model.Services.Addressing.Interfaces;
 
 namespace Melnoro.ViewModel.DialogViewModels.Addressing
 {

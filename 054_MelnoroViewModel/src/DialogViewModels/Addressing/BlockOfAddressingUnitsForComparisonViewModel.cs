@@ -4,6 +4,7 @@ using System.Linq;
 using GalaSoft.MvvmLight;
 using Melnoro.CfgFiles.Common.Addressing;
 using Melnoro.IKPBasis.CommonExtensions.EnumerableExtensions;
+using Melnoro.Model.Services.Addressing.Interfaces;
 
 namespace Melnoro.ViewModel.DialogViewModels.Addressing
 {

@@ -1,6 +1,7 @@
 using Melnoro.CfgFiles.Common.Addressing;
 using Melnoro.IKPBasis.ObjId;
 using GalaSoft.MvvmLight;
+using Melnoro.Model.Services.Addressing.Interfaces;
 
 namespace Melnoro.ViewModel.DialogViewModels.Addressing
 {

@@ -3,7 +3,6 @@ using Microsoft.Win32;
 using Melnoro.IKPBasis.KP;
 using Melnoro.IKPBasis.MelnoroProject;
 using Melnoro.Model.KP;
-using ValueTypes = Melnoro.IKPBasis.MelnoroProject.ValueTypes;
 
 namespace Melnoro.ViewModel.DialogViewModels.ConfiguratorConfiguration
 {

@@ -55,7 +55,7 @@ namespace Melnoro.ViewModel.PageViewModels.Journals
         {
         }
 
-        public override bool FunctionSupported(TagID tagID = TagID.NONE)
+        public override bool FunctionSupported(TagID tagID = TagID.None)
         {
             return tagID == Function;
         }
@@ -242,17 +242,17 @@ namespace Melnoro.ViewModel.PageViewModels.Journals
             // must come last, because it closes the final domain.
             Domains = new Builder()
                 .Domain("Кп")
-                    .Declaration("Журнал событий", CfgFiles.Common.Journals.JournalType.Events)
-                    .Declaration("Журнал СОЕВ", CfgFiles.Common.Journals.JournalType.Tdiff)
+                    .Declaration("Журнал событий", JournalType.Events)
+                    .Declaration("Журнал СОЕВ", JournalType.Tdiff)
                 .Domain("ИВКЭ")
-                    .Declaration("Журнал событий", CfgFiles.Common.Journals.JournalType.EventsIvke)
-                    .Declaration("Журнал СОЕВ", CfgFiles.Common.Journals.JournalType.TdiffIvke)
+                    .Declaration("Журнал событий", JournalType.EventsIvke)
+                    .Declaration("Журнал СОЕВ", JournalType.TdiffIvke)
                 .Domain("ПКЭ")
-                    .Declaration("Отлконения напряжения", CfgFiles.Common.Journals.JournalType.PkeDiff)
-                    .Declaration("Отклонения частоты", CfgFiles.Common.Journals.JournalType.PkeFreq)
-                    .Declaration("Несинусоидальность", CfgFiles.Common.Journals.JournalType.PkeSin)
-                    .Declaration("Симметричные составляющие", CfgFiles.Common.Journals.JournalType.PkeSymm)
-                    .Declaration("Провалы и перенапряжения", CfgFiles.Common.Journals.JournalType.PkeRms)
+                    .Declaration("Отлконения напряжения", JournalType.PkeDiff)
+                    .Declaration("Отклонения частоты", JournalType.PkeFreq)
+                    .Declaration("Несинусоидальность", JournalType.PkeSin)
+                    .Declaration("Симметричные составляющие", JournalType.PkeSymm)
+                    .Declaration("Провалы и перенапряжения", JournalType.PkeRms)
                 .Build();
         }
 
@@ -277,9 +277,9 @@ namespace Melnoro.ViewModel.PageViewModels.Journals
             }
         }
 
-        public ICommand Upload => upload ?? (upload = new MelnoroCommand<CfgFiles.Common.Journals.JournalType>(UploadJournal));
+        public ICommand Upload => upload ?? (upload = new MelnoroCommand<JournalType>(UploadJournal));
 
-        public bool UploadJournal(CfgFiles.Common.Journals.JournalType type, out byte[] result)
+        public bool UploadJournal(JournalType type, out byte[] result)
         {
             var agentController = Service.GetInstance<ViewModelState>().GetFirstSelectedAgentController();
 
@@ -290,7 +290,7 @@ namespace Melnoro.ViewModel.PageViewModels.Journals
             return IECConnectionService.ReadFile(agentController as AgentControllerIEC, (int) type, hotReserveType, out result);
         }
 
-        private void UploadJournal(CfgFiles.Common.Journals.JournalType type)
+        private void UploadJournal(JournalType type)
         {
             var vm = new SimpleProgressViewModel(20);
 
@@ -304,7 +304,7 @@ namespace Melnoro.ViewModel.PageViewModels.Journals
                     {
                         // Only the KP event and time-correction journals are gzipped tar files.
                         // All other types are parsed as received.
-                        if (type == CfgFiles.Common.Journals.JournalType.Events || type == CfgFiles.Common.Journals.JournalType.Tdiff)
+                        if (type == JournalType.Events || type == JournalType.Tdiff)
                         {
                             using (var ms = new MemoryStream(result))
                             using (var gz = new GZipStream(ms, CompressionMode.Decompress))
@@ -349,21 +349,21 @@ namespace Melnoro.ViewModel.PageViewModels.Journals
         /// <summary>
         /// PKE types fall through to an empty list, so loading them shows no records.
         /// </summary>
-        private ICollection Exe(byte[] buffer, CfgFiles.Common.Journals.JournalType type)
+        private ICollection Exe(byte[] buffer, JournalType type)
         {
             switch (type)
             {
-                case CfgFiles.Common.Journals.JournalType.EventsIvke:
-                case CfgFiles.Common.Journals.JournalType.TdiffIvke:
+                case JournalType.EventsIvke:
+                case JournalType.TdiffIvke:
                     var journal2 = new IvkeJournal(new KaitaiStream(buffer));
-                    if (type == CfgFiles.Common.Journals.JournalType.EventsIvke)
+                    if (type == JournalType.EventsIvke)
                         return new List<object>(journal2.Items.Select(i => new IvkeEvent(i)));
                     return new List<object>(journal2.CorrItems.Select(i => new IvkeTdiff(i)));
 
-                case CfgFiles.Common.Journals.JournalType.Events:
-                case CfgFiles.Common.Journals.JournalType.Tdiff:
+                case JournalType.Events:
+                case JournalType.Tdiff:
                     var items1 = new KpJournal(new KaitaiStream(buffer)).Items;
-                    if (type == CfgFiles.Common.Journals.JournalType.Events)
+                    if (type == JournalType.Events)
                         return new List<object>(items1.Select(i => new KpEvent(i)));
                     return new List<object>(items1.Select(i => new KpTdiff(i)));
             }
@@ -376,7 +376,7 @@ namespace Melnoro.ViewModel.PageViewModels.Journals
             get { return PageID.Journal; }
         }
 
-        public override bool FunctionSupported(TagID tagID = TagID.NONE)
+        public override bool FunctionSupported(TagID tagID = TagID.None)
         {
             return tagID == Function;
         }
@@ -399,7 +399,7 @@ namespace Melnoro.ViewModel.PageViewModels.Journals
     {
         public string Title { get; set; }
 
-        public CfgFiles.Common.Journals.JournalType Type { get; set; }
+        public JournalType Type { get; set; }
     }
 
     /// <summary>
@@ -435,7 +435,7 @@ namespace Melnoro.ViewModel.PageViewModels.Journals
             return this;
         }
 
-        public Builder Declaration(string title, CfgFiles.Common.Journals.JournalType type)
+        public Builder Declaration(string title, JournalType type)
         {
             var declaration = new JournalDeclaration
                               {

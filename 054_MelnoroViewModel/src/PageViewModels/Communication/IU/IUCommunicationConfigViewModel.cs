@@ -12,8 +12,6 @@ using Melnoro.Model.KP;
 using Melnoro.Model.KP.Controllers;
 using Melnoro.Model.KP.Controllers.Addressing;
 using Melnoro.ViewModel.PageViewModels.Addressing;
-using Length = Melnoro.Basis.Length;
-using Module = Melnoro.IKPBasis.Module;
 
 namespace Melnoro.ViewModel.PageViewModels.Communication.IU
 {

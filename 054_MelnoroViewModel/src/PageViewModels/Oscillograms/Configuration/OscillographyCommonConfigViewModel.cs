@@ -427,10 +427,10 @@ namespace Melnoro.ViewModel.PageViewModels.Oscillograms.Configuration
 
         public bool Group16ForSent
         {
-            get { return MaskSending.HasFlag(OscillogramsNumericGroup.Group12); }
+            get { return MaskSending.HasFlag(OscillogramsNumericGroup.Group16); }
             set
             {
-                MaskSending = GetUpdatedMaskActivity(MaskSending, value, OscillogramsNumericGroup.Group12);
+                MaskSending = GetUpdatedMaskActivity(MaskSending, value, OscillogramsNumericGroup.Group16);
                 RaisePropertyChanged(() => Group16ForSent);
             }
         }
