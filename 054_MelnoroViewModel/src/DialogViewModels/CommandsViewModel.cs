@@ -7,6 +7,7 @@ using Melnoro.Model.Services.Commands;
 using Melnoro.IKPBasis.KP;
 using Grid;
 using NLog;
+using Valnevia.Controls.Smart.ViewModel;
 
 namespace Melnoro.ViewModel.DialogViewModels
 {

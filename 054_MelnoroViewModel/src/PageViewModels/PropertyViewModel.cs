@@ -7,6 +7,7 @@ using System.ComponentModel;
 using CommonServiceLocator;
 using Melnoro.Model.KP.Objects.Properties;
 using Melnoro.Model.KP;
+using Valnevia.Controls.Smart.ViewModel;
 
 namespace Melnoro.ViewModel.PageViewModels
 {

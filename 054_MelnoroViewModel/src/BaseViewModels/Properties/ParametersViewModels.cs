@@ -3,6 +3,7 @@ using Melnoro.Model.KP;
 using Melnoro.Model.KP.Objects.Properties;
 using System.Collections.ObjectModel;
 using GalaSoft.MvvmLight;
+using Valnevia.Controls.Smart.ViewModel;
 
 namespace Melnoro.ViewModel.BaseViewModels.Properties
 {
