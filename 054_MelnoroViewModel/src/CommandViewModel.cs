@@ -344,9 +344,9 @@ namespace Melnoro.ViewModel
       get { return Locator.GetInstance<ConfigViewModel>(); }
     }
 
-    private ComponentConfigViewModel ComponentsConfigVM
+    private ComponentsConfigViewModel ComponentsConfigVM
     {
-      get { return Locator.GetInstance<ComponentConfigViewModel>(); }
+      get { return Locator.GetInstance<ComponentsConfigViewModel>(); }
     }
 
     private ViewModelState StateVM

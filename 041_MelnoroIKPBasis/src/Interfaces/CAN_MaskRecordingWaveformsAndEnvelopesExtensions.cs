@@ -11,7 +11,7 @@ namespace Melnoro.IKPBasis.Interfaces
 		/// Same rule as the oscillography mask: bits are removed by subtraction only when all of
 		/// them are set, so a partly set mask is left unchanged.
 		/// </summary>
-		public static CAN_MaskRecordingWaveformsAndEnvelopes GetUpdateValue(CAN_MaskRecordingWaveformsAndEnvelopes srcData, bool offOn, CAN_MaskRecordingWaveformsAndEnvelopes mask)
+		public static CAN_MaskRecordingWaveformsAndEnvelopes GetUpdateValue(this CAN_MaskRecordingWaveformsAndEnvelopes srcData, bool offOn, CAN_MaskRecordingWaveformsAndEnvelopes mask)
 		{
 			if (offOn)
 				srcData |= mask;

@@ -14,7 +14,7 @@ namespace Melnoro.IKPBasis.Interfaces
 		/// Sets or clears the mask bits; clearing is skipped unless all mask bits are present,
 		/// since subtraction would otherwise borrow into other bits.
 		/// </summary>
-		public static PossibilityInterfaceInOscillographyTask GetUpdateValue(PossibilityInterfaceInOscillographyTask srcData, bool offOn, PossibilityInterfaceInOscillographyTask mask)
+		public static PossibilityInterfaceInOscillographyTask GetUpdateValue(this PossibilityInterfaceInOscillographyTask srcData, bool offOn, PossibilityInterfaceInOscillographyTask mask)
 		{
 			if (offOn)
 				srcData |= mask;

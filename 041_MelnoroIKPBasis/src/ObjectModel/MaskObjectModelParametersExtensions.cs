@@ -36,7 +36,7 @@ namespace Melnoro.IKPBasis.ObjectModel
             return srcData.HasFlag(mask);
         }
 
-        public static MaskObjectModelParameters GetUpdateValue(MaskObjectModelParameters srcData, bool offOn, MaskObjectModelParameters mask)
+        public static MaskObjectModelParameters GetUpdateValue(this MaskObjectModelParameters srcData, bool offOn, MaskObjectModelParameters mask)
         {
             if (offOn) srcData |= mask;
             else if (srcData.HasFlag(mask)) srcData = (MaskObjectModelParameters)((UInt64)srcData - (UInt64)mask);

@@ -26,7 +26,7 @@ namespace Melnoro.IKPBasis.Oscillograms
         /// <param name="offOn">Вкл/Выкл. канал <paramref name="mask"/></param>
         /// <param name="mask">Позиция flag-а</param>
         /// <returns>Обновленное значение <see cref="EnvelopeMaskChannels"/></returns>
-        public static EnvelopeMaskChannels GetUpdateValue(EnvelopeMaskChannels srcData, bool offOn, EnvelopeMaskChannels mask)
+        public static EnvelopeMaskChannels GetUpdateValue(this EnvelopeMaskChannels srcData, bool offOn, EnvelopeMaskChannels mask)
         {
             var newMask = srcData;
             if (offOn)

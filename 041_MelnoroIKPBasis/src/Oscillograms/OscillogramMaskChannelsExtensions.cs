@@ -29,7 +29,7 @@ namespace Melnoro.IKPBasis.Oscillograms
         /// <param name="offOn">Вкл/Выкл. канал <paramref name="mask"/></param>
         /// <param name="mask">Канал</param>
         /// <returns>Обновленное значение <see cref="OscillogramMaskChannels"/></returns>
-        public static OscillogramMaskChannels GetUpdateValue(OscillogramMaskChannels srcData, bool offOn, OscillogramMaskChannels mask)
+        public static OscillogramMaskChannels GetUpdateValue(this OscillogramMaskChannels srcData, bool offOn, OscillogramMaskChannels mask)
         {
             var newMask = srcData;
             if (offOn)

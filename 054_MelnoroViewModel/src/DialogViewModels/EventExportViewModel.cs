@@ -108,7 +108,7 @@ namespace Melnoro.ViewModel.DialogViewModels
             get
             {
                 return _exportCommand ?? (_exportCommand = new MelnoroCommand(
-                                                                () => { }, CanExport
+                                                                Export, CanExport
                                                              ));
             }
         }
@@ -126,7 +126,7 @@ namespace Melnoro.ViewModel.DialogViewModels
             get
             {
                 return _openCommand ?? (_openCommand = new MelnoroCommand(
-                                                                () => { }, CanOpen
+                                                                Open, CanOpen
                                                              ));
             }
         }
@@ -145,7 +145,7 @@ namespace Melnoro.ViewModel.DialogViewModels
             get
             {
                 return _copyCommand ?? (_copyCommand = new MelnoroCommand(
-                                                                () => { }, CanCopy
+                                                                Copy, CanCopy
                                                              ));
             }
         }
@@ -156,6 +156,78 @@ namespace Melnoro.ViewModel.DialogViewModels
         private bool CanCopy()
         {
             return !string.IsNullOrWhiteSpace(_exportedFilePath);
+        }
+
+        /// <summary>
+        /// Запрашивает файл и пишет в него отмеченный журнал (CSV, разделитель ";"); при
+        /// нескольких отмеченных журналах каждый пишется рядом, в файл с именем журнала.
+        /// </summary>
+        private void Export()
+        {
+            var logs = Logs.Where(l => l.IsCheck).ToList();
+            var first = logs.First();
+            var dialog = Dialogs.Service.SaveFileDialogService("CSV (*.csv)|*.csv", 1, "csv", first.Name + ".csv");
+            if (!dialog.Confirmed)
+                return;
+            ClearSavedFileNames();
+            foreach (var log in logs)
+            {
+                var fileName = logs.Count == 1
+                    ? dialog.FileName
+                    : Path.Combine(Path.GetDirectoryName(dialog.FileName) ?? string.Empty,
+                        Path.GetFileNameWithoutExtension(dialog.FileName) + " - " + log.Name + ".csv");
+                ExportLog(log, fileName);
+                SaveFileName(fileName);
+            }
+        }
+
+        /// <summary>
+        /// Журнал в CSV: строка заголовка из имен свойств записи, затем по строке на запись.
+        /// Берутся открытые свойства простых типов (строки, числа, даты, перечисления).
+        /// </summary>
+        public static void ExportLog(EventLogsChecker log, string fileName)
+        {
+            var records = (log.Events ?? Enumerable.Empty<object>()).ToList();
+            var properties = records.Count == 0
+                ? new System.Reflection.PropertyInfo[0]
+                : records[0].GetType().GetProperties()
+                    .Where(p => p.CanRead && p.GetIndexParameters().Length == 0 && IsSimple(p.PropertyType))
+                    .ToArray();
+            using (var writer = new StreamWriter(fileName, false, System.Text.Encoding.UTF8))
+            {
+                writer.WriteLine(string.Join(";", properties.Select(p => Escape(p.Name))));
+                foreach (var record in records)
+                    writer.WriteLine(string.Join(";", properties.Select(p => Escape(Convert.ToString(p.GetValue(record, null))))));
+            }
+        }
+
+        private static bool IsSimple(Type type)
+        {
+            type = Nullable.GetUnderlyingType(type) ?? type;
+            return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal)
+                   || type == typeof(DateTime) || type == typeof(TimeSpan);
+        }
+
+        private static string Escape(string value)
+        {
+            value = value ?? string.Empty;
+            return value.IndexOfAny(new[] { ';', '"', '\r', '\n' }) < 0 ? value : "\"" + value.Replace("\"", "\"\"") + "\"";
+        }
+
+        /// <summary>
+        /// Открывает записанный файл (или папку с записанными файлами).
+        /// </summary>
+        private void Open()
+        {
+            System.Diagnostics.Process.Start(string.IsNullOrWhiteSpace(_exportedFilePath) ? _savedFileNames.First(x => !string.IsNullOrWhiteSpace(x)) : _exportedFilePath);
+        }
+
+        /// <summary>
+        /// Копирует путь записанного файла (папки) в буфер обмена.
+        /// </summary>
+        private void Copy()
+        {
+            System.Windows.Clipboard.SetText(_exportedFilePath);
         }
 
         #endregion

@@ -93,6 +93,11 @@ namespace Melnoro.ViewModel.DialogViewModels
                     ?? (generateResetTokenDialog = new MelnoroCommand(
                         () =>
                         {
+                            // The personal token was encrypted by the reset dialog with the same
+                            // key and IV, so the generator decrypts it with them.
+                            var cryptService = new CryptService(Secrets.ResetPasswordKey, Secrets.ResetPasswordIV, 16);
+                            var generateResetTokenViewModel = new GenerateResetTokenViewModel(cryptService);
+                            Service.ShowModal(null, generateResetTokenViewModel, "Токен сброса пароля", System.Windows.MessageBoxButton.OK);
                         }
                     ));
             }

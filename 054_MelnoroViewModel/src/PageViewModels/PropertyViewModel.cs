@@ -44,6 +44,54 @@ namespace Melnoro.ViewModel.PageViewModels
             _typeCommand = TypeCommand.Clear;
             _command = commandCLear;
         }
+        /// <summary>
+        /// Row bound to a model property: edits go to the property, its changes come back.
+        /// </summary>
+        /// <param name="ranges">Ranges of allowed values as the dictionary writes them, e.g. "[0..1]".</param>
+        public PropertyViewModel(IPropertyBase property, string name, Length length = Length.Normal, ICommand commandCLear = null,
+            bool useDefaultRanges = false, bool isComboBox = false, string ranges = "", string nullText = null)
+            : this(property, name, TypeCommand.Clear, true, commandCLear, useDefaultRanges, isComboBox, ranges, null, length)
+        {
+            NullText = nullText;
+        }
+        /// <summary>
+        /// Row bound to a model property, with a tool tip.
+        /// </summary>
+        public PropertyViewModel(IPropertyBase property, string name, string toolTip, Length length = Length.Normal, ICommand commandCLear = null,
+            bool useDefaultRanges = false, bool isComboBox = false, string ranges = "")
+            : this(property, name, TypeCommand.Clear, true, commandCLear, useDefaultRanges, isComboBox, ranges, null, length)
+        {
+            ToolTip = toolTip;
+        }
+        /// <summary>
+        /// Row bound to a model property that may be read-only.
+        /// </summary>
+        public PropertyViewModel(IPropertyBase property, string name, bool enabled, Length length = Length.Normal, ICommand commandCLear = null)
+            : this(property, name, TypeCommand.Clear, enabled, commandCLear, false, false, string.Empty, null, length)
+        {
+        }
+        /// <summary>
+        /// Row bound to a model property: the command is shown as a clear or a setting button, the
+        /// allowed values come from the default ranges of the type or from the ranges string, and
+        /// extended values replace the enum values of the definition.
+        /// </summary>
+        public PropertyViewModel(IPropertyBase property, string name, TypeCommand typeCommand, bool enabled, ICommand command,
+            bool useDefaultRanges, bool isComboBox, string ranges, IEnumerable<OPCBase.IEnumValue> extendedValues, Length length)
+            : base(property.Value, property.Definition, true)
+        {
+            Property = property;
+            // Events are wired at construction, so Dispose must be called to detach this row from
+            // the property.
+            Subscribe(Property);
+            _name = name;
+            _isVisible = true;
+            _isEnabled = enabled;
+            Length = length;
+            _typeCommand = typeCommand;
+            _command = command;
+            IsComboBox = isComboBox;
+            TryLoadCommonInfo(property.Definition, Dictionary, useDefaultRanges, ranges, extendedValues);
+        }
         public PropertyViewModel(string name, ushort indexSelectedValue, IEnumerable<OPCBase.IEnumValue> AllValues, Length length = Length.Normal)
             : base(indexSelectedValue, new PropertyDefinition(PropertyValueType.I4, new OPCBase.EnumDefinition(1, string.Empty, AllValues.ToList())), false)
         {
@@ -65,6 +113,10 @@ namespace Melnoro.ViewModel.PageViewModels
                 Unsubscribe(Property);
             }
         }
+        /// <summary> The value is chosen from a list </summary>
+        public bool IsComboBox { get; }
+        /// <summary> Text shown while the value is empty </summary>
+        public string NullText { get; }
         public PropertyViewModel This { get { return this; } }
         /// <summary>
         /// The parameter's flag wins; otherwise only a MelnoroProperty can report problems.

@@ -16,6 +16,7 @@ using Melnoro.Model.KP.Controllers;
 using Melnoro.Model.KP.Controllers.Addressing;
 using Melnoro.Model.Services;
 using Melnoro.ViewModel.DialogViewModels;
+using Melnoro.ViewModel.PageViewModels.Addressing.Components;
 
 using MelnoroResources = Common.Strings.Properties.Resources;
 
@@ -454,6 +455,18 @@ namespace Melnoro.ViewModel.PageViewModels.Addressing
 		/// </summary>
 		private void SettingUp()
 		{
+			// The matching page shows the tables chosen by its table filter: only the selected
+			// table is left chosen there, and that page is opened.
+			var config = Service.GetInstance<ConfigViewModel>();
+			var page = config.Tabs.OfType<AddressingTablesConfigViewModel>().FirstOrDefault();
+			if (page == null)
+				return;
+			// Reading AddressingTable rebuilds the table list together with its filter components.
+			if (page.AddressingTable == null)
+				return;
+			foreach (var component in page.ComponentsTableAddressing ?? Enumerable.Empty<AddressingTableComponentViewModel>())
+				component.Use = component.ID == SelectedTable.Identifier;
+			config.SelectedTab = page;
 		}
 
 		/// <summary>

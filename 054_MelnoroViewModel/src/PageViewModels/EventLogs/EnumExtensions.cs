@@ -15,7 +15,7 @@ namespace Melnoro.ViewModel.PageViewModels.EventLogs
         /// <summary>
         /// Sets or clears mask in a copy of srcData and returns that copy.
         /// </summary>
-        public static ETypeJournalLinux GetUpdateValue(ETypeJournalLinux srcData, bool offOn, ETypeJournalLinux mask)
+        public static ETypeJournalLinux GetUpdateValue(this ETypeJournalLinux srcData, bool offOn, ETypeJournalLinux mask)
         {
             if (offOn)
                 srcData |= mask;
@@ -39,7 +39,7 @@ namespace Melnoro.ViewModel.PageViewModels.EventLogs
         /// Same rule as the Linux variant: the mask is subtracted only when all of its bits are
         /// present.
         /// </summary>
-        public static ETypeJournalQNX GetUpdateValue(ETypeJournalQNX srcData, bool offOn, ETypeJournalQNX mask)
+        public static ETypeJournalQNX GetUpdateValue(this ETypeJournalQNX srcData, bool offOn, ETypeJournalQNX mask)
         {
             if (offOn)
                 srcData |= mask;

@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Input;
@@ -14,12 +16,14 @@ using Melnoro.Model.Services;
 using Melnoro.Model.Services.IEC60870;
 using Melnoro.ViewModel.Main;
 using Melnoro.ViewModel.Utils;
+using Kaitai;
+using Valnevia.Melnoro.Journals;
 
 namespace Melnoro.ViewModel.PageViewModels.Journals
 {
 	/// <summary>
 	/// Requests a device power-quality journal over the telecontrol link and polls for its status.
-	/// View does nothing.
+	/// View reads the ticked journals from the device into Records.
 	/// </summary>
 	public class PkeJournalViewModel : ViewModelBase
 	{
@@ -56,9 +60,56 @@ namespace Melnoro.ViewModel.PageViewModels.Journals
 			get { return _uploadCommand ?? (_uploadCommand = new MelnoroCommand(Upload)); }
 		}
 
+		private ICollection _records;
+
+		/// <summary>
+		/// Записи прочитанных журналов ПКЭ (View).
+		/// </summary>
+		public ICollection Records
+		{
+			get { return _records; }
+			private set
+			{
+				_records = value;
+				RaisePropertyChanged("Records");
+			}
+		}
+
+		/// <summary>
+		/// Отмеченные журналы ПКЭ (номера файлов устройства).
+		/// </summary>
+		public IEnumerable<JournalType> SelectedJournals
+		{
+			get
+			{
+				if (IsDiff) yield return JournalType.PkeDiff;
+				if (IsFreq) yield return JournalType.PkeFreq;
+				if (IsSin) yield return JournalType.PkeSin;
+				if (IsSymm) yield return JournalType.PkeSymm;
+				if (IsRms) yield return JournalType.PkeRms;
+			}
+		}
+
+		/// <summary>
+		/// Читает отмеченные журналы ПКЭ, подготовленные устройством по Upload, и собирает их
+		/// записи в Records; журнал, который не прочитался, прерывает просмотр с сообщением.
+		/// </summary>
 		private void View()
 		{
-			
+			var controller = Locator().GetInstance<ViewModelState>().GetFirstSelectedAgentController();
+			var hot = Locator().GetInstance<ControllersListViewModel>().IsSelectedReserveController(controller) ? KP_HotReserveType.Second : KP_HotReserveType.Master;
+			var records = new List<object>();
+			foreach (var type in SelectedJournals)
+			{
+				byte[] data;
+				if (!IECConnectionService.ReadFile(controller as AgentControllerIEC, (int)type, hot, out data))
+				{
+					DialogServiceExtentions.ShowError("Неудача");
+					return;
+				}
+				records.AddRange(new PkeJournal(new KaitaiStream(data)).Items);
+			}
+			Records = records;
 		}
 
 		private void Upload()

@@ -13,13 +13,16 @@ namespace Melnoro.ViewModel.PageViewModels.Service
 	using Melnoro.Features;
 	using Melnoro.IKPBasis.KP;
 	using Melnoro.CfgFiles.Common;
+	using Melnoro.CfgFiles.Common.Addressing;
 	using Melnoro.Model.KP;
 	using Melnoro.Model.Models;
 	using Melnoro.Model.Services;
 	using Melnoro.Model.Services.AccessLevel;
+	using Melnoro.Model.Services.Addressing;
 	using Melnoro.Model.Services.Audit;
 	using Melnoro.ViewModel.Diagnostics;
 	using Melnoro.ViewModel.DialogViewModels;
+	using Melnoro.ViewModel.DialogViewModels.Addressing;
 	using Melnoro.ViewModel.DialogViewModels.Backup;
 	using Melnoro.ViewModel.DialogViewModels.ConfiguratorConfiguration;
 	using Melnoro.ViewModel.DialogViewModels.CreateDisk;
@@ -27,6 +30,7 @@ namespace Melnoro.ViewModel.PageViewModels.Service
 	using Melnoro.ViewModel.DialogViewModels.HotStandby;
 	using Melnoro.ViewModel.DialogViewModels.NetworkSettings;
 	using Melnoro.ViewModel.Utils;
+	using Newtonsoft.Json;
 	using NLog;
 
 	public partial class ServiceViewModel
@@ -89,6 +93,9 @@ namespace Melnoro.ViewModel.PageViewModels.Service
 
 		/// <summary> Создание загрузочного диска </summary>
 		public ICommand CreateFlashDiskCommand => _createFlashDiskCommand ?? (_createFlashDiskCommand = new MelnoroCommand(CreateFlashDisk, () => CanController(FuncAccessUser.UpdateSoftControllers)));
+
+		/// <summary> Сравнение адресации конфигуратора с адресацией из файла контроллера </summary>
+		public ICommand AddressingComparisonCommand => _addressingComparisonCommand ?? (_addressingComparisonCommand = new MelnoroCommand(AddressingComparison, () => CanController(FuncAccessUser.ReadController)));
 
 		/// <summary> Сбор диагностической информации контроллера </summary>
 		public ICommand CollectDiagnosticsInfoCommand => _collectDiagnosticsInfoCommand ?? (_collectDiagnosticsInfoCommand = new MelnoroCommand(CollectDiagnosticsInfo, () => CanController(FuncAccessUser.ReadController)));
@@ -312,6 +319,36 @@ namespace Melnoro.ViewModel.PageViewModels.Service
 		{
 			var vm = new CreateDiskDialogViewModel(Locator, SelectedController.Agent);
 			Dialogs.Service.ShowWindowWithoutButtons(ViewModelLocator.Instance.CurrentMainVM, vm, "Создание загрузочного диска");
+		}
+
+		/// <summary>
+		/// Сравнение адресации: файл адресации (*.json, как его пишет AddressingComparisonService)
+		/// сравнивается с адресацией выбранного контроллера, сформированной из конфигурации.
+		/// </summary>
+		private void AddressingComparison()
+		{
+			var controller = SelectedController;
+			var open = Dialogs.Service.OpenFileDialogService("Адресация (*.json)|*.json", true, true, "json", caption: "Выберите файл адресации");
+			if (!open.Confirmed)
+				return;
+			var toCompareData = JsonConvert.DeserializeObject<AddressingComparisonData>(File.ReadAllText(open.FileName));
+
+			var service = new AddressingComparisonService(Locator, controller, null);
+			var vm = new ServiceWorkProgressViewModel("Формирование адресации контроллера", ConnectionString(controller), service, false);
+			var result = Dialogs.Service.ShowModal(ViewModelLocator.Instance.CurrentMainVM, vm, vm.Title, MessageBoxButton.OK, new Config
+			{
+				AutoClosePropertyName = vm.AutoClosePropertyName,
+				ConfirmButtonTitle = global::Common.Strings.Properties.Resources.Cancel,
+				UseButtonOkAsCancel = true,
+				CancelHandler = () => vm.StopService()
+			});
+			vm.Cleanup();
+			if (result == MessageBoxResult.Cancel || service.KPAddressingData == null)
+				return;
+
+			var comparison = new AddressingComparisonViewModel(controller, open.FileName, service.KPAddressingData, toCompareData);
+			Dialogs.Service.ShowWindowWithoutButtons(ViewModelLocator.Instance.CurrentMainVM, comparison, "Сравнение адресации",
+				new Config { CanResizeWindow = true });
 		}
 
 		private void CollectDiagnosticsInfo()

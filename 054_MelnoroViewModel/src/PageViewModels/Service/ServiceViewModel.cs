@@ -63,6 +63,7 @@ namespace Melnoro.ViewModel.PageViewModels.Service
 		private ICommand _openDiskManagerCommand;
 		private ICommand _createFlashDiskCommand;
 		private ICommand _collectDiagnosticsInfoCommand;
+		private ICommand _addressingComparisonCommand;
 		private ICommand _createDebugReportArchiveCommand;
 		private ICommand _createCacheDataArchiveCommand;
 		private ICommand _createDiagnosticsArchiveCommand;
