@@ -10,7 +10,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Xps;
-using Grid.Libs.Wpf.Attributes;
 using Melnoro.View.Comparers;
 using Syncfusion.UI.Xaml.Grid;
 using Syncfusion.UI.Xaml.Grid.Helpers;
@@ -26,7 +25,6 @@ using Dialogs;
 using Grid;
 using Melnoro.ViewModel.DialogViewModels;
 using Syncfusion.Data;
-using Syncfusion.Data.Extensions;
 using Melnoro.View.Controls.InOutPut;
 #pragma warning disable SA1402 // File may only contain a single type
 #pragma warning disable SA1649 // File name must match first type name
@@ -260,8 +258,8 @@ namespace Melnoro.View.Pages
             _parserContext.XmlnsDictionary.Add(string.Empty, "http://schemas.microsoft.com/winfx/2006/xaml/presentation");
             _parserContext.XmlnsDictionary.Add("x", "http://schemas.microsoft.com/winfx/2006/xaml");
 
-            _parserContext.XmlnsDictionary.Add("smartGui2", "clr-namespace:Grid.SmartGUI2;assembly=Grid.SmartGUI2");
-            _parserContext.XmlnsDictionary.Add("controls", "clr-namespace:Valnevia.Controls;assembly=Valnevia.Controls.Validation");
+            _parserContext.XmlnsDictionary.Add("smartGui2", "clr-namespace:Grid.SmartGUI2;assembly=Melnoro.Library");
+            _parserContext.XmlnsDictionary.Add("controls", "clr-namespace:Valnevia.Controls;assembly=Melnoro.Library");
 
             UpdateExtendedColumns();
         }
