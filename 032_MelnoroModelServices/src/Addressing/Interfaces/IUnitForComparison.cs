@@ -1,14 +1,12 @@
 namespace Melnoro.Model.Services.Addressing.Interfaces
 {
     /// <summary>
-    /// Элемент адресации в сравнении адресаций (конфигуратор - контроллер).
+    /// Элемент адресации в сравнении двух блоков.
     /// </summary>
     public interface IUnitForComparison
     {
-        /// <summary> Адрес есть только в одном из сравниваемых блоков </summary>
         bool IsUniq();
 
-        /// <summary> Пустой элемент (адреса нет в этом блоке) </summary>
         bool IsEmptyData();
     }
 }
