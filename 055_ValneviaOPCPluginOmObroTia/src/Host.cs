@@ -474,12 +474,12 @@ namespace Valnevia.OPC.Plugin.Om.ObroTia
                     (CallbackData)Marshal.PtrToStructure(ptrs[i], typeof(CallbackData));
                 switch (cbData.type)
                 {
-                    case CallbackType.Object:
+                    case CallbackType.ctObject:
                         ocds[i].Flags = cbData.flags;
                         pcds[i].Flags = 0;
                         pcds[i].Id = -1;
                         break;
-                    case CallbackType.Property:
+                    case CallbackType.ctProperty:
                         ocds[i].Flags = 0;
                         ocds[i].Id = -1;
                         pcds[i].Flags = cbData.flags;

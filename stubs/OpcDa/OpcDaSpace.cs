@@ -18,6 +18,7 @@ namespace OPC
         public OpcDaObject Parent;
         public readonly List<OpcDaObject> Children = new List<OpcDaObject>();
         public readonly Dictionary<int, object> Properties = new Dictionary<int, object>();
+        public readonly Dictionary<int, DateTime> Timestamps = new Dictionary<int, DateTime>();
     }
 
     /// <summary>
@@ -127,6 +128,20 @@ namespace OPC
             if (owner == null) return false;
             dicId = PropertyId(itemId.Substring(dot + 1));
             lock (Sync) return dicId >= 0 && owner.Properties.ContainsKey(dicId);
+        }
+
+        /// <summary>Raised after a property got a value: its object and dictionary id.</summary>
+        public static event Action<OpcDaObject, int> ValueChanged;
+
+        /// <summary>Gives a property of an object its value (adding the property if it lacks it) and tells the groups.</summary>
+        public static void SetValue(OpcDaObject o, int dicId, object value)
+        {
+            lock (Sync)
+            {
+                o.Properties[dicId] = value;
+                o.Timestamps[dicId] = DateTime.Now;
+            }
+            ValueChanged?.Invoke(o, dicId);
         }
 
         /// <summary>Empties the tree (a new server).</summary>

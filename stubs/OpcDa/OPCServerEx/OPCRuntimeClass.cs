@@ -92,18 +92,19 @@ namespace OPCServerEx
             var values = ((System.Collections.IEnumerable)pvValues).Cast<object>().ToArray();
             var errors = new int[dicIds.Length];
             var k = 0;
-            lock (OpcDaSpace.Sync)
-                for (var i = 0; i < dwObjCount; i++)
+            for (var i = 0; i < dwObjCount; i++)
+            {
+                var o = OpcDaSpace.Find(objIds[i]);
+                for (var j = 0; j < counts[i]; j++, k++)
                 {
-                    var o = OpcDaSpace.Find(objIds[i]);
-                    for (var j = 0; j < counts[i]; j++, k++)
-                    {
-                        if (o == null || !o.Properties.ContainsKey(dicIds[k]))
-                            errors[k] = 1;
-                        else
-                            o.Properties[dicIds[k]] = values[k];
-                    }
+                    bool has;
+                    lock (OpcDaSpace.Sync) has = o != null && o.Properties.ContainsKey(dicIds[k]);
+                    if (!has)
+                        errors[k] = 1;
+                    else
+                        OpcDaSpace.SetValue(o, dicIds[k], values[k]);
                 }
+            }
             ppErrors = errors;
             pszError = string.Empty;
         }
@@ -154,14 +155,15 @@ namespace OPCServerEx
             var ids = ((int[])dicIds ?? new int[0]).Take(count).ToArray();
             var vals = values == null ? new object[ids.Length] : ((System.Collections.IEnumerable)values).Cast<object>().ToArray();
             var errors = new int[ids.Length];
-            lock (OpcDaSpace.Sync)
-                for (var i = 0; i < ids.Length; i++)
-                {
-                    if (o.Properties.ContainsKey(ids[i]))
-                        errors[i] = 1;
-                    else
-                        o.Properties[ids[i]] = vals[i];
-                }
+            for (var i = 0; i < ids.Length; i++)
+            {
+                bool has;
+                lock (OpcDaSpace.Sync) has = o.Properties.ContainsKey(ids[i]);
+                if (has)
+                    errors[i] = 1;
+                else
+                    OpcDaSpace.SetValue(o, ids[i], vals[i]);
+            }
             return errors;
         }
     }
