@@ -37,9 +37,9 @@ namespace Melnoro.Model.Services.Commands.Executor
         {
             lock (base.Guard)
             {
-                // Under the guard, only a command still Waiting with no operation running is
+                // Under the guard, only a command still Queued with no operation running is
                 // started, so a repeated Run call never starts the command twice.
-                if (((base.Command.Result == CommandResult.Waiting) && (base.Operation == null)))
+                if (((base.Command.Result == CommandResult.Queued) && (base.Operation == null)))
                 {
                     base.Run();
                     if (this._timeoutWaitMs.HasValue)

@@ -35,8 +35,8 @@ namespace Melnoro.Model.Services.Commands.Executor
         {
             lock (base.Guard)
             {
-                // Starts at most once: only from Waiting and only while no operation exists.
-                if (((base.Command.Result == CommandResult.Waiting) && (base.Operation == null)))
+                // Starts at most once: only from Queued and only while no operation exists.
+                if (((base.Command.Result == CommandResult.Queued) && (base.Operation == null)))
                 {
                     base.Run();
                     // The two flags are passed in the opposite order from the visible executor;

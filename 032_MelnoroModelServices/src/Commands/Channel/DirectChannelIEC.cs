@@ -1,0 +1,223 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using NLog;
+using Melnoro.IecLibrary;
+using Melnoro.IKPBasis.KP;
+using Melnoro.Model.KP;
+using Melnoro.Model.KP.Objects;
+using Melnoro.Model.Services.IEC60870;
+using ICommand = Melnoro.IKPBasis.ICommand;
+
+namespace Melnoro.Model.Services.Commands.Channel
+{
+    /// <summary>
+    /// Channel to a Linux controller over IEC 60870-5-104 (IECConnectionService over Iec10X): files
+    /// go by their number from filesrv.ini, command lines through the device's command file, and
+    /// parameters and TU by their address. One connection is kept per channel and each operation
+    /// runs on a worker task, reporting through the operation's StateChanged.
+    /// </summary>
+    class DirectChannelIEC : IChannel
+    {
+        private readonly object _guard;
+        private readonly AgentControllerIEC _agent;
+        private bool _secondChannel;
+        private Iec10X _connection;
+        private CancellationTokenSource _cancellation;
+
+        public DirectChannelIEC(AgentControllerIEC agent, bool secondChannel)
+        {
+            _guard = new object();
+            _agent = agent;
+            _secondChannel = secondChannel;
+            _cancellation = new CancellationTokenSource();
+        }
+
+        public Controller Controller => _agent.Physical;
+
+        public IOperation BeginSendFile(string fileName, byte[] data, EventHandler<OperationStateChangedArgs> handler, KP_HotReserveType hotReserveType)
+        {
+            return Start(handler, hotReserveType, (connection, operation) =>
+            {
+                var number = NOF_Converter.ToNOF(fileName);
+                if (number == 0)
+                    return Fail(operation, string.Format("Неизвестен номер файла '{0}'", fileName));
+                var size = data?.Length ?? 0;
+                return connection.WriteFile(number, data ?? new byte[0],
+                    (num, sended) => { if (size > 0) operation.Progress = (double)sended / size; });
+            });
+        }
+
+        public IOperation BeginRecieveFile(string fileName, EventHandler<OperationStateChangedArgs> handler, KP_HotReserveType hotReserveType)
+        {
+            return Start(handler, hotReserveType, (connection, operation) =>
+            {
+                var number = NOF_Converter.ToNOF(fileName);
+                if (number == 0)
+                    return Fail(operation, string.Format("Неизвестен номер файла '{0}'", fileName));
+                byte[] data = null;
+                if (!connection.ReadFile(number, ref data))
+                    return false;
+                operation.ResultData = data;
+                return true;
+            });
+        }
+
+        public IOperation BeginRemoveFile(string fileName, EventHandler<OperationStateChangedArgs> handler, KP_HotReserveType hotReserveType)
+        {
+            return Start(handler, hotReserveType, (connection, operation) =>
+                connection.ExecuteSystemCommand("rm -f " + FileSrv.GetDstFilePath(fileName)) != null);
+        }
+
+        public IOperation BeginExecuteCmd(string commandLine, bool getOutput, bool failIsFine, EventHandler<OperationStateChangedArgs> handler, KP_HotReserveType hotReserveType)
+        {
+            return Start(handler, hotReserveType, (connection, operation) =>
+            {
+                var answer = connection.ExecuteSystemCommand(commandLine);
+                // The answer text is returned only when the caller asked for output; a command
+                // that may fail is reported as a success all the same.
+                if (getOutput)
+                    operation.ResultData = answer;
+                return answer != null || failIsFine;
+            });
+        }
+
+        public IOperation BeginExecuteCmdWithExTimeout(string commandLine, bool getOutput, bool failIsFine, long exTimeoutMs,
+            EventHandler<OperationStateChangedArgs> handler, KP_HotReserveType hotReserveType)
+        {
+            return BeginExecuteCmd(commandLine, getOutput, failIsFine, handler, hotReserveType);
+        }
+
+        public IOperation BeginWriteParameter(uint parameterAddress, object value, EventHandler<OperationStateChangedArgs> operationStateHandler, KP_HotReserveType hotReserveType)
+        {
+            return Start(operationStateHandler, hotReserveType, (connection, operation) =>
+            {
+                var parameter = value as lib60870.ParamVariant;
+                if (parameter == null)
+                    return Fail(operation, string.Format("Значение параметра {0} не задано", parameterAddress));
+                return connection.WriteParam((int)parameterAddress, parameter);
+            });
+        }
+
+        public IOperation BeginReadParameter(uint parameterAddress, EventHandler<OperationStateChangedArgs> operationStateHandler, KP_HotReserveType hotReserveType)
+        {
+            return Start(operationStateHandler, hotReserveType, (connection, operation) =>
+            {
+                var value = new lib60870.ParamVariant();
+                if (!connection.ReadParam((int)parameterAddress, ref value))
+                    return false;
+                operation.ResultData = value;
+                return true;
+            });
+        }
+
+        public IOperation BeginReadParameter(string parameterPath, EventHandler<OperationStateChangedArgs> operationStateHandler, KP_HotReserveType hotReserveType)
+        {
+            // Parameters of a Linux controller are addressed by IOA only.
+            return Start(operationStateHandler, hotReserveType, (connection, operation) =>
+                Fail(operation, string.Format("Параметр '{0}' не имеет адреса МЭК 60870", parameterPath)));
+        }
+
+        public IOperation BeginSendTuCommand(uint addressTU, int state, EventHandler<OperationStateChangedArgs> operationStateHandler, KP_HotReserveType hotReserveType)
+        {
+            return Start(operationStateHandler, hotReserveType, (connection, operation) =>
+                IECConnectionService.SendTUCommand(connection, (int)addressTU, state));
+        }
+
+        public void Cancel(IOperation operation)
+        {
+            if (!(operation is Operation op))
+                return;
+            op.State = ICommand.OperationState.Cancelled;
+            // The running exchange is interrupted through the connection's token; the connection is
+            // opened again by the next operation.
+            lock (_guard)
+            {
+                _cancellation.Cancel();
+                _cancellation = new CancellationTokenSource();
+                _connection?.Disconnect();
+                _connection = null;
+            }
+        }
+
+        public void Close()
+        {
+            lock (_guard)
+            {
+                _connection?.Disconnect();
+                _connection = null;
+            }
+        }
+
+        private IOperation Start(EventHandler<OperationStateChangedArgs> handler, KP_HotReserveType hotReserveType,
+            Func<Iec10X, Operation, bool> work)
+        {
+            _secondChannel = hotReserveType == KP_HotReserveType.Second;
+            var operation = new Operation();
+            operation.StateChanged += handler;
+            Task.Factory.StartNew(() => Execute(operation, work));
+            return operation;
+        }
+
+        private void Execute(Operation operation, Func<Iec10X, Operation, bool> work)
+        {
+            try
+            {
+                lock (_guard)
+                {
+                    if (operation.State == ICommand.OperationState.Cancelled)
+                        return;
+                    operation.State = ICommand.OperationState.Started;
+                    var connection = Connection(out var failCause);
+                    if (connection == null)
+                    {
+                        Fail(operation, failCause);
+                        operation.State = ICommand.OperationState.Failed;
+                        return;
+                    }
+
+                    var success = work(connection, operation);
+                    if (operation.State == ICommand.OperationState.Cancelled)
+                        return;
+                    if (!success && string.IsNullOrEmpty(operation.StateMessage))
+                        operation.StateMessage = connection.ErrorMessage();
+                    operation.State = success ? ICommand.OperationState.Success : ICommand.OperationState.Failed;
+                }
+            }
+            catch (Exception ex)
+            {
+                LogManager.GetCurrentClassLogger().Error(ex);
+                operation.StateMessage = ex.Message;
+                operation.State = ICommand.OperationState.Failed;
+            }
+        }
+
+        private Iec10X Connection(out string failCause)
+        {
+            failCause = string.Empty;
+            if (_connection != null && _connection.IsSafetyConnected())
+                return _connection;
+
+            var hotReserveType = _secondChannel ? KP_HotReserveType.Second : KP_HotReserveType.Main;
+            _connection = IECConnectionService.ConnectTo(_agent, hotReserveType, out failCause);
+            if (_connection == null)
+                return null;
+            _connection.SetCancellation(_cancellation.Token);
+            _connection.SetSafetyConnection(true);
+            if (_connection.IsConnected())
+                return _connection;
+
+            if (string.IsNullOrWhiteSpace(failCause))
+                failCause = _connection.ErrorMessage();
+            _connection.Disconnect();
+            _connection = null;
+            return null;
+        }
+
+        private static bool Fail(Operation operation, string message)
+        {
+            operation.StateMessage = message;
+            return false;
+        }
+    }
+}
