@@ -1,5 +1,7 @@
 using Melnoro.Strings.Properties;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
 using System.Windows;
 using Telerik.Windows.Controls;
 
@@ -38,6 +40,15 @@ namespace Melnoro.View.Controls
 
         }
 
+        /// <summary>
+        /// The new value must be an ObservableCollection of GridViewColumn; it becomes the Column list
+        /// that the selection filters.
+        /// </summary>
+        private static void ColumnsItemPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            (d as ComboBoxCenterControl).Column = (e.NewValue as ObservableCollection<GridViewColumn>).ToList();
+        }
+
         #endregion Fields
 
         #region Methods
@@ -47,7 +58,7 @@ namespace Melnoro.View.Controls
             var box = sender as ComboBoxCenterControl;
             // This is a reference comparison with the resource string. It works when the items
             // list holds that same string instance.
-            if (box.SelectedItem == Resources.AllCenters)
+            if (box.SelectedItem == Melnoro.Strings.Properties.Resources.AllCenters)
             {
                 // Column must be set before the selection changes, otherwise this throws.
                 Column.ForEach(col => { col.IsVisible = true; });

@@ -7,6 +7,17 @@ namespace Melnoro.View.Converters
     class ColumnNameConverter : IValueConverter
     {
         /// <summary>
+        /// A grid column gives its name; any other value its text.
+        /// </summary>
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            var column = value as GridViewColumn;
+            if (column != null)
+                return column.Name;
+            return value?.ToString();
+        }
+
+        /// <summary>
         /// Reverse conversion is not supported and throws.
         /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

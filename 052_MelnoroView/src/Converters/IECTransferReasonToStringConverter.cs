@@ -40,37 +40,37 @@ namespace Melnoro.View.Converters
                     case TransferReason.GlobalPAnswer: return Resources.TransferReasonGlobalPAnswer;
                     // The sixteen group answers share one format string, so the members must stay
                     // consecutive from PAnswer1 for the number to be right.
-                    case TransferReason.PAnswer1:
-                    case TransferReason.PAnswer2:
-                    case TransferReason.PAnswer3:
-                    case TransferReason.PAnswer4:
-                    case TransferReason.PAnswer5:
-                    case TransferReason.PAnswer6:
-                    case TransferReason.PAnswer7:
-                    case TransferReason.PAnswer8:
-                    case TransferReason.PAnswer9:
-                    case TransferReason.PAnswer10:
-                    case TransferReason.PAnswer11:
-                    case TransferReason.PAnswer12:
-                    case TransferReason.PAnswer13:
-                    case TransferReason.PAnswer14:
-                    case TransferReason.PAnswer15:
-                    case TransferReason.PAnswer16:
+                    case TransferReason.Group1PAnswer:
+                    case TransferReason.Group2PAnswer:
+                    case TransferReason.Group3PAnswer:
+                    case TransferReason.Group4PAnswer:
+                    case TransferReason.Group5PAnswer:
+                    case TransferReason.Group6PAnswer:
+                    case TransferReason.Group7PAnswer:
+                    case TransferReason.Group8PAnswer:
+                    case TransferReason.Group9PAnswer:
+                    case TransferReason.Group10PAnswer:
+                    case TransferReason.Group11PAnswer:
+                    case TransferReason.Group12PAnswer:
+                    case TransferReason.Group13PAnswer:
+                    case TransferReason.Group14PAnswer:
+                    case TransferReason.Group15PAnswer:
+                    case TransferReason.Group16PAnswer:
                         // Gives the 1-based group number, for example PAnswer3 minus PAnswer1 plus
                         // 1 is 3.
-                        return String.Format(Resources.TransferReasonPAnswer, ri - TransferReason.PAnswer1 + 1);
+                        return String.Format(Resources.TransferReasonPAnswer, ri - TransferReason.Group1PAnswer + 1);
                     case TransferReason.GlobalCountersPAnswer: return Resources.TransferReasonGlobalCountersPAnswer;
-                    case TransferReason.CountersPAnswer1:
-                    case TransferReason.CountersPAnswer2:
-                    case TransferReason.CountersPAnswer3:
-                    case TransferReason.CountersPAnswer4:
+                    case TransferReason.Group1CountersPAnswer:
+                    case TransferReason.Group2CountersPAnswer:
+                    case TransferReason.Group3CountersPAnswer:
+                    case TransferReason.Group4CountersPAnswer:
                         // Same 1-based numbering over the four counter groups; CountersPAnswer4
                         // gives 4.
-                        return String.Format(Resources.TransferReasonCountersPAnswer, ri - TransferReason.CountersPAnswer1 + 1);
+                        return String.Format(Resources.TransferReasonCountersPAnswer, ri - TransferReason.Group1CountersPAnswer + 1);
                     case TransferReason.UnknownID: return Resources.TransferReasonUnknownID;
                     case TransferReason.UnknownTransReason: return Resources.TransferReasonUnknownTransReason;
-                    case TransferReason.UnknownASDUAddress: return Resources.TransferReasonUnknownASDUAddress;
-                    case TransferReason.UnknownObjectAddress: return Resources.TransferReasonUnknownObjectAddress;
+                    case TransferReason.UnknownASDUAdress: return Resources.TransferReasonUnknownASDUAddress;
+                    case TransferReason.UnknownObjectAdress: return Resources.TransferReasonUnknownObjectAddress;
                     case TransferReason.QFon: return Resources.TransferReasonQFon;
                     case TransferReason.Archive: return Resources.TransferReasonArchive;
                     case TransferReason.ArchiveRequest: return Resources.TransferReasonArchiveRequest;

@@ -16,29 +16,29 @@ namespace Melnoro.View.Converters
             var type = ((ProfileResetType) value);
             switch (type)
             {
-                case ProfileResetType.CurMonth:
+                case ProfileResetType.CurrentMonth:
                     return Strings.Properties.Resources.ProfileResetTypeCurrentMonth;
-                case ProfileResetType.CurDay:
+                case ProfileResetType.CurrentDay:
                     return Strings.Properties.Resources.ProfileResetTypeCurrentDay;               
-                case ProfileResetType.PrevDay:
+                case ProfileResetType.OneLastDay:
                     return Strings.Properties.Resources.ProfileResetTypePrevDay;
-                case ProfileResetType.Prev2Day:
+                case ProfileResetType.TwoLastDay:
                     return Strings.Properties.Resources.ProfileResetTypePrev2Day;
-                case ProfileResetType.Prev3Day:
+                case ProfileResetType.ThreeLastDay:
                     return Strings.Properties.Resources.ProfileResetTypePrev3Day;
-                case ProfileResetType.Prev4Day:
+                case ProfileResetType.FourLastDay:
                     return Strings.Properties.Resources.ProfileResetTypePrev4Day;
-                case ProfileResetType.Prev5Day:
+                case ProfileResetType.FiveLastDay:
                     return Strings.Properties.Resources.ProfileResetTypePrev5Day;
-                case ProfileResetType.PrevMonth:
+                case ProfileResetType.OneLastMonth:
                     return Strings.Properties.Resources.ProfileResetTypePrevMonth;
-                case ProfileResetType.Prev2Month:
+                case ProfileResetType.TwoLastMonth:
                     return Strings.Properties.Resources.ProfileResetTypePrev2Month;
-                case ProfileResetType.Prev3Month:
+                case ProfileResetType.ThreeLastMonth:
                     return Strings.Properties.Resources.ProfileResetTypePrev3Month;
-                case ProfileResetType.Prev4Month:
+                case ProfileResetType.FourLastMonth:
                     return Strings.Properties.Resources.ProfileResetTypePrev4Month;
-                case ProfileResetType.Prev5Month:
+                case ProfileResetType.FiveLastMonth:
                     return Strings.Properties.Resources.ProfileResetTypePrev5Month;
             }
             // A type with no resource string shows its enum name.

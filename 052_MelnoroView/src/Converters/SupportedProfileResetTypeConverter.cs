@@ -21,16 +21,16 @@ namespace Melnoro.View.Converters
 
             return new List<ProfileResetType>
             {
-                ProfileResetType.CurMonth,
-                ProfileResetType.PrevMonth,
-                ProfileResetType.Prev2Month,
-                ProfileResetType.Prev3Month,
-                ProfileResetType.CurDay,
-                ProfileResetType.PrevDay,
-                ProfileResetType.Prev2Day,
-                ProfileResetType.Prev3Day,
-                ProfileResetType.Prev4Day,
-                ProfileResetType.Prev5Day                
+                ProfileResetType.CurrentMonth,
+                ProfileResetType.OneLastMonth,
+                ProfileResetType.TwoLastMonth,
+                ProfileResetType.ThreeLastMonth,
+                ProfileResetType.CurrentDay,
+                ProfileResetType.OneLastDay,
+                ProfileResetType.TwoLastDay,
+                ProfileResetType.ThreeLastDay,
+                ProfileResetType.FourLastDay,
+                ProfileResetType.FiveLastDay                
             }.ToArray();
         }
 

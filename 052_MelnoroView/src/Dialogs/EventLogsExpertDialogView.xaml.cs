@@ -14,6 +14,7 @@ using Telerik.Windows.Documents.Spreadsheet.Model;
 using Color = System.Windows.Media.Color;
 using TextBox = System.Windows.Controls.TextBox;
 using UserControl = System.Windows.Controls.UserControl;
+using Thread = System.Threading.Thread;
 
 using Common.Strings.Properties;
 using Dialogs;
