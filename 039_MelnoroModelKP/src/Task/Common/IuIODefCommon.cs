@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Grid;
-using Grid.Annotations;
+using JetBrains.Annotations;
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.ObjId;
 using Melnoro.Model.KP.Task.IU;

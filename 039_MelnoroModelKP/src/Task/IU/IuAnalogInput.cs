@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Grid;
-using Grid.Annotations;
+using JetBrains.Annotations;
 using Grid.Logic;
 using Melnoro.IKPBasis.ASUTP;
 using Melnoro.IKPBasis.CEE;

@@ -1,4 +1,4 @@
-using Grid.Annotations;
+using JetBrains.Annotations;
 using Grid.Logic;
 using Melnoro.IKPBasis.ObjId;
 using Melnoro.Model.KP.Objects.Properties;

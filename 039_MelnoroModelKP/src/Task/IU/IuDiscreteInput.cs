@@ -1,5 +1,5 @@
 using Grid;
-using Grid.Annotations;
+using JetBrains.Annotations;
 using Melnoro.IKPBasis.ObjId;
 
 namespace Melnoro.Model.KP.Task.IU

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using Grid;
-using Grid.Annotations;
+using JetBrains.Annotations;
 using Grid.Logic;
 using Melnoro.IKPBasis.ASUTP;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Grid;
-using Grid.Annotations;
+using JetBrains.Annotations;
 using Melnoro.IKPBasis.ObjId;
 
 namespace Melnoro.Model.KP.Task.IU

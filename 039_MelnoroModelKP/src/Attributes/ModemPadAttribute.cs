@@ -1,0 +1,12 @@
+using System;
+
+namespace Melnoro.Model.KP.Attributes
+{
+    /// <summary>
+    /// Свойство относится к настройкам модема.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Property)]
+    public class ModemPadAttribute : Attribute
+    {
+    }
+}
