@@ -7,6 +7,7 @@ using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.CEE;
 using Melnoro.IKPBasis.ObjId;
 using Melnoro.Model.KP.Controllers;
+using ObjId = Melnoro.IKPBasis.ObjId;
 
 namespace Melnoro.CfgFiles
 {

@@ -32,6 +32,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Xml.Linq;
+using CEE = Melnoro.IKPBasis.CEE;
 using Strings = Melnoro.StringsTable.Strings;
 
 namespace Melnoro.Model.KP

@@ -10,6 +10,7 @@ using Melnoro.Model.KP.Controllers;
 using Melnoro.Model.KP.Controllers.Extensions;
 using Melnoro.Model.KP.Objects.Properties;
 using Melnoro.Model.KP.Task;
+using CEE = Melnoro.IKPBasis.CEE;
 
 namespace Melnoro.Model.KP
 {

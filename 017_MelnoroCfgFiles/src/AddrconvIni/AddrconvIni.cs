@@ -16,6 +16,7 @@ namespace Melnoro.CfgFiles.AddrconvIni
 	using Melnoro.Model.KP.Controllers.Extensions;
 	using Melnoro.Model.KP.Task;
 	using Melnoro.Strings;
+	using ObjId = Melnoro.IKPBasis.ObjId;
 
 	/// <summary>
 	/// Запись настройки в контроллер.

@@ -26,6 +26,7 @@ using Melnoro.Model.KP.Task;
 using Melnoro.Model.KP.Task.Electricity;
 using Melnoro.Model.KP.Task.IU;
 using Melnoro.Strings;
+using CEE = Melnoro.IKPBasis.CEE;
 
 #endregion
 

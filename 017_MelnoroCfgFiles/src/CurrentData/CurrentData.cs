@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using Melnoro.CfgFiles.Common;
 using Melnoro.IKPBasis.ObjId;
+using ObjId = Melnoro.IKPBasis.ObjId;
 
 
 namespace Melnoro.CfgFiles.CurrentData

@@ -15,6 +15,7 @@ using Melnoro.Model.KP.Task.IU;
 using Melnoro.Model.KP.Task.TM.Modules;
 using Melnoro.Model.KP.Task.TM.Subblocks;
 using Melnoro.Strings;
+using ObjId = Melnoro.IKPBasis.ObjId;
 
 namespace Melnoro.CfgFiles.IeccfgIni
 {

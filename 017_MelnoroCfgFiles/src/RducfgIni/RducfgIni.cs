@@ -14,6 +14,7 @@ using Melnoro.Model.KP.Task.Common;
 using Melnoro.Model.KP.Task.TM.Modules;
 using Grid;
 using Melnoro.Strings;
+using ObjId = Melnoro.IKPBasis.ObjId;
 
 namespace Melnoro.CfgFiles.RducfgIni
 {

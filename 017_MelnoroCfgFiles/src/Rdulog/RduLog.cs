@@ -8,6 +8,7 @@ using System.Text.RegularExpressions;
 
 using Melnoro.IKPBasis.IEC60870;
 using Melnoro.IKPBasis.ObjId;
+using ObjId = Melnoro.IKPBasis.ObjId;
 using Qualities = Melnoro.IKPBasis.IEC60870.Qualities;
 
 namespace Melnoro.CfgFiles.Rdulog

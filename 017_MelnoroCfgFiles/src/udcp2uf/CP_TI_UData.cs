@@ -10,6 +10,7 @@ using Melnoro.Model.KP.Task.TM.Subblocks;
 using Melnoro.CfgFiles.Common.Wrappers.Uf;
 using Melnoro.Model.KP.Task.TM;
 using System.Linq;
+using ObjId = Melnoro.IKPBasis.ObjId;
 
 namespace Melnoro.CfgFiles.udcp2uf {
 

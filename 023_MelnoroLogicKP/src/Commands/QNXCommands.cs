@@ -7,6 +7,7 @@ using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP;
 using Melnoro.Strings;
+using ObjId = Melnoro.IKPBasis.ObjId;
 
 namespace Melnoro.Logic.KP.Commands
 {

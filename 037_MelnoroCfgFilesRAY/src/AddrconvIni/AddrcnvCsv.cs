@@ -7,6 +7,7 @@ using Melnoro.CfgFiles.Common.Wrappers;
 using Melnoro.IKPBasis.ObjId;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Task;
+using ObjId = Melnoro.IKPBasis.ObjId;
 
 namespace Melnoro.CfgFiles.RAY.AddrconvIni
 {

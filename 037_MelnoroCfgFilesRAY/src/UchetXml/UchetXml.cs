@@ -24,6 +24,7 @@ using Melnoro.Model.KP.Objects.Properties;
 using Melnoro.Model.KP.Task;
 using Melnoro.Model.KP.Task.Electricity;
 using Melnoro.Model.KP.Task.IU;
+using CEE = Melnoro.IKPBasis.CEE;
 
 namespace Melnoro.CfgFiles.RAY.UchetXml
 {

@@ -6,11 +6,13 @@ namespace Melnoro.Model.KP.Attributes
     /// Показывать ли свойство в таблице свойств.
     /// </summary>
     [AttributeUsage(AttributeTargets.Property)]
-    public class BrowsableAttribute : System.ComponentModel.BrowsableAttribute
+    public class BrowsableAttribute : Attribute
     {
         public BrowsableAttribute(bool browsable)
-            : base(browsable)
         {
+            Browsable = browsable;
         }
+
+        public bool Browsable { get; }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Grid;
 using Melnoro.IKPBasis.KP;
 using Melnoro.IKPBasis.ASUTP;
+using CEE = Melnoro.IKPBasis.CEE;
 
 namespace Melnoro.Model.KP.Channels
 {

@@ -12,6 +12,8 @@ using Melnoro.Model.KP.Task.Common;
 using Melnoro.Model.KP.Task.Electricity;
 using Melnoro.Model.KP.Task.IU;
 using Thread.Utils;
+using CEE = Melnoro.IKPBasis.CEE;
+using ObjId = Melnoro.IKPBasis.ObjId;
 
 namespace Melnoro.Model.KP.Task
 {

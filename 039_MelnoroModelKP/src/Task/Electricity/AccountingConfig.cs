@@ -7,6 +7,7 @@ using Melnoro.IKPBasis.CEE;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.Iec870.Uchet;
 using Thread.Utils;
+using CEE = Melnoro.IKPBasis.CEE;
 
 namespace Melnoro.Model.KP.Task.Electricity
 {

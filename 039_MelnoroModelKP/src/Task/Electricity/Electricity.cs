@@ -8,6 +8,7 @@ namespace Melnoro.Model.KP.Task.Electricity
     using Melnoro.IKPBasis;
     using Melnoro.IKPBasis.CEE;
     using Melnoro.Model.KP.Objects.Properties;
+    using CEE = Melnoro.IKPBasis.CEE;
 
     /// <summary>
     /// Модель свойств объектов типа "Прибор учета электроэнергии"

@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using Grid;
+using JetBrains.Annotations;
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.TM;
 using Melnoro.Model.KP.Objects;
 using Melnoro.Model.KP.Objects.Properties;
+using ObjId = Melnoro.IKPBasis.ObjId;
 
 namespace Melnoro.Model.KP.Task.TM.Modules
 {

@@ -1,9 +1,11 @@
 using System.Linq;
 using Grid;
+using JetBrains.Annotations;
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.Common;
 using Melnoro.Model.KP.Objects;
 using Melnoro.Model.KP.Objects.Properties;
+using ObjId = Melnoro.IKPBasis.ObjId;
 
 namespace Melnoro.Model.KP.Task.TM.Modules
 {

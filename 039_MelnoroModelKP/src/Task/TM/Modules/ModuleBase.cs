@@ -2,10 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Grid;
+using JetBrains.Annotations;
 using Grid.Logic;
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP.Objects;
+using ObjId = Melnoro.IKPBasis.ObjId;
 
 namespace Melnoro.Model.KP.Task.TM.Modules
 {

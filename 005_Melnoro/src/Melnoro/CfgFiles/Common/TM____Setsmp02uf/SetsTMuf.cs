@@ -14,6 +14,7 @@ using Melnoro.IKPBasis.CommonExtensions;
 using Melnoro.CfgFiles.Common.TM_csv_udmp2uf;
 using Melnoro.CfgFiles.Common.Wrappers;
 using Melnoro.CfgFiles.Common.Wrappers.Uf;
+using ObjId = Melnoro.IKPBasis.ObjId;
 
 namespace Melnoro.CfgFiles.Common.TM_МП_Setsmp02uf
 {

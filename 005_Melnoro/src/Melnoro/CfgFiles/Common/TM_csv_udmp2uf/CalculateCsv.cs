@@ -12,6 +12,7 @@ using Melnoro.IKPBasis.ObjId;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Task.TM.Modules;
 using Melnoro.Strings;
+using ObjId = Melnoro.IKPBasis.ObjId;
 
 namespace Melnoro.CfgFiles.Common.TM_csv_udmp2uf
 {

@@ -6,6 +6,7 @@ using System.Linq;
 using NLog;
 using Melnoro.CfgFiles.Common.Wrappers.Tbl;
 using Melnoro.IKPBasis.ObjId;
+using CEE = Melnoro.IKPBasis.CEE;
 
 namespace Melnoro.CfgFiles.Common.TdiffTbl
 {
