@@ -84,6 +84,16 @@ namespace Grid
                 IsObjectTypeAndSubtype, depth - 1);
         }
 
+        /// <summary>
+        /// The first child that meets the condition: among the direct children for OneLevel, among
+        /// all the descendants for Recursive.
+        /// </summary>
+        public static IObjectBase FindChild(this IObjectBase Object, Predicate<IObjectBase> condition, SearchMode searchMode = SearchMode.OneLevel)
+        {
+            return FinderObject<IObjectBase, Predicate<IObjectBase>>.Find(Object, condition, ChildrenObject,
+                (o, expect) => expect(o), searchMode == SearchMode.Recursive ? int.MaxValue : -1);
+        }
+
         public static IObjectBase FindChildByTag(this IObjectBase Object, TagID tagid, int depth = 0)
         {
             return FinderObject<IObjectBase, TagID>.Find(Object, tagid, ChildrenObject,

@@ -206,7 +206,7 @@ namespace Grid
         {
             // Takes the first property with the given type and converts its value through
             // GetTypedValue.
-            return props.FirstOrDefault(p => p.Definition.Type == propDefId)?.Value.GetTypedValue(defValue);
+            return (props.FirstOrDefault(p => p.Definition.Type == propDefId)?.Value).GetTypedValue(defValue);
         }
 
         /// <summary>

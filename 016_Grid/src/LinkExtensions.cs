@@ -41,7 +41,7 @@ namespace Grid
       }
       // Numbers count up from DefaultNumber. With DefaultNumber 1 and RequiredCount 2, numbers 1
       // and 2 are required and 3 is not.
-      var number = link.To.GetNumber(relation.DefaultNumber);
+      var number = ((IObjectBase)link.To).GetNumber(relation.DefaultNumber);
       return number < relation.DefaultNumber + relation.RequiredCount;
     }
 

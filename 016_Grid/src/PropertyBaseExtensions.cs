@@ -273,7 +273,7 @@ namespace Grid
         /// <param name="value">Исходное значение</param>
         /// <param name="definition">Определение свойства</param>
         /// <returns>Нормализованное значение</returns>
-        public static object NormalizeValue(object value, IPropertyDefinition definition)
+        public static object NormalizeValue(this object value, IPropertyDefinition definition)
         {
             // The result's boxed type follows definition.ValueType, so a blank string becomes a
             // zero of that exact type.

@@ -55,7 +55,7 @@ namespace Grid
     /// </summary>
     public class PropertyValueChangedArg : PropertyEventArg
     {
-        public PropertyValueChangedArg(IProperty property, Object oldValue,bool save=false)
+        public PropertyValueChangedArg(IProperty property, System.Object oldValue,bool save=false)
         {
             Property = property;
             OldValue = oldValue;
@@ -65,11 +65,11 @@ namespace Grid
         /// <summary>
         /// Старое значение свойства.
         /// </summary>
-        public Object OldValue { get; private set; }
+        public System.Object OldValue { get; private set; }
         /// <summary>
         /// Новое значение для свойства.
         /// </summary>
-        public Object NewValue
+        public System.Object NewValue
         {
             // Reads the property value on every access; a later update changes what handlers see.
             get { return Property.Value; }
@@ -85,11 +85,11 @@ namespace Grid
 	    /// <summary>
 	    /// Старое значение свойства
 	    /// </summary>
-	    public Object OldValue { get; private set; }
+	    public System.Object OldValue { get; private set; }
 	    /// <summary>
 	    /// Новое значение свойства
 	    /// </summary>
-	    public Object NewValue {  get { return Property.Value; }}
+	    public System.Object NewValue {  get { return Property.Value; }}
 
 	    /// <summary>
 	    /// Старый Timestamp свойства
@@ -115,7 +115,7 @@ namespace Grid
 	    /// Records value, timestamp and quality together; defaults to save=true, unlike the
 	    /// single-field events, which default to false.
 	    /// </summary>
-	    public PropertyChangedArg(IProperty property, Object oldValue, DateTime oldTimestamp, Quality oldQuality, bool save = true)
+	    public PropertyChangedArg(IProperty property, System.Object oldValue, DateTime oldTimestamp, Quality oldQuality, bool save = true)
 	    {
             Property = property;
 		    OldValue = oldValue;

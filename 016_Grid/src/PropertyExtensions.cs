@@ -454,7 +454,7 @@ namespace Grid
       return Convert.ToString(Property.Value, CultureInfo.InvariantCulture);
     }
 
-    public static string EncodedValue(object value)
+    public static string EncodedValue(this object value)
     {
       if (value == null) 
         return null;
@@ -515,7 +515,7 @@ namespace Grid
     /// <param name="Value">Строка, сформированная EncodedValue</param>
     /// <param name="type">Тип возвращаемого значения</param>
     /// <returns></returns>
-    public static object DecodeValue(string Value, PropertyValueType type)
+    public static object DecodeValue(this string Value, PropertyValueType type)
     {
       // Null stays null. Whitespace gives the zero or default of the target type instead of
       // throwing.
@@ -658,7 +658,7 @@ namespace Grid
       return ValueEquals(left.Value, right.Value);
     }
 
-    public static bool ValueEquals(object left, object right)
+    public static bool ValueEquals(this object left, object right)
     {
       // Two nulls, or the same reference, are equal. Differing runtime types are unequal even when
       // the numbers are the same. Byte arrays are compared element by element.

@@ -23,7 +23,7 @@ namespace Grid
             get { throw new NotImplementedException(); }
         }
 
-        public IProperty OpcProperty { get; set; }
+        public OPCBase.IProperty OpcProperty { get; set; }
 
         public int Handle
         {

@@ -65,7 +65,7 @@ namespace Grid
         /// Checks ranges first. Enum membership is tested only when there are no ranges at all;
         /// non-empty ranges alone decide the result.
         /// </summary>
-        private static ValidationResult ValidateEnumeratedValue(IPropertyDefinition property, IEnumerable<IValueRange> ranges, Object value)
+        private static ValidationResult ValidateEnumeratedValue(IPropertyDefinition property, IEnumerable<IValueRange> ranges, System.Object value)
         {
             var result = ValidateNumericValue(property, ranges, value);
             if (result != ValidationResult.Valid)
@@ -98,7 +98,7 @@ namespace Grid
         /// given). For example, 5 needs members 1 and 4; member 5 alone is not enough.
         /// </summary>
         private static ValidationResult ValidateBitMaskValue(IPropertyDefinition propertyDefinition, IEnumerable<IValueRange> ranges,
-            Object value)
+            System.Object value)
         {
             if (!propertyDefinition.LinkedWithEnum())
                 return ValidationResult.Valid;
@@ -135,7 +135,7 @@ namespace Grid
         /// Each single bit is checked against the ranges first, then it must equal some enum value
         /// exactly.
         /// </summary>
-        private static bool IsSupportedMask(ulong bitMask, IEnumerable<IEnumValue> enumValues, IEnumerable<IValueRange> ranges)
+        private static bool IsSupportedMask(ulong bitMask, IEnumerable<OPCBase.IEnumValue> enumValues, IEnumerable<IValueRange> ranges)
         {
             if (ranges != null)
             {

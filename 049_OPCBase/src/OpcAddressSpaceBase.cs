@@ -7,7 +7,6 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Security.Cryptography;
-using OPCBase.Events;
 using OPCBase.Interfaces;
 using OPCBase.Extentions;
 using Thread.Utils;
@@ -270,6 +269,17 @@ namespace OPCBase
         IObject IAddressSpace.AddObject(IObject parent, IObjectDefinition definition, string name, string description, bool allProperties, int number)
         {
             return AddObject((TObject)parent, definition, name, description, allProperties, number);
+        }
+
+        IObject IAddressSpace.AddObject(IObject parent, IObjectDefinition definition, string name, int number, IEnumerable<ObjectPropertyArg> properties)
+        {
+            return AddObject((TObject)parent, definition, name, String.Empty, number, properties?.ToArray() ?? new ObjectPropertyArg[0]);
+        }
+
+        IProperty IAddressSpace.AddProperty(IObject parent, IPropertyDefinition definition, object value)
+        {
+            // A null value becomes the definition's default, as in PluginsAddressSpaceStub.
+            return AddProperties((TObject)parent, new ObjectPropertyArg { PropertyDefinition = definition, Value = value ?? definition.DefaultValue, Quality = QualityType.Good, Timestamp = DateTime.UtcNow }).FirstOrDefault();
         }
 
         public TProperty[] AddProperties(TObject parent, params ObjectPropertyArg[] properties)

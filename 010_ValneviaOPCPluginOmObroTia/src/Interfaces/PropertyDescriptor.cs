@@ -17,7 +17,7 @@ namespace Valnevia.OPC.Plugin.Om.ObroTia.Interfaces
         [DataMember]
         public int TypeId;  // ID типа свойства
         [DataMember]
-        public Object Value;        // Значение
+        public System.Object Value;        // Значение
         [DataMember]
         public Int16 Quality;           // Качество значения
         [DataMember]

@@ -1,0 +1,14 @@
+namespace OPCBase.Extentions
+{
+    public static class PropertyDefinitionExtentions
+    {
+        /// <summary>
+        /// Configuration properties are the ones the configurator edits; the others carry values
+        /// that the server reads from the devices.
+        /// </summary>
+        public static bool IsConfig(this IPropertyDefinition definition)
+        {
+            return definition != null && definition.Editable;
+        }
+    }
+}
