@@ -3,6 +3,7 @@ namespace Melnoro.Model.Services.Commands.Executor
     using Grid;
     using Grid.Commands;
     using Melnoro.IKPBasis;
+    using ICommand = Melnoro.IKPBasis.ICommand;
     using Melnoro.Model.Services.Commands.Channel;
     using Melnoro.Strings.Properties;
     using System;
@@ -34,8 +35,8 @@ namespace Melnoro.Model.Services.Commands.Executor
         {
             lock (base.Guard)
             {
-                // Starts at most once: only from Created and only while no operation exists.
-                if (((base.Command.Result == CommandResult.Created) && (base.Operation == null)))
+                // Starts at most once: only from Waiting and only while no operation exists.
+                if (((base.Command.Result == CommandResult.Waiting) && (base.Operation == null)))
                 {
                     base.Run();
                     // The two flags are passed in the opposite order from the visible executor;
