@@ -2054,7 +2054,7 @@ namespace Melnoro.Logic.KP
             if (paramVariants.IsNullOrEmpty() || paramVariants.Count() != 1) return;
 
             ParamVariant paramVariant = paramVariants.First();
-            resultStr = paramVariant.Type == PVType.TEXT ?
+            resultStr = paramVariant.Type == PVType.StringZ ?
                 paramVariant.ToString() :
                 paramVariant.ToUInt().GetIPString(false);
         }

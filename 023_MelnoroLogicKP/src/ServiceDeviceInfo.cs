@@ -1,3 +1,4 @@
+using lib60870;
 using lib60870.CS101;
 using NLog;
 using Melnoro.Function.KP;

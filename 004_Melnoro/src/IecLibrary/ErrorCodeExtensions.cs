@@ -1,6 +1,6 @@
 using lib60870.CS101;
 using lib60870.Exceptions;
-using ErrorCode60870 = lib60870.Exceptions.ErrorCode;
+using ErrorCode60870 = lib60870.ErrorCode;
 
 namespace Melnoro.IecLibrary
 {

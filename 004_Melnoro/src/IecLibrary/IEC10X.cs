@@ -14,10 +14,13 @@ using lib60870.Extensions.EnumerableExtensions;
 using lib60870.linklayer;
 using NLog;
 using Melnoro.Model.Iec870;
+using Melnoro.Model.Iec870.KPR;
 using TcpClient = System.Net.Sockets.TcpClient;
 
 namespace Melnoro.IecLibrary
 {
+    using Thread = System.Threading.Thread;
+
     /// <summary>
     /// All time LOCAL assume <see cref="CS101.TypeFormat"/> == <see cref="CS101.TypeFormat.FORMAT_CP56Time2a"/>
     /// To set as UTC use <see cref="CS101.TypeFormat.FORMAT_CP56Time2aAsUTC"/>
@@ -1100,6 +1103,16 @@ namespace Melnoro.IecLibrary
             ParamVariant pvar = new ParamVariant();
             pvar.SetValue(value);
             return WriteParam(adr, pvar);
+        }
+
+        public bool QueryProfilesForInterval(int ioa, DateTime begin, DateTime end)
+        {
+            // The interval and the profile asked for go to the controller as commands: the begin and
+            // the end as seconds since 1970 (UTC), then the profile's address as the interval's data type.
+            var epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            return WriteIec((int)IoaKpr.AccIntervalBegin, (uint)(begin.ToUniversalTime() - epoch).TotalSeconds)
+                && WriteIec((int)IoaKpr.AccIntervalEnd, (uint)(end.ToUniversalTime() - epoch).TotalSeconds)
+                && WriteIec((int)IoaKpr.AccIntervalDataType, (uint)ioa);
         }
 
         public string ExecuteSystemCommand(string cmd)

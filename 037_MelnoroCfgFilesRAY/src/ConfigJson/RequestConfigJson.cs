@@ -43,7 +43,7 @@ namespace Melnoro.CfgFiles.RAY.ConfigJson
             {
                 if (param.Value == null)
                     continue;
-                if (param.Value.Type != PVType.pvString)
+                if (param.Value.Type != PVType.StringZ)
                     continue;
                 if (IsErrorResultValue(param.Value.ToString()))
                     stackIds.Push(param.Key);

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using Grid;
 using lib60870;
-using lib60870.Packets.Parameters;
 using NLog;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Strings;

@@ -17,7 +17,11 @@ namespace Melnoro.Model.Iec870
         /// <summary>
         /// Работа как КПР
         /// </summary>
-        KPR
+        KPR,
+
+        SERVICE_CHANNEL,
+
+        DATA_CHANNEL
     }
 
     public interface IIec870Facade
