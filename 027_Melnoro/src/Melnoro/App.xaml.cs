@@ -93,6 +93,8 @@ namespace Melnoro
             try
             {
                 TurnOffIndexing();
+                // Records written to the journal service carry this program as their product.
+                Valnevia.Journal.JournalWriter.Init("Melnoro");
                 base.OnStartup(e);
                 LocalizationManager.Manager = new LocalizationManager { ResourceManager = global::Localization.RadResources.ResourceManager};
                 // Must run on the UI thread before StartViewModel is built, because its
