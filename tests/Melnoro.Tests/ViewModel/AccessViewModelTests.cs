@@ -71,16 +71,26 @@ namespace Melnoro.Tests.ViewModel
             return access;
         }
 
-        /// <summary>
-        /// What RegisterDialogViewModel.OkCommand does with the administrator it registers (the
-        /// command itself names the WPF MessageBoxResult in its error branch, which Mono cannot load).
-        /// </summary>
         private static void StoreAdministrator(string password)
         {
+            var register = new RegisterDialogViewModel { Password = password, RepeatPassword = password };
+            Assert.True(register.Success);
+            register.OkCommand.Execute(null);
+            Assert.True(register.DialogResult);
+        }
+
+        [Fact]
+        public void FirstAdministratorIsRegistered()
+        {
+            var mismatch = new RegisterDialogViewModel { Password = "secret", RepeatPassword = "secreT" };
+            Assert.False(mismatch.Success);
+
+            StoreAdministrator("secret");
             var access = SimpleIoc.Default.GetInstance<IAccessLevel>();
-            var admin = new User { Username = "Администратор", Password = password, Permissions = FuncAccessUser.Unlimited };
-            access.Users = new[] { admin };
-            access.CurrentUser = admin;
+            Assert.Equal("Администратор", access.CurrentUser.Username);
+            Assert.True(access.AllowedFunction(FuncAccessUser.WriteController));
+            Assert.Contains("Регистрация прошла успешно", ((JournalRecords)SimpleIoc.Default.GetInstance<IAudit>()).Texts);
+            Assert.Single(ReloadedAccessLevel().Users);
         }
 
         [Fact]
@@ -115,6 +125,27 @@ namespace Melnoro.Tests.ViewModel
             var added = users.Single(u => u.Username == "Пользователь 1");
             Assert.True(added.Permissions.HasFlag(FuncAccessUser.ReadController));
             Assert.False(added.Permissions.HasFlag(FuncAccessUser.ConfUsers));
+        }
+
+        [Fact]
+        public void PersonalTokenIsKeptAndAnsweredWithAResetToken()
+        {
+            var crypt = new CryptService("test-reset-key", Encoding.ASCII.GetBytes("fedcba9876543210"), 16);
+            var storage = SimpleIoc.Default.GetInstance<IsolatedStorageService>();
+            var reset = new ResetPasswordViewModel(new ResetPasswordService(crypt, new XmlService(), storage), crypt, storage);
+            Assert.True(reset.IsPersonalTokenNotDefined);
+            reset.Create.Execute(null);
+            Assert.True(reset.HasRequestBeenCreated);
+
+            // The key pair is stored, so a dialog opened later shows a token for the same key.
+            var reopened = new ResetPasswordViewModel(new ResetPasswordService(crypt, new XmlService(), storage), crypt, storage);
+            Assert.Equal(crypt.Decrypt(Convert.FromBase64String(reset.PersonalToken)), crypt.Decrypt(Convert.FromBase64String(reopened.PersonalToken)));
+
+            var generate = new GenerateResetTokenViewModel(crypt) { PersonalToken = reopened.PersonalToken };
+            generate.Generate.Execute(null);
+            // 64 random bytes under the 1024-bit public key of the personal token.
+            Assert.Equal(128, Convert.FromBase64String(generate.ResetToken).Length);
+            storage.DeleteFile("ResetPassword");
         }
     }
 }

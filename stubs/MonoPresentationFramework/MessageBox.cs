@@ -1,0 +1,34 @@
+// Stand-in for WPF's PresentationFramework at run time under Mono: the message-box enums with WPF's values, which
+// the dialog service (012 Dialogs.Service) takes and returns and the view models pass on.
+namespace System.Windows
+{
+    public enum MessageBoxResult
+    {
+        None = 0,
+        OK = 1,
+        Cancel = 2,
+        Yes = 6,
+        No = 7
+    }
+
+    public enum MessageBoxButton
+    {
+        OK = 0,
+        OKCancel = 1,
+        YesNoCancel = 3,
+        YesNo = 4
+    }
+
+    public enum MessageBoxImage
+    {
+        None = 0,
+        Hand = 16,
+        Stop = 16,
+        Error = 16,
+        Question = 32,
+        Exclamation = 48,
+        Warning = 48,
+        Asterisk = 64,
+        Information = 64
+    }
+}
