@@ -231,7 +231,8 @@ namespace Melnoro.ViewModel.PageViewModels
 			if (agent == null)
 				return;
 			string password;
-			new DLMS.Client.DlmsX().Configure("172.22.91.210", 4060, 16383, "00000000", out password);
+			// The gateway's address comes from the settings (a run points it at 127.0.0.1).
+			new DLMS.Client.DlmsX().Configure(global::Melnoro.ViewModel.Properties.Settings.Default.DlmsTestHost, global::Melnoro.ViewModel.Properties.Settings.Default.DlmsTestPort, 16383, "00000000", out password);
 		}
 
 		#endregion

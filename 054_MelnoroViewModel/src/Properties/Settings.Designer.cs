@@ -240,5 +240,29 @@ namespace Melnoro.ViewModel.Properties
                 this["ErrorLogFile"] = value;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("172.22.91.210")]
+        public string DlmsTestHost {
+            get {
+                return ((string)(this["DlmsTestHost"]));
+            }
+            set {
+                this["DlmsTestHost"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("4060")]
+        public int DlmsTestPort {
+            get {
+                return ((int)(this["DlmsTestPort"]));
+            }
+            set {
+                this["DlmsTestPort"] = value;
+            }
+        }
     }
 }
