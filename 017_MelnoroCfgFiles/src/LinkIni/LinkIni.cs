@@ -1539,7 +1539,7 @@ namespace Melnoro.CfgFiles.LinkIni
                         }
                         else
                         {
-                            cm.SelectInterfaceProperty.Set(KP_Interface.ETHERNET);
+                            cm.SelectInterfaceProperty.Set(KP_Interface.Ethernet);
                         }
 
                         cm.MaximumAcceptedW = ch.MaximumAcceptedW;

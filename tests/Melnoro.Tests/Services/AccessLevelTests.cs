@@ -11,6 +11,8 @@ namespace Melnoro.Tests.Services
     /// Users and access levels (032 AccessLevel) as ViewModelLocator builds them: CryptService over
     /// a test IV, XmlService, StorageService on the user's isolated storage.
     /// </summary>
+    // Same collection as AccessViewModelTests: both use the assembly's isolated store, so they must not run at once.
+    [Collection("SimpleIoc")]
     public class AccessLevelTests
     {
         static Melnoro.Model.Services.AccessLevel.AccessLevel Create(IsolatedStorageFile store, byte[] iv)
