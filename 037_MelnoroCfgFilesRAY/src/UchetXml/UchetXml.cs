@@ -24,6 +24,7 @@ using Melnoro.Model.KP.Objects.Properties;
 using Melnoro.Model.KP.Task;
 using Melnoro.Model.KP.Task.Electricity;
 using Melnoro.Model.KP.Task.IU;
+using CEE = Melnoro.IKPBasis.CEE;
 
 namespace Melnoro.CfgFiles.RAY.UchetXml
 {
@@ -1477,10 +1478,10 @@ namespace Melnoro.CfgFiles.RAY.UchetXml
             {
                 switch (rsChannel.SelectInterface.Group())
                 {
-                    case KP_InterfaceGroup.RS_232:
+                    case KP_InterfaceGroup.RS232:
                         strDevice = "RS-232-" + rsChannel.SelectInterface.Number();
                         break;
-                    case KP_InterfaceGroup.RS_485:
+                    case KP_InterfaceGroup.RS485:
                         strDevice = "RS-485-" + rsChannel.SelectInterface.Number();
                         break;
                     default:

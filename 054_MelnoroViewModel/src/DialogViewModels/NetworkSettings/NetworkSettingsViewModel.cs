@@ -416,7 +416,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
         {
             get
             {
-                return GetDHCPIPAddressFor(KP_Interface.LAN_1);
+                return GetDHCPIPAddressFor(KP_Interface.LAN1);
             }
         }
 
@@ -432,7 +432,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
         {
             get
             {
-                return GetDHCPIPAddressFor(KP_Interface.LAN_2);
+                return GetDHCPIPAddressFor(KP_Interface.LAN2);
             }
         }
 
@@ -448,7 +448,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
         {
             get
             {
-                return GetDHCPIPAddressFor(KP_Interface.LAN_3);
+                return GetDHCPIPAddressFor(KP_Interface.LAN3);
             }
         }
 
@@ -745,7 +745,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
         {
             get
             {
-                return GetIpSettingsByLan(Interface_LAN.LAN_1);
+                return GetIpSettingsByLan(Interface_LAN.LAN1);
             }
         }
 
@@ -753,7 +753,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
         {
             get
             {
-                return GetIpSettingsByLan(Interface_LAN.LAN_2);
+                return GetIpSettingsByLan(Interface_LAN.LAN2);
             }
         }
 
@@ -761,7 +761,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
         {
             get
             {
-                return GetIpSettingsByLan(Interface_LAN.LAN_3);
+                return GetIpSettingsByLan(Interface_LAN.LAN3);
             }
         }
 
@@ -769,7 +769,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
         {
             get
             {
-                return GetAdditionalIpSettingsByLan(Interface_LAN.LAN_1);
+                return GetAdditionalIpSettingsByLan(Interface_LAN.LAN1);
             }
         }
 
@@ -777,7 +777,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
         {
             get
             {
-                return GetAdditionalIpSettingsByLan(Interface_LAN.LAN_2);
+                return GetAdditionalIpSettingsByLan(Interface_LAN.LAN2);
             }
         }
 
@@ -785,7 +785,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
         {
             get
             {
-                return GetAdditionalIpSettingsByLan(Interface_LAN.LAN_3);
+                return GetAdditionalIpSettingsByLan(Interface_LAN.LAN3);
             }
         }
 
@@ -794,7 +794,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
         {
             get
             {
-                return _testCommunicationForLAN1Command ?? (_testCommunicationForLAN1Command = new MelnoroCommand(() => TestCommunicationFor(KP_Interface.LAN_1)));
+                return _testCommunicationForLAN1Command ?? (_testCommunicationForLAN1Command = new MelnoroCommand(() => TestCommunicationFor(KP_Interface.LAN1)));
             }
         }
 
@@ -803,7 +803,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
         {
             get
             {
-                return _testCommunicationForLAN2Command ?? (_testCommunicationForLAN2Command = new MelnoroCommand(() => TestCommunicationFor(KP_Interface.LAN_2)));
+                return _testCommunicationForLAN2Command ?? (_testCommunicationForLAN2Command = new MelnoroCommand(() => TestCommunicationFor(KP_Interface.LAN2)));
             }
         }
 
@@ -812,7 +812,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
         {
             get
             {
-                return _testCommunicationForLAN3Command ?? (_testCommunicationForLAN3Command = new MelnoroCommand(() => TestCommunicationFor(KP_Interface.LAN_3)));
+                return _testCommunicationForLAN3Command ?? (_testCommunicationForLAN3Command = new MelnoroCommand(() => TestCommunicationFor(KP_Interface.LAN3)));
             }
         }
 
@@ -820,19 +820,19 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
         {
             switch (lan)
             {
-                case KP_Interface.LAN_1:
+                case KP_Interface.LAN1:
                     if (Lan1CommunicationKpConfig == null)
                     {
                         return false;
                     }
                     return Lan1CommunicationKpConfig.DhcpActive;
-                case KP_Interface.LAN_2:
+                case KP_Interface.LAN2:
                     if (Lan2CommunicationKpConfig == null)
                     {
                         return false;
                     }
                     return Lan2CommunicationKpConfig.DhcpActive;
-                case KP_Interface.LAN_3:
+                case KP_Interface.LAN3:
                     if (Lan3CommunicationKpConfig == null)
                     {
                         return false;
@@ -890,7 +890,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
             var result = new List<ILanIPConfig>();
             switch (lan)
             {
-                case Interface_LAN.LAN_1:
+                case Interface_LAN.LAN1:
                     {
                         var defConfig = new LanIPConfig(DefaultIpLan1);
                         result.Add(defConfig);
@@ -900,7 +900,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
                             result.AddRange(Lan1CommunicationKpConfig.IpSettings);
                         }
                     } break;
-                case Interface_LAN.LAN_2:
+                case Interface_LAN.LAN2:
                     {
                         var defConfig = new LanIPConfig(DefaultIpLan2);
                         result.Add(defConfig);
@@ -910,7 +910,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
                             result.AddRange(Lan2CommunicationKpConfig.IpSettings);
                         }
                     } break;
-                case Interface_LAN.LAN_3:
+                case Interface_LAN.LAN3:
                     {
                         var defConfig = new LanIPConfig(DefaultIpLan3);
                         result.Add(defConfig);
@@ -935,7 +935,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
             var result = new List<ILanIPConfig>();
             switch (lan)
             {
-                case Interface_LAN.LAN_1:
+                case Interface_LAN.LAN1:
                     {
                         var defConfig = new LanIPConfig(DefaultIpLan1);
                         result.Add(defConfig);
@@ -945,7 +945,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
                             result.AddRange(Lan1CommunicationKpConfig.AdditionalIpSettings);
                         }
                     } break;
-                case Interface_LAN.LAN_2:
+                case Interface_LAN.LAN2:
                     {
                         var defConfig = new LanIPConfig(DefaultIpLan2);
                         result.Add(defConfig);
@@ -955,7 +955,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
                             result.AddRange(Lan2CommunicationKpConfig.AdditionalIpSettings);
                         }
                     } break;
-                case Interface_LAN.LAN_3:
+                case Interface_LAN.LAN3:
                     {
                         var defConfig = new LanIPConfig(DefaultIpLan3);
                         result.Add(defConfig);
@@ -1607,7 +1607,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
             }
             // The address change is always sent for the main reserve type of the current kit,
             // whichever kit the dialog shows.
-            var kit = _kit.ToReserveType(KP_HotReserveType.Main);
+            var kit = _kit.ToReserveType(KP_HotReserveType.MainController);
             var isSuccess = ControllerUtilsViewModels.SetIPController(_agent, kit, newHost);
             DialogServiceExtentions.MessageBox(isSuccess ? Strings.Properties.Resources.PingSuccess : Strings.Properties.Resources.PingFail, Strings.Properties.Resources.ChangeIpController, System.Windows.MessageBoxButton.OK, isSuccess ? System.Windows.MessageBoxImage.Information : System.Windows.MessageBoxImage.Error, System.Windows.MessageBoxResult.None);
         }
@@ -1714,11 +1714,11 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
             {
                 // Always kit one's host, whatever kit the dialog was opened for. The reserve kit's
                 // host is in ReserveHostString.
-                return _agent.GetHostFor(KitNumber.One);
+                return _agent.GetHostFor(KitNumber.FirstDevice);
             }
             set
             {
-                _agent.SetHostFor(KitNumber.One, value);
+                _agent.SetHostFor(KitNumber.FirstDevice, value);
             }
         }
 
@@ -1738,11 +1738,11 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
         {
             get
             {
-                return _agent.GetHostFor(KitNumber.Two);
+                return _agent.GetHostFor(KitNumber.SecondDevice);
             }
             set
             {
-                _agent.SetHostFor(KitNumber.Two, value);
+                _agent.SetHostFor(KitNumber.SecondDevice, value);
             }
         }
 
@@ -1759,7 +1759,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
 
                 // The addresses are wrapped again on every read. UpdateAvailablesHosts only raises
                 // the notification so the view fetches a fresh list.
-                return _agent.Physical.AvailableHostsBy(KitNumber.One).Select(ip => new ViewModel.PageViewModels.Main.IpEntryViewModel(ip));
+                return _agent.Physical.AvailableHostsBy(KitNumber.FirstDevice).Select(ip => new ViewModel.PageViewModels.Main.IpEntryViewModel(ip));
             }
         }
 
@@ -1772,7 +1772,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
                     return null;
                 }
 
-                return _agent.Physical.AvailableHostsBy(KitNumber.Two).Select(ip => new ViewModel.PageViewModels.Main.IpEntryViewModel(ip));
+                return _agent.Physical.AvailableHostsBy(KitNumber.SecondDevice).Select(ip => new ViewModel.PageViewModels.Main.IpEntryViewModel(ip));
             }
         }
 

@@ -427,10 +427,10 @@ namespace Melnoro.ViewModel.PageViewModels.Oscillograms.Configuration
 
         public bool Group16ForSent
         {
-            get { return MaskSending.HasFlag(OscillogramsNumericGroup.Group12); }
+            get { return MaskSending.HasFlag(OscillogramsNumericGroup.Group16); }
             set
             {
-                MaskSending = GetUpdatedMaskActivity(MaskSending, value, OscillogramsNumericGroup.Group12);
+                MaskSending = GetUpdatedMaskActivity(MaskSending, value, OscillogramsNumericGroup.Group16);
                 RaisePropertyChanged(() => Group16ForSent);
             }
         }
@@ -683,7 +683,7 @@ namespace Melnoro.ViewModel.PageViewModels.Oscillograms.Configuration
                 numChannels: numChannels,
                 numSamples: 50,
                 durationMS: durationMS,
-                sampleBits: SampleBits.Bits16).RmsBinSize().BytesToKBytes();
+                sampleBits: SampleBits.E16).RmsBinSize().BytesToKBytes();
         }
 
         /// <summary>
