@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Melnoro.CfgFiles.Common.Wrappers;
+using Melnoro.IKPBasis.KP;
 using Melnoro.IKPBasis.ObjId;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Task;
@@ -65,17 +66,17 @@ namespace Melnoro.CfgFiles.RAY.AddrconvIni
                         continue;
                     }
 
-                    // Types other than the three IEC 104 ones are ignored; a repeated line for the
-                    // same agent and type overwrites the earlier address.
+                    // Types other than the three written by FromModel (dtall, dtbool, dtcmdbool) are
+                    // ignored; a repeated line for the same agent and type overwrites the earlier address.
                     switch (toi.TypePin.TObjId_DType())
                     {
-                        case EDType.TS_MS_IEC104:
+                        case EDType.Bool:
                             ts[agent] = addr;
                             break;
-                        case EDType.TU_MS_IEC104:
+                        case EDType.CmdBool:
                             tu[agent] = addr;
                             break;
-                        case EDType.T_MS_IEC104:
+                        case EDType.Any:
                             tit[agent] = addr;
                             break;
                     }
@@ -115,6 +116,36 @@ namespace Melnoro.CfgFiles.RAY.AddrconvIni
                     meter.IED.BaseAddressTU = 0;
             }
 
+            return true;
+        }
+
+        /// <summary>
+        /// Формирует addrcnv.1.csv: по строке "ключ=адрес" на каждый занятый диапазон адресов ИУ
+        /// (dtall - измерения, dtbool - сигналы, dtcmdbool - команды), как addrconv.ini на QNX.
+        /// </summary>
+        public bool FromModel(Controller kp, IPackage package)
+        {
+            var text = new StringBuilder();
+            foreach (Controller.BusyAddress item in kp.BusyAddressMeters(null, true, false))
+            {
+                var agent = item.Agent as AgentMeter;
+                if (agent == null || (long)item.Address == 0)
+                    continue;
+
+                string dtype;
+                if (item.Range == KP_BusyAddress.TypeRange.TIT)
+                    dtype = "dtall";
+                else if (item.Range == KP_BusyAddress.TypeRange.Analog)
+                    dtype = "dtbool";
+                else if (item.Range == KP_BusyAddress.TypeRange.TU)
+                    dtype = "dtcmdbool";
+                else
+                    continue;
+
+                text.Append(BmrzObjId(agent.ID_IED, dtype, item.AllocatedAddresses)).Append('=').Append(item.Address).Append("\n");
+            }
+
+            package.AddFile(Path.GetFileName("/KPR/BASE/CFG/addrcnv.1.csv"), Encoding.GetEncoding(1251).GetBytes(text.ToString()));
             return true;
         }
 
