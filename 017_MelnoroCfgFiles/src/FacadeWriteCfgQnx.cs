@@ -670,6 +670,21 @@ namespace Melnoro.CfgFiles
 
 		internal void TrdtIni()
 		{
+			try
+			{
+				// trdt runs only where godbless starts it (OM channels with the teletraining task);
+				// its settings come from the trdt.ini template, like the other template files.
+				Melnoro.CfgFiles.GodblessIni.GodblessIni godblessIni = new Melnoro.CfgFiles.GodblessIni.GodblessIni();
+				godblessIni.FromModel(base.Kp, base.Dir);
+				if (godblessIni.ExistProcess(ProcessQnx.ProcessTrdt))
+				{
+					base.FilesAddNotNull(ConfigurationFromFolderFiles.CopyToFolderTM_ByName("trdt.ini", base.Dir));
+				}
+			}
+			catch (System.Exception value)
+			{
+				base.NewProblemSave(value, "тренажёра");
+			}
 		}
 
 		internal void Netstart()

@@ -1044,19 +1044,109 @@ namespace Melnoro.CfgFiles.RAY.AddressingTableXml
             if ((idtAttribute != null) && (int.TryParse(idtAttribute.Value, out int idt)))
                 inputOutput.DataType = idt;
         }
+
+        /// <summary>
+        /// The DLMS variants copy relayed entries exactly as the IEC 60870-5-104 ones do, into the
+        /// tables of the destination controller that use the DLMS protocol.
+        /// </summary>
         private void LoadDLMSRetransmissionMeasurement(Controller kp, RetransmissionInputOutputAddressing measurement)
         {
-            
+            // The entry is copied into every DLMS table of the destination controller.
+            // Its new object address comes from its information object address, so all copies
+            // share that address.
+            var tables = kp.AddressingTablesByProtocol(KP_AddresingProtocol.DLMS, true);
+
+            var oid = IKPBasis.ObjId.OID.FromIoa(measurement.AddressObjInf);
+            foreach (var table in tables)
+            {
+                var newMeasurement = table.AddRetransmissionInputOutput(oid.ToStringToiNumeric());
+                newMeasurement.AddressObjInf = measurement.AddressObjInf;
+                newMeasurement.SourceTOI = measurement.SourceTOI;
+                newMeasurement.DataType = measurement.DataType;
+                newMeasurement.Name = measurement.Name;
+                newMeasurement.MaskPermission = measurement.MaskPermission;
+            }
         }
 
         private void LoadDLMSRetransmissionMeasurement(Controller kp, InputOutputAddressing measurement)
         {
+            var tables = kp.AddressingTablesByProtocol(KP_AddresingProtocol.DLMS, true);
 
+            // If any destination table already addresses this object directly, the whole copy is
+            // skipped. This keeps the object from appearing both as its own entry and as a relayed
+            // one.
+            if (!tables.IsNullOrEmpty())            
+                foreach (var table in tables)
+                    if (table.GetInputOutputAddressing(measurement.UniqueTOI) != null)
+                        return;
+
+            // The new relay address is built from the source's information object address. Its
+            // source TOI points back to the original object, so the copy stays linked to the
+            // measurement it relays.
+            var oid = IKPBasis.ObjId.OID.FromIoa(measurement.AddressObjInf);
+            foreach (var table in tables)
+            {
+                var newMeasurement = table.AddRetransmissionInputOutput(oid.ToStringToiNumeric());
+                newMeasurement.AddressObjInf = measurement.AddressObjInf;
+                newMeasurement.SourceTOI = measurement.UniqueTOI;
+                newMeasurement.DataType = measurement.DataType;
+                newMeasurement.MaskPermission = measurement.MaskPermission;
+            }
         }
 
         private void LoadDLMSRetransmissionMeasurement(Controller kp, XElement measurement)
         {
+            var oidAttribute = measurement.Attribute(AttributeOID);
+            if (oidAttribute == null)
+                return;
 
+            var oid = IKPBasis.ObjId.OID.FromOidString(oidAttribute.Value);
+            if (oid == null)
+                return;
+
+            var toi = oid.ToToi();
+            if (toi == null)
+                return;
+
+            var ioaAttribute = measurement.Attribute(AttributeIOA);
+            if ((ioaAttribute == null) || (!uint.TryParse(ioaAttribute.Value, out uint ioa)))
+                return;
+            var ioaOID = IKPBasis.ObjId.OID.FromIoa(ioa);
+
+            var tables = kp.AddressingTablesByProtocol(KP_AddresingProtocol.DLMS, true);
+            if (tables.IsNullOrEmpty())
+                return;
+
+            // An entry that is already relayed is copied into every DLMS table as it stands. An
+            // entry that is not relayed becomes a new relay entry, unless some DLMS table already
+            // addresses it directly.
+            if (toi.IsRetransmission())
+            {
+                foreach (var table in tables)
+                {
+                    // The relayed copy is keyed by its information object address. Source, name,
+                    // address and data type are then filled from the element's attributes.
+                    var newMeasurement = table.AddRetransmissionInputOutput(ioaOID.ToStringToiNumeric());
+                    LoadIECRetransmissionMeasurementParam(newMeasurement, measurement);
+                }
+            }
+            else
+            {
+                if (!tables.IsNullOrEmpty())
+                    foreach (var table in tables)
+                        if (table.GetInputOutputAddressing(toi) != null)
+                            return;
+
+                foreach (var table in tables)
+                {
+                    var newMeasurement = table.AddRetransmissionInputOutput(ioaOID.ToStringToiNumeric());
+                    newMeasurement.AddressObjInf = ioa;
+                    newMeasurement.SourceTOI = toi;
+                    var dataTypeAttribute = measurement.Attribute(AttributeIDT);
+                    if ((dataTypeAttribute != null) && (int.TryParse(dataTypeAttribute.Value, out int dataType)))
+                        newMeasurement.DataType = dataType;
+                }
+            }
         }
     }
 }
