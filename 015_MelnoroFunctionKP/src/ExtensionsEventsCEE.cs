@@ -14,7 +14,7 @@ namespace Melnoro.Function.KP
         /// </summary> 
         /// <param name="eventCode">Событие</param>       
         /// <returns>Описание состояния КЭЭ</returns>
-        public static string GetCEEStatusTextByEvent(int eventCode)
+        public static string GetCEEStatusTextByEvent(this int eventCode)
         {
             // Status text is looked up on the whole code with no masking, so a code carrying bits
             // above the low byte never matches these cases and is reported as the "Ok" text.
@@ -101,7 +101,7 @@ namespace Melnoro.Function.KP
         /// <param name="eventCode">Событие</param>
         /// </summary>
         /// <returns>Текст события</returns>
-        public static string GetCEEEventTextByEvent(int eventCode)
+        public static string GetCEEEventTextByEvent(this int eventCode)
         {
             // Each case must assign text, because the default branch is what makes the variable
             // definitely assigned before the return.

@@ -1,6 +1,6 @@
 using Melnoro.IKPBasis.CEE;
 using Melnoro.IKPBasis.ObjId;
-using Melnoro.Basis;
+using Melnoro.IKPBasis.KP;
 using Melnoro.Model.Iec870.CP2;
 using Melnoro.Model.Iec870.KPR;
 using Melnoro.Model.Iec870.Uchet;
@@ -46,7 +46,7 @@ namespace Melnoro.Model.Iec870
 			return 0;
 		}
 
-		public static int GetIoa( TOI toi, DefaultProtoAddresing table )
+		public static int GetIoa( this TOI toi, DefaultProtoAddresing table )
 		{
 			// 0 is the result for "no address" throughout this converter.
 			if( toi == null || !toi.Valid() )

@@ -13,7 +13,7 @@ namespace Melnoro.IKPBasis
         /// </summary>
         /// <param name="templateCsv">код шаблона счетчика из ЦБД</param>
         /// <returns>признак, пароль в шестнадцатеричном формате</returns>
-        public static bool IsHexPassword(string templateCsv)
+        public static bool IsHexPassword(this string templateCsv)
         {
             // The answer follows the meter type mapped from the template code. A template that
             // maps to no type, or to a type outside this list, gives false.
@@ -36,7 +36,7 @@ namespace Melnoro.IKPBasis
         /// </summary>
         /// <param name="templateCsv">имя шаблона</param>
         /// <returns>признак адрес устройства</returns>
-        public static bool ThereIsLogicalAddressDevice(string templateCsv)
+        public static bool ThereIsLogicalAddressDevice(this string templateCsv)
         {
             // A null, empty or blank template code has no device address.
             if (string.IsNullOrWhiteSpace(templateCsv))
@@ -52,7 +52,7 @@ namespace Melnoro.IKPBasis
         /// Чтение типа счетчика по коду шаблона
         /// </summary>
         /// <param name="templateCsv">код шаблона</param>
-        public static TypeCEE TypeCeeByTemplateCsv(string templateCsv)
+        public static TypeCEE TypeCeeByTemplateCsv(this string templateCsv)
         {
             // A null, empty or blank code maps to Unknown before ToUpper is called.
             if (string.IsNullOrWhiteSpace(templateCsv))
@@ -96,7 +96,7 @@ namespace Melnoro.IKPBasis
         /// Only the МИР_С07 pair and the СЭТ4_ТМ_03 pair count as compatible, in either order and
         /// ignoring case. Every other pair gives false, even two identical codes.
         /// </summary>
-        public static bool CompatibleTemplateCsv(string templateCsvFirst, string templateCsvSecond)
+        public static bool CompatibleTemplateCsv(this string templateCsvFirst, string templateCsvSecond)
         {
             var utf = templateCsvFirst.ToUpper();
             var uts = templateCsvSecond.ToUpper();
@@ -125,7 +125,7 @@ namespace Melnoro.IKPBasis
         /// </summary>
         /// <param name="templateCsv">код шаблона</param>
         /// <returns>подтип счетчика</returns>
-        public static int SubTypeCeeByTemplateCsv(string templateCsv)
+        public static int SubTypeCeeByTemplateCsv(this string templateCsv)
         {
             // The subtype is a number per code. For example "МИР_С04" gives 4 and "DLMS_МИР_С07"
             // gives 7. Codes not listed give -1.

@@ -1,4 +1,5 @@
 using Melnoro.IKPBasis.ASUTP;
+using Melnoro.IKPBasis.KP;
 
 namespace Melnoro.IKPBasis
 {

@@ -29,7 +29,7 @@ namespace Melnoro.IKPBasis
         /// </summary>
         /// <param name="number">Число</param>
         /// <returns>Номер комплекта, если число входит в диапазон Номеров комплекта, иначе возвращает <see cref="KitNumber.Unknown"/></returns>
-        public static KitNumber GetKitNumber(int number)
+        public static KitNumber GetKitNumber(this int number)
         {
             // Only -1, 0 and 1 pass, so any other number maps to Unknown and never to an undefined
             // enum value.

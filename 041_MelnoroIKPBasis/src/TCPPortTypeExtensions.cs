@@ -49,7 +49,7 @@ namespace Melnoro.IKPBasis
         /// <param name="tcpPort">Проверяемый TCP/IP порт</param>
         /// <param name="defTcpPort">Корректное значение для случая, если <paramref name="tcpPort"/> не корректен</param>
         /// <returns></returns>
-        public static int GetValidTCPPort(int tcpPort, int defTcpPort)
+        public static int GetValidTCPPort(this int tcpPort, int defTcpPort)
         {
             return (IsValidTCPPort(tcpPort) ? tcpPort : defTcpPort);
         }
@@ -136,7 +136,7 @@ namespace Melnoro.IKPBasis
         /// <param name="tcpPort">Номер стартового порта в диапазоне</param>
         /// <param name="countTcpPorts">Количество добавочных портов</param>
         /// <returns>Строку диапазона</returns>
-        public static string GetTCPIpPortRangeTitle(int tcpPort, int countTcpPorts)
+        public static string GetTCPIpPortRangeTitle(this int tcpPort, int countTcpPorts)
         {
             // The title shows at most four ports; with five or more valid ports the result is an
             // empty string.

@@ -1,4 +1,5 @@
 using Melnoro.IKPBasis.ObjId;
+using T = Melnoro.IKPBasis.ObjId.ETypePin;
 
 namespace Melnoro.Model.Iec870.CP2
 {
@@ -33,67 +34,67 @@ namespace Melnoro.Model.Iec870.CP2
                 {
                     // Relay SDTU state pins are shifted by 240. All other relay pins use the pin
                     // number itself as the address.
-                    if (toi.TypePin == T.StateTu)
+                    if (toi.TypePin == T.StateOutTU)
                         return 240 + toi.Pinnum;
 
                     return toi.Pinnum;
                 }
                 case EModule.SubblokTS: // Подблок ТС
                 {
-                    if (toi.TypePin == T.Error)
+                    if (toi.TypePin == T.FailTM)
                         return IoaErrorsTm(IoaCp2.SubblokTS);       // Ошибки ТС
-                    if (toi.TypePin == T.Event)
+                    if (toi.TypePin == T.EventTM)
                         return IoaEventsTm(IoaCp2.SubblokTS);       // События ТС
                     else
                         return IoaDataTm(IoaCp2.SubblokTS);         // Данные ТС
                 }
                 case EModule.SubblokTU: // Подблок ТУ
                 {
-                    if (toi.TypePin == T.Error)
+                    if (toi.TypePin == T.FailTM)
                         return IoaErrorsTm(IoaCp2.SubblokTU);       // Ошибки ТУ
-                    if (toi.TypePin == T.Event)
+                    if (toi.TypePin == T.EventTM)
                         return IoaEventsTm(IoaCp2.SubblokTU);       // События ТУ
-                    else if (toi.TypePin == T.Tu)
+                    else if (toi.TypePin == T.OutputTU)
                         return IoaDataTm(IoaCp2.SubblokTU);         // Данные ТУ
-                    else if (toi.TypePin == T.DtuCode)
+                    else if (toi.TypePin == T.OutputDTU)
                         return IoaDtuTm(IoaCp2.SubblokTU_DTU);      // ТУ коды подтверждения
-                    else if (toi.TypePin == T.StateTuIn)
+                    else if (toi.TypePin == T.StateInTU)
                         return IoaDataTm(IoaCp2.SubblokTU) + OffsetStateInTU; // Состояние ТУ Закрыть
                     else
                         return IoaDataTm(IoaCp2.SubblokTU) + OffsetStateOutTU; // Состояние ТУ Открыть
                 }
                 case EModule.SubblokTIT: // Подблок ТИТ
                 {
-                    if (toi.TypePin == T.Error)
+                    if (toi.TypePin == T.FailTM)
                         return IoaErrorsTm(IoaCp2.SubblokTIT);      // Ошибки ТИТ
-                    if (toi.TypePin == T.Event)
+                    if (toi.TypePin == T.EventTM)
                         return IoaEventsTm(IoaCp2.SubblokTIT);      // События ТИТ
                     else
                         return IoaDataTm(IoaCp2.SubblokTIT);        // Данные результатов измерения ТИТ
                 }
                 case EModule.SubblokTII: // Подблок ТИИ
                 {
-                    if (toi.TypePin == T.Error)
+                    if (toi.TypePin == T.FailTM)
                         return IoaErrorsTm(IoaCp2.SubblokTII);      // Ошибки ТИИ
-                    if (toi.TypePin == T.Event)
+                    if (toi.TypePin == T.EventTM)
                         return IoaEventsTm(IoaCp2.SubblokTII);      // События ТИИ
                     else
                         return IoaDataTm(IoaCp2.SubblokTII);        // Данные результатов измерения ТИИ
                 }
                 case EModule.SubblokTS3: // Подблок ТС3
                 {
-                    if (toi.TypePin == T.Error)
+                    if (toi.TypePin == T.FailTM)
                         return IoaErrorsTm(IoaCp2.SubblokTS3);      // Ошибки ТС3
-                    if (toi.TypePin == T.Event)
+                    if (toi.TypePin == T.EventTM)
                         return IoaEventsTm(IoaCp2.SubblokTS3);      // События ТС3
                     else
                         return IoaDataTm(IoaCp2.SubblokTS3);        // Данные ТС3
                 }
                 case EModule.SubblokTI: // Подблок ТИ
                 {
-                    if (toi.TypePin == T.Error)
+                    if (toi.TypePin == T.FailTM)
                         return IoaErrorsTm(IoaCp2.SubblokTI);       // Ошибки ТИ
-                    if (toi.TypePin == T.Event)
+                    if (toi.TypePin == T.EventTM)
                         return IoaEventsTm(IoaCp2.SubblokTI);       // События ТИ
                     else
                         return IoaDataTm(IoaCp2.SubblokTI);         // Данные ТИ

@@ -8,7 +8,7 @@ namespace Melnoro.Model.Iec870.KP
         /// <summary>
         /// Any size other than 3, including 0 or 1, falls back to the 2-byte address size.
         /// </summary>
-        public static IEC_AddressSize GetValidAddressSize(int addressSize)
+        public static IEC_AddressSize GetValidAddressSize(this int addressSize)
         {
             if (addressSize == 3)
                 return IEC_AddressSize.e3;
@@ -25,7 +25,7 @@ namespace Melnoro.Model.Iec870.KP
         /// Protocols without a common equivalent map to -1, which is not a named member. Callers
         /// must check for it.
         /// </summary>
-        public static ProtocolChannelCommon GetChannelProtocol(IEC_ChannelProtocol protocol)
+        public static ProtocolChannelCommon GetChannelProtocol(this IEC_ChannelProtocol protocol)
         {
             switch (protocol)
             {
@@ -55,7 +55,7 @@ namespace Melnoro.Model.Iec870.KP
         /// <summary>
         /// The reverse mapping returns Unknown for any unmatched protocol, not -1.
         /// </summary>
-        public static IEC_ChannelProtocol GetChannelProtocol(ProtocolChannelCommon protocol)
+        public static IEC_ChannelProtocol GetChannelProtocol(this ProtocolChannelCommon protocol)
         {
             switch (protocol)
             {

@@ -47,7 +47,7 @@ namespace Melnoro.Model.Iec870.KPR
             return false;
         }
 
-        static public IoaKpr GetIoaKprValue(int address)
+        static public IoaKpr GetIoaKprValue(this int address)
         {
             IoaKpr returnIoa = IoaKpr.Unknown;
 

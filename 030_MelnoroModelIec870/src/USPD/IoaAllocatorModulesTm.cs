@@ -1,4 +1,5 @@
 using Melnoro.IKPBasis.ObjId;
+using T = Melnoro.IKPBasis.ObjId.ETypePin;
 
 namespace Melnoro.Model.Iec870.USPD
 {
@@ -36,61 +37,61 @@ namespace Melnoro.Model.Iec870.USPD
                 {
                     // Relay state pins start at 240 and relay control pins start at 282. Anything
                     // else uses the raw pin number.
-                    if (toi.TypePin == T.StateTu)
+                    if (toi.TypePin == T.StateOutTU)
                         return 240 + toi.Pinnum;
-                    if (toi.TypePin == T.Tu)
+                    if (toi.TypePin == T.OutputTU)
                         return 282 + toi.Pinnum;
                     return toi.Pinnum;
                 }
                 case EModule.ModuleUSO:
                 {
-                    if (toi.TypePin == T.Error)
+                    if (toi.TypePin == T.FailTM)
                         return IoaStep8Tm(IoaUspd.ModuleUSO_State);                 // Ошибки и Исправность
-                    if (toi.TypePin == T.Ts)
+                    if (toi.TypePin == T.InputTS)
                         return IoaDataTm(IoaUspd.ModuleUSO_TS);                     // Данные ТС
-                    if (toi.TypePin == T.Tit)
+                    if (toi.TypePin == T.InputTIT)
                         return IoaDataTm(IoaUspd.ModuleUSO_TIT);                    // Данные ТИТ
-                    if (toi.TypePin==T.StateTuAndStateTuIn)
+                    if (toi.TypePin==T.StateInTU)
                         return IoaDataTm(IoaUspd.ModuleUSO_StateTU) + OffsetStateInTU; // Состояние ТУ
-                    if (toi.TypePin == T.StateTuAndStateTuOut)
+                    if (toi.TypePin == T.StateOutTU)
                         return IoaDataTm(IoaUspd.ModuleUSO_StateTU);                  // Состояние ТУ
-                    if (toi.TypePin == T.Tu)
+                    if (toi.TypePin == T.OutputTU)
                         return IoaDataTm(IoaUspd.ModuleUSO_TU);                       // Данные ТУ
-                    if (toi.TypePin == T.DtuCode)
+                    if (toi.TypePin == T.OutputDTU)
                         return IoaStep8Tm(IoaUspd.ModuleUSO_DTU);                     // Данные коды ДТУ
                     break;
                 }
                 case EModule.ModuleTS:
                 {
-                    if (toi.TypePin == T.Error)
+                    if (toi.TypePin == T.FailTM)
                         return IoaStep8Tm(IoaUspd.ModuleTS_State);      // Состояние ТC
-                    if (toi.TypePin == T.StateTs)
+                    if (toi.TypePin == T.StateTS)
                         return IoaDataTm(IoaUspd.ModuleTS_StateTS);     // Состояние ТC
-                    if (toi.TypePin == T.Ts)
+                    if (toi.TypePin == T.InputTS)
                         return IoaDataTm(IoaUspd.ModuleTS_TS);          // ТC
                     break;
                 }
                 case EModule.ModuleTU:
                 {
-                    if (toi.TypePin == T.Error)
+                    if (toi.TypePin == T.FailTM)
                         return IoaStep8Tm(IoaUspd.ModuleTU_State);   // Состояние ТУ
-                    if (toi.TypePin == T.Ts)
+                    if (toi.TypePin == T.InputTS)
                         return IoaDataTm(IoaUspd.ModuleTU_TS);       // TC
-                    if (toi.TypePin == T.StateTuAndStateTuIn)
+                    if (toi.TypePin == T.StateInTU)
                         return IoaDataTm(IoaUspd.ModuleTU_StateTU) + OffsetStateInTU; // Состояние ТУ
-                    if (toi.TypePin == T.StateTuAndStateTuOut)
+                    if (toi.TypePin == T.StateOutTU)
                         return IoaDataTm(IoaUspd.ModuleTU_StateTU);    // Состояние ТУ
-                    if (toi.TypePin == T.Tu)
+                    if (toi.TypePin == T.OutputTU)
                         return IoaDataTm(IoaUspd.ModuleTU_TU);         // Данные ТУ
-                    if (toi.TypePin == T.DtuCode)
+                    if (toi.TypePin == T.OutputDTU)
                         return IoaStep8Tm(IoaUspd.ModuleTU_DTU);       // Данные коды ДТУ
                     break;
                 }
                 case EModule.ModuleTIT:
                 {
-                    if (toi.TypePin == T.Error)
+                    if (toi.TypePin == T.FailTM)
                         return IoaStep8Tm(IoaUspd.ModuleTIT_State);  // Состояние ТИТ
-                    if (toi.TypePin == T.Tit)
+                    if (toi.TypePin == T.InputTIT)
                         return IoaDataTm(IoaUspd.ModuleTIT_TIT);        // Данные ТИТ
                     break;
                 }

@@ -12,7 +12,7 @@ namespace Melnoro.IKPBasis.CEE
         /// </summary>
         /// <param name="level">значение</param>
         /// <returns>Получить значения CEE_Access или CEE_Access.User</returns>
-        public static CEE_Access GetValidLevel(int level)
+        public static CEE_Access GetValidLevel(this int level)
         {
             var levelAccess = (CEE_Access)(Enum.IsDefined(typeof(CEE_Access), level) ? level : 1);
 
@@ -26,7 +26,7 @@ namespace Melnoro.IKPBasis.CEE
         /// </summary>
         /// <param name="accessLevel">значение</param>
         /// <returns>Получить значения CEE_Access или CEE_Access.User</returns>
-        public static CEE_Access GetValidLevel(CEE_Access accessLevel)
+        public static CEE_Access GetValidLevel(this CEE_Access accessLevel)
         {
             return (int)accessLevel != 0
                 ? accessLevel

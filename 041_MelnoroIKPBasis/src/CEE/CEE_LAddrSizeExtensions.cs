@@ -9,14 +9,14 @@ namespace Melnoro.IKPBasis.CEE
             return Enum.IsDefined(typeof(CEE_LAddrSize), address);
         }
 
-        public static CEE_LAddrSize GetLAddrSize(int address)
+        public static CEE_LAddrSize GetLAddrSize(this int address)
         {
             return IsLAddrSize(address)
                         ? (CEE_LAddrSize)address
                         : CEE_LAddrSize.Value4;
         }
 
-        public static CEE_LAddrSize GetLAddrSize(int? address)
+        public static CEE_LAddrSize GetLAddrSize(this int? address)
         {
             return address != null 
                 ? GetLAddrSize(address.Value)

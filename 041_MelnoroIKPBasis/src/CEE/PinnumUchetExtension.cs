@@ -28,7 +28,7 @@ namespace Melnoro.IKPBasis.CEE
         /// <summary>
         /// Проверка что pinnum AС/AСП определяет параметр энергии
         /// </summary>
-        public static bool IsEnergyPinnumUchet(PinnumUchet pinnum)
+        public static bool IsEnergyPinnumUchet(this PinnumUchet pinnum)
         {
             return IsEnergyPinnumUchet((int) pinnum);
         }
@@ -59,7 +59,7 @@ namespace Melnoro.IKPBasis.CEE
         /// <summary>
         /// Получить описание по входному pinnum
         /// </summary>
-        public static string GetDescriptionByPinnum(PinnumUchet pinnum)
+        public static string GetDescriptionByPinnum(this PinnumUchet pinnum)
         {
             switch (pinnum)
             {

@@ -56,7 +56,7 @@ namespace Melnoro.IKPBasis.Centers
         /// </summary>
         /// <param name="parity">строковое значение четности</param>
         /// <returns>перечисление RS_Parity</returns>
-        public static RS_Parity ToRSParity(string parity)
+        public static RS_Parity ToRSParity(this string parity)
         {
             switch (parity)
             {

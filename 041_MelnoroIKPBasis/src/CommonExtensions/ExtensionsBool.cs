@@ -10,7 +10,7 @@ namespace Melnoro.IKPBasis.CommonExtensions
     /// </summary>
     /// <param name="value"></param>
     /// <returns></returns>
-    public static bool IsTrue(int value)
+    public static bool IsTrue(this int value)
     {
       // Tests only the lowest bit. For example, 1 and 3 are true, while 0 and 2 are false.
       return (value & ValueT) == ValueT;
@@ -49,7 +49,7 @@ namespace Melnoro.IKPBasis.CommonExtensions
     /// </summary>
     /// <param name="value"></param>
     /// <returns></returns>
-    public static bool IsTrue(string value)
+    public static bool IsTrue(this string value)
     {
       // A null value throws NullReferenceException on Trim. Surrounding spaces are removed first,
       // so " yes " is true. Matching is case-sensitive against this list only, so "TRUE", "Yes"

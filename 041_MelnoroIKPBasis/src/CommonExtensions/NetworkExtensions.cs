@@ -36,7 +36,7 @@ namespace Melnoro.IKPBasis.CommonExtensions
         /// <summary>
         /// Проверка строки на соответствие адресу ip
         /// </summary>
-        public static bool IsValidIP(string ipAddress)
+        public static bool IsValidIP(this string ipAddress)
         {
             IPAddress address;
             return IPAddress.TryParse(ipAddress, out address) && address != null;
@@ -46,7 +46,7 @@ namespace Melnoro.IKPBasis.CommonExtensions
         /// Преобразовать целое в 4-х байтовом представление ip-а
         /// </summary>
         /// <param name="ipData">данные об ip-е</param>
-        public static uint InversedIPData(uint ipData)
+        public static uint InversedIPData(this uint ipData)
         {
             return (
                 (ipData << 24 & 0xFF000000) |
@@ -113,7 +113,7 @@ namespace Melnoro.IKPBasis.CommonExtensions
         /// <param name="data">данные об ip-е</param>
         /// <param name="inverseBytes">инвертировать порядок байт ip</param>
         /// <returns>строка формата 255.255.255.255</returns>
-        public static string GetIPString(uint data, bool inverseBytes = true)
+        public static string GetIPString(this uint data, bool inverseBytes = true)
         {
             var ipData = data;
 

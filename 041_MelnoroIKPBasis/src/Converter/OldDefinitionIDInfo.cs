@@ -1,4 +1,3 @@
-using Melnoro.Common.TimerLogger;
 using System;
 namespace Melnoro.IKPBasis.Converter
 {

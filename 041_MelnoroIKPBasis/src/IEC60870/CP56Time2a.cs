@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Melnoro.IKPBasis.CommonExtensions.DataConvertation;
 
 namespace Melnoro.IKPBasis.IEC60870
 {

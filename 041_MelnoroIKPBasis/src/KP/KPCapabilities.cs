@@ -91,7 +91,7 @@ namespace Melnoro.IKPBasis.KP
         };
         
         
-        public static IEnumerable<string> GetListCapabilities(KP_Capabilities capabilities)
+        public static IEnumerable<string> GetListCapabilities(this KP_Capabilities capabilities)
         {
             List<string> list = new List<string>();
 

@@ -1,5 +1,4 @@
 using System;
-using Melnoro.IKPBasis.KP.DataObjects;
 
 namespace Melnoro.IKPBasis.KP
 {
@@ -33,7 +32,7 @@ namespace Melnoro.IKPBasis.KP
         /// <summary>
         /// Any dash marks the password as hex-formatted.
         /// </summary>
-        public static bool IsHexPassword(string pwd) { return pwd.Contains(HexDashDelimeter); }
+        public static bool IsHexPassword(this string pwd) { return pwd.Contains(HexDashDelimeter); }
 
         /// <summary>
         /// Turns each dash-separated hex byte into decimal and joins them. Example:

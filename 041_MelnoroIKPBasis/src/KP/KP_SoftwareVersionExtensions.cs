@@ -7,7 +7,7 @@ namespace Melnoro.IKPBasis.KP
     public static class KP_SoftwareVersionExtensions
     {
         // получение версии ПО по информации об устройстве
-        public static KP_Software GetSoftwareVersionFromDeviceInfo(KP_System systemDevice, KP_Modif typeDevice)
+        public static KP_Software GetSoftwareVersionFromDeviceInfo(this KP_System systemDevice, KP_Modif typeDevice)
         {
             // Every non-QNX system is taken to run the newest software line, whatever the
             // modification.
@@ -23,7 +23,7 @@ namespace Melnoro.IKPBasis.KP
         }
 
         // получение версии ПО по номеру ПО (который мы хранили в "прямом" виде в mpx)
-        public static KP_Software GetSoftwareVersionFromNumberDirectly(int Version)
+        public static KP_Software GetSoftwareVersionFromNumberDirectly(this int Version)
         {
             var actualValue = Enum.IsDefined(typeof(KP_SoftwareDirectly), Version) ? Version : (int)KP_SoftwareDirectly.Unknown;
             

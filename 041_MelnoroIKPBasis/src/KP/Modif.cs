@@ -180,7 +180,7 @@ namespace Melnoro.IKPBasis.KP
     }
 
     // константы для всяких разных типов
-    public class KP_ModifConsts
+    public static class KP_ModifConsts
     {
         #region Описание интерфейсов на английском для таблиц доступа
         // ВНИМАНИЕ !!! не фиксированно выше REDEFINE
@@ -311,7 +311,7 @@ namespace Melnoro.IKPBasis.KP
         /// <summary>
         /// Returns the Russian full name. Unmapped modifications return an empty string.
         /// </summary>
-        public static string GetModifName(KP_Modif modif)
+        public static string GetModifName(this KP_Modif modif)
         {
             switch (modif)
             {

@@ -5,7 +5,7 @@ namespace Melnoro.IKPBasis.ObjectModel
     public static class MaskObjectModelParametersExtensions
     {
         public static MaskObjectModelParameters CommonMask(
-            MaskObjectModelParametersPart1 firstData,
+            this MaskObjectModelParametersPart1 firstData,
             MaskObjectModelParametersPart2 secondData)
         {
             // Part 1 fills the low 32 bits and part 2 the high 32 bits.

@@ -26,7 +26,7 @@ namespace Melnoro.IKPBasis.PU
         /// <param name="maskValue">значение доп регоистра ИУ</param>
         /// <param name="indexes">Набор индексов по которым нужно определить биты маски </param>
         /// <returns></returns>
-        public static bool GetItemValueFromMasks(object maskValue, params CH_PERMISSIONS_MASK_INDEX[] indexes)
+        public static bool GetItemValueFromMasks(this object maskValue, params CH_PERMISSIONS_MASK_INDEX[] indexes)
         {
             // An empty or null index list yields false, not a vacuous true.
             bool result = !indexes.IsNullOrEmpty();
@@ -74,7 +74,7 @@ namespace Melnoro.IKPBasis.PU
         /// <param name="indexes">Набор индексов по которым нужно определить биты маски </param>
         /// <returns></returns>
         public static int GetUpdatedMasks(
-            object maskValue, bool itemMaskValue, params CH_PERMISSIONS_MASK_INDEX[] indexes)
+            this object maskValue, bool itemMaskValue, params CH_PERMISSIONS_MASK_INDEX[] indexes)
         {
             // Even with no indexes, the result has the default bits merged in.
             int currentMaskValue = GetValueFromObject(maskValue);

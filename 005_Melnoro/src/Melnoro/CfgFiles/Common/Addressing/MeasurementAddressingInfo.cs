@@ -1,3 +1,4 @@
+using Melnoro.IKPBasis.KP;
 using Melnoro.IKPBasis.ObjId;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Controllers.Addressing;
