@@ -5,8 +5,6 @@ using System.Data;
 using System.Linq;
 using System.Threading;
 using Common.Strings;
-using Valnevia.Journal.Client;
-using Valnevia.Journal.Interfaces;
 using NLog;
 using Thread.Utils;
 
@@ -111,7 +109,7 @@ namespace Grid
         {
             using (new InsertObjectsNotifier(this))
             {
-                // A Native insert counts as an external call, and any other insert type as
+                // A PushBack insert counts as an external call, and any other insert type as
                 // internal.
                 var callSource = typeInsert == TLTypeInsert.PushBack ? CallSource.External : CallSource.Internal;
                 return (IObject)AddObject((IObjectBase)parent, definition, startNumber, callSource, typeInsert);
@@ -750,7 +748,7 @@ namespace Grid
                     number = relation.DefaultNumber;
 
                 // When no insert type is given, it follows the call source: external calls count
-                // as Native and internal calls as Internal.
+                // as PushBack and internal calls as Internal.
                 if (!tlInsertType.HasValue)
                     tlInsertType = callSource == CallSource.External ? TLTypeInsert.PushBack : TLTypeInsert.Internal;
 
@@ -762,8 +760,8 @@ namespace Grid
                     messageTypeInsert = string.Empty;
                 }
                 else
-                    number = _trickyLogic.InsertNewNode((IObject)owner, ref finalDefinition, number, tlInsertType.Value, ref name,
-                        ref messageTypeInsert, ref finalRelationType);
+                    number = _trickyLogic.InsertNewNode((IObject)owner, ref finalDefinition, number, tlInsertType.Value, out name,
+                        out messageTypeInsert, out finalRelationType);
 
                 if (number < -1)
                     throw new AddressSpaceException(messageTypeInsert);
@@ -850,8 +848,8 @@ namespace Grid
                     messageTypeInsert = String.Empty;
                 }
                 else
-                    number = _trickyLogic.InsertNewNode((IObject)owner, ref finalDefinition, number, tlInsertType.Value, ref name,
-                        ref messageTypeInsert, ref finalRelationType);
+                    number = _trickyLogic.InsertNewNode((IObject)owner, ref finalDefinition, number, tlInsertType.Value, out name,
+                        out messageTypeInsert, out finalRelationType);
 
                 if (number < -1)
                     throw new AddressSpaceException(messageTypeInsert);

@@ -107,7 +107,7 @@ namespace Grid
                     {
                         Valnevia.Journal.JournalWriter.Put(
                             Common.Strings.Properties.Resources.AddressSpace,
-                            Valnevia.Journal.Code.PropertyChange,
+                            Valnevia.Journal.Code.ChangePropertyFail,
                             prop.Owner.FullName() + "." + prop.Definition.Name,
                             ex.Message);
                     }

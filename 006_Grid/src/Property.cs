@@ -236,7 +236,7 @@ namespace Grid
 
         public int OPCEnumValue
         {
-            get { return this.GetOPCEnumValue(); }
+            get { return ((IPropertyBase)this).GetOPCEnumValue(); }
             set { this.SetOPCEnumValue(value); }
         }
 
@@ -248,8 +248,8 @@ namespace Grid
 
         public string ValueDescription
         {
-            get { return this.GetValueDescription(); }
-            set { this.SetValueDescription(value); }
+            get { return ((IPropertyBase)this).GetValueDescription(); }
+            set { ((IPropertyBase)this).SetValueDescription(value); }
         }
 
         /// <summary>
@@ -262,7 +262,7 @@ namespace Grid
             get
             {
                 double dValue;
-                var sValue = this.GetValueDescription();
+                var sValue = ((IPropertyBase)this).GetValueDescription();
                 return double.TryParse(sValue, out dValue) ?
                     string.Format("{0} {1}", sValue, Definition.Unit == null ? string.Empty : Definition.Unit.Name) :
                     sValue;

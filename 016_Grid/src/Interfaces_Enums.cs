@@ -1832,6 +1832,11 @@ namespace Grid
         // extension
         ErrorCode = 0xFC,
         /// <summary>
+        /// Initial is the quality of a value nobody has set yet: 0x48, a substatus OPC leaves
+        /// unused under Uncertain, so it masks to Uncertain.
+        /// </summary>
+        Initial = 0x48,
+        /// <summary>
         /// GoodNoData is Good with no substatus and no limit bits, the same code as Good; it is the
         /// quality a value set without one gets.
         /// </summary>
@@ -2059,7 +2064,6 @@ PEEnergy				= 1200001,	///<summary>Активная прямая</summary>
 		/// and are the ids the shipped dictionary (dictionary/MelnoroDic.sql) gives them.
 		/// </summary>
 		AddvalAddr = 5000,
-		AGENT = 5001,
 		CEE = 5002,
 		Channel = 5003,
 		COM_Port = 5004,
@@ -2067,7 +2071,6 @@ PEEnergy				= 1200001,	///<summary>Активная прямая</summary>
 		Connection = 5006,
 		Delta = 5007,
 		Detail = 5008,
-		DeviceAgent = 5009,
 		DeviceGroup = 5010,
 		DeviceIO = 5011,
 		DS = 5012,
@@ -2079,7 +2082,6 @@ PEEnergy				= 1200001,	///<summary>Активная прямая</summary>
 		INOUT = 5018,
 		Input = 5019,
 		IOGROUP = 5020,
-		Kit = 5021,
 		KP_Interface = 5022,
 		Log = 5023,
 		ManualDevice = 5024,

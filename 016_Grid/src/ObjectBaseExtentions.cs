@@ -408,7 +408,7 @@ namespace Grid
         /// </summary>
         /// <param name="Object"></param>
         /// <returns></returns>
-        public static IObjectBase GetExternalDevicesForServer(IObjectBase Object)
+        public static IObjectBase GetExternalDevicesForServer(this IObjectBase Object)
         {
             IObjectBase root = GetRoot(Object);
             return GetExternalDevices(root) ?? GetExternalDevices(GetServer(root)) ?? GetExternalDevices(FnFinders.FindChildByDefinition(root, 502000, 0));

@@ -1552,7 +1552,6 @@ namespace Grid
 		CEE_FOR_ONE_DEVICE = 3000005,
 		CH_Device = 3000006,
 		CH_TS_GROUP = 3000007,
-		ChannelDirect = 3000008,
 		ChannelIUAscue = 3000009,
 		cn_abonents = 3000010,
 		cn_archive_locations = 3000011,

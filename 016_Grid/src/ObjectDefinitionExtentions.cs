@@ -100,5 +100,13 @@ namespace Grid
 
             return null;
         }
+    
+        /// <summary>
+        /// Logical objects are the types between BeginLogicalObjects and EndLogicalObjects.
+        /// </summary>
+        public static bool IsLogicalType(this IObjectDefinition def)
+        {
+            return def.Type > ObjectType.BeginLogicalObjects && def.Type < ObjectType.EndLogicalObjects;
+        }
     }
 }

@@ -171,7 +171,7 @@ namespace ReportLibrary
 			IObjectBase cp;
 			if (agentOrCP.IsConnectionPoint())
 			{
-				Agent = agentOrCP.ChildOfType(ObjectType.AGENT);
+				Agent = agentOrCP.ChildOfType(ObjectType.AgentController);
 				cp = agentOrCP;
 			}
 			else

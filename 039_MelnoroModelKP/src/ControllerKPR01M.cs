@@ -319,7 +319,7 @@ namespace Melnoro.Model.KP
 		/// <returns>Созданная панель оператора.</returns>
 		public AgentDevice CreatePanelOperator(KP_Interface interfaceKP)
 		{
-			var definition = Object.FirstRelation(def => def.Type == Grid.ObjectType.AGENT && def.SubType.ID == Grid.ObjectSubtype.PanelOperator);
+			var definition = Object.FirstRelation(def => def.Type == Grid.ObjectType.AgentController && def.SubType.ID == Grid.ObjectSubtype.PanelOperator);
 			if (definition != null)
 			{
 				// The new agent is added to this controller's object and placed on the interface

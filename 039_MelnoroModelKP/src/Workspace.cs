@@ -67,7 +67,7 @@ namespace Melnoro.Model.KP
 
         public ChannelServer DirectChannel()
         {
-            return Children.FirstOrDefault(ch => ch.Object.Definition.ID == (int)ObjectConsts.ChannelDirect) as ChannelServer;
+            return Children.FirstOrDefault(ch => ch.Object.Definition.ID == (int)ObjectConsts.MelnoroDirectConnect) as ChannelServer;
         }
 
         public Interfaces.InterfaceKP InterfaceByObject(IObjectBase @object)
@@ -543,11 +543,11 @@ namespace Melnoro.Model.KP
 
             // An agent's kits are linked rather than Out children, so they and their children are
             // refreshed separately here.
-            if (objectBase.Definition.Type == ObjectType.AGENT)
+            if (objectBase.Definition.Type == ObjectType.AgentController)
             {
                 foreach (var link in objectBase.Links)
                 {
-                    if (link.To.Definition.Type == ObjectType.Kit)
+                    if (link.To.Definition.Type == ObjectType.Controller)
                     {
                         RefreshObjectDataIfNeed(link.To, parentMaxDepth);
                         foreach (var child in link.To.Children(Relation.Attach))
@@ -606,7 +606,7 @@ namespace Melnoro.Model.KP
                 CopyObjects.CopyPropertsObjects(newObj, properies);
                 CopyObjects.CopyPropertsObjects(controller, properies);
                 // Agents not placed on the direct channel are marked for automatic configuration.
-                if (newObj.IsAgent() && starterParent.Definition.ID != (int)ObjectConsts.ChannelDirect)
+                if (newObj.IsAgent() && starterParent.Definition.ID != (int)ObjectConsts.MelnoroDirectConnect)
                 {
                     newObj.Set(PropertyType.TIP_SIGN, true);
                     newObj.Set(PropertyType.AUTO_CONFIG_KP, true);
@@ -622,7 +622,7 @@ namespace Melnoro.Model.KP
                 RefreshChannel(channel);
                 RefreshControllerObject(controller); //Проверяем wlan и ethernet и обновляем аналоги для агента
             }
-            else if (parent.Definition.Type == ObjectType.Kit && templateGroup.IsDevice() || PairObjects.IsLinkedConnectableDevices(parent, definition))
+            else if (parent.Definition.Type == ObjectType.Controller && templateGroup.IsDevice() || PairObjects.IsLinkedConnectableDevices(parent, definition))
             {
                 Interfaces.InterfaceKP ifaceKP;
                 if (selectNode.IsInterfaceKP(out ifaceKP))
@@ -648,10 +648,10 @@ namespace Melnoro.Model.KP
 
         public Controller AddDetectedController(IObjectBase channel, InfoKP info, SectParamIP ipSection)
         {
-            channel = channel ?? Object.ChildOfType(ObjectConsts.ChannelDirect);
+            channel = channel ?? Object.ChildOfType(ObjectConsts.MelnoroDirectConnect);
 
             Controller firstController = null;
-            var devices = Object.GetExternalDevices().Links.Where(o => o.To.Definition.Type == ObjectType.Kit);
+            var devices = Object.GetExternalDevices().Links.Where(o => o.To.Definition.Type == ObjectType.Controller);
             // Throws when info.ParamIP is empty; the first entry's MAC identifies the controller.
             var mac = info.ParamIP[0].MAC.Trim().ToUpper();
 
@@ -905,13 +905,13 @@ namespace Melnoro.Model.KP
         /// </summary>
         private void RefreshChannel(ChannelServer channel)
         {
-            RefreshBase(channel, channel.Children, () => channel.Object.ChildrenOfType(ObjectType.AGENT), CreateModelAgentController, m => m.Object.Definition.Type == ObjectType.AGENT);
+            RefreshBase(channel, channel.Children, () => channel.Object.ChildrenOfType(ObjectType.AgentController), CreateModelAgentController, m => m.Object.Definition.Type == ObjectType.AgentController);
             RaisePropertyChanged("Controllers");
         }
 
         public void RefreshAgentController(AgentController controller)
         {
-            RefreshBase(controller, controller.Children, () => controller.Object.ChildrenOfType(ObjectType.Kit), CreateModelController, m => m.Object.Definition.Type == ObjectType.Kit);
+            RefreshBase(controller, controller.Children, () => controller.Object.ChildrenOfType(ObjectType.Controller), CreateModelController, m => m.Object.Definition.Type == ObjectType.Controller);
             if (controller.Physical != null)
             {
                 var devices = controller.Physical.devices.ToArray();

@@ -46,14 +46,14 @@ namespace Melnoro.Dictionary
             if (IsMeterTaskASUTP(templateCsv))
             {
                 // поддержка АСУТП
-                capabilities |= IU_Capabilities.IU_Supports_IKP_ASUTP;
+                capabilities |= IU_Capabilities.Asutp;
             }
 
             // Both checks are independent, so a device can gain both flags.
             if (IsMeterTaskAccounting(templateCsv))
             {
                 // поддержка Коммерческие параметры
-                capabilities |= IU_Capabilities.IU_Supports_CommercialCycles;
+                capabilities |= IU_Capabilities.Accounting;
             }
 
             return capabilities;
@@ -65,7 +65,7 @@ namespace Melnoro.Dictionary
         internal static bool IsMeterTaskASUTP(string templateCsv)
         {
             // согласно спецификации, только у GP есть задача АСУТП
-            return (ExtensionCee.TypeCeeByTemplateCsv(templateCsv) != TypeCEE.M2Type24);
+            return (ExtensionCee.TypeCeeByTemplateCsv(templateCsv) != TypeCEE.DLMS);
         }
 
         /// <summary>
@@ -74,7 +74,7 @@ namespace Melnoro.Dictionary
         internal static bool IsMeterTaskAccounting(string templateCsv)
         {
             // на сегодняшний день все устройства (кроме нулевых) поддерживают это
-            return (ExtensionCee.TypeCeeByTemplateCsv(templateCsv) != TypeCEE.M2Type00);
+            return (ExtensionCee.TypeCeeByTemplateCsv(templateCsv) != TypeCEE.Unknown);
         }
 
         /// <summary>
@@ -208,7 +208,7 @@ namespace Melnoro.Dictionary
         /// <summary>
         /// Удалить у имени файла все расширения
         /// </summary>
-        public static string CutExtensions(string filename)
+        public static string CutExtensions(this string filename)
         {
             // Applied twice to strip double extensions such as ".lib.xml"; a name with three
             // extensions keeps one.
@@ -228,7 +228,7 @@ namespace Melnoro.Dictionary
         /// <summary>
         /// Проверить, имеет ли устройство пользовательский шаблон
         /// </summary>
-        public static bool IsUserFileName(IObjectBase device)
+        public static bool IsUserFileName(this IObjectBase device)
         {
             return IsUserFileName(device.Get(PropertyType.coFileName, string.Empty));
         }
@@ -236,7 +236,7 @@ namespace Melnoro.Dictionary
         /// <summary>
         /// Проверить, что краткое имя файла указывает на пользовательский шаблон
         /// </summary>
-        public static bool IsUserFileName(string shortFilename)
+        public static bool IsUserFileName(this string shortFilename)
         {
             // Throws on null; an empty name counts as not a user file.
             return shortFilename.StartsWith(PrefixUserFile);
@@ -271,7 +271,7 @@ namespace Melnoro.Dictionary
         /// <summary>
         /// Проверить, что устройство/объект - это устройство
         /// </summary>
-        public static bool IsTemplateDevice(IObjectBase device)
+        public static bool IsTemplateDevice(this IObjectBase device)
         {
             return IsTemplateDevice(GetFilename(device));
         }
@@ -279,7 +279,7 @@ namespace Melnoro.Dictionary
         /// <summary>
         /// Проверить, что устройство/объект - это устройство
         /// </summary>
-        public static bool IsTemplateDevice(string filename)
+        public static bool IsTemplateDevice(this string filename)
         {
             // A "?" anywhere in the name marks a device without a template.
             return !filename.Contains("?");
@@ -288,7 +288,7 @@ namespace Melnoro.Dictionary
         /// <summary>
         /// Полное имя файла устройства
         /// </summary>
-        public static string GetFilename(IObjectBase device)
+        public static string GetFilename(this IObjectBase device)
         {
             return GetFilename(device.Get(PropertyType.coFileName, string.Empty));
         }
@@ -300,7 +300,7 @@ namespace Melnoro.Dictionary
         ///// Краткое имя файла складывается из 2 частей
         ///// Префикс "*" и само имя файла
         ///// </param>
-        public static string GetFilename(string shortFilename)
+        public static string GetFilename(this string shortFilename)
         {
             string filename = GetFileNameWithoutPath(shortFilename);
             // The "*" prefix is tested on the original short name, so it decides the folder even

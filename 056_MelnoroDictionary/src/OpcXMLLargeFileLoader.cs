@@ -463,11 +463,11 @@ namespace Melnoro.Dictionary
         /// <param name="dictionary"></param>
         /// <param name="templateCsv"></param>
         /// <param name="opcTemplates"></param>
-        public static void LoadTemplateItemInDocument(XDocument xDocument, IDictionary dictionary, string templateCsv, ref Dictionary<string, IObject> opcTemplates)
+        public static void LoadTemplateItemInDocument(XDocument xDocument, OPCBase.IDictionary dictionary, string templateCsv, ref Dictionary<string, OPCBase.IObject> opcTemplates)
         {
             if (opcTemplates == null)
             {
-                opcTemplates = new Dictionary<string, IObject>();
+                opcTemplates = new Dictionary<string, OPCBase.IObject>();
             }
 
             XElement template = LoadTemplateElementInDocument(xDocument, templateCsv);
@@ -543,9 +543,9 @@ namespace Melnoro.Dictionary
         /// Loads the file once and parses each distinct template; names not found are absent from
         /// the result.
         /// </summary>
-        public static IDictionary<string, IObject> ReadByCSVTemplates(string filename, IDictionary dictionary, IEnumerable<string> templateCsv)
+        public static IDictionary<string, OPCBase.IObject> ReadByCSVTemplates(string filename, OPCBase.IDictionary dictionary, IEnumerable<string> templateCsv)
         {
-            Dictionary<string, IObject> opcTemplates = new Dictionary<string, IObject>();
+            Dictionary<string, OPCBase.IObject> opcTemplates = new Dictionary<string, OPCBase.IObject>();
             //уникальные добавляемые шаблоны
             IEnumerable<string> templatesCsv = templateCsv != null ? templateCsv.Distinct() : null;
             // загружаем файл .opcp           
@@ -583,10 +583,10 @@ namespace Melnoro.Dictionary
         /// <param name="templateCsv">Название шаблона из csv файла</param>
         /// <param name="fileInCache">Предварительная загрузка всех шаблонов файла в долгосрочный кэш</param>
         /// <returns></returns>
-        public static IObject ReadByCSVTemplate(
+        public static OPCBase.IObject ReadByCSVTemplate(
             this OpcXml opcXml,
             string filename,
-            IDictionary dictionary,
+            OPCBase.IDictionary dictionary,
             string templateCsv, bool fileInCache = false)
         {
             // проверяем: если в кэше - берем его оттуда, иначе проверяем в файле

@@ -184,7 +184,7 @@ namespace Melnoro.Dictionary
             {
                 // Upper-casing the template name matches the cache rule that keys are template
                 // names in upper case.
-                string templateCsv = device.Get<string>(PropertyType.TemplateCsv, string.Empty).ToUpper();
+                string templateCsv = device.Get<string>(Grid.PropertyType.TemplateCsv, string.Empty).ToUpper();
                 OPCBase.IObject template = this.CacheXml.OpcDevice(filename, templateCsv);
                 
                 var devices = CacheXml.DeviceInfoToTemplate(filename, isUserFile);
@@ -262,16 +262,16 @@ namespace Melnoro.Dictionary
             device.Name = deviceInfo.Name;
             // The description joins the name and the extra name through GetFullNameDevice, while
             // the object name stays the plain name.
-            device.Set(PropertyType.Description, ExtensionMain.GetFullNameDevice(deviceInfo.Name, deviceInfo.NameExtra));
-            device.Set(PropertyType.FileName, deviceInfo.Filename);
-            device.Set(PropertyType.TemplateCsv, deviceInfo.TemplateCsv);
-            device.Set(PropertyType.TypeBMRZ, deviceInfo.TypeBmrz);
-            device.Set(PropertyType.MODIFICATION, deviceInfo.Modification);
-            device.Set(PropertyType.PROTOCOL, deviceInfo.Protocol);
-            device.Set(PropertyType.LOCATION, deviceInfo.Location);
-            device.Set(PropertyType.CompanyName, deviceInfo.CompanyName);
-            device.Set(PropertyType.GroupsDevice, deviceInfo.NameGroup);
-            device.Set(PropertyType.Capabilities, deviceInfo.Capabilities);
+            device.Set(Grid.PropertyType.Description, ExtensionMain.GetFullNameDevice(deviceInfo.Name, deviceInfo.NameExtra));
+            device.Set(Grid.PropertyType.FileName, deviceInfo.Filename);
+            device.Set(Grid.PropertyType.TemplateCsv, deviceInfo.TemplateCsv);
+            device.Set(Grid.PropertyType.TypeBMRZ, deviceInfo.TypeBmrz);
+            device.Set(Grid.PropertyType.MODIFICATION, deviceInfo.Modification);
+            device.Set(Grid.PropertyType.PROTOCOL, deviceInfo.Protocol);
+            device.Set(Grid.PropertyType.LOCATION, deviceInfo.Location);
+            device.Set(Grid.PropertyType.CompanyName, deviceInfo.CompanyName);
+            device.Set(Grid.PropertyType.GroupsDevice, deviceInfo.NameGroup);
+            device.Set(Grid.PropertyType.Capabilities, deviceInfo.Capabilities);
         }
 
         /// <summary>
@@ -287,7 +287,7 @@ namespace Melnoro.Dictionary
             // Имя шаблона == имя ИУ
             device.Name = templateType.Name;
             
-            string templateCsv = device.Get(PropertyType.TemplateCsv, string.Empty).ToUpper();
+            string templateCsv = device.Get(Grid.PropertyType.TemplateCsv, string.Empty).ToUpper();
             string name = templateType.GetFilename();
 
             var startTime = System.Diagnostics.Stopwatch.StartNew();

@@ -289,7 +289,7 @@ namespace Grid.Logic
             return definition.Type == ObjectType.Configuration && definition.EqualSubType(ObjectSubtype.Modem);
         }
 
-        public static bool IsChannelIU(IObjectBase Object)
+        public static bool IsChannelIU(this IObjectBase Object)
         {
             return IsChannelIU(Object.Definition);
         }
@@ -367,7 +367,7 @@ namespace Grid.Logic
         #region По работе с путями
 
 
-        public static IObjectBase GetEquipmentSet(IObjectBase controller)
+        public static IObjectBase GetEquipmentSet(this IObjectBase controller)
         {
             // The 0 argument is passed through to FindChildByTag as it stands.
             return controller.FindChildByTag(TagID.ExternalTM, 0);

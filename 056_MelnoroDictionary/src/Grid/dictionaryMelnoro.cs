@@ -10,7 +10,7 @@ namespace Grid
 {
     #region using
 
-    using Grid.Interfaces;
+
 
     #endregion using
 

@@ -160,7 +160,7 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
         public static bool IsIuDevice(SmallObject @object, IDictionary dictionary)
         {
             var definition = dictionary.GetObjectByID(@object.DefinitionId);
-            if (definition == null || definition.Type != ObjectType.DeviceAgent)
+            if (definition == null || definition.Type != ObjectType.AgentDevice)
                 return false;
             // ReSharper disable RedundantCast
             if ((int) definition.SubType.ID != (int) DeviceSubtype.ModeSetter)
