@@ -7,7 +7,6 @@ using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP.Interfaces;
 using Melnoro.Model.KP.Objects.Properties;
 using Melnoro.Model.KP.Task.TM.Modules;
-using Device = Melnoro.Model.KP.Task.Type.Device;
 
 
 namespace Melnoro.Model.KP

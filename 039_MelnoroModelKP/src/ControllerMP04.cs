@@ -265,9 +265,9 @@ namespace Melnoro.Model.KP
             base.SerialNumberOnChanged(sender, args);
         }
         
-        private Task.TM.Modules.DirectControlTaskModTM _tmMod;
+        private global::Melnoro.Model.KP.Task.TM.Modules.DirectControlTaskModTM _tmMod;
 
-        public Task.TM.Modules.TaskModTM TM {
+        public global::Melnoro.Model.KP.Task.TM.Modules.TaskModTM TM {
             get { return LazyInitTask(ref _tmMod, this); }
         }
 

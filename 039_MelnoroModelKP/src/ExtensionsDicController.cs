@@ -5,7 +5,6 @@ using Melnoro.IKPBasis.CEE;
 using Melnoro.IKPBasis.KP;
 using Melnoro.IKPBasis.ObjId;
 using Melnoro.Strings;
-using ObjectDefinitionExtensions = Melnoro.Model.KP.Channels.ObjectDefinitionExtensions;
 
 namespace Melnoro.Model.KP
 {

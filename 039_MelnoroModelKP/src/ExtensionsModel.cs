@@ -1,6 +1,5 @@
 using Grid;
 using Grid.Commands;
-using Grid.Interfaces;
 using Grid.Logic;
 using CommonServiceLocator;
 using Melnoro.Common.Maths;
@@ -33,7 +32,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using CEE = Melnoro.IKPBasis.CEE;
-using Strings = Melnoro.StringsTable.Strings;
 
 namespace Melnoro.Model.KP
 {

@@ -3,7 +3,7 @@ using Grid;
 using Melnoro.Function.KP;
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.ObjId;
-using ExtensionTOI = Melnoro.Function.KP.ExtensionTOI;
+using ExtensionTOI = Melnoro.IKPBasis.ObjId.ExtensionTOI;
 
 namespace Melnoro.Model.KP
 {

@@ -1,6 +1,6 @@
 using Melnoro.Function.KP;
 using Melnoro.IKPBasis.ObjId;
-using ExtensionTOI = Melnoro.Function.KP.ExtensionTOI;
+using ExtensionTOI = Melnoro.IKPBasis.ObjId.ExtensionTOI;
 
 namespace Melnoro.Model.KP
 {

@@ -2,8 +2,7 @@ using Melnoro.Function.KP;
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.Interfaces;
 using Melnoro.IKPBasis.ObjId;
-using ExtensionTOI = Melnoro.Function.KP.ExtensionTOI;
-using ExtensionTOIEntity = Melnoro.IKPBasis.ExtensionTOIEntity;
+using ExtensionTOI = Melnoro.IKPBasis.ObjId.ExtensionTOI;
 
 namespace Melnoro.Model.KP
 {

@@ -5,7 +5,7 @@ using OPCBase;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP.Channels;
 using Melnoro.Model.KP.Objects.Properties;
-using Property = Grid.AddressSpace.Property;
+using Property = Grid.Property;
 
 namespace Melnoro.Model.KP.Channels
 {

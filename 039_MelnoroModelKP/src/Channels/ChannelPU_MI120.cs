@@ -1,5 +1,6 @@
 using System;
 using Grid;
+using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.KP;
 using Melnoro.IKPBasis.ASUTP;
 

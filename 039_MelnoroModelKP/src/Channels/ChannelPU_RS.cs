@@ -13,7 +13,7 @@ using Melnoro.Strings;
 using Grid;
 using Grid.Logic;
 using System;
-using ExtensionsInternal = Melnoro.Dictionary.ExtensionsInternal;
+using ExtensionsInternal = Melnoro.Model.KP.ExtensionsInternal;
 
 namespace Melnoro.Model.KP.Channels
 {

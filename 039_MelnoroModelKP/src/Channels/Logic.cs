@@ -5,7 +5,7 @@ using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP.Channels;
 using Melnoro.Model.KP.Objects;
-using Property = Grid.AddressSpace.Property;
+using Property = Grid.Property;
 
 // ReSharper disable once CheckNamespace
 namespace Melnoro.Model.KP.Channels

@@ -5,11 +5,9 @@ using Grid;
 using Melnoro.Function.KP;
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.KP;
-using NBasis = Melnoro.Basis;
 using PropId = Melnoro.IKPBasis.ObjId.PropId;
 using TagId = Melnoro.IKPBasis.ObjId.TagId;
 using No = Melnoro.IKPBasis.TypeStation;
-using Function = Grid.Utils.Function;
 using Melnoro.Model.KP.Objects.Properties;
 using Melnoro.Features;
 

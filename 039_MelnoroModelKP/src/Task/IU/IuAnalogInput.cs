@@ -4,6 +4,7 @@ using JetBrains.Annotations;
 using Grid.Logic;
 using Melnoro.IKPBasis.ASUTP;
 using Melnoro.IKPBasis.CEE;
+using Melnoro.IKPBasis.ObjId;
 using Melnoro.Model.KP.Objects.Properties;
 using Melnoro.Model.KP.Task.Electricity;
 
