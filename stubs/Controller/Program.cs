@@ -1,0 +1,78 @@
+// Stand-in for a telemechanics controller (KP): starts the servers named by the arguments, all on 127.0.0.1.
+//   ControllerStandIn.exe --iec104 2404 [--ca 1] [--ftp 2121] [--telnet 2323] [--dir PATH] [--user root] [--password PW]
+// Every server is optional; a port of 0 takes a free one. The ports taken are printed, one line each.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+
+namespace Controller
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            var opts = new Dictionary<string, string>();
+            for (int i = 0; i + 1 < args.Length; i += 2)
+                opts[args[i].TrimStart('-').ToLowerInvariant()] = args[i + 1];
+            var state = new ControllerState(opts.TryGetValue("dir", out var dir) ? dir : Path.Combine(Path.GetTempPath(), "controller-standin"));
+            var stand = new StandIn(state);
+            if (opts.TryGetValue("iec104", out var p104))
+                Console.WriteLine("iec104 " + stand.StartIec104(int.Parse(p104), opts.TryGetValue("ca", out var ca) ? int.Parse(ca) : 1,
+                    opts.TryGetValue("password", out var pw) ? pw : null));
+            if (opts.TryGetValue("ftp", out var pftp))
+                Console.WriteLine("ftp " + stand.StartFtp(int.Parse(pftp), opts.TryGetValue("user", out var u) ? u : "root", opts.TryGetValue("password", out var fpw) ? fpw : ""));
+            if (opts.TryGetValue("telnet", out var ptel))
+                Console.WriteLine("telnet " + stand.StartTelnet(int.Parse(ptel), opts.TryGetValue("user", out var tu) ? tu : "root", opts.TryGetValue("password", out var tpw) ? tpw : ""));
+            Console.WriteLine("ready");
+            Console.Out.Flush();
+            // Runs until stdin closes or a line "quit" comes.
+            string line;
+            while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
+            {
+            }
+            stand.Stop();
+            return 0;
+        }
+    }
+
+    /// <summary>The servers of one controller over one state.</summary>
+    public class StandIn
+    {
+        private readonly List<IDisposable> _servers = new List<IDisposable>();
+
+        public StandIn(ControllerState state)
+        {
+            State = state;
+        }
+
+        public ControllerState State { get; }
+
+        public int StartIec104(int port, int ca, string password)
+        {
+            var s = new Iec104Server(State, ca, password);
+            _servers.Add(s);
+            return s.Start(port);
+        }
+
+        public int StartFtp(int port, string user, string password)
+        {
+            var s = new FtpServer(State.Directory, user, password);
+            _servers.Add(s);
+            return s.Start(port);
+        }
+
+        public int StartTelnet(int port, string user, string password)
+        {
+            var s = new TelnetServer(State, user, password);
+            _servers.Add(s);
+            return s.Start(port);
+        }
+
+        public void Stop()
+        {
+            foreach (var s in _servers) s.Dispose();
+            _servers.Clear();
+        }
+    }
+}

@@ -1,0 +1,98 @@
+// Stand-in for a controller's Telnet server: "login:" and "password:" prompts, then a "# " shell prompt (on a
+// Linux controller with a password first "$ " and "su"), each command line answered by the controller's shell.
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+
+namespace Controller
+{
+    public class TelnetServer : IDisposable
+    {
+        private readonly ControllerState _state;
+        private readonly string _user;
+        private readonly string _password;
+        private TcpListener _listener;
+        private volatile bool _run;
+
+        public TelnetServer(ControllerState state, string user, string password)
+        {
+            _state = state;
+            _user = user;
+            _password = password;
+        }
+
+        /// <summary>Command lines the controller received, in order.</summary>
+        public System.Collections.Concurrent.ConcurrentQueue<string> Received { get; } = new System.Collections.Concurrent.ConcurrentQueue<string>();
+
+        public int Start(int port)
+        {
+            _listener = new TcpListener(IPAddress.Loopback, port);
+            _listener.Start();
+            _run = true;
+            new Thread(() =>
+            {
+                while (_run)
+                {
+                    TcpClient c;
+                    try { c = _listener.AcceptTcpClient(); } catch (Exception) { return; }
+                    new Thread(() => Session(c)) { IsBackground = true }.Start();
+                }
+            }) { IsBackground = true, Name = "telnet accept" }.Start();
+            return ((IPEndPoint)_listener.LocalEndpoint).Port;
+        }
+
+        public void Dispose()
+        {
+            _run = false;
+            _listener?.Stop();
+        }
+
+        private void Session(TcpClient client)
+        {
+            using (client)
+            using (var s = client.GetStream())
+            {
+                void Write(string text) { var b = Encoding.ASCII.GetBytes(text.Replace("\n", "\r\n")); s.Write(b, 0, b.Length); }
+                try
+                {
+                    Write("login: ");
+                    var user = ReadLine(s);
+                    Write("password: ");
+                    var pw = ReadLine(s);
+                    if (user != _user || pw != _password) { Write("Login incorrect\n"); return; }
+                    string line;
+                    Write("# ");
+                    while ((line = ReadLine(s)) != null)
+                    {
+                        if (line.Length == 0) { Write("# "); continue; }
+                        Received.Enqueue(line);
+                        if (line == "exit") return;
+                        Write(_state.Shell(line));
+                        Write("# ");
+                    }
+                }
+                catch (IOException)
+                {
+                }
+            }
+        }
+
+        /// <summary>A line without the telnet option negotiation (IAC sequences) and without NUL bytes.</summary>
+        private static string ReadLine(Stream s)
+        {
+            var sb = new StringBuilder();
+            while (true)
+            {
+                int b = s.ReadByte();
+                if (b < 0) return sb.Length > 0 ? sb.ToString() : null;
+                if (b == 255) { int verb = s.ReadByte(); if (verb >= 251 && verb <= 254) s.ReadByte(); continue; }
+                if (b == 0) continue;
+                if (b == '\n') return sb.ToString().TrimEnd('\r');
+                sb.Append((char)b);
+            }
+        }
+    }
+}
