@@ -813,7 +813,7 @@ namespace Grid
                 };
             // When the root object's definition ID is 502000, the quality marker is not added.
             var ctrl = GetBodyControl(property);
-            var roo = property != null && property.Owner != null ? property.Owner.GetRoot() : null;
+            var roo = property != null && property.Owner != null ? (property.Owner as IObjectBase)?.GetRoot() : null;
             if (roo != null && roo.Definition.ID == 502000){
 
                 contentControl.Content = ctrl;
@@ -954,7 +954,7 @@ namespace Grid
             bool result = false;
             switch (property.Definition.ValueType)
             {
-                case PropertyValueType.@sbyte:
+                case PropertyValueType.I1:
                     MinValue = (long)sbyte.MinValue;
                     MaxValue = (long)sbyte.MaxValue;
                     result = true;
