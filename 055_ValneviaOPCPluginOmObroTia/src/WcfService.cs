@@ -185,6 +185,8 @@ namespace Valnevia.OPC.Plugin.Om.ObroTia
           // stay as they are.
           string add = se.Address.ToString().Replace(":7080/", String.Format(":{0}/", port));
           se.Address = new EndpointAddress(add);
+          // The listener follows the address (Mono keeps the one read from the config otherwise).
+          se.ListenUri = se.Address.Uri;
         }
       }
       return port;

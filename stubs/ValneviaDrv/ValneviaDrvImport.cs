@@ -1,14 +1,15 @@
 // Stand-in for the native driver ValneviaDrv.dll behind 055's imports (ValneviaDrvImport): keeps
 // the objects and properties the host creates in it; a value written (SetDataEx) reaches the
 // device at once and comes back through the data callback, as do the values of the properties
-// prepared for polling (PrepareGroup) once the driver runs. It reports no self-diagnostics: no
-// device hangs here. The callbacks are the host's Cdecl delegates, taken as Delegate (they are
-// declared in 055, which references this stand-in).
+// prepared for polling (PrepareGroup) once the driver runs and has a callback. Each object's
+// stored data is read through the object data handler when the driver starts and written back
+// when it closes. It reports no self-diagnostics: no device hangs here. Callbacks come before
+// the call that caused them returns. The callbacks are the host's Cdecl delegates, taken as
+// Delegate (they are declared in 055, which references this stand-in).
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
-using System.Threading;
 using Valnevia.OPC.Plugin.Om.ObroTia.Interfaces;
 
 namespace Valnevia.OPC.Plugin.Om.ObroTia
@@ -21,6 +22,7 @@ namespace Valnevia.OPC.Plugin.Om.ObroTia
             public ObjectParam Param;
             public string Name;
             public readonly Dictionary<int, PropertyParam> Properties = new Dictionary<int, PropertyParam>();
+            public object Data;
         }
 
         static readonly object _sync = new object();
@@ -47,13 +49,29 @@ namespace Valnevia.OPC.Plugin.Om.ObroTia
 
         public static void Close()
         {
+            List<DrvObject> objects;
             lock (_sync)
             {
+                objects = _objects.Values.Where(o => o.Data != null).ToList();
                 _open = false;
                 _running = false;
                 _objects.Clear();
                 _polled.Clear();
             }
+            // The objects' data goes back to the host to be kept.
+            foreach (var o in objects)
+                ObjectData(o, true);
+        }
+
+        /// <summary>Reads (write = false) or writes an object's data through the host's handler; 0 done.</summary>
+        static int ObjectData(DrvObject o, bool write)
+        {
+            var handler = _objectData;
+            if (handler == null) return 1;
+            var args = new object[] { o.Handle, write, o.Data };
+            var result = (int)handler.DynamicInvoke(args);
+            if (!write && result == 0) o.Data = args[2];
+            return result;
         }
 
         public static void SetObjectDataHandler(Delegate handler) { _objectData = handler; }
@@ -64,7 +82,18 @@ namespace Valnevia.OPC.Plugin.Om.ObroTia
 
         public static void SetSelfDiagnosticEventHandler(Delegate handler, int timeoutSeconds) { _selfDiagnostic = handler; }
 
-        public static void SetCallback(Delegate callback) { _dataCallback = callback; }
+        /// <summary>A callback set while the driver runs gets the values of the polled properties.</summary>
+        public static void SetCallback(Delegate callback)
+        {
+            _dataCallback = callback;
+            if (callback != null && _running) Report(Polled());
+        }
+
+        static List<PropertyParam> Polled()
+        {
+            lock (_sync)
+                return _objects.Values.SelectMany(o => o.Properties.Values).Where(p => _polled.Contains(p.m_Handle)).ToList();
+        }
 
         /// <summary>Creates object h under hOwner with its properties (an array of pointers to PropertyParam); 0 done, 1 not (driver closed, handle taken).</summary>
         public static int CreateObjectEx(int hOwner, int h, IntPtr objectParam, int propertyCount, IntPtr properties, string name)
@@ -100,15 +129,18 @@ namespace Valnevia.OPC.Plugin.Om.ObroTia
             if (_running) Report(prepared);
         }
 
+        /// <summary>Runs the driver: the objects' stored data is read first.</summary>
         public static void Start()
         {
-            List<PropertyParam> polled;
+            List<DrvObject> objects;
             lock (_sync)
             {
                 _running = true;
-                polled = _objects.Values.SelectMany(o => o.Properties.Values).Where(p => _polled.Contains(p.m_Handle)).ToList();
+                objects = _objects.Values.ToList();
             }
-            Report(polled);
+            foreach (var o in objects)
+                ObjectData(o, false);
+            Report(Polled());
         }
 
         /// <summary>Writes a property of an object to the device; 0 done, 1 unknown object or property.</summary>
@@ -130,12 +162,11 @@ namespace Valnevia.OPC.Plugin.Om.ObroTia
             return 0;
         }
 
-        /// <summary>Calls the data callback (on a pool thread, as the driver's threads do) with one CallbackData a property.</summary>
+        /// <summary>Calls the data callback with one CallbackData a property.</summary>
         static void Report(List<PropertyParam> properties)
         {
             var callback = _dataCallback;
             if (callback == null || !_running || properties.Count == 0) return;
-            ThreadPool.QueueUserWorkItem(_ =>
             {
                 var size = Marshal.SizeOf(typeof(CallbackData));
                 var items = properties.Select(p =>
@@ -165,7 +196,7 @@ namespace Valnevia.OPC.Plugin.Om.ObroTia
                     }
                     Marshal.FreeCoTaskMem(array);
                 }
-            });
+            }
         }
     }
 }
