@@ -98,8 +98,8 @@ namespace Melnoro.Model.Iec870
 			var task = toi.Module.TObjId_Task();
 			switch( task )
 			{
-				case ETask.none:    return USPD.IoaAllocatorModulesTm.IoaByToi( toi );
-				case ETask.usartKP: return CP2.IoaAllocatorSubbloksTm.IoaByToi( toi );
+				case ETask.Module:  return USPD.IoaAllocatorModulesTm.IoaByToi( toi );
+				case ETask.Subbloc: return CP2.IoaAllocatorSubbloksTm.IoaByToi( toi );
 				default: return 0;
 			}
 		}

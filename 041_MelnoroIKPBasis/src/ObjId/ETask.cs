@@ -67,7 +67,5 @@ namespace Melnoro.IKPBasis.ObjId
         TaskAccount = 18,
         TaskDiagServer = 19,
         TaskIU = 20,
-        none = 21,
-        usartKP = 22,
         };
 }

@@ -1,0 +1,67 @@
+using System.Collections.Generic;
+using Melnoro.IKPBasis.CEE;
+using Melnoro.IKPBasis.KP;
+using Melnoro.IKPBasis.ObjId;
+using Melnoro.Model.Iec870;
+using Melnoro.Model.Iec870.KPR;
+using Melnoro.Model.Iec870.USPD;
+using Melnoro.Model.Iec870.Uchet;
+using Xunit;
+
+namespace Melnoro.Tests.Protocols
+{
+    /// <summary>
+    /// IEC addresses (IOA) of inputs, modules, subblocks and meters (030).
+    /// </summary>
+    public class IoaTests
+    {
+        [Theory]
+        [InlineData(1000, 600)]
+        [InlineData(6870, 6598)]
+        [InlineData(11000, 10600)]
+        public void KprAddressesShiftAndComeBack(int address, int shifted)
+        {
+            Assert.Equal(shifted, IoaCommonLinux.ToShifted(address));
+            Assert.Equal(address, IoaCommonLinux.FromShifted(shifted));
+        }
+
+        [Fact]
+        public void AddressesBelowTheShiftedRangeHaveNoShiftedForm()
+        {
+            Assert.Equal(0, IoaCommonLinux.ToShifted(399));
+            Assert.Equal(7500, IoaCommonLinux.ToShifted(7500));
+        }
+
+        [Fact]
+        public void InputsAndModulesGetTheirTableAddresses()
+        {
+            // LT pins of the common table start at 8232, TU pins at 9712
+            Assert.Equal(8237, IoaConverter.GetIoaByTypeAddressing(new TOI(EModule.module_lt, 5), DefaultProtoAddresing.Common));
+            Assert.Equal(9715, IoaConverter.GetIoaByTypeAddressing(new TOI(EModule.ModuleTU, 3), DefaultProtoAddresing.Common));
+            // an MP module's TS data: 24 addresses a device
+            var ts = new TOI(EModule.ModuleUSO, 1, ETypePin.InputTS, 3);
+            Assert.Equal((int)IoaUspd.ModuleUSO_TS + 24 + 3, IoaConverter.GetIoa(ts, DefaultProtoAddresing.Uspd));
+            // its error state: 8 addresses a device
+            var err = new TOI(EModule.ModuleUSO, 2, ETypePin.FailTM, 1);
+            Assert.Equal((int)IoaUspd.ModuleUSO_State + 16 + 1, IoaConverter.GetIoa(err, DefaultProtoAddresing.Uspd));
+            Assert.Equal(0, IoaConverter.GetIoa(null, DefaultProtoAddresing.Kpr));
+        }
+
+        [Fact]
+        public void MetersGetBlocksOf80AndFreeNumbers()
+        {
+            Assert.Equal((int)IoaCommon.UchetCeeId97 + 3 * 80 + 5, IoaAllocatorUchet.IoaCeeById(100, false, (PinnumUchet)5));
+            Assert.Equal(4, IoaAllocatorUchet.AllocateNumber(3, new List<int> { 1, 2, 3 }));
+            Assert.Equal(3, IoaAllocatorUchet.AllocateNumber(2, new List<int> { 1, 2, 4 }));
+        }
+
+        [Fact]
+        public void RangesEndExclusively()
+        {
+            Assert.True(IoaCommonLinux.IsUniversalAddressForAllAddressingType(9983));
+            Assert.False(IoaCommonLinux.IsUniversalAddressForAllAddressingType(10000));
+            Assert.True(IoaCommonLinux.InRanges(5, new[] { new RangeIecAddresses(1, 6) }));
+            Assert.False(IoaCommonLinux.InRanges(6, new[] { new RangeIecAddresses(1, 6) }));
+        }
+    }
+}
