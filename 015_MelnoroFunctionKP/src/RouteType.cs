@@ -1,0 +1,11 @@
+namespace Melnoro.Function.KP
+{
+    /// <summary>
+    /// Вид маршрута шлюза: шлюз по умолчанию или шлюз интерфейса.
+    /// </summary>
+    public enum RouteType
+    {
+        Default,
+        Gateway,
+    }
+}
