@@ -59,6 +59,9 @@ namespace Grid.FollowingMetering
             }
             
             _expression = calculatorsFactory.CreateCalculator(formulaObject);
+            // The formula object brings no parameters: an empty set, as the other constructor
+            // makes of a null one (the calculator refuses a null set).
+            Parameters = new Dictionary<string, object>();
             Value = _expression.Calculate(Parameters);
             // This constructor never sets the storage, so SubscribeToChanges returns early. The
             // value then changes only through ResetValue.
