@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Grid;
 namespace ReportLibrary.Tree
 {
@@ -9,9 +10,14 @@ namespace ReportLibrary.Tree
         /// </summary>
         public ObjectConsts RootObjectType { get { return ObjectConsts.cn_subscribers; } }
 
+        public bool Filter(IObjectBase baseObject)
+        {
+            return _allowedTypes.Contains((ObjectConsts)baseObject.Definition.ID);
+        }
+
 
         /// <summary>
-        /// Object types listed for the energy tree; no member shown here reads this list.
+        /// Object types listed for the energy tree; Filter keeps the objects of these types.
         /// </summary>
         private readonly IEnumerable<ObjectConsts> _allowedTypes = new List<ObjectConsts>()
                                                                       {

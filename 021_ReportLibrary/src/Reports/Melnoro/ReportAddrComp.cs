@@ -232,11 +232,11 @@ namespace ReportLibrary.Reports.Melnoro
                         // закрасим строку красным, в случае совпадения переменных
                         if (row["IS_COLOR"].ToString().Contains("yes"))
                         {
-                            sheet.Cells[curr_row + 1, 0].SetForeColor(fore_red);
-                            sheet.Cells[curr_row + 1, 1].SetForeColor(fore_red);
-                            sheet.Cells[curr_row + 1, 2].SetForeColor(fore_red);
-                            sheet.Cells[curr_row + 1, 3].SetForeColor(fore_red);
-                            sheet.Cells[curr_row + 1, 4].SetForeColor(fore_red);
+                            sheet.Cells[curr_row, 0].SetForeColor(fore_red);
+                            sheet.Cells[curr_row, 1].SetForeColor(fore_red);
+                            sheet.Cells[curr_row, 2].SetForeColor(fore_red);
+                            sheet.Cells[curr_row, 3].SetForeColor(fore_red);
+                            sheet.Cells[curr_row, 4].SetForeColor(fore_red);
                         }
                         curr_row++;
                     }

@@ -226,7 +226,7 @@ namespace ReportLibrary.Reports.Melnoro
                         if (row["IS_COLOR"].ToString().Contains("yes"))
                         {
                             for (int j = 0; j < i; j++)
-                                sheet.Cells[curr_row + 1, j].SetForeColor(fore_red);
+                                sheet.Cells[curr_row, j].SetForeColor(fore_red);
                         }
                         curr_row++;
                     }

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Grid;
 using Telerik.Windows.Documents.Spreadsheet.Model;
-using BaseHelpers;
 using NLog;
 
 namespace ReportLibrary.Reports.NextGenPTKReports

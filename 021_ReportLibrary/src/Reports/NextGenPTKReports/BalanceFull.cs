@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Grid;
 using Telerik.Windows.Documents.Spreadsheet.Model;
-using BaseHelpers;
 using NLog;
 
 namespace ReportLibrary.Reports.NextGenPTKReports

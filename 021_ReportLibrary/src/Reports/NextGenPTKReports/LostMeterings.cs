@@ -7,9 +7,7 @@ using Grid;
 using Grid.Measures;
 using NLog;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Documents.Spreadsheet.Expressions.Functions;
 using Telerik.Windows.Documents.Spreadsheet.Model;
-using Telerik.Windows.Documents.Spreadsheet.PropertySystem;
 
 namespace ReportLibrary.Reports.NextGenPTKReports
 {

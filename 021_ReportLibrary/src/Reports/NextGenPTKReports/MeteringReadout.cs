@@ -6,7 +6,6 @@ using Grid.Measures;
 using NLog;
 using Telerik.Windows.Documents.Spreadsheet.Model;
 using ReportLibrary.Tree;
-using Telerik.Windows.Documents.Spreadsheet.Model.Sorting;
 
 namespace ReportLibrary.Reports.NextGenPTKReports
 {
