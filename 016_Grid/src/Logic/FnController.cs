@@ -289,7 +289,7 @@ namespace Grid.Logic
             return definition.Type == ObjectType.Configuration && definition.EqualSubType(ObjectSubtype.Modem);
         }
 
-        public static bool IsChannelIU(IObjectBase Object)
+        public static bool IsChannelIU(this IObjectBase Object)
         {
             return IsChannelIU(Object.Definition);
         }
