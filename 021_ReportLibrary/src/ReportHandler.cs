@@ -310,7 +310,7 @@ namespace ReportLibrary
                         dr = memento.CheckedProfiles.NewRow();
                         dr["ChannelId"] = type.ChannelDefinitionID;
                         dr["EnergyId"] = type.DefId;
-                        dr["Interpretation"] = (int) Interpretation.DATA;
+                        dr["Interpretation"] = (int) ValueInterpretation.Indication;
                         memento.CheckedProfiles.Rows.Add(dr);
                     }
                     if (type.IsConsumptionChecked == true)
@@ -318,7 +318,7 @@ namespace ReportLibrary
                         dr = memento.CheckedProfiles.NewRow();
                         dr["ChannelId"] = type.ChannelDefinitionID;
                         dr["EnergyId"] = type.DefId;
-                        dr["Interpretation"] = (int) Interpretation.CONSUMPTION;
+                        dr["Interpretation"] = (int) ValueInterpretation.ConsumptionWithK;
                         memento.CheckedProfiles.Rows.Add(dr);
                     }
                 }
@@ -353,7 +353,7 @@ namespace ReportLibrary
             // or occurs more than once, so one stale row stops the whole restore.
             foreach (DataRow profile in memento.CheckedProfiles.Rows)
             {
-                if ((int)profile["Interpretation"] == ((int) Interpretation.DATA))
+                if ((int)profile["Interpretation"] == ((int) ValueInterpretation.Indication))
                 {
                     // Ленивая подгрузка каналов из БД
                     MeterProfiles.Single(_channel => _channel.ChannelDefinitionID == (int) profile["ChannelId"]).
@@ -361,7 +361,7 @@ namespace ReportLibrary
                         Single(type => type.DefId == (int) profile["EnergyId"]).
                         IsChecked = true;
                 }   
-                if ((int)profile["Interpretation"] == ((int) Interpretation.CONSUMPTION))
+                if ((int)profile["Interpretation"] == ((int) ValueInterpretation.ConsumptionWithK))
                 {
                     MeterProfiles.Single(_channel => _channel.ChannelDefinitionID == (int) profile["ChannelId"]).
                         Types.

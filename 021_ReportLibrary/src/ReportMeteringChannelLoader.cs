@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 
 using Grid;
+using Measures = Grid.Measures;
 
 namespace ReportLibrary
 {

@@ -70,6 +70,46 @@ namespace ReportLibrary
             return result;
         }
 
+        /// <summary>
+        /// Objects of the type in the tree under the object, at any depth; below an object found
+        /// the search does not go on.
+        /// </summary>
+        public static IEnumerable<IObjectBase> GetChildFromTree(this IObjectBase baseObject, ObjectConsts type)
+        {
+            return baseObject.GetChildFromTree(new List<ObjectConsts> { type });
+        }
+
+        public static IEnumerable<IObjectBase> GetChildFromTree(this IObjectBase baseObject, List<ObjectConsts> types)
+        {
+            foreach (var child in baseObject.Children())
+            {
+                if (types.Any(type => child.IsType(type)))
+                {
+                    yield return child;
+                    continue;
+                }
+                foreach (var found in child.GetChildFromTree(types))
+                    yield return found;
+            }
+        }
+
+        /// <summary>
+        /// Meter agents in the tree under the object, at any depth.
+        /// </summary>
+        public static IEnumerable<IObjectBase> GetChildAgentFromTree(this IObjectBase baseObject)
+        {
+            foreach (var child in baseObject.Children())
+            {
+                if (child.IsMeterAgent())
+                {
+                    yield return child;
+                    continue;
+                }
+                foreach (var found in child.GetChildAgentFromTree())
+                    yield return found;
+            }
+        }
+
         public static void SetBorders(this Worksheet sheet)
         {
             var themableColorGray = new ThemableColor(Colors.DimGray);

@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Data;
 using Grid;
+using Measures = Grid.Measures;
 using CommonServiceLocator;
 using ReportLibrary.ViewModel;
 

@@ -42,6 +42,42 @@ namespace Telerik.Windows.Documents.Spreadsheet.FormatProviders.TextBased.Csv
             writer.Flush();
         }
 
+        /// <summary>Reads the lines into the first worksheet; each field is taken as typed into a cell.</summary>
+        public Workbook Import(Stream input)
+        {
+            var workbook = new Workbook();
+            var sheet = workbook.Worksheets.Add();
+            var text = new StreamReader(input, Encoding.UTF8).ReadToEnd();
+            int row = 0, column = 0, i = 0;
+            var field = new StringBuilder();
+            var quoted = false;
+            while (i <= text.Length)
+            {
+                var c = i < text.Length ? text[i] : '\n';
+                i++;
+                if (quoted)
+                {
+                    if (c == '"' && i < text.Length && text[i] == '"') { field.Append('"'); i++; }
+                    else if (c == '"') quoted = false;
+                    else field.Append(c);
+                    continue;
+                }
+                if (c == '"') { quoted = true; continue; }
+                if (c == '\r') continue;
+                if (c == ',' || c == '\n')
+                {
+                    if (field.Length > 0)
+                        sheet.Cells[row, column].SetValue(field.ToString());
+                    field.Clear();
+                    column++;
+                    if (c == '\n') { row++; column = 0; }
+                    continue;
+                }
+                field.Append(c);
+            }
+            return workbook;
+        }
+
         private static string Text(Cell cell)
         {
             if (cell == null)

@@ -12,6 +12,8 @@ namespace Telerik.Windows.Documents.Spreadsheet.FormatProviders
         IEnumerable<string> SupportedExtensions { get; }
 
         void Export(Workbook workbook, Stream output);
+
+        Workbook Import(Stream input);
     }
 
     public static class WorkbookFormatProvidersManager
@@ -32,13 +34,24 @@ namespace Telerik.Windows.Documents.Spreadsheet.FormatProviders
         /// <summary>Writes the workbook with the provider of the extension ("xlsx" or ".xlsx").</summary>
         public static void Export(Workbook workbook, string extension, Stream output)
         {
-            IWorkbookFormatProvider provider;
+            Find(extension).Export(workbook, output);
+        }
+
+        /// <summary>Reads a workbook with the provider of the extension.</summary>
+        public static Workbook Import(string extension, Stream input)
+        {
+            return Find(extension).Import(input);
+        }
+
+        private static IWorkbookFormatProvider Find(string extension)
+        {
             lock (Providers)
             {
+                IWorkbookFormatProvider provider;
                 if (!Providers.TryGetValue(Normalize(extension), out provider))
                     throw new NotSupportedException("No format provider is registered for the extension " + extension);
+                return provider;
             }
-            provider.Export(workbook, output);
         }
 
         private static string Normalize(string extension)

@@ -52,6 +52,55 @@ namespace Telerik.Windows.Documents.Spreadsheet.FormatProviders.OpenXml.Xlsx
             }
         }
 
+        /// <summary>Reads the sheets and their cell values (text, numbers, booleans, formulas with their results).</summary>
+        public Workbook Import(Stream input)
+        {
+            var workbook = new Workbook();
+            var buffer = new MemoryStream();
+            input.CopyTo(buffer);
+            buffer.Position = 0;
+            using (var document = SpreadsheetDocument.Open(buffer, false))
+            {
+                var part = document.WorkbookPart;
+                var shared = part.SharedStringTablePart == null ? new List<string>()
+                    : part.SharedStringTablePart.SharedStringTable.Elements<X.SharedStringItem>().Select(s => s.InnerText).ToList();
+                foreach (var sheetInfo in part.Workbook.Descendants<X.Sheet>())
+                {
+                    var sheet = workbook.Worksheets.Add();
+                    sheet.Name = sheetInfo.Name;
+                    var sheetPart = (WorksheetPart)part.GetPartById(sheetInfo.Id);
+                    foreach (var cell in sheetPart.Worksheet.Descendants<X.Cell>())
+                    {
+                        var index = Index(cell.CellReference);
+                        var target = sheet.GetOrAdd(index.RowIndex, index.ColumnIndex);
+                        var text = cell.CellValue == null ? null : cell.CellValue.Text;
+                        var type = cell.DataType == null ? X.CellValues.Number : cell.DataType.Value;
+                        if (cell.CellFormula != null)
+                            target.Formula = cell.CellFormula.Text;
+                        if (type == X.CellValues.InlineString)
+                            target.Value = cell.InlineString == null ? null : cell.InlineString.InnerText;
+                        else if (type == X.CellValues.SharedString)
+                            target.Value = shared[int.Parse(text, CultureInfo.InvariantCulture)];
+                        else if (type == X.CellValues.Boolean)
+                            target.Value = text == "1";
+                        else if (type == X.CellValues.String)
+                            target.Value = text;
+                        else if (text != null)
+                            target.Value = double.Parse(text, CultureInfo.InvariantCulture);
+                    }
+                }
+            }
+            return workbook;
+        }
+
+        private static CellIndex Index(string reference)
+        {
+            int column = 0, i = 0;
+            for (; i < reference.Length && char.IsLetter(reference[i]); i++)
+                column = column * 26 + (char.ToUpperInvariant(reference[i]) - 'A' + 1);
+            return new CellIndex(int.Parse(reference.Substring(i), CultureInfo.InvariantCulture) - 1, column - 1);
+        }
+
         private static X.Worksheet WriteSheet(Worksheet sheet, StyleTable styles)
         {
             var worksheet = new X.Worksheet();

@@ -146,6 +146,11 @@ namespace Telerik.Windows.Data
     public static class EnumDataSource
     {
         /// <summary>The members of the enum that are browsable, in declaration order.</summary>
+        public static IEnumerable<EnumMemberViewModel> FromType<T>()
+        {
+            return FromType(typeof(T));
+        }
+
         public static IEnumerable<EnumMemberViewModel> FromType(Type enumType)
         {
             foreach (var field in enumType.GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static))

@@ -47,7 +47,7 @@ namespace Grid
 		/// Any other code, including -1, maps to Fixed, so a round trip turns an unmapped interval
 		/// type into Fixed.
 		/// </summary>
-		public static IntervalType PluginIntervalType(int interval)
+		public static IntervalType PluginIntervalType(this int interval)
 		{
 			switch (interval)
 			{

@@ -27,7 +27,9 @@ namespace Grid
         MaxAny = 7,
         MinAny = 8,
         Last = 9,
-        First = 10
+        First = 10,
+        Server = 11,
+        SamePeriodLastInterval = 12
     }
 
     /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Grid;
+using Measures = Grid.Measures;
 using NLog;
 using ReportLibrary.Tree;
 using Telerik.Windows.Documents.Spreadsheet.Model;

@@ -70,7 +70,7 @@ namespace ReportLibrary.Reports.NextGenPTKReports
 
             if (connectionPoints.Count == 0 || reportHandler.CheckedObjects == null)
             {
-                connectionPoints = new List<IObjectBase>(ReportStorage.ReportAddressSpace.ObjectsByDefinitionId((int)ObjectsId.ConnectionPoint));
+                connectionPoints = new List<IObjectBase>(ReportStorage.ReportAddressSpace.ObjectsByDefinitionId((int)ObjectConsts.TYPE_CONNECTION_POINT));
             }
 
             LogManager.GetCurrentClassLogger().Trace("Полученно " + connectionPoints.Count + " объектов");

@@ -96,7 +96,7 @@ namespace ReportLibraryWeb.Reports.NextGenPTKReports
             {
                 // Requests the last hourly profile meterings for all meters of a channel in one
                 // call rather than one call per meter.
-                channel.ChannelMeterings = new List<Metering>(ReportHelper.GetLastMeterings(channel.ChannelMeters.Select(meter => meter.Agent), new [] { Grid.Measures.Type.Profile }, IntervalType.Hour));
+                channel.ChannelMeterings = new List<Metering>(ReportHelper.GetLastMeterings(channel.ChannelMeters.Select(meter => meter.Agent), new [] { Grid.Measures.Type.Profile }, IntervalType.Hour, ValueInterpretation.ConsumptionWithK));
             }
 
             Workbook workbook = new Workbook();
