@@ -186,10 +186,10 @@ namespace ReportLibrary
                 foreach (var type in p.Types.Where(type => type.IsChecked || type.IsConsumptionChecked))
                 {
                     if (type.IsChecked)
-                        descr.Add(new ChannelDescription((Measures.Type)type.DefId, type.ChannelDefinitionID.PluginIntervalType(), Measures.ValueInterpretation.Value));
+                        descr.Add(new ChannelDescription((Measures.Type)type.DefId, type.ChannelDefinitionID.PluginIntervalType(), Measures.ValueInterpretation.Indication));
                     
                     if(type.IsConsumptionChecked)
-                        descr.Add(new ChannelDescription((Measures.Type)type.DefId, type.ChannelDefinitionID.PluginIntervalType(), Measures.ValueInterpretation.Energy));
+                        descr.Add(new ChannelDescription((Measures.Type)type.DefId, type.ChannelDefinitionID.PluginIntervalType(), Measures.ValueInterpretation.ConsumptionWithK));
                 }
             }
             return descr;
@@ -208,10 +208,10 @@ namespace ReportLibrary
                 foreach (var type in c.Types)
                 {
                     if (type.IsIndicationShowed)
-                        descr.Add(new ChannelDescription((Measures.Type)type.DefId, type.ChannelDefinitionID.PluginIntervalType(), Measures.ValueInterpretation.Value));
+                        descr.Add(new ChannelDescription((Measures.Type)type.DefId, type.ChannelDefinitionID.PluginIntervalType(), Measures.ValueInterpretation.Indication));
 
                     if (type.IsConsumptionShowed)
-                        descr.Add(new ChannelDescription((Measures.Type)type.DefId, type.ChannelDefinitionID.PluginIntervalType(), Measures.ValueInterpretation.Energy));
+                        descr.Add(new ChannelDescription((Measures.Type)type.DefId, type.ChannelDefinitionID.PluginIntervalType(), Measures.ValueInterpretation.ConsumptionWithK));
                 }
             }
 
@@ -230,10 +230,10 @@ namespace ReportLibrary
             {
                 foreach (var type in c.Types)
                 {
-                    descr.Add(new ChannelDescription((Measures.Type)type.DefId, type.ChannelDefinitionID.PluginIntervalType(), Measures.ValueInterpretation.Value));
+                    descr.Add(new ChannelDescription((Measures.Type)type.DefId, type.ChannelDefinitionID.PluginIntervalType(), Measures.ValueInterpretation.Indication));
                     if (type.IsHaveConsumption)
                     {
-                        descr.Add(new ChannelDescription((Measures.Type)type.DefId, type.ChannelDefinitionID.PluginIntervalType(), Measures.ValueInterpretation.Energy));
+                        descr.Add(new ChannelDescription((Measures.Type)type.DefId, type.ChannelDefinitionID.PluginIntervalType(), Measures.ValueInterpretation.ConsumptionWithK));
                     }
                 }
             }

@@ -9,5 +9,6 @@ namespace Grid
 		public const TagID Group_FM = (TagID)(-1);
 		public const TagID Group_Virtual = (TagID)(-2);
 		public const TagID Meter_Abstract = (TagID)(-3);
+		public const TagID Consumption = (TagID)(-4);
 	}
 }
