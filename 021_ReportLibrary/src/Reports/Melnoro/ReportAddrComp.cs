@@ -80,7 +80,7 @@ namespace ReportLibrary.Reports.Melnoro
                         // channel begins. The last channel is written after the loop ends.
                         if (first)
                         {
-                            sheet.Cells[currentRow, 2].SetValue(ip);
+                            sheet.Cells[currentRow, 2].SetValue(current_ip);
                             // The post-increment moves the write position to the row where the new
                             // channel's name goes.
                             sheet.Cells[currentRow++, 1].SetValue(addrCount.ToString());

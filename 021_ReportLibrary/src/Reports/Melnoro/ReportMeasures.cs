@@ -67,7 +67,7 @@ namespace ReportLibrary.Reports.Melnoro
                         // starts. The last channel is written after the loop.
                         if (first)
                         {
-                            sheet.Cells[currentRow, 2].SetValue(ip);
+                            sheet.Cells[currentRow, 2].SetValue(current_ip);
                             sheet.Cells[currentRow++, 1].SetValue(addrCount.ToString());
                             addrCount = 0;
                             sheet.Cells[currentRow, 0].SetValue(name);
