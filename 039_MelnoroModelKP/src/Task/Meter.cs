@@ -12,6 +12,8 @@ using Melnoro.Model.KP.Task.Common;
 using Melnoro.Model.KP.Task.Electricity;
 using Melnoro.Model.KP.Task.IU;
 using Thread.Utils;
+using CEE = Melnoro.IKPBasis.CEE;
+using ObjId = Melnoro.IKPBasis.ObjId;
 
 namespace Melnoro.Model.KP.Task
 {
@@ -767,7 +769,7 @@ namespace Melnoro.Model.KP.Task
         public IU_Capabilities Capabilities {
             get
             {
-                return Object.Get<IU_Capabilities>(PropertyType.DECC_IED_CAPABILITIES, IU_Capabilities.NoConnection);
+                return Object.Get<IU_Capabilities>(PropertyType.DECC_IED_CAPABILITIES, IU_Capabilities.None);
             }
 
             set

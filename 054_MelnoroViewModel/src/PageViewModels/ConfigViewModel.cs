@@ -231,7 +231,8 @@ namespace Melnoro.ViewModel.PageViewModels
 			if (agent == null)
 				return;
 			string password;
-			new DLMS.Client.DlmsX().Configure("172.22.91.210", 4060, 16383, "00000000", out password);
+			// The gateway's address comes from the settings (a run points it at 127.0.0.1).
+			new DLMS.Client.DlmsX().Configure(global::Melnoro.ViewModel.Properties.Settings.Default.DlmsTestHost, global::Melnoro.ViewModel.Properties.Settings.Default.DlmsTestPort, 16383, "00000000", out password);
 		}
 
 		#endregion
@@ -747,7 +748,7 @@ namespace Melnoro.ViewModel.PageViewModels
 			get
 			{
 				return _writeNetworkConfigForReserveControllerCommand ??
-					   (_writeNetworkConfigForReserveControllerCommand = new MelnoroCommand(() => WriteNetworkConfigFor(KP_HotReserveType.ReserveController), CanWriteConfig));
+					   (_writeNetworkConfigForReserveControllerCommand = new MelnoroCommand(() => WriteNetworkConfigFor(KP_HotReserveType.Reserve), CanWriteConfig));
 			}
 		}
 
@@ -840,7 +841,7 @@ namespace Melnoro.ViewModel.PageViewModels
 			get
 			{
 				return _readNetworkConfigForReserveControllerCommand ??
-					   (_readNetworkConfigForReserveControllerCommand = new MelnoroCommand(() => ReadNetworkConfigFor(KP_HotReserveType.ReserveController), CanReadConfig));
+					   (_readNetworkConfigForReserveControllerCommand = new MelnoroCommand(() => ReadNetworkConfigFor(KP_HotReserveType.Reserve), CanReadConfig));
 			}
 		}
 
@@ -996,7 +997,7 @@ namespace Melnoro.ViewModel.PageViewModels
 		{
 			var selectedItem = Service.GetInstance<ViewModelState>().SelectedObjects.FirstOrDefault() ?? AddressSpace.Root(ObjectConsts.ZeroId).ServerObject();
 			var agent = Service.GetInstance<Workspace>().ControllerByObject(selectedItem).Agent;
-			ControllerUtilsViewModels.UpdateSystemSettingsFor(Service.GetInstance<ControllersListViewModel>().IsSelectedReserveController(agent) ? KitNumber.ReserveKit : KitNumber.MainKit);
+			ControllerUtilsViewModels.UpdateSystemSettingsFor(Service.GetInstance<ControllersListViewModel>().IsSelectedReserveController(agent) ? KitNumber.SecondDevice : KitNumber.FirstDevice);
 		}
 
 		private void WriteNetworkConfigFor(KP_HotReserveType type)
@@ -1008,7 +1009,7 @@ namespace Melnoro.ViewModel.PageViewModels
 		{
 			var agent = SelectedController.Agent;
 			KP_HotReserveType type = Service.GetInstance<ControllersListViewModel>().IsSelectedReserveController(agent) ?
-				KP_HotReserveType.ReserveController : KP_HotReserveType.MainController;
+				KP_HotReserveType.Reserve : KP_HotReserveType.MainController;
 			WriteNetworkConfigFor(type);
 		}
 
@@ -1022,7 +1023,7 @@ namespace Melnoro.ViewModel.PageViewModels
 			var kp = workspace.ControllerByObject(selectedItem);
 			var cachePath = FileCache.CachePath(kp);
 			var controllerVM = Service.GetInstance<ControllersListViewModel>();
-			KitNumber kit = controllerVM.IsSelectedReserveController(kp.Agent) ? KitNumber.ReserveKit : KitNumber.MainKit;
+			KitNumber kit = controllerVM.IsSelectedReserveController(kp.Agent) ? KitNumber.SecondDevice : KitNumber.FirstDevice;
 
 			try
 			{
@@ -1579,7 +1580,7 @@ namespace Melnoro.ViewModel.PageViewModels
 				if (kp == null)
 					return;
 				var controllersVM = Service.GetInstance<ControllersListViewModel>();
-				var kit = controllersVM.IsSelectedReserveController(kp.Agent) ? KitNumber.ReserveKit : KitNumber.MainKit;
+				var kit = controllersVM.IsSelectedReserveController(kp.Agent) ? KitNumber.SecondDevice : KitNumber.FirstDevice;
 
 				var outPath = CreateOutSettingsPath(kp);
 
@@ -1620,7 +1621,7 @@ namespace Melnoro.ViewModel.PageViewModels
 				if (kp == null)
 					return;
 				var controllersVM = Service.GetInstance<ControllersListViewModel>();
-				var kit = controllersVM.IsSelectedReserveController(kp.Agent) ? KitNumber.ReserveKit : KitNumber.MainKit;
+				var kit = controllersVM.IsSelectedReserveController(kp.Agent) ? KitNumber.SecondDevice : KitNumber.FirstDevice;
 
 				var outPath = CreateOutSettingsPath(kp);
 
@@ -1971,12 +1972,12 @@ namespace Melnoro.ViewModel.PageViewModels
 			bool controllerOnLinux = controller.OnLinux();
 			bool supportAddressingTables = ownerController.SupportAddressingTables();
 			bool qnxMP = ownerController.OnQNX() & isMP;
-			KitNumber kit = KitNumber.MainKit;
+			KitNumber kit = KitNumber.FirstDevice;
 			// The reserve kit is chosen only for a controller that has LAN interfaces and is
 			// currently selected as reserve in the controller list. Otherwise the main kit is
 			// used.
 			if (isController && controller.InterfacesLan().Length != 0 && Service.GetInstance<ControllersListViewModel>().IsSelectedReserveController(controller.Agent))
-				kit = KitNumber.ReserveKit;
+				kit = KitNumber.SecondDevice;
 
 			if (isController)
 			{
@@ -2301,7 +2302,7 @@ namespace Melnoro.ViewModel.PageViewModels
 				return;
 			var connectToReserve = ViewModelLocator.Instance.Main?.IsSelectedCurrentReserveController();
 			// A null Main view model, or no reserve selection, means the main kit is used.
-			ControllerUtilsViewModels.CheckConnectionFor(agent, ((connectToReserve.HasValue && connectToReserve.Value)) ? KitNumber.ReserveKit : KitNumber.MainKit);
+			ControllerUtilsViewModels.CheckConnectionFor(agent, ((connectToReserve.HasValue && connectToReserve.Value)) ? KitNumber.SecondDevice : KitNumber.FirstDevice);
 		}
 
 		private bool CanStatusPoll()
@@ -2389,7 +2390,7 @@ namespace Melnoro.ViewModel.PageViewModels
 							var log = NLog.LogManager.GetCurrentClassLogger();
 							var audit = Service.GetInstance<IAudit>();
 							bool isReserve = Service.GetInstance<ControllersListViewModel>().IsSelectedReserveController(_selectedController.Agent);
-							KP_HotReserveType type = isReserve ? KP_HotReserveType.ReserveController : KP_HotReserveType.MainController;
+							KP_HotReserveType type = isReserve ? KP_HotReserveType.Reserve : KP_HotReserveType.MainController;
 							string nameKPForAudit = _selectedController.Agent.GetConnectionString(isReserve);
 							audit.AddRecord("Запущено обновление загрузчика", nameKPForAudit);
 

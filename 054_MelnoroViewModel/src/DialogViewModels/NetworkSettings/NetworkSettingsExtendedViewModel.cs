@@ -182,7 +182,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
                 if (_agent?.Physical == null)
                     return null;
                 return _agent.Physical
-                    .AvailableHostsBy(KitNumber.First)
+                    .AvailableHostsBy(KitNumber.FirstDevice)
                     .Select(ip => new IpEntryViewModel(ip));
             }
         }
@@ -193,7 +193,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
             {
                 if (_agent?.Physical == null)
                     return null;
-                return _agent.Physical.AvailableHostsBy(KitNumber.Second)
+                return _agent.Physical.AvailableHostsBy(KitNumber.SecondDevice)
                              .Select(ip => new IpEntryViewModel(ip));
             }
         }
@@ -434,8 +434,8 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
             // the hot-reserve kit.
             var typeKit = Service.GetInstance<ControllersListViewModel>()
                                         .IsSelectedReserveController(_agent)
-                              ? KP_HotReserveType.HotReserve
-                              : KP_HotReserveType.OK;
+                              ? KP_HotReserveType.Reserve
+                              : KP_HotReserveType.MainController;
 
             var result = ControllerUtilsViewModels.SetIPController(_agent, typeKit, newHost);
 
