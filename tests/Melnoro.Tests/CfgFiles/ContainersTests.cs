@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using Melnoro.CfgFiles.Common.AsutpCsv;
 using Melnoro.CfgFiles.Common.Lorap;
 using Melnoro.CfgFiles.Common.Wrappers;
 using Melnoro.CfgFiles.Common.Wrappers.MelnoroProject;
@@ -79,6 +80,25 @@ namespace Melnoro.Tests.CfgFiles
             Assert.Equal(7090, loaded.AppConfig_OPCChannelV5_PortNumber);
             Assert.False(loaded.AppConfig_TM);
             Assert.False(new ConfigurationProject().Load(Path.Combine(_dir, "missing.config")));
+        }
+
+        [Fact]
+        public void UfPackageCarriesCsvFilesWithTheirTypeExtension()
+        {
+            var devs = Encoding.GetEncoding(1251).GetBytes("Id;Name\r\n1;Счётчик\r\n");
+            var pars = Encoding.ASCII.GetBytes("Id;Pin\r\n1;7\r\n");
+            var package = new UfAsutp("/TM/udiu.uf");
+            package.AddFile("devs.1.csv", devs);
+            package.AddFile("parameters.1.csv", pars);
+            var file = Path.Combine(_dir, "TM", "udiu.uf");
+            Assert.True(package.SavePackage(file));
+
+            var loaded = new UfAsutp("/TM/udiu.uf");
+            Assert.True(loaded.LoadPackage(file));
+            Assert.Equal(2, loaded.CountFiles());
+            Assert.Equal(devs, loaded.GetFile("devs.1.csv"));
+            Assert.Equal(pars, loaded.GetFile("parameters.1.csv"));
+            Assert.False(new UfAsutp("/TM/none.uf").LoadPackage(Path.Combine(_dir, "none.uf")));
         }
     }
 }

@@ -13,7 +13,7 @@ namespace Melnoro.CfgFiles.Common.TM_csv_udmp2uf
         /// </summary>
         /// <param name="filename">Имя файла конфигурации</param>
         public UfTmMp04(string filename)
-            : base(Uf.TypeUf.TM_MP04, filename)
+            : base(Wrappers.Uf.TypeUf.TM_MP04, filename)
         { }
     }
 }

@@ -81,7 +81,7 @@ namespace Melnoro.CfgFiles.Common.Wrappers.Uf
             bw.Write(FileData);
 
             // Длинна блока без CRC
-            byte[] arr = CRC.ExtensionsCrc.CRC16_CCITT_X25(ms.ToArray());
+            byte[] arr = ExtensionsCrc.CRC16_CCITT_X25(ms.ToArray());
 
             // The CRC covers every byte written so far, including the length prefix.
             bw.Write(arr);
@@ -155,7 +155,7 @@ namespace Melnoro.CfgFiles.Common.Wrappers.Uf
                     stream.Read(buf, 0, length - 2);
                     // The CRC result is computed but never compared or stored, so a bad checksum
                     // does not reject the block.
-                    CRC.ExtensionsCrc.CRC16_CCITT_X25(buf);
+                    ExtensionsCrc.CRC16_CCITT_X25(buf);
                 }
 
 

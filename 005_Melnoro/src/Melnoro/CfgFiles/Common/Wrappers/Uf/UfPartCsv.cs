@@ -57,7 +57,7 @@ namespace Melnoro.CfgFiles.Common.Wrappers.Uf
 			bw.Write(FileData);
 
 			// Длинна блока без CRC
-			byte[] arr = CRC.ExtensionsCrc.CRC32(ms.ToArray());
+			byte[] arr = ExtensionsCrc.CRC32(ms.ToArray());
 
 			bw.Write(arr);
 			return ms.ToArray();
@@ -116,7 +116,7 @@ namespace Melnoro.CfgFiles.Common.Wrappers.Uf
 					stream.Position = posOffset;
 					// The CRC is recomputed over everything except the stored 4 bytes and only
 					// logged. A mismatch keeps the part anyway.
-					uint temp = BitConverter.ToUInt32(CRC.ExtensionsCrc.CRC32(bw.ReadBytes(length - 4)), 0);
+					uint temp = BitConverter.ToUInt32(ExtensionsCrc.CRC32(bw.ReadBytes(length - 4)), 0);
 					logger.Trace(" CRC: {0:X}{1}{2:X2}", crcHwf, crcHwf == temp ? "=" : "!=", temp);
 					stream.Position = mhwfPos1;
 
