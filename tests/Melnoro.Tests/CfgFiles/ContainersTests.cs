@@ -89,7 +89,7 @@ namespace Melnoro.Tests.CfgFiles
             var pars = Encoding.ASCII.GetBytes("Id;Pin\r\n1;7\r\n");
             var package = new UfAsutp("/TM/udiu.uf");
             package.AddFile("devs.1.csv", devs);
-            package.AddFile("parameters.1.csv", pars);
+            package.AddFile("chans.1.csv", pars);
             var file = Path.Combine(_dir, "TM", "udiu.uf");
             Assert.True(package.SavePackage(file));
 
@@ -97,7 +97,7 @@ namespace Melnoro.Tests.CfgFiles
             Assert.True(loaded.LoadPackage(file));
             Assert.Equal(2, loaded.CountFiles());
             Assert.Equal(devs, loaded.GetFile("devs.1.csv"));
-            Assert.Equal(pars, loaded.GetFile("parameters.1.csv"));
+            Assert.Equal(pars, loaded.GetFile("chans.1.csv"));
             Assert.False(new UfAsutp("/TM/none.uf").LoadPackage(Path.Combine(_dir, "none.uf")));
         }
     }
