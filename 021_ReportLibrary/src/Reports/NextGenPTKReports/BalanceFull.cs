@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Grid;
+using Measures = Grid.Measures;
 using Telerik.Windows.Documents.Spreadsheet.Model;
-using BaseHelpers;
 using NLog;
 
 namespace ReportLibrary.Reports.NextGenPTKReports
