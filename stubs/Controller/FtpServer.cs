@@ -85,6 +85,14 @@ namespace Controller
                             case "SYST": w.WriteLine("215 UNIX Type: L8"); break;
                             case "FEAT": w.WriteLine("211-Features:"); w.WriteLine(" SIZE"); w.WriteLine(" MDTM"); w.WriteLine(" EPSV"); w.WriteLine(" UTF8"); w.WriteLine("211 End"); break;
                             case "OPTS": w.WriteLine("200 OK"); break;
+                            case "SITE":
+                            {
+                                // SITE CHMOD mode path: the stand-in's files keep no modes; the file must exist
+                                var a = arg.Split(new[] { ' ' }, 3);
+                                bool chmod = a.Length == 3 && a[0].Equals("CHMOD", StringComparison.OrdinalIgnoreCase);
+                                w.WriteLine(chmod && File.Exists(Local(Combine(cwd, a[2]))) ? "200 SITE CHMOD command successful" : "550 SITE command failed");
+                                break;
+                            }
                             case "NOOP": w.WriteLine("200 OK"); break;
                             case "TYPE": w.WriteLine("200 Type set to " + arg); break;
                             case "MODE": case "STRU": w.WriteLine("200 OK"); break;

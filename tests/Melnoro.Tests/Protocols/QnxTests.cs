@@ -1,0 +1,89 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using Melnoro.Channel;
+using Melnoro.Channel.Direct;
+using Xunit;
+
+namespace Melnoro.Tests.Protocols
+{
+    /// <summary>
+    /// Talking to a QNX controller: command lines over Telnet (FastTelnet) and files over FTP (Ftp, QueueFtp),
+    /// against the controller stand-in on free loopback ports.
+    /// </summary>
+    public class QnxTests : IDisposable
+    {
+        private readonly Controller.StandIn _controller;
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "qnx-" + Guid.NewGuid().ToString("N"));
+
+        public QnxTests()
+        {
+            _controller = new Controller.StandIn(new Controller.ControllerState(_dir));
+        }
+
+        public void Dispose()
+        {
+            _controller.Stop();
+        }
+
+        [Fact]
+        public void TelnetCommandLineIsAnsweredAfterLogin()
+        {
+            int port = _controller.StartTelnet(0, "root", "pw");
+            File.WriteAllText(Path.Combine(_dir, "version.txt"), "4.25");
+            var telnet = new FastTelnet("127.0.0.1", port, "root", "pw");
+            CommandLineCallbackArgs result = null;
+            var done = new ManualResetEventSlim();
+            telnet.BeginCommandLine(1, "cat version.txt", true, 5000, 300, a =>
+            {
+                if (a.State == OperationState.Done || a.State == OperationState.Failed) { result = a; done.Set(); }
+            });
+            Assert.True(done.Wait(20000));
+            Assert.Equal(OperationState.Done, result.State);
+            Assert.Contains("4.25", result.Context.Answer);
+            telnet.Dispose();
+        }
+
+        [Fact]
+        public void FilesArePutFetchedAndRemovedOverFtp()
+        {
+            int port = _controller.StartFtp(0, "root", "pw");
+            var ftp = new QueueFtp();
+            ftp.SetUp("127.0.0.1", port, "root", "pw", 5000);
+            var data = Enumerable.Range(0, 70000).Select(i => (byte)(i % 251)).ToArray();
+
+            PutFileCallbackArgs put = null;
+            var putDone = new ManualResetEventSlim();
+            ftp.BeginPutFile(1, "/etc/cfg/setup.bin", new MemoryStream(data), false, a =>
+            {
+                if (a.State != OperationState.Work) { put = a; putDone.Set(); }
+            });
+            Assert.True(putDone.Wait(20000));
+            Assert.Equal(OperationState.Done, put.State);
+            Assert.Equal(data, File.ReadAllBytes(Path.Combine(_dir, "etc", "cfg", "setup.bin")));
+
+            GetFileCallbackArgs got = null;
+            var getDone = new ManualResetEventSlim();
+            ftp.BeginGetFile(2, "/etc/cfg/setup.bin", a =>
+            {
+                if (a.State != OperationState.Work) { got = a; getDone.Set(); }
+            });
+            Assert.True(getDone.Wait(20000));
+            Assert.Equal(OperationState.Done, got.State);
+            Assert.Equal(data, got.FileContent);
+
+            RemoveFileCallbackArgs removed = null;
+            var rmDone = new ManualResetEventSlim();
+            ftp.BeginRemoveFile(3, "/etc/cfg/setup.bin", a =>
+            {
+                if (a.State != OperationState.Work) { removed = a; rmDone.Set(); }
+            });
+            Assert.True(rmDone.Wait(20000));
+            Assert.Equal(OperationState.Done, removed.State);
+            Assert.False(File.Exists(Path.Combine(_dir, "etc", "cfg", "setup.bin")));
+            ftp.Dispose();
+        }
+    }
+}
