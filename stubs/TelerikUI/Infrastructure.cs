@@ -20,6 +20,9 @@ namespace Telerik.Windows.Controls
             get { return (bool)GetValue(IsVisibleProperty); }
             set { SetValue(IsVisibleProperty, value); }
         }
+
+        /// <summary>The Name of the column group the column stands under.</summary>
+        public string ColumnGroupName { get; set; }
     }
 
     public class GridViewColumnGroup : DependencyObject

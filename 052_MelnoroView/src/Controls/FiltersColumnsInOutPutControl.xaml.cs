@@ -79,6 +79,20 @@ namespace Melnoro.View.Controls
            
         }
 
+        /// <summary>
+        /// A group's check box shows (checked) or hides (unchecked) the columns that stand under the group
+        /// whose Header is the box's text.
+        /// </summary>
+        private void Group_OnChecked(object sender, RoutedEventArgs e)
+        {
+            var box = sender as CheckBox;
+            if (box == null || Groups == null || Columns == null) return;
+            var group = Groups.FirstOrDefault(g => g.Header != null && g.Header.ToString() == box.Content as string);
+            if (group == null) return;
+            foreach (var column in Columns.Where(c => c.ColumnGroupName == group.Name))
+                column.IsVisible = box.IsChecked == true;
+        }
+
         static FiltersColumnsInOutPutControl()
         {
             // ColumnsItem has no change callback, so setting it does not update Columns.

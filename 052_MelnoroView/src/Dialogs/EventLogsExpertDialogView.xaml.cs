@@ -14,7 +14,6 @@ using Telerik.Windows.Documents.Spreadsheet.Model;
 using Color = System.Windows.Media.Color;
 using TextBox = System.Windows.Controls.TextBox;
 using UserControl = System.Windows.Controls.UserControl;
-using Thread = System.Threading.Thread;
 
 using Common.Strings.Properties;
 using Dialogs;
@@ -29,7 +28,7 @@ namespace Melnoro.View.Dialogs
     /// </summary>
     public partial class EventLogsExpertDialogView : UserControl
     {
-        private Thread _exportThread;
+        private System.Threading.Thread _exportThread;
 
         private const int WidthDateTime = 110;
         public EventLogsExpertDialogView()
@@ -425,7 +424,7 @@ namespace Melnoro.View.Dialogs
             // one.
             if (_exportThread == null)
             {
-                _exportThread = new Thread(delegate ()
+                _exportThread = new System.Threading.Thread(delegate ()
                 {
                     ExportProfiles(logs, inOneFile);
                 });
@@ -447,7 +446,7 @@ namespace Melnoro.View.Dialogs
                 case ThreadState.Aborted:
                     // A finished or aborted Thread cannot be restarted, so a new one is built over
                     // the current selection and file mode.
-                    _exportThread = new Thread(delegate ()
+                    _exportThread = new System.Threading.Thread(delegate ()
                     {
                         ExportProfiles(logs, inOneFile);
                     });
