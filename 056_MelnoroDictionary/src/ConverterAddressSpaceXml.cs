@@ -1,4 +1,4 @@
-using SharpCompress.Archive.Zip;
+using SharpCompress.Archives.Zip;
 using SharpCompress.Common;
 using Melnoro.IKPBasis.ASUTP;
 using Melnoro.IKPBasis.Converter;
@@ -12,10 +12,10 @@ using System.Xml.Linq;
 using Grid;
 using NLog;
 using SharpCompress.Common.Zip;
-using SharpCompress.Reader.Zip;
-using SharpCompress.Writer;
-using SharpCompress.Writer.Tar;
-using SharpCompress.Writer.Zip;
+using SharpCompress.Readers.Zip;
+using SharpCompress.Writers;
+using SharpCompress.Writers.Tar;
+using SharpCompress.Writers.Zip;
 
 namespace Melnoro.Dictionary
 {

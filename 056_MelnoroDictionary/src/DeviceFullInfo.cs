@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Melnoro.Dictionary.Extentions;
 
 namespace Melnoro.Dictionary
 {

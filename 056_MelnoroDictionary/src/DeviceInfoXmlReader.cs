@@ -262,7 +262,7 @@ namespace Melnoro.Dictionary
                 // Historical events default to integervalue when no format is given. Theoretical
                 // analog and discrete measurements always take their type from property 873 or
                 // 874, whichever matches.
-                if (mi.DefinitionID == (int)CodeMeasureDefinintion.ID_истор_событие)
+                if (mi.DefinitionID == CodeMeasureDefinintion.ID_истор_событие)
                 {
                     typeData = GetPropertyValueByID<int>(meas, (int)EntityParameter.VALUE_FORMAT, -1);
                     if (typeData == -1)
@@ -271,11 +271,11 @@ namespace Melnoro.Dictionary
                     }
 
                 }
-                else if (mi.DefinitionID == (int)CodeMeasureDefinintion.ID_теор_аналог)
+                else if (mi.DefinitionID == CodeMeasureDefinintion.ID_теор_аналог)
                 {
                     typeData = (int)TypeDataConvertion.GetType((IU_Analog_TData)GetPropertyValueByID<int>(meas, 873, 0));
                 }
-                else if (mi.DefinitionID == (int)CodeMeasureDefinintion.ID_теор_дискрет)
+                else if (mi.DefinitionID == CodeMeasureDefinintion.ID_теор_дискрет)
                 {
                     typeData = (int)TypeDataConvertion.GetType((IU_Discrete_TData)GetPropertyValueByID<int>(meas, 874, 0));
                 }

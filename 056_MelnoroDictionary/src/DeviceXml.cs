@@ -4,6 +4,8 @@ namespace Melnoro.Dictionary
     using System.Linq;
     using System.Xml.Linq;
     using Grid;
+    using OPCBase;
+    using PropertyType = Grid.PropertyType;
     using Melnoro.IKPBasis;
     using Melnoro.IKPBasis.ASUTP;
 

@@ -1,7 +1,3 @@
-using Melnoro.Common.Parameters;
-using Melnoro.Common.Parameters.Measurement;
-using Melnoro.Common.TimerLogger;
-using Melnoro.IKPBasis.Parameters.ParamInfo;
 using System;
 namespace Melnoro.IKPBasis.Converter
 {
