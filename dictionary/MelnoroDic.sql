@@ -197,8 +197,7 @@ INSERT INTO [CfgDicType] ([ID], [Name]) VALUES
   (5037, 'Transmitter'),
   (5038, 'TransportLevel'),
   (5039, 'UGO'),
-  (5040, 'Unit'),
-  (1200001, 'PEEnergy');
+  (5040, 'Unit');
 
 INSERT INTO [CfgDicObjectSubType] ([ID], [Name], [MaskOutput], [DigitsCountOPC]) VALUES
   (-1, 'AnySubtype', NULL, 0),

@@ -4,7 +4,7 @@ using Grid;
 using Melnoro.Dictionary;
 using Xunit;
 
-namespace Melnoro.Tests.AddressSpace
+namespace Melnoro.Tests.Dictionaries
 {
     public class DictionaryTests
     {
@@ -38,7 +38,7 @@ namespace Melnoro.Tests.AddressSpace
                 Assert.Equal(Relation.Attach, relation.Type);
                 Assert.Null(dictionary.RelationBetweenObjects((int)ObjectConsts.MelnoroControllerMP04, (int)ObjectConsts.MelnoroControllerMP04_Agent));
 
-                var modules = dictionary.SupportedSubObjects(controller, ObjectType.Module).Select(d => d.SubType.ID).ToList();
+                var modules = dictionary.SupportedSubObjects(controller, ObjectType.Module).Select(d => d.SubType.ID).ToArray();
                 Assert.Equal(new[] { ObjectSubtype.Module_TS, ObjectSubtype.Module_TIT, ObjectSubtype.Module_TU }, modules);
 
                 var flat = dictionary.FlatPropertyList(controller, new[] { ObjectType.Module, ObjectType.Input }).ToList();

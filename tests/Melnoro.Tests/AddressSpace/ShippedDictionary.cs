@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-namespace Melnoro.Tests.AddressSpace
+namespace Melnoro.Tests.Dictionaries
 {
     /// <summary>
     /// The shipped dictionary (dictionary/MelnoroDic.sql) copied beside a MelnoroDic.sdf name in a
