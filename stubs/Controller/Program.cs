@@ -1,5 +1,5 @@
 // Stand-in for a telemechanics controller (KP): starts the servers named by the arguments, all on 127.0.0.1.
-//   ControllerStandIn.exe --iec104 2404 [--ca 1] [--ftp 2121] [--telnet 2323] [--dir PATH] [--user root] [--password PW]
+//   ControllerStandIn.exe --iec104 2404 [--ca 1] [--ftp 2121] [--telnet 2323] [--dir PATH] [--user root] [--password PW] [--linux 1]
 // Every server is optional; a port of 0 takes a free one. The ports taken are printed, one line each.
 using System;
 using System.Collections.Generic;
@@ -23,7 +23,8 @@ namespace Controller
             if (opts.TryGetValue("ftp", out var pftp))
                 Console.WriteLine("ftp " + stand.StartFtp(int.Parse(pftp), opts.TryGetValue("user", out var u) ? u : "root", opts.TryGetValue("password", out var fpw) ? fpw : ""));
             if (opts.TryGetValue("telnet", out var ptel))
-                Console.WriteLine("telnet " + stand.StartTelnet(int.Parse(ptel), opts.TryGetValue("user", out var tu) ? tu : "root", opts.TryGetValue("password", out var tpw) ? tpw : ""));
+                Console.WriteLine("telnet " + stand.StartTelnet(int.Parse(ptel), opts.TryGetValue("user", out var tu) ? tu : "root", opts.TryGetValue("password", out var tpw) ? tpw : "",
+                    opts.TryGetValue("linux", out var lx) && lx == "1"));
             Console.WriteLine("ready");
             Console.Out.Flush();
             // Runs until stdin closes or a line "quit" comes.
@@ -62,9 +63,9 @@ namespace Controller
             return s.Start(port);
         }
 
-        public int StartTelnet(int port, string user, string password)
+        public int StartTelnet(int port, string user, string password, bool linux = false)
         {
-            var s = new TelnetServer(State, user, password);
+            var s = new TelnetServer(State, user, password, linux);
             _servers.Add(s);
             return s.Start(port);
         }

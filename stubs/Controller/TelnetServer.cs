@@ -14,14 +14,16 @@ namespace Controller
         private readonly ControllerState _state;
         private readonly string _user;
         private readonly string _password;
+        private readonly bool _linux;
         private TcpListener _listener;
         private volatile bool _run;
 
-        public TelnetServer(ControllerState state, string user, string password)
+        public TelnetServer(ControllerState state, string user, string password, bool linux = false)
         {
             _state = state;
             _user = user;
             _password = password;
+            _linux = linux;
         }
 
         /// <summary>Command lines the controller received, in order.</summary>
@@ -64,6 +66,14 @@ namespace Controller
                     var pw = ReadLine(s);
                     if (user != _user || pw != _password) { Write("Login incorrect\n"); return; }
                     string line;
+                    if (_linux && !string.IsNullOrEmpty(_password))
+                    {
+                        // a Linux controller logs in as a user: "su" with the password gives the root shell
+                        Write("$ ");
+                        while ((line = ReadLine(s)) != null && line != "su") Write("$ ");
+                        Write("password: ");
+                        if (ReadLine(s) != _password) { Write("su: Authentication failure\n"); return; }
+                    }
                     Write("# ");
                     while ((line = ReadLine(s)) != null)
                     {

@@ -28,12 +28,14 @@ namespace Melnoro.Tests.Protocols
             _controller.Stop();
         }
 
-        [Fact]
-        public void TelnetCommandLineIsAnsweredAfterLogin()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void TelnetCommandLineIsAnsweredAfterLogin(bool linux)
         {
-            int port = _controller.StartTelnet(0, "root", "pw");
+            int port = _controller.StartTelnet(0, "root", "pw", linux);
             File.WriteAllText(Path.Combine(_dir, "version.txt"), "4.25");
-            var telnet = new FastTelnet("127.0.0.1", port, "root", "pw");
+            var telnet = new FastTelnet("127.0.0.1", port, "root", "pw", linux);
             CommandLineCallbackArgs result = null;
             var done = new ManualResetEventSlim();
             telnet.BeginCommandLine(1, "cat version.txt", true, 5000, 300, a =>
@@ -83,6 +85,38 @@ namespace Melnoro.Tests.Protocols
             Assert.True(rmDone.Wait(20000));
             Assert.Equal(OperationState.Done, removed.State);
             Assert.False(File.Exists(Path.Combine(_dir, "etc", "cfg", "setup.bin")));
+            ftp.Dispose();
+        }
+
+
+        [Fact]
+        public void WrongPasswordAndMissingFileAreReported()
+        {
+            int telnetPort = _controller.StartTelnet(0, "root", "pw");
+            var telnet = new FastTelnet("127.0.0.1", telnetPort, "root", "wrong", false, 1500);
+            CommandLineCallbackArgs refused = null;
+            var done = new ManualResetEventSlim();
+            telnet.BeginCommandLine(1, "echo x", true, 2000, 100, a =>
+            {
+                if (a.State == OperationState.Done || a.State == OperationState.Failed) { refused = a; done.Set(); }
+            });
+            Assert.True(done.Wait(20000));
+            Assert.Equal(OperationState.Failed, refused.State);
+            telnet.Dispose();
+
+            // a file the controller does not have ends the read without content, not as a failure
+            int ftpPort = _controller.StartFtp(0, "root", "pw");
+            var ftp = new QueueFtp();
+            ftp.SetUp("127.0.0.1", ftpPort, "root", "pw", 5000);
+            GetFileCallbackArgs got = null;
+            var getDone = new ManualResetEventSlim();
+            ftp.BeginGetFile(2, "/nothing.bin", a =>
+            {
+                if (a.State != OperationState.Work) { got = a; getDone.Set(); }
+            });
+            Assert.True(getDone.Wait(20000));
+            Assert.Equal(OperationState.Done, got.State);
+            Assert.Null(got.FileContent);
             ftp.Dispose();
         }
     }
