@@ -2,6 +2,8 @@ using CommonServiceLocator;
 using Grid;
 using Grid.Logic;
 using OPCBase;
+using IPropertyDefinition = Grid.IPropertyDefinition;
+using PropertyType = Grid.PropertyType;
 using Melnoro.Common.Maths;
 using Melnoro.Function.KP;
 using Melnoro.IKPBasis;

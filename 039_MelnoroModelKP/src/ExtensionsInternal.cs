@@ -3,6 +3,8 @@ using System.Linq;
 using Grid;
 using Grid.Logic;
 using OPCBase;
+using IObjectDefinition = Grid.IObjectDefinition;
+using IPropertyDefinition = Grid.IPropertyDefinition;
 using Melnoro.IKPBasis.KP;
 using Melnoro.IKPBasis.ObjId;
 using Melnoro.Model.KP.Channels;

@@ -10,6 +10,7 @@ using Melnoro.IKPBasis.IEC60870;
 using Melnoro.IKPBasis.ObjId;
 using ObjId = Melnoro.IKPBasis.ObjId;
 using Qualities = Melnoro.IKPBasis.IEC60870.Qualities;
+using DataType = Melnoro.Logic.KP.ExtensionsProtocolSpecification.DataType;
 
 namespace Melnoro.CfgFiles.Rdulog
 {

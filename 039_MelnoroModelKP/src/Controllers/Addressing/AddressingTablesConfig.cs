@@ -5,6 +5,8 @@ using System.Text.RegularExpressions;
 using Grid;
 using Grid.Logic;
 using OPCBase;
+using IObjectDefinition = Grid.IObjectDefinition;
+using IPropertyDefinition = Grid.IPropertyDefinition;
 using Melnoro.IKPBasis.KP;
 using Melnoro.IKPBasis.ObjId;
 using Melnoro.IKPBasis.ObjId.Linux;
