@@ -1,0 +1,55 @@
+using System.Text;
+using Melnoro.CfgFiles.Common.Wrappers.Ini;
+using Melnoro.Logic.KP;
+using Xunit;
+
+namespace Melnoro.Tests.CfgFiles
+{
+    public class IniAndCommandsTests
+    {
+        [Fact]
+        public void IniValuesAndCommentsSurviveTheFileBytes()
+        {
+            var ini = new IniWrapper(IniWrapper.TypeSort.ByParamNumber);
+            ini.WriteValue("LINK", "10", 7);
+            ini.WriteValue("LINK", "2", 3);
+            ini.WriteValueAndComment("LINK", "Name", "Канал 1", "ввод");
+            ini.WriteValue("MAIN", "Enabled", true);
+            var bytes = ini.GetFileData();
+
+            var text = Encoding.GetEncoding(1251).GetString(bytes);
+            // Numeric keys come in number order; a key that is not a number counts as 0.
+            Assert.True(text.IndexOf("Name=") < text.IndexOf("2=3") && text.IndexOf("2=3") < text.IndexOf("10=7"));
+
+            var read = new IniWrapper(bytes);
+            Assert.Equal(7, read.ReadValue("LINK", "10", 0));
+            Assert.Equal("Канал 1", read.ReadValue("LINK", "Name", ""));
+            Assert.True(read.ReadValue("MAIN", "Enabled", false));
+            Assert.Equal(42, read.ReadValue("MAIN", "Missing", 42));
+            Assert.Equal(new[] { "LINK", "MAIN" }, read.Sections());
+        }
+
+        [Fact]
+        public void DiskInfoAndFreeSpaceAreFoundInDfOutput()
+        {
+            var df = new[]
+            {
+                "Filesystem 1k-blocks Used Available Use% Mounted on",
+                "/dev/hd0t77   2000   1500   400   100   75",
+                "/dev/hd0t78   8000   3000   4000  5000   40"
+            };
+            bool withPartitions;
+            Assert.True(DecodingCommands.FindedDiskInfo(df, out withPartitions));
+            Assert.True(withPartitions);
+
+            bool additional;
+            Assert.Equal(5000, DecodingCommands.FindFreeSpaceKBInCommandResults(df, out additional));
+            Assert.True(additional);
+
+            Assert.Equal(100, DecodingCommands.FindFreeSpaceKBInCommandResults(new[] { df[1] }, out additional));
+            Assert.False(additional);
+            Assert.Equal(-1, DecodingCommands.FindFreeSpaceKBInCommandResults(new string[0], out additional));
+            Assert.False(DecodingCommands.FindedDiskInfo(null, out withPartitions));
+        }
+    }
+}
