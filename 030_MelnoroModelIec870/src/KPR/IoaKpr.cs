@@ -2021,7 +2021,7 @@ namespace Melnoro.Model.Iec870.KPR
         SW_exchProtocolAddress = 0xFF1000,
         SW_exchNumberAddress = SW_exchProtocolAddress + 1,
         SW_exchKAN_0_InterfaceAddress = SW_exchProtocolAddress + 2,
-        SW_exch_NI_MAIN_no_0_Address = SW_exchNumberAddress,
+        SW_exch_NI_MAIN_no_0_Address = SW_exchProtocolAddress + 3,
         SW_exch_NKAN2_no_1_Address = SW_exchNumberAddress + 20,
         SW_exch_NKAN3_no_2_Address = SW_exchNumberAddress + 40,
         SW_exch_NKAN4_no_3_Address = SW_exchNumberAddress + 60,

@@ -52,7 +52,7 @@ namespace Melnoro.ViewModel.DialogViewModels
 					telnet.BeginCommandLine(cnt, "sin", false, operation =>
 					{
 						lock (_guard) { guards[operation.Context.Id] = operation.State; }
-						if (operation.State == OperationState.Complete)
+						if (operation.State == OperationState.Done)
 						{
 							DetectedAddress = _controller.IpAddresses.ToList()[operation.Context.Id];
 							NeedClose = true;
@@ -62,14 +62,14 @@ namespace Melnoro.ViewModel.DialogViewModels
 						{
 							// Closes only when every started attempt has failed; an attempt still
 							// waiting keeps the dialog open.
-							if (guards.Values.All(c => c == OperationState.Fail))
+							if (guards.Values.All(c => c == OperationState.Failed))
 								NeedClose = true;
 						}
 					});
 					lock (_guard)
 					{
 						telnets.Add(telnet);
-						guards.Add(cnt, OperationState.Waiting);
+						guards.Add(cnt, OperationState.Idle);
 					}
 					cnt += 1;
 				}

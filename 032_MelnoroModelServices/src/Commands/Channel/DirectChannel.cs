@@ -357,7 +357,7 @@ namespace Melnoro.Model.Services.Commands.Channel
 
             switch (operation.State)
             {
-                case OperationState.Error:
+                case OperationState.Failed:
                     // The counter is raised before the check, so with MaxRetryCount 2 the third
                     // error ends the operation.
                     ctx.RetryCount++;
@@ -388,7 +388,7 @@ namespace Melnoro.Model.Services.Commands.Channel
                     }
                     break;
 
-                case OperationState.Completed:
+                case OperationState.Done:
                     // Progress is copied before the state becomes Success so that handlers see
                     // both; setting Success also forces progress to 1.
                     ctx.Operation.Progress = operation.Progress;
@@ -397,7 +397,7 @@ namespace Melnoro.Model.Services.Commands.Channel
                     EndOperation(ctx);
                     break;
 
-                case OperationState.Progress:
+                case OperationState.Work:
                     ctx.Operation.Progress = operation.Progress;
                     ctx.Operation.State = IKPBasis.ICommand.OperationState.InProgress;
                     break;
@@ -419,7 +419,7 @@ namespace Melnoro.Model.Services.Commands.Channel
 
             switch (operation.State)
             {
-                case OperationState.Error:
+                case OperationState.Failed:
                     ctx.RetryCount++;
                     if (ctx.FailIsFine || ctx.RetryCount > MaxRetryCount)
                     {
@@ -434,13 +434,13 @@ namespace Melnoro.Model.Services.Commands.Channel
                     }
                     break;
 
-                case OperationState.Completed:
+                case OperationState.Done:
                     ctx.Operation.Progress = operation.Progress;
                     ctx.Operation.State = IKPBasis.ICommand.OperationState.Success;
                     EndOperation(ctx);
                     break;
 
-                case OperationState.Progress:
+                case OperationState.Work:
                     ctx.Operation.Progress = operation.Progress;
                     ctx.Operation.State = IKPBasis.ICommand.OperationState.InProgress;
                     break;
@@ -461,7 +461,7 @@ namespace Melnoro.Model.Services.Commands.Channel
 
             switch (operation.State)
             {
-                case OperationState.Error:
+                case OperationState.Failed:
                     ctx.RetryCount++;
                     if (ctx.FailIsFine || ctx.RetryCount > MaxRetryCount)
                     {
@@ -493,13 +493,13 @@ namespace Melnoro.Model.Services.Commands.Channel
                     }
                     break;
 
-                case OperationState.Completed:
+                case OperationState.Done:
                     ctx.Operation.Progress = operation.Progress;
                     ctx.Operation.State = IKPBasis.ICommand.OperationState.Success;
                     EndOperation(ctx);
                     break;
 
-                case OperationState.Progress:
+                case OperationState.Work:
                     ctx.Operation.Progress = operation.Progress;
                     ctx.Operation.State = IKPBasis.ICommand.OperationState.InProgress;
                     break;
@@ -524,7 +524,7 @@ namespace Melnoro.Model.Services.Commands.Channel
 
             switch (operation.State)
             {
-                case OperationState.Error:
+                case OperationState.Failed:
                     ctx.RetryCount++;
                     //При нажатии кнопки "Cancel" - сокет и так уже не работает - а мы еще и ненужные errors не возвращаем
                     if (ctx.FailIsFine || ctx.RetryCount > MaxRetryCount || ctx.Operation.State == IKPBasis.ICommand.OperationState.Cancelled)
@@ -545,7 +545,7 @@ namespace Melnoro.Model.Services.Commands.Channel
                     }
                     break;
 
-                case OperationState.Completed:
+                case OperationState.Done:
                     ctx.Operation.Progress = operation.Progress;
                     // The answer text is returned only when the caller asked for output.
                     if (operation.Context.WaitAnswer)
@@ -554,7 +554,7 @@ namespace Melnoro.Model.Services.Commands.Channel
                     EndOperation(ctx);
                     break;
 
-                case OperationState.Progress:
+                case OperationState.Work:
                     ctx.Operation.Progress = operation.Progress;
                     ctx.Operation.State = IKPBasis.ICommand.OperationState.InProgress;
                     break;

@@ -195,14 +195,14 @@ namespace Melnoro.Model.Services.Commands.Channel
                 case KPCommandState.WaitingInQueue:
                 case KPCommandState.ReturnedToQueue:
                     {
-                        context.Operation.State = OperationState.Active;
+                        context.Operation.State = OperationState.Queued;
                         break;
                     }
                 // Start maps to Completing, not Active: the command is already executing on the
                 // controller.
                 case KPCommandState.Executing:
                     {
-                        context.Operation.State = OperationState.Completing;
+                        context.Operation.State = OperationState.InWork;
                         break;
                     }
                 case KPCommandState.Canceled:
@@ -216,7 +216,7 @@ namespace Melnoro.Model.Services.Commands.Channel
                     {
                         // A missing result yields an empty string rather than null.
                         context.Operation.ResultData = e.Command.ResultData != null ? e.Command.ResultData.ToObject() : String.Empty;
-                        context.Operation.State = OperationState.Successful;
+                        context.Operation.State = OperationState.Completed;
                         Remove(e.Command.ID);
                         CheckAndClose();
                         break;
@@ -226,7 +226,7 @@ namespace Melnoro.Model.Services.Commands.Channel
                         context.Operation.StateMessage = e.Command.StateText;
                         // With FailIsFine an error still ends the operation as Successful, but
                         // StateMessage keeps the error text.
-                        context.Operation.State = context.FailIsFine ? OperationState.Successful : OperationState.Error;
+                        context.Operation.State = context.FailIsFine ? OperationState.Completed : OperationState.Error;
                         Remove(e.Command.ID);
 
                         CheckAndClose();
@@ -319,12 +319,12 @@ namespace Melnoro.Model.Services.Commands.Channel
                 case KPCommandState.WaitingInQueue:
                 case KPCommandState.ReturnedToQueue:
                     {
-                        context.Operation.State = OperationState.Active;
+                        context.Operation.State = OperationState.Queued;
                         break;
                     }
                 case KPCommandState.Executing:
                     {
-                        context.Operation.State = OperationState.Completing;
+                        context.Operation.State = OperationState.InWork;
                         break;
                     }
                 case KPCommandState.Canceled:
@@ -335,14 +335,14 @@ namespace Melnoro.Model.Services.Commands.Channel
                     }
                 case KPCommandState.Completed:
                     {
-                        context.Operation.State = OperationState.Successful;
+                        context.Operation.State = OperationState.Completed;
                         Remove(e.Command.ID);
 
                         break;
                     }
                 case KPCommandState.Error:
                     {
-                        context.Operation.State = context.FailIsFine ? OperationState.Successful : OperationState.Error;
+                        context.Operation.State = context.FailIsFine ? OperationState.Completed : OperationState.Error;
                         Remove(e.Command.ID);
 
                         break;
@@ -370,12 +370,12 @@ namespace Melnoro.Model.Services.Commands.Channel
                 case KPCommandState.WaitingInQueue:
                 case KPCommandState.ReturnedToQueue:
                     {
-                        context.Operation.State = OperationState.Active;
+                        context.Operation.State = OperationState.Queued;
                         break;
                     }
                 case KPCommandState.Executing:
                     {
-                        context.Operation.State = OperationState.Completing;
+                        context.Operation.State = OperationState.InWork;
                         break;
                     }
                 case KPCommandState.Canceled:
@@ -387,7 +387,7 @@ namespace Melnoro.Model.Services.Commands.Channel
                 case KPCommandState.Completed:
                     {
                         context.Operation.ResultData = e.Command.ResultData;
-                        context.Operation.State = OperationState.Successful;
+                        context.Operation.State = OperationState.Completed;
                         Remove(e.Command.ID);
                         break;
                     }
@@ -398,12 +398,12 @@ namespace Melnoro.Model.Services.Commands.Channel
                         if (e.StateText.Contains(@"Can't open source file") || e.Command.KP.IsFileAbsent)
                         {
                             context.Operation.ResultData = null;
-                            context.Operation.State = OperationState.Successful;
+                            context.Operation.State = OperationState.Completed;
                         }
                         else
                         {
                             context.Operation.State = context.FailIsFine
-                                                          ? OperationState.Successful
+                                                          ? OperationState.Completed
                                                           : OperationState.Error;                            
                         }
                         Remove(e.Command.ID);
@@ -433,12 +433,12 @@ namespace Melnoro.Model.Services.Commands.Channel
                 case KPCommandState.WaitingInQueue:
                 case KPCommandState.ReturnedToQueue:
                     {
-                        context.Operation.State = OperationState.Active;
+                        context.Operation.State = OperationState.Queued;
                         break;
                     }
                 case KPCommandState.Executing:
                     {
-                        context.Operation.State = OperationState.Completing;
+                        context.Operation.State = OperationState.InWork;
                         break;
                     }
                 case KPCommandState.Canceled:
@@ -449,7 +449,7 @@ namespace Melnoro.Model.Services.Commands.Channel
                     }
                 case KPCommandState.Completed:
                     {
-                        context.Operation.State = OperationState.Successful;
+                        context.Operation.State = OperationState.Completed;
                         Remove(e.Command.ID);
 
                         break;
@@ -485,12 +485,12 @@ namespace Melnoro.Model.Services.Commands.Channel
                 case KPCommandState.WaitingInQueue:
                 case KPCommandState.ReturnedToQueue:
                     {
-                        context.Operation.State = OperationState.Active;
+                        context.Operation.State = OperationState.Queued;
                         break;
                     }
                 case KPCommandState.Executing:
                     {
-                        context.Operation.State = OperationState.Completing;
+                        context.Operation.State = OperationState.InWork;
                         break;
                     }
                 case KPCommandState.Canceled:
@@ -523,14 +523,14 @@ namespace Melnoro.Model.Services.Commands.Channel
                         }
                         LogManager.GetCurrentClassLogger().Trace("Результат выполнения команды: " + output);
                         context.Operation.ResultData = output;
-                        context.Operation.State = OperationState.Successful;
+                        context.Operation.State = OperationState.Completed;
                         Remove(e.Command.ID);
 
                         break;
                     }
                 case KPCommandState.Error:
                     {
-                        context.Operation.State = context.FailIsFine ? OperationState.Successful : OperationState.Error;
+                        context.Operation.State = context.FailIsFine ? OperationState.Completed : OperationState.Error;
                         context.Operation.StateMessage = e.Command.StateText;
                         Remove(e.Command.ID);
                         break;
