@@ -182,7 +182,10 @@ namespace AddressSpaceStorage.Xml
 			try
 			{
 				// Обертывание в файловый поток приводит к ошибке чтения
-				XPathDocument xmlDoc = new XPathDocument(XmlReader.Create(new FileStream(_xmlPath, FileMode.Open, FileAccess.Read, FileShare.Read), new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null }));
+				// The reader closes the file once the document is read, so Close can write it back.
+				XPathDocument xmlDoc;
+				using (var reader = XmlReader.Create(new FileStream(_xmlPath, FileMode.Open, FileAccess.Read, FileShare.Read), new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null, CloseInput = true }))
+					xmlDoc = new XPathDocument(reader);
 
 				// Загружаем объекты
 				var objects = LoadObjects(xmlDoc).ToList();

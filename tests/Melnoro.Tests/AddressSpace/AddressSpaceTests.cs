@@ -1,0 +1,61 @@
+using System.IO;
+using System.Linq;
+using AddressSpaceStorage.Xml;
+using Grid;
+using Melnoro.Dictionary;
+using Xunit;
+
+namespace Melnoro.Tests.Dictionaries
+{
+    public class AddressSpaceTests
+    {
+        private static Grid.AddressSpace Open(IDictionary dictionary, string xmlPath, out IAddressSpaceStorage storage)
+        {
+            storage = StorageFactory.GetStorageInstance(xmlPath);
+            return new Grid.AddressSpace(dictionary, new ObjectFactory(dictionary), new PropertyFactory(), storage, new InstantStoreStrategy(storage));
+        }
+
+        [Fact]
+        public void ObjectsPropertiesAndLinksArePersistedToTheXmlStoreAndLoadedBack()
+        {
+            using (var shipped = new ShippedDictionary())
+            {
+                var dictionary = new DictionaryMelnoro { ConnectionString = shipped.ConnectionString };
+                dictionary.Load();
+                var xml = Path.Combine(shipped.Folder, "AddressSpaceNG.xml");
+
+                var space = Open(dictionary, xml, out var storage);
+                var root = space.AddObject(null, ObjectConsts.MelnoroRoot);
+                // The definition requires the external devices group and the direct channel.
+                Assert.Equal(new[] { (int)ObjectConsts.MelnoroDirectConnect, (int)ObjectConsts.OutsideDevices },
+                    root.Links.Select(l => l.To.Definition.ID).OrderBy(i => i).ToArray());
+                var channel = root.Links.Single(l => l.To.Definition.ID == (int)ObjectConsts.MelnoroDirectConnect).To;
+                var devices = root.Links.Single(l => l.To.Definition.ID == (int)ObjectConsts.OutsideDevices).To;
+
+                var agent = space.AddObject(channel, ObjectConsts.MelnoroControllerMP04_Agent);
+                var controller = space.AddObject(devices, ObjectConsts.MelnoroControllerMP04);
+                space.AddLink(agent, controller, Relation.Attach);
+                var module = space.AddObject(controller, 210001);
+                var input = space.AddObject(module, 210011);
+                controller.Set(PropertyType.IPAddress, "127.0.0.2");
+                controller.Name = "КП 1";
+                input.Set(PropertyType.Activity, false);
+                var spare = space.AddObject(module, 210011);
+                space.RemoveObject(spare);
+                storage.Close();
+
+                var loaded = Open(dictionary, xml, out var storage2);
+                var root2 = loaded.Roots.Single(r => r.Definition.ID == (int)ObjectConsts.MelnoroRoot);
+                var agent2 = loaded.ObjectById(agent.Id);
+                var controller2 = agent2.Links.Single(l => l.Relation == Relation.Attach).To;
+                Assert.Equal("КП 1", controller2.Name);
+                Assert.Equal("127.0.0.2", controller2.Get(PropertyType.IPAddress, string.Empty));
+                var input2 = controller2.Children().Single().Children().Single();
+                Assert.False(input2.Get(PropertyType.Activity, true));
+                Assert.Null(loaded.ObjectById(spare.Id));
+                Assert.Equal(2404, loaded.ObjectById(channel.Id).Get(PropertyType.TCPIPPort, 0));
+                storage2.Close();
+            }
+        }
+    }
+}
