@@ -201,8 +201,9 @@ namespace Controller
                         }
                     }
                 }
-                catch (IOException)
+                catch (Exception)
                 {
+                    // a dropped client ends its session, never the server
                 }
                 finally
                 {

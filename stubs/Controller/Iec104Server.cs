@@ -104,8 +104,9 @@ namespace Controller
                         }
                     }
                 }
-                catch (Exception e) when (e is IOException || e is ObjectDisposedException || e is ASDUParsingException)
+                catch (Exception)
                 {
+                    // a dropped client or a frame the station cannot take ends the session, never the server
                 }
                 finally
                 {

@@ -84,8 +84,9 @@ namespace Controller
                         Write("# ");
                     }
                 }
-                catch (IOException)
+                catch (Exception)
                 {
+                    // a dropped client ends its session, never the server
                 }
             }
         }

@@ -255,6 +255,11 @@ namespace lib60870.CS104
             {
                 Fail(ErrorCode.Connection);
             }
+            catch (Exception)
+            {
+                // anything else on the receive side (a handler's failure included) ends the connection
+                Fail(ErrorCode.Protocol);
+            }
         }
 
         private static bool ReadExactly(Stream s, byte[] buf, int count)

@@ -13,6 +13,7 @@ namespace Melnoro.Tests.Protocols
     /// <summary>
     /// The IEC 60870-5-104 client Iec10X (004) against the controller stand-in on a free loopback port.
     /// </summary>
+    [Collection("Controller stand-in")]
     public class Iec104Tests : IDisposable
     {
         private readonly Controller.StandIn _controller;

@@ -13,6 +13,7 @@ namespace Melnoro.Tests.Protocols
     /// Talking to a QNX controller: command lines over Telnet (FastTelnet) and files over FTP (Ftp, QueueFtp),
     /// against the controller stand-in on free loopback ports.
     /// </summary>
+    [Collection("Controller stand-in")]
     public class QnxTests : IDisposable
     {
         private readonly Controller.StandIn _controller;
@@ -43,9 +44,8 @@ namespace Melnoro.Tests.Protocols
                 if (a.State == OperationState.Done || a.State == OperationState.Failed) { result = a; done.Set(); }
             });
             Assert.True(done.Wait(20000));
-            Assert.Equal(OperationState.Done, result.State);
+            Assert.True(OperationState.Done == result.State, result.Error?.ToString());
             Assert.Contains("4.25", result.Context.Answer);
-            telnet.Dispose();
         }
 
         [Fact]
@@ -63,7 +63,7 @@ namespace Melnoro.Tests.Protocols
                 if (a.State != OperationState.Work) { put = a; putDone.Set(); }
             });
             Assert.True(putDone.Wait(20000));
-            Assert.Equal(OperationState.Done, put.State);
+            Assert.True(OperationState.Done == put.State, put.Error?.ToString());
             Assert.Equal(data, File.ReadAllBytes(Path.Combine(_dir, "etc", "cfg", "setup.bin")));
 
             GetFileCallbackArgs got = null;
@@ -73,7 +73,7 @@ namespace Melnoro.Tests.Protocols
                 if (a.State != OperationState.Work) { got = a; getDone.Set(); }
             });
             Assert.True(getDone.Wait(20000));
-            Assert.Equal(OperationState.Done, got.State);
+            Assert.True(OperationState.Done == got.State, got.Error?.ToString());
             Assert.Equal(data, got.FileContent);
 
             RemoveFileCallbackArgs removed = null;
@@ -83,9 +83,9 @@ namespace Melnoro.Tests.Protocols
                 if (a.State != OperationState.Work) { removed = a; rmDone.Set(); }
             });
             Assert.True(rmDone.Wait(20000));
-            Assert.Equal(OperationState.Done, removed.State);
+            Assert.True(OperationState.Done == removed.State, removed.Error?.ToString());
             Assert.False(File.Exists(Path.Combine(_dir, "etc", "cfg", "setup.bin")));
-            ftp.Dispose();
+            ftp.FtpClient.Disconnect();
         }
 
 
@@ -102,7 +102,6 @@ namespace Melnoro.Tests.Protocols
             });
             Assert.True(done.Wait(20000));
             Assert.Equal(OperationState.Failed, refused.State);
-            telnet.Dispose();
 
             // a file the controller does not have ends the read without content, not as a failure
             int ftpPort = _controller.StartFtp(0, "root", "pw");
@@ -117,7 +116,7 @@ namespace Melnoro.Tests.Protocols
             Assert.True(getDone.Wait(20000));
             Assert.Equal(OperationState.Done, got.State);
             Assert.Null(got.FileContent);
-            ftp.Dispose();
+            ftp.FtpClient.Disconnect();
         }
     }
 }
