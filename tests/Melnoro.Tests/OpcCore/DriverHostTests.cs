@@ -17,6 +17,8 @@ using Xunit;
 namespace Melnoro.Tests.OpcCore
 {
     /// <summary>The driver host 055 started as its plug-in starts it, driven by 022's ObroTiaClnt, on the driver stand-in.</summary>
+    // One at a time: Mono's duplex channels of one process get in each other's way.
+    [Collection("Duplex WCF")]
     public class DriverHostTests
     {
         /// <summary>022's client with the binding Mono can make (see MonoChannels).</summary>
@@ -40,6 +42,7 @@ namespace Melnoro.Tests.OpcCore
             var parent = new TcpListener(IPAddress.Loopback, 0);
             parent.Start();
             var parentPort = ((IPEndPoint)parent.LocalEndpoint).Port;
+            TestObroTiaClnt client = null;
             var host = Process.Start(new ProcessStartInfo("mono", string.Format("\"{0}\" {1} 3 {2}", HostExe, parentPort, Process.GetCurrentProcess().Id))
             { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = Path.GetDirectoryName(HostExe) });
             try
@@ -54,7 +57,7 @@ namespace Melnoro.Tests.OpcCore
                 }
                 Assert.StartsWith("3:", told);
 
-                var client = new TestObroTiaClnt(3, "ObroTia 3");
+                client = new TestObroTiaClnt(3, "ObroTia 3");
                 client.SetTcpServiceAddress("localhost", int.Parse(told.Substring(2)));
                 var changes = new List<PropertyCallback>();
                 var read = new List<int>();
@@ -99,6 +102,7 @@ namespace Melnoro.Tests.OpcCore
             }
             finally
             {
+                client?.Disconnect();
                 parent.Stop();
                 if (!host.HasExited) host.Kill();
             }

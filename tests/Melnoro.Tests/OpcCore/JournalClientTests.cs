@@ -10,6 +10,8 @@ using Record = Valnevia.Journal.Record;
 namespace Melnoro.Tests.OpcCore
 {
     /// <summary>028's JournalClient against the stand-in journal service on loopback.</summary>
+    // One at a time: Mono's duplex channels of one process get in each other's way.
+    [Collection("Duplex WCF")]
     public class JournalClientTests : IDisposable
     {
         /// <summary>028's client with the binding Mono can make (see MonoChannels).</summary>

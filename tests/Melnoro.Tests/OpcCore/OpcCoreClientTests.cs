@@ -10,6 +10,8 @@ using Xunit;
 namespace Melnoro.Tests.OpcCore
 {
     /// <summary>011's CoreClient and ConfigClient against the stand-in OPC core service on loopback.</summary>
+    // One at a time: Mono's duplex channels of one process get in each other's way.
+    [Collection("Duplex WCF")]
     public class OpcCoreClientTests : IDisposable
     {
         const long ChannelType = 1, ControllerType = 2, NoLink = 10, ChannelState = 11;
