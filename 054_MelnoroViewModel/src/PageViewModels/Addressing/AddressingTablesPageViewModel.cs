@@ -121,7 +121,7 @@ namespace Melnoro.ViewModel.PageViewModels.Addressing
 
 		#region Public properties
 
-		private Melnoro.Basis.DefaultProtoAddresing Addressing()
+		private Melnoro.IKPBasis.KP.DefaultProtoAddresing Addressing()
 		{
 			// Valid only when Id maps to a KP_AddresingTable value, which is the case for fixed
 			// tables.
