@@ -68,7 +68,7 @@ namespace Valnevia.Controls.ViewModel
         public Boolean CancelVisible {
             // In the designer, alternating flags based on the current millisecond let each row
             // preview a different look.
-            get { return IsInDesignMode ? DateTime.Now.Millisecond%2 == 0 : _cancelVisible; }
+            get { return IsInDesignMode ? System.DateTime.Now.Millisecond%2 == 0 : _cancelVisible; }
         }
 
         public string CancelTitle { get { return IsInDesignMode ? Resources.Cancel : _cancelTitle; } }
@@ -96,13 +96,13 @@ namespace Valnevia.Controls.ViewModel
 
         public String ErrorToolTip { get { return _errorToolTip;}}
         public Boolean ErrorsExportVisible { get { return false; } }
-        public Boolean Processing { get { return IsInDesignMode ? DateTime.Now.Millisecond%2==0 : _command.Result == CommandResult.Processing; } }
+        public Boolean Processing { get { return IsInDesignMode ? System.DateTime.Now.Millisecond%2==0 : _command.Result == CommandResult.Processing; } }
         /// <summary>
         /// The design-time value lies between 0 and 0.999, for example 0.5 at 500 ms.
         /// </summary>
-        public Double Progress { get { return IsInDesignMode ? DateTime.Now.Millisecond / 1000.0 : _command.Progress; } }
-        public Boolean SomethingWrong { get { return IsInDesignMode ? DateTime.Now.Millisecond % 2 == 0 : _command.Result == CommandResult.Failed; } }
-        public Boolean IsIndeterminate { get { return IsInDesignMode ? DateTime.Now.Millisecond % 2 == 0 : _isIndeterminate; } }
+        public Double Progress { get { return IsInDesignMode ? System.DateTime.Now.Millisecond / 1000.0 : _command.Progress; } }
+        public Boolean SomethingWrong { get { return IsInDesignMode ? System.DateTime.Now.Millisecond % 2 == 0 : _command.Result == CommandResult.Failed; } }
+        public Boolean IsIndeterminate { get { return IsInDesignMode ? System.DateTime.Now.Millisecond % 2 == 0 : _isIndeterminate; } }
 
         /// <summary>
         /// CancelVisible, Title and IsIndeterminate are not raised here, because they do not follow
