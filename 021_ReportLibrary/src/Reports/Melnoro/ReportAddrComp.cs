@@ -80,7 +80,7 @@ namespace ReportLibrary.Reports.Melnoro
                         // channel begins. The last channel is written after the loop ends.
                         if (first)
                         {
-                            sheet.Cells[currentRow, 2].SetValue(ip);
+                            sheet.Cells[currentRow, 2].SetValue(current_ip);
                             // The post-increment moves the write position to the row where the new
                             // channel's name goes.
                             sheet.Cells[currentRow++, 1].SetValue(addrCount.ToString());
@@ -232,11 +232,11 @@ namespace ReportLibrary.Reports.Melnoro
                         // закрасим строку красным, в случае совпадения переменных
                         if (row["IS_COLOR"].ToString().Contains("yes"))
                         {
-                            sheet.Cells[curr_row + 1, 0].SetForeColor(fore_red);
-                            sheet.Cells[curr_row + 1, 1].SetForeColor(fore_red);
-                            sheet.Cells[curr_row + 1, 2].SetForeColor(fore_red);
-                            sheet.Cells[curr_row + 1, 3].SetForeColor(fore_red);
-                            sheet.Cells[curr_row + 1, 4].SetForeColor(fore_red);
+                            sheet.Cells[curr_row, 0].SetForeColor(fore_red);
+                            sheet.Cells[curr_row, 1].SetForeColor(fore_red);
+                            sheet.Cells[curr_row, 2].SetForeColor(fore_red);
+                            sheet.Cells[curr_row, 3].SetForeColor(fore_red);
+                            sheet.Cells[curr_row, 4].SetForeColor(fore_red);
                         }
                         curr_row++;
                     }
