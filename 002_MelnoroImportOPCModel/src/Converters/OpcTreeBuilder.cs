@@ -19,6 +19,7 @@ using Melnoro.Import.OPC.Model.Converters.IU;
 using OPCBase;
 
 using PropertyType = Grid.PropertyType;
+using IDictionary = Grid.IDictionary;
 
 namespace Melnoro.Import.OPC.Model.Converters
 {

@@ -8,6 +8,7 @@ using NLog;
 using Melnoro.Import.OPC.Model.Client;
 using Melnoro.Import.OPC.Model.Properties;
 using Thread.Utils;
+using Object = System.Object;
 
 namespace Melnoro.Import.OPC.Model.Merging
 {

@@ -13,6 +13,8 @@ using Melnoro.Import.OPC.Model.Client;
 using Thread.Utils;
 using PropertyType = OPCBase.PropertyType;
 using IDictionary = Grid.IDictionary;
+using IAddressSpace = Grid.IAddressSpace;
+using IObject = OPCBase.IObject;
 
 namespace Melnoro.Import.OPC.Model.Merging
 {

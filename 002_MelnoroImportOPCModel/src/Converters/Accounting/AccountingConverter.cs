@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Melnoro.Dictionary.Objects;
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.ASUTP;
 using Melnoro.IKPBasis.CEE;

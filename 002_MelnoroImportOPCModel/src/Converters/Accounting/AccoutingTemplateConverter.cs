@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 using Grid;
-using Melnoro.Import.OPC.Model.OPC;
 using Melnoro.ImportExport;
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.CEE;

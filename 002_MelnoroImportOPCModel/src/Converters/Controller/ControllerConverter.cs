@@ -35,6 +35,7 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller
 	using NLog;
 
 	using Melnoro.Dictionary;
+	using IObject = OPCBase.IObject;
 
 	#endregion
 

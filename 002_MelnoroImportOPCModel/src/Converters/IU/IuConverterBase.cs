@@ -9,6 +9,8 @@ using Melnoro.Model.KP;
 using OPCBase;
 using PropertyType = Grid.PropertyType;
 using ObjectType = Grid.ObjectType;
+using IDictionary = Grid.IDictionary;
+using IObjectDefinition = Grid.IObjectDefinition;
 
 namespace Melnoro.Import.OPC.Model.Converters.IU
 {

@@ -7,6 +7,7 @@ using System.Text;
 using System.Xml.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Object = System.Object;
 
 namespace Melnoro.Import.OPC.Model.Converters.IU
 {

@@ -5,18 +5,17 @@ using System.Text;
 using System.Xml.Linq;
 using Thread.Utils;
 using OPCBase;
-using OPCdotNETLib;
 using Grid;
 using Melnoro.Channel.OPC;
 using Melnoro.ImportExport;
-using Melnoro.Channel.OPC.Helpers;
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.ASUTP;
 using Melnoro.IKPBasis.KP;
 using Melnoro.IKPBasis.CommonExtensions;
-using Melnoro.DictionaryRepository;
 using Melnoro.Common.Maths;
 using PropertyType = Grid.PropertyType;
+using IDictionary = Grid.IDictionary;
+using IObjectDefinition = Grid.IObjectDefinition;
 
 namespace Melnoro.Import.OPC.Model.Converters.IU
 {

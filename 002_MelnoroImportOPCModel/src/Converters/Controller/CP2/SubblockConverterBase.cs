@@ -5,6 +5,7 @@ using OPCBase;
 using Melnoro.ImportExport;
 using PropertyType = OPCBase.PropertyType;
 using ObjectType = OPCBase.ObjectType;
+using IDictionary = Grid.IDictionary;
 
 namespace Melnoro.Import.OPC.Model.Converters.Controller.CP2
 {

@@ -6,6 +6,7 @@ using Melnoro.Model.KP.Task.Task_CP2.HardwareBlock;
 using Grid;
 using OPCBase;
 using Melnoro.ImportExport;
+using IDictionary = Grid.IDictionary;
 
 namespace Melnoro.Import.OPC.Model.Converters.Controller.CP2
 {

@@ -8,6 +8,7 @@ using Melnoro.Model.KP.Task.Task_CP2.Subblock;
 using OPCBase;
 using Grid;
 using Melnoro.ImportExport;
+using IDictionary = Grid.IDictionary;
 
 namespace Melnoro.Import.OPC.Model.Converters.Controller.CP2
 {

@@ -4,6 +4,7 @@ using Melnoro.ImportExport;
 using OPCBase;
 using PropertyType = OPCBase.PropertyType;
 using ObjectType = OPCBase.ObjectType;
+using IDictionary = Grid.IDictionary;
 
 namespace Melnoro.Import.OPC.Model.Converters.Controller.MP
 {
