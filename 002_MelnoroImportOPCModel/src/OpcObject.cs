@@ -44,7 +44,7 @@ namespace Melnoro.Import.OPC.Model
 				throw new ArgumentNullException("property");
 
 			// Properties with action Nothing may be added even if the definition lacks them.
-			if (property.Action != ImportAction.Nothing && !Definition.Properties.Contains(property.Definition))
+			if (property.Action != ImportAction.None && !Definition.Properties.Contains(property.Definition))
 				throw new InvalidOperationException(string.Format("Объект '{0}' не содержит свойства '{1}'", Definition.Name, property.Definition.Name));
 
 			// Adding a second property of the same type replaces the first.
@@ -149,7 +149,7 @@ namespace Melnoro.Import.OPC.Model
 			// ToList takes a copy so entries can be removed while looping.
 			foreach (var property in _properties.Values.ToList())
 			{
-				if (property.Action != ImportAction.Nothing && !Definition.Properties.Contains(property.Definition))
+				if (property.Action != ImportAction.None && !Definition.Properties.Contains(property.Definition))
 					_properties.Remove((PropertyType)property.Definition.ID);
 			}
 		}

@@ -141,7 +141,7 @@ namespace Melnoro.Import.OPC.Model
 						properties.Add(new Property(-1, owner, dictionary.GetPropertyByID((int) PropertyType.LINK_OBJECT_ID_VALUE), linkedProperty.Value, DateTime.Now, QualityType.Good));
 				}
 
-				if (property.Action == ImportAction.Nothing)
+				if (property.Action == ImportAction.None)
 					continue;
 
 				switch ((PropertyType) property.Definition.ID)

@@ -219,7 +219,7 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
             AddProperty( device, 3039, PropertyType.OPCD_STATUS, ImportAction.None);
             // Имя
             var name = srcDevice.Get<string>( ( Grid.PropertyType ) 411, string.Empty );
-            AddProperty( device, name, PropertyType.Name, string.IsNullOrEmpty( name ) ? ImportAction.None : ImportAction.Change );
+            AddProperty( device, name, PropertyType.Name, string.IsNullOrEmpty( name ) ? ImportAction.None : ImportAction.Replace );
             // Параметры из таблицы typeChannel для OPC(Д)-сервера
             AddProperty( device, PropertyType.OPCD_TS868, srcDevice[( Grid.PropertyType ) 40], ImportAction.Replace);
             AddProperty( device, PropertyType.OPCD_ExchangeParams, srcDevice[( Grid.PropertyType ) 1449], ImportAction.Replace);
