@@ -48,5 +48,10 @@ namespace Melnoro.Import.OPC.Model
         ///     Удаление
         /// </summary>
         Remove,
+
+        /// <summary>
+        ///     Отключено: объект-шаблон сервера, его и его потомков импорт не трогает
+        /// </summary>
+        Disable,
     }
 }

@@ -287,7 +287,7 @@ namespace Melnoro.ImportExport
 			return value;
 		}
 
-		public T GetValue<T>(T defaultValue)
+		public T GetValue<T>(T defaultValue = default(T))
 		{
 			var value = GetRawValue();
 			if (value == null)

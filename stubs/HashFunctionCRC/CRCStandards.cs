@@ -1,5 +1,5 @@
 // Stand-in for System.Data.HashFunction.CRC 1.x (not served): the CRC standards X25, MODBUS and CRC32 that
-// ExtensionsCrc calls. Each computes the reflected CRC bit by bit and returns the value's bytes low byte first.
+// ExtensionsCrc and ControllerMonitor (on a stream) call. Each computes the reflected CRC bit by bit and returns the value's bytes low byte first.
 namespace System.Data.HashFunction.CRCStandards
 {
     public abstract class CRCStandardBase
@@ -33,6 +33,15 @@ namespace System.Data.HashFunction.CRCStandards
             for (var i = 0; i < result.Length; i++)
                 result[i] = (byte)(crc >> (8 * i));
             return result;
+        }
+
+        public byte[] ComputeHash(IO.Stream data)
+        {
+            if (data == null)
+                throw new ArgumentNullException(nameof(data));
+            var buffer = new IO.MemoryStream();
+            data.CopyTo(buffer);
+            return ComputeHash(buffer.ToArray());
         }
     }
 

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text;
 using Grid;
 using OPCBase;
+using OPCBase.Extentions;
 using Melnoro.Common.Maths;
 using Melnoro.ImportExport;
 using IDictionary = Grid.IDictionary;

@@ -42,7 +42,7 @@ namespace Melnoro.Import.OPC.Model.Converters
 		/// Builds the controller tree, then merges device and meter objects already described in
 		/// XML files on disk into it, and converts the result back to an OpcObject.
 		/// </summary>
-		public static OpcObject CreateOpcObjectFromSmallObject(Melnoro.ImportExport.SmallObject controller, int centerIndex, IDictionary dictionary, IAddressSpace addressSpace) {
+		public static OpcObject CreateOpcObjectFromSmallObject(this Melnoro.ImportExport.SmallObject controller, int centerIndex, IDictionary dictionary, IAddressSpace addressSpace) {
 			var builder = new OpcTreeBuilder(controller, dictionary, centerIndex);
 			var list1 = ConverterUtils.GetListTemplateCsv(addressSpace).ToList();
 			builder.AddDefaultTemplatesCsv(list1);

@@ -1,3 +1,5 @@
+using System.Linq;
+
 namespace OPCBase.Extentions
 {
     public static class PropertyDefinitionExtentions
@@ -9,6 +11,14 @@ namespace OPCBase.Extentions
         public static bool IsConfig(this IPropertyDefinition definition)
         {
             return definition != null && definition.Editable;
+        }
+
+        /// <summary>
+        /// A property is linked with an enum when its definition names one that has values.
+        /// </summary>
+        public static bool LinkedWithEnum(this IPropertyDefinition definition)
+        {
+            return definition.ValueEnum != null && definition.ValueEnum.Values.Any();
         }
     }
 }

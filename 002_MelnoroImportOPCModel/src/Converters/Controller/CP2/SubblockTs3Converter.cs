@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Melnoro.Model.KP.Task.Task_CP2;
-using Melnoro.Model.KP.Task.Task_CP2.HardwareBlock;
+using Melnoro.Model.KP.Task.TM;
+using Melnoro.Model.KP.Task.TM.Modules;
 using Grid;
 using OPCBase;
 using Melnoro.ImportExport;
