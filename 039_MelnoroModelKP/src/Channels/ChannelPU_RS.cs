@@ -58,7 +58,7 @@ namespace Melnoro.Model.KP.Channels
         [Category("CatChannelConnection")]
         [DisplayName("DataProtocol.Prop.Property_701")]
         [Description("DataProtocol.Prop.Property_701_Desc")]
-        [DefaultValue(ModemType.Not_use)]
+        [DefaultValue(ModemType.NoModem)]
         [ModemPad]
         public ModemType ModemType
         {
@@ -67,7 +67,7 @@ namespace Melnoro.Model.KP.Channels
             // second time; this is harmless because a second call finds Modem already created.
             set { ModemTypeProperty.Set(value); ConnectToModem(value); }
             get
-            { return ModemTypeProperty.Get(ModemType.Not_use); }
+            { return ModemTypeProperty.Get(ModemType.NoModem); }
         }
 
         /// <summary>
@@ -177,7 +177,7 @@ namespace Melnoro.Model.KP.Channels
         {
             // Choosing "not used" drops the Modem wrapper and deletes its configuration child
             // object, so the modem settings are lost rather than hidden.
-            if (type == ModemType.Not_use)
+            if (type == ModemType.NoModem)
             {
                 Modem = null;
                 IObjectBase objModem = Object.FindChild(FnController.IsChannelConfigModem, SearchMode.OneLevel);
@@ -258,7 +258,7 @@ namespace Melnoro.Model.KP.Channels
             // A null name and an empty name both map to Not_use. Any other unrecognised file name
             // counts as a generic Modem, whose file Update later renames to
             // CurrentModem_<section>.mdm.
-            var type = ModemType.Not_use;
+            var type = ModemType.NoModem;
             if (value == null)
             {
                 ModemType = type;
@@ -293,7 +293,7 @@ namespace Melnoro.Model.KP.Channels
                     type = ModemType.fargom100;
                     break;
                 case (""):
-                    type = ModemType.Not_use;
+                    type = ModemType.NoModem;
                     break;
                 default:
                     type = ModemType.Modem;

@@ -123,7 +123,7 @@ namespace Melnoro.Model.KP.Channels
             switch (channel.ModemType)
             {
                 // Nothing is written for Not_use, so the previous command file name stays stored.
-                case ModemType.Not_use:
+                case ModemType.NoModem:
                     return;
                 case ModemType.Transparent:
                     ModemCommandFile.Set("Transparent.mdm");

@@ -46,11 +46,11 @@ namespace Melnoro.Model.KP.Controllers
 		/// Shared by both mask getters on the same property, so the oscillogram and envelope
 		/// defaults must stay the same channel set.
 		/// </summary>
-		const OscillogramMaskChannels DefaultOscillogramMaskChannels = OscillogramMaskChannels.IA | OscillogramMaskChannels.IB |
-								OscillogramMaskChannels.IC | OscillogramMaskChannels.I0 |
+		const OscillogramMaskChannels DefaultOscillogramMaskChannels = OscillogramMaskChannels.Ia | OscillogramMaskChannels.Ib |
+								OscillogramMaskChannels.Ic | OscillogramMaskChannels.I0 |
 								OscillogramMaskChannels.I2 | OscillogramMaskChannels.INVar;
-		const EnvelopeMaskChannels DefaultEnvelopeMaskChannels = EnvelopeMaskChannels.IA | EnvelopeMaskChannels.IB |
-								EnvelopeMaskChannels.IC | EnvelopeMaskChannels.I0 |
+		const EnvelopeMaskChannels DefaultEnvelopeMaskChannels = EnvelopeMaskChannels.Ia | EnvelopeMaskChannels.Ib |
+								EnvelopeMaskChannels.Ic | EnvelopeMaskChannels.I0 |
 								EnvelopeMaskChannels.I2 | EnvelopeMaskChannels.INVar;
 		/// <summary> Разрешение записи осциллограммы при выключении питания, номер бита - приоритет </summary>
 		public bool RecordingWhenPowerOff

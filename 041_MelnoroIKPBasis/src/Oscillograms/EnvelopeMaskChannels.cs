@@ -28,5 +28,6 @@ namespace Melnoro.IKPBasis.Oscillograms
         U1 = 0x00001000,
         U2 = 0x00002000,
         U0 = 0x00004000,
+        INVar = 0x00008000,
     }
 }

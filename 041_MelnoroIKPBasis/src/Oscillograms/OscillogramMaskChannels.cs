@@ -19,5 +19,12 @@ namespace Melnoro.IKPBasis.Oscillograms
         Ub = 0x00000008,
         Ic = 0x00000010,
         Uc = 0x00000020,
+        /// <summary>
+        /// I2, I0 and INVar take the bits they have in EnvelopeMaskChannels: both masks are read from
+        /// the same property (OscillogrammEnvelopeConfig).
+        /// </summary>
+        I2 = 0x00000400,
+        I0 = 0x00000800,
+        INVar = 0x00008000,
     }
 }
