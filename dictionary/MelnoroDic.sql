@@ -727,7 +727,12 @@ INSERT INTO [CfgDicTags] ([ID], [Name], [Description]) VALUES
   (32241, 'Obj_AvalabilityMultiple', NULL),
   (32242, 'Obj_InitNumberUsed', NULL),
   (32243, 'Obj_InitIndex', NULL),
-  (32244, 'Obj_InitNumber', NULL);
+  (32244, 'Obj_InitNumber', NULL),
+  (32300, 'ONE_DEVICE_FOR_ACCOUNTING', NULL),
+  (32301, 'SUPPORTED_INTERFACE_SCADA_MD', NULL),
+  (32302, 'SUPPORTED_INTERFACE_SERIAL', NULL),
+  (32303, 'SUPPORTED_INTERFACE_SCADA', NULL),
+  (32304, 'SUPPORTED_INTERFACE_TCP', NULL);
 
 INSERT INTO [CfgDicTypeProperty] ([ID], [Name]) VALUES
   (-1, 'AnyProperty'),
@@ -2236,6 +2241,14 @@ INSERT INTO [CfgDicTypeProperty] ([ID], [Name]) VALUES
   (3800, 'write_offline_in_file'),
   (3801, 'YearStorageDeep'),
   (3802, 'ИмяТипаКонтроллера'),
+  (3900, 'ID_CEE'),
+  (3901, 'ModePassword'),
+  (3902, 'LogLevelAccounting'),
+  (3903, 'LogQuery'),
+  (3904, 'PeriodProfileTU'),
+  (3905, 'ModeKoeff'),
+  (3906, 'EnumIO'),
+  (3907, 'NumIO'),
   (8001, 'XmlSTypeObject'),
   (1000000000, 'VirtMinimum'),
   (1000000001, 'VirtTimeZoneNewCEE'),

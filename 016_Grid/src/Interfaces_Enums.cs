@@ -1641,6 +1641,17 @@ namespace Grid
 		write_offline_in_file = 3800,
 		YearStorageDeep = 3801,
 		ИмяТипаКонтроллера = 3802,
+		/// <summary>
+		/// Codes 3900 and up: meter (IED/CEE) properties the model reads through Melnoro.IKPBasis.ObjId.PropId.
+		/// </summary>
+		ID_CEE = 3900,												///<summary>3900 ID_CEE Сохранение</summary>
+		ModePassword = 3901,										///<summary>3901 РЕЖИМ_ПАРОЛЯ (CEE_Access) Сохранение</summary>
+		LogLevelAccounting = 3902,									///<summary>3902 ДЕТАЛЬНЫЙ_УРОВЕНЬ_ЖУРНАЛА_УЧЕТА Сохранение</summary>
+		LogQuery = 3903,											///<summary>3903 УРОВЕНЬ_ЖУРНАЛА_ОБМЕНА Сохранение</summary>
+		PeriodProfileTU = 3904,										///<summary>3904 ПЕРИОД_ПРОФИЛЯ_ТУ Сохранение</summary>
+		ModeKoeff = 3905,											///<summary>3905 РЕЖИМ_КОЭФФИЦИЕНТОВ (CEE_Coef) Сохранение</summary>
+		EnumIO = 3906,												///<summary>3906 ТИП_ВХОДА_ВЫХОДА (EOType) Сохранение</summary>
+		NumIO = 3907,												///<summary>3907 НОМЕР_ВХОДА_ВЫХОДА Сохранение</summary>
 	};
 	/// <summary>
 	/// Перечисление фильтров свойств объекта

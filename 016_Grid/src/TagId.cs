@@ -1047,6 +1047,13 @@ namespace Grid
 		UTC_COMMON_VIEW = 32234,
 		Work = 32235,
 		Works = 32236,
+		/// <summary> Одно устройство для учета (счетчик, связанный с устройством, не заводит отдельный объект) </summary>
+		ONE_DEVICE_FOR_ACCOUNTING = 32300,
+		/// <summary> Поддерживаемые интерфейсы устройства (шаблон): SCADA MD, последовательный, SCADA, TCP </summary>
+		SUPPORTED_INTERFACE_SCADA_MD = 32301,
+		SUPPORTED_INTERFACE_SERIAL = 32302,
+		SUPPORTED_INTERFACE_SCADA = 32303,
+		SUPPORTED_INTERFACE_TCP = 32304,
    }
 
 }
