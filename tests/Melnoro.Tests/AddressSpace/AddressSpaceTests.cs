@@ -42,6 +42,10 @@ namespace Melnoro.Tests.Dictionaries
                 input.Set(PropertyType.Activity, false);
                 var spare = space.AddObject(module, 210011);
                 space.RemoveObject(spare);
+                var clone = space.AddObjectClone(module, input);
+                Assert.False(clone.Get(PropertyType.Activity, true));
+                space.RemoveLink(module.Links.Single(l => l.To == clone));
+                Assert.Single(module.Links);
                 storage.Close();
 
                 var loaded = Open(dictionary, xml, out var storage2);
