@@ -8,12 +8,12 @@ using NLog;
 using Melnoro.Import.OPC.Model;
 using Melnoro.Model.KP;
 using Melnoro.Model.SharedClasses.Extensions;
-using Melnoro.Model.DAS;
 using Melnoro.Import.OPC.Model.Merging;
 using Melnoro.Dictionary;
-using Melnoro.Dictionary.Init;
 using OPCBase;
 using Path = System.IO.Path;
+using IAddressSpace = Grid.IAddressSpace;
+using IDictionary = Grid.IDictionary;
 
 namespace Melnoro.Import.OPC
 {

@@ -168,13 +168,13 @@ namespace Melnoro.Import.OPC.ViewModel
             {
                 case OpcMonitor.MonitorState.Connected:
                     return Resources.OpcMonitorConnected;
-                case OpcMonitor.MonitorState.WaitConnect:
+                case OpcMonitor.MonitorState.Connecting:
                     return Resources.OpcMonitorConnecting;
                 case OpcMonitor.MonitorState.Stopped:
                     return Resources.OpcMonitorStopped;
-                case OpcMonitor.MonitorState.WaitShutdown:
+                case OpcMonitor.MonitorState.Waiting:
                     return Resources.OpcMonitorWaiting;
-                case OpcMonitor.MonitorState.ComputeChanges:
+                case OpcMonitor.MonitorState.ComputeChangesFor:
                     // The null-conditional access keeps the text valid before any configuration
                     // has been viewed; the id is then formatted as empty.
                     return String.Format(Resources.ComputeChangesFor, _engine?.LastViewedConfig?.ControllerItemId);
@@ -193,9 +193,9 @@ namespace Melnoro.Import.OPC.ViewModel
                     return Resources.IncompatibleOpcVersion;
                 case OpcMonitor.ErrorType.HaveNoMelnoroPlugin:
                     return Resources.HaveNoMelnoroPlugin;
-                case OpcMonitor.ErrorType.IncompatibleMirvccvs:
+                case OpcMonitor.ErrorType.IncompatibleValneviaDrvVersion:
                     return Resources.IncompatibleValneviaDrvVersion;
-                case OpcMonitor.ErrorType.AbsentIuConfigTemplate:
+                case OpcMonitor.ErrorType.HaveNoIUTemplates:
                     // The path shown is Program Files (x86) combined with the two template
                     // settings, so the message names the folder that was expected.
                     string iuPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86),
@@ -339,7 +339,7 @@ namespace Melnoro.Import.OPC.ViewModel
             NewConfigDescriptor descriptor = e.ConfigDescriptor;
             // Safe changes go to the background only while auto import is on; everything else goes
             // to the list for manual import.
-            if (descriptor.Level == ChangesLevel.Safe && AutoSafeChangesImport)
+            if (descriptor.Level == ChangesLevel.SafeChanges && AutoSafeChangesImport)
                 PushBackgroundImport(descriptor);
             else
                 AddOrUpdateConfigDescriptor(descriptor);

@@ -36,7 +36,7 @@ namespace Melnoro.Import.OPC.ViewModel
         /// </summary>
         public bool OpcDriversStopRequired
         {
-            get { return _configDescriptor.Level == ChangesLevel.RunTime;}
+            get { return _configDescriptor.Level == ChangesLevel.UnsafeChanges;}
         }
 
         public uint Crc

@@ -64,17 +64,17 @@ namespace Melnoro.Import.OPC.ViewModel.Dialogs
         {
             get
             {
-                // A Noop item is shown as index 2 when any of its properties or descendants
-                // changes; the check recurses through the whole subtree. For example, a Noop
-                // folder whose grandchild is CompleteAdd shows 2.
-                if (Action == ImportAction.CompleteAdd)
+                // A None item is shown as index 2 when any of its properties or descendants
+                // changes; the check recurses through the whole subtree. For example, a None
+                // folder whose grandchild is Add shows 2.
+                if (Action == ImportAction.Add)
                     return (int)Action;
-                if (Action == ImportAction.Noop)
+                if (Action == ImportAction.None)
                 {
-                    var thisHasModifyProperties = Properties.Any(p => p.Action != ImportAction.Noop);
+                    var thisHasModifyProperties = Properties.Any(p => p.Action != ImportAction.None);
                     if (thisHasModifyProperties)
                         return 2;
-                    var havInconsistentChildren = Children.Any(c => c.ActionIndex != (int) ImportAction.Noop);
+                    var havInconsistentChildren = Children.Any(c => c.ActionIndex != (int) ImportAction.None);
                     if (havInconsistentChildren)
                         return 2;
 

@@ -31,23 +31,23 @@ namespace Melnoro.Import.OPC.ViewModel.Dialogs
             // Sample tree with every ImportAction value so the designer shows each kind of row.
             _mergePlan = new[]
                 {
-                    new MergePlanItemViewModel("КП_05", ImportAction.Overwrite, new []
+                    new MergePlanItemViewModel("КП_05", ImportAction.Replace, new []
                         {
-                            new MergePlanItemViewModel("IU_01", ImportAction.Merge, null),
-                            new MergePlanItemViewModel("CEE_02", ImportAction.Overwrite, null),
-                            new MergePlanItemViewModel("IU_03", ImportAction.AddAsNew, null),
+                            new MergePlanItemViewModel("IU_01", ImportAction.None, null),
+                            new MergePlanItemViewModel("CEE_02", ImportAction.Replace, null),
+                            new MergePlanItemViewModel("IU_03", ImportAction.Add, null),
                         }) {IsExpanded = true},
-                        new MergePlanItemViewModel("КП_13", ImportAction.Merge, new []
+                        new MergePlanItemViewModel("КП_13", ImportAction.None, new []
                         {
-                            new MergePlanItemViewModel("IU_01", ImportAction.Merge, null),
-                            new MergePlanItemViewModel("CEE_02", ImportAction.Merge, null),
-                            new MergePlanItemViewModel("IU_03", ImportAction.Merge, null),
+                            new MergePlanItemViewModel("IU_01", ImportAction.None, null),
+                            new MergePlanItemViewModel("CEE_02", ImportAction.None, null),
+                            new MergePlanItemViewModel("IU_03", ImportAction.None, null),
                         }) {IsExpanded = true},
-                    new MergePlanItemViewModel("КП_66", ImportAction.AddAsNew, new []
+                    new MergePlanItemViewModel("КП_66", ImportAction.Add, new []
                         {
-                            new MergePlanItemViewModel("IU_01", ImportAction.Ignore, null),
-                            new MergePlanItemViewModel("CEE_02", ImportAction.Ignore, null),
-                            new MergePlanItemViewModel("IU_03", ImportAction.Ignore, null),
+                            new MergePlanItemViewModel("IU_01", ImportAction.Disable, null),
+                            new MergePlanItemViewModel("CEE_02", ImportAction.Disable, null),
+                            new MergePlanItemViewModel("IU_03", ImportAction.Disable, null),
                         }) {IsExpanded = true}
                 };
         }

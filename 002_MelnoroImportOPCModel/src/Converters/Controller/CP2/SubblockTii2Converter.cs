@@ -8,6 +8,8 @@ using Melnoro.Model.KP.Task.TM.Subblocks;
 using OPCBase;
 using Grid;
 using Melnoro.ImportExport;
+using PropertyType = OPCBase.PropertyType;
+using ObjectType = OPCBase.ObjectType;
 using IDictionary = Grid.IDictionary;
 
 namespace Melnoro.Import.OPC.Model.Converters.Controller.CP2

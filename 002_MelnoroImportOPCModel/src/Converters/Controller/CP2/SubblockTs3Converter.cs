@@ -6,6 +6,8 @@ using Melnoro.Model.KP.Task.TM.Modules;
 using Grid;
 using OPCBase;
 using Melnoro.ImportExport;
+using PropertyType = OPCBase.PropertyType;
+using ObjectType = OPCBase.ObjectType;
 using IDictionary = Grid.IDictionary;
 
 namespace Melnoro.Import.OPC.Model.Converters.Controller.CP2
