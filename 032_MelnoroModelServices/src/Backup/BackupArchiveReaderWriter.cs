@@ -8,10 +8,10 @@ namespace Melnoro.Model.Services.Backup
     using System.Security.Cryptography;
     using System.Text;
     using System.Text.RegularExpressions;
-    using SharpCompress.Archive.Zip;
+    using SharpCompress.Archives.Zip;
     using SharpCompress.Common;
     using SharpCompress.Common.Zip;
-    using SharpCompress.Compressor.Deflate;
+    using SharpCompress.Compressors.Deflate;
 
     /// <summary>
     /// Запись и считывание архива резервной копии.
@@ -110,7 +110,7 @@ namespace Melnoro.Model.Services.Backup
                     SaveEntry(archive, ChecksumFileName, checksumEntryStream, null);
                 }
 
-                archive.SaveTo(backupArchiveStream, new CompressionInfo { Type = CompressionType.LZMA, DeflateCompressionLevel = CompressionLevel.Level9 });
+                archive.SaveTo(backupArchiveStream, new SharpCompress.Writers.Zip.ZipWriterOptions(CompressionType.LZMA) { DeflateCompressionLevel = CompressionLevel.Level9 });
             }
         }
 

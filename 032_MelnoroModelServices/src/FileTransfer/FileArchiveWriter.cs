@@ -11,7 +11,7 @@ using Melnoro.Model.KP;
 using Melnoro.Model.Services.Commands;
 using Melnoro.Strings;
 using SharpCompress.Common;
-using SharpCompress.Writer;
+using SharpCompress.Writers;
 
 namespace Melnoro.Model.Services.FileTransfer
 {
@@ -79,7 +79,7 @@ namespace Melnoro.Model.Services.FileTransfer
 			{
 				// The tar is written without compression and gzip is applied as a second pass,
 				// giving the .tar.gz that the unpack script expects to find.
-				using (var tarWriter = WriterFactory.Open(mem, ArchiveType.Tar, CompressionType.None))
+				using (var tarWriter = WriterFactory.Open(mem, ArchiveType.Tar, new WriterOptions(CompressionType.None)))
 				{
 					//Записываем файлы в tar
 					foreach (FileData file in _files)
@@ -103,7 +103,7 @@ namespace Melnoro.Model.Services.FileTransfer
 				//Запакуем tar в gz на 2й памяти
 				using (var mem2 = new MemoryStream())
 				{
-					using (var gzWriter = WriterFactory.Open(mem2, ArchiveType.GZip, CompressionType.GZip))
+					using (var gzWriter = WriterFactory.Open(mem2, ArchiveType.GZip, new WriterOptions(CompressionType.GZip)))
 					{
 						// The inner name matches FileArchiveTar, so "gzip -d" on the device
 						// produces exactly the file that the tar step then reads.

@@ -18,9 +18,9 @@ using Melnoro.Model.Services.IEC60870;
 using Melnoro.Model.Services.OPC;
 using Melnoro.Strings;
 using Properties = Melnoro.Strings.Properties;
-using SharpCompress.Archive;
+using SharpCompress.Archives;
 using SharpCompress.Common;
-using SharpCompress.Reader;
+using SharpCompress.Readers;
 
 namespace Melnoro.Model.Services.FileTransfer
 {
@@ -272,13 +272,13 @@ namespace Melnoro.Model.Services.FileTransfer
 					{
 						// The outer archive is the gzip and holds a single entry, the tar stream,
 						// which is then read entry by entry.
-						using (var reader = ArchiveFactory.Open(stream, Options.KeepStreamsOpen))
+						using (var reader = ArchiveFactory.Open(stream, new ReaderOptions { LeaveStreamOpen = true }))
 						{
 							if (reader != null && !reader.Entries.IsNullOrEmpty())
 							{
 								using (var entryStream = reader.Entries.First().OpenEntryStream())
 								{
-									using (var binReader = ReaderFactory.Open(entryStream, Options.KeepStreamsOpen))
+									using (var binReader = ReaderFactory.Open(entryStream, new ReaderOptions { LeaveStreamOpen = true }))
 									{
 										while (binReader.MoveToNextEntry())
 										{

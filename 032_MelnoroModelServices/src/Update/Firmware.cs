@@ -166,10 +166,10 @@ namespace Melnoro.Model.Services.Update
                 // entry is opened again as a tar stream.
                 if (updateContent != null)
                     using (var firstMemory = new MemoryStream(updateContent))
-                    using (var firstArchive = SharpCompress.Archive.ArchiveFactory.Open(firstMemory, SharpCompress.Common.Options.KeepStreamsOpen))
+                    using (var firstArchive = SharpCompress.Archives.ArchiveFactory.Open(firstMemory, new SharpCompress.Readers.ReaderOptions { LeaveStreamOpen = true }))
                         if ((firstArchive != null) && firstArchive.Entries.IsNullOrEmpty() == false)
                             using (var firstStream = firstArchive.Entries.First().OpenEntryStream())
-                                using (var firstUpdater = SharpCompress.Reader.ReaderFactory.Open(firstStream, SharpCompress.Common.Options.KeepStreamsOpen))
+                                using (var firstUpdater = SharpCompress.Readers.ReaderFactory.Open(firstStream, new SharpCompress.Readers.ReaderOptions { LeaveStreamOpen = true }))
                                     while (firstUpdater.MoveToNextEntry())
                                         if (firstUpdater.Entry.Key.Trim().TrimStart('/') == requiredPath.TrimStart('/') && ValidVersion(firstUpdater))
                                         {
@@ -190,7 +190,7 @@ namespace Melnoro.Model.Services.Update
         /// Compares only the first line of the entry, with CR and LF trimmed; an empty entry makes
         /// ReadLine return null, which is recorded as a problem and then counts as a mismatch.
         /// </summary>
-        bool ValidVersion(SharpCompress.Reader.IReader readerItem)
+        bool ValidVersion(SharpCompress.Readers.IReader readerItem)
         {
             var memStream = new MemoryStream();
             readerItem.WriteEntryTo(memStream);
@@ -213,7 +213,7 @@ namespace Melnoro.Model.Services.Update
         /// Called once for each entry of the inner tar: adds the entry's size to the total and, for
         /// PartsLinux, keeps the bytes of every entry whose trimmed key names a listed part.
         /// </summary>
-        void CalcRequiredFreeSpaceAndCheckData(SharpCompress.Reader.IReader readerItem)
+        void CalcRequiredFreeSpaceAndCheckData(SharpCompress.Readers.IReader readerItem)
         {
             // When PartsLinux has no part list, the entry is not counted, so the totals stay 0.
             if ((readerItem == null) || (readerItem.Entry == null) || (this._firmwareType == FirmwareType.PartsLinux && this._partsFileName.IsNullOrEmpty())) 
@@ -253,10 +253,10 @@ namespace Melnoro.Model.Services.Update
 
             try
             {
-                using (var firstArchive = SharpCompress.Archive.ArchiveFactory.Open(_firmwarePath))
+                using (var firstArchive = SharpCompress.Archives.ArchiveFactory.Open(_firmwarePath))
                     if ((firstArchive != null) && firstArchive.Entries.IsNullOrEmpty() == false)
                         using (var firstStream = firstArchive.Entries.First().OpenEntryStream())
-                            using (var firstUpdater = SharpCompress.Reader.ReaderFactory.Open(firstStream, SharpCompress.Common.Options.KeepStreamsOpen))
+                            using (var firstUpdater = SharpCompress.Readers.ReaderFactory.Open(firstStream, new SharpCompress.Readers.ReaderOptions { LeaveStreamOpen = true }))
                                 while (firstUpdater.MoveToNextEntry())
                                     CalcRequiredFreeSpaceAndCheckData(firstUpdater);
             }
@@ -271,7 +271,7 @@ namespace Melnoro.Model.Services.Update
         /// Looks at one entry for a format marker, the ver file or update.ini; returns true if it
         /// found anything, and startsWithNS carries the NS marker over to later entries.
         /// </summary>
-        bool SomeMetricLoadedFrom(SharpCompress.Reader.IReader readerItem, out FirmwareType firmwareType, out UpdateDeviceType updateDeviceType, out string firmwareVersion, ref bool startsWithNS)
+        bool SomeMetricLoadedFrom(SharpCompress.Readers.IReader readerItem, out FirmwareType firmwareType, out UpdateDeviceType updateDeviceType, out string firmwareVersion, ref bool startsWithNS)
         {
             firmwareType      = FirmwareType.Undefined;
             updateDeviceType  = UpdateDeviceType.Undefined;
@@ -334,10 +334,10 @@ namespace Melnoro.Model.Services.Update
 
             try
             {
-                using (var firstArchive = SharpCompress.Archive.ArchiveFactory.Open(_firmwarePath))
+                using (var firstArchive = SharpCompress.Archives.ArchiveFactory.Open(_firmwarePath))
                     if ((firstArchive != null) && firstArchive.Entries.IsNullOrEmpty() == false)
                         using (var firstStream = firstArchive.Entries.First()?.OpenEntryStream())
-                            using (var firstUpdater = SharpCompress.Reader.ReaderFactory.Open(firstStream, SharpCompress.Common.Options.KeepStreamsOpen))
+                            using (var firstUpdater = SharpCompress.Readers.ReaderFactory.Open(firstStream, new SharpCompress.Readers.ReaderOptions { LeaveStreamOpen = true }))
                                 while (firstUpdater.MoveToNextEntry())
                                 {
                                     FirmwareType firmWareType;
@@ -365,7 +365,7 @@ namespace Melnoro.Model.Services.Update
             }
         }
 
-        void ReadVerFile(SharpCompress.Reader.IReader tarArchive, ref string firmwareVersion)
+        void ReadVerFile(SharpCompress.Readers.IReader tarArchive, ref string firmwareVersion)
         {
             var memStream = new MemoryStream();
             tarArchive.WriteEntryTo(memStream);
@@ -377,7 +377,7 @@ namespace Melnoro.Model.Services.Update
         /// Reads UpdateFileName0, UpdateFileName1 and so on until the first blank value, so a
         /// numbering gap ends the list; a repeated file name keeps the last index it was given.
         /// </summary>
-        bool ReadVerLinuxFile(SharpCompress.Reader.IReader tarArchive, ref UpdateDeviceType updateDeviceType, ref string firmwareVersion)
+        bool ReadVerLinuxFile(SharpCompress.Readers.IReader tarArchive, ref UpdateDeviceType updateDeviceType, ref string firmwareVersion)
         {
             var memStream = new MemoryStream();
             tarArchive.WriteEntryTo(memStream);

@@ -6,9 +6,9 @@ using System.Text;
 using Melnoro.CfgFiles.Common;
 using Melnoro.CfgFiles.Common.Wrappers;
 using Melnoro.IKPBasis.CommonExtensions.EnumerableExtensions;
-using SharpCompress.Archive;
+using SharpCompress.Archives;
 using SharpCompress.Common;
-using SharpCompress.Reader;
+using SharpCompress.Readers;
 
 
 // ReSharper disable CheckNamespace
@@ -327,12 +327,12 @@ namespace Melnoro.Model.Services.Update
             try
             {
                 using (FileStream stream = File.OpenRead(fileName))
-                using (IArchive archive = ArchiveFactory.Open(stream, Options.KeepStreamsOpen))
+                using (IArchive archive = ArchiveFactory.Open(stream, new ReaderOptions { LeaveStreamOpen = true }))
                 {
                     if (archive != null 
                         && archive.Entries.IsNullOrEmpty() == false)
                         using (var readStream = archive.Entries.First().OpenEntryStream())
-                        using (var readStreamAndClose = ReaderFactory.Open(readStream, Options.KeepStreamsOpen))
+                        using (var readStreamAndClose = ReaderFactory.Open(readStream, new ReaderOptions { LeaveStreamOpen = true }))
                             while (readStreamAndClose.MoveToNextEntry())
                             {
                                 var entry = readStreamAndClose.Entry;
