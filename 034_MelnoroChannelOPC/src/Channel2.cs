@@ -152,12 +152,12 @@ namespace Melnoro.Channel.OPC
             {
                 lock (KP2Map)
                 {
-                    // Each KP is marked ERROR_COMMAND before disposal so a SendCommand still
+                    // Each KP is marked Error before disposal so a SendCommand still
                     // waiting on it returns without sending.
                     foreach (KP2 _kp in KP2Map.Values)
                         try
                         {
-                            _kp.SetState(global::Melnoro.IKPBasis.IKP.KPState.ERROR_COMMAND);
+                            _kp.SetState(global::Melnoro.IKPBasis.IKP.KPState.Error);
                             _kp.Dispose();
                         }
                         catch (Exception dispose_ex)
@@ -380,7 +380,7 @@ namespace Melnoro.Channel.OPC
                     Command cmd = KPQueueGetCommand();
                     if (cmd == null) continue;
                     // A command already completed elsewhere is dropped without being sent.
-                    if (cmd.State == ICommand.KPCommandState.COMPLETED)
+                    if (cmd.State == ICommand.KPCommandState.Completed)
                     {
                         KPQueueDelCommand(cmd);
                         continue;
@@ -390,11 +390,11 @@ namespace Melnoro.Channel.OPC
                     // Dispose may have cancelled the KP during the send; the command is left alone
                     // then.
                     if (Terminated) break;
-                    if (cmd.State == ICommand.KPCommandState.COMPLETED
-                       || cmd.State == ICommand.KPCommandState.FAILED)
+                    if (cmd.State == ICommand.KPCommandState.Completed
+                       || cmd.State == ICommand.KPCommandState.Error)
                         KPQueueDelCommand(cmd);
                     else
-                        if (cmd.State == ICommand.KPCommandState.ERROR)
+                        if (cmd.State == ICommand.KPCommandState.Error)
                         {
                             // ERROR keeps the command queued and holds it back 5 s before the next
                             // try; COMPLETED and FAILED remove it.
@@ -438,7 +438,7 @@ namespace Melnoro.Channel.OPC
                 }
                 if (Terminated)
                     return;
-                if (cmd.State == ICommand.KPCommandState.COMPLETED || _kp.KpState == global::Melnoro.IKPBasis.IKP.KPState.ERROR_COMMAND)
+                if (cmd.State == ICommand.KPCommandState.Completed || _kp.KpState == global::Melnoro.IKPBasis.IKP.KPState.Error)
                     return;
                 // Timed out: the command stays queued and the worker is woken to try again.
                 if (!_kp.Connected) // тайм-аут. Не удалось установить связи

@@ -216,7 +216,7 @@ namespace Melnoro.ViewModel.PageViewModels.Communication
         {
             get
             {
-                return ModemTypeVal == Melnoro.IKPBasis.ModemType.Radioline;
+                return ModemTypeVal == Melnoro.IKPBasis.ModemType.RadioLine;
             }
         }
 
