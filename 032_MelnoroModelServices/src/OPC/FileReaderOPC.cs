@@ -480,7 +480,7 @@ namespace Melnoro.Model.Services.OPC
 
                 KPCommandState state = default(KPCommandState);
                 string description = null;
-                _kpChannel = _opcDispatcher.OpenKP(tag, password, KPPriority.Normal, ref state, ref description);
+                _kpChannel = _opcDispatcher.OpenKP(tag, password, KPPriority.Normal, out state, out description);
 
                 // On error the dispatcher is disposed and cleared, and the channel returned here
                 // is null after Disconnect, so callers see the failure as a null connection.

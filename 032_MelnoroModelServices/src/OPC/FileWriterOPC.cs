@@ -385,10 +385,10 @@ namespace Melnoro.Model.Services.OPC
 
                 KPCommandState cmpStatus = default(KPCommandState);
                 string errorInfo = null;
-                _kpChannel = _opcDispatcher.OpenKP(opcTag, password, Melnoro.IKPBasis.IKPDispatcher.KPPriority.Normal, ref cmpStatus, ref errorInfo);
+                _kpChannel = _opcDispatcher.OpenKP(opcTag, password, Melnoro.IKPBasis.IKPDispatcher.KPPriority.Normal, out cmpStatus, out errorInfo);
                 // After an open error, the dispatcher is disposed and the channel returned is the
                 // one just set by OpenKP. Callers treat a null result as a connection failure.
-                if (cmpStatus == KPCommandState.CompletedOnError)
+                if (cmpStatus == KPCommandState.Error)
                 {
                     LogManager.GetCurrentClassLogger().Error("Сбой при открытии канала к {0}: {1}", opcTag, errorInfo);
                     Disconnect();

@@ -623,7 +623,7 @@ namespace Melnoro.Model.Services.Commands.Channel
                 }
                 KPCommandState state = default(KPCommandState);
                 string stateText = null;
-                _kpChannel = _opcDispatcher.OpenKP(opcTag, password, KPPriority.Normal, ref state, ref stateText);
+                _kpChannel = _opcDispatcher.OpenKP(opcTag, password, KPPriority.Normal, out state, out stateText);
                 // On an open error the dispatcher is dropped so the next call builds a fresh one;
                 // the tag and password are not recorded, so that call retries the open.
                 if (state == KPCommandState.Error)
