@@ -15,51 +15,6 @@ using Melnoro.Model.KP.Objects;
 namespace Melnoro.Model.Services.Utils
 {
     /// <summary>
-    /// Состояние сокетного соединения
-    /// </summary>
-    public enum SocketConnectionState
-    {
-        /// <summary>
-        /// Неизвестно, соединение вообще не проверялось
-        /// </summary>
-        Unknown,
-
-        /// <summary>
-        /// Соединение проходит успешно
-        /// </summary>
-        Available,
-
-        /// <summary>
-        /// Соединение не проходит
-        /// </summary>
-        Unavailable
-    }
-
-    internal static class SocketConnectionExtensions
-    {
-        private const string Unknown = "Unknown";
-
-        private const string Available = "Available";
-
-        private const string Unavailable = "Unavailable";
-
-        internal static string Description(SocketConnectionState state)
-        {
-            switch (state)
-            {
-                case SocketConnectionState.Unknown:
-                    return Unknown;
-                case SocketConnectionState.Available:
-                    return Available;
-                case SocketConnectionState.Unavailable:
-                    return Unavailable;
-                default:
-                    return string.Empty;
-            }
-        }
-    }
-
-    /// <summary>
     /// Представляеет проверяемое соединение
     /// </summary>
     public class SocketConnection
