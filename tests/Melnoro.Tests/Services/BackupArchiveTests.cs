@@ -39,9 +39,9 @@ namespace Melnoro.Tests.Services
             var zip = Pack(Files());
             ICollection<string> directories;
             var read = BackupArchiveReaderWriter.ReadBackupArchive(new MemoryStream(zip), "kp.zip", Detect, out directories);
-            Assert.Equal(new[] { "/TM/melnoro.ini", "/etc/rc.local" }, read.BackupFilesInfos.Select(f => f.Filename).OrderBy(f => f));
+            Assert.Equal(new[] { "/TM/melnoro.ini", "/etc/rc.local" }, read.BackupFilesInfos.Select(f => f.Filename).OrderBy(f => f, System.StringComparer.Ordinal));
             Assert.Equal("[main]\nid=7\n", Encoding.ASCII.GetString(read.BackupFilesInfos.Single(f => f.Filename == "/TM/melnoro.ini").FileContent));
-            Assert.Equal(new[] { "/TM", "/etc" }, directories.OrderBy(d => d));
+            Assert.Equal(new[] { "/TM", "/etc" }, directories.OrderBy(d => d, System.StringComparer.Ordinal));
         }
 
         [Fact]
