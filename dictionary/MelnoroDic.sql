@@ -36,7 +36,8 @@ INSERT INTO [DicEnums] ([ID], [NAME]) VALUES
 INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES
   (2641, 'Описание', 'Описание', 8, '', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
   (870, 'Номер', 'Номер', 3, '1', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
-  (1753, 'Адрес', 'Адрес', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+  (1753, 'Адрес', 'Адрес', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9411, 'PK_IS_TEMPLATE', 'Объект импортирован из конфигурации (OPC-импорт)', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
 
 INSERT INTO [DicObject] ([ID], [Name], [ParentID], [UserID], [MinNum], [MaxNum], [PrintName], [UseNumber]) VALUES
   (1, 'Адресное пространство', -1, 0, 1, 1, 'Адресное пространство', 0),
@@ -57,7 +58,10 @@ INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES
   (3, 870),
   (4, 870),
   (5, 870),
-  (3, 1753);
+  (3, 1753),
+  (3, 9411),
+  (4, 9411),
+  (5, 9411);
 
 INSERT INTO [RelObjects] ([OwnerID], [ParentID]) VALUES
   (1, 2),
