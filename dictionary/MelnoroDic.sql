@@ -36,7 +36,8 @@ INSERT INTO [DicEnums] ([ID], [NAME]) VALUES
 INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES
   (2641, 'Описание', 'Описание', 8, '', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
   (870, 'Номер', 'Номер', 3, '1', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
-  (1753, 'Адрес', 'Адрес', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+  (1753, 'Адрес', 'Адрес', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9411, 'PK_IS_TEMPLATE', 'Объект импортирован из конфигурации (OPC-импорт)', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
 
 INSERT INTO [DicObject] ([ID], [Name], [ParentID], [UserID], [MinNum], [MaxNum], [PrintName], [UseNumber]) VALUES
   (1, 'Адресное пространство', -1, 0, 1, 1, 'Адресное пространство', 0),
@@ -57,7 +58,10 @@ INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES
   (3, 870),
   (4, 870),
   (5, 870),
-  (3, 1753);
+  (3, 1753),
+  (3, 9411),
+  (4, 9411),
+  (5, 9411);
 
 INSERT INTO [RelObjects] ([OwnerID], [ParentID]) VALUES
   (1, 2),
@@ -727,7 +731,12 @@ INSERT INTO [CfgDicTags] ([ID], [Name], [Description]) VALUES
   (32241, 'Obj_AvalabilityMultiple', NULL),
   (32242, 'Obj_InitNumberUsed', NULL),
   (32243, 'Obj_InitIndex', NULL),
-  (32244, 'Obj_InitNumber', NULL);
+  (32244, 'Obj_InitNumber', NULL),
+  (32300, 'ONE_DEVICE_FOR_ACCOUNTING', NULL),
+  (32301, 'SUPPORTED_INTERFACE_SCADA_MD', NULL),
+  (32302, 'SUPPORTED_INTERFACE_SERIAL', NULL),
+  (32303, 'SUPPORTED_INTERFACE_SCADA', NULL),
+  (32304, 'SUPPORTED_INTERFACE_TCP', NULL);
 
 INSERT INTO [CfgDicTypeProperty] ([ID], [Name]) VALUES
   (-1, 'AnyProperty'),
@@ -2236,6 +2245,14 @@ INSERT INTO [CfgDicTypeProperty] ([ID], [Name]) VALUES
   (3800, 'write_offline_in_file'),
   (3801, 'YearStorageDeep'),
   (3802, 'ИмяТипаКонтроллера'),
+  (3900, 'ID_CEE'),
+  (3901, 'ModePassword'),
+  (3902, 'LogLevelAccounting'),
+  (3903, 'LogQuery'),
+  (3904, 'PeriodProfileTU'),
+  (3905, 'ModeKoeff'),
+  (3906, 'EnumIO'),
+  (3907, 'NumIO'),
   (8001, 'XmlSTypeObject'),
   (1000000000, 'VirtMinimum'),
   (1000000001, 'VirtTimeZoneNewCEE'),

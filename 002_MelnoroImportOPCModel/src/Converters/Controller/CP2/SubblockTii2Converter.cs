@@ -2,12 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Melnoro.IKPBasis.CommonExtensions;
-using Melnoro.Model.KP.Task.Task_CP2;
-using Melnoro.Model.KP.Task.Task_CP2.HardwareBlock;
-using Melnoro.Model.KP.Task.Task_CP2.Subblock;
+using Melnoro.Model.KP.Task.TM;
+using Melnoro.Model.KP.Task.TM.Modules;
+using Melnoro.Model.KP.Task.TM.Subblocks;
 using OPCBase;
 using Grid;
 using Melnoro.ImportExport;
+using PropertyType = OPCBase.PropertyType;
+using ObjectType = OPCBase.ObjectType;
+using IDictionary = Grid.IDictionary;
 
 namespace Melnoro.Import.OPC.Model.Converters.Controller.CP2
 {
