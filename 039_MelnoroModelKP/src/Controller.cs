@@ -2,6 +2,7 @@ using CommonServiceLocator;
 using Grid;
 using Grid.Logic;
 using OPCBase;
+using ObjectType = Grid.ObjectType;
 using IPropertyDefinition = Grid.IPropertyDefinition;
 using PropertyType = Grid.PropertyType;
 using Melnoro.Common.Maths;

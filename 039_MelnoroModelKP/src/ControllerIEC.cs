@@ -4,6 +4,7 @@ using System.Linq;
 using Grid;
 using lib60870;
 using OPCBase;
+using PropertyType = Grid.PropertyType;
 using Melnoro.Function.KP;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP.Interfaces;

@@ -3,6 +3,8 @@ using System.Linq;
 using Grid;
 using Grid.Logic;
 using OPCBase;
+using ObjectType = Grid.ObjectType;
+using PropertyType = Grid.PropertyType;
 using IObjectDefinition = Grid.IObjectDefinition;
 using IPropertyDefinition = Grid.IPropertyDefinition;
 using Melnoro.IKPBasis.KP;

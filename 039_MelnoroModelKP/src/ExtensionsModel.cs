@@ -764,7 +764,7 @@ namespace Melnoro.Model.KP
                     // devices and its IU type equals typeIu; -1 is the fallback when the property
                     // is missing.
                     if (gdev != dev.Definition || dev.Get(ConstsKP.PropertyTypes.TypeDeviceIU,
-                            unchecked((TypeIU)-1)) != typeIu)
+                            unchecked((TypeIU)(-1))) != typeIu)
                     {
                         continue;
                     }
@@ -943,7 +943,7 @@ namespace Melnoro.Model.KP
             {
                 // Without a CSV name the match narrows by IU type, then modification number, then
                 // the required IU and accounting capabilities.
-                return TemplateByManySimilarity(templatesDevice, dev => dev.Get(ConstsKP.PropertyTypes.TypeDeviceIU, unchecked((TypeIU)-1)) == devType, dev => dev.Get(ConstsKP.PropertyTypes.NumberOfModificationIU, -1) == devMod, dev =>
+                return TemplateByManySimilarity(templatesDevice, dev => dev.Get(ConstsKP.PropertyTypes.TypeDeviceIU, unchecked((TypeIU)(-1))) == devType, dev => dev.Get(ConstsKP.PropertyTypes.NumberOfModificationIU, -1) == devMod, dev =>
                 {
                     IU_Capabilities capabilities = dev.Get(ConstsKP.PropertyTypes.CapabilitiesIU, IU_Capabilities.None);
                     if (canIu && !capabilities.HasFlag(IU_Capabilities.CanIU))
@@ -957,7 +957,7 @@ namespace Melnoro.Model.KP
             // type, modification and capabilities.
             return TemplateByManySimilarity(templatesDevice, dev => string.Equals(
                 dev.Get(ConstsKP.PropertyTypes.TemplateName, string.Empty), templateCsv,
-                StringComparison.CurrentCultureIgnoreCase), dev => dev.Get(ConstsKP.PropertyTypes.TypeDeviceIU, unchecked((TypeIU)-1)) == devType, dev => dev.Get(ConstsKP.PropertyTypes.NumberOfModificationIU, -1) == devMod, dev =>
+                StringComparison.CurrentCultureIgnoreCase), dev => dev.Get(ConstsKP.PropertyTypes.TypeDeviceIU, unchecked((TypeIU)(-1))) == devType, dev => dev.Get(ConstsKP.PropertyTypes.NumberOfModificationIU, -1) == devMod, dev =>
             {
                 IU_Capabilities capabilities = dev.Get(ConstsKP.PropertyTypes.CapabilitiesIU, IU_Capabilities.None);
                 if (canIu && !capabilities.HasFlag(IU_Capabilities.CanIU))

@@ -2,6 +2,7 @@ using System.Linq;
 using Grid;
 using Grid.Logic;
 using OPCBase;
+using PropertyType = Grid.PropertyType;
 using IPropertyDefinition = Grid.IPropertyDefinition;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP.Channels;

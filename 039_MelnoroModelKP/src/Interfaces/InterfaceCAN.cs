@@ -63,7 +63,7 @@ namespace Melnoro.Model.KP.Interfaces
         {
             get
             {
-                return ActivityProperty.Get<Boolean>(defaultResult: true);
+                return ActivityProperty.Get<Boolean>(defaultValue: true);
             }
             set
             {
@@ -102,7 +102,7 @@ namespace Melnoro.Model.KP.Interfaces
 
 		public PossibilityInterfaceInOscillographyTask MaskPermission
 		{
-			get { return MaskPermissionProperty.Get(defaultResult: PossibilityInterfaceInOscillographyTask.None); }
+			get { return MaskPermissionProperty.Get(defaultValue: PossibilityInterfaceInOscillographyTask.None); }
 			set { MaskPermissionProperty.Set(value); }
 		}
 		/// <returns>Свойство маски синхронной записи осциллограмм и огибающих.</returns>
@@ -116,7 +116,7 @@ namespace Melnoro.Model.KP.Interfaces
 
 		public CAN_MaskRecordingWaveformsAndEnvelopes MaskSynchronousRecordingWaveformsAndEnvelopes
 		{
-			get { return MaskSynchronousRecordingWaveformsAndEnvelopesProperty.Get(defaultResult: CAN_MaskRecordingWaveformsAndEnvelopes.None); }
+			get { return MaskSynchronousRecordingWaveformsAndEnvelopesProperty.Get(defaultValue: CAN_MaskRecordingWaveformsAndEnvelopes.None); }
 			set { MaskSynchronousRecordingWaveformsAndEnvelopesProperty.Set(value); }
 		}
 
@@ -124,7 +124,7 @@ namespace Melnoro.Model.KP.Interfaces
 		public Int32 Baudrate
         {
             // An unset value reads as 1000000 bit/s, and BaudrateView shows it as 1000.
-            get { return BaudrateProperty.Get<Int32>(defaultResult: 1000000); }
+            get { return BaudrateProperty.Get<Int32>(defaultValue: 1000000); }
             set { BaudrateProperty.Set(value); }
         }
 

@@ -83,13 +83,13 @@ namespace Melnoro.Model.KP.Interfaces
         /// </summary>
         public Boolean Activity
         {
-            get { return ActivityProperty.Get(defaultResult: true); }
+            get { return ActivityProperty.Get(defaultValue: true); }
             set { ActivityProperty.Set(value); SetPropertiesChangedEvent(); }
         }
 
 		public Boolean ActivityMP2
 		{
-			get { return ActivityMP2Property.Get(defaultResult: true); }
+			get { return ActivityMP2Property.Get(defaultValue: true); }
 			set { ActivityMP2Property.Set(value); SetPropertiesChangedEvent(); }
 		}
 
@@ -397,7 +397,7 @@ namespace Melnoro.Model.KP.Interfaces
 		{
 			get
 			{
-				return DhcpProperty.Get(defaultResult: false);
+				return DhcpProperty.Get(defaultValue: false);
 			}
 			set
 			{
@@ -410,7 +410,7 @@ namespace Melnoro.Model.KP.Interfaces
 		{
 			get
 			{
-				return DhcpMP2Property.Get(defaultResult: false);
+				return DhcpMP2Property.Get(defaultValue: false);
 			}
 			set
 			{

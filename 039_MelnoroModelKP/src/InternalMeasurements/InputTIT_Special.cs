@@ -16,7 +16,7 @@ namespace Melnoro.Model.KP.InternalMeasurements
         {
             // Pin number is fixed at construction; GetToi does not refresh it if the property
             // later changes.
-            Toi.Set(EModule.MODULE_CONTROLLER, 0);
+            Toi.Set(EModule.MODULE_CONTROLLER, (short)0);
             Toi.SetPinnum(DicPinnum);
         }
 

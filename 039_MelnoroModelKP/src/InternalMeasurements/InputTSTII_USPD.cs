@@ -102,7 +102,7 @@ namespace Melnoro.Model.KP.InternalMeasurements
             }
             else
             {
-                Toi.Set(EModule.MODULE_DIG_EXTENDED, 0);
+                Toi.Set(EModule.MODULE_DIG_EXTENDED, (short)0);
                 Toi.SetPinnum(Pinnum);
             }
 

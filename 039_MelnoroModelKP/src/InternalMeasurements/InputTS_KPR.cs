@@ -14,7 +14,7 @@ namespace Melnoro.Model.KP.InternalMeasurements
 	{
 	    internal InputTS_KPR(Controller device, Grid.IObjectBase inputOutput) : base(device, inputOutput)
         {
-            Toi.Set(EModule.MODULE_DIG_IN, 0);
+            Toi.Set(EModule.MODULE_DIG_IN, (short)0);
         }
 
 		public bool Inversion

@@ -14,7 +14,7 @@ namespace Melnoro.Model.KP.InternalMeasurements
 	    internal InputTS_Special(Controller device, Grid.IObjectBase inputOutput)
             : base(device, inputOutput)
         {
-            Toi.Set(EModule.MODULE_CONTROLLER, 0);
+            Toi.Set(EModule.MODULE_CONTROLLER, (short)0);
             // Set once here; GetToi returns it without recomputing.
             Toi.SetPinnum(DicPinnum);
         }

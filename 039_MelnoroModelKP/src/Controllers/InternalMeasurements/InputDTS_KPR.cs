@@ -19,7 +19,7 @@ namespace Melnoro.Model.KP.Controllers.InternalMeasurements
             : base(device, inputOutput)
         {
             // The module is fixed to KP_GLOBAL; the pin is set every time GetToi is called.
-            this.Toi.Set(EModule.KP_GLOBAL, 0);
+            this.Toi.Set(EModule.KP_GLOBAL, (short)0);
         }
 
         /// <summary>

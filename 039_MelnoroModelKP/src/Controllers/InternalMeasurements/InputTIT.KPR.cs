@@ -15,7 +15,7 @@ namespace Melnoro.Model.KP.Controllers.InternalMeasurements
             : base(device, inputOutput)
         {
             // Every instance starts as an analog module with a zero second argument.
-            this.Toi.Set(EModule.Analog, 0);
+            this.Toi.Set(EModule.Analog, (short)0);
         }
 
         public override int Pinnum

@@ -17,7 +17,7 @@ namespace Melnoro.Model.KP.Controllers.InternalMeasurements
         /// </summary>
         public InputTITNumbered_KPR(Device device, IObjectBase inputOutput) : base(device, inputOutput)
         {
-            this.Toi.Set(EModule.Analog, 0);
+            this.Toi.Set(EModule.Analog, (short)0);
         }
 
         /// <summary>

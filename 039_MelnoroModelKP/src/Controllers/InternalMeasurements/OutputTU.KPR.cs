@@ -13,7 +13,7 @@ namespace Melnoro.Model.KP.Controllers.InternalMeasurements
             : base(device, inputOutput)
         {
             // The KPR output is typed as an analog module with a zero second argument.
-            this.Toi.Set(EModule.Analog, 0);
+            this.Toi.Set(EModule.Analog, (short)0);
         }
 
         public override int Pinnum

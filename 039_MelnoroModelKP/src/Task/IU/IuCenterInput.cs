@@ -1,4 +1,5 @@
 using JetBrains.Annotations;
+using Grid;
 using Grid.Logic;
 using Melnoro.IKPBasis.ObjId;
 using Melnoro.Model.KP.Objects.Properties;

@@ -21,7 +21,7 @@ namespace Melnoro.Model.KP.Task.TM.Subblocks
             : base(module, inputOutput)
         {
             // The TS2 input uses the Dsip module; TS3 uses DI.
-            this.Toi.Set(EModule.Dsip, 0);
+            this.Toi.Set(EModule.Dsip, (short)0);
             this.SetToiInputZeroNumber(ETypePin.NumberInputZeroDiscretInTS2);
         }
 

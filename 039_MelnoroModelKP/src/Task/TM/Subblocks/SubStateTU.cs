@@ -19,7 +19,7 @@ namespace Melnoro.Model.KP.Task.TM.Subblocks
         {
             // The state input shares the Tu module with SubOutputTU and differs only in its
             // zero-based input type.
-            this.Toi.Set(EModule.Tu, 0);
+            this.Toi.Set(EModule.Tu, (short)0);
             this.SetToiInputZeroNumber(ETypePin.NumberInputZeroStateTU);
         }
 
