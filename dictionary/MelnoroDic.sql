@@ -2253,6 +2253,7 @@ INSERT INTO [CfgDicTypeProperty] ([ID], [Name]) VALUES
   (3905, 'ModeKoeff'),
   (3906, 'EnumIO'),
   (3907, 'NumIO'),
+  (3908, 'TypeRack'),
   (8001, 'XmlSTypeObject'),
   (1000000000, 'VirtMinimum'),
   (1000000001, 'VirtTimeZoneNewCEE'),

@@ -1652,6 +1652,7 @@ namespace Grid
 		ModeKoeff = 3905,											///<summary>3905 РЕЖИМ_КОЭФФИЦИЕНТОВ (CEE_Coef) Сохранение</summary>
 		EnumIO = 3906,												///<summary>3906 ТИП_ВХОДА_ВЫХОДА (EOType) Сохранение</summary>
 		NumIO = 3907,												///<summary>3907 НОМЕР_ВХОДА_ВЫХОДА Сохранение</summary>
+		TypeRack = 3908,											///<summary>3908 ТИП_КАРКАСА (интерфейс И41) Сохранение</summary>
 	};
 	/// <summary>
 	/// Перечисление фильтров свойств объекта
