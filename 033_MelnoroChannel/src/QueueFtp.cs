@@ -95,9 +95,9 @@ namespace Melnoro.Channel
             {
                 _ftpClient.SocketKeepAlive = false;
             }
-            // A task can be disposed only after it has finished. Calling Dispose while the worker
-            // is still running throws.
-            WorkingThread?.Dispose();
+            // A task can be disposed only after it has finished: a worker still running is left to end.
+            if (WorkingThread?.IsCompleted == true)
+                WorkingThread.Dispose();
             _ftpClient?.Disconnect();
             _ftpClient?.Dispose();
         }
