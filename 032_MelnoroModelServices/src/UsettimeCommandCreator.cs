@@ -1,18 +1,10 @@
 using System;
 using System.Collections.Generic;
-using Melnoro.Daemon.ControllerDict;
-using Melnoro.Dictionary.LocationDict;
-using Melnoro.Dictionary.MeasurePointDict;
 using Melnoro.Model.KP;
-using Grid.Collections;
 using Melnoro.CfgFiles.Common;
 using Melnoro.Function.KP;
 using Melnoro.IKPBasis;
-using Melnoro.Model.KP.Dictionaries;
-using Melnoro.Model.KP.IterationActions;
 using Melnoro.Model.KP.Objects;
-using Melnoro.Model.KP.IterationArguments;
-using Grid.IO;
 
 namespace Melnoro.Model.Services
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Grid;
 using Grid.Commands;
-using Grid.Logging;
 using CommonServiceLocator;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP;

@@ -1,6 +1,5 @@
 using Melnoro.CfgFiles;
 using Melnoro.CfgFiles.Common;
-using Melnoro.Common.Resources;
 using Melnoro.Logic.KP;
 using Melnoro.Model.KP;
 using Melnoro.Strings;

@@ -1,6 +1,5 @@
 using Grid;
 using Grid.Commands;
-using Grid.Logging;
 
 using CommonServiceLocator;
 

@@ -15,7 +15,6 @@ using Melnoro.Model.KP;
 using Melnoro.Model.Services.Diagnostics.Scanners;
 
 using Thread.Utils;
-using Melnoro.Model.Resource;
 
 #endregion
 

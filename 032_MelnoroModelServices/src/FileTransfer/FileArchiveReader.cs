@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using Grid;
 using Grid.Commands;
-using Grid.Interfaces;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP;
 using Melnoro.Model.Services.Commands;

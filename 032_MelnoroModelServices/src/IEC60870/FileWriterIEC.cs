@@ -6,7 +6,6 @@ using Grid;
 using CommonServiceLocator;
 using Melnoro.CfgFiles.Common;
 using Melnoro.CfgFiles.RAY;
-using Melnoro.IecLibrary.Iec10X;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Objects;

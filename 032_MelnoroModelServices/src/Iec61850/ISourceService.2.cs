@@ -3,13 +3,8 @@ using System.Threading.Tasks;
 
 using NLog;
 
-using Melnoro.Common.Logging;
-using Melnoro.Common.Utils.Conditions;
-using Melnoro.Helper.Compression;
 using Melnoro.Model.KP;
-using Melnoro.Model.Logic.RAY;
 using Melnoro.Model.Services.FileTransfer;
-using Thread.Utils.xLockSlim;
 
 // ReSharper disable once CheckNamespace
 namespace Melnoro.Model.Services.Iec61850

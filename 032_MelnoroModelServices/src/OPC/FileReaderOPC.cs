@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Grid;
-using Grid.Interfaces;
 using CommonServiceLocator;
 using NLog;
 using Melnoro.CfgFiles.Common;
@@ -17,8 +16,6 @@ using Melnoro.IKPBasis.IKP;
 using Melnoro.IKPBasis.IKPDispatcher;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP;
-using Melnoro.Model.LogicBase;
-using Melnoro.MODEL_LOGIC_KPCommands;
 using Melnoro.Strings.Properties;
 using PropertyType = Grid.PropertyType;
 

@@ -292,7 +292,7 @@ namespace Melnoro.Model.Services.Oscillograms
         /// <summary>
         /// Чтение заголовка осциллограммы
         /// </summary>
-        public static OscillogramHeader GetOscHeader(byte[] data, ref int position)
+        public static OscillogramHeader GetOscHeader(this byte[] data, ref int position)
         {
             // The header needs the full 116 bytes from position. If fewer remain, null is returned
             // and position is not moved.
@@ -976,22 +976,22 @@ namespace Melnoro.Model.Services.Oscillograms
 
     public struct OscillogramInfo
     {
-        public OscillogramInfo(uint numChannels, uint sampleRate, int durationMS,
-            Melnoro.IKPBasis.Oscillograms.SampleBits oscBits = Melnoro.IKPBasis.Oscillograms.SampleBits.E16)
+        public OscillogramInfo(uint numChannels, uint numSamples, int durationMS,
+            Melnoro.IKPBasis.Oscillograms.SampleBits sampleBits = Melnoro.IKPBasis.Oscillograms.SampleBits.E16)
         {
-            NumChannels = numChannels;
-            SampleRate = sampleRate;
+            NumChannels = (int)numChannels;
+            SampleRate = numSamples;
             DurationMS = durationMS;
-            OscBits = oscBits;
+            OscBits = sampleBits;
         }
 
-        public uint NumSamples()
+        public int NumSamples()
         {
             // For example, 4000 Hz over 500 ms gives 2000 samples.
-            return (uint)Convert.ToUInt32(SampleRate * DurationMS / 1000.0);
+            return (int)Convert.ToUInt32(SampleRate * DurationMS / 1000.0);
         }
 
-        public uint NumChannels { get; set; }
+        public int NumChannels { get; set; }
         public uint SampleRate { get; set; }
         public int DurationMS { get; set; }
         public Melnoro.IKPBasis.Oscillograms.SampleBits OscBits { get; set; }

@@ -1,8 +1,6 @@
 using lib60870;
-using Melnoro.Basis.AUTO;
 using Melnoro.CfgFiles;
 using Melnoro.CfgFiles.RAY;
-using Melnoro.Model.KP.Templates;
 using Melnoro.Model.Services.IEC60870;
 using System.Windows;
 

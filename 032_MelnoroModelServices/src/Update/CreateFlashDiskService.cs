@@ -10,7 +10,6 @@ using Grid.Commands;
 
 using CommonServiceLocator;
 
-using Melnoro.Basis.Properties;
 using Melnoro.Strings.Properties;
 
 using Melnoro.Model.KP;

@@ -1,13 +1,11 @@
 namespace Melnoro.Model.Services.Update
 {
-  using Basis.KP;
   using CfgFiles.Common.Wrappers.Ini;
   using CfgFiles.ConfigIni;
   using CfgFiles.RAY.ConfigJson;
   using Dictionary;
   using Grid;
   using Grid.Commands;
-  using Grid.Interfaces;
   using IKPBasis.ASUTP;
   using IKPBasis.KP;
   using KP.Controllers;
@@ -22,15 +20,10 @@ namespace Melnoro.Model.Services.Update
   using System.Text.RegularExpressions;
   using Thread.Utils;
   using Utils;
-  using Utils.Network;
   using global::Common.Strings;
   using KP;
   using CfgFiles.Etc;
-  using CfgFiles.IO;
-  using ClientSrv;
-  using ControllerHotStandby;
   using Strings;
-  using Strings.Controllers;
   using File = System.IO.File;
 
   public class FirmwareUpdaterEventArgs : EventArgs

@@ -191,7 +191,7 @@ namespace Melnoro.Model.Services.Update
                 .Where(f => f != null)
                 .ToList();
 
-            var arrFileParts = FileData.ToFileData(files, firmwareFilesPath + "P" + numPart + "\\", ref sizePart)
+            var arrFileParts = FileData.ToFileData(files, firmwareFilesPath + "P" + numPart + "\\", out sizePart)
                 .ToList();
             var package = new TgzPackage(string.Empty);
             package.SetChmodFiles(chmods);

@@ -15,15 +15,11 @@ using Melnoro.IKPBasis.IEC60870;
 using Melnoro.IKPBasis.KP;
 using static Melnoro.Logic.KP.ServiceDeviceInfo;
 using Melnoro.Model.KP;
-using Melnoro.Model.KP.CommandArguments;
 using Melnoro.Model.KP.Interfaces;
 using Melnoro.Model.KP.Objects;
-using Melnoro.Model.Services.Description;
 using Melnoro.Model.Services.FileTransfer;
 using Melnoro.Model.Services.IEC60870;
 using Melnoro.Strings;
-using Melnoro.Strings.Paths;
-using Melnoro.Strings.Template;
 
 namespace Melnoro.Model.Services.Utils
 {

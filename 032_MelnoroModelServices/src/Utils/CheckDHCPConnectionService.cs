@@ -7,7 +7,6 @@ using Melnoro.Function.KP;
 using Melnoro.IKPBasis;
 using Melnoro.Model.KP;
 using Melnoro.Model.Services.FileTransfer;
-using Melnoro.Strings.Paths;
 using Melnoro.Model.KP.Interfaces;
 using Melnoro.Model.KP.Objects;
 

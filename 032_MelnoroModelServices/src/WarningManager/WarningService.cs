@@ -1,11 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
 using Grid;
-using Grid.Collections;
 using Melnoro.IKPBasis;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Channels;
-using Melnoro.Model.KP.Dictionaries;
 
 namespace Melnoro.Model.Services.WarningManager
 {

@@ -2,7 +2,7 @@ namespace Melnoro.IKPBasis.CommonExtensions
 {
   public static class FileSizeExtensions
   {
-    public static double BytesToKBytes(int numberBytes)
+    public static double BytesToKBytes(this int numberBytes)
     {
       // Binary kilobytes: 1536 bytes → 1.5. The int input limits the size to about 2 GiB, and
       // negative counts give negative results.

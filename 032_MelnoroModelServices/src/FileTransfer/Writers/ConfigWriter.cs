@@ -1,7 +1,6 @@
 using System;
 using Melnoro.IKPBasis.KP;
 using Common.Strings;
-using Common.Strings.Extentions;
 using Grid;
 using Grid.Commands;
 using CommonServiceLocator;
@@ -12,7 +11,6 @@ using Melnoro.CfgFiles.Common;
 using Melnoro.CfgFiles.RAY;
 using Melnoro.Channel.Direct;
 using Melnoro.IKPBasis.ASUTP;
-using Melnoro.IKPBasis.Cfg;
 using Melnoro.Logic.KP;
 using Melnoro.Logic.KP.Commands;
 using Melnoro.Model.KP;

@@ -355,10 +355,10 @@ namespace Melnoro.ViewModel.DialogViewModels.ConfiguratorConfiguration
             // Заполнение списка уровней логирования
             ItemsLogIEC60870Level = new List<IEC60870LogLevelItem>();
             // The order of additions is the order shown in the selection list.
-            ItemsLogIEC60870Level.Add(new IEC60870LogLevelItem(LogIEC60870Level.NoLog));
-            ItemsLogIEC60870Level.Add(new IEC60870LogLevelItem(LogIEC60870Level.OnlyStates));
-            ItemsLogIEC60870Level.Add(new IEC60870LogLevelItem(LogIEC60870Level.OnlyStatesAndResponses));
-            ItemsLogIEC60870Level.Add(new IEC60870LogLevelItem(LogIEC60870Level.AllData));
+            ItemsLogIEC60870Level.Add(new IEC60870LogLevelItem(LogIEC60870Level.Off));
+            ItemsLogIEC60870Level.Add(new IEC60870LogLevelItem(LogIEC60870Level.Minimum));
+            ItemsLogIEC60870Level.Add(new IEC60870LogLevelItem(LogIEC60870Level.Messages));
+            ItemsLogIEC60870Level.Add(new IEC60870LogLevelItem(LogIEC60870Level.Full));
             RaisePropertyChanged(() => ItemsLogIEC60870Level);
 
             // Заполнение списка языков
@@ -367,7 +367,7 @@ namespace Melnoro.ViewModel.DialogViewModels.ConfiguratorConfiguration
             // against Language at construction.
             ItemsLanguage = new List<LanguageItem>();
             // Russian is the only language offered in the list.
-            ItemsLanguage.Add(new LanguageItem(LanguageType.Russian, Language));
+            ItemsLanguage.Add(new LanguageItem(LanguageType.RU, Language));
 
             // Обновление значений свойств
             RefreshMainSettings();

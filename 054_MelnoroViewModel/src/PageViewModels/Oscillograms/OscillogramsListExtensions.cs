@@ -43,14 +43,14 @@ namespace Melnoro.ViewModel.PageViewModels.Oscillograms
             // binary-analog.
             switch (record.OscType)
             {
-                case osc_types.ANALOG:
-                    oscItem.Type = OscType.ANALOG;
+                case osc_types.SMP:
+                    oscItem.Type = OscType.otSMP;
                     oscItem.OscID = 1000u + record.ID;
                     break;
 
                 default:
-                case osc_types.BINARY_ANALOG:
-                    oscItem.Type = OscType.ANALOG_BINARY;
+                case osc_types.RMS:
+                    oscItem.Type = OscType.otRMS;
                     oscItem.OscID = 100000u + record.ID;
                     break;
             }
