@@ -10,7 +10,7 @@ namespace Grid
         /// The sample's number (read with GetNumber(1)) and its name are used to find the
         /// counterpart under another owner.
         /// </summary>
-        public static IObjectBase FindAnalog(IObjectBase owner, IObjectBase childSample)
+        public static IObjectBase FindAnalog(this IObjectBase owner, IObjectBase childSample)
         {
             return FindAnalog(owner, childSample.Definition, childSample.GetNumber(1), childSample.Name);
         }
@@ -20,7 +20,7 @@ namespace Grid
         /// last child with the same name is returned, whatever its number. A negative number
         /// matches any number.
         /// </summary>
-        public static IObjectBase FindAnalog(IObjectBase owner, IObjectDefinition definition, int number, string nodeName)
+        public static IObjectBase FindAnalog(this IObjectBase owner, IObjectDefinition definition, int number, string nodeName)
         {
             var result = FindChildByNumber(owner, definition, number);
             if (result != null)

@@ -1653,6 +1653,10 @@ namespace Grid
 		EnumIO = 3906,												///<summary>3906 ТИП_ВХОДА_ВЫХОДА (EOType) Сохранение</summary>
 		NumIO = 3907,												///<summary>3907 НОМЕР_ВХОДА_ВЫХОДА Сохранение</summary>
 		TypeRack = 3908,											///<summary>3908 ТИП_КАРКАСА (интерфейс И41) Сохранение</summary>
+		/// <summary>
+		/// Codes 3960 and up: agent/channel properties the model reads (Melnoro.Model.KP.AgentDevice).
+		/// </summary>
+		PTAgentActivity = 3960,										///<summary>3960 АКТИВНОСТЬ_АГЕНТА Сохранение</summary>
 	};
 	/// <summary>
 	/// Перечисление фильтров свойств объекта

@@ -176,7 +176,7 @@ namespace Grid
             throw new IndexOutOfRangeException();
         }
 
-        public static IEnumValue FirstEnumByValue(IPropertyDefinition definition, object val)
+        public static IEnumValue FirstEnumByValue(this IPropertyDefinition definition, object val)
         {
             // The match uses Equals, so a value boxed as a different numeric type does not match.
             return (from enumInfo in definition.ValueEnum.Values
@@ -191,7 +191,7 @@ namespace Grid
                     select enumInfo).FirstOrDefault();
         }
 
-        public static IEnumerable<IEnumValue> GetEnumItemsByValueController(IPropertyDefinition definition, string val)
+        public static IEnumerable<IEnumValue> GetEnumItemsByValueController(this IPropertyDefinition definition, string val)
         {
             // Lazy query, re-evaluated on each enumeration.
             return from enumInfo in definition.ValueEnum.Values

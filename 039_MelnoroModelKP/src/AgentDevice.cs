@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Grid;
 using Grid.Logic;
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.KP;
@@ -232,9 +233,9 @@ namespace Melnoro.Model.KP
             {
                 // Device protocol wins over channel protocol; missing object or property gives 0.
                 if (Device != null)
-                    return Device.Object?[PropertyType.PTDeviceProtocol]?.Get(0) ?? 0;
+                    return Device.Object?[PropertyType.TypeProtocol]?.Get(0) ?? 0;
                 if (Channel != null)
-                    return Channel.Object?[PropertyType.PTDeviceProtocol]?.Get(0) ?? 0;
+                    return Channel.Object?[PropertyType.TypeProtocol]?.Get(0) ?? 0;
                 return 0;
             }
         }

@@ -142,7 +142,7 @@ namespace Melnoro.Model.KP
 			var server = channelIu?.Object;
 			// A new model channel is created only when the logic returns a different server, and
 			// the interface ranges are then recomputed.
-			var result = Logic.ChangeTypeChannel(RightLogicObject, server, value.SelectInterface, Object);
+			var result = Channels.Logic.ChangeTypeChannel(RightLogicObject, server, value.SelectInterface, Object);
 			if (result != server)
 			{
 				ExtensionsModel.Workspace().CreateModelChannel(this.Controller, result, this);

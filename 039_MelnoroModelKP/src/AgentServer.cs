@@ -135,8 +135,8 @@ namespace Melnoro.Model.KP
 				bool isKPR01 = AgentController.IsKPRControllerType();
 				var prop = channelPU.Object.PropertyStaticByType(PropertyType.ProtocolChannel);
 
-				// The Melnoro interface group offers only MelnoroOverLAN, whatever the platform.
-				if (channelPU.SelectInterface.Group() == InterfaceGroup.Melnoro)
+				// The LAN interface group offers only MelnoroOverLAN, whatever the platform.
+				if (channelPU.SelectInterface.Group() == KP_InterfaceGroup.LAN)
 				{
 					_typeProtLists.Add(new ChannelProtList(prop.GetValueDescription(prop.Ranges, (int)ProtocolChannelCommon.MelnoroOverLAN), ProtocolChannelCommon.MelnoroOverLAN));
 				}

@@ -219,7 +219,7 @@ namespace Melnoro.Model.KP
         /// </summary>
         protected IPropertyBase NameProp
         {
-            get { return Object[WellKnownDefinitionConstantsClassic.Name]; }
+            get { return Object[PropertyType.Name]; }
         }
 
         /// <summary>

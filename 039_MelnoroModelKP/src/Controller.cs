@@ -1977,7 +1977,7 @@ namespace Melnoro.Model.KP
                 return userVersion;
             if (!this.OnLinux())
                 return string.Empty;
-            return System.GetVersionOSMir();
+            return System.GetVersionOSValnevia();
         }//--
         /// <summary>
         /// Обработчик события изменение "description" - объекта, определяющее названия присоединений

@@ -428,7 +428,7 @@ namespace Melnoro.Model.KP
             
             return tma == null
                        ? null
-                       : tma.FirstOrDefault(p => p.PinnumUchet == number);
+                       : tma.FirstOrDefault(p => (int)p.PinnumUchet == number);
         }
 
         /// <summary>

@@ -68,7 +68,7 @@ namespace Melnoro.Model.KP
             }
         }
 
-        internal static void SortChannelsKP(this Controller controller, ChannelKP channel)
+        internal static void SortChannelsKP(this Controller controller, ChannelKP channel = null)
         {
             // Channels are renumbered only when some channel still has a negative section number;
             // centers are always re-sorted.

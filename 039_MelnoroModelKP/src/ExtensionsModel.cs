@@ -1190,7 +1190,7 @@ namespace Melnoro.Model.KP
             return InputOutputsActivity(meter.Device);
         }
 
-        public static IEnumerable<InputOutput> OutputsDTUActivity(Controller kp)
+        public static IEnumerable<InputOutput> OutputsDTUActivity(this Controller kp)
         {
             var measurements = new List<InputOutput>();
             foreach (var meter in kp.IU.AllMeters().ToArray())
@@ -1787,13 +1787,13 @@ namespace Melnoro.Model.KP
         public static bool SupportHotReserveOnQNX(this Base node)
         {
             return node.IsMPControllerType(out var mp) && 
-                   mp.ModificationType != HardwareModificationType.KPZ403 && !node.OnLinux();
+                   mp.ModificationType != KP_Modif.MP_04_03 && !node.OnLinux();
         }
 
         public static bool SupportHotReserveOnLinux(this Base node)
         {
             return node.IsMPControllerType(out var mp) && 
-                   mp.ModificationType != HardwareModificationType.KPZ403 &&
+                   mp.ModificationType != KP_Modif.MP_04_03 &&
                    node.OnLinux() &&
                    node.IsSupportKPCapability(KP_Capabilities.HOT_STANDBY);
         }

@@ -811,7 +811,7 @@ namespace Melnoro.Model.KP
                 if (channel != null)
                 {
                     // Filtering by IOA is on for every server type except Slave.
-                    channel.FilteredIoaIntoChannel.Set(channel.TypeServer != ProtTypeServer.Slave);
+                    channel.FilteredIoaIntoChannel.Set(channel.TypeServer != TypeServer.Slave);
                 }
             }
 

@@ -26,6 +26,7 @@ namespace Melnoro.IKPBasis
         Normal = 0,
 
         High = 1,
+        Priority_500 = 500,
     }
 
     /// <summary>

@@ -40,5 +40,10 @@ namespace Melnoro.IKPBasis
         Slave = 21,
         Zalmeren = 22,
         slave = 23,
+        PU = 24,
+        Scada = 25,
+        MT = 26,
+        Amr_Excel = 27,
+        Master = 28,
     }
 }

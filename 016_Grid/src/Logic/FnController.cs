@@ -244,7 +244,7 @@ namespace Grid.Logic
             return IsChannelToServer(Object.Definition);
         }
 
-        public static bool IsSubbloksChannelKP(IObjectDefinition definition)
+        public static bool IsSubbloksChannelKP(this IObjectDefinition definition)
         {
             return definition.Type == ObjectType.ControllerLogicChannel && definition.EqualSubType(ObjectSubtype.Subbloks);
         }
@@ -279,7 +279,7 @@ namespace Grid.Logic
                    definition.EqualSubType(ObjectSubtype.ChannelIEC104);
         }
 
-        public static bool IsChannelConfigModem(IObjectBase Object)
+        public static bool IsChannelConfigModem(this IObjectBase Object)
         {
             return IsChannelConfigModem(Object.Definition);
         }

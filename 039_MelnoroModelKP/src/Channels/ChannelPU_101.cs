@@ -252,7 +252,7 @@ namespace Melnoro.Model.KP.Channels
         public IPropertyBase IECGOSTCOTsProp { get { return Object[PropertyType._268_IECGOSTCOTs]; } }
 
         //CatAdvanced 
-        public IPropertyBase EDTProp { get { return Object[PropertyType._716_EDT]; } }
+        public IPropertyBase EDTProp { get { return Object[PropertyType.EDT]; } }
 
         /// <summary>
         /// COT для квитирования вне цикла

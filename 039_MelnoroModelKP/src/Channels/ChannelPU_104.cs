@@ -171,7 +171,7 @@ namespace Melnoro.Model.KP.Channels
 
         public IPropertyBase IECGOSTCOTsProp => Object[PropertyType.IECGOSTCOTs];
 
-        public IPropertyBase EDTProp => Object[(PropertyType) UserParam.EDT];
+        public IPropertyBase EDTProp => Object[PropertyType.EDT];
 
         public int BkScanCot
         {

@@ -269,7 +269,7 @@ namespace Melnoro.Model.KP.Channels
             switch (value)
             {
                 case ("Transparent.mdm"):
-                    type = ModemType.Transparent;
+                    type = ModemType.TransparentMode;
                     break;
                 case ("RadioLine.mdm"):
                     type = ModemType.RadioLine;
@@ -281,22 +281,22 @@ namespace Melnoro.Model.KP.Channels
                     type = ModemType.DialupLine;
                     break;
                 case ("ZyX336E.mdm"):
-                    type = ModemType.Zyxel;
+                    type = ModemType.ZyXEL_U_336E;
                     break;
                 case ("GSP1620.mdm"):
-                    type = ModemType.VSAT_LINK;
+                    type = ModemType.GSP_Qualcomm1620;
                     break;
                 case ("Wavecom.mdm"):
-                    type = ModemType.Cellular_modem;
+                    type = ModemType.GPRS_Wavecom;
                     break;
                 case ("fargom100.mdm"):
-                    type = ModemType.fargom100;
+                    type = ModemType.GPRS_FargoMaestro100;
                     break;
                 case (""):
                     type = ModemType.NoModem;
                     break;
                 default:
-                    type = ModemType.Modem;
+                    type = ModemType.UserSet;
                     break;
             }
 

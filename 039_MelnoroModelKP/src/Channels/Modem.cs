@@ -125,7 +125,7 @@ namespace Melnoro.Model.KP.Channels
                 // Nothing is written for Not_use, so the previous command file name stays stored.
                 case ModemType.NoModem:
                     return;
-                case ModemType.Transparent:
+                case ModemType.TransparentMode:
                     ModemCommandFile.Set("Transparent.mdm");
                     break;
                 case ModemType.RadioLine:
@@ -137,19 +137,19 @@ namespace Melnoro.Model.KP.Channels
                 case ModemType.DialupLine:
                     ModemCommandFile.Set("DialupLine.mdm");
                     break;
-                case ModemType.Zyxel:
+                case ModemType.ZyXEL_U_336E:
                     ModemCommandFile.Set("ZyX336E.mdm");
                     break;
-                case ModemType.VSAT_LINK:
+                case ModemType.GSP_Qualcomm1620:
                     ModemCommandFile.Set("GSP1620.mdm");
                     break;
-                case ModemType.Cellular_modem:
+                case ModemType.GPRS_Wavecom:
                     ModemCommandFile.Set("Wavecom.mdm");
                     break;
-                case ModemType.Modem:
+                case ModemType.UserSet:
                     ModemCommandFile.Set("CurrentModem_" + nomSecktion + ".mdm");
                     break;
-                case ModemType.fargom100:
+                case ModemType.GPRS_FargoMaestro100:
                     ModemCommandFile.Set("fargom100.mdm");
                     break;
                 default:

@@ -18,7 +18,7 @@ namespace Melnoro.Model.KP.Interfaces
 		#region Ctor
 
 		internal InterfaceKP(Controller controller, KP_Interface ident)
-			: base(parent:controller, objectBase:null)
+			: base(parent:controller, @object:null)
 		{
 			// An existing interface child is reused. A new one is created only from a matching
 			// relation, and if no relation exists construction throws.
@@ -26,7 +26,7 @@ namespace Melnoro.Model.KP.Interfaces
 
 			if (childObj != null)
 			{
-                RestoreName(model:childObj);
+                RestoreName(@object:childObj);
 			}
             else
 			{
@@ -35,7 +35,7 @@ namespace Melnoro.Model.KP.Interfaces
 				if (relation == null)
 					throw new InvalidOperationException("Не удалось создать интерфейс связи контроллера");
 
-				childObj = CreateObject(parent:controller.Object, child:relation.Object);
+				childObj = CreateObject(owner:controller.Object, objectDefinition:relation.Object);
 			}
 			SetObject(childObj);
 		}
@@ -278,7 +278,7 @@ namespace Melnoro.Model.KP.Interfaces
 			if (agentDevice != null && Children.All(c => c != agentDevice))
 			{
 				Children.Add(item:agentDevice);
-				Subscribe(modelSource:agentDevice.Object);
+				Subscribe(@object:agentDevice.Object);
 				SetDevicesChangedEvent();
 			}
 		}

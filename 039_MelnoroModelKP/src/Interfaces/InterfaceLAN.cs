@@ -489,10 +489,10 @@ namespace Melnoro.Model.KP.Interfaces
 			if (target == null || relation?.Object == null)
 				return null;
 
-			target = CreateObject(parent:target, child:relation.Object);
+			target = CreateObject(owner:target, objectDefinition:relation.Object);
 
 			if (target != null)
-				return new IpConfig(item:target) { IPAddress = host };
+				return new IpConfig(ip:target) { IPAddress = host };
 
 			return null;
 		}

@@ -154,7 +154,7 @@ namespace Melnoro.Model.KP.Interfaces.Config
 		/// </summary>
 		private static bool IsConfigObject(IObjectBase @object)
 		{
-			return @object != null && @object.Definition != null && @object.Definition.ID == FC.TRANSPARENT_CONTROL;
+			return @object != null && @object.Definition != null && @object.Definition.ID == (int)ObjectConsts.MelnoroTransparentChannelInterfaceConfiguration;
 		}
 
 		#region Public properties
