@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using NLog;
 using OPC.Data;
-using OPC.Data.Interface;
 
 namespace Melnoro.Channel.OPC
 {
@@ -120,7 +119,7 @@ namespace Melnoro.Channel.OPC
         }
 
         /// <summary>
-        /// Only Mode.Gen checks anything. There an inactive channel refuses; a non-modem or
+        /// Only Mode.Normal checks anything. There an inactive channel refuses; a non-modem or
         /// non-sequential channel accepts any device; otherwise only the device in Текущее_КП is
         /// accepted.
         /// </summary>
@@ -135,7 +134,7 @@ namespace Melnoro.Channel.OPC
             while (_firstCallback)
                 System.Threading.Thread.Sleep(100);
 
-            if (mode == Mode.Gen)
+            if (mode == Mode.Normal)
             {
                 if (!(bool) _group.GetValue(ItemID + ".Активность", true))
                     return false;

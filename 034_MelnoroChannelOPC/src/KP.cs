@@ -16,6 +16,7 @@ using Melnoro.IKPBasis.KP;
 using Melnoro.IKPBasis.Files;
 using Melnoro.IKPBasis.CommonExtensions;
 using Melnoro.IKPBasis.CommonExtensions.EnumerableExtensions;
+using Melnoro.Model.Services.IEC60870;
 
 namespace Melnoro.Channel.OPC
 {

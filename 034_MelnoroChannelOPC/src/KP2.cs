@@ -377,7 +377,7 @@ namespace Melnoro.Channel.OPC
 
         public bool ReadValue(string valuePath, out ICommand.ICommand command)
         {
-            command = new Command(KPDispatcher.GetCommandHandle(), this, CommandType.KP_COMMANDTYPE_VALUE, null, true, valuePath: valuePath);
+            command = new Command(KPDispatcher.GetCommandHandle(), this, CommandType.KP_COMMANDTYPE_VALUE, null, true, data_str: valuePath);
 
             AddCommand(command);
 

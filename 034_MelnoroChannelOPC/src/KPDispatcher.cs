@@ -371,7 +371,7 @@ namespace Melnoro.Channel.OPC
                 string strVersion = Utils.GetOPCIdByType(_opcType);
                 MessageBox.Show(
                     string.Format(Melnoro.Strings.Properties.Resources.ServerErrorRegistrationTryAgain, strVersion),
-                    Common.Strings.Properties.Resources.Error,
+                    global::Common.Strings.Properties.Resources.Error,
                     MessageBoxButton.OK,
                     MessageBoxImage.Error);
                 return -1;
@@ -409,7 +409,7 @@ namespace Melnoro.Channel.OPC
             {
                 var objects = _opcCore.GetObjectsFromFullNames(new string[] { kpItemId });
                 if (objects.Length > 0)//объект найден
-                    retval = objects[0].ObjectId;
+                    retval = (int)objects[0].ObjectId;
             }
             catch (Exception exception)
             {
@@ -431,7 +431,7 @@ namespace Melnoro.Channel.OPC
             {
                 _logger.Info("Пытаемся запустить функцию IOPCRuntime.GetIDsByItemID: " + kpItemId);
                 // Fixed half-second pause before each runtime id lookup.
-                Thread.Sleep(500);
+                System.Threading.Thread.Sleep(500);
                 _opcRuntime.GetIDsByItemID(ids.Length, ids, out pids, out pErrors, out info);
             }
             catch (Exception ex)

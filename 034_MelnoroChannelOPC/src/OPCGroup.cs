@@ -820,7 +820,7 @@ namespace Melnoro.Channel.OPC
             if (GetTagByName(ItemID) == null)
             {
                 AddItems(new List<string> {ItemID});
-                Thread.Sleep(500);
+                System.Threading.Thread.Sleep(500);
             }
 
             switch (opcType)
@@ -1112,9 +1112,9 @@ namespace Melnoro.Channel.OPC
 
             UpdatePropertyResult[] results = opcCore.UpdateProperties(newProperties.ToArray());
 
-            // Success and NoChanges count as success. Warning results such as SucceededWithInfo
+            // Success and SuccessExistsAlready count as success. Warning results such as SuccessButPluginRestartRequired
             // still make the whole batch false.
-            bSucceeded = !results.Any(r => r.Result != OperationResult.Success && r.Result != OperationResult.NoChanges);
+            bSucceeded = !results.Any(r => r.Result != OperationResult.Success && r.Result != OperationResult.SuccessExistsAlready);
 
             if (bSucceeded)
                 return bSucceeded;
@@ -1122,7 +1122,7 @@ namespace Melnoro.Channel.OPC
             index = 0;
             foreach (var result in results)
             {
-                // NoChanges is not skipped here, so it falls to the default branch and is logged
+                // SuccessExistsAlready is not skipped here, so it falls to the default branch and is logged
                 // as an error.
                 if (result.Result == OperationResult.Success)
                 {
@@ -1137,46 +1137,46 @@ namespace Melnoro.Channel.OPC
                 {
                     // These results are logged as warnings, but the method still returns false for
                     // the batch.
-                    case OperationResult.SucceededWithInfo:
+                    case OperationResult.SuccessButPluginRestartRequired:
                         addInfo += " Warning: Успех, но изменения вступят в силу после перезапуска плагина";
                         isError = false;
                         break;
-                    case OperationResult.InProgress:
+                    case OperationResult.Processing:
                         addInfo += " Warning: Операция выполняется";
                         isError = false;
                         break;
-                    case OperationResult.UserWarning:
+                    case OperationResult.Warning:
                         addInfo += " Warning: Предупреждение";
                         isError = false;
                         break;
                     default:
                         addInfo += " Error: Не удалось обновить значение параметра";
                         break;
-                    case OperationResult.InvalidValue:
+                    case OperationResult.WrongValue:
                         addInfo += " Error: Неверное значение";
                         break;
-                    case OperationResult.OutOfRange:
+                    case OperationResult.ValueOutOfRange:
                         addInfo += " Error: Значение вне диапазона";
                         break;
-                    case OperationResult.UnknownObjectId:
+                    case OperationResult.UnknownIdentity:
                         addInfo += " Error: Неизвестный идентификатор";
                         break;
-                    case OperationResult.SystemError:
+                    case OperationResult.StopRequired:
                         addInfo += " Error: Требуется остановка плагинов";
                         break;
-                    case OperationResult.CircularReference:
+                    case OperationResult.ReferenceOnReference:
                         addInfo += " Error: Ссылка на ссылку";
                         break;
-                    case OperationResult.NoConnectionToServer:
+                    case OperationResult.NotLoadedToHost:
                         addInfo += " Error: Отсутствует подключение к серверу";
                         break;
-                    case OperationResult.NotAuthenticated:
+                    case OperationResult.NotAuthorized:
                         addInfo += " Error: Необходимо авторизоваться";
                         break;
-                    case OperationResult.OperationCanceled:
+                    case OperationResult.Canceled:
                         addInfo += " Error: Операция отменена";
                         break;
-                    case OperationResult.CircularLink:
+                    case OperationResult.CyclicReference:
                         addInfo += " Error: Циклическая ссылка";
                         break;
                     case OperationResult.AccessDenied:
