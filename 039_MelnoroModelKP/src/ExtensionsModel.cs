@@ -1617,7 +1617,7 @@ namespace Melnoro.Model.KP
         public static bool AccountingForKPEnabled(this Base kpNode)
         {
             return kpNode.SupportAccountingForKP() && kpNode.IsController(out var kp) &&
-                   kp.Accounting.AccountingMode != AccountingModes.Disabled;
+                   kp.Accounting.AccountingMode != CEE_Mode.Disabled;
         }
 
         public static bool SupportAccountingForKP(this Base kpNode)

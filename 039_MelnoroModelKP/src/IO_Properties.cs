@@ -100,6 +100,14 @@ namespace Melnoro.Model.KP
         /// Период опроса
         /// </summary>
         public IPropertyBase PeriodPolling => _object[PropertyType.PROPERTY_PERIOD_POLLING];
+
+        /// <summary>
+        /// Период опроса ТС, ТИТ и ТУ: свойства модуля, общие для всех его входов/выходов
+        /// (читаются у родителя: Parent.Object.Get(Properties.PeriodPollingTS, 1)); те же коды, что у ModuleTS/ModuleTIT/ModuleTU
+        /// </summary>
+        public PropertyType PeriodPollingTS => PropertyType.PropModulTSPollingPeriodTS;
+        public PropertyType PeriodPollingTIT => PropertyType.PropModulTITPollingPeriodTIT;
+        public PropertyType PeriodPollingTU => PropertyType.PropModulTUPollingPeriodTU;
         /// <summary>
         /// Выходной диапазон датчика (мА)
         /// </summary>

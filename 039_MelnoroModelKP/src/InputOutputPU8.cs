@@ -220,7 +220,7 @@ namespace Melnoro.Model.KP
             }
             // ToArray takes a snapshot, because removing objects changes the children being
             // enumerated.
-            var res = Object.ChildrenWithTag(MelnoroLogicTag.InputOutputTag).ToArray();
+            var res = Object.ChildrenWithTag(TagID.Pu).ToArray();
             foreach (var pu in res)
             {
                 RemoveObject(pu);

@@ -26,6 +26,9 @@ namespace Melnoro.IKPBasis
         Normal = 0,
 
         High = 1,
+
+        /// <summary>Приоритет 500 (по умолчанию для входов ТС МП); value inferred from the name</summary>
+        Priority_500 = 500,
     }
 
     /// <summary>

@@ -10,7 +10,7 @@ namespace Melnoro.IKPBasis
         ASDU,
         SPARK,
         AIIS = 3,
-        AS = 4,
+        AS = TypeAccounting,
         ASUTP_Only = 5,
         ActiveCanal = 6,
         CEE = 7,
@@ -32,7 +32,13 @@ namespace Melnoro.IKPBasis
         SLAVE = 23,
         SOEI = 24,
         Standart = 25,
-        Street = 26,
+        Street = TypeBoth,
         Undefined = 27,
+        /// <summary>
+        /// Meter station types (Meter.TypeStation): accounting only (UchetXml writes it as AIIS,
+        /// HelperTasks as AS) and accounting with IU telemechanics (ASDU: SetsIUcsv sets 1, HelperTasks Street).
+        /// </summary>
+        TypeAccounting = AIIS,
+        TypeBoth = ASDU,
     }
 }

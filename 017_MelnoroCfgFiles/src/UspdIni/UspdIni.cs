@@ -140,7 +140,7 @@ namespace Melnoro.CfgFiles.UspdIni
                 var prdata = iniFile.ReadValue(SectionKp, "prdata", false);
                 UchetSpace = std_format >= 1
                     ? prdata ? UchetSpace.Ext2 : UchetSpace.Zc
-                    : UchetSpace.Gost;
+                    : UchetSpace.GOST;
             }
 
 			kp.Accounting.ConsiderTimeTransitionRules = iniFile.ReadValue(SectionKp, "Transition_CP", false);

@@ -125,6 +125,29 @@ namespace Melnoro.IKPBasis.CEE
         Valnevia = 54,
         КОНТАР_303 = 55,
         НЕВА_303 = 56,
+
+        /// <summary>
+        /// Meter types whose software version Electricity.SetVersionPO formats by type; values
+        /// inferred (free range after the members above).
+        /// </summary>
+        TypeA1ALBaseOptix = 57,
+        TypeA1RLN = 58,
+        TypeA1ALEffectOptix = 59,
+        TypeA14ALIN = 60,
+        TypeA1RLM = 61,
+        TypeIEK = 62,
+        TypeA1Optix = 63,
+        TypeSE102 = 64,
+        TypeCE301 = 65,
+        TypeCE302 = 66,
+        TypeCE301_BY = 67,
+        TypeCE102M_R5 = 68,
+        TypeCE201_R5 = 69,
+        TypeCE208 = 70,
+        TypeCE208_R6 = 71,
+        TypeCE208_R7 = 72,
+        TypeCE307 = 73,
+        TypeCE308 = 74,
     }
 
     /// <summary>

@@ -37,6 +37,9 @@ namespace Melnoro.IKPBasis.ObjId
         [Description("Задача ИУ")]
         IED = 16,
 
+        /// <summary> Центр ИУ (ModInputDTS); value inferred, free below 256 (TOI keeps the module in a byte) </summary>
+        CenterIED = 17,
+
         /// <summary> Задача Учет ЭЭ </summary>
         [Description("Задача Учет ЭЭ")]
         Uchet = 32,
@@ -44,6 +47,9 @@ namespace Melnoro.IKPBasis.ObjId
         /// <summary> СЭЭ </summary>
         [Description("СЭЭ")]
         CEE,
+
+        /// <summary> Модуль CSF (определения ввода-вывода КПР, Meter.InputOutputs); value inferred </summary>
+        CSF = 34,
 
         /// <summary> Входы "Сигнализации неисправности учета" и "Разрешение учета" модуля ТС-01 </summary>
         [Description("Вход ТС[24] УСПД-01")]

@@ -136,15 +136,15 @@ namespace Melnoro.Model
             // Title for the same object.
             switch (inputOutput.GetToi().TypePin)
             {
-                case ObjId.ETypePin.SubTI:
+                case ObjId.ETypePin.NumberInputZeroAnalog:
                     return Resources.SubInputTi;
-                case ObjId.ETypePin.SubTII:
+                case ObjId.ETypePin.Pinnum:
                     return Resources.SubInputTii;
-                case ObjId.ETypePin.SubTIT:
+                case ObjId.ETypePin.TITt:
                     return Resources.SubInputTit;
-                case ObjId.ETypePin.ModTS:
+                case ObjId.ETypePin.InputZeroNumber:
                     return Resources.ModInputTs;
-                case ObjId.ETypePin.SubTU:
+                case ObjId.ETypePin.NumberInputZeroOutputTU:
                     return Resources.SubOutputTu;
                 case ObjId.ETypePin.IuState:
                     return Resources.IuState;

@@ -723,8 +723,8 @@ namespace Melnoro.Model.KP.Task.Electricity
                     stringVersion = string.Format("{0:X}.{1:X2}.{2:X2}", hiWord, lowWord, lowByte);
                     break;
                 // Only the two low bytes are used. 0x0000_0A05 shows as "A.05", in hex.
-                case TypeCEE.TypeCE102M:
-                case TypeCEE.TypeCE102:
+                case TypeCEE.CE102M:
+                case TypeCEE.CE102:
                 case TypeCEE.TypeA1ALEffectOptix:
                     // версия x.yy - 2 байта
                     stringVersion = string.Format("{0:X}.{1:X2}", lowWord, lowByte);
@@ -744,7 +744,7 @@ namespace Melnoro.Model.KP.Task.Electricity
                 // "12.3".
                 case TypeCEE.TypeCE301:
                 case TypeCEE.TypeCE302:
-                case TypeCEE.TypeCE303:
+                case TypeCEE.CE303:
                     // версия x.yy
                     int iver = lastByte * 256 + hiWord;
                     stringVersion = string.Format("{0}.{1}", iver / 10, iver % 10);

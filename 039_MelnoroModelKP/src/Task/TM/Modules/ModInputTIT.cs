@@ -93,7 +93,7 @@ namespace Melnoro.Model.KP.Task.TM.Modules
             : base(module, inputOutput)
         {
             Toi.Set(
-                Parent is ModuleUSO ? ObjId.EModule.CenterUSO : ObjId.EModule.TITModule,
+                Parent is ModuleUSO ? ObjId.EModule.ModuleUSO : ObjId.EModule.ModuleTIT,
                 (short)0);
             SetToiInputZeroNumber(ObjId.ETypePin.AnalogInputZeroNumber);
             // Runs after the TOI setup and clears all four thresholds, so each new input starts

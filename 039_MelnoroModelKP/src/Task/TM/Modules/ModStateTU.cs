@@ -15,10 +15,10 @@ namespace Melnoro.Model.KP.Task.TM.Modules
 
 		public int PeriodPolling
 		{
-			get => Parent.Object.Get(PropertyType.PollingPeriodTU, 1);
+			get => Parent.Object.Get(PropertyType.PropModulTUPollingPeriodTU, 1);
 			set
 			{
-				Parent.Object.Set(PropertyType.PollingPeriodTU, value);
+				Parent.Object.Set(PropertyType.PropModulTUPollingPeriodTU, value);
 				// The raised name differs from the property name PeriodPolling, so bindings to
 				// PeriodPolling get no notice.
 				RaisePropertyChanged("PeriodPollingTU");

@@ -15,9 +15,9 @@ namespace Melnoro.Model.KP.Task.TM.Modules
             get
             {
                 // Stored on the controller, with a default of 3.
-                return Controller.Object.Get(Properties.TimeOut, 3);
+                return Controller.Object.Get(PropertyType.TimeOut, 3);
             }
-            set { Controller.Object.Set(Properties.TimeOut, value); }
+            set { Controller.Object.Set(PropertyType.TimeOut, value); }
         }
 
         public IEnumerable<AgentModule> GetAgents()

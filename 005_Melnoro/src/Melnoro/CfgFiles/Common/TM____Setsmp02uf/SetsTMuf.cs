@@ -106,12 +106,12 @@ namespace Melnoro.CfgFiles.Common.TM_МП_Setsmp02uf
                                 return true;
                             }
 
-                            if (d.Type == ModuleType.USO && orderItem.Devtype == ObjId.EModule.USO)
+                            if (d.Type == ModuleType.USO && orderItem.Devtype == ObjId.EModule.ModuleUSO)
                             {
                                 return true;
                             }
 
-                            if (d.Type == ModuleType.MP04 && orderItem.Devtype == ObjId.EModule.KP)
+                            if (d.Type == ModuleType.MP04 && orderItem.Devtype == ObjId.EModule.ModuleMP04)
                             {
                                 return true;
                             }
