@@ -14,17 +14,6 @@ namespace Melnoro.Tests.OpcCore
     [Collection("Duplex WCF")]
     public class JournalClientTests : IDisposable
     {
-        /// <summary>028's client with the binding Mono can make (see MonoChannels).</summary>
-        class TestJournalClient : JournalClient
-        {
-            public TestJournalClient(string host, int port) : base(host, port) { }
-
-            protected override Valnevia.Journal.JournalService.JournalClient CreateChannel()
-            {
-                return new Valnevia.Journal.JournalService.JournalClient(new InstanceContext(this), MonoChannels.Binding(), new EndpointAddress(ServiceAddress + ContractAddress()));
-            }
-        }
-
         readonly int _port = MonoChannels.FreePort();
         readonly ServiceHost _service;
 

@@ -55,4 +55,15 @@ namespace Melnoro.Tests.OpcCore
             return new ServiceConfigClient(new InstanceContext(this), MonoChannels.Binding(), new EndpointAddress(ServiceAddress + ContractAddress()));
         }
     }
+
+    /// <summary>028's client with the binding Mono can make.</summary>
+    class TestJournalClient : Valnevia.Journal.JournalClient
+    {
+        public TestJournalClient(string host, int port) : base(host, port) { }
+
+        protected override Valnevia.Journal.JournalService.JournalClient CreateChannel()
+        {
+            return new Valnevia.Journal.JournalService.JournalClient(new InstanceContext(this), MonoChannels.Binding(), new EndpointAddress(ServiceAddress + ContractAddress()));
+        }
+    }
 }
