@@ -1665,5 +1665,7 @@ namespace Grid
 		UserTemplateCustom = 3000119,
 		UserTemplateGosts = 3000120,
 		ZeroId = 3000121,
+		/// <summary> Группа шаблонов счетчиков (УСО) в библиотеке шаблонов; создается при отсутствии (код из свободного диапазона) </summary>
+		GroupUso = 3000122,
     }
 }

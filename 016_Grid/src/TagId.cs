@@ -1054,6 +1054,8 @@ namespace Grid
 		SUPPORTED_INTERFACE_SERIAL = 32302,
 		SUPPORTED_INTERFACE_SCADA = 32303,
 		SUPPORTED_INTERFACE_TCP = 32304,
+		/// <summary> Устройство поддерживает телемеханику (второй признак рядом с FunctionTM; код из свободного диапазона) </summary>
+		GalaktikaUseTM = 32305,
    }
 
 }

@@ -13,7 +13,7 @@ namespace Melnoro.Model.Iec870
 		/// <summary>
 		/// Returns 0 for a null or invalid TOI or for an unhandled table.
 		/// </summary>
-		public static int GetIoaByTypeAddressing( TOI toi, DefaultProtoAddresing table )
+		public static int GetIoaByTypeAddressing( this TOI toi, DefaultProtoAddresing table )
 		{
 			if( toi != null && toi.Valid() )
 			{

@@ -174,9 +174,20 @@ namespace Melnoro.Model.KP
             return ServiceLocator.Current.GetInstance<IDictionary>();
         }
 
+        /// <summary>
+        /// Заполняет устройство по шаблону: свойства и дочерние объекты шаблона переносятся в устройство, имя берется из шаблона
+        /// </summary>
+        /// <param name="space">Адресное пространство</param>
+        /// <param name="device">Устройство</param>
+        /// <param name="template">Шаблон устройства из библиотеки шаблонов</param>
+        public static void DeviceAsTemplate(this IAddressSpace space, IObjectBase device, IObjectBase template)
+        {
+            CopyObjects.CopyFullObject(space, device, template);
+        }
+
         public static IObjectBase MelnoroTemplates(this IAddressSpace space)
         {
-            return space.Root(ConstsKP.ServiceObjectsSubTypes.MelnoroTemplates).ChildOfType(ConstsKP.TemplatesSubTypes.MelnoroTemplates, space);
+            return space.Root(ObjectConsts.TemplateRoot).ChildOfType(ObjectConsts.MelnoroTemplates, space);
         }
 
         public static IEnumerable<RetransmissionInputOutputAddressing> GetUniqueRelayObjects(this Controller controller, KP_AddresingProtocol protocol, bool onlyUsedTables = false)
@@ -519,7 +530,7 @@ namespace Melnoro.Model.KP
         {
             if (!node.IsController(out var kp))
             {
-                return DefaultProtoAddresing.None;
+                return DefaultProtoAddresing.Unknown;
             }
 
             // A KPR controller, or an MP controller on Linux without an IEC agent, uses the KPR
@@ -533,7 +544,7 @@ namespace Melnoro.Model.KP
             {
                 return DefaultProtoAddresing.Mp;
             }
-            return DefaultProtoAddresing.None;
+            return DefaultProtoAddresing.Unknown;
         }
 
         public static bool SupportTableAddressing(this InputOutput io, ExtensionsIoa.TOIType type, DefaultProtoAddresing table)
@@ -749,13 +760,13 @@ namespace Melnoro.Model.KP
         /// </summary>
         public static IEnumerable<IObjectBase> CompatableDevices(this TypeIU typeIu, InterfaceKP iface)
         {
-            var devices = iface.Object.Definition.Relations.Where(r => r.CheckTag(ConstsModel.UsedInIUConfigDevice))
+            var devices = iface.Object.Definition.Relations.Where(r => r.CheckTag(TagID.DEVICE_IU))
                 .Select(r => r.Object).OrderBy(o => o.Name).ToArray();
 
             var space = AddressSpace();
             var templates = space.MelnoroTemplates();
             // The generic devices node is yielded first, before any matching template.
-            yield return templates.ChildOfType(ConstsKP.TemplatesSubTypes.Devices, null);
+            yield return templates.ChildOfType(ObjectConsts.DeviceTemplatesGroup, null);
             foreach (var dev in TemplatesDeviceIU(templates))
             {
                 foreach (var gdev in devices)
@@ -763,7 +774,7 @@ namespace Melnoro.Model.KP
                     // A template counts only when its definition is one of the interface's IU
                     // devices and its IU type equals typeIu; -1 is the fallback when the property
                     // is missing.
-                    if (gdev != dev.Definition || dev.Get(ConstsKP.PropertyTypes.TypeDeviceIU,
+                    if (gdev != dev.Definition || dev.Get(PropertyType.TypeBMRZ,
                             unchecked((TypeIU)(-1))) != typeIu)
                     {
                         continue;
@@ -785,14 +796,14 @@ namespace Melnoro.Model.KP
 
         public static IEnumerable<IObjectBase> TemplatesDeviceIU(this IObjectBase templates, Func<IObjectBase, bool> selectorGroup = null)
         {
-            foreach (var group in templates.ChildrenWithTag(ConstsModel.UnitConcentrator))
+            foreach (var group in templates.ChildrenWithTag(TagID.MelnoroGroupTemplatesIu))
             {
                 if (selectorGroup != null && !selectorGroup(group))
                 {
                     continue;
                 }
 
-                foreach (var objectDevice in group.ChildrenWithTag(ConstsModel.UnitController))
+                foreach (var objectDevice in group.ChildrenWithTag(TagID.MelnoroTemplateIuXml))
                 {
                     yield return objectDevice;
                 }
@@ -802,13 +813,13 @@ namespace Melnoro.Model.KP
         public static IEnumerable<IObjectBase> TemplatesMeters(this IAddressSpace space, bool createIfAbsent = false)
         {
             var templates = space.MelnoroTemplates();
-            var groups = templates.ChildrenWithTag(ConstsModel.UnitConcentrator).ToList();
-            var metersGroup = templates.Child(ConstsKP.ServiceObjectsSubTypes.GroupUso);
+            var groups = templates.ChildrenWithTag(TagID.MelnoroGroupTemplatesIu).ToList();
+            var metersGroup = templates.Child(ObjectConsts.GroupUso);
             if (metersGroup == null)
             {
                 // The meters group is created in the templates when it is missing, so it is always
                 // among the groups walked.
-                metersGroup = space.AddObject(templates, ConstsKP.ServiceObjectsSubTypes.GroupUso);
+                metersGroup = space.AddObject(templates, ObjectConsts.GroupUso);
             }
             groups.Add(metersGroup);
 
@@ -816,7 +827,7 @@ namespace Melnoro.Model.KP
             {
                 if (createIfAbsent)
                 {
-                    foreach (var rel in group.Definition.Relations.Where(r => !r.CheckTag(ConstsModel.UnitController)))
+                    foreach (var rel in group.Definition.Relations.Where(r => !r.CheckTag(TagID.MelnoroTemplateIuXml)))
                     {
                         // With createIfAbsent, each related definition except controller ones is
                         // added to the group once, when no link leads to an object of that
@@ -930,7 +941,7 @@ namespace Melnoro.Model.KP
             if (!string.IsNullOrWhiteSpace(templateCsv))
             {
                 return templatesDevice.FirstOrDefault(dev => string.Equals(
-                    dev.Get(ConstsKP.PropertyTypes.TemplateName, string.Empty), templateCsv,
+                    dev.Get(PropertyType.TemplateCsv, string.Empty), templateCsv,
                     StringComparison.CurrentCultureIgnoreCase));
             }
 
@@ -943,9 +954,9 @@ namespace Melnoro.Model.KP
             {
                 // Without a CSV name the match narrows by IU type, then modification number, then
                 // the required IU and accounting capabilities.
-                return TemplateByManySimilarity(templatesDevice, dev => dev.Get(ConstsKP.PropertyTypes.TypeDeviceIU, unchecked((TypeIU)(-1))) == devType, dev => dev.Get(ConstsKP.PropertyTypes.NumberOfModificationIU, -1) == devMod, dev =>
+                return TemplateByManySimilarity(templatesDevice, dev => dev.Get(PropertyType.TypeBMRZ, unchecked((TypeIU)(-1))) == devType, dev => dev.Get(PropertyType.MODIFICATION, -1) == devMod, dev =>
                 {
-                    IU_Capabilities capabilities = dev.Get(ConstsKP.PropertyTypes.CapabilitiesIU, IU_Capabilities.None);
+                    IU_Capabilities capabilities = dev.Get(PropertyType.Capabilities, IU_Capabilities.None);
                     if (canIu && !capabilities.HasFlag(IU_Capabilities.CanIU))
                     {
                         return false;
@@ -956,10 +967,10 @@ namespace Melnoro.Model.KP
             // With a CSV name, the name is the first criterion, matched ignoring case, before
             // type, modification and capabilities.
             return TemplateByManySimilarity(templatesDevice, dev => string.Equals(
-                dev.Get(ConstsKP.PropertyTypes.TemplateName, string.Empty), templateCsv,
-                StringComparison.CurrentCultureIgnoreCase), dev => dev.Get(ConstsKP.PropertyTypes.TypeDeviceIU, unchecked((TypeIU)(-1))) == devType, dev => dev.Get(ConstsKP.PropertyTypes.NumberOfModificationIU, -1) == devMod, dev =>
+                dev.Get(PropertyType.TemplateCsv, string.Empty), templateCsv,
+                StringComparison.CurrentCultureIgnoreCase), dev => dev.Get(PropertyType.TypeBMRZ, unchecked((TypeIU)(-1))) == devType, dev => dev.Get(PropertyType.MODIFICATION, -1) == devMod, dev =>
             {
-                IU_Capabilities capabilities = dev.Get(ConstsKP.PropertyTypes.CapabilitiesIU, IU_Capabilities.None);
+                IU_Capabilities capabilities = dev.Get(PropertyType.Capabilities, IU_Capabilities.None);
                 if (canIu && !capabilities.HasFlag(IU_Capabilities.CanIU))
                 {
                     return false;
@@ -971,26 +982,26 @@ namespace Melnoro.Model.KP
         public static IObjectBase TemplateCeeByTypeMeter(this IObjectBase[] templatesDevice, string templateCsv, TypeCEE typeCee, int subTypeCee)
         {
             return TemplateByManySimilarity(templatesDevice, dev => string.Equals(
-                dev.Get(ConstsKP.PropertyTypes.TemplateName, string.Empty), templateCsv,
+                dev.Get(PropertyType.TemplateCsv, string.Empty), templateCsv,
                 StringComparison.CurrentCultureIgnoreCase), delegate (IObjectBase dev)
             {
-                TypeCEE typeCEE = dev.GetPropStatic(ConstsKP.PropertyTypes.TypeCee, TypeCEE.EMPTY);
+                TypeCEE typeCEE = dev.GetPropStatic(PropertyType.TypeCEE, TypeCEE.EMPTY);
                 if (typeCEE == TypeCEE.EMPTY)
                 {
                     // When a template has no static CEE type, it is derived from the template
                     // name; the same applies to the subtype below for negative values.
-                    typeCEE = dev.Get(ConstsKP.PropertyTypes.TemplateName, string.Empty).TypeCeeByTemplateCsv();
+                    typeCEE = dev.Get(PropertyType.TemplateCsv, string.Empty).TypeCeeByTemplateCsv();
                 }
                 return typeCEE == typeCee;
             }, delegate (IObjectBase dev)
             {
-                int num = dev.GetPropStatic(ConstsKP.PropertyTypes.SubTypeCee, -1);
+                int num = dev.GetPropStatic(PropertyType.SubtypeDeviceUchet, -1);
                 if (num <= -1)
                 {
-                    num = dev.Get(ConstsKP.PropertyTypes.TemplateName, string.Empty).SubTypeCeeByTemplateCsv();
+                    num = dev.Get(PropertyType.TemplateCsv, string.Empty).SubTypeCeeByTemplateCsv();
                 }
                 return num == subTypeCee;
-            }, dev => dev.Get(ConstsKP.PropertyTypes.CapabilitiesIU, IU_Capabilities.None).HasFlag(IU_Capabilities.CanAccounting));
+            }, dev => dev.Get(PropertyType.Capabilities, IU_Capabilities.None).HasFlag(IU_Capabilities.CanAccounting));
         }
 
         public static IObjectBase TemplateIUByTemplateXml(IEnumerable<IObjectBase> templatesDevice, string templateXml)
@@ -1004,7 +1015,7 @@ namespace Melnoro.Model.KP
 
             if (!string.IsNullOrWhiteSpace(templateXml))
             {
-                return templatesDevice.FirstOrDefault(dev => dev.Get(ConstsKP.PropertyTypes.TemplateXmlFile, string.Empty) == templateXml);
+                return templatesDevice.FirstOrDefault(dev => dev.Get(PropertyType.FileName, string.Empty) == templateXml);
             }
 
             return null;
@@ -1101,8 +1112,8 @@ namespace Melnoro.Model.KP
 
         public static bool IsHarmonics(this InputOutput input)
         {
-            return input.SupportHarmonics() && input.Object.Is(ConstsModel.InputCurrentHarmonic) ||
-                input.CheckTag(ConstsModel.TagIoInputHarmonic);
+            return input.SupportHarmonics() && input.Object.Is(ObjectConsts.MelnoroHarmonic29) ||
+                input.CheckTag(TagID.Harmonics);
         }
 
         public static bool IsPairsMeasurements(this InputOutput input)
@@ -1112,7 +1123,7 @@ namespace Melnoro.Model.KP
 
         public static bool IsPairsMeasurementsFromDirectory(this InputOutput input)
         {
-            return input.CheckTag(ConstsModel.IoPairIzmFromDirectory);
+            return input.CheckTag(TagID.MelnoroIzmPairs);
         }
 
         public static int CountPairsIzm(this InputOutput input)
@@ -1128,7 +1139,7 @@ namespace Melnoro.Model.KP
             }
             else if (input.SupportPairsAddrHiAddr())
             {
-                var strAdrHiAddr = input.GetParameter(ConstsModel.PropertyTypeAddrHiddr, TypeTransformOfValue.Default)
+                var strAdrHiAddr = input.GetParameter(PropertyType.PROPERTY_ADRHIADR, TypeTransformOfValue.Default)
                     .Get(string.Empty);
                 if (!string.IsNullOrEmpty(strAdrHiAddr))
                 {
@@ -1211,7 +1222,7 @@ namespace Melnoro.Model.KP
             if (node is Device)
             {
                 return ((Device)node).UseTelemechanicsParameter != null &&
-                       node.Object.CheckAnyTags(ConstsModel.CastleUseTMTag, ConstsModel.GalaktikaUseTM);
+                       node.Object.CheckAnyTags(TagID.FunctionTM, TagID.GalaktikaUseTM);
             }
             if (node is AgentDevice)
             {
@@ -1335,7 +1346,7 @@ namespace Melnoro.Model.KP
         {
             if (node.IsController(out var controller))
             {
-                return controller?.Agent?.Parent?.Object?.Definition?.Is(ConstsModel.ConnectionsChannelDirect) ??
+                return controller?.Agent?.Parent?.Object?.Definition?.Is(ObjectConsts.MelnoroDirectConnect) ??
                        false;
             }
             return false;
@@ -1352,7 +1363,7 @@ namespace Melnoro.Model.KP
         {
             if (node.IsController(out var controller))
             {
-                return controller?.Agent?.Parent?.Object?.Definition?.Is(ConstsModel.ConnectionsChannelOPC3) ??
+                return controller?.Agent?.Parent?.Object?.Definition?.Is(ObjectConsts.MelnoroOpc3Connect) ??
                        false;
             }
             return false;
@@ -1362,7 +1373,7 @@ namespace Melnoro.Model.KP
         {
             if (node.IsController(out var controller))
             {
-                return controller?.Agent?.Parent?.Object?.Definition?.Is(ConstsModel.ConnectionsChannelOPC5) ??
+                return controller?.Agent?.Parent?.Object?.Definition?.Is(ObjectConsts.MelnoroOpc5Connect) ??
                        false;
             }
             return false;
@@ -1500,11 +1511,11 @@ namespace Melnoro.Model.KP
             // definition is reported as None.
             switch ((ObjectConsts)channel.Definition.ID)
             {
-                case ConstsModel.ConnectionsChannelDirect:
+                case ObjectConsts.MelnoroDirectConnect:
                     return CH_Types.Direct;
-                case ConstsModel.ConnectionsChannelOPC3:
+                case ObjectConsts.MelnoroOpc3Connect:
                     return CH_Types.OPC3;
-                case ConstsModel.ConnectionsChannelOPC5:
+                case ObjectConsts.MelnoroOpc5Connect:
                     return CH_Types.OPC5;
                 default:
                     return CH_Types.Unknown;
@@ -1556,8 +1567,8 @@ namespace Melnoro.Model.KP
         {
             return (node) switch
             {
-                AgentServer agentServer => agentServer.Controller.OnQNX() && node.CheckTag(ConstsModel.ServiceTagMonitorTraffic),
-                _ => node.CheckTag(ConstsModel.ServiceTagMonitorTraffic)
+                AgentServer agentServer => agentServer.Controller.OnQNX() && node.CheckTag(TagID.FunctionTraffic),
+                _ => node.CheckTag(TagID.FunctionTraffic)
             };
         }
 
@@ -1617,7 +1628,7 @@ namespace Melnoro.Model.KP
         public static bool AccountingForKPEnabled(this Base kpNode)
         {
             return kpNode.SupportAccountingForKP() && kpNode.IsController(out var kp) &&
-                   kp.Accounting.AccountingMode != AccountingModes.Disabled;
+                   kp.Accounting.AccountingMode != CEE_Mode.Disabled;
         }
 
         public static bool SupportAccountingForKP(this Base kpNode)
@@ -1714,7 +1725,7 @@ namespace Melnoro.Model.KP
         
         public static bool SupportAccounting(this Base node)
         {
-            if (node.CheckTag(ConstsModel.UseMeterAccounting))
+            if (node.CheckTag(TagID.SoftwareAccounting))
             {
                 return true;
             }
@@ -1736,7 +1747,7 @@ namespace Melnoro.Model.KP
 
                 KP_InterfaceGroup group = agentMeter.SelectInterface.Group();
                 // For interface groups 200 and 400 the meter is checked again through the Meter
-                // branch, which here only adds the UseMeterAccounting tag test, because the
+                // branch, which here only adds the SoftwareAccounting tag test, because the
                 // capability was already found missing.
                 if ((int)group == 200 || (int)group == 400)
                 {
@@ -1749,7 +1760,7 @@ namespace Melnoro.Model.KP
 
         public static bool SupportIU(this Base node)
         {
-            if (node.CheckTag(ConstsModel.CastleUseIUTag))
+            if (node.CheckTag(TagID.SoftwareIU))
             {
                 return true;
             }
@@ -1761,7 +1772,7 @@ namespace Melnoro.Model.KP
 
             if (node is AgentMeter agentMeter && agentMeter.Device is Meter meter2)
             {
-                // The second check on the meter adds the CastleUseIU tag test to the capability
+                // The second check on the meter adds the SoftwareIU tag test to the capability
                 // test.
                 return meter2.IsSupportCapability(IU_Capabilities.CanIU) || meter2.SupportIU();
             }
@@ -1787,13 +1798,13 @@ namespace Melnoro.Model.KP
         public static bool SupportHotReserveOnQNX(this Base node)
         {
             return node.IsMPControllerType(out var mp) && 
-                   mp.ModificationType != HardwareModificationType.KPZ403 && !node.OnLinux();
+                   mp.ModificationType != KP_Modif.MP_04_03 && !node.OnLinux();
         }
 
         public static bool SupportHotReserveOnLinux(this Base node)
         {
             return node.IsMPControllerType(out var mp) && 
-                   mp.ModificationType != HardwareModificationType.KPZ403 &&
+                   mp.ModificationType != KP_Modif.MP_04_03 &&
                    node.OnLinux() &&
                    node.IsSupportKPCapability(KP_Capabilities.HOT_STANDBY);
         }
@@ -1815,7 +1826,7 @@ namespace Melnoro.Model.KP
 
         public static IPropertyDefinition SupportedInterfaces(IObjectDefinition device)
         {
-            return device?.PropertyStaticByType(ConstsModel.PropertyTypeSupportInterfaces);
+            return device?.PropertyStaticByType(PropertyType.AllowedCommunicationInterfaces);
         }
 
         /// <summary>
@@ -2074,7 +2085,7 @@ namespace Melnoro.Model.KP
             {
                 return;
             }
-            var properties = withHostNameObj.Properties.Where(p => p.IsType(ConstsKP.PropertyTypes.DHCPName)).ToList();
+            var properties = withHostNameObj.Properties.Where(p => p.IsType(PropertyType.dhcp_name)).ToList();
             if (properties == null || properties.Count() == 0)
             {
                 return;

@@ -12,14 +12,14 @@ namespace Melnoro.Model.KP.Controllers
 
 		public AccountingKPConfigProperties(IObjectBase controller)
 		{
-			_object = controller.ChildOfType(GC.O.IntegrationFromRef);
+			_object = controller.ChildOfType(ObjectConsts.MelnoroAccountingElectricityConfigKPR01);
 		}
 
 		public IPropertyBase PeriodIntegrationCommercialAccounting
 		{
 			get
 			{
-				return _object?[GC.P.ArIntegrationDataInterval];
+				return _object?[PropertyType.PeriodIntegrationCommercialAccounting];
 			}
 		}
 
@@ -27,7 +27,7 @@ namespace Melnoro.Model.KP.Controllers
 		{
 			get
 			{
-				return _object?[GC.P.ArTechnicalAccountingInterval];
+				return _object?[PropertyType.PeriodIntegrationTechnicalAccounting];
 			}
 		}
 
@@ -38,7 +38,7 @@ namespace Melnoro.Model.KP.Controllers
 		{
 			get
 			{
-				return _object?[GC.P.AccountingKPDayParametersDataSaveInterval];
+				return _object?[PropertyType.DayDataStorageDeep];
 			}
 		}
 
@@ -46,7 +46,7 @@ namespace Melnoro.Model.KP.Controllers
 		{
 			get
 			{
-				return _object?[GC.P.AccountingKPYearParametersDataSaveInterval];
+				return _object?[PropertyType.YearDataStorageDeep];
 			}
 		}
 

@@ -18,7 +18,7 @@ namespace Melnoro.Model.KP.Controllers
 		{
 			get
 			{
-				return _config?[GC.P.CCDeviceAddress];
+				return _config?[PropertyType.DeviceAddress];
 			}
 		}
 
@@ -26,7 +26,7 @@ namespace Melnoro.Model.KP.Controllers
 		{
 			get
 			{
-				return _config?[GC.P.CCPasswordUser];
+				return _config?[PropertyType.PasswordFirstLevel];
 			}
 		}
 
@@ -34,7 +34,7 @@ namespace Melnoro.Model.KP.Controllers
 		{
 			get
 			{
-				return _config?[GC.P.CCPasswordAdmin];
+				return _config?[PropertyType.PasswordSecondLevel];
 			}
 		}
 
@@ -42,7 +42,7 @@ namespace Melnoro.Model.KP.Controllers
 		{
 			get
 			{
-				return _config?[GC.P.CCRoutingPolicy];
+				return _config?[PropertyType.RoutingPolicy];
 			}
 		}
 	}

@@ -304,7 +304,7 @@ namespace Melnoro.Model.KP.Controllers
             _hotReserve = configuration;
             // The partner device's serial number lives in the first child whose definition is
             // ControllerMainInfo; without such a child SerialNumberSecondDevice is null.
-            _reserveControllerMainInfo = _hotReserve?.Child(o => o.Definition.ID == ObjectDefinitionID.ControllerMainInfo);
+            _reserveControllerMainInfo = _hotReserve?.Child(o => o.Definition.ID == (int)ObjectConsts.MelnoroReserveControllerMainInfo);
         }
 
         public IPropertyBase HotReserveNumber { get { return _hotReserve?[PropertyType.ReserveKitNumber]; } }

@@ -54,20 +54,20 @@ namespace Melnoro.Model.KP.Controllers
 
 		public IPropertyBase IPAddressProperty
 		{ 
-			get { return Object[Grid.GC.P.IPAddress]; }
+			get { return Object[PropertyType.IPAddress]; }
 		}
 		public IPropertyBase NetGateProperty
 		{ 
-			get { return Object[Grid.GC.P.NetGateIP]; }
+			get { return Object[PropertyType.NetGate]; }
 		}
 		public IPropertyBase NetworkMetricProperty
 		{ 
-			get { return Object[Grid.GC.P.NearbyMetricHops]; }
+			get { return Object[PropertyType.NetworkMetric]; }
 		}
 
 		public IPropertyBase InterfaceEthernetProperty
 		{ 
-			get { return Object[Grid.GC.P.NetworkInterfaceNumber]; }
+			get { return Object[PropertyType.InterfaceEthernet]; }
 		}
 
 		public IObjectBase Object { get; private set; }

@@ -12,14 +12,14 @@ namespace Melnoro.Model.KP.Controllers
 
 		public ObjectModelConfigProperties(IObjectBase controller)
 		{
-			_object = controller.ChildOfType(GC.O.ObjectModelParameters);
+			_object = controller.ChildOfType(ObjectConsts.MelnoroObjectModelConfig);
 		}
 
 		public IPropertyBase Activity
 		{
 			get
 			{
-				return _object?[GC.P.Activity];
+				return _object?[PropertyType.Activity];
 			}
 		}
 
@@ -27,7 +27,7 @@ namespace Melnoro.Model.KP.Controllers
 		{
 			get
 			{
-				return _object?[GC.P.OmUseBypassSwitch];
+				return _object?[PropertyType.UseBypassSwitch];
 			}
 		}
 
@@ -35,7 +35,7 @@ namespace Melnoro.Model.KP.Controllers
 		{
 			get
 			{
-				return _object?[GC.P.OmMaskParametersPart1];
+				return _object?[PropertyType.MaskParameters];
 			}
 		}
 
@@ -43,7 +43,7 @@ namespace Melnoro.Model.KP.Controllers
 		{
 			get
 			{
-				return _object?[GC.P.OmMaskParametersPart2];
+				return _object?[PropertyType.MaskParameters2];
 			}
 		}
 

@@ -2,6 +2,7 @@ namespace Melnoro.Model.KP.Controllers.Extensions
 {
     using System.Collections.Generic;
     using System.Linq;
+    using Melnoro.IKPBasis.CommonExtensions.EnumerableExtensions;
     using Melnoro.IKPBasis.KP;
     using Melnoro.Model.KP.Channels;
     using Melnoro.Model.KP.Controllers;

@@ -33,7 +33,7 @@ namespace Melnoro.Model.KP.Controllers.InternalMeasurements
             this.GetPinnum(out module);
             // The module comes from the first pin property that is set, while the pin number is
             // written separately right after, through SetPinnum.
-            this.Toi.Set(module, DefaultPinnum);
+            this.Toi.Set(module, (short)DefaultPinnum);
             this.Toi.SetPinnum(this.Pinnum);
         }
 
