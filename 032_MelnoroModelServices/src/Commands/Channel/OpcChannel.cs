@@ -60,7 +60,7 @@ namespace Melnoro.Model.Services.Commands.Channel
 
             ICommand command = null;
             var channel = Connection();
-            if (channel == null || !channel.WriteFile(fileName, data, ref command))
+            if (channel == null || !channel.WriteFile(fileName, data, out command))
             {
                 if (command != null)
                     throw new InvalidOperationException(command.StateText);
@@ -86,7 +86,7 @@ namespace Melnoro.Model.Services.Commands.Channel
             ICommand command = null;
             // Connection is called twice here; the second call returns the same cached channel
             // unless the tag or password changed between the calls.
-            if (Connection() == null || !Connection().ExecuteCommand(string.Format("rm {0}", fileName), false, ref command))
+            if (Connection() == null || !Connection().ExecuteCommand(string.Format("rm {0}", fileName), false, out command))
             {
                 if (command != null)
                     throw new InvalidOperationException(command.StateText);
@@ -106,7 +106,7 @@ namespace Melnoro.Model.Services.Commands.Channel
             context.Operation.StateChanged += handler;
 
             ICommand command = null;
-            if (Connection() == null || !Connection().ReadFile(fileName, ref command))
+            if (Connection() == null || !Connection().ReadFile(fileName, out command))
             {
                 if (command != null)
                     throw new InvalidOperationException(command.StateText);
@@ -128,7 +128,7 @@ namespace Melnoro.Model.Services.Commands.Channel
             context.Operation.StateChanged += handler;
 
             ICommand command = null;
-            if (Connection() == null || !Connection().ExecuteCommand(commandLine, getOutput, ref command))
+            if (Connection() == null || !Connection().ExecuteCommand(commandLine, getOutput, out command))
             {
                 if (command != null)
                     throw new InvalidOperationException(command.StateText);
@@ -251,9 +251,13 @@ namespace Melnoro.Model.Services.Commands.Channel
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// The controller behind the OPC server answers a command line within the dispatcher's own
+        /// wait for system commands (KP.SysCommandTimeout), so the extended timeout is not handed on.
+        /// </summary>
         public IOperation BeginExecuteCmdWithExTimeout(string commandLine, bool getOutput, bool failIsFine, long exTimeoutMs, EventHandler<OperationStateChangedArgs> handler, KP_HotReserveType hotReserveType)
         {
-            throw new NotImplementedException();
+            return BeginExecuteCmd(commandLine, getOutput, failIsFine, handler, hotReserveType);
         }
 
         /// <summary>
