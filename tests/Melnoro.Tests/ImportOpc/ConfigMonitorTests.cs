@@ -14,6 +14,8 @@ namespace Melnoro.Tests.ImportOpc
     /// "Феникс" branch is watched; a config file whose CRC has no ".processed" marker is reported
     /// with its path, CRC, channel and controller names; once marked it is not reported again.
     /// </summary>
+    // The stand-in OPC DA server has one tree a process, which OpcChannelSearchTests fill too.
+    [Collection("OPC DA space")]
     public class ConfigMonitorTests
     {
         const int Crc = 1, Path_ = 2, Description = 3;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Melnoro.Channel.OPC;
-using Melnoro.Model.Basis;
 using NLog;
 
 namespace Melnoro.Model.Services.Commands.Channel
@@ -33,7 +32,7 @@ namespace Melnoro.Model.Services.Commands.Channel
 
             try
             {
-                _controllers = Utils.Controllers().ToArray();
+                _controllers = global::Melnoro.Channel.OPC.Utils.Controllers().ToArray();
 
                 NotifyComplete(true);
             }
