@@ -1201,7 +1201,7 @@ namespace Melnoro.Model.KP
             return InputOutputsActivity(meter.Device);
         }
 
-        public static IEnumerable<InputOutput> OutputsDTUActivity(Controller kp)
+        public static IEnumerable<InputOutput> OutputsDTUActivity(this Controller kp)
         {
             var measurements = new List<InputOutput>();
             foreach (var meter in kp.IU.AllMeters().ToArray())
