@@ -32,7 +32,7 @@ namespace Melnoro.Model.Services.Commands.Channel
 
             try
             {
-                _controllers = Melnoro.Channel.OPC.Utils.Controllers().ToArray();
+                _controllers = global::Melnoro.Channel.OPC.Utils.Controllers().ToArray();
 
                 NotifyComplete(true);
             }
