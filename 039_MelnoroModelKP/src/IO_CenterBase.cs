@@ -49,17 +49,6 @@ namespace Melnoro.Model.KP
         public IO_Properties Properties { get; private set; }
 
         /// <summary>
-        /// Коды свойств (PropertyType) с номером вывода процессора для внутренних измерений КП:
-        /// в центральной базе, в ПУ8, в центральной базе 1016
-        /// </summary>
-        public enum Needs
-        {
-            PARAM_PIN_NUMBER_IN_CENTER_BASE = 3920,
-            PARAM_PIN_NUMBER_IN_PU8 = 3921,
-            PARAM_PIN_NUMBER_IN_CENTER_BASE_1016 = 3922,
-        }
-
-        /// <summary>
         /// Родитель
         /// </summary>
         public InputOutput IOP
