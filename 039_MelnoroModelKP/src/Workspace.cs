@@ -1711,7 +1711,7 @@ namespace Melnoro.Model.KP
             }
             if (model != null)
             {
-                controller.InitAddressAgent(model);
+                controller.InitAddressAgent(model, true);
 
                 Meter meter = model.Device as Meter;
                 if (meter != null && meter.SupportIU == true)
