@@ -42,6 +42,9 @@ namespace Telerik.Windows.Documents.Spreadsheet.Model
 
         internal HashSet<int> AutoFitColumns { get; private set; }
 
+        /// <summary>The width of every column that has none of its own; null keeps the format's default.</summary>
+        public ColumnWidth DefaultColumnWidth { get; set; }
+
         /// <summary>The range from the first to the last row and column that hold a value or a format; (0,0) when none.</summary>
         public CellRange UsedCellRange
         {

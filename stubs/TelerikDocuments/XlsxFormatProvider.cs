@@ -104,6 +104,8 @@ namespace Telerik.Windows.Documents.Spreadsheet.FormatProviders.OpenXml.Xlsx
         private static X.Worksheet WriteSheet(Worksheet sheet, StyleTable styles)
         {
             var worksheet = new X.Worksheet();
+            if (sheet.DefaultColumnWidth != null)
+                worksheet.Append(new X.SheetFormatProperties { DefaultColumnWidth = PixelsToCharacters(sheet.DefaultColumnWidth.Value), DefaultRowHeight = 15 });
             var columns = WriteColumns(sheet);
             if (columns != null)
                 worksheet.Append(columns);

@@ -13,10 +13,10 @@ namespace Melnoro.View.Converters
        /// resources.
        /// </summary>
        private static readonly BitmapImage ErrorImage =
-           new BitmapImage(new Uri("/Melnoro.View;component/Images/Small/ErrorColor.png", UriKind.Absolute));
+           new BitmapImage(new Uri("/Melnoro.View;component/Images/Small/ErrorColor.png", UriKind.Relative));
 
        private static readonly BitmapImage WarningImage =
-         new BitmapImage(new Uri("/Melnoro.View;component/Images/Small/WarningColor.png", UriKind.Absolute));
+         new BitmapImage(new Uri("/Melnoro.View;component/Images/Small/WarningColor.png", UriKind.Relative));
      
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {

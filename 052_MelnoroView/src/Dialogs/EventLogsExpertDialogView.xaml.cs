@@ -372,7 +372,7 @@ namespace Melnoro.View.Dialogs
 
                 // The button is reset to Export after every file, including one the user
                 // cancelled, even when more per-log files are still to come.
-                ButtonExport.Content = Common.Strings.Properties.Resources.Export;
+                ButtonExport.Content = global::Common.Strings.Properties.Resources.Export;
             }), new object[0]);
             // After a save the bar is reset to 0 of 100 until the next sheet sets its own maximum.
             ButtonExport.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(delegate
@@ -439,7 +439,7 @@ namespace Melnoro.View.Dialogs
                     ButtonExport.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(delegate ()
                     {
                         BarExport.Value = 0;
-                        ButtonExport.Content = Common.Strings.Properties.Resources.Cancel;
+                        ButtonExport.Content = global::Common.Strings.Properties.Resources.Cancel;
                     }));
                     break;
                 case ThreadState.Stopped:
@@ -454,7 +454,7 @@ namespace Melnoro.View.Dialogs
                     ButtonExport.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(delegate ()
                     {
                         BarExport.Value = 0;
-                        ButtonExport.Content = Common.Strings.Properties.Resources.Cancel;
+                        ButtonExport.Content = global::Common.Strings.Properties.Resources.Cancel;
                     }));
                     break;
                 case ThreadState.Running:
@@ -462,7 +462,7 @@ namespace Melnoro.View.Dialogs
                     ButtonExport.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(delegate ()
                     {
                         BarExport.Value = 0;
-                        ButtonExport.Content = Common.Strings.Properties.Resources.Export;
+                        ButtonExport.Content = global::Common.Strings.Properties.Resources.Export;
                     }));
                     // Abort can land between cells, so any workbook being filled is dropped
                     // unsaved. If it lands while the save dialog is open, that dialog still runs
@@ -489,7 +489,7 @@ namespace Melnoro.View.Dialogs
             if (countExport > 1)
             {
                 // Closing the question any way other than Yes or No starts nothing.
-                var result = DialogServiceExtentions.MessageBox(Common.Strings.Properties.Resources.ExportToOneFile, string.Empty,
+                var result = DialogServiceExtentions.MessageBox(global::Common.Strings.Properties.Resources.ExportToOneFile, string.Empty,
                     MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.Yes);
                 if (result == MessageBoxResult.Yes)
                 {
