@@ -13,17 +13,6 @@ namespace Melnoro.Model.KP
     public class IO_CenterBase : Base
     {
         /// <summary>
-        /// Коды свойств номера вывода внутренних измерений КП (IOControllerBase); values inferred,
-        /// free property codes
-        /// </summary>
-        public enum Needs
-        {
-            PARAM_PIN_NUMBER_IN_CENTER_BASE = 3950,
-            PARAM_PIN_NUMBER_IN_PU8 = 3951,
-            PARAM_PIN_NUMBER_IN_CENTER_BASE_1016 = 3952,
-        }
-
-        /// <summary>
         /// Инициализация pu
         /// </summary>
         /// <param name="param">Параметр для поиска</param>
@@ -47,6 +36,17 @@ namespace Melnoro.Model.KP
         /// Свойства
         /// </summary>
         public IO_Properties Properties { get; private set; }
+
+        /// <summary>
+        /// Коды свойств (PropertyType) с номером вывода процессора для внутренних измерений КП:
+        /// в центральной базе, в ПУ8, в центральной базе 1016
+        /// </summary>
+        public enum Needs
+        {
+            PARAM_PIN_NUMBER_IN_CENTER_BASE = 3920,
+            PARAM_PIN_NUMBER_IN_PU8 = 3921,
+            PARAM_PIN_NUMBER_IN_CENTER_BASE_1016 = 3922,
+        }
 
         /// <summary>
         /// Родитель
