@@ -820,7 +820,7 @@ namespace Melnoro.Model.KP
         /// <summary>
         /// Все доступные для указанного контроллера группы устройств
         /// </summary>
-        private readonly HashSet<KP_InterfaceGroup> _AllInterfaceGroupsOrder = new HashSet<KP_InterfaceGroup>{ KP_InterfaceGroup.POI41, KP_InterfaceGroup.CAN,  KP_InterfaceGroup.Optoport, KP_InterfaceGroup.RS232, KP_InterfaceGroup.RS485,KP_InterfaceGroup.LAN};
+        private readonly HashSet<KP_InterfaceGroup> _AllInterfaceGroupsOrder = new HashSet<KP_InterfaceGroup>{ KP_InterfaceGroup.I41, KP_InterfaceGroup.CAN,  KP_InterfaceGroup.Optoport, KP_InterfaceGroup.RS232, KP_InterfaceGroup.RS485,KP_InterfaceGroup.LAN};
         /// <summary>
         /// Максимальное возможное кол-во интерфейсов каждой записаной в мс/тд и контроллера группы устройств
         /// </summary>
@@ -903,7 +903,7 @@ namespace Melnoro.Model.KP
             InterfaceKP newInterface;
             switch (interfaceKP.Group())
             {
-                case KP_InterfaceGroup.POI41: //I41
+                case KP_InterfaceGroup.I41: //I41
                     newInterface = new InterfaceI41(this, interfaceKP);
                     break;
                 case KP_InterfaceGroup.CAN:
@@ -957,7 +957,7 @@ namespace Melnoro.Model.KP
         {
             switch (@interface.Group())
             {
-                case KP_InterfaceGroup.POI41: //I41
+                case KP_InterfaceGroup.I41: //I41
                     return _maxCountI41Interfaces;
                 case KP_InterfaceGroup.CAN:
                     return _maxCountCANInterfaces;
@@ -980,14 +980,14 @@ namespace Melnoro.Model.KP
         {
             switch (group)
             {
-                case KP_InterfaceGroup.POI41: //I41
-                    return KP_Interface.POI41_0;
+                case KP_InterfaceGroup.I41: //I41
+                    return KP_Interface.I41;
                 case KP_InterfaceGroup.CAN:
                     return KP_Interface.CAN1;
                 case KP_InterfaceGroup.RS232:
                     return KP_Interface.RS232_1;
                 case KP_InterfaceGroup.Optoport:
-                    return KP_Interface.Optoport_0;
+                    return KP_Interface.Optoport;
                 case KP_InterfaceGroup.RS485:
                     return KP_Interface.RS485_1;
                 case KP_InterfaceGroup.LAN:

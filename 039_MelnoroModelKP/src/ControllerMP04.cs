@@ -339,9 +339,9 @@ namespace Melnoro.Model.KP
             var modif = mp.ModificationType;
             switch (group)
             {
-                case KP_InterfaceGroup.ИнтерфейсыCAN:
+                case KP_InterfaceGroup.CAN:
                     return modif == KP_Modif.MP_04_03 ? 1 : 2;
-                case KP_InterfaceGroup.ИнтерфейсыLAN:
+                case KP_InterfaceGroup.LAN:
                     switch (modif)
                     {
                         case KP_Modif.MP_04_00:
@@ -349,7 +349,7 @@ namespace Melnoro.Model.KP
                         default: return 3;
                     }
 
-                case KP_InterfaceGroup.ИнтерфейсыRS485:
+                case KP_InterfaceGroup.RS485:
                     switch (modif)
                     {
                         case KP_Modif.MP_04_00:
@@ -358,7 +358,7 @@ namespace Melnoro.Model.KP
                         default:
                             return MP04_03_CountRS485;
                     }
-                case KP_InterfaceGroup.ИнтерфейсыRS232:
+                case KP_InterfaceGroup.RS232:
                     return 2;
                 default:
                     return 0;

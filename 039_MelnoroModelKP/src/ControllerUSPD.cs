@@ -78,7 +78,7 @@ namespace Melnoro.Model.KP
         {
             // Only RS232 gets a different starting interface; other groups fall back to the base
             // choice.
-            if (group == KP_InterfaceGroup.ИнтерфейсыRS232) return KP_Interface.Логин_USPD;
+            if (group == KP_InterfaceGroup.RS232) return KP_Interface.Логин_USPD;
             return base.GetStartInterfacesForAdd(group);
         }
 
@@ -90,10 +90,10 @@ namespace Melnoro.Model.KP
         {
             switch (group)
             {
-                case KP_InterfaceGroup.ИнтерфейсыRS232:
+                case KP_InterfaceGroup.RS232:
                 case KP_InterfaceGroup.ИнтерфейсыVipNet:
-                case KP_InterfaceGroup.ИнтерфейсыLAN: return 1;
-                case KP_InterfaceGroup.ИнтерфейсыRS485: return 8;
+                case KP_InterfaceGroup.LAN: return 1;
+                case KP_InterfaceGroup.RS485: return 8;
                 default:
                     return 0;
             }

@@ -34,22 +34,22 @@ namespace Melnoro.Model.KP.Task.TM.Modules
 		/// </summary>
 		public ModuleTIT AddModuleTIT(int number)
 		{
-			return AddModuleByType<ModuleTIT>(ObjectSubtype.MODULE_RMS_TIT, number);
+			return AddModuleByType<ModuleTIT>(ObjectSubtype.Module_TIT, number);
 		}
 
 		public ModuleUSO AddModuleUSO(int number)
 		{
-			return AddModuleByType<ModuleUSO>(ObjectSubtype.MODULE_RMS_USO, number);
+			return AddModuleByType<ModuleUSO>(ObjectSubtype.Module_USO, number);
 		}
 
 		public ModuleTS AddModuleTS(int number)
 		{
-			return AddModuleByType<ModuleTS>(ObjectSubtype.MODULE_RMS_TS, number);
+			return AddModuleByType<ModuleTS>(ObjectSubtype.Module_TS, number);
 		}
 
 		public ModuleTU AddModuleTU(int number)
 		{
-			return AddModuleByType<ModuleTU>(ObjectSubtype.MODULE_TM_TU, number);
+			return AddModuleByType<ModuleTU>(ObjectSubtype.Module_TU, number);
 		}
 	}
 }

@@ -32,22 +32,22 @@ namespace Melnoro.Model.KP.Task.TM.Modules
         // получаем модуль ТИТ по номеру
         public ModuleTIT ModuleTITbyDevnum(int devnum, bool createModule)
         {
-            return ModuleByDevnum<ModuleTIT>(ObjectSubtype.Module_ITC004, devnum, createModule);
+            return ModuleByDevnum<ModuleTIT>(ObjectSubtype.Module_TIT, devnum, createModule);
         }
         // получаем модуль УСО по номеру
         public ModuleUSO ModuleUSObyDevnum(int devnum, bool createModule)
         {
-            return ModuleByDevnum<ModuleUSO>(ObjectSubtype.SubtypeKP167M, devnum, createModule);
+            return ModuleByDevnum<ModuleUSO>(ObjectSubtype.Module_USO, devnum, createModule);
         }
         // получаем модуль ТС по номеру
         public ModuleTS ModuleTSbyDevnum(int devnum, bool createModule)
         {
-            return ModuleByDevnum<ModuleTS>(ObjectSubtype.SubtypeKP170M, devnum, createModule);
+            return ModuleByDevnum<ModuleTS>(ObjectSubtype.Module_TS, devnum, createModule);
         }
         // получаем модуль ТУ по номеру
         public ModuleTU ModuleTUbyDevnum(int devnum, bool createModule)
         {
-            return ModuleByDevnum<ModuleTU>(ObjectSubtype.SubtypeKP171M, devnum, createModule);
+            return ModuleByDevnum<ModuleTU>(ObjectSubtype.Module_TU, devnum, createModule);
         }
 
 
