@@ -17,8 +17,6 @@ using Melnoro.IKPBasis.IKP;
 using Melnoro.IKPBasis.IKPDispatcher;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP;
-using Melnoro.Model.LogicBase;
-using Melnoro.MODEL_LOGIC_KPCommands;
 using Melnoro.Strings.Properties;
 using PropertyType = Grid.PropertyType;
 
