@@ -13,6 +13,17 @@ namespace Melnoro.Model.KP
     public class IO_CenterBase : Base
     {
         /// <summary>
+        /// Коды свойств номера вывода внутренних измерений КП (IOControllerBase); values inferred,
+        /// free property codes
+        /// </summary>
+        public enum Needs
+        {
+            PARAM_PIN_NUMBER_IN_CENTER_BASE = 3950,
+            PARAM_PIN_NUMBER_IN_PU8 = 3951,
+            PARAM_PIN_NUMBER_IN_CENTER_BASE_1016 = 3952,
+        }
+
+        /// <summary>
         /// Инициализация pu
         /// </summary>
         /// <param name="param">Параметр для поиска</param>
