@@ -395,7 +395,7 @@ namespace Grid
         /// </summary>
         /// <param name="Object">1й объект в иерархии</param>
         /// <returns></returns>
-        public static IObjectBase GetExternalDevices(IObjectBase Object)
+        public static IObjectBase GetExternalDevices(this IObjectBase Object)
         {
             if (Object == null)
                 return null;

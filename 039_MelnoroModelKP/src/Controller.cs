@@ -1999,7 +1999,7 @@ namespace Melnoro.Model.KP
         /// </summary>
         /// <param name="agent"></param>
         /// <param name="onlyThisAgent"></param>
-        internal void InitAddressAgent(AgentDevice agent, bool onlyThisAgent)
+        internal void InitAddressAgent(AgentDevice agent, bool onlyThisAgent = true)
         {
             AgentMeter meter = agent as AgentMeter;
             if (meter != null)

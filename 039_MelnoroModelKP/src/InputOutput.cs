@@ -59,7 +59,7 @@ namespace Melnoro.Model.KP
             if (property == null || value == oldValue)
                 return;
 
-            var e = new PropertyBaseChangedEventArg(property, oldValue, value);
+            var e = new PropertyBaseChangedEventArg(property, oldValue, value, property.Timestamp, property.Timestamp, property.Quality, property.Quality, false);
 
             if (ChangedPinnum != null)
                 ChangedPinnum(this, e);

@@ -228,7 +228,7 @@ namespace Grid.Logic
         /// </summary>
         /// <param name="Object"></param>
         /// <returns></returns>
-        public static bool IsSubblokConnectedSerialPort(IObjectBase Object)
+        public static bool IsSubblokConnectedSerialPort(this IObjectBase Object)
         {
             return Object.EqualType(ObjectType.Device) &&
                    (Object.EqualSubType(ObjectSubtype.Module_TIT) || Object.EqualSubType(ObjectSubtype.Module_TII));
