@@ -2280,8 +2280,8 @@ INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [I
   (210011, 'Вход ТС', 5019, 86, 'Вход ТС', NULL, 'Вход ТС', 5, NULL, NULL, NULL),
   (210012, 'Вход ТИТ', 5019, 31024, 'Вход ТИТ', NULL, 'Вход ТИТ', 5, NULL, NULL, NULL),
   (210013, 'Выход ТУ', 5019, 31025, 'Выход ТУ', NULL, 'Выход ТУ', 5, NULL, NULL, NULL),
-  (210021, 'ИУ', 13, 0, 'ИУ', NULL, 'ИУ', NULL, NULL, NULL, NULL),
-  (3000033, 'Устройство ИУ', 1, 0, 'Устройство ИУ', NULL, 'Устройство ИУ', NULL, NULL, NULL, NULL),
+  (210021, 'ИУ', 5030, 0, 'ИУ', NULL, 'ИУ', NULL, NULL, NULL, NULL),
+  (3000033, 'Устройство ИУ', 1, 31042, 'Устройство ИУ', NULL, 'Устройство ИУ', NULL, NULL, NULL, NULL),
   (239101, 'Интерфейс CAN1', 5022, 100, 'Интерфейс CAN1', NULL, 'Интерфейс CAN1', NULL, NULL, NULL, NULL),
   (239102, 'Интерфейс CAN2', 5022, 100, 'Интерфейс CAN2', NULL, 'Интерфейс CAN2', NULL, NULL, NULL, NULL),
   (239201, 'Интерфейс RS232-1', 5022, 200, 'Интерфейс RS232-1', NULL, 'Интерфейс RS232-1', NULL, NULL, NULL, NULL),
@@ -2300,12 +2300,16 @@ INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [I
   (239501, 'Интерфейс LAN1', 5022, 500, 'Интерфейс LAN1', NULL, 'Интерфейс LAN1', NULL, NULL, NULL, NULL),
   (239502, 'Интерфейс LAN2', 5022, 500, 'Интерфейс LAN2', NULL, 'Интерфейс LAN2', NULL, NULL, NULL, NULL),
   (239503, 'Интерфейс LAN3', 5022, 500, 'Интерфейс LAN3', NULL, 'Интерфейс LAN3', NULL, NULL, NULL, NULL),
-  (239504, 'Интерфейс LAN4', 5022, 500, 'Интерфейс LAN4', NULL, 'Интерфейс LAN4', NULL, NULL, NULL, NULL);
+  (239504, 'Интерфейс LAN4', 5022, 500, 'Интерфейс LAN4', NULL, 'Интерфейс LAN4', NULL, NULL, NULL, NULL),
+  (2, 'Шаблоны', -1, 0, 'Шаблоны', NULL, 'Шаблоны', NULL, NULL, NULL, NULL),
+  (200032, 'Шаблоны Мелноро', 8, 0, 'Шаблоны Мелноро', NULL, 'Шаблоны Мелноро', NULL, NULL, NULL, NULL);
 
 INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
   (13001, 2000001),
   (13000, 200020),
-  (13000, 3000033);
+  (13000, 3000033),
+  (32104, 200023),
+  (32137, 3000033);
 
 INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (1, 3079, 11),
@@ -2459,6 +2463,13 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (915, 200020, 239501, 0, 1, NULL, 0, 1, 0),
   (916, 200020, 239502, 0, 1, NULL, 0, 1, 0),
   (917, 200020, 239503, 0, 1, NULL, 0, 1, 0),
-  (918, 200020, 239504, 0, 1, NULL, 0, 1, 0);
+  (918, 200020, 239504, 0, 1, NULL, 0, 1, 0),
+  -- the template library (ExtensionsModel.MelnoroTemplates): Шаблоны > Шаблоны Мелноро > the types the configurator adds from
+  (950, 2, 200032, 1, 1, NULL, 1, 0, 0),
+  (951, 200032, 200018, 0, 16, '1..16', 0, 0, 0),
+  (952, 200032, 200023, 0, 255, '1..255', 0, 0, 0),
+  (953, 200032, 210001, 0, 16, '1..16', 0, 0, 0),
+  (954, 200032, 210021, 0, 32, '1..32', 0, 0, 0),
+  (955, 200032, 3000033, 0, 1024, '1..1024', 0, 0, 0);
 
 -- no property tags

@@ -1,0 +1,86 @@
+using System.IO;
+using System.Linq;
+using AddressSpaceStorage.Xml;
+using Grid;
+using Melnoro.Model.KP;
+using Melnoro.Model.KP.Interfaces;
+using Melnoro.Tests.Dictionaries;
+using Xunit;
+
+namespace Melnoro.Tests.ModelKP
+{
+    public class WorkspaceTests
+    {
+        /// <summary>
+        /// The model over the shipped dictionary, as the configurator builds it at its start (ViewModelLocator):
+        /// Workspace over the server object, Refresh; then a channel, a controller and a device added from the
+        /// template library, the controller renamed, the device and the controller deleted.
+        /// </summary>
+        [Fact]
+        public void ChannelControllerAndDeviceAreAddedFromTemplatesRenamedAndDeleted()
+        {
+            using (var shipped = new ShippedDictionary())
+            {
+                var dictionary = new DictionaryMelnoro { ConnectionString = shipped.ConnectionString };
+                dictionary.Load();
+                var storage = StorageFactory.GetStorageInstance(Path.Combine(shipped.Folder, "AddressSpaceNG.xml"));
+                var space = new Grid.AddressSpace(dictionary, new ObjectFactory(dictionary), new PropertyFactory(), storage, new InstantStoreStrategy(storage));
+                var logic = new RightLogic.RightLogic();
+                logic.Init(space);
+                var root = space.AddObject(null, ObjectConsts.MelnoroRoot);
+                var workspace = new Workspace(space, root, logic, shipped.Folder);
+                workspace.Refresh(false);
+                Assert.Same(workspace.DirectChannel(), workspace.Channels().Single());
+
+                space.AddObject(null, ObjectConsts.TemplateRoot);
+                var templates = space.MelnoroTemplates();
+                Assert.Equal((int)ObjectConsts.MelnoroTemplates, templates.Definition.ID);
+
+                // A channel
+                var channelTemplate = space.AddObject(templates, ObjectConsts.MelnoroOpc3Connect);
+                var channelObj = workspace.AddObjectAsTemplate(root, channelTemplate, channelTemplate);
+                Assert.Same(root, channelObj.Parent());
+                var channel = workspace.Channels().Single(c => c.Object == channelObj);
+
+                // A controller on it: the agent stays in the channel, the controller goes among the external devices
+                var agentTemplate = space.AddObject(templates, ObjectConsts.MelnoroControllerMP04_Agent);
+                var agentObj = workspace.AddObjectAsTemplate(channelObj, agentTemplate, agentTemplate);
+                Assert.Same(channelObj, agentObj.Parent());
+                var controller = workspace.Controllers().Single();
+                Assert.Equal((int)ObjectConsts.MelnoroControllerMP04, controller.Object.Definition.ID);
+                Assert.Same(controller, workspace.ControllerByObject(agentObj));
+                Assert.Equal((int)ObjectConsts.OutsideDevices, controller.Object.Parent().Definition.ID);
+
+                // A device on the controller's RS-485 port
+                var iface = controller.Interfaces().OfType<InterfaceRS485>().First();
+                var deviceTemplate = space.AddObject(templates, ObjectConsts.DeviceIU);
+                deviceTemplate.Set(PropertyType.TemplateCsv, "SET4TM03");
+                var deviceObj = workspace.AddObjectAsTemplate(controller.Object, deviceTemplate, deviceTemplate, iface);
+                Assert.Equal((int)ObjectConsts.DeviceIU, deviceObj.Definition.ID);
+                var agentDevice = iface.Agents().Single();
+                Assert.Same(deviceObj, agentDevice.Device.Object);
+                Assert.IsType<Melnoro.Model.KP.Task.Meter>(agentDevice.Device);
+                // The device is made as its template (ExtensionsModel.DeviceAsTemplate)
+                Assert.Equal("SET4TM03", deviceObj.Get(PropertyType.TemplateCsv, string.Empty));
+                Assert.Same(controller, workspace.ControllerByObject(agentDevice.Object));
+
+                // Rename
+                controller.Name = "КП Северная";
+                Assert.Equal("КП Северная", controller.Object.Name);
+
+                // Delete the device, then the controller (the nodes the tree shows: their agents)
+                workspace.RemoveObject(agentDevice.Object);
+                Assert.Empty(iface.Agents());
+                Assert.Null(deviceObj.Parent());
+                Assert.Null(workspace.ModelByObject(deviceObj));
+                var controllerObj = controller.Object;
+                workspace.RemoveObject(agentObj);
+                Assert.Null(controllerObj.Parent());
+                Assert.Null(workspace.ModelByObject(controllerObj));
+                Assert.Empty(workspace.Controllers());
+                Assert.Empty(channelObj.Links);
+                storage.Close();
+            }
+        }
+    }
+}
