@@ -110,7 +110,7 @@ namespace Melnoro.Channel
             }
             else
             {
-                _ftpClient.BeginConnect(
+                BeginConnect(
                     ar =>
                     {
                         // The context travels through AsyncState rather than being captured, so
@@ -120,7 +120,7 @@ namespace Melnoro.Channel
                         {
                             // EndConnect rethrows any connect error. Such an error skips the
                             // download and is reported as Failed with the exception.
-                            _ftpClient.EndConnect(ar);
+                            EndConnect(ar);
                             GetFile(callback, innerContext);
                         }
                         catch (Exception e)
@@ -154,13 +154,13 @@ namespace Melnoro.Channel
             }
             else
             {
-                _ftpClient.BeginConnect(
+                BeginConnect(
                     ar =>
                     {
                         var innerContext = (FileContext)ar.AsyncState;
                         try
                         {
-                            _ftpClient.EndConnect(ar);
+                            EndConnect(ar);
                             RemoveFile(callback, innerContext);
                         }
                         catch (Exception e)
@@ -194,13 +194,13 @@ namespace Melnoro.Channel
             }
             else
             {
-                _ftpClient.BeginConnect(
+                BeginConnect(
                     ar =>
                     {
                         var innerContext = (PutFileContext)ar.AsyncState;
                         try
                         {
-                            _ftpClient.EndConnect(ar);
+                            EndConnect(ar);
                             PutFile(callback, innerContext);
                         }
                         catch (Exception e)
@@ -215,6 +215,13 @@ namespace Melnoro.Channel
                     context);
             }
         }
+
+        // FluentFTP 33 has no BeginConnect/EndConnect: the connect runs on a task, which is the IAsyncResult
+        // (AsyncState is the state given) that the callback gets; EndConnect rethrows the connect error.
+        private void BeginConnect(AsyncCallback callback, object state) =>
+            System.Threading.Tasks.Task.Factory.StartNew(s => _ftpClient.Connect(), state).ContinueWith(t => callback(t));
+
+        private static void EndConnect(IAsyncResult ar) => ((System.Threading.Tasks.Task)ar).GetAwaiter().GetResult();
 
         #region IFtp Members
 

@@ -183,7 +183,9 @@ namespace Melnoro.Channel.Direct
         /// </summary>
         public void Cancel()
         {
-            this._cancellationTokenSource?.Cancel();
+            // under the queue guard: the worker disposes the source in OnStopProcessing
+            lock (this._commandsQueueGuard)
+                this._cancellationTokenSource?.Cancel();
         }
 
         /// <summary>
@@ -284,6 +286,8 @@ namespace Melnoro.Channel.Direct
         /// </summary>
         private void OnStopProcessing()
         {
+            lock (this._commandsQueueGuard)
+            {
             this._commandExecutor = null;
             this._tcpSocket?.Close();
             this._tcpSocket = null;
@@ -291,6 +295,7 @@ namespace Melnoro.Channel.Direct
 
             this._cancellationTokenSource?.Dispose();
             this._cancellationTokenSource = null;
+            }
         }
 
         /// <summary>

@@ -48,11 +48,13 @@ namespace Melnoro.Tests.Protocols
             Assert.Contains("4.25", result.Context.Answer);
         }
 
-        [Fact]
-        public void FilesArePutFetchedAndRemovedOverFtp()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void FilesArePutFetchedAndRemovedOverFtp(bool queue)
         {
             int port = _controller.StartFtp(0, "root", "pw");
-            var ftp = new QueueFtp();
+            IFtp ftp = queue ? (IFtp)new QueueFtp() : new Ftp();
             ftp.SetUp("127.0.0.1", port, "root", "pw", 5000);
             var data = Enumerable.Range(0, 70000).Select(i => (byte)(i % 251)).ToArray();
 
@@ -85,7 +87,7 @@ namespace Melnoro.Tests.Protocols
             Assert.True(rmDone.Wait(20000));
             Assert.True(OperationState.Done == removed.State, removed.Error?.ToString());
             Assert.False(File.Exists(Path.Combine(_dir, "etc", "cfg", "setup.bin")));
-            ftp.FtpClient.Disconnect();
+            if (ftp is QueueFtp q) q.FtpClient.Disconnect(); else ftp.Dispose();
         }
 
 
