@@ -23,5 +23,10 @@ namespace OPCBase
         public DateTime OldTimestamp { get; private set; }
 
         public short OldQuality { get; private set; }
+
+        public object NewValue
+        {
+            get { return Property.Value; }
+        }
     }
 }

@@ -56,7 +56,7 @@ namespace Melnoro.Channel.Direct.IEC.Operations
             while ((fileContent == null || fileContent.Length <= 1) && longWaitResultTimeout > 0)
             {
                 sw.Restart();
-                Thread.Sleep(1000);
+                System.Threading.Thread.Sleep(1000);
 
                 fileContent = new FileOperations(_channel, _operationId, _device, (int)FileNumbers.SystemCommandResultFileNumber, null)
                     .ReceiveFile(null, (int)longWaitResultTimeout);
