@@ -680,47 +680,48 @@ namespace Melnoro.IecLibrary
                     case PVType.Float:
                         SetpointCommandFloat setpointCommandFloat =
                             new SetpointCommandFloat(address, (float) value);
-                        _currentMaster.SendControlCommand(CauseOfTransmission.ACTIVATION, _addr, setpointCommandFloat);
                         _last_param = setpointCommandFloat;
+                        _currentMaster.SendControlCommand(CauseOfTransmission.ACTIVATION, _addr, setpointCommandFloat);
                         break;
                     case PVType.UInt16:
                         // The unsigned value is reinterpreted bit for bit as a signed scaled
                         // value, e.g. 65535 is sent as -1.
                         SetpointCommand setpointCommandUInt16 =
                             new SetpointCommand(address, new ScaledValue((short) (ushort) value));
-                        _currentMaster.SendControlCommand(CauseOfTransmission.ACTIVATION, _addr, setpointCommandUInt16);
                         _last_param = setpointCommandUInt16;
+                        _currentMaster.SendControlCommand(CauseOfTransmission.ACTIVATION, _addr, setpointCommandUInt16);
                         break;
                     case PVType.Int16:
                         SetpointCommand setpointCommand =
                             new SetpointCommand(address, new ScaledValue((short) value));
-                        _currentMaster.SendControlCommand(CauseOfTransmission.ACTIVATION, _addr, setpointCommand);
                         _last_param = setpointCommand;
+                        _currentMaster.SendControlCommand(CauseOfTransmission.ACTIVATION, _addr, setpointCommand);
                         break;
                     case PVType.UInt32:
                         Bitstring32Command bitstring32 = new Bitstring32Command(address, (uint) value);
-                        _currentMaster.SendControlCommand(CauseOfTransmission.ACTIVATION, _addr, bitstring32);
                         _last_param = bitstring32;
+                        _currentMaster.SendControlCommand(CauseOfTransmission.ACTIVATION, _addr, bitstring32);
                         break;
                     case PVType.Int32:
                         Bitstring32Command bitstring32Int =
                             new Bitstring32Command(address, (uint) (int) value);
-                        _currentMaster.SendControlCommand(CauseOfTransmission.ACTIVATION, _addr, bitstring32Int);
                         _last_param = bitstring32Int;
+                        _currentMaster.SendControlCommand(CauseOfTransmission.ACTIVATION, _addr, bitstring32Int);
                         break;
                     case PVType.Bool:
                         // Sent as a single command with select off and qualifier 0, i.e. direct
                         // execute.
                         SingleCommand singleCommand = new SingleCommand(address, (bool) value, false, 0);
-                        _currentMaster.SendControlCommand(CauseOfTransmission.ACTIVATION, _addr, singleCommand);
                         _last_param = singleCommand;
+                        _currentMaster.SendControlCommand(CauseOfTransmission.ACTIVATION, _addr, singleCommand);
                         break;
                     default:
                         return false;
                 }
 
                 // Waits for a positive confirmation with the same type and address; a negative
-                // confirmation sets _param_write_fail.
+                // confirmation sets _param_write_fail. The command is recorded before it is sent, so
+                // a confirmation that comes at once is not missed.
                 while (_last_param != null && !_param_writed)
                 {
                     _cancellationToken.ThrowIfCancellationRequested();

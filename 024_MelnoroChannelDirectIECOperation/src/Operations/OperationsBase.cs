@@ -15,7 +15,7 @@ namespace Melnoro.Channel.Direct.IEC.Operations
         protected BaseValneviaDrvChannel _channel;
         protected IObject _device;
         protected int _operationId;
-        private AutoResetEvent _callbackEvent;
+        private AutoResetEvent _callbackEvent = new AutoResetEvent(false);
         private readonly object _guard = new object();
 
         public OperationsBase(BaseValneviaDrvChannel channel, int operationId, IObject device, Action<OperationStateChangedArgs> callback)
@@ -29,11 +29,12 @@ namespace Melnoro.Channel.Direct.IEC.Operations
         /// <summary>
         /// The wait ends on a result signal, on cancel if one is given, or on timeout, and the
         /// outcome is not reported. Callers judge success from the state the handlers left behind.
-        /// The event is disposed and nulled afterwards, so a late RaiseCallbackEvent does nothing.
+        /// The event is made with the operation, so a result signalled before the wait begins is
+        /// kept. It is disposed and nulled afterwards, so a late RaiseCallbackEvent does nothing.
         /// </summary>
         protected void WaitCallback(AutoResetEvent cancel, int millisecondsTimeoutWaitResult)
         {
-            using (_callbackEvent = new AutoResetEvent(false))
+            using (_callbackEvent)
             {
                 var waitEvents = new List<AutoResetEvent>();
                 waitEvents.Add(_callbackEvent);
@@ -47,7 +48,7 @@ namespace Melnoro.Channel.Direct.IEC.Operations
         }
 
         /// <summary>
-        /// Does nothing when no blocking wait is active, as in the async-only calls.
+        /// Does nothing once a blocking wait has ended.
         /// </summary>
         protected void RaiseCallbackEvent()
         {

@@ -61,8 +61,8 @@ namespace Melnoro.Channel.Direct.IEC.Operations
             SetSendCommandProc(false, _tuObject);
             IProperty valueProperty = _channel.SetPropertyToObject(_tuObject, 1679, state);
             _statusTuProperty = _tuObject.PropertyByID((int)OpcPropertyId.ParameterWriteStatusPropertyId);
-            _channel.SetProperties(valueProperty);
             _statusTuProperty.Changed += OnTuCommandSended;
+            _channel.SetProperties(valueProperty);
         }
 
         public void SendSelectTUCommandAsync(int state)

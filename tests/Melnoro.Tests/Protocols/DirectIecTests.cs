@@ -39,15 +39,16 @@ namespace Melnoro.Tests.Protocols
         {
             _driver.Dispose();
             _controller.Stop();
+            _closed.Dispose();
         }
 
-        private static int ClosedPort()
+        // a port bound but not listening: connects are refused and no other server can take it meanwhile
+        private readonly Socket _closed = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+
+        private int ClosedPort()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
+            if (!_closed.IsBound) _closed.Bind(new IPEndPoint(IPAddress.Loopback, 0));
+            return ((IPEndPoint)_closed.LocalEndPoint).Port;
         }
 
         [Fact]
