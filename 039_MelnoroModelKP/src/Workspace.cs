@@ -811,7 +811,7 @@ namespace Melnoro.Model.KP
                 if (channel != null)
                 {
                     // Filtering by IOA is on for every server type except Slave.
-                    channel.FilteredIoaIntoChannel.Set(channel.TypeServer != ProtTypeServer.Slave);
+                    channel.FilteredIoaIntoChannel.Set(channel.TypeServer != TypeServer.Slave);
                 }
             }
 
@@ -1711,7 +1711,7 @@ namespace Melnoro.Model.KP
             }
             if (model != null)
             {
-                controller.InitAddressAgent(model);
+                controller.InitAddressAgent(model, true);
 
                 Meter meter = model.Device as Meter;
                 if (meter != null && meter.SupportIU == true)
