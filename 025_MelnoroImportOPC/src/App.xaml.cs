@@ -4,7 +4,6 @@ using NLog.Targets;
 using Melnoro.Import.OPC.Model;
 using Melnoro.Import.OPC.Model.Merging;
 using Melnoro.Import.OPC.Properties;
-using Melnoro.Model.DAS;
 using Melnoro.Model.KP;
 using GalaSoft.MvvmLight.Threading;
 using Melnoro.Import.OPC.View;
