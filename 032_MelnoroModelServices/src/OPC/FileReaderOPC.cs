@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Grid;
-using Grid.Interfaces;
 using CommonServiceLocator;
 using NLog;
 using Melnoro.CfgFiles.Common;
