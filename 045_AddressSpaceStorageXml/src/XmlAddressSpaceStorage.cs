@@ -984,20 +984,71 @@ namespace AddressSpaceStorage.Xml
 
 		public IEnumerable<LinkObjectFullInfo> GetLinks(IEnumerable<int> fromObjectIds, IEnumerable<Relation> relations)
 		{
-			// Работаем только в расчетном ключе.
-			throw new NotImplementedException();
+			try
+			{
+				_sync.EnterReadLock();
+
+				var result = new List<LinkObjectFullInfo>();
+				foreach (var fromObjectId in fromObjectIds)
+				{
+					ObjectStub fromObject;
+					if (!_objects.TryGetValue(fromObjectId, out fromObject))
+						continue;
+					result.AddRange(fromObject.Links.Where(ls => relations == null || relations.Contains(ls.Relation))
+						.Select(ls => new LinkObjectFullInfo { LinkId = ls.Id, Coef = ls.K, FromId = fromObjectId, ObjectId = ls.ToId, Relation = ls.Relation, TimeInstall = ls.TimeInstall }));
+				}
+				return result;
+			}
+			finally
+			{
+				_sync.ExitReadLock();
+			}
 		}
 
 		public IEnumerable<ObjectProperty> GetProperties(IEnumerable<int> objectsIds)
 		{
-			// Работаем только в расчетном ключе.
-			throw new NotImplementedException();
+			try
+			{
+				_sync.EnterReadLock();
+
+				var result = new List<ObjectProperty>();
+				foreach (var objectId in objectsIds)
+				{
+					ObjectStub objInfo;
+					if (!_objects.TryGetValue(objectId, out objInfo))
+						continue;
+					result.AddRange(objInfo.Properties.Select(ps => ps.ToPropertyBase()).Select(pb => new ObjectProperty { Id = pb.Id, OwnerId = objectId, DefinitionId = pb.DefinitionId, Value = pb.Value, Quality = pb.Quality, Timestamp = pb.Timestamp }));
+				}
+				return result;
+			}
+			finally
+			{
+				_sync.ExitReadLock();
+			}
 		}
 
 		public IEnumerable<LinkObjectFullInfo> GetLinksTo(IEnumerable<int> toObjectIds, IEnumerable<Relation> relations)
 		{
-			// Работаем только в расчетном ключе.
-			throw new NotImplementedException();
+			try
+			{
+				_sync.EnterReadLock();
+
+				var result = new List<LinkObjectFullInfo>();
+				foreach (var toObjectId in toObjectIds)
+				{
+					ObjectStub toObject;
+					if (!_objects.TryGetValue(toObjectId, out toObject))
+						continue;
+					// FromId - объект, по которому получена связь, ObjectId - другой её конец (как в GetLinksTo(int)).
+					result.AddRange(toObject.IncomingLinks.Where(ils => relations == null || relations.Contains(ils.Relation))
+						.Select(ils => new LinkObjectFullInfo { LinkId = ils.Id, Coef = ils.K, FromId = toObjectId, ObjectId = ils.FromId, Relation = ils.Relation, TimeInstall = ils.TimeInstall }));
+				}
+				return result;
+			}
+			finally
+			{
+				_sync.ExitReadLock();
+			}
 		}
 	}
 }

@@ -61,5 +61,35 @@ namespace Melnoro.Tests.Dictionaries
                 storage2.Close();
             }
         }
+
+        [Fact]
+        public void AStoredSpacePreloadedThroughTheBulkReadsNavigatesAsStored()
+        {
+            using (var shipped = new ShippedDictionary())
+            {
+                var dictionary = new DictionaryMelnoro { ConnectionString = shipped.ConnectionString };
+                dictionary.Load();
+                var xml = Path.Combine(shipped.Folder, "AddressSpaceNG.xml");
+                var space = Open(dictionary, xml, out var storage);
+                var root = space.AddObject(null, ObjectConsts.MelnoroRoot);
+                var channel = root.Links.Single(l => l.To.Definition.ID == (int)ObjectConsts.MelnoroDirectConnect).To;
+                var devices = root.Links.Single(l => l.To.Definition.ID == (int)ObjectConsts.OutsideDevices).To;
+                var agent = space.AddObject(channel, ObjectConsts.MelnoroControllerMP04_Agent);
+                var controller = space.AddObject(devices, ObjectConsts.MelnoroControllerMP04);
+                space.AddLink(agent, controller, Relation.Attach);
+                controller.Set(PropertyType.IPAddress, "127.0.0.3");
+                storage.Close();
+
+                var loaded = Open(dictionary, xml, out var storage2);
+                loaded.LoadToCache(loaded.Roots);
+                var controller2 = loaded.ObjectById(controller.Id);
+                Assert.Equal("127.0.0.3", controller2.Get(PropertyType.IPAddress, string.Empty));
+                Assert.Equal(new[] { agent.Id, devices.Id }.OrderBy(i => i), controller2.IncomingLinks.Select(l => l.From.Id).OrderBy(i => i));
+                Assert.Equal(Relation.Attach, controller2.IncomingLinks.Single(l => l.From.Id == agent.Id).Relation);
+                Assert.Equal(controller.Id, loaded.ObjectById(agent.Id).Links.Single().To.Id);
+                loaded.ClearPreloadCache();
+                storage2.Close();
+            }
+        }
     }
 }
