@@ -2281,7 +2281,8 @@ INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [I
   (210012, 'Вход ТИТ', 5019, 31024, 'Вход ТИТ', NULL, 'Вход ТИТ', 5, NULL, NULL, NULL),
   (210013, 'Выход ТУ', 5019, 31025, 'Выход ТУ', NULL, 'Выход ТУ', 5, NULL, NULL, NULL),
   (210021, 'ИУ', 13, 0, 'ИУ', NULL, 'ИУ', NULL, NULL, NULL, NULL),
-  (3000033, 'Устройство ИУ', 1, 0, 'Устройство ИУ', NULL, 'Устройство ИУ', NULL, NULL, NULL, NULL);
+  (3000033, 'Устройство ИУ', 1, 0, 'Устройство ИУ', NULL, 'Устройство ИУ', NULL, NULL, NULL, NULL),
+  (3000049, 'Логический канал', 0, 0, 'Логический канал', NULL, 'Логический канал (расчёт по формуле)', NULL, NULL, NULL, NULL);
 
 INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
   (13001, 2000001),
@@ -2308,7 +2309,8 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (17, 1787, 8),
   (18, 1834, 3),
   (19, 56, 8),
-  (20, 3142, 8);
+  (20, 3142, 8),
+  (21, 3159, 100);
 
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (1, 200000, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, 2641, NULL),
@@ -2358,7 +2360,9 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (45, 3000033, 4, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (46, 3000033, 8, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (47, 3000033, 3, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (48, 3000033, 6, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (48, 3000033, 6, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (49, 3000049, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (50, 3000049, 21, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
 -- Relations: OwnerID holds ParentID. RelType: 0 Contains, 1 Joint (created with the owner, MinNum of them), 3 Attach (agent to its device).
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES

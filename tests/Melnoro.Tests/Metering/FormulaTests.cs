@@ -84,5 +84,27 @@ namespace Melnoro.Tests.Metering
             // last() with a wrong argument is refused.
             Assert.ThrowsAny<Exception>(() => new FollowingMetering("last(1, channels)", parameters, storage, "UTC"));
         }
+            [Fact]
+        public void TheFactoryMakesTheCalculatorOfAFormulaObject()
+        {
+            using (var shipped = new Melnoro.Tests.Dictionaries.ShippedDictionary())
+            {
+                var dictionary = new Grid.Dictionary(shipped.ConnectionString);
+                dictionary.Load();
+                var space = new AddressSpaceInMemory(dictionary);
+                var channel = space.CreateObjectInstance(dictionary.GetObjectByID((int)ObjectConsts.LogicalChannel));
+                channel.Set(PropertyType.ConditionFormula, "Round(Pow(2, 10) / 3, 2)");
+                var factory = new SoldeVex.ASExtention.CalculatorsFactory(space, new Storage(), "UTC");
+
+                Assert.Equal(341.33, Convert.ToDouble(factory.CreateCalculator(channel).Calculate(new Dictionary<string, object>())));
+                using (var metering = new FollowingMetering(channel, factory))
+                    Assert.Equal(341.33, Convert.ToDouble(metering.Value));
+
+                // Without a formula there is no calculator.
+                channel.Set(PropertyType.ConditionFormula, string.Empty);
+                Assert.Equal("Формула не задана", Assert.ThrowsAny<Exception>(() => factory.CreateCalculator(channel)).Message);
+                Assert.Equal("Не определен объект-формула", Assert.ThrowsAny<Exception>(() => factory.CreateCalculator(null)).Message);
+            }
+        }
     }
 }
