@@ -16,6 +16,8 @@ using Melnoro.IKPBasis.KP;
 
 namespace Melnoro.UDPclient
 {
+    using Thread = System.Threading.Thread;
+
     public class KPUDPService
     {
         public EventHandler<BytesTransferedArgs> BytesTransfered;
@@ -621,7 +623,7 @@ namespace Melnoro.UDPclient
                     var repliesInLoop = GetReplies(mac, reply => ((int)reply.indx == (package.Key + 1)));
                     if (repliesInLoop.Any())
                     {
-                        byte[] data = repliesInLoop[0].data.Take(repliesInLoop[0].dlen).Reverse().Take(repliesInLoop[0].dlen - sizeof(Int32)).ToArray().Reverse().ToArray();
+                        byte[] data = repliesInLoop[0].data.Take(repliesInLoop[0].dlen).Reverse().Take(repliesInLoop[0].dlen - sizeof(Int32)).Reverse().ToArray();
                         bw.Seek(package.Value, SeekOrigin.Begin);
                         bw.Write(data);
                         lostPackages.Remove(package.Key);

@@ -64,7 +64,8 @@ namespace Melnoro.UDPclient
             this.cmd_type = 0;
             this.dlen = 0;
             this.CRC = 0;
-            this.ipaddress = IPAddress.Broadcast;
+            // The broadcast address comes from the settings, so a run can point the search at 127.0.0.1.
+            this.ipaddress = IPAddress.Parse(global::Melnoro.Model.Properties.Settings.Default.UdpBroadcastAddress);
         }
 
         #region  

@@ -16,6 +16,10 @@ namespace Melnoro.UDPclient {
         private readonly Dictionary<NetworkInterface, UdpClient> _facedClients;
         private static IDictionary<string, UdpClient> _udpClients;
         private const int DEF_PORT = 4800;
+        /// <summary>
+        /// Длина MAC-адреса в байтах
+        /// </summary>
+        public const int ETHER_ADDR_LEN = 6;
         public bool IsConnected { get; private set; }
         public event EventHandler<UDPDataRecievedArgs> DataRecieved;
         /// <summary>

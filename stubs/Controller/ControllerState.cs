@@ -1,5 +1,6 @@
 // Stand-in for a telemechanics controller (KP): what the controller keeps: its parameters by IOA, its clock, its
-// files by number, the TU states, the last authorisation, all set from what it is sent.
+// files by number, the TU states, the last authorisation, its network interfaces (MAC, address) and routes, all set
+// from what it is sent.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -23,6 +24,16 @@ namespace Controller
 
         /// <summary>The controller's file system (FTP and Telnet work in it).</summary>
         public string Directory { get; }
+
+        /// <summary>The MACs of its three network interfaces en1..en3 (locally administered).</summary>
+        public byte[][] Macs { get; } = Enumerable.Range(1, 3).Select(i => new byte[] { 0x02, 0, 0, 0, 0x48, (byte)i }).ToArray();
+
+        /// <summary>The IPv4 address and mask of each interface (set by ifconfig), empty when none.</summary>
+        public string[] Addresses { get; } = { "127.0.0.1", string.Empty, string.Empty };
+        public string[] Masks { get; } = { "255.0.0.0", string.Empty, string.Empty };
+
+        /// <summary>The routes added ("SELF GATEWAY"), in order.</summary>
+        public List<string> Routes { get; } = new List<string>();
 
         public byte[] LastPassword { get; private set; }
         public int Restarts { get; private set; }
@@ -92,6 +103,43 @@ namespace Controller
                 case "cat":
                     var path = Path.Combine(Directory, arg.TrimStart('/'));
                     return File.Exists(path) ? File.ReadAllText(path) : "cat: " + arg + ": No such file or directory\n";
+                case "route":
+                    // route add|delete SELF GATEWAY
+                    var route = arg.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                    if (route.Length != 3) return "route: bad arguments\n";
+                    lock (_lock)
+                    {
+                        if (route[0] == "add") Routes.Add(route[1] + " " + route[2]);
+                        else Routes.Remove(route[1] + " " + route[2]);
+                    }
+                    return string.Empty;
+                case "ifconfig":
+                    // ifconfig enN ADDRESS netmask MASK
+                    var conf = arg.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                    int n;
+                    if (conf.Length != 4 || !conf[0].StartsWith("en") || !int.TryParse(conf[0].Substring(2), out n) || n < 1 || n > 3)
+                        return "ifconfig: bad arguments\n";
+                    lock (_lock)
+                    {
+                        Addresses[n - 1] = conf[1];
+                        Masks[n - 1] = conf[3];
+                    }
+                    return string.Empty;
+                case "netstat":
+                    // netstat -ni: a link line (MAC) and an address line per interface
+                    var net = new System.Text.StringBuilder("Name  Mtu   Network       Address            Ipkts Ierrs Opkts Oerrs Coll\n");
+                    lock (_lock)
+                        for (int i = 0; i < Macs.Length; i++)
+                        {
+                            net.AppendFormat("en{0}  1500  <Link#{0}>  {1}  0 0 0 0 0\n", i + 1, string.Join(":", Macs[i].Select(b => b.ToString("x2"))));
+                            if (Addresses[i].Length > 0)
+                                net.AppendFormat("en{0}  1500  {1}  {2}  0 0 0 0 0\n", i + 1, Addresses[i].Substring(0, Addresses[i].LastIndexOf('.')), Addresses[i]);
+                        }
+                    return net.ToString();
+                case "/TM/melnoro":
+                    // the controller's description (INI, section [Main]), kept as melnoro.ini in its file system
+                    var description = Path.Combine(Directory, "melnoro.ini");
+                    return File.Exists(description) ? File.ReadAllText(description) : "melnoro: no description\n";
                 default: return "sh: " + parts[0] + ": not found\n";
             }
         }

@@ -1,5 +1,5 @@
 // Stand-in for a telemechanics controller (KP): starts the servers named by the arguments, all on 127.0.0.1.
-//   ControllerStandIn.exe --iec104 2404 [--ca 1] [--ftp 2121] [--telnet 2323] [--dir PATH] [--user root] [--password PW] [--linux 1]
+//   ControllerStandIn.exe --iec104 2404 [--ca 1] [--ftp 2121] [--telnet 2323] [--udp 4800] [--dir PATH] [--user root] [--password PW] [--linux 1]
 // Every server is optional; a port of 0 takes a free one. The ports taken are printed, one line each.
 using System;
 using System.Collections.Generic;
@@ -25,6 +25,8 @@ namespace Controller
             if (opts.TryGetValue("telnet", out var ptel))
                 Console.WriteLine("telnet " + stand.StartTelnet(int.Parse(ptel), opts.TryGetValue("user", out var tu) ? tu : "root", opts.TryGetValue("password", out var tpw) ? tpw : "",
                     opts.TryGetValue("linux", out var lx) && lx == "1"));
+            if (opts.TryGetValue("udp", out var pudp))
+                Console.WriteLine("udp " + stand.StartUdp(int.Parse(pudp)));
             Console.WriteLine("ready");
             Console.Out.Flush();
             // Runs until stdin closes or a line "quit" comes.
@@ -67,6 +69,17 @@ namespace Controller
         {
             var s = new TelnetServer(State, user, password, linux);
             _servers.Add(s);
+            return s.Start(port);
+        }
+
+        /// <summary>Command lines the UDP service received, in order.</summary>
+        public System.Collections.Concurrent.ConcurrentQueue<string> UdpReceived { get; private set; }
+
+        public int StartUdp(int port)
+        {
+            var s = new UdpServer(State);
+            _servers.Add(s);
+            UdpReceived = s.Received;
             return s.Start(port);
         }
 

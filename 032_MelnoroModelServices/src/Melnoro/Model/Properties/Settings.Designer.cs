@@ -69,5 +69,17 @@ namespace Melnoro.Model.Properties {
                 this["DiagnosticServiceFilePath"] = value;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("255.255.255.255")]
+        public string UdpBroadcastAddress {
+            get {
+                return ((string)(this["UdpBroadcastAddress"]));
+            }
+            set {
+                this["UdpBroadcastAddress"] = value;
+            }
+        }
     }
 }
