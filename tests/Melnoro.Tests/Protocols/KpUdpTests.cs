@@ -46,7 +46,8 @@ namespace Melnoro.Tests.Protocols
             Assert.Equal("КП Север", kp.Name);
             Assert.Equal(7, kp.UID);
             Assert.Contains("127.0.0.1", kp.ParamIP[0].NetIPs);
-            // the routes to the gateways are added for the search and taken away after it
+            // the routes to the gateways are added for the search and taken away after it (sent without waiting)
+            for (int i = 0; i < 100 && _controller.UdpReceived.Count(l => l.StartsWith("route ")) < 10; i++) System.Threading.Thread.Sleep(20);
             Assert.Equal(10, _controller.UdpReceived.Count(l => l.StartsWith("route ")));
             Assert.Empty(_controller.State.Routes);
         }
