@@ -33,7 +33,7 @@ namespace Melnoro.Model.KP.Channels
                 // Relations are searched in definition order and the first match wins, so a
                 // protocol offered by two ports always lands on the earlier one.
                 rel = comRel.Object.FirstRelation(
-                    def => def.GetPropStatic(PropertyType.PROP_CompPortType, ProtocolChannelQnx.Unknown) == protocol);
+                    def => def.GetPropStatic(PropertyType.TypeChannel, ProtocolChannelQnx.Unknown) == protocol);
                 if (rel != null)
                     break;
             }
@@ -58,7 +58,7 @@ namespace Melnoro.Model.KP.Channels
             foreach (IObjectRelation comRel in comRelations)
             {
                 rel = comRel.Object.FirstRelation(
-                    def => def.GetPropStatic(PropertyType.PROP_CompPortType, ProtocolChannelCommon.Unknown) == protocol);
+                    def => def.GetPropStatic(PropertyType.TypeChannel, ProtocolChannelCommon.Unknown) == protocol);
                 if (rel != null)
                     break;
             }
@@ -75,7 +75,7 @@ namespace Melnoro.Model.KP.Channels
         private static IObjectBase CreateChannelPUByType(IRightLogic logic, IObjectBase agentServer, ProtocolChannelQnx protocol)
         {
             IObjectRelation rel = agentServer?.FirstRelation(
-               def => def.GetPropStatic(PropertyType.PROP_CompPortType, ProtocolChannelQnx.Unknown) == protocol);
+               def => def.GetPropStatic(PropertyType.TypeChannel, ProtocolChannelQnx.Unknown) == protocol);
             if (rel != null)
             {
                 IObjectBase child = agentServer.Child(o => o.Definition == rel.Object);
@@ -87,7 +87,7 @@ namespace Melnoro.Model.KP.Channels
         private static IObjectBase CreateChannelPUByType(IRightLogic logic, IObjectBase agentServer, ProtocolChannelCommon protocol)
         {
             IObjectRelation rel = agentServer?.FirstRelation(
-                def => def.GetPropStatic(PropertyType.PROP_CompPortType, ProtocolChannelCommon.Unknown) == protocol);
+                def => def.GetPropStatic(PropertyType.TypeChannel, ProtocolChannelCommon.Unknown) == protocol);
             if (rel != null)
             {
                 IObjectBase child = agentServer.Child(o => o.Definition == rel.Object);
@@ -102,7 +102,7 @@ namespace Melnoro.Model.KP.Channels
         /// </summary>
         internal static IObjectBase ChangeTypeChannel(IRightLogic logic, IObjectBase channel, ProtocolChannelCommon protocol)
         {
-            if (channel.GetPropStatic(PropertyType.PROP_CompPortType, protocol) == protocol)
+            if (channel.GetPropStatic(PropertyType.TypeChannel, protocol) == protocol)
                 return channel;
             IObjectBase newChannel = CreateChannelPUByType(logic, channel.Parent(), protocol);
             if (newChannel != null && newChannel != channel)
