@@ -3,7 +3,10 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using AddressSpaceStorage.Xml;
+using CommonServiceLocator;
+using GalaSoft.MvvmLight.Ioc;
 using Grid;
+using Grid.Logic;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Channels;
@@ -13,6 +16,7 @@ using Xunit;
 
 namespace Melnoro.Tests.ModelKP
 {
+    [Collection("SimpleIoc")]
     public class ChannelsAgentsTests
     {
         private const int Center = 239800, CenterAgent = 239801, Channel104 = 239811, Channel101 = 239812, ChannelOM = 239813, ChannelOverLan = 239814;
@@ -23,6 +27,7 @@ namespace Melnoro.Tests.ModelKP
             Tuple.Create(PropertyType.Prop_Interface, "0"),
             Tuple.Create(PropertyType.PROP_Number, "-1"), Tuple.Create(PropertyType.TYPE_PU, "24"),
             Tuple.Create(PropertyType.ASDU, "1"), Tuple.Create(PropertyType.PROP_TimeoutT2ForACK, "10"),
+            Tuple.Create(PropertyType.ModemType, "0"), Tuple.Create(PropertyType.Task, "1"),
         };
 
         /// <summary>
@@ -86,8 +91,14 @@ INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
                 var logic = new RightLogic.RightLogic();
                 logic.Init(space);
                 var root = space.AddObject(null, ObjectConsts.MelnoroRoot);
+                // Registered as ViewModelLocator registers them: the model finds its workspace through the locator.
+                SimpleIoc.Default.Reset();
+                ServiceLocator.SetLocatorProvider(() => SimpleIoc.Default);
+                SimpleIoc.Default.Register<IAddressSpace>(() => space);
+                SimpleIoc.Default.Register<IRightLogic>(() => logic);
                 var workspace = new Workspace(space, root, logic, shipped.Folder);
                 workspace.Refresh(false);
+                SimpleIoc.Default.Register(() => workspace);
                 var direct = root.Links.Single(l => l.To.Definition.ID == (int)ObjectConsts.MelnoroDirectConnect).To;
                 logic.AddObject(direct, dictionary.GetObjectByID((int)ObjectConsts.MelnoroControllerMP04), 1);
                 workspace.Refresh(false);
@@ -108,7 +119,23 @@ INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
                 // Both channels are registered with the controller.
                 Assert.Same(onLan, controller.ChannelByObject(onLan.Object));
                 Assert.Same(onRs485, controller.ChannelByObject(onRs485.Object));
+
+                // Moving the serial centre to the LAN port changes its channel to OM over LAN: a new channel object
+                // of that protocol takes the old one's name and section, and the old one is removed.
+                var centreAgent = Assert.IsType<AgentServer>(rs485.Agents().Single());
+                onRs485.Name = "Центр Восток";
+                int section = onRs485.NumberSection;
+                var oldChannel = onRs485.Object;
+                centreAgent.SelectInterface = lan.SelectInterface;
+                var moved = Assert.IsType<ChannelPU_OM>(centreAgent.Channel);
+                Assert.Equal(ChannelOverLan, moved.Object.Definition.ID);
+                Assert.Equal(ProtocolChannelCommon.MelnoroOverLAN, moved.TypeChannel);
+                Assert.Equal("Центр Восток", moved.Name);
+                Assert.Equal(section, moved.NumberSection);
+                Assert.Null(oldChannel.Parent());
+                Assert.Same(lan, centreAgent.Interface);
                 storage.Close();
+                SimpleIoc.Default.Reset();
             }
         }
     }
