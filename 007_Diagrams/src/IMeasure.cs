@@ -31,7 +31,14 @@ namespace Diagrams
 		I,
 		UaUbAngle,
 		UbUcAngle,
-		UcUaAngle
+		UcUaAngle,
+		Frequency,
+		UL1UL2,
+		UL2UL3,
+		UL3UL1,
+		FL1,
+		FL2,
+		FL3
 		
 	}
 }

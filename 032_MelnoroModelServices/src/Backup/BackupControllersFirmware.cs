@@ -8,7 +8,7 @@ namespace Melnoro.Model.Services.Backup
     using System.Text;
     using System.Text.RegularExpressions;
 
-    using ControllerCommands = Melnoro.Logic.KP.ControllerCommands;
+    using ControllerCommands = Melnoro.Model.Services.ControllerCommands;
     using DecodingCommands = Melnoro.Logic.KP.DecodingCommands;
     using Resources = Melnoro.Strings.Properties.Resources;
     using Melnoro.Model.KP;

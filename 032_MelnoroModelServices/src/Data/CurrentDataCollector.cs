@@ -28,7 +28,6 @@ using ExtensionsModel = Melnoro.Model.KP.ExtensionsModel;
 using ExtensionsAgent = Melnoro.Model.KP.ExtensionsAgent;
 using ExtensionsIoa = Melnoro.Model.KP.ExtensionsIoa;
 using ObjectBaseExtentions = Grid.ObjectBaseExtentions;
-using PropertyTypeExtensions = Melnoro.IKPBasis.IEC60870.PropertyTypeExtensions;
 using ConfigurationProjectExtensions = Melnoro.CfgFiles.Common.Extensions;
 using PermamentTemplates = Melnoro.Strings.PermamentTemplates;
 
@@ -903,7 +902,7 @@ namespace Melnoro.Model.Services.Data
 
             // _dataStub stands in when the result holds no file, so the empty check below treats a
             // missing file the same as an empty one.
-            var data = (byte[]) e.Command.ResultData.Get(PropertyTypeExtensions.CurrentDataFile, _dataStub);
+            var data = (byte[]) e.Command.ResultData.Get(PropertyType.C_PropType_Configuration_Data, _dataStub);
             if (data == null || !data.Any())
             {
                 Logger.Trace(string.Format(Melnoro.Strings.Properties.Resources.CurrentDataTemplate,

@@ -297,7 +297,7 @@ namespace Melnoro.Model.Services.Diagnostics
             ProblemType problemType, 
             IObjectBase affectedObject, 
             IObjectBase linkedObject, 
-            double limit) 
+            double limit = 0) 
             : base(scanner, controller, severity, problemType, affectedObject, linkedObject, null, null)
         {
             // The check runs after the base constructor, so the base has already been built with a

@@ -335,7 +335,7 @@ namespace Melnoro.Model.Services.Update
         /// Handles the utility-check output. On failure it moves on to the next utility name in
         /// VDIRFileNames. On success it continues to archive transfer with that utility's path.
         /// </summary>
-        private void CheckRunningAndInstalledUtilities(Object sender, ObjectCommandCompleteEventArgs args, int tryCount, byte[] systemTarContent, string deviceCode, string vdirFilePath)
+        private void CheckRunningAndInstalledUtilities(object sender, ObjectCommandCompleteEventArgs args, int tryCount, byte[] systemTarContent, string deviceCode, string vdirFilePath)
         {
             var checkMessage = "Проверка необходимых утилит для разметки диска";
             ScriptOutput = args.Command.ResultData.Get<string>(Grid.DataCommon.MsgOut, string.Empty);

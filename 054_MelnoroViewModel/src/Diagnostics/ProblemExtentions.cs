@@ -22,13 +22,13 @@ namespace Melnoro.ViewModel.Diagnostics
 
 			switch (problem.Type)
 			{
-				case ProblemType.NotSame:
+				case ProblemType.SameValues:
 					return SameValuesDescription(problem);
 
 				case ProblemType.WrongValue:
 					return WrongValueDescription(problem);
 
-				case ProblemType.ValueOutOfRange:
+				case ProblemType.OutOfRange:
 					return OutOfRangeDescription(problem);
 
 				case ProblemType.ValueMustBeSet:
@@ -37,19 +37,19 @@ namespace Melnoro.ViewModel.Diagnostics
 				case ProblemType.NoMainChannelForReserve:
 					return Resources.ProblemTypeNoMainChannelForReserve;
 
-				case ProblemType.NoChannelInObject:
+				case ProblemType.NoChannels:
 					return Resources.ProblemTypeNoChannels;
 
 				case ProblemType.WrongTypeInterface:
 					return Resources.ProblemTypeWrongTypeInterface;
 
-				case ProblemType.DeviceAmountLimit:
+				case ProblemType.ExceededTheNumberOfDevices:
 					return ExceededTheNumberOfDevicesDescription(problem);
 
-				case ProblemType.DeviceExtentionModulesLimit:
+				case ProblemType.ExceededTheNumberOfSubBlock:
 					return ExceededTheNumberOfSubBlockDescription(problem);
 
-				case ProblemType.ChildDeviceObjectsLimit:
+				case ProblemType.ExceededTheNumberDevicesOfType:
 					return ExceededTheNumberDevicesOfTypeDescription(problem);
 
 				case ProblemType.ValueIsTooShort:
@@ -58,19 +58,19 @@ namespace Melnoro.ViewModel.Diagnostics
 				case ProblemType.ValueIsTooLong:
 					return ValueIsTooLongDescription(problem);
 
-				case ProblemType.DevicesConflict:
+				case ProblemType.IncompatibleDevicesInInterfaces:
 					return Resources.IncompatibleDevicesInInterfaces;
 
-				case ProblemType.WrongRSInterface:
+				case ProblemType.TheСhannelShouldBeOnlyOneCommunicationCenter:
 					return Resources.TheСhannelShouldBeOnlyOneCommunicationCenter;
 
-				case ProblemType.WrongRSInterfaceMK63:
+				case ProblemType.TheСhannelShouldBeOnlyOneTypeDevice:
 					return Resources.TheСhannelShouldBeOnlyOneTypeDevice;
 
-				case ProblemType.WrongDTUConfigInputNotDefined:
+				case ProblemType.WrongDTUConfig:
 					return Resources.WrongDTUConfig;
 
-				case ProblemType.WrongDTUConfigInput:
+				case ProblemType.WrongDTUConfigInputNotDefined:
 					return Resources.WrongDTUConfigInputNotDefined;
 
 				case ProblemType.WrongDTUConfigDeviceNotDefined:
@@ -88,19 +88,19 @@ namespace Melnoro.ViewModel.Diagnostics
 				case ProblemType.WrongDTUConfigInputOnAlreadyUse:
 					return Resources.WrongDTUConfigInputOnAlreadyUse;
 
-				case ProblemType.HotReserveRS232_LAN_SameTCPPorts:
+				case ProblemType.HotReserveConfigSameTCPPortsForRS232AndLAN:
 					return SameTCPPortsForRS232AndLANInHotReserveDescription(problem);
 
-				case ProblemType.ModelFileComparisonError:
+				case ProblemType.ModelToConfigFiles:
 					return string.Format("{0} {1}", Resources.TheModelToConfigFiles, problem.TextMessage);
 
-				case ProblemType.FileModelComparisonError:
+				case ProblemType.ConfigFilesToModel:
 					return string.Format("{0} {1}", Resources.TheConfigFilesToModel, problem.TextMessage);
 
-				case ProblemType.Custom:
+				case ProblemType.CustomProblem:
 					return problem.TextMessage;
 
-				case ProblemType.DoubleValueExceeded:
+				case ProblemType.ExceededTheNumberPollingPeriod:
 					LimitProblem limitProblem = problem as LimitProblem;
 					// A problem of this type that is not a LimitProblem is shown with a limit of
 					// 6.
@@ -123,12 +123,12 @@ namespace Melnoro.ViewModel.Diagnostics
 		{
 			switch (problem.Type)
 			{
-				case ProblemType.DeviceAmountLimit:
-				case ProblemType.DeviceExtentionModulesLimit:
-				case ProblemType.ChildDeviceObjectsLimit:
-				case ProblemType.WrongRSInterface:
-				case ProblemType.WrongRSInterfaceMK63:
-				case ProblemType.DoubleValueExceeded:
+				case ProblemType.ExceededTheNumberOfDevices:
+				case ProblemType.ExceededTheNumberOfSubBlock:
+				case ProblemType.ExceededTheNumberDevicesOfType:
+				case ProblemType.TheСhannelShouldBeOnlyOneCommunicationCenter:
+				case ProblemType.TheСhannelShouldBeOnlyOneTypeDevice:
+				case ProblemType.ExceededTheNumberPollingPeriod:
 					return true;
 
 				default:
@@ -151,25 +151,25 @@ namespace Melnoro.ViewModel.Diagnostics
 			// is never reached.
 			switch (left.Type)
 			{
-				case ProblemType.DeviceAmountLimit:
+				case ProblemType.ExceededTheNumberOfDevices:
 					return left.AffectedObject.Handle == right.AffectedObject.Handle;
 
-				case ProblemType.DeviceExtentionModulesLimit:
+				case ProblemType.ExceededTheNumberOfSubBlock:
 					return left.AffectedObject.Handle == right.AffectedObject.Handle;
 
-				case ProblemType.ChildDeviceObjectsLimit:
+				case ProblemType.ExceededTheNumberDevicesOfType:
 					return left.AffectedObject.Handle == right.AffectedObject.Handle;
 
-				case ProblemType.DevicesConflict:                           // Несовместимость приборов в интерфейсе
+				case ProblemType.IncompatibleDevicesInInterfaces:                           // Несовместимость приборов в интерфейсе
 					return left.AffectedObject.Handle == right.AffectedObject.Handle;
 
-				case ProblemType.WrongRSInterface:                          //ТО_ГР Неправильное кол-во интерфейсов связи
+				case ProblemType.TheСhannelShouldBeOnlyOneCommunicationCenter:                          //ТО_ГР Неправильное кол-во интерфейсов связи
 					return left.AffectedObject.Handle == right.AffectedObject.Handle;
 
-				case ProblemType.WrongRSInterfaceMK63:                      //ТО_ГР Есть разные типы устройств
+				case ProblemType.TheСhannelShouldBeOnlyOneTypeDevice:                      //ТО_ГР Есть разные типы устройств
 					return left.AffectedObject.Handle == right.AffectedObject.Handle;
 
-				case ProblemType.DoubleValueExceeded:                     //Проверка числового значения
+				case ProblemType.ExceededTheNumberPollingPeriod:                     //Проверка числового значения
 					return left.AffectedObject.Handle == right.AffectedObject.Handle;
 				default:
 					return false;

@@ -49,6 +49,8 @@ namespace Melnoro.Model.Services.Commands.Channel
             _commands = new Dictionary<int, ICommand>();
         }
 
+        public Controller Controller => _agent.Physical;
+
         /// <summary>
         /// Throws InvalidOperationException with the command's state text when the write cannot be
         /// queued, or with no message when no channel opens.

@@ -67,17 +67,17 @@ namespace Melnoro.Model.Services.Diagnostics.Scanners
                     // check skips it.
                     hostList.Add(new Tuple<string, ChannelPU_104, PropertyType>(
                         host + ":" + centerIEC104.TCPIPPort,
-                        centerIEC104, Props.ChannelPU_ClientIP));
+                        centerIEC104, PropertyType.TCP_HOST_RESERVE));
                 }
                 else
                 {
                     if (!string.IsNullOrWhiteSpace(host))
                         hostList.Add(new Tuple<string, ChannelPU_104, PropertyType>(
                             host + ":" + centerIEC104.TCPIPPort,
-                            centerIEC104, Props.ChannelPU_ClientIP));
+                            centerIEC104, PropertyType.TCP_HOST_RESERVE));
                     if (!string.IsNullOrWhiteSpace(host2))
                         hostList.Add(new Tuple<string, ChannelPU_104, PropertyType>(
-                            host2 + ":" + centerIEC104.TCPIPPort, centerIEC104, Props.ChannelPU_ClientIP2));
+                            host2 + ":" + centerIEC104.TCPIPPort, centerIEC104, PropertyType.TCP_HOST));
                 }
             }
 
@@ -104,7 +104,7 @@ namespace Melnoro.Model.Services.Diagnostics.Scanners
                     return;
                 result.AddRange(groupChanel.Value.Select(channel =>
                     new Problem(this, kp.Object, Severity.Error, ProblemType.ValueMustBeSet, channel.Object,
-                        Props.ChannelPU_ClientIP)));
+                        PropertyType.TCP_HOST_RESERVE)));
             }
         }
 

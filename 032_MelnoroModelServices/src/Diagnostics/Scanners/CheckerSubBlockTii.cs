@@ -37,7 +37,7 @@ namespace Melnoro.Model.Services.Diagnostics.Scanners
             Controller kp = _workspace.ControllerByObject(@object);
             // Only controllers whose modification group is UKP2220 and which are ControllerCP2 are
             // checked. All others return null.
-            if (kp == null || kp.ModificationType.GroupOnly() != ModificationType.UKP2220)
+            if (kp == null || kp.ModificationType.GroupOnly() != KP_Group.CP2)
                 return null;
             ControllerCP2 ukp2230 = kp as ControllerCP2;
             if (ukp2230 == null)

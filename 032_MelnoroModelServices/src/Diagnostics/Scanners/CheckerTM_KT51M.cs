@@ -199,7 +199,7 @@ namespace Melnoro.Model.Services.Diagnostics.Scanners {
             public int GetHashCode(ModuleBase product)
             {
                 //Check whether the object is null
-                if (Object.ReferenceEquals(product, null)) return 0;
+                if (object.ReferenceEquals(product, null)) return 0;
 
                 return (product).DeviceAddressProperty.Get(0);
             }

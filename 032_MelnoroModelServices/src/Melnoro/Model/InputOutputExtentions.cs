@@ -10,6 +10,7 @@ using Melnoro.Model.KP.Task.TM;
 using Melnoro.Model.KP.Task.TM.Modules;
 using Melnoro.Model.KP.Task.TM.Subblocks;
 using Melnoro.Strings.Properties;
+using ObjId = Melnoro.IKPBasis.ObjId;
 
 namespace Melnoro.Model
 {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Grid;
 using Melnoro.Model.KP;
 using Melnoro.Model.Services.Diagnostics;
 using Melnoro.Strings.Properties;
@@ -24,12 +25,12 @@ namespace Melnoro.ViewModel.Diagnostics.Resolvers
         {
             switch (problem.Type)
             {
-                case ProblemType.DistinctionSignalsForIec104:
-                case ProblemType.DistinctionSignalsForIec870:
+                case ProblemType.ModelToConfigFiles:
+                case ProblemType.ConfigFilesToModel:
                 case ProblemType.CustomProblem:                    
                     yield return new Fix(Resources.FixMarkProblem, MarkFix);
                     break;
-                case ProblemType.PropertyOutOfRange:
+                case ProblemType.WrongValue:
                     // The same condition is tested twice, so the affected object is never checked
                     // for null here.
                     if (problem.AffectedProperty != null && problem.AffectedProperty != null)
@@ -52,13 +53,13 @@ namespace Melnoro.ViewModel.Diagnostics.Resolvers
 
             switch (problem.Type)
             {
-                case ProblemType.DistinctionSignalsForIec104:
+                case ProblemType.ModelToConfigFiles:
                     controller.CfgSaveProblems.Remove(problem.TextMessage);
                     break;
-                case ProblemType.DistinctionSignalsForIec870:
+                case ProblemType.ConfigFilesToModel:
                     controller.CfgLoadProblems.Remove(problem.TextMessage);
                     break;
-                case ProblemType.PropertyOutOfRange:
+                case ProblemType.WrongValue:
                     // The key is rebuilt from the object and property, so removal relies on Tuple
                     // value equality.
                     controller.CfgPropProblems.Remove(new Tuple<Grid.IObjectBase, Grid.PropertyType>(problem.AffectedObject, problem.AffectedProperty.Value));

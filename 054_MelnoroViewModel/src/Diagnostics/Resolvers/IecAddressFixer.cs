@@ -23,7 +23,7 @@ namespace Melnoro.ViewModel.Diagnostics.Resolvers
 
         public IEnumerable<Fix> FixesFor(Problem problem)
         {
-            if (problem.Type == ProblemType.DuplicateIecAddress)
+            if (problem.Type == ProblemType.SameValues)
             {
                 // Duplicate address problems are expected to carry an affected property; Value
                 // throws if it is absent.

@@ -24,11 +24,10 @@ namespace Melnoro.ViewModel.Diagnostics.Resolvers
         {
             switch (problem.Type)
             {
-                case ProblemType.BadConstraint:
-                case ProblemType.ValueMissed:
-                case ProblemType.InvalidValue:
-                case ProblemType.WorkspaceerrorReport:
-                case ProblemType.ProtocolerrorReport:
+                case ProblemType.OutOfRange:
+                case ProblemType.ValueIsTooLong:
+                case ProblemType.ValueIsTooShort:
+                case ProblemType.WrongValue:
                     // Problems that do not name a property get no fix, because there is nothing to
                     // reset.
                     if (problem.AffectedProperty.HasValue)
@@ -54,9 +53,9 @@ namespace Melnoro.ViewModel.Diagnostics.Resolvers
                 return false;
             var property = problem.AffectedObject[problem.AffectedProperty.Value];
             property.Value = property.Definition.DefaultValue;
-            // Protocol error reports are also tracked on the controller, so the matching entry is
+            // Wrong values read from the config files are also tracked on the controller, so the matching entry is
             // removed there after the reset.
-            if (problem.Type == ProblemType.ProtocolerrorReport)
+            if (problem.Type == ProblemType.WrongValue)
             {
                 var controller = _workspace.ControllerByObject(problem.Controller);
                 if (controller != null)

@@ -119,7 +119,7 @@ namespace Melnoro.ViewModel.PageViewModels.Communication
 		/// Only channels in the RS485 group get a display name. Any other group, including Unknown,
 		/// shows an empty string.
 		/// </summary>
-		public string MainChannelName => _mainChannel.Group() != InterfaceGroup.RS485 ? String.Empty : _mainChannel.GetName();
+		public string MainChannelName => _mainChannel.Group() != KP_InterfaceGroup.RS485 ? String.Empty : _mainChannel.GetName();
 
 		public KP_Interface ReserveChannel
 		{
@@ -132,7 +132,7 @@ namespace Melnoro.ViewModel.PageViewModels.Communication
 			}
 		}
 
-		public string ReserveChannelName => _reserveChannel.Group() != InterfaceGroup.RS485 ? String.Empty : _reserveChannel.GetName();
+		public string ReserveChannelName => _reserveChannel.Group() != KP_InterfaceGroup.RS485 ? String.Empty : _reserveChannel.GetName();
 
 
 		#endregion

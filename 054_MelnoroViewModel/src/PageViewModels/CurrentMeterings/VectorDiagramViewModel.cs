@@ -68,31 +68,31 @@ namespace Melnoro.ViewModel.PageViewModels.CurrentMeterings
                 switch (input.PinnumUchet)
                 {
                     case PinnumUchet.UL1:
-                        _measures.Add(new Measure(MeasureType.UL1, input));
+                        _measures.Add(new Measure(MeasureType.Ua, input));
                         break;
 
                     case PinnumUchet.UL2:
-                        _measures.Add(new Measure(MeasureType.UL2, input));
+                        _measures.Add(new Measure(MeasureType.Ub, input));
                         break;
 
                     case PinnumUchet.UL3:
-                        _measures.Add(new Measure(MeasureType.UL3, input));
+                        _measures.Add(new Measure(MeasureType.Uc, input));
                         break;
 
                     case PinnumUchet.I:
-                        _measures.Add(new Measure(MeasureType.INeutral, input));
+                        _measures.Add(new Measure(MeasureType.I, input));
                         break;
 
                     case PinnumUchet.IL1:
-                        _measures.Add(new Measure(MeasureType.IL1, input));
+                        _measures.Add(new Measure(MeasureType.Ia, input));
                         break;
 
                     case PinnumUchet.IL2:
-                        _measures.Add(new Measure(MeasureType.IL2, input));
+                        _measures.Add(new Measure(MeasureType.Ib, input));
                         break;
 
                     case PinnumUchet.IL3:
-                        _measures.Add(new Measure(MeasureType.IL3, input));
+                        _measures.Add(new Measure(MeasureType.Ic, input));
                         break;
 
                     case PinnumUchet.F:
@@ -100,7 +100,7 @@ namespace Melnoro.ViewModel.PageViewModels.CurrentMeterings
                         break;
 
                     case PinnumUchet.U:
-                        _measures.Add(new Measure(MeasureType.UNeutral, input));
+                        _measures.Add(new Measure(MeasureType.U, input));
                         break;
 
                     case PinnumUchet.UL1UL2:
@@ -128,15 +128,15 @@ namespace Melnoro.ViewModel.PageViewModels.CurrentMeterings
                         break;
 
                     case PinnumUchet.FLL12:
-                        _measures.Add(new Measure(MeasureType.FLL12, input));
+                        _measures.Add(new Measure(MeasureType.UaUbAngle, input));
                         break;
 
                     case PinnumUchet.FLL23:
-                        _measures.Add(new Measure(MeasureType.FLL23, input));
+                        _measures.Add(new Measure(MeasureType.UbUcAngle, input));
                         break;
 
                     case PinnumUchet.FLL31:
-                        _measures.Add(new Measure(MeasureType.FLL31, input));
+                        _measures.Add(new Measure(MeasureType.UcUaAngle, input));
                         break;
 
                     // Sine and cosine pins are deliberately left out of the diagram.
