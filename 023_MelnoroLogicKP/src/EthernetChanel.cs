@@ -1,11 +1,13 @@
 namespace Melnoro.Logic.KP
 {
     /// <summary>
-    /// Номер Ethernet-канала, через который идет обмен с КП (ServiceDeviceInfo.ReadAddresingIec, GetAddresing):
-    /// UNDEFINED - канал не выбран, обмен через текущее соединение. Значение выведено (values inferred).
+    /// Выбор канала Ethernet контроллера при чтении по МЭК-104
     /// </summary>
     public static class EthernetChanel
     {
+        /// <summary>
+        /// Канал не выбран: чтение идёт по текущему соединению
+        /// </summary>
         public const int UNDEFINED = -1;
     }
 }
