@@ -15,7 +15,8 @@ namespace Melnoro.UDPclient {
         public readonly IEnumerable<NetworkInterface> Interfaces;
         private readonly Dictionary<NetworkInterface, UdpClient> _facedClients;
         private static IDictionary<string, UdpClient> _udpClients;
-        private const int DEF_PORT = 4800;
+        // 4800 unless the settings name another port (a run or test on the loopback)
+        private static int DEF_PORT => global::Melnoro.Model.Properties.Settings.Default.UdpPort;
         /// <summary>
         /// Длина MAC-адреса в байтах
         /// </summary>

@@ -9,7 +9,7 @@ namespace Melnoro.Tests.Protocols
 {
     /// <summary>
     /// The UDP service of the controllers (KPUDPService, 036) against the controller stand-in's UDP service on
-    /// 127.0.0.1:4800: the broadcast address is pointed at the loopback by its setting.
+    /// 127.0.0.1: the broadcast address and the port are pointed at it by their settings.
     /// </summary>
     [Collection("Controller stand-in")]
     public class KpUdpTests : IDisposable
@@ -23,7 +23,8 @@ namespace Melnoro.Tests.Protocols
             _controller = new Controller.StandIn(new Controller.ControllerState(dir));
             File.WriteAllText(Path.Combine(dir, "melnoro.ini"),
                 "[Main]\nName=КП Север\nGuid=5d1c2f0e-8a34-4b7e-9a51-1c2d3e4f5a6b\nUID=7\n");
-            _controller.StartUdp(4800);
+            // the stand-in on a free port of the loopback, which the service's port setting names
+            ModelSettings.Default.UdpPort = _controller.StartUdp(0);
             ModelSettings.Default.UdpBroadcastAddress = "127.0.0.1";
             _udp = new KPUDPService();
         }
@@ -33,6 +34,7 @@ namespace Melnoro.Tests.Protocols
             _udp.StopService();
             _controller.Stop();
             ModelSettings.Default.UdpBroadcastAddress = "255.255.255.255";
+            ModelSettings.Default.UdpPort = 4800;
         }
 
         [Fact]

@@ -81,5 +81,17 @@ namespace Melnoro.Model.Properties {
                 this["UdpBroadcastAddress"] = value;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("4800")]
+        public int UdpPort {
+            get {
+                return ((int)(this["UdpPort"]));
+            }
+            set {
+                this["UdpPort"] = value;
+            }
+        }
     }
 }
