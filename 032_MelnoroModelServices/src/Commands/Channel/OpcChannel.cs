@@ -262,8 +262,6 @@ namespace Melnoro.Model.Services.Commands.Channel
             return BeginExecuteCmd(commandLine, getOutput, failIsFine, handler, hotReserveType);
         }
 
-        public Controller Controller => _agent.Physical;
-
         /// <summary>
         /// Unknown or already finished operations are ignored.
         /// </summary>
