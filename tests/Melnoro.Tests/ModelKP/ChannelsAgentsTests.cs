@@ -35,6 +35,9 @@ namespace Melnoro.Tests.ModelKP
         /// devices) with its agent under the MP-04 controller, and the agent's server channels IEC 104, IEC 101, OM
         /// (HDLC) and OM over LAN; each channel definition carries its protocol (TypeChannel) as a static property.
         /// </summary>
+        // Dictionary property ids from 2000000000 on are static (read from the definition), the others are the objects' own.
+        private static int PropertyId(int index) => index == 0 ? 2000000980 : 98000 + index;
+
         private static string ServerChannelsSql()
         {
             var sql = new StringBuilder();
@@ -45,7 +48,9 @@ INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [I
   (239811, 'Канал МЭК 104', 0, 95, 'Канал МЭК 104', NULL, 'Канал МЭК 104', NULL, NULL, NULL, NULL),
   (239812, 'Канал МЭК 101', 0, 94, 'Канал МЭК 101', NULL, 'Канал МЭК 101', NULL, NULL, NULL, NULL),
   (239813, 'Канал ОМЬ', 0, 93, 'Канал ОМЬ', NULL, 'Канал ОМЬ', NULL, NULL, NULL, NULL),
-  (239814, 'Канал ОМЬ по LAN', 0, 93, 'Канал ОМЬ по LAN', NULL, 'Канал ОМЬ по LAN', NULL, NULL, NULL, NULL);
+  (239814, 'Канал ОМЬ по LAN', 0, 93, 'Канал ОМЬ по LAN', NULL, 'Канал ОМЬ по LAN', NULL, NULL, NULL, NULL),
+  (239850, 'Канал МЭК', 5003, 0, 'Канал МЭК', NULL, 'Канал МЭК', 2, NULL, NULL, NULL),
+  (3000029, 'Контроллер МЭК', 3, 0, 'Контроллер МЭК', NULL, 'Контроллер МЭК', 3, NULL, NULL, NULL);
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
   (980, 200020, 239801, 0, 8, '1..8', 0, 1, 0),
   (981, 239801, 239811, 0, 1, NULL, 0, 1, 0),
@@ -53,75 +58,117 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (983, 239801, 239813, 0, 1, NULL, 0, 1, 0),
   (984, 239801, 239814, 0, 1, NULL, 0, 1, 0),
   (985, 239801, 239800, 0, 1, NULL, 3, 0, 0),
-  (986, 2000001, 239800, 0, 1024, '1..1024', 0, 1, 0);
+  (986, 2000001, 239800, 0, 1024, '1..1024', 0, 1, 0),
+  (987, 200000, 239850, 0, 16, '1..16', 0, 1, 0),
+  (988, 239850, 3000029, 0, 255, '1..255', 0, 1, 0),
+  (989, 3000029, 200020, 0, 1, NULL, 3, 0, 0);
 INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
   (13000, 239800);
 ");
             var props = new[] { Tuple.Create(PropertyType.TypeChannel, "0") }.Concat(ChannelProperties).ToArray();
             sql.Append("INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES\n");
-            sql.Append(string.Join(",\n", props.Select((p, i) => $"  ({2000000980 + i}, {(int)p.Item1}, 3)")) + ";\n");
+            sql.Append(string.Join(",\n", props.Select((p, i) => $"  ({PropertyId(i)}, {(int)p.Item1}, 3)")) + $",\n  ({PropertyId(props.Length)}, {(int)PropertyType.ProtocolChannelNumber}, 3);\n");
             sql.Append("INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES\n");
             var rows = new System.Collections.Generic.List<string>();
             int id = 9800;
             var channels = new[] { Tuple.Create(Channel104, ProtocolChannelCommon.IEC104), Tuple.Create(Channel101, ProtocolChannelCommon.IEC101), Tuple.Create(ChannelOM, ProtocolChannelCommon.OM1_HDLC), Tuple.Create(ChannelOverLan, ProtocolChannelCommon.MelnoroOverLAN) };
             foreach (var ch in channels)
                 for (int i = 0; i < props.Length; i++)
-                    rows.Add($"  ({id++}, {ch.Item1}, {2000000980 + i}, '{(i == 0 ? ((int)ch.Item2).ToString() : props[i].Item2)}', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL)");
-            rows.Add($"  ({id++}, {CenterAgent}, 2000000981, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL)");
+                    rows.Add($"  ({id++}, {ch.Item1}, {PropertyId(i)}, '{(i == 0 ? ((int)ch.Item2).ToString() : props[i].Item2)}', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL)");
+            rows.Add($"  ({id++}, {CenterAgent}, {PropertyId(1)}, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL)");
+            // The centre device carries the protocol number its channel is made by; the IEC agent its ASDU address.
+            rows.Add($"  ({id++}, {Center}, {PropertyId(props.Length)}, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL)");
+            rows.Add($"  ({id++}, {(int)ObjectConsts.Controller60870}, {PropertyId(Array.FindIndex(props, p => p.Item1 == PropertyType.ASDU))}, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL)");
             sql.Append(string.Join(",\n", rows) + ";\n");
             return sql.ToString();
         }
 
         /// <summary>
-        /// Adding a control centre to a controller port, as the configurator's "add" command does
-        /// (Workspace.AddObjectAsTemplate with the port selected): the centre's channel is made by the port's kind,
-        /// IEC 104 on a LAN port and OM (HDLC) on a serial port, and the controller's model gets the channel class
-        /// of that protocol.
+        /// The model over the shipped dictionary and the test rows, registered as ViewModelLocator registers it.
         /// </summary>
-        [Fact]
-        public void ACentreOnALanPortGetsAnIec104ChannelAndOnASerialPortAnOmChannel()
+        private sealed class Model : IDisposable
         {
-            using (var shipped = new ShippedDictionary())
+            private readonly ShippedDictionary _shipped = new ShippedDictionary();
+            private readonly IAddressSpaceStorage _storage;
+            public readonly DictionaryMelnoro Dictionary;
+            public readonly Grid.AddressSpace Space;
+            public readonly RightLogic.RightLogic Logic = new RightLogic.RightLogic();
+            public readonly IObjectBase Root;
+            public readonly Workspace Workspace;
+
+            public Model()
             {
-                File.AppendAllText(Path.Combine(shipped.Folder, "MelnoroDic.sql"), ServerChannelsSql());
-                var dictionary = new DictionaryMelnoro { ConnectionString = shipped.ConnectionString };
-                dictionary.Load();
-                var storage = StorageFactory.GetStorageInstance(Path.Combine(shipped.Folder, "AddressSpaceNG.xml"));
-                var space = new Grid.AddressSpace(dictionary, new ObjectFactory(dictionary), new PropertyFactory(), storage, new InstantStoreStrategy(storage));
-                var logic = new RightLogic.RightLogic();
-                logic.Init(space);
-                var root = space.AddObject(null, ObjectConsts.MelnoroRoot);
-                // Registered as ViewModelLocator registers them: the model finds its workspace through the locator.
+                File.AppendAllText(Path.Combine(_shipped.Folder, "MelnoroDic.sql"), ServerChannelsSql());
+                Dictionary = new DictionaryMelnoro { ConnectionString = _shipped.ConnectionString };
+                Dictionary.Load();
+                _storage = StorageFactory.GetStorageInstance(Path.Combine(_shipped.Folder, "AddressSpaceNG.xml"));
+                Space = new Grid.AddressSpace(Dictionary, new ObjectFactory(Dictionary), new PropertyFactory(), _storage, new InstantStoreStrategy(_storage));
+                Logic.Init(Space);
+                Root = Space.AddObject(null, ObjectConsts.MelnoroRoot);
                 SimpleIoc.Default.Reset();
                 ServiceLocator.SetLocatorProvider(() => SimpleIoc.Default);
-                SimpleIoc.Default.Register<IAddressSpace>(() => space);
-                SimpleIoc.Default.Register<IRightLogic>(() => logic);
-                var workspace = new Workspace(space, root, logic, shipped.Folder);
-                workspace.Refresh(false);
+                SimpleIoc.Default.Register<IAddressSpace>(() => Space);
+                SimpleIoc.Default.Register<IRightLogic>(() => Logic);
+                var workspace = Workspace = new Workspace(Space, Root, Logic, _shipped.Folder);
+                Workspace.Refresh(false);
                 SimpleIoc.Default.Register(() => workspace);
-                var direct = root.Links.Single(l => l.To.Definition.ID == (int)ObjectConsts.MelnoroDirectConnect).To;
-                logic.AddObject(direct, dictionary.GetObjectByID((int)ObjectConsts.MelnoroControllerMP04), 1);
-                workspace.Refresh(false);
-                var controller = workspace.Controllers().Single();
+            }
+
+            public IObjectBase Child(IObjectBase parent, ObjectConsts id) => parent.Links.Single(l => l.To.Definition.ID == (int)id).To;
+
+            /// <summary> An MP-04 put on a channel, as the tree's "add controller" does. </summary>
+            public Melnoro.Model.KP.Controller AddController(IObjectBase channel)
+            {
+                var agent = Logic.AddObject(channel, Dictionary.GetObjectByID((int)ObjectConsts.MelnoroControllerMP04), 1);
+                Workspace.Refresh(false);
+                return Workspace.ControllerByObject(agent.Links.Single(l => l.Relation == Relation.Attach).To);
+            }
+
+            /// <summary> A control centre added on a port, as the configurator's "add" command does. </summary>
+            public ChannelPU AddCentre(Melnoro.Model.KP.Controller controller, InterfaceKP port, int protocolNumber = 0)
+            {
+                var centre = Space.AddObject(Child(Root, ObjectConsts.OutsideDevices), Center);
+                centre.Set(PropertyType.ProtocolChannelNumber, protocolNumber);
+                var before = port.Agents().ToList();
+                Workspace.AddObjectAsTemplate(controller.Object, centre, centre, port);
+                return (ChannelPU)port.Agents().Except(before).Single().Channel;
+            }
+
+            public void Dispose()
+            {
+                _storage.Close();
+                SimpleIoc.Default.Reset();
+                _shipped.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// Adding a control centre to a controller port: its channel is made by the port's kind, IEC 104 on a LAN
+        /// port and OM (HDLC) on a serial port, the port is written into it, and the controller's model gets the
+        /// channel class of that protocol.
+        /// Moving the serial centre to the LAN port changes its channel to OM over LAN: a new channel object of that
+        /// protocol takes the old one's name and section, and the old one is removed.
+        /// </summary>
+        [Fact]
+        public void ACentresChannelIsMadeByItsPortAndChangesTypeWhenTheCentreMovesToLan()
+        {
+            using (var model = new Model())
+            {
+                var controller = model.AddController(model.Child(model.Root, ObjectConsts.MelnoroDirectConnect));
                 var lan = controller.Interfaces().OfType<InterfaceLAN>().First();
                 var rs485 = controller.Interfaces().OfType<InterfaceRS485>().First();
-                var centre = space.AddObject(root.Links.Single(l => l.To.Definition.ID == (int)ObjectConsts.OutsideDevices).To, Center);
 
-                workspace.AddObjectAsTemplate(controller.Object, centre, centre, lan);
-                workspace.AddObjectAsTemplate(controller.Object, centre, centre, rs485);
-
-                var onLan = Assert.IsType<ChannelPU_104>(lan.Agents().Single().Channel);
+                var onLan = Assert.IsType<ChannelPU_104>(model.AddCentre(controller, lan));
                 Assert.Equal(Channel104, onLan.Object.Definition.ID);
                 Assert.Equal(ProtocolChannelCommon.IEC104, onLan.TypeChannel);
-                var onRs485 = Assert.IsType<ChannelPU_OM>(rs485.Agents().Single().Channel);
+                Assert.Equal(KP_Interface.LAN1, onLan.Object.Get(PropertyType.Prop_Interface, KP_Interface.No));
+                var onRs485 = Assert.IsType<ChannelPU_OM>(model.AddCentre(controller, rs485));
                 Assert.Equal(ChannelOM, onRs485.Object.Definition.ID);
                 Assert.Equal(ProtocolChannelCommon.OM1_HDLC, onRs485.TypeChannel);
-                // Both channels are registered with the controller.
+                Assert.Equal(rs485.SelectInterface, onRs485.Object.Get(PropertyType.Prop_Interface, KP_Interface.No));
                 Assert.Same(onLan, controller.ChannelByObject(onLan.Object));
                 Assert.Same(onRs485, controller.ChannelByObject(onRs485.Object));
 
-                // Moving the serial centre to the LAN port changes its channel to OM over LAN: a new channel object
-                // of that protocol takes the old one's name and section, and the old one is removed.
                 var centreAgent = Assert.IsType<AgentServer>(rs485.Agents().Single());
                 onRs485.Name = "Центр Восток";
                 int section = onRs485.NumberSection;
@@ -134,8 +181,38 @@ INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
                 Assert.Equal(section, moved.NumberSection);
                 Assert.Null(oldChannel.Parent());
                 Assert.Same(lan, centreAgent.Interface);
-                storage.Close();
-                SimpleIoc.Default.Reset();
+                Assert.Same(moved, controller.ChannelByObject(moved.Object));
+                Assert.Null(controller.ChannelByObject(oldChannel));
+            }
+        }
+
+        /// <summary>
+        /// An IEC agent (a controller reached over IEC 60870-5) takes its ASDU address from the controller's
+        /// control-centre channels when written settings are applied: an IEC 101 channel's address wins over an
+        /// IEC 104 one; without a 101 channel the 104 channel's address is taken.
+        /// </summary>
+        [Fact]
+        public void AnIecAgentTakesItsAddressFromThe101ChannelBeforeThe104One()
+        {
+            using (var model = new Model())
+            {
+                var iecChannel = model.Space.AddObject(model.Root, 239850);
+                var controller = model.AddController(iecChannel);
+                var agent = Assert.IsType<Melnoro.Model.KP.Objects.AgentControllerIEC>(controller.Agent);
+                Assert.Equal(1, agent.AddressIEC);
+
+                var ch104 = Assert.IsType<ChannelPU_104>(model.AddCentre(controller, controller.Interfaces().OfType<InterfaceLAN>().First()));
+                ch104.ASDU = 7;
+                var rs485 = controller.Interfaces().OfType<InterfaceRS485>().First();
+                var ch101 = Assert.IsType<ChannelPU_101>(model.AddCentre(controller, rs485, 1));
+                ch101.ASDU = 12;
+
+                agent.OnApplyCommonChanges();
+                Assert.Equal(12, agent.AddressIEC);
+
+                model.Workspace.RemoveObject(rs485.Agents().Single().Object);
+                agent.OnApplyCommonChanges();
+                Assert.Equal(7, agent.AddressIEC);
             }
         }
     }
