@@ -7,6 +7,6 @@ namespace RightLogic.Internal
     /// </summary>
     internal static class PropertyCatalog
     {
-        public const PropertyType NUMBER = PropertyType.Number;
+        public const PropertyType NUMBER = PropertyType.ObjectNumber;
     }
 }

@@ -101,17 +101,7 @@ namespace Melnoro.IKPBasis.ObjId
         Vpo = 246,
         Vs = 247,
         Zdu = 248,
-        /// <summary>Вход ТС модуля, номер с нуля (ModInputTS); values inferred, free range below 256 (TOI keeps the type in a byte)</summary>
-        InputZeroNumber = 249,
-        /// <summary>Вход ТИТ модуля, номер с нуля (ModInputTIT)</summary>
-        AnalogInputZeroNumber = 250,
-        /// <summary>Вход ДТС, номер с нуля (ModInputDTS, IuInputDTS)</summary>
-        DoubleInputZeroNumber = 251,
-        /// <summary>Выход ТУ модуля, номер с нуля (ModOutputTU)</summary>
-        OutputZeroNumber = 252,
-        /// <summary>Команда управления выходом ТУ модуля (ModOutputTU)</summary>
-        ControlOutput = 253,
-        /// <summary>Состояние ИУ (IuState)</summary>
-        IuState = 254,
+        /// <summary>Состояние ИУ (IuState); value inferred, free below 256 (TOI keeps the pin type in a byte)</summary>
+        IuState = 249,
     }
 }

@@ -142,7 +142,7 @@ namespace Melnoro.Model
                     return Resources.SubInputTii;
                 case ObjId.ETypePin.TITt:
                     return Resources.SubInputTit;
-                case ObjId.ETypePin.InputZeroNumber:
+                case ObjId.ETypePin.InputTS:
                     return Resources.ModInputTs;
                 case ObjId.ETypePin.NumberInputZeroOutputTU:
                     return Resources.SubOutputTu;

@@ -15,7 +15,7 @@ namespace Melnoro.Model.KP.Task.IU
         internal IuInputDTS([NotNull] Device module, [NotNull] IObjectBase inputOutput)
             : base(module, inputOutput)
         {
-            SetToiInputZeroNumber(ETypePin.DoubleInputZeroNumber);
+            SetToiInputZeroNumber(ETypePin.InputDTS);
         }
 
         /// <summary>

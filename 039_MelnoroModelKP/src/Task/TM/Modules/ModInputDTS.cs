@@ -25,7 +25,7 @@ namespace Melnoro.Model.KP.Task.TM.Modules
 
             if (NumberInputOn <= 0)
                 NumberInputOn = (Number - 1)*2 + 1;
-            Toi.Set(ObjId.EModule.CenterIED, ObjId.ETypePin.DoubleInputZeroNumber);
+            Toi.Set(ObjId.EModule.CenterIED, ObjId.ETypePin.InputDTS);
         }
 
         /// <summary>

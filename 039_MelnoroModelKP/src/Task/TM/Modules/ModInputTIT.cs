@@ -95,7 +95,7 @@ namespace Melnoro.Model.KP.Task.TM.Modules
             Toi.Set(
                 Parent is ModuleUSO ? ObjId.EModule.ModuleUSO : ObjId.EModule.ModuleTIT,
                 (short)0);
-            SetToiInputZeroNumber(ObjId.ETypePin.AnalogInputZeroNumber);
+            SetToiInputZeroNumber(ObjId.ETypePin.InputTIT);
             // Runs after the TOI setup and clears all four thresholds, so each new input starts
             // with no thresholds stored.
             InitValues();

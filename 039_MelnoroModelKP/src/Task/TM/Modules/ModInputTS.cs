@@ -18,7 +18,7 @@ namespace Melnoro.Model.KP.Task.TM.Modules
         internal ModInputTS([NotNull] ModuleBase module, IObjectBase inputOutput)
             : base(module, inputOutput)
         {
-            SetToiInputZeroNumber(ObjId.ETypePin.InputZeroNumber);
+            SetToiInputZeroNumber(ObjId.ETypePin.InputTS);
         }
 
         public ModInputDTS DTS

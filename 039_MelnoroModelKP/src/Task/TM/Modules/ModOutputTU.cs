@@ -19,11 +19,11 @@ namespace Melnoro.Model.KP.Task.TM.Modules
         internal ModOutputTU([NotNull] ModuleBase module, IObjectBase inputOutput)
             : base(module, inputOutput)
         {
-            SetToiInputZeroNumber(ObjId.ETypePin.OutputZeroNumber);
+            SetToiInputZeroNumber(ObjId.ETypePin.OutputTU);
             // The command TOI is cloned after the zero-number setup, so it keeps the same pin but
             // gets its own pin type. Later devnum updates to one TOI never touch the other.
             CmdToi = Toi.Clone();
-            CmdToi.Set(ObjId.ETypePin.ControlOutput, Toi.Pinnum);
+            CmdToi.Set(ObjId.ETypePin.CmdBool, Toi.Pinnum);
             // At construction the matching state entry takes this output's stored activity, with
             // false when nothing is stored.
             SetDefault(Properties.Activity.Get(false));

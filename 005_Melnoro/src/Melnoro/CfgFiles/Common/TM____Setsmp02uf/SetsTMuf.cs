@@ -96,7 +96,7 @@ namespace Melnoro.CfgFiles.Common.TM_МП_Setsmp02uf
                                 return true;
                             }
 
-                            if (d.Type == ModuleType.TIT && orderItem.Devtype == ObjId.EModule.TIT)
+                            if (d.Type == ModuleType.TIT && orderItem.Devtype == ObjId.EModule.ModuleTIT)
                             {
                                 return true;
                             }
