@@ -2352,7 +2352,10 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (900, 775, 3),
   (901, 1062, 11),
   (902, 3509, 11),
-  (903, 3538, 3);
+  (903, 3538, 3),
+  (904, 3591, 3),
+  (905, 3590, 3),
+  (906, 3593, 3);
 
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (1, 200000, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, 2641, NULL),
@@ -2473,7 +2476,11 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (965, 239633, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (966, 239633, 900, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (967, 239633, 902, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (968, 239633, 903, '255', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (968, 239633, 903, '255', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (969, 239611, 904, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (970, 239612, 905, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (971, 239613, 904, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (972, 239613, 906, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
 -- Relations: OwnerID holds ParentID. RelType: 0 Contains, 1 Joint (created with the owner, MinNum of them), 3 Attach (agent to its device).
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES

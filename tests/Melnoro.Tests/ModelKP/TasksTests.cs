@@ -1,0 +1,127 @@
+using System;
+using System.IO;
+using System.Linq;
+using AddressSpaceStorage.Xml;
+using CommonServiceLocator;
+using GalaSoft.MvvmLight.Ioc;
+using Grid;
+using Melnoro.IKPBasis.KP;
+using Melnoro.IKPBasis.ObjId;
+using Melnoro.Model.KP;
+using Melnoro.Model.KP.Task.TM.Modules;
+using Melnoro.Tests.Dictionaries;
+using Xunit;
+
+namespace Melnoro.Tests.ModelKP
+{
+    /// <summary>
+    /// The controller's tasks (TM modules and their inputs) on a model the program builds: the shipped
+    /// dictionary, an MP-04 on the direct channel and a TS module with four inputs as a saved project
+    /// holds them, then Workspace.Refresh as at the start.
+    /// </summary>
+    [Collection("SimpleIoc")]
+    public class TasksTests
+    {
+        private const int ModuleTsDevice = 239611;
+        private const int ModuleTsAgent = 239621;
+        private const int InputTs = 239631;
+
+        private sealed class Project : IDisposable
+        {
+            private readonly ShippedDictionary _shipped = new ShippedDictionary();
+            private readonly IAddressSpaceStorage _storage;
+
+            public Project()
+            {
+                var dictionary = new DictionaryMelnoro { ConnectionString = _shipped.ConnectionString };
+                dictionary.Load();
+                _storage = StorageFactory.GetStorageInstance(Path.Combine(_shipped.Folder, "AddressSpaceNG.xml"));
+                Space = new Grid.AddressSpace(dictionary, new ObjectFactory(dictionary), new PropertyFactory(), _storage, new InstantStoreStrategy(_storage));
+                var logic = new RightLogic.RightLogic();
+                logic.Init(Space);
+                var root = Space.AddObject(null, ObjectConsts.MelnoroRoot);
+                var ioc = new SimpleIoc();
+                ioc.Register<IAddressSpace>(() => Space);
+                ioc.Register<IRightLogic>(() => logic);
+                ioc.Register<Grid.IDictionary>(() => dictionary);
+                ServiceLocator.SetLocatorProvider(() => ioc);
+                Workspace = new Workspace(Space, root, logic, _shipped.Folder);
+                ioc.Register(() => Workspace);
+
+                var channel = root.Links.Single(l => l.To.Definition.ID == (int)ObjectConsts.MelnoroDirectConnect).To;
+                var agent = logic.AddObject(channel, dictionary.GetObjectByID((int)ObjectConsts.MelnoroControllerMP04), 1);
+                var controllerObj = agent.Links.Single(l => l.Relation == Relation.Attach).To;
+                Workspace.Refresh(false);
+                Controller = (ControllerMP04)Workspace.ControllerByObject(controllerObj);
+
+                var module = Space.AddObject(Controller.EquipmentSetObject(), dictionary.GetObjectByID(ModuleTsDevice), "Модуль ТС 1", new PropertyValue(PropertyType.ObjectNumber, 1));
+                for (var n = 1; n <= 4; n++)
+                    Space.AddObject(module, dictionary.GetObjectByID(InputTs), "Вход ТС " + n, new PropertyValue(PropertyType.ObjectNumber, n));
+                var moduleAgent = Space.AddObject(controllerObj, dictionary.GetObjectByID(ModuleTsAgent), "Модуль ТС 1", new PropertyValue(PropertyType.ObjectNumber, 1));
+                Space.AddLink(moduleAgent, module, Relation.Attach);
+                Workspace.RefreshController(Controller);
+            }
+
+            public Grid.AddressSpace Space { get; }
+
+            public Workspace Workspace { get; }
+
+            public ControllerMP04 Controller { get; }
+
+            public void Dispose()
+            {
+                _storage.Close();
+                _shipped.Dispose();
+            }
+        }
+
+        [Fact]
+        public void ModulesOfAControllerAreBuiltWithTheirInputsAndShareTheModulesPollingPeriod()
+        {
+            using (var project = new Project())
+            {
+                var agent = project.Controller.Agents<AgentModule>().Single();
+                Assert.Equal(KP_Interface.CAN1, agent.Interface.SelectInterface);
+                var module = Assert.IsType<ModuleTS>(agent.Device);
+                Assert.Same(module, project.Controller.TM.ModuleTSbyDevnum(0, false));
+
+                var inputs = module.InputsTS().OrderBy(i => i.Number).ToArray();
+                Assert.Equal(new[] { 1, 2, 3, 4 }, inputs.Select(i => i.Number));
+                Assert.All(inputs, i => Assert.Equal(EModule.ModuleTS, i.GetToi().Module));
+                Assert.All(inputs, i => Assert.Equal(ETypePin.InputTS, i.GetToi().TypePin));
+                Assert.Equal(new[] { 0, 1, 2, 3 }, inputs.Select(i => i.GetToi().Pinnum));
+
+                // The polling period is the module's: set through one input, read through another.
+                inputs[0].PeriodPollingTS = 5;
+                Assert.Equal(5, inputs[3].PeriodPollingTS);
+                Assert.Equal(5, module.PollingPeriodTS.Get(0));
+            }
+        }
+
+        [Fact]
+        public void ADuplicatedModuleTakesTheNextNumberWithItsInputsAtTheirOwnAddresses()
+        {
+            using (var project = new Project())
+            {
+                var agent = project.Controller.Agents<AgentModule>().Single();
+                var original = (ModuleTS)agent.Device;
+
+                var copy = project.Workspace.Copy(agent, agent.Interface);
+
+                var module = Assert.IsType<ModuleTS>(copy.Device);
+                Assert.Equal(2, module.Number);
+                Assert.Equal(1, module.Devnum);
+                Assert.Same(agent.Interface, copy.Interface);
+                Assert.Equal(2, project.Controller.Devices<ModuleTS>().Length);
+                var inputs = module.InputsTS().OrderBy(i => i.Number).ToArray();
+                Assert.Equal(new[] { "Вход ТС 1", "Вход ТС 2", "Вход ТС 3", "Вход ТС 4" }, inputs.Select(i => i.Object.Name));
+
+                // Addresses of the module table: a step of 24 for each module, the input's pin within it.
+                var first = original.InputsTS().Single(i => i.Number == 1);
+                Assert.Equal(4096, first.GetIoaByTypeAddressing(ExtensionsIoa.TOIType.Begin, DefaultProtoAddresing.Uspd));
+                Assert.Equal(4096 + 24 + 2, inputs[2].GetIoaByTypeAddressing(ExtensionsIoa.TOIType.Begin, DefaultProtoAddresing.Uspd));
+                Assert.False(first.IsEqual(inputs[0]));
+            }
+        }
+    }
+}
