@@ -156,7 +156,7 @@ namespace Melnoro.Model.KP
 
         internal static bool IsExhibitor(this IObjectBase agentOrDevice, ObjectSubtype type)
         {
-            return agentOrDevice.Definition.Type == ObjectType.ServerSite &&
+            return agentOrDevice.Definition.Type == ObjectType.ExhibitorDevice &&
                    agentOrDevice.Definition.SubType.ID == type;
         }
 

@@ -925,7 +925,7 @@ namespace Melnoro.Model.KP
                         _log.Warn("Удаление устройства без агента: {0}", device.NameView);
                         device.Remove();
                     }
-                    else if (objLinks.All(l => l.From.Definition.Type != ObjectType.ServerSite))
+                    else if (objLinks.All(l => l.From.Definition.Type != ObjectType.ExhibitorDevice))
                     {
                         _log.Warn("Удаление устройства без агента: {0}", device.NameView);
                         device.Remove();
@@ -979,7 +979,7 @@ namespace Melnoro.Model.KP
                     RefreshTyped(ModelByObject(deviceObj));
                 }
 
-                RefreshBase(controller, controller.Children, () => controller.Object.ChildrenOfType(ObjectType.ServerSite), CreateModelAgentOnLoad, m => m.Object.Definition.Type == ObjectType.ServerSite);
+                RefreshBase(controller, controller.Children, () => controller.Object.ChildrenOfType(ObjectType.ExhibitorDevice), CreateModelAgentOnLoad, m => m.Object.Definition.Type == ObjectType.ExhibitorDevice);
                 RefreshBase(controller, controller.Children, () => GetAllParameters(controller), CreateModelInOutController, m => m.Object.Definition.Type == ObjectType.INOUT);
                 RefreshBase(controller, controller.Children, () => GetAllConfigurations(controller), CreateModelConfigurationController, m => m.Object.Definition.Type == ObjectType.CONFIG);
                 if (updateChannelsKp)
@@ -1778,10 +1778,10 @@ namespace Melnoro.Model.KP
 
         private IObjectBase CreateAgentByParams(IObjectBase parent, IObjectBase deviceObj)
         {
-            if (deviceObj.Definition.Type == ObjectType.ServerSite)
+            if (deviceObj.Definition.Type == ObjectType.ExhibitorDevice)
                 return deviceObj;
 
-            IEnumerable<IObjectRelation> relations = deviceObj.Definition.IncomingRelations.Where(r => r.FirstObject.Type == ObjectType.ServerSite);
+            IEnumerable<IObjectRelation> relations = deviceObj.Definition.IncomingRelations.Where(r => r.FirstObject.Type == ObjectType.ExhibitorDevice);
 
             IObjectBase agentObj = null;
             foreach (var rel in relations)

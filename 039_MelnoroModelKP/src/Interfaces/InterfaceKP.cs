@@ -286,7 +286,7 @@ namespace Melnoro.Model.KP.Interfaces
 		private Boolean IsInterface(IObjectDefinition def, KP_Interface ident)
 		{
 			return
-				def.Type == ObjectType.KP_Interface
+				def.Type == ObjectType.CommunicationLink
 				&& def.GetPropStatic<KP_Interface>(PropertyType.CM_СurrentCommunicationInterface, KP_Interface.HLEB_1) == ident;
 		}
 

@@ -36,7 +36,7 @@ namespace Melnoro.Tests.ModelKP
             sql.Append(@"
 INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [ImageFile], [Description], [DicObject], [ParentDicObject], [ObjectNumberOPC], [SortGroup]) VALUES
   (239800, 'ИВК', 10, 31069, 'ИВК', NULL, 'ИВК', NULL, NULL, NULL, NULL),
-  (239801, 'Центр', 5030, 31069, 'Центр', NULL, 'Центр', NULL, NULL, NULL, NULL),
+  (239801, 'Центр', 18, 31069, 'Центр', NULL, 'Центр', NULL, NULL, NULL, NULL),
   (239811, 'Канал МЭК 104', 0, 95, 'Канал МЭК 104', NULL, 'Канал МЭК 104', NULL, NULL, NULL, NULL),
   (239812, 'Канал МЭК 101', 0, 94, 'Канал МЭК 101', NULL, 'Канал МЭК 101', NULL, NULL, NULL, NULL),
   (239813, 'Канал ОМЬ', 0, 93, 'Канал ОМЬ', NULL, 'Канал ОМЬ', NULL, NULL, NULL, NULL),
