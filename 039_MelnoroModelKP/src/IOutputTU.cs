@@ -10,6 +10,10 @@ namespace Melnoro.Model.KP
     {
         InputOutput Self { get; }
 
+        Base Parent { get; }
+
+        IObjectBase Object { get; }
+
         bool Activity { set; get; }
 
         int IoaCommand { set; get; }

@@ -169,7 +169,7 @@ namespace Melnoro.CfgFiles.IeccfgIni
 
                         #region IU
 
-                        if (module == ObjId_Task.ETaskIu)
+                        if (module == ETask.IED)
                         {
                             var iosTuOn = iosTuDtu
                                 .Where(o => MatchesAdr(o, adrOn))
@@ -240,7 +240,7 @@ namespace Melnoro.CfgFiles.IeccfgIni
                         }
                         #endregion
                         #region TM
-                        else if (module == ObjId_Task.ETaskTm || module == ObjId_Task.ETaskSm)
+                        else if (module == ETask.Module || module == ETask.Subbloc)
                         {
                             if (iodtu == null)
                             {
@@ -444,7 +444,7 @@ namespace Melnoro.CfgFiles.IeccfgIni
                             }
 
                             #region IU
-                            if (module == ObjId_Task.ETaskIu)
+                            if (module == ETask.IED)
                             {
                                 var iosTuOn = iosTuDtu
                                     .Where(o => MatchesAdrOnLoad(o, adrOn))
@@ -498,7 +498,7 @@ namespace Melnoro.CfgFiles.IeccfgIni
                             }
                             #endregion
                             #region TM
-                            else if (module == ObjId_Task.ETaskTm || module == ObjId_Task.ETaskSm)
+                            else if (module == ETask.Module || module == ETask.Subbloc)
                             {
                                 if (iodtu == null)
                                 {
