@@ -32,7 +32,7 @@ namespace Melnoro.Function.KP
             return "LAN" + number;
         }
 
-        public static bool IsLanInterface(KP_Interface iface)
+        public static bool IsLanInterface(this KP_Interface iface)
         {
             return iface.Group() == KP_InterfaceGroup.LAN;
         }
@@ -91,11 +91,11 @@ namespace Melnoro.Function.KP
         /// Адрес с маской «адрес/длина»: маска задаётся длиной («24», «/24») или полной («255.255.255.0»); без
         /// маски добавляется <paramref name="defaultMask"/> (например «/24»).
         /// </summary>
-        public static string CreateFullIpAddress(string ipAddress, string mask, string defaultMask = "")
+        public static string CreateFullIpAddress(this string ipAddress, string mask = null, string defaultMask = "")
         {
             var ip = GetOnlyIpAddress(ipAddress);
             if (string.IsNullOrWhiteSpace(ip)) return string.Empty;
-            var shortMask = ToShortNetmask(mask, string.Empty);
+            var shortMask = ToShortNetmask(string.IsNullOrEmpty(mask) ? GetOnlyMask(ipAddress, string.Empty) : mask, string.Empty);
             if (string.IsNullOrEmpty(shortMask))
                 return ip + (defaultMask ?? string.Empty);
             return ip + "/" + shortMask.TrimStart('/');

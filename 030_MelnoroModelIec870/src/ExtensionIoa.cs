@@ -19,6 +19,11 @@ namespace Melnoro.Model.Iec870
 			return ((int)x).in_range(range);
 		}
 
+		public static int AsInt32(this IoaKpr x)
+		{
+			return (int)x;
+		}
+
 		public static bool in_range(this IoaUspd x, RangeIecAddresses range)
 		{
 			return ((int)x).in_range(range);

@@ -1481,7 +1481,7 @@ namespace Melnoro.CfgFiles.Common.AsutpCsv
                                     // Each non-analog center fallback waits 100 ms, so the time
                                     // this takes grows with both the number of inputs and the
                                     // number of centers.
-                                    Thread.Sleep(100);
+                                    System.Threading.Thread.Sleep(100);
                                     var centerInOut = inOut[(short)center];
                                     if (centerInOut != null)
                                     {
