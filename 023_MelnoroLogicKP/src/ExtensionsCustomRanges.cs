@@ -11,7 +11,7 @@ namespace Melnoro.Logic.KP
         /// otherwise the distinct interfaces the controller uses. Ranges [1..1] and [3..5] give
         /// "1,[3..5]".
         /// </summary>
-        public static string GetInterfaceRanges(Controller controller, Device device)
+        public static string GetInterfaceRanges(this Controller controller, Device device)
         {
             var resul = string.Empty;
 

@@ -360,7 +360,7 @@ namespace Melnoro.ViewModel.PageViewModels.CommonSettings
     /// </summary>
     public string VersionOSValnevia
     {
-      get { return Controller.VersionOSValnevia; }
+      get { return Controller.VersionOSMir; }
     }
     
     /// <summary>
