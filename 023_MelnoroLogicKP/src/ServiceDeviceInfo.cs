@@ -577,7 +577,7 @@ namespace Melnoro.Logic.KP
                 cp.HotReserveActive = info.ActivityHotReserve;
 
             HotReserveConfig hrConfig = null;
-            var isHotReserveIsAvailable = cp.HotReserveActive && cp.HotReserveAvailable(ref hrConfig);
+            var isHotReserveIsAvailable = cp.HotReserveActive && cp.HotReserveAvailable(out hrConfig);
 
             cp.Type = info.NameDevice;
             cp.Modification.Set(info.TypeDevice);
@@ -617,7 +617,7 @@ namespace Melnoro.Logic.KP
 
             CapabilitiesController capabilities = cp.ProbeCapabilities();
             cp.SetStoredCapabilities(capabilities.TypeModuleGSM() != TypeGSMModule.NoModule, KP_Capabilities.ModuleGSM);
-            cp.SetStoredCapabilities(capabilities.TypeModuleADE() != TypeADEModule.NoModule, KP_Capabilities.ModuleADE);
+            cp.SetStoredCapabilities(capabilities.TypeModuleADE() != ADE.UNDEFINED, KP_Capabilities.ModuleADE);
 
             // Every capability is written explicitly true or false, so flags missing from
             // SWFunctions clear what was stored before.

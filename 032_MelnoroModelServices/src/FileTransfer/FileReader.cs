@@ -61,7 +61,7 @@ namespace Melnoro.Model.Services.FileTransfer
 		}
 
 		internal FileReader(Iec10X connection, AgentController agent, KP_HotReserveType hotReserveType, IServiceLocator services, IEnumerable<string> readingList, bool errOnAnyNotRead = false)
-			: base(agent, services, readingList.IsNullOrEmpty() ? 0 : readingList.Count(), hotReserveType, ProgressType.Direct)
+			: base(agent, services, readingList.IsNullOrEmpty() ? 0 : readingList.Count(), hotReserveType, ProgressType.Step)
 		{
 			_readingList = readingList.ToArray();
 
@@ -92,7 +92,7 @@ namespace Melnoro.Model.Services.FileTransfer
 		}
 
 		public FileReader(Iec10X connection, AgentController agent, KP_HotReserveType hotReserveType, IServiceLocator services, IEnumerable<int> readingList, bool errOnAnyNotRead = false)
-			: base(agent, services, readingList.IsNullOrEmpty() ? 0 : readingList.Count(), hotReserveType, ProgressType.Direct)
+			: base(agent, services, readingList.IsNullOrEmpty() ? 0 : readingList.Count(), hotReserveType, ProgressType.Step)
 		{
 			_readingListNumbers = readingList.ToArray();
 

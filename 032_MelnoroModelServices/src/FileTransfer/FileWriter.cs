@@ -166,7 +166,7 @@ namespace Melnoro.Model.Services.FileTransfer
                         bool completeOnFail = false,
                         bool createDirectory = true
             )
-            : base(agent, services, stagesCount, hotReserveType, ProgressType.Direct)
+            : base(agent, services, stagesCount, hotReserveType, ProgressType.Step)
         {
 
             _logger = LogManager.GetCurrentClassLogger();
@@ -208,7 +208,7 @@ namespace Melnoro.Model.Services.FileTransfer
                         bool completeOnFail = false,
                         bool createDirectory = true
         )
-            : base(agent, services, stagesCount, hotReserveType, ProgressType.Direct)
+            : base(agent, services, stagesCount, hotReserveType, ProgressType.Step)
         {
 
             _logger = LogManager.GetCurrentClassLogger();

@@ -257,7 +257,7 @@ namespace Melnoro.Model.Services.IEC60870
 			_iecConnection = null;
 			// The pause gives the device time after closing the link before any reconnect. It
 			// happens only when an own connection existed.
-			Thread.Sleep(200);
+			System.Threading.Thread.Sleep(200);
 		}
 		#endregion Override
 	}

@@ -234,7 +234,7 @@ namespace Melnoro.Model.Services.IEC60870
 				return false;
 
 			// A pause between the numbered pass and the by-name pass.
-			Thread.Sleep(500);
+			System.Threading.Thread.Sleep(500);
 
 			// Читаем файлы моделей без номеров
 			var fileNamesWithoutNumbers = _fileNames.Where(f => NOF_Converter.ToNOF(f) == 0).ToList();

@@ -467,7 +467,7 @@ namespace Melnoro.Model.Services.IEC60870
                 if (result)
                 {
                     // Pause between the by-name batch and the numbered batch.
-                    Thread.Sleep(500);
+                    System.Threading.Thread.Sleep(500);
                     IDictionary<string, byte[]> dNotWritedFilesWithNumbers;
                     // Numbered files that fail here are returned so they can be tried again under
                     // their names.

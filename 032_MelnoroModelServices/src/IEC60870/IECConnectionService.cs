@@ -7,6 +7,7 @@ using lib60870;
 using lib60870.CS104;
 using NLog;
 using Melnoro.CfgFiles.Common;
+using Melnoro.CfgFiles.Common.Wrappers;
 using Melnoro.IecLibrary;
 using Melnoro.IKPBasis.IEC60870;
 using Melnoro.IKPBasis.KP;
@@ -94,7 +95,7 @@ namespace Melnoro.Model.Services.IEC60870
                 {
                     if (connection.HasError())
                         break;
-                    Thread.Sleep(ConnectWaitStepMs);
+                    System.Threading.Thread.Sleep(ConnectWaitStepMs);
                 }
 
                 if (!connection.IsConnected())

@@ -140,7 +140,7 @@ namespace Melnoro.Model.Services.Journals
                 {
                     _logger.Info("Запрос журналов ПКЭ: Операция опроса журналов ПКЭ не началась");
                 }
-                Thread.Sleep(300);
+                System.Threading.Thread.Sleep(300);
             }
             if (!isRequestComplete)
             {

@@ -223,7 +223,7 @@ namespace Melnoro.Model.Services.Utils
                     }
 
                     // перед проверкой, пауза
-                    Thread.Sleep(TimeoutWaitConnectionMS);
+                    System.Threading.Thread.Sleep(TimeoutWaitConnectionMS);
                 }
             }
 

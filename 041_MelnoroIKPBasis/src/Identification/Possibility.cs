@@ -8,7 +8,7 @@ namespace Melnoro.IKPBasis.Identification
 		/// <param name="controller"></param>
 		/// <param name="software"></param>
 		/// <returns></returns>
-		public static KP.KP_System GetSystem(KP.KP_Modif controller, KP.KP_Software software)
+		public static KP.KP_System GetSystem(KP.KP_Modif controller, KP.KP_Software software = KP.KP_Software.NoSoftware)
 		{
 			switch (controller)
 			{
