@@ -2301,7 +2301,8 @@ INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [I
   (239502, 'Интерфейс LAN2', 5022, 500, 'Интерфейс LAN2', NULL, 'Интерфейс LAN2', NULL, NULL, NULL, NULL),
   (239503, 'Интерфейс LAN3', 5022, 500, 'Интерфейс LAN3', NULL, 'Интерфейс LAN3', NULL, NULL, NULL, NULL),
   (239504, 'Интерфейс LAN4', 5022, 500, 'Интерфейс LAN4', NULL, 'Интерфейс LAN4', NULL, NULL, NULL, NULL),
-  (3000049, 'Логический канал', 0, 0, 'Логический канал', NULL, 'Логический канал (расчёт по формуле)', NULL, NULL, NULL, NULL);
+  (3000049, 'Логический канал', 0, 0, 'Логический канал', NULL, 'Логический канал (расчёт по формуле)', NULL, NULL, NULL, NULL),
+  (-1, 'Шаблон контроллера', 60, 0, 'Шаблон контроллера', NULL, 'Обёртка дерева контроллера в архиве конфигурации (TreeConverter)', NULL, NULL, NULL, NULL);
 
 INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
   (13001, 2000001),
@@ -2333,7 +2334,8 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (22, 3221, 11),
   (2000000900, 3133, 3),
   (2000000901, 3436, 3),
-  (23, 3159, 100);
+  (23, 3159, 100),
+  (24, 3238, 209);
 
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (1, 200000, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, 2641, NULL),
@@ -2425,7 +2427,8 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (936, 239504, 2000000900, '504', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (937, 239504, 2000000901, '504', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (51, 3000049, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (52, 3000049, 23, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (52, 3000049, 23, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (53, -1, 24, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
 -- Relations: OwnerID holds ParentID. RelType: 0 Contains, 1 Joint (created with the owner, MinNum of them), 3 Attach (agent to its device).
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES

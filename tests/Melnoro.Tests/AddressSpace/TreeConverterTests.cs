@@ -39,6 +39,13 @@ namespace Melnoro.Tests.Dictionaries
                 Assert.Equal(210011, input2.DefinitionId);
                 Assert.False(input2.Get(PropertyType.Activity, true));
                 Assert.Equal(Force.Crc32.Crc32Algorithm.Compute(File.ReadAllBytes(archive)), System.BitConverter.ToUInt32(crc, 0));
+
+                // As config.dat is made for the controller: wrapped in the dictionary's template, unwrapped on reading.
+                var wrapped = TreeConverter.Convert(controller, 1, false, dictionary);
+                Assert.Equal((int)ImportTemplateId.Controller, wrapped.DefinitionId);
+                Assert.Equal(2, wrapped.Get(PropertyType.idTemplateFormatVersion, 0));
+                TreeConverter.SaveToArchive(wrapped, "config.dat", archive);
+                Assert.Equal((int)ObjectConsts.MelnoroControllerMP04, TreeConverter.LoadFromArchiveFile(archive, out crc, false).DefinitionId);
                 storage.Close();
             }
         }
