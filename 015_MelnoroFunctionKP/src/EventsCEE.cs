@@ -198,9 +198,13 @@ namespace Melnoro.Function.KP
         TODMCompleted = 190,
         TODMChangeDevice = 191,
         LostADSCHE = 192,
+        /// <summary>
+        /// The status events run from ADIDT to PP60 (Meter.IsStatusEvent takes that range, and its
+        /// switch counts LCScanActiveOff/On among them), so those two lie inside it.
+        /// </summary>
         ADIDT = 193,
-        PP60 = 194,
-        LCScanActiveOff = 195,
-        LCScanActiveOn = 196,
+        LCScanActiveOff = 194,
+        LCScanActiveOn = 195,
+        PP60 = 196,
     }
 }

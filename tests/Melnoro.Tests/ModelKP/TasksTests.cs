@@ -5,6 +5,7 @@ using AddressSpaceStorage.Xml;
 using CommonServiceLocator;
 using GalaSoft.MvvmLight.Ioc;
 using Grid;
+using Melnoro.Function.KP;
 using Melnoro.IKPBasis.KP;
 using Melnoro.IKPBasis.ObjId;
 using Melnoro.Model.KP;
@@ -60,6 +61,17 @@ namespace Melnoro.Tests.ModelKP
                 var moduleAgent = Space.AddObject(controllerObj, dictionary.GetObjectByID(ModuleTsAgent), "Модуль ТС 1", new PropertyValue(PropertyType.ObjectNumber, 1));
                 Space.AddLink(moduleAgent, module, Relation.Attach);
                 Workspace.RefreshController(Controller);
+            }
+
+            /// <summary>A meter from the template library on the controller's first RS-485 port, as the configurator adds one.</summary>
+            public Melnoro.Model.KP.Task.Meter AddMeter()
+            {
+                Space.AddObject(null, ObjectConsts.TemplateRoot);
+                var template = Space.AddObject(Space.MelnoroTemplates(), ObjectConsts.DeviceIU);
+                template.Set(PropertyType.TemplateCsv, "SET4TM03");
+                var iface = Controller.Interfaces().OfType<Melnoro.Model.KP.Interfaces.InterfaceRS485>().First();
+                var device = Workspace.AddObjectAsTemplate(Controller.Object, template, template, iface);
+                return (Melnoro.Model.KP.Task.Meter)Workspace.ModelByObject(device);
             }
 
             public Grid.AddressSpace Space { get; }
@@ -121,6 +133,32 @@ namespace Melnoro.Tests.ModelKP
                 Assert.Equal(4096, first.GetIoaByTypeAddressing(ExtensionsIoa.TOIType.Begin, DefaultProtoAddresing.Uspd));
                 Assert.Equal(4096 + 24 + 2, inputs[2].GetIoaByTypeAddressing(ExtensionsIoa.TOIType.Begin, DefaultProtoAddresing.Uspd));
                 Assert.False(first.IsEqual(inputs[0]));
+            }
+        }
+
+        [Fact]
+        public void AMetersEventIsKeptWithItsTextAndAStatusEventBecomesItsLinkState()
+        {
+            using (var project = new Project())
+            {
+                var meter = project.AddMeter();
+                Assert.Equal((int)EventsCEE.LostADSCHE, meter.CEEState);
+
+                // An event with its parameter (7 s) above the low byte: kept as the last event.
+                var corrected = new DateTime(2026, 3, 1, 10, 0, 0);
+                var code = (7 << 8) | (int)EventsCEE.ceJrnCorrTime_SEC;
+                meter.SetStateOrEventData(code, corrected);
+                Assert.Equal(code, meter.CEEEvent);
+                Assert.Equal(corrected, meter.CEEEventTimestamp);
+                Assert.Equal(string.Format(Melnoro.Strings.Properties.Resources.EventsCEEJrnCorrTime_SEC, 7), meter.CEEEventText);
+                Assert.Equal((int)EventsCEE.LostADSCHE, meter.CEEState);
+
+                // Status events (ADIDT..PP60, scanning on among them) set the status and the link; the last event stays.
+                var scanning = corrected.AddMinutes(1);
+                meter.SetStateOrEventData((int)EventsCEE.LCScanActiveOn, scanning);
+                Assert.Equal((int)EventsCEE.LCScanActiveOn, meter.CEEState);
+                Assert.Equal(scanning, meter.CEEStateTimestamp);
+                Assert.Equal(code, meter.CEEEvent);
             }
         }
     }
