@@ -32,7 +32,7 @@ namespace Melnoro.Function.KP
             return "LAN" + number;
         }
 
-        public static bool IsLanInterface(KP_Interface iface)
+        public static bool IsLanInterface(this KP_Interface iface)
         {
             return iface.Group() == KP_InterfaceGroup.LAN;
         }
@@ -91,7 +91,7 @@ namespace Melnoro.Function.KP
         /// Адрес с маской «адрес/длина»: маска задаётся длиной («24», «/24») или полной («255.255.255.0»); без
         /// маски добавляется <paramref name="defaultMask"/> (например «/24»).
         /// </summary>
-        public static string CreateFullIpAddress(string ipAddress, string mask, string defaultMask = "")
+        public static string CreateFullIpAddress(this string ipAddress, string mask, string defaultMask = "")
         {
             var ip = GetOnlyIpAddress(ipAddress);
             if (string.IsNullOrWhiteSpace(ip)) return string.Empty;

@@ -392,7 +392,7 @@ namespace Melnoro.CfgFiles {
 
       // Setpoints are applied before modules, and both use the same titTm list.
       try {
-        new SetsTMuf().ToModel(Kp, ufUsetka, titTm);
+        new SetsTMuf().ToModel(Kp, ufUsetka, titTm, CalculateCsv.LoadOrderDevicesByDTSElements(ufTmMp04));
       } catch (Exception e) {
         NewProblemLoad(e, "модулей телемеханики (уставки)");
       }

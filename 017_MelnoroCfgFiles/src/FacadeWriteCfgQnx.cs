@@ -632,9 +632,7 @@ namespace Melnoro.CfgFiles
 				try
 				{
 					Melnoro.CfgFiles.RducfgIni.RducfgIni rducfgIni = new Melnoro.CfgFiles.RducfgIni.RducfgIni();
-					// When containsMeasurementsU is false, FromModelOld is called; orderByValue is
-					// passed through unchanged.
-					base.FilesAddRange(rducfgIni.FromModelOld(base.Kp, base.Dir, orderByValue, containsMeasurementsU: false));
+					base.FilesAddRange(rducfgIni.FromModelOld(base.Kp, base.Dir, orderByValue, isNewRduCfg: false));
 				}
 				catch (System.Exception value)
 				{

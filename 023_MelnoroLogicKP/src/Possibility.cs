@@ -17,11 +17,11 @@ namespace Melnoro.Logic.KP
         public static DefaultProtoAddresing DefaultAddressingIec(Controller kp)
         {
             if (kp.IsCPControllerType())
-                return DefaultProtoAddresing.Cp;
+                return DefaultProtoAddresing.Cp2;
             else if (kp.IsMPControllerType() || kp.IsUSPDControllerType())
                 return DefaultProtoAddresing.Mp;
             else
-                return DefaultProtoAddresing.Kp;
+                return DefaultProtoAddresing.Kpr;
         }
         
         /// <summary>
@@ -76,7 +76,7 @@ namespace Melnoro.Logic.KP
                         result.QueryDataCurrent = true;
                         result.DataOutput = true;
 
-                        if(addressing== DefaultProtoAddresing.Kp)
+                        if(addressing== DefaultProtoAddresing.Kpr)
                             result.Configuration = true;
                     }
                     break;

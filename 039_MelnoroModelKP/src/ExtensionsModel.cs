@@ -948,7 +948,7 @@ namespace Melnoro.Model.KP
             return null;
         }
 
-        public static IObjectBase TemplateIUByTypeMeter(this IEnumerable<IObjectBase> templatesDevice, string templateCsv, TypeIU devType, int devMod, bool canIu, bool canUchet = false)
+        public static IObjectBase TemplateIUByTypeMeter(this IEnumerable<IObjectBase> templatesDevice, string templateCsv, TypeIU devType, int devMod, bool countable = true, bool cee = false)
         {
             if (string.IsNullOrWhiteSpace(templateCsv))
             {
@@ -957,11 +957,11 @@ namespace Melnoro.Model.KP
                 return TemplateByManySimilarity(templatesDevice, dev => dev.Get(PropertyType.TypeBMRZ, unchecked((TypeIU)(-1))) == devType, dev => dev.Get(PropertyType.MODIFICATION, -1) == devMod, dev =>
                 {
                     IU_Capabilities capabilities = dev.Get(PropertyType.Capabilities, IU_Capabilities.None);
-                    if (canIu && !capabilities.HasFlag(IU_Capabilities.CanIU))
+                    if (countable && !capabilities.HasFlag(IU_Capabilities.CanIU))
                     {
                         return false;
                     }
-                    return !canUchet || capabilities.HasFlag(IU_Capabilities.CanAccounting);
+                    return !cee || capabilities.HasFlag(IU_Capabilities.CanAccounting);
                 }, null);
             }
             // With a CSV name, the name is the first criterion, matched ignoring case, before
@@ -971,11 +971,11 @@ namespace Melnoro.Model.KP
                 StringComparison.CurrentCultureIgnoreCase), dev => dev.Get(PropertyType.TypeBMRZ, unchecked((TypeIU)(-1))) == devType, dev => dev.Get(PropertyType.MODIFICATION, -1) == devMod, dev =>
             {
                 IU_Capabilities capabilities = dev.Get(PropertyType.Capabilities, IU_Capabilities.None);
-                if (canIu && !capabilities.HasFlag(IU_Capabilities.CanIU))
+                if (countable && !capabilities.HasFlag(IU_Capabilities.CanIU))
                 {
                     return false;
                 }
-                return !canUchet || capabilities.HasFlag(IU_Capabilities.CanAccounting);
+                return !cee || capabilities.HasFlag(IU_Capabilities.CanAccounting);
             });
         }
 

@@ -10,7 +10,7 @@ namespace Melnoro.IKPBasis
 		/// Numeric text is checked against the enum; any other text is matched by exact,
 		/// case-sensitive name.
 		/// </summary>
-		public static ProtocolMeter GetValidProtocolForCEE(string protocol)
+		public static ProtocolMeter GetValidProtocolForCEE(this string protocol)
 		{
             int validProtocol;
             return int.TryParse(protocol, out validProtocol) 

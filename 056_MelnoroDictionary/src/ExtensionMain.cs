@@ -40,7 +40,7 @@ namespace Melnoro.Dictionary
         /// <param name="capabilities">Битовая комбинация, поле IU_Capabilities</param>
         /// <param name="templateCsv">Значение CEE поля шаблона устройства</param>
         /// <returns>Обновленное поле IU_Capabilities</returns>
-        public static IU_Capabilities SetCapabilities(IU_Capabilities capabilities, string templateCsv)
+        public static IU_Capabilities SetCapabilities(this IU_Capabilities capabilities, string templateCsv)
         {
             // проверяем конкретные типы
             if (IsMeterTaskASUTP(templateCsv))

@@ -61,6 +61,7 @@ namespace lib60870
             {
                 Type = other.Type;
                 Value = other.Value;
+                _iecType = other._iecType;
             }
         }
 
@@ -80,10 +81,23 @@ namespace lib60870
         public void SetValue(string value) { Set(PVType.StringZ, value ?? string.Empty); }
         public void SetValue(byte[] value) { Set(PVType.Bytes, value ?? new byte[0]); }
 
+        /// <summary>A value stored under the given IEC type (a record of iecsets.bin): IecType gives that type back.</summary>
+        public void SetValue(object value, TypeID iecType)
+        {
+            if (value is float f) SetValue(f);
+            else if (value is uint u) SetValue(u);
+            else if (value is int i) SetValue(i);
+            else Set(PVType.None, value);
+            _iecType = iecType;
+        }
+
+        private TypeID? _iecType;
+
         private void Set(PVType type, object value)
         {
             Type = type;
             Value = value;
+            _iecType = null;
         }
 
         /// <summary>The IEC type that carries a value of this type on the wire.</summary>
@@ -91,6 +105,7 @@ namespace lib60870
         {
             get
             {
+                if (_iecType.HasValue) return _iecType.Value;
                 switch (Type)
                 {
                     case PVType.Bool: return TypeID.M_SP_NA_1;

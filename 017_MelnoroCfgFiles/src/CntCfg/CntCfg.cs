@@ -2041,7 +2041,7 @@ namespace Melnoro.CfgFiles.CntCfg
 			ChannelIU channelIu = null;
 			foreach (AgentMeter agent in meters)
 			{
-				if (agent.IsValidAgentForAccountingTask(ref meter, ref channelIu) == false)
+				if (agent.IsValidAgentForAccountingTask(out meter, out channelIu) == false)
 				{
 					continue;
 				}

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Grid;
+using Grid.Logic;
 using CommonServiceLocator;
 using NLog;
 using Melnoro.ImportExport;

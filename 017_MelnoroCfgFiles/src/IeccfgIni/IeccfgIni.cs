@@ -169,7 +169,7 @@ namespace Melnoro.CfgFiles.IeccfgIni
 
                         #region IU
 
-                        if (module == ObjId_Task.ETaskIu)
+                        if (module == ETask.IED)
                         {
                             var iosTuOn = iosTuDtu
                                 .Where(o => MatchesAdr(o, adrOn))
@@ -240,7 +240,7 @@ namespace Melnoro.CfgFiles.IeccfgIni
                         }
                         #endregion
                         #region TM
-                        else if (module == ObjId_Task.ETaskTm || module == ObjId_Task.ETaskSm)
+                        else if (module == ETask.Subbloc || module == ETask.Module)
                         {
                             if (iodtu == null)
                             {
@@ -313,10 +313,10 @@ namespace Melnoro.CfgFiles.IeccfgIni
                     }
                     foreach (var dt in dtusFree)
                     {
-                        var mDevice = ((IOutputTu)dt.Self).Parent as Device;
+                        var mDevice = dt.Self.Parent as Device;
                         if (mDevice != null)
                         {
-                            kp.Config.DeleteIuOutputDTU(((IOutputTu)dt.Self).Object, mDevice);
+                            kp.Config.DeleteIuOutputDTU(dt.Self.Object, mDevice);
                         }
                     }
 
@@ -444,7 +444,7 @@ namespace Melnoro.CfgFiles.IeccfgIni
                             }
 
                             #region IU
-                            if (module == ObjId_Task.ETaskIu)
+                            if (module == ETask.IED)
                             {
                                 var iosTuOn = iosTuDtu
                                     .Where(o => MatchesAdrOnLoad(o, adrOn))
@@ -498,7 +498,7 @@ namespace Melnoro.CfgFiles.IeccfgIni
                             }
                             #endregion
                             #region TM
-                            else if (module == ObjId_Task.ETaskTm || module == ObjId_Task.ETaskSm)
+                            else if (module == ETask.Subbloc || module == ETask.Module)
                             {
                                 if (iodtu == null)
                                 {
@@ -533,10 +533,10 @@ namespace Melnoro.CfgFiles.IeccfgIni
                         // удалиение неиспользованнных ДТУ
                         foreach (var dt in dtusFree)
                         {
-                            var mDevice = ((IOutputTu)dt.Self).Parent as Device;
+                            var mDevice = dt.Self.Parent as Device;
                             if (mDevice != null)
                             {
-                                kp.Config.DeleteIuOutputDTU(((IOutputTu)dt.Self).Object, mDevice);
+                                kp.Config.DeleteIuOutputDTU(dt.Self.Object, mDevice);
                             }
                         }
 
@@ -779,7 +779,7 @@ namespace Melnoro.CfgFiles.IeccfgIni
 
         /// <summary>
         /// Only the first meter is written, and only if its address is positive. The key is the
-        /// meter address and the value is always "1".
+        /// meter's internal object ("1", as the loader reads it) and the value is the meter address.
         /// </summary>
         private void MainSectionWrite(Controller kp, IniWrapper ini)
         {
@@ -795,7 +795,7 @@ namespace Melnoro.CfgFiles.IeccfgIni
                 return;
             }
 
-            ini.WriteValueAndComment(MainSection, adr.ToString(), this.RecieveMeterTIAddress, rec.NameFully());
+            ini.WriteValueAndComment(MainSection, this.RecieveMeterTIAddress, adr.ToString(), rec.NameFully());
         }
 
         private string RecieveMeterTIAddress => 1.ToString();

@@ -1281,7 +1281,7 @@ namespace Melnoro.CfgFiles.LinkIni
                 var allow = sub != null && sub.AllowCurrentData;
 
                 if (allow)
-                    BitOperations.UpdateMaskByValue(ref value, i, allow, int.MaxValue);
+                    BitOperations.UpdateMaskByValue(ref value, i, allow);
             }
 
             // The cast to byte keeps only the low 8 bits, so bits must not exceed 8.

@@ -881,7 +881,7 @@ namespace Melnoro.CfgFiles.Netstart
                 netFile.WriteValue(NameFieldRouteNet(prefix, i), route.Destination);
                 netFile.WriteValue(NameFieldRouteGate(prefix, i), route.Gateway);
                 // Each netmask is written in dotted long form.
-                netFile.WriteValue(prefix + FieldRouteNetmask + i.ToString(), FunctionNetwork.ToLongNetmask(route.Netmask));
+                netFile.WriteValue(prefix + FieldRouteNetmask + i.ToString(), FunctionNetwork.LongNetmaskFromFullIpAddress(route.Source.IPAddress, string.Empty));
                 i++;
                 if (i > MaxRoutes)
                 {

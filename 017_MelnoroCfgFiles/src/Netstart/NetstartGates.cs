@@ -61,8 +61,8 @@ namespace Melnoro.CfgFiles.Netstart {
         private static void ToModelMpComplect(Controller kp, ParserNetStart iniFile) {
             var gate1 = iniFile.ReadValue(Gate1Template, string.Empty);
             var gate2 = iniFile.ReadValue(Gate2Template, string.Empty);
-            LogicNetwork.AddRoute(kp, "0.0.0.1", gate1, Network.KP_VIP1);
-            LogicNetwork.AddRoute(kp, "0.0.0.1", gate2, Network.KP_VIP2);
+            LogicNetwork.AddRoute(kp, "0.0.0.1", gate1, KP_Interface.VirtualChannel_1);
+            LogicNetwork.AddRoute(kp, "0.0.0.1", gate2, KP_Interface.VirtualChannel_2);
         }
 
         public IEnumerable<string> FromModel(Controller kp, string dir) {

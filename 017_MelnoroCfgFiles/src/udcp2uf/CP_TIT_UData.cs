@@ -88,7 +88,7 @@ namespace Melnoro.CfgFiles.udcp2uf
 
 
                 sensor?.ExistThresholds();
-                var sensorTit = SensorXRangeTit12[input.OutputRangeOfSensor];
+                var sensorTit = SensorXRangeTit12[(int)input.OutputRangeOfSensor];
                 // The model has four threshold slots, and slots past the ones stored in the file
                 // are cleared.
                 for (int threslholdNum = 0; threslholdNum < 4; threslholdNum++)
@@ -171,7 +171,7 @@ namespace Melnoro.CfgFiles.udcp2uf
                         // Properties.Deviation must hold an integer.
                         item.Deviation = (byte)int.Parse(inp.Properties.Deviation.GetValueController());
 
-                        SetInputThreshold(item, SensorXRangeTit12[inp.OutputRangeOfSensor], inp);
+                        SetInputThreshold(item, SensorXRangeTit12[(int)inp.OutputRangeOfSensor], inp);
                     }
                 }
                 //Отмечаем вход неактивным

@@ -484,7 +484,7 @@ namespace Melnoro.CfgFiles.udcp2uf
 
             // The export converts to measurement units whenever any channel center has a server
             // type set.
-            var maskCenters = kp.Channels.Centers.Any(ch => ch.TypeServer != TypePU.NONE);
+            var maskCenters = kp.Channels.Centers.Any(ch => ch.TypeServer != Melnoro.IKPBasis.TypeServer.NotUsed);
             var maskCentersCP01 = kp.MaskCenters();
 
             // Materialised once so the channel files and the device list go through the subblocs

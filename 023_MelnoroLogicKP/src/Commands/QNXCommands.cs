@@ -278,14 +278,14 @@ namespace Melnoro.Logic.KP.Commands
             {
                 // For IU, the old udiu.uf/udiu.ufb pair is removed in both cases: by the first
                 // call when none is uploaded, and by the second when a new one is.
-                RemoveCsvIfEmptyUf(fileNames, script, "/TM/udiu.uf", ObjId.ETask.IUTask);
-                RemoveCsvUf(fileNames, script, "/TM/udiu.uf", ObjId.ETask.IUTask);
+                RemoveCsvIfEmptyUf(fileNames, script, "/TM/udiu.uf", ObjId.ETask.IED);
+                RemoveCsvUf(fileNames, script, "/TM/udiu.uf", ObjId.ETask.IED);
             }
 
             // Если настройки ИЭК
             if (settings.HasFlag(QNXConfigurationActivity.Config_CEE))
             {
-                RemoveCsvIfEmptyUf(fileNames, script, "/TM/uduchet.uf", ObjId.ETask.IECTask);
+                RemoveCsvIfEmptyUf(fileNames, script, "/TM/uduchet.uf", ObjId.ETask.CEE);
 
                 // When cnt.cfg is not uploaded, its versioned variants cnt_v*.cfg are removed with
                 // it.
@@ -304,10 +304,10 @@ namespace Melnoro.Logic.KP.Commands
             // Если настройки ТМ
             if (settings.HasFlag(QNXConfigurationActivity.Config_TM))
             {
-                RemoveCsvIfEmptyUf(fileNames, script, "/TM/udmp2.uf", ObjId.ETask.TMSMPTask);
+                RemoveCsvIfEmptyUf(fileNames, script, "/TM/udmp2.uf", ObjId.ETask.Module);
                 RemoveIfEmpty(fileNames, script, "/TM/setsmp02.uf");
 
-                RemoveCsvIfEmptyUf(fileNames, script, "/TM/udcp2.uf", ObjId.ETask.TMTask);
+                RemoveCsvIfEmptyUf(fileNames, script, "/TM/udcp2.uf", ObjId.ETask.Subbloc);
 
                 RemoveIfEmpty(fileNames, script, "/TM/utit.uf");
                 RemoveIfEmpty(fileNames, script, "/TM/uts3.uf");
@@ -427,14 +427,14 @@ namespace Melnoro.Logic.KP.Commands
             // Если настройки КП
             if (settings.HasFlag(QNXConfigurationActivity.Config_IU))
             {
-                RemoveCsvIfEmptyUf(fileNames, script, "/TM/udiu.uf", ObjId.ETask.IUTask);
-                RemoveCsvUf(fileNames, script, "/TM/udiu.uf", ObjId.ETask.IUTask);
+                RemoveCsvIfEmptyUf(fileNames, script, "/TM/udiu.uf", ObjId.ETask.IED);
+                RemoveCsvUf(fileNames, script, "/TM/udiu.uf", ObjId.ETask.IED);
             }
 
             // Если настройки ИЭК
             if (settings.HasFlag(QNXConfigurationActivity.Config_CEE))
             {
-                RemoveCsvIfEmptyUf(fileNames, script, "/TM/uduchet.uf", ObjId.ETask.IECTask);
+                RemoveCsvIfEmptyUf(fileNames, script, "/TM/uduchet.uf", ObjId.ETask.CEE);
 
                 if (RemoveIfEmpty(fileNames, script, "/TM/cnt.cfg"))
                 {
@@ -450,8 +450,8 @@ namespace Melnoro.Logic.KP.Commands
             // Если настройки ТМ
             if (settings.HasFlag(QNXConfigurationActivity.Config_TM))
             {
-                RemoveCsvIfEmptyUf(fileNames, script, "/TM/udmp2.uf", ObjId.ETask.TMSMPTask);
-                RemoveCsvIfEmptyUf(fileNames, script, "/TM/udcp2.uf", ObjId.ETask.TMTask);
+                RemoveCsvIfEmptyUf(fileNames, script, "/TM/udmp2.uf", ObjId.ETask.Module);
+                RemoveCsvIfEmptyUf(fileNames, script, "/TM/udcp2.uf", ObjId.ETask.Subbloc);
 
                 RemoveIfEmpty(fileNames, script, "/TM/setsmp02.uf");
 

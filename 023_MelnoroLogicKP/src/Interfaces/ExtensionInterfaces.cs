@@ -35,7 +35,7 @@ namespace Melnoro.Logic.KP.Interfaces
       if (@interface.Controller.IsKPRControllerType())
       {
         // Интерфейсы КПР
-        if (interfaceType.Group() == GroupKP.RS485 || interfaceType == KP_Interface.FastEthernet)
+        if (interfaceType.Group() == KP_InterfaceGroup.RS485 || interfaceType == KP_Interface.FastEthernet)
         {
           dValue = DefaultStopBits;
           return true;
@@ -71,7 +71,7 @@ namespace Melnoro.Logic.KP.Interfaces
       if (@interface.Controller.IsKPRControllerType())
       {
         // Интерфейсы КПР
-        if (interfaceType.Group() == GroupKP.RS485 || interfaceType == KP_Interface.FastEthernet)
+        if (interfaceType.Group() == KP_InterfaceGroup.RS485 || interfaceType == KP_Interface.FastEthernet)
         {
           dValue = DefaultDataBits;
           return true;
@@ -110,7 +110,7 @@ namespace Melnoro.Logic.KP.Interfaces
       if (@interface.Controller.IsKPRControllerType())
       {
         // Интерфейсы КПР
-        if (interfaceType.Group() == GroupKP.RS485 || interfaceType == KP_Interface.FastEthernet)
+        if (interfaceType.Group() == KP_InterfaceGroup.RS485 || interfaceType == KP_Interface.FastEthernet)
         {
           dValue = RS_Parity.None;
           return true;

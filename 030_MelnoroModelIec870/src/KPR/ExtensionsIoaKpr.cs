@@ -4,6 +4,9 @@ namespace Melnoro.Model.Iec870.KPR
 {
     static public class ExtensionsIoaKpr
     {
+        /// <summary> Адрес IOA числом </summary>
+        static public int AsInt32(this IoaKpr ioa) => (int)ioa;
+
         /// <summary>
         /// Ethernet channel addresses end in 4 within each 20-address channel block. The 4704 block
         /// is absent.

@@ -185,7 +185,7 @@ namespace Melnoro.CfgFiles.RAY.ConfigJson
         /// <param name="data"></param>
         /// <param name="decodeParam"></param>
         /// <returns></returns>
-        public static Dictionary<int, ParamVariant> LoadParametersFrom(this byte[] data, Func<byte[], byte[]> decodeParam)
+        public static Dictionary<int, ParamVariant> LoadParametersFrom(this byte[] data, Func<byte[], byte[]> decodeParam = null)
         {
             var result = new Dictionary<int, ParamVariant>();
             // The whole file is decoded as code page 1251, the same code page used when writing

@@ -251,7 +251,7 @@ namespace Melnoro.CfgFiles.RAY.NetConf
 			{
 				// A route read from the file always gets KP_Interface.NotDefined, because the file
 				// stores no interface. A missing metric becomes 1.
-				LogicNetwork.AddRoute(kp, destination.CreateFullIpAddress(), netFile.ReadValue(ExportRouteGw + number, FunctionNetwork.DefaultGateway),
+				LogicNetwork.AddRoute(kp, destination.CreateFullIpAddress(FunctionNetwork.GetOnlyMask(destination, string.Empty)), netFile.ReadValue(ExportRouteGw + number, FunctionNetwork.DefaultGateway),
 					KP_Interface.NotDefined ).Metric = netFile.ReadValue<ushort>(ExportRouteMetric + number, 1); ;
 			}
 		}

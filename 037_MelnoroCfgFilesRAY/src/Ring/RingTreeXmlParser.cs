@@ -51,7 +51,7 @@ namespace Melnoro.CfgFiles.RAY.Ring
             if (bytes.IsNullOrEmpty())
                 return ringTreeItems2;
 
-            var doc = Extensions.XDocumentFromBytes(bytes);
+            var doc = Melnoro.CfgFiles.Common.Extensions.XDocumentFromBytes(bytes);
 
             // The document root must itself be RING; any other root yields an empty list.
             var root = doc.Element(NodeRing);
@@ -87,7 +87,7 @@ namespace Melnoro.CfgFiles.RAY.Ring
                 // The timestamp parser reports UTC and daylight-saving flags alongside the time;
                 // both start false.
                 bool isUTC = false, isSummer = false;
-                ringTreeItem.Time = node.GetAttributeDateTimeValue(AttributeTimestamp, ref isUTC, ref isSummer);
+                ringTreeItem.Time = node.GetAttributeDateTimeValue(AttributeTimestamp, out isUTC, out isSummer);
                 ringTreeItem.IsUTC = isUTC;
                 ringTreeItem.IsSummer = isSummer;
 

@@ -17,6 +17,7 @@ using Melnoro.Model.Iec870.KP;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Objects;
 using Melnoro.Strings;
+using ConfigurationHandlers = Melnoro.Logic.KP.ConfigurationHandlers;
 
 namespace Melnoro.CfgFiles.RAY.SetsIecConf
 {
@@ -94,7 +95,7 @@ namespace Melnoro.CfgFiles.RAY.SetsIecConf
 
             // Data objects are created or updated before properties are read, so the property
             // update below can find them.
-            ExtensionProtocolExchange.CreateOrUpdateDataIfNeed(kp, kit, Encoding(), addrAndValues, concatDefault: true, filter: filter);
+            ExtensionProtocolExchange.CreateOrUpdateDataIfNeed(kp, kit, Encoding(), addrAndValues, handleMissedParams: true, filter: filter);
 
             var allProperties = kp.Agent.GetAllProperties(ExtensionsProtocolSpecification.RWModif.OnlyWrite);
             if (allProperties == null || allProperties.Count() == 0)

@@ -150,7 +150,7 @@ namespace Melnoro.CfgFiles.RAY.TmMpXml
             if (filedata == null)
                 return false;
 
-            var doc = Extensions.XDocumentFromBytes(filedata);
+            var doc = Melnoro.CfgFiles.Common.Extensions.XDocumentFromBytes(filedata);
             var root = doc?.Root;
             if (root == null)
                 return false;

@@ -89,7 +89,7 @@ namespace Melnoro.IKPBasis.CommonExtensions
         /// </summary>
         /// <param name="ipAddress">Строчное значение ip-а</param>
         /// <param name="inverseBytes">инвертировать порядок байт ip</param>
-        public static uint GetIPData(string ipAddress, bool inverseBytes = false)
+        public static uint GetIPData(this string ipAddress, bool inverseBytes = false)
         {
             uint data = 0;
 

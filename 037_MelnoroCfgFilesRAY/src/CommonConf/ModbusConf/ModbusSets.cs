@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using lib60870.Extensions.EnumerableExtensions;
+using Melnoro.IKPBasis.CommonExtensions.EnumerableExtensions;
 
 namespace Melnoro.CfgFiles.RAY.CommonConf.ModbusConf
 {

@@ -1273,7 +1273,7 @@ namespace Melnoro.CfgFiles.Common.AsutpCsv
                 device.IED.SequenceBytes = devOptions.GetBool("ChangeBytesOrder");
                 device.IED.SelectExecution = devOptions.GetBool("SelectBeforeExecute");
                 var directEventsTransfer = devOptions.GetUInteger("DirectEventsTransfer");
-                device.IED.EventsTransfer = directEventsTransfer ?? DefaultDirectEventsTransfer;
+                device.IED.EventsTransfer = (directEventsTransfer ?? DefaultDirectEventsTransfer) != 0;
                 var ioaSize = devOptions.GetInteger("IoaSize");
                 if (ioaSize.HasValue)
                 {
@@ -1481,7 +1481,7 @@ namespace Melnoro.CfgFiles.Common.AsutpCsv
                                     // Each non-analog center fallback waits 100 ms, so the time
                                     // this takes grows with both the number of inputs and the
                                     // number of centers.
-                                    Thread.Sleep(100);
+                                    System.Threading.Thread.Sleep(100);
                                     var centerInOut = inOut[(short)center];
                                     if (centerInOut != null)
                                     {
@@ -2987,7 +2987,7 @@ namespace Melnoro.CfgFiles.Common.AsutpCsv
                             }
                             var nameDev = _csv.GetCellValue(row, "Title", string.Empty);
                             var ivalue = KP_ConfigurationSourceExtension.GetSourceTypeByName(nameDev).ToUint();
-                            kp.TM_IU.ConfigurationSourceValue = ivalue;
+                            kp.TM_IU.ConfigurationSourceValue = (int)ivalue;
                             kp.TM_IU.ConfigurationSourceOptions = devOptionsString;
                         }
                         else

@@ -934,7 +934,7 @@ namespace Melnoro.CfgFiles.Common.TM_МП_Setsmp02uf
                 else
                 {
                     Sensor sensor = Sensor.FindSensor(sensors, (int)module.Devnum, module.NumType(), k);
-                    modInput.SetSensorInput(sensor);
+                    modInput.SetSensorInput(sensor, sensor != null && (int)sensor.Type >= 0 && (int)sensor.Type < SensorXRangeTit16.Length ? SensorXRangeTit16[(int)sensor.Type].xmax : 0);
                     // Thresholds from the file are used only when no linked sensor supplies
                     // thresholds; sensor values take precedence, and a NaN sensor threshold clears
                     // that slot.

@@ -90,7 +90,7 @@ namespace Melnoro.CfgFiles.Common.TM_csv_udmp2uf
                     {
                         // A missing NumType defaults to DeviceMP04, which never equals
                         // TelemetryAnalog, so rows without a type are skipped.
-                        var numType = _csv.GetCellValue(i, nameof(InputOutput.NumType), EOType.DeviceMP04);
+                        var numType = _csv.GetCellValue(i, nameof(DevState.NumType), EOType.DeviceMP04);
                         if (numType == EOType.TelemetryAnalog)
                         {
                             var sensor = new Sensor() { Devnum = device.Value.Devnum, Devtype = device.Value.Devtype };
@@ -257,7 +257,7 @@ namespace Melnoro.CfgFiles.Common.TM_csv_udmp2uf
         {
             for (int i = 1; i <= _csv.CountRows(); i++)
             {
-                var numType = _csv.GetCellValue<EOType>(i, nameof(InputOutput.NumType));
+                var numType = _csv.GetCellValue<EOType>(i, nameof(DevState.NumType));
                 if (numType != EOType.TelemetryDiskrete) continue;
                 // Pin numbers in the file are zero-based and the model's are one-based, so file
                 // pin 0 is input 1. FromModel writes Pinnum without subtracting, so Pinnum is
@@ -306,7 +306,7 @@ namespace Melnoro.CfgFiles.Common.TM_csv_udmp2uf
             package.Clear();
             // Centre-aware units conversion is used when at least one centre has a server type
             // configured.
-            bool existCenters = kp.Channels.Centers.Any(ch => ch.TypeServer != ENetIO_Type.NONE);
+            bool existCenters = kp.Channels.Centers.Any(ch => ch.TypeServer != TypeServer.NotUsed);
             var iosAnalog = new List<ModInputTIT>();
 
             // Row 0 of the CSV holds the column type codes, such as "I2" or "STR", and data rows
@@ -315,7 +315,7 @@ namespace Melnoro.CfgFiles.Common.TM_csv_udmp2uf
             _csv.Clear();
             _csv.SetCellValue(0, "Number", "I2");
             _csv.SetCellValue(0, "Memo", "STR");
-            _csv.SetCellValue(0, nameof(InputOutput.NumType), "U1");
+            _csv.SetCellValue(0, nameof(DevState.NumType), "U1");
             _csv.SetCellValue(0, "MaskCenters", "H1");
             _csv.SetCellValue(0, "MaskGroup", "H4");
             _csv.SetCellValue(0, "Prio", "U1");
@@ -336,7 +336,7 @@ namespace Melnoro.CfgFiles.Common.TM_csv_udmp2uf
                 //group маска по группам обмена
                 _csv.SetCellValue(row, "MaskGroup", input.MaskGroups.ToString("X"));
 
-                _csv.SetCellValue(row, nameof(InputOutput.NumType), "3");
+                _csv.SetCellValue(row, nameof(DevState.NumType), "3");
                 //очередь
                 if (mp04.OnLinux()) _csv.SetCellValue(row, "Prio", (int)input.PriorityQueueLinux);
                 else _csv.SetCellValue(row, "Prio", (int)input.PriorityQueue);
@@ -351,7 +351,7 @@ namespace Melnoro.CfgFiles.Common.TM_csv_udmp2uf
             var filenameMp04 = string.Empty;
             // The main-unit file and its devices row are written only when at least one input is
             // active. An empty filenameMp04 later suppresses the devices row.
-            if (_csv.CountRows(nameof(InputOutput.NumType)) >= 1)
+            if (_csv.CountRows(nameof(DevState.NumType)) >= 1)
             {
                 filenameMp04 = "m_mp_0.0.csv";
                 SaveFile(filenameMp04, package);
@@ -595,7 +595,7 @@ namespace Melnoro.CfgFiles.Common.TM_csv_udmp2uf
             //Задание межконтрольного времени начало            
             _csv.Clear();
             _csv.SetCellValue(0, "Number", "I2");
-            _csv.SetCellValue(0, nameof(ModInputTS.NumType), "U1");
+            _csv.SetCellValue(0, nameof(DevState.NumType), "U1");
             SetCellsCenters("Inverse", "BIT", 0);
             //Задание межконтрольного времени конец
         }
@@ -639,7 +639,7 @@ namespace Melnoro.CfgFiles.Common.TM_csv_udmp2uf
             //Задание межконтрольного времени начало            
             _csv.Clear();
             _csv.SetCellValue(0, "Number", "I2");
-            _csv.SetCellValue(0, nameof(ModInputTIT.NumType), "U1");
+            _csv.SetCellValue(0, nameof(DevState.NumType), "U1");
             SetCellsCenters("IzmPeriod", "U2", 0);
             SetCellsCenters("Kf", "R8", 0);
             SetCellsCenters("ApertVal", "R8", 0);
@@ -660,7 +660,7 @@ namespace Melnoro.CfgFiles.Common.TM_csv_udmp2uf
                 var pumain = input.PUMain;
                 if (!pumain.Any()) continue;
                 _csv.SetCellValue(row, "Number", input.Pinnum);
-                _csv.SetCellValue(row, nameof(ModInputTIT.NumType), "5");
+                _csv.SetCellValue(row, nameof(DevState.NumType), "5");
                 foreach (var pu in pumain)
                 {
                     if (!pu.Active) continue;
@@ -681,7 +681,7 @@ namespace Melnoro.CfgFiles.Common.TM_csv_udmp2uf
             for (int i = 1; i <= _csv.CountRows(); i++)
             {
                 var num = _csv.GetCellValue(i, "Number", 0);
-                var type = _csv.GetCellValue<EOType>(i, nameof(InputOutput.NumType));
+                var type = _csv.GetCellValue<EOType>(i, nameof(DevState.NumType));
                 switch (type)
                 {
                     case EOType.TelemetryAnalog:
@@ -704,7 +704,7 @@ namespace Melnoro.CfgFiles.Common.TM_csv_udmp2uf
             for (int i = 1; i <= _csv.CountRows(); i++)
             {
                 var num = _csv.GetCellValue(i, "Number", 0);
-                var type = _csv.GetCellValue<EOType>(i, nameof(InputOutput.NumType));
+                var type = _csv.GetCellValue<EOType>(i, nameof(DevState.NumType));
                 switch (type)
                 {
                     case EOType.TelemetryDiskrete:
@@ -728,7 +728,7 @@ namespace Melnoro.CfgFiles.Common.TM_csv_udmp2uf
             for (int i = 1; i <= _csv.CountRows(); i++)
             {
                 var num = _csv.GetCellValue(i, "Number", 0);
-                var type = _csv.GetCellValue<EOType>(i, nameof(InputOutput.NumType));
+                var type = _csv.GetCellValue<EOType>(i, nameof(DevState.NumType));
                 switch (type)
                 {
                     case EOType.TelemetryDiskrete:
@@ -761,7 +761,7 @@ namespace Melnoro.CfgFiles.Common.TM_csv_udmp2uf
             for (int i = 1; i <= _csv.CountRows(); i++)
             {
                 var num = _csv.GetCellValue(i, "Number", 0);
-                var type = _csv.GetCellValue<EOType>(i, nameof(InputOutput.NumType));
+                var type = _csv.GetCellValue<EOType>(i, nameof(DevState.NumType));
                 switch (type)
                 {
                     case EOType.TelemetryAnalog:
@@ -980,7 +980,7 @@ namespace Melnoro.CfgFiles.Common.TM_csv_udmp2uf
             for (int i = 1; i <= _csv.CountRows(); i++)
             {
                 var num = _csv.GetCellValue(i, "Number", 0);
-                var type = _csv.GetCellValue<EOType>(i, nameof(InputOutput.NumType));
+                var type = _csv.GetCellValue<EOType>(i, nameof(DevState.NumType));
                 if (type == EOType.TelemetryAnalog)
                 {
                     var analog = moduleTit.AnalogInputByNumber(num + 1);
@@ -996,7 +996,7 @@ namespace Melnoro.CfgFiles.Common.TM_csv_udmp2uf
             for (int i = 1; i <= _csv.CountRows(); i++)
             {
                 var num = _csv.GetCellValue(i, "Number", 0);
-                var type = _csv.GetCellValue<EOType>(i, nameof(InputOutput.NumType));
+                var type = _csv.GetCellValue<EOType>(i, nameof(DevState.NumType));
                 if (type == EOType.TelemetryDiskrete)
                 {
                     var input = moduleTs.InputsTSByNumber(num + 1);
@@ -1012,7 +1012,7 @@ namespace Melnoro.CfgFiles.Common.TM_csv_udmp2uf
             for (int i = 1; i <= _csv.CountRows(); i++)
             {
                 var num = _csv.GetCellValue(i, "Number", 0);
-                var type = _csv.GetCellValue<EOType>(i, nameof(InputOutput.NumType));
+                var type = _csv.GetCellValue<EOType>(i, nameof(DevState.NumType));
                 if (type == EOType.TelemetryDiskrete)
                 {
                     var input = moduleTu.InputsTSByNumber(num + 1);
@@ -1028,7 +1028,7 @@ namespace Melnoro.CfgFiles.Common.TM_csv_udmp2uf
             for (int i = 1; i <= _csv.CountRows(); i++)
             {
                 var num = _csv.GetCellValue(i, "Number", 0);
-                var type = _csv.GetCellValue<EOType>(i, nameof(InputOutput.NumType));
+                var type = _csv.GetCellValue<EOType>(i, nameof(DevState.NumType));
                 if (type == EOType.TelemetryDiskrete)
                 {
                     var input = moduleUso.InputsTSByNumber(num + 1);

@@ -346,12 +346,12 @@ namespace Melnoro.CfgFiles.Common.Wrappers.Csv
         /// Mask cells are hex text; an absent cell falls back to the given mask in hex, e.g. 10
         /// becomes "A".
         /// </summary>
-        public byte GetMaskCenters(int row, uint maskCenters)
+        public byte GetMaskCenters(int row, uint maskCenters = 1)
         {
             return StrToHex1(GetCellValue(row, ColumnMaskCenters, maskCenters.ToString("X")));
         }
 
-        public uint GetMaskGroups(int row, uint maskGroup)
+        public uint GetMaskGroups(int row, uint maskGroup = 1)
         {
             // The result of this read is discarded.
             GetCellValue(row, ColumnMaskGroup, string.Empty);

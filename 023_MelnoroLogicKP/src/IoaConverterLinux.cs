@@ -1,0 +1,43 @@
+using System.Collections.Generic;
+using System.Linq;
+using Grid;
+using Melnoro.Dictionary;
+using Melnoro.Model.KP;
+
+namespace Melnoro.Logic.KP
+{
+    /// <summary>
+    /// Свойства агента контроллера Linux и объектов его контроллера, которые передаются по спецификациям протокола агента
+    /// (config.json, iecsets.bin).
+    /// </summary>
+    public static class IoaConverterLinux
+    {
+        /// <summary>
+        /// Все свойства агента и контроллера (со всеми вложенными объектами), у которых есть спецификация протокола
+        /// подключения агента, отобранные по правам чтения/записи.
+        /// </summary>
+        public static IEnumerable<IPropertyBase> GetAllProperties(this AgentController agent, ExtensionsProtocolSpecification.RWModif rW)
+        {
+            if (agent == null)
+                return new List<IPropertyBase>();
+
+            var specifications = ConstsDictionary.GetSpecificationByTypeConnect(agent.TypeProtocol).ToArray();
+            var objects = new List<IObjectBase> { agent.Object };
+            if (agent.Physical != null)
+                objects.AddRange(SelfAndDescendants(agent.Physical.Object));
+
+            return objects.SelectMany(o => o.Properties)
+                .Where(p => p.Definition.ProtocolSpecifications.Any(s => specifications.Contains(s.Protocol)))
+                .GetPropertiesByRights(rW)
+                .ToList();
+        }
+
+        private static IEnumerable<IObjectBase> SelfAndDescendants(IObjectBase obj)
+        {
+            yield return obj;
+            foreach (var child in obj.Children())
+                foreach (var item in SelfAndDescendants(child))
+                    yield return item;
+        }
+    }
+}
