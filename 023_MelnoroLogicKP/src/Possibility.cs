@@ -93,6 +93,14 @@ namespace Melnoro.Logic.KP
             return Melnoro.IKPBasis.Identification.Possibility.GetSystem(kp.ModificationType, kp.SoftwareType);
         }
 
+        /// <summary>
+        /// Система контроллера по одной модификации (прошивка еще не прочитана)
+        /// </summary>
+        public static KP_System GetSystem(KP_Modif modification)
+        {
+            return Melnoro.IKPBasis.Identification.Possibility.GetSystem(modification, KP_Software.UNDEF);
+        }
+
         public static string NameController(string serial)
         {
             return KPR01M_Versions.GetTypeBySerial(serial);

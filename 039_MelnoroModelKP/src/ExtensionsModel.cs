@@ -948,7 +948,7 @@ namespace Melnoro.Model.KP
             return null;
         }
 
-        public static IObjectBase TemplateIUByTypeMeter(this IEnumerable<IObjectBase> templatesDevice, string templateCsv, TypeIU devType, int devMod, bool countable = true, bool cee = false)
+        public static IObjectBase TemplateIUByTypeMeter(this IEnumerable<IObjectBase> templatesDevice, string templateCsv, TypeIU devType, int devMod, bool countable = false, bool cee = false)
         {
             if (string.IsNullOrWhiteSpace(templateCsv))
             {
