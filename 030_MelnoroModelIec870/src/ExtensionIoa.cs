@@ -19,11 +19,6 @@ namespace Melnoro.Model.Iec870
 			return ((int)x).in_range(range);
 		}
 
-		public static int AsInt32(this IoaKpr x)
-		{
-			return (int)x;
-		}
-
 		public static bool in_range(this IoaUspd x, RangeIecAddresses range)
 		{
 			return ((int)x).in_range(range);

@@ -84,7 +84,7 @@ namespace lib60870.Extensions.EnumerableExtensions
 {
     public static class EnumerableExtensions
     {
-        public static bool IsNullOrEmpty<T>(this IEnumerable<T> source)
+        public static bool IsNullOrEmpty(this IEnumerable<byte> source)
         {
             return source == null || !source.Any();
         }
