@@ -29,8 +29,8 @@ namespace Melnoro.View.Converters
             var type = (Severity) value;
             switch (type)
             {
-                // Hint is shown with the warning icon, and Error with the error icon.
-                case Severity.Hint:
+                // Warning is shown with the warning icon, and Error with the error icon.
+                case Severity.Warning:
                     return WarningImage;
                     
                 case Severity.Error:
