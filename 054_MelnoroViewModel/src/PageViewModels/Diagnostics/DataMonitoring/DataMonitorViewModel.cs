@@ -237,7 +237,7 @@ namespace Melnoro.ViewModel.PageViewModels.Diagnostics.DataMonitoring
 
 				// Error shows the last download's result, yet the data is still parsed and
 				// scanning goes on.
-				Error = _scanCommand.Result != KP_CommandResult.DONE;
+				Error = _scanCommand.Result != CommandResult.Successed;
 
 				command = _scanCommand;
 				_scanCommand = null;
