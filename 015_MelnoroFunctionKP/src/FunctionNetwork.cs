@@ -87,6 +87,12 @@ namespace Melnoro.Function.KP
             return slash < 0 || slash == ipAddress.Length - 1 ? defaultMask : ipAddress.Substring(slash + 1).Trim();
         }
 
+        /// <summary>Адрес «адрес/длина» по длине маски.</summary>
+        public static string CreateFullIpAddress(string ipAddress, byte mask, string defaultMask = "")
+        {
+            return CreateFullIpAddress(ipAddress, mask.ToString(), defaultMask);
+        }
+
         /// <summary>
         /// Адрес с маской «адрес/длина»: маска задаётся длиной («24», «/24») или полной («255.255.255.0»); без
         /// маски добавляется <paramref name="defaultMask"/> (например «/24»).
@@ -124,9 +130,9 @@ namespace Melnoro.Function.KP
         }
 
         /// <summary>Длина маски адреса «адрес/длина»; 0, если маски нет.</summary>
-        public static int ShortNetmaskValueFromFullIpAddress(string ipAddress)
+        public static byte ShortNetmaskValueFromFullIpAddress(string ipAddress)
         {
-            return int.TryParse(ToShortNetmask(GetOnlyMask(ipAddress, string.Empty), string.Empty), out var bits) ? bits : 0;
+            return byte.TryParse(ToShortNetmask(GetOnlyMask(ipAddress, string.Empty), string.Empty), out var bits) ? bits : (byte)0;
         }
 
         public static string ShortNetmaskFromFullIpAddress(string ipAddress)

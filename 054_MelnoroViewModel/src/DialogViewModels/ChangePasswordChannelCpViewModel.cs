@@ -13,6 +13,7 @@ using Melnoro.Strings.Properties;
 using System.IO;
 using CommonResources = Common.Strings.Properties.Resources;
 using System.Windows.Forms;
+using Melnoro.Model.Models;
 using AccessLevel = Melnoro.CfgFiles.Common.Lorap.AccessLevel;
 
 namespace Melnoro.ViewModel.DialogViewModels

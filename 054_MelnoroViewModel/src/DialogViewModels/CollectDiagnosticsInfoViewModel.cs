@@ -234,7 +234,7 @@ namespace Melnoro.ViewModel.DialogViewModels
         private string GetStubCalculateHotReserveInfo(int timeoutMs)
         {
             Progress += _percentStep;
-            Thread.Sleep(timeoutMs);
+            System.Threading.Thread.Sleep(timeoutMs);
             return string.Empty;
         }
 

@@ -29,6 +29,7 @@ namespace Melnoro.ViewModel.PageViewModels
 	using Model.Services;
 	using Model.Services.Audit;
 	using Model.Services.AccessLevel;
+	using Model.Models;
 	using Model.Services.CommandLine;
 	using Model.Services.Data;
 	using Model.Services.FileTransfer;
@@ -244,7 +245,7 @@ namespace Melnoro.ViewModel.PageViewModels
 		/// </summary>
 		public ConfigViewModel()
 		{
-			Title = Common.Strings.Properties.Resources.Communication;
+			Title = global::Common.Strings.Properties.Resources.Communication;
 			_tabs = new List<PageViewModel>();
 
 			MessengerInstance.Register<ReadStartedMessage>(this, OnConfigReadStarted);
@@ -369,7 +370,7 @@ namespace Melnoro.ViewModel.PageViewModels
 			{
 				LogManager.GetCurrentClassLogger().Error(ex, "Сбой при навигации к месту ошибки диагностики");
 				DialogServiceExtentions.MessageBox(Melnoro.Strings.Properties.Resources.FailNavigateToDiagError,
-					Common.Strings.Properties.Resources.Error,
+					global::Common.Strings.Properties.Resources.Error,
 					MessageBoxButton.OK,
 					MessageBoxImage.Hand);
 			}
@@ -901,7 +902,7 @@ namespace Melnoro.ViewModel.PageViewModels
 			catch (Exception ex)
 			{
 				DialogServiceExtentions.MessageBox(string.Format(Melnoro.Strings.Properties.Resources.ErrorReadingConfigurationTemplate, ex.Message),
-					Common.Strings.Properties.Resources.Error,
+					global::Common.Strings.Properties.Resources.Error,
 					MessageBoxButton.OK,
 					MessageBoxImage.Hand);
 				LogManager.GetCurrentClassLogger().Error(ex, Melnoro.Strings.Properties.Resources.ErrorReadingConfiguration);
@@ -964,7 +965,7 @@ namespace Melnoro.ViewModel.PageViewModels
 			catch (Exception ex)
 			{
 				DialogServiceExtentions.MessageBox(string.Format(Melnoro.Strings.Properties.Resources.ErrorReadingConfigurationTemplate, ex.Message),
-					Common.Strings.Properties.Resources.Error,
+					global::Common.Strings.Properties.Resources.Error,
 					MessageBoxButton.OK,
 					MessageBoxImage.Hand);
 				LogManager.GetCurrentClassLogger().Error(ex, Melnoro.Strings.Properties.Resources.ErrorReadingConfiguration);
@@ -1075,7 +1076,7 @@ namespace Melnoro.ViewModel.PageViewModels
 			catch (Exception ex)
 			{
 				DialogServiceExtentions.MessageBox(string.Format(Melnoro.Strings.Properties.Resources.ErrorReadingConfigurationTemplate, ex.Message),
-					Common.Strings.Properties.Resources.Error,
+					global::Common.Strings.Properties.Resources.Error,
 					MessageBoxButton.OK,
 					MessageBoxImage.Hand);
 				LogManager.GetCurrentClassLogger().Error(ex, Melnoro.Strings.Properties.Resources.ErrorReadingConfiguration);
@@ -1205,7 +1206,7 @@ namespace Melnoro.ViewModel.PageViewModels
 			catch (Exception ex)
 			{
 				DialogServiceExtentions.MessageBox(string.Format(Melnoro.Strings.Properties.Resources.SendConfigFailed, ex.Message),
-					Common.Strings.Properties.Resources.Error,
+					global::Common.Strings.Properties.Resources.Error,
 					MessageBoxButton.OK,
 					MessageBoxImage.Hand);
 				LogManager.GetCurrentClassLogger().Error(ex, "Сбой при попытке отправить конфигурацию");
@@ -1257,7 +1258,7 @@ namespace Melnoro.ViewModel.PageViewModels
 			catch (Exception ex)
 			{
 				DialogServiceExtentions.MessageBox(string.Format(Melnoro.Strings.Properties.Resources.SendConfigFailed, ex.Message),
-					Common.Strings.Properties.Resources.Error,
+					global::Common.Strings.Properties.Resources.Error,
 					MessageBoxButton.OK,
 					MessageBoxImage.Hand);
 				LogManager.GetCurrentClassLogger().Error(ex, "Сбой при попытке отправить конфигурацию");
@@ -1296,7 +1297,7 @@ namespace Melnoro.ViewModel.PageViewModels
 			catch (Exception ex)
 			{
 				DialogServiceExtentions.MessageBox(string.Format(Melnoro.Strings.Properties.Resources.ErrorReadingConfigurationTemplate, ex.Message),
-					Common.Strings.Properties.Resources.Error,
+					global::Common.Strings.Properties.Resources.Error,
 					MessageBoxButton.OK,
 					MessageBoxImage.Hand);
 				LogManager.GetCurrentClassLogger().Error(ex, Melnoro.Strings.Properties.Resources.ErrorReadingConfiguration);
@@ -1438,7 +1439,7 @@ namespace Melnoro.ViewModel.PageViewModels
 			catch (Exception ex)
 			{
 				DialogServiceExtentions.MessageBox(string.Format(Melnoro.Strings.Properties.Resources.SendConfigFailed, ex.Message),
-					Common.Strings.Properties.Resources.Error,
+					global::Common.Strings.Properties.Resources.Error,
 					MessageBoxButton.OK,
 					MessageBoxImage.Hand);
 				LogManager.GetCurrentClassLogger().Error(ex, "Сбой при попытке отправить конфигурацию ГР");
@@ -1505,7 +1506,7 @@ namespace Melnoro.ViewModel.PageViewModels
 			catch (Exception ex)
 			{
 				DialogServiceExtentions.MessageBox(string.Format(Melnoro.Strings.Properties.Resources.SendConfigFailed, ex.Message),
-					Common.Strings.Properties.Resources.Error,
+					global::Common.Strings.Properties.Resources.Error,
 					MessageBoxButton.OK,
 					MessageBoxImage.Hand);
 				LogManager.GetCurrentClassLogger().Error(ex, "Сбой при попытке отправить конфигурацию");
@@ -1562,7 +1563,7 @@ namespace Melnoro.ViewModel.PageViewModels
 			catch (Exception ex)
 			{
 				DialogServiceExtentions.MessageBox(string.Format(Melnoro.Strings.Properties.Resources.SendConfigFailed, ex.Message),
-					Common.Strings.Properties.Resources.Error,
+					global::Common.Strings.Properties.Resources.Error,
 					MessageBoxButton.OK,
 					MessageBoxImage.Hand);
 				LogManager.GetCurrentClassLogger().Error(ex, Melnoro.Strings.Properties.Resources.SendConfigFailed);
@@ -1603,7 +1604,7 @@ namespace Melnoro.ViewModel.PageViewModels
 			catch (Exception ex)
 			{
 				DialogServiceExtentions.MessageBox(string.Format(Melnoro.Strings.Properties.Resources.SendConfigFailed, ex.Message),
-					Common.Strings.Properties.Resources.Error,
+					global::Common.Strings.Properties.Resources.Error,
 					MessageBoxButton.OK,
 					MessageBoxImage.Hand);
 				LogManager.GetCurrentClassLogger().Error(ex, "Сбой при формировании конфигурации");
@@ -1639,7 +1640,7 @@ namespace Melnoro.ViewModel.PageViewModels
 			catch (Exception ex)
 			{
 				DialogServiceExtentions.MessageBox(string.Format(Melnoro.Strings.Properties.Resources.SendConfigFailed, ex.Message),
-					Common.Strings.Properties.Resources.Error,
+					global::Common.Strings.Properties.Resources.Error,
 					MessageBoxButton.OK,
 					MessageBoxImage.Hand);
 				LogManager.GetCurrentClassLogger().Error(ex, "Сбой при формировании конфигурации");
@@ -1673,7 +1674,7 @@ namespace Melnoro.ViewModel.PageViewModels
 			catch (Exception ex)
 			{
 				DialogServiceExtentions.MessageBox(string.Format("Сбой при чтении конфигурации Учета: {0}", ex.Message),
-					Common.Strings.Properties.Resources.Error,
+					global::Common.Strings.Properties.Resources.Error,
 					MessageBoxButton.OK,
 					MessageBoxImage.Hand);
 				LogManager.GetCurrentClassLogger().Error(ex, "Сбой при чтении конфигурации Учета");
@@ -1717,7 +1718,7 @@ namespace Melnoro.ViewModel.PageViewModels
 			catch (Exception ex)
 			{
 				DialogServiceExtentions.MessageBox(string.Format(Melnoro.Strings.Properties.Resources.ErrorReadingConfigurationTemplate, ex.Message),
-					Common.Strings.Properties.Resources.Error,
+					global::Common.Strings.Properties.Resources.Error,
 					MessageBoxButton.OK,
 					MessageBoxImage.Hand);
 				LogManager.GetCurrentClassLogger().Error(ex, Melnoro.Strings.Properties.Resources.ErrorReadingConfiguration);
@@ -1760,7 +1761,7 @@ namespace Melnoro.ViewModel.PageViewModels
 			catch (Exception ex)
 			{
 				DialogServiceExtentions.MessageBox(string.Format("Сбой при чтении конфигурации ГР: {0}", ex.Message),
-					Common.Strings.Properties.Resources.Error,
+					global::Common.Strings.Properties.Resources.Error,
 					MessageBoxButton.OK,
 					MessageBoxImage.Hand);
 				LogManager.GetCurrentClassLogger().Error(ex, "Сбой при чтении конфигурации ГР");
@@ -1847,7 +1848,7 @@ namespace Melnoro.ViewModel.PageViewModels
 			catch (Exception ex)
 			{
 				DialogServiceExtentions.MessageBox(Melnoro.Strings.Properties.Resources.ConfigGenerationFailed,
-					Common.Strings.Properties.Resources.Error,
+					global::Common.Strings.Properties.Resources.Error,
 					MessageBoxButton.OK,
 					MessageBoxImage.Hand);
 				LogManager.GetCurrentClassLogger().Error(ex, "Сбой при формировании конфигурации Учета");
@@ -1874,7 +1875,7 @@ namespace Melnoro.ViewModel.PageViewModels
 			catch (Exception ex)
 			{
 				DialogServiceExtentions.MessageBox(Melnoro.Strings.Properties.Resources.ConfigGenerationFailed,
-					Common.Strings.Properties.Resources.Error,
+					global::Common.Strings.Properties.Resources.Error,
 					MessageBoxButton.OK,
 					MessageBoxImage.Hand);
 				LogManager.GetCurrentClassLogger().Error(ex, "Сбой при формировании конфигурации");
@@ -1896,7 +1897,7 @@ namespace Melnoro.ViewModel.PageViewModels
 			catch (Exception ex)
 			{
 				DialogServiceExtentions.MessageBox(Melnoro.Strings.Properties.Resources.ConfigGenerationFailed,
-					Common.Strings.Properties.Resources.Error,
+					global::Common.Strings.Properties.Resources.Error,
 					MessageBoxButton.OK,
 					MessageBoxImage.Hand);
 				LogManager.GetCurrentClassLogger().Error(ex, "Сбой при формировании конфигурации");
@@ -2152,7 +2153,7 @@ namespace Melnoro.ViewModel.PageViewModels
 				stopwatch.Stop();
 				return true;
 			});
-			Dialogs.Service.ShowModal(ViewModelLocator.Instance.CurrentMainVM, indicator, Common.Strings.Properties.Resources.Exporting + " : " + fileName,
+			Dialogs.Service.ShowModal(ViewModelLocator.Instance.CurrentMainVM, indicator, global::Common.Strings.Properties.Resources.Exporting + " : " + fileName,
 				MessageBoxButton.OK, new Config() { AutoClosePropertyName = indicator.AutoClosePropertyName });
 		}
 
@@ -2262,7 +2263,7 @@ namespace Melnoro.ViewModel.PageViewModels
 			catch (Exception ex)
 			{
 				DialogServiceExtentions.MessageBox(string.Format("Сбой при импорте конфигурации: {0}", ex.Message),
-					Common.Strings.Properties.Resources.Error,
+					global::Common.Strings.Properties.Resources.Error,
 					MessageBoxButton.OK,
 					MessageBoxImage.Hand);
 				LogManager.GetCurrentClassLogger().Error(ex, "Сбой при импорте конфигурации");
@@ -2466,7 +2467,7 @@ namespace Melnoro.ViewModel.PageViewModels
 							FileWriter writer = new FileWriter(_selectedController.Agent, type, Service, filesToSend);
 							var vm = new ServiceWorkProgressViewModel("Отправка файлов для загрузчика", nameKPForAudit, writer);
 							var result = Dialogs.Service.ShowModal(ViewModelLocator.Instance.CurrentMainVM, vm, vm.Title,
-								MessageBoxButton.OK, new Config() { AutoClosePropertyName = vm.AutoClosePropertyName, ConfirmButtonTitle = Common.Strings.Properties.Resources.Cancel, UseButtonOkAsCancel = true, CancelHandler = () => { vm.StopService(); } });
+								MessageBoxButton.OK, new Config() { AutoClosePropertyName = vm.AutoClosePropertyName, ConfirmButtonTitle = global::Common.Strings.Properties.Resources.Cancel, UseButtonOkAsCancel = true, CancelHandler = () => { vm.StopService(); } });
 							vm.Cleanup();
 
 							// A user cancel is not treated as a write failure. The per-file
@@ -2490,7 +2491,7 @@ namespace Melnoro.ViewModel.PageViewModels
 							}, Service, type);
 							var vmm = new ServiceWorkProgressViewModel("Установка загрузчика", nameKPForAudit, commandService);
 							result = Dialogs.Service.ShowModal(ViewModelLocator.Instance.CurrentMainVM, vmm, vmm.Title,
-								MessageBoxButton.OK, new Config() { AutoClosePropertyName = vmm.AutoClosePropertyName, ConfirmButtonTitle = Common.Strings.Properties.Resources.Cancel, UseButtonOkAsCancel = true});
+								MessageBoxButton.OK, new Config() { AutoClosePropertyName = vmm.AutoClosePropertyName, ConfirmButtonTitle = global::Common.Strings.Properties.Resources.Cancel, UseButtonOkAsCancel = true});
 							vmm.Cleanup();
 							success = commandService.Succeded && result != MessageBoxResult.Cancel;
 							
@@ -2508,7 +2509,7 @@ namespace Melnoro.ViewModel.PageViewModels
 									MessageBoxButton.OK, new Config()
 									{
 										AutoClosePropertyName = vmShutdown.AutoClosePropertyName,
-										ConfirmButtonTitle = Common.Strings.Properties.Resources.Cancel,
+										ConfirmButtonTitle = global::Common.Strings.Properties.Resources.Cancel,
 										UseButtonOkAsCancel = true,
 										CancelHandler = () => { vmShutdown.StopService(); }
 									});

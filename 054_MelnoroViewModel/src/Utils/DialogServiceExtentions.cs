@@ -25,7 +25,7 @@ namespace Melnoro.ViewModel.Utils
             return Service.MessageBox(ViewModelLocator.Instance.CurrentMainVM, text, caption, button, icon, defaultResult);
         }
 
-        public static MessageBoxResult ShowError(string text, string header = null)
+        public static MessageBoxResult ShowError(this string text, string header = null)
         {
             // Only null falls back to the localized error title; an empty header is kept.
             if (null == header)

@@ -80,7 +80,7 @@ namespace Melnoro.Model
         /// <summary>
         /// Maps an input or output to its measurement group; null and unlisted types give None.
         /// </summary>
-        public static Logic.KP.Groups.GMeasurement GroupType(this InputOutput inputOutput, bool isCommand)
+        public static Logic.KP.Groups.GMeasurement GroupType(this InputOutput inputOutput, bool isCommand = false)
         {
             if (inputOutput == null)
                 return Logic.KP.Groups.GMeasurement.Undefined;

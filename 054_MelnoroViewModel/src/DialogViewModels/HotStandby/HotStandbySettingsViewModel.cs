@@ -522,7 +522,7 @@ namespace Melnoro.ViewModel.DialogViewModels.HotStandby
                 {
                     AutoClosePropertyName = vmRead.AutoClosePropertyName,
                     ConfirmButtonTitle =
-                        Common.Strings.Properties.Resources.Cancel,
+                        global::Common.Strings.Properties.Resources.Cancel,
                     UseButtonOkAsCancel = true,
                     CancelHandler = () => vmRead.StopService()
                 });
@@ -712,7 +712,7 @@ namespace Melnoro.ViewModel.DialogViewModels.HotStandby
                 {
                     AutoClosePropertyName = vmTime.AutoClosePropertyName,
                     ConfirmButtonTitle =
-                        Common.Strings.Properties.Resources.Cancel,
+                        global::Common.Strings.Properties.Resources.Cancel,
                     UseButtonOkAsCancel = true,
                     CancelHandler = () => vmTime.StopService()
                 });
@@ -811,7 +811,7 @@ namespace Melnoro.ViewModel.DialogViewModels.HotStandby
                 {
                     AutoClosePropertyName = vmSetRole.AutoClosePropertyName,
                     ConfirmButtonTitle =
-                        Common.Strings.Properties.Resources.Cancel,
+                        global::Common.Strings.Properties.Resources.Cancel,
                     UseButtonOkAsCancel = true,
                     CancelHandler = () => vmSetRole.StopService()
                 }
@@ -886,7 +886,7 @@ namespace Melnoro.ViewModel.DialogViewModels.HotStandby
                 {
                     AutoClosePropertyName = vmTime.AutoClosePropertyName,
                     ConfirmButtonTitle =
-                        Common.Strings.Properties.Resources.Cancel,
+                        global::Common.Strings.Properties.Resources.Cancel,
                     UseButtonOkAsCancel = true,
                     CancelHandler = () => vmTime.StopService()
                 });
@@ -955,8 +955,8 @@ namespace Melnoro.ViewModel.DialogViewModels.HotStandby
             string.Format(
                 Resources.HotStandbyCommandName, 
                 FirstControllerHotStandbyActivityNextActionValue 
-                    ? Common.Strings.Properties.Resources.SwitchOn 
-                    : Common.Strings.Properties.Resources.SwitchOff);
+                    ? global::Common.Strings.Properties.Resources.SwitchOn 
+                    : global::Common.Strings.Properties.Resources.SwitchOff);
 
         /// <summary>
         ///     Текст переключения состояния ГР первого контроллера
@@ -1067,8 +1067,8 @@ namespace Melnoro.ViewModel.DialogViewModels.HotStandby
             string.Format(
                 Resources.ServiceModeCommandName,
                 FirstControllerServiceModeNextActionValue
-                  ? Common.Strings.Properties.Resources.SwitchOn
-                  : Common.Strings.Properties.Resources.SwitchOff);
+                  ? global::Common.Strings.Properties.Resources.SwitchOn
+                  : global::Common.Strings.Properties.Resources.SwitchOff);
 
         /// <summary>
         ///     Command for OpenNetworkSettingsCommand commands
@@ -1349,8 +1349,8 @@ namespace Melnoro.ViewModel.DialogViewModels.HotStandby
               string.Format(
                   Resources.HotStandbyCommandName, 
                   SecondControllerHotStandbyActivityNextActionValue 
-                      ? Common.Strings.Properties.Resources.SwitchOn 
-                      : Common.Strings.Properties.Resources.SwitchOff);
+                      ? global::Common.Strings.Properties.Resources.SwitchOn 
+                      : global::Common.Strings.Properties.Resources.SwitchOff);
 
         /// <summary>
         ///     Текст переключения состояния ГР второго контроллера
@@ -1461,8 +1461,8 @@ namespace Melnoro.ViewModel.DialogViewModels.HotStandby
             string.Format(
                 Resources.ServiceModeCommandName, 
                 SecondControllerServiceModeNextActionValue 
-                    ? Common.Strings.Properties.Resources.SwitchOn 
-                    : Common.Strings.Properties.Resources.SwitchOff);
+                    ? global::Common.Strings.Properties.Resources.SwitchOn 
+                    : global::Common.Strings.Properties.Resources.SwitchOff);
 
         /// <summary>
         ///     Command for OpenNetworkSettingsCommand commands
@@ -1730,13 +1730,13 @@ namespace Melnoro.ViewModel.DialogViewModels.HotStandby
         ///     Обозначение первого контроллера
         /// </summary>
         public string IPAddressFirstControllerName =>
-              $"{Common.Strings.Properties.Resources.IpAddress} {FirstControllerCommonName}";
+              $"{(global::Common.Strings.Properties.Resources.IpAddress)} {FirstControllerCommonName}";
 
         /// <summary>
         ///     Обозначение второго контроллера
         /// </summary>
         public string IPAddressSecondControllerName =>
-            $"{Common.Strings.Properties.Resources.IpAddress} {SecondControllerCommonName}";
+            $"{(global::Common.Strings.Properties.Resources.IpAddress)} {SecondControllerCommonName}";
 
         /// <summary>
         ///     IP-адрес первого МП при работе в ГР

@@ -17,6 +17,7 @@ using Melnoro.Strings.Properties;
 using Melnoro.ViewModel.Main;
 using Melnoro.ViewModel.PageViewModels.Main;
 using Melnoro.ViewModel.Utils;
+using Melnoro.Model.Models;
 
 namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
 {

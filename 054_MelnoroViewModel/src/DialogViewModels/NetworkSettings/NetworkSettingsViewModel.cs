@@ -28,6 +28,7 @@ using Dialogs;
 using Melnoro.Model.KP;
 using Melnoro.IKPBasis.Common;
 using Melnoro.Model.KP.Controllers.Extensions;
+using Melnoro.Model.Models;
 
 namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
 {

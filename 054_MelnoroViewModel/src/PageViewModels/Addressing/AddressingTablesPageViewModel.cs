@@ -18,6 +18,7 @@ using Melnoro.Model.KP.Controllers;
 using Melnoro.Model.KP.Controllers.Addressing;
 using Melnoro.Strings.Properties;
 using Melnoro.ViewModel.PageViewModels.Communication;
+using Thread.Utils;
 
 namespace Melnoro.ViewModel.PageViewModels.Addressing
 {

@@ -14,6 +14,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
+using Melnoro.Model.Models;
 
 namespace Melnoro.ViewModel.PageViewModels.Communication
 {
@@ -534,19 +535,19 @@ namespace Melnoro.ViewModel.PageViewModels.Communication
                         SetAsDirectAutoMode();
                         return;
                     }
-                case DirectChannelPollingMode.SerialPortRS485_1:
-                case DirectChannelPollingMode.SerialPortRS485_2:
+                case DirectChannelPollingMode.RS232_1:
+                case DirectChannelPollingMode.RS232_2:
 
-                case DirectChannelPollingMode.COMPortRS485_1:
-                case DirectChannelPollingMode.COMPortRS485_2:
-                case DirectChannelPollingMode.COMPortRS485_3:
-                case DirectChannelPollingMode.COMPortRS485_4:
-                case DirectChannelPollingMode.COMPortRS485_5:
-                case DirectChannelPollingMode.COMPortRS485_6:
-                case DirectChannelPollingMode.COMPortRS485_7:
-                case DirectChannelPollingMode.COMPortRS485_8:
-                case DirectChannelPollingMode.COMPortRS485_9:
-                case DirectChannelPollingMode.COMPortRS485_10:
+                case DirectChannelPollingMode.RS485_1:
+                case DirectChannelPollingMode.RS485_2:
+                case DirectChannelPollingMode.RS485_3:
+                case DirectChannelPollingMode.RS485_4:
+                case DirectChannelPollingMode.RS485_5:
+                case DirectChannelPollingMode.RS485_6:
+                case DirectChannelPollingMode.RS485_7:
+                case DirectChannelPollingMode.RS485_8:
+                case DirectChannelPollingMode.RS485_9:
+                case DirectChannelPollingMode.RS485_10:
                     {
                         // Each listed port mode has the same numeric value as its KP_Interface.
                         // Any other value is ignored.

@@ -15,6 +15,7 @@ using Melnoro.Model.Services.AccessLevel;
 using Melnoro.ViewModel.DialogViewModels;
 using Melnoro.ViewModel.PageViewModels.Communication.IU;
 using Melnoro.ViewModel.PageViewModels.Service;
+using Melnoro.Model.Models;
 using MelnoroCommand = Melnoro.Model.Services.MelnoroCommand;
 
 namespace Melnoro.ViewModel.PageViewModels.Communication

@@ -163,7 +163,7 @@ namespace Melnoro.ViewModel.PageViewModels.Journals
 					{
 						DialogServiceExtentions.ShowError("Операция не началась");
 					}
-					Thread.Sleep(300);
+					System.Threading.Thread.Sleep(300);
 				}
 			}
 			else
