@@ -62,7 +62,10 @@ namespace Melnoro.Strings
         public static string PathWinStyle(this string path)
         {
             // Leading separators are removed first, so "/dir/file" becomes "dir\file" and the
-            // result is relative.
+            // result is relative. Off Windows (under Mono) the local path keeps its root and takes the platform's
+            // separator, otherwise "/tmp/cache" would become the relative "tmp\cache".
+            if (Path.DirectorySeparatorChar != '\\')
+                return path.Replace('\\', Path.DirectorySeparatorChar);
             return path.PathTrimStartDirectorySeparator().Replace('/', '\\');
         }
 

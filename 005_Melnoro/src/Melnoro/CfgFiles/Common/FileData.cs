@@ -59,7 +59,7 @@ namespace Melnoro.CfgFiles.Common
                         {
                             Name = file,
                             CacheName = file,
-                            Content = File.ReadAllBytes(Path.Combine(dir, file.TrimStart('/').Replace('/', '\\')))
+                            Content = File.ReadAllBytes(dir.CombineWin(file))
                         });
                     }
                     catch (Exception e)
