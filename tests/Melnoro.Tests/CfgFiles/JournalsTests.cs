@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Melnoro.CfgFiles.Common.Journals.Utils;
 using Valnevia.Melnoro.Journals;
 using Xunit;
@@ -89,6 +90,40 @@ namespace Melnoro.Tests.CfgFiles
             var bytes = KpJournalBytes();
             Array.Resize(ref bytes, bytes.Length - 5);
             Assert.Throws<EndOfStreamException>(() => KpJournal.FromFile(bytes));
+        }
+
+        /// <summary>
+        /// QNX TU journal tu.tbl (TUTbl): a KDB header and 41-byte records; the records from the write index on
+        /// come first, the ones before it (the ring's older part wrapped to the start) after them.
+        /// </summary>
+        [Fact]
+        public void TuTableReadsRecordsInRingOrder()
+        {
+            var ms = new MemoryStream();
+            var w = new BinaryWriter(ms);
+            w.Write(System.Text.Encoding.ASCII.GetBytes("KDB1")); w.Write(0u);
+            w.Write((ushort)56);           // header length without the signature: 60 bytes
+            w.Write((ushort)0);            // options
+            w.Write((ushort)41); w.Write((short)41);
+            w.Write(10u); w.Write(2u);     // max and present records
+            w.Write(2u);                   // write index
+            for (var i = 0; i < 8; i++) w.Write(0u);
+            foreach (var index in new[] { 1, 2 })
+            {
+                w.Write((byte)0); w.Write(1600000000u + (uint)index); w.Write((ushort)250); w.Write((byte)0); w.Write((byte)0);
+                w.Write(index); w.Write((byte)3); w.Write((byte)(10 + index)); w.Write((short)0); w.Write(0);
+                w.Write(100 * index); w.Write(0); w.Write(0); w.Write(7); w.Write(0);
+            }
+            ms.Position = 0;
+
+            var records = new Melnoro.CfgFiles.Common.TUTbl.TUTbl().GetRecords(ms).ToList();
+            Assert.Equal(new[] { 2, 1 }, records.Select(r => r.Index));
+            Assert.Equal(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(1600000002).AddMilliseconds(250), records[0].TimeStamp);
+            Assert.Equal(12, (int)records[0].code);
+            Assert.Equal(200, records[0].data1);
+            Assert.Equal(3, (int)records[1].protoSource);
+            Assert.Equal(100, records[1].data1);
+            Assert.Equal(7, records[1].value);
         }
     }
 }
