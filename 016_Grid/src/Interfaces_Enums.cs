@@ -1021,8 +1021,6 @@ namespace Grid
 		DeclineQualityT = 3179,
 		defaultFullIECAddress = 3180,
 		DetectTimeout = 3181,
-		DEV_CMPL_VERSION = 3182,
-		DEV_CMPL_VERSION_IED = 3183,
 		DEV_MODELDEV = 3184,
 		Device_IedId = 3185,
 		DEVICE_TYPE = 3186,

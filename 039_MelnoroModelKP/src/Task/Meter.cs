@@ -417,7 +417,7 @@ namespace Melnoro.Model.KP.Task
         {
             get
             {
-                return GetParameter(PropertyType.DEV_CMPL_VERSION);
+                return GetParameter(PropertyType.TemplateCsv);
             }
         }
 
@@ -425,7 +425,7 @@ namespace Melnoro.Model.KP.Task
         {
             get
             {
-                return GetParameter(PropertyType.DEV_CMPL_VERSION_IED);
+                return GetParameter(PropertyType.LoadedTemplateCsv);
             }
         }
 
