@@ -29,7 +29,7 @@ namespace Melnoro.ViewModel.PageViewModels.Communication
             if (_route.IPAddressProperty != null)
             {
                 _route.IPAddressProperty.Changed += IpAddressChanged;
-                _route.IPAddressProperty.ProblemsCountChanged += AddressProblemsCountChanged;
+                ((MelnoroProperty)_route.IPAddressProperty).ProblemsCountChanged += AddressProblemsCountChanged;
             }
         }
 
@@ -38,7 +38,7 @@ namespace Melnoro.ViewModel.PageViewModels.Communication
             if (_route.IPAddressProperty != null)
             {
                 _route.IPAddressProperty.Changed -= IpAddressChanged;
-                _route.IPAddressProperty.ProblemsCountChanged -= AddressProblemsCountChanged;
+                ((MelnoroProperty)_route.IPAddressProperty).ProblemsCountChanged -= AddressProblemsCountChanged;
             }
             base.Cleanup();
         }
@@ -74,7 +74,7 @@ namespace Melnoro.ViewModel.PageViewModels.Communication
         }
         public bool AddressHaveProblems
         {
-            get { return _route.IPAddressProperty != null && _route.IPAddressProperty.HaveProblems; }
+            get { return _route.IPAddressProperty != null && ((MelnoroProperty)_route.IPAddressProperty).HaveProblems; }
         }
 
         public IEnumerable<InterfaceLAN> InterfaceEthernetList

@@ -70,7 +70,7 @@ namespace Melnoro.ViewModel.PageViewModels.Diagnostics.DataMonitoring
 			get { return _record.Reason; }
 		}
 
-		public Melnoro.IKPBasis.IEC60870.DataType Type
+		public Melnoro.Logic.KP.ExtensionsProtocolSpecification.DataType Type
 		{
 			get { return _record.Type; }
 		}
