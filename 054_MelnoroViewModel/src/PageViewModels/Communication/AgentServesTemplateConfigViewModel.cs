@@ -207,7 +207,7 @@ namespace Melnoro.ViewModel.PageViewModels.Communication
                 // parameters appear only on QNX for that group, and only for a radio line or a
                 // settable modem.
                 return IsChannelRSQNX 
-                    && (ExtensionsKP.Group(Channel.SelectInterface) == 200) 
+                    && ((int)ExtensionsKP.Group(Channel.SelectInterface) == 200) 
 					&& (IsRadioLine || ModemSetVisible);
             }
         }

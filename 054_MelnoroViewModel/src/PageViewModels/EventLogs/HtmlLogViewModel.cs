@@ -551,8 +551,8 @@ namespace Melnoro.ViewModel.PageViewModels.EventLogs
                     int iDurationIndex = bIsPhase ? 1 * 2 : 0 * 2;
                     string sTitle = HTMLExtensions.TaggedTdForColumns("Общая длительность:", 3);
                     string sThr1 = HTMLExtensions.TaggedTd(GetSecondsString(record.Check.Duration.ElementAt<int>(iDurationIndex)));
-                    string sThr2 = HTMLExtensions.TaggedTd(GetSecondsString(record.Check.Duration.ElementAt<int>(iDurationIndex + 1)));
-                    string rowDuration = sTitle + sThr1 + sThr2;
+                    string sThr2Common = HTMLExtensions.TaggedTd(GetSecondsString(record.Check.Duration.ElementAt<int>(iDurationIndex + 1)));
+                    string rowDuration = sTitle + sThr1 + sThr2Common;
                     if (bIsPhase)
                         htmlSB.Append(HTMLExtensions.LineHorizont(HTMLExtensions.EndOfTable(HTMLExtensions.TaggedTr(rowDuration))));
                     else

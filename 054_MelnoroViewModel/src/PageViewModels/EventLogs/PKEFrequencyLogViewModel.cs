@@ -1,3 +1,4 @@
+using Melnoro.Model.KP;
 namespace Melnoro.ViewModel.PageViewModels.EventLogs
 {
     using System;

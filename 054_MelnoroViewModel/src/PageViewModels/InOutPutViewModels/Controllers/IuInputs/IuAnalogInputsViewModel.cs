@@ -103,7 +103,7 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.IuInpu
                 {
                     // Ku and Ki come from the meter; entries in Constants with the same name
                     // override them.
-                    var parameters = new Dictionary<String, Object>
+                    var parameters = new Dictionary<String, object>
                                         {
                                             {"Ku", meter.KU_CFG},
                                             {"Ki", meter.KI_CFG}
