@@ -65,6 +65,17 @@ namespace Melnoro.ImportExport
 			return property == null ? defaultValue : property.GetValue(defaultValue);
 		}
 
+		// Properties of CP2 task objects carry the OPC server's property ids.
+		public SmallProperty this[OPCBase.PropertyType type]
+		{
+			get { return this[(PropertyType)(int)type]; }
+		}
+
+		public T Get<T>(OPCBase.PropertyType type, T defaultValue)
+		{
+			return Get((PropertyType)(int)type, defaultValue);
+		}
+
 		public void RemoveChildLinksToTemplate(IEnumerable<SmallObject> objects)
 		{
 			if (objects.IsNullOrEmpty() || Links.IsNullOrEmpty())

@@ -177,7 +177,7 @@ namespace Melnoro.Dictionary
         /// <summary>
         /// Название шаблона (используется в выборнике шаблонов и при их чтении)
         /// </summary>
-        public static string TemplateName(string text)
+        public static string TemplateName(this string text)
         {
             // Removes the extensions anywhere in the text, not only at the end.
             return text.Replace(".csv", string.Empty).Replace(".lib.xml", string.Empty);

@@ -676,7 +676,7 @@ namespace Melnoro.Import.OPC.Model.Converters
         {
             List<PhxMeter> devices = new List<PhxMeter>();
 
-            Controller controller = agentController.Physical;
+            Melnoro.Model.KP.Controller controller = agentController.Physical;
             if (controller == null) return devices;
 
             foreach (Device device in controller.Devices())

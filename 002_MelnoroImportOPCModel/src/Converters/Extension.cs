@@ -17,6 +17,12 @@ namespace Melnoro.Import.OPC.Model.Converters
 {
 	public static class Extension
 	{
+		public static PropertyType ToType(this int value) {
+			return (PropertyType)value;
+		}
+		public static bool IsInGroup(this KP_Interface group, KP_Interface @interface) {
+			return @interface == group;
+		}
 		public static KP_InterfaceGroup GroupInterface(this Melnoro.ImportExport.SmallObject obj) {
 			return ExtensionsKP.Group(SelectedInterface(obj));
 		}

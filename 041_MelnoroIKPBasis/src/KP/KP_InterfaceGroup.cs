@@ -55,5 +55,6 @@ namespace Melnoro.IKPBasis.KP
         ИнтерфейсыRS232 = 538,
         ИнтерфейсыRS485 = 539,
         ИнтерфейсыVipNet = 540,
+        Archive = 541,
     }
 }

@@ -59,7 +59,7 @@ namespace Melnoro.Import.OPC.Model.Converters.Accounting
       if (objDef is null || objDef.Type != ObjectType.Group)
         return false;
 
-      if (objDef.SubType.ID != (short) GroupType.Asutp)
+      if (objDef.SubType.ID != (ObjectSubtype) GroupType.Asutp)
         return false;
 
       if (@object.Links == null)

@@ -500,7 +500,7 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller
 					// Gives names like "Выход_03" for output 3, taken from the source output
 					// index, which is also used as the OPC id.
 					var spaceLineName = string.Format(OutputTemplateOPCObjectName, nOutput);
-					var mnemoSignalsOPC = CreateObject(ObjectType.GO, (short)GroupObjectConsts.GO_OUTPUT, opcID: nOutput, opcName: spaceLineName);
+					var mnemoSignalsOPC = CreateObject(ObjectType.GO, (short)GroupObjectConsts.GO_OUTPUT, number: nOutput, name: spaceLineName);
 
 					// Bit N of the link-state word marks the line as active for center N, so for
 					// center 2 a state of 0b0100 gives an active line and 0b0011 does not.
@@ -1105,7 +1105,7 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller
 			foreach (var link in kp.Links)
 			{
 				var definition = Dictionary.GetObjectByID(link.To.DefinitionId);
-				if (definition == null || definition.Type != Grid.ObjectType.TransportLevel || definition.SubType.ID != 2005)
+				if (definition == null || definition.Type != Grid.ObjectType.TransportLevel || definition.SubType.ID != (ObjectSubtype)2005)
 				{
 					continue;
 				}

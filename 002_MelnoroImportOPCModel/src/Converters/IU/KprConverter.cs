@@ -42,7 +42,7 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
         {
             // A channel counts as a plain channel only when its group interface is not Archive;
             // every other interface type, including unknown ones, passes.
-            return !(srcChannel.GroupInterface() == InterfaceType.Archive);
+            return !(srcChannel.GroupInterface() == Melnoro.IKPBasis.KP.KP_InterfaceGroup.Archive);
         }
 
         /// <summary>

@@ -11,11 +11,13 @@ using Melnoro.ImportExport;
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.ASUTP;
 using Melnoro.IKPBasis.KP;
+using Melnoro.Model.KP;
 using Melnoro.IKPBasis.CommonExtensions;
 using Melnoro.Common.Maths;
 using PropertyType = Grid.PropertyType;
 using IDictionary = Grid.IDictionary;
 using IObjectDefinition = Grid.IObjectDefinition;
+using ObjectType = Grid.ObjectType;
 
 namespace Melnoro.Import.OPC.Model.Converters.IU
 {
@@ -192,7 +194,7 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
         private static bool UsedIU(SmallObject device, IDictionary dictionary, ref IObjectDefinition deviceDefinition)
         {
             deviceDefinition = dictionary.GetObjectByID(device.DefinitionId);
-            if (deviceDefinition == null || deviceDefinition.Type != ObjectType.eDevice || !deviceDefinition.CheckTag(TagID.UnitInput))
+            if (deviceDefinition == null || deviceDefinition.Type != ObjectType.Device || !deviceDefinition.CheckTag(TagID.UnitInput))
             {
                 return false;
             }
@@ -241,7 +243,7 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
                 dictionary.GetObjectByID(@object.DefinitionId);
 
             // Условия Документации
-            if (definition == null || definition.Type != ObjectType.eDeviceAgent)
+            if (definition == null || definition.Type != ObjectType.AgentDevice)
             {
                 return false;
             }
@@ -269,7 +271,7 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
                 dictionary.GetObjectByID(@object.DefinitionId);
 
             // Условия Документации
-            if (definition == null || definition.Type != ObjectType.eDeviceAgent)
+            if (definition == null || definition.Type != ObjectType.AgentDevice)
             {
                 return false;
             }
@@ -1124,7 +1126,7 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
             {
                 // ADUTag_availablebyAB plus the centre index selects one of eight consecutive
                 // per-centre address properties. An index outside 0..7 yields 0.
-                return srcMeasure.Get(((byte)PropertyType.ADUTag_availablebyAB + _centerIndex).ToType(), 0);
+                return srcMeasure.Get(((int)PropertyType.ADUTag_availablebyAB + _centerIndex).ToType(), 0);
             }
             return 0;
         }
@@ -1138,7 +1140,7 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
             int adr = 0;
             if (_centerIndex >= 0 && _centerIndex < 8)
             {
-                adr = srcMeasure.Get(((byte)PropertyType.ADUTag_availablebyAB + _centerIndex).ToType(), 0);
+                adr = srcMeasure.Get(((int)PropertyType.ADUTag_availablebyAB + _centerIndex).ToType(), 0);
             }
             // If the own centre has no address, the first non-zero address from the other centres,
             // in index order, is used.
@@ -1150,7 +1152,7 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
                     {
                         continue;
                     }
-                    adr = srcMeasure.Get(((byte)PropertyType.ADUTag_availablebyAB + i).ToType(), 0);
+                    adr = srcMeasure.Get(((int)PropertyType.ADUTag_availablebyAB + i).ToType(), 0);
                     if (adr != 0)
                     {
                         return adr;
@@ -1173,7 +1175,7 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
             IObjectDefinition definition = Dictionary.GetObjectByID(smallObject.DefinitionId);
 
             // Условия Документации
-            if (definition == null || definition.Type != ObjectType.eMeasurement)
+            if (definition == null || definition.Type != ObjectType.Measurement)
             {
                 return false;
             }
@@ -1210,7 +1212,7 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
             IObjectDefinition definition = Dictionary.GetObjectByID(smallObject.DefinitionId);
 
             // Условия Документации
-            if (definition == null || definition.Type != ObjectType.eMeasurement)
+            if (definition == null || definition.Type != ObjectType.Measurement)
             {
                 return false;
             }
@@ -1251,7 +1253,7 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
             IObjectDefinition definition = Dictionary.GetObjectByID(smallObject.DefinitionId);
 
             // Условия Документации
-            if (definition == null || definition.Type != ObjectType.eMeasurement)
+            if (definition == null || definition.Type != ObjectType.Measurement)
             {
                 return false;
             }
@@ -1275,7 +1277,7 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
         {
             IObjectDefinition definition = Dictionary.GetObjectByID(smallObject.DefinitionId);
 
-            if (definition == null || definition.Type != ObjectType.eMeasurement)
+            if (definition == null || definition.Type != ObjectType.Measurement)
             {
                 return false;
             }
@@ -1292,7 +1294,7 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
         {
             IObjectDefinition definition = Dictionary.GetObjectByID(smallObject.DefinitionId);
 
-            if (definition == null || definition.Type != ObjectType.eMeasurement)
+            if (definition == null || definition.Type != ObjectType.Measurement)
             {
                 return false;
             }
@@ -1931,7 +1933,7 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
             {
                 SmallObject o = l.To;
                 IObjectDefinition def = Dictionary.GetObjectByID(o.DefinitionId);
-                if (def != null && def.Type == ObjectType.eChannel)
+                if (def != null && def.Type == ObjectType.Channel)
                 {
                     return o;
                 }

@@ -10,6 +10,7 @@ using Melnoro.ImportExport;
 using PropertyType = OPCBase.PropertyType;
 using ObjectType = OPCBase.ObjectType;
 using IDictionary = Grid.IDictionary;
+using IObjectDefinition = Grid.IObjectDefinition;
 
 namespace Melnoro.Import.OPC.Model.Converters.Controller.CP2
 {

@@ -1,0 +1,10 @@
+namespace Melnoro.Import.OPC.Model.Converters
+{
+    /// <summary>
+    /// Подтипы определений устройств.
+    /// </summary>
+    internal enum DeviceSubtype
+    {
+        ModeSetter = 31102,
+    }
+}
