@@ -94,7 +94,7 @@ namespace Melnoro.Import.OPC
          {
             // Carries user-scoped settings over from an earlier install; a failure is only logged
             // so startup continues.
-            Properties.Settings.Default.Upgrade();
+            OPC.Properties.Settings.Default.Upgrade();
          }
          catch (Exception ex)
          {

@@ -5,7 +5,7 @@ namespace Melnoro.Dictionary.DeployXML.Properties {
     
     
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    internal sealed partial class SettingsTemplates : global::System.Configuration.ApplicationSettingsBase {
+    public sealed partial class SettingsTemplates : global::System.Configuration.ApplicationSettingsBase {
         
         private static SettingsTemplates defaultInstance = ((SettingsTemplates)(global::System.Configuration.ApplicationSettingsBase.Synchronized(new SettingsTemplates())));
         

@@ -240,7 +240,7 @@ namespace Melnoro.Import.OPC.ViewModel
                 var buildMergePlanResult = Service.ShowModal(
                     null, buildMergePlanViewModel, buildMergePlanViewModel.Title,
                     MessageBoxButton.OK, new Config{
-                        ConfirmButtonTitle = Common.Strings.Properties.Resources.Cancel,
+                        ConfirmButtonTitle = global::Common.Strings.Properties.Resources.Cancel,
                         AutoClosePropertyName = buildMergePlanViewModel.AutoClosePropertyName,
                         UseButtonOkAsCancel = true
                     });
@@ -270,7 +270,7 @@ namespace Melnoro.Import.OPC.ViewModel
                             {
                                 ConfirmButtonTitle = Resources.ApplyConfig,
                                 NoButtonTitle = Resources.SkipConfig,
-                                CancelButtonTitle = Common.Strings.Properties.Resources.Cancel
+                                CancelButtonTitle = global::Common.Strings.Properties.Resources.Cancel
                             });
                     // Cancel ends the batch; No skips only this configuration and goes on with the
                     // next.
@@ -289,7 +289,7 @@ namespace Melnoro.Import.OPC.ViewModel
 
                     var text1 = configOpc.Errors.FirstOrDefault();
                     if(text1 != null)
-                        Service.MessageBox(text1, Common.Strings.Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error);
+                        Service.MessageBox(text1, global::Common.Strings.Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }
         }
@@ -299,7 +299,7 @@ namespace Melnoro.Import.OPC.ViewModel
             var viewModel = new ExecuteMergePlanViewModel(configOpc,config.Descriptor.ChannelItemId);
             var importResult = Service.ShowModal(null, viewModel,
                                                  String.Format(Resources.ConfigImportingTitle, config.ControllerName, config.ControllerItemId),
-                                                 MessageBoxButton.OK, new Config { AutoClosePropertyName = "Done", ConfirmButtonTitle = Common.Strings.Properties.Resources.Cancel, UseButtonOkAsCancel = true }) ==
+                                                 MessageBoxButton.OK, new Config { AutoClosePropertyName = "Done", ConfirmButtonTitle = global::Common.Strings.Properties.Resources.Cancel, UseButtonOkAsCancel = true }) ==
                                 MessageBoxResult.Cancel;
             // Counts as success only when the import finished and was not cancelled, whatever the
             // dialog closed on.

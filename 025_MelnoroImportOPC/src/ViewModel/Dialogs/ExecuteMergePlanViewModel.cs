@@ -69,7 +69,7 @@ namespace Melnoro.Import.OPC.ViewModel.Dialogs
                     return;
                 }
 
-                State = Common.Strings.Properties.Resources.CreatingBackup;
+                State = global::Common.Strings.Properties.Resources.CreatingBackup;
                 // Для идентификации имени резервной копии используем идентификатор элемента в НСИ и
                 // имя импортируемой иерархии. Ничего лучше пока не придумали.
                 var backupFileNameWithPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments),
