@@ -2257,7 +2257,8 @@ INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [I
   (239632, 'Вход ТИТ', 5018, 31087, 'Вход ТИТ', NULL, 'Вход ТИТ', NULL, NULL, NULL, NULL),
   (239613, 'Модуль ТУ', 1, 84, 'Модуль ТУ', NULL, 'Модуль ТУ', NULL, NULL, NULL, NULL),
   (239623, 'Агент: Модуль ТУ', 18, 31010, 'Агент: Модуль ТУ', NULL, 'Агент: Модуль ТУ', NULL, NULL, NULL, NULL),
-  (239633, 'Выход ТУ', 5018, 31089, 'Выход ТУ', NULL, 'Выход ТУ', NULL, NULL, NULL, NULL);
+  (239633, 'Выход ТУ', 5018, 31089, 'Выход ТУ', NULL, 'Выход ТУ', NULL, NULL, NULL, NULL),
+  (-1, 'Шаблон контроллера', 60, 0, 'Шаблон контроллера', NULL, 'Обёртка дерева контроллера в архиве конфигурации (TreeConverter)', NULL, NULL, NULL, NULL);
 
 INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
   (13001, 2000001),
@@ -2305,7 +2306,8 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (903, 3538, 3),
   (904, 3591, 3),
   (905, 3590, 3),
-  (906, 3593, 3);
+  (906, 3593, 3),
+  (24, 3238, 209);
 
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (1, 200000, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, 2641, NULL),
@@ -2432,7 +2434,8 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (969, 239611, 904, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (970, 239612, 905, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (971, 239613, 904, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (972, 239613, 906, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (972, 239613, 906, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (53, -1, 24, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
 -- Relations: OwnerID holds ParentID. RelType: 0 Contains, 1 Joint (created with the owner, MinNum of them), 3 Attach (agent to its device).
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
