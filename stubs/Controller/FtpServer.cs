@@ -60,9 +60,9 @@ namespace Controller
                 string cwd = "/", user = null, renameFrom = null;
                 bool logged = false;
                 TcpListener pasv = null;
-                w.WriteLine("220 controller FTP ready");
                 try
                 {
+                    w.WriteLine("220 controller FTP ready");
                     string line;
                     while ((line = r.ReadLine()) != null)
                     {

@@ -63,7 +63,7 @@ namespace Controller
         {
             private readonly Iec104Server _s;
             private readonly TcpClient _c;
-            private readonly NetworkStream _io;
+            private NetworkStream _io;
             private readonly object _send = new object();
             private int _ns, _nr, _unacked;
             private bool _started;
@@ -77,13 +77,14 @@ namespace Controller
             {
                 _s = s;
                 _c = c;
-                _io = c.GetStream();
             }
 
             public void Run()
             {
                 try
                 {
+                    // inside the try: Dispose may have closed the client before this thread began
+                    _io = _c.GetStream();
                     var head = new byte[2];
                     while (Read(head, 2))
                     {

@@ -183,7 +183,9 @@ namespace IecDriver
                 byte qoi = (byte)(QualifierOfInterrogation.STATION + Convert.ToInt32(device.PropertyByID(Group).Value ?? 0));
                 _polls[device] = new Timer(_ =>
                 {
-                    if (!_work.IsAddingCompleted) _work.Add(() => Interrogate(device, qoi));
+                    // Dispose may complete the queue between the check and the Add (a timer thread must not throw)
+                    try { if (!_work.IsAddingCompleted) _work.Add(() => Interrogate(device, qoi)); }
+                    catch (InvalidOperationException) { }
                 }, null, 0, intervalMs);
             }
         }

@@ -9,6 +9,8 @@ using Xunit;
 
 namespace Melnoro.Tests.ModelKP
 {
+    // Workspace keeps the process-wide InstanceCasket, as ChannelsAgentsTests and TasksTests do.
+    [Collection("SimpleIoc")]
     public class WorkspaceTests
     {
         /// <summary>
