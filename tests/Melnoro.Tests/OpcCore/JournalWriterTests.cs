@@ -69,7 +69,8 @@ namespace Melnoro.Tests.OpcCore
         [Fact]
         public void RecordsPutWhileTheServiceIsDownWaitInTheQueueAndArriveOnceItAnswers()
         {
-            _service.Close();
+            // A plain Close right after Open can wait out Mono's whole default minute for the listener loop to stop.
+            try { _service.Close(TimeSpan.FromSeconds(2)); } catch { _service.Abort(); }
             JournalWriter.Init("Melnoro.Import.OPC");
             JournalWriter.SetConfig(new Config { Activity = true, Host = "localhost", Port = _port, RecordQueueSize = 100 });
 
