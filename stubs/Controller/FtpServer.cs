@@ -18,7 +18,6 @@ namespace Controller
         private readonly string _user;
         private readonly string _password;
         private TcpListener _listener;
-        private volatile bool _run;
 
         public FtpServer(string root, string user, string password)
         {
@@ -29,24 +28,12 @@ namespace Controller
 
         public int Start(int port)
         {
-            _listener = new TcpListener(IPAddress.Loopback, port);
-            _listener.Start();
-            _run = true;
-            new Thread(() =>
-            {
-                while (_run)
-                {
-                    TcpClient c;
-                    try { c = _listener.AcceptTcpClient(); } catch (Exception) { return; }
-                    new Thread(() => Session(c)) { IsBackground = true }.Start();
-                }
-            }) { IsBackground = true, Name = "ftp accept" }.Start();
+            _listener = SessionListener.Start(port, "ftp accept", Session);
             return ((IPEndPoint)_listener.LocalEndpoint).Port;
         }
 
         public void Dispose()
         {
-            _run = false;
             _listener?.Stop();
         }
 

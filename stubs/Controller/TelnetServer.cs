@@ -16,7 +16,6 @@ namespace Controller
         private readonly string _password;
         private readonly bool _linux;
         private TcpListener _listener;
-        private volatile bool _run;
 
         public TelnetServer(ControllerState state, string user, string password, bool linux = false)
         {
@@ -31,24 +30,12 @@ namespace Controller
 
         public int Start(int port)
         {
-            _listener = new TcpListener(IPAddress.Loopback, port);
-            _listener.Start();
-            _run = true;
-            new Thread(() =>
-            {
-                while (_run)
-                {
-                    TcpClient c;
-                    try { c = _listener.AcceptTcpClient(); } catch (Exception) { return; }
-                    new Thread(() => Session(c)) { IsBackground = true }.Start();
-                }
-            }) { IsBackground = true, Name = "telnet accept" }.Start();
+            _listener = SessionListener.Start(port, "telnet accept", Session);
             return ((IPEndPoint)_listener.LocalEndpoint).Port;
         }
 
         public void Dispose()
         {
-            _run = false;
             _listener?.Stop();
         }
 

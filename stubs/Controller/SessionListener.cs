@@ -1,0 +1,29 @@
+// Part of the controller stand-in: the accept loop that its FTP and Telnet servers share.
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace Controller
+{
+    internal static class SessionListener
+    {
+        /// <summary>Listens on 127.0.0.1:port (0: a free port) and runs each client's session on a background
+        /// thread until the listener is stopped.</summary>
+        public static TcpListener Start(int port, string name, Action<TcpClient> session)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, port);
+            listener.Start();
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    TcpClient c;
+                    try { c = listener.AcceptTcpClient(); } catch (Exception) { return; }
+                    new Thread(() => session(c)) { IsBackground = true }.Start();
+                }
+            }) { IsBackground = true, Name = name }.Start();
+            return listener;
+        }
+    }
+}
