@@ -21,6 +21,9 @@ namespace Melnoro.Tests.Protocols
 
         public QnxTests()
         {
+            // FluentFTP waits for each socket read on a thread-pool wait handle; under Mono a pool starved by
+            // earlier tests delays those reads past the answer timeout
+            ThreadPool.SetMinThreads(32, 32);
             _controller = new Controller.StandIn(new Controller.ControllerState(_dir));
         }
 
@@ -55,7 +58,7 @@ namespace Melnoro.Tests.Protocols
         {
             int port = _controller.StartFtp(0, "root", "pw");
             IFtp ftp = queue ? (IFtp)new QueueFtp() : new Ftp();
-            ftp.SetUp("127.0.0.1", port, "root", "pw", 5000);
+            ftp.SetUp("127.0.0.1", port, "root", "pw", 15000);
             var data = Enumerable.Range(0, 70000).Select(i => (byte)(i % 251)).ToArray();
 
             PutFileCallbackArgs put = null;
