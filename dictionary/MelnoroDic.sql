@@ -2258,6 +2258,7 @@ INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [I
   (239613, 'Модуль ТУ', 1, 84, 'Модуль ТУ', NULL, 'Модуль ТУ', NULL, NULL, NULL, NULL),
   (239623, 'Агент: Модуль ТУ', 18, 31010, 'Агент: Модуль ТУ', NULL, 'Агент: Модуль ТУ', NULL, NULL, NULL, NULL),
   (239633, 'Выход ТУ', 5018, 31089, 'Выход ТУ', NULL, 'Выход ТУ', NULL, NULL, NULL, NULL),
+  (3000122, 'Группа УСО', 8, 0, 'Группа УСО', NULL, 'Группа шаблонов приборов учёта (ExtensionsModel.TemplatesMeters)', NULL, NULL, NULL, NULL),
   (-1, 'Шаблон контроллера', 60, 0, 'Шаблон контроллера', NULL, 'Обёртка дерева контроллера в архиве конфигурации (TreeConverter)', NULL, NULL, NULL, NULL);
 
 INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
@@ -2307,7 +2308,17 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (904, 3591, 3),
   (905, 3590, 3),
   (906, 3593, 3),
-  (24, 3238, 209);
+  (24, 3238, 209),
+  -- the MP-04's storage depths and sizes (accsrv.ini [Main]) and log size (link.ini CutLength)
+  (1000, 3176, 3),
+  (1001, 3327, 3),
+  (1002, 3801, 3),
+  (1003, 960, 3),
+  (1004, 961, 3),
+  (1005, 962, 3),
+  (1006, 964, 3),
+  (1007, 965, 3),
+  (1008, 3314, 3);
 
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (1, 200000, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, 2641, NULL),
@@ -2435,7 +2446,17 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (970, 239612, 905, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (971, 239613, 904, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (972, 239613, 906, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (53, -1, 24, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (53, -1, 24, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the MP-04's storage (StorageConfig) and log (LogConfig.MaxSize) properties, defaults as their getters give
+  (1000, 200020, 1000, '64', '1..365', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1001, 200020, 1001, '13', '1..120', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1002, 200020, 1002, '2', '1..10', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1003, 200020, 1003, '40', '1..1000', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1004, 200020, 1004, '3', '1..1000', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1005, 200020, 1005, '1', '1..1000', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1006, 200020, 1006, '5', '1..1000', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1007, 200020, 1007, '5', '1..1000', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1008, 200020, 1008, '1000', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
 -- Relations: OwnerID holds ParentID. RelType: 0 Contains, 1 Joint (created with the owner, MinNum of them), 3 Attach (agent to its device).
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
@@ -2481,6 +2502,8 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (953, 200032, 210001, 0, 16, '1..16', 0, 0, 0),
   (954, 200032, 210021, 0, 32, '1..32', 0, 0, 0),
   (955, 200032, 3000033, 0, 1024, '1..1024', 0, 0, 0),
+  (956, 200032, 3000122, 0, 1, NULL, 0, 0, 0),
+  (957, 3000122, 3000033, 0, 1024, '1..1024', 0, 0, 0),
   (919, 200020, 239600, 1, 1, NULL, 1, 1, 0),
   (920, 239600, 239611, 1, 16, '1..16', 3, 1, 0),
   (921, 200020, 239621, 1, 16, '1..16', 0, 1, 0),

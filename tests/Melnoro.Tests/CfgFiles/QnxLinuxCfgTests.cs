@@ -20,7 +20,7 @@ namespace Melnoro.Tests.CfgFiles
     public class QnxLinuxCfgTests
     {
         /// <summary> The model over the shipped dictionary as the configurator builds it at its start (ViewModelLocator). </summary>
-        private sealed class Model : IDisposable
+        internal sealed class Model : IDisposable
         {
             private readonly ShippedDictionary _shipped = new ShippedDictionary();
             private readonly IAddressSpaceStorage _storage;
@@ -37,6 +37,7 @@ namespace Melnoro.Tests.CfgFiles
                 var space = new Grid.AddressSpace(Dictionary, new ObjectFactory(Dictionary), new PropertyFactory(), _storage, new InstantStoreStrategy(_storage));
                 Logic.Init(space);
                 Root = space.AddObject(null, ObjectConsts.MelnoroRoot);
+                space.AddObject(null, ObjectConsts.TemplateRoot);
                 SimpleIoc.Default.Reset();
                 ServiceLocator.SetLocatorProvider(() => SimpleIoc.Default);
                 SimpleIoc.Default.Register<IAddressSpace>(() => space);
