@@ -91,7 +91,8 @@ namespace Melnoro.Import.OPC.Model.Merging
             try
             {
                 // подключение к OPC серверу
-                Type type = Type.GetTypeFromCLSID(new Guid("125FADFA-357D-4DFD-9DEE-DB7C0B75F591"));
+                // The server's COM class by its CLSID, or the type that the OpcRuntimeType setting names.
+                Type type = string.IsNullOrEmpty(Settings.Default.OpcRuntimeType) ? Type.GetTypeFromCLSID(new Guid("125FADFA-357D-4DFD-9DEE-DB7C0B75F591")) : Type.GetType(Settings.Default.OpcRuntimeType, true);
                 opcRuntime = (OPCRuntime)Activator.CreateInstance(type);
 
                 // временный файл для чтения из OPC сервера
@@ -118,7 +119,7 @@ namespace Melnoro.Import.OPC.Model.Merging
             {
                 // The COM object is released only on failure; on success it stays until the
                 // runtime collects it.
-                if (opcRuntime != null)
+                if (opcRuntime != null && Marshal.IsComObject(opcRuntime))
                     Marshal.FinalReleaseComObject(opcRuntime);
 
                 foreach (var error in exception.InnerExceptions)
@@ -130,7 +131,7 @@ namespace Melnoro.Import.OPC.Model.Merging
             }
             catch (Exception exception)
             {
-                if (opcRuntime != null)
+                if (opcRuntime != null && Marshal.IsComObject(opcRuntime))
                     Marshal.FinalReleaseComObject(opcRuntime);
 
                 _errorList.Add(exception.Message);

@@ -56,7 +56,8 @@ namespace Melnoro.Import.OPC.Model.Merging
             var plan = fullPlan.Plan;
             try
             {
-                var type = Type.GetTypeFromCLSID(new Guid("125FADFA-357D-4DFD-9DEE-DB7C0B75F591"));
+                // The server's COM class by its CLSID, or the type that the OpcRuntimeType setting names.
+                var type = string.IsNullOrEmpty(Settings.Default.OpcRuntimeType) ? Type.GetTypeFromCLSID(new Guid("125FADFA-357D-4DFD-9DEE-DB7C0B75F591")) : Type.GetType(Settings.Default.OpcRuntimeType, true);
                 var opcRuntime = (OPCRuntime)Activator.CreateInstance(type);
 
                 // остановить драйвера для независимого импорта
@@ -94,7 +95,9 @@ namespace Melnoro.Import.OPC.Model.Merging
                         opcRuntime.StartServer(out errorCode);
                     }
 
-                    Marshal.FinalReleaseComObject(opcRuntime);
+                    // Only a COM object has a reference to release (not the type of the OpcRuntimeType setting).
+                    if (Marshal.IsComObject(opcRuntime))
+                        Marshal.FinalReleaseComObject(opcRuntime);
                 }
             }
             catch (Exception e)

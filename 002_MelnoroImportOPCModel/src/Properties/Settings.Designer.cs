@@ -55,5 +55,14 @@ namespace Melnoro.Import.OPC.Model.Properties {
                 return ((string)(this["PatternXml"]));
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string OpcRuntimeType {
+            get {
+                return ((string)(this["OpcRuntimeType"]));
+            }
+        }
     }
 }
