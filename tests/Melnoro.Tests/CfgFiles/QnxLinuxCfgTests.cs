@@ -49,12 +49,14 @@ namespace Melnoro.Tests.CfgFiles
             }
 
             /// <summary> An MP-04 put on the direct channel, as the tree's "add controller" does. </summary>
-            public ControllerMP04 AddMp04()
+            public ControllerMP04 AddMp04() => (ControllerMP04)AddController(ObjectConsts.MelnoroControllerMP04);
+
+            public Melnoro.Model.KP.Controller AddController(ObjectConsts type, IObjectBase channel = null)
             {
-                var channel = Root.Links.Single(l => l.To.Definition.ID == (int)ObjectConsts.MelnoroDirectConnect).To;
-                var agent = Logic.AddObject(channel, Dictionary.GetObjectByID((int)ObjectConsts.MelnoroControllerMP04), 1);
+                channel = channel ?? Root.Links.Single(l => l.To.Definition.ID == (int)ObjectConsts.MelnoroDirectConnect).To;
+                var agent = Logic.AddObject(channel, Dictionary.GetObjectByID((int)type), 1);
                 Workspace.Refresh(false);
-                return (ControllerMP04)Workspace.ControllerByObject(agent.Links.Single(l => l.Relation == Relation.Attach).To);
+                return Workspace.ControllerByObject(agent.Links.Single(l => l.Relation == Relation.Attach).To);
             }
 
             public void Dispose()

@@ -1,6 +1,13 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Text;
+using CommonServiceLocator;
+using Grid;
 using Melnoro.CfgFiles;
+using Melnoro.CfgFiles.Common.Wrappers;
+using Melnoro.CfgFiles.RAY;
+using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Logic.KP;
 using Melnoro.Model.KP;
@@ -42,6 +49,58 @@ namespace Melnoro.Tests.Model
                     Assert.Equal(kp.Name, read.Name);
                     Assert.Equal(new[] { 45, 7, 3, 50, 9 }, new[] { read.Storage.DayStorageDeep, read.Storage.MonthStorageDeep, read.Storage.YearStorageDeep, read.Storage.ArchiveStorageSize, read.Storage.LogStorageSize });
                     Assert.Equal(4, read.Log.MaxSize);
+                }
+            }
+            finally
+            {
+                if (Directory.Exists(dir)) Directory.Delete(dir, true);
+            }
+        }
+
+        /// <summary>
+        /// A Linux controller (KPR-01M) reached over the IEC channel, with a meter from the template library on its
+        /// RS-485 port, written by ModelConverterLinux.FromModel (FacadeWriteCfgLinux) and read back by
+        /// ToModelPhase1/ToModelPhase2 into a second KPR-01M: the files it writes are the files the reader asks
+        /// for, the packages carry the meter (devs.ied.csv) and the IU addresses (addrcnv.1.csv, AddrcnvCsv.FromModel),
+        /// and the read has no load problem.
+        /// </summary>
+        [Fact]
+        public void LinuxControllerFilesAreTheOnesItsReaderReadsBack()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "melnoro-linuxrt-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                using (var model = new KpModel())
+                {
+                    var space = ServiceLocator.Current.GetInstance<IAddressSpace>();
+                    var iecChannel = space.AddObject(model.Root, 239850);
+                    var kp = model.AddController(ObjectConsts.MelnoroControllerKPR01M, iecChannel);
+                    Assert.IsType<ControllerKPR01M>(kp);
+                    Assert.True(kp.System.IsLinuxSystem());
+                    Assert.IsType<Melnoro.Model.KP.Channels.ChannelPU_104>(kp.Channels.Centers.Single());
+                    var template = space.AddObject(space.MelnoroTemplates(), ObjectConsts.DeviceIU);
+                    template.Set(PropertyType.TemplateCsv, "SET4TM03");
+                    var port = kp.Interfaces().OfType<Melnoro.Model.KP.Interfaces.InterfaceRS485>().First();
+                    model.Workspace.AddObjectAsTemplate(kp.Object, template, template, port);
+                    var meter = kp.Agents<AgentMeter>().Single();
+
+                    var files = new ModelConverterLinux().FromModel(kp, dir, KitNumber.FirstDevice, FilterConfigurationAddresses.All);
+                    Assert.Empty(kp.CfgSaveProblems);
+                    var names = files.Select(f => f.Name).OrderBy(n => n).ToArray();
+                    Assert.Equal(new[] { "/KPR/BASE/CFG/iecsets.bin", "/KPR/BASE/CFG/iu_sets.tar.gz", "/KPR/BASE/CFG/melnoro.tar.gz", "/KPR/BASE/CFG/uchet_sets.tar.gz" }, names);
+                    var melnoro = new TgzPackage("/KPR/BASE/CFG/melnoro.tar.gz");
+                    Assert.True(melnoro.LoadPackage(Path.Combine(dir, "KPR/BASE/CFG/melnoro.tar.gz")));
+                    var devices = Encoding.GetEncoding(1251).GetString(melnoro.GetFile("devs.ied.csv"));
+                    Assert.Contains($"SET4TM03;{meter.ID_IED};{meter.ID_CEE};{meter.Device.Name}", devices);
+                    var iu = new TgzPackage("/KPR/BASE/CFG/iu_sets.tar.gz");
+                    Assert.True(iu.LoadPackage(Path.Combine(dir, "KPR/BASE/CFG/iu_sets.tar.gz")));
+                    Assert.True(iu.CheckFile("addrcnv.1.csv"));
+
+                    var read = model.AddController(ObjectConsts.MelnoroControllerKPR01M, iecChannel);
+                    var converter = new ModelConverterLinux();
+                    Assert.Equal(names, converter.ToModelPhase1(read, dir).OrderBy(n => n).ToArray());
+                    Assert.True(converter.ToModelPhase2(read, dir, null, KitNumber.FirstDevice));
+                    Assert.Empty(read.CfgLoadProblems);
                 }
             }
             finally

@@ -48,9 +48,7 @@ INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [I
   (239811, 'Канал МЭК 104', 0, 95, 'Канал МЭК 104', NULL, 'Канал МЭК 104', NULL, NULL, NULL, NULL),
   (239812, 'Канал МЭК 101', 0, 94, 'Канал МЭК 101', NULL, 'Канал МЭК 101', NULL, NULL, NULL, NULL),
   (239813, 'Канал ОМЬ', 0, 93, 'Канал ОМЬ', NULL, 'Канал ОМЬ', NULL, NULL, NULL, NULL),
-  (239814, 'Канал ОМЬ по LAN', 0, 93, 'Канал ОМЬ по LAN', NULL, 'Канал ОМЬ по LAN', NULL, NULL, NULL, NULL),
-  (239850, 'Канал МЭК', 5003, 0, 'Канал МЭК', NULL, 'Канал МЭК', 2, NULL, NULL, NULL),
-  (3000029, 'Контроллер МЭК', 3, 0, 'Контроллер МЭК', NULL, 'Контроллер МЭК', 3, NULL, NULL, NULL);
+  (239814, 'Канал ОМЬ по LAN', 0, 93, 'Канал ОМЬ по LAN', NULL, 'Канал ОМЬ по LAN', NULL, NULL, NULL, NULL);
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
   (980, 200020, 239801, 0, 8, '1..8', 0, 1, 0),
   (981, 239801, 239811, 0, 1, NULL, 0, 1, 0),
@@ -58,10 +56,7 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (983, 239801, 239813, 0, 1, NULL, 0, 1, 0),
   (984, 239801, 239814, 0, 1, NULL, 0, 1, 0),
   (985, 239801, 239800, 0, 1, NULL, 3, 0, 0),
-  (986, 2000001, 239800, 0, 1024, '1..1024', 0, 1, 0),
-  (987, 200000, 239850, 0, 16, '1..16', 0, 1, 0),
-  (988, 239850, 3000029, 0, 255, '1..255', 0, 1, 0),
-  (989, 3000029, 200020, 0, 1, NULL, 3, 0, 0);
+  (986, 2000001, 239800, 0, 1024, '1..1024', 0, 1, 0);
 INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
   (13000, 239800);
 ");
