@@ -2,6 +2,7 @@ using System;
 using System.Runtime.CompilerServices;
 using GalaSoft.MvvmLight;
 using OPCBase;
+using OPCBase.Extentions;
 using Melnoro.Import.OPC.Model;
 
 namespace Melnoro.Import.OPC.ViewModel.Dialogs
