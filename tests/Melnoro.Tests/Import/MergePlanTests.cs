@@ -37,12 +37,7 @@ namespace Melnoro.Tests.Import
                 var archive = Path.Combine(shipped.Folder, "КП_07.pcca");
                 TreeConverter.SaveToArchive(Controller(5), "config.dat", archive);
 
-                // The server: channel Канал_1 with the controller КП_07 serving centre 0.
-                foreach (var p in dictionary.PluginsDictionary.PropertiesDefinition.Values)
-                    OpcDaSpace.PropertyNames[p.ID] = p.Name;
-                var channel = OpcDaSpace.Add(OpcDaSpace.Root, "Канал_1", (int)OPCBase.ObjectType.Channel, 1, 1);
-                var kp = OpcDaSpace.Add(channel, "КП_07", (int)OPCBase.ObjectType.TMIU, (int)ObjectConsts.TMIU_MP04, 7);
-                OpcDaSpace.SetValue(kp, 9721, 0);
+                var kp = ServerController(dictionary);
 
                 var config = new NewConfigDescriptor("Канал_1.КП_07", "Подстанция", "КП Север", archive, 1);
                 var plan = Build(config, dictionary, space);
@@ -80,6 +75,54 @@ namespace Melnoro.Tests.Import
             }
         }
 
+        [Fact]
+        public void BackgroundMergeAppliesASafeChange()
+        {
+            using (var shipped = new ShippedDictionary())
+            using (new StandInRuntime())
+            {
+                var dictionary = new DictionaryMelnoro { ConnectionString = shipped.ConnectionString };
+                dictionary.Load();
+                var storage = StorageFactory.GetStorageInstance(Path.Combine(shipped.Folder, "AddressSpaceNG.xml"));
+                var space = new Grid.AddressSpace(dictionary, new ObjectFactory(dictionary), new PropertyFactory(), storage, new InstantStoreStrategy(storage));
+                var archive = Path.Combine(shipped.Folder, "КП_07.pcca");
+                TreeConverter.SaveToArchive(Controller(5), "config.dat", archive);
+                var kp = ServerController(dictionary);
+                var config = new NewConfigDescriptor("Канал_1.КП_07", "Подстанция", "КП Север", archive, 1);
+                Assert.True(new MergePlanProcessor(CancellationToken.None, new Listener()).ApplyPlan(Build(config, dictionary, space), config.ChannelItemId));
+                OpcDaSpace.SetValue(kp, (int)OPCBase.PropertyType.PK_IS_TEMPLATE, 0);
+
+                var merge = new BackgroundMerge(dictionary, space);
+                var completed = new System.Collections.Concurrent.BlockingCollection<MergeCompletedEventArgs>();
+                merge.MergeCompleted += (o, e) => completed.Add(e);
+                try
+                {
+                    merge.Push(config);
+                    Assert.True(completed.TryTake(out var done, 30000), "no merge completed");
+                    Assert.True(done.Success, string.Join("\n", done.ErrorMessages));
+                    Assert.Same(config, done.Config);
+                    Assert.Equal(ChangesLevel.SafeChanges, done.MergePlan.Level);
+                    Assert.Equal(1, Convert.ToInt32(kp.Properties[(int)OPCBase.PropertyType.PK_IS_TEMPLATE]));
+                }
+                finally
+                {
+                    merge.Stop();
+                    storage.Close();
+                }
+            }
+        }
+
+        /// <summary>The stand-in server: channel Канал_1 with the controller КП_07 (МП-04) serving centre 0.</summary>
+        internal static OpcDaObject ServerController(DictionaryMelnoro dictionary)
+        {
+            foreach (var p in dictionary.PluginsDictionary.PropertiesDefinition.Values)
+                OpcDaSpace.PropertyNames[p.ID] = p.Name;
+            var channel = OpcDaSpace.Add(OpcDaSpace.Root, "Канал_1", (int)OPCBase.ObjectType.Channel, 1, 1);
+            var kp = OpcDaSpace.Add(channel, "КП_07", (int)OPCBase.ObjectType.TMIU, (int)ObjectConsts.TMIU_MP04, 7);
+            OpcDaSpace.SetValue(kp, 9721, 0);
+            return kp;
+        }
+
         static MergePlan Build(NewConfigDescriptor config, IDictionary dictionary, IAddressSpace space)
         {
             var plan = new MergePlan(config, dictionary, space);
@@ -101,7 +144,7 @@ namespace Melnoro.Tests.Import
         /// A controller МП-04 as the configurator exports it: linked to its control centre 0 (in use,
         /// KPZT code <paramref name="kpzt"/>).
         /// </summary>
-        static SmallObject Controller(int kpzt)
+        internal static SmallObject Controller(int kpzt)
         {
             var center = new SmallObject
             {

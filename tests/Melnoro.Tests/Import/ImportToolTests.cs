@@ -1,0 +1,160 @@
+using System;
+using System.Collections;
+using System.Configuration;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Input;
+using AddressSpaceStorage.Xml;
+using GalaSoft.MvvmLight.Ioc;
+using GalaSoft.MvvmLight.Messaging;
+using Grid;
+using Melnoro.Import.OPC.Model;
+using Melnoro.Import.OPC.Model.Client;
+using Melnoro.Import.OPC.Model.Merging;
+using Melnoro.ImportExport;
+using Melnoro.Tests.Dictionaries;
+using OPC;
+using Xunit;
+using IDictionary = Grid.IDictionary;
+using ModelResources = Melnoro.Import.OPC.Model.Properties.Resources;
+
+namespace Melnoro.Tests.Import
+{
+    /// <summary>
+    /// The OPC import tool (025) as App.OnStartup joins it: its Services, the start view model,
+    /// the main view model that runs the Engine, and the three dialogs of a manual import.
+    /// </summary>
+    [Collection("OPC DA space")]
+    public class ImportToolTests
+    {
+        static readonly Assembly Tool = Assembly.Load("Melnoro.Import.OPC");
+
+        [Fact]
+        public void StartBuildsTheServicesAndRunsTheEngine()
+        {
+            using (var shipped = new ShippedDictionary())
+            using (new ToolSettings("MelnoroPath", shipped.Folder))
+            {
+                // The dictionary where the tool looks for it: MelnoroPath\MelnoroDic.sdf (SQL text).
+                File.Copy(shipped.SdfPath.Replace(".sdf", ".sql"), shipped.SdfPath);
+                try
+                {
+                    SimpleIoc.Default.Reset();
+                    Activator.CreateInstance(Tool.GetType("Melnoro.Import.OPC.Services"), true);
+                    var ioc = SimpleIoc.Default;
+                    var start = Create("Melnoro.Import.OPC.ViewModel.StartViewModel", ioc);
+                    Assert.True(SpinWait.SpinUntil(() => !(bool)Get(start, "Loading"), 30000), "the start view kept loading");
+
+                    Assert.IsType<DictionaryMelnoro>(ioc.GetInstance<IDictionary>());
+                    var space = ioc.GetInstance<IAddressSpace>();
+                    // An empty store gets the Melnoro root (PrepareMelnoro).
+                    Assert.Contains(space.Roots, r => r.Definition.ID == (int)ObjectConsts.MelnoroRoot);
+                    Assert.Same(space, ioc.GetInstance<Engine>().AddressSpace);
+
+                    var main = Create("Melnoro.Import.OPC.ViewModel.MainViewModel", ioc);
+                    var engine = ioc.GetInstance<Engine>();
+                    // Engine.Run: the monitor waits for the OPC server, which no process here is.
+                    Assert.Equal(OpcMonitor.MonitorState.Waiting, engine.Monitor.State);
+                    Assert.Equal(ModelResources.OpcMonitorWaiting, Get(main, "MonitorState"));
+                    Assert.Empty((IEnumerable)Get(main, "NewConfigs"));
+                    Assert.False(((ICommand)Get(main, "ApplyConfigCommand")).CanExecute(true));
+
+                    // Close: the engine and the background merge stop.
+                    ((ICommand)Get(main, "CloseCommand")).Execute(null);
+                    Assert.True(SpinWait.SpinUntil(() => engine.Monitor.State == OpcMonitor.MonitorState.Stopped, 15000), "the monitor did not stop");
+                }
+                finally
+                {
+                    Messenger.Reset();
+                    SimpleIoc.Default.Reset();
+                }
+            }
+        }
+
+        [Fact]
+        public void DialogsBuildShowAndApplyAPlan()
+        {
+            using (var shipped = new ShippedDictionary())
+            using (new MergePlanTests.StandInRuntime())
+            using (new ToolSettings("OPCBackupPath", Path.Combine(shipped.Folder, "Backup")))
+            {
+                var dictionary = new DictionaryMelnoro { ConnectionString = shipped.ConnectionString };
+                dictionary.Load();
+                var storage = StorageFactory.GetStorageInstance(Path.Combine(shipped.Folder, "AddressSpaceNG.xml"));
+                var space = new Grid.AddressSpace(dictionary, new ObjectFactory(dictionary), new PropertyFactory(), storage, new InstantStoreStrategy(storage));
+                var archive = Path.Combine(shipped.Folder, "КП_07.pcca");
+                TreeConverter.SaveToArchive(MergePlanTests.Controller(5), "config.dat", archive);
+                var kp = MergePlanTests.ServerController(dictionary);
+                var config = new NewConfigDescriptor("Канал_1.КП_07", "Подстанция", "КП Север", archive, 1);
+
+                // BuildMergePlanViewModel builds the plan and asks to be closed.
+                var build = Create("Melnoro.Import.OPC.ViewModel.Dialogs.BuildMergePlanViewModel", config, dictionary, space);
+                Assert.True(SpinWait.SpinUntil(() => (bool)Get(build, "NeedClose"), 30000), "the plan was not built");
+                var plan = (MergePlan)Get(build, "Plan");
+                Assert.Equal(ChangesLevel.UnsafeChanges, plan.Level);
+                Assert.Equal(ModelResources.MergePlanBuildingCompleted, Get(build, "State"));
+
+                // MergePlanViewModel: the controller first and selected, its new groups to add.
+                var view = Create("Melnoro.Import.OPC.ViewModel.Dialogs.MergePlanViewModel", plan.Plan);
+                var top = ((IEnumerable)Get(view, "MergePlan")).Cast<object>().Single();
+                Assert.Same(top, Get(view, "SelectedItem"));
+                Assert.Equal("КП_07", Get(top, "Name"));
+                var groups = ((IEnumerable)Get(top, "Children")).Cast<object>().ToList();
+                Assert.Equal(2, groups.Count);
+                Assert.All(groups, g => Assert.Equal(ImportAction.Add, Get(g, "Action")));
+                var kpzt = ((IEnumerable)Get(view, "Properties")).Cast<object>().Single(p => (string)Get(p, "Name") == "TD_KPZT");
+                Assert.Equal(5, Convert.ToInt32(Get(kpzt, "Value")));
+                Assert.Equal(ImportAction.Add, Get(kpzt, "Action"));
+
+                // ExecuteMergePlanViewModel: the server's tree saved as the backup, then the plan applied.
+                var execute = Create("Melnoro.Import.OPC.ViewModel.Dialogs.ExecuteMergePlanViewModel", plan, config.ChannelItemId);
+                Assert.True(SpinWait.SpinUntil(() => (bool)Get(execute, "Done"), 30000), "the plan was not applied");
+                Assert.Equal(100.0, (double)Get(execute, "Progress"));
+                var backup = Path.Combine(shipped.Folder, "Backup", "Канал_1.КП_07.lib.xml");
+                using (var file = File.OpenRead(backup))
+                {
+                    // The backup holds the controller as the server had it before the import.
+                    var saved = new OPCBase.OpcXml().Read(file, dictionary.PluginsDictionary);
+                    Assert.Equal("КП_07", saved.Name);
+                    Assert.Empty(saved.Children);
+                }
+                Assert.Equal(new[] { 1, 3 }, kp.Children.Select(c => c.UserId).OrderBy(i => i));
+                Assert.Equal(5, Convert.ToInt32(kp.Properties[(int)OPCBase.PropertyType.TD_KPZT]));
+                storage.Close();
+            }
+        }
+
+        static object Create(string type, params object[] args)
+        {
+            return Activator.CreateInstance(Tool.GetType(type, true), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, args, null);
+        }
+
+        static object Get(object target, string property)
+        {
+            return target.GetType().GetProperty(property).GetValue(target);
+        }
+
+        /// <summary>Gives one of the tool's (025) application settings a value for a test.</summary>
+        sealed class ToolSettings : IDisposable
+        {
+            readonly ApplicationSettingsBase _settings;
+            readonly string _name;
+            readonly object _old;
+
+            public ToolSettings(string name, string value)
+            {
+                _settings = (ApplicationSettingsBase)Tool.GetType("Melnoro.Import.OPC.Properties.Settings").GetProperty("Default").GetValue(null);
+                _name = name;
+                _old = _settings[name];
+                _settings[name] = value;
+            }
+
+            public void Dispose()
+            {
+                _settings[_name] = _old;
+            }
+        }
+    }
+}
