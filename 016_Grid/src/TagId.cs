@@ -1056,6 +1056,8 @@ namespace Grid
 		SUPPORTED_INTERFACE_TCP = 32304,
 		/// <summary> Устройство поддерживает телемеханику (второй признак рядом с FunctionTM; код из свободного диапазона) </summary>
 		GalaktikaUseTM = 32305,
+		/// <summary> Журналы УСПД и ПКЭ (страница JournalsViewModel; код из свободного диапазона) </summary>
+		UserJournal = 32306,
    }
 
 }

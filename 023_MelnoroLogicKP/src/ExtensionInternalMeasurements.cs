@@ -7,7 +7,7 @@ namespace Melnoro.Logic.KP
     /// <summary>
     /// Методы расширения для дельты.
     /// </summary>
-    public class ExtensionInternalMeasurements
+    public static class ExtensionInternalMeasurements
     {
         /// <summary>
         /// Последовательность значений из косинуса.
@@ -67,7 +67,7 @@ namespace Melnoro.Logic.KP
         /// <param name="precentageOldValue">Предыдущее значение процентов.</param>
         /// <param name="minDeviations">Минимальное отклонение.</param>
         /// <returns>Процент отклонения.</returns>
-        public static double GetValidRelativeDeviation(TOI toi, double percentageValue, double precentageOldValue, bool minDeviations = true)
+        public static double GetValidRelativeDeviation(this TOI toi, double percentageValue, double precentageOldValue, bool minDeviations = true)
         {
             // Values above 100 are capped before any other check, so even a null or foreign
             // identifier gets 100.

@@ -26,9 +26,9 @@ namespace Melnoro.IKPBasis.CEE
                 : CEE_Delivery.None;
         }
 
-        public static CEE_Delivery DataByDeliveryType(bool offOn, CEE_DeliveryType delivery)
+        public static CEE_Delivery DataByDeliveryType(bool isConst, CEE_DeliveryType delivery)
         {
-            return offOn
+            return isConst
                 ? DataByDeliveryType(delivery)
                 : CEE_Delivery.None;
         }

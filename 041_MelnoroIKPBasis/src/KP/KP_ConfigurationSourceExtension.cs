@@ -59,7 +59,7 @@ namespace Melnoro.IKPBasis.KP
         }
 
         // выдрать версию плагина из строки (например из rducfg)
-        public static string GetPluginVersion(string options)
+        public static string GetPluginVersion(this string options)
         {
             var opts = options.Split(OptDelimeter);
             if (opts.IsNullOrEmpty()) return string.Empty;

@@ -85,5 +85,7 @@ namespace Melnoro.IKPBasis.KP
         serial_port__modbus = 48,
         serial_port__mos = 49,
         serial_port__siemens_sicam_plus = 50,
+        Main = 51,
+        ChannelSocket = 52,
     }
 }

@@ -184,7 +184,7 @@ namespace Melnoro.ViewModel.DialogViewModels
 
         private void GetIpAddress()
         {
-            LogicNetwork.GetLANInterfaces(_workspace.ControllerByObject(_selectedObj));
+            LogicNetwork.GetLANInterfaces(_workspace.ControllerByObject(_selectedObj), Melnoro.IKPBasis.KitNumber.FirstDevice);
         }
 
         private void GetRoutes()

@@ -172,7 +172,7 @@ namespace Melnoro.ViewModel.PageViewModels
 
                 // The value passed on is true only when the selected controller is not on Linux
                 // and the channel is not a socket channel.
-                var onLinux = !OnLinux && pu.TypeChannel != VariantChannels.ChannelSocket;
+                var onLinux = !OnLinux && pu.TypeChannel != ProtocolChannelCommon.ChannelSocket;
                 return pu.TypeAndProtocol(onLinux);
             }
         }
@@ -518,7 +518,7 @@ namespace Melnoro.ViewModel.PageViewModels
             var numberOfCopiesVM = new SelectNumberViewModel(TypeNumber.NumberOfCopies);
             // The number is read even if the dialog was cancelled, but it is only acted on when
             // the result is OK.
-            var result = Service.ShowModal(ViewModelLocator.Instance.CurrentMainVM, numberOfCopiesVM,
+            var result = Dialogs.Service.ShowModal(ViewModelLocator.Instance.CurrentMainVM, numberOfCopiesVM,
                     "Выберите необходимое количество копий", MessageBoxButton.OKCancel);
             number = numberOfCopiesVM.Number;
             return result == MessageBoxResult.OK;

@@ -20,6 +20,7 @@ namespace Melnoro.ViewModel.Utils
     using global::Melnoro.Model.KP.Objects;
     using global::Melnoro.Model.Services;
     using global::Melnoro.Model.Services.AccessLevel;
+    using global::Melnoro.Model.Models;
     using global::Melnoro.Model.Services.Audit;
     using global::Melnoro.Model.Services.ConfigurationController;
     using global::Melnoro.Model.Services.FileTransfer;
@@ -1295,7 +1296,7 @@ namespace Melnoro.ViewModel.Utils
                     string cacheFolder = FileCache.DirectPath(controller.SettingsFolder);
                     // The cache is loaded into the model only with the network filter, so other
                     // settings in the cache are left as they are.
-                    bool loadConstantsToController = new ModelConverterLinux().ToModelPhase2(controller, cacheFolder, needNotify: null, kit, false, QuickFilters.Network());
+                    bool loadConstantsToController = new ModelConverterLinux().ToModelPhase2(controller, cacheFolder, detectDeviceTypeHandler: null, kit, false, QuickFilters.Network());
                     string message = $"Загрузка уставок: {(loadConstantsToController ? Melnoro.Strings.Properties.Resources.Successfully : Melnoro.Strings.Properties.Resources.Unsuccessfully)}";
                     LogManager.GetCurrentClassLogger().Info(message);
                 }

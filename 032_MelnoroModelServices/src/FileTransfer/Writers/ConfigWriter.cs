@@ -1,4 +1,5 @@
 using System;
+using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.KP;
 using Common.Strings;
 using Grid;

@@ -466,8 +466,8 @@ namespace Melnoro.ViewModel.PageViewModels.CommonSettings
         if (!Controller.HotReserveAvailable(out hrc))
           return 1;
         return IsSelectedMainKit
-          ? hrc.HotReserveNumber
-          : hrc.HotReserveSecondNumber;
+          ? (int)hrc.HotReserveNumber
+          : (int)hrc.HotReserveSecondNumber;
       }
     }
     
@@ -885,7 +885,7 @@ namespace Melnoro.ViewModel.PageViewModels.CommonSettings
           continue;
         // The flag passed to TypeAndProtocol is true only on QNX and only for channels that are
         // not the Main type.
-        var useher = OnQNX && channelCenter.TypeChannel != TypeChannel.Main;
+        var useher = OnQNX && channelCenter.TypeChannel != ProtocolChannelCommon.Main;
         result = channelCenter.Name + NameDelimeter;
         result += channelCenter.TypeAndProtocol(useher);
         return result;

@@ -570,7 +570,7 @@ namespace Melnoro.ViewModel.PageViewModels.Communication
             {
                 // The two Linux permission variants exclude each other. Which one is shown depends
                 // on whether the default IEC addressing is USPD.
-                return PermissionPULinuxVisible && (Melnoro.Logic.KP.Possibility.DefaultAddressingIec(Server.Controller) == DefaultProtoAddresing.USPD);
+                return PermissionPULinuxVisible && (Melnoro.Logic.KP.Possibility.DefaultAddressingIec(Server.Controller) == DefaultProtoAddresing.Uspd);
             }
         }
 
@@ -578,7 +578,7 @@ namespace Melnoro.ViewModel.PageViewModels.Communication
         {
             get
             {
-                return PermissionPULinuxVisible && (Melnoro.Logic.KP.Possibility.DefaultAddressingIec(Server.Controller) != DefaultProtoAddresing.USPD) ;
+                return PermissionPULinuxVisible && (Melnoro.Logic.KP.Possibility.DefaultAddressingIec(Server.Controller) != DefaultProtoAddresing.Uspd) ;
             }
         }
 

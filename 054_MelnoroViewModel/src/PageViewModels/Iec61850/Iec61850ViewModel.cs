@@ -17,10 +17,13 @@ using Melnoro.Model.Services.Iec61850;
 using Melnoro.Strings.Properties;
 using Melnoro.ViewModel.DialogViewModels;
 using Melnoro.ViewModel.Utils;
+using SharpCompress.Archives;
 using SharpCompress.Archives.Tar;
 using SharpCompress.Common;
+using SharpCompress.Writers;
 using Grid;
 using Melnoro.Model.KP;
+using Melnoro.Model.Iec870.USPD;
 using Melnoro.ViewModel.Main;
 
 namespace Melnoro.ViewModel.PageViewModels.Iec61850
@@ -224,7 +227,7 @@ namespace Melnoro.ViewModel.PageViewModels.Iec61850
                     tarArchive.AddAllFromDirectory(dirWithConfigFiles.FullName, "*.*", SearchOption.AllDirectories);
 
                     // Чтобы сжать архив, сначало его перегоняем в TAR
-                    tarArchive.SaveTo(memoryTarStream, new CompressionInfo());
+                    tarArchive.SaveTo(memoryTarStream, new WriterOptions(CompressionType.None));
 
                     // А после сжимам в GZip
                     using (var gZipStream = new GZipStream(output, CompressionMode.Compress))
@@ -353,7 +356,7 @@ namespace Melnoro.ViewModel.PageViewModels.Iec61850
                                                 // Data is sent as GZip of a TAR holding model.cfg
                                                 // and kpr_model.cid. A false return becomes the
                                                 // shown error.
-                                                if (!IECConnectionService.WriteFile(controller as AgentControllerIEC, memoryStream.ToArray(), (uint)KP_RegistratorType.kt61850, hotReserve))
+                                                if (!IECConnectionService.WriteFile(controller as AgentControllerIEC, memoryStream.ToArray(), (uint)NOF_Mp04linux.Cfg61850TarGz, hotReserve))
                                                     throw new Exception("Error submitting configuration");
                                             }
                                         }
@@ -411,7 +414,7 @@ namespace Melnoro.ViewModel.PageViewModels.Iec61850
                                                     : KP_HotReserveType.Reserve;
                                             
                                             byte[] content;
-                                            IECConnectionService.ReadFile(controller as AgentControllerIEC,(uint)KP_RegistratorType.kt61850, hotReserve, out content);
+                                            IECConnectionService.ReadFile(controller as AgentControllerIEC,(uint)NOF_Mp04linux.Cfg61850TarGz, hotReserve, out content);
                                             
                                             vm.Message = "Разархивация.";
                                             // A null reply skips unpacking without any message, so

@@ -55,7 +55,7 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels
         /// contributes its direct children, and any other object is kept as is. A controller or
         /// interface with no children adds nothing, and null input gives an empty list.
         /// </summary>
-        public static IList<Base> GetModule(IEnumerable<Base> item)
+        public static IList<Base> GetModule(this IEnumerable<Base> item)
         {
             var results = new List<Base>();
             if (item == null)

@@ -604,7 +604,7 @@ namespace Melnoro.ViewModel.PageViewModels.Oscillograms
 
             string connectionString = agentControllerIEC.GetConnectionString(blockedIfBackup);
 
-            TUWriter tuWriter = new TUWriter(agentControllerIEC, iecAddress, value, Service, IKPBasis.Bool.NullableBool.TrueValue, hotReserve);
+            TUWriter tuWriter = new TUWriter(agentControllerIEC, iecAddress, value, Service, IKPBasis.CommonExtensions.ExtensionsBool.ValueT, hotReserve);
 
             ServiceWorkProgressViewModel vmTUWriter = new ServiceWorkProgressViewModel(string.Format(Resources.TUEntryTemplate, tuName), connectionString, tuWriter);
 

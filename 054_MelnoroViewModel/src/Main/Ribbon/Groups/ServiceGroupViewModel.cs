@@ -11,6 +11,7 @@ using System.Collections.ObjectModel;
 using System.Windows.Input;
 using Common.Strings.Properties;
 using Melnoro.Model.Services.AccessLevel;
+using Melnoro.Model.Models;
 
 
 namespace Melnoro.ViewModel.Main.Ribbon.Groups

@@ -6,6 +6,7 @@ using Grid;
 using GalaSoft.MvvmLight.Ioc;
 using Melnoro.Model.KP;
 using Melnoro.Model.Services.AccessLevel;
+using Melnoro.Model.Models;
 using Melnoro.ViewModel.Main.Ribbon.Groups;
 using Melnoro.ViewModel.Messages;
 using Melnoro.ViewModel.PageViewModels;

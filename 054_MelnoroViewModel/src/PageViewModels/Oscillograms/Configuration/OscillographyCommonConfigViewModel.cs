@@ -31,7 +31,7 @@ namespace Melnoro.ViewModel.PageViewModels.Oscillograms.Configuration
             // Display texts for the COMTRADE save mode, keyed by enum value for a selection list.
             AdditionalSaveComtradeSource = new Dictionary<AdditionalSaveComtrade, string>
                                                {
-                                                   {AdditionalSaveComtrade.DontSave, Resources.DontSave},
+                                                   {AdditionalSaveComtrade.None, Resources.DontSave},
                                                    {AdditionalSaveComtrade.Oscillogram, Resources.Oscillograms},
                                                    {AdditionalSaveComtrade.Envelope, Resources.Envelopes},
                                                    {AdditionalSaveComtrade.All, Resources.All}
@@ -159,7 +159,7 @@ namespace Melnoro.ViewModel.PageViewModels.Oscillograms.Configuration
             }
             set
             {
-                Config.TransformationMask = value;
+                Config.TransformationMask = (SaveToComtradeMask)value;
                 // Only this property is raised; other views of TransformationMask are not
                 // notified.
                 RaisePropertyChanged(() => SelectedAdditionalSaveComtradeValue);

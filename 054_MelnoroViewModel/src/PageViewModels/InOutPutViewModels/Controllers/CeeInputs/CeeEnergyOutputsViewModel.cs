@@ -5,6 +5,7 @@ using Melnoro.Strings.Properties;
 using System.Linq;
 using Grid;
 using NLog;
+using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.CEE;
 
 namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.CeeInputs

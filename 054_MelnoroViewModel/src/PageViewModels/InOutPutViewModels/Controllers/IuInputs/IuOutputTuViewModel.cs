@@ -221,7 +221,7 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.IuInpu
                     ServiceLocator.Current.GetInstance<IAccessLevel>().CurrentUser.Username,
                     Environment.MachineName).ToString();
 
-            var objectCommand = CommandFactory.CreateCommandLineCommand(_addressSpace, Input.Controller.Agent.Object, true, commandLines: commandLine);
+            var objectCommand = CommandFactory.CreateCommandLineCommand(_addressSpace, Input.Controller.Agent.Object, true, false, commandLine);
             // The handler is attached before pushing so a fast completion is not missed.
             objectCommand.Completed += OnPrepareCurrentDataCompleted;
             var preparedType = Service.GetInstance<ControllersListViewModel>().IsSelectedReserveController(Input.Controller.Agent) ?

@@ -247,7 +247,7 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.ModInp
                     : KP_HotReserveType.MainController;
             // SetHotReserveType exists only on the concrete CommandManager; other ICommandManager
             // implementations send to their default side.
-            var commandManager = _commandManager as CommandManager;
+            var commandManager = _commandManager as Melnoro.Model.Services.Commands.CommandManager;
             if (commandManager != null)
                 commandManager.SetHotReserveType(hotReserveType);
             _commandManager.PushCommand(command);

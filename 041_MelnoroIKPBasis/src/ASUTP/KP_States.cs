@@ -1,6 +1,6 @@
 using System;
 
-namespace Melnoro.IKPBasis
+namespace Melnoro.IKPBasis.ASUTP
 {
     [Flags]
     public enum KP_States
@@ -16,5 +16,10 @@ namespace Melnoro.IKPBasis
         KP_NoInit = 16,
         RemoteControl = 32,
         Undef = 64,
+        Connect = 128,
+        Manual = 256,
+        RESET = 512,
+        StateReservedClienSrv = 1024,
+        StateSwitchOverSys = 2048,
     }
 }
