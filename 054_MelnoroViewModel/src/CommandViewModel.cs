@@ -957,7 +957,7 @@ namespace Melnoro.ViewModel
 
       // Выбор файла архива учетных данных
       var dialog = Service.OpenFileDialogService("Файл архива учетных данных (*.arc)|*.arc",
-        multiSelect: true, checkPathExists: true, title: "Выберите файл архива учетных данных", checkFileExists: false);
+        multiselect: true, checkPathExists: true, caption: "Выберите файл архива учетных данных", checkFileExists: false);
 
       if (!dialog.Confirmed) return;  // Диалог закрыт не кнопкой "открыть"
       var archivePath = dialog.FileName;

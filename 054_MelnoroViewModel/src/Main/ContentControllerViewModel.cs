@@ -304,7 +304,7 @@ namespace Melnoro.ViewModel.Main
             if (msg?.KP == null)
                 return;
 
-            if (msg.Type == WriteConfigurationType.CommonConfiguration)
+            if (msg.Type == ConfigurationType.Common)
                 CommonConfiguationWritedHandler(msg.KP);
         }
 
@@ -383,7 +383,7 @@ namespace Melnoro.ViewModel.Main
             _ribbonVm.NavigateTo(@object, propertyType);
             // This assumes the ribbon always has a selected tab after navigating; a null tab
             // throws here.
-            if (_ribbonVm.SelectedTab.Function == Function.Config)
+            if (_ribbonVm.SelectedTab.Function == Grid.TagID.ConfigurationTab)
             {
                 Config.NavigateTo(@object, propertyType);
             }

@@ -510,7 +510,7 @@ namespace Melnoro.ViewModel.Main
 
             // The connection string is built for the reserve side when this agent's reserve is
             // currently selected, so the warning names the link the user is actually working with.
-            string msg = cntrl.Agent.GetConnectionString(IsSelectedReserveController(cntrl.Agent), absoluteTime: true, isFrom: true) + ":\r\n" +
+            string msg = cntrl.Agent.GetConnectionString(IsSelectedReserveController(cntrl.Agent)) + ":\r\n" +
                          "В результате определения типа контроллера была выявлена смена версии программного обеспечения в результате которой существующая конфигурация была изменена, вам требуется проверить текущую конфигурацию и перезаписать на контроллер если требуется";
             Dialogs.Service.MessageBox(Service.GetInstance<ViewModelState>().SelectedMainVM, msg,
                         "Изменения в работе с контроллером", MessageBoxButton.OK,

@@ -518,7 +518,7 @@ namespace Melnoro.ViewModel.PageViewModels
             var numberOfCopiesVM = new SelectNumberViewModel(TypeNumber.NumberOfCopies);
             // The number is read even if the dialog was cancelled, but it is only acted on when
             // the result is OK.
-            var result = Service.ShowModal(ViewModelLocator.Instance.CurrentMainVM, numberOfCopiesVM,
+            var result = Dialogs.Service.ShowModal(ViewModelLocator.Instance.CurrentMainVM, numberOfCopiesVM,
                     "Выберите необходимое количество копий", MessageBoxButton.OKCancel);
             number = numberOfCopiesVM.Number;
             return result == MessageBoxResult.OK;

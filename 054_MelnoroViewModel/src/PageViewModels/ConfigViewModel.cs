@@ -18,6 +18,7 @@ namespace Melnoro.ViewModel.PageViewModels
 	using PropertyType = Grid.PropertyType;
 	using IAddressSpace = Grid.IAddressSpace;
 	using IDictionary = Grid.IDictionary;
+	using CommandViewModel = Melnoro.ViewModel.CommandViewModel;
 	using Import.OPC.Model.Converters;
 	using IKPBasis;
 	using IKPBasis.ASUTP;
@@ -34,6 +35,7 @@ namespace Melnoro.ViewModel.PageViewModels
 	using Model.Services.Data;
 	using Model.Services.FileTransfer;
 	using Model.Services.WarningManager;
+	using DialogViewModels.WarningManager;
 
 	using Dialogs;
 	using GalaSoft.MvvmLight;
@@ -1116,7 +1118,7 @@ namespace Melnoro.ViewModel.PageViewModels
 		private void Export()
 		{
 			var exportDialog = Dialogs.Service.SaveFileDialogService(Melnoro.Strings.Properties.Resources.ExportTypeFilter,
-				0, MelnoroArchiveConfigurationFileFilter, Name: SelectedController.Name);
+				0, MelnoroArchiveConfigurationFileFilter, fileName: SelectedController.Name);
 			if (!exportDialog.Confirmed)
 				return;
 
@@ -1171,7 +1173,7 @@ namespace Melnoro.ViewModel.PageViewModels
 		private void Import()
 		{
 			var openDialog = Dialogs.Service.OpenFileDialogService(
-				Melnoro.Strings.Properties.Resources.ImportTypeFilter, true);
+				Melnoro.Strings.Properties.Resources.ImportTypeFilter, true, true);
 
 			if (!openDialog.Confirmed)
 				return;
@@ -2379,7 +2381,7 @@ namespace Melnoro.ViewModel.PageViewModels
 						var caption = "Обновление загрузчика";
 						if (DialogServiceExtentions.MessageBox(
 							"Внимание! Сейчас будет произведено обновление загрузчика, выбранного контроллера с последующей перезагрузкой.\r\nДля этого вам необходимо будет предварительно выбрать соответствующий файл загрузчика.\r\nВы действительно хотите продолжить обновление загрузчика?",
-							caption, MessageBoxButton.YesNo, MessageBoxImage.Question, result: MessageBoxResult.OK) != MessageBoxResult.Yes)
+							caption, MessageBoxButton.YesNo, MessageBoxImage.Question, defaultResult: MessageBoxResult.OK) != MessageBoxResult.Yes)
 							return;
 						var dlg = new OpenFileDialog();
 						dlg.Multiselect = false;

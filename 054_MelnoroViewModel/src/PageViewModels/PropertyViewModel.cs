@@ -118,6 +118,8 @@ namespace Melnoro.ViewModel.PageViewModels
         /// <summary> Text shown while the value is empty </summary>
         public string NullText { get; }
         public PropertyViewModel This { get { return this; } }
+        /// <summary> The value changed in the model, whether edited here or elsewhere </summary>
+        public event EventHandler ValueChanged;
         /// <summary>
         /// The parameter's flag wins; otherwise only a MelnoroProperty can report problems.
         /// </summary>
@@ -282,6 +284,7 @@ namespace Melnoro.ViewModel.PageViewModels
         private void ChangedByModel(object sender, object value)
         {
             SetValue(Property.Value);
+            ValueChanged?.Invoke(this, EventArgs.Empty);
             // Every model change also notifies the service page, found through the global locator.
             ServiceLocator.Current.GetInstance<Melnoro.ViewModel.PageViewModels.Service.ServiceViewModel>().OnPropertyChanged();
         }

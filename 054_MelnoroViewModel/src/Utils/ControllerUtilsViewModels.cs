@@ -48,6 +48,7 @@ namespace Melnoro.ViewModel.Utils
     using global::System.Threading;
     using global::System.Windows;
     using ConfigurationExtensions = global::Melnoro.Model.Services.ConfigurationController.ConfigurationExtensions;
+    using ConfigReaderWriter = global::Melnoro.Model.Services.ConfigurationController.ConfigReaderWriter;
     using ExtensionsModel = global::Melnoro.Model.KP.ExtensionsModel;
 
     /// <summary>
@@ -88,7 +89,7 @@ namespace Melnoro.ViewModel.Utils
         /// </summary>
         /// <param name="kp"> Контроллер </param>
         /// <returns> Выбранный комплект </returns>
-        public static KitNumber SelectedKit(Controller kp)
+        public static KitNumber SelectedKit(this Controller kp)
         {
             return kp != null ? SelectedKit(kp.Agent) : KitNumber.FirstDevice;
         }
@@ -718,7 +719,7 @@ namespace Melnoro.ViewModel.Utils
                 // others the call is logged and returns false.
                 if (agent.OnLinux())
                 {
-                    var cr = new ConfigReaderWriter(agent, ConfigOperationType.CustomParametersWrite, _serviceLocator, parameters: parameters, hotReserve: hotReserveType);
+                    var cr = new ConfigReaderWriter(agent, ConfigOperationType.CustomParametersWrite, _serviceLocator, null, customParameters: parameters, hotReserveType: hotReserveType);
                     cr.SetIecConnection(connectedChannel);
                     cr.SetCancellation(cancellationToken);
 
@@ -755,7 +756,7 @@ namespace Melnoro.ViewModel.Utils
             {
                 if (agent.OnLinux())
                 {
-                    var cr = new ConfigReaderWriter(agent, ConfigOperationType.CustomParametersRead, _serviceLocator, parameters: null, hotReserve: hotReserveType, customParameters: parameters);
+                    var cr = new ConfigReaderWriter(agent, ConfigOperationType.CustomParametersRead, _serviceLocator, null, hotReserveType: hotReserveType, addresses: parameters);
                     cr.SetIecConnection(connectedChannel);
                     cr.SetCancellation(cancellationToken);
 
@@ -814,7 +815,7 @@ namespace Melnoro.ViewModel.Utils
                     }
                 }
 
-                var cr = new ConfigReaderWriter(agent, ConfigOperationType.CustomParametersRead, _serviceLocator, parameters: null, hotReserve: kit.ToReserveType(), customParameters: customParameters);
+                var cr = new ConfigReaderWriter(agent, ConfigOperationType.CustomParametersRead, _serviceLocator, null, hotReserveType: kit.ToReserveType(), addresses: customParameters);
 
                 string connectionString = agent.GetConnectionString(kit.IsSecond(), true);
                 var vm = new ServiceWorkProgressViewModel("Чтение выданных IP-адресов", connectionString, cr, false);
@@ -890,7 +891,7 @@ namespace Melnoro.ViewModel.Utils
                 // The same parameter key is read as the controller number here and written by
                 // SetControllerNumberSuccessfully.
                 var customParameters = new Dictionary<int, TypeSurvey>() { { 3960, TypeSurvey.Read } };
-                var cr = new ConfigReaderWriter(address, hostName, tcpPort, string.Empty, _serviceLocator, ConfigOperationType.CustomParametersRead, customParameters: customParameters);
+                var cr = new ConfigReaderWriter(address, hostName, tcpPort, string.Empty, _serviceLocator, ConfigOperationType.CustomParametersRead, addresses: customParameters);
 
                 string connectionString = cr.FullAgentName;
                 var vm = new ServiceWorkProgressViewModel("Чтение номера в горячем резерве.", connectionString, cr, false);
@@ -937,7 +938,7 @@ namespace Melnoro.ViewModel.Utils
                 if (agent.OnLinux())
                 {
                     var customParameters = new Dictionary<int, TypeSurvey>() { { 3960, TypeSurvey.Read } };
-                    var cr = new ConfigReaderWriter(agent, ConfigOperationType.CustomParametersRead, _serviceLocator, parameters: null, hotReserve: hotReserveType, customParameters: customParameters);
+                    var cr = new ConfigReaderWriter(agent, ConfigOperationType.CustomParametersRead, _serviceLocator, null, hotReserveType: hotReserveType, addresses: customParameters);
 
                     string connectionString = agent.GetConnectionString(isBackupKit, true);
                     var vm = new ServiceWorkProgressViewModel("Чтение номера в горячем резерве.", connectionString, cr, false);
@@ -1028,7 +1029,7 @@ namespace Melnoro.ViewModel.Utils
                     var paramVariant = new ParamVariant();
                     paramVariant.SetValue((ushort)hotReserveType + 1);
                     customParameters.Add(3960, paramVariant);
-                    var cr = new ConfigReaderWriter(agent, ConfigOperationType.CustomParametersWrite, _serviceLocator, parameters: customParameters, hotReserve: hotReserveType);
+                    var cr = new ConfigReaderWriter(agent, ConfigOperationType.CustomParametersWrite, _serviceLocator, null, customParameters: customParameters, hotReserveType: hotReserveType);
 
                     string connectionString = cr.FullAgentName;
                     var vm = new ServiceWorkProgressViewModel(Melnoro.Strings.Properties.Resources.HotReserveNumberSetting, connectionString, cr, false);

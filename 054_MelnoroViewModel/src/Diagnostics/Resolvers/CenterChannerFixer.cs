@@ -26,7 +26,7 @@ namespace Melnoro.ViewModel.Diagnostics.Resolvers
 
         public IEnumerable<Fix> FixesFor(Problem problem)
         {
-            if (problem.Type == ProblemType.OneCenterNoChannel)
+            if (problem.Type == ProblemType.NoChannels)
                 yield return new Fix(Resources.FixAddChannel, AddChannelFix);
         }
 

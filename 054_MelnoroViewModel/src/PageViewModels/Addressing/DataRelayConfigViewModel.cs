@@ -256,7 +256,7 @@ namespace Melnoro.ViewModel.PageViewModels.Addressing
             }
 
             var svControllers = new SelectObjectViewModel(controllers, "Выберите контроллер:", "NameTypeConnectInfo");
-            var objectDialogResult = Service.ShowModal(ViewModelLocator.Instance.CurrentMainVM, svControllers, "Выбор объекта для импорта настроек ретрансляции", MessageBoxButton.OKCancel);
+            var objectDialogResult = Dialogs.Service.ShowModal(ViewModelLocator.Instance.CurrentMainVM, svControllers, "Выбор объекта для импорта настроек ретрансляции", MessageBoxButton.OKCancel);
             // Cancel, or a selection that is not an AgentController, ends the import with no
             // change.
             if (objectDialogResult != MessageBoxResult.OK || !(svControllers.SelectedObject is AgentController controller))
@@ -267,7 +267,7 @@ namespace Melnoro.ViewModel.PageViewModels.Addressing
             var addrXml = new AddressingTableXml();
 
             var svTables = new SelectObjectViewModel(addrXml.GetTablesInfo(controller.Physical), "Таблица адресациии:", "UniqueName");
-            var tableDialogResult = Service.ShowModal(ViewModelLocator.Instance.CurrentMainVM, svTables, "Выбор таблицы адресации для импорта настроек ретрансляции", MessageBoxButton.OKCancel);
+            var tableDialogResult = Dialogs.Service.ShowModal(ViewModelLocator.Instance.CurrentMainVM, svTables, "Выбор таблицы адресации для импорта настроек ретрансляции", MessageBoxButton.OKCancel);
             if (tableDialogResult != MessageBoxResult.OK || !(svTables.SelectedObject is TableInfo tableInfo))
             {
                 return;
@@ -293,7 +293,7 @@ namespace Melnoro.ViewModel.PageViewModels.Addressing
         /// </summary>
         private void LoadAddressingFromFile()
         {
-            var fileResult = Service.OpenFileDialogService("Файл адресации таблиц (*.taddr)|*.taddr", true, true,
+            var fileResult = Dialogs.Service.OpenFileDialogService("Файл адресации таблиц (*.taddr)|*.taddr", true, true,
                 "*.taddr", false, "Выберите файл импорта объектов ретрансляции");
             // A cancelled file dialog is reported with the same message as a failed load.
             if (!fileResult.Confirmed)
@@ -309,7 +309,7 @@ namespace Melnoro.ViewModel.PageViewModels.Addressing
                 var addrXml = new AddressingTableXml();
 
                 var svTables = new SelectObjectViewModel(addrXml.GetTablesInfo(fileResult.FileName), "Таблица адресациии:", "UniqueName");
-                var tableDialogResult = Service.ShowModal(ViewModelLocator.Instance.CurrentMainVM, svTables, "Выбор таблицы адресации для импорта настроек ретрансляции",
+                var tableDialogResult = Dialogs.Service.ShowModal(ViewModelLocator.Instance.CurrentMainVM, svTables, "Выбор таблицы адресации для импорта настроек ретрансляции",
                     MessageBoxButton.OKCancel);
                 if (tableDialogResult != MessageBoxResult.OK || !(svTables.SelectedObject is TableInfo tableInfo))
                 {

@@ -276,7 +276,7 @@ namespace Melnoro.ViewModel.PageViewModels.CommonSettings
             // Changes to link settings only refresh the service page.
             if (e.Property.Definition.BaseID == HotReserveIDProperty)
             {
-                var controllersListViewModel = Locator.GetInstance<Main.ControllersListViewModel>();
+                var controllersListViewModel = Locator.GetInstance<Melnoro.ViewModel.Main.ControllersListViewModel>();
                 controllersListViewModel?.RefreshController(Controller.Agent);
             }
             OnUpdateProperties();

@@ -48,7 +48,7 @@ namespace Melnoro.ViewModel.Main.Ribbon.Groups
 					ButtonViewModel.CreateWithHelp(
 						Melnoro.Strings.Properties.Resources.ChangePasswordChannel, ChangePasswordChannelCommand,
 						Help_ChangePasswordChannelCommand, "/Melnoro.View;component/Images/Small/Refresh.png", size: ButtonSize.Medium),
-					ButtonViewModel.Create(Common.Strings.Properties.Resources.CEETimeSettings, SetCEETimeCommand,
+					ButtonViewModel.Create(global::Common.Strings.Properties.Resources.CEETimeSettings, SetCEETimeCommand,
 						"/Melnoro.View;component/Images/Small/clock_x16.png"),
 				};
 				// The list is built once, so later selection changes do not refilter it.

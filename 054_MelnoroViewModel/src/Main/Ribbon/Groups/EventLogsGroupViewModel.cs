@@ -29,13 +29,13 @@ namespace Melnoro.ViewModel.Main.Ribbon.Groups
                                    {
                                        ButtonViewModel.Create(Resources.Read, ReadCommand,
                                                               size: ButtonSize.Large,
-                                                              imagePath: "/Melnoro.View;component/Images/Large/Read.png"),
+                                                              largeImage: "/Melnoro.View;component/Images/Large/Read.png"),
                                        RadioButtonViewModel.Create("Фильтр запроса", string.Empty, FilterIsVisible, SetFilterVisibility,
                                                               size: ButtonSize.Large,
-                                                              imagePath: "/Melnoro.View;component/Images/Large/filter_download.png"),
+                                                              largeImage: "/Melnoro.View;component/Images/Large/filter_download.png"),
                                        ButtonViewModel.Create(Resources.Export, ExportCommand,
                                                               size: ButtonSize.Large,
-                                                              imagePath: "/Melnoro.View;component/Images/Large/Export.png")
+                                                              largeImage: "/Melnoro.View;component/Images/Large/Export.png")
                                    };
         }
 

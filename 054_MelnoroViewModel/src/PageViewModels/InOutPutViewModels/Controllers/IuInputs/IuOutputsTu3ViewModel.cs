@@ -54,7 +54,7 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.IuInpu
         public IuOutputsTu3ViewModel(ComponentsConfigViewModel component, CurrentMeteringsMainViewModel currentMeterings)
             : base(component)
         {
-            Title = Strings.IuOutputTu3;
+            Title = Strings.Properties.Resources.IuOutputTu3;
             _commandManager = ServiceLocator.Current.GetInstance<ICommandManager>();
             _addressSpace = ServiceLocator.Current.GetInstance<IAddressSpace>();
             _currentMeterings = currentMeterings;
