@@ -26,7 +26,6 @@ using Melnoro.Model.Services.AccessLevel;
 using Melnoro.View;
 using Melnoro.ViewModel.DialogViewModels;
 using Melnoro.ViewModel.Main;
-using Melnoro.ViewModel.Main.DeviceConfigurationDetail;
 using Melnoro.ViewModel.Messages;
 using Melnoro.ViewModel.Utils;
 
@@ -35,10 +34,7 @@ using Grid.Commands;
 using Melnoro.Model.Services.Audit;
 using Melnoro.Strings.Properties;
 using Melnoro.ViewModel.Commands;
-using Melnoro.ViewModel.Logic;
-using Melnoro.ViewModel.Main.DeviceConfigurationDetail.ChildModels;
 
-using Controllers = Melnoro.ViewModel.Main.Controllers;
 using CurrentThread = System.Threading.Thread;
 
 using Localization;
@@ -51,7 +47,6 @@ namespace Melnoro.ViewModel
     #region Using Directives
 
     using Melnoro.Model.Services.Commands;
-    using Melnoro.ViewModel.MessageDialog.MessageDialogResources;
 
     #endregion
 
