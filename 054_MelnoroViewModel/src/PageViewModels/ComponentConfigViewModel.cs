@@ -172,7 +172,7 @@ namespace Melnoro.ViewModel.PageViewModels
 
                 // The value passed on is true only when the selected controller is not on Linux
                 // and the channel is not a socket channel.
-                var onLinux = !OnLinux && pu.TypeChannel != VariantChannels.ChannelSocket;
+                var onLinux = !OnLinux && pu.TypeChannel != ProtocolChannelCommon.ChannelSocket;
                 return pu.TypeAndProtocol(onLinux);
             }
         }
