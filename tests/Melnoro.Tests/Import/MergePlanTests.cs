@@ -112,6 +112,84 @@ namespace Melnoro.Tests.Import
             }
         }
 
+        [Fact]
+        public void AControllerOrChannelTheServerLacksIsReported()
+        {
+            using (var shipped = new ShippedDictionary())
+            using (new StandInRuntime())
+            {
+                var dictionary = new DictionaryMelnoro { ConnectionString = shipped.ConnectionString };
+                dictionary.Load();
+                var storage = StorageFactory.GetStorageInstance(Path.Combine(shipped.Folder, "AddressSpaceNG.xml"));
+                var space = new Grid.AddressSpace(dictionary, new ObjectFactory(dictionary), new PropertyFactory(), storage, new InstantStoreStrategy(storage));
+                var archive = Path.Combine(shipped.Folder, "КП_07.pcca");
+                TreeConverter.SaveToArchive(Controller(5), "config.dat", archive);
+                var kp = ServerController(dictionary);
+
+                // The server cannot export a controller it does not have: no plan, the reason in Errors.
+                var missing = new MergePlan(new NewConfigDescriptor("Канал_1.КП_09", "Подстанция", "КП Юг", archive, 1), dictionary, space);
+                Assert.False(missing.BuildMergePlan());
+                Assert.Null(missing.Plan);
+                Assert.StartsWith(Melnoro.Import.OPC.Model.Properties.Resources.ExportOpcToXmlFailed, missing.Errors.Single());
+
+                // A plan applied under a channel the server lacks: every object fails, nothing
+                // changes, the drivers stopped for the unsafe plan run again.
+                var plan = Build(new NewConfigDescriptor("Канал_1.КП_07", "Подстанция", "КП Север", archive, 1), dictionary, space);
+                var listener = new Listener();
+                Assert.False(new MergePlanProcessor(CancellationToken.None, listener).ApplyPlan(plan, "Канал_2"));
+                Assert.Equal(3, listener.Errors.Count);
+                Assert.Equal(new[] { Melnoro.Import.OPC.Model.Properties.Resources.ImportCompletedWithErrors, Melnoro.Import.OPC.Model.Properties.Resources.StartingOpcDrivers },
+                    listener.States.Skip(listener.States.Count - 2));
+                Assert.True(OpcDaSpace.Running);
+                Assert.Empty(kp.Children);
+                storage.Close();
+            }
+        }
+
+        [Fact]
+        public void EngineRatesANewConfigAndMarksAnUnchangedOneProcessed()
+        {
+            using (var shipped = new ShippedDictionary())
+            using (new StandInRuntime())
+            {
+                var dictionary = new DictionaryMelnoro { ConnectionString = shipped.ConnectionString };
+                dictionary.Load();
+                var storage = StorageFactory.GetStorageInstance(Path.Combine(shipped.Folder, "AddressSpaceNG.xml"));
+                var space = new Grid.AddressSpace(dictionary, new ObjectFactory(dictionary), new PropertyFactory(), storage, new InstantStoreStrategy(storage));
+                var archive = Path.Combine(shipped.Folder, "КП_07.pcca");
+                TreeConverter.SaveToArchive(Controller(5), "config.dat", archive);
+                ServerController(dictionary);
+
+                var engine = new Engine(dictionary, space);
+                var changed = new System.Collections.Concurrent.BlockingCollection<NewConfigDescriptor>();
+                engine.ConfigChanged += (o, e) => changed.Add(e.ConfigDescriptor);
+                engine.Run();
+                try
+                {
+                    // As ConfigMonitor hands a new config on to the OpcMonitor.
+                    var notify = typeof(OpcMonitor).GetMethod("OnConfigChanged", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+                    var config = new NewConfigDescriptor("Канал_1.КП_07", "Подстанция", "КП Север", archive, 1);
+                    notify.Invoke(engine.Monitor, new object[] { this, new NewConfigEventArgs(config) });
+                    Assert.True(changed.TryTake(out var rated, 30000), "the new config was not reported");
+                    Assert.Same(config, rated);
+                    Assert.Equal(ChangesLevel.UnsafeChanges, rated.Level);
+                    Assert.False(File.Exists(archive + ".processed"));
+
+                    // Once applied, the same config has no changes for this centre: marked processed, not reported.
+                    Assert.True(new MergePlanProcessor(CancellationToken.None, new Listener()).ApplyPlan(Build(config, dictionary, space), config.ChannelItemId));
+                    notify.Invoke(engine.Monitor, new object[] { this, new NewConfigEventArgs(new NewConfigDescriptor("Канал_1.КП_07", "Подстанция", "КП Север", archive, 1)) });
+                    Assert.True(SpinWait.SpinUntil(() => File.Exists(archive + ".processed"), 30000), "the unchanged config was not marked processed");
+                    Assert.Equal(Force.Crc32.Crc32Algorithm.Compute(File.ReadAllBytes(archive)), BitConverter.ToUInt32(File.ReadAllBytes(archive + ".processed"), 0));
+                    Assert.Empty(changed);
+                }
+                finally
+                {
+                    engine.Stop();
+                    storage.Close();
+                }
+            }
+        }
+
         /// <summary>The stand-in server: channel Канал_1 with the controller КП_07 (МП-04) serving centre 0.</summary>
         internal static OpcDaObject ServerController(DictionaryMelnoro dictionary)
         {
