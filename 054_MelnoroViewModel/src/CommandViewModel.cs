@@ -486,7 +486,7 @@ namespace Melnoro.ViewModel
           controller.SelectedType.Set(PropertyType.PropOpcID, controller.OpcTag);
           controller.SelectedType.Set(PropertyType.DPROP_NAME, controller.Name);
           controller.SelectedType.Set<object>(PropertyType.State, controller.SelectedType[PropertyType.State].Definition.DefaultValue);
-          var newDevice = Workspace.AddObjectAsTemplate(selectedObject, controller.SelectedType);
+          var newDevice = Workspace.AddObjectAsTemplate(selectedObject, controller.SelectedType, controller.SelectedType);
 
           var parentController = Workspace.ControllerByObject(newDevice);
           if (parentController != null)

@@ -245,7 +245,7 @@ namespace Melnoro.Dictionary
         /// <summary>
         /// Получить имя файла из устройства
         /// </summary>
-        public static string GetFileNameWithoutPath(IObjectBase device)
+        public static string GetFileNameWithoutPath(this IObjectBase device)
         {
             return GetFileNameWithoutPath(device.Get(PropertyType.coFileName, string.Empty));
         }
@@ -314,7 +314,7 @@ namespace Melnoro.Dictionary
         /// </summary>
         /// <param name="nameShort">Короткое имя устройства</param>
         /// <param name="nameLong">Длинное имя устройства</param>
-        public static string GetFullNameDevice(string nameShort, string nameLong)
+        public static string GetFullNameDevice(this string nameShort, string nameLong)
         {
             return nameShort + ExtensionMain.DelimiterInfoDevice + nameLong;
         }
@@ -335,7 +335,7 @@ namespace Melnoro.Dictionary
         /// Получить полное имя
         /// </summary>
         /// <param name="nameFull">Полное имя устройства</param>
-        public static string GetLongNameDevice(string nameFull)
+        public static string GetLongNameDevice(this string nameFull)
         {
             var index = nameFull.IndexOf(ExtensionMain.DelimiterInfoDevice, StringComparison.Ordinal);
             // Returns empty when there is no delimiter or it stands at the start, e.g.

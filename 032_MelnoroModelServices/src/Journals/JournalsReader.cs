@@ -11,6 +11,7 @@ using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Objects;
 using Melnoro.Model.Services.IEC60870;
+using Melnoro.Model.Iec870.KPR;
 using lib60870;
 
 
@@ -88,9 +89,9 @@ namespace Melnoro.Model.Services.Journals
             jMask.SetValue((int)_filterMask);
             var pkParameters = new Dictionary<int, ParamVariant>()
                 {
-                    { (int)Parameter.jStart, jStart },
-                    { (int)Parameter.jEnd, jEnd },
-                    { (int)Parameter.jMask, jMask }
+                    { (int)IoaKpr.PkeQueryStart, jStart },
+                    { (int)IoaKpr.PkeQueryEnd, jEnd },
+                    { (int)IoaKpr.PkeQueryMask, jMask }
                 };
             _logger.Info($"Запрос журналов ПКЭ: от {_filterStart} до {_filterEnd}, маска {(int)_filterMask}");
             if (!IECConnectionService.WriteParameters(GetConnection(), pkParameters, GetCancellationToken()))
@@ -105,7 +106,7 @@ namespace Melnoro.Model.Services.Journals
 
             var parameters = new Dictionary<int, TypeSurvey>()
                 {
-                    { (int) Parameter.jState, TypeSurvey.Journals }
+                    { (int) IoaKpr.PkeFileReady, TypeSurvey.Journals }
                 };
             bool isRequestComplete = false;
             // The state is polled up to 10 times, 300 ms apart, about 3 s in all. A state of 2
@@ -128,7 +129,7 @@ namespace Melnoro.Model.Services.Journals
                     return;
                 }
                 ParamVariant state;
-                responseParameters.TryGetValue((int)Parameter.jState, out state);
+                responseParameters.TryGetValue((int)IoaKpr.PkeFileReady, out state);
                 // If jState is missing from the response, state stays null and this call throws.
                 if (state.ToInt() == 2)
                 {

@@ -285,7 +285,7 @@ namespace Melnoro.Model.Services.Update
       var hasError = false;
       if (e.Command.Result == CommandResult.Successed)
       {
-        var text = e.Command.ResultData.Get<string>((int)DataType.DevExt_Buffer, string.Empty);
+        var text = e.Command.ResultData.Get<string>(PropertyType.CMD_STR_STDOUT, string.Empty);
         if (string.IsNullOrWhiteSpace(text))
         {
           hasError = true;
@@ -330,7 +330,7 @@ namespace Melnoro.Model.Services.Update
       if (e.Command.Result == CommandResult.Successed)
       {
         var parser = new ConfigIni();
-        var text = e.Command.ResultData.Get<string>((int)DataType.DevExt_Buffer, string.Empty);
+        var text = e.Command.ResultData.Get<string>(PropertyType.CMD_STR_STDOUT, string.Empty);
         var textLen = string.IsNullOrWhiteSpace(text) ? 0 : text.Length;
         _logger.Info($"Идентификация контроллера считана в размере {textLen} байт");
         _logger.Debug(text);
@@ -398,7 +398,7 @@ namespace Melnoro.Model.Services.Update
 
       if (e.Command.Result == CommandResult.Successed)
       {
-        if (e.Command.ResultData[(int)DataType.DevExt_Buffer].Assigned == false)
+        if (e.Command.ResultData[PropertyType.C_PropType_Configuration_Data].Assigned == false)
         {
           _logger.Info("Считанный файл пуст: {0}", fileName);
         }
@@ -407,7 +407,7 @@ namespace Melnoro.Model.Services.Update
           // A non-empty read clears the error even for the first attempt, so no second read
           // follows.
           hasError = false;
-          var content = e.Command.ResultData.Get((int)DataType.DevExt_Buffer, ServiceBase.EmptyArray);
+          var content = e.Command.ResultData.Get(PropertyType.C_PropType_Configuration_Data, ServiceBase.EmptyArray);
           _logger.Info("Файл: {0}, считан успешно: {1} байт", fileName, content.Length);
 
           FileCache.SaveFile(Agent.Physical, fileName, content);
@@ -464,7 +464,7 @@ namespace Melnoro.Model.Services.Update
         return;
       }
 
-      var commandResult = e.Command.ResultData.Get((int)DataType.DevExt_Buffer, string.Empty);
+      var commandResult = e.Command.ResultData.Get(PropertyType.CMD_STR_STDOUT, string.Empty);
       LogManager.GetCurrentClassLogger().Trace($"Проверка версии 'Феникс'. Ответ:" + commandResult);
 
       var bodyMelnoro = GetBodyMelnoro();
@@ -627,13 +627,13 @@ namespace Melnoro.Model.Services.Update
       var outCachePath = FileCache.CachePath(Agent.Physical);
       // An empty reply is only logged; parsing still runs against the cached file, and a copy left
       // from an earlier read may be used.
-      if (e.Command.ResultData[(int)DataType.DevExt_Buffer].Assigned == false)
+      if (e.Command.ResultData[PropertyType.C_PropType_Configuration_Data].Assigned == false)
       {
         _logger.Info("Считанный файл пуст: {0}", fileName);
       }
       else
       {
-        var content = e.Command.ResultData.Get((int)DataType.DevExt_Buffer, ServiceBase.EmptyArray);
+        var content = e.Command.ResultData.Get(PropertyType.C_PropType_Configuration_Data, ServiceBase.EmptyArray);
         length = content.Length;
         _logger.Info("Файл: {0}, считан успешно: {1} байт", fileName, length);
 
@@ -662,13 +662,13 @@ namespace Melnoro.Model.Services.Update
 
       var fileName = $"/KPR/BASE/CFG/reqconfig.json";
       var outCachePath = FileCache.CachePath(Agent.Physical);
-      if (e.Command.ResultData[(int)DataType.DevExt_Buffer].Assigned == false)
+      if (e.Command.ResultData[PropertyType.C_PropType_Configuration_Data].Assigned == false)
       {
         _logger.Info("Считанный файл пуст: {0}", fileName);
       }
       else
       {
-        var content = e.Command.ResultData.Get((int)DataType.DevExt_Buffer, ServiceBase.EmptyArray);
+        var content = e.Command.ResultData.Get(PropertyType.C_PropType_Configuration_Data, ServiceBase.EmptyArray);
         length = content.Length;
         _logger.Info("Файл: {0}, считан успешно: {1} байт", fileName, length);
 

@@ -1076,7 +1076,7 @@ namespace Melnoro.Model.Services.Update
                 return;
             }
 
-            var fileData = e.Command.ResultData.Get<byte[]>(PropertyID.BRAVETRODataItemObjectName, new byte[0]);
+            var fileData = e.Command.ResultData.Get<byte[]>(PropertyType.C_PropType_Configuration_Data, new byte[0]);
             // An empty script file means the update script has run to its end and removed itself
             // with "rm $0". The installed version is then read to confirm the result.
             if (fileData == null || fileData.Length == 0)
@@ -1142,7 +1142,7 @@ namespace Melnoro.Model.Services.Update
                 return;
             }
 
-            var data = e.Command.ResultData == null ? new byte[0] : e.Command.ResultData.Get<byte[]>(PropertyID.BRAVETRODataItemObjectName, new byte[0]);
+            var data = e.Command.ResultData == null ? new byte[0] : e.Command.ResultData.Get<byte[]>(PropertyType.C_PropType_Configuration_Data, new byte[0]);
             if (data == null || data.Length == 0)
             {
                 _stageIsPassed = true;
@@ -1168,7 +1168,7 @@ namespace Melnoro.Model.Services.Update
 
         private void OnStatusFileReadedAfterFail(object sender, ObjectCommandCompleteEventArgs e)
         {
-            var fileData = e.Command.ResultData.Get<byte[]>(PropertyID.BRAVETRODataItemObjectName, new byte[0]);
+            var fileData = e.Command.ResultData.Get<byte[]>(PropertyType.C_PropType_Configuration_Data, new byte[0]);
             if (fileData == null || fileData.Length == 0)
             {
                 if (e.Command.Result == CommandResult.Successed)
@@ -1196,7 +1196,7 @@ namespace Melnoro.Model.Services.Update
 
         private void OnStatusFileReaded(object sender, ObjectCommandCompleteEventArgs e)
         {
-            var fileData = e.Command.ResultData.Get<byte[]>(PropertyID.BRAVETRODataItemObjectName, new byte[0]);
+            var fileData = e.Command.ResultData.Get<byte[]>(PropertyType.C_PropType_Configuration_Data, new byte[0]);
             if (fileData == null || fileData.Length == 0)
             {
                 // An empty status read that is not Busy means the script may have deleted the file
@@ -1259,7 +1259,7 @@ namespace Melnoro.Model.Services.Update
 
         private void OnVersionTypeChecked(object sender, ObjectCommandCompleteEventArgs e)
         {
-            var fileData = e.Command.ResultData.Get<byte[]>(PropertyID.BRAVETRODataItemObjectName, new byte[0]);
+            var fileData = e.Command.ResultData.Get<byte[]>(PropertyType.C_PropType_Configuration_Data, new byte[0]);
             if (e.Command.Result == CommandResult.Successed)
             {
                 // Only the first line of /TM/ver is compared. The trimming removes a trailing CR
@@ -1649,7 +1649,7 @@ namespace Melnoro.Model.Services.Update
             string actionName = "Проверка системных утилит, необходимых для обновления ПО";
             if (e.Command.Result == CommandResult.Successed)
             {
-                var resultData = e.Command.ResultData == null ? string.Empty : e.Command.ResultData.Get<string>(PropertyID.BRAVETRODataItemObjectName, string.Empty);
+                var resultData = e.Command.ResultData == null ? string.Empty : e.Command.ResultData.Get<string>(PropertyType.CMD_STR_STDOUT, string.Empty);
                 _logger.Info(actionName + "...Результат:" + resultData);
                 var regex = new Regex(VDIRNotExistPattern);
                 // Any "not exist", "not found" or "read-only file system" message from vdir leads
@@ -1682,7 +1682,7 @@ namespace Melnoro.Model.Services.Update
         {
             string actionName = "Проверка запуска установленной утилиты";
             var regex = new Regex(VDIRNotExistPattern);
-            var resultData = e.Command.ResultData == null ? string.Empty : e.Command.ResultData.Get<string>(PropertyID.BRAVETRODataItemObjectName, string.Empty);
+            var resultData = e.Command.ResultData == null ? string.Empty : e.Command.ResultData.Get<string>(PropertyType.CMD_STR_STDOUT, string.Empty);
             if (e.Command.Result == CommandResult.Successed && !regex.Match(resultData).Success)
                 {
                     _logger.Info(actionName + "...Результат:" + resultData);
@@ -2514,7 +2514,7 @@ namespace Melnoro.Model.Services.Update
             // проверяем
             if (e.Command.Result == CommandResult.Successed)
             {
-                var resultdata = e.Command.ResultData == null ? string.Empty : e.Command.ResultData.Get<string>(PropertyID.BRAVETRODataItemObjectName, string.Empty);
+                var resultdata = e.Command.ResultData == null ? string.Empty : e.Command.ResultData.Get<string>(PropertyType.CMD_STR_STDOUT, string.Empty);
                 // Lines echoing the "ls" command itself are dropped before parsing.
                 var strings = resultdata.Split(new[] { '\n' }).Select(l => l.TrimEnd('\r')).Where(l => !l.StartsWith("ls "));
                 resultdata = strings != null ? string.Join("\n", strings) : string.Empty;
@@ -2594,7 +2594,7 @@ namespace Melnoro.Model.Services.Update
             _stageIsPassed = false;
             if (e.Command.Result == CommandResult.Successed)
             {
-                var resultdata = e.Command.ResultData == null ? string.Empty : e.Command.ResultData.Get<string>(PropertyID.BRAVETRODataItemObjectName, string.Empty);
+                var resultdata = e.Command.ResultData == null ? string.Empty : e.Command.ResultData.Get<string>(PropertyType.CMD_STR_STDOUT, string.Empty);
                 var strings = resultdata.Split(new[] { '\n' })?.Select(l => l.TrimEnd('\r'));
                 bool isOldController;
                 // Both the disk check and the isOld result rely on DecodingCommands reading the df
@@ -2638,7 +2638,7 @@ namespace Melnoro.Model.Services.Update
             if (e.Command.Result == CommandResult.Successed)
             {
                 _stageIsPassed = true;
-                var resultdata = e.Command.ResultData == null ? string.Empty : e.Command.ResultData.Get<string>(PropertyID.BRAVETRODataItemObjectName, string.Empty);
+                var resultdata = e.Command.ResultData == null ? string.Empty : e.Command.ResultData.Get<string>(PropertyType.CMD_STR_STDOUT, string.Empty);
                 var regex = new Regex(CreatedScriptPathWithVDIRPattern);
                 // Finds a running vdir process whose -n argument is the script folder without its
                 // trailing slash.
@@ -2659,7 +2659,7 @@ namespace Melnoro.Model.Services.Update
             if (e.Command.Result == CommandResult.Successed)
             {
                 _stageIsPassed = true;
-                var resultdata = e.Command.ResultData == null ? string.Empty : e.Command.ResultData.Get<string>(PropertyID.BRAVETRODataItemObjectName, string.Empty);
+                var resultdata = e.Command.ResultData == null ? string.Empty : e.Command.ResultData.Get<string>(PropertyType.CMD_STR_STDOUT, string.Empty);
                 var regex = new Regex(CreatedTMPWithVDIRPattern);
                 _param1Success = regex.Match(resultdata).Success;
             }
@@ -2677,7 +2677,7 @@ namespace Melnoro.Model.Services.Update
 
             if (e.Command.Result == CommandResult.Successed)
             {
-                var resultdata = e.Command.ResultData == null ? string.Empty : e.Command.ResultData.Get<string>(PropertyID.BRAVETRODataItemObjectName, string.Empty);
+                var resultdata = e.Command.ResultData == null ? string.Empty : e.Command.ResultData.Get<string>(PropertyType.CMD_STR_STDOUT, string.Empty);
                 var strings = resultdata.Split(new[] { '\n' })?.Select(l => l.TrimEnd('\r'));
                 // Only the df line for the root mount, which ends with "/", is checked here.
                 // Without it the stage fails with no status text.
@@ -2722,7 +2722,7 @@ namespace Melnoro.Model.Services.Update
 
             if (e.Command.Result == CommandResult.Successed)
             {
-                var resultdata = e.Command.ResultData == null ? string.Empty : e.Command.ResultData.Get<string>(PropertyID.BRAVETRODataItemObjectName, string.Empty);
+                var resultdata = e.Command.ResultData == null ? string.Empty : e.Command.ResultData.Get<string>(PropertyType.CMD_STR_STDOUT, string.Empty);
                 var strings = resultdata.Split(new[] { '\n' })?.Select(l => l.TrimEnd('\r'));
                 resultdata = strings != null && strings.Count() > 0 ? strings.FirstOrDefault(l => l.EndsWith("/")) : string.Empty;
 
@@ -2785,7 +2785,7 @@ namespace Melnoro.Model.Services.Update
         {
             if (e.Command.Result == CommandResult.Successed)
             {
-                string result = e.Command.ResultData.Get<string>(PropertyID.BRAVETRODataItemObjectName, string.Empty);
+                string result = e.Command.ResultData.Get<string>(PropertyType.CMD_STR_STDOUT, string.Empty);
                 // The shell echoes the command line and error messages such as "(/TM/auth)".
                 // Removing these first leaves only listing output, so each Contains below is set
                 // only by a real listing.

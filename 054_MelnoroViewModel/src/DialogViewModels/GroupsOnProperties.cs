@@ -45,7 +45,7 @@ namespace Melnoro.ViewModel.DialogViewModels
 
         #endregion
 
-        public GroupsOnProperties(Func<IEnumerable<ObjectTemplate>> getObjectGroups, IObjectBase selectedForAddObject,
+        public GroupsOnProperties(Func<IEnumerable<ObjectTemplate>> getObjectGroups, IObjectBase selectedForAddObject = null,
             PropertyType groupBy = UserGroupProperty)
         {
             _selectedForAddObject = selectedForAddObject;

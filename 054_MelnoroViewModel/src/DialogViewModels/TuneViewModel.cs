@@ -166,8 +166,8 @@ namespace Melnoro.ViewModel.DialogViewModels
         private void ToNetstart()
         {
             var controller = _workspace.ControllerByObject(_selectedObj);
-            // Both file arguments are empty strings.
-            new Netstart().FromModel(controller, string.Empty, string.Empty);
+            // The directory is an empty string and the template has no lines.
+            new Netstart().FromModel(controller, string.Empty, new string[0]);
         }
 
         private void ToNetConf()

@@ -274,7 +274,7 @@ namespace Melnoro.ViewModel.Utils
         /// <param name="enable"> true - произвести установку, false - сброс сервисного режима </param>
         /// <param name="isSilent"> true - не показывать окна сообщений, false отображать </param>
         /// <returns> true - успешно </returns>
-        public static bool SetServiceModeActivityFor(AgentController agent, KP_HotReserveType hotReserveType, bool enable, bool isSilent = false)
+        public static bool SetServiceModeActivityFor(this AgentController agent, KP_HotReserveType hotReserveType, bool enable, bool isSilent = false)
         {
             bool isBackupKit = hotReserveType.IsReserveController();
             string connectionString = agent.GetConnectionString(isBackupKit, true);
@@ -301,7 +301,7 @@ namespace Melnoro.ViewModel.Utils
             return serviceModeService.Succeded && messageBoxResult != MessageBoxResult.Cancel;
         }
 
-        public static bool HotStandbySetRoleFor(AgentController agent, KP_HotReserveType hotReserveType, KP_HotReserveType role, bool isSilent = false)
+        public static bool HotStandbySetRoleFor(this AgentController agent, KP_HotReserveType hotReserveType, KP_HotReserveType role, bool isSilent = false)
         {
             bool isBackupKit = hotReserveType.IsReserveController();
             string connectionString = agent.GetConnectionString(isBackupKit, true);
@@ -335,7 +335,7 @@ namespace Melnoro.ViewModel.Utils
         /// <param name="hotReserveType"> Основной/резервный </param>
         /// <param name="isSilent"> Тихий режим без показа окон сообщений </param>
         /// <returns> true - соединение есть </returns>
-        public static bool HotStandbyStatusPollController(AgentController agent, KP_HotReserveType hotReserveType, bool isSilent = false)
+        public static bool HotStandbyStatusPollController(this AgentController agent, KP_HotReserveType hotReserveType, bool isSilent = false)
         {
             bool isBackupKit = hotReserveType.IsReserveController();
             string connectionString = agent.GetConnectionString(isBackupKit, true);

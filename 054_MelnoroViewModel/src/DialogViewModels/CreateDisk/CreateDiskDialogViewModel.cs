@@ -375,7 +375,7 @@ namespace Melnoro.ViewModel.DialogViewModels.CreateDisk
             byte[] systemTarContent = null;
             try
             {
-                res = CreateFlashDiskService.GetDeviceTypesFromArchive(pathToSystemArchive, ref systemTarContent);
+                res = CreateFlashDiskService.GetDeviceTypesFromArchive(pathToSystemArchive, out systemTarContent);
             }
             catch (Exception)
             {
@@ -414,7 +414,7 @@ namespace Melnoro.ViewModel.DialogViewModels.CreateDisk
             // Rev:" maps slot 2 to "USB CF ".
             var regex = new Regex($@"lun=(\d)\s.*Generic\s(.*)Rev:");
             const string lunBeginLine = "lun=";
-            var service = new CreateFlashDiskService(_agent, CreateFlashDiskService.ExtendedCommand.UsbDeviceIdentification, _service, GetControllerType());
+            var service = new CreateFlashDiskService(_agent, CreateFlashDiskService.ExtendedCommand.LoadUSBDeviceInfo, _service, GetControllerType());
             var isCanceled = ShowServiceProgressWindow(Resources.LoadUSBDeviceIdentifications, service);
             var result = service.ScriptOutput;
             if(!result.Contains(lunBeginLine))

@@ -112,7 +112,7 @@ namespace Melnoro.ViewModel.DialogViewModels.DataViewers
             // appends the configured meters a second time.
             ClearData();
 	        
-            var counters = (new CntCfg()).LoadMainConfigurationFromFile(_countersFilePath);
+            var counters = (new CntCfg()).LoadMainConfigurationFromFile(_countersFilePath, null);
             var records = (new CredentialArchive2arc()).GetRecords(_archiveFilePath);
             foreach (var counter in counters)
             {
@@ -315,11 +315,11 @@ namespace Melnoro.ViewModel.DialogViewModels.DataViewers
             var controllerNum = controllersVM.IsSelectedReserveController(_agent) ? KitNumber.SecondDevice : KitNumber.FirstDevice;
             var connectionString = _agent.GetConnectionString(controllersVM.IsSelectedReserveController(_agent), true, true);
             var parameterReader = new ParametersReader(
-                                    parametersNames: tags.ToArray(),
-                                    agent: _agent,
-                                    serviceLocator: ServiceLocator.Current,
-                                    device: 1,
-                                    controller: controllerNum == KitNumber.FirstDevice ? KP_HotReserveType.MainController : KP_HotReserveType.Reserve);
+                                    parameterPath: tags.ToArray(),
+                                    controllerAgent: _agent,
+                                    services: ServiceLocator.Current,
+                                    stagesCount: 1,
+                                    reserveType: controllerNum == KitNumber.FirstDevice ? KP_HotReserveType.MainController : KP_HotReserveType.Reserve);
             var workViewModel = new ServiceWorkProgressViewModel("Опрос данных счетчиков", connectionString, parameterReader, false);
             Service.ShowModal(ViewModelLocator.Instance.CurrentMainVM, workViewModel, workViewModel.Title, MessageBoxButton.OK,
                 new Config

@@ -754,7 +754,7 @@ namespace Melnoro.ViewModel.DialogViewModels.HotStandby
                         hotReserveType,
                         isMainRole
                             ? KP_HotReserveType.MainController
-                            : KP_HotReserveType.MainController,
+                            : KP_HotReserveType.Reserve,
                         false))
                 {
                     HotStandbyRoleIsMainWrited = isMainRole;

@@ -297,7 +297,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
                 {
                     return string.Empty;
                 }
-                return CommonExtensions.DateFormat.ToString(DateTimeConnectionStatus, CommonExtensions.DateFormat.Type.dd_mm_yyyy__HH_mm_ss);
+                return IKPBasis.CommonExtensions.DateFormat.ToString(DateTimeConnectionStatus, IKPBasis.CommonExtensions.DateFormat.Type.Log);
             }
         }
 
@@ -1321,7 +1321,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
             {
                 // The reserve kit uses its own read command. A command that is missing or disabled
                 // does nothing, and DHCP data is not refreshed.
-                var cmd = _kit.IsSecond() ? Locator.GetInstance<CommandViewModel>().ReadNetworkConfigForReserveCommand : Locator.GetInstance<CommandViewModel>().ReadNetworkConfigForMainCommand;
+                var cmd = _kit.IsSecond() ? Locator.GetInstance<Melnoro.ViewModel.CommandViewModel>().ReadNetworkConfigForReserveCommand : Locator.GetInstance<Melnoro.ViewModel.CommandViewModel>().ReadNetworkConfigForMainCommand;
                 if (cmd != null && cmd.CanExecute(null))
                 {
                     cmd.Execute(null);
@@ -1430,7 +1430,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
         {
             // The main or reserve write command is chosen by the kit this dialog was opened for.
             // Only the host string of that same kit is refreshed afterwards.
-            var cmd = _kit.IsSecond() ? Locator.GetInstance<CommandViewModel>().WriteNetworkConfigForReserveCommand : Locator.GetInstance<CommandViewModel>().WriteNetworkConfigForMainCommand;
+            var cmd = _kit.IsSecond() ? Locator.GetInstance<Melnoro.ViewModel.CommandViewModel>().WriteNetworkConfigForReserveCommand : Locator.GetInstance<Melnoro.ViewModel.CommandViewModel>().WriteNetworkConfigForMainCommand;
             if (cmd != null && cmd.CanExecute(null))
             {
                 cmd.Execute(null);

@@ -17,7 +17,9 @@ using Melnoro.Model.Services.Iec61850;
 using Melnoro.Strings.Properties;
 using Melnoro.ViewModel.DialogViewModels;
 using Melnoro.ViewModel.Utils;
+using SharpCompress.Archives;
 using SharpCompress.Archives.Tar;
+using SharpCompress.Writers;
 using SharpCompress.Common;
 using Grid;
 using Melnoro.Model.KP;
@@ -224,7 +226,7 @@ namespace Melnoro.ViewModel.PageViewModels.Iec61850
                     tarArchive.AddAllFromDirectory(dirWithConfigFiles.FullName, "*.*", SearchOption.AllDirectories);
 
                     // Чтобы сжать архив, сначало его перегоняем в TAR
-                    tarArchive.SaveTo(memoryTarStream, new CompressionInfo());
+                    tarArchive.SaveTo(memoryTarStream, new WriterOptions(CompressionType.None));
 
                     // А после сжимам в GZip
                     using (var gZipStream = new GZipStream(output, CompressionMode.Compress))
