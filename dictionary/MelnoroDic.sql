@@ -70,6 +70,134 @@ INSERT INTO [RelObjects] ([OwnerID], [ParentID]) VALUES
   (4, 5),
   (2, 6);
 
+-- The OPC server's objects that the OPC import (002 converters) builds for a controller МП-04:
+-- the controller (OPCBase.ObjectType.TMIU, user id ObjectConsts.TMIU_MP04) with its groups (ObjectType.GO,
+-- GroupObjectConsts.GO_SOE, GO_MELNORO_GENERIC) and their properties (OPCBase.PropertyType; 9721 PropDictionary.OPROP_CENTER_INDEX).
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES
+  (9289, 'NI_OASDU_CODEOASDU_QQ', 'NI_OASDU_CODEOASDU_QQ', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9290, 'NI_OASDU_GORQ', 'NI_OASDU_GORQ', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9297, 'NS_SS_CAP_SERVER', 'NS_SS_CAP_SERVER', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9300, 'NS_U_NETWORK_LAYER', 'NS_U_NETWORK_LAYER', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9302, 'NS_UFORMAT_LINE', 'NS_UFORMAT_LINE', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9306, 'NT_DA_TONAL', 'NT_DA_TONAL', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9307, 'NT_INTRANET', 'NT_INTRANET', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9310, 'NT_TUNING', 'NT_TUNING', 11, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9587, 'TD_ADDRESS_SIZE', 'TD_ADDRESS_SIZE', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9588, 'TD_ADR_IL_AO1892', 'TD_ADR_IL_AO1892', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9589, 'TD_ADRESSA', 'TD_ADRESSA', 8, '', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9592, 'TD_CDU_LINE', 'TD_CDU_LINE', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9594, 'TD_DIVIDE', 'TD_DIVIDE', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9595, 'TD_FACTORY', 'TD_FACTORY', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9596, 'TD_FORMAT_TIME', 'TD_FORMAT_TIME', 8, 'None', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9598, 'TD_K1_EC_COUNTED', 'TD_K1_EC_COUNTED', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9599, 'TD_KDB_LIMIT', 'TD_KDB_LIMIT', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9600, 'TD_KI', 'TD_KI', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9601, 'TD_KODOAS_DU', 'TD_KODOAS_DU', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9602, 'TD_KPR_ADR', 'TD_KPR_ADR', 8, '', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9603, 'TD_KPZT', 'TD_KPZT', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9604, 'TD_KX', 'TD_KX', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9605, 'TD_LEV_DETECT', 'TD_LEV_DETECT', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9606, 'TD_MASKSOSBEND', 'TD_MASKSOSBEND', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9607, 'TD_MODULE_21_0_PERSPECT', 'TD_MODULE_21_0_PERSPECT', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9608, 'TD_MODULE_21_0_STATE', 'TD_MODULE_21_0_STATE', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9610, 'TD_NFORMAT_LINE', 'TD_NFORMAT_LINE', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9614, 'TD_NREPEAT_INQUIRY_OAS', 'TD_NREPEAT_INQUIRY_OAS', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9617, 'TD_PREDACH', 'TD_PREDACH', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9618, 'TD_RESIGHT_MOD_IU89', 'TD_RESIGHT_MOD_IU89', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9620, 'TD_SINHRO', 'TD_SINHRO', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9621, 'TD_SQIC_SHIFT', 'TD_SQIC_SHIFT', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9622, 'TD_SSI', 'TD_SSI', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9623, 'TD_SSI_MELNORO', 'TD_SSI_MELNORO', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9624, 'TD_SU_SK_DEPTH_INFO_SOURSE', 'TD_SU_SK_DEPTH_INFO_SOURSE', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9625, 'TD_SU_SK_INTERVAL_IC_WORK', 'TD_SU_SK_INTERVAL_IC_WORK', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9626, 'TD_SVOIMI_SIL_VKL', 'TD_SVOIMI_SIL_VKL', 11, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9627, 'TD_TMODV', 'TD_TMODV', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9628, 'TD_TP4', 'TD_TP4', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9629, 'TD_TWORK_INQUIRY_UPD', 'TD_TWORK_INQUIRY_UPD', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9630, 'TD_UD_LINE_AO1892', 'TD_UD_LINE_AO1892', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9631, 'TD_UDOB', 'TD_UDOB', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9632, 'TD_UPRAVL', 'TD_UPRAVL', 11, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9633, 'TD_UTR_REDUCE', 'TD_UTR_REDUCE', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9634, 'TD_WINDOWVISIBLE', 'TD_WINDOWVISIBLE', 11, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9635, 'TD_WINDOWVISIBLE_ON_R', 'TD_WINDOWVISIBLE_ON_R', 11, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9637, 'TI_OASDU_UOAS_RREZ', 'TI_OASDU_UOAS_RREZ', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9644, 'TN_STATUS_2', 'TN_STATUS_2', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9646, 'TPARAM_MAX_BASE_G', 'TPARAM_MAX_BASE_G', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9647, 'TPARAM_TMIU_FACTORY', 'TPARAM_TMIU_FACTORY', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9721, 'OPROP_CENTER_INDEX', 'Индекс центра обмена КП (0...7)', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+
+INSERT INTO [DicObject] ([ID], [Name], [ParentID], [UserID], [MinNum], [MaxNum], [PrintName], [UseNumber]) VALUES
+  (7, 'КП МП-04', 23, 30107, 1, 255, 'КП', 1),
+  (8, 'СОЭВ', 12, 1, 1, 1, 'СОЭВ', 0),
+  (9, 'Мелноро', 12, 3, 1, 1, 'Мелноро', 0);
+
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES
+  (8, 9411),
+  (9, 9411),
+  (7, 2641),
+  (7, 870),
+  (7, 9411),
+  (7, 9721),
+  (7, 9289),
+  (7, 9290),
+  (7, 9297),
+  (7, 9302),
+  (7, 9300),
+  (7, 9306),
+  (7, 9307),
+  (7, 9310),
+  (7, 9587),
+  (7, 9589),
+  (7, 9588),
+  (7, 9592),
+  (7, 9594),
+  (7, 9595),
+  (7, 9598),
+  (7, 9599),
+  (7, 9600),
+  (7, 9601),
+  (7, 9602),
+  (7, 9603),
+  (7, 9604),
+  (7, 9605),
+  (7, 9606),
+  (7, 9607),
+  (7, 9608),
+  (7, 9610),
+  (7, 9614),
+  (7, 9617),
+  (7, 9618),
+  (7, 9620),
+  (7, 9621),
+  (7, 9622),
+  (7, 9623),
+  (7, 9624),
+  (7, 9625),
+  (7, 9626),
+  (7, 9627),
+  (7, 9628),
+  (7, 9629),
+  (7, 9631),
+  (7, 9630),
+  (7, 9633),
+  (7, 9634),
+  (7, 9635),
+  (7, 9637),
+  (7, 9646),
+  (7, 9647),
+  (8, 9634),
+  (8, 9635),
+  (8, 9632),
+  (8, 9644),
+  (8, 9602),
+  (8, 9596),
+  (9, 9647);
+
+INSERT INTO [RelObjects] ([OwnerID], [ParentID]) VALUES
+  (2, 7),
+  (7, 8),
+  (7, 9);
+
 INSERT INTO [CfgMeasureUnits] ([ID], [Name], [FullName]) VALUES
   (1, 'кВ', 'киловольт'),
   (2, 'А', 'ампер'),
@@ -2258,7 +2386,13 @@ INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [I
   (239613, 'Модуль ТУ', 1, 84, 'Модуль ТУ', NULL, 'Модуль ТУ', NULL, NULL, NULL, NULL),
   (239623, 'Агент: Модуль ТУ', 18, 31010, 'Агент: Модуль ТУ', NULL, 'Агент: Модуль ТУ', NULL, NULL, NULL, NULL),
   (239633, 'Выход ТУ', 5018, 31089, 'Выход ТУ', NULL, 'Выход ТУ', NULL, NULL, NULL, NULL),
+  (3000122, 'Группа УСО', 8, 0, 'Группа УСО', NULL, 'Группа шаблонов приборов учёта (ExtensionsModel.TemplatesMeters)', NULL, NULL, NULL, NULL),
   (-1, 'Шаблон контроллера', 60, 0, 'Шаблон контроллера', NULL, 'Обёртка дерева контроллера в архиве конфигурации (TreeConverter)', NULL, NULL, NULL, NULL);
+
+-- The controller's link to its control centre, which the OPC import reads (TransportLevel, GRP_Server) and the centre.
+INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [ImageFile], [Description], [DicObject], [ParentDicObject], [ObjectNumberOPC], [SortGroup]) VALUES
+  (200146, 'Связь с центром', 5038, 2005, 'Связь с центром', NULL, 'Связь с центром', NULL, NULL, NULL, NULL),
+  (200147, 'Центр', 5017, 0, 'Центр', NULL, 'Центр', NULL, NULL, NULL, NULL);
 
 INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
   (13001, 2000001),
@@ -2307,7 +2441,17 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (904, 3591, 3),
   (905, 3590, 3),
   (906, 3593, 3),
-  (24, 3238, 209);
+  (24, 3238, 209),
+  -- the MP-04's storage depths and sizes (accsrv.ini [Main]) and log size (link.ini CutLength)
+  (1000, 3176, 3),
+  (1001, 3327, 3),
+  (1002, 3801, 3),
+  (1003, 960, 3),
+  (1004, 961, 3),
+  (1005, 962, 3),
+  (1006, 964, 3),
+  (1007, 965, 3),
+  (1008, 3314, 3);
 
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (1, 200000, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, 2641, NULL),
@@ -2435,7 +2579,17 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (970, 239612, 905, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (971, 239613, 904, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (972, 239613, 906, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (53, -1, 24, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (53, -1, 24, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the MP-04's storage (StorageConfig) and log (LogConfig.MaxSize) properties, defaults as their getters give
+  (1000, 200020, 1000, '64', '1..365', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1001, 200020, 1001, '13', '1..120', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1002, 200020, 1002, '2', '1..10', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1003, 200020, 1003, '40', '1..1000', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1004, 200020, 1004, '3', '1..1000', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1005, 200020, 1005, '1', '1..1000', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1006, 200020, 1006, '5', '1..1000', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1007, 200020, 1007, '5', '1..1000', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1008, 200020, 1008, '1000', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
 -- Relations: OwnerID holds ParentID. RelType: 0 Contains, 1 Joint (created with the owner, MinNum of them), 3 Attach (agent to its device).
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
@@ -2481,6 +2635,8 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (953, 200032, 210001, 0, 16, '1..16', 0, 0, 0),
   (954, 200032, 210021, 0, 32, '1..32', 0, 0, 0),
   (955, 200032, 3000033, 0, 1024, '1..1024', 0, 0, 0),
+  (956, 200032, 3000122, 0, 1, NULL, 0, 0, 0),
+  (957, 3000122, 3000033, 0, 1024, '1..1024', 0, 0, 0),
   (919, 200020, 239600, 1, 1, NULL, 1, 1, 0),
   (920, 239600, 239611, 1, 16, '1..16', 3, 1, 0),
   (921, 200020, 239621, 1, 16, '1..16', 0, 1, 0),
