@@ -19,6 +19,7 @@ using Melnoro.ViewModel.DialogViewModels;
 using Melnoro.ViewModel.Utils;
 using SharpCompress.Archives;
 using SharpCompress.Archives.Tar;
+using SharpCompress.Writers;
 using SharpCompress.Common;
 using SharpCompress.Writers;
 using Grid;
