@@ -21,14 +21,24 @@ namespace Melnoro.Logic.KP
             if (agent == null)
                 return new List<IPropertyBase>();
 
-            var specifications = ConstsDictionary.GetSpecificationByTypeConnect(agent.TypeProtocol).ToArray();
+            return agent.GetAllPropertiesByProtocol(ConstsDictionary.GetSpecificationByTypeConnect(agent.TypeProtocol))
+                .GetPropertiesByRights(rW)
+                .ToList();
+        }
+
+        /// <summary>
+        /// Все свойства агента и контроллера (со всеми вложенными объектами), у которых есть одна из спецификаций
+        /// протокола <paramref name="protocolSpecifications"/>.
+        /// </summary>
+        public static List<IPropertyBase> GetAllPropertiesByProtocol(this AgentController agent, IEnumerable<string> protocolSpecifications)
+        {
+            var specifications = protocolSpecifications.ToArray();
             var objects = new List<IObjectBase> { agent.Object };
             if (agent.Physical != null)
                 objects.AddRange(SelfAndDescendants(agent.Physical.Object));
 
             return objects.SelectMany(o => o.Properties)
                 .Where(p => p.Definition.ProtocolSpecifications.Any(s => specifications.Contains(s.Protocol)))
-                .GetPropertiesByRights(rW)
                 .ToList();
         }
 

@@ -2277,7 +2277,7 @@ namespace Melnoro.Model.Services.ConfigurationController
 
 			var deviceInfo = IECConnectionService.GetDeviceInfo(GetConnection(), Agent.ConnectionType,
 				Agent.IntendedAddressing(), GetCancellationToken());
-			// No value means there was no answer from the device. A Fail code means the device
+			// No value means there was no answer from the device. An UnsuportedAddressMode code means the device
 			// answered but rejects the addressing mode; the two get different messages.
 			if (!deviceInfo.HasValue)
 			{
@@ -2285,7 +2285,7 @@ namespace Melnoro.Model.Services.ConfigurationController
 				return false;
 			}
 
-			if (deviceInfo.Value.CodeResult == ServiceDeviceInfo.DeviceInfo.Result.Fail)
+			if (deviceInfo.Value.CodeResult == ServiceDeviceInfo.DeviceInfo.Result.UnsuportedAddressMode)
 			{
 				HandleErrorWithConnection("Режим адресации УСПД не поддерживается для контроллера "
 					+ FullAgentName);

@@ -3,12 +3,12 @@ using Grid.Commands;
 
 namespace Melnoro.Model.Services.FileTransfer
 {
-    /// <summary>
-    /// Pairs a file with the command that transfers it.
-    /// </summary>
+    /// <summary> Сопоставление файла и команды на его запись </summary>
     public class FileSendData
     {
-        public FileData File;
-        public IObjectCommand Command;
+        /// <summary> Файл </summary>
+        public FileData File { get; set; }
+        /// <summary> Команда на запись файла </summary>
+        public IObjectCommand Command { get; set; }
     }
 }

@@ -18,7 +18,7 @@ namespace Melnoro.Model.Services.FileTransfer
 		/// <param name="addressSpace">  </param>
 		/// <param name="controllerAgent">  </param>
 		/// <returns> Созданные команды </returns>
-		public static IEnumerable<FileSendData> CreateFileSendCommands(IEnumerable<FileData> files, IAddressSpace addressSpace, IObjectBase controllerAgent)
+		public static IEnumerable<FileSendData> CreateFileSendCommands(this IEnumerable<FileData> files, IAddressSpace addressSpace, IObjectBase controllerAgent)
 		{
 			// The result is lazy, so each enumeration builds new command objects. Callers should
 			// enumerate it only once.
@@ -237,14 +237,5 @@ namespace Melnoro.Model.Services.FileTransfer
 		}
 
 		private static byte[] EmptyByteArray;
-
-		/// <summary> Сопоставление файла и команды на его запись </summary>
-		public class FileSendData
-		{
-			/// <summary> Файл </summary>
-			public FileData File { get; set; }
-			/// <summary> Команда на запись файла </summary>
-			public IObjectCommand Command { get; set; }
-		}
 	}
 }

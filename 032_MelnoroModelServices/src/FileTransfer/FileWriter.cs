@@ -351,10 +351,10 @@ namespace Melnoro.Model.Services.FileTransfer
 
             Melnoro.Model.Services.Commands.CommandQueue queue =
                 new CommandQueue(this.Agent, this.HotReserveType, this.Services, commands, _stopOnFail, 0L);
-            // The queue is run with stopOnFail false, so the handler is always called, and it
+            // The queue is run with useCompleteEventOnFail true, so the handler is always called, and it
             // decides from Succeded whether to continue. The _stopOnFail value passed to the queue
             // still controls whether the queue itself stops after a failed command.
-            RunSubservice(queue, (sender, e) => handler(sender), stopOnFail: false);
+            RunSubservice(queue, (sender, e) => handler((ControllerServiceBase)sender), useCompleteEventOnFail: true);
         }
 
         /// <summary>

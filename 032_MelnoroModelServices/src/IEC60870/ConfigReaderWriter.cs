@@ -82,7 +82,7 @@ namespace Melnoro.Model.Services.IEC60870
 		{
 			err = String.Empty;
 			// The state is reset to Unknown on every check, so a failed connection or read never
-			// leaves the previous Master or Slave result visible.
+			// leaves the previous Enabled or Disabled result visible.
 			KPHotReserveState = HotReserveState.Unknown;
 			if (!Agent.SupportHotReserveOnLinux() && !HasDirectEthernetConnection)
 			{
@@ -154,8 +154,8 @@ namespace Melnoro.Model.Services.IEC60870
 				return;
 			}
 			// Parameter 3961 is the same one HotReserveActivityWrited writes: a true value reads
-			// as Master, false as Slave.
-			KPHotReserveState = value.ToBool() ? HotReserveState.Master : HotReserveState.Slave;
+			// as Enabled, false as Disabled.
+			KPHotReserveState = value.ToBool() ? HotReserveState.Enabled : HotReserveState.Disabled;
 			NotifyComplete(true);
 		}
 		private void HotReserveDisable()
@@ -212,9 +212,9 @@ namespace Melnoro.Model.Services.IEC60870
 				HandleErrorWithConnection(String.Format("Не удалось произвести запись активости ({0}) горячего резерва {1}", val, FullAgentName), true);
 				return false;
 			}
-			// Writing the enable flag marks this controller as Master and writing the disable flag
-			// marks it as Slave, without reading the value back.
-			KPHotReserveState = enable ? HotReserveState.Master : HotReserveState.Slave;
+			// Writing the enable flag marks this controller as Enabled and writing the disable flag
+			// marks it as Disabled, without reading the value back.
+			KPHotReserveState = enable ? HotReserveState.Enabled : HotReserveState.Disabled;
 			return true;
 		}
 

@@ -4,11 +4,13 @@ using System.Linq;
 using System.Threading;
 using CommonServiceLocator;
 using NLog;
+using Melnoro.CfgFiles.Common;
 using Melnoro.Function.KP;
 using Melnoro.IKPBasis.CommonExtensions.EnumerableExtensions;
 using Melnoro.IKPBasis.IEC60870;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP;
+using Melnoro.Model.Iec870.KPR;
 using Melnoro.Model.KP.Objects;
 using Melnoro.Model.Services.IEC60870;
 using lib60870;
@@ -83,14 +85,14 @@ namespace Melnoro.Model.Services.Journals
             ParamVariant jMask = new ParamVariant();
             // The window is sent as seconds since 1970 cast to int, which limits it to dates the
             // cast can hold.
-            jStart.SetValue((int)_filterStart.GetSecondsFrom70());
-            jEnd.SetValue((int)_filterEnd.GetSecondsFrom70());
+            jStart.SetValue((int)_filterStart.ToUnixTime());
+            jEnd.SetValue((int)_filterEnd.ToUnixTime());
             jMask.SetValue((int)_filterMask);
             var pkParameters = new Dictionary<int, ParamVariant>()
                 {
-                    { (int)Parameter.jStart, jStart },
-                    { (int)Parameter.jEnd, jEnd },
-                    { (int)Parameter.jMask, jMask }
+                    { (int)IoaKpr.PkeQueryStart, jStart },
+                    { (int)IoaKpr.PkeQueryEnd, jEnd },
+                    { (int)IoaKpr.PkeQueryMask, jMask }
                 };
             _logger.Info($"Запрос журналов ПКЭ: от {_filterStart} до {_filterEnd}, маска {(int)_filterMask}");
             if (!IECConnectionService.WriteParameters(GetConnection(), pkParameters, GetCancellationToken()))
@@ -105,7 +107,7 @@ namespace Melnoro.Model.Services.Journals
 
             var parameters = new Dictionary<int, TypeSurvey>()
                 {
-                    { (int) Parameter.jState, TypeSurvey.Journals }
+                    { (int) IoaKpr.PkeFileReady, TypeSurvey.Journals }
                 };
             bool isRequestComplete = false;
             // The state is polled up to 10 times, 300 ms apart, about 3 s in all. A state of 2
@@ -128,7 +130,7 @@ namespace Melnoro.Model.Services.Journals
                     return;
                 }
                 ParamVariant state;
-                responseParameters.TryGetValue((int)Parameter.jState, out state);
+                responseParameters.TryGetValue((int)IoaKpr.PkeFileReady, out state);
                 // If jState is missing from the response, state stays null and this call throws.
                 if (state.ToInt() == 2)
                 {

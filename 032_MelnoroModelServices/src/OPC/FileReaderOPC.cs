@@ -213,9 +213,8 @@ namespace Melnoro.Model.Services.OPC
                         ? "Читаем файлы с устройства"
                         : _overridenStateReadFiles;
 
-            // One variable is reused for every ReadFile call; on failure its StateText may come
-            // from the command that was set by this failed call or left over from the previous
-            // file.
+            // One variable is reused for every ReadFile call; each call sets it, so on failure its
+            // StateText comes from the command of this failed call.
             ICommand command = null;
 
             if (!_fileNames.IsNullOrEmpty())
@@ -224,7 +223,7 @@ namespace Melnoro.Model.Services.OPC
                 {
                     // Connection is checked again for every file, because it can return a new
                     // channel or null if the agent's tag or password changed in the meantime.
-                    if (Connection() == null || !Connection().ReadFile(fileName, ref command))
+                    if (Connection() == null || !Connection().ReadFile(fileName, out command))
                     {
                         var error = String.Concat("Ошибка при приеме файла ", fileName);
                         if (command != null && !String.IsNullOrWhiteSpace(command.StateText))
@@ -253,7 +252,7 @@ namespace Melnoro.Model.Services.OPC
             {
                 foreach (var fileNumber in _fileNumbers)
                 {
-                    if (Connection() == null || !Connection().ReadFile(fileNumber, ref command))
+                    if (Connection() == null || !Connection().ReadFile(fileNumber, out command))
                     {
                         var error = String.Format("Ошибка при приеме файла №{0}", fileNumber);
                         if (command != null && !String.IsNullOrWhiteSpace(command.StateText))
@@ -379,7 +378,7 @@ namespace Melnoro.Model.Services.OPC
                 case KPCommandState.Ready:
                 case KPCommandState.WaitingInQueue:
                 case KPCommandState.ReturnedToQueue:
-                    OperationState = OperationState.Wait;
+                    OperationState = OperationState.Waiting;
                     break;
                 case KPCommandState.Executing:
                     OperationState = OperationState.InProgress;

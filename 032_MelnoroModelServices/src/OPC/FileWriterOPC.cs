@@ -155,7 +155,7 @@ namespace Melnoro.Model.Services.OPC
                 {
                     // Connection() is called again for each file, so a changed tag or password in
                     // the settings reopens the channel partway through the upload.
-                    if (!Connection().WriteFile(file.Name, file.Content, ref cmd))
+                    if (!Connection().WriteFile(file.Name, file.Content, out cmd))
                     {
                         var failReasson = "Ошибка при отправке файла " + file.Name;
                         if (cmd != null && !string.IsNullOrWhiteSpace(cmd.StateText))
@@ -183,7 +183,7 @@ namespace Melnoro.Model.Services.OPC
                 foreach (var keyValuePair in _filesByNumber)
                 {
                     int number = keyValuePair.Key;
-                    if (!Connection().WriteFile(number, keyValuePair.Value, ref cmd))
+                    if (!Connection().WriteFile(number, keyValuePair.Value, out cmd))
                     {
                         var failReasson = string.Format("Ошибка при отправке файла №{0}", number);
                         if (cmd != null && !string.IsNullOrWhiteSpace(cmd.StateText))
@@ -280,7 +280,7 @@ namespace Melnoro.Model.Services.OPC
                 case KPCommandState.Error:
                 case KPCommandState.Ready:
                 case KPCommandState.ReturnedToQueue:
-                    OperationState = OperationState.Running;
+                    OperationState = OperationState.InWork;
                     break;
 
                 // Команда выполняется
@@ -298,7 +298,7 @@ namespace Melnoro.Model.Services.OPC
 
                 // Команда выполнена успешно.
                 case KPCommandState.Completed:
-                    OperationState = OperationState.Succeded;
+                    OperationState = OperationState.Completed;
                     Remove(cmdId);
                     // Success is reported only after the last command is removed, so it is
                     // reported once for the whole batch.
@@ -311,7 +311,7 @@ namespace Melnoro.Model.Services.OPC
                 case KPCommandState.CompletedOnError:
                     // When _completeOnFail is true, a command that ends on error still counts
                     // toward overall success.
-                    OperationState = _completeOnFail ? OperationState.Succeded : OperationState.Failed;
+                    OperationState = _completeOnFail ? OperationState.Completed : OperationState.Failed;
                     Remove(cmdId);
                     if (AllCommandsCompleted())
                     {

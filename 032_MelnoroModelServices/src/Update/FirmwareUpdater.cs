@@ -31,6 +31,7 @@ using Thread.Utils;
 using Melnoro.CfgFiles;
 
 using Properties = Melnoro.Strings.Properties.Resources;
+using ConfigReaderWriter = Melnoro.Model.Services.ConfigurationController.ConfigReaderWriter;
 
 namespace Melnoro.Model.Services.Update
 {
@@ -2911,7 +2912,7 @@ namespace Melnoro.Model.Services.Update
 
         private bool IsIECConnectedAndTryConnect()
         {
-            return _iecConnection != null && _iecConnection.Connected();
+            return _iecConnection != null && _iecConnection.IsConnectedAndTryConnect(out _);
         }
 
         private bool IsIECConnected()
@@ -2967,7 +2968,7 @@ namespace Melnoro.Model.Services.Update
                 return false;
             }
 
-            bool connected = _iecConnection != null && _iecConnection.Connected();
+            bool connected = _iecConnection != null && _iecConnection.IsConnected();
             if (!connected)
             {
                 var info = agent.GetConnectionString(_hotReserveType.IsReserveController(), true, true);

@@ -5,6 +5,7 @@ using CommonServiceLocator;
 using NLog;
 using Melnoro.Function.KP;
 using Melnoro.IKPBasis;
+using Melnoro.IKPBasis.CommonExtensions.EnumerableExtensions;
 using Melnoro.Model.KP;
 using Melnoro.Model.Services.FileTransfer;
 using Melnoro.Model.KP.Interfaces;

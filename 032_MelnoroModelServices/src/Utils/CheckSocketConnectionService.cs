@@ -8,6 +8,7 @@ using NLog;
 using Melnoro.CfgFiles.Common;
 using Melnoro.Function.KP;
 using Melnoro.IKPBasis;
+using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Interfaces;
 using Melnoro.Model.KP.Objects;

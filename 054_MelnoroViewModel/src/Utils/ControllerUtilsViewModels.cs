@@ -519,17 +519,17 @@ namespace Melnoro.ViewModel.Utils
 
             // The port shown in messages is the first socket that connected, or 0 when none did; 0
             // leaves the port out of the endpoint text.
-            int portByEthernet = connections.IsNullOrEmpty() || !connections.Any(s => s.State == SocketConnectionState.Success)
+            int portByEthernet = connections.IsNullOrEmpty() || !connections.Any(s => s.State == SocketConnectionState.Available)
                                      ? 0
-                                     : connections.First(s => s.State == SocketConnectionState.Success).Port;
+                                     : connections.First(s => s.State == SocketConnectionState.Available).Port;
             // A successful socket on the configured Telnet port and one on any other port are
             // tracked separately.
             bool isConnectByEthernetWithTelnetPort = !connections.IsNullOrEmpty() 
                                                      && connections.Any(s => s.TcpPortIs(global::Melnoro.CfgFiles.Common.Extensions.Settings().AppConfig_Protocol_Telnet_PortNumber)
-                                                         && s.State == SocketConnectionState.Success);
+                                                         && s.State == SocketConnectionState.Available);
             bool isConnectByEthernetWithOtherPort = !connections.IsNullOrEmpty()  
                                                     && connections.Any(s => !s.TcpPortIs(global::Melnoro.CfgFiles.Common.Extensions.Settings().AppConfig_Protocol_Telnet_PortNumber)
-                                                        && s.State == SocketConnectionState.Success);
+                                                        && s.State == SocketConnectionState.Available);
             // A success on a port other than Telnet takes precedence: with both present the type
             // is Ethernet_Special.
             agent.ConnectionType = isConnectByEthernetWithOtherPort

@@ -1,4 +1,5 @@
 using System;
+using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.KP;
 using Common.Strings;
 using Grid;
@@ -563,7 +564,7 @@ namespace Melnoro.Model.Services.FileTransfer.Writers
                 else
                 {
                     //Старое направление, не пропало
-                    filesData = converter.FromModelAccountingWithCheckCRC(outPath, kp, checkKkCrc, out predScript, out postScript, out crcScript);
+                    filesData = converter.FromModelAccountingWithCheckCRC(outPath, kp, out predScript, out postScript, out crcScript);
                 }
 
                 return filesData;

@@ -437,7 +437,7 @@ namespace Melnoro.ViewModel.DialogViewModels.HotStandby
             serviceModeEnabled = null;
 
             // The QNX path polls through the agent with no progress dialog. A failed poll, or a
-            // poll that returns no hot-standby status, gives Undefined, while the common status
+            // poll that returns no hot-standby status, gives Unknown, while the common status
             // and service mode may still have been filled.
             if (OnQNX)
             {
@@ -454,12 +454,12 @@ namespace Melnoro.ViewModel.DialogViewModels.HotStandby
                     if (hsStatus != null)
                     {
                         return hsStatus.HotStandbyEnabled
-                                   ? HotReserveState.Enable
-                                   : HotReserveState.Disable;
+                                   ? HotReserveState.Enabled
+                                   : HotReserveState.Disabled;
                     }
                 }
 
-                return HotReserveState.Undefined;
+                return HotReserveState.Unknown;
             }
 
             // All four custom parameters are read in one request, and all of them use the Basic
@@ -531,7 +531,7 @@ namespace Melnoro.ViewModel.DialogViewModels.HotStandby
             vmRead.Cleanup();
 
             // The result counts only if the read succeeded, was not cancelled and returned the
-            // identify parameter. Without all three the state stays Undefined and every out value
+            // identify parameter. Without all three the state stays Unknown and every out value
             // keeps its null. The other three parameters are optional, and each one that is
             // missing simply leaves its own out value null.
             if (vmRW.Succeded && cancel != MessageBoxResult.Cancel
@@ -567,17 +567,17 @@ namespace Melnoro.ViewModel.DialogViewModels.HotStandby
                     serviceModeEnabled = customParamServiceModeValue.ToBool();
                 }
 
-                // Only the identify parameter decides Enable or Disable. The status words feed the
+                // Only the identify parameter decides Enabled or Disabled. The status words feed the
                 // role, link and service-mode displays.
                 if (identifyCustomResult.ToBool())
                 {
-                    return HotReserveState.Enable;
+                    return HotReserveState.Enabled;
                 }
 
-                return HotReserveState.Disable;
+                return HotReserveState.Disabled;
             }
 
-            return HotReserveState.Undefined;
+            return HotReserveState.Unknown;
         }
 
         /// <summary>
@@ -841,7 +841,7 @@ namespace Melnoro.ViewModel.DialogViewModels.HotStandby
         {
             // Activity switching always goes through the IEC config writer, which has no separate
             // QNX path. The operation type selects enabling or disabling.
-            HotReserveState = HotReserveState.Undefined;
+            HotReserveState = HotReserveState.Unknown;
 
             ConfigOperationType configOperationType = enable
                                                           ? ConfigOperationType.EnableHostStandby
@@ -894,10 +894,10 @@ namespace Melnoro.ViewModel.DialogViewModels.HotStandby
             vmTime.Cleanup();
 
             // The reported state is taken whenever the writer returned a defined
-            // KPHotReserveState. Otherwise the out value stays Undefined.
+            // KPHotReserveState. Otherwise the out value stays Unknown.
             if (vmRW.Succeded && cancel != MessageBoxResult.Cancel
-                              && vmRW.KPHotReserveState != HotReserveState.Undefined
-                || vmRW.KPHotReserveState != HotReserveState.Undefined)
+                              && vmRW.KPHotReserveState != HotReserveState.Unknown
+                || vmRW.KPHotReserveState != HotReserveState.Unknown)
             {
                 HotReserveState = vmRW.KPHotReserveState;
             }
@@ -1852,11 +1852,11 @@ namespace Melnoro.ViewModel.DialogViewModels.HotStandby
             get
             {
                 // Reading and writing the hot-standby settings is allowed only when both kits
-                // report Enable and the agent's Main and Reserve statuses both show LAN and RS-232
+                // report Enabled and the agent's Main and Reserve statuses both show LAN and RS-232
                 // links up. GetHotReserveState fills those agent status objects, so this stays
                 // false until both kits have been queried successfully.
-                return FirstControllerHotReserveState == HotReserveState.Enable
-                       && SecondControllerHotReserveState == HotReserveState.Enable
+                return FirstControllerHotReserveState == HotReserveState.Enabled
+                       && SecondControllerHotReserveState == HotReserveState.Enabled
                        && _agent.HotStandbyStatusMain.ThereIsConnectByLAN
                        && _agent.HotStandbyStatusMain.ThereIsConnectByRS232
                        && _agent.HotStandbyStatusReserve.ThereIsConnectByLAN

@@ -100,8 +100,8 @@ namespace Melnoro.ViewModel.PageViewModels.EventLogs
 
                         // Current records are added before backup records, and each file is added
                         // in reverse order.
-                        foreach ( var record in records.Reverse() ) AddRecord( device, record, offset );
-                        foreach ( var record in recordsBak.Reverse() ) AddRecord( device, record );
+                        foreach ( var record in records.AsEnumerable().Reverse() ) AddRecord( device, record, offset );
+                        foreach ( var record in recordsBak.AsEnumerable().Reverse() ) AddRecord( device, record );
                     }
                 }
                 catch ( Exception ex )

@@ -71,12 +71,12 @@ namespace Melnoro.ViewModel.PageViewModels.EventLogs
           var offset = recordsBak.Any() ? (int)Math.Pow(10, baseIndex.ToString().Length + 1) : 0;
           var controllerDevice = controller.GetDeviceController();
           // ЖУ контроллера
-          foreach (var record in recordsCurrent.Reverse())
+          foreach (var record in recordsCurrent.AsEnumerable().Reverse())
           {
             AddRecord(controllerDevice, record, offset);
           }
           // Архивный ЖУ контроллера
-          foreach (var record in recordsBak.Reverse())
+          foreach (var record in recordsBak.AsEnumerable().Reverse())
           {
             AddRecord(controllerDevice, record, 0);
           }

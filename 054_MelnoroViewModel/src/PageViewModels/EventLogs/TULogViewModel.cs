@@ -46,7 +46,7 @@ namespace Melnoro.ViewModel.PageViewModels.EventLogs
           var records = csvTime != null ? timeCsv.GetRecords(new MemoryStream(csvTime)).ToArray() : new TUCsvRecord[] { };
           var controllerDevice = controller.GetDeviceController();
           // Entries are shown newest first; there is no archive, so indices use no offset.
-          foreach (var record in records.Reverse())
+          foreach (var record in records.AsEnumerable().Reverse())
           {
             AddRecord(controllerDevice, record);
           }
