@@ -312,7 +312,7 @@ namespace Melnoro.ViewModel.Utils
 
       // read configs
       var configReader = new ConfigReader(agentController, _serviceLocator,
-        ConfigSet.F_AccountingConfigSet, SelectDeviceTypeByUser,(action) => { action(); } ,type);
+        ConfigSet.Accounting, SelectDeviceTypeByUser,(action) => { action(); } ,type);
 
 
      // The connection string in the dialog is always the one for the main host, even when type is
@@ -487,7 +487,7 @@ namespace Melnoro.ViewModel.Utils
           }
 
           var configReader = new ConfigReader(agentController, _serviceLocator,
-            ConfigSet.HotReserveConfigSet, SelectDeviceTypeByUser,(action) => { action(); }, writableType);
+            ConfigSet.HotStandby, SelectDeviceTypeByUser,(action) => { action(); }, writableType);
 
           var isReserve = writableType.IsReserveController();
           string strConnection = agentController.GetConnectionString(isReserve);
@@ -621,7 +621,7 @@ namespace Melnoro.ViewModel.Utils
           }
 
           // fullRead chooses between the full and the reduced main config set.
-          var configSet = fullRead ? ConfigSet.MainFullConfigSet : ConfigSet.MainReducedConfigSet;
+          var configSet = fullRead ? ConfigSet.Full : ConfigSet.Default;
           var configReader = new ConfigReader(agentController, _serviceLocator,
             configSet, SelectDeviceTypeByUser, (action) =>
             {
