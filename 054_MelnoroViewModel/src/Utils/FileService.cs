@@ -1111,7 +1111,7 @@ namespace Melnoro.ViewModel.Utils
           kp.TMPData.SetDHCPIPAddressFor(v.SelectInterface, kit, ip);
 
           var resultIP = kp.TMPData.GetDHCPIPAddressFor(v.SelectInterface, kit);
-          if (resultIP.IsValidIPAddress())
+          if (FunctionNetwork.IsValidIPAddress(resultIP))
           {
             elementsFromSelectList.Add(new ElementFromSelectList(index++, resultIP));
           }
