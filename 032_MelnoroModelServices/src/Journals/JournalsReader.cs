@@ -13,6 +13,7 @@ using Melnoro.Model.KP;
 using Melnoro.Model.Iec870.KPR;
 using Melnoro.Model.KP.Objects;
 using Melnoro.Model.Services.IEC60870;
+using Melnoro.Model.Iec870.KPR;
 using lib60870;
 
 

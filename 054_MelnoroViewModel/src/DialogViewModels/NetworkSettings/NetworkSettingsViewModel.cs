@@ -297,7 +297,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
                 {
                     return string.Empty;
                 }
-                return CommonExtensions.DateFormat.ToString(DateTimeConnectionStatus, CommonExtensions.DateFormat.Type.dd_mm_yyyy__HH_mm_ss);
+                return IKPBasis.CommonExtensions.DateFormat.ToString(DateTimeConnectionStatus, IKPBasis.CommonExtensions.DateFormat.Type.Log);
             }
         }
 
