@@ -198,6 +198,72 @@ INSERT INTO [RelObjects] ([OwnerID], [ParentID]) VALUES
   (7, 8),
   (7, 9);
 
+-- Its groups for the remote control key (GO_VKL_RIDG) and the hot reserve (GO_GORQ_GENERIC), and its TII inputs
+-- (REFERENCE TII_CC with SETTING_ITEM ITEM_TII).
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES
+  (9280, 'MILLT_INTERVAL', 'MILLT_INTERVAL', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9285, 'NC_CHANNEL_NUMBER', 'NC_CHANNEL_NUMBER', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9291, 'NI_TU_UDP', 'NI_TU_UDP', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9292, 'NI_VKL_RIDG', 'NI_VKL_RIDG', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9304, 'NSM1', 'NSM1', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9305, 'NSU1', 'NSU1', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9405, 'PK_ADD_MASK_CENTER', 'PK_ADD_MASK_CENTER', 8, '', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9406, 'PK_ADD_MASK_GR', 'PK_ADD_MASK_GR', 8, '', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9408, 'PK_COMMENT', 'PK_COMMENT', 8, '', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9585, 'TC', 'TC', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9586, 'TC_STATUS_12', 'TC_STATUS_12', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9615, 'TD_PARAM_GO', 'TD_PARAM_GO', 11, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9619, 'TD_SIGNAL', 'TD_SIGNAL', 11, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9636, 'TI', 'TI', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9651, 'TS_DEVICE_CALL_TIMEOUT', 'TS_DEVICE_CALL_TIMEOUT', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9652, 'TS_INDIVIDUAL_CALL_TIMEOUT', 'TS_INDIVIDUAL_CALL_TIMEOUT', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9653, 'TS_MELNORO_KP_ADDRESSES', 'TS_MELNORO_KP_ADDRESSES', 8, '', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9656, 'TS_SERVER_CALL_TIMEOUT', 'TS_SERVER_CALL_TIMEOUT', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9657, 'TS_SERVER_CALL_TIMEOUT_HOT', 'TS_SERVER_CALL_TIMEOUT_HOT', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
+  (9660, 'TS_USE_UDP_PROTOCOL', 'TS_USE_UDP_PROTOCOL', 11, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+
+INSERT INTO [DicObject] ([ID], [Name], [ParentID], [UserID], [MinNum], [MaxNum], [PrintName], [UseNumber]) VALUES
+  (10, 'Ключ ТУ', 12, 2, 1, 1, 'Ключ ТУ', 0),
+  (11, 'Горячий резерв', 12, 4, 1, 1, 'Горячий резерв', 0),
+  (12, 'ТИИ ЦС', 18, 30104, 1, 1, 'ТИИ ЦС', 0),
+  (13, 'ТИИ', 19, 30042, 1, 64, 'ТИИ', 1);
+
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES
+  (10, 9411),
+  (11, 9411),
+  (12, 9411),
+  (13, 9411),
+  (10, 9586),
+  (10, 9292),
+  (10, 9644),
+  (10, 9635),
+  (10, 9602),
+  (10, 9634),
+  (11, 9653),
+  (11, 9660),
+  (11, 9656),
+  (11, 9651),
+  (11, 9652),
+  (11, 9657),
+  (11, 9291),
+  (12, 9636),
+  (12, 9585),
+  (13, 9619),
+  (13, 9304),
+  (13, 9305),
+  (13, 9408),
+  (13, 9615),
+  (13, 9406),
+  (13, 9405),
+  (13, 9285),
+  (13, 9280);
+
+INSERT INTO [RelObjects] ([OwnerID], [ParentID]) VALUES
+  (7, 10),
+  (7, 11),
+  (7, 12),
+  (12, 13);
+
 INSERT INTO [CfgMeasureUnits] ([ID], [Name], [FullName]) VALUES
   (1, 'кВ', 'киловольт'),
   (2, 'А', 'ампер'),

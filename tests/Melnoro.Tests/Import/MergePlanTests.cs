@@ -76,6 +76,57 @@ namespace Melnoro.Tests.Import
         }
 
         [Fact]
+        public void ControllerGroupsAndTiiInputsReachTheServer()
+        {
+            using (var shipped = new ShippedDictionary())
+            using (new StandInRuntime())
+            {
+                var dictionary = new DictionaryMelnoro { ConnectionString = shipped.ConnectionString };
+                dictionary.Load();
+                var storage = StorageFactory.GetStorageInstance(Path.Combine(shipped.Folder, "AddressSpaceNG.xml"));
+                var space = new Grid.AddressSpace(dictionary, new ObjectFactory(dictionary), new PropertyFactory(), storage, new InstantStoreStrategy(storage));
+                // The controller with the remote control key, a hot reserve partner and a TII input.
+                var controller = Controller(5);
+                controller.Properties.Add(new SmallProperty { Type = PropertyType.TD_SVOIMI_SIL_VKL, BoolValue = true });
+                controller.Properties.Add(new SmallProperty { Type = PropertyType.TI_OASDU_GORQ, BoolValue = true });
+                controller.Links.Add(new SmallLink { Type = Relation.Contains, To = new SmallObject
+                {
+                    DefinitionId = (int)ObjectConsts.MelnoroHotReserve,
+                    Properties = new List<SmallProperty> { new SmallProperty { Type = PropertyType.TD_KP_UDP_ADR, StringValue = "192.0.2.7" } },
+                } });
+                controller.Links.Add(new SmallLink { Type = Relation.Contains, To = new SmallObject
+                {
+                    DefinitionId = 200080,
+                    Properties = new List<SmallProperty>
+                    {
+                        new SmallProperty { Type = PropertyType.TS_OUTPUT_ID, IntValue = 3 },
+                        new SmallProperty { Type = PropertyType.TD_PULSE_PER_SECS, IntValue = 5 },
+                        new SmallProperty { Type = PropertyType.TD_CHANNEL_NUMBER, IntValue = 2 },
+                        new SmallProperty { Type = PropertyType.PK_DESCRIPTION, StringValue = "Счётчик 1" },
+                    },
+                } });
+                var archive = Path.Combine(shipped.Folder, "КП_07.pcca");
+                TreeConverter.SaveToArchive(controller, "config.dat", archive);
+                var kp = ServerController(dictionary);
+                var config = new NewConfigDescriptor("Канал_1.КП_07", "Подстанция", "КП Север", archive, 1);
+                var listener = new Listener();
+                Assert.True(new MergePlanProcessor(CancellationToken.None, listener).ApplyPlan(Build(config, dictionary, space), config.ChannelItemId), string.Join("\n", listener.Errors));
+
+                Assert.Equal(new[] { 1, 2, 3, 4 }, kp.Children.Where(c => c.Type == (int)OPCBase.ObjectType.GO).Select(c => c.UserId).OrderBy(i => i));
+                var reserve = kp.Children.Single(c => c.Type == (int)OPCBase.ObjectType.GO && c.UserId == 4);
+                Assert.Equal("192.0.2.7", reserve.Properties[(int)OPCBase.PropertyType.TS_MELNORO_KP_ADDRESSES]);
+                var tii = kp.Children.Single(c => c.Type == (int)OPCBase.ObjectType.REFERENCE).Children.Single();
+                Assert.Equal((int)ObjectConsts.ITEM_TII, tii.UserId);
+                Assert.Equal(3, tii.Number);
+                // The pulse interval in seconds goes to the server in milliseconds.
+                Assert.Equal(5000, Convert.ToInt32(tii.Properties[(int)OPCBase.PropertyType.MILLT_INTERVAL]));
+                Assert.Equal(2, Convert.ToInt32(tii.Properties[(int)OPCBase.PropertyType.NC_CHANNEL_NUMBER]));
+                Assert.Equal("Счётчик 1", tii.Properties[(int)OPCBase.PropertyType.PK_COMMENT]);
+                storage.Close();
+            }
+        }
+
+        [Fact]
         public void BackgroundMergeAppliesASafeChange()
         {
             using (var shipped = new ShippedDictionary())
