@@ -486,7 +486,7 @@ namespace Melnoro.ViewModel
           controller.SelectedType.Set(PropertyType.PropOpcID, controller.OpcTag);
           controller.SelectedType.Set(PropertyType.DPROP_NAME, controller.Name);
           controller.SelectedType.Set<object>(PropertyType.State, controller.SelectedType[PropertyType.State].Definition.DefaultValue);
-          var newDevice = Workspace.AddObjectAsTemplate(selectedObject, controller.SelectedType);
+          var newDevice = Workspace.AddObjectAsTemplate(selectedObject, controller.SelectedType, controller.SelectedType);
 
           var parentController = Workspace.ControllerByObject(newDevice);
           if (parentController != null)
@@ -957,7 +957,7 @@ namespace Melnoro.ViewModel
 
       // Выбор файла архива учетных данных
       var dialog = Service.OpenFileDialogService("Файл архива учетных данных (*.arc)|*.arc",
-        multiSelect: true, checkPathExists: true, title: "Выберите файл архива учетных данных", checkFileExists: false);
+        multiselect: true, checkPathExists: true, caption: "Выберите файл архива учетных данных", checkFileExists: false);
 
       if (!dialog.Confirmed) return;  // Диалог закрыт не кнопкой "открыть"
       var archivePath = dialog.FileName;

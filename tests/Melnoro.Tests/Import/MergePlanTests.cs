@@ -1,0 +1,317 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using AddressSpaceStorage.Xml;
+using Grid;
+using Melnoro.Import.OPC.Model;
+using Melnoro.Import.OPC.Model.Client;
+using Melnoro.Import.OPC.Model.Merging;
+using Melnoro.ImportExport;
+using Melnoro.Tests.Dictionaries;
+using OPC;
+using Xunit;
+
+namespace Melnoro.Tests.Import
+{
+    /// <summary>
+    /// The OPC import's merge plan against the OPC DA stand-in (stubs/OpcDa), whose runtime object
+    /// the setting OpcRuntimeType names: a controller's config archive (TreeConverter.SaveToArchive)
+    /// is compared with the controller the server has, rated and applied.
+    /// </summary>
+    [Collection("OPC DA space")]
+    public class MergePlanTests
+    {
+        [Fact]
+        public void PlanFromConfigArchiveIsAppliedToTheServer()
+        {
+            using (var shipped = new ShippedDictionary())
+            using (new StandInRuntime())
+            {
+                var dictionary = new DictionaryMelnoro { ConnectionString = shipped.ConnectionString };
+                dictionary.Load();
+                var storage = StorageFactory.GetStorageInstance(Path.Combine(shipped.Folder, "AddressSpaceNG.xml"));
+                var space = new Grid.AddressSpace(dictionary, new ObjectFactory(dictionary), new PropertyFactory(), storage, new InstantStoreStrategy(storage));
+                var archive = Path.Combine(shipped.Folder, "КП_07.pcca");
+                TreeConverter.SaveToArchive(Controller(5), "config.dat", archive);
+
+                var kp = ServerController(dictionary);
+
+                var config = new NewConfigDescriptor("Канал_1.КП_07", "Подстанция", "КП Север", archive, 1);
+                var plan = Build(config, dictionary, space);
+                // The server's controller lacks the groups and properties of the config: unsafe.
+                Assert.Equal(ChangesLevel.UnsafeChanges, plan.Level);
+                Assert.Equal(Force.Crc32.Crc32Algorithm.Compute(File.ReadAllBytes(archive)), BitConverter.ToUInt32(plan.Crc, 0));
+                var listener = new Listener();
+                Assert.True(new MergePlanProcessor(CancellationToken.None, listener).ApplyPlan(plan, config.ChannelItemId), string.Join("\n", listener.Errors));
+                // The drivers were stopped for the unsafe plan and started again.
+                Assert.Contains(Melnoro.Import.OPC.Model.Properties.Resources.StoppingOpcDrivers, listener.States);
+                Assert.True(OpcDaSpace.Running);
+
+                // Read back: the controller has the groups and the values of the config.
+                Assert.Equal(new[] { 1, 3 }, kp.Children.Where(c => c.Type == (int)OPCBase.ObjectType.GO).Select(c => c.UserId).OrderBy(i => i));
+                Assert.Equal(5, Convert.ToInt32(kp.Properties[(int)OPCBase.PropertyType.TD_KPZT]));
+                Assert.Equal(0, Convert.ToInt32(kp.Properties[9721]));
+                var soe = kp.Children.Single(c => c.UserId == 1);
+                Assert.Equal("IEC60870", soe.Properties[(int)OPCBase.PropertyType.TD_FORMAT_TIME]);
+
+                // The same config again: nothing to do.
+                Assert.Equal(ChangesLevel.NoChanges, Build(config, dictionary, space).Level);
+
+                // The server's controller no longer marked as imported (PK_IS_TEMPLATE, a writable
+                // property): the mark is a safe change, applied with the drivers running.
+                OpcDaSpace.SetValue(kp, (int)OPCBase.PropertyType.PK_IS_TEMPLATE, 0);
+                plan = Build(config, dictionary, space);
+                Assert.Equal(ChangesLevel.SafeChanges, plan.Level);
+                Assert.Equal(ImportAction.Replace, plan.Plan[OPCBase.PropertyType.PK_IS_TEMPLATE].Action);
+                listener = new Listener();
+                Assert.True(new MergePlanProcessor(CancellationToken.None, listener).ApplyPlan(plan, config.ChannelItemId), string.Join("\n", listener.Errors));
+                Assert.DoesNotContain(Melnoro.Import.OPC.Model.Properties.Resources.StoppingOpcDrivers, listener.States);
+                Assert.Equal(1, Convert.ToInt32(kp.Properties[(int)OPCBase.PropertyType.PK_IS_TEMPLATE]));
+                Assert.Equal(2, kp.Children.Count);
+                storage.Close();
+            }
+        }
+
+        [Fact]
+        public void ControllerGroupsAndTiiInputsReachTheServer()
+        {
+            using (var shipped = new ShippedDictionary())
+            using (new StandInRuntime())
+            {
+                var dictionary = new DictionaryMelnoro { ConnectionString = shipped.ConnectionString };
+                dictionary.Load();
+                var storage = StorageFactory.GetStorageInstance(Path.Combine(shipped.Folder, "AddressSpaceNG.xml"));
+                var space = new Grid.AddressSpace(dictionary, new ObjectFactory(dictionary), new PropertyFactory(), storage, new InstantStoreStrategy(storage));
+                // The controller with the remote control key, a hot reserve partner and a TII input.
+                var controller = Controller(5);
+                controller.Properties.Add(new SmallProperty { Type = PropertyType.TD_SVOIMI_SIL_VKL, BoolValue = true });
+                controller.Properties.Add(new SmallProperty { Type = PropertyType.TI_OASDU_GORQ, BoolValue = true });
+                controller.Links.Add(new SmallLink { Type = Relation.Contains, To = new SmallObject
+                {
+                    DefinitionId = (int)ObjectConsts.MelnoroHotReserve,
+                    Properties = new List<SmallProperty> { new SmallProperty { Type = PropertyType.TD_KP_UDP_ADR, StringValue = "192.0.2.7" } },
+                } });
+                controller.Links.Add(new SmallLink { Type = Relation.Contains, To = new SmallObject
+                {
+                    DefinitionId = 200080,
+                    Properties = new List<SmallProperty>
+                    {
+                        new SmallProperty { Type = PropertyType.TS_OUTPUT_ID, IntValue = 3 },
+                        new SmallProperty { Type = PropertyType.TD_PULSE_PER_SECS, IntValue = 5 },
+                        new SmallProperty { Type = PropertyType.TD_CHANNEL_NUMBER, IntValue = 2 },
+                        new SmallProperty { Type = PropertyType.PK_DESCRIPTION, StringValue = "Счётчик 1" },
+                    },
+                } });
+                var archive = Path.Combine(shipped.Folder, "КП_07.pcca");
+                TreeConverter.SaveToArchive(controller, "config.dat", archive);
+                var kp = ServerController(dictionary);
+                var config = new NewConfigDescriptor("Канал_1.КП_07", "Подстанция", "КП Север", archive, 1);
+                var listener = new Listener();
+                Assert.True(new MergePlanProcessor(CancellationToken.None, listener).ApplyPlan(Build(config, dictionary, space), config.ChannelItemId), string.Join("\n", listener.Errors));
+
+                Assert.Equal(new[] { 1, 2, 3, 4 }, kp.Children.Where(c => c.Type == (int)OPCBase.ObjectType.GO).Select(c => c.UserId).OrderBy(i => i));
+                var reserve = kp.Children.Single(c => c.Type == (int)OPCBase.ObjectType.GO && c.UserId == 4);
+                Assert.Equal("192.0.2.7", reserve.Properties[(int)OPCBase.PropertyType.TS_MELNORO_KP_ADDRESSES]);
+                var tii = kp.Children.Single(c => c.Type == (int)OPCBase.ObjectType.REFERENCE).Children.Single();
+                Assert.Equal((int)ObjectConsts.ITEM_TII, tii.UserId);
+                Assert.Equal(3, tii.Number);
+                // The pulse interval in seconds goes to the server in milliseconds.
+                Assert.Equal(5000, Convert.ToInt32(tii.Properties[(int)OPCBase.PropertyType.MILLT_INTERVAL]));
+                Assert.Equal(2, Convert.ToInt32(tii.Properties[(int)OPCBase.PropertyType.NC_CHANNEL_NUMBER]));
+                Assert.Equal("Счётчик 1", tii.Properties[(int)OPCBase.PropertyType.PK_COMMENT]);
+                storage.Close();
+            }
+        }
+
+        [Fact]
+        public void BackgroundMergeAppliesASafeChange()
+        {
+            using (var shipped = new ShippedDictionary())
+            using (new StandInRuntime())
+            {
+                var dictionary = new DictionaryMelnoro { ConnectionString = shipped.ConnectionString };
+                dictionary.Load();
+                var storage = StorageFactory.GetStorageInstance(Path.Combine(shipped.Folder, "AddressSpaceNG.xml"));
+                var space = new Grid.AddressSpace(dictionary, new ObjectFactory(dictionary), new PropertyFactory(), storage, new InstantStoreStrategy(storage));
+                var archive = Path.Combine(shipped.Folder, "КП_07.pcca");
+                TreeConverter.SaveToArchive(Controller(5), "config.dat", archive);
+                var kp = ServerController(dictionary);
+                var config = new NewConfigDescriptor("Канал_1.КП_07", "Подстанция", "КП Север", archive, 1);
+                Assert.True(new MergePlanProcessor(CancellationToken.None, new Listener()).ApplyPlan(Build(config, dictionary, space), config.ChannelItemId));
+                OpcDaSpace.SetValue(kp, (int)OPCBase.PropertyType.PK_IS_TEMPLATE, 0);
+
+                var merge = new BackgroundMerge(dictionary, space);
+                var completed = new System.Collections.Concurrent.BlockingCollection<MergeCompletedEventArgs>();
+                merge.MergeCompleted += (o, e) => completed.Add(e);
+                try
+                {
+                    merge.Push(config);
+                    Assert.True(completed.TryTake(out var done, 30000), "no merge completed");
+                    Assert.True(done.Success, string.Join("\n", done.ErrorMessages));
+                    Assert.Same(config, done.Config);
+                    Assert.Equal(ChangesLevel.SafeChanges, done.MergePlan.Level);
+                    Assert.Equal(1, Convert.ToInt32(kp.Properties[(int)OPCBase.PropertyType.PK_IS_TEMPLATE]));
+                }
+                finally
+                {
+                    merge.Stop();
+                    storage.Close();
+                }
+            }
+        }
+
+        [Fact]
+        public void AControllerOrChannelTheServerLacksIsReported()
+        {
+            using (var shipped = new ShippedDictionary())
+            using (new StandInRuntime())
+            {
+                var dictionary = new DictionaryMelnoro { ConnectionString = shipped.ConnectionString };
+                dictionary.Load();
+                var storage = StorageFactory.GetStorageInstance(Path.Combine(shipped.Folder, "AddressSpaceNG.xml"));
+                var space = new Grid.AddressSpace(dictionary, new ObjectFactory(dictionary), new PropertyFactory(), storage, new InstantStoreStrategy(storage));
+                var archive = Path.Combine(shipped.Folder, "КП_07.pcca");
+                TreeConverter.SaveToArchive(Controller(5), "config.dat", archive);
+                var kp = ServerController(dictionary);
+
+                // The server cannot export a controller it does not have: no plan, the reason in Errors.
+                var missing = new MergePlan(new NewConfigDescriptor("Канал_1.КП_09", "Подстанция", "КП Юг", archive, 1), dictionary, space);
+                Assert.False(missing.BuildMergePlan());
+                Assert.Null(missing.Plan);
+                Assert.StartsWith(Melnoro.Import.OPC.Model.Properties.Resources.ExportOpcToXmlFailed, missing.Errors.Single());
+
+                // A plan applied under a channel the server lacks: every object fails, nothing
+                // changes, the drivers stopped for the unsafe plan run again.
+                var plan = Build(new NewConfigDescriptor("Канал_1.КП_07", "Подстанция", "КП Север", archive, 1), dictionary, space);
+                var listener = new Listener();
+                Assert.False(new MergePlanProcessor(CancellationToken.None, listener).ApplyPlan(plan, "Канал_2"));
+                Assert.Equal(3, listener.Errors.Count);
+                Assert.Equal(new[] { Melnoro.Import.OPC.Model.Properties.Resources.ImportCompletedWithErrors, Melnoro.Import.OPC.Model.Properties.Resources.StartingOpcDrivers },
+                    listener.States.Skip(listener.States.Count - 2));
+                Assert.True(OpcDaSpace.Running);
+                Assert.Empty(kp.Children);
+                storage.Close();
+            }
+        }
+
+        [Fact]
+        public void EngineRatesANewConfigAndMarksAnUnchangedOneProcessed()
+        {
+            using (var shipped = new ShippedDictionary())
+            using (new StandInRuntime())
+            {
+                var dictionary = new DictionaryMelnoro { ConnectionString = shipped.ConnectionString };
+                dictionary.Load();
+                var storage = StorageFactory.GetStorageInstance(Path.Combine(shipped.Folder, "AddressSpaceNG.xml"));
+                var space = new Grid.AddressSpace(dictionary, new ObjectFactory(dictionary), new PropertyFactory(), storage, new InstantStoreStrategy(storage));
+                var archive = Path.Combine(shipped.Folder, "КП_07.pcca");
+                TreeConverter.SaveToArchive(Controller(5), "config.dat", archive);
+                ServerController(dictionary);
+
+                var engine = new Engine(dictionary, space);
+                var changed = new System.Collections.Concurrent.BlockingCollection<NewConfigDescriptor>();
+                engine.ConfigChanged += (o, e) => changed.Add(e.ConfigDescriptor);
+                engine.Run();
+                try
+                {
+                    // As ConfigMonitor hands a new config on to the OpcMonitor.
+                    var notify = typeof(OpcMonitor).GetMethod("OnConfigChanged", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+                    var config = new NewConfigDescriptor("Канал_1.КП_07", "Подстанция", "КП Север", archive, 1);
+                    notify.Invoke(engine.Monitor, new object[] { this, new NewConfigEventArgs(config) });
+                    Assert.True(changed.TryTake(out var rated, 30000), "the new config was not reported");
+                    Assert.Same(config, rated);
+                    Assert.Equal(ChangesLevel.UnsafeChanges, rated.Level);
+                    Assert.False(File.Exists(archive + ".processed"));
+
+                    // Once applied, the same config has no changes for this centre: marked processed, not reported.
+                    Assert.True(new MergePlanProcessor(CancellationToken.None, new Listener()).ApplyPlan(Build(config, dictionary, space), config.ChannelItemId));
+                    notify.Invoke(engine.Monitor, new object[] { this, new NewConfigEventArgs(new NewConfigDescriptor("Канал_1.КП_07", "Подстанция", "КП Север", archive, 1)) });
+                    Assert.True(SpinWait.SpinUntil(() => File.Exists(archive + ".processed"), 30000), "the unchanged config was not marked processed");
+                    Assert.Equal(Force.Crc32.Crc32Algorithm.Compute(File.ReadAllBytes(archive)), BitConverter.ToUInt32(File.ReadAllBytes(archive + ".processed"), 0));
+                    Assert.Empty(changed);
+                }
+                finally
+                {
+                    engine.Stop();
+                    storage.Close();
+                }
+            }
+        }
+
+        /// <summary>The stand-in server: channel Канал_1 with the controller КП_07 (МП-04) serving centre 0.</summary>
+        internal static OpcDaObject ServerController(DictionaryMelnoro dictionary)
+        {
+            foreach (var p in dictionary.PluginsDictionary.PropertiesDefinition.Values)
+                OpcDaSpace.PropertyNames[p.ID] = p.Name;
+            var channel = OpcDaSpace.Add(OpcDaSpace.Root, "Канал_1", (int)OPCBase.ObjectType.Channel, 1, 1);
+            var kp = OpcDaSpace.Add(channel, "КП_07", (int)OPCBase.ObjectType.TMIU, (int)ObjectConsts.TMIU_MP04, 7);
+            OpcDaSpace.SetValue(kp, 9721, 0);
+            return kp;
+        }
+
+        static MergePlan Build(NewConfigDescriptor config, IDictionary dictionary, IAddressSpace space)
+        {
+            var plan = new MergePlan(config, dictionary, space);
+            Assert.True(plan.BuildMergePlan());
+            Assert.True(plan.Plan != null, string.Join("\n", plan.Errors));
+            return plan;
+        }
+
+        sealed class Listener : MergePlanProcessor.IListener
+        {
+            public readonly List<string> States = new List<string>();
+            public readonly List<string> Errors = new List<string>();
+            public void OnStateChanged(string state) { States.Add(state); }
+            public void OnProgressChanged(int objectsProcessed, int objectsCount) { }
+            public void OnError(string message, Exception e) { Errors.Add(message + " " + e); }
+        }
+
+        /// <summary>
+        /// A controller МП-04 as the configurator exports it: linked to its control centre 0 (in use,
+        /// KPZT code <paramref name="kpzt"/>).
+        /// </summary>
+        internal static SmallObject Controller(int kpzt)
+        {
+            var center = new SmallObject
+            {
+                DefinitionId = (int)ObjectConsts.MelnoroCenterMP_CP_USPD,
+                Properties = new List<SmallProperty>
+                {
+                    new SmallProperty { Type = PropertyType.NA_SS, IntValue = 0 },
+                    new SmallProperty { Type = PropertyType.TI_SERVER_USING, IntValue = 0 },
+                    new SmallProperty { Type = PropertyType.TPARAM_NOM_HVCODE, IntValue = kpzt },
+                },
+            };
+            var toCenter = new SmallObject { DefinitionId = 200146, Links = new List<SmallLink> { new SmallLink { Type = Relation.Contains, To = center } } };
+            return new SmallObject
+            {
+                DefinitionId = (int)ObjectConsts.MelnoroControllerMP04,
+                Links = new List<SmallLink> { new SmallLink { Type = Relation.Contains, To = toCenter } },
+                Properties = new List<SmallProperty>(),
+            };
+        }
+
+        /// <summary>Points 002's setting OpcRuntimeType at the OPC DA stand-in for a test; an empty server tree.</summary>
+        internal sealed class StandInRuntime : IDisposable
+        {
+            readonly ApplicationSettingsBase _settings;
+
+            public StandInRuntime()
+            {
+                var type = typeof(MergePlan).Assembly.GetType("Melnoro.Import.OPC.Model.Properties.Settings");
+                _settings = (ApplicationSettingsBase)type.GetProperty("Default").GetValue(null);
+                _settings["OpcRuntimeType"] = "OPCServerEx.OPCRuntimeClass, OpcDa";
+                OpcDaSpace.Clear();
+            }
+
+            public void Dispose()
+            {
+                _settings["OpcRuntimeType"] = string.Empty;
+                OpcDaSpace.Clear();
+            }
+        }
+    }
+}
