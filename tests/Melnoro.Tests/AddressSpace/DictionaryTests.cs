@@ -46,7 +46,7 @@ namespace Melnoro.Tests.Dictionaries
                 Assert.Contains(flat, p => p.Type == PropertyType.Activity);
 
                 Assert.Equal((int)ObjectConsts.OutsideDevices, dictionary.ObjectsWithTag(TagID.ExternalDevices).Single().ID);
-                Assert.Equal(new[] { (int)ObjectConsts.MelnoroControllerMP04, (int)ObjectConsts.DeviceIU },
+                Assert.Equal(new[] { (int)ObjectConsts.MelnoroControllerMP04, (int)ObjectConsts.MelnoroControllerKPR01M, (int)ObjectConsts.DeviceIU },
                     dictionary.ObjectsWithTags(new[] { TagID.LocateToRoot }).Select(d => d.ID).OrderBy(i => i));
 
                 var port = controller.Properties.Concat(dictionary.GetObjectByID((int)ObjectConsts.MelnoroDirectConnect).Properties)
