@@ -74,6 +74,55 @@ namespace Melnoro.Tests.Import
         }
 
         [Fact]
+        public void ASafeChangeTheEngineFindsIsImportedInTheBackground()
+        {
+            using (var shipped = new ShippedDictionary())
+            using (new ToolSettings("MelnoroPath", shipped.Folder))
+            using (new MergePlanTests.StandInRuntime())
+            {
+                File.Copy(shipped.SdfPath.Replace(".sdf", ".sql"), shipped.SdfPath);
+                try
+                {
+                    SimpleIoc.Default.Reset();
+                    Activator.CreateInstance(Tool.GetType("Melnoro.Import.OPC.Services"), true);
+                    var ioc = SimpleIoc.Default;
+                    var dictionary = (DictionaryMelnoro)ioc.GetInstance<IDictionary>();
+                    var archive = Path.Combine(shipped.Folder, "КП_07.pcca");
+                    TreeConverter.SaveToArchive(MergePlanTests.Controller(5), "config.dat", archive);
+                    var kp = MergePlanTests.ServerController(dictionary);
+                    var config = new NewConfigDescriptor("Канал_1.КП_07", "Подстанция", "КП Север", archive, 1);
+                    var first = new MergePlan(config, dictionary, ioc.GetInstance<IAddressSpace>());
+                    Assert.True(first.BuildMergePlan());
+                    Assert.True(new MergePlanProcessor(CancellationToken.None, new MergePlanTests.Listener()).ApplyPlan(first, config.ChannelItemId));
+                    // Only the import mark differs on the server: a safe change.
+                    OpcDaSpace.SetValue(kp, (int)OPCBase.PropertyType.PK_IS_TEMPLATE, 0);
+
+                    var main = Create("Melnoro.Import.OPC.ViewModel.MainViewModel", ioc);
+                    var engine = ioc.GetInstance<Engine>();
+                    var merged = new System.Collections.Concurrent.BlockingCollection<MergeCompletedEventArgs>();
+                    ioc.GetInstance<BackgroundMerge>().MergeCompleted += (o, e) => merged.Add(e);
+                    // As ConfigMonitor hands the new config on to the OpcMonitor.
+                    typeof(OpcMonitor).GetMethod("OnConfigChanged", BindingFlags.Instance | BindingFlags.NonPublic)
+                        .Invoke(engine.Monitor, new object[] { this, new NewConfigEventArgs(new NewConfigDescriptor("Канал_1.КП_07", "Подстанция", "КП Север", archive, 1)) });
+
+                    Assert.True(merged.TryTake(out var done, 30000), "no background import");
+                    Assert.True(done.Success, string.Join("\n", done.ErrorMessages));
+                    Assert.Equal(ChangesLevel.SafeChanges, done.Config.Level);
+                    Assert.Equal(1, Convert.ToInt32(kp.Properties[(int)OPCBase.PropertyType.PK_IS_TEMPLATE]));
+                    // The main view model marks the imported config processed; it is not listed for a manual import.
+                    Assert.True(SpinWait.SpinUntil(() => File.Exists(archive + ".processed"), 10000), "not marked processed");
+                    Assert.Empty((IEnumerable)Get(main, "NewConfigs"));
+                    ((ICommand)Get(main, "CloseCommand")).Execute(null);
+                }
+                finally
+                {
+                    Messenger.Reset();
+                    SimpleIoc.Default.Reset();
+                }
+            }
+        }
+
+        [Fact]
         public void DialogsBuildShowAndApplyAPlan()
         {
             using (var shipped = new ShippedDictionary())

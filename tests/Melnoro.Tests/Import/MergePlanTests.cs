@@ -260,7 +260,7 @@ namespace Melnoro.Tests.Import
             return plan;
         }
 
-        sealed class Listener : MergePlanProcessor.IListener
+        internal sealed class Listener : MergePlanProcessor.IListener
         {
             public readonly List<string> States = new List<string>();
             public readonly List<string> Errors = new List<string>();
