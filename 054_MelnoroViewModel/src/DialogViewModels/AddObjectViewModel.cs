@@ -75,7 +75,7 @@ namespace Melnoro.ViewModel.DialogViewModels
 		    bool useOldTemplates = controller is ControllerUSPD;
 			// A lambda is passed so that every regrouping enumerates the templates again, picking
 			// up the current available objects and the current old-template flag.
-			_groupsOnProperties = new GroupsOnProperties(() => GetAllTemplateObjects(useOldTemplates), SelectedForAddObject, PropertyType.TypeDevices);
+			_groupsOnProperties = new GroupsOnProperties(() => GetAllTemplateObjects(useOldTemplates), SelectedForAddObject, GroupsOnProperties.FilteredGroupProperty);
 			_groupsOnProperties.UpdateGroups();
 			UpdateObjectsNames();
 
@@ -154,7 +154,7 @@ namespace Melnoro.ViewModel.DialogViewModels
 		{
 			get
 			{
-				return _selectedForAddObject ?? (_selectedForAddObject = AddressSpace.Root(ObjectConsts.MelnoroSystem).ServerObject());
+				return _selectedForAddObject ?? (_selectedForAddObject = AddressSpace.Root(ObjectConsts.MelnoroRoot).ServerObject());
 			}
 		}
 		public IObjectBase SelectedObject

@@ -57,7 +57,7 @@ namespace Melnoro.ViewModel.DialogViewModels
             _groupsOnProperties = new GroupsOnProperties(_GetAllObjects);
             // Setting GroupedBy builds the groups and the template tree, so it must come after
             // _templateNodes and _groupsOnProperties are created.
-            GroupedBy = PropertyType.NodeType;
+            GroupedBy = GroupsOnProperties.UserGroupProperty;
             _audit = ServiceLocator.Current.GetInstance<IAudit>();
             _auditGroupName = Resources.TemplatesIU;
         }
