@@ -217,7 +217,7 @@ namespace Melnoro.ViewModel.DialogViewModels
                 if (e.Command.Result == CommandResult.Successed)
                 {
                     ErrorText = string.Empty;
-                    newLines = e.Command.ResultData.Get(Grid.PropertyType.PropertyCommandsTextResult, string.Empty);
+                    newLines = e.Command.ResultData.Get(Grid.PropertyType.CMD_STR_STDOUT, string.Empty);
                 }
                 else if (e.Command.Result == CommandResult.Failed && !string.IsNullOrWhiteSpace(e.Command.State))
                 {
