@@ -722,9 +722,9 @@ namespace Melnoro.CfgFiles {
       // Only CAN1 and CAN2 get a rate; any other SelectInterface value leaves the interface
       // unchanged.
       foreach (InterfaceCAN can in Kp.Interfaces<InterfaceCAN>()) {
-        if (can.SelectInterface == KP_Interface.InterfaceCAN1)
+        if (can.SelectInterface == KP_Interface.CAN1)
           SetCanBaudrate(can, can1, iuBaudrateCan1);
-        else if (can.SelectInterface == KP_Interface.InterfaceCAN2)
+        else if (can.SelectInterface == KP_Interface.CAN2)
           SetCanBaudrate(can, can2, iuBaudrateCan2);
       }
     }

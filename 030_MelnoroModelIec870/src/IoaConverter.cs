@@ -20,6 +20,7 @@ namespace Melnoro.Model.Iec870
 				switch( table )
 				{
 					case DefaultProtoAddresing.Common:
+					case DefaultProtoAddresing.Standart:
 					{
 						switch( toi.Module )
 						{
@@ -38,7 +39,9 @@ namespace Melnoro.Model.Iec870
 					}
 					case DefaultProtoAddresing.Uspd:
 					case DefaultProtoAddresing.Cp2:
+					case DefaultProtoAddresing.VIC:
 					case DefaultProtoAddresing.Kpr:
+					case DefaultProtoAddresing.Iec870:
 						return GetIoa( toi, table );
 				}
 			}

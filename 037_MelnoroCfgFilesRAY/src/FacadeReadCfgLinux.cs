@@ -303,9 +303,9 @@ namespace Melnoro.CfgFiles.RAY
                 // comes first, so it takes priority for modules. On CAN2 the control-output speed
                 // comes first and the package speed is second, so on CAN2 meters prefer the
                 // package speed.
-                if (inf.SelectInterface == KP_Interface.KP_CAN1)
+                if (inf.SelectInterface == KP_Interface.CAN1)
                     SetCanBaudrate(inf, baudrateCan1, iuBaudrateCan1);
-                else if (inf.SelectInterface == KP_Interface.KP_CAN2)
+                else if (inf.SelectInterface == KP_Interface.CAN2)
                     SetCanBaudrate(inf, iuBaudrateCan2, baudrateCan2);
             }
         }

@@ -27,7 +27,7 @@ namespace Melnoro.Tests.ModelKP
         private const int ModuleTsAgent = 239621;
         private const int InputTs = 239631;
 
-        private sealed class Project : IDisposable
+        internal sealed class Project : IDisposable
         {
             private readonly ShippedDictionary _shipped = new ShippedDictionary();
             private readonly IAddressSpaceStorage _storage;

@@ -67,8 +67,9 @@ namespace Melnoro.Model.KP.Task.TM.Modules
         /// <returns></returns>
         AgentDevice AddModuleByType(ObjectSubtype type, int number)
         {
-            // New modules are created with an undefined interface.
-            return ExtensionsModel.Workspace().AddModuleByType<AgentDevice>(Controller, type, number, Melnoro.IKPBasis.KP.KP_Interface.NOTdefine);
+            // New modules are created on the first CAN line, the modules' bus; a reader that knows the
+            // module's line (ComID of devs.0.csv) moves it there afterwards.
+            return ExtensionsModel.Workspace().AddModuleByType<AgentDevice>(Controller, type, number, Melnoro.IKPBasis.KP.KP_Interface.CAN1);
         }
 
         // получить модуль устройства по заданному Номеру
