@@ -1047,12 +1047,12 @@ namespace Melnoro.ViewModel.PageViewModels
 								// The Linux parse runs in two phases over the same cache folder.
 								// Phase 2 may ask the user to pick types for unknown devices, and
 								// it is told which kit to apply.
-								model.ToModelPhase1(kp, cachePath, readOut: true);
+								model.ToModelPhase1(kp, cachePath, fullyRead: true);
 								model.ToModelPhase2(kp,
 										cachePath,
 										SelectDeviceTypeByUser,
-										readOut: true,
-										deviceKit: kit);
+										fullyLoad: true,
+										kit: kit);
 							});
 					}
 					else
