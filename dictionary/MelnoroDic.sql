@@ -2342,6 +2342,7 @@ INSERT INTO [CfgDicTypeProperty] ([ID], [Name]) VALUES
 INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [ImageFile], [Description], [DicObject], [ParentDicObject], [ObjectNumberOPC], [SortGroup]) VALUES
   (200000, 'Мелноро', -1, 0, 'Мелноро', NULL, 'Мелноро', 1, NULL, NULL, NULL),
   (2000001, 'Внешние устройства', 8, 0, 'Внешние устройства', NULL, 'Внешние устройства', NULL, NULL, NULL, NULL),
+  (500, 'Сервер Мелноро', 10, 0, 'Сервер Мелноро', NULL, 'Сервер Мелноро', NULL, NULL, NULL, NULL),
   (200017, 'Прямое подключение', 5003, 0, 'Прямое подключение', NULL, 'Прямое подключение', 2, NULL, NULL, NULL),
   (200018, 'Канал OPC', 5003, 0, 'Канал OPC', NULL, 'Канал OPC', 2, NULL, NULL, NULL),
   (200023, 'МП-04', 3, 44, 'МП-04', NULL, 'МП-04', 3, NULL, NULL, NULL),
@@ -2609,6 +2610,10 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (14, 200020, 210021, 0, 32, '1..32', 0, 1, 0),
   (15, 210021, 3000033, 0, 1, NULL, 3, 0, 0),
   (16, 2000001, 3000033, 0, 1024, '1..1024', 0, 1, 0),
+  -- the server object under the root (ObjectBaseExtentions.ServerObject): the configurator's Workspace and its channels
+  (17, 200000, 500, 1, 1, NULL, 1, 0, 0),
+  (18, 500, 200017, 1, 1, NULL, 1, 0, 0),
+  (19, 500, 200018, 0, 16, '1..16', 0, 1, 0),
   (900, 200020, 239101, 0, 1, NULL, 0, 1, 0),
   (901, 200020, 239102, 0, 1, NULL, 0, 1, 0),
   (902, 200020, 239201, 0, 1, NULL, 0, 1, 0),

@@ -26,8 +26,8 @@ namespace Melnoro.Tests.Dictionaries
 
                 var space = Open(dictionary, xml, out var storage);
                 var root = space.AddObject(null, ObjectConsts.MelnoroRoot);
-                // The definition requires the external devices group and the direct channel.
-                Assert.Equal(new[] { (int)ObjectConsts.MelnoroDirectConnect, (int)ObjectConsts.OutsideDevices },
+                // The definition requires the server object, the external devices group and the direct channel.
+                Assert.Equal(new[] { (int)ObjectConsts.MelnoroServer, (int)ObjectConsts.MelnoroDirectConnect, (int)ObjectConsts.OutsideDevices },
                     root.Links.Select(l => l.To.Definition.ID).OrderBy(i => i).ToArray());
                 var channel = root.Links.Single(l => l.To.Definition.ID == (int)ObjectConsts.MelnoroDirectConnect).To;
                 var devices = root.Links.Single(l => l.To.Definition.ID == (int)ObjectConsts.OutsideDevices).To;
