@@ -4,11 +4,13 @@ using System.Linq;
 using System.Threading;
 using CommonServiceLocator;
 using NLog;
+using Melnoro.CfgFiles.Common;
 using Melnoro.Function.KP;
 using Melnoro.IKPBasis.CommonExtensions.EnumerableExtensions;
 using Melnoro.IKPBasis.IEC60870;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP;
+using Melnoro.Model.Iec870.KPR;
 using Melnoro.Model.KP.Objects;
 using Melnoro.Model.Services.IEC60870;
 using Melnoro.Model.Iec870.KPR;
@@ -84,8 +86,8 @@ namespace Melnoro.Model.Services.Journals
             ParamVariant jMask = new ParamVariant();
             // The window is sent as seconds since 1970 cast to int, which limits it to dates the
             // cast can hold.
-            jStart.SetValue((int)_filterStart.GetSecondsFrom70());
-            jEnd.SetValue((int)_filterEnd.GetSecondsFrom70());
+            jStart.SetValue((int)_filterStart.ToUnixTime());
+            jEnd.SetValue((int)_filterEnd.ToUnixTime());
             jMask.SetValue((int)_filterMask);
             var pkParameters = new Dictionary<int, ParamVariant>()
                 {
