@@ -2547,7 +2547,20 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   -- a meter's numbers in the IU and accounting tasks (AgentMeter.ID_IED, ID_CEE) and their fixing
   (1019, 1718, 3),
   (1020, 3900, 3),
-  (1021, 2338, 11);
+  (1021, 2338, 11),
+  -- the controller's software line (Controller.SoftwareType, KP_Software)
+  (1022, 1375, 3),
+  -- the controller's monitored addresses (Controller.Addr, hilink.ini 0Addr..9Addr)
+  (1023, 1010, 3),
+  (1024, 1011, 3),
+  (1025, 1012, 3),
+  (1026, 1013, 3),
+  (1027, 1014, 3),
+  (1028, 1015, 3),
+  (1029, 1016, 3),
+  (1030, 1017, 3),
+  (1031, 1018, 3),
+  (1032, 1019, 3);
 
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (1, 200000, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, 2641, NULL),
@@ -2713,7 +2726,19 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (1005, 200020, 1005, '1', '1..1000', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1006, 200020, 1006, '5', '1..1000', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1007, 200020, 1007, '5', '1..1000', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (1008, 200020, 1008, '1000', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (1008, 200020, 1008, '1000', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1009, 200020, 1022, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1038, 200487, 1022, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1050, 200020, 1023, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1051, 200020, 1024, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1052, 200020, 1025, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1053, 200020, 1026, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1054, 200020, 1027, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1055, 200020, 1028, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1056, 200020, 1029, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1057, 200020, 1030, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1058, 200020, 1031, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1059, 200020, 1032, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
 -- Relations: OwnerID holds ParentID. RelType: 0 Contains, 1 Joint (created with the owner, MinNum of them), 3 Attach (agent to its device).
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES

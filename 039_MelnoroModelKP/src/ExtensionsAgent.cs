@@ -403,13 +403,13 @@ namespace Melnoro.Model.KP
 
 			switch (kp_Software)
 			{
-				case KP_Software.V0_7_V0_9:
+				case KP_Software.Version_07xx_09xx:
 					return "V0.7-V0.9";
 
-				case KP_Software.V14_xx:
+				case KP_Software.Version_14xx:
 					return "V14.xx";
 
-				case KP_Software.V15_xx:
+				case KP_Software.Version_2xx_3xx_15xx:
 					return "V15.xx";
 
 				default:

@@ -20,9 +20,10 @@ namespace Melnoro.Tests.Model
     public class CfgRoundTripTests
     {
         /// <summary>
-        /// A QNX controller (MP-04) written to its files (ModelConverterQnx.FromModel) and read back from them into
-        /// a second MP-04 (ModelConverterQnx.ToModel, the cache as the controller's files): no load problem, and
-        /// the values the files carry (accsrv.ini storage depths and sizes, link.ini log size) equal.
+        /// A QNX controller (MP-04 on its software line V14, the one the device info gives an MP) written to its files
+        /// (ModelConverterQnx.FromModel) and read back from them into a second MP-04 (ModelConverterQnx.ToModel, the
+        /// cache as the controller's files): the V14 file set, no load problem, and the values the files carry
+        /// (accsrv.ini storage depths and sizes, link.ini log size, hilink.ini monitored addresses) equal.
         /// </summary>
         [Fact]
         public void QnxControllerReadsBackWhatWasWritten()
@@ -33,22 +34,28 @@ namespace Melnoro.Tests.Model
                 using (var model = new KpModel())
                 {
                     var kp = model.AddMp04();
+                    kp.SoftwareType = KP_Software.Version_14xx;
                     kp.Storage.DayStorageDeep = 45;
                     kp.Storage.MonthStorageDeep = 7;
                     kp.Storage.YearStorageDeep = 3;
                     kp.Storage.ArchiveStorageSize = 50;
                     kp.Storage.LogStorageSize = 9;
                     kp.Log.MaxSize = 4;
-                    new ModelConverterQnx().FromModel(dir, kp, KP_HotReserveType.None, out _, out _, FilterConfigurationAddresses.All);
+                    kp.Addr[2].Value = 77;
+                    var files = new ModelConverterQnx().FromModel(dir, kp, KP_HotReserveType.None, out _, out _, FilterConfigurationAddresses.All);
                     Assert.Empty(kp.CfgSaveProblems);
+                    Assert.Contains(files, f => f.CacheName == "/TM/rducfg.ini");
+                    Assert.Contains(files, f => f.CacheName == "/TM/udmp2.uf");
 
                     var read = model.AddMp04();
+                    read.SoftwareType = KP_Software.Version_14xx;
                     new ModelConverterQnx().ToModel(read, dir);
 
                     Assert.Empty(read.CfgLoadProblems);
                     Assert.Equal(kp.Name, read.Name);
                     Assert.Equal(new[] { 45, 7, 3, 50, 9 }, new[] { read.Storage.DayStorageDeep, read.Storage.MonthStorageDeep, read.Storage.YearStorageDeep, read.Storage.ArchiveStorageSize, read.Storage.LogStorageSize });
                     Assert.Equal(4, read.Log.MaxSize);
+                    Assert.Equal(77, read.Addr[2].Get(0));
                 }
             }
             finally

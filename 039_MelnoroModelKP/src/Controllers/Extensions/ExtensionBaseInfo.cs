@@ -26,7 +26,7 @@ namespace Melnoro.Model.KP.Controllers.Extensions
         public static bool IsNewQnxVersion14(this Controller kp)
         {
             // A null controller returns false rather than throwing.
-            return kp != null && kp.SoftwareType == KP_Software.QNX14;
+            return kp != null && kp.SoftwareType == KP_Software.Version_14xx;
         }
 
         /// <summary>
