@@ -450,8 +450,8 @@ namespace Syncfusion.UI.Xaml.ScrollAxis
 
 namespace Syncfusion.UI.Xaml.Grid.Helpers
 {
-    /// <summary>Maps points of the grid to row and column indexes, from the grid's row and column sizes.</summary>
-    public class VisualContainer
+    /// <summary>The panel of the grid's cells (a WPF Panel, so the mouse can be read against it); maps points of the grid to row and column indexes, from the grid's row and column sizes.</summary>
+    public class VisualContainer : System.Windows.Controls.Panel
     {
         private readonly SfDataGrid _grid;
 

@@ -45,6 +45,15 @@ namespace Melnoro.IKPBasis.ObjId
         [Description("Субблок ТИ")]
         TI,
 
+        // The module types of the chart's step lines; values inferred: GetOType keeps the low
+        // nibble of the module (0..15), and 10..15 are the free ones.
+        Rb = 10,
+        CPS,
+        BU,
+        RBUP,
+        RD,
+        gen,
+
         /// <summary> Ошибки и события </summary>
         [Description("Ошибки и события")]
         EventMod = 20,

@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Valnevia.Controls.Smart.Wpf.Components;
 using Melnoro.ViewModel.DialogViewModels;
-using Melnoro.ViewModel.DialogViewModels.GroupsOnProperties;
+using static Melnoro.ViewModel.DialogViewModels.GroupsOnProperties;
 
 namespace Melnoro.View.Dialogs
 {

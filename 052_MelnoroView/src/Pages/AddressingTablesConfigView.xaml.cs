@@ -1321,11 +1321,11 @@ namespace Melnoro.View.Pages
         {
             address = 0;
 
-            var numberControl = new SelectNumberViewModel(TypeNumber.UInt32);
+            var numberControl = new SelectNumberViewModel(TypeNumber.AddressNumber);
 
             // address takes the dialog number even on cancel. Callers have to check the returned
             // result first.
-            var result = Dialogs.Service.ShowModal(ViewModel.ViewModelLocator.Instance.CurrentMainVM, numberControl, Melnoro.Strings.Properties.Resources.AskSelectStartAddress, MessageBoxButton.OKCancel, null);
+            var result = global::Dialogs.Service.ShowModal(ViewModel.ViewModelLocator.Instance.CurrentMainVM, numberControl, Melnoro.Strings.Properties.Resources.AskSelectStartAddress, MessageBoxButton.OKCancel, null);
 
             address = numberControl.Number;
 
