@@ -2608,7 +2608,7 @@ namespace Melnoro.Model.KP
         /// <param name="scenary">Сценаий работы метода</param>
         /// <param name="DevelopPath">Путь сохранения отчетов DevelopPathByUserSetting</param>
         /// <param name="mode">Запускаемый режим DevelopPathByUserSetting</param>
-        public void DevelopTest(IObjectBase selectedObj, Test_KPModes scenary, string DevelopPath, Test_Capabilities mode = Test_Capabilities.None)
+        public void DevelopTest(IObjectBase selectedObj, Test_KPModes scenary, string DevelopPath = null, Test_Capabilities mode = Test_Capabilities.None)
         {
             _log.Info("\n\t\t\t[DevelopTest]");
             Controller controller = null;

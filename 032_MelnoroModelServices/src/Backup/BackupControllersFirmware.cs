@@ -21,6 +21,7 @@ namespace Melnoro.Model.Services.Backup
 
     using NLog;
 
+    using Grid;
     using Grid.Commands;
 
     public class BackupControllersFirmware : ControllerServiceBase
@@ -679,7 +680,7 @@ namespace Melnoro.Model.Services.Backup
             var findFreeSpace = ControllerCommands.CheckFreeSpaceCommand();
             ControllerCommandLineService checkingFreeSpace = new ControllerCommandLineService(
                 this.Agent,
-                findFreeSpace,
+                new[] { findFreeSpace },
                 this.Services,
                 this.HotReserveType);
             this.RunSubservice(
@@ -709,7 +710,7 @@ namespace Melnoro.Model.Services.Backup
                                     }
                                     else
                                     {
-                                        var msg = $"{global::Common.Strings.Properties.Resources.Error}: {string.Format(Resources.FirmwareCheckingFreeSpaceNeedMore, fileSize_KB, freeSpaceKB)}";
+                                        var msg = $"{(global::Common.Strings.Properties.Resources.Error)}: {string.Format(Resources.FirmwareCheckingFreeSpaceNeedMore, fileSize_KB, freeSpaceKB)}";
                                         this.NotifyFail(msg);
                                         this._logger.Info(msg);
                                         this._reportBuilder.AddReportLine(msg);
@@ -746,7 +747,7 @@ namespace Melnoro.Model.Services.Backup
             // Определение типа флеш-диска (с партициями или без).
             ControllerCommandLineService checkingPartitionsCmd = new ControllerCommandLineService(
                 this.Agent,
-                ControllerCommands.CheckFileExistCommand(PartitionsIndicatorFileName),
+                new[] { ControllerCommands.CheckFileExistCommand(PartitionsIndicatorFileName) },
                 this.Services,
                 this.HotReserveType);
             this.RunSubservice(
@@ -776,7 +777,7 @@ namespace Melnoro.Model.Services.Backup
             // Определение типа флеш-диска (с партициями или без).
             ControllerCommandLineService checkingPartitionsCmd = new ControllerCommandLineService(
                 this.Agent, 
-                ControllerCommands.CheckFileExistCommand(PartitionsIndicatorFileName), 
+                new[] { ControllerCommands.CheckFileExistCommand(PartitionsIndicatorFileName) }, 
                 this.Services, 
                 this.HotReserveType);
             this.RunSubservice(

@@ -14,14 +14,14 @@ namespace Melnoro.Model.Services.ConfigurationController
     /// </summary>
     public static class ConfigurationExtensions
     {
-        public static FileData GenerateScriptAfterWriteCreateFlashDiskData(Controller kp)
+        public static FileData GenerateScriptAfterWriteCreateFlashDiskData(this Controller kp)
         {
             // Flash-disk post scripts are generated only for non-Linux controllers; Linux gets
             // null.
             return kp.OnLinux() ? null : ModelConverterQnx.GenerateCreateFlashDiskPostScript();
         }
 
-        public static FileData GenerateScriptAfterWriteCreateFlashDiskDataOnController(Controller kp, string vdirUtilFilePath)
+        public static FileData GenerateScriptAfterWriteCreateFlashDiskDataOnController(this Controller kp, string vdirUtilFilePath)
         {
             return kp.OnLinux() ? null : ModelConverterQnx.GenerateCreateFlashDiskOnControllerPostScript(vdirUtilFilePath);
         }

@@ -46,9 +46,9 @@ namespace Melnoro.Model.Services.Update
         /// </summary>
         public static Dictionary<string, string> GetDeviceTypesFromArchive(string pathToSystemTar, out byte[] systemTarContent)
         {
-            // Cleared before the call because the converter takes it by ref and fills it.
+            // Cleared before the call; the converter fills it through out.
             systemTarContent = null;
-            return new ModelConverterQnx().GetControllersCodesFromSystemTar(pathToSystemTar, ref systemTarContent);
+            return new ModelConverterQnx().GetControllersCodesFromSystemTar(pathToSystemTar, out systemTarContent);
         }
 
         /// <summary>
@@ -159,7 +159,7 @@ namespace Melnoro.Model.Services.Update
             State = Resources.LoadUSBDeviceIdentifications;
             RunCommandWithExTimeout(command, HotReserveType, tryTime, (s, e) =>
             {
-                ScriptOutput = command.ResultData.Get<string>(Grid.DataCommon.MsgOut, string.Empty);
+                ScriptOutput = command.ResultData.Get<string>(Grid.PropertyType.CMD_STR_STDOUT, string.Empty);
                 var state = e.Command.Result == CommandResult.Successed;
                 if (state)
                 {
@@ -199,7 +199,7 @@ namespace Melnoro.Model.Services.Update
 
             if (systemTarContent != null)
             {
-                systemTarData = converter.CreateFlashDisk(systemTarContent);
+                systemTarData = converter.CreateFlashDisk(systemTarContent, out _);
             }
             else
             {
@@ -235,7 +235,7 @@ namespace Melnoro.Model.Services.Update
             EmulateProgress(0.47, 1000);
 			RunCommand(command, HotReserveType, (s,e) =>
 			{
-                ScriptOutput = command.ResultData.Get<string>(Grid.DataCommon.MsgOut, string.Empty);
+                ScriptOutput = command.ResultData.Get<string>(Grid.PropertyType.CMD_STR_STDOUT, string.Empty);
                 var state = e.Command.Result == CommandResult.Successed && ScriptOutput.Contains(string.Format(CreatePartitionsScriptSuccess, deviceCode));
                 if (state)
                 {
@@ -267,7 +267,7 @@ namespace Melnoro.Model.Services.Update
             EmulateProgress(0.5, 1000);
             RunCommand(commandSysinit, HotReserveType, (s, e) =>
              {
-                 var outStr = commandSysinit.ResultData.Get<string>(Grid.DataCommon.MsgOut, string.Empty);
+                 var outStr = commandSysinit.ResultData.Get<string>(Grid.PropertyType.CMD_STR_STDOUT, string.Empty);
                  var state = e.Command.Result == CommandResult.Successed;
                  _logger.Info(outStr);
                  if (state)
@@ -324,7 +324,7 @@ namespace Melnoro.Model.Services.Update
         /// </summary>
         private void PostCreatePartitionsOnController(object sender, ObjectCommandCompleteEventArgs args, string deviceCode, string clearDataScript)
         {
-            ScriptOutput = args.Command.ResultData.Get<string>(Grid.DataCommon.MsgOut, string.Empty);
+            ScriptOutput = args.Command.ResultData.Get<string>(Grid.PropertyType.CMD_STR_STDOUT, string.Empty);
             _logger.Info(Resources.CreatePartitionsOnController + "...Результат:" + ScriptOutput);
 
             var state = args.Command.Result == CommandResult.Successed && ScriptOutput.Contains(string.Format(CreatePartitionsScriptSuccess, deviceCode));
@@ -338,11 +338,11 @@ namespace Melnoro.Model.Services.Update
         private void CheckRunningAndInstalledUtilities(object sender, ObjectCommandCompleteEventArgs args, int tryCount, byte[] systemTarContent, string deviceCode, string vdirFilePath)
         {
             var checkMessage = "Проверка необходимых утилит для разметки диска";
-            ScriptOutput = args.Command.ResultData.Get<string>(Grid.DataCommon.MsgOut, string.Empty);
+            ScriptOutput = args.Command.ResultData.Get<string>(Grid.PropertyType.CMD_STR_STDOUT, string.Empty);
             _logger.Info(checkMessage + "...Результат:" + ScriptOutput);
 
             var regExpVDIR = new Regex(VDIRNotExistPattern);
-            var state = (args.Command.Result == CommandResult.Successed && !regExpVDIR.Match(ScriptOutput).Successed);
+            var state = (args.Command.Result == CommandResult.Successed && !regExpVDIR.Match(ScriptOutput).Success);
 
             // возвращаем обратно настройки коммуникационного интерфейса на контроллере
             Extensions.Settings().SetDefaultConnectionTimeout();

@@ -30,10 +30,11 @@ using Melnoro.IKPBasis.IEC60870;
 using Thread.Utils;
 using Melnoro.CfgFiles;
 
-using Properties = Melnoro.Strings.Properties.Resources;
+using ConfigReaderWriter = Melnoro.Model.Services.ConfigurationController.ConfigReaderWriter;
 
 namespace Melnoro.Model.Services.Update
 {
+    using Properties = Melnoro.Strings.Properties.Resources;
 
     public class FirmwareUpdater
     {
@@ -1393,7 +1394,7 @@ namespace Melnoro.Model.Services.Update
             _logger.Trace("commandLine: {0}", commandLine);
             // The handler is subscribed only when one is given, so a call without a handler leaves
             // nothing waiting on this command.
-            var command = CommandFactory.CreateCommandLineCommand(_addressSpace, _controllerObject, subscribe: onCompleteHandler != null, read: false, commands: new[] { commandLine });
+            var command = CommandFactory.CreateCommandLineCommand(_addressSpace, _controllerObject, getOutput: onCompleteHandler != null, failIsFine: false, commands: new[] { commandLine });
             if (onCompleteHandler != null)
             {
                 command.Completed += (sender, e) =>

@@ -145,7 +145,7 @@ namespace Melnoro.Model.Services.Utils
                 {
                     filesLength += fileData.Content?.Length ?? 0;
                 }
-                var fileWriterService = new FileWriter(null, Agent, FileType.RAYItemConfig, Services, requestFile, filesLength, State, false, false, true);
+                var fileWriterService = new FileWriter(null, Agent, HotReserveType, Services, requestFile, filesLength, State, false, false, true);
                 fileWriterService.SetCancellation(GetCancellationToken());
 
                 // Success is decided by the subservice outcome rather than by the file content.
