@@ -79,7 +79,7 @@ namespace Melnoro.Model.Services.Update
       if (_agentController.ModeChangeIP)
       {
         // A failed IP change is reported, yet the version check still runs afterwards.
-        if (!ControllerUtils.ChangeControllerIp(_agentController, string.Empty, KitNumber))
+        if (!ControllerUtils.ChangeControllerIp(_agentController, string.Empty, Kit))
         {
           NotifyFail(Properties.Resources.PingFail);
         }
@@ -285,7 +285,7 @@ namespace Melnoro.Model.Services.Update
       var hasError = false;
       if (e.Command.Result == CommandResult.Successed)
       {
-        var text = e.Command.ResultData.Get<string>((int)DataType.DevExt_Buffer, string.Empty);
+        var text = e.Command.ResultData.Get<string>(PropertyType.CMD_STR_STDOUT, string.Empty);
         if (string.IsNullOrWhiteSpace(text))
         {
           hasError = true;
@@ -295,7 +295,7 @@ namespace Melnoro.Model.Services.Update
           var ini = new IniWrapper(IniWrapper.TypeSort.None, text);
           // Either status object may be missing for this kit number; the null-conditional calls
           // then just skip the update.
-          var hsStatus = _agentController.HotStandbyStatusFrom(KitNumber);
+          var hsStatus = _agentController.HotStandbyStatusFrom(Kit);
           hsStatus?.SetStateInfo(
             ini.ReadValueWithoutSection<ushort>("HotStandby", 0) != 0,
             ini.ReadValueWithoutSection<ushort>("ServiceMode", 0) != 0,
@@ -303,7 +303,7 @@ namespace Melnoro.Model.Services.Update
             ini.ReadValueWithoutSection<ushort>("ConnectLAN", 0) != 0
             );
 
-          var commonStatus = _agentController.CommonStatusFrom(KitNumber);
+          var commonStatus = _agentController.CommonStatusFrom(Kit);
           // MasterRole defaults to 1, so a reply without that key leaves the controller marked as
           // master. The four HotStandby flags default to 0 (off).
           commonStatus?.SetStateInfo(ini.ReadValueWithoutSection<uint>("MasterRole", 1) != 0);
@@ -330,7 +330,7 @@ namespace Melnoro.Model.Services.Update
       if (e.Command.Result == CommandResult.Successed)
       {
         var parser = new ConfigIni();
-        var text = e.Command.ResultData.Get<string>((int)DataType.DevExt_Buffer, string.Empty);
+        var text = e.Command.ResultData.Get<string>(PropertyType.CMD_STR_STDOUT, string.Empty);
         var textLen = string.IsNullOrWhiteSpace(text) ? 0 : text.Length;
         _logger.Info($"Идентификация контроллера считана в размере {textLen} байт");
         _logger.Debug(text);
@@ -398,7 +398,7 @@ namespace Melnoro.Model.Services.Update
 
       if (e.Command.Result == CommandResult.Successed)
       {
-        if (e.Command.ResultData[(int)DataType.DevExt_Buffer].Assigned == false)
+        if (e.Command.ResultData[PropertyType.C_PropType_Configuration_Data].Assigned == false)
         {
           _logger.Info("Считанный файл пуст: {0}", fileName);
         }
@@ -407,7 +407,7 @@ namespace Melnoro.Model.Services.Update
           // A non-empty read clears the error even for the first attempt, so no second read
           // follows.
           hasError = false;
-          var content = e.Command.ResultData.Get((int)DataType.DevExt_Buffer, ServiceBase.EmptyArray);
+          var content = e.Command.ResultData.Get(PropertyType.C_PropType_Configuration_Data, ServiceBase.EmptyArray);
           _logger.Info("Файл: {0}, считан успешно: {1} байт", fileName, content.Length);
 
           FileCache.SaveFile(Agent.Physical, fileName, content);
@@ -464,7 +464,7 @@ namespace Melnoro.Model.Services.Update
         return;
       }
 
-      var commandResult = e.Command.ResultData.Get((int)DataType.DevExt_Buffer, string.Empty);
+      var commandResult = e.Command.ResultData.Get(PropertyType.CMD_STR_STDOUT, string.Empty);
       LogManager.GetCurrentClassLogger().Trace($"Проверка версии 'Феникс'. Ответ:" + commandResult);
 
       var bodyMelnoro = GetBodyMelnoro();
@@ -627,13 +627,13 @@ namespace Melnoro.Model.Services.Update
       var outCachePath = FileCache.CachePath(Agent.Physical);
       // An empty reply is only logged; parsing still runs against the cached file, and a copy left
       // from an earlier read may be used.
-      if (e.Command.ResultData[(int)DataType.DevExt_Buffer].Assigned == false)
+      if (e.Command.ResultData[PropertyType.C_PropType_Configuration_Data].Assigned == false)
       {
         _logger.Info("Считанный файл пуст: {0}", fileName);
       }
       else
       {
-        var content = e.Command.ResultData.Get((int)DataType.DevExt_Buffer, ServiceBase.EmptyArray);
+        var content = e.Command.ResultData.Get(PropertyType.C_PropType_Configuration_Data, ServiceBase.EmptyArray);
         length = content.Length;
         _logger.Info("Файл: {0}, считан успешно: {1} байт", fileName, length);
 
@@ -662,13 +662,13 @@ namespace Melnoro.Model.Services.Update
 
       var fileName = $"/KPR/BASE/CFG/reqconfig.json";
       var outCachePath = FileCache.CachePath(Agent.Physical);
-      if (e.Command.ResultData[(int)DataType.DevExt_Buffer].Assigned == false)
+      if (e.Command.ResultData[PropertyType.C_PropType_Configuration_Data].Assigned == false)
       {
         _logger.Info("Считанный файл пуст: {0}", fileName);
       }
       else
       {
-        var content = e.Command.ResultData.Get((int)DataType.DevExt_Buffer, ServiceBase.EmptyArray);
+        var content = e.Command.ResultData.Get(PropertyType.C_PropType_Configuration_Data, ServiceBase.EmptyArray);
         length = content.Length;
         _logger.Info("Файл: {0}, считан успешно: {1} байт", fileName, length);
 

@@ -20,6 +20,7 @@ namespace Melnoro.ViewModel.Utils
     using global::Melnoro.Model.KP.Objects;
     using global::Melnoro.Model.Services;
     using global::Melnoro.Model.Services.AccessLevel;
+    using global::Melnoro.Model.Models;
     using global::Melnoro.Model.Services.Audit;
     using global::Melnoro.Model.Services.ConfigurationController;
     using global::Melnoro.Model.Services.FileTransfer;
@@ -48,6 +49,7 @@ namespace Melnoro.ViewModel.Utils
     using global::System.Threading;
     using global::System.Windows;
     using ConfigurationExtensions = global::Melnoro.Model.Services.ConfigurationController.ConfigurationExtensions;
+    using ConfigReaderWriter = global::Melnoro.Model.Services.ConfigurationController.ConfigReaderWriter;
     using ExtensionsModel = global::Melnoro.Model.KP.ExtensionsModel;
 
     /// <summary>
@@ -88,7 +90,7 @@ namespace Melnoro.ViewModel.Utils
         /// </summary>
         /// <param name="kp"> Контроллер </param>
         /// <returns> Выбранный комплект </returns>
-        public static KitNumber SelectedKit(Controller kp)
+        public static KitNumber SelectedKit(this Controller kp)
         {
             return kp != null ? SelectedKit(kp.Agent) : KitNumber.FirstDevice;
         }
@@ -274,7 +276,7 @@ namespace Melnoro.ViewModel.Utils
         /// <param name="enable"> true - произвести установку, false - сброс сервисного режима </param>
         /// <param name="isSilent"> true - не показывать окна сообщений, false отображать </param>
         /// <returns> true - успешно </returns>
-        public static bool SetServiceModeActivityFor(AgentController agent, KP_HotReserveType hotReserveType, bool enable, bool isSilent = false)
+        public static bool SetServiceModeActivityFor(this AgentController agent, KP_HotReserveType hotReserveType, bool enable, bool isSilent = false)
         {
             bool isBackupKit = hotReserveType.IsReserveController();
             string connectionString = agent.GetConnectionString(isBackupKit, true);
@@ -301,7 +303,7 @@ namespace Melnoro.ViewModel.Utils
             return serviceModeService.Succeded && messageBoxResult != MessageBoxResult.Cancel;
         }
 
-        public static bool HotStandbySetRoleFor(AgentController agent, KP_HotReserveType hotReserveType, KP_HotReserveType role, bool isSilent = false)
+        public static bool HotStandbySetRoleFor(this AgentController agent, KP_HotReserveType hotReserveType, KP_HotReserveType role, bool isSilent = false)
         {
             bool isBackupKit = hotReserveType.IsReserveController();
             string connectionString = agent.GetConnectionString(isBackupKit, true);
@@ -335,7 +337,7 @@ namespace Melnoro.ViewModel.Utils
         /// <param name="hotReserveType"> Основной/резервный </param>
         /// <param name="isSilent"> Тихий режим без показа окон сообщений </param>
         /// <returns> true - соединение есть </returns>
-        public static bool HotStandbyStatusPollController(AgentController agent, KP_HotReserveType hotReserveType, bool isSilent = false)
+        public static bool HotStandbyStatusPollController(this AgentController agent, KP_HotReserveType hotReserveType, bool isSilent = false)
         {
             bool isBackupKit = hotReserveType.IsReserveController();
             string connectionString = agent.GetConnectionString(isBackupKit, true);
@@ -519,17 +521,17 @@ namespace Melnoro.ViewModel.Utils
 
             // The port shown in messages is the first socket that connected, or 0 when none did; 0
             // leaves the port out of the endpoint text.
-            int portByEthernet = connections.IsNullOrEmpty() || !connections.Any(s => s.State == SocketConnectionState.Success)
+            int portByEthernet = connections.IsNullOrEmpty() || !connections.Any(s => s.State == SocketConnectionState.Available)
                                      ? 0
-                                     : connections.First(s => s.State == SocketConnectionState.Success).Port;
+                                     : connections.First(s => s.State == SocketConnectionState.Available).Port;
             // A successful socket on the configured Telnet port and one on any other port are
             // tracked separately.
             bool isConnectByEthernetWithTelnetPort = !connections.IsNullOrEmpty() 
                                                      && connections.Any(s => s.TcpPortIs(global::Melnoro.CfgFiles.Common.Extensions.Settings().AppConfig_Protocol_Telnet_PortNumber)
-                                                         && s.State == SocketConnectionState.Success);
+                                                         && s.State == SocketConnectionState.Available);
             bool isConnectByEthernetWithOtherPort = !connections.IsNullOrEmpty()  
                                                     && connections.Any(s => !s.TcpPortIs(global::Melnoro.CfgFiles.Common.Extensions.Settings().AppConfig_Protocol_Telnet_PortNumber)
-                                                        && s.State == SocketConnectionState.Success);
+                                                        && s.State == SocketConnectionState.Available);
             // A success on a port other than Telnet takes precedence: with both present the type
             // is Ethernet_Special.
             agent.ConnectionType = isConnectByEthernetWithOtherPort
@@ -718,7 +720,7 @@ namespace Melnoro.ViewModel.Utils
                 // others the call is logged and returns false.
                 if (agent.OnLinux())
                 {
-                    var cr = new ConfigReaderWriter(agent, ConfigOperationType.CustomParametersWrite, _serviceLocator, parameters: parameters, hotReserve: hotReserveType);
+                    var cr = new ConfigReaderWriter(agent, ConfigOperationType.CustomParametersWrite, _serviceLocator, null, customParameters: parameters, hotReserveType: hotReserveType);
                     cr.SetIecConnection(connectedChannel);
                     cr.SetCancellation(cancellationToken);
 
@@ -755,7 +757,7 @@ namespace Melnoro.ViewModel.Utils
             {
                 if (agent.OnLinux())
                 {
-                    var cr = new ConfigReaderWriter(agent, ConfigOperationType.CustomParametersRead, _serviceLocator, parameters: null, hotReserve: hotReserveType, customParameters: parameters);
+                    var cr = new ConfigReaderWriter(agent, ConfigOperationType.CustomParametersRead, _serviceLocator, null, hotReserveType: hotReserveType, addresses: parameters);
                     cr.SetIecConnection(connectedChannel);
                     cr.SetCancellation(cancellationToken);
 
@@ -814,7 +816,7 @@ namespace Melnoro.ViewModel.Utils
                     }
                 }
 
-                var cr = new ConfigReaderWriter(agent, ConfigOperationType.CustomParametersRead, _serviceLocator, parameters: null, hotReserve: kit.ToReserveType(), customParameters: customParameters);
+                var cr = new ConfigReaderWriter(agent, ConfigOperationType.CustomParametersRead, _serviceLocator, null, hotReserveType: kit.ToReserveType(), addresses: customParameters);
 
                 string connectionString = agent.GetConnectionString(kit.IsSecond(), true);
                 var vm = new ServiceWorkProgressViewModel("Чтение выданных IP-адресов", connectionString, cr, false);
@@ -890,7 +892,7 @@ namespace Melnoro.ViewModel.Utils
                 // The same parameter key is read as the controller number here and written by
                 // SetControllerNumberSuccessfully.
                 var customParameters = new Dictionary<int, TypeSurvey>() { { 3960, TypeSurvey.Read } };
-                var cr = new ConfigReaderWriter(address, hostName, tcpPort, string.Empty, _serviceLocator, ConfigOperationType.CustomParametersRead, customParameters: customParameters);
+                var cr = new ConfigReaderWriter(address, hostName, tcpPort, string.Empty, _serviceLocator, ConfigOperationType.CustomParametersRead, addresses: customParameters);
 
                 string connectionString = cr.FullAgentName;
                 var vm = new ServiceWorkProgressViewModel("Чтение номера в горячем резерве.", connectionString, cr, false);
@@ -937,7 +939,7 @@ namespace Melnoro.ViewModel.Utils
                 if (agent.OnLinux())
                 {
                     var customParameters = new Dictionary<int, TypeSurvey>() { { 3960, TypeSurvey.Read } };
-                    var cr = new ConfigReaderWriter(agent, ConfigOperationType.CustomParametersRead, _serviceLocator, parameters: null, hotReserve: hotReserveType, customParameters: customParameters);
+                    var cr = new ConfigReaderWriter(agent, ConfigOperationType.CustomParametersRead, _serviceLocator, null, hotReserveType: hotReserveType, addresses: customParameters);
 
                     string connectionString = agent.GetConnectionString(isBackupKit, true);
                     var vm = new ServiceWorkProgressViewModel("Чтение номера в горячем резерве.", connectionString, cr, false);
@@ -1028,7 +1030,7 @@ namespace Melnoro.ViewModel.Utils
                     var paramVariant = new ParamVariant();
                     paramVariant.SetValue((ushort)hotReserveType + 1);
                     customParameters.Add(3960, paramVariant);
-                    var cr = new ConfigReaderWriter(agent, ConfigOperationType.CustomParametersWrite, _serviceLocator, parameters: customParameters, hotReserve: hotReserveType);
+                    var cr = new ConfigReaderWriter(agent, ConfigOperationType.CustomParametersWrite, _serviceLocator, null, customParameters: customParameters, hotReserveType: hotReserveType);
 
                     string connectionString = cr.FullAgentName;
                     var vm = new ServiceWorkProgressViewModel(Melnoro.Strings.Properties.Resources.HotReserveNumberSetting, connectionString, cr, false);
@@ -1295,7 +1297,7 @@ namespace Melnoro.ViewModel.Utils
                     string cacheFolder = FileCache.DirectPath(controller.SettingsFolder);
                     // The cache is loaded into the model only with the network filter, so other
                     // settings in the cache are left as they are.
-                    bool loadConstantsToController = new ModelConverterLinux().ToModelPhase2(controller, cacheFolder, needNotify: null, kit, false, QuickFilters.Network());
+                    bool loadConstantsToController = new ModelConverterLinux().ToModelPhase2(controller, cacheFolder, detectDeviceTypeHandler: null, kit, false, QuickFilters.Network());
                     string message = $"Загрузка уставок: {(loadConstantsToController ? Melnoro.Strings.Properties.Resources.Successfully : Melnoro.Strings.Properties.Resources.Unsuccessfully)}";
                     LogManager.GetCurrentClassLogger().Info(message);
                 }
