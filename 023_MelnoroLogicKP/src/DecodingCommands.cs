@@ -8,7 +8,7 @@ namespace Melnoro.Logic.KP
     /// <summary>
     /// Класс для декодирования команд.
     /// </summary>
-    public class DecodingCommands
+    public static class DecodingCommands
     {
         /// <summary>
         /// Возможное регулярное выражение свободного места.
@@ -78,7 +78,7 @@ namespace Melnoro.Logic.KP
         /// <param name="answerCommands">Результат выполнения команды 'df'.</param>
         /// <param name="additionalSection">Дополнительный раздел.</param>
         /// <returns>Количество свободного места в Кбайтах.</returns>
-        public static long FindFreeSpaceKBInCommandResults(IEnumerable<string> answerCommands, out bool additionalSection)
+        public static long FindFreeSpaceKBInCommandResults(this IEnumerable<string> answerCommands, out bool additionalSection)
         {
             // -1 means no usable free-space figure was found, including for null or empty input.
             var result = -1L;

@@ -79,7 +79,7 @@ namespace Melnoro.Model.Services.Update
       if (_agentController.ModeChangeIP)
       {
         // A failed IP change is reported, yet the version check still runs afterwards.
-        if (!ControllerUtils.ChangeControllerIp(_agentController, string.Empty, Kit))
+        if (!ControllerUtils.ChangeControllerIp(_agentController, string.Empty, HotReserveType))
         {
           NotifyFail(Properties.Resources.PingFail);
         }
@@ -295,7 +295,7 @@ namespace Melnoro.Model.Services.Update
           var ini = new IniWrapper(IniWrapper.TypeSort.None, text);
           // Either status object may be missing for this kit number; the null-conditional calls
           // then just skip the update.
-          var hsStatus = _agentController.HotStandbyStatusFrom(Kit);
+          var hsStatus = _agentController.HotStandbyStatusFrom(HotReserveType);
           hsStatus?.SetStateInfo(
             ini.ReadValueWithoutSection<ushort>("HotStandby", 0) != 0,
             ini.ReadValueWithoutSection<ushort>("ServiceMode", 0) != 0,
@@ -303,7 +303,7 @@ namespace Melnoro.Model.Services.Update
             ini.ReadValueWithoutSection<ushort>("ConnectLAN", 0) != 0
             );
 
-          var commonStatus = _agentController.CommonStatusFrom(Kit);
+          var commonStatus = _agentController.CommonStatusFrom(HotReserveType);
           // MasterRole defaults to 1, so a reply without that key leaves the controller marked as
           // master. The four HotStandby flags default to 0 (off).
           commonStatus?.SetStateInfo(ini.ReadValueWithoutSection<uint>("MasterRole", 1) != 0);
