@@ -10,7 +10,6 @@ using Melnoro.IKPBasis.CommonExtensions.EnumerableExtensions;
 using Melnoro.IKPBasis.IEC60870;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP;
-using Melnoro.Model.Iec870.KPR;
 using Melnoro.Model.KP.Objects;
 using Melnoro.Model.Services.IEC60870;
 using Melnoro.Model.Iec870.KPR;
