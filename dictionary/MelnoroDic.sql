@@ -2462,6 +2462,7 @@ INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [I
   (239623, 'Агент: Модуль ТУ', 18, 31010, 'Агент: Модуль ТУ', NULL, 'Агент: Модуль ТУ', NULL, NULL, NULL, NULL),
   (239633, 'Выход ТУ', 5018, 31089, 'Выход ТУ', NULL, 'Выход ТУ', NULL, NULL, NULL, NULL),
   (3000122, 'Группа УСО', 8, 0, 'Группа УСО', NULL, 'Группа шаблонов приборов учёта (ExtensionsModel.TemplatesMeters)', NULL, NULL, NULL, NULL),
+  (200172, 'Группа ИУ', 8, 0, 'Группа ИУ', NULL, 'Группа шаблонов устройств ИУ (ExtensionsModel.TemplatesDeviceIU)', NULL, NULL, NULL, NULL),
   (-1, 'Шаблон контроллера', 60, 0, 'Шаблон контроллера', NULL, 'Обёртка дерева контроллера в архиве конфигурации (TreeConverter)', NULL, NULL, NULL, NULL);
 
 -- The controller's link to its control centre, which the OPC import reads (TransportLevel, GRP_Server) and the centre.
@@ -2479,6 +2480,8 @@ INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
   (32137, 3000033),
   (1300, 3000033),
   (1301, 3000033),
+  (20017, 3000033),
+  (20018, 200172),
   (13003, 239600),
   (13002, 239611),
   (32137, 239611),
@@ -2832,6 +2835,8 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (955, 200032, 3000033, 0, 1024, '1..1024', 0, 0, 0),
   (956, 200032, 3000122, 0, 1, NULL, 0, 0, 0),
   (957, 3000122, 3000033, 0, 1024, '1..1024', 0, 0, 0),
+  (958, 200032, 200172, 0, 1, NULL, 0, 0, 0),
+  (959, 200172, 3000033, 0, 1024, '1..1024', 0, 0, 0),
   (919, 200020, 239600, 1, 1, NULL, 1, 1, 0),
   (920, 239600, 239611, 1, 16, '1..16', 3, 1, 0),
   (921, 200020, 239621, 1, 16, '1..16', 0, 1, 0),
