@@ -23,6 +23,7 @@ using Melnoro.Dictionary;
 using Melnoro.Model;
 using Melnoro.Model.KP;
 using Melnoro.Model.Services.AccessLevel;
+using Melnoro.Model.Models;
 using Melnoro.View;
 using Melnoro.ViewModel.DialogViewModels;
 using Melnoro.ViewModel.Main;
