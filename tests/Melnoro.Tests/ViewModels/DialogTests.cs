@@ -9,6 +9,9 @@ using Melnoro.Model.SharedClasses.Extensions;
 using Melnoro.Tests.Dictionaries;
 using Melnoro.ViewModel.DialogViewModels;
 using Xunit;
+using Melnoro.CfgFiles.Common.CredentialArchive2arc;
+using Melnoro.ViewModel.DialogViewModels.DataViewers;
+using Melnoro.ViewModel.DialogViewModels.DataViewers.CredentialArchive;
 
 namespace Melnoro.Tests.ViewModels
 {
@@ -139,6 +142,66 @@ namespace Melnoro.Tests.ViewModels
             Assert.Equal(GroupsOnProperties.FilteredGroupProperty, dialog.GroupedBy);
             Assert.Empty(dialog.ObjectsNames);
             Assert.Null(dialog.SelectedObject);
+        }
+
+        /// <summary>An archive as the controller keeps it: the 54-byte head, then one 80-byte slot a record.</summary>
+        private static void WriteArchive(string path, params (ushort Meter, DateTime Time, EIndicationType Type, double Indication)[] records)
+        {
+            using (var writer = new BinaryWriter(File.Create(path)))
+            {
+                writer.Write(0u); writer.Write(1u); writer.Write(80u); writer.Write((uint)records.Length); writer.Write(0u);
+                writer.Write(new byte[12]);
+                writer.Write(0u); writer.Write((uint)records.Length);
+                writer.Write(new byte[12]); writer.Write((ushort)0);
+                foreach (var r in records)
+                {
+                    var time = r.Time.Second | r.Time.Minute << 6 | r.Time.Hour << 12 | r.Time.Day << 17 | r.Time.Month << 22 | (r.Time.Year - 2000) << 26;
+                    writer.Write(49u); writer.Write(r.Meter); writer.Write((uint)time);
+                    writer.Write((ushort)1); writer.Write((byte)0); writer.Write((byte)0); writer.Write(r.Meter); writer.Write((ushort)1);
+                    writer.Write((byte)0); writer.Write((byte)3); writer.Write(0UL);
+                    writer.Write((byte)r.Type); writer.Write(1800u); writer.Write(10u); writer.Write(0.5); writer.Write(r.Indication);
+                    writer.Write(new byte[80 - 4 - 49]);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Viewing a metering archive (CommandViewModel.CredentialArchive): the records of the chosen .arc
+        /// file are sorted out by meter; meters the settings beside it (cnt.cfg, none here) do not name get
+        /// "Счетчик ЭЭ №N" (a controller on the direct channel is not asked for the names); each profile page
+        /// shows the selected meter's records of its kind, newest first.
+        /// </summary>
+        [Fact]
+        public void MeteringArchiveIsShownByMeterAndProfile()
+        {
+            var agentTemplate = _space.AddObject(_space.MelnoroTemplates(), ObjectConsts.MelnoroControllerMP04_Agent);
+            _workspace.AddObjectAsTemplate(_workspace.DirectChannel().Object, agentTemplate, agentTemplate);
+            var controller = _workspace.Controllers().Single();
+            var archive = Path.Combine(_shipped.Folder, "arc", "uchet.arc");
+            Directory.CreateDirectory(Path.GetDirectoryName(archive));
+            WriteArchive(archive,
+                (5, new DateTime(2024, 3, 1, 0, 0, 0), EIndicationType.Day, 100.5),
+                (7, new DateTime(2024, 3, 2, 10, 30, 0), EIndicationType.Prof1, 3.25),
+                (5, new DateTime(2024, 3, 2, 0, 0, 0), EIndicationType.Day, 101.75),
+                (5, new DateTime(2024, 3, 1, 0, 0, 0), EIndicationType.Month, 90));
+
+            var dialog = new CredentialArchiveViewModel(controller.Agent, archive);
+            Assert.True(dialog.Load());
+
+            Assert.Equal(new[] { "Счетчик ЭЭ №5", "Счетчик ЭЭ №7" }, dialog.Counters.Select(c => c.Name));
+            dialog.SelectedCounter = dialog.Counters.First();
+            var daily = dialog.Profiles.OfType<DailyProfilePageViewModel>().Single();
+            dialog.SelectedProfile = daily;
+            Assert.Equal(new[] { 101.75, 100.5 }, daily.Units.Select(u => u.Indication));
+            var monthly = dialog.Profiles.OfType<MonthlyProfilePageViewModel>().Single();
+            dialog.SelectedProfile = monthly;
+            Assert.Equal(new[] { 90.0 }, monthly.Units.Select(u => u.Indication));
+            var interval = dialog.Profiles.OfType<IntervalProfilePageViewModel>().Single();
+            dialog.SelectedProfile = interval;
+            Assert.True(interval.IsEmpty());
+            dialog.SelectedCounter = dialog.Counters.Last();
+            Assert.Equal(new DateTime(2024, 3, 2), interval.SelectedDate);
+            Assert.Equal(new[] { 3.25 }, interval.Units.Select(u => u.Indication));
         }
     }
 }
