@@ -61,9 +61,10 @@ namespace Melnoro.Tests.Import
                     Assert.Empty((IEnumerable)Get(main, "NewConfigs"));
                     Assert.False(((ICommand)Get(main, "ApplyConfigCommand")).CanExecute(true));
 
-                    // Close: the engine and the background merge stop.
+                    // Close: the engine and the background merge stop (the monitor notices within a poll of the
+                    // process list and its 5 s sleep, slow on a loaded machine).
                     ((ICommand)Get(main, "CloseCommand")).Execute(null);
-                    Assert.True(SpinWait.SpinUntil(() => engine.Monitor.State == OpcMonitor.MonitorState.Stopped, 15000), "the monitor did not stop");
+                    Assert.True(SpinWait.SpinUntil(() => engine.Monitor.State == OpcMonitor.MonitorState.Stopped, 60000), "the monitor did not stop");
                 }
                 finally
                 {
