@@ -203,5 +203,22 @@ namespace Melnoro.Tests.ViewModels
             Assert.Equal(new DateTime(2024, 3, 2), interval.SelectedDate);
             Assert.Equal(new[] { 3.25 }, interval.Units.Select(u => u.Indication));
         }
+
+        /// <summary>
+        /// The connection check of the network settings (NetworkSettingsViewModel, FileService): only valid
+        /// addresses get a row, each is pinged at once and shows the answer; a list without one valid address
+        /// is refused.
+        /// </summary>
+        [Fact]
+        public void ConnectionCheckPingsEachValidAddress()
+        {
+            var check = new Melnoro.ViewModel.DialogViewModels.CheckConnection.ConnectionCheckIPAddressesViewModel(new[] { "127.0.0.1", "127.0.0.300", "127.0.0.2" });
+
+            Assert.Equal(new[] { "127.0.0.1", "127.0.0.2" }, check.AvailabilityIPAddresses.Select(a => a.IPAddress));
+            for (int i = 0; i < 100 && check.AvailabilityIPAddresses.Any(a => a.IPAddressAvailability == Melnoro.IKPBasis.Common.ConnectionAvailability.Processing); i++)
+                System.Threading.Thread.Sleep(100);
+            Assert.All(check.AvailabilityIPAddresses, a => Assert.Equal(Melnoro.IKPBasis.Common.ConnectionAvailability.Available, a.IPAddressAvailability));
+            Assert.Throws<ArgumentException>(() => new Melnoro.ViewModel.DialogViewModels.CheckConnection.ConnectionCheckIPAddressesViewModel(new[] { "КП-1" }));
+        }
     }
 }
