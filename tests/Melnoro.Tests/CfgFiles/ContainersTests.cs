@@ -74,12 +74,28 @@ namespace Melnoro.Tests.CfgFiles
             config.AppConfig_TM = false;
             Assert.True(config.Save(file));
 
+            // The parameter table is static (shared by every instance): the defaults go back before the load, so
+            // the saved values must come from the file, and after it, so no later test writes without TM files.
+            Action defaults = () =>
+            {
+                config.AppConfig_OPCChannelV5_Host = "localhost";
+                config.AppConfig_OPCChannelV5_PortNumber = 7081;
+                config.AppConfig_TM = true;
+            };
+            defaults();
             var loaded = new ConfigurationProject();
-            Assert.True(loaded.Load(file));
-            Assert.Equal("127.0.0.1", loaded.AppConfig_OPCChannelV5_Host);
-            Assert.Equal(7090, loaded.AppConfig_OPCChannelV5_PortNumber);
-            Assert.False(loaded.AppConfig_TM);
-            Assert.False(new ConfigurationProject().Load(Path.Combine(_dir, "missing.config")));
+            try
+            {
+                Assert.True(loaded.Load(file));
+                Assert.Equal("127.0.0.1", loaded.AppConfig_OPCChannelV5_Host);
+                Assert.Equal(7090, loaded.AppConfig_OPCChannelV5_PortNumber);
+                Assert.False(loaded.AppConfig_TM);
+                Assert.False(new ConfigurationProject().Load(Path.Combine(_dir, "missing.config")));
+            }
+            finally
+            {
+                defaults();
+            }
         }
 
         [Fact]

@@ -51,7 +51,8 @@ namespace Melnoro.Tests.Import
                 try
                 {
                     typeof(OpcMonitor).GetMethod("ConnectToOpc", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(engine.Monitor, null);
-                    Assert.Equal(OpcMonitor.MonitorState.Connected, engine.Monitor.State);
+                    // Connected, or already computing the changes of the config the monitor found on connecting
+                    Assert.Contains(engine.Monitor.State, new[] { OpcMonitor.MonitorState.Connected, OpcMonitor.MonitorState.ComputeChangesFor });
 
                     // The configurator wrote a new config (no ".processed" marker beside it): its
                     // checksum changes on the server.
