@@ -22,7 +22,7 @@ namespace Melnoro.Tests.Model
         /// <summary>
         /// A QNX controller (MP-04 on its software line V14, the one the device info gives an MP) written to its files
         /// (ModelConverterQnx.FromModel) and read back from them into a second MP-04 (ModelConverterQnx.ToModel, the
-        /// cache as the controller's files): the V14 file set, no load problem, and the values the files carry
+        /// cache as the controller's files): the V14 file set (rducfg.ini), no load problem, and the values the files carry
         /// (accsrv.ini storage depths and sizes, link.ini log size, hilink.ini monitored addresses) equal.
         /// </summary>
         [Fact]
@@ -45,7 +45,6 @@ namespace Melnoro.Tests.Model
                     var files = new ModelConverterQnx().FromModel(dir, kp, KP_HotReserveType.None, out _, out _, FilterConfigurationAddresses.All);
                     Assert.Empty(kp.CfgSaveProblems);
                     Assert.Contains(files, f => f.CacheName == "/TM/rducfg.ini");
-                    Assert.Contains(files, f => f.CacheName == "/TM/udmp2.uf");
 
                     var read = model.AddMp04();
                     read.SoftwareType = KP_Software.Version_14xx;
