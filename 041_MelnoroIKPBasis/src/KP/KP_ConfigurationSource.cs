@@ -11,6 +11,5 @@ namespace Melnoro.IKPBasis.KP
         /// <summary> Конфигурация PluginTM </summary>        
         PluginTM,
         ASTP_CSV = 2,
-        Config = 3,
     }
 }

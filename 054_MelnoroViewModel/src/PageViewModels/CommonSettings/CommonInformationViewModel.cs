@@ -898,9 +898,9 @@ namespace Melnoro.ViewModel.PageViewModels.CommonSettings
     /// </summary>
     private string GetInformationAboutTMConfigurationSource()
     {
-      // Any configuration source other than Config is shown as "Плагин". A non-blank plugin
+      // Any configuration source other than Melnoro (this configurator) is shown as "Плагин". A non-blank plugin
       // version is appended through the name-and-version template.
-      var result = Controller.TM_IU.ConfigurationSource == KP_ConfigurationSource.Config ? "Конфигуратор" : "Плагин";
+      var result = Controller.TM_IU.ConfigurationSource == KP_ConfigurationSource.Melnoro ? "Конфигуратор" : "Плагин";
       var version = Controller.TM_IU.ConfigurationSourceOptions.GetPluginVersion();
       return string.IsNullOrWhiteSpace(version)
         ? result
