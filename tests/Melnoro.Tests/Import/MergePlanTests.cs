@@ -294,7 +294,7 @@ namespace Melnoro.Tests.Import
             };
         }
 
-        /// <summary>Points 002's setting OpcRuntimeType at the OPC DA stand-in for a test; an empty server tree.</summary>
+        /// <summary>Points 002's setting OpcRuntimeType at the OPC DA stand-in; an empty server tree for a test.</summary>
         internal sealed class StandInRuntime : IDisposable
         {
             readonly ApplicationSettingsBase _settings;
@@ -309,7 +309,8 @@ namespace Melnoro.Tests.Import
 
             public void Dispose()
             {
-                _settings["OpcRuntimeType"] = string.Empty;
+                // The setting stays on the stand-in: an engine's analysis still running after its test would
+                // otherwise ask COM for the server by CLSID, which aborts the Mono test host.
                 OpcDaSpace.Clear();
             }
         }
