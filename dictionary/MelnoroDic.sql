@@ -2463,7 +2463,19 @@ INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [I
   (239633, 'Выход ТУ', 5018, 31089, 'Выход ТУ', NULL, 'Выход ТУ', NULL, NULL, NULL, NULL),
   (3000122, 'Группа УСО', 8, 0, 'Группа УСО', NULL, 'Группа шаблонов приборов учёта (ExtensionsModel.TemplatesMeters)', NULL, NULL, NULL, NULL),
   (200172, 'Группа ИУ', 8, 0, 'Группа ИУ', NULL, 'Группа шаблонов устройств ИУ (ExtensionsModel.TemplatesDeviceIU)', NULL, NULL, NULL, NULL),
-  (-1, 'Шаблон контроллера', 60, 0, 'Шаблон контроллера', NULL, 'Обёртка дерева контроллера в архиве конфигурации (TreeConverter)', NULL, NULL, NULL, NULL);
+  (-1, 'Шаблон контроллера', 60, 0, 'Шаблон контроллера', NULL, 'Обёртка дерева контроллера в архиве конфигурации (TreeConverter)', NULL, NULL, NULL, NULL),
+  -- the commands that CommandFactory (032) creates (Grid.Commands.CommandType) and their results (ResultType)
+  (700023, 'Передать файл', 16, 0, 'Передать файл', NULL, 'Передать файл', NULL, NULL, NULL, NULL),
+  (700024, 'Принять файл', 16, 0, 'Принять файл', NULL, 'Принять файл', NULL, NULL, NULL, NULL),
+  (700025, 'Выполнить командную строку', 16, 0, 'Выполнить командную строку', NULL, 'Выполнить командную строку', NULL, NULL, NULL, NULL),
+  (700026, 'Выполнить командную строку без результата', 16, 0, 'Выполнить командную строку без результата', NULL, 'Выполнить командную строку без результата', NULL, NULL, NULL, NULL),
+  (700029, 'Удалить файл', 16, 0, 'Удалить файл', NULL, 'Удалить файл', NULL, NULL, NULL, NULL),
+  (700035, 'Прочитать параметр', 16, 0, 'Прочитать параметр', NULL, 'Прочитать параметр', NULL, NULL, NULL, NULL),
+  (700036, 'Записать параметр', 16, 0, 'Записать параметр', NULL, 'Записать параметр', NULL, NULL, NULL, NULL),
+  (700038, 'Команда ТУ', 16, 0, 'Команда ТУ', NULL, 'Команда ТУ', NULL, NULL, NULL, NULL),
+  (700002, 'Состояние команды', 17, 0, 'Состояние команды', NULL, 'Состояние команды', NULL, NULL, NULL, NULL),
+  (700019, 'Данные', 17, 0, 'Данные', NULL, 'Данные', NULL, NULL, NULL, NULL),
+  (700028, 'Результат командной строки', 17, 0, 'Результат командной строки', NULL, 'Результат командной строки', NULL, NULL, NULL, NULL);
 
 -- The controller's link to its control centre, which the OPC import reads (TransportLevel, GRP_Server) and the centre.
 INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [ImageFile], [Description], [DicObject], [ParentDicObject], [ObjectNumberOPC], [SortGroup]) VALUES
@@ -2563,7 +2575,17 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (1029, 1016, 3),
   (1030, 1017, 3),
   (1031, 1018, 3),
-  (1032, 1019, 3);
+  (1032, 1019, 3),
+  -- the commands' data and results (CommandFactory, executors of 032)
+  (1033, 184, 201),
+  (1034, 3153, 8),
+  (1035, 3260, 3),
+  (1036, 3315, 19),
+  (1037, 3366, 8),
+  (1038, 3668, 200),
+  (1039, 3136, 8),
+  (1040, 3092, 201),
+  (1041, 247, 8);
 
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (1, 200000, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, 2641, NULL),
@@ -2741,7 +2763,27 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (1056, 200020, 1029, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1057, 200020, 1030, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1058, 200020, 1031, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (1059, 200020, 1032, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (1059, 200020, 1032, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the commands' data (FileName, Data, CommandLine, Int, MelnoroAddr, Path, SelectAcceptCommandTU), their results' data (C_PropType_Configuration_Data, CMD_STR_STDOUT) and the agent's Host, which the direct channel connects to
+  (1060, 700023, 7, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1061, 700023, 1033, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1062, 700024, 7, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1063, 700025, 1035, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1064, 700025, 1034, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1065, 700026, 1035, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1066, 700026, 1034, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1067, 700029, 7, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1068, 700035, 1036, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1069, 700035, 1037, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1070, 700035, 1033, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1071, 700036, 1036, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1072, 700036, 1033, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1073, 700038, 1036, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1074, 700038, 1033, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1075, 700038, 1038, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1076, 700019, 1040, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1077, 700028, 1039, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1078, 200023, 1041, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
 -- Relations: OwnerID holds ParentID. RelType: 0 Contains, 1 Joint (created with the owner, MinNum of them), 3 Attach (agent to its device).
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
@@ -2849,6 +2891,17 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (928, 239600, 239613, 1, 16, '1..16', 3, 1, 0),
   (929, 200020, 239623, 1, 16, '1..16', 0, 1, 0),
   (930, 239623, 239613, 0, 1, NULL, 3, 1, 0),
-  (931, 239613, 239633, 1, 16, '1..16', 7, 1, 0);
+  (931, 239613, 239633, 1, 16, '1..16', 7, 1, 0),
+  -- a command's results: the command state (which ObjectCommandFactory skips) and the result it fills
+  (1047, 700023, 700002, 0, 1, NULL, 0, 0, 0),
+  (1048, 700024, 700002, 0, 1, NULL, 0, 0, 0),
+  (1049, 700024, 700019, 0, 1, NULL, 0, 0, 0),
+  (1050, 700025, 700002, 0, 1, NULL, 0, 0, 0),
+  (1051, 700025, 700028, 0, 1, NULL, 0, 0, 0),
+  (1052, 700026, 700002, 0, 1, NULL, 0, 0, 0),
+  (1053, 700029, 700002, 0, 1, NULL, 0, 0, 0),
+  (1054, 700035, 700002, 0, 1, NULL, 0, 0, 0),
+  (1055, 700036, 700002, 0, 1, NULL, 0, 0, 0),
+  (1056, 700038, 700002, 0, 1, NULL, 0, 0, 0);
 
 -- no property tags

@@ -1,5 +1,7 @@
 // Stand-in for WPF's PresentationFramework at run time under Mono: the message-box enums with WPF's values, which
-// the dialog service (012 Dialogs.Service) takes and returns and the view models pass on.
+// the dialog service (012 Dialogs.Service) takes and returns and the view models pass on, and the message box that
+// background code (032 CommandManager's command loop) shows on an error: no window can be shown under Mono, so the
+// message goes to standard error and nobody answers it.
 namespace System.Windows
 {
     public enum MessageBoxResult
@@ -30,5 +32,14 @@ namespace System.Windows
         Warning = 48,
         Asterisk = 64,
         Information = 64
+    }
+
+    public static class MessageBox
+    {
+        public static MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button, MessageBoxImage icon)
+        {
+            Console.Error.WriteLine("{0} ({1}): {2}", caption, icon, messageBoxText);
+            return MessageBoxResult.None;
+        }
     }
 }

@@ -70,7 +70,7 @@ namespace Melnoro.Model.Services.CommandLine
         {
             // A missing command line or answer is recorded as an empty string rather than null.
             var comandLine = cmd.CommandData.Get(PropertyType.CommandLine, string.Empty);
-            var resultCommand = cmd.ResultData.Get(PropertyType.Result, string.Empty);
+            var resultCommand = cmd.ResultData.Get(PropertyType.CMD_STR_STDOUT, string.Empty);
             _results.Add( new CommandLineResult(comandLine, resultCommand, cmd.Result == CommandResult.Successed));
         }
     }

@@ -59,7 +59,7 @@ namespace Melnoro.Model.Services.Commands
             {
                 if (runningCommand.ResultData != null)
                 {
-                    result += runningCommand.ResultData.Get(PropertyType.Data, string.Empty);
+                    result += runningCommand.ResultData.Get(PropertyType.CMD_STR_STDOUT, string.Empty);
                     result += '\n'; 
                 }
             }

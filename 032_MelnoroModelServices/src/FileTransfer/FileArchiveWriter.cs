@@ -249,7 +249,7 @@ namespace Melnoro.Model.Services.FileTransfer
 				return;
 			}
 
-			var middleResult = e.Command.ResultData.Get(PropertyType.DataBlock, string.Empty);
+			var middleResult = e.Command.ResultData.Get(PropertyType.CMD_STR_STDOUT, string.Empty);
 			// Unpacking counts as finished only when the output reports both the .gz and the .tar
 			// as missing. If either one still exists, or the output is empty, the check is
 			// repeated.

@@ -226,14 +226,14 @@ namespace Melnoro.Model.Services.FileTransfer
 
 			// An unassigned data block means the file is absent on the device, so its cached copy
 			// is removed to match.
-			if (!command.ResultData[PropertyType.DataBlock].Assigned)
+			if (!command.ResultData[PropertyType.C_PropType_Configuration_Data].Assigned)
 			{
 				// когда файла нет, в результирующих данных ничего нет, могут быть данные только в команде, их и удаляем
 				FileCache.RemoveFile(command.Object, command.CommandData.Get(PropertyType.FileName, string.Empty));
 				return;
 			}
 			// когда файл есть, удалять его из кеша не надо, если в нем что-то было
-			FileCache.SaveFile(command.Object, command.CommandData.Get(PropertyType.FileName, string.Empty), command.ResultData.Get(PropertyType.DataBlock, EmptyByteArray));
+			FileCache.SaveFile(command.Object, command.CommandData.Get(PropertyType.FileName, string.Empty), command.ResultData.Get(PropertyType.C_PropType_Configuration_Data, EmptyByteArray));
 		}
 
 		private static byte[] EmptyByteArray;

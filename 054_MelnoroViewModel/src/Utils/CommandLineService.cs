@@ -179,7 +179,7 @@ namespace Melnoro.ViewModel.Utils
                 commandsVM.Run();
                 Service.ShowModal(ViewModelLocator.Instance.CurrentMainVM, commandsVM, title, System.Windows.MessageBoxButton.OK, new Config { AutoClosePropertyName = "NeedClose", ConfirmButtonTitle = global::Common.Strings.Properties.Resources.Close });
                 if (command.Result == CommandResult.Successed)
-                    return command.ResultData.Get<string>(PropertyType.Output, string.Empty);
+                    return command.ResultData.Get<string>(PropertyType.CMD_STR_STDOUT, string.Empty);
                 if (!command.IsCompleted())
                     commandManager.CancelCommand(command);
                 throw new Exception(Resources.CommandLineFailed);

@@ -16,13 +16,13 @@ namespace Melnoro.Model.Services.Commands.Channel
         public static IChannel Create(IObjectBase controllerAgent, Workspace workspace, bool secondChannel)
         {
             var agent = (AgentController)workspace.ModelByObject(controllerAgent);
-            IObjectBase channel = controllerAgent.GetLogicalChannel();
+            IObjectBase channel = controllerAgent.GetParentOfType(ObjectType.Channel);
             if (channel == null)
                 throw new InvalidOperationException(string.Format("Не удалось найти объект канала связи для объекта {0}", controllerAgent.Name));                
 
             switch ((ObjectConsts)channel.Definition.ID)
             {
-                case ObjectConsts.KP_DirectExchangePluginObject:
+                case ObjectConsts.MelnoroDirectConnect:
                     {
                         // Old IEC agents take priority and get their own channel with the plugin
                         // dictionary.
@@ -40,13 +40,13 @@ namespace Melnoro.Model.Services.Commands.Channel
                         }
                         return new DirectChannel(agent, secondChannel);
                     }
-                case ObjectConsts.KP_OPCChannelPluginObject:
+                case ObjectConsts.MelnoroOpc3Connect:
                     {
                         return new OpcChannel(agent, secondChannel, OPCType.OPCv3);
                     }
                 // Both OPC plugins use OpcChannel and differ only in the OPC type handed to the
                 // dispatcher.
-                case ObjectConsts.KP_OPCChannelV5PluginObject:
+                case ObjectConsts.MelnoroOpc5Connect:
                     {
                         return new OpcChannel(agent, secondChannel, OPCType.OPCv5);
                     }

@@ -25,7 +25,7 @@ namespace Melnoro.Model.Services.Commands.Executor
         public CommandLineExecutor(IObjectCommand command, IChannel channel) : base(CommandType.ExecuteCommandLine, command, channel)
         {
             // A missing command line becomes an empty string and is still sent.
-            this._commandLine = command.CommandData.Get<string>(PropertyType.CMD_STR_CMDLINE, string.Empty);
+            this._commandLine = command.CommandData.Get<string>(PropertyType.CommandLine, string.Empty);
         }
 
         public static CommandLineExecutor Create(IObjectCommand command, IChannel channel)

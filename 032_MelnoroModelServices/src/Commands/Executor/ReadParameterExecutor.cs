@@ -23,9 +23,9 @@ namespace Melnoro.Model.Services.Commands.Executor
             : base(CommandType.ReadParameter, command, channel)
         {
             // The address is stored as int and cast to uint, so for example -1 becomes 4294967295.
-            _parameterAddress = (uint) command.CommandData.Get<int>(PropertyType.C_PropType_Object_Address);
+            _parameterAddress = (uint) command.CommandData.Get<int>(PropertyType.MelnoroAddr);
             // An empty or whitespace path means the parameter is read by address.
-            _parameterPath = command.CommandData.Get<string>(PropertyType.F_KP_Parameter_Path, string.Empty);
+            _parameterPath = command.CommandData.Get<string>(PropertyType.Path, string.Empty);
         }
         #endregion
 
@@ -61,7 +61,7 @@ namespace Melnoro.Model.Services.Commands.Executor
             // The state is set first, so the Result checks below see the new value.
             Command.SetState(args.Operation.State.ToCommandResult(), text, args.Operation.Progress);
             if (Command.Result == CommandResult.Successed)
-                Command.CommandData.Set(PropertyType.C_PropType_Configuration_Data, args.Operation.ResultData.ToByteArray());
+                Command.CommandData.Set(PropertyType.Data, args.Operation.ResultData.ToByteArray());
             // On error, the text is replaced with the operation's own message.
             if(Command.Result == CommandResult.Failed)
                 Command.SetState(args.Operation.StateMessage);

@@ -21,7 +21,7 @@ namespace Melnoro.Model.Services.Commands.Executor
             : base(CommandType.RemoveFile, command, channel)
         {
             // The path defaults to an empty string if the command carries none.
-            _fileName = command.CommandData.Get<string>(PropertyType.F_KP_File_Path, string.Empty);
+            _fileName = command.CommandData.Get<string>(PropertyType.FileName, string.Empty);
         }
         #endregion
 

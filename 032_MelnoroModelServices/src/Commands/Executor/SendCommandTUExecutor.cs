@@ -25,10 +25,10 @@ namespace Melnoro.Model.Services.Commands.Executor
         {
             // The address is stored as int and cast to uint. A negative value wraps to a large
             // unsigned number.
-            _addressTU = (uint)command.CommandData.Get<int>(PropertyType.C_PropType_Object_Address);
-            _selectionExecution = command.CommandData.Set(PropertyType.F_KP_TU_Selection_Execution, false);
+            _addressTU = (uint)command.CommandData.Get<int>(PropertyType.MelnoroAddr);
+            _selectionExecution = command.CommandData.Get(PropertyType.SelectAcceptCommandTU, false);
             // Only the first byte of the configuration data is sent as the command state.
-            _state = command.CommandData.Get<byte[]>(PropertyType.C_PropType_Configuration_Data, new byte[0])[0];
+            _state = command.CommandData.Get<byte[]>(PropertyType.Data, new byte[0])[0];
         }
         #endregion
 

@@ -21,9 +21,9 @@ namespace Melnoro.Model.Services.Commands.Executor
         public SendFileExecutor(IObjectCommand command, IChannel channel)
             : base(CommandType.SendFile, command, channel)
         {
-            _fileName = command.CommandData.Get<string>(PropertyType.F_KP_File_Path, string.Empty);
+            _fileName = command.CommandData.Get<string>(PropertyType.FileName, string.Empty);
             // The file content defaults to an empty array when the command carries none.
-            _fileContent = command.CommandData.Get<byte[]>(PropertyType.C_PropType_Configuration_Data, new byte[0]);
+            _fileContent = command.CommandData.Get<byte[]>(PropertyType.Data, new byte[0]);
         }
         #endregion
 

@@ -20,10 +20,10 @@ namespace Melnoro.Model.Services.Commands.Executor
 
         public SilentCommandLineExecutor(IObjectCommand command, IChannel channel) : base(CommandType.ExecuteCommandLineWithoutResult, command, channel)
         {
-            this._commandLine = command.CommandData.Get<string>(PropertyType.CMD_STR_CMDLINE, string.Empty);
+            this._commandLine = command.CommandData.Get<string>(PropertyType.CommandLine, string.Empty);
             // Only the value 1 turns on accepting failure; a missing field defaults to 0, so
             // failure counts as failure.
-            this._failIsFine = command.CommandData.Get<int>(PropertyType.CMD_COMMAND_NUMFIELDS, 0) == 1;
+            this._failIsFine = command.CommandData.Get<int>(PropertyType.Int, 0) == 1;
         }
 
         public static SilentCommandLineExecutor Create(IObjectCommand command, IChannel channel)

@@ -23,10 +23,10 @@ namespace Melnoro.Model.Services.Commands.Executor
             : base(CommandType.WriteParameter, command, channel)
         {
             // The address is cast from int to uint, so negative values wrap.
-            _parameterAddress = (uint) command.CommandData.Get<int>(PropertyType.C_PropType_Object_Address);
+            _parameterAddress = (uint) command.CommandData.Get<int>(PropertyType.MelnoroAddr);
             // The value is decoded from the configuration bytes through ToObject. An empty array
             // is used when the data is absent.
-            _value = command.CommandData.Get<byte[]>(PropertyType.C_PropType_Configuration_Data, new byte[0]).ToObject();
+            _value = command.CommandData.Get<byte[]>(PropertyType.Data, new byte[0]).ToObject();
         }
         #endregion
         #region Methods

@@ -268,7 +268,7 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.IuInpu
             if (e.Command.Result != CommandResult.Successed)
                 return;
 
-            string command = e.Command.ResultData.Get(PropertyType.CommandLine, string.Empty);
+            string command = e.Command.ResultData.Get(PropertyType.CMD_STR_STDOUT, string.Empty);
             if (string.IsNullOrWhiteSpace(command))
                 return;
             // The reply is checked by substring, so any text containing "Result=OK" counts as
