@@ -2563,7 +2563,8 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (1029, 1016, 3),
   (1030, 1017, 3),
   (1031, 1018, 3),
-  (1032, 1019, 3);
+  (1032, 1019, 3),
+  (1033, 247, 8);
 
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (1, 200000, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, 2641, NULL),
@@ -2741,7 +2742,9 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (1056, 200020, 1029, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1057, 200020, 1030, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1058, 200020, 1031, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (1059, 200020, 1032, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (1059, 200020, 1032, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1060, 3000029, 1033, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1061, 3000029, 15, '2404', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
 -- Relations: OwnerID holds ParentID. RelType: 0 Contains, 1 Joint (created with the owner, MinNum of them), 3 Attach (agent to its device).
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
