@@ -46,7 +46,7 @@ namespace Melnoro.Tests.Services
 
             public Pipeline(int ftpPort, int telnetPort)
             {
-                var settings = new ConfigurationProject { AppConfig_Protocol_FTP_PortNumber = ftpPort, AppConfig_Protocol_Telnet_PortNumber = telnetPort };
+                var settings = new ConfigurationProject { AppConfig_Protocol_FTP_PortNumber = ftpPort, AppConfig_Protocol_Telnet_PortNumber = telnetPort, AppConfig_Protocol_TCP_Timeout_MS = 3000 };
                 SimpleIoc.Default.Register(() => settings);
                 SimpleIoc.Default.Register<ICommandManager>(() => new CommandManager(SimpleIoc.Default.GetInstance<IAddressSpace>(), Model.Workspace));
                 Manager = (CommandManager)ServiceLocator.Current.GetInstance<ICommandManager>();
@@ -101,6 +101,27 @@ namespace Melnoro.Tests.Services
                 var remove = p.Run(CommandFactory.CreateRemoveFileCommand(p.Space, p.Agent, "/etc/cfg/link.ini"));
                 Assert.Equal(CommandResult.Successed, remove.Result);
                 Assert.False(File.Exists(Path.Combine(_dir, "etc", "cfg", "link.ini")));
+            }
+        }
+    
+        /// <summary>
+        /// A file the controller does not have is read without data (so the file cache drops it), and a command line
+        /// that the controller refuses (the agent's password is not the controller's) ends Failed with no output.
+        /// </summary>
+        [Fact]
+        public void AMissingFileReadsEmptyAndARefusedCommandLineFails()
+        {
+            int ftp = _controller.StartFtp(0, "root", "1");
+            int telnet = _controller.StartTelnet(0, "root", "other", false);
+            using (var p = new Pipeline(ftp, telnet))
+            {
+                var read = p.Run(CommandFactory.CreateRecieveFileCommand(p.Space, p.Agent, "/etc/cfg/absent.ini"));
+                Assert.Equal(CommandResult.Successed, read.Result);
+                Assert.False(read.ResultData[PropertyType.C_PropType_Configuration_Data].Assigned);
+
+                var cmd = p.Run(CommandFactory.CreateCommandLineCommand(p.Space, p.Agent, true, false, "echo x"));
+                Assert.Equal(CommandResult.Failed, cmd.Result);
+                Assert.Equal(string.Empty, cmd.ResultData.Get(PropertyType.CMD_STR_STDOUT, string.Empty));
             }
         }
     }
