@@ -54,7 +54,8 @@ namespace Melnoro.Tests.Start
                     EnterMelnoroExe();
                     var start = new StartViewModel();
                     Assert.True(SpinWait.SpinUntil(() => !start.Loading, 60000), "the start view kept loading");
-                    Assert.NotEqual(Melnoro.Strings.Properties.Resources.LoadingFailed, start.StatusText?.Split(':')[0]);
+                    // The Workspace that Load checks is kept over the root's server object.
+                    Assert.Equal(ObjectType.Server, SimpleIoc.Default.GetInstance<Workspace>().Object.Definition.Type);
 
                     // ShowMainViewCommand's view models: the controller list and the controller window.
                     var locator = ViewModelLocator.Instance;
