@@ -40,7 +40,7 @@ namespace Melnoro.Model.Services.Backup
                                                                                                       }
                                                                                                   };
 
-        private const Grid.PropertyType CommandLinePropertyType = (Grid.PropertyType)1350;
+        private const Grid.PropertyType CommandLinePropertyType = Grid.PropertyType.CommandLine;
 
         private bool _detectAdditionalSection;
 
@@ -208,7 +208,7 @@ namespace Melnoro.Model.Services.Backup
             {
                 // The output comes from the last command, the one that runs /tmp/detect.
                 this._detectResultOutput =
-                    detectCommands.Last().ResultData.Get(Grid.PropertyType.VT_Byte, string.Empty);
+                    detectCommands.Last().ResultData.Get(Grid.PropertyType.CMD_STR_STDOUT, string.Empty);
 
                 onCompleteHandler.Invoke(s, e);
             }, false);
@@ -301,7 +301,7 @@ namespace Melnoro.Model.Services.Backup
                     var data = command.ResultData;
                     if (data != null)
                     {
-                        var files = data.Get(Grid.PropertyType.VT_Byte, string.Empty).Split(new[] { '\n' });
+                        var files = data.Get(Grid.PropertyType.CMD_STR_STDOUT, string.Empty).Split(new[] { '\n' });
 
                         bool first = true;
                         foreach (var f in files)
@@ -493,14 +493,14 @@ namespace Melnoro.Model.Services.Backup
                         // success still depends only on the search for unconfirmed files.
                         if (c.Result != CommandResult.Successed && c.ResultData != null)
                         {
-                            var eMsg = c.ResultData.Get(Grid.PropertyType.VT_Byte, string.Empty);
+                            var eMsg = c.ResultData.Get(Grid.PropertyType.CMD_STR_STDOUT, string.Empty);
                             this._logger.Error(eMsg);
                             this._reportBuilder.AddReportLine(eMsg);
                             this.NotifyFail(eMsg);
                         }
                     }
 
-                    var result = findNotConfirmedFilesCmd.ResultData.Get(Grid.PropertyType.VT_Byte, string.Empty);
+                    var result = findNotConfirmedFilesCmd.ResultData.Get(Grid.PropertyType.CMD_STR_STDOUT, string.Empty);
 
                     var filesDef = this.ParseOutput(result);
                     // Success means the search command succeeded and returned no _not_confirmed
@@ -841,7 +841,7 @@ namespace Melnoro.Model.Services.Backup
                         var success = e.Command.Result == CommandResult.Successed;
                         if (success)
                         {
-                            var resultData = e.Command.ResultData.Get(Grid.PropertyType.VT_Byte, new byte[0]);
+                            var resultData = e.Command.ResultData.Get(Grid.PropertyType.C_PropType_Configuration_Data, new byte[0]);
 
                             File.WriteAllBytes(backupFileName, resultData);
                         }
@@ -885,7 +885,7 @@ namespace Melnoro.Model.Services.Backup
                             this.HotReserveType,
                             (s, e) =>
                         {
-                            var result = e.Command.ResultData.Get(Grid.PropertyType.VT_Byte, string.Empty);
+                            var result = e.Command.ResultData.Get(Grid.PropertyType.CMD_STR_STDOUT, string.Empty);
                             if (string.IsNullOrWhiteSpace(result) || e.Command.Result != CommandResult.Successed)
                             {
                                 msg = Resources.RetrievingBackupFileList + "..." + Resources.StateFail + " " + this.FullAgentName;
@@ -943,7 +943,7 @@ namespace Melnoro.Model.Services.Backup
                 // as a read failure.
                 readFilesData = commands.ToDictionary(
                     cmd => cmd.CommandData.Get(Grid.PropertyType.FileName, string.Empty),
-                    cmd => cmd.ResultData.Get(Grid.PropertyType.VT_Byte, (byte[])null));
+                    cmd => cmd.ResultData.Get(Grid.PropertyType.C_PropType_Configuration_Data, (byte[])null));
 
                 foreach (var fi in backupFilesDefinitions.BackupFilesInfos)
                 {

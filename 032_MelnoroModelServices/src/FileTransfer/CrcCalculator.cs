@@ -244,7 +244,7 @@ namespace Melnoro.Model.Services.FileTransfer
                 return;
             }
 
-             string mvResultError = e.Command.ResultData.Get(PropertyType.KpFileTransferData, string.Empty);
+             string mvResultError = e.Command.ResultData.Get(PropertyType.CMD_STR_STDOUT, string.Empty);
 
             // если в результате переименовывания нет сообщения о перемещении скрипта, то он неуспешен
             if (!mvResultError.Contains("mv: Moving " +FileSrv.BackgroundScriptPath + ".tmp"))
@@ -310,7 +310,7 @@ namespace Melnoro.Model.Services.FileTransfer
             // The script deletes the status file as its very last step, so a missing file is read
             // as "run finished" rather than as an error. The status file is always replaced by
             // rename from a tmp file, so a read never sees it half written.
-            if (!e.Command.ResultData[PropertyType.KpFileTransferData].Assigned)
+            if (!e.Command.ResultData[PropertyType.C_PropType_Configuration_Data].Assigned)
             {
                 // если файла статуса нет, то скорее всего скрипт расчета контрольных сумм завершен
                 _watchCalculateCRC.Stop();
@@ -367,7 +367,7 @@ namespace Melnoro.Model.Services.FileTransfer
                 NotifyComplete(false);
                 return;
             }
-            if (!e.Command.ResultData[PropertyType.KpFileTransferData].Assigned)
+            if (!e.Command.ResultData[PropertyType.C_PropType_Configuration_Data].Assigned)
             {
                 _numberAttemps++;
                 // Four empty reads are retried; the fifth fails the service.
@@ -385,7 +385,7 @@ namespace Melnoro.Model.Services.FileTransfer
                 return;
             }
             
-            var data = e.Command.ResultData.Get(PropertyType.KpFileTransferData, EmptyArray);
+            var data = e.Command.ResultData.Get(PropertyType.C_PropType_Configuration_Data, EmptyArray);
             var reader = new System.IO.StringReader(System.Text.Encoding.GetEncoding(1251).GetString(data));
             try
             {

@@ -214,7 +214,7 @@ namespace Melnoro.Model.Services.FileTransfer
 
             // A missing result counts as an empty string, which does not contain "No such file"
             // and so moves on to reading.
-            var res = ((string)e.Command.ResultData.Get(PropertyType.CommandResult, String.Empty));
+            var res = ((string)e.Command.ResultData.Get(PropertyType.CMD_STR_STDOUT, String.Empty));
             if (res.Contains("No such file"))
             {
                 // Polls again with no delay or retry limit. The loop ends only when the archive
@@ -251,13 +251,13 @@ namespace Melnoro.Model.Services.FileTransfer
             }
 
             // A command that returned Ok but carried no data is still treated as a failure.
-            if (!e.Command.ResultData[PropertyType.CommandResult].Assigned)
+            if (!e.Command.ResultData[PropertyType.C_PropType_Configuration_Data].Assigned)
             {
                 NotifyComplete(false);
                 return;
             }
 
-           _archive = (byte[])e.Command.ResultData.Get(PropertyType.CommandResult, EmptyArray);
+           _archive = (byte[])e.Command.ResultData.Get(PropertyType.C_PropType_Configuration_Data, EmptyArray);
             
             NextStage();
 

@@ -191,7 +191,7 @@ namespace Melnoro.Model.Services.FileTransfer.Writers
             bool success = false;
             if (e.Command.Result == CommandResult.Successed)
             {
-                if (!e.Command.ResultData[PropertyType.PT_DATA].Assigned)
+                if (!e.Command.ResultData[PropertyType.C_PropType_Configuration_Data].Assigned)
                 {
                     _logger.Info("Считанный файл пуст: {0}", fileName);
                 }
@@ -200,7 +200,7 @@ namespace Melnoro.Model.Services.FileTransfer.Writers
                     // Once data has arrived, no further attempt is made, even if generation later
                     // yields nothing.
                     nextAttempt = false;
-                    var fileContent = e.Command.ResultData.Get<byte[]>(PropertyType.PT_DATA, EmptyArray);
+                    var fileContent = e.Command.ResultData.Get<byte[]>(PropertyType.C_PropType_Configuration_Data, EmptyArray);
                     _logger.Info("Файл: {0}, считан успешно: {1} байт", fileName, fileContent.Length);
                     // The raw file is cached before conversion because ConvertToCurrentFormat
                     // reads it back from the cache path.
