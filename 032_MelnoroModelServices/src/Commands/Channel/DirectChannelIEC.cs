@@ -33,7 +33,7 @@ namespace Melnoro.Model.Services.Commands.Channel
             _cancellation = new CancellationTokenSource();
         }
 
-        public Controller Controller => _agent.Physical;
+        public virtual Controller Controller => _agent.Physical;
 
         public IOperation BeginSendFile(string fileName, byte[] data, EventHandler<OperationStateChangedArgs> handler, KP_HotReserveType hotReserveType)
         {
@@ -88,7 +88,7 @@ namespace Melnoro.Model.Services.Commands.Channel
             return BeginExecuteCmd(commandLine, getOutput, failIsFine, handler, hotReserveType);
         }
 
-        public IOperation BeginWriteParameter(uint parameterAddress, object value, EventHandler<OperationStateChangedArgs> operationStateHandler, KP_HotReserveType hotReserveType)
+        public virtual IOperation BeginWriteParameter(uint parameterAddress, object value, EventHandler<OperationStateChangedArgs> operationStateHandler, KP_HotReserveType hotReserveType)
         {
             return Start(operationStateHandler, hotReserveType, (connection, operation) =>
             {
@@ -99,7 +99,7 @@ namespace Melnoro.Model.Services.Commands.Channel
             });
         }
 
-        public IOperation BeginReadParameter(uint parameterAddress, EventHandler<OperationStateChangedArgs> operationStateHandler, KP_HotReserveType hotReserveType)
+        public virtual IOperation BeginReadParameter(uint parameterAddress, EventHandler<OperationStateChangedArgs> operationStateHandler, KP_HotReserveType hotReserveType)
         {
             return Start(operationStateHandler, hotReserveType, (connection, operation) =>
             {
@@ -111,7 +111,7 @@ namespace Melnoro.Model.Services.Commands.Channel
             });
         }
 
-        public IOperation BeginReadParameter(string parameterPath, EventHandler<OperationStateChangedArgs> operationStateHandler, KP_HotReserveType hotReserveType)
+        public virtual IOperation BeginReadParameter(string parameterPath, EventHandler<OperationStateChangedArgs> operationStateHandler, KP_HotReserveType hotReserveType)
         {
             // Parameters of a Linux controller are addressed by IOA only.
             return Start(operationStateHandler, hotReserveType, (connection, operation) =>
@@ -149,7 +149,7 @@ namespace Melnoro.Model.Services.Commands.Channel
             }
         }
 
-        private IOperation Start(EventHandler<OperationStateChangedArgs> handler, KP_HotReserveType hotReserveType,
+        protected IOperation Start(EventHandler<OperationStateChangedArgs> handler, KP_HotReserveType hotReserveType,
             Func<Iec10X, Operation, bool> work)
         {
             _secondChannel = hotReserveType == KP_HotReserveType.Second;
@@ -199,7 +199,7 @@ namespace Melnoro.Model.Services.Commands.Channel
                 return _connection;
 
             var hotReserveType = _secondChannel ? KP_HotReserveType.Second : KP_HotReserveType.Main;
-            _connection = IECConnectionService.ConnectTo(_agent, hotReserveType, out failCause);
+            _connection = Connect(hotReserveType, out failCause);
             if (_connection == null)
                 return null;
             _connection.SetCancellation(_cancellation.Token);
@@ -214,7 +214,15 @@ namespace Melnoro.Model.Services.Commands.Channel
             return null;
         }
 
-        private static bool Fail(Operation operation, string message)
+        /// <summary>
+        /// Opens the IEC 104 connection to the kit asked for.
+        /// </summary>
+        protected virtual Iec10X Connect(KP_HotReserveType hotReserveType, out string failCause)
+        {
+            return IECConnectionService.ConnectTo(_agent, hotReserveType, out failCause);
+        }
+
+        protected static bool Fail(Operation operation, string message)
         {
             operation.StateMessage = message;
             return false;

@@ -1,15 +1,11 @@
 using System;
 using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
-using NLog;
 using Melnoro.IecLibrary;
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Objects;
 using Melnoro.Model.Services.IEC60870;
-using ICommand = Melnoro.IKPBasis.ICommand;
 
 namespace Melnoro.Model.Services.Commands.Channel
 {
@@ -21,78 +17,23 @@ namespace Melnoro.Model.Services.Commands.Channel
     /// command file, parameters and TU by their address; a parameter given by path is looked up by
     /// name in the plugins dictionary, whose property ID is the parameter's address.
     /// </summary>
-    class DirectChannelIEC_OLD : IChannel
+    class DirectChannelIEC_OLD : DirectChannelIEC
     {
-        private readonly object _guard;
         private readonly AgentControllerIEC_OLD _agent;
         private readonly OPCBase.IDictionary _pluginsDictionary;
-        private Iec10X _connection;
-        private CancellationTokenSource _cancellation;
 
         public DirectChannelIEC_OLD(AgentControllerIEC_OLD agent, OPCBase.IDictionary pluginsDictionary)
+            : base(null, false)
         {
-            _guard = new object();
             _agent = agent;
             _pluginsDictionary = pluginsDictionary;
-            _cancellation = new CancellationTokenSource();
         }
 
-        public Controller Controller => _agent.Physical;
+        public override Controller Controller => _agent.Physical;
 
-        public IOperation BeginSendFile(string fileName, byte[] data, EventHandler<OperationStateChangedArgs> handler, KP_HotReserveType hotReserveType)
+        public override IOperation BeginWriteParameter(uint parameterAddress, object value, EventHandler<OperationStateChangedArgs> operationStateHandler, KP_HotReserveType hotReserveType)
         {
-            return Start(handler, (connection, operation) =>
-            {
-                var number = NOF_Converter.ToNOF(fileName);
-                if (number == 0)
-                    return Fail(operation, string.Format("Неизвестен номер файла '{0}'", fileName));
-                var size = data?.Length ?? 0;
-                return connection.WriteFile(number, data ?? new byte[0],
-                    (num, sended) => { if (size > 0) operation.Progress = (double)sended / size; });
-            });
-        }
-
-        public IOperation BeginRecieveFile(string fileName, EventHandler<OperationStateChangedArgs> handler, KP_HotReserveType hotReserveType)
-        {
-            return Start(handler, (connection, operation) =>
-            {
-                var number = NOF_Converter.ToNOF(fileName);
-                if (number == 0)
-                    return Fail(operation, string.Format("Неизвестен номер файла '{0}'", fileName));
-                byte[] data = null;
-                if (!connection.ReadFile(number, ref data))
-                    return false;
-                operation.ResultData = data;
-                return true;
-            });
-        }
-
-        public IOperation BeginRemoveFile(string fileName, EventHandler<OperationStateChangedArgs> handler, KP_HotReserveType hotReserveType)
-        {
-            return Start(handler, (connection, operation) =>
-                connection.ExecuteSystemCommand("rm -f " + FileSrv.GetDstFilePath(fileName)) != null);
-        }
-
-        public IOperation BeginExecuteCmd(string commandLine, bool getOutput, bool failIsFine, EventHandler<OperationStateChangedArgs> handler, KP_HotReserveType hotReserveType)
-        {
-            return Start(handler, (connection, operation) =>
-            {
-                var answer = connection.ExecuteSystemCommand(commandLine);
-                if (getOutput)
-                    operation.ResultData = answer;
-                return answer != null || failIsFine;
-            });
-        }
-
-        public IOperation BeginExecuteCmdWithExTimeout(string commandLine, bool getOutput, bool failIsFine, long exTimeoutMs,
-            EventHandler<OperationStateChangedArgs> handler, KP_HotReserveType hotReserveType)
-        {
-            return BeginExecuteCmd(commandLine, getOutput, failIsFine, handler, hotReserveType);
-        }
-
-        public IOperation BeginWriteParameter(uint parameterAddress, object value, EventHandler<OperationStateChangedArgs> operationStateHandler, KP_HotReserveType hotReserveType)
-        {
-            return Start(operationStateHandler, (connection, operation) =>
+            return Start(operationStateHandler, hotReserveType, (connection, operation) =>
             {
                 var parameter = ToParamVariant(value);
                 if (parameter == null)
@@ -101,14 +42,14 @@ namespace Melnoro.Model.Services.Commands.Channel
             });
         }
 
-        public IOperation BeginReadParameter(uint parameterAddress, EventHandler<OperationStateChangedArgs> operationStateHandler, KP_HotReserveType hotReserveType)
+        public override IOperation BeginReadParameter(uint parameterAddress, EventHandler<OperationStateChangedArgs> operationStateHandler, KP_HotReserveType hotReserveType)
         {
-            return Start(operationStateHandler, (connection, operation) => ReadParameter(connection, operation, parameterAddress));
+            return Start(operationStateHandler, hotReserveType, (connection, operation) => ReadParameter(connection, operation, parameterAddress));
         }
 
-        public IOperation BeginReadParameter(string parameterPath, EventHandler<OperationStateChangedArgs> operationStateHandler, KP_HotReserveType hotReserveType)
+        public override IOperation BeginReadParameter(string parameterPath, EventHandler<OperationStateChangedArgs> operationStateHandler, KP_HotReserveType hotReserveType)
         {
-            return Start(operationStateHandler, (connection, operation) =>
+            return Start(operationStateHandler, hotReserveType, (connection, operation) =>
             {
                 var definition = _pluginsDictionary?.PropertiesDefinition.Values.FirstOrDefault(d => d.Name == parameterPath);
                 if (definition == null)
@@ -117,33 +58,14 @@ namespace Melnoro.Model.Services.Commands.Channel
             });
         }
 
-        public IOperation BeginSendTuCommand(uint addressTU, int state, EventHandler<OperationStateChangedArgs> operationStateHandler, KP_HotReserveType hotReserveType)
+        /// <summary>
+        /// The old agent has one device: its host and IEC address on the standard IEC 104 port, whatever kit is asked for.
+        /// </summary>
+        protected override Iec10X Connect(KP_HotReserveType hotReserveType, out string failCause)
         {
-            return Start(operationStateHandler, (connection, operation) =>
-                IECConnectionService.SendTUCommand(connection, (int)addressTU, state));
-        }
-
-        public void Cancel(IOperation operation)
-        {
-            if (!(operation is Operation op))
-                return;
-            op.State = ICommand.OperationState.Cancelled;
-            lock (_guard)
-            {
-                _cancellation.Cancel();
-                _cancellation = new CancellationTokenSource();
-                _connection?.Disconnect();
-                _connection = null;
-            }
-        }
-
-        public void Close()
-        {
-            lock (_guard)
-            {
-                _connection?.Disconnect();
-                _connection = null;
-            }
+            var host = _agent.Host?.GetTypedValue(string.Empty);
+            var address = _agent.AddressIEC?.GetTypedValue(0) ?? 0;
+            return IECConnectionService.ConnectToIEC104(address, host, (int)TCPPortType.IEC104, out failCause);
         }
 
         /// <summary>
@@ -193,76 +115,6 @@ namespace Melnoro.Model.Services.Commands.Channel
                 default: return null;
             }
             return result;
-        }
-
-        private IOperation Start(EventHandler<OperationStateChangedArgs> handler, Func<Iec10X, Operation, bool> work)
-        {
-            var operation = new Operation();
-            operation.StateChanged += handler;
-            Task.Factory.StartNew(() => Execute(operation, work));
-            return operation;
-        }
-
-        private void Execute(Operation operation, Func<Iec10X, Operation, bool> work)
-        {
-            try
-            {
-                lock (_guard)
-                {
-                    if (operation.State == ICommand.OperationState.Cancelled)
-                        return;
-                    operation.State = ICommand.OperationState.Started;
-                    var connection = Connection(out var failCause);
-                    if (connection == null)
-                    {
-                        Fail(operation, failCause);
-                        operation.State = ICommand.OperationState.Failed;
-                        return;
-                    }
-
-                    var success = work(connection, operation);
-                    if (operation.State == ICommand.OperationState.Cancelled)
-                        return;
-                    if (!success && string.IsNullOrEmpty(operation.StateMessage))
-                        operation.StateMessage = connection.ErrorMessage();
-                    operation.State = success ? ICommand.OperationState.Success : ICommand.OperationState.Failed;
-                }
-            }
-            catch (Exception ex)
-            {
-                LogManager.GetCurrentClassLogger().Error(ex);
-                operation.StateMessage = ex.Message;
-                operation.State = ICommand.OperationState.Failed;
-            }
-        }
-
-        private Iec10X Connection(out string failCause)
-        {
-            failCause = string.Empty;
-            if (_connection != null && _connection.IsSafetyConnected())
-                return _connection;
-
-            var host = _agent.Host?.GetTypedValue(string.Empty);
-            var address = _agent.AddressIEC?.GetTypedValue(0) ?? 0;
-            _connection = IECConnectionService.ConnectToIEC104(address, host, (int)TCPPortType.IEC104, out failCause);
-            if (_connection == null)
-                return null;
-            _connection.SetCancellation(_cancellation.Token);
-            _connection.SetSafetyConnection(true);
-            if (_connection.IsConnected())
-                return _connection;
-
-            if (string.IsNullOrWhiteSpace(failCause))
-                failCause = _connection.ErrorMessage();
-            _connection.Disconnect();
-            _connection = null;
-            return null;
-        }
-
-        private static bool Fail(Operation operation, string message)
-        {
-            operation.StateMessage = message;
-            return false;
         }
     }
 }
