@@ -2500,7 +2500,10 @@ INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
   (13002, 239612),
   (32137, 239612),
   (13002, 239613),
-  (32137, 239613);
+  (32137, 239613),
+  (32141, 200023),
+  (32141, 200488),
+  (32141, 3000029);
 
 INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (1, 3079, 11),

@@ -182,16 +182,16 @@ namespace Melnoro.ViewModel
     {
       get
       {
-        return _templatesIUCommand ?? (_templatesIUCommand = new MelnoroCommand(TemplatesIU, () => Locator.GetInstance<IAccessLevel>().AllowedFunction(FuncAccessUser.EditTemplateIU)));
+        return _templatesIUCommand ?? (_templatesIUCommand = new MelnoroCommand(TemplatesIU, () => Locator.GetInstance<IAccessLevel>().AllowedFunction(FuncAccessUser.ConfTemplatesIU)));
       }
     }
     public ICommand AccessLevelCommand
     {
-      get { return _accessLevelCommand ?? (_accessLevelCommand = new MelnoroCommand(AccessLevel, () => Locator.GetInstance<IAccessLevel>().AllowedFunction(FuncAccessUser.EditUserAccessLevel))); }
+      get { return _accessLevelCommand ?? (_accessLevelCommand = new MelnoroCommand(AccessLevel, () => Locator.GetInstance<IAccessLevel>().AllowedFunction(FuncAccessUser.ConfUsers))); }
     }
     public ICommand JournalAuditCommand
     {
-      get { return _journalAuditCommand ?? (_journalAuditCommand = new MelnoroCommand(JournalAudit, () => Locator.GetInstance<IAccessLevel>().AllowedFunction(FuncAccessUser.WatchEventLogs))); }
+      get { return _journalAuditCommand ?? (_journalAuditCommand = new MelnoroCommand(JournalAudit, () => Locator.GetInstance<IAccessLevel>().AllowedFunction(FuncAccessUser.ConfAudit))); }
     }
     public ICommand LogonCommand
     {
@@ -362,7 +362,7 @@ namespace Melnoro.ViewModel
         return false;
       var objects = StateVM.SelectedObjects;
       var first = objects.FirstOrDefault();
-      return first != null && objects.Count == 1 && first.Definition.Type == ObjectType.MELNORO_SERVER; // выделен сервер
+      return first != null && objects.Count == 1 && first.Definition.Type == ObjectType.Channel; // выделен сервер
     }
 
     private void Logon(bool isUserChange)

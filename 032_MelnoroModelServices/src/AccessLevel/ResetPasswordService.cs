@@ -6,15 +6,12 @@ namespace Melnoro.Model.Services.AccessLevel
     /// </summary>
     public class ResetPasswordService
     {
-        private readonly CryptService cryptService;
-        private readonly XmlService xmlService;
-        private readonly IsolatedStorageService isolatedStorageService;
+        private readonly StorageService storageService;
 
         public ResetPasswordService(CryptService cryptService, XmlService xmlService, IsolatedStorageService isolatedStorageService)
         {
-            this.cryptService = cryptService;
-            this.xmlService = xmlService;
-            this.isolatedStorageService = isolatedStorageService;
+            // Пара ключей хранится так же, как пользователи: XML, зашифрованный, в изолированном хранилище.
+            this.storageService = new StorageService(xmlService, cryptService, isolatedStorageService);
         }
 
         /// <summary>
@@ -23,15 +20,7 @@ namespace Melnoro.Model.Services.AccessLevel
         /// <returns>FALSE - пара не сохранялась</returns>
         public bool Load(string fileName, out RsaKeys keys)
         {
-            var data = isolatedStorageService.ReadFile(fileName);
-            if (data == null)
-            {
-                keys = null;
-                return false;
-            }
-
-            keys = xmlService.Deserialize<RsaKeys>(cryptService.Decrypt(data));
-            return true;
+            return storageService.Load(fileName, out keys);
         }
 
         /// <summary>
@@ -39,7 +28,7 @@ namespace Melnoro.Model.Services.AccessLevel
         /// </summary>
         public void Save(string fileName, RsaKeys keys)
         {
-            isolatedStorageService.WriteFile(cryptService.Encrypt(xmlService.Serialize(keys)), fileName, fileName + ".new");
+            storageService.Save(keys, fileName, fileName + ".new");
         }
     }
 }

@@ -26,21 +26,40 @@ namespace Melnoro.Model.Services.AccessLevel
         /// </summary>
         public bool LoadUsers(string fileName, out IEnumerable<User> users)
         {
-            var data = isolatedStorageService.ReadFile(fileName);
-            if (data == null)
-            {
-                users = new List<User>();
-                return false;
-            }
-
-            users = xmlService.Deserialize<List<User>>(cryptService.Decrypt(data));
-            return true;
+            List<User> list;
+            var loaded = Load(fileName, out list);
+            users = list ?? new List<User>();
+            return loaded;
         }
 
         public void SaveUsers(IEnumerable<User> users, string fileName, string newFileName)
         {
-            var data = xmlService.Serialize(users.ToList());
-            isolatedStorageService.WriteFile(cryptService.Encrypt(data), fileName, newFileName);
+            Save(users.ToList(), fileName, newFileName);
+        }
+
+        /// <summary>
+        /// Читает файл хранилища, расшифровывает и восстанавливает значение из XML.
+        /// Если файла нет, возвращается false.
+        /// </summary>
+        public bool Load<T>(string fileName, out T value) where T : class
+        {
+            var data = isolatedStorageService.ReadFile(fileName);
+            if (data == null)
+            {
+                value = null;
+                return false;
+            }
+
+            value = xmlService.Deserialize<T>(cryptService.Decrypt(data));
+            return true;
+        }
+
+        /// <summary>
+        /// Записывает значение в XML, зашифрованным, в файл хранилища (через newFileName).
+        /// </summary>
+        public void Save<T>(T value, string fileName, string newFileName)
+        {
+            isolatedStorageService.WriteFile(cryptService.Encrypt(xmlService.Serialize(value)), fileName, newFileName);
         }
 
         public string LoadLastLogonUsername(string fileName)

@@ -990,7 +990,7 @@ namespace Melnoro.ViewModel.PageViewModels
 		/// <returns>TRUE - Можно настроить систему</returns>
 		private bool CanUpdateSystemSettings()
 		{
-			return Service.GetInstance<IAccessLevel>().AllowedFunction(FuncAccessUser.Edit) && SelectedController.OnQNX() && SelectedController.IsCurrentState(KP_States.KP_NoInit);
+			return Service.GetInstance<IAccessLevel>().AllowedFunction(FuncAccessUser.WriteController) && SelectedController.OnQNX() && SelectedController.IsCurrentState(KP_States.KP_NoInit);
 		}
 
 		/// <summary>
@@ -1093,7 +1093,7 @@ namespace Melnoro.ViewModel.PageViewModels
 		/// </returns>
 		private bool CanReadConfig()
 		{
-			return Service.GetInstance<IAccessLevel>().AllowedFunction(FuncAccessUser.Lock);
+			return Service.GetInstance<IAccessLevel>().AllowedFunction(FuncAccessUser.ReadController);
 		}
 
 		/// <summary>
@@ -1222,7 +1222,7 @@ namespace Melnoro.ViewModel.PageViewModels
 		/// <returns>TRUE - Возможно записать выбранную конфигурацию</returns>
 		private bool CanWriteSelected()
 		{
-			return Service.GetInstance<IAccessLevel>().AllowedFunction(FuncAccessUser.Edit);
+			return Service.GetInstance<IAccessLevel>().AllowedFunction(FuncAccessUser.WriteController);
 		}
 
 		/// <summary>
@@ -1365,7 +1365,7 @@ namespace Melnoro.ViewModel.PageViewModels
 		/// <returns>TRUE - Возможно записать конфигурацию</returns>
 		private bool CanWriteConfig()
 		{
-			return Service.GetInstance<IAccessLevel>().AllowedFunction(FuncAccessUser.Edit);
+			return Service.GetInstance<IAccessLevel>().AllowedFunction(FuncAccessUser.WriteController);
 		}
 
 		private List<ElementFromSelectList> GetWriteConfigurationSelectors(AgentController agent)

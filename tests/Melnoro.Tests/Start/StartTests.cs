@@ -115,7 +115,7 @@ namespace Melnoro.Tests.Start
         /// titles read its version): Mono takes the assembly run in the domain as its entry assembly,
         /// and App's Main, which shows WPF windows, does not run here.
         /// </summary>
-        static void EnterMelnoroExe()
+        internal static void EnterMelnoroExe()
         {
             if (System.Reflection.Assembly.GetEntryAssembly() != null)
                 return;
@@ -128,7 +128,7 @@ namespace Melnoro.Tests.Start
         /// The address space the start finds: a channel with a controller, made from the template
         /// library over the shipped dictionary and stored where the configurator keeps it.
         /// </summary>
-        static void MakeAddressSpace(ShippedDictionary shipped)
+        internal static void MakeAddressSpace(ShippedDictionary shipped)
         {
             var dictionary = new DictionaryMelnoro { ConnectionString = shipped.ConnectionString };
             dictionary.Load();

@@ -130,18 +130,18 @@ namespace Melnoro.Tests.ViewModels
 
         /// <summary>
         /// Adding a controller under the direct channel (CommandViewModel.AddController): the shipped
-        /// dictionary offers only the controller's agent there, which the right logic never offers as a new
-        /// node, so the dialog opens grouped by kind of device and says there is nothing to add.
+        /// dictionary offers the controllers' agents there (tagged to be created from the list), grouped
+        /// by kind of device as the maker's devices, the first by name picked.
         /// </summary>
         [Fact]
-        public void AddControllerDialogWithNothingOfferedIsEmpty()
+        public void AddControllerDialogOffersTheChannelsControllers()
         {
             var dialog = new AddObjectViewModel(TypeDevicesToBeAdded.Controller, _workspace.DirectChannel().Object);
 
-            Assert.True(dialog.IsEmpty);
+            Assert.False(dialog.IsEmpty);
             Assert.Equal(GroupsOnProperties.FilteredGroupProperty, dialog.GroupedBy);
-            Assert.Empty(dialog.ObjectsNames);
-            Assert.Null(dialog.SelectedObject);
+            Assert.Equal(new[] { GroupsOnProperties.DefStringDeviceValnevia }, dialog.ObjectsNames);
+            Assert.Equal("КПР-01М", dialog.SelectedObject.Name);
         }
 
         /// <summary>An archive as the controller keeps it: the 54-byte head, then one 80-byte slot a record.</summary>

@@ -454,7 +454,7 @@ namespace Melnoro.ViewModel
                 #endregion
 
                 // The storage is closed only for users with the ChangeAddressSpace right.
-                if (ServiceLocator.Current.GetInstance<IAccessLevel>().AllowedFunction(FuncAccessUser.ChangeAddressSpace))
+                if (ServiceLocator.Current.GetInstance<IAccessLevel>().AllowedFunction(FuncAccessUser.ConfSpaceChange))
                     ViewModelLocator.Instance.IoC.GetInstance<IAddressSpaceStorage>().Close();
                 ((CommandManager)ViewModelLocator.Instance.IoC.GetInstance<ICommandManager>()).Dispose();
                 LastType.Save(Path.Combine(ViewModelLocator.GetPublicAppDataPath(), Melnoro.Properties.Settings.Default.LastTypesFileName));
