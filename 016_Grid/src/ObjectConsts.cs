@@ -689,6 +689,10 @@ namespace Grid
         MelnoroDirectConnect = 200017,
         MelnoroOpc3Connect = 200018,
         MelnoroOpc5Connect = 200472,
+        /// <summary>
+        /// The IEC 60870-5 channel of the shipped dictionary: controllers with an IEC agent, exchanged with directly as on MelnoroDirectConnect.
+        /// </summary>
+        MelnoroIecConnect = 239850,
 
         /// <summary>
         /// Модуль GSM

@@ -1,4 +1,5 @@
-// Stand-in for a telemechanics controller (KP): what the controller keeps: its parameters by IOA, its clock, its
+// Stand-in for a telemechanics controller (KP): what the controller keeps: its parameters by IOA, its clock (read as
+// parameter 1305, set by clock sync or '/TM/melnoro -set_time'), its
 // files by number, the TU states, the last authorisation, its network interfaces (MAC, address) and routes, all set
 // from what it is sent.
 using System;
@@ -50,8 +51,17 @@ namespace Controller
             lock (_lock) _parameters[ioa] = value;
         }
 
+        /// <summary>The controller's clock parameter: read, it answers with the clock's time (Unix seconds, time-tagged).</summary>
+        public const int ClockIoa = 1305;
+
         public ParamVariant Get(int ioa)
         {
+            if (ioa == ClockIoa)
+            {
+                var clock = new ParamVariant();
+                clock.SetValue((uint)(Now.ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds);
+                return clock;
+            }
             lock (_lock) return _parameters.TryGetValue(ioa, out var v) ? v : null;
         }
 
@@ -137,6 +147,15 @@ namespace Controller
                         }
                     return net.ToString();
                 case "/TM/melnoro":
+                    // -set_time yyyyMMddTHHmmss+zz:zz sets the clock
+                    if (arg.StartsWith("-set_time "))
+                    {
+                        DateTimeOffset time;
+                        if (!DateTimeOffset.TryParseExact(arg.Substring(10).Trim(), "yyyyMMdd'T'HHmmsszzz", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out time))
+                            return "melnoro: bad time\n";
+                        SetClock(time.LocalDateTime);
+                        return string.Empty;
+                    }
                     // the controller's description (INI, section [Main]), kept as melnoro.ini in its file system
                     var description = Path.Combine(Directory, "melnoro.ini");
                     return File.Exists(description) ? File.ReadAllText(description) : "melnoro: no description\n";

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -9,7 +10,16 @@ using GalaSoft.MvvmLight.Ioc;
 using Grid;
 using Grid.Commands;
 using Melnoro.CfgFiles.Common.Wrappers.MelnoroProject;
+using Melnoro.IKPBasis.IEC60870;
+using Melnoro.IKPBasis.KP;
+using Melnoro.Model.KP;
+using Melnoro.Model.KP.Objects;
+using Melnoro.Model.KP.Objects.Properties;
+using Melnoro.Model.Services;
 using Melnoro.Model.Services.Commands;
+using Melnoro.Model.Services.ConfigurationController;
+using Melnoro.Model.Services.IEC60870;
+using lib60870;
 using Xunit;
 using KpModel = Melnoro.Tests.CfgFiles.QnxLinuxCfgTests.Model;
 
@@ -44,17 +54,34 @@ namespace Melnoro.Tests.Services
             public readonly CommandManager Manager;
             public readonly IObjectBase Agent;
 
-            public Pipeline(int ftpPort, int telnetPort)
+            public readonly AgentController AgentModel;
+
+            /// <summary> An MP-04 (QNX) on the direct channel, or with iecPort a KPR-01M (Linux) on the IEC channel whose agent connects there. </summary>
+            public Pipeline(int ftpPort, int telnetPort, int iecPort = 0)
             {
                 var settings = new ConfigurationProject { AppConfig_Protocol_FTP_PortNumber = ftpPort, AppConfig_Protocol_Telnet_PortNumber = telnetPort, AppConfig_Protocol_TCP_Timeout_MS = 3000 };
                 SimpleIoc.Default.Register(() => settings);
-                SimpleIoc.Default.Register<ICommandManager>(() => new CommandManager(SimpleIoc.Default.GetInstance<IAddressSpace>(), Model.Workspace));
+                var manager = new CommandManager(SimpleIoc.Default.GetInstance<IAddressSpace>(), Model.Workspace);
+                SimpleIoc.Default.Register<ICommandManager>(() => manager);
+                SimpleIoc.Default.Register<ICommandManagerTimeout>(() => manager);
                 Manager = (CommandManager)ServiceLocator.Current.GetInstance<ICommandManager>();
                 // the executors, registered as ViewModelLocator registers them before the view models
                 typeof(Melnoro.ViewModel.ViewModelLocator).GetMethod("RegisterCommandExecutors", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-                var agent = Model.AddMp04().Agent;
-                agent.Host = "127.0.0.1";
-                Agent = agent.Object;
+                if (iecPort == 0)
+                {
+                    AgentModel = Model.AddMp04().Agent;
+                    AgentModel.Host = "127.0.0.1";
+                }
+                else
+                {
+                    var iecChannel = Space.AddObject(Model.Root, (int)ObjectConsts.MelnoroIecConnect);
+                    var iec = (AgentControllerIEC)Model.AddController(ObjectConsts.MelnoroControllerKPR01M, iecChannel).Agent;
+                    iec.HostParam.Set("127.0.0.1");
+                    iec.ConnectionType = KP_EthernetConnectionType.IEC101_104;
+                    iec.TCPIPPortParam.Set(iecPort);
+                    AgentModel = iec;
+                }
+                Agent = AgentModel.Object;
             }
 
             public IAddressSpace Space => ServiceLocator.Current.GetInstance<IAddressSpace>();
@@ -68,6 +95,16 @@ namespace Melnoro.Tests.Services
                 Assert.True(done.Wait(30000), command.CommandData.Definition.Name + " did not complete");
                 Manager.CommandCompleted -= handler;
                 return command;
+            }
+
+            /// <summary> Runs a service to its end, as its progress window does. </summary>
+            public T Run<T>(T service) where T : ServiceBase
+            {
+                var done = new ManualResetEventSlim();
+                service.Completed += (s, e) => done.Set();
+                service.Run();
+                Assert.True(done.Wait(30000), service.GetType().Name + " did not complete");
+                return service;
             }
 
             public void Dispose()
@@ -122,6 +159,86 @@ namespace Melnoro.Tests.Services
                 var cmd = p.Run(CommandFactory.CreateCommandLineCommand(p.Space, p.Agent, true, false, "echo x"));
                 Assert.Equal(CommandResult.Failed, cmd.Result);
                 Assert.Equal(string.Empty, cmd.ResultData.Get(PropertyType.CMD_STR_STDOUT, string.Empty));
+            }
+        }
+
+        /// <summary>
+        /// A Linux controller (KPR-01M) on the IEC channel: a parameter written through the pipeline (DirectChannelIEC),
+        /// read back with others by ParametersReader, a TU sent through the pipeline and one by TUWriter, all landing in
+        /// the controller (the stand-in's IEC 60870-5-104 server).
+        /// </summary>
+        [Fact]
+        public void ParametersAndTuGoThroughTheIecChannelOfALinuxController()
+        {
+            int iec = _controller.StartIec104(0, 1, null);
+            var kept = new ParamVariant();
+            kept.SetValue(0xDEADBEEFu);
+            _controller.State.Set(501, kept);
+            using (var p = new Pipeline(0, 0, iec))
+            {
+                var write = p.Run(CommandFactory.CreateWriteParameterCommand(p.Space, p.Agent, 500, 12.5f));
+                Assert.Equal(CommandResult.Successed, write.Result);
+                Assert.Equal(12.5f, _controller.State.Get(500).Value);
+
+                var reader = p.Run(new ParametersReader(new uint[] { 500, 501 }, p.AgentModel, ServiceLocator.Current, 1, KP_HotReserveType.MainController));
+                Assert.True(reader.Succeded, reader.ErrorMessage);
+                Assert.Null(reader.ErrMsgs);
+                Assert.Equal(12.5f, reader.ReadResult[500]);
+                Assert.Equal(0xDEADBEEFu, reader.ReadResult[501]);
+
+                var tu = p.Run(CommandFactory.CreateSendCommandTUCommand(p.Space, p.Agent, 10950, true, false));
+                Assert.Equal(CommandResult.Successed, tu.Result);
+                Assert.True(_controller.State.Get(10950).ToBool());
+
+                var writer = p.Run(new TUWriter(p.AgentModel, 10951, true, ServiceLocator.Current, 1));
+                Assert.True(writer.Succeded, writer.ErrorMessage);
+                Assert.True(_controller.State.Get(10951).ToBool());
+            }
+        }
+
+        /// <summary>
+        /// A parameter the controller does not have: ParametersReader still completes (it gathers what it can) but names
+        /// the failure and keeps no value for it.
+        /// </summary>
+        [Fact]
+        public void AParameterTheLinuxControllerLacksIsReportedAndLeftOut()
+        {
+            int iec = _controller.StartIec104(0, 1, null);
+            using (var p = new Pipeline(0, 0, iec))
+            {
+                var reader = p.Run(new ParametersReader(new uint[] { 777 }, p.AgentModel, ServiceLocator.Current, 1, KP_HotReserveType.MainController));
+                Assert.Single(reader.ErrMsgs);
+                Assert.Null(reader.ReadResult[777]);
+            }
+        }
+
+        /// <summary>
+        /// The controller's time: a Linux controller's is set over IEC (as the time page's "set" does) and read back as
+        /// parameter 1305 (as its "read" does); a QNX controller's is set by the command line the service page sends.
+        /// </summary>
+        [Fact]
+        public void ControllerTimeIsSetAndReadOverIecAndSetOnQnx()
+        {
+            var time = DateTime.Now.AddDays(3).AddHours(5);
+            int iec = _controller.StartIec104(0, 1, null);
+            using (var p = new Pipeline(0, 0, iec))
+            {
+                var agent = (AgentControllerIEC)p.AgentModel;
+                Assert.True(IECConnectionService.WriteTime(agent, KP_HotReserveType.MainController, time));
+                Assert.True(IECConnectionService.ReadParameters(agent, KP_HotReserveType.MainController,
+                    new Dictionary<int, TypeSurvey> { { 1305, TypeSurvey.TYPEPARAM_Time } }, out var values, out var error), error);
+                var read = Assert.IsType<ParamVariantWithDateTime>(values[1305]);
+                Assert.InRange((read.Timestamp - time).TotalSeconds, -1, 10);
+            }
+
+            int ftp = _controller.StartFtp(0, "root", "1");
+            int telnet = _controller.StartTelnet(0, "root", "1", false);
+            time = new DateTime(2031, 5, 6, 7, 8, 9);
+            using (var p = new Pipeline(ftp, telnet))
+            {
+                var set = p.Run(CommandFactory.CreateCommandLineCommand(p.Space, p.Agent, false, false, string.Format(CommandFactory.SetTimeCommandLineTemplate, time)));
+                Assert.Equal(CommandResult.Successed, set.Result);
+                Assert.InRange((_controller.State.Now - time).TotalSeconds, -1, 10);
             }
         }
     }

@@ -23,6 +23,7 @@ namespace Melnoro.Model.Services.Commands.Channel
             switch ((ObjectConsts)channel.Definition.ID)
             {
                 case ObjectConsts.MelnoroDirectConnect:
+                case ObjectConsts.MelnoroIecConnect:
                     {
                         // Old IEC agents take priority and get their own channel with the plugin
                         // dictionary.

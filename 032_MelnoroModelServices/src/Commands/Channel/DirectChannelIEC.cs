@@ -92,7 +92,7 @@ namespace Melnoro.Model.Services.Commands.Channel
         {
             return Start(operationStateHandler, hotReserveType, (connection, operation) =>
             {
-                var parameter = value as lib60870.ParamVariant;
+                var parameter = ToParamVariant(value);
                 if (parameter == null)
                     return Fail(operation, string.Format("Значение параметра {0} не задано", parameterAddress));
                 return connection.WriteParam((int)parameterAddress, parameter);
@@ -106,7 +106,9 @@ namespace Melnoro.Model.Services.Commands.Channel
                 var value = new lib60870.ParamVariant();
                 if (!connection.ReadParam((int)parameterAddress, ref value))
                     return false;
-                operation.ResultData = value;
+                // The value read is handed on as a plain value (not the ParamVariant), so the
+                // executor can serialize it into the command.
+                operation.ResultData = value.Value;
                 return true;
             });
         }
@@ -226,6 +228,32 @@ namespace Melnoro.Model.Services.Commands.Channel
         {
             operation.StateMessage = message;
             return false;
+        }
+
+        /// <summary>
+        /// The write command carries the value as it was deserialized: a ParamVariant goes as it is,
+        /// a plain value is put into one of the type it has.
+        /// </summary>
+        protected static lib60870.ParamVariant ToParamVariant(object value)
+        {
+            if (value is lib60870.ParamVariant parameter)
+                return parameter;
+            var result = new lib60870.ParamVariant();
+            switch (value)
+            {
+                case bool v: result.SetValue(v); break;
+                case byte v: result.SetValue(v); break;
+                case short v: result.SetValue(v); break;
+                case ushort v: result.SetValue(v); break;
+                case int v: result.SetValue(v); break;
+                case uint v: result.SetValue(v); break;
+                case float v: result.SetValue(v); break;
+                case double v: result.SetValue(v); break;
+                case string v: result.SetValue(v); break;
+                case byte[] v: result.SetValue(v); break;
+                default: return null;
+            }
+            return result;
         }
     }
 }

@@ -90,31 +90,5 @@ namespace Melnoro.Model.Services.Commands.Channel
                 return string.Format("'{0}' ({1})", definition.Name, parameterAddress);
             return parameterAddress.ToString();
         }
-
-        /// <summary>
-        /// The write command carries the value as it was deserialized: a ParamVariant goes as it is,
-        /// a plain value is put into one of the type it has.
-        /// </summary>
-        private static lib60870.ParamVariant ToParamVariant(object value)
-        {
-            if (value is lib60870.ParamVariant parameter)
-                return parameter;
-            var result = new lib60870.ParamVariant();
-            switch (value)
-            {
-                case bool v: result.SetValue(v); break;
-                case byte v: result.SetValue(v); break;
-                case short v: result.SetValue(v); break;
-                case ushort v: result.SetValue(v); break;
-                case int v: result.SetValue(v); break;
-                case uint v: result.SetValue(v); break;
-                case float v: result.SetValue(v); break;
-                case double v: result.SetValue(v); break;
-                case string v: result.SetValue(v); break;
-                case byte[] v: result.SetValue(v); break;
-                default: return null;
-            }
-            return result;
-        }
     }
 }
