@@ -2475,7 +2475,12 @@ INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [I
   (700038, 'Команда ТУ', 16, 0, 'Команда ТУ', NULL, 'Команда ТУ', NULL, NULL, NULL, NULL),
   (700002, 'Состояние команды', 17, 0, 'Состояние команды', NULL, 'Состояние команды', NULL, NULL, NULL, NULL),
   (700019, 'Данные', 17, 0, 'Данные', NULL, 'Данные', NULL, NULL, NULL, NULL),
-  (700028, 'Результат командной строки', 17, 0, 'Результат командной строки', NULL, 'Результат командной строки', NULL, NULL, NULL, NULL);
+  (700028, 'Результат командной строки', 17, 0, 'Результат командной строки', NULL, 'Результат командной строки', NULL, NULL, NULL, NULL),
+  (3000119, 'Пользовательская группа ИУ', 8, 0, 'Пользовательская группа ИУ', NULL, 'Группа пользовательских шаблонов ИУ (TemplateDeviceViewModel)', NULL, NULL, NULL, NULL),
+  (3000120, 'Группа ИУ', 8, 0, 'Группа ИУ', NULL, 'Группа шаблонов ИУ, создаваемая в редакторе шаблонов ИУ (TemplateDeviceViewModel.AddGroup)', NULL, NULL, NULL, NULL),
+  (3000078, 'Опрос ОТМ', 5, 0, 'Опрос ОТМ', NULL, 'Задержки опроса каналов устройства ИУ (DeviceXml.LoadPropertiesFromDeviceNodeOpc)', NULL, NULL, NULL, NULL),
+  (3000079, 'Опрос группы', 5, 0, 'Опрос группы', NULL, 'Период опроса группы измерений устройства ИУ (DeviceXml.LoadPropertiesFromDeviceNodeOpc)', NULL, NULL, NULL, NULL),
+  (3000080, 'Опрос группы АСУТП', 5, 0, 'Опрос группы АСУТП', NULL, 'Интервалы опроса групп АСУТП устройства ИУ (DeviceXml.LoadPropertiesFromDeviceNodeOpc)', NULL, NULL, NULL, NULL);
 
 -- The controller's link to its control centre, which the OPC import reads (TransportLevel, GRP_Server) and the centre.
 INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [ImageFile], [Description], [DicObject], [ParentDicObject], [ObjectNumberOPC], [SortGroup]) VALUES
@@ -2503,7 +2508,10 @@ INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
   (32137, 239613),
   (32141, 200023),
   (32141, 200488),
-  (32141, 3000029);
+  (32141, 3000029),
+  (32144, 3000033),
+  (32233, 3000119),
+  (32233, 3000120);
 
 INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (1, 3079, 11),
@@ -2911,6 +2919,13 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (1053, 700029, 700002, 0, 1, NULL, 0, 0, 0),
   (1054, 700035, 700002, 0, 1, NULL, 0, 0, 0),
   (1055, 700036, 700002, 0, 1, NULL, 0, 0, 0),
-  (1056, 700038, 700002, 0, 1, NULL, 0, 0, 0);
+  (1056, 700038, 700002, 0, 1, NULL, 0, 0, 0),
+  (1460, 200032, 3000119, 0, 1024, '1..1024', 0, 0, 0),
+  (1461, 200032, 3000120, 0, 1024, '1..1024', 0, 0, 0),
+  (1462, 3000119, 3000033, 0, 1024, '1..1024', 0, 0, 0),
+  (1463, 3000120, 3000033, 0, 1024, '1..1024', 0, 0, 0),
+  (1464, 3000033, 3000078, 0, 1, NULL, 0, 0, 0),
+  (1465, 3000033, 3000079, 0, 1, NULL, 0, 0, 0),
+  (1466, 3000033, 3000080, 0, 1, NULL, 0, 0, 0);
 
 -- no property tags

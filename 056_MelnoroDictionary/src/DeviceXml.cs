@@ -39,7 +39,7 @@ namespace Melnoro.Dictionary
         public void UpdateXmlDevice(string newFilename, IObjectBase device)
         {
             // The old path is taken before the move, so it must be read from the device while
-            // coFileName still holds the previous short name.
+            // FileName still holds the previous short name.
             var filename = ExtensionMain.GetFilename(device);
             var newFilenameWithFolder = ExtensionMain.GetFilename(newFilename);
             if (!ExtensionMain.IsTemplateDevice(newFilenameWithFolder))
@@ -61,11 +61,11 @@ namespace Melnoro.Dictionary
             if (filename != newFilenameWithFolder)
             {
                 // File.Move throws if the target already exists or the source is missing; in that
-                // case coFileName keeps its old value because the Set below is skipped.
+                // case FileName keeps its old value because the Set below is skipped.
                 System.IO.File.Move(filename, newFilenameWithFolder);
                 // Stores the short name (with any "*" prefix), not the full path, so later
                 // GetFilename calls rebuild the folder from the prefix.
-                device.Set(PropertyType.coFileName, newFilename);
+                device.Set(PropertyType.FileName, newFilename);
             }
 
             // наполниям из UI заполняем xml
@@ -80,11 +80,11 @@ namespace Melnoro.Dictionary
                 xObject.SetAttributeValue("Description", device.Name);
                 // The full name joins short and long names with "#@#", e.g. "Dev1" and "Meter X"
                 // give "Dev1#@#Meter X".
-                SetProperty(xProperties, 2641, ExtensionMain.GetFullNameDevice(device.Name, device.Get(PropertyType.coMelnoroFullTemplateName, string.Empty)));
+                SetProperty(xProperties, 2641, ExtensionMain.GetFullNameDevice(device.Name, device.Get(PropertyType.Description, string.Empty).GetLongNameDevice()));
 
                 // Upper-cased before the extension is added, so "abc" is written as "ABC.csv"; an
                 // empty template leaves the existing value.
-                var templateFile = device.Get(PropertyType.coTemplateCsv, string.Empty).ToUpper();
+                var templateFile = device.Get(PropertyType.TemplateCsv, string.Empty).ToUpper();
                 if (!string.IsNullOrWhiteSpace(templateFile))
                 {
                     SetProperty(xProperties, 6010, templateFile + ".csv");
@@ -290,7 +290,7 @@ namespace Melnoro.Dictionary
             var childrenUserIdEnums = opcDevice.Children.Select(o => System.Convert.ToInt32(o.Definition.UserID));
 
             // выставляем флаги возможностей устройства
-            var capabilities = device.Get(PropertyType.coMelnoro_IU_Capabilities, default(IU_Capabilities));
+            var capabilities = device.Get(PropertyType.Capabilities, default(IU_Capabilities));
             // Flags are OR-ed onto the stored value, so capabilities set elsewhere are kept and
             // none are ever cleared here.
             capabilities |= IU_Capabilities.IU_Supports_OPC_Configuration;
@@ -316,7 +316,7 @@ namespace Melnoro.Dictionary
                 capabilities |= IU_Capabilities.IU_Supports_TimeTransformations;
             }
 
-            device.Set(PropertyType.coMelnoro_IU_Capabilities, capabilities);
+            device.Set(PropertyType.Capabilities, capabilities);
 
             device.Set(PropertyType.coIUSecondsValueFilter,
                 opcDevice.Get(OPCBase.PropertyType.prImpulses, 0));

@@ -222,7 +222,7 @@ namespace Melnoro.Dictionary
         /// <param name="templateCsv">CEE-строчка имени шаблона</param>
         public static bool IsFieldTemplateCsvMatch(IObjectBase device, string templateCsv)
         {
-            return templateCsv == device.Get(PropertyType.coTemplateCsv, string.Empty);
+            return templateCsv == device.Get(PropertyType.TemplateCsv, string.Empty);
         }
 
         /// <summary>
@@ -230,7 +230,7 @@ namespace Melnoro.Dictionary
         /// </summary>
         public static bool IsUserFileName(this IObjectBase device)
         {
-            return IsUserFileName(device.Get(PropertyType.coFileName, string.Empty));
+            return IsUserFileName(device.Get(PropertyType.FileName, string.Empty));
         }
 
         /// <summary>
@@ -247,7 +247,7 @@ namespace Melnoro.Dictionary
         /// </summary>
         public static string GetFileNameWithoutPath(this IObjectBase device)
         {
-            return GetFileNameWithoutPath(device.Get(PropertyType.coFileName, string.Empty));
+            return GetFileNameWithoutPath(device.Get(PropertyType.FileName, string.Empty));
         }
 
         /// <summary>
@@ -290,7 +290,7 @@ namespace Melnoro.Dictionary
         /// </summary>
         public static string GetFilename(this IObjectBase device)
         {
-            return GetFilename(device.Get(PropertyType.coFileName, string.Empty));
+            return GetFilename(device.Get(PropertyType.FileName, string.Empty));
         }
 
         /// <summary>

@@ -263,7 +263,7 @@ namespace Melnoro.ViewModel.DialogViewModels
         {
             get
             {
-                var text = _selectedDevice?.Get<string>(PropertyType.File37_LongNameObject, string.Empty);
+                var text = _selectedDevice?.Get<string>(PropertyType.Description, string.Empty);
                 if (!string.IsNullOrWhiteSpace(text))
                     text = text.GetLongNameDevice();
 
@@ -281,7 +281,7 @@ namespace Melnoro.ViewModel.DialogViewModels
                 {
                     // The long name is stored combined with the short device name, and the getter
                     // splits it back out with GetLongNameDevice.
-                    _selectedDevice.Set(PropertyType.File37_LongNameObject, TemplateDeviceName.GetFullNameDevice(value));
+                    _selectedDevice.Set(PropertyType.Description, TemplateDeviceName.GetFullNameDevice(value));
 
                     SelectedItem?.StartChanges();
 
@@ -296,7 +296,7 @@ namespace Melnoro.ViewModel.DialogViewModels
             get
             {
                 // The CSV label is always shown in upper case, whatever case was stored.
-                var obj = _selectedDevice?.Get<string>(PropertyType.File37_NameCsv, string.Empty).ToUpper() ?? string.Empty;
+                var obj = _selectedDevice?.Get<string>(PropertyType.TemplateCsv, string.Empty).ToUpper() ?? string.Empty;
 
                 return obj;
             }
@@ -310,7 +310,7 @@ namespace Melnoro.ViewModel.DialogViewModels
 
                 if (IsUserDeviceXml())
                 {
-                    _selectedDevice.Set(PropertyType.File37_NameCsv, value);
+                    _selectedDevice.Set(PropertyType.TemplateCsv, value);
 
                     SelectedItem?.StartChanges();
 
@@ -732,7 +732,7 @@ namespace Melnoro.ViewModel.DialogViewModels
 
         private IPropertyBase FilenameProp()
         {
-            return _selectedDevice?[PropertyType.File37_NameObject];
+            return _selectedDevice?[PropertyType.FileName];
         }
 
         private void RaiseSelectDevice()

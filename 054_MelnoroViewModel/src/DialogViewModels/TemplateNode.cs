@@ -287,7 +287,7 @@ namespace Melnoro.ViewModel.DialogViewModels
 		/// <summary>
 		/// Шаблон пользователя: примечание начинается с «*»
 		/// </summary>
-		internal static bool IsUserObject(IObjectBase device) => device != null && device.Get(PropertyType.Note, string.Empty).StartsWith("*");
+		internal static bool IsUserObject(IObjectBase device) => device != null && device.Get(PropertyType.FileName, string.Empty).StartsWith("*");
 
 		/// <summary>
 		/// Работа с шаблонами группы

@@ -161,5 +161,53 @@ namespace Melnoro.Tests.ViewModels
             Assert.False(Directory.Exists(cache));
             Assert.False(Directory.Exists(folder));
         }
+
+        /// <summary>
+        /// The IU template editor (Main tab): a new group, a user template added from its file (copied to the
+        /// user's template folder and loaded), shown with the names the loader gave it; the long name and the CSV
+        /// template edited in the dialog are written back into the template's file by Update.
+        /// </summary>
+        [Fact]
+        public void UserTemplateIsAddedShownAndItsEditedNamesWrittenToItsFile()
+        {
+            var source = Path.Combine(_shipped.Folder, "Счётчик.lib.xml");
+            File.WriteAllText(source, "<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n<OPCBranchData>\r\n" +
+                "      <Object Name=\"SET4TM\" DicParentID=\"1\" DicUserID=\"1\" Description=\"СЭТ-4ТМ#@#Счётчик СЭТ-4ТМ.03 (Завод Электро)\">\r\n" +
+                "        <Property DicID=\"6010\" Value=\"SET4TM.csv\" />\r\n" +
+                "        <Property DicID=\"2641\" Value=\"Счётчик\" />\r\n" +
+                "      </Object>\r\n</OPCBranchData>\r\n", new UTF8Encoding(true));
+            var copied = Path.Combine(Melnoro.Dictionary.ExtensionMain.UserXmlFolder(), "Счётчик.lib.xml");
+            var groups = Path.Combine(Melnoro.Dictionary.ExtensionMain.UserXmlFolder(), "base");
+            Assert.False(File.Exists(copied));
+            _pickedFile = source;
+            TemplateDeviceViewModel editor = null;
+            _windows = msg =>
+            {
+                editor = (TemplateDeviceViewModel)msg.DataContext;
+                editor.AddGroupCommand.Execute(null);
+                Assert.Equal("Новая группа", editor.GroupName);
+                editor.AddDeviceCommand.Execute(null);
+                Assert.Equal(new[] { "СЭТ-4ТМ", "Счётчик СЭТ-4ТМ.03 (Завод Электро)", "SET4TM", "Счётчик" },
+                    new[] { editor.TemplateDeviceName, editor.TemplateDeviceLongName, editor.TemplateDeviceCsv, editor.TemplateFileName });
+                editor.TemplateDeviceLongName = "Счётчик СЭТ-4ТМ.03М";
+                editor.TemplateDeviceCsv = "SET4TM3";
+                editor.UpdateCommand.Execute(null);
+                return MessageBoxResult.OK;
+            };
+            try
+            {
+                Assert.True(SimpleIoc.Default.GetInstance<CommandViewModel>().TemplatesIUCommand.CanExecute(null));
+                SimpleIoc.Default.GetInstance<CommandViewModel>().TemplatesIUCommand.Execute(null);
+                var written = System.Xml.Linq.XDocument.Load(copied).Root.Element("Object").Elements("Property").ToDictionary(p => (int)p.Attribute("DicID"), p => (string)p.Attribute("Value"));
+                Assert.Equal("SET4TM3.csv", written[6010]);
+                Assert.Equal("СЭТ-4ТМ#@#Счётчик СЭТ-4ТМ.03М", written[2641]);
+                Assert.False(editor.HasAnyChanges);
+            }
+            finally
+            {
+                File.Delete(copied);
+                if (Directory.Exists(groups)) Directory.Delete(groups, true);
+            }
+        }
     }
 }
