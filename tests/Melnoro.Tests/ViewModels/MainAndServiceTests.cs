@@ -209,5 +209,85 @@ namespace Melnoro.Tests.ViewModels
                 if (Directory.Exists(groups)) Directory.Delete(groups, true);
             }
         }
+
+        /// <summary>
+        /// Saving and loading the address space (Main tab): "save as" writes it to the file picked and makes that
+        /// file the first recent one; a change saved after that goes to the configurator's own file; reopening
+        /// the recent file loads it back (the change is gone).
+        /// </summary>
+        [Fact]
+        public void AddressSpaceIsSavedAsAFileAndReopenedFromTheRecentList()
+        {
+            const string recentKey = @"SOFTWARE\VALNEVIA\Melnoro\Temp";
+            var recent = Enumerable.Range(1, 5).Select(i => Microsoft.Win32.Registry.CurrentUser.OpenSubKey(recentKey)?.GetValue("RecentAddressSpace" + i)).ToArray();
+            try
+            {
+                _pickedFile = Path.Combine(_shipped.Folder, "north.xml");
+                Assert.True(ServiceVM.SaveAddressSpaceAsCommand.CanExecute(null));
+                ServiceVM.SaveAddressSpaceAsCommand.Execute(null);
+                Assert.Contains("КП Северная", File.ReadAllText(_pickedFile));
+                Assert.Equal(_pickedFile, Main.RecentFilePath1);
+
+                Workspace.Controllers().Single().Name = "КП Южная";
+                ServiceVM.SaveAddressSpaceCommand.Execute(null);
+                Assert.Contains("КП Южная", File.ReadAllText(ViewModelLocator.GetAddressSpaceXmlPath()));
+
+                Main.Load1RecentAddressSpaceCommand.Execute(null);
+                Assert.Equal("КП Северная", SimpleIoc.Default.GetInstance<Workspace>().Controllers().Single().Name);
+                Assert.Equal("КП Северная", Main.Channels.Single(c => c.Name.StartsWith("Канал Север")).Controllers.Single().ControllerAgent.Physical.Name);
+            }
+            finally
+            {
+                using (var key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(recentKey))
+                    for (var i = 0; i < recent.Length; i++)
+                        if (recent[i] == null) key.DeleteValue("RecentAddressSpace" + (i + 1), false);
+                        else key.SetValue("RecentAddressSpace" + (i + 1), recent[i]);
+            }
+        }
+
+        /// <summary>
+        /// The configurator's options (RecordConfigurationCommand): what is set in the dialog goes to the
+        /// project file when the dialog is closed with OK, not when it is cancelled.
+        /// </summary>
+        [Fact]
+        public void OptionsSetInTheDialogAreWrittenToTheProjectFileOnOk()
+        {
+            var path = Melnoro.CfgFiles.Common.Extensions.PathConfigProject;
+            // The settings of all ConfigurationProject objects are one (static) table, so the file is read itself.
+            Func<string, string> Saved = name => System.Xml.Linq.XDocument.Parse(File.ReadAllText(path)).Root.Elements("setting").Single(e => (string)e.Attribute("name") == name).Attribute("value").Value;
+            var before = File.Exists(path) ? File.ReadAllBytes(path) : null;
+            // The folder the installation makes (%PUBLIC%\Documents\Valnevia\Melnoro).
+            var folder = Path.GetDirectoryName(Path.GetFullPath(path.Replace('\\', Path.DirectorySeparatorChar)));
+            var made = !Directory.Exists(folder);
+            Directory.CreateDirectory(folder);
+            try
+            {
+                _windows = msg =>
+                {
+                    var options = (Melnoro.ViewModel.DialogViewModels.ConfiguratorConfiguration.ConfigWritingViewModel)msg.DataContext;
+                    options.Protocol_FTP_PortNumber = 2121;
+                    options.Protocol_TCP_Timeout_S = 7;
+                    return MessageBoxResult.OK;
+                };
+                Assert.True(ServiceVM.RecordConfigurationCommand.CanExecute(null));
+                ServiceVM.RecordConfigurationCommand.Execute(null);
+                Assert.Equal("2121", Saved("AppConfig_Protocol_FTP_PortNumber"));
+                Assert.Equal("7000", Saved("AppConfig_Protocol_TCP_Timeout_MS"));
+
+                _windows = msg =>
+                {
+                    ((Melnoro.ViewModel.DialogViewModels.ConfiguratorConfiguration.ConfigWritingViewModel)msg.DataContext).Protocol_FTP_PortNumber = 2222;
+                    return MessageBoxResult.Cancel;
+                };
+                ServiceVM.RecordConfigurationCommand.Execute(null);
+                Assert.Equal("2121", Saved("AppConfig_Protocol_FTP_PortNumber"));
+            }
+            finally
+            {
+                if (before == null) File.Delete(path);
+                else File.WriteAllBytes(path, before);
+                if (made) Directory.Delete(folder, true);
+            }
+        }
     }
 }

@@ -245,7 +245,9 @@ namespace Melnoro.ViewModel.PageViewModels.Service
 		private void RecordConfiguration()
 		{
 			var vm = new ConfigWritingViewModel();
-			Dialogs.Service.ShowModal(ViewModelLocator.Instance.CurrentMainVM, vm, "Настройки конфигуратора");
+			// The dialog's setters change the settings in memory; OK writes them to the project file.
+			if (Dialogs.Service.ShowModal(ViewModelLocator.Instance.CurrentMainVM, vm, "Настройки конфигуратора") == MessageBoxResult.OK)
+				vm.SaveSettings();
 		}
 
 		private void HotStandbySettings()
