@@ -258,7 +258,9 @@ namespace Melnoro.Tests.ViewModels
             var before = File.Exists(path) ? File.ReadAllBytes(path) : null;
             // The folder the installation makes (%PUBLIC%\Documents\Valnevia\Melnoro).
             var folder = Path.GetDirectoryName(Path.GetFullPath(path.Replace('\\', Path.DirectorySeparatorChar)));
-            var made = !Directory.Exists(folder);
+            var made = new List<string>();
+            for (var f = folder; !Directory.Exists(f); f = Path.GetDirectoryName(f))
+                made.Add(f);
             Directory.CreateDirectory(folder);
             try
             {
@@ -286,7 +288,7 @@ namespace Melnoro.Tests.ViewModels
             {
                 if (before == null) File.Delete(path);
                 else File.WriteAllBytes(path, before);
-                if (made) Directory.Delete(folder, true);
+                if (made.Count > 0) Directory.Delete(made.Last(), true);
             }
         }
     }
