@@ -2587,7 +2587,9 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (1040, 3136, 8),
   (1041, 3092, 201),
   -- the agent's Ethernet connection type (KP_EthernetConnectionType), which tells whether a KPR's IEC agent connects on its own TCPIPPort (IEC101_104) or on 2404
-  (1190, 3196, 3);
+  (1190, 3196, 3),
+  -- a controller's capabilities (KP_Capabilities, Controller.GetStoredCapabilities): flags up to bit 46 (TerminalCommandsSend), kept as a 64-bit float, which holds them exactly
+  (1191, 1843, 5);
 
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (1, 200000, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, 2641, NULL),
@@ -2789,7 +2791,10 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (1079, 700028, 1040, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1080, 200023, 1033, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the IEC agent's Ethernet connection type, Server (12) as the agent has without it
-  (1190, 3000029, 1190, '12', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (1190, 3000029, 1190, '12', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the capabilities of the MP-04 and the KPR-01M (none until the controller's identification sets them)
+  (1191, 200020, 1191, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1192, 200487, 1191, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
 -- Relations: OwnerID holds ParentID. RelType: 0 Contains, 1 Joint (created with the owner, MinNum of them), 3 Attach (agent to its device).
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES

@@ -241,5 +241,22 @@ namespace Melnoro.Tests.Services
                 Assert.InRange((_controller.State.Now - time).TotalSeconds, -1, 10);
             }
         }
+
+        /// <summary>
+        /// Shell command lines run by SystemCommandsService on a Linux controller that takes terminal commands: each goes
+        /// through the controller's command file over IEC, in order, and its output is kept.
+        /// </summary>
+        [Fact]
+        public void SystemCommandsRunOnALinuxControllerAndKeepTheirOutput()
+        {
+            int iec = _controller.StartIec104(0, 1, null);
+            using (var p = new Pipeline(0, 0, iec))
+            {
+                p.AgentModel.Physical.SetStoredCapabilities(true, KP_Capabilities.TerminalCommandsSend);
+                var service = p.Run(new SystemCommandsService(p.AgentModel, new[] { "echo one", "echo two" }, ServiceLocator.Current));
+                Assert.True(service.Succeded, service.ErrorMessage);
+                Assert.Equal(new[] { "one\n", "two\n" }, service.ResultsCommands);
+            }
+        }
     }
 }

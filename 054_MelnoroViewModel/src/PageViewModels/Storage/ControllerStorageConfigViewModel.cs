@@ -242,7 +242,7 @@ namespace Melnoro.ViewModel.PageViewModels.Storage
             if (e.Command.Result == CommandResult.Successed)
             {
                 var ci = new ConfigIni();
-                string resultInBase64 = e.Command.ResultData.Get<string>(PropertyType.HASH__NOT_CALCULATED, String.Empty);
+                string resultInBase64 = e.Command.ResultData.Get<string>(PropertyType.CMD_STR_STDOUT, String.Empty);
                 if (ci.ToModelDiskInfoMemory(_controller, resultInBase64))
                     new StorageCalculate(_controller).Calculate();
 

@@ -244,7 +244,7 @@ namespace Melnoro.ViewModel.PageViewModels.Diagnostics.DataMonitoring
 			}
 
 			// A missing result gives an empty array, which parses to no records.
-			var logData = command.ResultData.Get(PropertyType.SourceData, new byte[0]);
+			var logData = command.ResultData.Get(PropertyType.C_PropType_Configuration_Data, new byte[0]);
 			ParseLogData(logData);
 
 			PushScanCommand();

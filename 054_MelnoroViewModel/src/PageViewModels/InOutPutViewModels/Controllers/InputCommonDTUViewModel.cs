@@ -278,7 +278,7 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers
             // A failed command result or empty standard output shows nothing. Otherwise the output
             // is searched for the text "Result=OK".
             if (e.Command.Result != CommandResult.Successed) { return; }
-            var res = e.Command.ResultData.Get<string>(PropertyType.std, string.Empty);
+            var res = e.Command.ResultData.Get<string>(PropertyType.CMD_STR_STDOUT, string.Empty);
 
             if (string.IsNullOrWhiteSpace(res))
             {

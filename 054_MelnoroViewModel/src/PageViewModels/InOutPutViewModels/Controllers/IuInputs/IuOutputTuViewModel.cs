@@ -241,7 +241,7 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.IuInpu
                 return;
             }
 
-            var resData = e.Command.ResultData.Get<string>(PropertyType.InfoKP_NewAction);
+            var resData = e.Command.ResultData.Get<string>(PropertyType.CMD_STR_STDOUT);
 
             if (string.IsNullOrWhiteSpace(resData))
             {

@@ -261,7 +261,7 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.ModInp
         void OnPrepareCurrentDataCompleted(object sender, ObjectCommandCompleteEventArgs e)
         {
             if (e.Command.Result != CommandResult.Successed) return;
-            var output = e.Command.ResultData.Get((PropertyType)184, string.Empty);
+            var output = e.Command.ResultData.Get(PropertyType.CMD_STR_STDOUT, string.Empty);
             if (string.IsNullOrWhiteSpace(output)) return;
             if (output.Contains("Result=OK"))
                 DialogServiceExtentions.MessageBox(Resources.CommandCompleted, string.Empty,

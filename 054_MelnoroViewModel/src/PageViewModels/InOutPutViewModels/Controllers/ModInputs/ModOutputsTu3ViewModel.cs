@@ -329,7 +329,7 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.ModInp
             if (e.Command.Result != CommandResult.Successed)
                 return;
             
-            var result = e.Command.ResultData.Get(PropertyType.StringResultData, string.Empty);
+            var result = e.Command.ResultData.Get(PropertyType.CMD_STR_STDOUT, string.Empty);
 
             if (string.IsNullOrWhiteSpace(result))
                 return;

@@ -198,7 +198,7 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.SubInp
     private void OnPrepareCurrentDataCompleted(object sender, ObjectCommandCompleteEventArgs e)
     {
       if (e.Command.Result != CommandResult.Successed) return;
-      var resultText = e.Command.ResultData.Get(PropertyType.PT_COMMAND_RESULT, string.Empty);
+      var resultText = e.Command.ResultData.Get(PropertyType.CMD_STR_STDOUT, string.Empty);
       if (string.IsNullOrWhiteSpace(resultText)) return;
 
       // Any result text without the OK marker is reported as a failure.
