@@ -297,7 +297,7 @@ namespace Melnoro.CfgFiles
 
 			// этот метод находит для каждого вывода TOI нужного типа типа с линейкой 1 и 2
 			var correctTypeToi = new TOI(toi.Module, toi.Devnum,
-				TObjId.GetTypePin(toi.Module, (toi.Module == EModule.MFK43) ? EDGroup.DIN : EDGroup.DOUT, EDType.TUTII, 0), toi.Pinnum);
+				TObjId.GetTypePin(toi.Module, (toi.Module == EModule.MFK43) ? EDGroup.DIN : EDGroup.TU, EDType.CmdBool, 0), toi.Pinnum);
 			return ControllerUtilsCommands.MelnoroTUExecute(_userName, _machineName, correctTypeToi.ToStringNumericTObjId(), _enable);
 		}
 	}

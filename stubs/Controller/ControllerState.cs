@@ -1,6 +1,6 @@
 // Stand-in for a telemechanics controller (KP): what the controller keeps: its parameters by IOA, its clock (read as
 // parameter 1305, set by clock sync or '/TM/melnoro -set_time'), its
-// files by number, the TU states, the last authorisation, its network interfaces (MAC, address) and routes, all set
+// files by number, the TU states (by IOA, and by object id from '/TM/melnoro -cmd_tu'), the last authorisation, its network interfaces (MAC, address) and routes, all set
 // from what it is sent.
 using System;
 using System.Collections.Generic;
@@ -35,6 +35,9 @@ namespace Controller
 
         /// <summary>The routes added ("SELF GATEWAY"), in order.</summary>
         public List<string> Routes { get; } = new List<string>();
+
+        /// <summary>The TU commands run by '/TM/melnoro -cmd_tu': the last state (0/1) by object id.</summary>
+        public Dictionary<string, int> TuCommands { get; } = new Dictionary<string, int>();
 
         public byte[] LastPassword { get; private set; }
         public int Restarts { get; private set; }
@@ -155,6 +158,13 @@ namespace Controller
                             return "melnoro: bad time\n";
                         SetClock(time.LocalDateTime);
                         return string.Empty;
+                    }
+                    // -uname'USER' -pc:'PC' -cmd_tu'OBJID'=STATE sends a TU command to the object
+                    var tu = System.Text.RegularExpressions.Regex.Match(arg, @"-cmd_tu'([^']*)'=([01])");
+                    if (tu.Success)
+                    {
+                        lock (_lock) TuCommands[tu.Groups[1].Value] = tu.Groups[2].Value == "1" ? 1 : 0;
+                        return "Result=OK\n";
                     }
                     // the controller's description (INI, section [Main]), kept as melnoro.ini in its file system
                     var description = Path.Combine(Directory, "melnoro.ini");

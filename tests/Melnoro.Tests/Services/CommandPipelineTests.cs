@@ -9,7 +9,9 @@ using CommonServiceLocator;
 using GalaSoft.MvvmLight.Ioc;
 using Grid;
 using Grid.Commands;
+using Melnoro.CfgFiles;
 using Melnoro.CfgFiles.Common.Wrappers.MelnoroProject;
+using Melnoro.IKPBasis.ObjId;
 using Melnoro.IKPBasis.IEC60870;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP;
@@ -256,6 +258,36 @@ namespace Melnoro.Tests.Services
                 var service = p.Run(new SystemCommandsService(p.AgentModel, new[] { "echo one", "echo two" }, ServiceLocator.Current));
                 Assert.True(service.Succeded, service.ErrorMessage);
                 Assert.Equal(new[] { "one\n", "two\n" }, service.ResultsCommands);
+            }
+        }
+
+        /// <summary>
+        /// A TU on a QNX controller goes as the TU pages send it: the command line TelecontrolCommand makes for the
+        /// module's output (the controller's melnoro utility with user, PC and the output's object id), run through
+        /// the pipeline; the controller runs it and its answer is read as the command's output.
+        /// </summary>
+        [Fact]
+        public void ATuOnAQnxControllerGoesAsItsCommandLine()
+        {
+            int ftp = _controller.StartFtp(0, "root", "1");
+            int telnet = _controller.StartTelnet(0, "root", "1", false);
+            using (var p = new Pipeline(ftp, telnet))
+            {
+                var kp = p.AgentModel.Physical;
+                var module = p.Space.AddObject(kp.EquipmentSetObject(), p.Model.Dictionary.GetObjectByID(239613), "Модуль ТУ 1", new PropertyValue(PropertyType.ObjectNumber, 1));
+                var outputObject = p.Space.AddObject(module, p.Model.Dictionary.GetObjectByID(239633), "Выход ТУ 1", new PropertyValue(PropertyType.ObjectNumber, 1));
+                var moduleAgent = p.Space.AddObject(kp.Object, p.Model.Dictionary.GetObjectByID(239623), "Модуль ТУ 1", new PropertyValue(PropertyType.ObjectNumber, 1));
+                p.Space.AddLink(moduleAgent, module, Relation.Attach);
+                p.Model.Workspace.RefreshController(kp);
+                var output = Assert.IsAssignableFrom<InputOutput>(p.Model.Workspace.ModelByObject(outputObject));
+
+                var line = new TelecontrolCommand(output.Parent as Device, output, true, "operator", "PC1").ToString();
+                var tu = p.Run(CommandFactory.CreateCommandLineCommand(p.Space, p.Agent, true, false, line));
+                Assert.Equal(CommandResult.Successed, tu.Result);
+                Assert.Contains("Result=OK", tu.ResultData.Get(PropertyType.CMD_STR_STDOUT, string.Empty));
+                // the object id is the output's TU pin (module, device, pin) typed as a TU output
+                var pin = output.GetToiCommand();
+                Assert.Equal(1, _controller.State.TuCommands[new TOI(pin.Module, pin.Devnum, ETypePin.OutputTU, pin.Pinnum).ToStringNumericTObjId()]);
             }
         }
     }
