@@ -2585,7 +2585,11 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (1038, 3366, 8),
   (1039, 3668, 200),
   (1040, 3136, 8),
-  (1041, 3092, 201);
+  (1041, 3092, 201),
+  -- the controller's identification (Controller.Config: FactoryID factory_id, MD5_PO sumprog; the LAN1 interface's MAC LAN__MAC), shown in the controller window's information panel
+  (1900, 3205, 8),
+  (1901, 3684, 8),
+  (1902, 3291, 8);
 
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (1, 200000, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, 2641, NULL),
@@ -2785,7 +2789,16 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (1077, 700038, 1039, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1078, 700019, 1041, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1079, 700028, 1040, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (1080, 200023, 1033, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (1080, 200023, 1033, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the controllers' identification as the controller reports it (ConfigIni, ServiceDeviceInfo): software designation and checksum of the MP-04 and KPR-01M, MAC of the LAN interfaces
+  (1900, 200020, 1900, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1901, 200020, 1901, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1902, 200487, 1900, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1903, 200487, 1901, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1904, 239501, 1902, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1905, 239502, 1902, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1906, 239503, 1902, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1907, 239504, 1902, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
 -- Relations: OwnerID holds ParentID. RelType: 0 Contains, 1 Joint (created with the owner, MinNum of them), 3 Attach (agent to its device).
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
@@ -2818,6 +2831,8 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (1041, 239502, 239510, 0, 4, '1..4', 14, 1, 0),
   (1042, 239503, 239510, 0, 4, '1..4', 14, 1, 0),
   (1043, 239504, 239510, 0, 4, '1..4', 14, 1, 0),
+  -- the MP-04's routes, as the KPR-01M's (ControllerConfig.MaxCountRoutes reads the relation's limit)
+  (1900, 200020, 239510, 0, 32, '1..32', 14, 1, 0),
   -- its communication interfaces, as the MP-04's
   (1010, 200487, 239101, 0, 1, NULL, 0, 1, 0),
   (1011, 200487, 239102, 0, 1, NULL, 0, 1, 0),

@@ -84,14 +84,74 @@ namespace Controller
             lock (_lock) _files[251] = enc.GetBytes(output);
         }
 
+        /// <summary>The shell's working directory (cd).</summary>
+        private string _cwd = "/";
+
+        /// <summary>Where a path of the controller (absolute, or from the working directory) is kept.</summary>
+        private string Local(string path)
+        {
+            if (!path.StartsWith("/")) path = _cwd.TrimEnd('/') + "/" + path;
+            return Path.Combine(Directory, path.TrimStart('/'));
+        }
+
         /// <summary>The few commands of the controller's shell that the stand-in knows.</summary>
         public string Shell(string line)
         {
+            // a list of commands (a; b; c) runs one after another
+            if (line.Contains(";"))
+                return string.Concat(line.Split(';').Select(Shell));
+            // output sent to a file: CMD >FILE, CMD >> FILE, errors with it (2>&1)
+            line = line.Replace("2>&1", string.Empty);
+            int redirect = line.IndexOf('>');
+            if (redirect > 0)
+            {
+                bool append = redirect + 1 < line.Length && line[redirect + 1] == '>';
+                var target = Local(line.Substring(redirect + (append ? 2 : 1)).Trim());
+                var output = Shell(line.Substring(0, redirect));
+                System.IO.Directory.CreateDirectory(Path.GetDirectoryName(target));
+                if (append) File.AppendAllText(target, output); else File.WriteAllText(target, output);
+                return string.Empty;
+            }
             var parts = line.Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
-            if (parts.Length == 0) return string.Empty;
-            string arg = parts.Length > 1 ? parts[1] : string.Empty;
+            if (parts.Length == 0 || parts[0].StartsWith("#")) return string.Empty;
+            string arg = parts.Length > 1 ? parts[1].Trim() : string.Empty;
+            // the operands of a command, its options (-v, -f, -p, -R) left out
+            var operands = arg.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Where(a => !a.StartsWith("-")).ToArray();
             switch (parts[0])
             {
+                case "sh":
+                    // a script: its lines in turn, $0 its own name
+                    if (operands.Length == 0) return string.Empty;
+                    var script = Local(operands[0]);
+                    if (!File.Exists(script)) return "sh: " + operands[0] + ": No such file or directory\n";
+                    return string.Concat(File.ReadAllLines(script).Select(l => Shell(l.Replace("$0", operands[0]))));
+                case "cd":
+                    _cwd = operands.Length > 0 ? (operands[0].StartsWith("/") ? operands[0] : _cwd.TrimEnd('/') + "/" + operands[0]) : "/";
+                    return string.Empty;
+                case "mv":
+                case "cp":
+                    if (operands.Length != 2 || !File.Exists(Local(operands[0])))
+                        return parts[0] + ": " + (operands.Length > 0 ? operands[0] : string.Empty) + ": No such file or directory\n";
+                    var to = Local(operands[1]);
+                    if (System.IO.Directory.Exists(to)) to = Path.Combine(to, Path.GetFileName(operands[0]));
+                    System.IO.Directory.CreateDirectory(Path.GetDirectoryName(to));
+                    File.Copy(Local(operands[0]), to, true);
+                    if (parts[0] == "mv") File.Delete(Local(operands[0]));
+                    return arg.Contains("-v") ? operands[0] + " -> " + operands[1] + "\n" : string.Empty;
+                case "rm":
+                    foreach (var name in operands)
+                    {
+                        var local = Local(name);
+                        var dir = Path.GetDirectoryName(local);
+                        if (System.IO.Directory.Exists(dir))
+                            foreach (var f in System.IO.Directory.GetFiles(dir, Path.GetFileName(local)))
+                                File.Delete(f);
+                    }
+                    return string.Empty;
+                case "slay":
+                case "sleep":
+                    // the controller's processes and their restart are not kept here
+                    return string.Empty;
                 case "echo": return arg + "\n";
                 case "date": return Now.ToString("ddd MMM d HH:mm:ss yyyy", System.Globalization.CultureInfo.InvariantCulture) + "\n";
                 case "reboot": Restarts++; return string.Empty;
@@ -101,7 +161,7 @@ namespace Controller
                     return string.Concat(System.IO.Directory.GetFileSystemEntries(Path.Combine(Directory, arg.TrimStart('/')))
                         .Select(f => Path.GetFileName(f) + "\n"));
                 case "cat":
-                    var path = Path.Combine(Directory, arg.TrimStart('/'));
+                    var path = Local(arg);
                     return File.Exists(path) ? File.ReadAllText(path) : "cat: " + arg + ": No such file or directory\n";
                 case "route":
                     // route add|delete SELF GATEWAY
@@ -136,7 +196,32 @@ namespace Controller
                                 net.AppendFormat("en{0}  1500  {1}  {2}  0 0 0 0 0\n", i + 1, Addresses[i].Substring(0, Addresses[i].LastIndexOf('.')), Addresses[i]);
                         }
                     return net.ToString();
+                case "mkdir":
+                    foreach (var name in operands) System.IO.Directory.CreateDirectory(Local(name));
+                    return string.Empty;
+                case "chmod":
+                    return string.Empty;
+                case "df":
+                    // the system disk's partition: blocks, used, free, free for users (KB), use
+                    return "Filesystem  1K-blocks  Used  Available  Free  Use%\n/dev/hd0t78  1048576  262144  786432  786432  25%\n";
                 case "/TM/melnoro":
+                    // -ver: the version of the service program sent to the controller (its "Version:" line)
+                    var program = Local("/TM/melnoro");
+                    if (arg.StartsWith("-ver"))
+                    {
+                        var version = File.Exists(program) ? System.Text.RegularExpressions.Regex.Match(File.ReadAllText(program), @"Version:\s*[\d.]+") : null;
+                        return version != null && version.Success ? version.Value + "\n" : "sh: /TM/melnoro: not found\n";
+                    }
+                    if (arg.StartsWith("-runcmd") || arg.StartsWith("-ufa"))
+                        return string.Empty;
+                    if (arg.StartsWith("-md5"))
+                    {
+                        // the checksum of a file: "md5 NAME HASH"
+                        var file = Local(arg.Substring(4).Trim());
+                        if (!File.Exists(file)) return "md5 " + arg.Substring(4).Trim() + ": No such file\n";
+                        using (var md5 = System.Security.Cryptography.MD5.Create())
+                            return "md5 " + arg.Substring(4).Trim() + " " + string.Concat(md5.ComputeHash(File.ReadAllBytes(file)).Select(b => b.ToString("x2"))) + "\n";
+                    }
                     // the controller's description (INI, section [Main]), kept as melnoro.ini in its file system
                     var description = Path.Combine(Directory, "melnoro.ini");
                     return File.Exists(description) ? File.ReadAllText(description) : "melnoro: no description\n";

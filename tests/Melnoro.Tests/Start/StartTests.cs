@@ -52,6 +52,7 @@ namespace Melnoro.Tests.Start
                 {
                     SimpleIoc.Default.Reset();
                     EnterMelnoroExe();
+                    ViewModels.ControllerWindowTests.InitLocator();
                     var start = new StartViewModel();
                     Assert.True(SpinWait.SpinUntil(() => !start.Loading, 60000), "the start view kept loading");
                     // The Workspace that Load checks is kept over the root's server object.

@@ -1,0 +1,211 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Windows;
+using AddressSpaceStorage.Xml;
+using Dialogs;
+using GalaSoft.MvvmLight.Ioc;
+using GalaSoft.MvvmLight.Messaging;
+using Grid;
+using Grid.Commands;
+using Melnoro.CfgFiles.Common.Wrappers.MelnoroProject;
+using Melnoro.Model.KP;
+using Melnoro.Model.Models;
+using Melnoro.Model.Services.AccessLevel;
+using Melnoro.Tests.Dictionaries;
+using Melnoro.ViewModel;
+using Melnoro.ViewModel.DialogViewModels;
+using Melnoro.ViewModel.Main;
+using Melnoro.ViewModel.PageViewModels;
+using Xunit;
+using ViewModelSettings = Melnoro.ViewModel.Properties.Settings;
+
+namespace Melnoro.Tests.ViewModels
+{
+    /// <summary>
+    /// The controller window's jobs (survey A §2) as the configurator runs them: the program started as App.OnStartup
+    /// starts it (StartViewModel, ViewModelLocator, SimpleIoc, the shipped dictionary), the administrator logged on,
+    /// an МП-04 on the direct channel selected in the controller list and its window opened; the commands of
+    /// ConfigViewModel and ServiceViewModel then talk FTP and Telnet to a QNX controller stand-in on the loopback.
+    /// Dialogs are answered through the messenger as the views answer them: a progress dialog when its work ends.
+    /// </summary>
+    [Collection("SimpleIoc")]
+    public class ControllerWindowTests : IDisposable
+    {
+        private readonly ShippedDictionary _shipped = new ShippedDictionary();
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "melnoro-kp-" + Guid.NewGuid().ToString("N"));
+        private readonly Controller.StandIn _controller;
+        private readonly object _window = new object();
+        private readonly string _melnoroPath;
+        private readonly byte[] _iv;
+        private readonly string _servicePath;
+        private readonly System.Configuration.SettingsLoadedEventHandler _reloaded;
+
+        /// <summary> Every dialog the jobs showed: its view model and, for a progress dialog, its error. </summary>
+        private readonly List<string> _dialogs = new List<string>();
+
+        private readonly ViewModelLocator _locator;
+        private readonly ControllerMainViewModel _kp;
+
+        public ControllerWindowTests()
+        {
+            ThreadPool.SetMinThreads(32, 32);
+            _controller = new Controller.StandIn(new Controller.ControllerState(_dir));
+            int ftp = _controller.StartFtp(0, "root", "1");
+            int telnet = _controller.StartTelnet(0, "root", "1", false);
+
+            var settings = ViewModelSettings.Default;
+            _melnoroPath = settings["MelnoroPath"] as string;
+            _iv = Secrets.AccessLevelStorageIV;
+            settings["MelnoroPath"] = _shipped.Folder;
+            _reloaded = (s, e) => settings["MelnoroPath"] = _shipped.Folder;
+            settings.SettingsLoaded += _reloaded;
+            Secrets.AccessLevelStorageIV = Encoding.ASCII.GetBytes("0123456789abcdef");
+            File.Copy(ShippedDictionary.FindSql(), _shipped.SdfPath);
+            // the service program the configurator sends to a QNX controller (not in the tree): a file with its version line
+            _servicePath = Melnoro.Model.Properties.Settings.Default.MelnoroServiceFilePath;
+            var service = Path.Combine(_shipped.Folder, "melnoro");
+            File.WriteAllText(service, "#!/bin/sh\n# Version: 4.8.2\n");
+            Melnoro.Model.Properties.Settings.Default["MelnoroServiceFilePath"] = service;
+            MakeAddressSpace();
+
+            SimpleIoc.Default.Reset();
+            // the configurator's options: the controller's FTP and Telnet on the stand-in's ports
+            var project = new ConfigurationProject { AppConfig_Protocol_FTP_PortNumber = ftp, AppConfig_Protocol_Telnet_PortNumber = telnet, AppConfig_Protocol_TCP_Timeout_MS = 3000 };
+            SimpleIoc.Default.Register(() => project);
+            Messenger.Default.Register<ShowDialogMessage>(_window, Answer);
+            _locator = Start();
+
+            // log on: the first administrator is registered
+            var access = SimpleIoc.Default.GetInstance<IAccessLevel>();
+            access.Users = Enumerable.Empty<User>();
+            _locator.Main.FirstLogon();
+            Assert.Equal("Администратор", access.CurrentUser.Username);
+
+            // the controller chosen in the list (its window, a WPF one, is not opened here)
+            _kp = _locator.Main.Channels.SelectMany(c => c.Controllers).Single();
+            _kp.IsChecked = true;
+            Assert.Same(_kp.ControllerAgent.Physical, _locator.State.SelectedController);
+        }
+
+        public void Dispose()
+        {
+            Messenger.Default.Unregister<ShowDialogMessage>(_window);
+            if (SimpleIoc.Default.IsRegistered<IsolatedStorageService>())
+            {
+                SimpleIoc.Default.GetInstance<IsolatedStorageService>().DeleteFile("protect");
+                SimpleIoc.Default.GetInstance<IsolatedStorageService>().DeleteFile("LastLogonUser");
+            }
+            if (SimpleIoc.Default.IsRegistered<ICommandManager>())
+                (SimpleIoc.Default.GetInstance<ICommandManager>() as IDisposable)?.Dispose();
+            var settings = ViewModelSettings.Default;
+            settings.SettingsLoaded -= _reloaded;
+            settings["MelnoroPath"] = _melnoroPath;
+            Secrets.AccessLevelStorageIV = _iv;
+            Melnoro.Model.Properties.Settings.Default["MelnoroServiceFilePath"] = _servicePath;
+            SimpleIoc.Default.Reset();
+            _controller.Stop();
+            _shipped.Dispose();
+            if (Directory.Exists(_dir)) Directory.Delete(_dir, true);
+        }
+
+        /// <summary> The views' part: a dialog shown is answered; a progress dialog once its work has ended. </summary>
+        private void Answer(ShowDialogMessage msg)
+        {
+            if (msg.DataContext is RegisterDialogViewModel register)
+            {
+                register.Password = "secret";
+                register.RepeatPassword = "secret";
+                register.OkCommand.Execute(null);
+                return;
+            }
+            if (msg.DataContext is ServiceWorkProgressViewModel progress)
+            {
+                Assert.True(SpinWait.SpinUntil(() => progress.Completed, 60000), progress.Title + " did not end");
+                lock (_dialogs) _dialogs.Add(progress.Title + (progress.Failed ? ": " + progress.ErrorMessage : string.Empty));
+                msg.ProcessCallback(MessageBoxResult.OK);
+                return;
+            }
+            lock (_dialogs) _dialogs.Add((msg.DataContext?.GetType().Name ?? "message") + ": " + msg.Caption + " " + (msg.DataContext as SimpleDialogViewModel)?.Message);
+            msg.ProcessCallback(msg.Button == MessageBoxButton.YesNo || msg.Button == MessageBoxButton.YesNoCancel ? MessageBoxResult.Yes : MessageBoxResult.OK);
+        }
+
+        /// <summary>
+        /// The locator's start as StartViewModel runs it. The locator is one a process: when an earlier test has made
+        /// it, its first step (the services of Init) is run again on the emptied container.
+        /// </summary>
+        private static ViewModelLocator Start()
+        {
+            EnterMelnoroExe();
+            InitLocator();
+            var start = new Melnoro.ViewModel.StartViewModel();
+            Assert.True(SpinWait.SpinUntil(() => !start.Loading, 60000), "the start view kept loading");
+            Assert.True(SimpleIoc.Default.IsRegistered<Workspace>(), "the start failed");
+            return ViewModelLocator.Instance;
+        }
+
+        /// <summary> The locator's services (its Init) on an emptied container, when an earlier test has made the locator. </summary>
+        internal static void InitLocator()
+        {
+            var lazy = (Lazy<ViewModelLocator>)typeof(ViewModelLocator).GetField("lazy", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            if (lazy.IsValueCreated)
+                typeof(ViewModelLocator).GetMethod("Init", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(lazy.Value, null);
+        }
+
+        private static void EnterMelnoroExe()
+        {
+            if (Assembly.GetEntryAssembly() != null)
+                return;
+            try { AppDomain.CurrentDomain.ExecuteAssembly(typeof(Melnoro.ViewModel.StartViewModel).Assembly.Location); }
+            catch (Exception) { }
+        }
+
+        /// <summary> The address space the start finds: an МП-04 on the direct channel, at the stand-in's address. </summary>
+        private void MakeAddressSpace()
+        {
+            var dictionary = new DictionaryMelnoro { ConnectionString = _shipped.ConnectionString };
+            dictionary.Load();
+            var storage = StorageFactory.GetStorageInstance(Path.Combine(_shipped.Folder, ViewModelSettings.Default.AddressSpaceStoreXML));
+            var space = new Grid.AddressSpace(dictionary, new MelnoroObjectFactory(), new MelnoroPropertyFactory(), storage, new InstantStoreStrategy(storage));
+            var logic = new RightLogic.RightLogic();
+            logic.Init(space);
+            var server = space.AddObject(null, ObjectConsts.MelnoroRoot).ServerObject();
+            var workspace = new Workspace(space, server, logic, _shipped.Folder);
+            workspace.Refresh(false);
+            // the channel and the controller added as the tree's "add" adds them
+            var channel = logic.AddObject(server, dictionary.GetObjectByID((int)ObjectConsts.MelnoroDirectConnect), 1);
+            logic.AddObject(channel, dictionary.GetObjectByID((int)ObjectConsts.MelnoroControllerMP04), 1);
+            workspace.Refresh(false);
+            var kp = workspace.Controllers().Single();
+            kp.Name = "КП Южная";
+            kp.Agent.Host = "127.0.0.1";
+            storage.Close();
+        }
+
+        private ConfigViewModel Config => _locator.ConfigVM;
+
+        private Melnoro.Model.KP.Controller Kp => _kp.ControllerAgent.Physical;
+
+        /// <summary>
+        /// Rows 17-19: the configuration is written to the controller (its files land in the controller's file system)
+        /// and read back into the model: a value changed here after the write comes back as the controller has it.
+        /// </summary>
+        [Fact]
+        public void ConfigurationIsWrittenToTheControllerAndReadBack()
+        {
+            Kp.Storage.DayStorageDeep = 45;
+            Config.WriteCommand.Execute(null);
+            Assert.True(File.Exists(Path.Combine(_dir, "TM", "accsrv.ini")), string.Join("\n", _dialogs));
+            Assert.Contains("DemandDays=45", File.ReadAllText(Path.Combine(_dir, "TM", "accsrv.ini")));
+
+            Kp.Storage.DayStorageDeep = 10;
+            _dialogs.Clear();
+            Config.ReadCommandFiles.Execute(null);
+            Assert.Equal(45, Kp.Storage.DayStorageDeep);
+        }
+    }
+}
