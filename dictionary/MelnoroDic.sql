@@ -2586,6 +2586,8 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (1039, 3668, 200),
   (1040, 3136, 8),
   (1041, 3092, 201),
+  -- the agent's Ethernet connection type (KP_EthernetConnectionType), which tells whether a KPR's IEC agent connects on its own TCPIPPort (IEC101_104) or on 2404
+  (1190, 3196, 3),
   -- the controller's identification (Controller.Config: FactoryID factory_id, MD5_PO sumprog; the LAN1 interface's MAC LAN__MAC), shown in the controller window's information panel
   (1900, 3205, 8),
   (1901, 3684, 8),
@@ -2790,6 +2792,8 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (1078, 700019, 1041, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1079, 700028, 1040, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1080, 200023, 1033, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the IEC agent's Ethernet connection type, Server (12) as the agent has without it
+  (1190, 3000029, 1190, '12', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the controllers' identification as the controller reports it (ConfigIni, ServiceDeviceInfo): software designation and checksum of the MP-04 and KPR-01M, MAC of the LAN interfaces
   (1900, 200020, 1900, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1901, 200020, 1901, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),

@@ -1,4 +1,5 @@
-// Stand-in for a telemechanics controller (KP): what the controller keeps: its parameters by IOA, its clock, its
+// Stand-in for a telemechanics controller (KP): what the controller keeps: its parameters by IOA, its clock (read as
+// parameter 1305, set by clock sync or '/TM/melnoro -set_time'), its
 // files by number, the TU states, the last authorisation, its network interfaces (MAC, address) and routes, all set
 // from what it is sent.
 using System;
@@ -50,8 +51,17 @@ namespace Controller
             lock (_lock) _parameters[ioa] = value;
         }
 
+        /// <summary>The controller's clock parameter: read, it answers with the clock's time (Unix seconds, time-tagged).</summary>
+        public const int ClockIoa = 1305;
+
         public ParamVariant Get(int ioa)
         {
+            if (ioa == ClockIoa)
+            {
+                var clock = new ParamVariant();
+                clock.SetValue((uint)(Now.ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds);
+                return clock;
+            }
             lock (_lock) return _parameters.TryGetValue(ioa, out var v) ? v : null;
         }
 
@@ -205,6 +215,15 @@ namespace Controller
                     // the system disk's partition: blocks, used, free, free for users (KB), use
                     return "Filesystem  1K-blocks  Used  Available  Free  Use%\n/dev/hd0t78  1048576  262144  786432  786432  25%\n";
                 case "/TM/melnoro":
+                    // -set_time yyyyMMddTHHmmss+zz:zz sets the clock
+                    if (arg.StartsWith("-set_time "))
+                    {
+                        DateTimeOffset time;
+                        if (!DateTimeOffset.TryParseExact(arg.Substring(10).Trim(), "yyyyMMdd'T'HHmmsszzz", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out time))
+                            return "melnoro: bad time\n";
+                        SetClock(time.LocalDateTime);
+                        return string.Empty;
+                    }
                     // -ver: the version of the service program sent to the controller (its "Version:" line)
                     var program = Local("/TM/melnoro");
                     if (arg.StartsWith("-ver"))
