@@ -2500,7 +2500,10 @@ INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
   (13002, 239612),
   (32137, 239612),
   (13002, 239613),
-  (32137, 239613);
+  (32137, 239613),
+  (32141, 200023),
+  (32141, 200488),
+  (32141, 3000029);
 
 INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (1, 3079, 11),
@@ -2589,7 +2592,11 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   -- the agent's Ethernet connection type (KP_EthernetConnectionType), which tells whether a KPR's IEC agent connects on its own TCPIPPort (IEC101_104) or on 2404
   (1190, 3196, 3),
   -- a controller's capabilities (KP_Capabilities, Controller.GetStoredCapabilities): flags up to bit 46 (TerminalCommandsSend), kept as a 64-bit float, which holds them exactly
-  (1191, 1843, 5);
+  (1191, 1843, 5),
+  -- the controller's identification (Controller.Config: FactoryID factory_id, MD5_PO sumprog; the LAN1 interface's MAC LAN__MAC), shown in the controller window's information panel
+  (1900, 3205, 8),
+  (1901, 3684, 8),
+  (1902, 3291, 8);
 
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (1, 200000, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, 2641, NULL),
@@ -2794,7 +2801,16 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (1190, 3000029, 1190, '12', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the capabilities of the MP-04 and the KPR-01M (none until the controller's identification sets them)
   (1191, 200020, 1191, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (1192, 200487, 1191, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (1192, 200487, 1191, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the controllers' identification as the controller reports it (ConfigIni, ServiceDeviceInfo): software designation and checksum of the MP-04 and KPR-01M, MAC of the LAN interfaces
+  (1900, 200020, 1900, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1901, 200020, 1901, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1902, 200487, 1900, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1903, 200487, 1901, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1904, 239501, 1902, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1905, 239502, 1902, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1906, 239503, 1902, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1907, 239504, 1902, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
 -- Relations: OwnerID holds ParentID. RelType: 0 Contains, 1 Joint (created with the owner, MinNum of them), 3 Attach (agent to its device).
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
@@ -2827,6 +2843,8 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (1041, 239502, 239510, 0, 4, '1..4', 14, 1, 0),
   (1042, 239503, 239510, 0, 4, '1..4', 14, 1, 0),
   (1043, 239504, 239510, 0, 4, '1..4', 14, 1, 0),
+  -- the MP-04's routes, as the KPR-01M's (ControllerConfig.MaxCountRoutes reads the relation's limit)
+  (1900, 200020, 239510, 0, 32, '1..32', 14, 1, 0),
   -- its communication interfaces, as the MP-04's
   (1010, 200487, 239101, 0, 1, NULL, 0, 1, 0),
   (1011, 200487, 239102, 0, 1, NULL, 0, 1, 0),
