@@ -1,5 +1,6 @@
 // Stand-in for WPF's PresentationFramework at run time under Mono: the application object that view-model code looks
-// up (053 DispatchedObservableCollection, the dialogs); no WPF application runs under Mono, so there is none current.
+// up (053 DispatchedObservableCollection, the dialogs) and shuts down (the restart after a password reset); no WPF
+// application runs under Mono, so there is none current.
 using System.Windows.Threading;
 
 namespace System.Windows
@@ -9,5 +10,9 @@ namespace System.Windows
         public static Application Current { get; private set; }
 
         public Dispatcher Dispatcher { get; private set; }
+
+        public void Shutdown()
+        {
+        }
     }
 }

@@ -183,7 +183,8 @@ namespace Melnoro.ViewModel.DialogViewModels
 
         /// <summary>
         /// Журнал в CSV: строка заголовка из имен свойств записи, затем по строке на запись.
-        /// Берутся открытые свойства простых типов (строки, числа, даты, перечисления).
+        /// Берутся открытые свойства простых типов (строки, числа, даты, перечисления), объявленные
+        /// в записях журнала (не в базовых классах MvvmLight).
         /// </summary>
         public static void ExportLog(EventLogsChecker log, string fileName)
         {
@@ -191,7 +192,8 @@ namespace Melnoro.ViewModel.DialogViewModels
             var properties = records.Count == 0
                 ? new System.Reflection.PropertyInfo[0]
                 : records[0].GetType().GetProperties()
-                    .Where(p => p.CanRead && p.GetIndexParameters().Length == 0 && IsSimple(p.PropertyType))
+                    .Where(p => p.CanRead && p.GetIndexParameters().Length == 0 && IsSimple(p.PropertyType)
+                                && p.DeclaringType.Assembly == records[0].GetType().Assembly)
                     .ToArray();
             using (var writer = new StreamWriter(fileName, false, System.Text.Encoding.UTF8))
             {

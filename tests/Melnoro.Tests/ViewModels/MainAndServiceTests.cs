@@ -291,5 +291,116 @@ namespace Melnoro.Tests.ViewModels
                 if (made.Count > 0) Directory.Delete(made.Last(), true);
             }
         }
+
+        /// <summary>
+        /// Exporting event logs (EventLogsViewModel.ExportCommand → EventExportViewModel): export is offered once a
+        /// log is ticked; the ticked log is written to the file picked, one line a record under a head of its
+        /// fields, and the dialog then offers to open or copy that file's path.
+        /// </summary>
+        [Fact]
+        public void TickedEventLogIsExportedToTheFilePicked()
+        {
+            var controller = TheController;
+            Select(controller);
+            // The controller window's components, shown for the controller selected in the tree (the
+            // window itself is WPF).
+            _locator.ComponentsConfigVM.Show();
+            Directory.CreateDirectory(Melnoro.Model.Services.FileCache.CachePath(controller.ControllerAgent.Physical));
+            var logs = SimpleIoc.Default.GetInstance<EventLogsViewModel>();
+            Assert.True(logs.ExportCommand.CanExecute(null));
+            _pickedFile = Path.Combine(_shipped.Folder, "tdiff.csv");
+            EventExportViewModel export = null;
+            _windows = msg =>
+            {
+                export = (EventExportViewModel)msg.DataContext;
+                Assert.False(export.ExportCommand.CanExecute(null));
+                var timeSync = export.Logs.Single(l => l.Name == "КП - Корректировки времени");
+                // The records the time-correction journal shows (read from the controller in another job).
+                timeSync.Events = new[]
+                {
+                    new Melnoro.ViewModel.PageViewModels.EventLogs.Records.TimeSyncRecordViewModel { Source = controller.ControllerAgent.Physical.Object, Index = 1, Address = "1", Before = new DateTime(2024, 3, 1, 10, 0, 0), After = new DateTime(2024, 3, 1, 10, 0, 2), ShiftValue = 2 },
+                    new Melnoro.ViewModel.PageViewModels.EventLogs.Records.TimeSyncRecordViewModel { Source = controller.ControllerAgent.Physical.Object, Index = 2, Address = "2; ТМ", Before = new DateTime(2024, 3, 2, 11, 0, 0), After = new DateTime(2024, 3, 2, 10, 59, 59), ShiftValue = -1 },
+                };
+                timeSync.IsCheck = true;
+                Assert.False(export.OpenCommand.CanExecute(null));
+                export.ExportCommand.Execute(null);
+                return MessageBoxResult.OK;
+            };
+            logs.ExportCommand.Execute(null);
+
+            var lines = File.ReadAllLines(_pickedFile);
+            Assert.Equal(3, lines.Length);
+            var head = lines[0].Split(';').ToList();
+            Assert.DoesNotContain("IsInDesignMode", head);
+            Assert.Equal("2", lines[1].Split(';')[head.IndexOf("ShiftValue")]);
+            // A field holding the separator is quoted.
+            Assert.Contains(";\"2; ТМ\";", ";" + lines[2] + ";");
+            Assert.Equal(_pickedFile, export.ExportedFilePath);
+            Assert.True(export.OpenCommand.CanExecute(null));
+            Assert.True(export.CopyCommand.CanExecute(null));
+        }
+
+        /// <summary>
+        /// Regaining access from the logon dialog: the recovery window makes a personal token, the reset-token
+        /// command (another configurator's logon dialog) answers it with a reset token, and that token given to
+        /// the recovery window removes the administrator, so the next start registers one anew.
+        /// </summary>
+        [Fact]
+        public void ResetTokenMadeForThePersonalTokenRemovesTheAdministrator()
+        {
+            var key = Secrets.ResetPasswordKey;
+            var iv = Secrets.ResetPasswordIV;
+            // The recovery key stays redacted in the code; the run supplies its own (appSettings on a real install).
+            Secrets.ResetPasswordKey = "test-reset-key";
+            Secrets.ResetPasswordIV = Encoding.ASCII.GetBytes("fedcba9876543210");
+            string personal = null, reset = null, notice = null;
+            _windows = msg =>
+            {
+                switch (msg.DataContext)
+                {
+                    case LogonDialogViewModel logon:
+                        logon.ResetPasswordDialog.Execute(null);
+                        logon.GenerateResetTokenDialog.Execute(null);
+                        logon.ResetPasswordDialog.Execute(null);
+                        return MessageBoxResult.Cancel;
+                    case ResetPasswordViewModel recovery when personal == null:
+                        recovery.Create.Execute(null);
+                        personal = recovery.PersonalToken;
+                        recovery.GoBack.Execute(null);
+                        break;
+                    case ResetPasswordViewModel recovery:
+                        Assert.Equal(personal, recovery.PersonalToken);
+                        recovery.ResetToken = reset;
+                        recovery.Reset.Execute(null);
+                        break;
+                    case GenerateResetTokenViewModel generate:
+                        generate.PersonalToken = personal;
+                        generate.Generate.Execute(null);
+                        reset = generate.ResetToken;
+                        break;
+                    case SimpleDialogViewModel message:
+                        notice = notice ?? message.Message;
+                        break;
+                }
+                return MessageBoxResult.OK;
+            };
+            Exception restart;
+            try
+            {
+                restart = Record.Exception(() => SimpleIoc.Default.GetInstance<CommandViewModel>().LogonCommand.Execute(true));
+            }
+            finally
+            {
+                Secrets.ResetPasswordKey = key;
+                Secrets.ResetPasswordIV = iv;
+                SimpleIoc.Default.GetInstance<IsolatedStorageService>().DeleteFile("ResetPassword");
+            }
+            Assert.NotNull(reset);
+            // The restart that follows the reset is WPF's: under Mono there is no application to shut down, and the
+            // error notice that follows needs WPF's dispatcher (Dispatcher.Invoke(Action)), which Mono's lacks.
+            Assert.Equal("Необходимо перезапустить программу.", notice);
+            Assert.IsType<MissingMethodException>(restart.GetBaseException());
+            Assert.DoesNotContain(SimpleIoc.Default.GetInstance<IAccessLevel>().Users, u => u.Username == "Администратор");
+        }
     }
 }
