@@ -402,5 +402,59 @@ namespace Melnoro.Tests.ViewModels
             Assert.IsType<MissingMethodException>(restart.GetBaseException());
             Assert.DoesNotContain(SimpleIoc.Default.GetInstance<IAccessLevel>().Users, u => u.Username == "Администратор");
         }
+
+        /// <summary>
+        /// An IEC controller (Linux) on a new IEC channel, reached at the controller stand-in's address; selected
+        /// in the tree.
+        /// </summary>
+        private Melnoro.Model.KP.Objects.AgentControllerIEC AddIecController(int port)
+        {
+            var channel = SimpleIoc.Default.GetInstance<IAddressSpace>().AddObject(Workspace.Object, 239850);
+            // A КПР-01М (Linux) on the IEC channel: the right logic gives it its IEC agent.
+            SimpleIoc.Default.GetInstance<IRightLogic>().AddObject(channel, SimpleIoc.Default.GetInstance<IAddressSpace>().Dictionary.GetObjectByID((int)ObjectConsts.MelnoroControllerKPR01M), 1);
+            Workspace.Refresh(false);
+            var agent = (Melnoro.Model.KP.Objects.AgentControllerIEC)Workspace.Controllers().Single(c => c.Agent.Object.Parent() == channel).Agent;
+            agent.HostParam.SetValue("127.0.0.1");
+            agent.TCPIPPortParam.SetValue((ushort)port);
+            Main.ReloadChannels();
+            Select(Main.Channels.SelectMany(c => c.Controllers).Single(c => c.ControllerAgent == agent));
+            return agent;
+        }
+
+        /// <summary>
+        /// Viewing the PKE journals (Journals tab, PkeJournalViewModel.View): each ticked journal is read from the
+        /// controller as its file and its records shown.
+        /// </summary>
+        [Fact]
+        public void TickedPkeJournalsAreReadFromTheControllerAndShown()
+        {
+            var dir = Path.Combine(_shipped.Folder, "kp");
+            var controller = new Controller.StandIn(new Controller.ControllerState(dir));
+            try
+            {
+                // A КПР's IEC agent without a connection type is reached on the standard port.
+                AddIecController(controller.StartIec104(2404, 1, "000000"));
+                // A frequency report with one break record, as the controller prepares it on Upload.
+                var ms = new MemoryStream();
+                var w = new BinaryWriter(ms);
+                w.Write(1); w.Write((int)Melnoro.IKPBasis.Journals.Pke.PKE_Tasks_Compatibility.Frequency); w.Write(1);
+                w.Write(1600000000u); w.Write(1600086400u);
+                for (var i = 0; i < 5; i++) w.Write(0);
+                w.Write(0xABCDu);
+                w.Write((uint)Melnoro.CfgFiles.Common.Journals.Entries.TypePKELogRecord.Break); w.Write(12u);
+                w.Write(1600003600u); w.Write(1600007200u); w.Write(0x55u);
+                controller.State.PutFile((int)Melnoro.ViewModel.PageViewModels.Journals.JournalType.PkeFreq, ms.ToArray());
+                var pke = SimpleIoc.Default.GetInstance<Melnoro.ViewModel.PageViewModels.Journals.JournalsViewModel>().Pke;
+                pke.IsFreq = true;
+
+                pke.ViewCommand.Execute(null);
+                var gap = Assert.IsType<Melnoro.CfgFiles.Common.Journals.Entries.PkeStatRecordBreak>(Assert.Single(pke.Records.Cast<object>()));
+                Assert.Equal(new DateTime(2020, 9, 13, 13, 26, 40, DateTimeKind.Utc), gap.StartTime);
+            }
+            finally
+            {
+                controller.Stop();
+            }
+        }
     }
 }
