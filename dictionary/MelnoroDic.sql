@@ -2475,7 +2475,9 @@ INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [I
   (700038, 'Команда ТУ', 16, 0, 'Команда ТУ', NULL, 'Команда ТУ', NULL, NULL, NULL, NULL),
   (700002, 'Состояние команды', 17, 0, 'Состояние команды', NULL, 'Состояние команды', NULL, NULL, NULL, NULL),
   (700019, 'Данные', 17, 0, 'Данные', NULL, 'Данные', NULL, NULL, NULL, NULL),
-  (700028, 'Результат командной строки', 17, 0, 'Результат командной строки', NULL, 'Результат командной строки', NULL, NULL, NULL, NULL);
+  (700028, 'Результат командной строки', 17, 0, 'Результат командной строки', NULL, 'Результат командной строки', NULL, NULL, NULL, NULL),
+  -- the IU channel of a meter on an RS-485 port (Workspace.CreateChannelByParams: IsChannelDevice, RSMeterChannel; IsChannelIU)
+  (3000034, 'Канал ИУ RS-485', 11, 2004, 'Канал ИУ RS-485', NULL, 'Канал ИУ RS-485', NULL, NULL, NULL, NULL);
 
 -- The controller's link to its control centre, which the OPC import reads (TransportLevel, GRP_Server) and the centre.
 INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [ImageFile], [Description], [DicObject], [ParentDicObject], [ObjectNumberOPC], [SortGroup]) VALUES
@@ -2500,7 +2502,8 @@ INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
   (13002, 239612),
   (32137, 239612),
   (13002, 239613),
-  (32137, 239613);
+  (32137, 239613),
+  (32211, 3000034);
 
 INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (1, 3079, 11),
@@ -2585,7 +2588,20 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (1038, 3366, 8),
   (1039, 3668, 200),
   (1040, 3136, 8),
-  (1041, 3092, 201);
+  (1041, 3092, 201),
+  -- the IU channel's settings (ChannelIUProperties)
+  (1600, 3106, 3),
+  (1601, 3104, 3),
+  (1602, 3108, 3),
+  (1603, 3110, 3),
+  (1604, 3109, 8),
+  (1605, 3112, 3),
+  (1606, 3107, 3),
+  (1607, 3113, 3),
+  -- the meter's tasks (Meter.UseTaskIU, UseTaskAccounting)
+  (1608, 746, 11),
+  (1609, 704, 3),
+  (1610, 1172, 11);
 
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (1, 200000, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, 2641, NULL),
@@ -2658,7 +2674,7 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (1035, 3000033, 1019, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1036, 3000033, 1020, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1037, 3000033, 1021, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (1027, 239872, 2000000910, '10', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1027, 239872, 2000000910, '5', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1028, 239872, 1012, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1029, 239872, 1013, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1030, 239872, 1014, '24', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
@@ -2785,7 +2801,19 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (1077, 700038, 1039, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1078, 700019, 1041, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1079, 700028, 1040, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (1080, 200023, 1033, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (1080, 200023, 1033, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1600, 3000034, 1012, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1601, 3000034, 1600, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1602, 3000034, 1601, '9600', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1603, 3000034, 1602, '8', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1604, 3000034, 1603, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1605, 3000034, 1604, 'N', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1606, 3000034, 1605, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1607, 3000034, 1606, '2', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1608, 3000034, 1607, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1609, 3000033, 1608, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1610, 3000033, 1609, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1611, 3000033, 1610, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
 -- Relations: OwnerID holds ParentID. RelType: 0 Contains, 1 Joint (created with the owner, MinNum of them), 3 Attach (agent to its device).
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
@@ -2904,6 +2932,9 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (1053, 700029, 700002, 0, 1, NULL, 0, 0, 0),
   (1054, 700035, 700002, 0, 1, NULL, 0, 0, 0),
   (1055, 700036, 700002, 0, 1, NULL, 0, 0, 0),
-  (1056, 700038, 700002, 0, 1, NULL, 0, 0, 0);
+  (1056, 700038, 700002, 0, 1, NULL, 0, 0, 0),
+  -- the meter's agent holds its IU channel, and the channel names the device it serves (IsChannelDevice)
+  (1600, 210021, 3000034, 0, 1, NULL, 0, 0, 0),
+  (1601, 3000034, 3000033, 0, 1, NULL, 4, 0, 0);
 
 -- no property tags

@@ -194,16 +194,18 @@ namespace Melnoro.Function.KP
         }
 
         /// <summary>
-        /// Дополняет <paramref name="ips"/> адресами из <paramref name="find"/>, которых в нём ещё нет и которые
-        /// <paramref name="skip"/> не отбрасывает, пока адресов меньше <paramref name="maxCountIps"/>.
+        /// Переносит в <paramref name="ips"/> адреса из <paramref name="find"/>, которых в нём ещё нет и которые
+        /// <paramref name="skip"/> не отбрасывает, пока адресов меньше <paramref name="maxCountIps"/>; в
+        /// <paramref name="find"/> остаются не взятые (вызывающий удаляет их из модели).
         /// </summary>
         public static void FilterHost(List<IIPConfig> ips, List<IIPConfig> find, int maxCountIps, Func<string, bool> skip)
         {
-            foreach (var host in find)
+            foreach (var host in find.ToArray())
             {
                 if (ips.Count >= maxCountIps) return;
                 if (ips.Contains(host) || skip(host.IpAddressOnly)) continue;
                 ips.Add(host);
+                find.Remove(host);
             }
         }
 

@@ -2103,7 +2103,12 @@ PEEnergy				= 1200001,	///<summary>Активная прямая</summary>
 		IOGROUP = 5020,
 		KP_Interface = 5022,
 		Log = 5023,
-		ManualDevice = 5024,
+		/// <summary>
+		/// The channel under a device's agent that carries its interface (Prop_Interface): the model finds it by this
+		/// type (IsChannelDevice, InterfaceForAgent) and makes it a ChannelIU by ControllerLogicChannel (IsChannelIU),
+		/// so both names are one type.
+		/// </summary>
+		ManualDevice = ControllerLogicChannel,
 		Measure = 5025,
 		MELNORO_SERVER = 5026,
 		Module = 5027,

@@ -530,8 +530,8 @@ namespace Melnoro.Logic.KP
 
                 var paramAddressIp = new ParamVariant();
                 var paramMaskIp = new ParamVariant();
-                paramAddressIp.SetValue(passedIps[0] == null ? 0 : passedIps[0].Host.GetIPData(false));
-                paramMaskIp.SetValue(passedIps[0] == null ? 0 : passedIps[0].Netmask.GetIPData(false));
+                paramAddressIp.SetValue(passedIps[0] == null ? 0 : passedIps[0].Host.GetIPData(true));
+                paramMaskIp.SetValue(passedIps[0] == null ? 0 : passedIps[0].Netmask.GetIPData(true));
 
                 result.Add((int)IoaKpr.SW_exchIpAdrAddress, paramAddressIp);
 
@@ -544,8 +544,8 @@ namespace Melnoro.Logic.KP
 
                 var paramAddressIp2 = new ParamVariant();
                 var paramMaskIp2 = new ParamVariant();
-                paramAddressIp2.SetValue(passedIps[1] == null ? 0 : passedIps[1].Host.GetIPData(false));
-                paramMaskIp2.SetValue(passedIps[1] == null ? 0 : passedIps[1].Netmask.GetIPData(false));
+                paramAddressIp2.SetValue(passedIps[1] == null ? 0 : passedIps[1].Host.GetIPData(true));
+                paramMaskIp2.SetValue(passedIps[1] == null ? 0 : passedIps[1].Netmask.GetIPData(true));
 
                 result.Add((int)IoaKpr.SW_exchAdr2IpAddress, paramAddressIp2);
 
@@ -557,7 +557,7 @@ namespace Melnoro.Logic.KP
 
                 var paramGatewayIp = new ParamVariant();
                 // A gateway is reported only without DHCP; otherwise 0 is sent.
-                paramGatewayIp.SetValue((!mainLANInterface.DhcpActive && mainLANInterfaceGateway != null) ? mainLANInterfaceGateway.Gateway.GetIPData(false) : 0);
+                paramGatewayIp.SetValue((!mainLANInterface.DhcpActive && mainLANInterfaceGateway != null) ? mainLANInterfaceGateway.Gateway.GetIPData(true) : 0);
 
                 result.Add((int)IoaKpr.SW_exchGatewayIpAddress, paramGatewayIp);
             }
@@ -1207,8 +1207,8 @@ namespace Melnoro.Logic.KP
 
                     if (selectedGateway != null && paramData.TryGetValue((int)IoaKpr.SW_exchGatewayIpAddress, out ParamVariant gatewayAddr))
                     {
-                        // Addresses arrive as 32-bit values and are converted with byte inversion,
-                        // mirroring the non-inverted packing on the read side.
+                        // Addresses arrive as 32-bit values with their bytes inverted, as
+                        // LoadNetworkDefaultIECAddrAndValues packs them.
                         selectedGateway.Gateway = gatewayAddr.ToUInt().GetIPString(true);
                     }
 

@@ -216,7 +216,7 @@ namespace Melnoro.Logic.KP
           // When a template is found, its XML and uppercased CSV name override the values taken
           // from the source data.
           res.TemplateXml = res.TemplateDevice.Get(PropertyType.PROP_TEMPLATE_DEVICE_XML, string.Empty);
-          res.TemplateCsv = res.TemplateDevice.Get(PropertyType.PROP_DEVICECSV, string.Empty).ToUpper();
+          res.TemplateCsv = res.TemplateDevice.Get(PropertyType.TemplateCsv, string.Empty).ToUpper();
           res.LoadedTemplateCsv = res.TemplateCsv;
         }
         else

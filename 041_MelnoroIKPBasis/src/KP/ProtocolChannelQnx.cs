@@ -36,7 +36,8 @@ namespace Melnoro.IKPBasis.KP
         /// Here Max is 9, not 13, because this list stops at Radiowatch.
         /// </summary>
         Max,
-        IEC = 10,
+        /// <summary> Канал МЭК 60870-5-104 центра по умолчанию КПР (Workspace.AddDefaultChannelIfNeed) </summary>
+        IEC = IEC104,
         TCP118 = 11,
     }
 }

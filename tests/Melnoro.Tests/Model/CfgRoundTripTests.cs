@@ -7,6 +7,7 @@ using Grid;
 using Melnoro.CfgFiles;
 using Melnoro.CfgFiles.Common.Wrappers;
 using Melnoro.CfgFiles.RAY;
+using Melnoro.Function.KP;
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Logic.KP;
@@ -89,6 +90,11 @@ namespace Melnoro.Tests.Model
                     var port = kp.Interfaces().OfType<Melnoro.Model.KP.Interfaces.InterfaceRS485>().First();
                     model.Workspace.AddObjectAsTemplate(kp.Object, template, template, port);
                     var meter = kp.Agents<AgentMeter>().Single();
+                    var lan1 = LogicNetwork.GetInterfaces(kp.InterfacesLan().Single(l => l.SelectInterface == KP_Interface.LAN1), KitNumber.FirstDevice);
+                    lan1.DhcpActive = false;
+                    lan1.RemoveAllHosts(KitNumber.FirstDevice);
+                    lan1.AddHost(KitNumber.FirstDevice, "192.0.2.17", "255.255.255.0");
+                    lan1.AddHost(KitNumber.FirstDevice, "198.51.100.5", "255.255.0.0");
 
                     var files = new ModelConverterLinux().FromModel(kp, dir, KitNumber.FirstDevice, FilterConfigurationAddresses.All);
                     Assert.Empty(kp.CfgSaveProblems);
@@ -107,6 +113,14 @@ namespace Melnoro.Tests.Model
                     Assert.Equal(names, converter.ToModelPhase1(read, dir).OrderBy(n => n).ToArray());
                     Assert.True(converter.ToModelPhase2(read, dir, null, KitNumber.FirstDevice));
                     Assert.Empty(read.CfgLoadProblems);
+
+                    // iecsets.bin: LAN1 static with its two addresses and masks, the IEC-104 centre active in section 0
+                    var readLan1 = LogicNetwork.GetInterfaces(read.InterfacesLan().Single(l => l.SelectInterface == KP_Interface.LAN1), KitNumber.FirstDevice);
+                    Assert.False(readLan1.DhcpActive);
+                    Assert.Equal(new[] { "192.0.2.17|255.255.255.0", "198.51.100.5|255.255.0.0" },
+                        readLan1.Settings.Where(ip => !FunctionNetwork.IsSkipIp(ip.Host)).Select(ip => ip.Host + "|" + ip.Netmask).ToArray());
+                    var centre = Assert.IsType<Melnoro.Model.KP.Channels.ChannelPU_104>(read.Channels.Centers.Single());
+                    Assert.Equal(0, centre.NumberSection);
                 }
             }
             finally
