@@ -2476,6 +2476,11 @@ INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [I
   (700002, 'Состояние команды', 17, 0, 'Состояние команды', NULL, 'Состояние команды', NULL, NULL, NULL, NULL),
   (700019, 'Данные', 17, 0, 'Данные', NULL, 'Данные', NULL, NULL, NULL, NULL),
   (700028, 'Результат командной строки', 17, 0, 'Результат командной строки', NULL, 'Результат командной строки', NULL, NULL, NULL, NULL),
+  (3000119, 'Пользовательская группа ИУ', 8, 0, 'Пользовательская группа ИУ', NULL, 'Группа пользовательских шаблонов ИУ (TemplateDeviceViewModel)', NULL, NULL, NULL, NULL),
+  (3000120, 'Группа ИУ', 8, 0, 'Группа ИУ', NULL, 'Группа шаблонов ИУ, создаваемая в редакторе шаблонов ИУ (TemplateDeviceViewModel.AddGroup)', NULL, NULL, NULL, NULL),
+  (3000078, 'Опрос ОТМ', 5, 0, 'Опрос ОТМ', NULL, 'Задержки опроса каналов устройства ИУ (DeviceXml.LoadPropertiesFromDeviceNodeOpc)', NULL, NULL, NULL, NULL),
+  (3000079, 'Опрос группы', 5, 0, 'Опрос группы', NULL, 'Период опроса группы измерений устройства ИУ (DeviceXml.LoadPropertiesFromDeviceNodeOpc)', NULL, NULL, NULL, NULL),
+  (3000080, 'Опрос группы АСУТП', 5, 0, 'Опрос группы АСУТП', NULL, 'Интервалы опроса групп АСУТП устройства ИУ (DeviceXml.LoadPropertiesFromDeviceNodeOpc)', NULL, NULL, NULL, NULL),
   -- the IU channel of a meter on an RS-485 port (Workspace.CreateChannelByParams: IsChannelDevice, RSMeterChannel; IsChannelIU)
   (3000034, 'Канал ИУ RS-485', 11, 2004, 'Канал ИУ RS-485', NULL, 'Канал ИУ RS-485', NULL, NULL, NULL, NULL);
 
@@ -2503,6 +2508,12 @@ INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
   (32137, 239612),
   (13002, 239613),
   (32137, 239613),
+  (32141, 200023),
+  (32141, 200488),
+  (32141, 3000029),
+  (32144, 3000033),
+  (32233, 3000119),
+  (32233, 3000120),
   (32211, 3000034);
 
 INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
@@ -2589,6 +2600,14 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (1039, 3668, 200),
   (1040, 3136, 8),
   (1041, 3092, 201),
+  -- the agent's Ethernet connection type (KP_EthernetConnectionType), which tells whether a KPR's IEC agent connects on its own TCPIPPort (IEC101_104) or on 2404
+  (1190, 3196, 3),
+  -- a controller's capabilities (KP_Capabilities, Controller.GetStoredCapabilities): flags up to bit 46 (TerminalCommandsSend), kept as a 64-bit float, which holds them exactly
+  (1191, 1843, 5),
+  -- the controller's identification (Controller.Config: FactoryID factory_id, MD5_PO sumprog; the LAN1 interface's MAC LAN__MAC), shown in the controller window's information panel
+  (1900, 3205, 8),
+  (1901, 3684, 8),
+  (1902, 3291, 8),
   -- the IU channel's settings (ChannelIUProperties)
   (1600, 3106, 3),
   (1601, 3104, 3),
@@ -2802,6 +2821,20 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (1078, 700019, 1041, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1079, 700028, 1040, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1080, 200023, 1033, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the IEC agent's Ethernet connection type, Server (12) as the agent has without it
+  (1190, 3000029, 1190, '12', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the capabilities of the MP-04 and the KPR-01M (none until the controller's identification sets them)
+  (1191, 200020, 1191, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1192, 200487, 1191, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the controllers' identification as the controller reports it (ConfigIni, ServiceDeviceInfo): software designation and checksum of the MP-04 and KPR-01M, MAC of the LAN interfaces
+  (1900, 200020, 1900, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1901, 200020, 1901, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1902, 200487, 1900, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1903, 200487, 1901, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1904, 239501, 1902, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1905, 239502, 1902, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1906, 239503, 1902, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1907, 239504, 1902, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1600, 3000034, 1012, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1601, 3000034, 1600, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1602, 3000034, 1601, '9600', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
@@ -2846,6 +2879,8 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (1041, 239502, 239510, 0, 4, '1..4', 14, 1, 0),
   (1042, 239503, 239510, 0, 4, '1..4', 14, 1, 0),
   (1043, 239504, 239510, 0, 4, '1..4', 14, 1, 0),
+  -- the MP-04's routes, as the KPR-01M's (ControllerConfig.MaxCountRoutes reads the relation's limit)
+  (1900, 200020, 239510, 0, 32, '1..32', 14, 1, 0),
   -- its communication interfaces, as the MP-04's
   (1010, 200487, 239101, 0, 1, NULL, 0, 1, 0),
   (1011, 200487, 239102, 0, 1, NULL, 0, 1, 0),
@@ -2933,6 +2968,13 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (1054, 700035, 700002, 0, 1, NULL, 0, 0, 0),
   (1055, 700036, 700002, 0, 1, NULL, 0, 0, 0),
   (1056, 700038, 700002, 0, 1, NULL, 0, 0, 0),
+  (1460, 200032, 3000119, 0, 1024, '1..1024', 0, 0, 0),
+  (1461, 200032, 3000120, 0, 1024, '1..1024', 0, 0, 0),
+  (1462, 3000119, 3000033, 0, 1024, '1..1024', 0, 0, 0),
+  (1463, 3000120, 3000033, 0, 1024, '1..1024', 0, 0, 0),
+  (1464, 3000033, 3000078, 0, 1, NULL, 0, 0, 0),
+  (1465, 3000033, 3000079, 0, 1, NULL, 0, 0, 0),
+  (1466, 3000033, 3000080, 0, 1, NULL, 0, 0, 0),
   -- the meter's agent holds its IU channel, and the channel names the device it serves (IsChannelDevice)
   (1600, 210021, 3000034, 0, 1, NULL, 0, 0, 0),
   (1601, 3000034, 3000033, 0, 1, NULL, 4, 0, 0);
