@@ -11,6 +11,7 @@ using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
 using Grid;
 using Melnoro.Model.KP;
+using Melnoro.Model.SharedClasses.Extensions;
 using Melnoro.Model.Models;
 using Melnoro.Model.Services.AccessLevel;
 using Melnoro.Tests.Dictionaries;
@@ -57,7 +58,7 @@ namespace Melnoro.Tests.ViewModels
             settings.SettingsLoaded += _reloaded;
             Secrets.AccessLevelStorageIV = Encoding.ASCII.GetBytes("0123456789abcdef");
             File.Copy(ShippedDictionary.FindSql(), _shipped.SdfPath);
-            StartTests.MakeAddressSpace(_shipped);
+            MakeAddressSpace(_shipped);
 
             Messenger.Default.Register<ShowDialogMessage>(_window, msg => msg.ProcessCallback(_windows(msg)));
             AppDomain.CurrentDomain.SetData("Microsoft.Win32.FileDialog", (Func<object, bool>)(dialog =>
@@ -109,6 +110,28 @@ namespace Melnoro.Tests.ViewModels
                 .SetValue(null, new Lazy<ViewModelLocator>(() => new ViewModelLocator()));
         }
 
+        /// <summary>
+        /// The address space the start finds (as StartTests makes it): one controller, on the direct channel (a
+        /// controller on an OPC channel is configured through the OPC v3 server, a COM server Mono cannot start).
+        /// </summary>
+        private static void MakeAddressSpace(ShippedDictionary shipped)
+        {
+            var dictionary = new DictionaryMelnoro { ConnectionString = shipped.ConnectionString };
+            dictionary.Load();
+            var storage = AddressSpaceStorage.Xml.StorageFactory.GetStorageInstance(Path.Combine(shipped.Folder, ViewModelSettings.Default.AddressSpaceStoreXML));
+            var space = new Grid.AddressSpace(dictionary, new MelnoroObjectFactory(), new MelnoroPropertyFactory(), storage, new InstantStoreStrategy(storage));
+            var logic = new RightLogic.RightLogic();
+            logic.Init(space);
+            var server = space.AddObject(null, ObjectConsts.MelnoroRoot).ServerObject();
+            var workspace = new Workspace(space, server, logic, shipped.Folder);
+            workspace.Refresh(false);
+            space.AddObject(null, ObjectConsts.TemplateRoot);
+            var agentTemplate = space.AddObject(space.MelnoroTemplates(), ObjectConsts.MelnoroControllerMP04_Agent);
+            workspace.AddObjectAsTemplate(workspace.DirectChannel().Object, agentTemplate, agentTemplate);
+            workspace.Controllers().Single().Name = "КП Северная";
+            storage.Close();
+        }
+
         private ControllersListViewModel Main => _locator.Main;
         private Workspace Workspace => SimpleIoc.Default.GetInstance<Workspace>();
         private ServiceViewModel ServiceVM => SimpleIoc.Default.GetInstance<ServiceViewModel>();
@@ -120,7 +143,7 @@ namespace Melnoro.Tests.ViewModels
             item.IsChecked = true;
         }
 
-        private ControllerMainViewModel TheController => Main.Channels.Single(c => c.Name.StartsWith("Канал Север")).Controllers.Single();
+        private ControllerMainViewModel TheController => Main.Channels.Single(c => c.Name.StartsWith("Прямое подключение")).Controllers.Single();
 
         /// <summary>
         /// Adding a controller from the Main tab: with a channel selected, the add dialog offers the controllers
@@ -130,7 +153,7 @@ namespace Melnoro.Tests.ViewModels
         [Fact]
         public void ControllerIsAddedFromTheAddDialogAndDeletedWithItsCache()
         {
-            var channel = Main.Channels.Single(c => c.Name.StartsWith("Канал Север"));
+            var channel = Main.Channels.Single(c => c.Name.StartsWith("Прямое подключение"));
             Select(channel);
             Assert.True(Main.AddDeviceCommand.CanExecute(null));
             string[] offered = null;
@@ -234,7 +257,7 @@ namespace Melnoro.Tests.ViewModels
 
                 Main.Load1RecentAddressSpaceCommand.Execute(null);
                 Assert.Equal("КП Северная", SimpleIoc.Default.GetInstance<Workspace>().Controllers().Single().Name);
-                Assert.Equal("КП Северная", Main.Channels.Single(c => c.Name.StartsWith("Канал Север")).Controllers.Single().ControllerAgent.Physical.Name);
+                Assert.Equal("КП Северная", Main.Channels.Single(c => c.Name.StartsWith("Прямое подключение")).Controllers.Single().ControllerAgent.Physical.Name);
             }
             finally
             {
