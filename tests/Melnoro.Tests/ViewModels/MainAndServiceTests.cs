@@ -60,6 +60,8 @@ namespace Melnoro.Tests.ViewModels
             File.Copy(ShippedDictionary.FindSql(), _shipped.SdfPath);
             MakeAddressSpace(_shipped);
 
+            // A new program run: nothing of an earlier run hears the messenger.
+            Messenger.Reset();
             Messenger.Default.Register<ShowDialogMessage>(_window, msg => msg.ProcessCallback(_windows(msg)));
             AppDomain.CurrentDomain.SetData("Microsoft.Win32.FileDialog", (Func<object, bool>)(dialog =>
             {
@@ -82,7 +84,14 @@ namespace Melnoro.Tests.ViewModels
 
         public void Dispose()
         {
-            Messenger.Default.Unregister<ShowDialogMessage>(_window);
+            // The program's close (StartViewModel.mainView_Closed): the shutdown message, the storage
+            // closed, the command managers stopped; then nothing of this run hears the messenger.
+            Messenger.Default.Send(new Melnoro.ViewModel.Messages.ShutdownNotifyMessage());
+            if (SimpleIoc.Default.ContainsCreated<Grid.Commands.ICommandManager>())
+                (SimpleIoc.Default.GetInstance<Grid.Commands.ICommandManager>() as Melnoro.Model.Services.Commands.CommandManager)?.Dispose();
+            if (SimpleIoc.Default.ContainsCreated<Melnoro.Model.Services.Commands.ICommandManagerTimeout>())
+                (SimpleIoc.Default.GetInstance<Melnoro.Model.Services.Commands.ICommandManagerTimeout>() as Melnoro.Model.Services.Commands.CommandManager)?.Dispose();
+            Messenger.Reset();
             AppDomain.CurrentDomain.SetData("Microsoft.Win32.FileDialog", null);
             if (SimpleIoc.Default.IsRegistered<IAddressSpaceStorage>())
                 SimpleIoc.Default.GetInstance<IAddressSpaceStorage>().Close();

@@ -453,7 +453,7 @@ namespace Melnoro.ViewModel
                 MessengerInstance.Send(new ShutdownNotifyMessage());
                 #endregion
 
-                // The storage is closed only for users with the ChangeAddressSpace right.
+                // The storage is closed only for users with the right to change the address space.
                 if (ServiceLocator.Current.GetInstance<IAccessLevel>().AllowedFunction(FuncAccessUser.ConfSpaceChange))
                     ViewModelLocator.Instance.IoC.GetInstance<IAddressSpaceStorage>().Close();
                 ((CommandManager)ViewModelLocator.Instance.IoC.GetInstance<ICommandManager>()).Dispose();
