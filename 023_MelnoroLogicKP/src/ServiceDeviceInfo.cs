@@ -67,7 +67,7 @@ namespace Melnoro.Logic.KP
 
             public bool IsUnknownDevice
             {
-                get { return TypeDevice == KP_Modif.MODIF_UNKNOWN; }
+                get { return TypeDevice == KP_Modif.Unknown; }
             }
 
             public enum DeviceInfoValueType
@@ -443,8 +443,9 @@ namespace Melnoro.Logic.KP
         {
             DeviceInfo retVal = default(DeviceInfo);
             var type = GetTypeDeviceFrom(parameters);
-            // A KP04 answers only through the common type address. This branch keeps TypeDevice at
-            // its default, which is assumed to be MODIF_UNKNOWN, and fills only VerSoftware.
+            // A KP04 answers only through the common type address. This branch keeps TypeDevice
+            // unknown and fills only VerSoftware.
+            retVal.TypeDevice = KP_Modif.Unknown;
             if (type == ETypeDevice.KP04)
             {
                 // конвейер ПК04 для определения версии
@@ -453,7 +454,7 @@ namespace Melnoro.Logic.KP
             else
             {
                 retVal.TypeDevice = ToTypeDevice(type);
-                if (retVal.TypeDevice == KP_Modif.MODIF_UNKNOWN)
+                if (retVal.TypeDevice == KP_Modif.Unknown)
                 {
                     type = GetTypeDeviceOnLinux(parameters, intendedAddressingType);
                     if (type != ETypeDevice.EMPTY)
@@ -462,7 +463,7 @@ namespace Melnoro.Logic.KP
                 var func = GetFirmwareFunctions(parameters, intendedAddressingType);
                 if (func != ESWFunctions.Unknown)
                     retVal.SWFunctions = func;
-                if (retVal.TypeDevice == KP_Modif.MODIF_UNKNOWN)
+                if (retVal.TypeDevice == KP_Modif.Unknown)
                 {
                     retVal.VerSoftware = GetVersionSoftwareQnxFrom(parameters);
                     // A Major of 0 or 14 in the packed version word is the only sign left that an
@@ -478,7 +479,7 @@ namespace Melnoro.Logic.KP
 
                 // KP04 and EMPTY stop here, so no serial, MAC, hot standby or disk values are
                 // filled in and CodeResult stays at its default, UnsuportedAddressMode. An unknown
-                // type that read as EMPTY leaves TypeDevice at MODIF_UNKNOWN, and GetDeviceInfo
+                // type that read as EMPTY leaves TypeDevice Unknown, and GetDeviceInfo
                 // uses that to fall back to the console.
                 if (type == ETypeDevice.EMPTY || type == ETypeDevice.KP04)
                     return retVal;
@@ -588,7 +589,7 @@ namespace Melnoro.Logic.KP
             cp.Config.FactoryID = info.DateSystem;
 
             var sw = info.System.GetSoftwareVersionFromDeviceInfo(info.TypeDevice);
-            if (sw != KP_Software.UNDEF)
+            if (sw != KP_Software.Unknown)
                 cp?.Software?.Set(sw);
 
             if (isCheckAnotherHotReserve)
@@ -812,7 +813,7 @@ namespace Melnoro.Logic.KP
                 try
                 {
                     // пробуем через каналообразующий
-                    if (info1.TypeDevice == KP_Modif.MODIF_UNKNOWN)
+                    if (info1.TypeDevice == KP_Modif.Unknown)
                     {
                         // The service channel is tried first, and its uname banner tells the Linux
                         // models apart. The switch to the data channel further down runs only if
@@ -825,18 +826,18 @@ namespace Melnoro.Logic.KP
                             return null;
                         if (ret.Contains("Linux KPRv7"))
                         {
-                            info1.System = KP_System.TOR01;
-                            info1.TypeDevice = KP_Modif.MODIF_700;
+                            info1.System = KP_System.Linux4_xx;
+                            info1.TypeDevice = KP_Modif.KPR_01M_v7;
                         }
                         else if (ret.Contains("Linux kpr-01 2.6"))
                         {
-                            info1.System = KP_System.OLD;
-                            info1.TypeDevice = KP_Modif.MODIF_695;
+                            info1.System = KP_System.Linux2_6;
+                            info1.TypeDevice = KP_Modif.KPR_01M_v5;
                         }
                         else if (ret.Contains("Linux MP04"))
                         {
-                            info1.System = KP_System.TOR01;
-                            info1.TypeDevice = KP_Modif.MODIF_901;
+                            info1.System = KP_System.Linux4_xx;
+                            info1.TypeDevice = KP_Modif.MP_04_00;
                         }
                     }
 
@@ -845,7 +846,7 @@ namespace Melnoro.Logic.KP
                     if (cancellationToken != CancellationToken.None && cancellationToken.IsCancellationRequested)
                         return null;
 
-                    if (info1.TypeDevice == KP_Modif.MODIF_UNKNOWN)
+                    if (info1.TypeDevice == KP_Modif.Unknown)
                     {
                         // пробуем через обычный
                         _iecClient.SetupMode(EIec870Mode.DATA_CHANNEL);
@@ -855,8 +856,8 @@ namespace Melnoro.Logic.KP
                             return null;
                         if (ret.Contains("QNX"))
                         {
-                            info1.System = KP_System.QNX;
-                            info1.TypeDevice = KP_Modif.MODIF_1200;
+                            info1.System = KP_System.QNX425;
+                            info1.TypeDevice = KP_Modif.MP_04_00;
                         }
                     }
                 }
@@ -865,7 +866,7 @@ namespace Melnoro.Logic.KP
                     // ignored
                 }
 
-                if (info1.TypeDevice == KP_Modif.MODIF_UNKNOWN) return null;
+                if (info1.TypeDevice == KP_Modif.Unknown) return null;
 
                 info1.CodeResult = DeviceInfo.Result.ConsoleInformation;
                 return info1;
@@ -891,6 +892,7 @@ namespace Melnoro.Logic.KP
 
             var ret = GetUInt16(values, DeviceInfo.DeviceInfoValueType.CommonTypeDevice);
             var type = ret.HasValue ? (ETypeDevice)ret.Value : ETypeDevice.EMPTY;
+            retVal.TypeDevice = KP_Modif.Unknown;
             if (type == ETypeDevice.KP04)
             {
                 // конвейер ПК04 для определения версии
@@ -900,7 +902,7 @@ namespace Melnoro.Logic.KP
             else
             {
                 retVal.TypeDevice = ToTypeDevice(type);
-                if (retVal.TypeDevice == KP_Modif.MODIF_UNKNOWN)
+                if (retVal.TypeDevice == KP_Modif.Unknown)
                 {
                     // Unlike LoadDeviceInfoFrom, this path reads the remaining values live over
                     // the client and takes only the type and QNX version from the values
@@ -918,7 +920,7 @@ namespace Melnoro.Logic.KP
                 if (ret != null)
                     retVal.SWFunctions = (ESWFunctions)ret.Value;
 
-                if (retVal.TypeDevice == KP_Modif.MODIF_UNKNOWN)
+                if (retVal.TypeDevice == KP_Modif.Unknown)
                 {
                     var versionPD = GetUInt16(values, DeviceInfo.DeviceInfoValueType.VersionSoftwareUSPD);
                     retVal.VerSoftware = LoadVersionSoftwareQnx(versionPD);
@@ -1138,17 +1140,17 @@ namespace Melnoro.Logic.KP
 
             switch (type)
             {
-                case KP_Modif.MODIF_695:
-                case KP_Modif.MODIF_700:
-                case KP_Modif.MODIF_801:
+                case KP_Modif.KPR_01M_v5:
+                case KP_Modif.KPR_01M_v7:
+                case KP_Modif.KPR_01MB:
                     return DefaultProtoAddresing.KP101;
                 case KP_Modif.MODIF_701:
                 case KP_Modif.MODIF_110202:
                 case KP_Modif.MODIF_APU:
                     return DefaultProtoAddresing.KP104;
                 default:
-                    // Every modification not listed here, the console-detected MODIF_901 and
-                    // MODIF_1200 included, defaults to KP107.
+                    // Every modification not listed here, the MP-04 ones included, defaults to
+                    // KP107.
                     return DefaultProtoAddresing.KP107;
             }
         }
@@ -1159,26 +1161,26 @@ namespace Melnoro.Logic.KP
         {
             switch (device)
             {
-                case ETypeDevice.KPR01M:
-                    return KP_Modif.MODIF_695;
-                case ETypeDevice.USPD1M:
-                case ETypeDevice.KPR2S:
-                case ETypeDevice.UShR1MS:
-                    return KP_Modif.MODIF_700;
-                case ETypeDevice.USPD1MTOR:
-                case ETypeDevice.KPR2TOR:
-                case ETypeDevice.UShR1MSTOR:
-                    return KP_Modif.MODIF_801;
-                case ETypeDevice.W32:
-                    return KP_Modif.MODIF_1200;
-                case ETypeDevice.MP04:
-                    return KP_Modif.MODIF_901;
-                case ETypeDevice.MR107:
-                    return KP_Modif.MODIF_401;
-                case ETypeDevice.TOR10_Celeron:
-                    return KP_Modif.MODIF_110201;
+                case ETypeDevice.KPR_01M_v5:
+                    return KP_Modif.KPR_01M_v5;
+                case ETypeDevice.KPR_01M_KSZ8795:
+                case ETypeDevice.KPR_01M_KSZ9477:
+                case ETypeDevice.KPR_01M_PRU:
+                    return KP_Modif.KPR_01M_v7;
+                case ETypeDevice.KPR_01MB_KSZ8795:
+                case ETypeDevice.KPR_01MB_KSZ9477:
+                case ETypeDevice.KPR_01MB_PRU:
+                    return KP_Modif.KPR_01MB;
+                case ETypeDevice.MP_04_00_x86:
+                    return KP_Modif.MP_04_00;
+                case ETypeDevice.MP_04_01_x86:
+                    return KP_Modif.MP_04_01;
+                case ETypeDevice.MP_04_02_x86:
+                    return KP_Modif.MP_04_02;
+                case ETypeDevice.MP_04_03_x86:
+                    return KP_Modif.MP_04_03;
                 default:
-                    return KP_Modif.MODIF_UNKNOWN;
+                    return KP_Modif.Unknown;
             }
         }
     }

@@ -17,7 +17,7 @@ namespace Melnoro.Model.KP
 
         /// <summary>
         /// The definition is null for unknown names and for both MP-02 names, which still get group
-        /// MP400; groupKP is always set.
+        /// MP; groupKP is always set.
         /// </summary>
         public static IObjectDefinition NewTypeController(this IAddressSpace space, string typeController, out KP_Group groupKP,out KP_Modif modification)
         {
@@ -30,7 +30,7 @@ namespace Melnoro.Model.KP
                 case "USPD-01.12":
                 case "USPD-01.14":
                     def = space.Dictionary.GetObjectByID(200123);
-                    groupKP = KP_Group.USPD01;
+                    groupKP = KP_Group.USPD;
                     break;
                 case "CP2.01":
                     def = space.Dictionary.GetObjectByID(200101);
@@ -46,7 +46,7 @@ namespace Melnoro.Model.KP
                     break;
                 case "MP-02(OLD)":
                 case "MP-02":
-                    groupKP = KP_Group.MP400;
+                    groupKP = KP_Group.MP;
                     break;
                 case "MP-04(INV)":
                 case "MP-04":
@@ -55,7 +55,7 @@ namespace Melnoro.Model.KP
                 case "MP-04.02":
                 case "MP-04.03":
                     def = space.Dictionary.GetObjectByID(200020);
-                    groupKP = KP_Group.MP400;
+                    groupKP = KP_Group.MP;
                     break;
                 default:
                     groupKP = KP_Group.Unknown;
@@ -70,14 +70,14 @@ namespace Melnoro.Model.KP
         public static KP_Modif ModifControllerByName(string nameController,KP_Group groupKP)
         {
 			var modif = KP_Modif.Unknown;
-            if (groupKP == KP_Group.USPD01)
+            if (groupKP == KP_Group.USPD)
             {
                 switch (nameController)
                 {
                     case "USPD-01.00":
-                        modif = KP_Modif.USPD01;
+                        modif = KP_Modif.USPD_01_00;
                         break;
-                    // Any other name in the USPD01 group gives the 01.06 modification.
+                    // Any other name in the USPD group gives the 01.06 modification.
                     case "USPD-01.06":
                     default:
                         modif = KP_Modif.USPD_01_06;
@@ -90,23 +90,23 @@ namespace Melnoro.Model.KP
                         break;
                 }
             }
-            else if (groupKP == KP_Group.MP400)
+            else if (groupKP == KP_Group.MP)
             {
                 switch (nameController)
                 {
-                    // Any other MP400 name, including MP-02 and MP-04(INV), gives MP400.
+                    // Any other MP name, including MP-02 and MP-04(INV), gives MP-04.00.
                     case "MP-04.00":
                     default:
-                        modif = KP_Modif.MP400;
+                        modif = KP_Modif.MP_04_00;
                         break;
                     case "MP-04.01":
-                        modif = KP_Modif.MP401;
+                        modif = KP_Modif.MP_04_01;
                         break;
                     case "MP-04.02":
-                        modif = KP_Modif.MP402;
+                        modif = KP_Modif.MP_04_02;
                         break;
                     case "MP-04.03":
-                        modif = KP_Modif.MP403;
+                        modif = KP_Modif.MP_04_03;
                         break;
                 }
             }

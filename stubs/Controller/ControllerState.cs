@@ -87,6 +87,9 @@ namespace Controller
         /// <summary>The few commands of the controller's shell that the stand-in knows.</summary>
         public string Shell(string line)
         {
+            // commands joined by ';' run one after the other, their output joined
+            if (line.Contains(";"))
+                return string.Concat(line.Split(';').Select(c => Shell(c.Trim())));
             var parts = line.Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
             if (parts.Length == 0) return string.Empty;
             string arg = parts.Length > 1 ? parts[1] : string.Empty;
@@ -136,8 +139,28 @@ namespace Controller
                                 net.AppendFormat("en{0}  1500  {1}  {2}  0 0 0 0 0\n", i + 1, Addresses[i].Substring(0, Addresses[i].LastIndexOf('.')), Addresses[i]);
                         }
                     return net.ToString();
+                case "mkdir":
+                    System.IO.Directory.CreateDirectory(Path.Combine(Directory, arg.Replace("-p ", string.Empty).Trim().TrimStart('/')));
+                    return string.Empty;
+                case "chmod": return string.Empty;
+                case "df":
+                    // the partition of the file system (QNX's /dev/hd0t78): size, used, available, free (KB), use %
+                    var drive = new DriveInfo(Path.GetPathRoot(Path.GetFullPath(Directory)));
+                    long size = drive.TotalSize / 1024, free = drive.AvailableFreeSpace / 1024;
+                    return "Filesystem  Size  Used  Avail  Free  Capacity\n" + string.Format("/dev/hd0t78  {0}  {1}  {2}  {2}  {3}%\n",
+                        size, size - free, free, size == 0 ? 0 : (size - free) * 100 / size);
                 case "/TM/melnoro":
-                    // the controller's description (INI, section [Main]), kept as melnoro.ini in its file system
+                    // the helper program the configurator puts in /TM: "-ver" gives the "Version:" line it carries,
+                    // "-runcmd" starts its command service (no output); without options the controller's description
+                    // (INI, section [Main]), kept as melnoro.ini in its file system
+                    var helper = Path.Combine(Directory, "TM", "melnoro");
+                    if (arg.StartsWith("-ver"))
+                    {
+                        if (!File.Exists(helper)) return "sh: /TM/melnoro: not found\n";
+                        var version = System.Text.RegularExpressions.Regex.Match(File.ReadAllText(helper), @"Version:\s*[\d.]+");
+                        return version.Success ? version.Value + "\n" : string.Empty;
+                    }
+                    if (arg.StartsWith("-runcmd")) return string.Empty;
                     var description = Path.Combine(Directory, "melnoro.ini");
                     return File.Exists(description) ? File.ReadAllText(description) : "melnoro: no description\n";
                 default: return "sh: " + parts[0] + ": not found\n";

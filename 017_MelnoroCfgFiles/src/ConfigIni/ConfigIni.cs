@@ -166,7 +166,7 @@ namespace Melnoro.CfgFiles.ConfigIni
             }
             else if (kp.IsCPControllerType())
             {
-                var typeController = ExtensionsDicController.ModifControllerByName(TypeController, KP_Group.CP);
+                var typeController = ExtensionsDicController.ModifControllerByName(TypeController, KP_Group.CP2);
                 kp.Modification.Set(typeController);
             }
             // Only software structure values 1 and 2 are applied; others leave the model

@@ -299,15 +299,11 @@ namespace Melnoro.Model.Services.IEC60870
         public static ServiceDeviceInfo.DeviceInfo? GetDeviceInfo(Iec10X connection, KP_EthernetConnectionType connectionType,
             DefaultProtoAddresing addressing, CancellationToken token)
         {
-            var parameters = ServiceDeviceInfo.DeviceInfoIECAddresses.Values.Distinct()
-                .ToDictionary(ioa => (int)ioa, ioa => TypeSurvey.REQUEST);
-            if (!ReadParameters(connection, parameters, token, out var values, out var error))
-            {
-                _logger.Error(error);
+            if (connection == null)
                 return null;
-            }
-
-            return ServiceDeviceInfo.LoadDeviceInfoFrom(new Dictionary<int, ParamVariant>(values), addressing);
+            // each value is read on its own (a value the device lacks is left out), the device type from its
+            // interrogation group; an unknown type falls back to the console
+            return new ServiceDeviceInfo(connection, connectionType).GetDeviceInfo(addressing, token);
         }
 
         #endregion

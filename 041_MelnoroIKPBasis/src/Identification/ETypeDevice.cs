@@ -21,18 +21,5 @@ namespace Melnoro.IKPBasis.Identification
         PLC_QNX_x86,
         EMPTY = 13,
         KP04 = 14,
-        KPR = 15,
-        KPR01M = 16,
-        KPR2S = 17,
-        KPR2TOR = 18,
-        KPR_Qi = 19,
-        MP04 = 20,
-        MR107 = 21,
-        TOR10_Celeron = 22,
-        USPD1M = 23,
-        USPD1MTOR = 24,
-        UShR1MS = 25,
-        UShR1MSTOR = 26,
-        W32 = 27,
     }
 }

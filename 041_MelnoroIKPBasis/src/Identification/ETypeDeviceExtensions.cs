@@ -9,9 +9,9 @@ namespace Melnoro.IKPBasis.Identification
 		/// <returns></returns>
 		public static bool IsKPR(this ETypeDevice type)
 		{
-			// Relies on all KPR device types being declared consecutively between KPR and KPR_Qi
-			// in the enum.
-			return ETypeDevice.KPR <= type && type <= ETypeDevice.KPR_Qi;
+			// Relies on all KPR device types being declared consecutively between KPR_01M_v5 and
+			// KPR_01MB_PRU in the enum.
+			return ETypeDevice.KPR_01M_v5 <= type && type <= ETypeDevice.KPR_01MB_PRU;
 		}
 	}
 }

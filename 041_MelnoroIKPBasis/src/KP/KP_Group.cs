@@ -15,7 +15,6 @@ namespace Melnoro.IKPBasis.KP
         MP = 400,
         KPR = 500,
         Base = 501,
-        CP = 502,
         KP100 = 503,
         KP400 = 504,
         KP500 = 505,
@@ -23,8 +22,6 @@ namespace Melnoro.IKPBasis.KP
         MNEMOFDR = 507,
         MODBUS_KITS = 508,
         MODBUS_SKSN = 509,
-        MP400 = 510,
         SCM200 = 511,
-        USPD01 = 512,
     }
 }
