@@ -455,7 +455,9 @@ namespace Melnoro.Channel.Direct
         {
             this._cancellationToken.ThrowIfCancellationRequested();
 
-            command = (command + "\r\n").Replace("\0xFF", "\0xFF\0xFF");
+            // The line end is added here; a command line that brings its own ('\n' from CommandFactory) would be
+            // followed by an empty line, whose extra prompt then answers the next command.
+            command = (command.TrimEnd('\r', '\n') + "\r\n").Replace("\0xFF", "\0xFF\0xFF");
             byte[] buf = System.Text.Encoding.GetEncoding(1251).GetBytes(command);
             this._tcpSocket.GetStream().Write(buf, 0, buf.Length);
         }
