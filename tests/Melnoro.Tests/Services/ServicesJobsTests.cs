@@ -92,14 +92,23 @@ namespace Melnoro.Tests.Services
         {
             File.WriteAllText(Path.Combine(_dir, "melnoro.ini"),
                 "[Main]\nTHard=MP-04\nModif=2\nTotalDisk=8000\nFreeDisk=5000\nFID=14.2\n");
+            // the service program the configurator sends (not in the tree): a file with its version line
+            var servicePath = Melnoro.Model.Properties.Settings.Default.MelnoroServiceFilePath;
+            var service = Path.Combine(_dir, "melnoro.service");
+            File.WriteAllText(service, "#!/bin/sh\n# Version: 4.8.2\n");
+            Melnoro.Model.Properties.Settings.Default["MelnoroServiceFilePath"] = service;
+            try
             using (NewQnxModel(out var kp))
             {
                 var preparer = new Preparer(kp.Agent, ServiceLocator.Current, KP_HotReserveType.MainController, PrepareType.IdentificationKP);
                 Assert.True(Run(preparer), preparer.ErrorMessage);
 
-                var helper = Path.Combine(Path.GetDirectoryName(typeof(Preparer).Assembly.Location), "Files", "melnoro");
-                Assert.Equal(File.ReadAllBytes(helper), File.ReadAllBytes(Path.Combine(_dir, "TM", "melnoro")));
+                Assert.Contains("Version:", File.ReadAllText(Path.Combine(_dir, "TM", "melnoro")));
                 Assert.Equal(KP_Modif.MP_04_02, kp.ModificationType);
+            }
+            finally
+            {
+                Melnoro.Model.Properties.Settings.Default["MelnoroServiceFilePath"] = servicePath;
             }
         }
 

@@ -52,6 +52,7 @@ namespace Melnoro.Tests.Start
                 {
                     SimpleIoc.Default.Reset();
                     EnterMelnoroExe();
+                    ViewModels.ControllerWindowTests.InitLocator();
                     var start = new StartViewModel();
                     Assert.True(SpinWait.SpinUntil(() => !start.Loading, 60000), "the start view kept loading");
                     // The Workspace that Load checks is kept over the root's server object.
@@ -115,7 +116,7 @@ namespace Melnoro.Tests.Start
         /// titles read its version): Mono takes the assembly run in the domain as its entry assembly,
         /// and App's Main, which shows WPF windows, does not run here.
         /// </summary>
-        static void EnterMelnoroExe()
+        internal static void EnterMelnoroExe()
         {
             if (System.Reflection.Assembly.GetEntryAssembly() != null)
                 return;
@@ -128,7 +129,7 @@ namespace Melnoro.Tests.Start
         /// The address space the start finds: a channel with a controller, made from the template
         /// library over the shipped dictionary and stored where the configurator keeps it.
         /// </summary>
-        static void MakeAddressSpace(ShippedDictionary shipped)
+        internal static void MakeAddressSpace(ShippedDictionary shipped)
         {
             var dictionary = new DictionaryMelnoro { ConnectionString = shipped.ConnectionString };
             dictionary.Load();

@@ -1,0 +1,295 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Windows;
+using Dialogs;
+using GalaSoft.MvvmLight.Ioc;
+using GalaSoft.MvvmLight.Messaging;
+using Grid;
+using Melnoro.Model.KP;
+using Melnoro.Model.Models;
+using Melnoro.Model.Services.AccessLevel;
+using Melnoro.Tests.Dictionaries;
+using Melnoro.Tests.Start;
+using Melnoro.ViewModel;
+using Melnoro.ViewModel.DialogViewModels;
+using Melnoro.ViewModel.Main;
+using Melnoro.ViewModel.PageViewModels.EventLogs;
+using Melnoro.ViewModel.PageViewModels.Service;
+using Xunit;
+using ViewModelSettings = Melnoro.ViewModel.Properties.Settings;
+
+namespace Melnoro.Tests.ViewModels
+{
+    /// <summary>
+    /// The Main tab, the service dialogs and the reports through their view models, in a configurator started as
+    /// App.OnStartup starts it (StartViewModel over ViewModelLocator, an address space with one channel and one
+    /// controller) and an administrator logged on. The test plays the windows: the dialog service's messages
+    /// (ShowDialogMessage) and the file dialogs (the answer the PresentationFramework stand-in asks for).
+    /// </summary>
+    [Collection("SimpleIoc")]
+    public class MainAndServiceTests : IDisposable
+    {
+        private readonly ShippedDictionary _shipped = new ShippedDictionary();
+        private readonly object _window = new object();
+        private readonly object _melnoroPath;
+        private readonly byte[] _iv;
+        private readonly System.Configuration.SettingsLoadedEventHandler _reloaded;
+        private readonly ViewModelLocator _locator;
+
+        /// <summary> What the windows answer: each dialog shown is handed here (default: closed with OK). </summary>
+        private Func<ShowDialogMessage, MessageBoxResult> _windows = msg => MessageBoxResult.OK;
+
+        /// <summary> The file the operator picks in the next file dialogs (null: the dialog is cancelled). </summary>
+        private string _pickedFile;
+
+        public MainAndServiceTests()
+        {
+            var settings = ViewModelSettings.Default;
+            _melnoroPath = settings["MelnoroPath"];
+            _iv = Secrets.AccessLevelStorageIV;
+            settings["MelnoroPath"] = _shipped.Folder;
+            _reloaded = (s, e) => settings["MelnoroPath"] = _shipped.Folder;
+            settings.SettingsLoaded += _reloaded;
+            Secrets.AccessLevelStorageIV = Encoding.ASCII.GetBytes("0123456789abcdef");
+            File.Copy(ShippedDictionary.FindSql(), _shipped.SdfPath);
+            StartTests.MakeAddressSpace(_shipped);
+
+            Messenger.Default.Register<ShowDialogMessage>(_window, msg => msg.ProcessCallback(_windows(msg)));
+            AppDomain.CurrentDomain.SetData("Microsoft.Win32.FileDialog", (Func<object, bool>)(dialog =>
+            {
+                if (_pickedFile == null) return false;
+                ((Microsoft.Win32.FileDialog)dialog).FileName = _pickedFile;
+                return true;
+            }));
+
+            SimpleIoc.Default.Reset();
+            NewLocator();
+            StartTests.EnterMelnoroExe();
+            var start = new StartViewModel();
+            Assert.True(SpinWait.SpinUntil(() => !start.Loading, 60000), "the start view kept loading");
+            _locator = ViewModelLocator.Instance;
+            var access = SimpleIoc.Default.GetInstance<IAccessLevel>();
+            var admin = new User { Username = "Администратор", Password = "secret", Permissions = FuncAccessUser.Unlimited };
+            access.Users = new[] { admin };
+            access.CurrentUser = admin;
+        }
+
+        public void Dispose()
+        {
+            Messenger.Default.Unregister<ShowDialogMessage>(_window);
+            AppDomain.CurrentDomain.SetData("Microsoft.Win32.FileDialog", null);
+            if (SimpleIoc.Default.IsRegistered<IAddressSpaceStorage>())
+                SimpleIoc.Default.GetInstance<IAddressSpaceStorage>().Close();
+            if (SimpleIoc.Default.IsRegistered<IsolatedStorageService>())
+            {
+                SimpleIoc.Default.GetInstance<IsolatedStorageService>().DeleteFile("protect");
+                SimpleIoc.Default.GetInstance<IsolatedStorageService>().DeleteFile("LastLogonUser");
+            }
+            var settings = ViewModelSettings.Default;
+            settings.SettingsLoaded -= _reloaded;
+            settings["MelnoroPath"] = _melnoroPath;
+            Secrets.AccessLevelStorageIV = _iv;
+            SimpleIoc.Default.Reset();
+            NewLocator();
+            _shipped.Dispose();
+        }
+
+        /// <summary>
+        /// The locator is made once a program run (a lazy singleton); each test is a run of its own, so the next
+        /// start makes it again.
+        /// </summary>
+        private static void NewLocator()
+        {
+            typeof(ViewModelLocator).GetField("lazy", BindingFlags.NonPublic | BindingFlags.Static)
+                .SetValue(null, new Lazy<ViewModelLocator>(() => new ViewModelLocator()));
+        }
+
+        private ControllersListViewModel Main => _locator.Main;
+        private Workspace Workspace => SimpleIoc.Default.GetInstance<Workspace>();
+        private ServiceViewModel ServiceVM => SimpleIoc.Default.GetInstance<ServiceViewModel>();
+
+        /// <summary> Selects one item of the controller tree, as a click does. </summary>
+        private void Select(Melnoro.ViewModel.PageViewModels.ComponentConfigViewModel item)
+        {
+            Main.UncheckAll();
+            item.IsChecked = true;
+        }
+
+        private ControllerMainViewModel TheController => Main.Channels.Single(c => c.Name.StartsWith("Канал Север")).Controllers.Single();
+
+        /// <summary>
+        /// Adding a controller from the Main tab: with a channel selected, the add dialog offers the controllers
+        /// the dictionary allows there (grouped, the maker's devices first); the one picked is made from its
+        /// template under the channel and shows in the tree. Deleting it removes it with its cache folder.
+        /// </summary>
+        [Fact]
+        public void ControllerIsAddedFromTheAddDialogAndDeletedWithItsCache()
+        {
+            var channel = Main.Channels.Single(c => c.Name.StartsWith("Канал Север"));
+            Select(channel);
+            Assert.True(Main.AddDeviceCommand.CanExecute(null));
+            string[] offered = null;
+            _windows = msg =>
+            {
+                var add = (AddObjectViewModel)msg.DataContext;
+                offered = add.ObjectsNames;
+                Assert.Equal("КПР-01М", add.SelectedObject.Name);
+                return MessageBoxResult.OK;
+            };
+            Main.AddDeviceCommand.Execute(null);
+
+            Assert.Equal(new[] { "Устройства НПО МИР" }, offered);
+            var added = Workspace.Controllers().Single(c => c.Name != "КП Северная");
+            Assert.Equal(ObjectConsts.MelnoroTemplateKPR01M_Agent, (ObjectConsts)added.Agent.Object.Definition.ID);
+            Assert.Same(channel.BaseObject.Object, added.Agent.Object.Parent());
+            Assert.Equal(2, channel.Controllers.Count);
+
+            // What the controller's cache holds (a file read from it) goes with it.
+            var folder = added.SettingsFolder;
+            var cache = Melnoro.Model.Services.FileCache.CachePath(added);
+            Directory.CreateDirectory(cache);
+            File.WriteAllText(Path.Combine(cache, "melnoro.ini"), "[Main]");
+            Select(channel.Controllers.Single(c => c.ControllerAgent == added.Agent));
+            Assert.True(Main.DeleteCommand.CanExecute(null));
+            Main.DeleteCommand.Execute(null);
+            Assert.Equal(new[] { "КП Северная" }, Workspace.Controllers().Select(c => c.Name));
+            Assert.False(Directory.Exists(cache));
+            Assert.False(Directory.Exists(folder));
+        }
+
+        /// <summary>
+        /// The IU template editor (Main tab): a new group, a user template added from its file (copied to the
+        /// user's template folder and loaded), shown with the names the loader gave it; the long name and the CSV
+        /// template edited in the dialog are written back into the template's file by Update.
+        /// </summary>
+        [Fact]
+        public void UserTemplateIsAddedShownAndItsEditedNamesWrittenToItsFile()
+        {
+            var source = Path.Combine(_shipped.Folder, "Счётчик.lib.xml");
+            File.WriteAllText(source, "<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n<OPCBranchData>\r\n" +
+                "      <Object Name=\"SET4TM\" DicParentID=\"1\" DicUserID=\"1\" Description=\"СЭТ-4ТМ#@#Счётчик СЭТ-4ТМ.03 (Завод Электро)\">\r\n" +
+                "        <Property DicID=\"6010\" Value=\"SET4TM.csv\" />\r\n" +
+                "        <Property DicID=\"2641\" Value=\"Счётчик\" />\r\n" +
+                "      </Object>\r\n</OPCBranchData>\r\n", new UTF8Encoding(true));
+            var copied = Path.Combine(Melnoro.Dictionary.ExtensionMain.UserXmlFolder(), "Счётчик.lib.xml");
+            var groups = Path.Combine(Melnoro.Dictionary.ExtensionMain.UserXmlFolder(), "base");
+            Assert.False(File.Exists(copied));
+            _pickedFile = source;
+            TemplateDeviceViewModel editor = null;
+            _windows = msg =>
+            {
+                editor = (TemplateDeviceViewModel)msg.DataContext;
+                editor.AddGroupCommand.Execute(null);
+                Assert.Equal("Новая группа", editor.GroupName);
+                editor.AddDeviceCommand.Execute(null);
+                Assert.Equal(new[] { "СЭТ-4ТМ", "Счётчик СЭТ-4ТМ.03 (Завод Электро)", "SET4TM", "Счётчик" },
+                    new[] { editor.TemplateDeviceName, editor.TemplateDeviceLongName, editor.TemplateDeviceCsv, editor.TemplateFileName });
+                editor.TemplateDeviceLongName = "Счётчик СЭТ-4ТМ.03М";
+                editor.TemplateDeviceCsv = "SET4TM3";
+                editor.UpdateCommand.Execute(null);
+                return MessageBoxResult.OK;
+            };
+            try
+            {
+                Assert.True(SimpleIoc.Default.GetInstance<CommandViewModel>().TemplatesIUCommand.CanExecute(null));
+                SimpleIoc.Default.GetInstance<CommandViewModel>().TemplatesIUCommand.Execute(null);
+                var written = System.Xml.Linq.XDocument.Load(copied).Root.Element("Object").Elements("Property").ToDictionary(p => (int)p.Attribute("DicID"), p => (string)p.Attribute("Value"));
+                Assert.Equal("SET4TM3.csv", written[6010]);
+                Assert.Equal("СЭТ-4ТМ#@#Счётчик СЭТ-4ТМ.03М", written[2641]);
+                Assert.False(editor.HasAnyChanges);
+            }
+            finally
+            {
+                File.Delete(copied);
+                if (Directory.Exists(groups)) Directory.Delete(groups, true);
+            }
+        }
+
+        /// <summary>
+        /// Saving and loading the address space (Main tab): "save as" writes it to the file picked and makes that
+        /// file the first recent one; a change saved after that goes to the configurator's own file; reopening
+        /// the recent file loads it back (the change is gone).
+        /// </summary>
+        [Fact]
+        public void AddressSpaceIsSavedAsAFileAndReopenedFromTheRecentList()
+        {
+            const string recentKey = @"SOFTWARE\VALNEVIA\Melnoro\Temp";
+            var recent = Enumerable.Range(1, 5).Select(i => Microsoft.Win32.Registry.CurrentUser.OpenSubKey(recentKey)?.GetValue("RecentAddressSpace" + i)).ToArray();
+            try
+            {
+                _pickedFile = Path.Combine(_shipped.Folder, "north.xml");
+                Assert.True(ServiceVM.SaveAddressSpaceAsCommand.CanExecute(null));
+                ServiceVM.SaveAddressSpaceAsCommand.Execute(null);
+                Assert.Contains("КП Северная", File.ReadAllText(_pickedFile));
+                Assert.Equal(_pickedFile, Main.RecentFilePath1);
+
+                Workspace.Controllers().Single().Name = "КП Южная";
+                ServiceVM.SaveAddressSpaceCommand.Execute(null);
+                Assert.Contains("КП Южная", File.ReadAllText(ViewModelLocator.GetAddressSpaceXmlPath()));
+
+                Main.Load1RecentAddressSpaceCommand.Execute(null);
+                Assert.Equal("КП Северная", SimpleIoc.Default.GetInstance<Workspace>().Controllers().Single().Name);
+                Assert.Equal("КП Северная", Main.Channels.Single(c => c.Name.StartsWith("Канал Север")).Controllers.Single().ControllerAgent.Physical.Name);
+            }
+            finally
+            {
+                using (var key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(recentKey))
+                    for (var i = 0; i < recent.Length; i++)
+                        if (recent[i] == null) key.DeleteValue("RecentAddressSpace" + (i + 1), false);
+                        else key.SetValue("RecentAddressSpace" + (i + 1), recent[i]);
+            }
+        }
+
+        /// <summary>
+        /// The configurator's options (RecordConfigurationCommand): what is set in the dialog goes to the
+        /// project file when the dialog is closed with OK, not when it is cancelled.
+        /// </summary>
+        [Fact]
+        public void OptionsSetInTheDialogAreWrittenToTheProjectFileOnOk()
+        {
+            var path = Melnoro.CfgFiles.Common.Extensions.PathConfigProject;
+            // The settings of all ConfigurationProject objects are one (static) table, so the file is read itself.
+            Func<string, string> Saved = name => System.Xml.Linq.XDocument.Parse(File.ReadAllText(path)).Root.Elements("setting").Single(e => (string)e.Attribute("name") == name).Attribute("value").Value;
+            var before = File.Exists(path) ? File.ReadAllBytes(path) : null;
+            // The folder the installation makes (%PUBLIC%\Documents\Valnevia\Melnoro).
+            var folder = Path.GetDirectoryName(Path.GetFullPath(path.Replace('\\', Path.DirectorySeparatorChar)));
+            var made = new List<string>();
+            for (var f = folder; !Directory.Exists(f); f = Path.GetDirectoryName(f))
+                made.Add(f);
+            Directory.CreateDirectory(folder);
+            try
+            {
+                _windows = msg =>
+                {
+                    var options = (Melnoro.ViewModel.DialogViewModels.ConfiguratorConfiguration.ConfigWritingViewModel)msg.DataContext;
+                    options.Protocol_FTP_PortNumber = 2121;
+                    options.Protocol_TCP_Timeout_S = 7;
+                    return MessageBoxResult.OK;
+                };
+                Assert.True(ServiceVM.RecordConfigurationCommand.CanExecute(null));
+                ServiceVM.RecordConfigurationCommand.Execute(null);
+                Assert.Equal("2121", Saved("AppConfig_Protocol_FTP_PortNumber"));
+                Assert.Equal("7000", Saved("AppConfig_Protocol_TCP_Timeout_MS"));
+
+                _windows = msg =>
+                {
+                    ((Melnoro.ViewModel.DialogViewModels.ConfiguratorConfiguration.ConfigWritingViewModel)msg.DataContext).Protocol_FTP_PortNumber = 2222;
+                    return MessageBoxResult.Cancel;
+                };
+                ServiceVM.RecordConfigurationCommand.Execute(null);
+                Assert.Equal("2121", Saved("AppConfig_Protocol_FTP_PortNumber"));
+            }
+            finally
+            {
+                if (before == null) File.Delete(path);
+                else File.WriteAllBytes(path, before);
+                if (made.Count > 0) Directory.Delete(made.Last(), true);
+            }
+        }
+    }
+}
