@@ -2600,9 +2600,6 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (1039, 3668, 200),
   (1040, 3136, 8),
   (1041, 3092, 201),
-<<<<<<< HEAD
-  (8801, 595, 3);
-=======
   -- the agent's Ethernet connection type (KP_EthernetConnectionType), which tells whether a KPR's IEC agent connects on its own TCPIPPort (IEC101_104) or on 2404
   (1190, 3196, 3),
   -- a controller's capabilities (KP_Capabilities, Controller.GetStoredCapabilities): flags up to bit 46 (TerminalCommandsSend), kept as a 64-bit float, which holds them exactly
@@ -2623,8 +2620,9 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   -- the meter's tasks (Meter.UseTaskIU, UseTaskAccounting)
   (1608, 746, 11),
   (1609, 704, 3),
-  (1610, 1172, 11);
->>>>>>> main
+  (1610, 1172, 11),
+  -- the IEC-104 channel's logical subtype (ChannelPU_104.LogicalSubtype, kept in range on a software change)
+(8801, 595, 3);
 
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (1, 200000, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, 2641, NULL),
@@ -2825,9 +2823,6 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (1078, 700019, 1041, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1079, 700028, 1040, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1080, 200023, 1033, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-<<<<<<< HEAD
-  (8801, 239872, 8801, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
-=======
   -- the IEC agent's Ethernet connection type, Server (12) as the agent has without it
   (1190, 3000029, 1190, '12', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the capabilities of the MP-04 and the KPR-01M (none until the controller's identification sets them)
@@ -2853,8 +2848,9 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (1608, 3000034, 1607, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1609, 3000033, 1608, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1610, 3000033, 1609, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (1611, 3000033, 1610, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
->>>>>>> main
+  (1611, 3000033, 1610, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the IEC-104 channel's logical subtype (ChannelPU_104.LogicalSubtype, kept in range on a software change)
+(8801, 239872, 8801, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
 -- Relations: OwnerID holds ParentID. RelType: 0 Contains, 1 Joint (created with the owner, MinNum of them), 3 Attach (agent to its device).
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES

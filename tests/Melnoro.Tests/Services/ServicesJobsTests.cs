@@ -84,7 +84,7 @@ namespace Melnoro.Tests.Services
 
         /// <summary>
         /// Identification of a QNX controller (Preparer, as the controller window runs it): the controller has no
-        /// helper yet, so the helper (Files\melnoro) is uploaded to /TM and made executable, then its description
+        /// helper yet, so the helper (the service program of the setting) is uploaded to /TM and made executable, then its description
         /// gives the modification (MP-04.02), of the model's controller.
         /// </summary>
         [Fact]
@@ -98,6 +98,7 @@ namespace Melnoro.Tests.Services
             File.WriteAllText(service, "#!/bin/sh\n# Version: 4.8.2\n");
             Melnoro.Model.Properties.Settings.Default["MelnoroServiceFilePath"] = service;
             try
+            {
             using (NewQnxModel(out var kp))
             {
                 var preparer = new Preparer(kp.Agent, ServiceLocator.Current, KP_HotReserveType.MainController, PrepareType.IdentificationKP);
@@ -105,6 +106,7 @@ namespace Melnoro.Tests.Services
 
                 Assert.Contains("Version:", File.ReadAllText(Path.Combine(_dir, "TM", "melnoro")));
                 Assert.Equal(KP_Modif.MP_04_02, kp.ModificationType);
+            }
             }
             finally
             {
