@@ -380,9 +380,12 @@ namespace Grid
             return (Object.Definition.PropertyStaticByType(propType));
         }
 
+        /// <summary>
+        /// The channel the object's controller is reached on (direct, OPC, IEC): the dictionary types these as Channel.
+        /// </summary>
         public static IObjectBase GetLogicalChannel(this IObjectBase @object)
         {
-            return @object.GetParentOfType(ObjectType.LogicChannel);
+            return @object.GetParentOfType(ObjectType.Channel);
         }
 
         public static IObjectBase GetRoot(this IObjectBase @object)

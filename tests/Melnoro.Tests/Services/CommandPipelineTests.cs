@@ -12,6 +12,8 @@ using Grid.Commands;
 using Melnoro.CfgFiles;
 using Melnoro.CfgFiles.Common.Wrappers.MelnoroProject;
 using Melnoro.IKPBasis.ObjId;
+using Melnoro.IKPBasis;
+using Melnoro.IKPBasis.Channels;
 using Melnoro.IKPBasis.IEC60870;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP;
@@ -288,6 +290,23 @@ namespace Melnoro.Tests.Services
                 // the object id is the output's TU pin (module, device, pin) typed as a TU output
                 var pin = output.GetToiCommand();
                 Assert.Equal(1, _controller.State.TuCommands[new TOI(pin.Module, pin.Devnum, ETypePin.OutputTU, pin.Pinnum).ToStringNumericTObjId()]);
+            }
+        }
+
+        /// <summary>
+        /// The channel a controller is reached on (GetLogicalChannel) is its server channel, so the OPC file services
+        /// pick the OPC server by it: Direct on the direct channel, OPC3 on an OPC channel.
+        /// </summary>
+        [Fact]
+        public void AControllersChannelIsTheServerChannelItsAgentIsOn()
+        {
+            using (var model = new KpModel())
+            {
+                var direct = model.AddMp04();
+                var opc = model.AddController(ObjectConsts.MelnoroControllerKPR01M, ServiceLocator.Current.GetInstance<IAddressSpace>().AddObject(model.Root, (int)ObjectConsts.MelnoroOpc3Connect));
+                Assert.Equal(CH_Types.Direct, direct.ConnectionChannelType());
+                Assert.Equal(CH_Types.OPC3, opc.ConnectionChannelType());
+                Assert.Equal(OPCType.OPCv3, opc.Agent.ConnectionChannelType().ToOPCType());
             }
         }
     }

@@ -16,7 +16,7 @@ namespace Melnoro.Model.Services.Commands.Channel
         public static IChannel Create(IObjectBase controllerAgent, Workspace workspace, bool secondChannel)
         {
             var agent = (AgentController)workspace.ModelByObject(controllerAgent);
-            IObjectBase channel = controllerAgent.GetParentOfType(ObjectType.Channel);
+            IObjectBase channel = controllerAgent.GetLogicalChannel();
             if (channel == null)
                 throw new InvalidOperationException(string.Format("Не удалось найти объект канала связи для объекта {0}", controllerAgent.Name));                
 

@@ -616,7 +616,7 @@ namespace Melnoro.Model.Services.Commands.Channel
                     {
                         fileServiceChecksumStorage = server.GetFileServiceChecksumStorage();
                     }
-                    if (_agent.Parent.Object.Definition.ID == (int)ObjectConsts.KP_OPCChannelV5PluginObject)
+                    if (_agent.Parent.Object.Definition.ID == (int)ObjectConsts.MelnoroOpc5Connect)
                     {
                         string ipV5OpcHost = Melnoro.CfgFiles.Common.Extensions.Settings().AppConfig_OPCChannelV5_Host;
                         int v5PortNumber = Melnoro.CfgFiles.Common.Extensions.Settings().AppConfig_OPCChannelV5_PortNumber;
