@@ -107,12 +107,52 @@ namespace Controller
             return Path.Combine(Directory, path.TrimStart('/'));
         }
 
+        /// <summary>
+        /// ls of a directory (PATH its name on the controller): with -l each entry's mode, links, owner, size and date, a
+        /// file named by its full path (as the configurator reads the listing), with -p a directory's name ending in '/',
+        /// with -R each directory below under its own "PATH:" line.
+        /// </summary>
+        private void List(System.Text.StringBuilder listing, string path, bool details, bool recursive, bool slash)
+        {
+            listing.Append(path + ":\n");
+            var entries = System.IO.Directory.GetFileSystemEntries(Local(path)).OrderBy(e => e, StringComparer.Ordinal).ToArray();
+            foreach (var entry in entries)
+            {
+                bool isDirectory = System.IO.Directory.Exists(entry);
+                var name = Path.GetFileName(entry) + (isDirectory && slash ? "/" : string.Empty);
+                if (details)
+                    listing.AppendFormat("{0} 1 root root {1,8} Jan 01 00:00 {2}\n", isDirectory ? "drwxr-xr-x" : "-rw-r--r--",
+                        isDirectory ? 0 : new FileInfo(entry).Length, isDirectory ? name : path + "/" + name);
+                else
+                    listing.Append(name + "\n");
+            }
+            if (recursive)
+                foreach (var entry in entries.Where(System.IO.Directory.Exists))
+                    List(listing, path + "/" + Path.GetFileName(entry), details, recursive, slash);
+        }
+
         /// <summary>The few commands of the controller's shell that the stand-in knows.</summary>
         public string Shell(string line)
         {
+            // if [ -f FILE ]; then A; else B; fi: the branch that the file's being there picks
+            var test = System.Text.RegularExpressions.Regex.Match(line, @"^\s*if \[ -([fde]) (\S+) \]; then (.*?);(?: else (.*?);)? fi\s*$");
+            if (test.Success)
+            {
+                var tested = Local(test.Groups[2].Value.Trim('\''));
+                bool holds = test.Groups[1].Value == "f" ? File.Exists(tested)
+                    : test.Groups[1].Value == "d" ? System.IO.Directory.Exists(tested) : File.Exists(tested) || System.IO.Directory.Exists(tested);
+                return holds ? Shell(test.Groups[3].Value) : test.Groups[4].Success ? Shell(test.Groups[4].Value) : string.Empty;
+            }
             // a list of commands (a; b; c) runs one after another
             if (line.Contains(";"))
                 return string.Concat(line.Split(';').Select(Shell));
+            // output piped into grep: the lines that hold the pattern
+            int pipe = line.IndexOf(" | grep ");
+            if (pipe > 0)
+            {
+                var pattern = line.Substring(pipe + 8).Trim().Trim('\'', '"');
+                return string.Concat(Shell(line.Substring(0, pipe)).Split('\n').Where(l => l.Contains(pattern)).Select(l => l + "\n"));
+            }
             // output sent to a file: CMD >FILE, CMD >> FILE, errors with it (2>&1)
             line = line.Replace("2>&1", string.Empty);
             int redirect = line.IndexOf('>');
@@ -129,7 +169,7 @@ namespace Controller
             if (parts.Length == 0 || parts[0].StartsWith("#")) return string.Empty;
             string arg = parts.Length > 1 ? parts[1].Trim() : string.Empty;
             // the operands of a command, its options (-v, -f, -p, -R) left out
-            var operands = arg.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Where(a => !a.StartsWith("-")).ToArray();
+            var operands = arg.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Where(a => !a.StartsWith("-")).Select(a => a.Trim('\'')).ToArray();
             switch (parts[0])
             {
                 case "sh":
@@ -171,6 +211,17 @@ namespace Controller
                 case "uname": return "Linux\n";
                 case "pwd": return "/\n";
                 case "ls":
+                    var lsOptions = string.Concat(arg.Split(' ').Where(a => a.StartsWith("-")).Select(a => a.Substring(1)));
+                    if (lsOptions.Length > 0)
+                    {
+                        var listing = new System.Text.StringBuilder();
+                        foreach (var name in operands)
+                            if (System.IO.Directory.Exists(Local(name)))
+                                List(listing, name.TrimEnd('/'), lsOptions.Contains("l"), lsOptions.Contains("R"), lsOptions.Contains("p"));
+                            else
+                                listing.Append("ls: " + name + ": No such file or directory\n");
+                        return listing.ToString();
+                    }
                     return string.Concat(System.IO.Directory.GetFileSystemEntries(Path.Combine(Directory, arg.TrimStart('/')))
                         .Select(f => Path.GetFileName(f) + "\n"));
                 case "cat":
@@ -215,8 +266,16 @@ namespace Controller
                 case "chmod":
                     return string.Empty;
                 case "df":
-                    // the system disk's partition: blocks, used, free, free for users (KB), use
-                    return "Filesystem  1K-blocks  Used  Available  Free  Use%\n/dev/hd0t78  1048576  262144  786432  786432  25%\n";
+                    // the system disk (KB: blocks, used, free, free for users; use, mount point): its partition on /, and
+                    // where the controller has the partitioned layout (/bin/safe) the additional partition on /mnt/2
+                    var disk = "Filesystem  1K-blocks  Used  Available  Free  Use%  Mounted on\n/dev/hd0t77  1048576  262144  786432  786432  25%  /\n";
+                    return File.Exists(Local("/bin/safe")) ? disk + "/dev/hd0t78  1048576  262144  786432  786432  25%  /mnt/2\n" : disk;
+                case "/tmp/detect":
+                    // the hardware detector the configurator sends (backup): the controller's hardware as the detector
+                    // reports it, kept as detect.txt in its file system
+                    var hardware = Path.Combine(Directory, "detect.txt");
+                    return !File.Exists(Local("/tmp/detect")) ? "sh: /tmp/detect: not found\n"
+                        : File.Exists(hardware) ? File.ReadAllText(hardware) : "detect: unknown board\n";
                 case "/TM/melnoro":
                     // -set_time yyyyMMddTHHmmss+zz:zz sets the clock
                     if (arg.StartsWith("-set_time "))

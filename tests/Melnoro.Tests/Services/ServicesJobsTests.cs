@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.IO;
 using System.Reflection;
 using System.Text;
@@ -13,6 +15,7 @@ using Melnoro.IKPBasis.KP;
 using Melnoro.Logic.KP;
 using Melnoro.Model.KP.Objects;
 using Melnoro.Model.Services;
+using Melnoro.Model.Services.Backup;
 using Melnoro.Model.Services.Commands;
 using Melnoro.Model.Services.ConfigurationController;
 using Melnoro.Model.Services.Update;
@@ -111,6 +114,58 @@ namespace Melnoro.Tests.Services
             finally
             {
                 Melnoro.Model.Properties.Settings.Default["MelnoroServiceFilePath"] = servicePath;
+            }
+        }
+
+        /// <summary>
+        /// Backup and restore of a QNX controller (BackupControllersFirmware, as the controller window runs it): the
+        /// backup lists the controller's directories, reads each file (logs left out) into a ZIP; the files then changed
+        /// on the controller are put back by the restore, which first saves the current state beside the archive.
+        /// </summary>
+        [Fact]
+        public void QnxControllerIsBackedUpAndRestored()
+        {
+            var files = Path.Combine(_dir, "etc", "cfg");
+            Directory.CreateDirectory(files);
+            Directory.CreateDirectory(Path.Combine(_dir, "TM", "logs"));
+            File.WriteAllText(Path.Combine(files, "link.ini"), "[Main]\nCutLength=100\n");
+            File.WriteAllText(Path.Combine(_dir, "TM", "uchet.ini"), "[Main]\nUID=7\n");
+            File.WriteAllText(Path.Combine(_dir, "TM", "logs", "kp.log"), "log");
+            const string Hardware = "DETECT\n\"MP-04.02\"\nBoard:\nCPU=2|RAM=256\n";
+            File.WriteAllText(Path.Combine(_dir, "detect.txt"), Hardware);
+            var local = Path.Combine(_dir, "backups");
+            Directory.CreateDirectory(local);
+            // the detect program the backup sends first (not in the tree)
+            var detectPath = Melnoro.Model.Properties.Settings.Default.DetectServiceFilePath;
+            var detect = Path.Combine(local, "detect");
+            File.WriteAllText(detect, "#!/bin/sh\n");
+            Melnoro.Model.Properties.Settings.Default["DetectServiceFilePath"] = detect;
+            try
+            {
+                using (NewQnxModel(out var kp))
+                {
+                    var archive = Path.Combine(local, "kp.zip");
+                    var backup = new BackupControllersFirmware(kp.Agent, archive, ServiceLocator.Current, BackupOperation.Backup, KP_HotReserveType.MainController);
+                    Assert.True(Run(backup), backup.ErrorMessage);
+                    ICollection<string> directories;
+                    BackupFilesDefinitions saved;
+                    using (var zip = File.OpenRead(archive))
+                        saved = BackupArchiveReaderWriter.ReadBackupArchive(zip, archive, Hardware, out directories);
+                    Assert.Equal(new[] { "/TM/uchet.ini", "/etc/cfg/link.ini" }, saved.BackupFilesInfos.Select(f => f.Filename).OrderBy(n => n, StringComparer.Ordinal).ToArray());
+
+                    File.WriteAllText(Path.Combine(files, "link.ini"), "changed");
+                    File.Delete(Path.Combine(_dir, "TM", "uchet.ini"));
+                    var restore = new BackupControllersFirmware(kp.Agent, archive, ServiceLocator.Current, BackupOperation.Restore, KP_HotReserveType.MainController);
+                    Assert.True(Run(restore), restore.ErrorMessage);
+                    Assert.Equal("[Main]\nCutLength=100\n", File.ReadAllText(Path.Combine(files, "link.ini")));
+                    Assert.Equal("[Main]\nUID=7\n", File.ReadAllText(Path.Combine(_dir, "TM", "uchet.ini")));
+                    Assert.Empty(Directory.GetFiles(_dir, "*_not_confirmed", SearchOption.AllDirectories));
+                    Assert.Single(Directory.GetFiles(local, "AutoBackup_*.zip"));
+                }
+            }
+            finally
+            {
+                Melnoro.Model.Properties.Settings.Default["DetectServiceFilePath"] = detectPath;
             }
         }
 
