@@ -33,6 +33,7 @@ INSERT INTO [DicEnums] ([ID], [NAME]) VALUES
   (0, 'Пусто'),
   (1, 'Количество');
 
+
 INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES
   (2641, 'Описание', 'Описание', 8, '', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
   (870, 'Номер', 'Номер', 3, '1', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
@@ -2514,7 +2515,8 @@ INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
   (32144, 3000033),
   (32233, 3000119),
   (32233, 3000120),
-  (32211, 3000034);
+  (32211, 3000034),
+  (32302, 3000033);
 
 INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (1, 3079, 11),
@@ -2977,6 +2979,10 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (1466, 3000033, 3000080, 0, 1, NULL, 0, 0, 0),
   -- the meter's agent holds its IU channel, and the channel names the device it serves (IsChannelDevice)
   (1600, 210021, 3000034, 0, 1, NULL, 0, 0, 0),
-  (1601, 3000034, 3000033, 0, 1, NULL, 4, 0, 0);
+  (1601, 3000034, 3000033, 0, 1, NULL, 4, 0, 0),
+  -- the KPR-01M's equipment set (Controller.EquipmentSetObject, as the MP-04's), where the reader of its
+  -- configuration makes the meters it finds (HelperTasks.CreateAgentDevice)
+  (1602, 200487, 239600, 1, 1, NULL, 1, 1, 0),
+  (1603, 239600, 3000033, 0, 1024, '1..1024', 0, 0, 0);
 
 -- no property tags

@@ -122,8 +122,10 @@ namespace Melnoro.IKPBasis.KP
         RESERVED_K3 = 660,
         RK47_CAN = 661,
         RMS = 662,
-        Serial1 = 663,
-        Serial3 = 664,
+        // The serial ports of a Linux controller (ExtensionInterfaces: Serial1..Serial3) and the port a meter read from
+        // the controller's files is first put on (TemplatesDevice): its RS-485 ports 1 to 3.
+        Serial1 = RS485_1,
+        Serial3 = RS485_1 + 2,
         Server = 665,
         UDP = 666,
         UNKNOWN = 667,

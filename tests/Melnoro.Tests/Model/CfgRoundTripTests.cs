@@ -69,7 +69,8 @@ namespace Melnoro.Tests.Model
         /// RS-485 port, written by ModelConverterLinux.FromModel (FacadeWriteCfgLinux) and read back by
         /// ToModelPhase1/ToModelPhase2 into a second KPR-01M: the files it writes are the files the reader asks
         /// for, the packages carry the meter (devs.ied.csv) and the IU addresses (addrcnv.1.csv, AddrcnvCsv.FromModel),
-        /// and the read has no load problem.
+        /// the read has no load problem, and what the files carry comes back: LAN1 static with its two addresses and
+        /// masks (iecsets.bin), the IEC-104 centre active in its section, the meter with its IU id, template and address.
         /// </summary>
         [Fact]
         public void LinuxControllerFilesAreTheOnesItsReaderReadsBack()
@@ -85,11 +86,15 @@ namespace Melnoro.Tests.Model
                     Assert.IsType<ControllerKPR01M>(kp);
                     Assert.True(kp.System.IsLinuxSystem());
                     Assert.IsType<Melnoro.Model.KP.Channels.ChannelPU_104>(kp.Channels.Centers.Single());
-                    var template = space.AddObject(space.MelnoroTemplates(), ObjectConsts.DeviceIU);
+                    space.TemplatesMeters(true).ToArray();
+                    var template = space.AddObject(space.MelnoroTemplates().Child(ObjectConsts.GroupUso), ObjectConsts.DeviceIU);
                     template.Set(PropertyType.TemplateCsv, "SET4TM03");
                     var port = kp.Interfaces().OfType<Melnoro.Model.KP.Interfaces.InterfaceRS485>().First();
                     model.Workspace.AddObjectAsTemplate(kp.Object, template, template, port);
                     var meter = kp.Agents<AgentMeter>().Single();
+                    var meterDevice = (Melnoro.Model.KP.Task.Meter)meter.Device;
+                    meterDevice.UseTelemechanics = true;
+                    meterDevice.DeviceAddress = "17";
                     var lan1 = LogicNetwork.GetInterfaces(kp.InterfacesLan().Single(l => l.SelectInterface == KP_Interface.LAN1), KitNumber.FirstDevice);
                     lan1.DhcpActive = false;
                     lan1.RemoveAllHosts(KitNumber.FirstDevice);
@@ -121,6 +126,11 @@ namespace Melnoro.Tests.Model
                         readLan1.Settings.Where(ip => !FunctionNetwork.IsSkipIp(ip.Host)).Select(ip => ip.Host + "|" + ip.Netmask).ToArray());
                     var centre = Assert.IsType<Melnoro.Model.KP.Channels.ChannelPU_104>(read.Channels.Centers.Single());
                     Assert.Equal(0, centre.NumberSection);
+                    // iu_sets.tar.gz: the meter from the template library, its IU id and address, on a serial port
+                    var readMeter = read.Agents<AgentMeter>().Single();
+                    var readDevice = (Melnoro.Model.KP.Task.Meter)readMeter.Device;
+                    Assert.Equal(new object[] { meter.ID_IED, "SET4TM03", "17", KP_InterfaceGroup.RS485 },
+                        new object[] { readMeter.ID_IED, readDevice.IED.TemplateCsv, readDevice.DeviceAddress, readMeter.SelectInterface.Group() });
                 }
             }
             finally
