@@ -95,6 +95,10 @@ namespace Melnoro.Tests.ViewModels
         public void Dispose()
         {
             Messenger.Default.Unregister<ShowDialogMessage>(_window);
+            // The controller window's view models stay registered on the messenger (CurrentMeteringsMainViewModel on
+            // SelectionChangedMessage): a later test's selection would start their current-data collection on its
+            // controllers (one on an OPC v3 channel asks COM and aborts the Mono host).
+            Messenger.Reset();
             if (SimpleIoc.Default.IsRegistered<IsolatedStorageService>())
             {
                 SimpleIoc.Default.GetInstance<IsolatedStorageService>().DeleteFile("protect");
