@@ -2624,7 +2624,9 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (1609, 704, 3),
   (1610, 1172, 11),
   -- the IEC-104 channel's logical subtype (ChannelPU_104.LogicalSubtype, kept in range on a software change)
-  (8801, 595, 3);
+  (8801, 595, 3),
+  -- the controller's LAN1 host name (ControllerConfig.DhcpName), carried in iecsets.bin's Hostname cells
+  (1612, 3187, 8);
 
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (1, 200000, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, 2641, NULL),
@@ -2852,7 +2854,8 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (1610, 3000033, 1609, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1611, 3000033, 1610, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the IEC-104 channel's logical subtype (ChannelPU_104.LogicalSubtype, kept in range on a software change)
-  (8801, 239872, 8801, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (8801, 239872, 8801, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1613, 200487, 1612, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
 -- Relations: OwnerID holds ParentID. RelType: 0 Contains, 1 Joint (created with the owner, MinNum of them), 3 Attach (agent to its device).
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES

@@ -100,6 +100,7 @@ namespace Melnoro.Tests.Model
                     lan1.RemoveAllHosts(KitNumber.FirstDevice);
                     lan1.AddHost(KitNumber.FirstDevice, "192.0.2.17", "255.255.255.0");
                     lan1.AddHost(KitNumber.FirstDevice, "198.51.100.5", "255.255.0.0");
+                    kp.Config.DhcpName = "kpr-substation-7";
 
                     var files = new ModelConverterLinux().FromModel(kp, dir, KitNumber.FirstDevice, FilterConfigurationAddresses.All);
                     Assert.Empty(kp.CfgSaveProblems);
@@ -124,6 +125,7 @@ namespace Melnoro.Tests.Model
                     Assert.False(readLan1.DhcpActive);
                     Assert.Equal(new[] { "192.0.2.17|255.255.255.0", "198.51.100.5|255.255.0.0" },
                         readLan1.Settings.Where(ip => !FunctionNetwork.IsSkipIp(ip.Host)).Select(ip => ip.Host + "|" + ip.Netmask).ToArray());
+                    Assert.Equal("kpr-substation-7", read.Config.DhcpName);
                     var centre = Assert.IsType<Melnoro.Model.KP.Channels.ChannelPU_104>(read.Channels.Centers.Single());
                     Assert.Equal(0, centre.NumberSection);
                     // iu_sets.tar.gz: the meter from the template library, its IU id and address, on a serial port
