@@ -16,6 +16,7 @@ using Melnoro.CfgFiles.Common.Wrappers.MelnoroProject;
 using Melnoro.Model.KP;
 using Melnoro.Model.Models;
 using Melnoro.Model.Services.AccessLevel;
+using Melnoro.Model.Services.Commands;
 using Melnoro.Tests.Dictionaries;
 using Melnoro.ViewModel;
 using Melnoro.ViewModel.DialogViewModels;
@@ -100,13 +101,22 @@ namespace Melnoro.Tests.ViewModels
                 SimpleIoc.Default.GetInstance<IsolatedStorageService>().DeleteFile("protect");
                 SimpleIoc.Default.GetInstance<IsolatedStorageService>().DeleteFile("LastLogonUser");
             }
+            // the command managers' worker threads end (the program ends them with its process)
             if (SimpleIoc.Default.IsRegistered<ICommandManager>())
-                (SimpleIoc.Default.GetInstance<ICommandManager>() as IDisposable)?.Dispose();
+                ((Melnoro.Model.Services.Commands.CommandManager)SimpleIoc.Default.GetInstance<ICommandManager>()).Dispose();
+            if (SimpleIoc.Default.IsRegistered<ICommandManagerTimeout>())
+                ((Melnoro.Model.Services.Commands.CommandManager)SimpleIoc.Default.GetInstance<ICommandManagerTimeout>()).Dispose();
             var settings = ViewModelSettings.Default;
             settings.SettingsLoaded -= _reloaded;
             settings["MelnoroPath"] = _melnoroPath;
             Secrets.AccessLevelStorageIV = _iv;
             Melnoro.Model.Properties.Settings.Default["MelnoroServiceFilePath"] = _servicePath;
+            // the view models of this run leave the messenger (ViewModelBase.Cleanup), so none answers the next run's
+            // messages (the current data page would start collecting from the next run's controllers)
+            var created = (System.Collections.IDictionary)typeof(SimpleIoc).GetField("_instancesRegistry", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(SimpleIoc.Default);
+            foreach (System.Collections.IDictionary byKey in created.Values.Cast<object>().ToList())
+                foreach (var vm in byKey.Values.OfType<GalaSoft.MvvmLight.ViewModelBase>().ToList())
+                    vm.Cleanup();
             SimpleIoc.Default.Reset();
             _controller.Stop();
             _shipped.Dispose();
