@@ -21,6 +21,5 @@ namespace Melnoro.IKPBasis.ObjId
         [Description("Группа телеуправления")]
         TU,
         DIN = 3,
-        DOUT = 4,
     }
 }

@@ -171,7 +171,6 @@ namespace Melnoro.IKPBasis.ObjId
         TIT = 42,
         TS_MS_IEC104 = 43,
         TU = 44,
-        TUTII = 45,
         TU_MS_IEC104 = 46,
         T_MS_IEC104 = 47,
     }
