@@ -33,6 +33,7 @@ INSERT INTO [DicEnums] ([ID], [NAME]) VALUES
   (0, 'Пусто'),
   (1, 'Количество');
 
+
 INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES
   (2641, 'Описание', 'Описание', 8, '', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
   (870, 'Номер', 'Номер', 3, '1', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
@@ -2475,7 +2476,14 @@ INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [I
   (700038, 'Команда ТУ', 16, 0, 'Команда ТУ', NULL, 'Команда ТУ', NULL, NULL, NULL, NULL),
   (700002, 'Состояние команды', 17, 0, 'Состояние команды', NULL, 'Состояние команды', NULL, NULL, NULL, NULL),
   (700019, 'Данные', 17, 0, 'Данные', NULL, 'Данные', NULL, NULL, NULL, NULL),
-  (700028, 'Результат командной строки', 17, 0, 'Результат командной строки', NULL, 'Результат командной строки', NULL, NULL, NULL, NULL);
+  (700028, 'Результат командной строки', 17, 0, 'Результат командной строки', NULL, 'Результат командной строки', NULL, NULL, NULL, NULL),
+  (3000119, 'Пользовательская группа ИУ', 8, 0, 'Пользовательская группа ИУ', NULL, 'Группа пользовательских шаблонов ИУ (TemplateDeviceViewModel)', NULL, NULL, NULL, NULL),
+  (3000120, 'Группа ИУ', 8, 0, 'Группа ИУ', NULL, 'Группа шаблонов ИУ, создаваемая в редакторе шаблонов ИУ (TemplateDeviceViewModel.AddGroup)', NULL, NULL, NULL, NULL),
+  (3000078, 'Опрос ОТМ', 5, 0, 'Опрос ОТМ', NULL, 'Задержки опроса каналов устройства ИУ (DeviceXml.LoadPropertiesFromDeviceNodeOpc)', NULL, NULL, NULL, NULL),
+  (3000079, 'Опрос группы', 5, 0, 'Опрос группы', NULL, 'Период опроса группы измерений устройства ИУ (DeviceXml.LoadPropertiesFromDeviceNodeOpc)', NULL, NULL, NULL, NULL),
+  (3000080, 'Опрос группы АСУТП', 5, 0, 'Опрос группы АСУТП', NULL, 'Интервалы опроса групп АСУТП устройства ИУ (DeviceXml.LoadPropertiesFromDeviceNodeOpc)', NULL, NULL, NULL, NULL),
+  -- the IU channel of a meter on an RS-485 port (Workspace.CreateChannelByParams: IsChannelDevice, RSMeterChannel; IsChannelIU)
+  (3000034, 'Канал ИУ RS-485', 11, 2004, 'Канал ИУ RS-485', NULL, 'Канал ИУ RS-485', NULL, NULL, NULL, NULL);
 
 -- The controller's link to its control centre, which the OPC import reads (TransportLevel, GRP_Server) and the centre.
 INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [ImageFile], [Description], [DicObject], [ParentDicObject], [ObjectNumberOPC], [SortGroup]) VALUES
@@ -2503,7 +2511,12 @@ INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
   (32137, 239613),
   (32141, 200023),
   (32141, 200488),
-  (32141, 3000029);
+  (32141, 3000029),
+  (32144, 3000033),
+  (32233, 3000119),
+  (32233, 3000120),
+  (32211, 3000034),
+  (32302, 3000033);
 
 INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (1, 3079, 11),
@@ -2591,10 +2604,27 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (1041, 3092, 201),
   -- the agent's Ethernet connection type (KP_EthernetConnectionType), which tells whether a KPR's IEC agent connects on its own TCPIPPort (IEC101_104) or on 2404
   (1190, 3196, 3),
+  -- a controller's capabilities (KP_Capabilities, Controller.GetStoredCapabilities): flags up to bit 46 (TerminalCommandsSend), kept as a 64-bit float, which holds them exactly
+  (1191, 1843, 5),
   -- the controller's identification (Controller.Config: FactoryID factory_id, MD5_PO sumprog; the LAN1 interface's MAC LAN__MAC), shown in the controller window's information panel
   (1900, 3205, 8),
   (1901, 3684, 8),
-  (1902, 3291, 8);
+  (1902, 3291, 8),
+  -- the IU channel's settings (ChannelIUProperties)
+  (1600, 3106, 3),
+  (1601, 3104, 3),
+  (1602, 3108, 3),
+  (1603, 3110, 3),
+  (1604, 3109, 8),
+  (1605, 3112, 3),
+  (1606, 3107, 3),
+  (1607, 3113, 3),
+  -- the meter's tasks (Meter.UseTaskIU, UseTaskAccounting)
+  (1608, 746, 11),
+  (1609, 704, 3),
+  (1610, 1172, 11),
+  -- the IEC-104 channel's logical subtype (ChannelPU_104.LogicalSubtype, kept in range on a software change)
+  (8801, 595, 3);
 
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (1, 200000, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, 2641, NULL),
@@ -2667,7 +2697,7 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (1035, 3000033, 1019, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1036, 3000033, 1020, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1037, 3000033, 1021, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (1027, 239872, 2000000910, '10', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1027, 239872, 2000000910, '5', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1028, 239872, 1012, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1029, 239872, 1013, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1030, 239872, 1014, '24', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
@@ -2797,6 +2827,9 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (1080, 200023, 1033, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the IEC agent's Ethernet connection type, Server (12) as the agent has without it
   (1190, 3000029, 1190, '12', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the capabilities of the MP-04 and the KPR-01M (none until the controller's identification sets them)
+  (1191, 200020, 1191, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1192, 200487, 1191, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the controllers' identification as the controller reports it (ConfigIni, ServiceDeviceInfo): software designation and checksum of the MP-04 and KPR-01M, MAC of the LAN interfaces
   (1900, 200020, 1900, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1901, 200020, 1901, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
@@ -2805,7 +2838,21 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (1904, 239501, 1902, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1905, 239502, 1902, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1906, 239503, 1902, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (1907, 239504, 1902, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (1907, 239504, 1902, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1600, 3000034, 1012, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1601, 3000034, 1600, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1602, 3000034, 1601, '9600', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1603, 3000034, 1602, '8', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1604, 3000034, 1603, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1605, 3000034, 1604, 'N', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1606, 3000034, 1605, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1607, 3000034, 1606, '2', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1608, 3000034, 1607, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1609, 3000033, 1608, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1610, 3000033, 1609, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1611, 3000033, 1610, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the IEC-104 channel's logical subtype (ChannelPU_104.LogicalSubtype, kept in range on a software change)
+  (8801, 239872, 8801, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
 -- Relations: OwnerID holds ParentID. RelType: 0 Contains, 1 Joint (created with the owner, MinNum of them), 3 Attach (agent to its device).
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
@@ -2926,6 +2973,20 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (1053, 700029, 700002, 0, 1, NULL, 0, 0, 0),
   (1054, 700035, 700002, 0, 1, NULL, 0, 0, 0),
   (1055, 700036, 700002, 0, 1, NULL, 0, 0, 0),
-  (1056, 700038, 700002, 0, 1, NULL, 0, 0, 0);
+  (1056, 700038, 700002, 0, 1, NULL, 0, 0, 0),
+  (1460, 200032, 3000119, 0, 1024, '1..1024', 0, 0, 0),
+  (1461, 200032, 3000120, 0, 1024, '1..1024', 0, 0, 0),
+  (1462, 3000119, 3000033, 0, 1024, '1..1024', 0, 0, 0),
+  (1463, 3000120, 3000033, 0, 1024, '1..1024', 0, 0, 0),
+  (1464, 3000033, 3000078, 0, 1, NULL, 0, 0, 0),
+  (1465, 3000033, 3000079, 0, 1, NULL, 0, 0, 0),
+  (1466, 3000033, 3000080, 0, 1, NULL, 0, 0, 0),
+  -- the meter's agent holds its IU channel, and the channel names the device it serves (IsChannelDevice)
+  (1600, 210021, 3000034, 0, 1, NULL, 0, 0, 0),
+  (1601, 3000034, 3000033, 0, 1, NULL, 4, 0, 0),
+  -- the KPR-01M's equipment set (Controller.EquipmentSetObject, as the MP-04's), where the reader of its
+  -- configuration makes the meters it finds (HelperTasks.CreateAgentDevice)
+  (1602, 200487, 239600, 1, 1, NULL, 1, 1, 0),
+  (1603, 239600, 3000033, 0, 1024, '1..1024', 0, 0, 0);
 
 -- no property tags

@@ -9,7 +9,11 @@ using CommonServiceLocator;
 using GalaSoft.MvvmLight.Ioc;
 using Grid;
 using Grid.Commands;
+using Melnoro.CfgFiles;
 using Melnoro.CfgFiles.Common.Wrappers.MelnoroProject;
+using Melnoro.IKPBasis.ObjId;
+using Melnoro.IKPBasis;
+using Melnoro.IKPBasis.Channels;
 using Melnoro.IKPBasis.IEC60870;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP;
@@ -239,6 +243,70 @@ namespace Melnoro.Tests.Services
                 var set = p.Run(CommandFactory.CreateCommandLineCommand(p.Space, p.Agent, false, false, string.Format(CommandFactory.SetTimeCommandLineTemplate, time)));
                 Assert.Equal(CommandResult.Successed, set.Result);
                 Assert.InRange((_controller.State.Now - time).TotalSeconds, -1, 10);
+            }
+        }
+
+        /// <summary>
+        /// Shell command lines run by SystemCommandsService on a Linux controller that takes terminal commands: each goes
+        /// through the controller's command file over IEC, in order, and its output is kept.
+        /// </summary>
+        [Fact]
+        public void SystemCommandsRunOnALinuxControllerAndKeepTheirOutput()
+        {
+            int iec = _controller.StartIec104(0, 1, null);
+            using (var p = new Pipeline(0, 0, iec))
+            {
+                p.AgentModel.Physical.SetStoredCapabilities(true, KP_Capabilities.TerminalCommandsSend);
+                var service = p.Run(new SystemCommandsService(p.AgentModel, new[] { "echo one", "echo two" }, ServiceLocator.Current));
+                Assert.True(service.Succeded, service.ErrorMessage);
+                Assert.Equal(new[] { "one\n", "two\n" }, service.ResultsCommands);
+            }
+        }
+
+        /// <summary>
+        /// A TU on a QNX controller goes as the TU pages send it: the command line TelecontrolCommand makes for the
+        /// module's output (the controller's melnoro utility with user, PC and the output's object id), run through
+        /// the pipeline; the controller runs it and its answer is read as the command's output.
+        /// </summary>
+        [Fact]
+        public void ATuOnAQnxControllerGoesAsItsCommandLine()
+        {
+            int ftp = _controller.StartFtp(0, "root", "1");
+            int telnet = _controller.StartTelnet(0, "root", "1", false);
+            using (var p = new Pipeline(ftp, telnet))
+            {
+                var kp = p.AgentModel.Physical;
+                var module = p.Space.AddObject(kp.EquipmentSetObject(), p.Model.Dictionary.GetObjectByID(239613), "Модуль ТУ 1", new PropertyValue(PropertyType.ObjectNumber, 1));
+                var outputObject = p.Space.AddObject(module, p.Model.Dictionary.GetObjectByID(239633), "Выход ТУ 1", new PropertyValue(PropertyType.ObjectNumber, 1));
+                var moduleAgent = p.Space.AddObject(kp.Object, p.Model.Dictionary.GetObjectByID(239623), "Модуль ТУ 1", new PropertyValue(PropertyType.ObjectNumber, 1));
+                p.Space.AddLink(moduleAgent, module, Relation.Attach);
+                p.Model.Workspace.RefreshController(kp);
+                var output = Assert.IsAssignableFrom<InputOutput>(p.Model.Workspace.ModelByObject(outputObject));
+
+                var line = new TelecontrolCommand(output.Parent as Device, output, true, "operator", "PC1").ToString();
+                var tu = p.Run(CommandFactory.CreateCommandLineCommand(p.Space, p.Agent, true, false, line));
+                Assert.Equal(CommandResult.Successed, tu.Result);
+                Assert.Contains("Result=OK", tu.ResultData.Get(PropertyType.CMD_STR_STDOUT, string.Empty));
+                // the object id is the output's TU pin (module, device, pin) typed as a TU output
+                var pin = output.GetToiCommand();
+                Assert.Equal(1, _controller.State.TuCommands[new TOI(pin.Module, pin.Devnum, ETypePin.OutputTU, pin.Pinnum).ToStringNumericTObjId()]);
+            }
+        }
+
+        /// <summary>
+        /// The channel a controller is reached on (GetLogicalChannel) is its server channel, so the OPC file services
+        /// pick the OPC server by it: Direct on the direct channel, OPC3 on an OPC channel.
+        /// </summary>
+        [Fact]
+        public void AControllersChannelIsTheServerChannelItsAgentIsOn()
+        {
+            using (var model = new KpModel())
+            {
+                var direct = model.AddMp04();
+                var opc = model.AddController(ObjectConsts.MelnoroControllerKPR01M, ServiceLocator.Current.GetInstance<IAddressSpace>().AddObject(model.Root, (int)ObjectConsts.MelnoroOpc3Connect));
+                Assert.Equal(CH_Types.Direct, direct.ConnectionChannelType());
+                Assert.Equal(CH_Types.OPC3, opc.ConnectionChannelType());
+                Assert.Equal(OPCType.OPCv3, opc.Agent.ConnectionChannelType().ToOPCType());
             }
         }
     }

@@ -161,5 +161,135 @@ namespace Melnoro.Tests.ViewModels
             Assert.False(Directory.Exists(cache));
             Assert.False(Directory.Exists(folder));
         }
+
+        /// <summary>
+        /// The IU template editor (Main tab): a new group, a user template added from its file (copied to the
+        /// user's template folder and loaded), shown with the names the loader gave it; the long name and the CSV
+        /// template edited in the dialog are written back into the template's file by Update.
+        /// </summary>
+        [Fact]
+        public void UserTemplateIsAddedShownAndItsEditedNamesWrittenToItsFile()
+        {
+            var source = Path.Combine(_shipped.Folder, "Счётчик.lib.xml");
+            File.WriteAllText(source, "<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n<OPCBranchData>\r\n" +
+                "      <Object Name=\"SET4TM\" DicParentID=\"1\" DicUserID=\"1\" Description=\"СЭТ-4ТМ#@#Счётчик СЭТ-4ТМ.03 (Завод Электро)\">\r\n" +
+                "        <Property DicID=\"6010\" Value=\"SET4TM.csv\" />\r\n" +
+                "        <Property DicID=\"2641\" Value=\"Счётчик\" />\r\n" +
+                "      </Object>\r\n</OPCBranchData>\r\n", new UTF8Encoding(true));
+            var copied = Path.Combine(Melnoro.Dictionary.ExtensionMain.UserXmlFolder(), "Счётчик.lib.xml");
+            var groups = Path.Combine(Melnoro.Dictionary.ExtensionMain.UserXmlFolder(), "base");
+            Assert.False(File.Exists(copied));
+            _pickedFile = source;
+            TemplateDeviceViewModel editor = null;
+            _windows = msg =>
+            {
+                editor = (TemplateDeviceViewModel)msg.DataContext;
+                editor.AddGroupCommand.Execute(null);
+                Assert.Equal("Новая группа", editor.GroupName);
+                editor.AddDeviceCommand.Execute(null);
+                Assert.Equal(new[] { "СЭТ-4ТМ", "Счётчик СЭТ-4ТМ.03 (Завод Электро)", "SET4TM", "Счётчик" },
+                    new[] { editor.TemplateDeviceName, editor.TemplateDeviceLongName, editor.TemplateDeviceCsv, editor.TemplateFileName });
+                editor.TemplateDeviceLongName = "Счётчик СЭТ-4ТМ.03М";
+                editor.TemplateDeviceCsv = "SET4TM3";
+                editor.UpdateCommand.Execute(null);
+                return MessageBoxResult.OK;
+            };
+            try
+            {
+                Assert.True(SimpleIoc.Default.GetInstance<CommandViewModel>().TemplatesIUCommand.CanExecute(null));
+                SimpleIoc.Default.GetInstance<CommandViewModel>().TemplatesIUCommand.Execute(null);
+                var written = System.Xml.Linq.XDocument.Load(copied).Root.Element("Object").Elements("Property").ToDictionary(p => (int)p.Attribute("DicID"), p => (string)p.Attribute("Value"));
+                Assert.Equal("SET4TM3.csv", written[6010]);
+                Assert.Equal("СЭТ-4ТМ#@#Счётчик СЭТ-4ТМ.03М", written[2641]);
+                Assert.False(editor.HasAnyChanges);
+            }
+            finally
+            {
+                File.Delete(copied);
+                if (Directory.Exists(groups)) Directory.Delete(groups, true);
+            }
+        }
+
+        /// <summary>
+        /// Saving and loading the address space (Main tab): "save as" writes it to the file picked and makes that
+        /// file the first recent one; a change saved after that goes to the configurator's own file; reopening
+        /// the recent file loads it back (the change is gone).
+        /// </summary>
+        [Fact]
+        public void AddressSpaceIsSavedAsAFileAndReopenedFromTheRecentList()
+        {
+            const string recentKey = @"SOFTWARE\VALNEVIA\Melnoro\Temp";
+            var recent = Enumerable.Range(1, 5).Select(i => Microsoft.Win32.Registry.CurrentUser.OpenSubKey(recentKey)?.GetValue("RecentAddressSpace" + i)).ToArray();
+            try
+            {
+                _pickedFile = Path.Combine(_shipped.Folder, "north.xml");
+                Assert.True(ServiceVM.SaveAddressSpaceAsCommand.CanExecute(null));
+                ServiceVM.SaveAddressSpaceAsCommand.Execute(null);
+                Assert.Contains("КП Северная", File.ReadAllText(_pickedFile));
+                Assert.Equal(_pickedFile, Main.RecentFilePath1);
+
+                Workspace.Controllers().Single().Name = "КП Южная";
+                ServiceVM.SaveAddressSpaceCommand.Execute(null);
+                Assert.Contains("КП Южная", File.ReadAllText(ViewModelLocator.GetAddressSpaceXmlPath()));
+
+                Main.Load1RecentAddressSpaceCommand.Execute(null);
+                Assert.Equal("КП Северная", SimpleIoc.Default.GetInstance<Workspace>().Controllers().Single().Name);
+                Assert.Equal("КП Северная", Main.Channels.Single(c => c.Name.StartsWith("Канал Север")).Controllers.Single().ControllerAgent.Physical.Name);
+            }
+            finally
+            {
+                using (var key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(recentKey))
+                    for (var i = 0; i < recent.Length; i++)
+                        if (recent[i] == null) key.DeleteValue("RecentAddressSpace" + (i + 1), false);
+                        else key.SetValue("RecentAddressSpace" + (i + 1), recent[i]);
+            }
+        }
+
+        /// <summary>
+        /// The configurator's options (RecordConfigurationCommand): what is set in the dialog goes to the
+        /// project file when the dialog is closed with OK, not when it is cancelled.
+        /// </summary>
+        [Fact]
+        public void OptionsSetInTheDialogAreWrittenToTheProjectFileOnOk()
+        {
+            var path = Melnoro.CfgFiles.Common.Extensions.PathConfigProject;
+            // The settings of all ConfigurationProject objects are one (static) table, so the file is read itself.
+            Func<string, string> Saved = name => System.Xml.Linq.XDocument.Parse(File.ReadAllText(path)).Root.Elements("setting").Single(e => (string)e.Attribute("name") == name).Attribute("value").Value;
+            var before = File.Exists(path) ? File.ReadAllBytes(path) : null;
+            // The folder the installation makes (%PUBLIC%\Documents\Valnevia\Melnoro).
+            var folder = Path.GetDirectoryName(Path.GetFullPath(path.Replace('\\', Path.DirectorySeparatorChar)));
+            var made = new List<string>();
+            for (var f = folder; !Directory.Exists(f); f = Path.GetDirectoryName(f))
+                made.Add(f);
+            Directory.CreateDirectory(folder);
+            try
+            {
+                _windows = msg =>
+                {
+                    var options = (Melnoro.ViewModel.DialogViewModels.ConfiguratorConfiguration.ConfigWritingViewModel)msg.DataContext;
+                    options.Protocol_FTP_PortNumber = 2121;
+                    options.Protocol_TCP_Timeout_S = 7;
+                    return MessageBoxResult.OK;
+                };
+                Assert.True(ServiceVM.RecordConfigurationCommand.CanExecute(null));
+                ServiceVM.RecordConfigurationCommand.Execute(null);
+                Assert.Equal("2121", Saved("AppConfig_Protocol_FTP_PortNumber"));
+                Assert.Equal("7000", Saved("AppConfig_Protocol_TCP_Timeout_MS"));
+
+                _windows = msg =>
+                {
+                    ((Melnoro.ViewModel.DialogViewModels.ConfiguratorConfiguration.ConfigWritingViewModel)msg.DataContext).Protocol_FTP_PortNumber = 2222;
+                    return MessageBoxResult.Cancel;
+                };
+                ServiceVM.RecordConfigurationCommand.Execute(null);
+                Assert.Equal("2121", Saved("AppConfig_Protocol_FTP_PortNumber"));
+            }
+            finally
+            {
+                if (before == null) File.Delete(path);
+                else File.WriteAllBytes(path, before);
+                if (made.Count > 0) Directory.Delete(made.Last(), true);
+            }
+        }
     }
 }
