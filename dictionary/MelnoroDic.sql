@@ -33,6 +33,7 @@ INSERT INTO [DicEnums] ([ID], [NAME]) VALUES
   (0, 'Пусто'),
   (1, 'Количество');
 
+
 INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES
   (2641, 'Описание', 'Описание', 8, '', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
   (870, 'Номер', 'Номер', 3, '1', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0),
@@ -2513,7 +2514,8 @@ INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
   (32144, 3000033),
   (32233, 3000119),
   (32233, 3000120),
-  (32211, 3000034);
+  (32211, 3000034),
+  (32302, 3000033);
 
 INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (1, 3079, 11),
@@ -2619,7 +2621,11 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   -- the meter's tasks (Meter.UseTaskIU, UseTaskAccounting)
   (1608, 746, 11),
   (1609, 704, 3),
-  (1610, 1172, 11);
+  (1610, 1172, 11),
+  -- the IEC-104 channel's logical subtype (ChannelPU_104.LogicalSubtype, kept in range on a software change)
+  (8801, 595, 3),
+  -- the controller's LAN1 host name (ControllerConfig.DhcpName), carried in iecsets.bin's Hostname cells
+  (1612, 3187, 8);
 
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (1, 200000, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, 2641, NULL),
@@ -2845,7 +2851,10 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (1608, 3000034, 1607, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1609, 3000033, 1608, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1610, 3000033, 1609, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (1611, 3000033, 1610, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (1611, 3000033, 1610, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the IEC-104 channel's logical subtype (ChannelPU_104.LogicalSubtype, kept in range on a software change)
+  (8801, 239872, 8801, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1613, 200487, 1612, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
 -- Relations: OwnerID holds ParentID. RelType: 0 Contains, 1 Joint (created with the owner, MinNum of them), 3 Attach (agent to its device).
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
@@ -2977,6 +2986,10 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (1467, 500, 239850, 0, 16, '1..16', 0, 1, 0),
   -- the meter's agent holds its IU channel, and the channel names the device it serves (IsChannelDevice)
   (1600, 210021, 3000034, 0, 1, NULL, 0, 0, 0),
-  (1601, 3000034, 3000033, 0, 1, NULL, 4, 0, 0);
+  (1601, 3000034, 3000033, 0, 1, NULL, 4, 0, 0),
+  -- the KPR-01M's equipment set (Controller.EquipmentSetObject, as the MP-04's), where the reader of its
+  -- configuration makes the meters it finds (HelperTasks.CreateAgentDevice)
+  (1602, 200487, 239600, 1, 1, NULL, 1, 1, 0),
+  (1603, 239600, 3000033, 0, 1024, '1..1024', 0, 0, 0);
 
 -- no property tags
