@@ -488,5 +488,42 @@ namespace Melnoro.Tests.ViewModels
                 controller.Stop();
             }
         }
+
+        /// <summary>
+        /// The system passport report (Service tab, Reports): the ribbon command's input table for the selected
+        /// controller, given to the passport report and exported to xlsx as the report window exports it, puts the
+        /// controller's name, type and address in the passport's place. (The report window itself, ReportStorage's
+        /// view model, is WPF and Telerik UI: under Mono it is not made, so the table goes to the report here.)
+        /// </summary>
+        [Fact]
+        public void SystemPassportOfTheSelectedControllerIsExportedToXlsx()
+        {
+            var controller = TheController;
+            Select(controller);
+            var kp = controller.ControllerAgent.Physical;
+            kp.Agent.Object.Set(PropertyType.Host, "127.0.0.1");
+            Assert.True(ServiceVM.ReportSystemCompCommand.CanExecute(null));
+            var table = (System.Data.DataTable)typeof(ServiceViewModel).GetMethod("SystemPassportTable", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { kp });
+            Type[] types;
+            try { types = typeof(ReportLibrary.ReportExtended).Assembly.GetTypes(); }
+            catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+            var report = types.Where(t => t.BaseType == typeof(ReportLibrary.ReportExtended))
+                .Select(t => (ReportLibrary.ReportExtended)Activator.CreateInstance(t))
+                .Single(r => r.ReportType == ReportLibrary.ReportsTypes.SystemPassort && r.AllowedApp == ReportLibrary.ReportsApp.Melnoro);
+            _pickedFile = Path.Combine(_shipped.Folder, "passport.xlsx");
+            Telerik.Windows.Documents.Spreadsheet.FormatProviders.WorkbookFormatProvidersManager.RegisterFormatProvider(new Telerik.Windows.Documents.Spreadsheet.FormatProviders.OpenXml.Xlsx.XlsxFormatProvider());
+            using (var stream = File.Create(_pickedFile))
+                Telerik.Windows.Documents.Spreadsheet.FormatProviders.WorkbookFormatProvidersManager.Export(report.GetData(new ReportLibrary.ReportHandler(report), table), "xlsx", stream);
+
+            using (var document = DocumentFormat.OpenXml.Packaging.SpreadsheetDocument.Open(_pickedFile, false))
+            {
+                var part = document.WorkbookPart;
+                var sheet = part.Workbook.Descendants<DocumentFormat.OpenXml.Spreadsheet.Sheet>().Single(x => x.Name == "Паспорт системы");
+                var cells = ((DocumentFormat.OpenXml.Packaging.WorksheetPart)part.GetPartById(sheet.Id)).Worksheet
+                    .Descendants<DocumentFormat.OpenXml.Spreadsheet.Cell>()
+                    .ToDictionary(c => c.CellReference.Value, c => c.InlineString != null ? c.InlineString.InnerText : c.CellValue?.Text);
+                Assert.Equal(new[] { kp.NameView, kp.NameType(), "127.0.0.1" }, new[] { cells["B5"], cells["B6"], cells["B7"] });
+            }
+        }
     }
 }
