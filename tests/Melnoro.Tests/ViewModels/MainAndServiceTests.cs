@@ -525,5 +525,38 @@ namespace Melnoro.Tests.ViewModels
                 Assert.Equal(new[] { kp.NameView, kp.NameType(), "127.0.0.1" }, new[] { cells["B5"], cells["B6"], cells["B7"] });
             }
         }
+
+        /// <summary>
+        /// The cache archive (Service tab): every file of the configurator's folder goes into the zip picked,
+        /// under the folder's name; nothing is written when the file dialog is cancelled.
+        /// </summary>
+        [Fact]
+        public void CacheFolderIsArchivedToTheZipPicked()
+        {
+            var cached = Path.Combine(_shipped.Folder, "KP1", "Cache", "melnoro.ini");
+            Directory.CreateDirectory(Path.GetDirectoryName(cached));
+            File.WriteAllText(cached, "[Main]");
+            var zip = Path.Combine(Path.GetTempPath(), "melnoro-cache-" + Guid.NewGuid().ToString("N") + ".zip");
+            try
+            {
+                ServiceVM.CreateCacheDataArchiveCommand.Execute(null);
+                Assert.False(File.Exists(zip));
+
+                _pickedFile = zip;
+                ServiceVM.CreateCacheDataArchiveCommand.Execute(null);
+                using (var archive = System.IO.Compression.ZipFile.OpenRead(zip))
+                {
+                    var root = Path.GetFileName(_shipped.Folder);
+                    var entry = archive.GetEntry(root + "/KP1/Cache/melnoro.ini");
+                    Assert.NotNull(entry);
+                    Assert.Equal("[Main]", new StreamReader(entry.Open()).ReadToEnd());
+                    Assert.Contains(archive.Entries, e => e.FullName == root + "/MelnoroDic.sql");
+                }
+            }
+            finally
+            {
+                File.Delete(zip);
+            }
+        }
     }
 }
