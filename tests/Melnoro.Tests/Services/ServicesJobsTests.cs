@@ -16,6 +16,8 @@ using Melnoro.Logic.KP;
 using Melnoro.Model.KP.Objects;
 using Melnoro.Model.Services;
 using Melnoro.Model.Services.Backup;
+using Melnoro.Model.Services.Diagnostics;
+using Melnoro.Model.Services.Diagnostics.Scanners;
 using Melnoro.Model.Services.Commands;
 using Melnoro.Model.Services.ConfigurationController;
 using Melnoro.Model.Services.Update;
@@ -166,6 +168,34 @@ namespace Melnoro.Tests.Services
             finally
             {
                 Melnoro.Model.Properties.Settings.Default["DetectServiceFilePath"] = detectPath;
+            }
+        }
+
+        /// <summary>
+        /// Configuration diagnostics (DiagnosticsService with the property validator, one check as the service page
+        /// runs it): a controller's archive depth beyond its range (1..365) is reported as out of range on that
+        /// controller and property; the controller without it has no problem.
+        /// </summary>
+        [Fact]
+        public void DiagnosticsReportsAValueOutOfItsRange()
+        {
+            using (var model = NewModel())
+            {
+                var wrong = model.AddMp04();
+                var right = model.AddMp04();
+                wrong.Object[PropertyType.DayStorageDeep].Value = 400;
+                var diagnostics = new DiagnosticsService(ServiceLocator.Current, new IProblemScanner[] { new PropertyValidator(model.Workspace) });
+                var problems = new System.Collections.Concurrent.ConcurrentBag<Problem>();
+                var done = new ManualResetEventSlim();
+                diagnostics.ProblemsDetected += (s, e) => { foreach (var p in e.Problems) problems.Add(p); };
+                diagnostics.Completed += (s, e) => done.Set();
+                diagnostics.Start(true);
+                Assert.True(done.Wait(60000));
+                var problem = Assert.Single(problems);
+                Assert.Equal(ProblemType.OutOfRange, problem.Type);
+                Assert.Equal(PropertyType.DayStorageDeep, problem.AffectedProperty);
+                Assert.Same(wrong.Object, problem.Controller);
+                Assert.DoesNotContain(problems, p => p.Controller == right.Object);
             }
         }
 
