@@ -52,6 +52,15 @@ namespace Controller
         public void Set(int ioa, ParamVariant value)
         {
             lock (_lock) _parameters[ioa] = value;
+            // an oscillogram selected by its ID (1510 a sampled one, 1511 an RMS one) is put into file 101 / 102; the
+            // recordings are kept as osc/smp_ID.bin and osc/rms_ID.bin in its file system
+            if (ioa == 1510 || ioa == 1511)
+            {
+                var recording = Path.Combine(Directory, "osc", (ioa == 1510 ? "smp_" : "rms_") + value.ToUInt() + ".bin");
+                lock (_lock)
+                    if (File.Exists(recording)) _files[ioa == 1510 ? 101 : 102] = File.ReadAllBytes(recording);
+                    else _files.Remove(ioa == 1510 ? 101 : 102);
+            }
         }
 
         /// <summary>The controller's clock parameter: read, it answers with the clock's time (Unix seconds, time-tagged).</summary>

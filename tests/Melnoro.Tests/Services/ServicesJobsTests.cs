@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using System.Reflection;
+using Melnoro.Model.KP.Objects.Properties;
 using System.Text;
 using System.Threading;
 using CommonServiceLocator;
@@ -18,6 +19,7 @@ using Melnoro.Model.Services;
 using Melnoro.Model.Services.Backup;
 using Melnoro.Model.Services.Diagnostics;
 using Melnoro.Model.Services.Diagnostics.Scanners;
+using Melnoro.Model.Services.Oscillograms;
 using Melnoro.Model.Services.Commands;
 using Melnoro.Model.Services.ConfigurationController;
 using Melnoro.Model.Services.Update;
@@ -197,6 +199,84 @@ namespace Melnoro.Tests.Services
                 Assert.Same(wrong.Object, problem.Controller);
                 Assert.DoesNotContain(problems, p => p.Controller == right.Object);
             }
+        }
+
+        /// <summary> A sampled oscillogram as a KPR records it: the 116-byte header, then per sample a record of floats. </summary>
+        private static byte[] SampledOscillogram(string bay, DateTime start, uint rate, float[][] samples)
+        {
+            var data = new List<byte>();
+            var name = new byte[52];
+            Encoding.GetEncoding(1251).GetBytes(bay).CopyTo(name, 0);
+            data.AddRange(name);
+            data.AddRange(new byte[] { 1, 0, 0, 0 });                        // version, source, cause, CAN address
+            data.AddRange(new byte[8]);                                     // Ku, Ki (version 2 on)
+            uint seconds = (uint)(start - new DateTime(1970, 1, 1)).TotalSeconds;
+            foreach (var t in new[] { seconds, seconds, seconds + 1 })       // start, trigger, end
+            {
+                data.AddRange(BitConverter.GetBytes(t));
+                data.AddRange(BitConverter.GetBytes(0u));
+            }
+            data.AddRange(BitConverter.GetBytes(rate));
+            data.AddRange(BitConverter.GetBytes((uint)samples.Length));
+            data.AddRange(new byte[] { 0, (byte)samples[0].Length, 1, 0 });  // SMP, analog channels, floats, discrete channels
+            data.AddRange(new byte[14]);                                    // discrete records, Ku 10^n, scheme, mask, reserve, CRC
+            foreach (var unused in samples[0])
+            {
+                data.AddRange(BitConverter.GetBytes(1f));                    // Kf
+                data.AddRange(BitConverter.GetBytes(0f));                    // skew
+            }
+            foreach (var sample in samples)
+            {
+                data.Add(0);
+                foreach (var v in sample) data.AddRange(BitConverter.GetBytes(v));
+            }
+            return data.ToArray();
+        }
+
+        /// <summary>
+        /// Oscillograms of a Linux controller (OscillogramsReader, then OscillogramToComtradeKPR, as the oscillograms
+        /// page runs them): the recording selected by its ID is read from the controller and converted to COMTRADE,
+        /// its channels and samples in the .cfg and .dat.
+        /// </summary>
+        [Fact]
+        public void OscillogramIsReadAndConvertedToComtrade()
+        {
+            int port = _controller.StartIec104(0, 1, "000000");
+            var start = new DateTime(2026, 3, 1, 10, 0, 0);
+            var recording = SampledOscillogram("Bay 1", start, 1000, new[] { new[] { 1f, 10f }, new[] { 2f, 20f }, new[] { 3f, 30f }, new[] { 4f, 40f } });
+            Directory.CreateDirectory(Path.Combine(_dir, "osc"));
+            File.WriteAllBytes(Path.Combine(_dir, "osc", "smp_5.bin"), recording);
+            using (var model = NewModel())
+            {
+                var kp = NewLinuxController(model, port);
+                var reader = new OscillogramsReader(kp.Agent, ServiceLocator.Current, new[] { new OscillogramCommonInformation(1005, OscType.otSMP) });
+                Assert.True(Run(reader), reader.ErrorMessage);
+                Assert.Equal(recording, reader.ReadedByNumbersData[1005]);
+
+                var converter = new OscillogramToComtradeKPR();
+                var time = DateTime.MinValue;
+                converter.ToComtrade(reader.ReadedByNumbersData[1005], out var cfg, out var dat, "KP1", "test", ref time);
+                Assert.Equal(start, time);
+                var cfgLines = Encoding.ASCII.GetString(cfg).Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
+                Assert.StartsWith("Bay 1,KP1", cfgLines[0]);
+                Assert.StartsWith("2,2A,0D", cfgLines[1]);
+                Assert.Contains(cfgLines, l => l.StartsWith("1000,4"));
+                Assert.NotEmpty(dat);
+            }
+        }
+
+        /// <summary> A KPR-01M on the IEC channel, its agent on the stand-in's port (IEC 60870-5-104 connection type). </summary>
+        private static Melnoro.Model.KP.Controller NewLinuxController(KpModel model, int port)
+        {
+            var space = ServiceLocator.Current.GetInstance<IAddressSpace>();
+            var kp = model.AddController(ObjectConsts.MelnoroControllerKPR01M, space.AddObject(model.Root, 239850));
+            var agent = (AgentControllerIEC)kp.Agent;
+            agent.HostParam.Set("127.0.0.1");
+            agent.ConnectionType = KP_EthernetConnectionType.IEC101_104;
+            agent.TCPIPPortParam.Set((ushort)port);
+            agent.AddressIECParam.Set(1);
+            Assert.Equal(port, (int)agent.TCPIPPort);
+            return kp;
         }
 
         /// <summary>
