@@ -322,7 +322,17 @@ namespace Controller
                     // the controller's description (INI, section [Main]), kept as melnoro.ini in its file system
                     var description = Path.Combine(Directory, "melnoro.ini");
                     return File.Exists(description) ? File.ReadAllText(description) : "melnoro: no description\n";
-                default: return "sh: " + parts[0] + ": not found\n";
+                case "shutdown":
+                    // shutdown -f: the controller restarts
+                    Restarts++;
+                    return string.Empty;
+                default:
+                    // a script of its file system run by its path: its lines in turn, $0 its name, $1.. its arguments
+                    var runnable = Local(parts[0]);
+                    if (!File.Exists(runnable)) return "sh: " + parts[0] + ": not found\n";
+                    var args = new[] { parts[0] }.Concat(arg.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)).ToArray();
+                    return string.Concat(File.ReadAllLines(runnable).Select(l =>
+                        Shell(System.Text.RegularExpressions.Regex.Replace(l, @"\$(\d)", m => int.Parse(m.Groups[1].Value) < args.Length ? args[int.Parse(m.Groups[1].Value)] : string.Empty))));
             }
         }
     }

@@ -20,6 +20,8 @@ using Melnoro.Model.Services.Backup;
 using Melnoro.Model.Services.Diagnostics;
 using Melnoro.Model.Services.Diagnostics.Scanners;
 using Melnoro.Model.Services.Oscillograms;
+using Melnoro.Model.Services.CommandLine;
+using Melnoro.Model.Services.FileTransfer;
 using Melnoro.Model.Services.Commands;
 using Melnoro.Model.Services.ConfigurationController;
 using Melnoro.Model.Services.Update;
@@ -277,6 +279,72 @@ namespace Melnoro.Tests.Services
             agent.AddressIECParam.Set(1);
             Assert.Equal(port, (int)agent.TCPIPPort);
             return kp;
+        }
+
+        /// <summary>
+        /// Shell command lines (ControllerCommandLineService): each line's output comes back with its own result, in
+        /// order.
+        /// </summary>
+        [Fact]
+        public void CommandLinesAreRunAndEachGivesItsOutput()
+        {
+            Directory.CreateDirectory(Path.Combine(_dir, "etc"));
+            File.WriteAllText(Path.Combine(_dir, "etc", "version"), "QNX 6.5\n");
+            using (NewQnxModel(out var kp))
+            {
+                var service = new ControllerCommandLineService(kp.Agent, new[] { "cat /etc/version", "if [ -f /bin/safe ]; then echo exist; else echo notfound; fi" },
+                    ServiceLocator.Current, KP_HotReserveType.MainController);
+                Assert.True(Run(service), service.ErrorMessage);
+                var results = service.Results.ToArray();
+                Assert.Equal(2, results.Length);
+                Assert.True(results.All(r => r.Success));
+                Assert.Contains("QNX 6.5", results[0].ResultCommand);
+                Assert.Contains("notfound", results[1].ResultCommand);
+            }
+        }
+
+        /// <summary>
+        /// Files read from a QNX controller (FileReader) land in the controller's file cache, where the services read
+        /// them; a file the controller lacks leaves none, and cleaning the cache removes them.
+        /// </summary>
+        [Fact]
+        public void FilesReadFromAControllerAreKeptInItsCache()
+        {
+            Directory.CreateDirectory(Path.Combine(_dir, "etc", "cfg"));
+            File.WriteAllText(Path.Combine(_dir, "etc", "cfg", "link.ini"), "[Main]\nCutLength=100\n");
+            using (NewQnxModel(out var kp))
+            {
+                var reader = new FileReader(kp.Agent, ServiceLocator.Current, new[] { "/etc/cfg/link.ini", "/etc/cfg/absent.ini" });
+                Run(reader);
+                Assert.Equal("[Main]\nCutLength=100\n", Encoding.ASCII.GetString(FileCache.ReadFile(kp, "/etc/cfg/link.ini")));
+                Assert.False(FileCache.FileExists(kp, "/etc/cfg/absent.ini", out _));
+                FileCache.CleanCache(kp);
+                Assert.False(FileCache.FileExists(kp, "/etc/cfg/link.ini", out _));
+            }
+        }
+
+        /// <summary>
+        /// A flash disk made on a QNX controller (CreateFlashDiskService, as the disk dialog runs it): the controller's
+        /// image script is run for the chosen device and USB port, its success line is checked and the controller
+        /// restarted; a script that does not report the device's disk done fails the service.
+        /// </summary>
+        [Fact]
+        public void FlashDiskIsMadeByTheControllersScriptAndTheControllerRestarts()
+        {
+            Directory.CreateDirectory(Path.Combine(_dir, "OBRAZE"));
+            File.WriteAllText(Path.Combine(_dir, "OBRAZE", "_image.cmd"), "echo EXCELENT!!! CREATE DISK FOR '$1' IS DONE\n");
+            using (NewQnxModel(out var kp))
+            {
+                var create = new CreateFlashDiskService(kp.Agent, ServiceLocator.Current, "MP04", "/dev/umass0", KP_HotReserveType.MainController);
+                Assert.True(Run(create), create.ErrorMessage);
+                Assert.Contains("CREATE DISK FOR 'MP04' IS DONE", create.ScriptOutput);
+                Assert.Equal(1, _controller.State.Restarts);
+
+                File.WriteAllText(Path.Combine(_dir, "OBRAZE", "_image.cmd"), "echo image: no disk on $2\n");
+                var failed = new CreateFlashDiskService(kp.Agent, ServiceLocator.Current, "MP04", "/dev/umass0", KP_HotReserveType.MainController);
+                Assert.False(Run(failed));
+                Assert.Contains("no disk on /dev/umass0", failed.ScriptOutput);
+            }
         }
 
         /// <summary>
