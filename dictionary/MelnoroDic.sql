@@ -2511,7 +2511,6 @@ INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
   (32137, 239613),
   (32141, 200023),
   (32141, 200488),
-  (32141, 3000029),
   (32144, 3000033),
   (32233, 3000119),
   (32233, 3000120),
@@ -2984,6 +2983,7 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (1464, 3000033, 3000078, 0, 1, NULL, 0, 0, 0),
   (1465, 3000033, 3000079, 0, 1, NULL, 0, 0, 0),
   (1466, 3000033, 3000080, 0, 1, NULL, 0, 0, 0),
+  (1467, 500, 239850, 0, 16, '1..16', 0, 1, 0),
   -- the meter's agent holds its IU channel, and the channel names the device it serves (IsChannelDevice)
   (1600, 210021, 3000034, 0, 1, NULL, 0, 0, 0),
   (1601, 3000034, 3000033, 0, 1, NULL, 4, 0, 0),

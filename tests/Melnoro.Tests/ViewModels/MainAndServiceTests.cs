@@ -11,6 +11,7 @@ using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
 using Grid;
 using Melnoro.Model.KP;
+using Melnoro.Model.SharedClasses.Extensions;
 using Melnoro.Model.Models;
 using Melnoro.Model.Services.AccessLevel;
 using Melnoro.Tests.Dictionaries;
@@ -57,8 +58,10 @@ namespace Melnoro.Tests.ViewModels
             settings.SettingsLoaded += _reloaded;
             Secrets.AccessLevelStorageIV = Encoding.ASCII.GetBytes("0123456789abcdef");
             File.Copy(ShippedDictionary.FindSql(), _shipped.SdfPath);
-            StartTests.MakeAddressSpace(_shipped);
+            MakeAddressSpace(_shipped);
 
+            // A new program run: nothing of an earlier run hears the messenger.
+            Messenger.Reset();
             Messenger.Default.Register<ShowDialogMessage>(_window, msg => msg.ProcessCallback(_windows(msg)));
             AppDomain.CurrentDomain.SetData("Microsoft.Win32.FileDialog", (Func<object, bool>)(dialog =>
             {
@@ -81,7 +84,14 @@ namespace Melnoro.Tests.ViewModels
 
         public void Dispose()
         {
-            Messenger.Default.Unregister<ShowDialogMessage>(_window);
+            // The program's close (StartViewModel.mainView_Closed): the shutdown message, the storage
+            // closed, the command managers stopped; then nothing of this run hears the messenger.
+            Messenger.Default.Send(new Melnoro.ViewModel.Messages.ShutdownNotifyMessage());
+            if (SimpleIoc.Default.ContainsCreated<Grid.Commands.ICommandManager>())
+                (SimpleIoc.Default.GetInstance<Grid.Commands.ICommandManager>() as Melnoro.Model.Services.Commands.CommandManager)?.Dispose();
+            if (SimpleIoc.Default.ContainsCreated<Melnoro.Model.Services.Commands.ICommandManagerTimeout>())
+                (SimpleIoc.Default.GetInstance<Melnoro.Model.Services.Commands.ICommandManagerTimeout>() as Melnoro.Model.Services.Commands.CommandManager)?.Dispose();
+            Messenger.Reset();
             AppDomain.CurrentDomain.SetData("Microsoft.Win32.FileDialog", null);
             if (SimpleIoc.Default.IsRegistered<IAddressSpaceStorage>())
                 SimpleIoc.Default.GetInstance<IAddressSpaceStorage>().Close();
@@ -109,6 +119,28 @@ namespace Melnoro.Tests.ViewModels
                 .SetValue(null, new Lazy<ViewModelLocator>(() => new ViewModelLocator()));
         }
 
+        /// <summary>
+        /// The address space the start finds (as StartTests makes it): one controller, on the direct channel (a
+        /// controller on an OPC channel is configured through the OPC v3 server, a COM server Mono cannot start).
+        /// </summary>
+        private static void MakeAddressSpace(ShippedDictionary shipped)
+        {
+            var dictionary = new DictionaryMelnoro { ConnectionString = shipped.ConnectionString };
+            dictionary.Load();
+            var storage = AddressSpaceStorage.Xml.StorageFactory.GetStorageInstance(Path.Combine(shipped.Folder, ViewModelSettings.Default.AddressSpaceStoreXML));
+            var space = new Grid.AddressSpace(dictionary, new MelnoroObjectFactory(), new MelnoroPropertyFactory(), storage, new InstantStoreStrategy(storage));
+            var logic = new RightLogic.RightLogic();
+            logic.Init(space);
+            var server = space.AddObject(null, ObjectConsts.MelnoroRoot).ServerObject();
+            var workspace = new Workspace(space, server, logic, shipped.Folder);
+            workspace.Refresh(false);
+            space.AddObject(null, ObjectConsts.TemplateRoot);
+            var agentTemplate = space.AddObject(space.MelnoroTemplates(), ObjectConsts.MelnoroControllerMP04_Agent);
+            workspace.AddObjectAsTemplate(workspace.DirectChannel().Object, agentTemplate, agentTemplate);
+            workspace.Controllers().Single().Name = "КП Северная";
+            storage.Close();
+        }
+
         private ControllersListViewModel Main => _locator.Main;
         private Workspace Workspace => SimpleIoc.Default.GetInstance<Workspace>();
         private ServiceViewModel ServiceVM => SimpleIoc.Default.GetInstance<ServiceViewModel>();
@@ -120,7 +152,7 @@ namespace Melnoro.Tests.ViewModels
             item.IsChecked = true;
         }
 
-        private ControllerMainViewModel TheController => Main.Channels.Single(c => c.Name.StartsWith("Канал Север")).Controllers.Single();
+        private ControllerMainViewModel TheController => Main.Channels.Single(c => c.Name.StartsWith("Прямое подключение")).Controllers.Single();
 
         /// <summary>
         /// Adding a controller from the Main tab: with a channel selected, the add dialog offers the controllers
@@ -130,7 +162,7 @@ namespace Melnoro.Tests.ViewModels
         [Fact]
         public void ControllerIsAddedFromTheAddDialogAndDeletedWithItsCache()
         {
-            var channel = Main.Channels.Single(c => c.Name.StartsWith("Канал Север"));
+            var channel = Main.Channels.Single(c => c.Name.StartsWith("Прямое подключение"));
             Select(channel);
             Assert.True(Main.AddDeviceCommand.CanExecute(null));
             string[] offered = null;
@@ -234,7 +266,7 @@ namespace Melnoro.Tests.ViewModels
 
                 Main.Load1RecentAddressSpaceCommand.Execute(null);
                 Assert.Equal("КП Северная", SimpleIoc.Default.GetInstance<Workspace>().Controllers().Single().Name);
-                Assert.Equal("КП Северная", Main.Channels.Single(c => c.Name.StartsWith("Канал Север")).Controllers.Single().ControllerAgent.Physical.Name);
+                Assert.Equal("КП Северная", Main.Channels.Single(c => c.Name.StartsWith("Прямое подключение")).Controllers.Single().ControllerAgent.Physical.Name);
             }
             finally
             {
@@ -289,6 +321,171 @@ namespace Melnoro.Tests.ViewModels
                 if (before == null) File.Delete(path);
                 else File.WriteAllBytes(path, before);
                 if (made.Count > 0) Directory.Delete(made.Last(), true);
+            }
+        }
+
+        /// <summary>
+        /// Exporting event logs (EventLogsViewModel.ExportCommand → EventExportViewModel): export is offered once a
+        /// log is ticked; the ticked log is written to the file picked, one line a record under a head of its
+        /// fields, and the dialog then offers to open or copy that file's path.
+        /// </summary>
+        [Fact]
+        public void TickedEventLogIsExportedToTheFilePicked()
+        {
+            var controller = TheController;
+            Select(controller);
+            // The controller window's components, shown for the controller selected in the tree (the
+            // window itself is WPF).
+            _locator.ComponentsConfigVM.Show();
+            Directory.CreateDirectory(Melnoro.Model.Services.FileCache.CachePath(controller.ControllerAgent.Physical));
+            var logs = SimpleIoc.Default.GetInstance<EventLogsViewModel>();
+            Assert.True(logs.ExportCommand.CanExecute(null));
+            _pickedFile = Path.Combine(_shipped.Folder, "tdiff.csv");
+            EventExportViewModel export = null;
+            _windows = msg =>
+            {
+                export = (EventExportViewModel)msg.DataContext;
+                Assert.False(export.ExportCommand.CanExecute(null));
+                var timeSync = export.Logs.Single(l => l.Name == "КП - Корректировки времени");
+                // The records the time-correction journal shows (read from the controller in another job).
+                timeSync.Events = new[]
+                {
+                    new Melnoro.ViewModel.PageViewModels.EventLogs.Records.TimeSyncRecordViewModel { Source = controller.ControllerAgent.Physical.Object, Index = 1, Address = "1", Before = new DateTime(2024, 3, 1, 10, 0, 0), After = new DateTime(2024, 3, 1, 10, 0, 2), ShiftValue = 2 },
+                    new Melnoro.ViewModel.PageViewModels.EventLogs.Records.TimeSyncRecordViewModel { Source = controller.ControllerAgent.Physical.Object, Index = 2, Address = "2; ТМ", Before = new DateTime(2024, 3, 2, 11, 0, 0), After = new DateTime(2024, 3, 2, 10, 59, 59), ShiftValue = -1 },
+                };
+                timeSync.IsCheck = true;
+                Assert.False(export.OpenCommand.CanExecute(null));
+                export.ExportCommand.Execute(null);
+                return MessageBoxResult.OK;
+            };
+            logs.ExportCommand.Execute(null);
+
+            var lines = File.ReadAllLines(_pickedFile);
+            Assert.Equal(3, lines.Length);
+            var head = lines[0].Split(';').ToList();
+            Assert.DoesNotContain("IsInDesignMode", head);
+            Assert.Equal("2", lines[1].Split(';')[head.IndexOf("ShiftValue")]);
+            // A field holding the separator is quoted.
+            Assert.Contains(";\"2; ТМ\";", ";" + lines[2] + ";");
+            Assert.Equal(_pickedFile, export.ExportedFilePath);
+            Assert.True(export.OpenCommand.CanExecute(null));
+            Assert.True(export.CopyCommand.CanExecute(null));
+        }
+
+        /// <summary>
+        /// Regaining access from the logon dialog: the recovery window makes a personal token, the reset-token
+        /// command (another configurator's logon dialog) answers it with a reset token, and that token given to
+        /// the recovery window removes the administrator, so the next start registers one anew.
+        /// </summary>
+        [Fact]
+        public void ResetTokenMadeForThePersonalTokenRemovesTheAdministrator()
+        {
+            var key = Secrets.ResetPasswordKey;
+            var iv = Secrets.ResetPasswordIV;
+            // The recovery key stays redacted in the code; the run supplies its own (appSettings on a real install).
+            Secrets.ResetPasswordKey = "test-reset-key";
+            Secrets.ResetPasswordIV = Encoding.ASCII.GetBytes("fedcba9876543210");
+            string personal = null, reset = null, notice = null;
+            _windows = msg =>
+            {
+                switch (msg.DataContext)
+                {
+                    case LogonDialogViewModel logon:
+                        logon.ResetPasswordDialog.Execute(null);
+                        logon.GenerateResetTokenDialog.Execute(null);
+                        logon.ResetPasswordDialog.Execute(null);
+                        return MessageBoxResult.Cancel;
+                    case ResetPasswordViewModel recovery when personal == null:
+                        recovery.Create.Execute(null);
+                        personal = recovery.PersonalToken;
+                        recovery.GoBack.Execute(null);
+                        break;
+                    case ResetPasswordViewModel recovery:
+                        Assert.Equal(personal, recovery.PersonalToken);
+                        recovery.ResetToken = reset;
+                        recovery.Reset.Execute(null);
+                        break;
+                    case GenerateResetTokenViewModel generate:
+                        generate.PersonalToken = personal;
+                        generate.Generate.Execute(null);
+                        reset = generate.ResetToken;
+                        break;
+                    case SimpleDialogViewModel message:
+                        notice = notice ?? message.Message;
+                        break;
+                }
+                return MessageBoxResult.OK;
+            };
+            Exception restart;
+            try
+            {
+                restart = Record.Exception(() => SimpleIoc.Default.GetInstance<CommandViewModel>().LogonCommand.Execute(true));
+            }
+            finally
+            {
+                Secrets.ResetPasswordKey = key;
+                Secrets.ResetPasswordIV = iv;
+                SimpleIoc.Default.GetInstance<IsolatedStorageService>().DeleteFile("ResetPassword");
+            }
+            Assert.NotNull(reset);
+            // The restart that follows the reset is WPF's: under Mono there is no application to shut down, and the
+            // error notice that follows needs WPF's dispatcher (Dispatcher.Invoke(Action)), which Mono's lacks.
+            Assert.Equal("Необходимо перезапустить программу.", notice);
+            Assert.IsType<MissingMethodException>(restart.GetBaseException());
+            Assert.DoesNotContain(SimpleIoc.Default.GetInstance<IAccessLevel>().Users, u => u.Username == "Администратор");
+        }
+
+        /// <summary>
+        /// An IEC controller (Linux) on a new IEC channel, reached at the controller stand-in's address; selected
+        /// in the tree.
+        /// </summary>
+        private Melnoro.Model.KP.Objects.AgentControllerIEC AddIecController(int port)
+        {
+            var channel = SimpleIoc.Default.GetInstance<IAddressSpace>().AddObject(Workspace.Object, 239850);
+            // A КПР-01М (Linux) on the IEC channel: the right logic gives it its IEC agent.
+            SimpleIoc.Default.GetInstance<IRightLogic>().AddObject(channel, SimpleIoc.Default.GetInstance<IAddressSpace>().Dictionary.GetObjectByID((int)ObjectConsts.MelnoroControllerKPR01M), 1);
+            Workspace.Refresh(false);
+            var agent = (Melnoro.Model.KP.Objects.AgentControllerIEC)Workspace.Controllers().Single(c => c.Agent.Object.Parent() == channel).Agent;
+            agent.HostParam.SetValue("127.0.0.1");
+            agent.TCPIPPortParam.SetValue((ushort)port);
+            Main.ReloadChannels();
+            Select(Main.Channels.SelectMany(c => c.Controllers).Single(c => c.ControllerAgent == agent));
+            return agent;
+        }
+
+        /// <summary>
+        /// Viewing the PKE journals (Journals tab, PkeJournalViewModel.View): each ticked journal is read from the
+        /// controller as its file and its records shown.
+        /// </summary>
+        [Fact]
+        public void TickedPkeJournalsAreReadFromTheControllerAndShown()
+        {
+            var dir = Path.Combine(_shipped.Folder, "kp");
+            var controller = new Controller.StandIn(new Controller.ControllerState(dir));
+            try
+            {
+                // A КПР's IEC agent without a connection type is reached on the standard port.
+                AddIecController(controller.StartIec104(2404, 1, "000000"));
+                // A frequency report with one break record, as the controller prepares it on Upload.
+                var ms = new MemoryStream();
+                var w = new BinaryWriter(ms);
+                w.Write(1); w.Write((int)Melnoro.IKPBasis.Journals.Pke.PKE_Tasks_Compatibility.Frequency); w.Write(1);
+                w.Write(1600000000u); w.Write(1600086400u);
+                for (var i = 0; i < 5; i++) w.Write(0);
+                w.Write(0xABCDu);
+                w.Write((uint)Melnoro.CfgFiles.Common.Journals.Entries.TypePKELogRecord.Break); w.Write(12u);
+                w.Write(1600003600u); w.Write(1600007200u); w.Write(0x55u);
+                controller.State.PutFile((int)Melnoro.ViewModel.PageViewModels.Journals.JournalType.PkeFreq, ms.ToArray());
+                var pke = SimpleIoc.Default.GetInstance<Melnoro.ViewModel.PageViewModels.Journals.JournalsViewModel>().Pke;
+                pke.IsFreq = true;
+
+                pke.ViewCommand.Execute(null);
+                var gap = Assert.IsType<Melnoro.CfgFiles.Common.Journals.Entries.PkeStatRecordBreak>(Assert.Single(pke.Records.Cast<object>()));
+                Assert.Equal(new DateTime(2020, 9, 13, 13, 26, 40, DateTimeKind.Utc), gap.StartTime);
+            }
+            finally
+            {
+                controller.Stop();
             }
         }
     }
