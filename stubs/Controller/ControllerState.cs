@@ -52,6 +52,15 @@ namespace Controller
         public void Set(int ioa, ParamVariant value)
         {
             lock (_lock) _parameters[ioa] = value;
+            // an oscillogram selected by its ID (1510 a sampled one, 1511 an RMS one) is put into file 101 / 102; the
+            // recordings are kept as osc/smp_ID.bin and osc/rms_ID.bin in its file system
+            if (ioa == 1510 || ioa == 1511)
+            {
+                var recording = Path.Combine(Directory, "osc", (ioa == 1510 ? "smp_" : "rms_") + value.ToUInt() + ".bin");
+                lock (_lock)
+                    if (File.Exists(recording)) _files[ioa == 1510 ? 101 : 102] = File.ReadAllBytes(recording);
+                    else _files.Remove(ioa == 1510 ? 101 : 102);
+            }
         }
 
         /// <summary>The controller's clock parameter: read, it answers with the clock's time (Unix seconds, time-tagged).</summary>
@@ -313,7 +322,17 @@ namespace Controller
                     // the controller's description (INI, section [Main]), kept as melnoro.ini in its file system
                     var description = Path.Combine(Directory, "melnoro.ini");
                     return File.Exists(description) ? File.ReadAllText(description) : "melnoro: no description\n";
-                default: return "sh: " + parts[0] + ": not found\n";
+                case "shutdown":
+                    // shutdown -f: the controller restarts
+                    Restarts++;
+                    return string.Empty;
+                default:
+                    // a script of its file system run by its path: its lines in turn, $0 its name, $1.. its arguments
+                    var runnable = Local(parts[0]);
+                    if (!File.Exists(runnable)) return "sh: " + parts[0] + ": not found\n";
+                    var args = new[] { parts[0] }.Concat(arg.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)).ToArray();
+                    return string.Concat(File.ReadAllLines(runnable).Select(l =>
+                        Shell(System.Text.RegularExpressions.Regex.Replace(l, @"\$(\d)", m => int.Parse(m.Groups[1].Value) < args.Length ? args[int.Parse(m.Groups[1].Value)] : string.Empty))));
             }
         }
     }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using System.Reflection;
+using Melnoro.Model.KP.Objects.Properties;
 using System.Text;
 using System.Threading;
 using CommonServiceLocator;
@@ -16,6 +17,11 @@ using Melnoro.Logic.KP;
 using Melnoro.Model.KP.Objects;
 using Melnoro.Model.Services;
 using Melnoro.Model.Services.Backup;
+using Melnoro.Model.Services.Diagnostics;
+using Melnoro.Model.Services.Diagnostics.Scanners;
+using Melnoro.Model.Services.Oscillograms;
+using Melnoro.Model.Services.CommandLine;
+using Melnoro.Model.Services.FileTransfer;
 using Melnoro.Model.Services.Commands;
 using Melnoro.Model.Services.ConfigurationController;
 using Melnoro.Model.Services.Update;
@@ -166,6 +172,178 @@ namespace Melnoro.Tests.Services
             finally
             {
                 Melnoro.Model.Properties.Settings.Default["DetectServiceFilePath"] = detectPath;
+            }
+        }
+
+        /// <summary>
+        /// Configuration diagnostics (DiagnosticsService with the property validator, one check as the service page
+        /// runs it): a controller's archive depth beyond its range (1..365) is reported as out of range on that
+        /// controller and property; the controller without it has no problem.
+        /// </summary>
+        [Fact]
+        public void DiagnosticsReportsAValueOutOfItsRange()
+        {
+            using (var model = NewModel())
+            {
+                var wrong = model.AddMp04();
+                var right = model.AddMp04();
+                wrong.Object[PropertyType.DayStorageDeep].Value = 400;
+                var diagnostics = new DiagnosticsService(ServiceLocator.Current, new IProblemScanner[] { new PropertyValidator(model.Workspace) });
+                var problems = new System.Collections.Concurrent.ConcurrentBag<Problem>();
+                var done = new ManualResetEventSlim();
+                diagnostics.ProblemsDetected += (s, e) => { foreach (var p in e.Problems) problems.Add(p); };
+                diagnostics.Completed += (s, e) => done.Set();
+                diagnostics.Start(true);
+                Assert.True(done.Wait(60000));
+                var problem = Assert.Single(problems);
+                Assert.Equal(ProblemType.OutOfRange, problem.Type);
+                Assert.Equal(PropertyType.DayStorageDeep, problem.AffectedProperty);
+                Assert.Same(wrong.Object, problem.Controller);
+                Assert.DoesNotContain(problems, p => p.Controller == right.Object);
+            }
+        }
+
+        /// <summary> A sampled oscillogram as a KPR records it: the 116-byte header, then per sample a record of floats. </summary>
+        private static byte[] SampledOscillogram(string bay, DateTime start, uint rate, float[][] samples)
+        {
+            var data = new List<byte>();
+            var name = new byte[52];
+            Encoding.GetEncoding(1251).GetBytes(bay).CopyTo(name, 0);
+            data.AddRange(name);
+            data.AddRange(new byte[] { 1, 0, 0, 0 });                        // version, source, cause, CAN address
+            data.AddRange(new byte[8]);                                     // Ku, Ki (version 2 on)
+            uint seconds = (uint)(start - new DateTime(1970, 1, 1)).TotalSeconds;
+            foreach (var t in new[] { seconds, seconds, seconds + 1 })       // start, trigger, end
+            {
+                data.AddRange(BitConverter.GetBytes(t));
+                data.AddRange(BitConverter.GetBytes(0u));
+            }
+            data.AddRange(BitConverter.GetBytes(rate));
+            data.AddRange(BitConverter.GetBytes((uint)samples.Length));
+            data.AddRange(new byte[] { 0, (byte)samples[0].Length, 1, 0 });  // SMP, analog channels, floats, discrete channels
+            data.AddRange(new byte[14]);                                    // discrete records, Ku 10^n, scheme, mask, reserve, CRC
+            foreach (var unused in samples[0])
+            {
+                data.AddRange(BitConverter.GetBytes(1f));                    // Kf
+                data.AddRange(BitConverter.GetBytes(0f));                    // skew
+            }
+            foreach (var sample in samples)
+            {
+                data.Add(0);
+                foreach (var v in sample) data.AddRange(BitConverter.GetBytes(v));
+            }
+            return data.ToArray();
+        }
+
+        /// <summary>
+        /// Oscillograms of a Linux controller (OscillogramsReader, then OscillogramToComtradeKPR, as the oscillograms
+        /// page runs them): the recording selected by its ID is read from the controller and converted to COMTRADE,
+        /// its channels and samples in the .cfg and .dat.
+        /// </summary>
+        [Fact]
+        public void OscillogramIsReadAndConvertedToComtrade()
+        {
+            int port = _controller.StartIec104(0, 1, "000000");
+            var start = new DateTime(2026, 3, 1, 10, 0, 0);
+            var recording = SampledOscillogram("Bay 1", start, 1000, new[] { new[] { 1f, 10f }, new[] { 2f, 20f }, new[] { 3f, 30f }, new[] { 4f, 40f } });
+            Directory.CreateDirectory(Path.Combine(_dir, "osc"));
+            File.WriteAllBytes(Path.Combine(_dir, "osc", "smp_5.bin"), recording);
+            using (var model = NewModel())
+            {
+                var kp = NewLinuxController(model, port);
+                var reader = new OscillogramsReader(kp.Agent, ServiceLocator.Current, new[] { new OscillogramCommonInformation(1005, OscType.otSMP) });
+                Assert.True(Run(reader), reader.ErrorMessage);
+                Assert.Equal(recording, reader.ReadedByNumbersData[1005]);
+
+                var converter = new OscillogramToComtradeKPR();
+                var time = DateTime.MinValue;
+                converter.ToComtrade(reader.ReadedByNumbersData[1005], out var cfg, out var dat, "KP1", "test", ref time);
+                Assert.Equal(start, time);
+                var cfgLines = Encoding.ASCII.GetString(cfg).Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
+                Assert.StartsWith("Bay 1,KP1", cfgLines[0]);
+                Assert.StartsWith("2,2A,0D", cfgLines[1]);
+                Assert.Contains(cfgLines, l => l.StartsWith("1000,4"));
+                Assert.NotEmpty(dat);
+            }
+        }
+
+        /// <summary> A KPR-01M on the IEC channel, its agent on the stand-in's port (IEC 60870-5-104 connection type). </summary>
+        private static Melnoro.Model.KP.Controller NewLinuxController(KpModel model, int port)
+        {
+            var space = ServiceLocator.Current.GetInstance<IAddressSpace>();
+            var kp = model.AddController(ObjectConsts.MelnoroControllerKPR01M, space.AddObject(model.Root, 239850));
+            var agent = (AgentControllerIEC)kp.Agent;
+            agent.HostParam.Set("127.0.0.1");
+            agent.ConnectionType = KP_EthernetConnectionType.IEC101_104;
+            agent.TCPIPPortParam.Set((ushort)port);
+            agent.AddressIECParam.Set(1);
+            Assert.Equal(port, (int)agent.TCPIPPort);
+            return kp;
+        }
+
+        /// <summary>
+        /// Shell command lines (ControllerCommandLineService): each line's output comes back with its own result, in
+        /// order.
+        /// </summary>
+        [Fact]
+        public void CommandLinesAreRunAndEachGivesItsOutput()
+        {
+            Directory.CreateDirectory(Path.Combine(_dir, "etc"));
+            File.WriteAllText(Path.Combine(_dir, "etc", "version"), "QNX 6.5\n");
+            using (NewQnxModel(out var kp))
+            {
+                var service = new ControllerCommandLineService(kp.Agent, new[] { "cat /etc/version", "if [ -f /bin/safe ]; then echo exist; else echo notfound; fi" },
+                    ServiceLocator.Current, KP_HotReserveType.MainController);
+                Assert.True(Run(service), service.ErrorMessage);
+                var results = service.Results.ToArray();
+                Assert.Equal(2, results.Length);
+                Assert.True(results.All(r => r.Success));
+                Assert.Contains("QNX 6.5", results[0].ResultCommand);
+                Assert.Contains("notfound", results[1].ResultCommand);
+            }
+        }
+
+        /// <summary>
+        /// Files read from a QNX controller (FileReader) land in the controller's file cache, where the services read
+        /// them; a file the controller lacks leaves none, and cleaning the cache removes them.
+        /// </summary>
+        [Fact]
+        public void FilesReadFromAControllerAreKeptInItsCache()
+        {
+            Directory.CreateDirectory(Path.Combine(_dir, "etc", "cfg"));
+            File.WriteAllText(Path.Combine(_dir, "etc", "cfg", "link.ini"), "[Main]\nCutLength=100\n");
+            using (NewQnxModel(out var kp))
+            {
+                var reader = new FileReader(kp.Agent, ServiceLocator.Current, new[] { "/etc/cfg/link.ini", "/etc/cfg/absent.ini" });
+                Run(reader);
+                Assert.Equal("[Main]\nCutLength=100\n", Encoding.ASCII.GetString(FileCache.ReadFile(kp, "/etc/cfg/link.ini")));
+                Assert.False(FileCache.FileExists(kp, "/etc/cfg/absent.ini", out _));
+                FileCache.CleanCache(kp);
+                Assert.False(FileCache.FileExists(kp, "/etc/cfg/link.ini", out _));
+            }
+        }
+
+        /// <summary>
+        /// A flash disk made on a QNX controller (CreateFlashDiskService, as the disk dialog runs it): the controller's
+        /// image script is run for the chosen device and USB port, its success line is checked and the controller
+        /// restarted; a script that does not report the device's disk done fails the service.
+        /// </summary>
+        [Fact]
+        public void FlashDiskIsMadeByTheControllersScriptAndTheControllerRestarts()
+        {
+            Directory.CreateDirectory(Path.Combine(_dir, "OBRAZE"));
+            File.WriteAllText(Path.Combine(_dir, "OBRAZE", "_image.cmd"), "echo EXCELENT!!! CREATE DISK FOR '$1' IS DONE\n");
+            using (NewQnxModel(out var kp))
+            {
+                var create = new CreateFlashDiskService(kp.Agent, ServiceLocator.Current, "MP04", "/dev/umass0", KP_HotReserveType.MainController);
+                Assert.True(Run(create), create.ErrorMessage);
+                Assert.Contains("CREATE DISK FOR 'MP04' IS DONE", create.ScriptOutput);
+                Assert.Equal(1, _controller.State.Restarts);
+
+                File.WriteAllText(Path.Combine(_dir, "OBRAZE", "_image.cmd"), "echo image: no disk on $2\n");
+                var failed = new CreateFlashDiskService(kp.Agent, ServiceLocator.Current, "MP04", "/dev/umass0", KP_HotReserveType.MainController);
+                Assert.False(Run(failed));
+                Assert.Contains("no disk on /dev/umass0", failed.ScriptOutput);
             }
         }
 
