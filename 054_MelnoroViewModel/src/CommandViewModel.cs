@@ -454,11 +454,11 @@ namespace Melnoro.ViewModel
 
       switch ((ObjectConsts)selectedObject.Definition.ID)
       {
-        case ObjectConsts.COMMPORT:
+        case ObjectConsts.MelnoroDirectConnect:
           SearchControllerDirect();
           break;
-        case ObjectConsts.OPC:
-        case ObjectConsts.OPC_ADAPTER:
+        case ObjectConsts.MelnoroOpc3Connect:
+        case ObjectConsts.MelnoroOpc5Connect:
           SearchControllerOpc();
           break;
       }
@@ -573,7 +573,7 @@ namespace Melnoro.ViewModel
       // выбран сервер
       var objects = StateVM.SelectedObjects;
       var currentType = objects.FirstOrDefault()?.Definition.ID;
-      return currentType.HasValue && objects.Count() == 1 && (currentType == (int)ObjectConsts.COMMPORT || currentType == (int)ObjectConsts.OPC || currentType == (int)ObjectConsts.OPC_ADAPTER);
+      return currentType.HasValue && objects.Count() == 1 && (currentType == (int)ObjectConsts.MelnoroDirectConnect || currentType == (int)ObjectConsts.MelnoroOpc3Connect || currentType == (int)ObjectConsts.MelnoroOpc5Connect);
     }
 
     private bool CanDeleteDevice()

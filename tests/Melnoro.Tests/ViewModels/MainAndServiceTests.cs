@@ -165,6 +165,8 @@ namespace Melnoro.Tests.ViewModels
             var channel = Main.Channels.Single(c => c.Name.StartsWith("Прямое подключение"));
             Select(channel);
             Assert.True(Main.AddDeviceCommand.CanExecute(null));
+            // The LAN search is offered on the direct channel too (its dialog needs WPF's dispatcher: not run here).
+            Assert.True(Main.SearchControllerCommand.CanExecute(null));
             string[] offered = null;
             _windows = msg =>
             {
