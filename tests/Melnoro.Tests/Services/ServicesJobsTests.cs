@@ -21,6 +21,7 @@ using Melnoro.Model.Services.Diagnostics;
 using Melnoro.Model.Services.Diagnostics.Scanners;
 using Melnoro.Model.Services.Oscillograms;
 using Melnoro.Model.Services.CommandLine;
+using Melnoro.Model.Services.Data;
 using Melnoro.Model.Services.FileTransfer;
 using Melnoro.Model.Services.Commands;
 using Melnoro.Model.Services.ConfigurationController;
@@ -49,18 +50,23 @@ namespace Melnoro.Tests.Services
 
         public void Dispose()
         {
+            foreach (var manager in _managers) manager.Dispose();
             _controller.Stop();
             if (Directory.Exists(_dir)) Directory.Delete(_dir, true);
         }
 
         /// <summary> The model with the command manager the services take and the executors, registered as ViewModelLocator registers them. </summary>
-        private static KpModel NewModel(int ftpPort = 0, int telnetPort = 0)
+        private readonly List<CommandManager> _managers = new List<CommandManager>();
+
+        private KpModel NewModel(int ftpPort = 0, int telnetPort = 0)
         {
             var model = new KpModel();
             var settings = new ConfigurationProject { AppConfig_Protocol_FTP_PortNumber = ftpPort, AppConfig_Protocol_Telnet_PortNumber = telnetPort, AppConfig_Protocol_TCP_Timeout_MS = 3000 };
             SimpleIoc.Default.Register(() => settings);
-            SimpleIoc.Default.Register<ICommandManagerTimeout>(() => new CommandManager(SimpleIoc.Default.GetInstance<IAddressSpace>(), model.Workspace));
-            SimpleIoc.Default.Register<ICommandManager>(() => (CommandManager)SimpleIoc.Default.GetInstance<ICommandManagerTimeout>());
+            var manager = new CommandManager(SimpleIoc.Default.GetInstance<IAddressSpace>(), model.Workspace);
+            _managers.Add(manager);
+            SimpleIoc.Default.Register<ICommandManagerTimeout>(() => manager);
+            SimpleIoc.Default.Register<ICommandManager>(() => manager);
             typeof(Melnoro.ViewModel.ViewModelLocator).GetMethod("RegisterCommandExecutors", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
             return model;
         }
@@ -344,6 +350,41 @@ namespace Melnoro.Tests.Services
                 var failed = new CreateFlashDiskService(kp.Agent, ServiceLocator.Current, "MP04", "/dev/umass0", KP_HotReserveType.MainController);
                 Assert.False(Run(failed));
                 Assert.Contains("no disk on /dev/umass0", failed.ScriptOutput);
+            }
+        }
+
+        /// <summary>
+        /// Current data of a QNX controller (CurrentDataService, as the current data page starts it): the controller's
+        /// helper is asked to collect, its snapshot /ram/current.data is read and its generation and time become the
+        /// collector's; the collection goes on until stopped.
+        /// </summary>
+        [Fact]
+        public void CurrentDataSnapshotOfAQnxControllerIsCollected()
+        {
+            var time = new DateTime(2026, 3, 1, 10, 0, 0, DateTimeKind.Utc);
+            var snapshot = new List<byte> { 1 };                                // version
+            snapshot.AddRange(BitConverter.GetBytes(42u));                      // generation
+            snapshot.AddRange(new byte[] { 1, 0xFF, 0xFF });                    // all data, not a channel's, all groups
+            snapshot.AddRange(BitConverter.GetBytes((int)(time - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds));
+            snapshot.AddRange(BitConverter.GetBytes(0u));                       // records
+            Directory.CreateDirectory(Path.Combine(_dir, "ram"));
+            File.WriteAllBytes(Path.Combine(_dir, "ram", "current.data"), snapshot.ToArray());
+            using (NewQnxModel(out var kp))
+            {
+                var service = new CurrentDataService(ServiceLocator.Current.GetInstance<IAddressSpace>(), ServiceLocator.Current.GetInstance<ICommandManager>());
+                var collector = service.StartCollecting(kp.Agent, CurrentDataCollector.NonCenter);
+                try
+                {
+                    for (int i = 0; i < 200 && collector.LatestSurveyStatus != CurrentDataCollectionStatus.Collected; i++) System.Threading.Thread.Sleep(100);
+                    Assert.Equal(CurrentDataCollectionStatus.Collected, collector.LatestSurveyStatus);
+                    Assert.Equal(42u, collector.DataGeneration);
+                    Assert.Same(collector, service.StartCollecting(kp.Agent, CurrentDataCollector.NonCenter));
+                }
+                finally
+                {
+                    service.StopCollecting(kp.Agent, CurrentDataCollector.NonCenter);
+                }
+                Assert.True(collector.StopRequested);
             }
         }
 
