@@ -1,6 +1,7 @@
 // Stand-in for a telemechanics controller (KP): what the controller keeps: its parameters by IOA, its clock (read as
 // parameter 1305, set by clock sync or '/TM/melnoro -set_time'), its
-// files by number, the TU states (by IOA, and by object id from '/TM/melnoro -cmd_tu'), the last authorisation, its network interfaces (MAC, address) and routes, all set
+// files by number (the update, the command and its answer, 200/250/251, in its file system; an update part applied as
+// it comes, announced and reported by parameter 4431), the TU states (by IOA, and by object id from '/TM/melnoro -cmd_tu'), the last authorisation, its network interfaces (MAC, address) and routes, all set
 // from what it is sent.
 using System;
 using System.Collections.Generic;
@@ -78,23 +79,117 @@ namespace Controller
             LastPassword = password;
         }
 
+        /// <summary>The files its file server keeps in the file system by number: the software update, the command and its answer.</summary>
+        private static readonly Dictionary<int, string> NumberedFiles = new Dictionary<int, string>
+        {
+            { UpdateFile, "/tmp/update.tgz" }, { 250, "/tmp/cmd" }, { 251, "/tmp/cmd_result.txt" },
+        };
+
+        public const int UpdateFile = 200;
+
         public void PutFile(int number, byte[] data)
         {
-            lock (_lock) _files[number] = data;
+            if (NumberedFiles.TryGetValue(number, out var path))
+            {
+                System.IO.Directory.CreateDirectory(Path.GetDirectoryName(Local(path)));
+                File.WriteAllBytes(Local(path), data);
+            }
+            else
+                lock (_lock) _files[number] = data;
             if (number == 250) RunSystemCommand(data);
+            if (number == UpdateFile) ApplyUpdate(data);
         }
 
         public byte[] GetFile(int number)
         {
+            if (NumberedFiles.TryGetValue(number, out var path))
+                return File.Exists(Local(path)) ? File.ReadAllBytes(Local(path)) : null;
             lock (_lock) return _files.TryGetValue(number, out var d) ? d : null;
         }
 
-        /// <summary>File 250 carries a shell command line (code page 1251); its output goes to file 251.</summary>
+        /// <summary>
+        /// File 250 carries a shell command line (code page 1251), run as 'sh /tmp/cmd &gt; /tmp/cmd_result.txt': the answer
+        /// file (251) is emptied, the command runs (it may write the answer file itself) and its output is added to it.
+        /// </summary>
         private void RunSystemCommand(byte[] data)
         {
             var enc = ParamVariant.TextEncoding;
+            var answer = Local(NumberedFiles[251]);
+            File.WriteAllBytes(answer, new byte[0]);
             string output = Shell(enc.GetString(data).Trim());
-            lock (_lock) _files[251] = enc.GetBytes(output);
+            File.AppendAllText(answer, output, enc);
+        }
+
+        /// <summary>The parameter by which an update part is announced (its number) and reported (the number when applied, minus it while in progress).</summary>
+        public const int UpdateStatusIoa = 4431;
+
+        /// <summary>The update parts applied, in order (the entries each unpacked).</summary>
+        public List<string[]> AppliedUpdates { get; } = new List<string[]>();
+
+        /// <summary>A parameter written by a command: an announced update part is in progress until its file is applied.</summary>
+        public void Write(int ioa, ParamVariant value)
+        {
+            if (ioa == UpdateStatusIoa && value.ToInt() > 0)
+            {
+                var progress = new ParamVariant();
+                progress.SetValue(-value.ToInt());
+                value = progress;
+            }
+            Set(ioa, value);
+        }
+
+        /// <summary>
+        /// The software update (file 200, a tar.gz): unpacked into the file system, the files of its KPR/UPDATE folder
+        /// taking their place in /KPR (the installed versions /KPR/versionN.txt); an announced part is then reported done.
+        /// </summary>
+        private void ApplyUpdate(byte[] data)
+        {
+            var entries = new List<string>();
+            using (var tar = new System.IO.Compression.GZipStream(new MemoryStream(data), System.IO.Compression.CompressionMode.Decompress))
+            {
+                var header = new byte[512];
+                while (ReadBlock(tar, header) && header[0] != 0)
+                {
+                    var name = System.Text.Encoding.ASCII.GetString(header, 0, 100).TrimEnd('\0');
+                    var size = Convert.ToInt64(System.Text.Encoding.ASCII.GetString(header, 124, 12).Trim('\0', ' '), 8);
+                    var content = new byte[size];
+                    var block = new byte[512];
+                    for (long off = 0; off < size; off += 512)
+                    {
+                        ReadBlock(tar, block);
+                        Array.Copy(block, 0, content, off, Math.Min(512, size - off));
+                    }
+                    if (header[156] != '0' && header[156] != 0) continue;
+                    var installed = name.StartsWith("KPR/UPDATE/") ? "KPR/" + name.Substring(11) : name;
+                    var target = Local("/" + installed);
+                    System.IO.Directory.CreateDirectory(Path.GetDirectoryName(target));
+                    File.WriteAllBytes(target, content);
+                    entries.Add(installed);
+                }
+            }
+            lock (_lock)
+            {
+                AppliedUpdates.Add(entries.ToArray());
+                var announced = Get(UpdateStatusIoa);
+                if (announced != null && announced.ToInt() < 0)
+                {
+                    var done = new ParamVariant();
+                    done.SetValue(-announced.ToInt());
+                    _parameters[UpdateStatusIoa] = done;
+                }
+            }
+        }
+
+        private static bool ReadBlock(Stream s, byte[] block)
+        {
+            int r = 0;
+            while (r < block.Length)
+            {
+                int k = s.Read(block, r, block.Length - r);
+                if (k <= 0) return false;
+                r += k;
+            }
+            return true;
         }
 
         /// <summary>The shell's working directory (cd).</summary>

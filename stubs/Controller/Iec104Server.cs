@@ -222,7 +222,7 @@ namespace Controller
                         }
                         // A select only reserves the object; the execute sets it.
                         if (!(io is SingleCommand sel && sel.Select))
-                            _s._state.Set(io.ObjectAddress, v);
+                            _s._state.Write(io.ObjectAddress, v);
                         Mirror(a, CauseOfTransmission.ACTIVATION_CON);
                         break;
                     }

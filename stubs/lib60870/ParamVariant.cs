@@ -123,7 +123,7 @@ namespace lib60870
             }
         }
 
-        public int ToInt() { return Convert.ToInt32(Numeric(), CultureInfo.InvariantCulture); }
+        public int ToInt() { return unchecked((int)Convert.ToInt64(Numeric(), CultureInfo.InvariantCulture)); }
         public uint ToUInt() { return unchecked((uint)Convert.ToInt64(Numeric(), CultureInfo.InvariantCulture)); }
         public bool ToBool() { return Convert.ToBoolean(Numeric(), CultureInfo.InvariantCulture); }
         public double ToDouble() { return Convert.ToDouble(Numeric(), CultureInfo.InvariantCulture); }

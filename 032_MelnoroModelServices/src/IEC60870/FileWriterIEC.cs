@@ -50,6 +50,11 @@ namespace Melnoro.Model.Services.IEC60870
         /// </summary>
         private readonly HashSet<int> _writedFiles;
 
+        /// <summary>
+        /// Начало записи: продолжительность в сообщениях о записи
+        /// </summary>
+        private DateTime _started;
+
 		/// <summary>
         /// Допустимо завершение процесса записи, если пара файлов не была записана
         /// </summary>
@@ -129,6 +134,7 @@ namespace Melnoro.Model.Services.IEC60870
         public override void Run()
         {
             base.Run();
+            _started = DateTime.Now;
 
             if (!TryConnect(false, false))
             {
@@ -161,7 +167,7 @@ namespace Melnoro.Model.Services.IEC60870
             finally
             {
                 var successMessage = result ? Resources.Successfully : Resources.Unsuccessfully;
-                Logger.Debug(string.Format(Melnoro.Strings.Properties.Resources.WritingFilesViaIECWasTemplate, successMessage));
+                Logger.Debug(string.Format(Melnoro.Strings.Properties.Resources.WritingFilesViaIECWasTemplate, successMessage, DateTime.Now - _started));
 
                 NotifyComplete(result);
                 Disconnect();
@@ -329,7 +335,7 @@ namespace Melnoro.Model.Services.IEC60870
                     return false;
 
                 var writeResultString = pair.Value ? Resources.Successfully : Resources.Unsuccessfully;
-				var message = string.Format(Melnoro.Strings.Properties.Resources.WritingFileNumberWasTemplate, pair.Key, writeResultString);
+				var message = string.Format(Melnoro.Strings.Properties.Resources.WritingFileNumberWasTemplate, string.Empty, pair.Key, writeResultString, DateTime.Now - _started);
                 Logger.Info(message);
             }
 
@@ -349,11 +355,11 @@ namespace Melnoro.Model.Services.IEC60870
         {
 			// Two files whose names give the same number would make ToDictionary throw.
 			var filesWithNumbers =
-				_files.Where(f => NOF_Converter.ToNOF(f.CacheName) != 0);
+				_files.Where(f => NOF_Converter.ToNOF(f.Name) != 0);
 			var filesDict =
-				filesWithNumbers.ToDictionary(f => NOF_Converter.ToNOF(f.CacheName), f => f.Content);
+				filesWithNumbers.ToDictionary(f => NOF_Converter.ToNOF(f.Name), f => f.Content);
 			var nameDict =
-				filesWithNumbers.ToDictionary(f => NOF_Converter.ToNOF(f.CacheName), f => f.CacheName);
+				filesWithNumbers.ToDictionary(f => NOF_Converter.ToNOF(f.Name), f => f.Name);
 
             IDictionary<int, bool> out_writedFiles;
 			var result = GetConnection() != null
@@ -403,7 +409,7 @@ namespace Melnoro.Model.Services.IEC60870
                     return false;
 
 				var wrRes = pairWrite.Value ? Resources.Successfully : Resources.Unsuccessfully;
-				var resStr = string.Format(Melnoro.Strings.Properties.Resources.WritingFileWithoutNumberWasTemplate, pairWrite.Key, wrRes);
+				var resStr = string.Format(Melnoro.Strings.Properties.Resources.WritingFileWithoutNumberWasTemplate, pairWrite.Key, wrRes, DateTime.Now - _started);
                 string errMsg;
                 if (!pairWrite.Value && processWriteError.TryGetValue(pairWrite.Key, out errMsg))
                 {
@@ -419,8 +425,8 @@ namespace Melnoro.Model.Services.IEC60870
 
         private bool WriteFilesWithoutNumbers()
         {
-			var filesWithoutNumbers = _files.Where(f => NOF_Converter.ToNOF(f.CacheName) == 0);
-			var filesDict = filesWithoutNumbers.ToDictionary(f => f.CacheName, f => f.Content);
+			var filesWithoutNumbers = _files.Where(f => NOF_Converter.ToNOF(f.Name) == 0);
+			var filesDict = filesWithoutNumbers.ToDictionary(f => f.Name, f => f.Content);
 			return WriteFiles(filesDict);
         }
 
@@ -430,11 +436,11 @@ namespace Melnoro.Model.Services.IEC60870
         /// </summary>
         private bool WriteFilesWithoutNumbers(IDictionary<string, byte[]> firstToWrite)
         {
-			var filesWithoutNumbers = _files.Where(f => NOF_Converter.ToNOF(f.CacheName) == 0);
+			var filesWithoutNumbers = _files.Where(f => NOF_Converter.ToNOF(f.Name) == 0);
             var dWNFilesForWrite = new Dictionary<string, byte[]>();
             foreach (var pair in firstToWrite)
                 dWNFilesForWrite[pair.Key] = pair.Value;
-			foreach (var pair in filesWithoutNumbers.ToDictionary(f => f.CacheName, f => f.Content))
+			foreach (var pair in filesWithoutNumbers.ToDictionary(f => f.Name, f => f.Content))
                 dWNFilesForWrite[pair.Key] = pair.Value;
             
             return WriteFiles(dWNFilesForWrite);
@@ -449,10 +455,10 @@ namespace Melnoro.Model.Services.IEC60870
             var result = false;
             if (_files == null)
                 return result;
-			var filesWithNumbers = _files.Where(f => NOF_Converter.ToNOF(f.CacheName) != 0);
+			var filesWithNumbers = _files.Where(f => NOF_Converter.ToNOF(f.Name) != 0);
             // Kept in a field so progress callbacks can find the offsets of numbered files.
             _filesWithNums =
-                filesWithNumbers.ToDictionary(f => NOF_Converter.ToNOF(f.CacheName), f => f.Content);
+                filesWithNumbers.ToDictionary(f => NOF_Converter.ToNOF(f.Name), f => f.Content);
 
             if (_writeFirstWithNum)
             {

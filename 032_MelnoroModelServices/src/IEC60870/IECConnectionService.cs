@@ -281,7 +281,8 @@ namespace Melnoro.Model.Services.IEC60870
         }
 
         /// <summary>
-        /// Команда телеуправления: запись состояния state в адрес ТУ.
+        /// Команда телеуправления: одиночная команда (C_SC_NA_1) в адрес ТУ, как контроллер принимает ТУ и свои
+        /// команды везде (TUWriter, 1600, 1606); state: 0/1 от конвейера команд, 2 (ВКЛ) от ConfigReaderWriter.
         /// </summary>
         public static bool SendTUCommand(Iec10X connection, int addressTU, int state)
         {
@@ -289,7 +290,7 @@ namespace Melnoro.Model.Services.IEC60870
                 return false;
 
             var value = new ParamVariant();
-            value.SetValue((ushort)state);
+            value.SetValue(state != 0);
             return connection.WriteParam(addressTU, value);
         }
 

@@ -24,12 +24,12 @@ namespace Melnoro.Model.Services.Update
         }
 
         /// <summary>
-        /// Only RP software controllers support any update; a type not listed in the switch keeps
+        /// Only controllers with the V2.x/V3.x/V15.x software (all Linux ones) support any update; a type not listed in the switch keeps
         /// that result and is accepted.
         /// </summary>
         public static bool IsSupportUpdateType(this Melnoro.Model.KP.Controller kp, UpdateDeviceType type)
         {
-            var result = kp.SoftwareType == KP_Software.RP;
+            var result = kp.SoftwareType == KP_Software.Version_2xx_3xx_15xx;
             if (!result)
             {
                 return result;
@@ -37,18 +37,18 @@ namespace Melnoro.Model.Services.Update
             switch (type)
             {
                 case UpdateDeviceType.MP_I486:
-                    result = kp.ModificationType == KP_Modif._400 || kp.ModificationType == KP_Modif._401 || kp.ModificationType == KP_Modif._402 || kp.ModificationType == KP_Modif._403;
+                    result = kp.ModificationType == KP_Modif.MP_04_00 || kp.ModificationType == KP_Modif.MP_04_01 || kp.ModificationType == KP_Modif.MP_04_02 || kp.ModificationType == KP_Modif.MP_04_03;
                     break;
                 case UpdateDeviceType.KPR_ARMV5:
                     // Modification 105 is split by the GSM capability, so a given controller
                     // matches exactly one of the two ARMv5 types.
-                    result = kp.ModificationType == KP_Modif._105 && !kp.IsSupportCapability(KP_Capabilities.CapSIM_GSM1);
+                    result = kp.ModificationType == KP_Modif.KPR_01M_v5 && !kp.IsSupportCapability(KP_Capabilities.CapSIM_GSM1);
                     break;
                 case UpdateDeviceType.KPR_ARMV5_GSM:
-                    result = kp.ModificationType == KP_Modif._105 && kp.IsSupportCapability(KP_Capabilities.CapSIM_GSM1);
+                    result = kp.ModificationType == KP_Modif.KPR_01M_v5 && kp.IsSupportCapability(KP_Capabilities.CapSIM_GSM1);
                     break;
                 case UpdateDeviceType.KPR_ARMV7:
-                    result = kp.ModificationType == KP_Modif._107;
+                    result = kp.ModificationType == KP_Modif.KPR_01M_v7;
                     break;
                 default: break;
             }

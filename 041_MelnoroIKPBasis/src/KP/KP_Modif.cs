@@ -104,12 +104,6 @@ namespace Melnoro.IKPBasis.KP
         USPD601 = 465,
         USPD601SYN = 466,
         VM = 467,
-        _105 = 468,
-        _107 = 469,
-        _400 = 470,
-        _401 = 471,
-        _402 = 472,
-        _403 = 473,
     };
 
     /// <summary> Программа </summary>
@@ -145,7 +139,6 @@ namespace Melnoro.IKPBasis.KP
         QNX14 = 16,
         QNX6_64bit = 17,
         RAY = 18,
-        RP = 19,
         SP72 = 20,
         SPxx = 21,
         Secondary = 22,
