@@ -2511,7 +2511,6 @@ INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
   (32137, 239613),
   (32141, 200023),
   (32141, 200488),
-  (32141, 3000029),
   (32144, 3000033),
   (32233, 3000119),
   (32233, 3000120),
@@ -2624,7 +2623,9 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (1609, 704, 3),
   (1610, 1172, 11),
   -- the IEC-104 channel's logical subtype (ChannelPU_104.LogicalSubtype, kept in range on a software change)
-  (8801, 595, 3);
+  (8801, 595, 3),
+  -- the controller's LAN1 host name (ControllerConfig.DhcpName), carried in iecsets.bin's Hostname cells
+  (1612, 3187, 8);
 
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (1, 200000, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, 2641, NULL),
@@ -2852,7 +2853,8 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (1610, 3000033, 1609, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1611, 3000033, 1610, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the IEC-104 channel's logical subtype (ChannelPU_104.LogicalSubtype, kept in range on a software change)
-  (8801, 239872, 8801, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (8801, 239872, 8801, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1613, 200487, 1612, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
 -- Relations: OwnerID holds ParentID. RelType: 0 Contains, 1 Joint (created with the owner, MinNum of them), 3 Attach (agent to its device).
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
@@ -2981,6 +2983,7 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (1464, 3000033, 3000078, 0, 1, NULL, 0, 0, 0),
   (1465, 3000033, 3000079, 0, 1, NULL, 0, 0, 0),
   (1466, 3000033, 3000080, 0, 1, NULL, 0, 0, 0),
+  (1467, 500, 239850, 0, 16, '1..16', 0, 1, 0),
   -- the meter's agent holds its IU channel, and the channel names the device it serves (IsChannelDevice)
   (1600, 210021, 3000034, 0, 1, NULL, 0, 0, 0),
   (1601, 3000034, 3000033, 0, 1, NULL, 4, 0, 0),
