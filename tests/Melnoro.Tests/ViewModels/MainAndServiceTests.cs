@@ -529,6 +529,92 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
+        /// The QNX controller of the tree (the MP-04 on the direct channel) reached at the controller stand-in's
+        /// FTP and Telnet servers: the project's ports point at them for the run (the settings are one static table).
+        /// </summary>
+        private Controller.StandIn StartQnxController(string dir, out Action restore)
+        {
+            var controller = new Controller.StandIn(new Controller.ControllerState(dir));
+            var settings = new Melnoro.CfgFiles.Common.Wrappers.MelnoroProject.ConfigurationProject();
+            var ports = new[] { settings.AppConfig_Protocol_FTP_PortNumber, settings.AppConfig_Protocol_Telnet_PortNumber, settings.AppConfig_Protocol_TCP_Timeout_MS };
+            settings.AppConfig_Protocol_FTP_PortNumber = controller.StartFtp(0, "root", "1");
+            settings.AppConfig_Protocol_Telnet_PortNumber = controller.StartTelnet(0, "root", "1", false);
+            settings.AppConfig_Protocol_TCP_Timeout_MS = 3000;
+            TheController.ControllerAgent.Physical.Agent.Host = "127.0.0.1";
+            Select(TheController);
+            restore = () =>
+            {
+                controller.Stop();
+                settings.AppConfig_Protocol_FTP_PortNumber = ports[0];
+                settings.AppConfig_Protocol_Telnet_PortNumber = ports[1];
+                settings.AppConfig_Protocol_TCP_Timeout_MS = ports[2];
+            };
+            return controller;
+        }
+
+        /// <summary> The progress window of a service: closed once the service has completed (as its auto-close does). </summary>
+        private static MessageBoxResult WaitCompleted(ServiceWorkProgressViewModel progress)
+        {
+            Assert.True(SpinWait.SpinUntil(() => progress.Completed, 60000), progress.Title + " did not complete");
+            return MessageBoxResult.OK;
+        }
+
+        /// <summary>
+        /// The firmware backup wizard (Service tab): with backup chosen, the next page saves the controller's
+        /// files (logs left out) into the archive picked and shows the report; with restore chosen, a file
+        /// changed on the controller since is put back from that archive.
+        /// </summary>
+        [Fact]
+        public void BackupWizardSavesTheControllerToTheArchivePickedAndRestoresIt()
+        {
+            var dir = Path.Combine(_shipped.Folder, "kp");
+            var files = Path.Combine(dir, "etc", "cfg");
+            Directory.CreateDirectory(files);
+            Directory.CreateDirectory(Path.Combine(dir, "TM", "logs"));
+            File.WriteAllText(Path.Combine(files, "link.ini"), "[Main]\nCutLength=100\n");
+            File.WriteAllText(Path.Combine(dir, "TM", "logs", "kp.log"), "log");
+            File.WriteAllText(Path.Combine(dir, "detect.txt"), "DETECT\n\"MP-04.02\"\nBoard:\nCPU=2|RAM=256\n");
+            var detectPath = Melnoro.Model.Properties.Settings.Default.DetectServiceFilePath;
+            var detect = Path.Combine(_shipped.Folder, "detect");
+            File.WriteAllText(detect, "#!/bin/sh\n");
+            Melnoro.Model.Properties.Settings.Default["DetectServiceFilePath"] = detect;
+            var controller = StartQnxController(dir, out var restore);
+            try
+            {
+                _pickedFile = Path.Combine(_shipped.Folder, "north.zip");
+                var reports = new List<string>();
+                Func<bool, Func<ShowDialogMessage, MessageBoxResult>> wizard = backup => msg =>
+                {
+                    if (msg.DataContext is ServiceWorkProgressViewModel progress)
+                        return WaitCompleted(progress);
+                    var vm = (Melnoro.ViewModel.DialogViewModels.Backup.BackupFirmwareWizardViewModel)msg.DataContext;
+                    vm.IsBackup = backup;
+                    vm.IsRestore = !backup;
+                    vm.SelectedPageIndex = 1;
+                    Assert.Equal(1, vm.SelectedPageIndex);
+                    reports.Add(vm.Report);
+                    return MessageBoxResult.OK;
+                };
+                Assert.True(ServiceVM.BackupControllersFirmwareCommand.CanExecute(null));
+                _windows = wizard(true);
+                ServiceVM.BackupControllersFirmwareCommand.Execute(null);
+                using (var zip = System.IO.Compression.ZipFile.OpenRead(_pickedFile))
+                    Assert.DoesNotContain(zip.Entries, e => e.FullName.Contains("kp.log"));
+                Assert.False(string.IsNullOrWhiteSpace(reports[0]));
+
+                File.WriteAllText(Path.Combine(files, "link.ini"), "changed");
+                _windows = wizard(false);
+                ServiceVM.BackupControllersFirmwareCommand.Execute(null);
+                Assert.Equal("[Main]\nCutLength=100\n", File.ReadAllText(Path.Combine(files, "link.ini")));
+            }
+            finally
+            {
+                restore();
+                Melnoro.Model.Properties.Settings.Default["DetectServiceFilePath"] = detectPath;
+            }
+        }
+
+        /// <summary>
         /// The cache archive (Service tab): every file of the configurator's folder goes into the zip picked,
         /// under the folder's name; nothing is written when the file dialog is cancelled.
         /// </summary>
