@@ -2622,6 +2622,8 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (1608, 746, 11),
   (1609, 704, 3),
   (1610, 1172, 11),
+  -- the meter's allowed communication interfaces (SupportedInterfaces), which bound its IU channel's port (Controller.SetInterfacesRanges)
+  (2000000914, 157, 3),
   -- the IEC-104 channel's logical subtype (ChannelPU_104.LogicalSubtype, kept in range on a software change)
   (8801, 595, 3),
   -- the controller's LAN1 host name (ControllerConfig.DhcpName), carried in iecsets.bin's Hostname cells
@@ -2699,7 +2701,7 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (1036, 3000033, 1020, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1037, 3000033, 1021, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1027, 239872, 2000000910, '5', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (1028, 239872, 1012, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1028, 239872, 1012, '501', '[201..203][401..410][501..504]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1029, 239872, 1013, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1030, 239872, 1014, '24', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1031, 239872, 1015, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
@@ -2852,6 +2854,7 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (1609, 3000033, 1608, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1610, 3000033, 1609, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1611, 3000033, 1610, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1614, 3000033, 2000000914, '0', '[201..203][401..410]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the IEC-104 channel's logical subtype (ChannelPU_104.LogicalSubtype, kept in range on a software change)
   (8801, 239872, 8801, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1613, 200487, 1612, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);

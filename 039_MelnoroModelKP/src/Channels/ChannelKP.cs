@@ -66,7 +66,7 @@ namespace Melnoro.Model.KP.Channels
             protected internal set { Object.SetInterface(value); }
         }
 
-        public IPropertyBase SelectInterfaceProperty => Object[PropertyType.PROP_KP_Interface];
+        public IPropertyBase SelectInterfaceProperty => Object[PropertyType.Prop_Interface];
 
         public int NumberSection
         {
@@ -100,7 +100,7 @@ namespace Melnoro.Model.KP.Channels
 
         private IPropertyDefinition ControllerSelectInterface()
         {
-            return Parent.Object.GetDeviceController().PropertyStaticByType(PropertyType.PROP_KP_Interface);
+            return Parent.Object.GetDeviceController().PropertyStaticByType(PropertyType.Prop_Interface);
         }
 
         public virtual void OnNewCreate()

@@ -135,7 +135,7 @@ namespace Melnoro.Model.KP.Channels
         {
             IObjectRelation rel = agentDevice?.FirstRelation(
                def => def.Type == ObjectType.AgentServer
-                        && ((KP_Interface)def.Get(PropertyType.PROP_KP_Interface, KP_Interface.No)).Group() == typeChannel);
+                        && ((KP_Interface)def.Get(PropertyType.Prop_Interface, KP_Interface.No)).Group() == typeChannel);
             if (rel != null)
             {
                 IObjectBase child = agentDevice.Child(o => o.Definition == rel.Object);
@@ -153,7 +153,7 @@ namespace Melnoro.Model.KP.Channels
             KP_InterfaceGroup group = interfaceKP.Group();
             if (channel != null)
             {
-                KP_InterfaceGroup currentGroup = channel.Get(PropertyType.PROP_KP_Interface, KP_Interface.No).Group();
+                KP_InterfaceGroup currentGroup = channel.Get(PropertyType.Prop_Interface, KP_Interface.No).Group();
                 if (currentGroup == group)
                     return channel;
                 // Зеленая сеть

@@ -133,11 +133,13 @@ namespace Melnoro.IKPBasis.KP
         USMTUIRPEthernetIB = 669,
         Undefined = 670,
         Unknown = 671,
-        _101_Can_Setup = 672,
-        _102_Can_Ipr = 673,
-        _401_Com_IED = 674,
-        _500_Com_Can_RZA_Terminal = 675,
-        _501_Com_Can_RZA_Terminal = 676,
+        // The ports the IU channel file reader names by their codes (SetsIUcsv: the setup and IPR CAN lines found
+        // with InterfaceByIndex as InterfaceCAN, an IED's RS-485 port, the LAN group of an RZA terminal and its LAN1).
+        _101_Can_Setup = CAN1,
+        _102_Can_Ipr = CAN2,
+        _401_Com_IED = RS485_1,
+        _500_Com_Can_RZA_Terminal = Ethernet,
+        _501_Com_Can_RZA_Terminal = LAN1,
         none = 677,
         rsNone = 678,
         sserialm1 = 679,

@@ -66,11 +66,12 @@ namespace Melnoro.Tests.Model
 
         /// <summary>
         /// A Linux controller (KPR-01M) reached over the IEC channel, with a meter from the template library on its
-        /// RS-485 port, written by ModelConverterLinux.FromModel (FacadeWriteCfgLinux) and read back by
+        /// second RS-485 port, written by ModelConverterLinux.FromModel (FacadeWriteCfgLinux) and read back by
         /// ToModelPhase1/ToModelPhase2 into a second KPR-01M: the files it writes are the files the reader asks
         /// for, the packages carry the meter (devs.ied.csv) and the IU addresses (addrcnv.1.csv, AddrcnvCsv.FromModel),
         /// the read has no load problem, and what the files carry comes back: LAN1 static with its two addresses and
-        /// masks (iecsets.bin), the IEC-104 centre active in its section, the meter with its IU id, template and address.
+        /// masks (iecsets.bin), the IEC-104 centre active in its section, the meter with its IU id, template and address on
+        /// the port it was on.
         /// </summary>
         [Fact]
         public void LinuxControllerFilesAreTheOnesItsReaderReadsBack()
@@ -89,9 +90,10 @@ namespace Melnoro.Tests.Model
                     space.TemplatesMeters(true).ToArray();
                     var template = space.AddObject(space.MelnoroTemplates().Child(ObjectConsts.GroupUso), ObjectConsts.DeviceIU);
                     template.Set(PropertyType.TemplateCsv, "SET4TM03");
-                    var port = kp.Interfaces().OfType<Melnoro.Model.KP.Interfaces.InterfaceRS485>().First();
+                    var port = kp.Interfaces().OfType<Melnoro.Model.KP.Interfaces.InterfaceRS485>().ElementAt(1);
                     model.Workspace.AddObjectAsTemplate(kp.Object, template, template, port);
                     var meter = kp.Agents<AgentMeter>().Single();
+                    Assert.Equal(port.SelectInterface, meter.SelectInterface);
                     var meterDevice = (Melnoro.Model.KP.Task.Meter)meter.Device;
                     meterDevice.UseTelemechanics = true;
                     meterDevice.DeviceAddress = "17";
@@ -128,11 +130,11 @@ namespace Melnoro.Tests.Model
                     Assert.Equal("kpr-substation-7", read.Config.DhcpName);
                     var centre = Assert.IsType<Melnoro.Model.KP.Channels.ChannelPU_104>(read.Channels.Centers.Single());
                     Assert.Equal(0, centre.NumberSection);
-                    // iu_sets.tar.gz: the meter from the template library, its IU id and address, on a serial port
+                    // iu_sets.tar.gz: the meter from the template library, its IU id and address, on the port it was on (chans.1.csv)
                     var readMeter = read.Agents<AgentMeter>().Single();
                     var readDevice = (Melnoro.Model.KP.Task.Meter)readMeter.Device;
-                    Assert.Equal(new object[] { meter.ID_IED, "SET4TM03", "17", KP_InterfaceGroup.RS485 },
-                        new object[] { readMeter.ID_IED, readDevice.IED.TemplateCsv, readDevice.DeviceAddress, readMeter.SelectInterface.Group() });
+                    Assert.Equal(new object[] { meter.ID_IED, "SET4TM03", "17", port.SelectInterface },
+                        new object[] { readMeter.ID_IED, readDevice.IED.TemplateCsv, readDevice.DeviceAddress, readMeter.SelectInterface });
                 }
             }
             finally
