@@ -33,7 +33,8 @@ namespace Melnoro.Tests.ModelKP
         /// <summary>
         /// Test input added to the shipped dictionary: a control centre (ИВК, a device that goes among the external
         /// devices) with its agent under the MP-04 controller, and the agent's server channels IEC 104, IEC 101, OM
-        /// (HDLC) and OM over LAN; each channel definition carries its protocol (TypeChannel) as a static property.
+        /// (HDLC) and OM over LAN; each channel definition carries its protocol (TypeChannel) as a static property, and
+        /// its port (Prop_Interface) with the ports as ranges, which Controller.SetInterfacesRanges narrows to the controller's.
         /// </summary>
         // Dictionary property ids from 2000000000 on are static (read from the definition), the others are the objects' own.
         private static int PropertyId(int index) => index == 0 ? 2000000980 : 98000 + index;
@@ -69,7 +70,7 @@ INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
             var channels = new[] { Tuple.Create(Channel104, ProtocolChannelCommon.IEC104), Tuple.Create(Channel101, ProtocolChannelCommon.IEC101), Tuple.Create(ChannelOM, ProtocolChannelCommon.OM1_HDLC), Tuple.Create(ChannelOverLan, ProtocolChannelCommon.MelnoroOverLAN) };
             foreach (var ch in channels)
                 for (int i = 0; i < props.Length; i++)
-                    rows.Add($"  ({id++}, {ch.Item1}, {PropertyId(i)}, '{(i == 0 ? ((int)ch.Item2).ToString() : props[i].Item2)}', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL)");
+                    rows.Add($"  ({id++}, {ch.Item1}, {PropertyId(i)}, '{(i == 0 ? ((int)ch.Item2).ToString() : props[i].Item2)}', {(props[i].Item1 == PropertyType.Prop_Interface ? "'[201..203][401..410][501..504]'" : "NULL")}, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL)");
             rows.Add($"  ({id++}, {CenterAgent}, {PropertyId(1)}, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL)");
             // The centre device carries the protocol number its channel is made by; the IEC agent its ASDU address.
             rows.Add($"  ({id++}, {Center}, {PropertyId(props.Length)}, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL)");
