@@ -2610,6 +2610,9 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (1900, 3205, 8),
   (1901, 3684, 8),
   (1902, 3291, 8),
+  -- the controller's disk as identification reports it (StorageConfig.MemoryTotal, MemoryFree)
+  (1903, 450, 3),
+  (1904, 451, 3),
   -- the IU channel's settings (ChannelIUProperties)
   (1600, 3106, 3),
   (1601, 3104, 3),
@@ -2839,6 +2842,8 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (1905, 239502, 1902, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1906, 239503, 1902, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1907, 239504, 1902, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1908, 200020, 1903, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1909, 200020, 1904, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1600, 3000034, 1012, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1601, 3000034, 1600, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1602, 3000034, 1601, '9600', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),

@@ -167,7 +167,9 @@ namespace Controller
                     return string.Empty;
                 case "echo": return arg + "\n";
                 case "date": return Now.ToString("ddd MMM d HH:mm:ss yyyy", System.Globalization.CultureInfo.InvariantCulture) + "\n";
-                case "reboot": Restarts++; return string.Empty;
+                case "reboot":
+                case "shutdown": // QNX's reboot
+                    Restarts++; return string.Empty;
                 case "uname": return "Linux\n";
                 case "pwd": return "/\n";
                 case "ls":

@@ -69,8 +69,12 @@ namespace Controller
         {
             var s = new TelnetServer(State, user, password, linux);
             _servers.Add(s);
+            TelnetReceived = s.Received;
             return s.Start(port);
         }
+
+        /// <summary>Lines the Telnet server's shell received, in order.</summary>
+        public System.Collections.Concurrent.ConcurrentQueue<string> TelnetReceived { get; private set; }
 
         /// <summary>Command lines the UDP service received, in order.</summary>
         public System.Collections.Concurrent.ConcurrentQueue<string> UdpReceived { get; private set; }

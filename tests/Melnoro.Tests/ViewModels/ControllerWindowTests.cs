@@ -49,6 +49,9 @@ namespace Melnoro.Tests.ViewModels
         /// <summary> Every dialog the jobs showed: its view model and, for a progress dialog, its error. </summary>
         private readonly List<string> _dialogs = new List<string>();
 
+        /// <summary> The view models of the other dialogs shown, in turn. </summary>
+        private readonly List<object> _shown = new List<object>();
+
         private readonly ViewModelLocator _locator;
         private readonly ControllerMainViewModel _kp;
 
@@ -115,12 +118,6 @@ namespace Melnoro.Tests.ViewModels
             settings["MelnoroPath"] = _melnoroPath;
             Secrets.AccessLevelStorageIV = _iv;
             Melnoro.Model.Properties.Settings.Default["MelnoroServiceFilePath"] = _servicePath;
-            // the view models of this run leave the messenger (ViewModelBase.Cleanup), so none answers the next run's
-            // messages (the current data page would start collecting from the next run's controllers)
-            var created = (System.Collections.IDictionary)typeof(SimpleIoc).GetField("_instancesRegistry", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(SimpleIoc.Default);
-            foreach (System.Collections.IDictionary byKey in created.Values.Cast<object>().ToList())
-                foreach (var vm in byKey.Values.OfType<GalaSoft.MvvmLight.ViewModelBase>().ToList())
-                    vm.Cleanup();
             SimpleIoc.Default.Reset();
             _controller.Stop();
             _shipped.Dispose();
@@ -144,6 +141,11 @@ namespace Melnoro.Tests.ViewModels
                 msg.ProcessCallback(MessageBoxResult.OK);
                 return;
             }
+            lock (_dialogs) _shown.Add(msg.DataContext);
+            // a dialog that closes itself (its AutoClosePropertyName turns true) is answered then
+            var autoClose = string.IsNullOrEmpty(msg.AutoClosePropertyName) ? null : msg.DataContext?.GetType().GetProperty(msg.AutoClosePropertyName);
+            if (msg.IsModal && autoClose != null)
+                Assert.True(SpinWait.SpinUntil(() => (bool)autoClose.GetValue(msg.DataContext), 60000), msg.Caption + " did not close");
             lock (_dialogs) _dialogs.Add((msg.DataContext?.GetType().Name ?? "message") + ": " + msg.Caption + " " + (msg.DataContext as SimpleDialogViewModel)?.Message);
             msg.ProcessCallback(msg.Button == MessageBoxButton.YesNo || msg.Button == MessageBoxButton.YesNoCancel ? MessageBoxResult.Yes : MessageBoxResult.OK);
         }
@@ -220,6 +222,49 @@ namespace Melnoro.Tests.ViewModels
             _dialogs.Clear();
             Config.ReadCommandFiles.Execute(null);
             Assert.Equal(45, Kp.Storage.DayStorageDeep);
+        }
+
+        /// <summary>
+        /// Row 20: identification reads the controller's description (its service program's answer) into the model:
+        /// software designation and checksum, disk size, the LAN interfaces' MACs.
+        /// </summary>
+        [Fact]
+        public void IdentificationReadsTheControllersDescriptionIntoTheModel()
+        {
+            File.WriteAllText(Path.Combine(_dir, "melnoro.ini"),
+                "[Main]\nName=КП Южная\nSData=1\nFID=MP04-2.1.7\nMD5=0123456789abcdef0123456789abcdef\nDisk=786432/1048576\n[en0]\nMAC=020000004801\n");
+            Config.IdentificationCommand.Execute(null);
+
+            Assert.Equal("MP04-2.1.7", Kp.Config.FactoryID);
+            Assert.Equal("0123456789abcdef0123456789abcdef", Kp.Config.MD5_PO);
+            Assert.Equal("020000004801", Kp.Config.MACAddress);
+            Assert.Equal(1048576, Kp.Storage.MemoryTotal);
+        }
+
+        /// <summary>
+        /// Rows 45-47 (Service tab): the controller is restarted, its clock set from the PC, and a line typed in the
+        /// terminal runs in its shell with the answer shown.
+        /// </summary>
+        [Fact]
+        public void ServiceTabRestartsSetsTheClockAndRunsTerminalLines()
+        {
+            var service = SimpleIoc.Default.GetInstance<Melnoro.ViewModel.PageViewModels.Service.ServiceViewModel>();
+            _controller.State.SetClock(new DateTime(2020, 1, 1));
+            service.SetTimeCommand.Execute(null);
+            Assert.InRange((_controller.State.Now - DateTime.Now).Duration().TotalSeconds, 0, 60);
+
+            service.RestartCommand.Execute(null);
+            Assert.True(SpinWait.SpinUntil(() => _controller.State.Restarts == 1, 30000), string.Join("\n", _dialogs));
+
+            service.ShowTerminalCommand.Execute(null);
+            var terminal = _shown.OfType<ControllerTerminalViewModel>().Single();
+            terminal.CommandLine = "echo ready";
+            terminal.SendCommandLineCommand.Execute(null);
+            // the line runs in the controller's shell and stays in the terminal's history (its answer is shown through
+            // DispatcherHelper.RunAsync, which Mono's WindowsBase cannot run: its Dispatcher.BeginInvoke(Delegate, ...)
+            // is not implemented)
+            Assert.True(SpinWait.SpinUntil(() => _controller.TelnetReceived.Contains("echo ready"), 30000));
+            Assert.Equal(new[] { "echo ready" }, terminal.PrevCommands);
         }
     }
 }
