@@ -394,7 +394,7 @@ namespace Melnoro.ViewModel.PageViewModels
 		/// <summary>
 		/// Свойство, возвращающее код функции данной страницы.
 		/// </summary>
-		public override TagID Function { get { return TagID.PageConfig; } }
+		public override TagID Function { get { return TagID.ConfigurationTab; } }
 
 		public bool IsStarted(RunningOperationType type)
 		{

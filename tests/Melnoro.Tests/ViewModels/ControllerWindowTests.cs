@@ -14,6 +14,7 @@ using Grid;
 using Grid.Commands;
 using Melnoro.CfgFiles.Common.Wrappers.MelnoroProject;
 using Melnoro.Model.KP;
+using Melnoro.Model.KP.Objects;
 using Melnoro.Model.Models;
 using Melnoro.Model.Services.AccessLevel;
 using Melnoro.Model.Services.Commands;
@@ -180,7 +181,7 @@ namespace Melnoro.Tests.ViewModels
             catch (Exception) { }
         }
 
-        /// <summary> The address space the start finds: an МП-04 on the direct channel, at the stand-in's address. </summary>
+        /// <summary> The address space the start finds: the template library and an МП-04 on the direct channel, at the stand-in's address. </summary>
         private void MakeAddressSpace()
         {
             var dictionary = new DictionaryMelnoro { ConnectionString = _shipped.ConnectionString };
@@ -190,6 +191,7 @@ namespace Melnoro.Tests.ViewModels
             var logic = new RightLogic.RightLogic();
             logic.Init(space);
             var server = space.AddObject(null, ObjectConsts.MelnoroRoot).ServerObject();
+            space.AddObject(null, ObjectConsts.TemplateRoot);
             var workspace = new Workspace(space, server, logic, _shipped.Folder);
             workspace.Refresh(false);
             // the channel and the controller added as the tree's "add" adds them
@@ -200,6 +202,16 @@ namespace Melnoro.Tests.ViewModels
             kp.Name = "КП Южная";
             kp.Agent.Host = "127.0.0.1";
             storage.Close();
+        }
+
+        /// <summary>
+        /// Row 12: the controller window opened from the list, its view-model side: the WPF window the start shows on
+        /// ViewModelState.ContenControllerOpen is left out.
+        /// </summary>
+        private void OpenControllerWindow()
+        {
+            typeof(ViewModelState).GetField("ContenControllerOpen", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(_locator.State, null);
+            _locator.Main.ViewControllerContentCommand.Execute(null);
         }
 
         private ConfigViewModel Config => _locator.ConfigVM;
@@ -265,6 +277,58 @@ namespace Melnoro.Tests.ViewModels
             // is not implemented)
             Assert.True(SpinWait.SpinUntil(() => _controller.TelnetReceived.Contains("echo ready"), 30000));
             Assert.Equal(new[] { "echo ready" }, terminal.PrevCommands);
+        }
+
+        /// <summary>
+        /// Rows 23/24: the controller window opened from the list (its command sets the window's controller) and its
+        /// configuration exported to a config archive (.pcca): the archive, as the import reads it
+        /// (TreeConverter.LoadFromArchiveFile), is the controller with its values and its meter. The import itself
+        /// (ConfigDat.ToModel) replaces the controller object, and the window's component tree removes the old one's
+        /// nodes through WPF's Dispatcher.Invoke(Action), which Mono's WindowsBase lacks: it is not run here.
+        /// </summary>
+        [Fact]
+        public void ConfigArchiveIsExportedAsTheImportReadsIt()
+        {
+            // a meter from the template library on the controller's second RS-485 port (export is offered for it)
+            var space = SimpleIoc.Default.GetInstance<Grid.IAddressSpace>();
+            space.TemplatesMeters(true).ToArray();
+            var template = space.AddObject(space.MelnoroTemplates().Child(ObjectConsts.GroupUso), ObjectConsts.DeviceIU);
+            template.Set(PropertyType.TemplateCsv, "SET4TM03");
+            var port = Kp.Interfaces().OfType<Melnoro.Model.KP.Interfaces.InterfaceRS485>().ElementAt(1);
+            SimpleIoc.Default.GetInstance<Workspace>().AddObjectAsTemplate(Kp.Object, template, template, port);
+            ((Melnoro.Model.KP.Task.Meter)Kp.Agents<AgentMeter>().Single().Device).DeviceAddress = "17";
+            Kp.Storage.DayStorageDeep = 45;
+
+            OpenControllerWindow();
+            Assert.Same(Kp, Config.SelectedController);
+
+            var archive = Path.Combine(_dir, "kp");
+            // the operator picks the archive type (the first filter) and names the file
+            AppDomain.CurrentDomain.SetData("Microsoft.Win32.FileDialog", (Func<object, bool>)(dialog =>
+            {
+                var file = (Microsoft.Win32.FileDialog)dialog;
+                file.FilterIndex = 1;
+                file.FileName = archive;
+                return true;
+            }));
+            try
+            {
+                Assert.True(Config.ExportCommand.CanExecute(null));
+                Config.ExportCommand.Execute(null);
+            }
+            finally
+            {
+                AppDomain.CurrentDomain.SetData("Microsoft.Win32.FileDialog", null);
+            }
+            Assert.Empty(_dialogs);
+            byte[] crc;
+            var read = Melnoro.ImportExport.TreeConverter.LoadFromArchiveFile(archive + ".pcca", out crc, false);
+            Assert.Equal((int)ObjectConsts.MelnoroControllerMP04, read.DefinitionId);
+            Assert.Equal(45, read.Get(PropertyType.DayStorageDeep, 0));
+            Func<Melnoro.ImportExport.SmallObject, IEnumerable<Melnoro.ImportExport.SmallObject>> tree = null;
+            tree = o => new[] { o }.Concat((o.Links ?? new List<Melnoro.ImportExport.SmallLink>()).SelectMany(l => tree(l.To)));
+            Assert.Contains(tree(read), o => o.DefinitionId != read.DefinitionId && o.Properties != null
+                && o.Properties.Any(p => p.Type == PropertyType.DeviceAddress && Convert.ToString(p.GetRawValue()) == "17"));
         }
     }
 }
