@@ -30,13 +30,13 @@ namespace Melnoro.IKPBasis
         Reserve = 21,
         SEE = 22,
         SLAVE = 23,
-        SOEI = 24,
+        SOEI = TypeBoth,
         Standart = 25,
         Street = TypeBoth,
         Undefined = 27,
         /// <summary>
         /// Meter station types (Meter.TypeStation): accounting only (UchetXml writes it as AIIS,
-        /// HelperTasks as AS) and accounting with IU telemechanics (ASDU: SetsIUcsv sets 1, HelperTasks Street).
+        /// HelperTasks as AS) and accounting with IU telemechanics (ASDU: SetsIUcsv sets SOEI, HelperTasks Street).
         /// </summary>
         TypeAccounting = AIIS,
         TypeBoth = ASDU,

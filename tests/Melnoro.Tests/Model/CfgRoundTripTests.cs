@@ -68,10 +68,11 @@ namespace Melnoro.Tests.Model
         /// A Linux controller (KPR-01M) reached over the IEC channel, with a meter from the template library on its
         /// second RS-485 port, written by ModelConverterLinux.FromModel (FacadeWriteCfgLinux) and read back by
         /// ToModelPhase1/ToModelPhase2 into a second KPR-01M: the files it writes are the files the reader asks
-        /// for, the packages carry the meter (devs.ied.csv) and the IU addresses (addrcnv.1.csv, AddrcnvCsv.FromModel),
+        /// for, the packages carry the meter (devs.ied.csv; uchet.xml, as it is in the accounting task too) and the IU
+        /// addresses (addrcnv.1.csv, AddrcnvCsv.FromModel),
         /// the read has no load problem, and what the files carry comes back: LAN1 static with its two addresses and
         /// masks (iecsets.bin), the IEC-104 centre active in its section, the meter with its IU id, template and address on
-        /// the port it was on.
+        /// the port it was on, in the IU and accounting tasks with its accounting id.
         /// </summary>
         [Fact]
         public void LinuxControllerFilesAreTheOnesItsReaderReadsBack()
@@ -96,6 +97,7 @@ namespace Melnoro.Tests.Model
                     Assert.Equal(port.SelectInterface, meter.SelectInterface);
                     var meterDevice = (Melnoro.Model.KP.Task.Meter)meter.Device;
                     meterDevice.UseTelemechanics = true;
+                    meterDevice.UseAccounting = true;
                     meterDevice.DeviceAddress = "17";
                     var lan1 = LogicNetwork.GetInterfaces(kp.InterfacesLan().Single(l => l.SelectInterface == KP_Interface.LAN1), KitNumber.FirstDevice);
                     lan1.DhcpActive = false;
@@ -112,6 +114,11 @@ namespace Melnoro.Tests.Model
                     Assert.True(melnoro.LoadPackage(Path.Combine(dir, "KPR/BASE/CFG/melnoro.tar.gz")));
                     var devices = Encoding.GetEncoding(1251).GetString(melnoro.GetFile("devs.ied.csv"));
                     Assert.Contains($"SET4TM03;{meter.ID_IED};{meter.ID_CEE};{meter.Device.Name}", devices);
+                    var uchet = new TgzPackage("/KPR/BASE/CFG/uchet_sets.tar.gz");
+                    Assert.True(uchet.LoadPackage(Path.Combine(dir, "KPR/BASE/CFG/uchet_sets.tar.gz")));
+                    var xMeter = Assert.Single(System.Xml.Linq.XDocument.Parse(Encoding.UTF8.GetString(uchet.GetFile("uchet.xml")).TrimStart('\uFEFF')).Root.Element("meters").Elements("meter"));
+                    Assert.Equal(new[] { meter.ID_CEE.ToString(), meter.ID_IED.ToString(), "17", "SET4TM03" },
+                        new[] { (string)xMeter.Attribute("Id"), (string)xMeter.Attribute("IdIu"), (string)xMeter.Attribute("Address"), (string)xMeter.Attribute("Template") });
                     var iu = new TgzPackage("/KPR/BASE/CFG/iu_sets.tar.gz");
                     Assert.True(iu.LoadPackage(Path.Combine(dir, "KPR/BASE/CFG/iu_sets.tar.gz")));
                     Assert.True(iu.CheckFile("addrcnv.1.csv"));
@@ -133,8 +140,10 @@ namespace Melnoro.Tests.Model
                     // iu_sets.tar.gz: the meter from the template library, its IU id and address, on the port it was on (chans.1.csv)
                     var readMeter = read.Agents<AgentMeter>().Single();
                     var readDevice = (Melnoro.Model.KP.Task.Meter)readMeter.Device;
-                    Assert.Equal(new object[] { meter.ID_IED, "SET4TM03", "17", port.SelectInterface },
-                        new object[] { readMeter.ID_IED, readDevice.IED.TemplateCsv, readDevice.DeviceAddress, readMeter.SelectInterface });
+                    Assert.Equal(new object[] { meter.ID_IED, "SET4TM03", "17", port.SelectInterface, true },
+                        new object[] { readMeter.ID_IED, readDevice.IED.TemplateCsv, readDevice.DeviceAddress, readMeter.SelectInterface, readDevice.UseTaskIU() });
+                    // uchet_sets.tar.gz: the meter in the accounting task with its accounting id
+                    Assert.Equal(new object[] { meter.ID_CEE, true }, new object[] { readMeter.ID_CEE, readDevice.UseTaskAccounting() });
                 }
             }
             finally
