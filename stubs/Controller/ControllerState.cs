@@ -1,6 +1,7 @@
 // Stand-in for a telemechanics controller (KP): what the controller keeps: its parameters by IOA, its clock (read as
 // parameter 1305, set by clock sync or '/TM/melnoro -set_time'), its
-// files by number (the update, the command and its answer, 200/250/251, in its file system; an update part applied as
+// files by number (journals, configuration files, the update, the command and its answer, in its file system as the
+// program's filesrv.ini numbers them; an update part applied as
 // it comes, announced and reported by parameter 4431), the TU states (by IOA, and by object id from '/TM/melnoro -cmd_tu'), the last authorisation, its network interfaces (MAC, address) and routes, all set
 // from what it is sent.
 using System;
@@ -88,9 +89,21 @@ namespace Controller
             LastPassword = password;
         }
 
-        /// <summary>The files its file server keeps in the file system by number: the software update, the command and its answer.</summary>
+        /// <summary>
+        /// The files its file server keeps in the file system by number (the numbering of the program's Files\filesrv.ini):
+        /// journals, power-quality files, configuration files, the software update, the command and its answer.
+        /// </summary>
         private static readonly Dictionary<int, string> NumberedFiles = new Dictionary<int, string>
         {
+            { 38, "/KPR/BASE/JRN/eventsIVKE.tbl" }, { 39, "/KPR/BASE/JRN/tdiffIVKE.tbl" }, { 44, "/KPR/BASE/JRN/tu.tar.gz" },
+            { 150, "/KPR/BASE/JRN/tdiff.tgz" }, { 151, "/KPR/BASE/JRN/events.tgz" },
+            { 180, "/KPR/BASE/JRN/freq.bin" }, { 181, "/KPR/BASE/JRN/diff.bin" }, { 182, "/KPR/BASE/JRN/sin.bin" },
+            { 183, "/KPR/BASE/JRN/symm.bin" }, { 184, "/KPR/BASE/JRN/rms.bin" }, { 187, "/KPR/BASE/JRN/protocol.html" },
+            { 40, "/KPR/BASE/CFG/ring.xml" }, { 42, "/KPR/BASE/CFG/melnoro.tar.gz" }, { 43, "/KPR/BASE/CFG/table_addr.tar.gz" },
+            { 50, "/KPR/BASE/CFG/iecsets.bin" }, { 51, "/KPR/BASE/CFG/config.json" }, { 52, "/KPR/BASE/CFG/reqconfig.json" },
+            { 53, "/KPR/BASE/CFG/writeconfig.json" }, { 55, "/KPR/BASE/CFG/iu_sets.tar.gz" }, { 60, "/KPR/BASE/CFG/uchet_sets.tar.gz" },
+            { 61, "/KPR/BASE/CFG/net.conf" }, { 62, "/KPR/BASE/CFG/gsm.conf" },
+            { 806, "/KPR/BASE/CFG/udmp2.uf" }, { 815, "/KPR/BASE/CFG/setsmp02.uf" },
             { UpdateFile, "/tmp/update.tgz" }, { 250, "/tmp/cmd" }, { 251, "/tmp/cmd_result.txt" },
         };
 

@@ -26,6 +26,15 @@ using Melnoro.Model.Services.FileTransfer;
 using Melnoro.Model.Services.Commands;
 using Melnoro.Model.Services.ConfigurationController;
 using Melnoro.Model.Services.Update;
+using Melnoro.Model.Services.Journals;
+using Melnoro.CfgFiles.Common.Wrappers;
+using Melnoro.CfgFiles.RAY;
+using Valnevia.Melnoro.Journals;
+using Melnoro.Function.KP;
+using Melnoro.IKPBasis;
+using Melnoro.Model.KP;
+using FileReaderIEC = Melnoro.Model.Services.IEC60870.FileReaderIEC;
+using IECConnectionService = Melnoro.Model.Services.IEC60870.IECConnectionService;
 using Xunit;
 using KpModel = Melnoro.Tests.CfgFiles.QnxLinuxCfgTests.Model;
 using InfoType = Melnoro.Logic.KP.ServiceDeviceInfo.DeviceInfo.DeviceInfoValueType;
@@ -409,6 +418,123 @@ namespace Melnoro.Tests.Services
                 Assert.True(Run(identify), identify.ErrorMessage);
                 Assert.Equal(KP_Modif.KPR_01M_v5, kp.ModificationType);
                 Assert.Equal(KP_Software.Version_2xx_3xx_15xx, kp.SoftwareType);
+            }
+        }
+
+        /// <summary> A journal as a Linux controller keeps it: the header, then records (time, source, value, CRC; the time-correction journal's values are extended). </summary>
+        private static byte[] KpJournalFile(bool extended, params int[] codes)
+        {
+            var ms = new MemoryStream();
+            var w = new BinaryWriter(ms);
+            w.Write((byte)2); w.Write((byte)1); w.Write(new byte[2]);
+            for (var i = 0; i < 8; i++) w.Write(0);
+            w.Write(codes.Length); w.Write(extended ? 20 : 16); w.Write(100); w.Write(codes.Length);
+            w.Write(new byte[14]); w.Write((ushort)0);
+            for (var i = 0; i < codes.Length; i++)
+            {
+                w.Write(1600000000u + (uint)i * 60); w.Write((ushort)0); w.Write((byte)0); w.Write((byte)0);
+                if (extended) { w.Write((ushort)7); w.Write((short)codes[i]); w.Write(0u); }
+                else { w.Write(7); w.Write(codes[i]); }
+                w.Write(0u);
+            }
+            return ms.ToArray();
+        }
+
+        private void PutFile(string path, byte[] data)
+        {
+            var local = Path.Combine(_dir, path.TrimStart('/'));
+            Directory.CreateDirectory(Path.GetDirectoryName(local));
+            File.WriteAllBytes(local, data);
+        }
+
+        /// <summary>
+        /// Journals of a Linux controller read by name over IEC 60870-5-104 (FileReaderIEC, as the journals page asks
+        /// for them): each name goes by its filesrv.ini number, the archives land in the controller's cache, and the
+        /// event and time-correction journals in them are parsed as the journal pages parse them.
+        /// </summary>
+        [Fact]
+        public void LinuxJournalsAreReadByNameAndParsed()
+        {
+            int port = _controller.StartIec104(0, 1, "000000");
+            var events = new TgzPackage("/KPR/BASE/JRN/events.tgz");
+            events.AddFile("events.tbl", KpJournalFile(false, 0x0101, 0x0202));
+            PutFile("/KPR/BASE/JRN/events.tgz", events.GetPackageAsBytes());
+            var tdiff = new TgzPackage("/KPR/BASE/JRN/tdiff.tgz");
+            tdiff.AddFile("tdiff.tbl", KpJournalFile(true, 5));
+            PutFile("/KPR/BASE/JRN/tdiff.tgz", tdiff.GetPackageAsBytes());
+            using (var model = NewModel())
+            {
+                var kp = NewLinuxController(model, port);
+                var reader = new FileReaderIEC((AgentControllerIEC)kp.Agent, ServiceLocator.Current,
+                    new[] { @"/KPR/BASE/JRN/tdiff.tgz", @"/KPR/BASE/JRN/events.tgz" }, 2, false, false, KP_HotReserveType.MainController);
+                Assert.True(Run(reader), reader.ErrorMessage);
+
+                var eventJournal = KpJournal.FromFile(FileCache.ReadFileFromArchive(kp.Object, @"/KPR/BASE/JRN/events.tgz", "events.tbl"), false);
+                Assert.Equal(new[] { 0x0101, 0x0202 }, eventJournal.Items.Select(i => i.Code).ToArray());
+                var timeJournal = KpJournal.FromFile(FileCache.ReadFileFromArchive(kp.Object, @"/KPR/BASE/JRN/tdiff.tgz", "tdiff.tbl"), true);
+                Assert.Equal(5, timeJournal.Items.Single().Code);
+            }
+        }
+
+        /// <summary>
+        /// Power-quality journals of a Linux controller (JournalsReader, as the event-logs page runs it): the window
+        /// and mask are sent, the controller's ready state is polled, then the journal file is read by its number
+        /// into the cache; a name with no number is not read.
+        /// </summary>
+        [Fact]
+        public void LinuxPowerQualityJournalIsRequestedAndRead()
+        {
+            int port = _controller.StartIec104(0, 1, "000000");
+            var freq = Encoding.ASCII.GetBytes("freq journal");
+            PutFile("/KPR/BASE/JRN/freq.bin", freq);
+            var ready = new ParamVariant();
+            ready.SetValue(2);
+            _controller.State.Set(1553, ready);
+            using (var model = NewModel())
+            {
+                var kp = NewLinuxController(model, port);
+                var start = new DateTime(2026, 12, 1, 0, 0, 0, DateTimeKind.Utc);
+                var mask = JournalsReader.GetMask(true);
+                var reader = new JournalsReader(kp.Agent, JournalsReadType.StandartFunctions, new[] { @"/KPR/BASE/JRN/freq.bin" },
+                    start, start.AddDays(1), mask, ServiceLocator.Current);
+                Assert.True(Run(reader), reader.ErrorMessage);
+                Assert.Equal(freq, FileCache.ReadFile(kp.Object, @"/KPR/BASE/JRN/freq.bin"));
+                Assert.Equal((int)mask, _controller.State.Get(1552).ToInt());
+
+                Assert.False(IECConnectionService.ReadFile((AgentControllerIEC)kp.Agent, "/KPR/BASE/ARCH/unnumbered.tbl", ServiceLocator.Current, out var none));
+            }
+        }
+
+        /// <summary>
+        /// A Linux configuration read over IEC 60870-5-104 into the model (ConfigReaderWriter ReadConfig: identification,
+        /// then ModelConverterLinux's file set read by number through FileReader/FileReaderIEC and parsed): the
+        /// controller holds the files a KPR-01M's model writes, and the read controller gets its LAN1 addresses back.
+        /// </summary>
+        [Fact]
+        public void LinuxConfigurationIsReadOverIecIntoTheModel()
+        {
+            int port = _controller.StartIec104(0, 1, "000000");
+            SetParameter(InfoType.TypeDeviceControllerKPR, (ushort)1);
+            using (var model = NewModel())
+            {
+                var written = NewLinuxController(model, port);
+                var lan1 = LogicNetwork.GetInterfaces(written.InterfacesLan().Single(l => l.SelectInterface == KP_Interface.LAN1), KitNumber.FirstDevice);
+                lan1.DhcpActive = false;
+                lan1.RemoveAllHosts(KitNumber.FirstDevice);
+                lan1.AddHost(KitNumber.FirstDevice, "192.0.2.17", "255.255.255.0");
+                written.Config.DhcpName = "kpr-substation-7";
+                var names = new ModelConverterLinux().FromModel(written, _dir, KitNumber.FirstDevice, FilterConfigurationAddresses.All).Select(f => f.Name).ToArray();
+                Assert.Contains("/KPR/BASE/CFG/melnoro.tar.gz", names);
+
+                var read = NewLinuxController(model, port);
+                var reader = new ConfigReaderWriter(read.Agent, ConfigOperationType.ReadConfig, ServiceLocator.Current, null);
+                Assert.True(Run(reader), reader.ErrorMessage);
+                foreach (var name in names)
+                    Assert.Equal(File.ReadAllBytes(Path.Combine(_dir, name.TrimStart('/'))), FileCache.ReadFile(read.Object, name));
+                var readLan1 = LogicNetwork.GetInterfaces(read.InterfacesLan().Single(l => l.SelectInterface == KP_Interface.LAN1), KitNumber.FirstDevice);
+                Assert.False(readLan1.DhcpActive);
+                Assert.Contains(readLan1.Settings, ip => ip.Host == "192.0.2.17" && ip.Netmask == "255.255.255.0");
+                Assert.Equal("kpr-substation-7", read.Config.DhcpName);
             }
         }
     }
