@@ -21,6 +21,17 @@ using Melnoro.Model.Services.Update;
 using SharpCompress.Common;
 using SharpCompress.Writers;
 using Xunit;
+using GalaSoft.MvvmLight.Messaging;
+using Melnoro.ViewModel;
+using Melnoro.ViewModel.Main;
+using Melnoro.ViewModel.PageViewModels;
+using Melnoro.ViewModel.PageViewModels.Iec61850;
+using Melnoro.ViewModel.PageViewModels.Main;
+using Melnoro.CfgFiles.Common.Addressing;
+using Melnoro.Model.Services.Addressing;
+using Melnoro.Model.Services.Addressing.Interfaces;
+using Melnoro.ViewModel.DialogViewModels.Addressing;
+using Newtonsoft.Json;
 using KpModel = Melnoro.Tests.CfgFiles.QnxLinuxCfgTests.Model;
 using InfoType = Melnoro.Logic.KP.ServiceDeviceInfo.DeviceInfo.DeviceInfoValueType;
 
@@ -139,6 +150,97 @@ namespace Melnoro.Tests.Services
                 // the last version check ran as the controller's command, its answer the installed version
                 Assert.Equal("2.1.0\r\n", File.ReadAllText(Path.Combine(_dir, "tmp", "cmd_result.txt")));
             }
+        }
+        /// <summary>
+        /// IEC 61850 files (Iec61850ViewModel, the page's "read"): the controller's IEC 61850 configuration (file 56, a
+        /// tar.gz of model.cfg and kpr_model.cid) is read from the selected KPR-01M and its SCL file put in the page's folder beside a kpr_model.cid already there, under a
+        /// name of its own; deleted from the page, the file leaves the folder.
+        /// </summary>
+        [Fact]
+        public void Iec61850ConfigurationIsReadFromTheSelectedControllerIntoTheFolder()
+        {
+            var scl = "<SCL xmlns=\"http://www.iec.ch/61850/2003/SCL\"/>";
+            _controller.State.PutFile(56, TarGz(Entry("model.cfg", "model"), Entry("kpr_model.cid", scl)));
+            int port = _controller.StartIec104(0, 1, null);
+            var folder = Directory.CreateDirectory(Path.Combine(_dir, "scl"));
+            File.WriteAllText(Path.Combine(folder.FullName, "kpr_model.cid"), "kept");
+            using (var model = NewModel())
+            {
+                var agent = AddLinux(model, port);
+                var state = new ViewModelState();
+                SimpleIoc.Default.Register(() => state);
+                // the controller list as the page asks it (is the selection a reserve?); its ribbon is WPF's and is not made here
+                var list = (ControllersListViewModel)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(ControllersListViewModel));
+                list.Channels = new System.Collections.ObjectModel.ObservableCollection<ChannelMainViewModel>();
+                SimpleIoc.Default.Register(() => list);
+                SimpleIoc.Default.Register(() => new CommandViewModel(Messenger.Default));
+                SimpleIoc.Default.Register(() => new ComponentsConfigViewModel(Messenger.Default));
+                state.SelectedObjectsEx.Add(new ComponentConfigViewModel(null, agent, null, Messenger.Default));
+                var page = new Iec61850ViewModel { CurrentDirectory = folder };
+
+                page.Read.Execute(null);
+
+                Assert.True(SpinWait.SpinUntil(() => page.Files.Count() == 2, 30000), "the configuration was not read");
+                var read = page.Files.Single(f => f.Name != "kpr_model.cid");
+                Assert.Equal(scl, File.ReadAllText(read.FullName));
+                Assert.Equal("kept", File.ReadAllText(Path.Combine(folder.FullName, "kpr_model.cid")));
+
+                page.CurrentFile = read;
+                page.DeleteFile.Execute(null);
+                Assert.Equal(new[] { "kpr_model.cid" }, page.Files.Select(f => f.Name).ToArray());
+            }
+        }
+
+        private static T Run<T>(T service) where T : Melnoro.Model.Services.ServiceBase
+        {
+            var done = new ManualResetEventSlim();
+            service.Completed += (s, e) => done.Set();
+            service.Run();
+            Assert.True(done.Wait(30000), service.GetType().Name + " did not complete");
+            return service;
+        }
+
+        private static AddressingBlockData Block(params Tuple<uint, string>[] units)
+        {
+            var block = new AddressingBlockData { IdBlock = 1, Center = 0, Name = "МЭК-104", Protocol = "104" };
+            foreach (var unit in units)
+                block.AddressingDatas.Add(new MeasurementAddressingData { Address = unit.Item1, Name = unit.Item2 });
+            return block;
+        }
+
+        /// <summary>
+        /// Addressing comparison (AddressingComparisonService, as the comparison dialog runs it): the controller's
+        /// addressing saved as JSON and read back, compared with the model's: an address only one side has is the
+        /// planted difference on both sides (a unit and an empty row), a shared address is not; filtered to the
+        /// differences only, just those rows stay.
+        /// </summary>
+        [Fact]
+        public void AddressingComparisonFindsTheAddressOnlyOneSideHas()
+        {
+            var saved = new AddressingComparisonData { Name = "КП 1" };
+            saved.AddBlockData(Block(Tuple.Create(4001u, "Ua"), Tuple.Create(4002u, "Ub")));
+            var json = JsonConvert.SerializeObject(saved, Formatting.Indented, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
+            var controllerBlock = new BlockOfAddressingUnitsForComparisonViewModel(JsonConvert.DeserializeObject<AddressingComparisonData>(json).BlockDatas.Single());
+            var modelBlock = new BlockOfAddressingUnitsForComparisonViewModel(Block(Tuple.Create(4001u, "Ua"), Tuple.Create(4003u, "Uc")));
+
+            IBlockOfAddressingUnitsForComparison[] compared = null;
+            Run(new AddressingComparisonService(null, controllerBlock, modelBlock, (a, b) => compared = new[] { a, b }));
+            Assert.NotNull(compared);
+
+            var controllerUnits = controllerBlock.GetAddressingUnitsData();
+            var modelUnits = modelBlock.GetAddressingUnitsData();
+            Assert.Equal(new uint[] { 4001, 4002, 4003 }, controllerUnits.Keys.OrderBy(k => k).ToArray());
+            Assert.False(controllerUnits[4001].IsUniq());
+            Assert.True(controllerUnits[4002].IsUniq());
+            Assert.True(modelUnits[4002].IsEmptyData());
+            Assert.True(modelUnits[4003].IsUniq());
+            Assert.True(controllerUnits[4003].IsEmptyData());
+
+            System.Collections.Generic.IList<IUnitForComparison> first = null, second = null;
+            Run(new AddressingComparisonService(null, controllerBlock, modelBlock, true, (a, b) => { first = a; second = b; }));
+            Assert.Equal(2, first.Count);
+            Assert.DoesNotContain(first, u => !u.IsUniq() && !u.IsEmptyData());
+            Assert.Equal(2, second.Count);
         }
     }
 }

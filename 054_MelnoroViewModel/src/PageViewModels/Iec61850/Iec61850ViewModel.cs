@@ -345,12 +345,12 @@ namespace Melnoro.ViewModel.PageViewModels.Iec61850
                                                 // passes null to WriteFile.
                                                 var controller = Service.GetInstance<ViewModelState>().GetFirstSelectedAgentController();
                                                 // The controller marked as the selected reserve is
-                                                // addressed as Master, and any other as Slave.
+                                                // addressed as the reserve, any other as the main one.
                                                 var hotReserve =
                                                     Service.GetInstance<ControllersListViewModel>()
                                                         .IsSelectedReserveController(controller)
-                                                        ? KP_HotReserveType.MainController
-                                                        : KP_HotReserveType.Reserve;
+                                                        ? KP_HotReserveType.Reserve
+                                                        : KP_HotReserveType.MainController;
                                             
                                                 vm.Message = "Отправка...";
 
@@ -411,8 +411,8 @@ namespace Melnoro.ViewModel.PageViewModels.Iec61850
                                             var hotReserve =
                                                 Service.GetInstance<ControllersListViewModel>()
                                                     .IsSelectedReserveController(controller)
-                                                    ? KP_HotReserveType.MainController
-                                                    : KP_HotReserveType.Reserve;
+                                                    ? KP_HotReserveType.Reserve
+                                                    : KP_HotReserveType.MainController;
                                             
                                             byte[] content;
                                             IECConnectionService.ReadFile(controller as AgentControllerIEC,(uint)NOF_Mp04linux.Cfg61850TarGz, hotReserve, out content);
