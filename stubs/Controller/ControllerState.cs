@@ -287,6 +287,14 @@ namespace Controller
                     return string.Empty;
                 case "mv":
                 case "cp":
+                    // a pattern (DIR/*.ini) names each file it matches, put into the directory named last
+                    if (operands.Length == 2 && operands[0].Contains("*"))
+                    {
+                        var from = Path.GetDirectoryName(Local(operands[0]));
+                        var matched = System.IO.Directory.Exists(from) ? System.IO.Directory.GetFiles(from, Path.GetFileName(operands[0])) : new string[0];
+                        if (matched.Length == 0) return parts[0] + ": " + operands[0] + ": No such file or directory\n";
+                        return string.Concat(matched.Select(f => Shell(parts[0] + " " + operands[0].Substring(0, operands[0].LastIndexOf('/') + 1) + Path.GetFileName(f) + " " + operands[1])));
+                    }
                     if (operands.Length != 2 || !File.Exists(Local(operands[0])))
                         return parts[0] + ": " + (operands.Length > 0 ? operands[0] : string.Empty) + ": No such file or directory\n";
                     var to = Local(operands[1]);
@@ -326,6 +334,7 @@ namespace Controller
                                 listing.Append("ls: " + name + ": No such file or directory\n");
                         return listing.ToString();
                     }
+                    if (!System.IO.Directory.Exists(Path.Combine(Directory, arg.TrimStart('/')))) return "ls: " + arg + ": No such file or directory\n";
                     return string.Concat(System.IO.Directory.GetFileSystemEntries(Path.Combine(Directory, arg.TrimStart('/')))
                         .Select(f => Path.GetFileName(f) + "\n"));
                 case "cat":

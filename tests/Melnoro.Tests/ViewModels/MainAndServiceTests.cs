@@ -578,7 +578,7 @@ namespace Melnoro.Tests.ViewModels
             var detect = Path.Combine(_shipped.Folder, "detect");
             File.WriteAllText(detect, "#!/bin/sh\n");
             Melnoro.Model.Properties.Settings.Default["DetectServiceFilePath"] = detect;
-            var controller = StartQnxController(dir, out var restore);
+            StartQnxController(dir, out var restore);
             try
             {
                 _pickedFile = Path.Combine(_shipped.Folder, "north.zip");
@@ -611,6 +611,36 @@ namespace Melnoro.Tests.ViewModels
             {
                 restore();
                 Melnoro.Model.Properties.Settings.Default["DetectServiceFilePath"] = detectPath;
+            }
+        }
+
+        /// <summary>
+        /// The factory configuration (Service tab, FactoryConfigCommand): the factory files of the selected MP-04
+        /// are sent to the controller with the scripts that install them, and the report of the install is read back.
+        /// </summary>
+        [Fact]
+        public void FactoryConfigurationIsSentToTheController()
+        {
+            var dir = Path.Combine(_shipped.Folder, "kp");
+            Directory.CreateDirectory(Path.Combine(dir, "TM"));
+            StartQnxController(dir, out var restore);
+            try
+            {
+                _windows = msg => WaitCompleted((ServiceWorkProgressViewModel)msg.DataContext);
+                Assert.True(ServiceVM.FactoryConfigCommand.CanExecute(null));
+                ServiceVM.FactoryConfigCommand.Execute(null);
+
+                // The post script has put the settings in /TM and removed itself; its report came back to the cache.
+                Assert.Contains("NumeroChannels=2", File.ReadAllText(Path.Combine(dir, "TM", "link.ini")));
+                Assert.Contains("[Main]", File.ReadAllText(Path.Combine(dir, "TM", "hilink.ini")));
+                Assert.Empty(Directory.GetFiles(Path.Combine(dir, "tmp", "MelnoroCfg")));
+                Assert.False(File.Exists(Path.Combine(dir, "tmp", "ph_factoryFinish.cmd")));
+                Assert.True(Melnoro.Model.Services.FileCache.FileExists(TheController.ControllerAgent.Physical, "/tmp/MelnoroRep/factoryConfig.txt", out var report));
+                Assert.Contains("link.ini", File.ReadAllText(report));
+            }
+            finally
+            {
+                restore();
             }
         }
 
