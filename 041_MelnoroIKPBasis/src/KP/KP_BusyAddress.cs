@@ -7,11 +7,13 @@ namespace Melnoro.IKPBasis.KP
             AI = 0,
             TS = 1,
             TU = 2,
-    Analog = 3,
-    TIT = 4,
-    range_tit = 5,
-    range_ts = 6,
-    range_tu = 7,
+            // The IU ranges under the names their callers give them: measurements (the address writers' TIT,
+            // Controller.BusyAddressMeters' range_tit), signals (Analog, written as dtbool; range_ts), commands (range_tu).
+            TIT = AI,
+            Analog = TS,
+            range_tit = AI,
+            range_ts = TS,
+            range_tu = TU,
         }
 
         public TypeRange Range;
