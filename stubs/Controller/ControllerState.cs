@@ -2,7 +2,7 @@
 // parameter 1305, set by clock sync or '/TM/melnoro -set_time'), its
 // files by number (journals, configuration files, the update, the command and its answer, in its file system as the
 // program's filesrv.ini numbers them; an update part applied as
-// it comes, announced and reported by parameter 4431), the TU states (by IOA, and by object id from '/TM/melnoro -cmd_tu'), the last authorisation, its network interfaces (MAC, address) and routes, all set
+// it comes, announced and reported by parameter 4431), the TU states (by IOA, and by object id from '/TM/melnoro -cmd_tu'), its channel users' passwords, the last authorisation, its network interfaces (MAC, address) and routes, all set
 // from what it is sent.
 using System;
 using System.Collections.Generic;
@@ -40,6 +40,10 @@ namespace Controller
 
         /// <summary>The TU commands run by '/TM/melnoro -cmd_tu': the last state (0/1) by object id.</summary>
         public Dictionary<string, int> TuCommands { get; } = new Dictionary<string, int>();
+
+        /// <summary>The passwords of its communication channels' users (1..8: "#K1".."#K8") with their access level, changed by
+        /// '/TM/melnoro -userN -accessA -pass'OLD' -e'NEW''; a channel's password is 000000 until changed.</summary>
+        public Dictionary<int, KeyValuePair<string, int>> ChannelPasswords { get; } = new Dictionary<int, KeyValuePair<string, int>>();
 
         public byte[] LastPassword { get; private set; }
         public int Restarts { get; private set; }
@@ -425,6 +429,20 @@ namespace Controller
                     {
                         var version = File.Exists(program) ? System.Text.RegularExpressions.Regex.Match(File.ReadAllText(program), @"Version:\s*[\d.]+") : null;
                         return version != null && version.Success ? version.Value + "\n" : "sh: /TM/melnoro: not found\n";
+                    }
+                    // -userN -accessA -pass'OLD' -e'NEW': the channel user's password, changed when the old one is given
+                    var channel = System.Text.RegularExpressions.Regex.Match(arg, @"^-user(\d+) -access(\d+) -pass'((?:[^']|'\\'')*)' -e'((?:[^']|'\\'')*)'$");
+                    if (channel.Success)
+                    {
+                        int user = int.Parse(channel.Groups[1].Value);
+                        lock (_lock)
+                        {
+                            var current = ChannelPasswords.TryGetValue(user, out var set) ? set.Key : "000000";
+                            if (user < 1 || user > 8 || channel.Groups[3].Value.Replace("'\\''", "'") != current)
+                                return "Change pass: access denied\n";
+                            ChannelPasswords[user] = new KeyValuePair<string, int>(channel.Groups[4].Value.Replace("'\\''", "'"), int.Parse(channel.Groups[2].Value));
+                        }
+                        return "Change pass: OK\n";
                     }
                     if (arg.StartsWith("-runcmd") || arg.StartsWith("-ufa"))
                         return string.Empty;

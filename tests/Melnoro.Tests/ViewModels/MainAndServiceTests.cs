@@ -645,6 +645,58 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
+        /// Changing a channel's password (Service tab, ChangePasswordChannelCommand): the dialog's command line goes to
+        /// the controller, which takes the new password and level for the channel picked when the old one is right;
+        /// with a wrong old password the controller refuses, nothing changes and the failure is shown.
+        /// </summary>
+        [Fact]
+        public void ChannelPasswordIsChangedOnTheControllerOnlyWithTheOldPassword()
+        {
+            var controller = StartQnxController(Path.Combine(_shipped.Folder, "kp"), out var restore);
+            try
+            {
+                var notices = new List<string>();
+                Func<string, Func<ShowDialogMessage, MessageBoxResult>> dialog = old => msg =>
+                {
+                    switch (msg.DataContext)
+                    {
+                        case Melnoro.ViewModel.DialogViewModels.ChangePasswordChannelCpViewModel change:
+                            change.SelectedUserName = 1;
+                            change.SelectedLevel = 1;
+                            change.OldPassword = old;
+                            change.NewPassword = change.RepeatPassword = "K2'pass";
+                            Assert.True(change.ChangePasswordCommand.CanExecute(null));
+                            change.ChangePasswordCommand.Execute(null);
+                            break;
+                        case Valnevia.Controls.ViewModel.CommandsViewModel commands:
+                            // The window closes once the command line has its answer.
+                            Assert.True(SpinWait.SpinUntil(() => commands.Commands.All(c => c.Command.Result == Grid.Commands.CommandResult.Successed || c.Command.Result == Grid.Commands.CommandResult.Failed), 30000), "the command line did not complete");
+                            break;
+                        case SimpleDialogViewModel message:
+                            notices.Add(message.Message);
+                            break;
+                    }
+                    return MessageBoxResult.OK;
+                };
+                Assert.True(ServiceVM.ChangePasswordChannelCommand.CanExecute(null));
+                _windows = dialog("111111");
+                ServiceVM.ChangePasswordChannelCommand.Execute(null);
+                Assert.Empty(controller.State.ChannelPasswords);
+
+                _windows = dialog("000000");
+                ServiceVM.ChangePasswordChannelCommand.Execute(null);
+                var set = controller.State.ChannelPasswords[2];
+                Assert.Equal("K2'pass", set.Key);
+                Assert.Equal((int)Melnoro.CfgFiles.Common.Lorap.AccessLevel.SuperUserLevel, set.Value);
+                Assert.Equal(new[] { "PasswordChangingFailed", "PasswordChanged" }, notices);
+            }
+            finally
+            {
+                restore();
+            }
+        }
+
+        /// <summary>
         /// The cache archive (Service tab): every file of the configurator's folder goes into the zip picked,
         /// under the folder's name; nothing is written when the file dialog is cancelled.
         /// </summary>
