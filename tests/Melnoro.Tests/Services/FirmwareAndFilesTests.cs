@@ -180,15 +180,21 @@ namespace Melnoro.Tests.Services
 
                 page.Read.Execute(null);
 
-                Assert.True(SpinWait.SpinUntil(() => page.Files.Count() == 2, 30000), "the configuration was not read");
+                // the new file is listed as soon as it is created; it is read once the page has written and closed it
+                Assert.True(SpinWait.SpinUntil(() => page.Files.Count() == 2 && ReadsAs(page.Files.Single(f => f.Name != "kpr_model.cid"), scl), 30000), "the configuration was not read");
                 var read = page.Files.Single(f => f.Name != "kpr_model.cid");
-                Assert.Equal(scl, File.ReadAllText(read.FullName));
                 Assert.Equal("kept", File.ReadAllText(Path.Combine(folder.FullName, "kpr_model.cid")));
 
                 page.CurrentFile = read;
                 page.DeleteFile.Execute(null);
                 Assert.Equal(new[] { "kpr_model.cid" }, page.Files.Select(f => f.Name).ToArray());
             }
+        }
+
+        private static bool ReadsAs(FileInfo file, string text)
+        {
+            try { return File.ReadAllText(file.FullName) == text; }
+            catch (IOException) { return false; }
         }
 
         private static T Run<T>(T service) where T : Melnoro.Model.Services.ServiceBase
