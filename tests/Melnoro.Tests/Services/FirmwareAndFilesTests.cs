@@ -63,11 +63,7 @@ namespace Melnoro.Tests.Services
         private static KpModel NewModel(int ftpPort = 0, int telnetPort = 0)
         {
             var model = new KpModel();
-            var settings = new ConfigurationProject { AppConfig_Protocol_FTP_PortNumber = ftpPort, AppConfig_Protocol_Telnet_PortNumber = telnetPort, AppConfig_Protocol_TCP_Timeout_MS = 3000 };
-            SimpleIoc.Default.Register(() => settings);
-            SimpleIoc.Default.Register<ICommandManagerTimeout>(() => new CommandManager(SimpleIoc.Default.GetInstance<IAddressSpace>(), model.Workspace));
-            SimpleIoc.Default.Register<ICommandManager>(() => (CommandManager)SimpleIoc.Default.GetInstance<ICommandManagerTimeout>());
-            typeof(Melnoro.ViewModel.ViewModelLocator).GetMethod("RegisterCommandExecutors", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            ServicesJobsTests.RegisterPipeline(model, ftpPort, telnetPort);
             return model;
         }
 

@@ -70,14 +70,20 @@ namespace Melnoro.Tests.Services
         private KpModel NewModel(int ftpPort = 0, int telnetPort = 0)
         {
             var model = new KpModel();
+            _managers.Add(RegisterPipeline(model, ftpPort, telnetPort));
+            return model;
+        }
+
+        /// <summary> The settings, the command manager over the model and the executors, registered as ViewModelLocator registers them. </summary>
+        internal static CommandManager RegisterPipeline(KpModel model, int ftpPort, int telnetPort)
+        {
             var settings = new ConfigurationProject { AppConfig_Protocol_FTP_PortNumber = ftpPort, AppConfig_Protocol_Telnet_PortNumber = telnetPort, AppConfig_Protocol_TCP_Timeout_MS = 3000 };
             SimpleIoc.Default.Register(() => settings);
             var manager = new CommandManager(SimpleIoc.Default.GetInstance<IAddressSpace>(), model.Workspace);
-            _managers.Add(manager);
             SimpleIoc.Default.Register<ICommandManagerTimeout>(() => manager);
             SimpleIoc.Default.Register<ICommandManager>(() => manager);
             typeof(Melnoro.ViewModel.ViewModelLocator).GetMethod("RegisterCommandExecutors", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-            return model;
+            return manager;
         }
 
         private KpModel NewQnxModel(out Melnoro.Model.KP.Controller kp)
