@@ -2483,7 +2483,9 @@ INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [I
   (3000079, 'Опрос группы', 5, 0, 'Опрос группы', NULL, 'Период опроса группы измерений устройства ИУ (DeviceXml.LoadPropertiesFromDeviceNodeOpc)', NULL, NULL, NULL, NULL),
   (3000080, 'Опрос группы АСУТП', 5, 0, 'Опрос группы АСУТП', NULL, 'Интервалы опроса групп АСУТП устройства ИУ (DeviceXml.LoadPropertiesFromDeviceNodeOpc)', NULL, NULL, NULL, NULL),
   -- the IU channel of a meter on an RS-485 port (Workspace.CreateChannelByParams: IsChannelDevice, RSMeterChannel; IsChannelIU)
-  (3000034, 'Канал ИУ RS-485', 11, 2004, 'Канал ИУ RS-485', NULL, 'Канал ИУ RS-485', NULL, NULL, NULL, NULL);
+  (239880, 'Канал ИУ RS-485', 11, 2004, 'Канал ИУ RS-485', NULL, 'Канал ИУ RS-485', NULL, NULL, NULL, NULL),
+  -- a meter's measurement in the IU task (Workspace.AddInOutToDevice: ObjectConsts.DeviceIUAnalogInput makes an IuAnalogInput)
+  (3000034, 'Измерение ИУ', 5018, 31087, 'Измерение ИУ', NULL, 'Аналоговое измерение устройства ИУ', NULL, NULL, NULL, NULL);
 
 -- The controller's link to its control centre, which the OPC import reads (TransportLevel, GRP_Server) and the centre.
 INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [ImageFile], [Description], [DicObject], [ParentDicObject], [ObjectNumberOPC], [SortGroup]) VALUES
@@ -2514,7 +2516,7 @@ INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
   (32144, 3000033),
   (32233, 3000119),
   (32233, 3000120),
-  (32211, 3000034),
+  (32211, 239880),
   (32302, 3000033);
 
 INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
@@ -2625,6 +2627,24 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (1608, 746, 11),
   (1609, 704, 3),
   (1610, 1172, 11),
+  -- the IU measurement's settings (IuAnalogInput: its pinnum NumberInput, IO_Properties read by SetsIUcsv)
+  (1650, 394, 3),
+  (1651, 3509, 11),
+  (1652, 3510, 8),
+  (1653, 3511, 5),
+  (1654, 3514, 8),
+  (1655, 3538, 3),
+  (1656, 3540, 3),
+  (1657, 3555, 3),
+  (1658, 3558, 5),
+  (1659, 3559, 5),
+  (1660, 3560, 5),
+  (1661, 3561, 5),
+  (1662, 3580, 3),
+  -- the meter's IU address ranges (IEDevice.BaseAddressTIT/TS/TU: StartAddressTIT/TS/TU, given by Controller.InitAddressIu, written to addrcnv.1.csv)
+  (1663, 362, 3),
+  (1664, 363, 3),
+  (1665, 364, 3),
   -- the meter's allowed communication interfaces (SupportedInterfaces), which bound its IU channel's port (Controller.SetInterfacesRanges)
   (2000000914, 157, 3),
   -- the IEC-104 channel's logical subtype (ChannelPU_104.LogicalSubtype, kept in range on a software change)
@@ -2847,19 +2867,35 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (1907, 239504, 1902, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1908, 200020, 1903, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1909, 200020, 1904, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (1600, 3000034, 1012, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (1601, 3000034, 1600, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (1602, 3000034, 1601, '9600', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (1603, 3000034, 1602, '8', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (1604, 3000034, 1603, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (1605, 3000034, 1604, 'N', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (1606, 3000034, 1605, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (1607, 3000034, 1606, '2', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (1608, 3000034, 1607, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1600, 239880, 1012, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1601, 239880, 1600, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1602, 239880, 1601, '9600', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1603, 239880, 1602, '8', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1604, 239880, 1603, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1605, 239880, 1604, 'N', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1606, 239880, 1605, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1607, 239880, 1606, '2', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1608, 239880, 1607, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1609, 3000033, 1608, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1610, 3000033, 1609, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1611, 3000033, 1610, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1614, 3000033, 2000000914, '0', '[201..203][401..410]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1650, 3000034, 1650, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1651, 3000034, 1651, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1652, 3000034, 1652, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1653, 3000034, 1653, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1654, 3000034, 1654, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1655, 3000034, 1655, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1656, 3000034, 1656, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1657, 3000034, 1657, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1658, 3000034, 1658, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1659, 3000034, 1659, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1660, 3000034, 1660, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1661, 3000034, 1661, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1662, 3000034, 1662, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1663, 3000033, 1663, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1664, 3000033, 1664, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1665, 3000033, 1665, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the IEC-104 channel's logical subtype (ChannelPU_104.LogicalSubtype, kept in range on a software change)
   (8801, 239872, 8801, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1613, 200487, 1612, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
@@ -2993,11 +3029,13 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (1466, 3000033, 3000080, 0, 1, NULL, 0, 0, 0),
   (1467, 500, 239850, 0, 16, '1..16', 0, 1, 0),
   -- the meter's agent holds its IU channel, and the channel names the device it serves (IsChannelDevice)
-  (1600, 210021, 3000034, 0, 1, NULL, 0, 0, 0),
-  (1601, 3000034, 3000033, 0, 1, NULL, 4, 0, 0),
+  (1600, 210021, 239880, 0, 1, NULL, 0, 0, 0),
+  (1601, 239880, 3000033, 0, 1, NULL, 4, 0, 0),
   -- the KPR-01M's equipment set (Controller.EquipmentSetObject, as the MP-04's), where the reader of its
   -- configuration makes the meters it finds (HelperTasks.CreateAgentDevice)
   (1602, 200487, 239600, 1, 1, NULL, 1, 1, 0),
-  (1603, 239600, 3000033, 0, 1024, '1..1024', 0, 0, 0);
+  (1603, 239600, 3000033, 0, 1024, '1..1024', 0, 0, 0),
+  -- the IU device's measurements (its template's, copied to the meter made from it; Controller.CountPinsMeter counts them)
+  (1604, 3000033, 3000034, 1, 1024, '1..1024', 7, 1, 0);
 
 -- no property tags

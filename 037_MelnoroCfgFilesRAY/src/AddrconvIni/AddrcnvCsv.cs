@@ -68,15 +68,17 @@ namespace Melnoro.CfgFiles.RAY.AddrconvIni
 
                     // Types other than the three written by FromModel (dtall, dtbool, dtcmdbool) are
                     // ignored; a repeated line for the same agent and type overwrites the earlier address.
-                    switch (toi.TypePin.TObjId_DType())
+                    // The type is the key's data type field: an IED's TOI keeps none (its pin type is Any for each).
+                    var fields = strStruct.Split('.');
+                    switch (fields.Length > 3 ? fields[3] : string.Empty)
                     {
-                        case EDType.Bool:
+                        case "dtbool":
                             ts[agent] = addr;
                             break;
-                        case EDType.CmdBool:
+                        case "dtcmdbool":
                             tu[agent] = addr;
                             break;
-                        case EDType.Any:
+                        case "dtall":
                             tit[agent] = addr;
                             break;
                     }

@@ -66,13 +66,14 @@ namespace Melnoro.Tests.Model
 
         /// <summary>
         /// A Linux controller (KPR-01M) reached over the IEC channel, with a meter from the template library on its
-        /// second RS-485 port, written by ModelConverterLinux.FromModel (FacadeWriteCfgLinux) and read back by
+        /// second RS-485 port (one measurement from its template), written by ModelConverterLinux.FromModel (FacadeWriteCfgLinux) and read back by
         /// ToModelPhase1/ToModelPhase2 into a second KPR-01M: the files it writes are the files the reader asks
         /// for, the packages carry the meter (devs.ied.csv; uchet.xml, as it is in the accounting task too) and the IU
         /// addresses (addrcnv.1.csv, AddrcnvCsv.FromModel),
         /// the read has no load problem, and what the files carry comes back: LAN1 static with its two addresses and
         /// masks (iecsets.bin), the IEC-104 centre active in its section, the meter with its IU id, template and address on
-        /// the port it was on, in the IU and accounting tasks with its accounting id.
+        /// the port it was on, in the IU and accounting tasks with its accounting id, its TIT and TS address ranges, so its
+        /// measurement has the IEC address it had.
         /// </summary>
         [Fact]
         public void LinuxControllerFilesAreTheOnesItsReaderReadsBack()
@@ -91,6 +92,8 @@ namespace Melnoro.Tests.Model
                     space.TemplatesMeters(true).ToArray();
                     var template = space.AddObject(space.MelnoroTemplates().Child(ObjectConsts.GroupUso), ObjectConsts.DeviceIU);
                     template.Set(PropertyType.TemplateCsv, "SET4TM03");
+                    // the template's measurement, on the first pin after the 30 reserved ones
+                    space.AddObject(template, ObjectConsts.DeviceIUAnalogInput).Set(PropertyType.NumberInput, 30);
                     var port = kp.Interfaces().OfType<Melnoro.Model.KP.Interfaces.InterfaceRS485>().ElementAt(1);
                     model.Workspace.AddObjectAsTemplate(kp.Object, template, template, port);
                     var meter = kp.Agents<AgentMeter>().Single();
@@ -99,6 +102,10 @@ namespace Melnoro.Tests.Model
                     meterDevice.UseTelemechanics = true;
                     meterDevice.UseAccounting = true;
                     meterDevice.DeviceAddress = "17";
+                    var measurement = Assert.Single(meterDevice.Children.OfType<Melnoro.Model.KP.Task.IU.IuAnalogInput>());
+                    Assert.Equal(30, measurement.Pinnum);
+                    meterDevice.IED.BaseAddressTIT = 50000;
+                    meterDevice.IED.BaseAddressTS = 50100;
                     var lan1 = LogicNetwork.GetInterfaces(kp.InterfacesLan().Single(l => l.SelectInterface == KP_Interface.LAN1), KitNumber.FirstDevice);
                     lan1.DhcpActive = false;
                     lan1.RemoveAllHosts(KitNumber.FirstDevice);
@@ -122,6 +129,7 @@ namespace Melnoro.Tests.Model
                     var iu = new TgzPackage("/KPR/BASE/CFG/iu_sets.tar.gz");
                     Assert.True(iu.LoadPackage(Path.Combine(dir, "KPR/BASE/CFG/iu_sets.tar.gz")));
                     Assert.True(iu.CheckFile("addrcnv.1.csv"));
+                    Assert.Equal($"bmrz.0.{meter.ID_IED}.dtall.0.32=50000\nbmrz.0.{meter.ID_IED}.dtbool.0.32=50100\n", Encoding.GetEncoding(1251).GetString(iu.GetFile("addrcnv.1.csv")));
 
                     var read = model.AddController(ObjectConsts.MelnoroControllerKPR01M, iecChannel);
                     var converter = new ModelConverterLinux();
@@ -142,6 +150,9 @@ namespace Melnoro.Tests.Model
                     var readDevice = (Melnoro.Model.KP.Task.Meter)readMeter.Device;
                     Assert.Equal(new object[] { meter.ID_IED, "SET4TM03", "17", port.SelectInterface, true },
                         new object[] { readMeter.ID_IED, readDevice.IED.TemplateCsv, readDevice.DeviceAddress, readMeter.SelectInterface, readDevice.UseTaskIU() });
+                    // addrcnv.1.csv: the meter's TIT and TS ranges, so its measurement has the IEC address it had (TIT start + pinnum)
+                    var readMeasurement = Assert.Single(readDevice.Children.OfType<Melnoro.Model.KP.Task.IU.IuAnalogInput>());
+                    Assert.Equal(new[] { 50000, 50100, 50030 }, new[] { readDevice.IED.BaseAddressTIT, readDevice.IED.BaseAddressTS, readDevice.IED.BaseAddressTIT + readMeasurement.Pinnum });
                     // uchet_sets.tar.gz: the meter in the accounting task with its accounting id
                     Assert.Equal(new object[] { meter.ID_CEE, true }, new object[] { readMeter.ID_CEE, readDevice.UseTaskAccounting() });
                 }
