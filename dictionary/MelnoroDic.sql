@@ -31,7 +31,33 @@ CREATE TABLE [CfgRelTagsProperty] ([FunctionID] INTEGER NOT NULL, [PropertyID] I
 
 INSERT INTO [DicEnums] ([ID], [NAME]) VALUES
   (0, 'Пусто'),
-  (1, 'Количество');
+  (1, 'Количество'),
+  -- the addressing rows' IEC 60870-5 data type (TableAddressing's 200508/200509, AddressingTablesConfig.DataTypeIEC60870)
+  -- and the addressing table's protocol (TableAddressing.TypeProtocol, KP_AddresingProtocol)
+  (9750, 'Тип данных МЭК 60870-5'),
+  (9751, 'Протокол адресации');
+
+-- 0 is the measurement's own type (MeasurementAddressingInfo.DefaultDataType, not written to the .taddr file);
+-- the others are the type identifications of IEC 60870-5-101/104
+INSERT INTO [Enums] ([ID], [ParentID], [Name], [Value], [ValueEnum], [ValueKP]) VALUES
+  (9750, 9750, 'По умолчанию', 0, '0', '0'),
+  (9751, 9750, 'M_SP_NA_1 Одноэлементная информация', 1, '1', '1'),
+  (9752, 9750, 'M_DP_NA_1 Двухэлементная информация', 3, '3', '3'),
+  (9753, 9750, 'M_ME_NA_1 Нормализованное значение', 9, '9', '9'),
+  (9754, 9750, 'M_ME_NB_1 Масштабированное значение', 11, '11', '11'),
+  (9755, 9750, 'M_ME_NC_1 Короткий формат с плавающей запятой', 13, '13', '13'),
+  (9756, 9750, 'M_IT_NA_1 Интегральные суммы', 15, '15', '15'),
+  (9757, 9750, 'M_SP_TB_1 Одноэлементная информация с меткой времени CP56Time2a', 30, '30', '30'),
+  (9758, 9750, 'M_DP_TB_1 Двухэлементная информация с меткой времени CP56Time2a', 31, '31', '31'),
+  (9759, 9750, 'M_ME_TD_1 Нормализованное значение с меткой времени CP56Time2a', 34, '34', '34'),
+  (9760, 9750, 'M_ME_TE_1 Масштабированное значение с меткой времени CP56Time2a', 35, '35', '35'),
+  (9761, 9750, 'M_ME_TF_1 Короткий формат с плавающей запятой с меткой времени CP56Time2a', 36, '36', '36'),
+  (9762, 9750, 'M_IT_TB_1 Интегральные суммы с меткой времени CP56Time2a', 37, '37', '37'),
+  (9763, 9750, 'C_SC_NA_1 Однопозиционная команда', 45, '45', '45'),
+  (9764, 9750, 'C_DC_NA_1 Двухпозиционная команда', 46, '46', '46'),
+  (9765, 9750, 'C_SE_NC_1 Уставка, короткий формат с плавающей запятой', 50, '50', '50'),
+  (9770, 9751, 'МЭК60870', 0, '0', '0'),
+  (9771, 9751, 'DLMS', 1, '1', '1');
 
 
 INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES
@@ -388,7 +414,6 @@ INSERT INTO [CfgDicType] ([ID], [Name]) VALUES
   (5030, 'ServerSite'),
   (5031, 'SETTING'),
   (5032, 'Settings'),
-  (5033, 'SettingsAddressingTable'),
   (5034, 'SmallCoefCount'),
   (5035, 'Subblock'),
   (5036, 'task'),
@@ -2490,6 +2515,14 @@ INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [I
   (200146, 'Связь с центром', 5038, 2005, 'Связь с центром', NULL, 'Связь с центром', NULL, NULL, NULL, NULL),
   (200147, 'Центр', 5017, 0, 'Центр', NULL, 'Центр', NULL, NULL, NULL, NULL);
 
+-- The controller's addressing tables (AddressingTablesConfig: ObjectType.SettingsAddressingTable, ObjectConsts.MelnoroAddressingTable)
+-- and their rows: the measurements' addressing (TableAddressing.IsSettingsMeasurementAddressing) and the retransmitted
+-- objects' (IsSettingsRetransmissionMeasurementAddressing).
+INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [ImageFile], [Description], [DicObject], [ParentDicObject], [ObjectNumberOPC], [SortGroup]) VALUES
+  (200507, 'Таблица адресации', 5032, 0, 'Таблица адресации', NULL, 'Таблица адресации', NULL, NULL, NULL, NULL),
+  (200508, 'Адресация измерения', 5032, 0, 'Адресация измерения', NULL, 'Адресация измерения', NULL, NULL, NULL, NULL),
+  (200509, 'Адресация ретрансляции', 5032, 0, 'Адресация ретрансляции', NULL, 'Адресация ретрансляции', NULL, NULL, NULL, NULL);
+
 INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
   (13001, 2000001),
   (13000, 200020),
@@ -2630,7 +2663,16 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   -- the IEC-104 channel's logical subtype (ChannelPU_104.LogicalSubtype, kept in range on a software change)
   (8801, 595, 3),
   -- the controller's LAN1 host name (ControllerConfig.DhcpName), carried in iecsets.bin's Hostname cells
-  (1612, 3187, 8);
+  (1612, 3187, 8),
+  -- the addressing tables' properties (TableAddressingProperies, InputOutputAddressingProperties, RetransmissionInputOutputAddressingProperties)
+  (9750, 1903, 3),
+  (9751, 702, 206),
+  (9752, 3362, 8),
+  (9753, 3360, 19),
+  (9754, 3359, 206),
+  (9755, 2308, 19),
+  (9756, 3361, 8),
+  (9757, 2347, 8);
 
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (1, 200000, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, 2641, NULL),
@@ -2862,7 +2904,23 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (1614, 3000033, 2000000914, '0', '[201..203][401..410]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the IEC-104 channel's logical subtype (ChannelPU_104.LogicalSubtype, kept in range on a software change)
   (8801, 239872, 8801, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (1613, 200487, 1612, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (1613, 200487, 1612, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the addressing table: its identifier (user tables 100..254, the controller's own 0..99), name and protocol
+  (9750, 200507, 9750, '100', '[0..254]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9751, 200507, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9752, 200507, 9751, '0', NULL, NULL, 9751, 3, NULL, NULL, NULL, NULL, NULL),
+  -- a measurement's addressing: its TOI, information object address, data type (0: the measurement's own) and mask
+  (9753, 200508, 9752, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9754, 200508, 9753, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9755, 200508, 9754, '0', NULL, NULL, 9750, 3, NULL, NULL, NULL, NULL, NULL),
+  (9756, 200508, 9755, '7', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- a retransmitted object's addressing: the same and its source's TOI and name
+  (9757, 200509, 9752, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9758, 200509, 9753, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9759, 200509, 9754, '0', NULL, NULL, 9750, 3, NULL, NULL, NULL, NULL, NULL),
+  (9760, 200509, 9755, '7', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9761, 200509, 9756, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9762, 200509, 9757, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
 -- Relations: OwnerID holds ParentID. RelType: 0 Contains, 1 Joint (created with the owner, MinNum of them), 3 Attach (agent to its device).
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
@@ -2998,6 +3056,11 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   -- the KPR-01M's equipment set (Controller.EquipmentSetObject, as the MP-04's), where the reader of its
   -- configuration makes the meters it finds (HelperTasks.CreateAgentDevice)
   (1602, 200487, 239600, 1, 1, NULL, 1, 1, 0),
-  (1603, 239600, 3000033, 0, 1024, '1..1024', 0, 0, 0);
+  (1603, 239600, 3000033, 0, 1024, '1..1024', 0, 0, 0),
+  -- the controllers' addressing tables and their rows (AddressingTablesConfig.CreateTableObject, TableAddressing.AddInputOutput)
+  (9750, 200020, 200507, 0, 255, '1..255', 0, 0, 0),
+  (9751, 200487, 200507, 0, 255, '1..255', 0, 0, 0),
+  (9752, 200507, 200508, 0, 65535, '1..65535', 0, 0, 0),
+  (9753, 200507, 200509, 0, 65535, '1..65535', 0, 0, 0);
 
 -- no property tags

@@ -894,7 +894,11 @@ namespace Grid
 		Addr = 3052,
 		Address = 3053,
 		AddressDevValue = 3054,
-		AddressingTableIdentifier = 3055,
+		/// <summary>
+		/// The addressing table's identifier (AddressingTablesConfig), which the table itself keeps as Identifier
+		/// (TableAddressingProperies): one property.
+		/// </summary>
+		AddressingTableIdentifier = Identifier,
 		AddressIP = 3056,
 		AddrIO1 = 3057,
 		AddrIO8 = 3058,
@@ -1013,7 +1017,11 @@ namespace Grid
 		CurrentRange2 = 3171,
 		CutPeriod = 3172,
 		DataBlock = 3173,
-		DataTypeIEC60870 = 3174,
+		/// <summary>
+		/// The IEC 60870-5 data types offered for an addressing row (AddressingTablesConfig.DataTypeIEC60870): the
+		/// enumeration of the row's data type, P_HARD_NORM_DATATYPE (InputOutputAddressingProperties.DataType).
+		/// </summary>
+		DataTypeIEC60870 = P_HARD_NORM_DATATYPE,
 		DateAndTimeToolManufacture = 3175,
 		DayStorageDeep = 3176,
 		DECC_IED_CAPABILITIES = 3177,
@@ -2117,7 +2125,12 @@ PEEnergy				= 1200001,	///<summary>Активная прямая</summary>
 		ServerSite = 5030,
 		SETTING = 5031,
 		Settings = 5032,
-		SettingsAddressingTable = 5033,
+		/// <summary>
+		/// AddressingTablesConfig compares an object definition's ID with this member (cast to ObjectConsts), as the
+		/// controller's addressing-table page compares it with 200507: the addressing table's definition,
+		/// ObjectConsts.MelnoroAddressingTable.
+		/// </summary>
+		SettingsAddressingTable = (int)ObjectConsts.MelnoroAddressingTable,
 		SmallCoefCount = 5034,
 		Subblock = 5035,
 		task = 5036,

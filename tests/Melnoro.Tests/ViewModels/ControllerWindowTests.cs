@@ -36,7 +36,7 @@ namespace Melnoro.Tests.ViewModels
     /// Dialogs are answered through the messenger as the views answer them: a progress dialog when its work ends.
     /// </summary>
     [Collection("SimpleIoc")]
-    public class ControllerWindowTests : IDisposable
+    public partial class ControllerWindowTests : IDisposable
     {
         private readonly ShippedDictionary _shipped = new ShippedDictionary();
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "melnoro-kp-" + Guid.NewGuid().ToString("N"));

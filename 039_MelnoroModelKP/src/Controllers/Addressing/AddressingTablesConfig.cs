@@ -412,10 +412,6 @@ namespace Melnoro.Model.KP.Controllers.Addressing
             if (_controller == null)
                 return;
 
-            // DefaultTables is replaced here, so default tables loaded by LoadExistTables are
-            // dropped from the list, and GetTable then cannot find them, so they are created
-            // again.
-            DefaultTables = new List<TableAddressing>();
             var availableTables = _controller.GetAvailableDefaultAddressingTables();
             if (availableTables.IsNullOrEmpty())
                 return;

@@ -457,8 +457,10 @@ namespace Melnoro.ViewModel.PageViewModels.Addressing
 		{
 			// The matching page shows the tables chosen by its table filter: only the selected
 			// table is left chosen there, and that page is opened.
-			var config = Service.GetInstance<ConfigViewModel>();
-			var page = config.Tabs.OfType<AddressingTablesConfigViewModel>().FirstOrDefault();
+			// Both are tabs of the "Data broadcast" page (DataBroadcastMainViewModel), which is the
+			// window's tab.
+			var broadcast = Service.GetInstance<ConfigViewModel>().Tabs.OfType<DataBroadcastMainViewModel>().FirstOrDefault();
+			var page = broadcast?.Tabs.OfType<AddressingTablesConfigViewModel>().FirstOrDefault();
 			if (page == null)
 				return;
 			// Reading AddressingTable rebuilds the table list together with its filter components.
@@ -466,7 +468,7 @@ namespace Melnoro.ViewModel.PageViewModels.Addressing
 				return;
 			foreach (var component in page.ComponentsTableAddressing ?? Enumerable.Empty<AddressingTableComponentViewModel>())
 				component.Use = component.ID == SelectedTable.Identifier;
-			config.SelectedTab = page;
+			broadcast.SelectedTab = page;
 		}
 
 		/// <summary>

@@ -1,0 +1,104 @@
+using System;
+using System.IO;
+using System.Linq;
+using GalaSoft.MvvmLight.Ioc;
+using Grid;
+using Grid.Logic;
+using Melnoro.IKPBasis.KP;
+using Melnoro.Model.KP;
+using Melnoro.Model.KP.Objects;
+using Melnoro.ViewModel.PageViewModels;
+using Melnoro.ViewModel.PageViewModels.Addressing;
+using Xunit;
+
+namespace Melnoro.Tests.ViewModels
+{
+    /// <summary>
+    /// The controller window's addressing tables, communication test and status poll (survey A §2 rows 21, 22, 33,
+    /// 34) in the same started program: a КПР-01М (Linux) on an IEC channel is reached over the stand-in's
+    /// IEC 60870-5-104 server on the loopback.
+    /// </summary>
+    public partial class ControllerWindowTests
+    {
+        /// <summary>
+        /// A КПР-01М (Linux) added on a new IEC channel, as the tree's "add" adds it (the right logic gives it its IEC
+        /// agent), at the stand-in's IEC-104 port; selected in the controller list.
+        /// </summary>
+        private Melnoro.Model.KP.Controller AddLinuxController(int port)
+        {
+            var space = SimpleIoc.Default.GetInstance<IAddressSpace>();
+            var workspace = SimpleIoc.Default.GetInstance<Workspace>();
+            var channel = space.AddObject(workspace.Object, 239850);
+            SimpleIoc.Default.GetInstance<IRightLogic>().AddObject(channel, space.Dictionary.GetObjectByID((int)ObjectConsts.MelnoroControllerKPR01M), 1);
+            workspace.Refresh(false);
+            var agent = (AgentControllerIEC)workspace.Controllers().Single(c => c.Agent.Object.Parent() == channel).Agent;
+            agent.HostParam.SetValue("127.0.0.1");
+            agent.TCPIPPortParam.SetValue((ushort)port);
+            _kp.IsChecked = false;
+            _locator.Main.ReloadChannels();
+            _locator.Main.Channels.SelectMany(c => c.Controllers).Single(c => c.ControllerAgent == agent).IsChecked = true;
+            Assert.Same(agent.Physical, _locator.State.SelectedController);
+            return agent.Physical;
+        }
+
+        /// <summary>
+        /// Rows 33/34: a user addressing table of the controller, with a row for an input of its TS module, is
+        /// exported by the "Data broadcast" page's addressing tab to a .taddr file and imported back from it: the import
+        /// clears the tables and the file's table comes back with its identifier, name and row (address, data type).
+        /// (ConfigViewModel offers that page for Linux MP controllers, which the shipped dictionary does not place on
+        /// a channel yet; the page is made here as ConfigViewModel makes it, on the window's components.)
+        /// </summary>
+        [Fact]
+        public void AddressingTableIsExportedToATaddrFileAndImportedBack()
+        {
+            // a TS module with two inputs on the controller, as the module page adds it
+            var space = SimpleIoc.Default.GetInstance<IAddressSpace>();
+            var module = space.AddObject(Kp.EquipmentSetObject(), space.Dictionary.GetObjectByID(239611), "Модуль ТС 1", new PropertyValue(PropertyType.ObjectNumber, 1));
+            for (var n = 1; n <= 2; n++)
+                space.AddObject(module, space.Dictionary.GetObjectByID(239631), "Вход ТС " + n, new PropertyValue(PropertyType.ObjectNumber, n));
+            space.AddLink(space.AddObject(Kp.Object, space.Dictionary.GetObjectByID(239621), "Модуль ТС 1", new PropertyValue(PropertyType.ObjectNumber, 1)), module, Relation.Attach);
+            SimpleIoc.Default.GetInstance<Workspace>().RefreshController(Kp);
+            var input = ((Melnoro.Model.KP.Task.TM.Modules.ModuleTS)((ControllerMP04)Kp).TM.ModuleTSbyDevnum(0, false)).InputsTS().First();
+            var table = Kp.Addressing.AddTable();
+            Assert.Equal(100, table.Identifier);
+            table.Name = "Диспетчерский пункт";
+            var row = table.AddInputOutput(input.GetToi());
+            row.AddressObjInf = 4242;
+            row.DataType = 30;
+
+            OpenControllerWindow();
+            var broadcast = new DataBroadcastMainViewModel(SimpleIoc.Default.GetInstance<ComponentsConfigViewModel>());
+            var page = broadcast.Tabs.OfType<AddressingTablesConfigViewModel>().Single();
+            Assert.Contains(page.DataTypeIEC60870, t => t.Key == 30);
+
+            var file = Path.Combine(_dir, "table_addr.taddr");
+            AppDomain.CurrentDomain.SetData("Microsoft.Win32.FileDialog", (Func<object, bool>)(dialog =>
+            {
+                ((Microsoft.Win32.FileDialog)dialog).FileName = file;
+                return true;
+            }));
+            try
+            {
+                page.SaveAddressingToCommand.Execute(null);
+                Assert.True(File.Exists(file), string.Join("\n", _dialogs));
+                table.Name = "другое имя";
+                row.AddressObjInf = 1;
+
+                page.LoadAddressingFromCommand.Execute(null);
+            }
+            finally
+            {
+                AppDomain.CurrentDomain.SetData("Microsoft.Win32.FileDialog", null);
+            }
+            Assert.Empty(_dialogs);
+            var back = Assert.Single(Kp.Addressing.Tables);
+            Assert.NotSame(table, back);
+            Assert.Equal(100, back.Identifier);
+            Assert.Equal("Диспетчерский пункт", back.Name);
+            var backRow = Assert.Single(back.Inputs);
+            Assert.Equal(input.GetToi(), backRow.UniqueTOI);
+            Assert.Equal(4242u, backRow.AddressObjInf);
+            Assert.Equal(30, backRow.DataType);
+        }
+    }
+}
