@@ -2,7 +2,7 @@
 // parameter 1305, set by clock sync or '/TM/melnoro -set_time'), its
 // files by number (journals, configuration files, the update, the command and its answer, in its file system as the
 // program's filesrv.ini numbers them; an update part applied as
-// it comes, announced and reported by parameter 4431), the TU states (by IOA, and by object id from '/TM/melnoro -cmd_tu'), its channel users' passwords, the last authorisation, its network interfaces (MAC, address) and routes, all set
+// it comes, announced and reported by parameter 4431), the TU states (by IOA, and by object id from '/TM/melnoro -cmd_tu'), its channel users' passwords, the last authorisation, its meters' clocks (/TM/usettime), its network interfaces (MAC, address) and routes, all set
 // from what it is sent.
 using System;
 using System.Collections.Generic;
@@ -252,6 +252,71 @@ namespace Controller
                     List(listing, path + "/" + Path.GetFileName(entry), details, recursive, slash);
         }
 
+        /// <summary>The clocks of the meters (electricity meters, CEE) it polls, by meter id: the offset from the PC's clock.</summary>
+        public Dictionary<int, TimeSpan> MeterClocks { get; } = new Dictionary<int, TimeSpan>();
+
+        /// <summary>The season of each meter's clock ("winter", "summer", "none") and its season transitions ("on", "off").</summary>
+        public Dictionary<int, string> MeterSeasons { get; } = new Dictionary<int, string>();
+        public Dictionary<int, string> MeterTransitions { get; } = new Dictionary<int, string>();
+
+        public DateTime MeterTime(int id)
+        {
+            lock (_lock) return DateTime.Now + (MeterClocks.TryGetValue(id, out var offset) ? offset : _clockOffset);
+        }
+
+        /// <summary>
+        /// The meters' time utility (/TM/usettime): -tYYMMDDhhmmss[w|s] sets the time (and season) of the meters named
+        /// by -iID, -shH shifts it by H hours, -SMm -Sn -TMm -Tn sets the season transitions (-T0 switches them off);
+        /// each meter answers "CEE_ID ERRnn" and its new state; -gID reads a meter's time and season.
+        /// </summary>
+        private string Usettime(string[] args)
+        {
+            var answer = new System.Text.StringBuilder();
+            var ids = args.Where(a => a.StartsWith("-i")).Select(a => int.Parse(a.Substring(2))).ToArray();
+            var set = args.FirstOrDefault(a => a.StartsWith("-t"));
+            var shift = args.FirstOrDefault(a => a.StartsWith("-sh"));
+            var transition = args.FirstOrDefault(a => a.StartsWith("-T") && !a.StartsWith("-TM"));
+            foreach (var id in ids)
+            {
+                lock (_lock)
+                {
+                    if (set != null)
+                    {
+                        var value = set.Substring(2);
+                        var season = char.IsLetter(value[value.Length - 1]) ? value[value.Length - 1] : ' ';
+                        var digits = value.TrimEnd('w', 's');
+                        if (digits.Length < 11) { answer.AppendFormat("CEE_{0} ERR30\n", id); continue; }
+                        var at = digits.Length - 10;
+                        var time = new DateTime(2000 + int.Parse(digits.Substring(0, at)), int.Parse(digits.Substring(at, 2)), int.Parse(digits.Substring(at + 2, 2)),
+                            int.Parse(digits.Substring(at + 4, 2)), int.Parse(digits.Substring(at + 6, 2)), int.Parse(digits.Substring(at + 8, 2)));
+                        MeterClocks[id] = time - DateTime.Now;
+                        MeterSeasons[id] = season == 'w' ? "winter" : season == 's' ? "summer" : "none";
+                    }
+                    if (shift != null)
+                        MeterClocks[id] = (MeterClocks.TryGetValue(id, out var offset) ? offset : _clockOffset) + TimeSpan.FromHours(int.Parse(shift.Substring(3)));
+                    if (transition != null)
+                        MeterTransitions[id] = transition == "-T0" ? "off" : "on";
+                }
+                answer.AppendFormat("CEE_{0} ERR00\n", id);
+                answer.Append(MeterState(id, "NewTime"));
+                if (transition != null) answer.AppendFormat("State=Set transition {0}\n", MeterTransitions[id]);
+            }
+            foreach (var read in args.Where(a => a.StartsWith("-g")))
+            {
+                var id = int.Parse(read.Substring(2));
+                answer.AppendFormat("CEE_{0}\n", id).Append(MeterState(id, "NowTime"));
+            }
+            return answer.ToString();
+        }
+
+        /// <summary>A meter's time as "NAME=dd.MM HH:mm:ss(w)" and its season.</summary>
+        private string MeterState(int id, string name)
+        {
+            string season;
+            lock (_lock) season = MeterSeasons.TryGetValue(id, out var s) ? s : "none";
+            return string.Format("{0}={1:dd.MM HH:mm:ss}({2})\nSetSeason={3}\n", name, MeterTime(id), season == "none" ? string.Empty : season.Substring(0, 1), season);
+        }
+
         /// <summary>The few commands of the controller's shell that the stand-in knows.</summary>
         public string Shell(string line)
         {
@@ -281,7 +346,9 @@ namespace Controller
             {
                 bool append = redirect + 1 < line.Length && line[redirect + 1] == '>';
                 var target = Local(line.Substring(redirect + (append ? 2 : 1)).Trim());
-                var output = Shell(line.Substring(0, redirect));
+                // '1>' names the standard output itself
+                var redirected = line.Substring(0, redirect);
+                var output = Shell(redirected.EndsWith(" 1") ? redirected.Substring(0, redirected.Length - 2) : redirected);
                 System.IO.Directory.CreateDirectory(Path.GetDirectoryName(target));
                 if (append) File.AppendAllText(target, output); else File.WriteAllText(target, output);
                 return string.Empty;
@@ -291,6 +358,8 @@ namespace Controller
             string arg = parts.Length > 1 ? parts[1].Trim() : string.Empty;
             // the operands of a command, its options (-v, -f, -p, -R) left out
             var operands = arg.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Where(a => !a.StartsWith("-")).Select(a => a.Trim('\'')).ToArray();
+            if (Path.GetFileName(parts[0]) == "usettime")
+                return Usettime(arg.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
             switch (parts[0])
             {
                 case "sh":

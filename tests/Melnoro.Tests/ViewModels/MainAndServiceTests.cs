@@ -697,6 +697,66 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
+        /// The meters' time (Service tab, CEETimeSettingsCommand → CEETimeSetViewModel): the time and season set in
+        /// the dialog go to the meter ticked through the controller's usettime, and the request reads the meter's
+        /// time back into its row. (The dialog's buttons call StartButton_Click / RequestButton_Click.)
+        /// </summary>
+        [Fact]
+        public void MeterTimeIsSetOnTheControllerAndReadBackIntoItsRow()
+        {
+            var controller = StartQnxController(Path.Combine(_shipped.Folder, "kp"), out var restore);
+            try
+            {
+                var kp = TheController.ControllerAgent.Physical;
+                var space = SimpleIoc.Default.GetInstance<IAddressSpace>();
+                space.TemplatesMeters(true).ToArray();
+                var template = space.AddObject(space.MelnoroTemplates().Child(ObjectConsts.GroupUso), ObjectConsts.DeviceIU);
+                template.Set(PropertyType.TemplateCsv, "SET4TM03");
+                Workspace.AddObjectAsTemplate(kp.Object, template, template, kp.Interfaces().OfType<Melnoro.Model.KP.Interfaces.InterfaceRS485>().First());
+                var meter = kp.Agents<AgentMeter>().Single();
+                ((Melnoro.Model.KP.Task.Meter)meter.Device).UseAccounting = true;
+                var set = new DateTime(2026, 3, 1, 10, 20, 30);
+                string[] times = null;
+                _windows = msg =>
+                {
+                    switch (msg.DataContext)
+                    {
+                        case CEETimeSetViewModel cee:
+                            var row = Assert.Single(cee.Rows);
+                            Assert.Equal(meter.ID_CEE, row.ID);
+                            cee.setTimeModeValues.DateTimeToSet = set;
+                            cee.setTimeModeValues.IsWinter = true;
+                            cee.StartButton_Click(null, null);
+                            var written = row.TimeCEE;
+                            controller.State.MeterClocks[meter.ID_CEE] -= TimeSpan.FromHours(1);
+                            cee.RequestButton_Click(null, null);
+                            times = new[] { written, row.TimeCEE, row.Season };
+                            break;
+                        case ServiceWorkProgressViewModel progress:
+                            return WaitCompleted(progress);
+                        case Valnevia.Controls.ViewModel.CommandsViewModel commands:
+                            Assert.True(SpinWait.SpinUntil(() => commands.Commands.All(c => c.Command.Result == Grid.Commands.CommandResult.Successed || c.Command.Result == Grid.Commands.CommandResult.Failed), 30000), "the command line did not complete");
+                            break;
+                    }
+                    return MessageBoxResult.OK;
+                };
+                Assert.True(ServiceVM.CEETimeSettingsCommand.CanExecute(null));
+                ServiceVM.CEETimeSettingsCommand.Execute(null);
+
+                Assert.InRange(controller.State.MeterTime(meter.ID_CEE), set.AddHours(-1), set.AddMinutes(-59));
+                Assert.Equal("winter", controller.State.MeterSeasons[meter.ID_CEE]);
+                Assert.NotNull(times);
+                Assert.StartsWith("01.03 10:2", times[0]);
+                Assert.StartsWith("01.03 09:2", times[1]);
+                Assert.Equal("winter", times[2]);
+            }
+            finally
+            {
+                restore();
+            }
+        }
+
+        /// <summary>
         /// The cache archive (Service tab): every file of the configurator's folder goes into the zip picked,
         /// under the folder's name; nothing is written when the file dialog is cancelled.
         /// </summary>
