@@ -56,7 +56,7 @@ namespace Melnoro.ViewModel.PageViewModels.CurrentData
             return tagID == Function;
         }
 
-        public override TagID Function { get { return TagID.CurrentDataMain; } }
+        public override TagID Function { get { return TagID.CurrentDataTab; } }
 
         public override void NavigateTo(IObjectBase @object, PropertyType? propertyType = null)
         {

@@ -1274,7 +1274,7 @@ namespace Melnoro.ViewModel.PageViewModels.EventLogs
 
         public override TagID Function
         {
-            get { return TagID.f31992_Journals; }
+            get { return TagID.VELRENIAEventLogs; }
         }
     }
 }

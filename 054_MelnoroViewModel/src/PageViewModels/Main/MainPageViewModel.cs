@@ -119,7 +119,7 @@ namespace Melnoro.ViewModel.PageViewModels.Main
         {
             get
             {
-                return TagID.ID_MainPage;
+                return TagID.MainTab;
             }
         }
 

@@ -91,7 +91,7 @@ namespace Melnoro.ViewModel.PageViewModels.Oscillograms
 
         public override TagID Function
         {
-            get { return TagID.FuncListWaveform; }
+            get { return TagID.MelnoroTabOscillograms; }
         }
 
         public Controller SelectedController { get; private set; }

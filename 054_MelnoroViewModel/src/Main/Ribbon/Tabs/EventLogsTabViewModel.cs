@@ -21,7 +21,7 @@ namespace Melnoro.ViewModel.Main.Ribbon.Tabs
 
     public override TagID Function
     {
-      get { return TagID.Ray31992_EventLog_CleanJournal; }
+      get { return TagID.VELRENIAEventLogs; }
     }
   }
 }

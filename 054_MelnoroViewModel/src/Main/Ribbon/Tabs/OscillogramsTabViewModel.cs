@@ -19,7 +19,7 @@ namespace Melnoro.ViewModel.Main.Ribbon.Tabs
 
         public override TagID Function
         {
-            get { return TagID.Ray20045_Oscillogram_Erase; }
+            get { return TagID.MelnoroTabOscillograms; }
         }
 
         /// <summary>
