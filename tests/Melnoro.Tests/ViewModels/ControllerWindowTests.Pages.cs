@@ -4,6 +4,8 @@ using System.Linq;
 using GalaSoft.MvvmLight.Ioc;
 using Grid;
 using Grid.Logic;
+using Melnoro.IKPBasis;
+using Melnoro.IKPBasis.Common;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Objects;
@@ -22,7 +24,8 @@ namespace Melnoro.Tests.ViewModels
     {
         /// <summary>
         /// A КПР-01М (Linux) added on a new IEC channel, as the tree's "add" adds it (the right logic gives it its IEC
-        /// agent), at the stand-in's IEC-104 port; selected in the controller list.
+        /// agent), at the stand-in's IEC-104 port (a КПР takes its agent's port with the IEC 101/104 connection type,
+        /// else the standard 2404); selected in the controller list.
         /// </summary>
         private Melnoro.Model.KP.Controller AddLinuxController(int port)
         {
@@ -33,6 +36,7 @@ namespace Melnoro.Tests.ViewModels
             workspace.Refresh(false);
             var agent = (AgentControllerIEC)workspace.Controllers().Single(c => c.Agent.Object.Parent() == channel).Agent;
             agent.HostParam.SetValue("127.0.0.1");
+            agent.ConnectionType = KP_EthernetConnectionType.IEC101_104;
             agent.TCPIPPortParam.SetValue((ushort)port);
             _kp.IsChecked = false;
             _locator.Main.ReloadChannels();
@@ -99,6 +103,73 @@ namespace Melnoro.Tests.ViewModels
             Assert.Equal(input.GetToi(), backRow.UniqueTOI);
             Assert.Equal(4242u, backRow.AddressObjInf);
             Assert.Equal(30, backRow.DataType);
+        }
+
+        /// <summary>
+        /// Row 21, the МП-04 of the direct channel (its agent's protocol is not TCP, so CheckConnectionFor takes the
+        /// controller check, CheckControllerConnectionService): a test command runs in the controller's shell over
+        /// Telnet and a file goes over FTP; the controller is recorded as available. With the stand-in stopped the
+        /// progress dialog shows the failure and the controller is recorded as not available.
+        /// </summary>
+        [Fact]
+        public void CommunicationTestOfAnMp04RunsATelnetCommandAndShowsTheResult()
+        {
+            Config.TestConnectionCommand.Execute(null);
+
+            Assert.True(_dialogs.SequenceEqual(new[] { Melnoro.Strings.Properties.Resources.CommunicationTest }), string.Join("\n", _dialogs));
+            Assert.Contains(_controller.TelnetReceived, line => line.Contains("CheckConnection"));
+            Assert.Equal(ConnectionAvailability.Available, Kp.TMPData.ConnectionAvailabilityFor(KitNumber.FirstDevice));
+
+            _controller.Stop();
+            _dialogs.Clear();
+            Config.TestConnectionCommand.Execute(null);
+            var shown = Assert.Single(_dialogs);
+            Assert.StartsWith(Melnoro.Strings.Properties.Resources.CommunicationTest + ": " + "Нет связи: TELNET:", shown);
+            Assert.Equal(ConnectionAvailability.NonAvailable, Kp.TMPData.ConnectionAvailabilityFor(KitNumber.FirstDevice));
+        }
+
+        /// <summary>
+        /// Row 21, a Linux controller: the communication test connects over IEC 60870-5-104 (CheckControllerConnectionService)
+        /// and records the controller as available; with its IEC server stopped the test fails, the progress dialog
+        /// shows why and the controller is recorded as not available.
+        /// </summary>
+        [Fact]
+        public void CommunicationTestOfALinuxControllerConnectsOverIec104()
+        {
+            var kpr = AddLinuxController(_controller.StartIec104(0, 1, null));
+            Config.TestConnectionCommand.Execute(null);
+
+            Assert.True(_dialogs.SequenceEqual(new[] { Melnoro.Strings.Properties.Resources.CommunicationTest }), string.Join("\n", _dialogs));
+            Assert.Equal(ConnectionAvailability.Available, kpr.TMPData.ConnectionAvailabilityFor(KitNumber.FirstDevice));
+
+            _controller.Stop();
+            _dialogs.Clear();
+            Config.TestConnectionCommand.Execute(null);
+            var shown = Assert.Single(_dialogs);
+            Assert.StartsWith(Melnoro.Strings.Properties.Resources.CommunicationTest + ": " + "Нет связи: IEC104:", shown);
+            Assert.Equal(ConnectionAvailability.NonAvailable, kpr.TMPData.ConnectionAvailabilityFor(KitNumber.FirstDevice));
+        }
+
+        /// <summary>
+        /// Row 22: the status poll is offered for Linux controllers only (not for the QNX МП-04); for the КПР it connects
+        /// over IEC 60870-5-104 with a general interrogation and ends successfully; with the stand-in's IEC server
+        /// stopped the progress dialog says the controller could not be reached.
+        /// </summary>
+        [Fact]
+        public void StatusPollOfALinuxControllerInterrogatesItOverIec104()
+        {
+            Assert.False(Config.StatusPollCommand.CanExecute(null));
+            var kpr = AddLinuxController(_controller.StartIec104(0, 1, null));
+            Assert.True(Config.StatusPollCommand.CanExecute(null));
+
+            Config.StatusPollCommand.Execute(null);
+            Assert.True(_dialogs.SequenceEqual(new[] { Melnoro.Strings.Properties.Resources.StatusPoll }), string.Join("\n", _dialogs));
+
+            _controller.Stop();
+            _dialogs.Clear();
+            Config.StatusPollCommand.Execute(null);
+            var shown = Assert.Single(_dialogs);
+            Assert.StartsWith(Melnoro.Strings.Properties.Resources.StatusPoll + ": Не удалось подключиться к " + kpr.Agent.GetConnectionString(false), shown);
         }
     }
 }
