@@ -2979,14 +2979,14 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (1044, 200487, 239870, 0, 8, '1..8', 0, 1, 0),
   (1045, 239870, 239871, 0, 1, NULL, 0, 1, 0),
   (1046, 239870, 239872, 0, 1, NULL, 0, 1, 0),
-  -- the controller's routes and the LAN interfaces' addresses: IP settings (Include links)
-  (1039, 200487, 239510, 0, 32, '1..32', 14, 1, 0),
+  -- the controller's routes (main links: ControllerConfig.GetAllRoutesIp, InitRoutes) and the LAN interfaces' addresses (Include links: InterfaceLAN): IP settings
+  (1039, 200487, 239510, 0, 32, '1..32', 22, 1, 0),
   (1040, 239501, 239510, 0, 4, '1..4', 14, 1, 0),
   (1041, 239502, 239510, 0, 4, '1..4', 14, 1, 0),
   (1042, 239503, 239510, 0, 4, '1..4', 14, 1, 0),
   (1043, 239504, 239510, 0, 4, '1..4', 14, 1, 0),
   -- the MP-04's routes, as the KPR-01M's (ControllerConfig.MaxCountRoutes reads the relation's limit)
-  (1900, 200020, 239510, 0, 32, '1..32', 14, 1, 0),
+  (1900, 200020, 239510, 0, 32, '1..32', 22, 1, 0),
   -- its communication interfaces, as the MP-04's
   (1010, 200487, 239101, 0, 1, NULL, 0, 1, 0),
   (1011, 200487, 239102, 0, 1, NULL, 0, 1, 0),

@@ -166,13 +166,16 @@ namespace Melnoro.Function.KP
             return first < 128 ? "8" : first < 192 ? "16" : "24";
         }
 
-        /// <summary>Назначение маршрута по умолчанию.</summary>
+        /// <summary>Назначение маршрута по умолчанию «0.0.0.1» (так его заносит и разбор старого netstart).</summary>
         public static string GetDefaultRoute()
         {
-            return DefaultGateway + "/0";
+            return "0.0.0.1";
         }
 
-        /// <summary>Назначение маршрута вида: шлюз по умолчанию «0.0.0.0/0», шлюз интерфейса «0.0.0.0» без маски.</summary>
+        /// <summary>
+        /// Назначение маршрута вида: шлюз по умолчанию «0.0.0.1», шлюз интерфейса «0.0.0.0». Вид узнаётся по адресу
+        /// без маски, так как его проверяют и по полному адресу маршрута, и по RouteSettings.Destination (без маски).
+        /// </summary>
         public static string GetRoute(RouteType routeType)
         {
             return routeType == RouteType.Default ? GetDefaultRoute() : DefaultGateway;
@@ -185,12 +188,12 @@ namespace Melnoro.Function.KP
 
         public static bool CanIpForDefaultGateway(string destination)
         {
-            return GetOnlyIpAddress(destination) == DefaultGateway && GetOnlyMask(destination, null) == "0";
+            return GetOnlyIpAddress(destination) == GetDefaultRoute();
         }
 
         public static bool CanIpForGatewayByInterface(string destination)
         {
-            return GetOnlyIpAddress(destination) == DefaultGateway && GetOnlyMask(destination, null) == null;
+            return GetOnlyIpAddress(destination) == DefaultGateway;
         }
 
         /// <summary>

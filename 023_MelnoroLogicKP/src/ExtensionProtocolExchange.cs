@@ -1203,7 +1203,7 @@ namespace Melnoro.Logic.KP
 
                     var lans = LogicNetwork.GetDefaultGateways(controller).ToArray();
 
-                    var selectedGateway = LogicNetwork.GetGatewaysByInterface(controller).ToArray().FirstOrDefault(r => r.Iface == mainLANInterface);
+                    var selectedGateway = lans.FirstOrDefault(r => r.Iface == mainLANInterface);
 
                     if (selectedGateway != null && paramData.TryGetValue((int)IoaKpr.SW_exchGatewayIpAddress, out ParamVariant gatewayAddr))
                     {

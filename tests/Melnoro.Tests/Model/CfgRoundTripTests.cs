@@ -71,7 +71,7 @@ namespace Melnoro.Tests.Model
         /// for, the packages carry the meter (devs.ied.csv; uchet.xml, as it is in the accounting task too) and the IU
         /// addresses (addrcnv.1.csv, AddrcnvCsv.FromModel),
         /// the read has no load problem, and what the files carry comes back: LAN1 static with its two addresses and
-        /// masks (iecsets.bin), the IEC-104 centre active in its section, the meter with its IU id, template and address on
+        /// masks and LAN1's default gateway (iecsets.bin), the IEC-104 centre active in its section, the meter with its IU id, template and address on
         /// the port it was on, in the IU and accounting tasks with its accounting id, its TIT and TS address ranges, so its
         /// measurement has the IEC address it had.
         /// </summary>
@@ -112,6 +112,7 @@ namespace Melnoro.Tests.Model
                     lan1.AddHost(KitNumber.FirstDevice, "192.0.2.17", "255.255.255.0");
                     lan1.AddHost(KitNumber.FirstDevice, "198.51.100.5", "255.255.0.0");
                     kp.Config.DhcpName = "kpr-substation-7";
+                    LogicNetwork.GetCommonDefaultGateway(kp).Gateway = "192.0.2.1";
 
                     var files = new ModelConverterLinux().FromModel(kp, dir, KitNumber.FirstDevice, FilterConfigurationAddresses.All);
                     Assert.Empty(kp.CfgSaveProblems);
@@ -143,6 +144,7 @@ namespace Melnoro.Tests.Model
                     Assert.Equal(new[] { "192.0.2.17|255.255.255.0", "198.51.100.5|255.255.0.0" },
                         readLan1.Settings.Where(ip => !FunctionNetwork.IsSkipIp(ip.Host)).Select(ip => ip.Host + "|" + ip.Netmask).ToArray());
                     Assert.Equal("kpr-substation-7", read.Config.DhcpName);
+                    Assert.Equal("192.0.2.1", LogicNetwork.GetCommonDefaultGateway(read).Gateway);
                     var centre = Assert.IsType<Melnoro.Model.KP.Channels.ChannelPU_104>(read.Channels.Centers.Single());
                     Assert.Equal(0, centre.NumberSection);
                     // iu_sets.tar.gz: the meter from the template library, its IU id and address, on the port it was on (chans.1.csv)
