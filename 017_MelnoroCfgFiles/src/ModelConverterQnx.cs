@@ -931,7 +931,7 @@ namespace Melnoro.CfgFiles
 			// PATH. Copies in /ram or /tmp are called by their full path.
 			var filename = vdirFilePath.StartsWith("/bin/") ? Path.GetFileName(vdirFilePath) : vdirFilePath;
 			preScript = "chmod +x " + vdirFilePath + "; " + filename + "; sin ar";
-			postScript = filename + " -D - m40M - n " + tmpPath;
+			postScript = filename + " -D -m40M -n " + tmpPath.TrimEnd('/');
 
 			return filesDatas;
 		}

@@ -172,27 +172,16 @@ namespace Controller
         {
             var entries = new List<string>();
             using (var tar = new System.IO.Compression.GZipStream(new MemoryStream(data), System.IO.Compression.CompressionMode.Decompress))
-            {
-                var header = new byte[512];
-                while (ReadBlock(tar, header) && header[0] != 0)
+                foreach (var entry in TarEntries(tar))
                 {
-                    var name = System.Text.Encoding.ASCII.GetString(header, 0, 100).TrimEnd('\0');
-                    var size = Convert.ToInt64(System.Text.Encoding.ASCII.GetString(header, 124, 12).Trim('\0', ' '), 8);
-                    var content = new byte[size];
-                    var block = new byte[512];
-                    for (long off = 0; off < size; off += 512)
-                    {
-                        ReadBlock(tar, block);
-                        Array.Copy(block, 0, content, off, Math.Min(512, size - off));
-                    }
-                    if (header[156] != '0' && header[156] != 0) continue;
+                    if (entry.Item2 != '0' && entry.Item2 != 0) continue;
+                    var name = entry.Item1;
                     var installed = name.StartsWith("KPR/UPDATE/") ? "KPR/" + name.Substring(11) : name;
                     var target = Local("/" + installed);
                     System.IO.Directory.CreateDirectory(Path.GetDirectoryName(target));
-                    File.WriteAllBytes(target, content);
+                    File.WriteAllBytes(target, entry.Item3);
                     entries.Add(installed);
                 }
-            }
             lock (_lock)
             {
                 AppliedUpdates.Add(entries.ToArray());
@@ -203,6 +192,25 @@ namespace Controller
                     done.SetValue(-announced.ToInt());
                     _parameters[UpdateStatusIoa] = done;
                 }
+            }
+        }
+
+        /// <summary>The entries of a tar stream: name, type flag ('0' or 0 a file, '5' a directory) and content.</summary>
+        private static IEnumerable<Tuple<string, byte, byte[]>> TarEntries(Stream tar)
+        {
+            var header = new byte[512];
+            while (ReadBlock(tar, header) && header[0] != 0)
+            {
+                var name = System.Text.Encoding.ASCII.GetString(header, 0, 100).TrimEnd('\0');
+                var size = Convert.ToInt64(System.Text.Encoding.ASCII.GetString(header, 124, 12).Trim('\0', ' '), 8);
+                var content = new byte[size];
+                var block = new byte[512];
+                for (long off = 0; off < size; off += 512)
+                {
+                    ReadBlock(tar, block);
+                    Array.Copy(block, 0, content, off, Math.Min(512, size - off));
+                }
+                yield return Tuple.Create(name, header[156], content);
             }
         }
 
@@ -218,13 +226,13 @@ namespace Controller
             return true;
         }
 
-        /// <summary>The shell's working directory (cd).</summary>
-        private string _cwd = "/";
+        /// <summary>The shell's working directory (cd), each session's (thread's) own, as each shell keeps its own.</summary>
+        private readonly System.Threading.ThreadLocal<string> _cwd = new System.Threading.ThreadLocal<string>(() => "/");
 
         /// <summary>Where a path of the controller (absolute, or from the working directory) is kept.</summary>
         private string Local(string path)
         {
-            if (!path.StartsWith("/")) path = _cwd.TrimEnd('/') + "/" + path;
+            if (!path.StartsWith("/")) path = _cwd.Value.TrimEnd('/') + "/" + path;
             return Path.Combine(Directory, path.TrimStart('/'));
         }
 
@@ -251,6 +259,63 @@ namespace Controller
                 foreach (var entry in entries.Where(System.IO.Directory.Exists))
                     List(listing, path + "/" + Path.GetFileName(entry), details, recursive, slash);
         }
+
+        /// <summary>The processes it runs, by PID: their command lines.</summary>
+        private readonly Dictionary<int, string> _processes = new Dictionary<int, string>();
+        private int _lastPid = 100;
+        private System.Threading.Thread _runcmd;
+        private volatile bool _stopped;
+
+        /// <summary>
+        /// The runcmd service: every 100 ms a background script (/tmp/script.run, or /script.run) that stands there is run
+        /// in the background, line by line with $0 its path, once: a script that did not remove itself is removed after.
+        /// </summary>
+        private void StartRuncmd()
+        {
+            lock (_lock)
+            {
+                if (_runcmd != null) return;
+                _processes[++_lastPid] = "/TM/runcmd";
+                _runcmd = new System.Threading.Thread(() =>
+                {
+                    while (!_stopped)
+                    {
+                        foreach (var script in new[] { "/tmp/script.run", "/script.run" })
+                        {
+                            string[] lines;
+                            try { lines = File.Exists(Local(script)) ? File.ReadAllLines(Local(script)) : new string[0]; }
+                            catch (IOException) { continue; }
+                            // still being written: run when it is whole
+                            if (lines.Length == 0) continue;
+                            try
+                            {
+                                foreach (var line in lines) Shell(line.Replace("$0", script));
+                                if (File.Exists(Local(script)) && File.ReadAllLines(Local(script)).SequenceEqual(lines)) File.Delete(Local(script));
+                            }
+                            catch (Exception)
+                            {
+                                // a failing line ends its script, never the service
+                                File.Delete(Local(script));
+                            }
+                        }
+                        System.Threading.Thread.Sleep(100);
+                    }
+                }) { IsBackground = true, Name = "runcmd" };
+                _runcmd.Start();
+            }
+        }
+
+        /// <summary>Stops its services (the runcmd service).</summary>
+        public void Stop()
+        {
+            _stopped = true;
+        }
+
+        [System.Runtime.InteropServices.DllImport("libc", SetLastError = true)]
+        private static extern int symlink(string target, string linkPath);
+
+        [System.Runtime.InteropServices.DllImport("libc", SetLastError = true)]
+        private static extern int link(string target, string linkPath);
 
         /// <summary>The few commands of the controller's shell that the stand-in knows.</summary>
         public string Shell(string line)
@@ -291,6 +356,7 @@ namespace Controller
             string arg = parts.Length > 1 ? parts[1].Trim() : string.Empty;
             // the operands of a command, its options (-v, -f, -p, -R) left out
             var operands = arg.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Where(a => !a.StartsWith("-")).Select(a => a.Trim('\'')).ToArray();
+            var options = string.Concat(arg.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Where(a => a.StartsWith("-")).Select(a => a.Substring(1)));
             switch (parts[0])
             {
                 case "sh":
@@ -300,7 +366,7 @@ namespace Controller
                     if (!File.Exists(script)) return "sh: " + operands[0] + ": No such file or directory\n";
                     return string.Concat(File.ReadAllLines(script).Select(l => Shell(l.Replace("$0", operands[0]))));
                 case "cd":
-                    _cwd = operands.Length > 0 ? (operands[0].StartsWith("/") ? operands[0] : _cwd.TrimEnd('/') + "/" + operands[0]) : "/";
+                    _cwd.Value = operands.Length > 0 ? (operands[0].StartsWith("/") ? operands[0] : _cwd.Value.TrimEnd('/') + "/" + operands[0]) : "/";
                     return string.Empty;
                 case "mv":
                 case "cp":
@@ -312,6 +378,19 @@ namespace Controller
                         if (matched.Length == 0) return parts[0] + ": " + operands[0] + ": No such file or directory\n";
                         return string.Concat(matched.Select(f => Shell(parts[0] + " " + operands[0].Substring(0, operands[0].LastIndexOf('/') + 1) + Path.GetFileName(f) + " " + operands[1])));
                     }
+                    // cp -r DIR TARGET: the directory's tree copied over the target (as the update copies its new
+                    // system over the root), directories created as needed
+                    if (parts[0] == "cp" && operands.Length == 2 && options.IndexOf("r", StringComparison.OrdinalIgnoreCase) >= 0 && System.IO.Directory.Exists(Local(operands[0])))
+                    {
+                        var tree = Local(operands[0]).TrimEnd('/');
+                        foreach (var file in System.IO.Directory.GetFiles(tree, "*", SearchOption.AllDirectories))
+                        {
+                            var copy = Path.Combine(Local(operands[1]), file.Substring(tree.Length + 1));
+                            System.IO.Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                            File.Copy(file, copy, true);
+                        }
+                        return string.Empty;
+                    }
                     if (operands.Length != 2 || !File.Exists(Local(operands[0])))
                         return parts[0] + ": " + (operands.Length > 0 ? operands[0] : string.Empty) + ": No such file or directory\n";
                     var to = Local(operands[1]);
@@ -321,15 +400,27 @@ namespace Controller
                     if (parts[0] == "mv") File.Delete(Local(operands[0]));
                     return arg.Contains("-v") ? operands[0] + " -> " + operands[1] + "\n" : string.Empty;
                 case "rm":
+                    var removed = new System.Text.StringBuilder();
                     foreach (var name in operands)
                     {
                         var local = Local(name);
+                        // rm -r: a directory named (or matched) goes with all it holds
+                        bool recursive = options.IndexOf("r", StringComparison.OrdinalIgnoreCase) >= 0;
+                        if (System.IO.Directory.Exists(local))
+                        {
+                            if (recursive) System.IO.Directory.Delete(local, true);
+                            else removed.Append("rm: " + name + ": is a directory\n");
+                            continue;
+                        }
                         var dir = Path.GetDirectoryName(local);
+                        if (recursive && System.IO.Directory.Exists(dir))
+                            foreach (var d in System.IO.Directory.GetDirectories(dir, Path.GetFileName(local)))
+                                System.IO.Directory.Delete(d, true);
                         if (System.IO.Directory.Exists(dir))
                             foreach (var f in System.IO.Directory.GetFiles(dir, Path.GetFileName(local)))
                                 File.Delete(f);
                     }
-                    return string.Empty;
+                    return removed.ToString();
                 case "slay":
                 case "sleep":
                     // the controller's processes and their restart are not kept here
@@ -351,9 +442,11 @@ namespace Controller
                                 listing.Append("ls: " + name + ": No such file or directory\n");
                         return listing.ToString();
                     }
-                    if (!System.IO.Directory.Exists(Path.Combine(Directory, arg.TrimStart('/')))) return "ls: " + arg + ": No such file or directory\n";
-                    return string.Concat(System.IO.Directory.GetFileSystemEntries(Path.Combine(Directory, arg.TrimStart('/')))
-                        .Select(f => Path.GetFileName(f) + "\n"));
+                    // each operand: a directory's entries, a file's name as given, else QNX's error naming it
+                    return string.Concat((operands.Length == 0 ? new[] { "/" } : operands).Select(name =>
+                        System.IO.Directory.Exists(Path.Combine(Directory, name.TrimStart('/')))
+                            ? string.Concat(System.IO.Directory.GetFileSystemEntries(Path.Combine(Directory, name.TrimStart('/'))).Select(f => Path.GetFileName(f) + "\n"))
+                            : File.Exists(Local(name)) ? name + "\n" : "ls: No such file or directory (" + name + ")\n"));
                 case "cat":
                     var path = Local(arg);
                     return File.Exists(path) ? File.ReadAllText(path) : "cat: " + arg + ": No such file or directory\n";
@@ -393,6 +486,45 @@ namespace Controller
                 case "mkdir":
                     foreach (var name in operands) System.IO.Directory.CreateDirectory(Local(name));
                     return string.Empty;
+                case "gzip":
+                    // gzip -d FILE.gz: FILE unpacked beside it, the .gz removed
+                    foreach (var name in operands)
+                    {
+                        if (!File.Exists(Local(name))) return "gzip: " + name + ": No such file or directory\n";
+                        using (var packed = new System.IO.Compression.GZipStream(File.OpenRead(Local(name)), System.IO.Compression.CompressionMode.Decompress))
+                        using (var unpacked = File.Create(Local(name.Substring(0, name.Length - 3))))
+                            packed.CopyTo(unpacked);
+                        File.Delete(Local(name));
+                    }
+                    return string.Empty;
+                case "tar":
+                    // tar -xf FILE: its directories and files put under the working directory
+                    if (operands.Length == 0 || !File.Exists(Local(operands[0]))) return "tar: " + (operands.Length > 0 ? operands[0] : string.Empty) + ": No such file or directory\n";
+                    using (var archive = File.OpenRead(Local(operands[0])))
+                        foreach (var entry in TarEntries(archive))
+                        {
+                            var target = Local(entry.Item1.TrimEnd('/'));
+                            if (entry.Item2 == '5') System.IO.Directory.CreateDirectory(target);
+                            if (entry.Item2 != '0' && entry.Item2 != 0) continue;
+                            System.IO.Directory.CreateDirectory(Path.GetDirectoryName(target));
+                            File.WriteAllBytes(target, entry.Item3);
+                        }
+                    return string.Empty;
+                case "ln":
+                    // ln [-f] -s TARGET LINK: a symbolic link in the file system (-f: an existing LINK replaced)
+                    if (operands.Length != 2) return "ln: bad arguments\n";
+                    if (options.Contains("f") && File.Exists(Local(operands[1]))) File.Delete(Local(operands[1]));
+                    return (options.Contains("s") ? symlink(Local(operands[0]), Local(operands[1])) : link(Local(operands[0]), Local(operands[1]))) == 0
+                        ? string.Empty : "ln: " + operands[1] + ": cannot link\n";
+                case "sin":
+                case "ps":
+                    // the stand-in's processes (the runcmd service, vdir disks): sin -P NAME those of the name
+                    var processes = new System.Text.StringBuilder(parts[0] == "ps" ? "  PID TTY          TIME CMD\n" : "   PID PROGRAM\n");
+                    var named = parts[0] == "sin" && options == "P" && operands.Length > 0 ? operands[0] : null;
+                    lock (_lock)
+                        foreach (var process in _processes.Where(pr => named == null || Path.GetFileName(pr.Value.Split(' ')[0]) == named))
+                            processes.AppendFormat(parts[0] == "ps" ? "{0,5} ?        00:00:00 {1}\n" : "{0,6} {1}\n", process.Key, process.Value);
+                    return processes.ToString();
                 case "chmod":
                     return string.Empty;
                 case "df":
@@ -444,7 +576,14 @@ namespace Controller
                         }
                         return "Change pass: OK\n";
                     }
-                    if (arg.StartsWith("-runcmd") || arg.StartsWith("-ufa"))
+                    // -runcmd: the service that runs the background script (/tmp/script.run, of an older service
+                    // /script.run) once it stands there is (re)started
+                    if (arg.StartsWith("-runcmd"))
+                    {
+                        StartRuncmd();
+                        return string.Empty;
+                    }
+                    if (arg.StartsWith("-ufa"))
                         return string.Empty;
                     if (arg.StartsWith("-md5"))
                     {
@@ -462,6 +601,16 @@ namespace Controller
                     Restarts++;
                     return string.Empty;
                 default:
+                    // the virtual disk utility (vdir) of its file system: without arguments its usage; -D|-M [-mSIZE]
+                    // -n DIR makes the disk DIR and keeps running (listed by ps and sin)
+                    if (Path.GetFileName(parts[0]) == "vdir" && File.Exists(Local(parts[0].Contains("/") ? parts[0] : "/bin/vdir")))
+                    {
+                        var mount = System.Text.RegularExpressions.Regex.Match(arg, @"-n\s+(\S+)");
+                        if (!mount.Success) return "usage: vdir -D|-M [-mSIZE] -n DIR\n";
+                        System.IO.Directory.CreateDirectory(Local(mount.Groups[1].Value));
+                        lock (_lock) _processes[++_lastPid] = parts[0] + " " + arg;
+                        return string.Empty;
+                    }
                     // a script of its file system run by its path: its lines in turn, $0 its name, $1.. its arguments
                     var runnable = Local(parts[0]);
                     if (!File.Exists(runnable)) return "sh: " + parts[0] + ": not found\n";

@@ -91,6 +91,7 @@ namespace Controller
         {
             foreach (var s in _servers) s.Dispose();
             _servers.Clear();
+            State.Stop();
         }
     }
 }

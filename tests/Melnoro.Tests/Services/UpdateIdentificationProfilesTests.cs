@@ -1,0 +1,126 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using CommonServiceLocator;
+using Melnoro.IKPBasis.KP;
+using Melnoro.Model.Services.Commands;
+using Melnoro.Model.Services.Update;
+using SharpCompress.Common;
+using SharpCompress.Writers;
+using Xunit;
+using KpModel = Melnoro.Tests.CfgFiles.QnxLinuxCfgTests.Model;
+
+namespace Melnoro.Tests.Services
+{
+    /// <summary>
+    /// The firmware update of a QNX controller, the identification of a KPR-01M v7 and its power profiles read over
+    /// IEC 60870-5-104, run as the controller window runs them against the controller stand-in.
+    /// </summary>
+    [Collection("SimpleIoc")]
+    public class UpdateIdentificationProfilesTests : IDisposable
+    {
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "melnoro-upd-" + Guid.NewGuid().ToString("N"));
+        private readonly Controller.StandIn _controller;
+        private readonly List<CommandManager> _managers = new List<CommandManager>();
+
+        public UpdateIdentificationProfilesTests()
+        {
+            ThreadPool.SetMinThreads(32, 32);
+            _controller = new Controller.StandIn(new Controller.ControllerState(_dir));
+        }
+
+        public void Dispose()
+        {
+            foreach (var manager in _managers) manager.Dispose();
+            _controller.Stop();
+            if (Directory.Exists(_dir)) Directory.Delete(_dir, true);
+        }
+
+        private void PutFile(string path, string text)
+        {
+            var local = Path.Combine(_dir, path.TrimStart('/'));
+            Directory.CreateDirectory(Path.GetDirectoryName(local));
+            File.WriteAllText(local, text);
+        }
+
+        private string ReadFile(string path)
+        {
+            return File.ReadAllText(Path.Combine(_dir, path.TrimStart('/')));
+        }
+
+        private static byte[] TarGz(params Tuple<string, string>[] entries)
+        {
+            using (var stream = new MemoryStream())
+            {
+                using (var writer = WriterFactory.Open(stream, ArchiveType.Tar, new WriterOptions(CompressionType.GZip)))
+                    foreach (var entry in entries)
+                        writer.Write(entry.Item1, new MemoryStream(Encoding.ASCII.GetBytes(entry.Item2)), DateTime.Now);
+                return stream.ToArray();
+            }
+        }
+
+        /// <summary>
+        /// A QNX package sent in parts to an MP-04 on the older disk layout (no /bin/safe): the helper started, the
+        /// software structure and disk checked, virtual disks made by vdir for the script folder and /tmp_update, each
+        /// part sent and unpacked by its background script, the unpacked files checked by size, then the new system
+        /// copied over the root by the last script; the version it installs (/TM/ver) is the package's.
+        /// </summary>
+        [Fact]
+        public void QnxPackageIsSentInPartsAndInstalledOverTheSystem()
+        {
+            PutFile("melnoro.ini", "[Main]\nTHard=MP-04\nModif=2\nTotalDisk=8000\nFreeDisk=5000\nFID=14.2\n");
+            PutFile("/TM/melnoro", "#!/bin/sh\n# Version: 4.8.2\n");
+            PutFile("/bin/vdir", "vdir");
+            PutFile("/TM/auth", "auth");
+            PutFile("/TM/ver", "3.4.0\n");
+            PutFile("/Rescue/fscn", "fscn");
+            PutFile("/bin/iu_old", "iu");
+            var package = Path.Combine(_dir, "mp04_3.5.0.tar.gz");
+            File.WriteAllBytes(package, TarGz(Tuple.Create("ver", "3.5.0\n"), Tuple.Create("NS/TM/msgdt", new string('m', 120)),
+                Tuple.Create("NS/TM/info.csv", "id;name\n"), Tuple.Create("NS/TM/ipse144", new string('i', 300)),
+                Tuple.Create("NS/TM/sbor_detect", new string('s', 200)), Tuple.Create("NS/bin/kp", new string('k', 150))));
+
+            // the service program the configurator sends (not in the tree): a file with its version line, the one the controller has
+            var servicePath = Melnoro.Model.Properties.Settings.Default.MelnoroServiceFilePath;
+            Melnoro.Model.Properties.Settings.Default["MelnoroServiceFilePath"] = Path.Combine(_dir, "TM", "melnoro");
+            int ftp = _controller.StartFtp(0, "root", "1");
+            int telnet = _controller.StartTelnet(0, "root", "1", false);
+            try
+            {
+            using (var model = new KpModel())
+            {
+                _managers.Add(ServicesJobsTests.RegisterPipeline(model, ftp, telnet));
+                var kp = model.AddMp04();
+                kp.Agent.Host = "127.0.0.1";
+
+                var updater = new FirmwareUpdater(kp, ServiceLocator.Current, KP_HotReserveType.MainController, package);
+                var done = new ManualResetEventSlim();
+                updater.Completed += (s, e) => done.Set();
+                updater.MainStart();
+                Assert.True(done.Wait(180000), "the update did not complete");
+
+                Assert.False(updater.Failed, updater.Status);
+                Assert.Equal(TypeUpdate.QNX_PARTS, updater.TypeFirmwareFile);
+                Assert.Equal("3.5.0\n", ReadFile("/TM/ver"));
+                Assert.Equal(new string('m', 120), ReadFile("/TM/msgdt"));
+                Assert.Equal(new string('k', 150), ReadFile("/bin/kp"));
+                Assert.Equal("id;name\n", ReadFile("/TM/info.csv"));
+                // the links the last script makes, the old system's pieces it removes
+                Assert.Equal(new string('i', 300), ReadFile("/TM/god"));
+                Assert.Equal(new string('s', 200), ReadFile("/TM/sbor"));
+                Assert.False(File.Exists(Path.Combine(_dir, "bin", "iu_old")));
+                Assert.False(Directory.Exists(Path.Combine(_dir, "Rescue")));
+                Assert.False(Directory.Exists(Path.Combine(_dir, "tmp_update", "SWParts", "NS")));
+                Assert.False(File.Exists(Path.Combine(_dir, "tmp", "script.run")));
+            }
+            }
+            finally
+            {
+                Melnoro.Model.Properties.Settings.Default["MelnoroServiceFilePath"] = servicePath;
+            }
+        }
+    }
+}
