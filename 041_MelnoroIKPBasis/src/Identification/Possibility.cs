@@ -15,6 +15,7 @@ namespace Melnoro.IKPBasis.Identification
 				case (KP.KP_Modif.KPR_01M_v5):
 					return KP.KP_System.Linux2_6;
 
+				case (KP.KP_Modif.KPR_01M_v7):
 				case (KP.KP_Modif.KPR_Q_v4):
 				case (KP.KP_Modif.KPR_QB_v4):
 					return KP.KP_System.Linux4_xx;

@@ -5,13 +5,23 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using CommonServiceLocator;
+using GalaSoft.MvvmLight.Ioc;
+using Grid;
+using lib60870;
+using Melnoro.IKPBasis.Identification;
 using Melnoro.IKPBasis.KP;
+using Melnoro.Logic.KP;
+using Melnoro.Model.KP;
+using Melnoro.Model.KP.Objects;
+using Melnoro.Model.Services;
+using Melnoro.Model.Services.ConfigurationController;
 using Melnoro.Model.Services.Commands;
 using Melnoro.Model.Services.Update;
 using SharpCompress.Common;
 using SharpCompress.Writers;
 using Xunit;
 using KpModel = Melnoro.Tests.CfgFiles.QnxLinuxCfgTests.Model;
+using InfoType = Melnoro.Logic.KP.ServiceDeviceInfo.DeviceInfo.DeviceInfoValueType;
 
 namespace Melnoro.Tests.Services
 {
@@ -120,6 +130,45 @@ namespace Melnoro.Tests.Services
             finally
             {
                 Melnoro.Model.Properties.Settings.Default["MelnoroServiceFilePath"] = servicePath;
+            }
+        }
+
+        private static bool Run(ServiceBase service)
+        {
+            var done = new ManualResetEventSlim();
+            service.Completed += (s, e) => done.Set();
+            service.Run();
+            Assert.True(done.Wait(60000), service.GetType().Name + " did not complete");
+            return service.Succeded;
+        }
+
+        /// <summary>
+        /// Identification of a KPR-01M v7 over IEC 60870-5-104 (ConfigReaderWriter IdentificateCP): the device type it
+        /// reports (a KPR-01M with a KSZ8795 switch) gives the modification KPR-01M v7 on its Linux 4.xx system, with
+        /// the software of a Linux controller, so the jobs that need a Linux controller (the update) take it as one.
+        /// </summary>
+        [Fact]
+        public void KprV7IsIdentifiedAsALinuxController()
+        {
+            int port = _controller.StartIec104(0, 1, "000000");
+            var type = new ParamVariant();
+            type.SetValue((ushort)ETypeDevice.KPR_01M_KSZ8795);
+            _controller.State.Set((int)ServiceDeviceInfo.DeviceInfoIECAddresses[InfoType.TypeDeviceControllerKPR], type);
+            using (var model = new KpModel())
+            {
+                _managers.Add(ServicesJobsTests.RegisterPipeline(model, 0, 0));
+                var space = ServiceLocator.Current.GetInstance<IAddressSpace>();
+                var kp = model.AddController(ObjectConsts.MelnoroControllerKPR01M, space.AddObject(model.Root, 239850));
+                var agent = (AgentControllerIEC)kp.Agent;
+
+                var identify = new ConfigReaderWriter(agent, KP_HotReserveType.MainController, 1, "127.0.0.1", port, _dir,
+                    ServiceLocator.Current, ConfigOperationType.IdentificateCP);
+                Assert.True(Run(identify), identify.ErrorMessage);
+
+                Assert.Equal(KP_Modif.KPR_01M_v7, kp.ModificationType);
+                Assert.Equal(KP_Software.Version_2xx_3xx_15xx, kp.SoftwareType);
+                Assert.Equal(KP_System.Linux4_xx, kp.System);
+                Assert.True(agent.OnLinux());
             }
         }
     }
