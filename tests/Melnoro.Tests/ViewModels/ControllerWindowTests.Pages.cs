@@ -103,6 +103,16 @@ namespace Melnoro.Tests.ViewModels
             Assert.Equal(input.GetToi(), backRow.UniqueTOI);
             Assert.Equal(4242u, backRow.AddressObjInf);
             Assert.Equal(30, backRow.DataType);
+
+            // the controller's addressing made again over its objects, as a reopened address space makes it: its
+            // default tables are found, none is added
+            var tables = Kp.Object.ChildrenOfType(ObjectConsts.MelnoroAddressingTable).Count();
+            Assert.Equal(4, tables);
+            Assert.Equal(3, Kp.Addressing.DefaultTables.Count);
+            var again = new Melnoro.Model.KP.Controllers.Addressing.AddressingTablesConfig(Kp);
+            Assert.Equal(Kp.Addressing.DefaultTables.Select(t => t.Identifier), again.DefaultTables.Select(t => t.Identifier));
+            Assert.Equal(100, Assert.Single(again.Tables).Identifier);
+            Assert.Equal(tables, Kp.Object.ChildrenOfType(ObjectConsts.MelnoroAddressingTable).Count());
         }
 
         /// <summary>
