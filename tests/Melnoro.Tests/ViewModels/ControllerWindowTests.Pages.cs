@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using GalaSoft.MvvmLight.Ioc;
@@ -45,6 +46,18 @@ namespace Melnoro.Tests.ViewModels
             return agent.Physical;
         }
 
+        /// <summary> A TS module with two inputs on the МП-04, as the module page adds it. </summary>
+        private IEnumerable<InputOutput> AddTsModule()
+        {
+            var space = SimpleIoc.Default.GetInstance<IAddressSpace>();
+            var module = space.AddObject(Kp.EquipmentSetObject(), space.Dictionary.GetObjectByID(239611), "Модуль ТС 1", new PropertyValue(PropertyType.ObjectNumber, 1));
+            for (var n = 1; n <= 2; n++)
+                space.AddObject(module, space.Dictionary.GetObjectByID(239631), "Вход ТС " + n, new PropertyValue(PropertyType.ObjectNumber, n));
+            space.AddLink(space.AddObject(Kp.Object, space.Dictionary.GetObjectByID(239621), "Модуль ТС 1", new PropertyValue(PropertyType.ObjectNumber, 1)), module, Relation.Attach);
+            SimpleIoc.Default.GetInstance<Workspace>().RefreshController(Kp);
+            return ((Melnoro.Model.KP.Task.TM.Modules.ModuleTS)((ControllerMP04)Kp).TM.ModuleTSbyDevnum(0, false)).InputsTS();
+        }
+
         /// <summary>
         /// Rows 33/34: a user addressing table of the controller, with a row for an input of its TS module, is
         /// exported by the "Data broadcast" page's addressing tab to a .taddr file and imported back from it: the import
@@ -55,14 +68,7 @@ namespace Melnoro.Tests.ViewModels
         [Fact]
         public void AddressingTableIsExportedToATaddrFileAndImportedBack()
         {
-            // a TS module with two inputs on the controller, as the module page adds it
-            var space = SimpleIoc.Default.GetInstance<IAddressSpace>();
-            var module = space.AddObject(Kp.EquipmentSetObject(), space.Dictionary.GetObjectByID(239611), "Модуль ТС 1", new PropertyValue(PropertyType.ObjectNumber, 1));
-            for (var n = 1; n <= 2; n++)
-                space.AddObject(module, space.Dictionary.GetObjectByID(239631), "Вход ТС " + n, new PropertyValue(PropertyType.ObjectNumber, n));
-            space.AddLink(space.AddObject(Kp.Object, space.Dictionary.GetObjectByID(239621), "Модуль ТС 1", new PropertyValue(PropertyType.ObjectNumber, 1)), module, Relation.Attach);
-            SimpleIoc.Default.GetInstance<Workspace>().RefreshController(Kp);
-            var input = ((Melnoro.Model.KP.Task.TM.Modules.ModuleTS)((ControllerMP04)Kp).TM.ModuleTSbyDevnum(0, false)).InputsTS().First();
+            var input = AddTsModule().First();
             var table = Kp.Addressing.AddTable();
             Assert.Equal(100, table.Identifier);
             table.Name = "Диспетчерский пункт";
@@ -113,6 +119,35 @@ namespace Melnoro.Tests.ViewModels
             Assert.Equal(Kp.Addressing.DefaultTables.Select(t => t.Identifier), again.DefaultTables.Select(t => t.Identifier));
             Assert.Equal(100, Assert.Single(again.Tables).Identifier);
             Assert.Equal(tables, Kp.Object.ChildrenOfType(ObjectConsts.MelnoroAddressingTable).Count());
+        }
+
+        /// <summary>
+        /// Row 33: the controller's table list (ControllerAddressingTablesConfigViewModel, the page's content for a
+        /// controller) adds a table (the first free user identifier, a row for each measurement), duplicates it (the
+        /// next number in its name and identifier, its rows copied) and removes the selected one.
+        /// </summary>
+        [Fact]
+        public void AddressingTablesAreAddedDuplicatedAndRemoved()
+        {
+            var inputs = AddTsModule().ToArray();
+            var list = new ControllerAddressingTablesConfigViewModel(Kp);
+            Assert.True(list.AddNewTableCommand.CanExecute(null));
+            list.AddNewTableCommand.Execute(null);
+            var added = Assert.Single(list.Tables);
+            Assert.Same(added, list.SelectedTable);
+            Assert.Equal(100, added.Identifier);
+            Assert.Equal(inputs.Select(i => i.GetToi()), added.Inputs.Select(r => r.UniqueTOI));
+            added.Name = "Пункт 1";
+
+            list.DuplicateTableCommand.Execute(null);
+            Assert.Equal(new[] { 100, 101 }, list.Tables.Select(t => t.Identifier));
+            Assert.Equal("Пункт 2", list.SelectedTable.Name);
+            Assert.Equal(inputs.Select(i => i.GetToi()), list.SelectedTable.Inputs.Select(r => r.UniqueTOI));
+
+            list.RemoveSelectedTableCommand.Execute(null);
+            Assert.Same(added, Assert.Single(list.Tables));
+            Assert.Same(added, Assert.Single(Kp.Addressing.Tables));
+            Assert.Equal(4, Kp.Object.ChildrenOfType(ObjectConsts.MelnoroAddressingTable).Count());
         }
 
         /// <summary>
