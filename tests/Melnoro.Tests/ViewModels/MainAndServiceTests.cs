@@ -757,6 +757,71 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
+        /// The firmware upgrade (Service tab, UpgradeFirmwareCommand → UpgradeFirmwareViewModel → FirmwareUpdater): the
+        /// package picked for the selected KPR-01M (Linux) is sent part by part and the dialog closes itself; the
+        /// controller ends with the package's versions.
+        /// </summary>
+        [Fact]
+        public void FirmwarePackagePickedIsAppliedToTheLinuxController()
+        {
+            var dir = Path.Combine(_shipped.Folder, "kp");
+            var controller = new Controller.StandIn(new Controller.ControllerState(dir));
+            try
+            {
+                var agent = AddIecController(controller.StartIec104(0, 1, null));
+                agent.ConnectionType = Melnoro.IKPBasis.KP.KP_EthernetConnectionType.IEC101_104;
+                // device type 1: a KPR-01M v5
+                var type = new lib60870.ParamVariant();
+                type.SetValue((ushort)1);
+                controller.State.Set((int)Melnoro.Logic.KP.ServiceDeviceInfo.DeviceInfoIECAddresses[Melnoro.Logic.KP.ServiceDeviceInfo.DeviceInfo.DeviceInfoValueType.TypeDeviceControllerKPR], type);
+                agent.Physical.Modification.SetValue(Melnoro.IKPBasis.KP.KP_Modif.KPR_01M_v5);
+                agent.Physical.SetStoredCapabilities(true, Melnoro.IKPBasis.KP.KP_Capabilities.CAP_UPDATE_WITH_CHECK);
+                Func<string, string, byte[]> tarGz = (name, text) =>
+                {
+                    using (var stream = new MemoryStream())
+                    {
+                        using (var writer = SharpCompress.Writers.WriterFactory.Open(stream, SharpCompress.Common.ArchiveType.Tar, new SharpCompress.Writers.WriterOptions(SharpCompress.Common.CompressionType.GZip)))
+                            writer.Write(name, new MemoryStream(Encoding.ASCII.GetBytes(text)), DateTime.Now);
+                        return stream.ToArray();
+                    }
+                };
+                _pickedFile = Path.Combine(_shipped.Folder, "update_2.2.0.tar.gz");
+                using (var stream = File.Create(_pickedFile))
+                using (var writer = SharpCompress.Writers.WriterFactory.Open(stream, SharpCompress.Common.ArchiveType.Tar, new SharpCompress.Writers.WriterOptions(SharpCompress.Common.CompressionType.GZip)))
+                {
+                    writer.Write("update.ini", new MemoryStream(Encoding.ASCII.GetBytes("[Main]\nUpdateVersion=2.2.0\nDevice=kpr_armv5\nUpdateFileName0=base.tgz\nUpdateFileName1=apps.tgz\n")), DateTime.Now);
+                    writer.Write("base.tgz", new MemoryStream(tarGz("KPR/UPDATE/version.txt", "2.2.0\n")), DateTime.Now);
+                    writer.Write("apps.tgz", new MemoryStream(tarGz("KPR/UPDATE/version1.txt", "2.2.0\n")), DateTime.Now);
+                }
+                UpgradeFirmwareViewModel upgrade = null;
+                _windows = msg =>
+                {
+                    switch (msg.DataContext)
+                    {
+                        case UpgradeFirmwareViewModel dialog:
+                            upgrade = dialog;
+                            SpinWait.SpinUntil(() => upgrade.NeedClose || upgrade.Failed, 180000);
+                            break;
+                        case ServiceWorkProgressViewModel progress:
+                            return WaitCompleted(progress);
+                    }
+                    // the notice that the controller's software has changed
+                    return MessageBoxResult.OK;
+                };
+                Assert.True(ServiceVM.UpgradeFirmwareCommand.CanExecute(null));
+                ServiceVM.UpgradeFirmwareCommand.Execute(null);
+
+                Assert.True(upgrade.NeedClose, upgrade.Status);
+                Assert.Equal(Melnoro.Model.Services.Update.TypeUpdate.LINUX_IEC_PARTS_OPTION_CHECK, upgrade.TypeFirmwareFile);
+                Assert.Equal(new[] { "2.2.0\n", "2.2.0\n" }, new[] { "version.txt", "version1.txt" }.Select(f => File.ReadAllText(Path.Combine(dir, "KPR", f))));
+            }
+            finally
+            {
+                controller.Stop();
+            }
+        }
+
+        /// <summary>
         /// The cache archive (Service tab): every file of the configurator's folder goes into the zip picked,
         /// under the folder's name; nothing is written when the file dialog is cancelled.
         /// </summary>
