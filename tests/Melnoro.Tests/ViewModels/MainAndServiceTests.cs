@@ -645,6 +645,33 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
+        /// The default configuration (Service tab, DefaultConfigCommand): the MP-04's default settings are installed on
+        /// the controller (its task list and its type in uspd.ini), and the audit names the default configuration.
+        /// </summary>
+        [Fact]
+        public void DefaultConfigurationIsInstalledOnTheController()
+        {
+            var dir = Path.Combine(_shipped.Folder, "kp");
+            Directory.CreateDirectory(Path.Combine(dir, "TM"));
+            StartQnxController(dir, out var restore);
+            try
+            {
+                _windows = msg => WaitCompleted((ServiceWorkProgressViewModel)msg.DataContext);
+                Assert.True(ServiceVM.DefaultConfigCommand.CanExecute(null));
+                ServiceVM.DefaultConfigCommand.Execute(null);
+
+                Assert.Contains("stacan", File.ReadAllLines(Path.Combine(dir, "TM", "godbless.ini")));
+                Assert.Contains("StructPO=2", File.ReadAllLines(Path.Combine(dir, "TM", "uspd.ini")));
+                Assert.Contains("NumeroChannels=2", File.ReadAllLines(Path.Combine(dir, "TM", "link.ini")));
+                Assert.Contains("Конфигурация по умолчанию", SimpleIoc.Default.GetInstance<Melnoro.Model.Services.Audit.IAudit>().ToString());
+            }
+            finally
+            {
+                restore();
+            }
+        }
+
+        /// <summary>
         /// Changing a channel's password (Service tab, ChangePasswordChannelCommand): the dialog's command line goes to
         /// the controller, which takes the new password and level for the channel picked when the old one is right;
         /// with a wrong old password the controller refuses, nothing changes and the failure is shown.
