@@ -757,7 +757,7 @@ namespace Melnoro.Tests.ViewModels
                             var written = row.TimeCEE;
                             controller.State.MeterClocks[meter.ID_CEE] -= TimeSpan.FromHours(1);
                             cee.RequestButton_Click(null, null);
-                            times = new[] { written, row.TimeCEE, row.Season };
+                            times = new[] { written, row.TimeCEE, row.Season, cee.TextBoxText };
                             break;
                         case ServiceWorkProgressViewModel progress:
                             return WaitCompleted(progress);
@@ -773,8 +773,7 @@ namespace Melnoro.Tests.ViewModels
                 Assert.InRange(controller.State.MeterTime(meter.ID_CEE), set.AddHours(-1), set.AddMinutes(-59));
                 Assert.Equal("winter", controller.State.MeterSeasons[meter.ID_CEE]);
                 Assert.NotNull(times);
-                Assert.StartsWith("01.03 10:2", times[0]);
-                Assert.StartsWith("01.03 09:2", times[1]);
+                Assert.True(times[0].StartsWith("01.03 10:2") && times[1].StartsWith("01.03 09:2"), string.Join(" | ", times));
                 Assert.Equal("winter", times[2]);
             }
             finally
