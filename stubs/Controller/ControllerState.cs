@@ -2,7 +2,7 @@
 // parameter 1305, set by clock sync or '/TM/melnoro -set_time'), its
 // files by number (journals, configuration files, the update, the command and its answer, in its file system as the
 // program's filesrv.ini numbers them; an update part applied as
-// it comes, announced and reported by parameter 4431), the TU states (by IOA, and by object id from '/TM/melnoro -cmd_tu'), its channel users' passwords, the last authorisation, its meters' clocks (/TM/usettime), its network interfaces (MAC, address) and routes, all set
+// it comes, announced and reported by parameter 4431), the TU states (by IOA, and by object id from '/TM/melnoro -cmd_tu'), its channel users' passwords, its system passwords, the last authorisation, its meters' clocks (/TM/usettime), its network interfaces (MAC, address) and routes, all set
 // from what it is sent.
 using System;
 using System.Collections.Generic;
@@ -44,6 +44,15 @@ namespace Controller
         /// <summary>The passwords of its communication channels' users (1..8: "#K1".."#K8") with their access level, changed by
         /// '/TM/melnoro -userN -accessA -pass'OLD' -e'NEW''; a channel's password is 000000 until changed.</summary>
         public Dictionary<int, KeyValuePair<string, int>> ChannelPasswords { get; } = new Dictionary<int, KeyValuePair<string, int>>();
+
+        /// <summary>The system passwords changed by '/TM/melnoro -passwd', by login (the Telnet logon checks them).</summary>
+        public Dictionary<string, string> SystemPasswords { get; } = new Dictionary<string, string>();
+
+        /// <summary>A login's system password: the one set last, else the one it started with.</summary>
+        public string SystemPassword(string login, string initial)
+        {
+            lock (_lock) return SystemPasswords.TryGetValue(login, out var changed) ? changed : initial;
+        }
 
         public byte[] LastPassword { get; private set; }
         public int Restarts { get; private set; }
@@ -511,6 +520,13 @@ namespace Controller
                                 return "Change pass: access denied\n";
                             ChannelPasswords[user] = new KeyValuePair<string, int>(channel.Groups[4].Value.Replace("'\\''", "'"), int.Parse(channel.Groups[2].Value));
                         }
+                        return "Change pass: OK\n";
+                    }
+                    // -passwd 'LOGIN' 'NEW': the system password of a login (its Telnet logon from then on)
+                    var passwd = System.Text.RegularExpressions.Regex.Match(arg, @"^-passwd '((?:[^']|'\\'')*)' '((?:[^']|'\\'')*)'$");
+                    if (passwd.Success)
+                    {
+                        lock (_lock) SystemPasswords[passwd.Groups[1].Value.Replace("'\\''", "'")] = passwd.Groups[2].Value.Replace("'\\''", "'");
                         return "Change pass: OK\n";
                     }
                     if (arg.StartsWith("-runcmd") || arg.StartsWith("-ufa"))

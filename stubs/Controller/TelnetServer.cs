@@ -51,7 +51,7 @@ namespace Controller
                     var user = ReadLine(s);
                     Write("password: ");
                     var pw = ReadLine(s);
-                    if (user != _user || pw != _password) { Write("Login incorrect\n"); return; }
+                    if (user != _user || pw != _state.SystemPassword(user, _password)) { Write("Login incorrect\n"); return; }
                     string line;
                     if (_linux && !string.IsNullOrEmpty(_password))
                     {

@@ -848,6 +848,67 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
+        /// Changing the controller's settings password (Service tab, ChangePasswordCpCommand → ChangePasswordCpViewModel):
+        /// offered only once the new password is confirmed; the controller takes it for its system login, the
+        /// configurator keeps it as the controller's password, restarts the controller and says so.
+        /// </summary>
+        [Fact]
+        public void SettingsPasswordIsChangedOnTheControllerAndKept()
+        {
+            // The controller as the preparation finds it: its helper (the service program the configurator would send,
+            // already there in the same version), its description and its system settings.
+            var dir = Path.Combine(_shipped.Folder, "kp");
+            Directory.CreateDirectory(Path.Combine(dir, "TM"));
+            Directory.CreateDirectory(Path.Combine(dir, "etc", "config"));
+            File.WriteAllText(Path.Combine(dir, "TM", "melnoro"), "#!/bin/sh\n# Version: 4.8.2\n");
+            File.WriteAllText(Path.Combine(dir, "melnoro.ini"), "[Main]\nTHard=MP-04\nModif=2\nTotalDisk=8000\nFreeDisk=5000\nFID=14.2\n");
+            File.WriteAllText(Path.Combine(dir, "etc", "config", "sysinit"), "#!/bin/sh\n");
+            var servicePath = Melnoro.Model.Properties.Settings.Default.MelnoroServiceFilePath;
+            Melnoro.Model.Properties.Settings.Default["MelnoroServiceFilePath"] = Path.Combine(dir, "TM", "melnoro");
+            var controller = StartQnxController(dir, out var restore);
+            try
+            {
+                var agent = TheController.ControllerAgent;
+                var notices = new List<string>();
+                _windows = msg =>
+                {
+                    switch (msg.DataContext)
+                    {
+                        case ChangePasswordCpViewModel change:
+                            change.NewPassword = "N3w'pw";
+                            change.ConfirmNewPassword = "N3w'pv";
+                            Assert.False(change.ChangeSystemPasswordCommand.CanExecute(null));
+                            change.ConfirmNewPassword = "N3w'pw";
+                            Assert.True(change.ChangeSystemPasswordCommand.CanExecute(null));
+                            change.ChangeSystemPasswordCommand.Execute(null);
+                            break;
+                        case ServiceWorkProgressViewModel progress:
+                            return WaitCompleted(progress);
+                        case Valnevia.Controls.ViewModel.CommandsViewModel commands:
+                            Assert.True(SpinWait.SpinUntil(() => commands.Commands.All(c => c.Command.Result == Grid.Commands.CommandResult.Successed || c.Command.Result == Grid.Commands.CommandResult.Failed), 30000), "the command line did not complete");
+                            break;
+                        case SimpleDialogViewModel message:
+                            notices.Add(message.Message);
+                            break;
+                    }
+                    return MessageBoxResult.OK;
+                };
+                Assert.True(ServiceVM.ChangePasswordCpCommand.CanExecute(null));
+                ServiceVM.ChangePasswordCpCommand.Execute(null);
+
+                Assert.Equal("N3w'pw", controller.State.SystemPassword("root", null));
+                Assert.Equal("N3w'pw", agent.Password);
+                Assert.Equal(1, controller.State.Restarts);
+                Assert.Equal(new[] { "PasswordChanged" }, notices);
+            }
+            finally
+            {
+                restore();
+                Melnoro.Model.Properties.Settings.Default["MelnoroServiceFilePath"] = servicePath;
+            }
+        }
+
+        /// <summary>
         /// The cache archive (Service tab): every file of the configurator's folder goes into the zip picked,
         /// under the folder's name; nothing is written when the file dialog is cancelled.
         /// </summary>

@@ -49,6 +49,9 @@ namespace Melnoro.ViewModel.PageViewModels.Service
 		/// <summary> Смена пароля контроллера и канала </summary>
 		public ICommand ChangePasswordChannelCommand => _changePasswordChannelCommand ?? (_changePasswordChannelCommand = new MelnoroCommand(ChangePasswordChannel, () => CanController(FuncAccessUser.ConfPassword)));
 
+		/// <summary> Смена пароля доступа к настройкам контроллера </summary>
+		public ICommand ChangePasswordCpCommand => _changePasswordCpCommand ?? (_changePasswordCpCommand = new MelnoroCommand(ChangePasswordCp, () => CanController(FuncAccessUser.ConfPassword)));
+
 		/// <summary> Настройка времени и сезона счетчиков </summary>
 		public ICommand CEETimeSettingsCommand => _ceeTimeSettingsCommand ?? (_ceeTimeSettingsCommand = new MelnoroCommand(CEETimeSettings, () => CanController(FuncAccessUser.SetTimeRange)));
 
@@ -207,6 +210,12 @@ namespace Melnoro.ViewModel.PageViewModels.Service
 		{
 			var vm = new ChangePasswordChannelCpViewModel();
 			Dialogs.Service.ShowModal(ViewModelLocator.Instance.CurrentMainVM, vm, "Смена пароля", MessageBoxButton.OK);
+		}
+
+		private void ChangePasswordCp()
+		{
+			var vm = new ChangePasswordCpViewModel(SelectedHotReserveType(SelectedController.Agent).ToKitNumber());
+			Dialogs.Service.ShowModal(ViewModelLocator.Instance.CurrentMainVM, vm, Strings.Properties.Resources.ChangePasswordCP, MessageBoxButton.OK);
 		}
 
 		private void CEETimeSettings()

@@ -47,6 +47,7 @@ namespace Melnoro.ViewModel.PageViewModels.Service
 		private ICommand _showTerminalCommand;
 		private ICommand _setTimeCommand;
 		private ICommand _changePasswordChannelCommand;
+		private ICommand _changePasswordCpCommand;
 		private ICommand _ceeTimeSettingsCommand;
 		private ICommand _factoryConfigCommand;
 		private ICommand _defaultConfigCommand;

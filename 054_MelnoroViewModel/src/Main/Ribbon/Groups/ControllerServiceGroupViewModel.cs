@@ -48,6 +48,9 @@ namespace Melnoro.ViewModel.Main.Ribbon.Groups
 					ButtonViewModel.CreateWithHelp(
 						Melnoro.Strings.Properties.Resources.ChangePasswordChannel, ChangePasswordChannelCommand,
 						Help_ChangePasswordChannelCommand, "/Melnoro.View;component/Images/Small/Refresh.png", size: ButtonSize.Medium),
+					ButtonViewModel.CreateWithHelp(
+						Melnoro.Strings.Properties.Resources.ChangePasswordCP, ChangePasswordCpCommand,
+						Help_ChangePasswordCpCommand, "/Melnoro.View;component/Images/Small/Refresh.png", size: ButtonSize.Medium),
 					ButtonViewModel.Create(global::Common.Strings.Properties.Resources.CEETimeSettings, SetCEETimeCommand,
 						"/Melnoro.View;component/Images/Small/clock_x16.png"),
 				};
@@ -99,6 +102,14 @@ namespace Melnoro.ViewModel.Main.Ribbon.Groups
         }
 
 		/// <summary>
+		/// Команда "Изменение пароля доступа к настройкам"
+		/// </summary>
+		public ICommand ChangePasswordCpCommand
+		{
+			get { return Service.GetInstance<ServiceViewModel>().ChangePasswordCpCommand; }
+		}
+
+		/// <summary>
 		/// Установка времени для коммутатора ML
 		/// </summary>
 		public ICommand SetCEETimeCommand
@@ -136,7 +147,7 @@ namespace Melnoro.ViewModel.Main.Ribbon.Groups
 		/// </summary>
 		public ICommand Help_FactoryConfigCommand
 		{
-			// Like Help_ChangePasswordCpCommand below, it is not attached to any button here.
+			// It is not attached to any button here.
 			get { return Service.GetInstance<ServiceViewModel>().Help_FactoryConfigCommand; }
 		}
 
@@ -173,7 +184,7 @@ namespace Melnoro.ViewModel.Main.Ribbon.Groups
 		private void Init()
 		{
 			var nonLinuxItems = new List<ButtonViewModel>();
-            // A null controller keeps all six buttons.
+            // A null controller keeps all seven buttons.
             if (SelectedController != null && SelectedController.OnLinux())
 			{
 				foreach (var itemViewModel in _allItems)
@@ -193,12 +204,13 @@ namespace Melnoro.ViewModel.Main.Ribbon.Groups
 		
 		private bool NotInLinuxCommand(ICommand command)
 		{
-			// Five of the six commands are hidden on Linux, leaving only restart. Any new command
+			// Six of the seven commands are hidden on Linux, leaving only restart. Any new command
 			// added to _allItems shows on Linux unless it is listed here.
 			return !command.Equals(UpdateSystemSettingsCommand)
 			    && !command.Equals(SetCEETimeCommand)
 			    && !command.Equals(SetTimeCommand)
 			    && !command.Equals(ChangePasswordChannelCommand)
+			    && !command.Equals(ChangePasswordCpCommand)
 			    && !command.Equals(ShowTerminalCommand);
 		}
 	}
