@@ -2544,7 +2544,10 @@ INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
   (32302, 3000033),
   (33, 200020),
   (32129, 200020),
-  (20045, 200487);
+  (20045, 200487),
+  -- controllers whose name the configuration archive carries (TreeConverter writes it as idTemplateObjectName)
+  (32222, 200020),
+  (32222, 200487);
 
 INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (1, 3079, 11),

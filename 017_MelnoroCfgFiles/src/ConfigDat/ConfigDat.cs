@@ -131,7 +131,8 @@ namespace Melnoro.CfgFiles.ConfigDat
 
 		private static void SetupObject(IObjectBase node, SmallObject controller)
 		{
-			var name = controller.Get(PropertyType.Name, string.Empty);
+			// The export (TreeConverter) writes an object's name as idTemplateObjectName.
+			var name = controller.Get(PropertyType.idTemplateObjectName, controller.Get(PropertyType.Name, string.Empty));
 			if (!string.IsNullOrWhiteSpace(name))
 				node.Name = name;
 		}

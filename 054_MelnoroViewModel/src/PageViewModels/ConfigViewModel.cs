@@ -2247,7 +2247,8 @@ namespace Melnoro.ViewModel.PageViewModels
 					var smallObject = TreeConverter.LoadFromArchiveFile(fileName, out archiveData, false);
 					// DeleteController is passed in so the import can remove the controller,
 					// including its cache and settings folder.
-					new CfgFiles.ConfigDat.ConfigDat().ToModel(_selectedController, DeleteController, smallObject);
+					if (!new CfgFiles.ConfigDat.ConfigDat().ToModel(_selectedController, DeleteController, smallObject))
+						throw new InvalidDataException(fileName);
 					// Channels are reset so the main view rebuilds them from the imported model.
 					ViewModelLocator.Instance.Main.Channels = null;
 					ViewModelLocator.Instance.Main.RefreshController(agent);

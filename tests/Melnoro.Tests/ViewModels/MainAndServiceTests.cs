@@ -909,6 +909,50 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
+        /// The configuration archive (controller window, ConfigViewModel.ExportCommand; the import's own steps): the
+        /// archive exported from the controller, imported back after the controller was renamed, makes the controller
+        /// anew with its name. (ImportCommand itself removes the old controller, which the controller trees' view
+        /// models follow through DispatcherHelper.UIDispatcher.Invoke(Action), WPF's, which Mono lacks: so the import
+        /// runs here as ImportFromMelnoroConfigArchive runs it, TreeConverter's read and ConfigDat.ToModel with the
+        /// view model's DeleteController, on a controller no tree shows.)
+        /// </summary>
+        [Fact]
+        public void ExportedConfigArchiveImportsBackWithItsName()
+        {
+            // A KPR-01M (its IEC-104 centre makes the configuration exportable), the controller window's.
+            var space = SimpleIoc.Default.GetInstance<IAddressSpace>();
+            var channel = space.AddObject(Workspace.Object, 239850);
+            SimpleIoc.Default.GetInstance<IRightLogic>().AddObject(channel, space.Dictionary.GetObjectByID((int)ObjectConsts.MelnoroControllerKPR01M), 1);
+            Workspace.Refresh(false);
+            var kp = Workspace.Controllers().Single(c => c.Agent.Object.Parent() == channel);
+            kp.Name = "КПР Восточная";
+            var config = SimpleIoc.Default.GetInstance<Melnoro.ViewModel.PageViewModels.ConfigViewModel>();
+            config.SelectedController = kp;
+            var archive = Path.Combine(_shipped.Folder, "east");
+            AppDomain.CurrentDomain.SetData("Microsoft.Win32.FileDialog", (Func<object, bool>)(dialog =>
+            {
+                // the archive's filter, the first one offered
+                ((Microsoft.Win32.FileDialog)dialog).FilterIndex = 1;
+                ((Microsoft.Win32.FileDialog)dialog).FileName = archive;
+                return true;
+            }));
+            Assert.True(config.ExportCommand.CanExecute(null));
+            config.ExportCommand.Execute(null);
+
+            kp.Name = "КПР Западная";
+            var imported = Melnoro.ImportExport.TreeConverter.LoadFromArchiveFile(archive + ".pcca", out var data, false);
+            Assert.True(new Melnoro.CfgFiles.ConfigDat.ConfigDat().ToModel(kp, config.DeleteController, imported));
+            var made = Workspace.Controllers().Single(c => c.Agent.Object.Parent() == channel);
+            Assert.NotSame(kp, made);
+            Assert.Equal("КПР Восточная", made.Name);
+            Assert.Equal("КПР Восточная", made.Agent.Name);
+
+            // An archive without a controller's tree changes nothing and says so.
+            Assert.False(new Melnoro.CfgFiles.ConfigDat.ConfigDat().ToModel(made, config.DeleteController, null));
+            Assert.Same(made, Workspace.Controllers().Single(c => c.Agent.Object.Parent() == channel));
+        }
+
+        /// <summary>
         /// The cache archive (Service tab): every file of the configurator's folder goes into the zip picked,
         /// under the folder's name; nothing is written when the file dialog is cancelled.
         /// </summary>
