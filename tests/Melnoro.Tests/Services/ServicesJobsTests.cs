@@ -225,7 +225,7 @@ namespace Melnoro.Tests.Services
         }
 
         /// <summary> A sampled oscillogram as a KPR records it: the 116-byte header, then per sample a record of floats. </summary>
-        private static byte[] SampledOscillogram(string bay, DateTime start, uint rate, float[][] samples)
+        internal static byte[] SampledOscillogram(string bay, DateTime start, uint rate, float[][] samples)
         {
             var data = new List<byte>();
             var name = new byte[52];

@@ -12,6 +12,7 @@ using GalaSoft.MvvmLight.Messaging;
 using Grid;
 using Grid.Commands;
 using Melnoro.CfgFiles.Common.Wrappers.MelnoroProject;
+using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP;
 using Melnoro.Model.Models;
 using Melnoro.Model.Services.AccessLevel;
@@ -25,7 +26,10 @@ using Melnoro.ViewModel.Main.Ribbon;
 using Melnoro.ViewModel.Main.Ribbon.Tabs;
 using Melnoro.ViewModel.PageViewModels.CurrentData;
 using Melnoro.ViewModel.PageViewModels.CurrentMeterings;
+using Melnoro.ViewModel.PageViewModels.EventLogs;
+using Melnoro.ViewModel.PageViewModels.Oscillograms;
 using Xunit;
+using InfoType = Melnoro.Logic.KP.ServiceDeviceInfo.DeviceInfo.DeviceInfoValueType;
 using ViewModelSettings = Melnoro.ViewModel.Properties.Settings;
 
 namespace Melnoro.Tests.ViewModels
@@ -206,6 +210,119 @@ namespace Melnoro.Tests.ViewModels
                 meterings.StopCollectingCommand.Execute(null);
             }
             Assert.Equal(global::Common.Strings.Properties.Resources.DataCollectionIsStoped, origin.State);
+        }
+
+        /// <summary>
+        /// Event logs (survey A rows 60/61): the event logs tab shows its page; with only the self-diagnostics journal
+        /// ticked in the filter, reading fetches that journal (current and archived) from the QNX controller and the
+        /// page shows its records, the current file's above the archive's; the time-sync journal that the
+        /// controller also keeps is neither fetched nor shown.
+        /// </summary>
+        [Fact]
+        public void FilteredEventLogsOfAQnxControllerAreReadAndShown()
+        {
+            var journals = Path.Combine(_dir, "TM", "JRN");
+            Directory.CreateDirectory(journals);
+            File.WriteAllText(Path.Combine(journals, "diag.csv"), "Time;Code;Object;Vel1;Vel2\n01/03/2026 10:00:00;18;tmsrv;0;0\n01/03/2026 10:05:00;1;accsrv;0;0\n");
+            File.WriteAllText(Path.Combine(journals, "diag.csv.bak"), "Time;Code;Object;Vel1;Vel2\n28/02/2026 09:00:00;17;tmsrv;0;0\n");
+            File.WriteAllText(Path.Combine(journals, "time.csv"), "Time;Code\n01/03/2026 10:00:00;1\n");
+
+            var ribbon = OpenControllerWindow(Qnx);
+            ribbon.SelectedTab = ribbon.Tabs.OfType<EventLogsTabViewModel>().Single();
+            var logs = SimpleIoc.Default.GetInstance<EventLogsViewModel>();
+            Assert.True(logs.IsSelected);
+            Assert.True(logs.FilterJournalsOnQNXIsVisible);
+            logs.AllQNXLogsActive = false;
+            logs.KPSelfDiagLogQNXActive = true;
+
+            logs.RecieveCommand.Execute(null);
+
+            var records = logs.SelfDiagLog.Records.ToArray();
+            Assert.True(logs.SelfDiagLogIsVisible, string.Join("\n", _dialogs));
+            Assert.Equal(new[] { 1, 18, 17 }, records.Select(r => r.EventCode));
+            Assert.Equal(new DateTime(2026, 3, 1, 10, 5, 0), records[0].Timestamp);
+            Assert.Contains("accsrv", records[0].EventType);
+            // the current file's records are numbered above the archive's
+            Assert.True(records[1].Index > records[2].Index);
+            Assert.Empty(logs.SyncKPLog.Records);
+            Assert.False(logs.SyncKPLogIsVisible);
+            Assert.Null(Melnoro.Model.Services.FileCache.ReadFile(Qnx.ControllerAgent.Physical, "/TM/JRN/time.csv"));
+        }
+
+        /// <summary> A КПР-01М (Linux) on a new IEC channel, at the stand-in's IEC 60870-5-104 port, shown in the list. </summary>
+        private ControllerMainViewModel AddIecController(int port)
+        {
+            var space = SimpleIoc.Default.GetInstance<IAddressSpace>();
+            var workspace = SimpleIoc.Default.GetInstance<Workspace>();
+            var channel = space.AddObject(workspace.Object, 239850);
+            SimpleIoc.Default.GetInstance<IRightLogic>().AddObject(channel, space.Dictionary.GetObjectByID((int)ObjectConsts.MelnoroControllerKPR01M), 1);
+            workspace.Refresh(false);
+            var agent = (Melnoro.Model.KP.Objects.AgentControllerIEC)workspace.Controllers().Single(c => c.Agent.Object.Parent() == channel).Agent;
+            agent.HostParam.SetValue("127.0.0.1");
+            agent.ConnectionType = KP_EthernetConnectionType.IEC101_104;
+            agent.TCPIPPortParam.SetValue((ushort)port);
+            _locator.Main.ReloadChannels();
+            return _locator.Main.Channels.SelectMany(c => c.Controllers).Single(c => c.ControllerAgent == agent);
+        }
+
+        /// <summary>
+        /// Oscillograms (survey A row 64): the oscillograms tab's function shows its page (the tab itself is offered
+        /// only where the registry's OscillogramInComtradeEnabled switch is on); for a КПР-01М with the oscillography
+        /// option (K in the modification code identification gives it) the page lists the recordings the controller keeps (its list file,
+        /// number 100), and the one picked is read and saved as COMTRADE (.cfg and .dat) beside its raw file.
+        /// </summary>
+        [Fact]
+        public void OscillogramListedByThePageIsReadToComtrade()
+        {
+            var folder = Path.Combine(_shipped.Folder, "osc");
+            // the options' oscillograms folder (this run's project)
+            SimpleIoc.Default.GetInstance<ConfigurationProject>().AppConfig_OscillogramPath = folder;
+            var kpr = AddIecController(_controller.StartIec104(0, 1, "000000"));
+            // what the controller tells identification: a КПР-01М v5, its factory number (a 3R2E modification) and the
+            // oscillography option (subtype K)
+            foreach (var p in new Dictionary<InfoType, object> { { InfoType.TypeDeviceControllerKPR, (ushort)1 },
+                { InfoType.FactoryNumHiKPR, 45413u }, { InfoType.FactoryNumLoKPR, 700000001u }, { InfoType.SubTypeDeviceKPR, (ushort)'K' } })
+            {
+                var v = new lib60870.ParamVariant();
+                v.SetValue((dynamic)p.Value);
+                _controller.State.Set((int)Melnoro.Logic.KP.ServiceDeviceInfo.DeviceInfoIECAddresses[p.Key], v);
+            }
+            // the list (version 1): the sampled recording 5, taken an hour ago
+            var start = DateTime.Now.AddHours(-1);
+            start = start.AddTicks(-(start.Ticks % TimeSpan.TicksPerSecond));
+            var list = new List<byte>(BitConverter.GetBytes(1u));
+            list.AddRange(BitConverter.GetBytes((ushort)5));
+            list.AddRange(new byte[] { 0, 0 });                             // SMP, reserve
+            list.AddRange(BitConverter.GetBytes((uint)(start - new DateTime(1970, 1, 1)).TotalSeconds));
+            list.AddRange(BitConverter.GetBytes(1024u));                    // size
+            list.AddRange(new byte[4]);                                     // ms, CRC
+            _controller.State.PutFile(100, list.ToArray());
+            Directory.CreateDirectory(Path.Combine(_dir, "osc"));
+            File.WriteAllBytes(Path.Combine(_dir, "osc", "smp_5.bin"),
+                Services.ServicesJobsTests.SampledOscillogram("Bay 1", start, 1000, new[] { new[] { 1f, 10f }, new[] { 2f, 20f } }));
+
+            OpenControllerWindow(kpr);
+            _locator.State.Function = new OscillogramsTabViewModel().Function;
+            var page = SimpleIoc.Default.GetInstance<OscillogramsViewModel>();
+            Assert.True(page.IsSelected);
+            Assert.Same(kpr.ControllerAgent.Physical, page.SelectedController);
+
+            page.RecieveOscListCommand.Execute(null);
+            Assert.True(page.OscillogramRecords.Count == 1, string.Join("\n", _dialogs));
+            var osc = page.OscillogramRecords.Single();
+            Assert.Equal(1005u, osc.OscID);
+            Assert.Equal(start, osc.Time);
+            osc.IsSelected = true;
+            // the controller was identified first (its capabilities were unknown): its modification code is the
+            // factory number's, with the option
+            Assert.EndsWith("-3R2E-8ТС24-2ТУ-ИП230-K", kpr.ControllerAgent.Physical.Type);
+            Assert.True(page.RecieveSelectedOsсCommand.CanExecute(null));
+            page.RecieveSelectedOsсCommand.Execute(null);
+
+            Assert.True(File.Exists(osc.CfgComtradeFilePath), string.Join("\n", _dialogs));
+            Assert.StartsWith(folder, osc.CfgComtradeFilePath);
+            Assert.StartsWith("Bay 1,", File.ReadAllLines(osc.CfgComtradeFilePath)[0]);
+            Assert.NotEmpty(File.ReadAllBytes(osc.DatComtradeFilePath));
         }
     }
 }
