@@ -2670,7 +2670,9 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (9756, 3361, 8),
   (9757, 2347, 8),
   -- the controller's modification code (Controller.Type): identification stores it, the capabilities are parsed from it
-  (9900, 2170, 8);
+  (9900, 2170, 8),
+  -- the controller's time of day, the parameter the addressing's accounting and diagnostics records name (IoaStorage)
+  (9901, 3733, 13);
 
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (1, 200000, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, 2641, NULL),
@@ -2920,7 +2922,9 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (9761, 200509, 9756, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (9762, 200509, 9757, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the KPR-01M's modification code
-  (9900, 200487, 9900, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (9900, 200487, 9900, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the KPR-01M's time of day
+  (9901, 200487, 9901, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
 -- Relations: OwnerID holds ParentID. RelType: 0 Contains, 1 Joint (created with the owner, MinNum of them), 3 Attach (agent to its device).
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES

@@ -11,6 +11,7 @@ using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
 using Grid;
 using Grid.Commands;
+using Melnoro.CfgFiles.Common.Addressing;
 using Melnoro.CfgFiles.Common.Wrappers.MelnoroProject;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP;
@@ -28,6 +29,7 @@ using Melnoro.ViewModel.PageViewModels.CurrentData;
 using Melnoro.ViewModel.PageViewModels.CurrentMeterings;
 using Melnoro.ViewModel.PageViewModels.EventLogs;
 using Melnoro.ViewModel.PageViewModels.Oscillograms;
+using Newtonsoft.Json;
 using Xunit;
 using InfoType = Melnoro.Logic.KP.ServiceDeviceInfo.DeviceInfo.DeviceInfoValueType;
 using ViewModelSettings = Melnoro.ViewModel.Properties.Settings;
@@ -55,6 +57,9 @@ namespace Melnoro.Tests.ViewModels
 
         /// <summary> Every dialog the jobs showed: its view model and, for a progress dialog, its error. </summary>
         private readonly List<string> _dialogs = new List<string>();
+
+        /// <summary> The view models of the other dialogs shown, in turn. </summary>
+        private readonly List<object> _shown = new List<object>();
 
         public PagesTests()
         {
@@ -132,7 +137,11 @@ namespace Melnoro.Tests.ViewModels
                 msg.ProcessCallback(MessageBoxResult.OK);
                 return;
             }
-            lock (_dialogs) _dialogs.Add((msg.DataContext?.GetType().Name ?? "message") + ": " + msg.Caption + " " + (msg.DataContext as SimpleDialogViewModel)?.Message);
+            lock (_dialogs)
+            {
+                _shown.Add(msg.DataContext);
+                _dialogs.Add((msg.DataContext?.GetType().Name ?? "message") + ": " + msg.Caption + " " + (msg.DataContext as SimpleDialogViewModel)?.Message);
+            }
             msg.ProcessCallback(MessageBoxResult.OK);
         }
 
@@ -323,6 +332,56 @@ namespace Melnoro.Tests.ViewModels
             Assert.StartsWith(folder, osc.CfgComtradeFilePath);
             Assert.StartsWith("Bay 1,", File.ReadAllLines(osc.CfgComtradeFilePath)[0]);
             Assert.NotEmpty(File.ReadAllBytes(osc.DatComtradeFilePath));
+        }
+
+        /// <summary>
+        /// Addressing comparison (survey A row 54, Service tab): the addressing file picked (as AddressingComparisonService
+        /// saves a controller's) is compared with the addressing of the selected КПР-01М made from its configuration
+        /// (its default IEC 104 centre, whose map runs through IoaStorage.AccountWriteIni); comparing the blocks shows the
+        /// file's address as one the controller lacks.
+        /// </summary>
+        [Fact]
+        public void AddressingOfTheControllerIsComparedWithAFile()
+        {
+            var kpr = AddIecController(2404);
+            OpenControllerWindow(kpr);
+            var saved = new AddressingComparisonData { Name = "КПР-01М (другой)", DateTime = new DateTime(2026, 3, 1) };
+            var block = new AddressingBlockData { IdBlock = 1, Center = 0, Name = "Центр", Protocol = "104" };
+            block.AddressingDatas.Add(new MeasurementAddressingData { Name = "нет в контроллере", Address = 60001 });
+            saved.AddBlockData(block);
+            var file = Path.Combine(_shipped.Folder, "addressing.json");
+            File.WriteAllText(file, JsonConvert.SerializeObject(saved));
+            // the operator picks the file
+            AppDomain.CurrentDomain.SetData("Microsoft.Win32.FileDialog", (Func<object, bool>)(dialog =>
+            {
+                ((Microsoft.Win32.FileDialog)dialog).FileName = file;
+                return true;
+            }));
+            try
+            {
+                var service = SimpleIoc.Default.GetInstance<Melnoro.ViewModel.PageViewModels.Service.ServiceViewModel>();
+                Assert.True(service.AddressingComparisonCommand.CanExecute(null));
+                service.AddressingComparisonCommand.Execute(null);
+            }
+            finally
+            {
+                AppDomain.CurrentDomain.SetData("Microsoft.Win32.FileDialog", null);
+            }
+            var comparison = _shown.OfType<Melnoro.ViewModel.DialogViewModels.Addressing.AddressingComparisonViewModel>().SingleOrDefault();
+            Assert.True(comparison != null, string.Join("\n", _dialogs));
+            Assert.Equal(file, comparison.ToCompareFilePath);
+            Assert.NotNull(comparison.SelectedKPBlock);
+            Assert.True(comparison.CompareBlockOfAddressingUnits.CanExecute(null));
+
+            comparison.CompareBlockOfAddressingUnits.Execute(null);
+
+            Assert.True(comparison.SelectedKPBlockCompared, string.Join("\n", _dialogs));
+            Assert.Contains("Центр", comparison.ComparedToCompareBlockName);
+            // the file's address is one the controller's block lacks: a difference, and a gap on the controller's side
+            var unit = Assert.Single(comparison.ToComparisonAddressingUnits);
+            Assert.Equal(60001u, unit.Address);
+            Assert.True(unit.IsUniq());
+            Assert.Equal(1, comparison.KPCountMissingAddresses);
         }
     }
 }
