@@ -2544,7 +2544,10 @@ INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
   (32302, 3000033),
   (33, 200020),
   (32129, 200020),
-  (20045, 200487);
+  (20045, 200487),
+  -- controllers whose name the configuration archive carries (TreeConverter writes it as idTemplateObjectName)
+  (32222, 200020),
+  (32222, 200487);
 
 INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (1, 3079, 11),
@@ -2668,7 +2671,13 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (9754, 3359, 206),
   (9755, 2308, 19),
   (9756, 3361, 8),
-  (9757, 2347, 8);
+  (9757, 2347, 8),
+  -- the controller's modification code (Controller.Type): identification stores it, the capabilities are parsed from it
+  (9900, 2170, 8),
+  -- the controller's time of day, the parameter the addressing's accounting and diagnostics records name (IoaStorage)
+  (9901, 3733, 13),
+  -- the controller agent's login password (AgentController.Password; changed by the settings password dialog)
+  (9950, 3364, 8);
 
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (1, 200000, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, 2641, NULL),
@@ -2916,7 +2925,13 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (9759, 200509, 9754, '0', NULL, NULL, 9750, 3, NULL, NULL, NULL, NULL, NULL),
   (9760, 200509, 9755, '7', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (9761, 200509, 9756, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (9762, 200509, 9757, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (9762, 200509, 9757, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the KPR-01M's modification code
+  (9900, 200487, 9900, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the KPR-01M's time of day
+  (9901, 200487, 9901, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the MP-04 agent's login password (the code's default, AgentController.Password: 1)
+  (9950, 200023, 9950, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
 -- Relations: OwnerID holds ParentID. RelType: 0 Contains, 1 Joint (created with the owner, MinNum of them), 3 Attach (agent to its device).
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
