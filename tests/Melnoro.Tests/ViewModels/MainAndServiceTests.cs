@@ -645,6 +645,33 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
+        /// The default configuration (Service tab, DefaultConfigCommand): the MP-04's default settings are installed on
+        /// the controller (its task list and its type in uspd.ini), and the audit names the default configuration.
+        /// </summary>
+        [Fact]
+        public void DefaultConfigurationIsInstalledOnTheController()
+        {
+            var dir = Path.Combine(_shipped.Folder, "kp");
+            Directory.CreateDirectory(Path.Combine(dir, "TM"));
+            StartQnxController(dir, out var restore);
+            try
+            {
+                _windows = msg => WaitCompleted((ServiceWorkProgressViewModel)msg.DataContext);
+                Assert.True(ServiceVM.DefaultConfigCommand.CanExecute(null));
+                ServiceVM.DefaultConfigCommand.Execute(null);
+
+                Assert.Contains("stacan", File.ReadAllLines(Path.Combine(dir, "TM", "godbless.ini")));
+                Assert.Contains("StructPO=2", File.ReadAllLines(Path.Combine(dir, "TM", "uspd.ini")));
+                Assert.Contains("NumeroChannels=2", File.ReadAllLines(Path.Combine(dir, "TM", "link.ini")));
+                Assert.Contains("Конфигурация по умолчанию", SimpleIoc.Default.GetInstance<Melnoro.Model.Services.Audit.IAudit>().ToString());
+            }
+            finally
+            {
+                restore();
+            }
+        }
+
+        /// <summary>
         /// Changing a channel's password (Service tab, ChangePasswordChannelCommand): the dialog's command line goes to
         /// the controller, which takes the new password and level for the channel picked when the old one is right;
         /// with a wrong old password the controller refuses, nothing changes and the failure is shown.
@@ -730,7 +757,7 @@ namespace Melnoro.Tests.ViewModels
                             var written = row.TimeCEE;
                             controller.State.MeterClocks[meter.ID_CEE] -= TimeSpan.FromHours(1);
                             cee.RequestButton_Click(null, null);
-                            times = new[] { written, row.TimeCEE, row.Season };
+                            times = new[] { written, row.TimeCEE, row.Season, cee.TextBoxText };
                             break;
                         case ServiceWorkProgressViewModel progress:
                             return WaitCompleted(progress);
@@ -746,14 +773,183 @@ namespace Melnoro.Tests.ViewModels
                 Assert.InRange(controller.State.MeterTime(meter.ID_CEE), set.AddHours(-1), set.AddMinutes(-59));
                 Assert.Equal("winter", controller.State.MeterSeasons[meter.ID_CEE]);
                 Assert.NotNull(times);
-                Assert.StartsWith("01.03 10:2", times[0]);
-                Assert.StartsWith("01.03 09:2", times[1]);
+                Assert.True(times[0].StartsWith("01.03 10:2") && times[1].StartsWith("01.03 09:2"), string.Join(" | ", times));
                 Assert.Equal("winter", times[2]);
             }
             finally
             {
                 restore();
             }
+        }
+
+        /// <summary>
+        /// The firmware upgrade (Service tab, UpgradeFirmwareCommand → UpgradeFirmwareViewModel → FirmwareUpdater): the
+        /// package picked for the selected KPR-01M (Linux) is sent part by part and the dialog closes itself; the
+        /// controller ends with the package's versions.
+        /// </summary>
+        [Fact]
+        public void FirmwarePackagePickedIsAppliedToTheLinuxController()
+        {
+            var dir = Path.Combine(_shipped.Folder, "kp");
+            var controller = new Controller.StandIn(new Controller.ControllerState(dir));
+            try
+            {
+                var agent = AddIecController(controller.StartIec104(0, 1, null));
+                agent.ConnectionType = Melnoro.IKPBasis.KP.KP_EthernetConnectionType.IEC101_104;
+                // device type 1: a KPR-01M v5
+                var type = new lib60870.ParamVariant();
+                type.SetValue((ushort)1);
+                controller.State.Set((int)Melnoro.Logic.KP.ServiceDeviceInfo.DeviceInfoIECAddresses[Melnoro.Logic.KP.ServiceDeviceInfo.DeviceInfo.DeviceInfoValueType.TypeDeviceControllerKPR], type);
+                agent.Physical.Modification.SetValue(Melnoro.IKPBasis.KP.KP_Modif.KPR_01M_v5);
+                agent.Physical.SetStoredCapabilities(true, Melnoro.IKPBasis.KP.KP_Capabilities.CAP_UPDATE_WITH_CHECK);
+                Func<string, string, byte[]> tarGz = (name, text) =>
+                {
+                    using (var stream = new MemoryStream())
+                    {
+                        using (var writer = SharpCompress.Writers.WriterFactory.Open(stream, SharpCompress.Common.ArchiveType.Tar, new SharpCompress.Writers.WriterOptions(SharpCompress.Common.CompressionType.GZip)))
+                            writer.Write(name, new MemoryStream(Encoding.ASCII.GetBytes(text)), DateTime.Now);
+                        return stream.ToArray();
+                    }
+                };
+                _pickedFile = Path.Combine(_shipped.Folder, "update_2.2.0.tar.gz");
+                using (var stream = File.Create(_pickedFile))
+                using (var writer = SharpCompress.Writers.WriterFactory.Open(stream, SharpCompress.Common.ArchiveType.Tar, new SharpCompress.Writers.WriterOptions(SharpCompress.Common.CompressionType.GZip)))
+                {
+                    writer.Write("update.ini", new MemoryStream(Encoding.ASCII.GetBytes("[Main]\nUpdateVersion=2.2.0\nDevice=kpr_armv5\nUpdateFileName0=base.tgz\nUpdateFileName1=apps.tgz\n")), DateTime.Now);
+                    writer.Write("base.tgz", new MemoryStream(tarGz("KPR/UPDATE/version.txt", "2.2.0\n")), DateTime.Now);
+                    writer.Write("apps.tgz", new MemoryStream(tarGz("KPR/UPDATE/version1.txt", "2.2.0\n")), DateTime.Now);
+                }
+                UpgradeFirmwareViewModel upgrade = null;
+                _windows = msg =>
+                {
+                    switch (msg.DataContext)
+                    {
+                        case UpgradeFirmwareViewModel dialog:
+                            upgrade = dialog;
+                            SpinWait.SpinUntil(() => upgrade.NeedClose || upgrade.Failed, 180000);
+                            break;
+                        case ServiceWorkProgressViewModel progress:
+                            return WaitCompleted(progress);
+                    }
+                    // the notice that the controller's software has changed
+                    return MessageBoxResult.OK;
+                };
+                Assert.True(ServiceVM.UpgradeFirmwareCommand.CanExecute(null));
+                ServiceVM.UpgradeFirmwareCommand.Execute(null);
+
+                Assert.True(upgrade.NeedClose, upgrade.Status);
+                Assert.Equal(Melnoro.Model.Services.Update.TypeUpdate.LINUX_IEC_PARTS_OPTION_CHECK, upgrade.TypeFirmwareFile);
+                Assert.Equal(new[] { "2.2.0\n", "2.2.0\n" }, new[] { "version.txt", "version1.txt" }.Select(f => File.ReadAllText(Path.Combine(dir, "KPR", f))));
+            }
+            finally
+            {
+                controller.Stop();
+            }
+        }
+
+        /// <summary>
+        /// Changing the controller's settings password (Service tab, ChangePasswordCpCommand → ChangePasswordCpViewModel):
+        /// offered only once the new password is confirmed; the controller takes it for its system login, the
+        /// configurator keeps it as the controller's password, restarts the controller and says so.
+        /// </summary>
+        [Fact]
+        public void SettingsPasswordIsChangedOnTheControllerAndKept()
+        {
+            // The controller as the preparation finds it: its helper (the service program the configurator would send,
+            // already there in the same version), its description and its system settings.
+            var dir = Path.Combine(_shipped.Folder, "kp");
+            Directory.CreateDirectory(Path.Combine(dir, "TM"));
+            Directory.CreateDirectory(Path.Combine(dir, "etc", "config"));
+            File.WriteAllText(Path.Combine(dir, "TM", "melnoro"), "#!/bin/sh\n# Version: 4.8.2\n");
+            File.WriteAllText(Path.Combine(dir, "melnoro.ini"), "[Main]\nTHard=MP-04\nModif=2\nTotalDisk=8000\nFreeDisk=5000\nFID=14.2\n");
+            File.WriteAllText(Path.Combine(dir, "etc", "config", "sysinit"), "#!/bin/sh\n");
+            var servicePath = Melnoro.Model.Properties.Settings.Default.MelnoroServiceFilePath;
+            Melnoro.Model.Properties.Settings.Default["MelnoroServiceFilePath"] = Path.Combine(dir, "TM", "melnoro");
+            var controller = StartQnxController(dir, out var restore);
+            try
+            {
+                var agent = TheController.ControllerAgent;
+                var notices = new List<string>();
+                _windows = msg =>
+                {
+                    switch (msg.DataContext)
+                    {
+                        case ChangePasswordCpViewModel change:
+                            change.NewPassword = "N3w'pw";
+                            change.ConfirmNewPassword = "N3w'pv";
+                            Assert.False(change.ChangeSystemPasswordCommand.CanExecute(null));
+                            change.ConfirmNewPassword = "N3w'pw";
+                            Assert.True(change.ChangeSystemPasswordCommand.CanExecute(null));
+                            change.ChangeSystemPasswordCommand.Execute(null);
+                            break;
+                        case ServiceWorkProgressViewModel progress:
+                            return WaitCompleted(progress);
+                        case Valnevia.Controls.ViewModel.CommandsViewModel commands:
+                            Assert.True(SpinWait.SpinUntil(() => commands.Commands.All(c => c.Command.Result == Grid.Commands.CommandResult.Successed || c.Command.Result == Grid.Commands.CommandResult.Failed), 30000), "the command line did not complete");
+                            break;
+                        case SimpleDialogViewModel message:
+                            notices.Add(message.Message);
+                            break;
+                    }
+                    return MessageBoxResult.OK;
+                };
+                Assert.True(ServiceVM.ChangePasswordCpCommand.CanExecute(null));
+                ServiceVM.ChangePasswordCpCommand.Execute(null);
+
+                Assert.Equal("N3w'pw", controller.State.SystemPassword("root", null));
+                Assert.Equal("N3w'pw", agent.Password);
+                Assert.Equal(1, controller.State.Restarts);
+                Assert.Equal(new[] { "PasswordChanged" }, notices);
+            }
+            finally
+            {
+                restore();
+                Melnoro.Model.Properties.Settings.Default["MelnoroServiceFilePath"] = servicePath;
+            }
+        }
+
+        /// <summary>
+        /// The configuration archive (controller window, ConfigViewModel.ExportCommand; the import's own steps): the
+        /// archive exported from the controller, imported back after the controller was renamed, makes the controller
+        /// anew with its name. (ImportCommand itself removes the old controller, which the controller trees' view
+        /// models follow through DispatcherHelper.UIDispatcher.Invoke(Action), WPF's, which Mono lacks: so the import
+        /// runs here as ImportFromMelnoroConfigArchive runs it, TreeConverter's read and ConfigDat.ToModel with the
+        /// view model's DeleteController, on a controller no tree shows.)
+        /// </summary>
+        [Fact]
+        public void ExportedConfigArchiveImportsBackWithItsName()
+        {
+            // A KPR-01M (its IEC-104 centre makes the configuration exportable), the controller window's.
+            var space = SimpleIoc.Default.GetInstance<IAddressSpace>();
+            var channel = space.AddObject(Workspace.Object, 239850);
+            SimpleIoc.Default.GetInstance<IRightLogic>().AddObject(channel, space.Dictionary.GetObjectByID((int)ObjectConsts.MelnoroControllerKPR01M), 1);
+            Workspace.Refresh(false);
+            var kp = Workspace.Controllers().Single(c => c.Agent.Object.Parent() == channel);
+            kp.Name = "КПР Восточная";
+            var config = SimpleIoc.Default.GetInstance<Melnoro.ViewModel.PageViewModels.ConfigViewModel>();
+            config.SelectedController = kp;
+            var archive = Path.Combine(_shipped.Folder, "east");
+            AppDomain.CurrentDomain.SetData("Microsoft.Win32.FileDialog", (Func<object, bool>)(dialog =>
+            {
+                // the archive's filter, the first one offered
+                ((Microsoft.Win32.FileDialog)dialog).FilterIndex = 1;
+                ((Microsoft.Win32.FileDialog)dialog).FileName = archive;
+                return true;
+            }));
+            Assert.True(config.ExportCommand.CanExecute(null));
+            config.ExportCommand.Execute(null);
+
+            kp.Name = "КПР Западная";
+            var imported = Melnoro.ImportExport.TreeConverter.LoadFromArchiveFile(archive + ".pcca", out var data, false);
+            Assert.True(new Melnoro.CfgFiles.ConfigDat.ConfigDat().ToModel(kp, config.DeleteController, imported));
+            var made = Workspace.Controllers().Single(c => c.Agent.Object.Parent() == channel);
+            Assert.NotSame(kp, made);
+            Assert.Equal("КПР Восточная", made.Name);
+            Assert.Equal("КПР Восточная", made.Agent.Name);
+
+            // An archive without a controller's tree changes nothing and says so.
+            Assert.False(new Melnoro.CfgFiles.ConfigDat.ConfigDat().ToModel(made, config.DeleteController, null));
+            Assert.Same(made, Workspace.Controllers().Single(c => c.Agent.Object.Parent() == channel));
         }
 
         /// <summary>
