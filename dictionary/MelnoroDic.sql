@@ -2464,6 +2464,7 @@ INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [I
   (239503, 'Интерфейс LAN3', 6, 500, 'Интерфейс LAN3', NULL, 'Интерфейс LAN3', NULL, NULL, NULL, NULL),
   (239504, 'Интерфейс LAN4', 6, 500, 'Интерфейс LAN4', NULL, 'Интерфейс LAN4', NULL, NULL, NULL, NULL),
   (239510, 'Настройки IP', 5032, 500, 'Настройки IP', NULL, 'IP-адрес интерфейса LAN (InterfaceLAN.IsSettingsIp)', NULL, NULL, NULL, NULL),
+  (239520, 'Комплект МП2', 5032, 0, 'Комплект МП2', NULL, 'Настройки интерфейса LAN второго комплекта (InterfaceLAN.HotReserveObject, тег MP2)', NULL, NULL, NULL, NULL),
   (239870, 'ИВК МЭК 104', 5004, 0, 'ИВК МЭК 104', NULL, 'Канал ИВК по умолчанию КПР-01М (Workspace.AddDefaultChannelIfNeed)', NULL, NULL, NULL, NULL),
   (239871, 'ИВК', 12, 0, 'ИВК', NULL, 'ИВК', NULL, NULL, NULL, NULL),
   (239872, 'Канал МЭК 104', 0, 95, 'Канал МЭК 104', NULL, 'Канал МЭК 104', NULL, NULL, NULL, NULL),
@@ -2543,6 +2544,7 @@ INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
   (32233, 3000119),
   (32233, 3000120),
   (32211, 239880),
+  (32172, 239520),
   (32302, 3000033),
   (33, 200020),
   (32129, 200020),
@@ -3106,6 +3108,12 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (1603, 239600, 3000033, 0, 1024, '1..1024', 0, 0, 0),
   -- the IU device's measurements (its template's, copied to the meter made from it; Controller.CountPinsMeter counts them)
   (1604, 3000033, 3000034, 1, 1024, '1..1024', 7, 1, 0),
+  -- each LAN interface's second-kit settings (InterfaceLAN.HotReserveObject) with its own addresses, made with the interface
+  (1605, 239501, 239520, 1, 1, NULL, 1, 1, 0),
+  (1606, 239502, 239520, 1, 1, NULL, 1, 1, 0),
+  (1607, 239503, 239520, 1, 1, NULL, 1, 1, 0),
+  (1608, 239504, 239520, 1, 1, NULL, 1, 1, 0),
+  (1609, 239520, 239510, 0, 4, '1..4', 14, 1, 0),
   -- the controllers' addressing tables and their rows (AddressingTablesConfig.CreateTableObject, TableAddressing.AddInputOutput)
   (9750, 200020, 200507, 0, 255, '1..255', 0, 0, 0),
   (9751, 200487, 200507, 0, 255, '1..255', 0, 0, 0),

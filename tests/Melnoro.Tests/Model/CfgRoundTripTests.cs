@@ -24,7 +24,8 @@ namespace Melnoro.Tests.Model
         /// A QNX controller (MP-04 on its software line V14, the one the device info gives an MP) written to its files
         /// (ModelConverterQnx.FromModel) and read back from them into a second MP-04 (ModelConverterQnx.ToModel, the
         /// cache as the controller's files): the V14 file set (rducfg.ini), no load problem, and the values the files carry
-        /// (accsrv.ini storage depths and sizes, link.ini log size, hilink.ini monitored addresses) equal.
+        /// (accsrv.ini storage depths and sizes, link.ini log size, hilink.ini monitored addresses) equal; its network settings
+        /// (/etc/netstart, read by ModelConverterQnx.ToModelNetwork) bring the default gateway back.
         /// </summary>
         [Fact]
         public void QnxControllerReadsBackWhatWasWritten()
@@ -43,19 +44,24 @@ namespace Melnoro.Tests.Model
                     kp.Storage.LogStorageSize = 9;
                     kp.Log.MaxSize = 4;
                     kp.Addr[2].Value = 77;
+                    LogicNetwork.GetCommonDefaultGateway(kp).Gateway = "192.0.2.1";
                     var files = new ModelConverterQnx().FromModel(dir, kp, KP_HotReserveType.None, out _, out _, FilterConfigurationAddresses.All);
                     Assert.Empty(kp.CfgSaveProblems);
                     Assert.Contains(files, f => f.CacheName == "/TM/rducfg.ini");
+                    // /etc/netstart, as FacadeWriteCfgQnx.Netstart writes it into the controller's template (here one made for the test)
+                    new Melnoro.CfgFiles.Netstart.Netstart().FromModel(kp, dir, new[] { "VersionFile=24", "Total_LAN=1", "Enable_DHCP=0", "Enable_Route=0", "RouteDefault=", "LAN1_IP=", "LAN1_Netmask=" });
 
                     var read = model.AddMp04();
                     read.SoftwareType = KP_Software.Version_14xx;
                     new ModelConverterQnx().ToModel(read, dir);
+                    new ModelConverterQnx().ToModelNetwork(dir, read);
 
                     Assert.Empty(read.CfgLoadProblems);
                     Assert.Equal(kp.Name, read.Name);
                     Assert.Equal(new[] { 45, 7, 3, 50, 9 }, new[] { read.Storage.DayStorageDeep, read.Storage.MonthStorageDeep, read.Storage.YearStorageDeep, read.Storage.ArchiveStorageSize, read.Storage.LogStorageSize });
                     Assert.Equal(4, read.Log.MaxSize);
                     Assert.Equal(77, read.Addr[2].Get(0));
+                    Assert.Equal("192.0.2.1", LogicNetwork.GetCommonDefaultGateway(read).Gateway);
                 }
             }
             finally
