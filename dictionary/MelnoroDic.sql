@@ -35,7 +35,9 @@ INSERT INTO [DicEnums] ([ID], [NAME]) VALUES
   -- the addressing rows' IEC 60870-5 data type (TableAddressing's 200508/200509, AddressingTablesConfig.DataTypeIEC60870)
   -- and the addressing table's protocol (TableAddressing.TypeProtocol, KP_AddresingProtocol)
   (9750, 'Тип данных МЭК 60870-5'),
-  (9751, 'Протокол адресации');
+  (9751, 'Протокол адресации'),
+  -- the controller agent's exchange protocol (AgentController.TypeProtocol, KP_Connect): an MP-04 takes the codes up to TcpConnect (UpdateProtocolType)
+  (9780, 'Протокол обмена с КП');
 
 -- 0 is the measurement's own type (MeasurementAddressingInfo.DefaultDataType, not written to the .taddr file);
 -- the others are the type identifications of IEC 60870-5-101/104
@@ -57,7 +59,10 @@ INSERT INTO [Enums] ([ID], [ParentID], [Name], [Value], [ValueEnum], [ValueKP]) 
   (9764, 9750, 'C_DC_NA_1 Двухпозиционная команда', 46, '46', '46'),
   (9765, 9750, 'C_SE_NC_1 Уставка, короткий формат с плавающей запятой', 50, '50', '50'),
   (9770, 9751, 'МЭК60870', 0, '0', '0'),
-  (9771, 9751, 'DLMS', 1, '1', '1');
+  (9771, 9751, 'DLMS', 1, '1', '1'),
+  (9780, 9780, 'МЭК 60870-5-101', 0, '0', '0'),
+  (9781, 9780, 'Ethernet', 1, '1', '1'),
+  (9782, 9780, 'TCP', 2, '2', '2');
 
 
 INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES
@@ -2677,7 +2682,9 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   -- the controller's time of day, the parameter the addressing's accounting and diagnostics records name (IoaStorage)
   (9901, 3733, 13),
   -- the controller agent's login password (AgentController.Password; changed by the settings password dialog)
-  (9950, 3364, 8);
+  (9950, 3364, 8),
+  -- the controller agent's exchange protocol (AgentController.TypeProtocol, KP_Connect)
+  (9780, 3775, 206);
 
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (1, 200000, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, 2641, NULL),
@@ -2931,7 +2938,11 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   -- the KPR-01M's time of day
   (9901, 200487, 9901, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the MP-04 agent's login password (the code's default, AgentController.Password: 1)
-  (9950, 200023, 9950, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (9950, 200023, 9950, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the MP-04 agent's exchange protocol, TCP as the agent has without it (the communication test then tries its sockets),
+  -- and its Ethernet connection type, which that test finds (NotConnected until then)
+  (9780, 200023, 9780, '2', NULL, NULL, 9780, 3, NULL, NULL, NULL, NULL, NULL),
+  (9781, 200023, 1190, '10', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
 -- Relations: OwnerID holds ParentID. RelType: 0 Contains, 1 Joint (created with the owner, MinNum of them), 3 Attach (agent to its device).
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES

@@ -55,8 +55,8 @@ namespace Melnoro.Model.KP
 		{
 			get
 			{
-			    // Defaults to TCPandUDP when the parameter holds no value.
-			    return TypeProtocolParam.Get(KP_Connect.TCPandUDP);
+			    // Defaults to TcpConnect when the parameter holds no value.
+			    return TypeProtocolParam.Get(KP_Connect.TcpConnect);
             }
 			set
 			{
@@ -239,7 +239,7 @@ namespace Melnoro.Model.KP
 
 		public void SetConnectionAvailabilityFor(KitNumber kit, bool available, DateTime dateTimeAvailability)
 		{
-			Physical?.TMPData?.SaveConnectionAvailabilityFor(kit, available ? ConnectionAvailability.Available : ConnectionAvailability.NonAvailable, dateTimeAvailability);
+			Physical?.TMPData?.SaveConnectionAvailabilityFor(kit, available ? ConnectionAvailability.Available : ConnectionAvailability.Unavailable, dateTimeAvailability);
 		}
 
         #region Работа с путями
@@ -355,8 +355,8 @@ namespace Melnoro.Model.KP
         {
             if (ExtensionsModel.IsMPControllerType(this))
             {
-                if (TypeProtocol > KP_Connect.TCPandUDP)
-                    TypeProtocol = KP_Connect.TCPandUDP;
+                if (TypeProtocol > KP_Connect.TcpConnect)
+                    TypeProtocol = KP_Connect.TcpConnect;
             }
         }
 		

@@ -163,7 +163,7 @@ namespace Melnoro.Model.Services.Utils
         private void CheckConnectionByProtocol()
         {
             // проверим, что у нас УСПД[МП2] и протокол соединения ТЕЛНЕТ
-            var mPControllerWithTelnetProtocol = Agent.IsMPControllerType() && Agent.TypeProtocol == KP_Connect.Telnet;
+            var mPControllerWithTelnetProtocol = Agent.IsMPControllerType() && Agent.TypeProtocol == KP_Connect.Ethernet;
 
             // УСПД[МП2] с телнетом и соединением по IEC104
             var ethernetConnectionType = mPControllerWithTelnetProtocol &&
@@ -305,7 +305,7 @@ namespace Melnoro.Model.Services.Utils
             }
             else
             {
-                var nameProtocol = (Agent.IsMPControllerType() && Agent.TypeProtocol == KP_Connect.Telnet && Agent.ConnectionType == KP_EthernetConnectionType.Telnet)
+                var nameProtocol = (Agent.IsMPControllerType() && Agent.TypeProtocol == KP_Connect.Ethernet && Agent.ConnectionType == KP_EthernetConnectionType.Telnet)
                                        ? EthernetTelnetProtocolName
                                        : TelnetProtocolName;
                 NotifyConnectionFailed(nameProtocol);
@@ -378,7 +378,7 @@ namespace Melnoro.Model.Services.Utils
         {
             Connected = false;
             NotifyConnectionFailed(nameProtocol, string.Empty);
-            if (Agent.IsMPControllerType() && Agent.TypeProtocol == KP_Connect.Telnet)
+            if (Agent.IsMPControllerType() && Agent.TypeProtocol == KP_Connect.Ethernet)
             {
                 Agent.OnConnectionLost();
             }
@@ -391,7 +391,7 @@ namespace Melnoro.Model.Services.Utils
 
             NotifyFail(message);
             _logger.Trace(message + $" ({Agent.Name})");
-            if (Agent.IsMPControllerType() && Agent.TypeProtocol == KP_Connect.Telnet)
+            if (Agent.IsMPControllerType() && Agent.TypeProtocol == KP_Connect.Ethernet)
             {
                 Agent.OnConnectionLost();
             }

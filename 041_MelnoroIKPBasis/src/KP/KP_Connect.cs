@@ -55,9 +55,6 @@ namespace Melnoro.IKPBasis.KP
         ON_IEC_104 = 83,
         Serial = 84,
         Service = 85,
-        TCP = 86,
-        TCPandUDP = 87,
-        Telnet = 88,
         Test = 89,
         V61870_101_104 = 90,
     }

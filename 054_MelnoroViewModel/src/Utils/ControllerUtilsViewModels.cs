@@ -511,7 +511,7 @@ namespace Melnoro.ViewModel.Utils
             // so IsMPControllerType sees null for a null agent.
             if (!controller.IsMPControllerType(out _) || 
                 agent == null ||
-                agent.TypeProtocol != KP_Connect.TCP)
+                agent.TypeProtocol != KP_Connect.TcpConnect)
             {
                 return result;
             }
@@ -583,7 +583,7 @@ namespace Melnoro.ViewModel.Utils
             // ended.
             if (agent?.Physical?.TMPData != null)
             {
-                agent.Physical.TMPData.SaveConnectionAvailabilityFor(kit, isSelectedInterface ? ConnectionAvailability.Available : ConnectionAvailability.Absent, checkingStart);
+                agent.Physical.TMPData.SaveConnectionAvailabilityFor(kit, isSelectedInterface ? ConnectionAvailability.Available : ConnectionAvailability.Unavailable, checkingStart);
             }
 
             return result;
@@ -655,7 +655,7 @@ namespace Melnoro.ViewModel.Utils
             }
 
             if (agent.IsMPControllerType() &&
-                agent.TypeProtocol == KP_Connect.TCP && agent.IsControllerWithDirectChannel())
+                agent.TypeProtocol == KP_Connect.TcpConnect && agent.IsControllerWithDirectChannel())
             {
                 // This flag is true when no Ethernet connection was known before the check.
                 var isConnectionOnEthernet = agent.ConnectionType == KP_EthernetConnectionType.NotConnected;

@@ -151,10 +151,31 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Row 21, the МП-04 of the direct channel (its agent's protocol is not TCP, so CheckConnectionFor takes the
-        /// controller check, CheckControllerConnectionService): a test command runs in the controller's shell over
+        /// Row 21, the МП-04 of the direct channel switched to TCP (the protocol an agent has by default):
+        /// CheckConnectionFor tries the controller's sockets (its Telnet port first: the stand-in's listener on the
+        /// loopback) and finds an Ethernet connection through the Telnet port, so the controller runs QNX; it is
+        /// recorded as available. (A failed check reports through Dialogs.Service.ShowError, whose
+        /// Dispatcher.Invoke(Action) Mono's WindowsBase lacks: not run here.)
+        /// </summary>
+        [Fact]
+        public void CommunicationTestOfAnMp04OverTcpTriesItsSockets()
+        {
+            Kp.Agent.TypeProtocol = KP_Connect.TcpConnect;
+            Config.TestConnectionCommand.Execute(null);
+
+            Assert.Equal(Melnoro.Strings.Properties.Resources.CommunicationTest, _dialogs.First());
+            Assert.Contains(_dialogs, d => d.Contains(Melnoro.Strings.Properties.Resources.PingSuccess + ": Ethernet: "));
+            Assert.Equal(KP_EthernetConnectionType.Ethernet, Kp.Agent.ConnectionType);
+            Assert.Equal(KP_Software.MPC_QNX, Kp.SoftwareType);
+            Assert.Equal(ConnectionAvailability.Available, Kp.TMPData.ConnectionAvailabilityFor(KitNumber.FirstDevice));
+            Assert.Empty(_controller.TelnetReceived);
+        }
+
+        /// <summary>
+        /// Row 21, the МП-04 of the direct channel as stored, over Ethernet with the Telnet connection type (CheckConnectionFor takes
+        /// the controller check, CheckControllerConnectionService): a test command runs in the controller's shell over
         /// Telnet and a file goes over FTP; the controller is recorded as available. With the stand-in stopped the
-        /// progress dialog shows the failure and the controller is recorded as not available.
+        /// progress dialog shows the failure, the controller is recorded as not available and its connection is lost.
         /// </summary>
         [Fact]
         public void CommunicationTestOfAnMp04RunsATelnetCommandAndShowsTheResult()
@@ -169,8 +190,9 @@ namespace Melnoro.Tests.ViewModels
             _dialogs.Clear();
             Config.TestConnectionCommand.Execute(null);
             var shown = Assert.Single(_dialogs);
-            Assert.StartsWith(Melnoro.Strings.Properties.Resources.CommunicationTest + ": " + "Нет связи: TELNET:", shown);
-            Assert.Equal(ConnectionAvailability.NonAvailable, Kp.TMPData.ConnectionAvailabilityFor(KitNumber.FirstDevice));
+            Assert.StartsWith(Melnoro.Strings.Properties.Resources.CommunicationTest + ": " + "Нет связи: Ethernet(Telnet):", shown);
+            Assert.Equal(ConnectionAvailability.Unavailable, Kp.TMPData.ConnectionAvailabilityFor(KitNumber.FirstDevice));
+            Assert.Equal(KP_EthernetConnectionType.None, Kp.Agent.ConnectionType);
         }
 
         /// <summary>
@@ -192,7 +214,7 @@ namespace Melnoro.Tests.ViewModels
             Config.TestConnectionCommand.Execute(null);
             var shown = Assert.Single(_dialogs);
             Assert.StartsWith(Melnoro.Strings.Properties.Resources.CommunicationTest + ": " + "Нет связи: IEC104:", shown);
-            Assert.Equal(ConnectionAvailability.NonAvailable, kpr.TMPData.ConnectionAvailabilityFor(KitNumber.FirstDevice));
+            Assert.Equal(ConnectionAvailability.Unavailable, kpr.TMPData.ConnectionAvailabilityFor(KitNumber.FirstDevice));
         }
 
         /// <summary>

@@ -201,6 +201,9 @@ namespace Melnoro.Tests.ViewModels
             var kp = workspace.Controllers().Single();
             kp.Name = "КП Южная";
             kp.Agent.Host = "127.0.0.1";
+            // reached over Ethernet with the Telnet connection type (an agent without these is TCP, NotConnected)
+            kp.Agent.TypeProtocol = Melnoro.IKPBasis.KP.KP_Connect.Ethernet;
+            kp.Agent.ConnectionType = Melnoro.IKPBasis.KP.KP_EthernetConnectionType.Telnet;
             storage.Close();
         }
 

@@ -102,7 +102,7 @@ namespace Melnoro.ViewModel.DialogViewModels.CheckConnection
                 return;
             // Any reply status other than Success counts as not available.
             bool result = e.Reply.Status == System.Net.NetworkInformation.IPStatus.Success;
-            _availabilityIpAddresses[posIP].UpdateAvailability(result ? ConnectionAvailability.Available : ConnectionAvailability.NotAvailable);
+            _availabilityIpAddresses[posIP].UpdateAvailability(result ? ConnectionAvailability.Available : ConnectionAvailability.Unavailable);
         }
 
 
