@@ -105,10 +105,10 @@ namespace Melnoro.ViewModel.Main.Ribbon.Groups
 						case TagID.ConfigurationTab:
 							help_topic ="melnoro_descriptioninterface_config.html";
 							break;
-						case TagID.ServiceTab:
+						case TagID.VELRENIAService:
 							help_topic ="melnoro_descriptioninterface_service.html";
 							break;
-						case TagID.LogTab:
+						case TagID.VELRENIAEventLogs:
 							help_topic ="melnoro_descriptioninterface_log.html";
 						    break;
 						case TagID.HelpGroup:

@@ -57,7 +57,7 @@ namespace Melnoro.ViewModel.Main.Ribbon.Tabs
         }
         public override TagID Function
         {
-            get { return TagID.Ray31959_DeviceData_StartInterrogation; }
+            get { return TagID.VELRENIAService; }
         }
 
         /// <summary>
