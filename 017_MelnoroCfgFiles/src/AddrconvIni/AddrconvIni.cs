@@ -68,16 +68,18 @@ namespace Melnoro.CfgFiles.AddrconvIni
 					_logger.Error("Адрес объекта информации для '{0}' не преобразуется из {1}", key.Key, key.Value);
 					continue;
 				}
-				switch (toi.TypePin.TObjId_DType())
+				// The kind is the key's data type field (dtall, dtbool, dtcmdbool as FromModel writes it): an IED's TOI keeps none.
+				var fields = key.Key.Split('.');
+				switch (fields.Length > 3 ? fields[3] : string.Empty)
 				{
-					case EDType.MSTX:
+					case "dtbool":
 						// If a device has several keys of the same kind, the last one read wins.
 						dicRecognizedSectionTS[agent] = address;
 						break;
-					case EDType.TU:
+					case "dtcmdbool":
 						dicRecognizedSectionTU[agent] = address;
 						break;
-					case EDType.TIT:
+					case "dtall":
 						dicRecognizedSection[agent] = address;
 						break;
 				}

@@ -25,7 +25,8 @@ namespace Melnoro.Tests.Model
         /// (ModelConverterQnx.FromModel) and read back from them into a second MP-04 (ModelConverterQnx.ToModel, the
         /// cache as the controller's files): the V14 file set (rducfg.ini), no load problem, and the values the files carry
         /// (accsrv.ini storage depths and sizes, link.ini log size, hilink.ini monitored addresses) equal; its network settings
-        /// (/etc/netstart, read by ModelConverterQnx.ToModelNetwork) bring the default gateway back.
+        /// (/etc/netstart, read by ModelConverterQnx.ToModelNetwork) bring the default gateway back; a meter's IU address
+        /// (/TM/addrconv.ini) comes back.
         /// </summary>
         [Fact]
         public void QnxControllerReadsBackWhatWasWritten()
@@ -45,11 +46,21 @@ namespace Melnoro.Tests.Model
                     kp.Log.MaxSize = 4;
                     kp.Addr[2].Value = 77;
                     LogicNetwork.GetCommonDefaultGateway(kp).Gateway = "192.0.2.1";
+                    // a meter from the template library on an RS-485 port, in the IU task with its TIT range (/TM/addrconv.ini)
+                    var space = ServiceLocator.Current.GetInstance<IAddressSpace>();
+                    space.TemplatesMeters(true).ToArray();
+                    var template = space.AddObject(space.MelnoroTemplates().Child(ObjectConsts.GroupUso), ObjectConsts.DeviceIU);
+                    template.Set(PropertyType.TemplateCsv, "SET4TM03");
+                    space.AddObject(template, ObjectConsts.DeviceIUAnalogInput).Set(PropertyType.NumberInput, 30);
+                    model.Workspace.AddObjectAsTemplate(kp.Object, template, template, kp.Interfaces().OfType<Melnoro.Model.KP.Interfaces.InterfaceRS485>().First());
+                    var meter = (Melnoro.Model.KP.Task.Meter)Assert.Single(kp.Agents<AgentMeter>()).Device;
+                    meter.UseTelemechanics = true;
+                    meter.IED.BaseAddressTIT = 50000;
                     var files = new ModelConverterQnx().FromModel(dir, kp, KP_HotReserveType.None, out _, out _, FilterConfigurationAddresses.All);
                     Assert.Empty(kp.CfgSaveProblems);
                     Assert.Contains(files, f => f.CacheName == "/TM/rducfg.ini");
-                    // /etc/netstart, as FacadeWriteCfgQnx.Netstart writes it into the controller's template (here one made for the test)
-                    new Melnoro.CfgFiles.Netstart.Netstart().FromModel(kp, dir, new[] { "VersionFile=24", "Total_LAN=1", "Enable_DHCP=0", "Enable_Route=0", "RouteDefault=", "LAN1_IP=", "LAN1_Netmask=" });
+                    // /etc/netstart, as FacadeWriteCfgQnx.Netstart writes it into the shipped template (Files\netstart)
+                    Assert.Contains(files, f => f.CacheName == "/etc/netstart");
 
                     var read = model.AddMp04();
                     read.SoftwareType = KP_Software.Version_14xx;
@@ -62,6 +73,11 @@ namespace Melnoro.Tests.Model
                     Assert.Equal(4, read.Log.MaxSize);
                     Assert.Equal(77, read.Addr[2].Get(0));
                     Assert.Equal("192.0.2.1", LogicNetwork.GetCommonDefaultGateway(read).Gateway);
+                    // /TM/addrconv.ini (the reader's AddrconvIni step): the meter's TIT range, here into the written controller
+                    // with its range cleared (the reader leaves out a meter whose devs.1.csv row has no device type)
+                    meter.IED.BaseAddressTIT = 0;
+                    Assert.True(new Melnoro.CfgFiles.AddrconvIni.AddrconvIni().ToModel(kp, dir));
+                    Assert.Equal(50000, meter.IED.BaseAddressTIT);
                 }
             }
             finally
