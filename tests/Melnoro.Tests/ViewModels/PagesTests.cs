@@ -274,6 +274,22 @@ namespace Melnoro.Tests.ViewModels
             return _locator.Main.Channels.SelectMany(c => c.Controllers).Single(c => c.ControllerAgent == agent);
         }
 
+        /// <summary> A КПР-01М with the oscillography option, on the stand-in's IEC 60870-5-104 port. </summary>
+        private ControllerMainViewModel AddOscillographKpr()
+        {
+            var kpr = AddIecController(_controller.StartIec104(0, 1, "000000"));
+            // what the controller tells identification: a КПР-01М v5, its factory number (a 3R2E modification) and the
+            // oscillography option (subtype K)
+            foreach (var p in new Dictionary<InfoType, object> { { InfoType.TypeDeviceControllerKPR, (ushort)1 },
+                { InfoType.FactoryNumHiKPR, 45413u }, { InfoType.FactoryNumLoKPR, 700000001u }, { InfoType.SubTypeDeviceKPR, (ushort)'K' } })
+            {
+                var v = new lib60870.ParamVariant();
+                v.SetValue((dynamic)p.Value);
+                _controller.State.Set((int)Melnoro.Logic.KP.ServiceDeviceInfo.DeviceInfoIECAddresses[p.Key], v);
+            }
+            return kpr;
+        }
+
         /// <summary>
         /// Oscillograms (survey A row 64): the oscillograms tab's function shows its page (the tab itself is offered
         /// only where the registry's OscillogramInComtradeEnabled switch is on); for a КПР-01М with the oscillography
@@ -286,16 +302,7 @@ namespace Melnoro.Tests.ViewModels
             var folder = Path.Combine(_shipped.Folder, "osc");
             // the options' oscillograms folder (this run's project)
             SimpleIoc.Default.GetInstance<ConfigurationProject>().AppConfig_OscillogramPath = folder;
-            var kpr = AddIecController(_controller.StartIec104(0, 1, "000000"));
-            // what the controller tells identification: a КПР-01М v5, its factory number (a 3R2E modification) and the
-            // oscillography option (subtype K)
-            foreach (var p in new Dictionary<InfoType, object> { { InfoType.TypeDeviceControllerKPR, (ushort)1 },
-                { InfoType.FactoryNumHiKPR, 45413u }, { InfoType.FactoryNumLoKPR, 700000001u }, { InfoType.SubTypeDeviceKPR, (ushort)'K' } })
-            {
-                var v = new lib60870.ParamVariant();
-                v.SetValue((dynamic)p.Value);
-                _controller.State.Set((int)Melnoro.Logic.KP.ServiceDeviceInfo.DeviceInfoIECAddresses[p.Key], v);
-            }
+            var kpr = AddOscillographKpr();
             // the list (version 1): the sampled recording 5, taken an hour ago
             var start = DateTime.Now.AddHours(-1);
             start = start.AddTicks(-(start.Ticks % TimeSpan.TicksPerSecond));
@@ -332,6 +339,30 @@ namespace Melnoro.Tests.ViewModels
             Assert.StartsWith(folder, osc.CfgComtradeFilePath);
             Assert.StartsWith("Bay 1,", File.ReadAllLines(osc.CfgComtradeFilePath)[0]);
             Assert.NotEmpty(File.ReadAllBytes(osc.DatComtradeFilePath));
+        }
+
+        /// <summary>
+        /// Manual start of a recording (survey A row 65): the oscillograms tab's manual-start buttons send the
+        /// controller's TU 1520 (waveform) and 1521 (envelope) over IEC 60870-5-104.
+        /// </summary>
+        [Fact]
+        public void ManualStartButtonsOfTheOscillogramsTabSendTheirTu()
+        {
+            var kpr = AddOscillographKpr();
+            OpenControllerWindow(kpr);
+            var tab = new OscillogramsTabViewModel();
+            _locator.State.Function = tab.Function;
+            var buttons = ((Melnoro.ViewModel.Main.Ribbon.Groups.GroupViewModelBase)tab.Groups.Last()).Items.OfType<ButtonGroupViewModel>().Single().Buttons;
+
+            // the buttons are offered once the page's list request has identified the controller's oscillography
+            Assert.False(buttons[0].Command.CanExecute(null));
+            SimpleIoc.Default.GetInstance<OscillogramsViewModel>().RecieveOscListCommand.Execute(null);
+            Assert.True(buttons[0].Command.CanExecute(null), string.Join("\n", _dialogs));
+            buttons[0].Command.Execute(null);
+            Assert.True(_controller.State.Get(1520)?.ToBool() == true, string.Join("\n", _dialogs));
+            Assert.Null(_controller.State.Get(1521));
+            buttons[1].Command.Execute(null);
+            Assert.True(_controller.State.Get(1521)?.ToBool() == true, string.Join("\n", _dialogs));
         }
 
         /// <summary>
