@@ -560,6 +560,15 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
+        /// The command lines' window: it closes by itself once every command has completed well (NeedClose, raised
+        /// after the command's output is stored); when one has failed the user closes it.
+        /// </summary>
+        private static void WaitClosed(Valnevia.Controls.ViewModel.CommandsViewModel commands)
+        {
+            Assert.True(SpinWait.SpinUntil(() => commands.NeedClose || commands.Commands.Any(c => c.Command.Result == Grid.Commands.CommandResult.Failed), 30000), "the command line did not complete");
+        }
+
+        /// <summary>
         /// The firmware backup wizard (Service tab): with backup chosen, the next page saves the controller's
         /// files (logs left out) into the archive picked and shows the report; with restore chosen, a file
         /// changed on the controller since is put back from that archive.
@@ -697,7 +706,7 @@ namespace Melnoro.Tests.ViewModels
                             break;
                         case Valnevia.Controls.ViewModel.CommandsViewModel commands:
                             // The window closes once the command line has its answer.
-                            Assert.True(SpinWait.SpinUntil(() => commands.Commands.All(c => c.Command.Result == Grid.Commands.CommandResult.Successed || c.Command.Result == Grid.Commands.CommandResult.Failed), 30000), "the command line did not complete");
+                            WaitClosed(commands);
                             break;
                         case SimpleDialogViewModel message:
                             notices.Add(message.Message);
@@ -762,7 +771,7 @@ namespace Melnoro.Tests.ViewModels
                         case ServiceWorkProgressViewModel progress:
                             return WaitCompleted(progress);
                         case Valnevia.Controls.ViewModel.CommandsViewModel commands:
-                            Assert.True(SpinWait.SpinUntil(() => commands.Commands.All(c => c.Command.Result == Grid.Commands.CommandResult.Successed || c.Command.Result == Grid.Commands.CommandResult.Failed), 30000), "the command line did not complete");
+                            WaitClosed(commands);
                             break;
                     }
                     return MessageBoxResult.OK;
@@ -885,7 +894,7 @@ namespace Melnoro.Tests.ViewModels
                         case ServiceWorkProgressViewModel progress:
                             return WaitCompleted(progress);
                         case Valnevia.Controls.ViewModel.CommandsViewModel commands:
-                            Assert.True(SpinWait.SpinUntil(() => commands.Commands.All(c => c.Command.Result == Grid.Commands.CommandResult.Successed || c.Command.Result == Grid.Commands.CommandResult.Failed), 30000), "the command line did not complete");
+                            WaitClosed(commands);
                             break;
                         case SimpleDialogViewModel message:
                             notices.Add(message.Message);
