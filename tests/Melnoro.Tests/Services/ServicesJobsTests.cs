@@ -543,5 +543,26 @@ namespace Melnoro.Tests.Services
                 Assert.Equal("kpr-substation-7", read.Config.DhcpName);
             }
         }
-    }
+    
+
+        /// <summary>
+        /// A Linux configuration written over IEC 60870-5-104 (ConfigReaderWriter WriteConfig): the files the model makes
+        /// land on the controller, then the settings are acknowledged by command 1605 sent with state 2, which the
+        /// controller takes as ON.
+        /// </summary>
+        [Fact]
+        public void LinuxConfigurationIsWrittenOverIecAndItsSettingsAcknowledged()
+        {
+            int port = _controller.StartIec104(0, 1, "000000");
+            SetParameter(InfoType.TypeDeviceControllerKPR, (ushort)1);
+            using (var model = NewModel())
+            {
+                var kp = NewLinuxController(model, port);
+                var writer = new ConfigReaderWriter(kp.Agent, ConfigOperationType.WriteConfig, ServiceLocator.Current, null);
+                Assert.True(Run(writer), writer.ErrorMessage);
+                Assert.True(File.Exists(Path.Combine(_dir, "KPR", "BASE", "CFG", "melnoro.tar.gz")));
+                Assert.True(_controller.State.Get((int)Melnoro.Model.Iec870.KPR.IoaKpr.TuSettingsAck).ToBool());
+            }
+        }
+}
 }
