@@ -35,7 +35,9 @@ INSERT INTO [DicEnums] ([ID], [NAME]) VALUES
   -- the addressing rows' IEC 60870-5 data type (TableAddressing's 200508/200509, AddressingTablesConfig.DataTypeIEC60870)
   -- and the addressing table's protocol (TableAddressing.TypeProtocol, KP_AddresingProtocol)
   (9750, 'Тип данных МЭК 60870-5'),
-  (9751, 'Протокол адресации');
+  (9751, 'Протокол адресации'),
+  -- the controller agent's exchange protocol (AgentController.TypeProtocol, KP_Connect): an MP-04 takes the codes up to TcpConnect (UpdateProtocolType)
+  (9780, 'Протокол обмена с КП');
 
 -- 0 is the measurement's own type (MeasurementAddressingInfo.DefaultDataType, not written to the .taddr file);
 -- the others are the type identifications of IEC 60870-5-101/104
@@ -57,7 +59,10 @@ INSERT INTO [Enums] ([ID], [ParentID], [Name], [Value], [ValueEnum], [ValueKP]) 
   (9764, 9750, 'C_DC_NA_1 Двухпозиционная команда', 46, '46', '46'),
   (9765, 9750, 'C_SE_NC_1 Уставка, короткий формат с плавающей запятой', 50, '50', '50'),
   (9770, 9751, 'МЭК60870', 0, '0', '0'),
-  (9771, 9751, 'DLMS', 1, '1', '1');
+  (9771, 9751, 'DLMS', 1, '1', '1'),
+  (9780, 9780, 'МЭК 60870-5-101', 0, '0', '0'),
+  (9781, 9780, 'Ethernet', 1, '1', '1'),
+  (9782, 9780, 'TCP', 2, '2', '2');
 
 
 INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES
@@ -862,7 +867,6 @@ INSERT INTO [CfgDicTags] ([ID], [Name], [Description]) VALUES
   (32163, 'kp_atribute_struct_reserve', NULL),
   (32164, 'LAN', NULL),
   (32165, 'LEC_SUP', NULL),
-  (32166, 'LogTab', NULL),
   (32167, 'MainTab', NULL),
   (32168, 'mboAdapter_CP_EnergyProfile', NULL),
   (32169, 'mboAdapter_CP_XIP', NULL),
@@ -903,9 +907,7 @@ INSERT INTO [CfgDicTags] ([ID], [Name], [Description]) VALUES
   (32205, 'PropertiesTag', NULL),
   (32206, 'Pu', NULL),
   (32207, 'Q_IND_Alarm', NULL),
-  (32209, 'Ray31959_DeviceData_StartInterrogation', NULL),
   (32211, 'RSMeterChannel', NULL),
-  (32212, 'ServiceTab', NULL),
   (32213, 'Setup', NULL),
   (32214, 'SubblocId', NULL),
   (32215, 'T_SHIU', NULL),
@@ -2501,7 +2503,9 @@ INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [I
   (3000079, 'Опрос группы', 5, 0, 'Опрос группы', NULL, 'Период опроса группы измерений устройства ИУ (DeviceXml.LoadPropertiesFromDeviceNodeOpc)', NULL, NULL, NULL, NULL),
   (3000080, 'Опрос группы АСУТП', 5, 0, 'Опрос группы АСУТП', NULL, 'Интервалы опроса групп АСУТП устройства ИУ (DeviceXml.LoadPropertiesFromDeviceNodeOpc)', NULL, NULL, NULL, NULL),
   -- the IU channel of a meter on an RS-485 port (Workspace.CreateChannelByParams: IsChannelDevice, RSMeterChannel; IsChannelIU)
-  (3000034, 'Канал ИУ RS-485', 11, 2004, 'Канал ИУ RS-485', NULL, 'Канал ИУ RS-485', NULL, NULL, NULL, NULL);
+  (239880, 'Канал ИУ RS-485', 11, 2004, 'Канал ИУ RS-485', NULL, 'Канал ИУ RS-485', NULL, NULL, NULL, NULL),
+  -- a meter's measurement in the IU task (Workspace.AddInOutToDevice: ObjectConsts.DeviceIUAnalogInput makes an IuAnalogInput)
+  (3000034, 'Измерение ИУ', 5018, 31087, 'Измерение ИУ', NULL, 'Аналоговое измерение устройства ИУ', NULL, NULL, NULL, NULL);
 
 -- The controller's link to its control centre, which the OPC import reads (TransportLevel, GRP_Server) and the centre.
 INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [ImageFile], [Description], [DicObject], [ParentDicObject], [ObjectNumberOPC], [SortGroup]) VALUES
@@ -2540,7 +2544,7 @@ INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
   (32144, 3000033),
   (32233, 3000119),
   (32233, 3000120),
-  (32211, 3000034),
+  (32211, 239880),
   (32302, 3000033),
   (33, 200020),
   (32129, 200020),
@@ -2657,6 +2661,24 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (1608, 746, 11),
   (1609, 704, 3),
   (1610, 1172, 11),
+  -- the IU measurement's settings (IuAnalogInput: its pinnum NumberInput, IO_Properties read by SetsIUcsv)
+  (1650, 394, 3),
+  (1651, 3509, 11),
+  (1652, 3510, 8),
+  (1653, 3511, 5),
+  (1654, 3514, 8),
+  (1655, 3538, 3),
+  (1656, 3540, 3),
+  (1657, 3555, 3),
+  (1658, 3558, 5),
+  (1659, 3559, 5),
+  (1660, 3560, 5),
+  (1661, 3561, 5),
+  (1662, 3580, 3),
+  -- the meter's IU address ranges (IEDevice.BaseAddressTIT/TS/TU: StartAddressTIT/TS/TU, given by Controller.InitAddressIu, written to addrcnv.1.csv)
+  (1663, 362, 3),
+  (1664, 363, 3),
+  (1665, 364, 3),
   -- the meter's allowed communication interfaces (SupportedInterfaces), which bound its IU channel's port (Controller.SetInterfacesRanges)
   (2000000914, 157, 3),
   -- the IEC-104 channel's logical subtype (ChannelPU_104.LogicalSubtype, kept in range on a software change)
@@ -2677,7 +2699,9 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   -- the controller's time of day, the parameter the addressing's accounting and diagnostics records name (IoaStorage)
   (9901, 3733, 13),
   -- the controller agent's login password (AgentController.Password; changed by the settings password dialog)
-  (9950, 3364, 8);
+  (9950, 3364, 8),
+  -- the controller agent's exchange protocol (AgentController.TypeProtocol, KP_Connect)
+  (9780, 3775, 206);
 
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (1, 200000, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, 2641, NULL),
@@ -2894,19 +2918,35 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (1907, 239504, 1902, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1908, 200020, 1903, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1909, 200020, 1904, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (1600, 3000034, 1012, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (1601, 3000034, 1600, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (1602, 3000034, 1601, '9600', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (1603, 3000034, 1602, '8', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (1604, 3000034, 1603, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (1605, 3000034, 1604, 'N', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (1606, 3000034, 1605, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (1607, 3000034, 1606, '2', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (1608, 3000034, 1607, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1600, 239880, 1012, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1601, 239880, 1600, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1602, 239880, 1601, '9600', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1603, 239880, 1602, '8', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1604, 239880, 1603, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1605, 239880, 1604, 'N', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1606, 239880, 1605, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1607, 239880, 1606, '2', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1608, 239880, 1607, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1609, 3000033, 1608, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1610, 3000033, 1609, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1611, 3000033, 1610, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1614, 3000033, 2000000914, '0', '[201..203][401..410]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1650, 3000034, 1650, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1651, 3000034, 1651, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1652, 3000034, 1652, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1653, 3000034, 1653, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1654, 3000034, 1654, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1655, 3000034, 1655, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1656, 3000034, 1656, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1657, 3000034, 1657, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1658, 3000034, 1658, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1659, 3000034, 1659, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1660, 3000034, 1660, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1661, 3000034, 1661, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1662, 3000034, 1662, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1663, 3000033, 1663, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1664, 3000033, 1664, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1665, 3000033, 1665, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the IEC-104 channel's logical subtype (ChannelPU_104.LogicalSubtype, kept in range on a software change)
   (8801, 239872, 8801, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1613, 200487, 1612, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
@@ -2931,7 +2971,11 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   -- the KPR-01M's time of day
   (9901, 200487, 9901, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the MP-04 agent's login password (the code's default, AgentController.Password: 1)
-  (9950, 200023, 9950, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (9950, 200023, 9950, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the MP-04 agent's exchange protocol, TCP as the agent has without it (the communication test then tries its sockets),
+  -- and its Ethernet connection type, which that test finds (NotConnected until then)
+  (9780, 200023, 9780, '2', NULL, NULL, 9780, 3, NULL, NULL, NULL, NULL, NULL),
+  (9781, 200023, 1190, '10', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
 -- Relations: OwnerID holds ParentID. RelType: 0 Contains, 1 Joint (created with the owner, MinNum of them), 3 Attach (agent to its device).
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
@@ -2958,14 +3002,14 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (1044, 200487, 239870, 0, 8, '1..8', 0, 1, 0),
   (1045, 239870, 239871, 0, 1, NULL, 0, 1, 0),
   (1046, 239870, 239872, 0, 1, NULL, 0, 1, 0),
-  -- the controller's routes and the LAN interfaces' addresses: IP settings (Include links)
-  (1039, 200487, 239510, 0, 32, '1..32', 14, 1, 0),
+  -- the controller's routes (main links: ControllerConfig.GetAllRoutesIp, InitRoutes) and the LAN interfaces' addresses (Include links: InterfaceLAN): IP settings
+  (1039, 200487, 239510, 0, 32, '1..32', 22, 1, 0),
   (1040, 239501, 239510, 0, 4, '1..4', 14, 1, 0),
   (1041, 239502, 239510, 0, 4, '1..4', 14, 1, 0),
   (1042, 239503, 239510, 0, 4, '1..4', 14, 1, 0),
   (1043, 239504, 239510, 0, 4, '1..4', 14, 1, 0),
   -- the MP-04's routes, as the KPR-01M's (ControllerConfig.MaxCountRoutes reads the relation's limit)
-  (1900, 200020, 239510, 0, 32, '1..32', 14, 1, 0),
+  (1900, 200020, 239510, 0, 32, '1..32', 22, 1, 0),
   -- its communication interfaces, as the MP-04's
   (1010, 200487, 239101, 0, 1, NULL, 0, 1, 0),
   (1011, 200487, 239102, 0, 1, NULL, 0, 1, 0),
@@ -3062,12 +3106,14 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (1466, 3000033, 3000080, 0, 1, NULL, 0, 0, 0),
   (1467, 500, 239850, 0, 16, '1..16', 0, 1, 0),
   -- the meter's agent holds its IU channel, and the channel names the device it serves (IsChannelDevice)
-  (1600, 210021, 3000034, 0, 1, NULL, 0, 0, 0),
-  (1601, 3000034, 3000033, 0, 1, NULL, 4, 0, 0),
+  (1600, 210021, 239880, 0, 1, NULL, 0, 0, 0),
+  (1601, 239880, 3000033, 0, 1, NULL, 4, 0, 0),
   -- the KPR-01M's equipment set (Controller.EquipmentSetObject, as the MP-04's), where the reader of its
   -- configuration makes the meters it finds (HelperTasks.CreateAgentDevice)
   (1602, 200487, 239600, 1, 1, NULL, 1, 1, 0),
   (1603, 239600, 3000033, 0, 1024, '1..1024', 0, 0, 0),
+  -- the IU device's measurements (its template's, copied to the meter made from it; Controller.CountPinsMeter counts them)
+  (1604, 3000033, 3000034, 1, 1024, '1..1024', 7, 1, 0),
   -- the controllers' addressing tables and their rows (AddressingTablesConfig.CreateTableObject, TableAddressing.AddInputOutput)
   (9750, 200020, 200507, 0, 255, '1..255', 0, 0, 0),
   (9751, 200487, 200507, 0, 255, '1..255', 0, 0, 0),
