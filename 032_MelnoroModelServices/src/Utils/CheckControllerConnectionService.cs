@@ -389,12 +389,12 @@ namespace Melnoro.Model.Services.Utils
             Connected = false;
             string message = PermamentTemplates.GetTextWithExplanation(Properties.Resources.PingFail + ": " + nameProtocol + ": " + GetCurrentConnectionString(false), errorMessage);
 
-            NotifyFail(message);
-            _logger.Trace(message + $" ({Agent.Name})");
             if (Agent.IsMPControllerType() && Agent.TypeProtocol == KP_Connect.Ethernet)
             {
                 Agent.OnConnectionLost();
             }
+            NotifyFail(message);
+            _logger.Trace(message + $" ({Agent.Name})");
         }
     }
 }
