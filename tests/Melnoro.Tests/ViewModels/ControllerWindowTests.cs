@@ -138,6 +138,8 @@ namespace Melnoro.Tests.ViewModels
             if (msg.DataContext is ServiceWorkProgressViewModel progress)
             {
                 Assert.True(SpinWait.SpinUntil(() => progress.Completed, 60000), progress.Title + " did not end");
+                // OnCompleted sets Completed before Failed; NeedClose comes last on success, a failure gets a moment
+                SpinWait.SpinUntil(() => progress.NeedClose, 1000);
                 lock (_dialogs) _dialogs.Add(progress.Title + (progress.Failed ? ": " + progress.ErrorMessage : string.Empty));
                 msg.ProcessCallback(MessageBoxResult.OK);
                 return;
