@@ -2972,6 +2972,8 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (9900, 200487, 9900, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the KPR-01M's time of day
   (9901, 200487, 9901, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the MP-04's time of day (its addressing, rducfg.ini, names it for the diagnostics records)
+  (9902, 200020, 9901, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the MP-04 agent's login password (the code's default, AgentController.Password: 1)
   (9950, 200023, 9950, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the MP-04 agent's exchange protocol, TCP as the agent has without it (the communication test then tries its sockets),
