@@ -984,5 +984,36 @@ namespace Melnoro.Tests.ViewModels
                 File.Delete(zip);
             }
         }
+
+        /// <summary>
+        /// Row 6, the operator's audit journal (Main tab): a change of user cancelled at the log-on dialog is journalled
+        /// after the program's start record; the journal window lists the records newest first, and its save writes the
+        /// journal to the text file picked (nothing when the file dialog is cancelled).
+        /// </summary>
+        [Fact]
+        public void AuditJournalListsTheRecordsNewestFirstAndIsSavedToTheFilePicked()
+        {
+            var commands = SimpleIoc.Default.GetInstance<CommandViewModel>();
+            _windows = msg => msg.DataContext is LogonDialogViewModel ? MessageBoxResult.Cancel : MessageBoxResult.OK;
+            commands.LogonCommand.Execute(true);
+
+            Melnoro.ViewModel.PageViewModels.Audit.AuditLogViewModel journal = null;
+            _windows = msg => { journal = msg.DataContext as Melnoro.ViewModel.PageViewModels.Audit.AuditLogViewModel ?? journal; return MessageBoxResult.OK; };
+            Assert.True(commands.JournalAuditCommand.CanExecute(null));
+            commands.JournalAuditCommand.Execute(null);
+            Assert.NotNull(journal);
+            var texts = journal.Records.Select(r => r.Text).ToList();
+            Assert.Equal(new[] { "Отмена авторизации", "Смена пользователя" }, texts.Take(2));
+            Assert.StartsWith("Запуск программы", texts[2]);
+
+            var file = Path.Combine(_shipped.Folder, "audit.txt");
+            journal.SaveAuditJournalInFileCommand.Execute(null);
+            Assert.False(File.Exists(file));
+            _pickedFile = file;
+            journal.SaveAuditJournalInFileCommand.Execute(null);
+            var lines = File.ReadAllLines(file).Where(l => l.Length > 0).ToList();
+            Assert.EndsWith("Смена пользователя", lines[lines.Count - 2]);
+            Assert.EndsWith("Отмена авторизации", lines.Last());
+        }
     }
 }
