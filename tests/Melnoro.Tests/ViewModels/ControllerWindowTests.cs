@@ -125,6 +125,16 @@ namespace Melnoro.Tests.ViewModels
             if (Directory.Exists(_dir)) Directory.Delete(_dir, true);
         }
 
+        /// <summary> A progress dialog is answered once its work has ended; its title (and failure) is kept. </summary>
+        internal static void AnswerProgress(ShowDialogMessage msg, ServiceWorkProgressViewModel progress, List<string> dialogs)
+        {
+            Assert.True(SpinWait.SpinUntil(() => progress.Completed, 60000), progress.Title + " did not end");
+            // OnCompleted sets Completed before Failed; NeedClose comes last on success, a failure gets a moment
+            SpinWait.SpinUntil(() => progress.NeedClose, 1000);
+            lock (dialogs) dialogs.Add(progress.Title + (progress.Failed ? ": " + progress.ErrorMessage : string.Empty));
+            msg.ProcessCallback(MessageBoxResult.OK);
+        }
+
         /// <summary> The views' part: a dialog shown is answered; a progress dialog once its work has ended. </summary>
         private void Answer(ShowDialogMessage msg)
         {
@@ -137,11 +147,7 @@ namespace Melnoro.Tests.ViewModels
             }
             if (msg.DataContext is ServiceWorkProgressViewModel progress)
             {
-                Assert.True(SpinWait.SpinUntil(() => progress.Completed, 60000), progress.Title + " did not end");
-                // OnCompleted sets Completed before Failed; NeedClose comes last on success, a failure gets a moment
-                SpinWait.SpinUntil(() => progress.NeedClose, 1000);
-                lock (_dialogs) _dialogs.Add(progress.Title + (progress.Failed ? ": " + progress.ErrorMessage : string.Empty));
-                msg.ProcessCallback(MessageBoxResult.OK);
+                AnswerProgress(msg, progress, _dialogs);
                 return;
             }
             lock (_dialogs) _shown.Add(msg.DataContext);

@@ -132,9 +132,7 @@ namespace Melnoro.Tests.ViewModels
             }
             if (msg.DataContext is ServiceWorkProgressViewModel progress)
             {
-                Assert.True(SpinWait.SpinUntil(() => progress.Completed, 60000), progress.Title + " did not end");
-                lock (_dialogs) _dialogs.Add(progress.Title + (progress.Failed ? ": " + progress.ErrorMessage : string.Empty));
-                msg.ProcessCallback(MessageBoxResult.OK);
+                ControllerWindowTests.AnswerProgress(msg, progress, _dialogs);
                 return;
             }
             lock (_dialogs)
