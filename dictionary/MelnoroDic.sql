@@ -2703,7 +2703,10 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   -- the controller agent's login password (AgentController.Password; changed by the settings password dialog)
   (9950, 3364, 8),
   -- the controller agent's exchange protocol (AgentController.TypeProtocol, KP_Connect)
-  (9780, 3775, 206);
+  (9780, 3775, 206),
+  -- a meter's voltage and current transformer ratios (Meter.KoefficientU/KoefficientI, its info panel's rows)
+  (9960, 1428, 5),
+  (9961, 1429, 5);
 
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (1, 200000, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, 2641, NULL),
@@ -2979,7 +2982,10 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   -- the MP-04 agent's exchange protocol, TCP as the agent has without it (the communication test then tries its sockets),
   -- and its Ethernet connection type, which that test finds (NotConnected until then)
   (9780, 200023, 9780, '2', NULL, NULL, 9780, 3, NULL, NULL, NULL, NULL, NULL),
-  (9781, 200023, 1190, '10', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (9781, 200023, 1190, '10', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the IU device's (meter's) transformer ratios, 1 when the meter is connected directly
+  (9960, 3000033, 9960, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9961, 3000033, 9961, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
 -- Relations: OwnerID holds ParentID. RelType: 0 Contains, 1 Joint (created with the owner, MinNum of them), 3 Attach (agent to its device).
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES

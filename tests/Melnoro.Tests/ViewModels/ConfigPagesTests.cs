@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using GalaSoft.MvvmLight.Ioc;
+using GalaSoft.MvvmLight.Messaging;
+using Dialogs;
+using Grid;
+using Melnoro.Model.KP;
+using Melnoro.Model.KP.Objects;
+using Melnoro.Model.KP.Task;
+using Melnoro.ViewModel;
+using Melnoro.ViewModel.DialogViewModels;
+using Melnoro.ViewModel.PageViewModels;
+using Xunit;
+using PropId = Melnoro.IKPBasis.ObjId.PropId;
+
+namespace Melnoro.Tests.ViewModels
+{
+    /// <summary>
+    /// The controller window's configuration pages and their commands (survey A §2 rows 27, 35, 38-41) in the
+    /// started program of ControllerWindowTests: the МП-04 of the direct channel, its window opened, its component
+    /// tree (ComponentsConfigViewModel) as the window's left pane shows it.
+    /// </summary>
+    public partial class ControllerWindowTests
+    {
+        /// <summary>
+        /// A meter on the МП-04's second RS-485 port, made from an IU template of the template library's IU group (as
+        /// the module add makes it); the controller window opened.
+        /// </summary>
+        private IObjectBase AddMeterFromTemplate()
+        {
+            var space = SimpleIoc.Default.GetInstance<IAddressSpace>();
+            var template = space.AddObject(space.AddObject(space.MelnoroTemplates(), 200172), ObjectConsts.DeviceIU);
+            template.Set(PropertyType.TemplateCsv, "SET4TM03");
+            var port = Kp.Interfaces().OfType<Melnoro.Model.KP.Interfaces.InterfaceRS485>().ElementAt(1);
+            SimpleIoc.Default.GetInstance<Workspace>().AddObjectAsTemplate(Kp.Object, template, template, port);
+            OpenControllerWindow();
+            return template;
+        }
+
+        /// <summary> The component tree's nodes on a port of the controller, the controller's own node unchecked. </summary>
+        private IList<ComponentConfigViewModel> PortNodes(string port)
+        {
+            var root = SimpleIoc.Default.GetInstance<ComponentsConfigViewModel>().ControllerModules.Single();
+            root.IsChecked = false;
+            return root.Childs.Single(c => c.Name == port).Childs;
+        }
+
+        /// <summary>
+        /// Row 27: a meter picked in the component tree is duplicated (a second meter of the same template on its
+        /// port) and re-given its IU template (a value changed in the template since comes to the picked meter only);
+        /// removal is offered for a meter, not for the controller. (The module add stops before its work: the shipped
+        /// dictionary offers no module for the port, and the add runs through CommandViewModel.RunSlowOperation's
+        /// DispatcherHelper.UIDispatcher.Invoke(Action), which Mono's WindowsBase lacks.)
+        /// </summary>
+        [Fact]
+        public void ModulesAreDuplicatedAndReloadedFromTheirTemplate()
+        {
+            var template = AddMeterFromTemplate();
+            var meter = PortNodes("Интерфейс RS485-2").Single();
+            meter.IsChecked = true;
+            Assert.True(meter.DuplicateCommand.CanExecute(null));
+            meter.DuplicateCommand.Execute(null);
+            var meters = Kp.Agents<AgentMeter>().Select(a => (Meter)a.Device).ToArray();
+            Assert.Equal(2, meters.Length);
+            Assert.All(meters, m => Assert.Equal("SET4TM03", m.TemplateCsv));
+
+            template.Set(PropId.KU_IED, 40.0);
+            var nodes = PortNodes("Интерфейс RS485-2");
+            var first = nodes.Single(n => n.BaseObject == meters[0].Agent);
+            first.IsChecked = true;
+            Assert.True(first.ReloadTemplateIU.CanExecute(null));
+            first.ReloadTemplateIU.Execute(null);
+            Assert.Equal(40.0, meters[0].KoefficientU);
+            Assert.Equal(1.0, meters[1].KoefficientU);
+
+            // the removal is offered for the meters, not for the controller; it runs up to the tree's
+            // ComponentConfigViewModel.DeleteChild, whose DispatcherHelper.UIDispatcher.Invoke(Action) Mono lacks
+            Assert.True(first.RemoveCommand.CanExecute(null));
+            first.IsChecked = false;
+            SimpleIoc.Default.GetInstance<ComponentsConfigViewModel>().ControllerModules.Single().IsChecked = true;
+            Assert.False(first.RemoveCommand.CanExecute(null));
+            Assert.Empty(_dialogs);
+        }
+    }
+}
