@@ -83,5 +83,32 @@ namespace Melnoro.Tests.ViewModels
             Assert.False(first.RemoveCommand.CanExecute(null));
             Assert.Empty(_dialogs);
         }
+
+        /// <summary>
+        /// Row 38: a meter's commands in the component tree. Without accounting only the time sync is offered; with
+        /// accounting the profile and event log resets too. The event log reset and the time sync run the
+        /// controller's spvis for the meter's accounting id in its shell (Telnet, through CommandLineService's
+        /// commands dialog). (The profile reset, ElectricityMetersCommands.ResetProfileQuery, ends with WPF's
+        /// System.Windows.MessageBox.Show(string, string), which Mono lacks, so the method does not run here; its
+        /// Linux branch, IECConnectionService.WriteParameters, with it.)
+        /// </summary>
+        [Fact]
+        public void MeterCommandsResetItsEventLogAndSyncItsTimeOnTheController()
+        {
+            AddMeterFromTemplate();
+            var meter = (Meter)Kp.Agents<AgentMeter>().Single().Device;
+            var node = PortNodes("Интерфейс RS485-2").Single();
+            node.IsChecked = true;
+            Assert.Equal(new[] { Melnoro.Strings.Properties.Resources.TimeSyncCommand }, node.ModuleCommands.Select(c => c.Title));
+
+            meter.UseAccounting = true;
+            ((AgentMeter)meter.Agent).ID_CEE = 7;
+            var commands = node.ModuleCommands.ToDictionary(c => c.Title);
+            Assert.Equal(3, commands.Count);
+            Assert.Contains(Melnoro.Strings.Properties.Resources.ResetProfileQuery, commands.Keys);
+            commands[Melnoro.Strings.Properties.Resources.ResetEventLogQuery].Command.Execute(null);
+            commands[Melnoro.Strings.Properties.Resources.TimeSyncCommand].Command.Execute(null);
+            Assert.Equal(new[] { "(cd /TM;/TM/spvis -i7 -j1)", "(cd /TM;/TM/spvis -s7)" }, _controller.TelnetReceived.Where(l => l.Contains("spvis")));
+        }
     }
 }
