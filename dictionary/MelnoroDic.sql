@@ -2706,7 +2706,21 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (9780, 3775, 206),
   -- a meter's voltage and current transformer ratios (Meter.KoefficientU/KoefficientI, its info panel's rows)
   (9960, 1428, 5),
-  (9961, 1429, 5);
+  (9961, 1429, 5),
+  -- the controller's storage (StorageConfig, its archive tab and StorageCalculate): the queues' base sizes
+  -- QE0, QE1, QM0, QM1, the event and time sync log records, the diagnostic logs' size, the archive records,
+  -- the data, system and application volumes (KB)
+  (9962, 952, 3),
+  (9963, 953, 3),
+  (9964, 950, 3),
+  (9965, 951, 3),
+  (9966, 280, 3),
+  (9967, 3736, 3),
+  (9968, 1781, 3),
+  (9969, 956, 3),
+  (9970, 963, 3),
+  (9971, 976, 3),
+  (9972, 969, 3);
 
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (1, 200000, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, 2641, NULL),
@@ -2985,7 +2999,20 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (9781, 200023, 1190, '10', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the IU device's (meter's) transformer ratios, 1 when the meter is connected directly
   (9960, 3000033, 9960, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (9961, 3000033, 9961, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (9961, 3000033, 9961, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the MP-04's storage, the defaults StorageConfig's getters give; the records and the diagnostic logs'
+  -- size unbounded (StorageCalculate cuts its results at a property's maximum)
+  (9962, 200020, 9962, '100', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9963, 200020, 9963, '100', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9964, 200020, 9964, '100', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9965, 200020, 9965, '100', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9966, 200020, 9966, '0', '[0..2147483647]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9967, 200020, 9967, '0', '[0..2147483647]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9968, 200020, 9968, '50', '[0..2147483647]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9969, 200020, 9969, '0', '[0..2147483647]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9970, 200020, 9970, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9971, 200020, 9971, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9972, 200020, 9972, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
 -- Relations: OwnerID holds ParentID. RelType: 0 Contains, 1 Joint (created with the owner, MinNum of them), 3 Attach (agent to its device).
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES

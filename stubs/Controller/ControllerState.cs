@@ -670,6 +670,16 @@ namespace Controller
                     }
                     if (arg.StartsWith("-ufa"))
                         return string.Empty;
+                    // -duPATH, -dudPATH: the disk use of a folder of its file system (-dud: the folder, then each folder in it),
+                    // a line "-du: Dir=PATH Size=BYTES" for each that exists
+                    if (arg.StartsWith("-du"))
+                        return string.Concat(arg.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Where(o => o.StartsWith("-du")).SelectMany(o =>
+                        {
+                            var path = o.Substring(o.StartsWith("-dud") ? 4 : 3);
+                            if (!System.IO.Directory.Exists(Local(path))) return Enumerable.Empty<string>();
+                            var folders = new[] { path }.Concat(o.StartsWith("-dud") ? System.IO.Directory.GetDirectories(Local(path)).Select(d => path.TrimEnd('/') + "/" + Path.GetFileName(d)) : Enumerable.Empty<string>());
+                            return folders.Select(f => "-du: Dir=" + f + " Size=" + new DirectoryInfo(Local(f)).GetFiles("*", SearchOption.AllDirectories).Sum(i => i.Length) + "\n");
+                        }));
                     if (arg.StartsWith("-md5"))
                     {
                         // the checksum of a file: "md5 NAME HASH"

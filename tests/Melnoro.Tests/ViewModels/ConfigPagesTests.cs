@@ -110,5 +110,46 @@ namespace Melnoro.Tests.ViewModels
             commands[Melnoro.Strings.Properties.Resources.TimeSyncCommand].Command.Execute(null);
             Assert.Equal(new[] { "(cd /TM;/TM/spvis -i7 -j1)", "(cd /TM;/TM/spvis -s7)" }, _controller.TelnetReceived.Where(l => l.Contains("spvis")));
         }
+
+        /// <summary> The controller window's tab of the given type, picked (shown) as the window's tab strip picks it. </summary>
+        private T ShowTab<T>() where T : PageViewModel
+        {
+            var tab = Config.Tabs.OfType<T>().Single();
+            Config.SelectedTab = tab;
+            return tab;
+        }
+
+        /// <summary>
+        /// Row 39: the archive tab's storage calculation runs the metrics script in the controller's shell (its
+        /// description, then the disk use of its folders) and takes the answer into the model: the disk's size and
+        /// free space, the data (/InDev/tmp, /TM/base) and application (the rest of /TM, /InDev, /home, /Rescue)
+        /// volumes in KB, the system's the rest of what is used; the stores are recalculated on the disk's size and
+        /// the page stamps the time of the answer.
+        /// </summary>
+        [Fact]
+        public void StorageCapacityIsCalculatedFromTheControllersDiskUse()
+        {
+            File.WriteAllText(Path.Combine(_dir, "melnoro.ini"), "[Main]\nName=КП Южная\nDisk=524288/1048576\n");
+            foreach (var file in new[] { "TM/base/queue.dat:102400", "TM/accsrv:51200", "InDev/tmp/data:20480", "InDev/sav/old:10240" })
+            {
+                var path = Path.Combine(_dir, file.Split(':')[0]);
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                File.WriteAllBytes(path, new byte[int.Parse(file.Split(':')[1])]);
+            }
+            OpenControllerWindow();
+            var page = (Melnoro.ViewModel.PageViewModels.Storage.ControllerStorageConfigViewModel)ShowTab<Melnoro.ViewModel.PageViewModels.Storage.StorageConfigViewModel>().Content;
+
+            page.CalculateCommand.Execute(null);
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => page.Timestamp != null, 30000), "no answer");
+            Assert.Equal(1048576, Kp.Storage.MemoryTotal);
+            Assert.Equal(524288, Kp.Storage.MemoryFree);
+            Assert.Equal(120, Kp.Storage.SizeData);
+            Assert.Equal(60, Kp.Storage.SizeApplicationPO);
+            Assert.Equal(524288 - 180, Kp.Storage.SizeSystemPO);
+            // the stores recalculated on the disk's size: 40% of it for the archive, 6.4 records a KB, by 10000; the
+            // queues' 3% shared by their weights, by 50, at most 2000 each
+            Assert.Equal(2680000, Kp.Storage.MaxArchiveRecordCount);
+            Assert.Equal(2000, Kp.Storage.BaseSizeQE0);
+        }
     }
 }
