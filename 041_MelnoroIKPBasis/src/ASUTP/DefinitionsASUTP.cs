@@ -159,7 +159,6 @@ namespace Melnoro.IKPBasis.ASUTP
         KP_ST4 = 50,
         None = 51,
         RetranslatorIntensity = 52,
-        TM_IU = 53,
         TransitiveSchems = 54,
         VALNEVIA_PR24 = 55,
         Valnevia_C06 = 56,

@@ -15,7 +15,6 @@ namespace Melnoro.IKPBasis.KP
         Linux4_xx,
         CP1 = 3,
         CP2 = 4,
-        InDev = 5,
         KP = 6,
         KP2 = 7,
         KP3 = 8,

@@ -22,16 +22,20 @@ namespace Melnoro.Tests.Model
     {
         /// <summary>
         /// A QNX controller (MP-04 on its software line V14, the one the device info gives an MP) written to its files
-        /// (ModelConverterQnx.FromModel) and read back from them into a second MP-04 (ModelConverterQnx.ToModel, the
-        /// cache as the controller's files): the V14 file set (rducfg.ini), no load problem, and the values the files carry
-        /// (accsrv.ini storage depths and sizes, link.ini log size, hilink.ini monitored addresses) equal; its network settings
-        /// (/etc/netstart, read by ModelConverterQnx.ToModelNetwork) bring the default gateway back; a meter's IU address
-        /// (/TM/addrconv.ini) comes back.
+        /// (ModelConverterQnx.FromModel) and read back from them into a second MP-04 (ModelConverterQnx.ToModel): the
+        /// controller holds the uploaded files under their controller names and has unpacked udiu.uf into /TM/*.1.csv (as
+        /// the post script expects: it removes the old /TM/*.1.csv). The V14 file set (rducfg.ini, /InDev/asutp.ini), no load
+        /// problem, and the values the files carry come back: accsrv.ini storage depths and sizes, link.ini log size,
+        /// hilink.ini monitored addresses; /etc/netstart (ModelConverterQnx.ToModelNetwork) LAN1's two addresses and masks
+        /// and the default gateway; the meter from the template library (devs.1.csv, chans.1.csv) with its IU id, template,
+        /// device type and modification, address and port, in the IU task, with its TIT and TS ranges (/TM/addrconv.ini); no unknown device
+        /// is offered to the user.
         /// </summary>
         [Fact]
         public void QnxControllerReadsBackWhatWasWritten()
         {
             var dir = Path.Combine(Path.GetTempPath(), "melnoro-qnxrt-" + Guid.NewGuid().ToString("N"));
+            var controllerDir = dir + "-kp";
             try
             {
                 using (var model = new KpModel())
@@ -51,21 +55,49 @@ namespace Melnoro.Tests.Model
                     space.TemplatesMeters(true).ToArray();
                     var template = space.AddObject(space.MelnoroTemplates().Child(ObjectConsts.GroupUso), ObjectConsts.DeviceIU);
                     template.Set(PropertyType.TemplateCsv, "SET4TM03");
+                    // the device type and modification, as the template library sets them from the template's DeviceInfo (TemplatesIU.InfoToDevice)
+                    template.Set(PropertyType.TypeBMRZ, (int)Melnoro.IKPBasis.ASUTP.TypeIU.SetTM);
+                    template.Set(PropertyType.MODIFICATION, 2);
                     space.AddObject(template, ObjectConsts.DeviceIUAnalogInput).Set(PropertyType.NumberInput, 30);
                     model.Workspace.AddObjectAsTemplate(kp.Object, template, template, kp.Interfaces().OfType<Melnoro.Model.KP.Interfaces.InterfaceRS485>().First());
-                    var meter = (Melnoro.Model.KP.Task.Meter)Assert.Single(kp.Agents<AgentMeter>()).Device;
+                    var agent = Assert.Single(kp.Agents<AgentMeter>());
+                    var meter = (Melnoro.Model.KP.Task.Meter)agent.Device;
                     meter.UseTelemechanics = true;
+                    meter.DeviceAddress = "17";
                     meter.IED.BaseAddressTIT = 50000;
+                    meter.IED.BaseAddressTS = 50100;
+                    var lan1 = LogicNetwork.GetInterfaces(kp.InterfacesLan().First(), KitNumber.FirstDevice);
+                    lan1.RemoveAllHosts(KitNumber.FirstDevice);
+                    lan1.AddHost(KitNumber.FirstDevice, "192.0.2.17", "255.255.255.0");
+                    lan1.AddHost(KitNumber.FirstDevice, "198.51.100.5", "255.255.0.0");
                     var files = new ModelConverterQnx().FromModel(dir, kp, KP_HotReserveType.None, out _, out _, FilterConfigurationAddresses.All);
                     Assert.Empty(kp.CfgSaveProblems);
                     Assert.Contains(files, f => f.CacheName == "/TM/rducfg.ini");
+                    // asutp.ini where the QNX reader asks for it (FacadeReadCfgQnx.AddDependencyASUTP)
+                    Assert.Contains(files, f => f.CacheName == "/InDev/asutp.ini");
                     // /etc/netstart, as FacadeWriteCfgQnx.Netstart writes it into the shipped template (Files\netstart)
                     Assert.Contains(files, f => f.CacheName == "/etc/netstart");
+                    // the controller after the upload: each file under its controller name, udiu.uf unpacked into /TM
+                    foreach (var file in files)
+                    {
+                        var path = Path.Combine(controllerDir, file.CacheName.TrimStart('/'));
+                        Directory.CreateDirectory(Path.GetDirectoryName(path));
+                        File.WriteAllBytes(path, file.Content);
+                    }
+                    var udiu = new Melnoro.CfgFiles.Common.AsutpCsv.UfAsutp("/TM/udiu.uf");
+                    Assert.True(udiu.LoadPackage(Path.Combine(controllerDir, "TM/udiu.uf")));
+                    udiu.SaveFilesTo(controllerDir, "/TM");
+                    // devs.1.csv: the meter's row carries its device type
+                    Assert.Contains($";{agent.ID_IED};{(int)Melnoro.IKPBasis.ASUTP.TypeIU.SetTM};", File.ReadAllText(Path.Combine(controllerDir, "TM/devs.1.csv")));
 
                     var read = model.AddMp04();
                     read.SoftwareType = KP_Software.Version_14xx;
-                    new ModelConverterQnx().ToModel(read, dir);
-                    new ModelConverterQnx().ToModelNetwork(dir, read);
+                    // devices the reader can't match to a template go to the handler (the user picks one): none here, the
+                    // controller's own row in devs.1.csv (type 27) is no device
+                    var unknownDevices = new System.Collections.Generic.List<Melnoro.CfgFiles.Common.DeviceDescriptor>();
+                    new ModelConverterQnx().ToModel(read, controllerDir, unknownDevices.AddRange);
+                    Assert.Empty(unknownDevices);
+                    new ModelConverterQnx().ToModelNetwork(controllerDir, read);
 
                     Assert.Empty(read.CfgLoadProblems);
                     Assert.Equal(kp.Name, read.Name);
@@ -73,16 +105,19 @@ namespace Melnoro.Tests.Model
                     Assert.Equal(4, read.Log.MaxSize);
                     Assert.Equal(77, read.Addr[2].Get(0));
                     Assert.Equal("192.0.2.1", LogicNetwork.GetCommonDefaultGateway(read).Gateway);
-                    // /TM/addrconv.ini (the reader's AddrconvIni step): the meter's TIT range, here into the written controller
-                    // with its range cleared (the reader leaves out a meter whose devs.1.csv row has no device type)
-                    meter.IED.BaseAddressTIT = 0;
-                    Assert.True(new Melnoro.CfgFiles.AddrconvIni.AddrconvIni().ToModel(kp, dir));
-                    Assert.Equal(50000, meter.IED.BaseAddressTIT);
+                    var readLan1 = LogicNetwork.GetInterfaces(read.InterfacesLan().First(), KitNumber.FirstDevice);
+                    Assert.Equal(new[] { "192.0.2.17|255.255.255.0", "198.51.100.5|255.255.0.0" },
+                        readLan1.Settings.Where(ip => !FunctionNetwork.IsSkipIp(ip.Host)).Select(ip => ip.Host + "|" + ip.Netmask).ToArray());
+                    var readAgent = Assert.Single(read.Agents<AgentMeter>());
+                    var readMeter = (Melnoro.Model.KP.Task.Meter)readAgent.Device;
+                    Assert.Equal(new object[] { agent.ID_IED, "SET4TM03", Melnoro.IKPBasis.ASUTP.TypeIU.SetTM, 2, "17", agent.SelectInterface, true, 50000, 50100 },
+                        new object[] { readAgent.ID_IED, readMeter.IED.TemplateCsv, readMeter.IED.TypeBMRZ, readMeter.IED.ModificationIU, readMeter.DeviceAddress, readAgent.SelectInterface, readMeter.UseTaskIU(), readMeter.IED.BaseAddressTIT, readMeter.IED.BaseAddressTS });
                 }
             }
             finally
             {
                 if (Directory.Exists(dir)) Directory.Delete(dir, true);
+                if (Directory.Exists(controllerDir)) Directory.Delete(controllerDir, true);
             }
         }
 

@@ -26,21 +26,21 @@ namespace Melnoro.Model.KP.Task.IU
         /// <summary> Тип устройства (тип БМРЗ) </summary>
         public TypeIU TypeBMRZ
         {
-            get => _meter.Object.GetPropStatic(PropertyType.TypeBMRZ, TypeIU.Unknown);
+            get => _meter.Object.Get(PropertyType.TypeBMRZ, TypeIU.Unknown);
             set => _meter.Object[PropertyType.TypeBMRZ]?.Set((int)value);
         }
 
         /// <summary> Модификация устройства </summary>
         public int ModificationIU
         {
-            get => _meter.Object.GetPropStatic(PropertyType.ModificationDevice, 0);
-            set => _meter.Object[PropertyType.ModificationDevice]?.Set(value);
+            get => _meter.Object.Get(PropertyType.MODIFICATION, 0);
+            set => _meter.Object[PropertyType.MODIFICATION]?.Set(value);
         }
 
         /// <summary> Печатное имя ИУ в OPC </summary>
         public string OpcPrintName
         {
-            get => _meter.Object.GetPropStatic(PropertyType.IuOpcPrintName, string.Empty);
+            get => _meter.Object.Get(PropertyType.IuOpcPrintName, string.Empty);
             set => _meter.Object[PropertyType.IuOpcPrintName]?.Set(value);
         }
 

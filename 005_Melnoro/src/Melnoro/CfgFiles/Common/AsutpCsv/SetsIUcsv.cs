@@ -148,9 +148,8 @@ namespace Melnoro.CfgFiles.Common.AsutpCsv
             for (var row = 1; row <= _csv.CountRows(); row++)
             {
                 var typeIU = _csv.GetCellValue<TypeIU>(row, "DevType", (TypeIU)(-1));
-                // Rows of type TM_IU are skipped; the row for the controller itself is written
-                // with type 27 and appears here as an ordinary row.
-                if (typeIU == TypeIU.TM_IU) continue;
+                // The row of the controller itself (type 27, the IU task) is skipped.
+                if (typeIU == TypeIU.ASUTP) continue;
 
                 var iedDevice = new InfoIED();
                 iedDevice.TemplateCsv = _csv.GetCellValue(row, "6010", string.Empty).ToUpper();

@@ -13,7 +13,7 @@ namespace Melnoro.CfgFiles.Common.AsutpIni
         public bool ToModel(Controller kp, string dir)
         {
             var ini = new IniLinesWrapper();
-            var filepath = kp.System == KP_System.InDev ? "/InDev/asutp.ini" : "/KPR/asutp.ini";
+            var filepath = kp.System == KP_System.QNX425 ? "/InDev/asutp.ini" : "/KPR/asutp.ini";
             if (ini.LoadFile(dir.CombineWin(filepath)))
             {
                 // The file holds the limit in bytes and the model in kilobytes; 300000 bytes gives
@@ -34,7 +34,7 @@ namespace Melnoro.CfgFiles.Common.AsutpIni
             // Controllers of the USPD type get no asutp.ini, and the caller receives an empty file
             // list.
             if (kp.IsUSPDControllerType()) return Enumerable.Empty<string>();
-            var file = kp.System == KP_System.InDev ? "/InDev/asutp.ini" : "/KPR/asutp.ini";
+            var file = kp.System == KP_System.QNX425 ? "/InDev/asutp.ini" : "/KPR/asutp.ini";
             LogManager.GetCurrentClassLogger().Info("Формируем файл " + file);
             var ini = new IniLinesWrapper();
             ini.WriteValue("TimeShift", 0);
