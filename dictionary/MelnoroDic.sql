@@ -2703,7 +2703,9 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   -- the controller agent's login password (AgentController.Password; changed by the settings password dialog)
   (9950, 3364, 8),
   -- the controller agent's exchange protocol (AgentController.TypeProtocol, KP_Connect)
-  (9780, 3775, 206);
+  (9780, 3775, 206),
+  -- the controller's state mask (Controller.States, KP_States flags: KP_NoInit offers the system settings update)
+  (9960, 2596, 3);
 
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (1, 200000, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, 2641, NULL),
@@ -2979,7 +2981,9 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   -- the MP-04 agent's exchange protocol, TCP as the agent has without it (the communication test then tries its sockets),
   -- and its Ethernet connection type, which that test finds (NotConnected until then)
   (9780, 200023, 9780, '2', NULL, NULL, 9780, 3, NULL, NULL, NULL, NULL, NULL),
-  (9781, 200023, 1190, '10', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (9781, 200023, 1190, '10', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the MP-04's state mask, Undef (64) as Controller.States gives without it
+  (9960, 200020, 9960, '64', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
 -- Relations: OwnerID holds ParentID. RelType: 0 Contains, 1 Joint (created with the owner, MinNum of them), 3 Attach (agent to its device).
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
