@@ -46,7 +46,7 @@ namespace Melnoro.Tests.Services
     /// IEC 60870-5-104 (Linux), created as the configurator's windows create them, against the controller stand-in.
     /// </summary>
     [Collection("SimpleIoc")]
-    public class ServicesJobsTests : IDisposable
+    public partial class ServicesJobsTests : IDisposable
     {
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "melnoro-jobs-" + Guid.NewGuid().ToString("N"));
         private readonly Controller.StandIn _controller;

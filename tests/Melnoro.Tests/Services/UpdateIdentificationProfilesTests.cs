@@ -20,7 +20,6 @@ using Melnoro.Model.Services.Update;
 using SharpCompress.Common;
 using SharpCompress.Writers;
 using Xunit;
-using KpModel = Melnoro.Tests.CfgFiles.QnxLinuxCfgTests.Model;
 using InfoType = Melnoro.Logic.KP.ServiceDeviceInfo.DeviceInfo.DeviceInfoValueType;
 
 namespace Melnoro.Tests.Services
@@ -29,26 +28,8 @@ namespace Melnoro.Tests.Services
     /// The firmware update of a QNX controller, the identification of a KPR-01M v7 and its power profiles read over
     /// IEC 60870-5-104, run as the controller window runs them against the controller stand-in.
     /// </summary>
-    [Collection("SimpleIoc")]
-    public class UpdateIdentificationProfilesTests : IDisposable
+    public partial class ServicesJobsTests
     {
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), "melnoro-upd-" + Guid.NewGuid().ToString("N"));
-        private readonly Controller.StandIn _controller;
-        private readonly List<CommandManager> _managers = new List<CommandManager>();
-
-        public UpdateIdentificationProfilesTests()
-        {
-            ThreadPool.SetMinThreads(32, 32);
-            _controller = new Controller.StandIn(new Controller.ControllerState(_dir));
-        }
-
-        public void Dispose()
-        {
-            foreach (var manager in _managers) manager.Dispose();
-            _controller.Stop();
-            if (Directory.Exists(_dir)) Directory.Delete(_dir, true);
-        }
-
         private void PutFile(string path, string text)
         {
             var local = Path.Combine(_dir, path.TrimStart('/'));
@@ -96,16 +77,10 @@ namespace Melnoro.Tests.Services
             // the service program the configurator sends (not in the tree): a file with its version line, the one the controller has
             var servicePath = Melnoro.Model.Properties.Settings.Default.MelnoroServiceFilePath;
             Melnoro.Model.Properties.Settings.Default["MelnoroServiceFilePath"] = Path.Combine(_dir, "TM", "melnoro");
-            int ftp = _controller.StartFtp(0, "root", "1");
-            int telnet = _controller.StartTelnet(0, "root", "1", false);
             try
             {
-            using (var model = new KpModel())
+            using (NewQnxModel(out var kp))
             {
-                _managers.Add(ServicesJobsTests.RegisterPipeline(model, ftp, telnet));
-                var kp = model.AddMp04();
-                kp.Agent.Host = "127.0.0.1";
-
                 var updater = new FirmwareUpdater(kp, ServiceLocator.Current, KP_HotReserveType.MainController, package);
                 var done = new ManualResetEventSlim();
                 updater.Completed += (s, e) => done.Set();
@@ -133,15 +108,6 @@ namespace Melnoro.Tests.Services
             }
         }
 
-        private static bool Run(ServiceBase service)
-        {
-            var done = new ManualResetEventSlim();
-            service.Completed += (s, e) => done.Set();
-            service.Run();
-            Assert.True(done.Wait(60000), service.GetType().Name + " did not complete");
-            return service.Succeded;
-        }
-
         /// <summary>
         /// Identification of a KPR-01M v7 over IEC 60870-5-104 (ConfigReaderWriter IdentificateCP): the device type it
         /// reports (a KPR-01M with a KSZ8795 switch) gives the modification KPR-01M v7 on its Linux 4.xx system, with
@@ -154,9 +120,8 @@ namespace Melnoro.Tests.Services
             var type = new ParamVariant();
             type.SetValue((ushort)ETypeDevice.KPR_01M_KSZ8795);
             _controller.State.Set((int)ServiceDeviceInfo.DeviceInfoIECAddresses[InfoType.TypeDeviceControllerKPR], type);
-            using (var model = new KpModel())
+            using (var model = NewModel())
             {
-                _managers.Add(ServicesJobsTests.RegisterPipeline(model, 0, 0));
                 var space = ServiceLocator.Current.GetInstance<IAddressSpace>();
                 var kp = model.AddController(ObjectConsts.MelnoroControllerKPR01M, space.AddObject(model.Root, 239850));
                 var agent = (AgentControllerIEC)kp.Agent;

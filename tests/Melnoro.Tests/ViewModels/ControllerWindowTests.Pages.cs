@@ -30,20 +30,10 @@ namespace Melnoro.Tests.ViewModels
         /// </summary>
         private Melnoro.Model.KP.Controller AddLinuxController(int port)
         {
-            var space = SimpleIoc.Default.GetInstance<IAddressSpace>();
-            var workspace = SimpleIoc.Default.GetInstance<Workspace>();
-            var channel = space.AddObject(workspace.Object, 239850);
-            SimpleIoc.Default.GetInstance<IRightLogic>().AddObject(channel, space.Dictionary.GetObjectByID((int)ObjectConsts.MelnoroControllerKPR01M), 1);
-            workspace.Refresh(false);
-            var agent = (AgentControllerIEC)workspace.Controllers().Single(c => c.Agent.Object.Parent() == channel).Agent;
-            agent.HostParam.SetValue("127.0.0.1");
-            agent.ConnectionType = KP_EthernetConnectionType.IEC101_104;
-            agent.TCPIPPortParam.SetValue((ushort)port);
-            _kp.IsChecked = false;
-            _locator.Main.ReloadChannels();
-            _locator.Main.Channels.SelectMany(c => c.Controllers).Single(c => c.ControllerAgent == agent).IsChecked = true;
-            Assert.Same(agent.Physical, _locator.State.SelectedController);
-            return agent.Physical;
+            var kpr = AddIecController(port);
+            kpr.IsChecked = true;
+            Assert.Same(kpr.ControllerAgent.Physical, _locator.State.SelectedController);
+            return kpr.ControllerAgent.Physical;
         }
 
         /// <summary> A TS module with two inputs on the МП-04, as the module page adds it. </summary>

@@ -569,6 +569,33 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
+        /// The windows of a Service-tab job that sends command lines to the controller: its dialog is filled in and
+        /// confirmed by fill, a progress window closes once its service has completed, the command lines' window once
+        /// its commands have, and the text of a message shown is kept in notices.
+        /// </summary>
+        private static Func<ShowDialogMessage, MessageBoxResult> CommandLineWindows<T>(Action<T> fill, List<string> notices = null)
+        {
+            return msg =>
+            {
+                switch (msg.DataContext)
+                {
+                    case T dialog:
+                        fill(dialog);
+                        break;
+                    case ServiceWorkProgressViewModel progress:
+                        return WaitCompleted(progress);
+                    case Valnevia.Controls.ViewModel.CommandsViewModel commands:
+                        WaitClosed(commands);
+                        break;
+                    case SimpleDialogViewModel message:
+                        notices?.Add(message.Message);
+                        break;
+                }
+                return MessageBoxResult.OK;
+            };
+        }
+
+        /// <summary>
         /// The firmware backup wizard (Service tab): with backup chosen, the next page saves the controller's
         /// files (logs left out) into the archive picked and shows the report; with restore chosen, a file
         /// changed on the controller since is put back from that archive.
@@ -692,28 +719,15 @@ namespace Melnoro.Tests.ViewModels
             try
             {
                 var notices = new List<string>();
-                Func<string, Func<ShowDialogMessage, MessageBoxResult>> dialog = old => msg =>
+                Func<string, Func<ShowDialogMessage, MessageBoxResult>> dialog = old => CommandLineWindows<Melnoro.ViewModel.DialogViewModels.ChangePasswordChannelCpViewModel>(change =>
                 {
-                    switch (msg.DataContext)
-                    {
-                        case Melnoro.ViewModel.DialogViewModels.ChangePasswordChannelCpViewModel change:
-                            change.SelectedUserName = 1;
-                            change.SelectedLevel = 1;
-                            change.OldPassword = old;
-                            change.NewPassword = change.RepeatPassword = "K2'pass";
-                            Assert.True(change.ChangePasswordCommand.CanExecute(null));
-                            change.ChangePasswordCommand.Execute(null);
-                            break;
-                        case Valnevia.Controls.ViewModel.CommandsViewModel commands:
-                            // The window closes once the command line has its answer.
-                            WaitClosed(commands);
-                            break;
-                        case SimpleDialogViewModel message:
-                            notices.Add(message.Message);
-                            break;
-                    }
-                    return MessageBoxResult.OK;
-                };
+                    change.SelectedUserName = 1;
+                    change.SelectedLevel = 1;
+                    change.OldPassword = old;
+                    change.NewPassword = change.RepeatPassword = "K2'pass";
+                    Assert.True(change.ChangePasswordCommand.CanExecute(null));
+                    change.ChangePasswordCommand.Execute(null);
+                }, notices);
                 Assert.True(ServiceVM.ChangePasswordChannelCommand.CanExecute(null));
                 _windows = dialog("111111");
                 ServiceVM.ChangePasswordChannelCommand.Execute(null);
@@ -753,29 +767,18 @@ namespace Melnoro.Tests.ViewModels
                 ((Melnoro.Model.KP.Task.Meter)meter.Device).UseAccounting = true;
                 var set = new DateTime(2026, 3, 1, 10, 20, 30);
                 string[] times = null;
-                _windows = msg =>
+                _windows = CommandLineWindows<CEETimeSetViewModel>(cee =>
                 {
-                    switch (msg.DataContext)
-                    {
-                        case CEETimeSetViewModel cee:
-                            var row = Assert.Single(cee.Rows);
-                            Assert.Equal(meter.ID_CEE, row.ID);
-                            cee.setTimeModeValues.DateTimeToSet = set;
-                            cee.setTimeModeValues.IsWinter = true;
-                            cee.StartButton_Click(null, null);
-                            var written = row.TimeCEE;
-                            controller.State.MeterClocks[meter.ID_CEE] -= TimeSpan.FromHours(1);
-                            cee.RequestButton_Click(null, null);
-                            times = new[] { written, row.TimeCEE, row.Season, cee.TextBoxText };
-                            break;
-                        case ServiceWorkProgressViewModel progress:
-                            return WaitCompleted(progress);
-                        case Valnevia.Controls.ViewModel.CommandsViewModel commands:
-                            WaitClosed(commands);
-                            break;
-                    }
-                    return MessageBoxResult.OK;
-                };
+                    var row = Assert.Single(cee.Rows);
+                    Assert.Equal(meter.ID_CEE, row.ID);
+                    cee.setTimeModeValues.DateTimeToSet = set;
+                    cee.setTimeModeValues.IsWinter = true;
+                    cee.StartButton_Click(null, null);
+                    var written = row.TimeCEE;
+                    controller.State.MeterClocks[meter.ID_CEE] -= TimeSpan.FromHours(1);
+                    cee.RequestButton_Click(null, null);
+                    times = new[] { written, row.TimeCEE, row.Season, cee.TextBoxText };
+                });
                 Assert.True(ServiceVM.CEETimeSettingsCommand.CanExecute(null));
                 ServiceVM.CEETimeSettingsCommand.Execute(null);
 
@@ -879,29 +882,15 @@ namespace Melnoro.Tests.ViewModels
             {
                 var agent = TheController.ControllerAgent;
                 var notices = new List<string>();
-                _windows = msg =>
+                _windows = CommandLineWindows<ChangePasswordCpViewModel>(change =>
                 {
-                    switch (msg.DataContext)
-                    {
-                        case ChangePasswordCpViewModel change:
-                            change.NewPassword = "N3w'pw";
-                            change.ConfirmNewPassword = "N3w'pv";
-                            Assert.False(change.ChangeSystemPasswordCommand.CanExecute(null));
-                            change.ConfirmNewPassword = "N3w'pw";
-                            Assert.True(change.ChangeSystemPasswordCommand.CanExecute(null));
-                            change.ChangeSystemPasswordCommand.Execute(null);
-                            break;
-                        case ServiceWorkProgressViewModel progress:
-                            return WaitCompleted(progress);
-                        case Valnevia.Controls.ViewModel.CommandsViewModel commands:
-                            WaitClosed(commands);
-                            break;
-                        case SimpleDialogViewModel message:
-                            notices.Add(message.Message);
-                            break;
-                    }
-                    return MessageBoxResult.OK;
-                };
+                    change.NewPassword = "N3w'pw";
+                    change.ConfirmNewPassword = "N3w'pv";
+                    Assert.False(change.ChangeSystemPasswordCommand.CanExecute(null));
+                    change.ConfirmNewPassword = "N3w'pw";
+                    Assert.True(change.ChangeSystemPasswordCommand.CanExecute(null));
+                    change.ChangeSystemPasswordCommand.Execute(null);
+                }, notices);
                 Assert.True(ServiceVM.ChangePasswordCpCommand.CanExecute(null));
                 ServiceVM.ChangePasswordCpCommand.Execute(null);
 
