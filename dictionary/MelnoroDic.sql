@@ -2705,22 +2705,24 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   -- the controller agent's exchange protocol (AgentController.TypeProtocol, KP_Connect)
   (9780, 3775, 206),
   -- a meter's voltage and current transformer ratios (Meter.KoefficientU/KoefficientI, its info panel's rows)
-  (9960, 1428, 5),
-  (9961, 1429, 5),
+  (9560, 1428, 5),
+  (9561, 1429, 5),
   -- the controller's storage (StorageConfig, its archive tab and StorageCalculate): the queues' base sizes
   -- QE0, QE1, QM0, QM1, the event and time sync log records, the diagnostic logs' size, the archive records,
   -- the data, system and application volumes (KB)
-  (9962, 952, 3),
-  (9963, 953, 3),
-  (9964, 950, 3),
-  (9965, 951, 3),
-  (9966, 280, 3),
-  (9967, 3736, 3),
-  (9968, 1781, 3),
-  (9969, 956, 3),
-  (9970, 963, 3),
-  (9971, 976, 3),
-  (9972, 969, 3);
+  (9562, 952, 3),
+  (9563, 953, 3),
+  (9564, 950, 3),
+  (9565, 951, 3),
+  (9566, 280, 3),
+  (9567, 3736, 3),
+  (9568, 1781, 3),
+  (9569, 956, 3),
+  (9570, 963, 3),
+  (9571, 976, 3),
+  (9572, 969, 3),
+  -- the controller's state mask (Controller.States, KP_States flags: KP_NoInit offers the system settings update)
+  (9960, 2596, 3);
 
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (1, 200000, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, 2641, NULL),
@@ -2998,21 +3000,23 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (9780, 200023, 9780, '2', NULL, NULL, 9780, 3, NULL, NULL, NULL, NULL, NULL),
   (9781, 200023, 1190, '10', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the IU device's (meter's) transformer ratios, 1 when the meter is connected directly
-  (9960, 3000033, 9960, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (9961, 3000033, 9961, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9560, 3000033, 9560, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9561, 3000033, 9561, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the MP-04's storage, the defaults StorageConfig's getters give; the records and the diagnostic logs'
   -- size unbounded (StorageCalculate cuts its results at a property's maximum)
-  (9962, 200020, 9962, '100', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (9963, 200020, 9963, '100', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (9964, 200020, 9964, '100', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (9965, 200020, 9965, '100', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (9966, 200020, 9966, '0', '[0..2147483647]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (9967, 200020, 9967, '0', '[0..2147483647]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (9968, 200020, 9968, '50', '[0..2147483647]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (9969, 200020, 9969, '0', '[0..2147483647]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (9970, 200020, 9970, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (9971, 200020, 9971, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (9972, 200020, 9972, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (9562, 200020, 9562, '100', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9563, 200020, 9563, '100', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9564, 200020, 9564, '100', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9565, 200020, 9565, '100', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9566, 200020, 9566, '0', '[0..2147483647]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9567, 200020, 9567, '0', '[0..2147483647]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9568, 200020, 9568, '50', '[0..2147483647]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9569, 200020, 9569, '0', '[0..2147483647]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9570, 200020, 9570, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9571, 200020, 9571, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9572, 200020, 9572, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the MP-04's state mask, Undef (64) as Controller.States gives without it
+  (9960, 200020, 9960, '64', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
 -- Relations: OwnerID holds ParentID. RelType: 0 Contains, 1 Joint (created with the owner, MinNum of them), 3 Attach (agent to its device).
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
