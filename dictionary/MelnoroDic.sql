@@ -2705,7 +2705,10 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   -- the controller agent's exchange protocol (AgentController.TypeProtocol, KP_Connect)
   (9780, 3775, 206),
   -- the controller's state mask (Controller.States, KP_States flags: KP_NoInit offers the system settings update)
-  (9960, 2596, 3);
+  (9960, 2596, 3),
+  -- a LAN interface's DHCP: on/off and the host name it gives (InterfaceLAN.DhcpProperty/DhcpNameProperty; netstart DHCP_LANn)
+  (9961, 3081, 11),
+  (9962, 3190, 8);
 
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (1, 200000, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, 2641, NULL),
@@ -2983,7 +2986,18 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (9780, 200023, 9780, '2', NULL, NULL, 9780, 3, NULL, NULL, NULL, NULL, NULL),
   (9781, 200023, 1190, '10', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the MP-04's state mask, Undef (64) as Controller.States gives without it
-  (9960, 200020, 9960, '64', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (9960, 200020, 9960, '64', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the LAN interfaces' DHCP and DHCP host name, and those of their second-kit settings (InterfaceLAN.HotReserveObject)
+  (9961, 239501, 9961, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9962, 239501, 9962, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9963, 239502, 9961, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9964, 239502, 9962, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9965, 239503, 9961, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9966, 239503, 9962, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9967, 239504, 9961, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9968, 239504, 9962, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9969, 239520, 9961, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9970, 239520, 9962, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
 -- Relations: OwnerID holds ParentID. RelType: 0 Contains, 1 Joint (created with the owner, MinNum of them), 3 Attach (agent to its device).
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES

@@ -26,9 +26,9 @@ namespace Melnoro.Tests.Model
         /// controller holds the uploaded files under their controller names and has unpacked udiu.uf into /TM/*.1.csv (as
         /// the post script expects: it removes the old /TM/*.1.csv). The V14 file set (rducfg.ini, /InDev/asutp.ini), no load
         /// problem, and the values the files carry come back: accsrv.ini storage depths and sizes, link.ini log size,
-        /// hilink.ini monitored addresses; /etc/netstart (ModelConverterQnx.ToModelNetwork) LAN1's two addresses and masks
-        /// and the default gateway; the meter from the template library (devs.1.csv, chans.1.csv) with its IU id, template,
-        /// device type and modification, address and port, in the IU task, with its TIT and TS ranges (/TM/addrconv.ini); no unknown device
+        /// hilink.ini monitored addresses; /etc/netstart (ModelConverterQnx.ToModelNetwork) LAN1's DHCP host name, its two
+        /// addresses and masks and the default gateway; the meter from the template library (devs.1.csv, chans.1.csv) with its IU id, template,
+        /// device type and modification, address and port, in the IU task, with its TIT and TS ranges (/TM/addrconv.ini) and its measurement's pin; no unknown device
         /// is offered to the user.
         /// </summary>
         [Fact]
@@ -66,7 +66,10 @@ namespace Melnoro.Tests.Model
                     meter.DeviceAddress = "17";
                     meter.IED.BaseAddressTIT = 50000;
                     meter.IED.BaseAddressTS = 50100;
+                    // LAN1: DHCP with the host name it asks for, and two static addresses
                     var lan1 = LogicNetwork.GetInterfaces(kp.InterfacesLan().First(), KitNumber.FirstDevice);
+                    lan1.DhcpActive = true;
+                    lan1.DhcpHostname = "mp-substation-7";
                     lan1.RemoveAllHosts(KitNumber.FirstDevice);
                     lan1.AddHost(KitNumber.FirstDevice, "192.0.2.17", "255.255.255.0");
                     lan1.AddHost(KitNumber.FirstDevice, "198.51.100.5", "255.255.0.0");
@@ -106,12 +109,15 @@ namespace Melnoro.Tests.Model
                     Assert.Equal(77, read.Addr[2].Get(0));
                     Assert.Equal("192.0.2.1", LogicNetwork.GetCommonDefaultGateway(read).Gateway);
                     var readLan1 = LogicNetwork.GetInterfaces(read.InterfacesLan().First(), KitNumber.FirstDevice);
+                    Assert.Equal(new object[] { true, "mp-substation-7" }, new object[] { readLan1.DhcpActive, readLan1.DhcpHostname });
                     Assert.Equal(new[] { "192.0.2.17|255.255.255.0", "198.51.100.5|255.255.0.0" },
                         readLan1.Settings.Where(ip => !FunctionNetwork.IsSkipIp(ip.Host)).Select(ip => ip.Host + "|" + ip.Netmask).ToArray());
                     var readAgent = Assert.Single(read.Agents<AgentMeter>());
                     var readMeter = (Melnoro.Model.KP.Task.Meter)readAgent.Device;
                     Assert.Equal(new object[] { agent.ID_IED, "SET4TM03", Melnoro.IKPBasis.ASUTP.TypeIU.SetTM, 2, "17", agent.SelectInterface, true, 50000, 50100 },
                         new object[] { readAgent.ID_IED, readMeter.IED.TemplateCsv, readMeter.IED.TypeBMRZ, readMeter.IED.ModificationIU, readMeter.DeviceAddress, readAgent.SelectInterface, readMeter.UseTaskIU(), readMeter.IED.BaseAddressTIT, readMeter.IED.BaseAddressTS });
+                    // the template's measurement on its pin, so its IEC address (TIT start + pinnum) is the one it had
+                    Assert.Equal(30, Assert.Single(readMeter.Children.OfType<Melnoro.Model.KP.Task.IU.IuAnalogInput>()).Pinnum);
                 }
             }
             finally
