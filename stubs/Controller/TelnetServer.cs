@@ -16,6 +16,8 @@ namespace Controller
         private readonly string _password;
         private readonly bool _linux;
         private TcpListener _listener;
+        private readonly System.Collections.Concurrent.ConcurrentDictionary<TcpClient, bool> _sessions = new System.Collections.Concurrent.ConcurrentDictionary<TcpClient, bool>();
+        private volatile bool _stopped;
 
         public TelnetServer(ControllerState state, string user, string password, bool linux = false)
         {
@@ -36,7 +38,10 @@ namespace Controller
 
         public void Dispose()
         {
+            _stopped = true;
             _listener?.Stop();
+            // a session still open waits in a read: closing its socket ends the read and so its thread
+            foreach (var c in _sessions.Keys) c.Close();
         }
 
         private void Session(TcpClient client)
@@ -47,6 +52,8 @@ namespace Controller
                 void Write(string text) { var b = Encoding.ASCII.GetBytes(text.Replace("\n", "\r\n")); s.Write(b, 0, b.Length); }
                 try
                 {
+                    _sessions[client] = true;
+                    if (_stopped) return;
                     Write("login: ");
                     var user = ReadLine(s);
                     Write("password: ");
@@ -74,6 +81,10 @@ namespace Controller
                 catch (Exception)
                 {
                     // a dropped client ends its session, never the server
+                }
+                finally
+                {
+                    _sessions.TryRemove(client, out _);
                 }
             }
         }
