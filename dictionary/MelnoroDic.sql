@@ -3018,6 +3018,10 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (9570, 200020, 9570, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (9571, 200020, 9571, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (9572, 200020, 9572, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the TS and TIT inputs' IEC 60870-5 interrogation groups (InputOutput.MaskGroups: bit 0 the general
+  -- interrogation, bit n group n), the general one as the getter gives without it
+  (9573, 239631, 1656, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9574, 239632, 1656, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the MP-04's state mask, Undef (64) as Controller.States gives without it
   (9960, 200020, 9960, '64', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the LAN interfaces' DHCP and DHCP host name, and those of their second-kit settings (InterfaceLAN.HotReserveObject)

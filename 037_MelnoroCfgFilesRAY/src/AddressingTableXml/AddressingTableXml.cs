@@ -827,7 +827,7 @@ namespace Melnoro.CfgFiles.RAY.AddressingTableXml
                 foreach (var input in table.Inputs)                
                     switch (table.TypeProtocol)
                     {
-                        case KP_AddresingProtocol.IEC870_104:
+                        case KP_AddresingProtocol.IEC60870:
                             LoadIECRetransmissionMeasurement(kp, input);
                             break;
                         case KP_AddresingProtocol.DLMS:
@@ -838,7 +838,7 @@ namespace Melnoro.CfgFiles.RAY.AddressingTableXml
                 foreach (var input in table.RetransmissionInputs)
                     switch (table.TypeProtocol)
                     {
-                        case KP_AddresingProtocol.IEC870_104:
+                        case KP_AddresingProtocol.IEC60870:
                             LoadIECRetransmissionMeasurement(kp, input);
                             break;
                         case KP_AddresingProtocol.DLMS:
@@ -867,7 +867,7 @@ namespace Melnoro.CfgFiles.RAY.AddressingTableXml
             foreach (var objectsElement in tableElement.Elements(NodeObjects))
                 switch (protocol)
                 {
-                    case KP_AddresingProtocol.IEC870_104:
+                    case KP_AddresingProtocol.IEC60870:
                         foreach (var moduleElement in objectsElement.Elements(NodeIO))
                             LoadIECRetransmissionMeasurement(kp, moduleElement);
                         break;
@@ -883,7 +883,7 @@ namespace Melnoro.CfgFiles.RAY.AddressingTableXml
             // The entry is copied into every IEC 60870-5-104 table of the destination controller.
             // Its new object address comes from its information object address, so all copies
             // share that address.
-            var tables = kp.AddressingTablesByProtocol(KP_AddresingProtocol.IEC870_104, true);
+            var tables = kp.AddressingTablesByProtocol(KP_AddresingProtocol.IEC60870, true);
 
             var oid = IKPBasis.ObjId.OID.FromIoa(measurement.AddressObjInf);
             foreach (var table in tables)
@@ -899,7 +899,7 @@ namespace Melnoro.CfgFiles.RAY.AddressingTableXml
 
         private void LoadIECRetransmissionMeasurement(Controller kp, InputOutputAddressing measurement)
         {
-            var tables = kp.AddressingTablesByProtocol(KP_AddresingProtocol.IEC870_104, true);
+            var tables = kp.AddressingTablesByProtocol(KP_AddresingProtocol.IEC60870, true);
 
             // If any destination table already addresses this object directly, the whole copy is
             // skipped. This keeps the object from appearing both as its own entry and as a relayed
@@ -942,7 +942,7 @@ namespace Melnoro.CfgFiles.RAY.AddressingTableXml
                 return;
             var ioaOID = IKPBasis.ObjId.OID.FromIoa(ioa);
 
-            var tables = kp.AddressingTablesByProtocol(KP_AddresingProtocol.IEC870_104, true);
+            var tables = kp.AddressingTablesByProtocol(KP_AddresingProtocol.IEC60870, true);
             if (tables.IsNullOrEmpty())
                 return;
 

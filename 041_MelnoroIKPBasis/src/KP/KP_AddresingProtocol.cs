@@ -7,7 +7,6 @@ namespace Melnoro.IKPBasis.KP
         /// Implicit values: IEC60870 is 0, DLMS is 1.
         /// </summary>
         IEC60870,
-        DLMS,
-        IEC870_104 = 2,
+        DLMS
     }
 }

@@ -12,6 +12,9 @@ using Melnoro.Model.KP.Task;
 using Melnoro.ViewModel;
 using Melnoro.ViewModel.DialogViewModels;
 using Melnoro.ViewModel.PageViewModels;
+using Melnoro.ViewModel.PageViewModels.Addressing;
+using Melnoro.IKPBasis.KP;
+using Melnoro.IKPBasis.TM;
 using Xunit;
 using PropId = Melnoro.IKPBasis.ObjId.PropId;
 
@@ -150,6 +153,109 @@ namespace Melnoro.Tests.ViewModels
             // queues' 3% shared by their weights, by 50, at most 2000 each
             Assert.Equal(2680000, Kp.Storage.MaxArchiveRecordCount);
             Assert.Equal(2000, Kp.Storage.BaseSizeQE0);
+        }
+
+        /// <summary>
+        /// Row 35, the "Data broadcast" page's addressing tab (as ConfigViewModel makes it, on the window's
+        /// components) for the МП-04 with a TS module and a user table: it lists a row for each input; activated for
+        /// the table, the inputs enter it numbered from the table's first default address; "default value" numbers a
+        /// changed address again; deactivated, they leave it.
+        /// </summary>
+        [Fact]
+        public void AddressingTabActivatesNumbersAndDeactivatesATablesRows()
+        {
+            var inputs = AddTsModule().ToArray();
+            var table = Kp.Addressing.AddTable();
+            OpenControllerWindow();
+            var page = new DataBroadcastMainViewModel(SimpleIoc.Default.GetInstance<ComponentsConfigViewModel>()).Tabs.OfType<AddressingTablesConfigViewModel>().Single();
+            page.Show();
+            Assert.Equal(2, page.MeasurementAddressing.Count);
+
+            page.ActivateForTableCommand.Execute(new SelectedSourceForTable(null, 100));
+            Assert.Equal(inputs.Select(i => i.GetToi()), table.Inputs.Select(r => r.UniqueTOI));
+            Assert.Equal(new uint[] { 4096, 4097 }, table.Inputs.Select(r => r.AddressObjInf));
+            table.Inputs.First().AddressObjInf = 1;
+            page.SetDefaultValueForTableCommand.Execute(new SelectedSourceForTable(null, 100));
+            Assert.Equal(new uint[] { 4096, 4097 }, table.Inputs.Select(r => r.AddressObjInf));
+
+            page.DeactivateForTableCommand.Execute(new SelectedSourceForTable(null, 100));
+            Assert.Empty(table.Inputs);
+        }
+
+        /// <summary>
+        /// Row 35, the window's IEC 60870 tab: the controller's inputs are listed; one put into group 1 gets that
+        /// group's bit in its mask (beside the general interrogation's) and the tab, made again, shows it in the
+        /// group; taken out of it, its mask is the general interrogation's alone.
+        /// </summary>
+        [Fact]
+        public void Iec104TabPutsInputsIntoInterrogationGroups()
+        {
+            var inputs = AddTsModule().ToArray();
+            OpenControllerWindow();
+            var tab = Config.Tabs.OfType<Melnoro.ViewModel.PageViewModels.Addressing.Protocols.IEC60870ProtocolConfigViewModel>().Single();
+            Assert.Equal(inputs, tab.Measurements);
+            tab.SelectedGroup = GroupsSurvey.GROUP1;
+            tab.SelectedMeasurements.Add(inputs[1]);
+            tab.AddMeasurementToSelectedGroupCommand.Execute(null);
+            Assert.Equal(3u, inputs[1].MaskGroups);
+            Assert.Equal(1u, inputs[0].MaskGroups);
+
+            var again = new Melnoro.ViewModel.PageViewModels.Addressing.Protocols.IEC60870ProtocolConfigViewModel(SimpleIoc.Default.GetInstance<ComponentsConfigViewModel>()) { SelectedGroup = GroupsSurvey.GROUP1 };
+            Assert.Same(inputs[1], Assert.Single(again.Group1Measurements));
+            again.SelectedGroupMeasurements.Add(inputs[1]);
+            again.RemoveMeasurementFromSelectedGroupCommand.Execute(null);
+            Assert.Equal(1u, inputs[1].MaskGroups);
+            Assert.Empty(again.Group1Measurements);
+        }
+
+        /// <summary>
+        /// Row 35, the "Data broadcast" page's relay tab, offered (with the user's switch for it on) for a КПР-01М
+        /// that reports addressing tables: a relay object added enters every table; exported to a .taddr file by the
+        /// addressing tab with its address in the user table, removed, and imported from the file's user table, it is
+        /// back at that address in the IEC table the controller's channel uses (AddressingTableXml asked for tables of
+        /// a protocol no table has, IEC870_104, a second spelling of IEC60870: pointed at IEC60870). (The import from another
+        /// controller of the address space takes the same AddressingTableXml.LoadRetransmissionObjects.)
+        /// </summary>
+        [Fact]
+        public void RelayObjectsAreAddedRemovedAndImportedFromATaddrFile()
+        {
+            const string features = @"SOFTWARE\VALNEVIA\Melnoro\Features";
+            using (var key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(features)) key.SetValue("AddressingTableRetransmissionEnabled", 1);
+            var file = Path.Combine(_dir, "relay.taddr");
+            AppDomain.CurrentDomain.SetData("Microsoft.Win32.FileDialog", (Func<object, bool>)(dialog => { ((Microsoft.Win32.FileDialog)dialog).FileName = file; return true; }));
+            try
+            {
+                var kpr = AddLinuxController(2404);
+                kpr.SetStoredCapabilities(true, KP_Capabilities.ADDRESSING_TABLE);
+                var table = kpr.Addressing.AddTable();
+                OpenControllerWindow();
+                var broadcast = new DataBroadcastMainViewModel(SimpleIoc.Default.GetInstance<ComponentsConfigViewModel>());
+                var relay = broadcast.Tabs.OfType<DataRelayConfigViewModel>().Single();
+                relay.AddRelayAddressingCommand.Execute(null);
+                var oid = Assert.Single(relay.RelayAddressingObjects).Retransmission.UniqueOID;
+                Assert.All(kpr.Addressing.Tables.Concat(kpr.Addressing.DefaultTables), t => Assert.Equal(oid, Assert.Single(t.RetransmissionInputs).UniqueOID));
+                // its address in the user table, as typed in the grid
+                table.RetransmissionInputs.Single().AddressObjInf = 5000;
+
+                broadcast.Tabs.OfType<AddressingTablesConfigViewModel>().Single().SaveAddressingToCommand.Execute(null);
+                relay.SelectedRelayAddressingObject = relay.RelayAddressingObjects.Single();
+                relay.RemoveRelayAddressingCommand.Execute(null);
+                Assert.Empty(relay.RelayAddressingObjects);
+                Assert.Empty(table.RetransmissionInputs);
+
+                relay.LoadAddressingFromFileCommand.Execute(null);
+                // the file's table picked in the dialog (its first); the relay object comes back at its address, in the
+                // IEC table the controller's channel uses
+                Assert.IsType<SelectObjectViewModel>(Assert.Single(_shown));
+                Assert.Single(relay.RelayAddressingObjects);
+                var used = kpr.AddressingTablesByProtocol(KP_AddresingProtocol.IEC60870, true).Single();
+                Assert.Equal(5000u, Assert.Single(used.RetransmissionInputs).AddressObjInf);
+            }
+            finally
+            {
+                AppDomain.CurrentDomain.SetData("Microsoft.Win32.FileDialog", null);
+                using (var key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(features)) key.DeleteValue("AddressingTableRetransmissionEnabled", false);
+            }
         }
     }
 }
