@@ -126,17 +126,14 @@ namespace Melnoro.Tests.Import
         [Fact]
         public void DialogsBuildShowAndApplyAPlan()
         {
-            using (var shipped = new ShippedDictionary())
-            using (new MergePlanTests.StandInRuntime())
-            using (new ToolSettings("OPCBackupPath", Path.Combine(shipped.Folder, "Backup")))
+            using (var server = new MergePlanTests.Server())
+            using (new ToolSettings("OPCBackupPath", Path.Combine(server.Shipped.Folder, "Backup")))
             {
-                var dictionary = new DictionaryMelnoro { ConnectionString = shipped.ConnectionString };
-                dictionary.Load();
-                var storage = StorageFactory.GetStorageInstance(Path.Combine(shipped.Folder, "AddressSpaceNG.xml"));
-                var space = new Grid.AddressSpace(dictionary, new ObjectFactory(dictionary), new PropertyFactory(), storage, new InstantStoreStrategy(storage));
-                var archive = Path.Combine(shipped.Folder, "КП_07.pcca");
-                TreeConverter.SaveToArchive(MergePlanTests.Controller(5), "config.dat", archive);
-                var kp = MergePlanTests.ServerController(dictionary);
+                var shipped = server.Shipped;
+                var dictionary = server.Dictionary;
+                var space = server.Space;
+                var archive = server.Archive;
+                var kp = server.Kp;
                 var config = new NewConfigDescriptor("Канал_1.КП_07", "Подстанция", "КП Север", archive, 1);
 
                 // BuildMergePlanViewModel builds the plan and asks to be closed.
@@ -172,7 +169,6 @@ namespace Melnoro.Tests.Import
                 }
                 Assert.Equal(new[] { 1, 3 }, kp.Children.Select(c => c.UserId).OrderBy(i => i));
                 Assert.Equal(5, Convert.ToInt32(kp.Properties[(int)OPCBase.PropertyType.TD_KPZT]));
-                storage.Close();
             }
         }
 

@@ -27,17 +27,12 @@ namespace Melnoro.Tests.Import
         [Fact]
         public void PlanFromConfigArchiveIsAppliedToTheServer()
         {
-            using (var shipped = new ShippedDictionary())
-            using (new StandInRuntime())
+            using (var server = new Server())
             {
-                var dictionary = new DictionaryMelnoro { ConnectionString = shipped.ConnectionString };
-                dictionary.Load();
-                var storage = StorageFactory.GetStorageInstance(Path.Combine(shipped.Folder, "AddressSpaceNG.xml"));
-                var space = new Grid.AddressSpace(dictionary, new ObjectFactory(dictionary), new PropertyFactory(), storage, new InstantStoreStrategy(storage));
-                var archive = Path.Combine(shipped.Folder, "КП_07.pcca");
-                TreeConverter.SaveToArchive(Controller(5), "config.dat", archive);
-
-                var kp = ServerController(dictionary);
+                var dictionary = server.Dictionary;
+                var space = server.Space;
+                var archive = server.Archive;
+                var kp = server.Kp;
 
                 var config = new NewConfigDescriptor("Канал_1.КП_07", "Подстанция", "КП Север", archive, 1);
                 var plan = Build(config, dictionary, space);
@@ -71,20 +66,18 @@ namespace Melnoro.Tests.Import
                 Assert.DoesNotContain(Melnoro.Import.OPC.Model.Properties.Resources.StoppingOpcDrivers, listener.States);
                 Assert.Equal(1, Convert.ToInt32(kp.Properties[(int)OPCBase.PropertyType.PK_IS_TEMPLATE]));
                 Assert.Equal(2, kp.Children.Count);
-                storage.Close();
             }
         }
 
         [Fact]
         public void ControllerGroupsAndTiiInputsReachTheServer()
         {
-            using (var shipped = new ShippedDictionary())
-            using (new StandInRuntime())
+            using (var server = new Server())
             {
-                var dictionary = new DictionaryMelnoro { ConnectionString = shipped.ConnectionString };
-                dictionary.Load();
-                var storage = StorageFactory.GetStorageInstance(Path.Combine(shipped.Folder, "AddressSpaceNG.xml"));
-                var space = new Grid.AddressSpace(dictionary, new ObjectFactory(dictionary), new PropertyFactory(), storage, new InstantStoreStrategy(storage));
+                var dictionary = server.Dictionary;
+                var space = server.Space;
+                var archive = server.Archive;
+                var kp = server.Kp;
                 // The controller with the remote control key, a hot reserve partner and a TII input.
                 var controller = Controller(5);
                 controller.Properties.Add(new SmallProperty { Type = PropertyType.TD_SVOIMI_SIL_VKL, BoolValue = true });
@@ -105,9 +98,7 @@ namespace Melnoro.Tests.Import
                         new SmallProperty { Type = PropertyType.PK_DESCRIPTION, StringValue = "Счётчик 1" },
                     },
                 } });
-                var archive = Path.Combine(shipped.Folder, "КП_07.pcca");
                 TreeConverter.SaveToArchive(controller, "config.dat", archive);
-                var kp = ServerController(dictionary);
                 var config = new NewConfigDescriptor("Канал_1.КП_07", "Подстанция", "КП Север", archive, 1);
                 var listener = new Listener();
                 Assert.True(new MergePlanProcessor(CancellationToken.None, listener).ApplyPlan(Build(config, dictionary, space), config.ChannelItemId), string.Join("\n", listener.Errors));
@@ -122,23 +113,18 @@ namespace Melnoro.Tests.Import
                 Assert.Equal(5000, Convert.ToInt32(tii.Properties[(int)OPCBase.PropertyType.MILLT_INTERVAL]));
                 Assert.Equal(2, Convert.ToInt32(tii.Properties[(int)OPCBase.PropertyType.NC_CHANNEL_NUMBER]));
                 Assert.Equal("Счётчик 1", tii.Properties[(int)OPCBase.PropertyType.PK_COMMENT]);
-                storage.Close();
             }
         }
 
         [Fact]
         public void BackgroundMergeAppliesASafeChange()
         {
-            using (var shipped = new ShippedDictionary())
-            using (new StandInRuntime())
+            using (var server = new Server())
             {
-                var dictionary = new DictionaryMelnoro { ConnectionString = shipped.ConnectionString };
-                dictionary.Load();
-                var storage = StorageFactory.GetStorageInstance(Path.Combine(shipped.Folder, "AddressSpaceNG.xml"));
-                var space = new Grid.AddressSpace(dictionary, new ObjectFactory(dictionary), new PropertyFactory(), storage, new InstantStoreStrategy(storage));
-                var archive = Path.Combine(shipped.Folder, "КП_07.pcca");
-                TreeConverter.SaveToArchive(Controller(5), "config.dat", archive);
-                var kp = ServerController(dictionary);
+                var dictionary = server.Dictionary;
+                var space = server.Space;
+                var archive = server.Archive;
+                var kp = server.Kp;
                 var config = new NewConfigDescriptor("Канал_1.КП_07", "Подстанция", "КП Север", archive, 1);
                 Assert.True(new MergePlanProcessor(CancellationToken.None, new Listener()).ApplyPlan(Build(config, dictionary, space), config.ChannelItemId));
                 OpcDaSpace.SetValue(kp, (int)OPCBase.PropertyType.PK_IS_TEMPLATE, 0);
@@ -158,7 +144,6 @@ namespace Melnoro.Tests.Import
                 finally
                 {
                     merge.Stop();
-                    storage.Close();
                 }
             }
         }
@@ -166,16 +151,12 @@ namespace Melnoro.Tests.Import
         [Fact]
         public void AControllerOrChannelTheServerLacksIsReported()
         {
-            using (var shipped = new ShippedDictionary())
-            using (new StandInRuntime())
+            using (var server = new Server())
             {
-                var dictionary = new DictionaryMelnoro { ConnectionString = shipped.ConnectionString };
-                dictionary.Load();
-                var storage = StorageFactory.GetStorageInstance(Path.Combine(shipped.Folder, "AddressSpaceNG.xml"));
-                var space = new Grid.AddressSpace(dictionary, new ObjectFactory(dictionary), new PropertyFactory(), storage, new InstantStoreStrategy(storage));
-                var archive = Path.Combine(shipped.Folder, "КП_07.pcca");
-                TreeConverter.SaveToArchive(Controller(5), "config.dat", archive);
-                var kp = ServerController(dictionary);
+                var dictionary = server.Dictionary;
+                var space = server.Space;
+                var archive = server.Archive;
+                var kp = server.Kp;
 
                 // The server cannot export a controller it does not have: no plan, the reason in Errors.
                 var missing = new MergePlan(new NewConfigDescriptor("Канал_1.КП_09", "Подстанция", "КП Юг", archive, 1), dictionary, space);
@@ -193,23 +174,17 @@ namespace Melnoro.Tests.Import
                     listener.States.Skip(listener.States.Count - 2));
                 Assert.True(OpcDaSpace.Running);
                 Assert.Empty(kp.Children);
-                storage.Close();
             }
         }
 
         [Fact]
         public void EngineRatesANewConfigAndMarksAnUnchangedOneProcessed()
         {
-            using (var shipped = new ShippedDictionary())
-            using (new StandInRuntime())
+            using (var server = new Server())
             {
-                var dictionary = new DictionaryMelnoro { ConnectionString = shipped.ConnectionString };
-                dictionary.Load();
-                var storage = StorageFactory.GetStorageInstance(Path.Combine(shipped.Folder, "AddressSpaceNG.xml"));
-                var space = new Grid.AddressSpace(dictionary, new ObjectFactory(dictionary), new PropertyFactory(), storage, new InstantStoreStrategy(storage));
-                var archive = Path.Combine(shipped.Folder, "КП_07.pcca");
-                TreeConverter.SaveToArchive(Controller(5), "config.dat", archive);
-                ServerController(dictionary);
+                var dictionary = server.Dictionary;
+                var space = server.Space;
+                var archive = server.Archive;
 
                 var engine = new Engine(dictionary, space);
                 var changed = new System.Collections.Concurrent.BlockingCollection<NewConfigDescriptor>();
@@ -236,8 +211,41 @@ namespace Melnoro.Tests.Import
                 finally
                 {
                     engine.Stop();
-                    storage.Close();
                 }
+            }
+        }
+
+        /// <summary>
+        /// What a merge starts from: the shipped dictionary, the address space over a new storage, the config archive
+        /// КП_07.pcca of Controller(5) beside them, and the OPC DA stand-in's tree with the
+        /// controller КП_07 (ServerController).
+        /// </summary>
+        internal sealed class Server : IDisposable
+        {
+            public readonly ShippedDictionary Shipped = new ShippedDictionary();
+            readonly StandInRuntime _runtime = new StandInRuntime();
+            public readonly DictionaryMelnoro Dictionary;
+            public readonly IAddressSpaceStorage Storage;
+            public readonly Grid.AddressSpace Space;
+            public readonly string Archive;
+            public readonly OpcDaObject Kp;
+
+            public Server()
+            {
+                Dictionary = new DictionaryMelnoro { ConnectionString = Shipped.ConnectionString };
+                Dictionary.Load();
+                Storage = StorageFactory.GetStorageInstance(Path.Combine(Shipped.Folder, "AddressSpaceNG.xml"));
+                Space = new Grid.AddressSpace(Dictionary, new ObjectFactory(Dictionary), new PropertyFactory(), Storage, new InstantStoreStrategy(Storage));
+                Archive = Path.Combine(Shipped.Folder, "КП_07.pcca");
+                TreeConverter.SaveToArchive(Controller(5), "config.dat", Archive);
+                Kp = ServerController(Dictionary);
+            }
+
+            public void Dispose()
+            {
+                Storage.Close();
+                _runtime.Dispose();
+                Shipped.Dispose();
             }
         }
 

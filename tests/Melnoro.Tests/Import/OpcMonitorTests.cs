@@ -24,18 +24,14 @@ namespace Melnoro.Tests.Import
         [Fact]
         public void ANewConfigChecksumReachesTheEngineRated()
         {
-            using (var shipped = new ShippedDictionary())
-            using (new MergePlanTests.StandInRuntime())
+            using (var server = new MergePlanTests.Server())
             {
-                var dictionary = new DictionaryMelnoro { ConnectionString = shipped.ConnectionString };
-                dictionary.Load();
-                var storage = StorageFactory.GetStorageInstance(Path.Combine(shipped.Folder, "AddressSpaceNG.xml"));
-                var space = new Grid.AddressSpace(dictionary, new ObjectFactory(dictionary), new PropertyFactory(), storage, new InstantStoreStrategy(storage));
-                var archive = Path.Combine(shipped.Folder, "КП_07.pcca");
-                TreeConverter.SaveToArchive(MergePlanTests.Controller(5), "config.dat", archive);
+                var dictionary = server.Dictionary;
+                var space = server.Space;
+                var archive = server.Archive;
 
                 // The server: КП_07 with its description and the "Феникс" branch the configurator writes to.
-                var kp = MergePlanTests.ServerController(dictionary);
+                var kp = server.Kp;
                 OpcDaSpace.SetValue(kp, (int)OPCBase.PropertyType.Description, "КП Север");
                 OpcDaSpace.SetValue(kp.Parent, (int)OPCBase.PropertyType.Description, "Подстанция");
                 OpcDaSpace.PropertyNames[1] = "CRC_конфигурации";
@@ -68,7 +64,6 @@ namespace Melnoro.Tests.Import
                 finally
                 {
                     engine.Stop();
-                    storage.Close();
                 }
             }
         }

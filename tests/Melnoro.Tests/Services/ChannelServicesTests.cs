@@ -24,16 +24,13 @@ namespace Melnoro.Tests.Services
     /// the controller stand-in.
     /// </summary>
     [Collection("SimpleIoc")]
-    public class ChannelServicesTests : IDisposable
+    public class ChannelServicesTests : StandInTests
     {
         private const int HotReserveActivity = 3961, HotReserveKit = 3960;
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), "melnoro-svc-" + Guid.NewGuid().ToString("N"));
-        private readonly Controller.StandIn _controller;
         private readonly int _port;
 
-        public ChannelServicesTests()
+        public ChannelServicesTests() : base("melnoro-svc-")
         {
-            _controller = new Controller.StandIn(new Controller.ControllerState(_dir));
             _port = _controller.StartIec104(0, 1, "000000");
         }
 
@@ -43,12 +40,6 @@ namespace Melnoro.Tests.Services
             var model = new KpModel();
             SimpleIoc.Default.Register<ICommandManagerTimeout>(() => new CommandManager(SimpleIoc.Default.GetInstance<IAddressSpace>(), model.Workspace));
             return model;
-        }
-
-        public void Dispose()
-        {
-            _controller.Stop();
-            if (Directory.Exists(_dir)) Directory.Delete(_dir, true);
         }
 
         private void SetFirmwareFunctions(ESWFunctions functions)
@@ -153,15 +144,6 @@ namespace Melnoro.Tests.Services
                 Assert.False(Run(read));
                 Assert.True(read.CustomParameters.IsNullOrEmpty());
             }
-        }
-
-        private static bool Run(ServiceBase service)
-        {
-            var done = new ManualResetEventSlim();
-            service.Completed += (s, e) => done.Set();
-            service.Run();
-            Assert.True(done.Wait(30000), service.GetType().Name + " did not complete");
-            return service.Succeded;
         }
     }
 }

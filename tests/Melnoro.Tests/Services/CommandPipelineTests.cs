@@ -35,21 +35,10 @@ namespace Melnoro.Tests.Services
     /// direct channel, which talks FTP and Telnet to a QNX controller (the stand-in) at the agent's Host.
     /// </summary>
     [Collection("SimpleIoc")]
-    public class CommandPipelineTests : IDisposable
+    public class CommandPipelineTests : StandInTests
     {
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), "melnoro-cmd-" + Guid.NewGuid().ToString("N"));
-        private readonly Controller.StandIn _controller;
-
-        public CommandPipelineTests()
+        public CommandPipelineTests() : base("melnoro-cmd-")
         {
-            ThreadPool.SetMinThreads(32, 32);
-            _controller = new Controller.StandIn(new Controller.ControllerState(_dir));
-        }
-
-        public void Dispose()
-        {
-            _controller.Stop();
-            if (Directory.Exists(_dir)) Directory.Delete(_dir, true);
         }
 
         private sealed class Pipeline : IDisposable

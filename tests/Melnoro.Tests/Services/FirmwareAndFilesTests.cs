@@ -42,21 +42,10 @@ namespace Melnoro.Tests.Services
     /// windows run them against the controller stand-in (IEC 60870-5-104 for Linux, FTP and Telnet for QNX).
     /// </summary>
     [Collection("SimpleIoc")]
-    public class FirmwareAndFilesTests : IDisposable
+    public class FirmwareAndFilesTests : StandInTests
     {
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), "melnoro-fw-" + Guid.NewGuid().ToString("N"));
-        private readonly Controller.StandIn _controller;
-
-        public FirmwareAndFilesTests()
+        public FirmwareAndFilesTests() : base("melnoro-fw-")
         {
-            ThreadPool.SetMinThreads(32, 32);
-            _controller = new Controller.StandIn(new Controller.ControllerState(_dir));
-        }
-
-        public void Dispose()
-        {
-            _controller.Stop();
-            if (Directory.Exists(_dir)) Directory.Delete(_dir, true);
         }
 
         /// <summary> The model with the command manager and the executors, registered as ViewModelLocator registers them. </summary>

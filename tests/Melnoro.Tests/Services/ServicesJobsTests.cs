@@ -46,22 +46,16 @@ namespace Melnoro.Tests.Services
     /// IEC 60870-5-104 (Linux), created as the configurator's windows create them, against the controller stand-in.
     /// </summary>
     [Collection("SimpleIoc")]
-    public partial class ServicesJobsTests : IDisposable
+    public partial class ServicesJobsTests : StandInTests
     {
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), "melnoro-jobs-" + Guid.NewGuid().ToString("N"));
-        private readonly Controller.StandIn _controller;
-
-        public ServicesJobsTests()
+        public ServicesJobsTests() : base("melnoro-jobs-")
         {
-            ThreadPool.SetMinThreads(32, 32);
-            _controller = new Controller.StandIn(new Controller.ControllerState(_dir));
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             foreach (var manager in _managers) manager.Dispose();
-            _controller.Stop();
-            if (Directory.Exists(_dir)) Directory.Delete(_dir, true);
+            base.Dispose();
         }
 
         /// <summary> The model with the command manager the services take and the executors, registered as ViewModelLocator registers them. </summary>
@@ -94,15 +88,6 @@ namespace Melnoro.Tests.Services
             kp = model.AddMp04();
             kp.Agent.Host = "127.0.0.1";
             return model;
-        }
-
-        private static bool Run(ServiceBase service)
-        {
-            var done = new ManualResetEventSlim();
-            service.Completed += (s, e) => done.Set();
-            service.Run();
-            Assert.True(done.Wait(60000), service.GetType().Name + " did not complete");
-            return service.Succeded;
         }
 
         private void SetParameter(InfoType type, object value)
@@ -222,6 +207,22 @@ namespace Melnoro.Tests.Services
                 Assert.Same(wrong.Object, problem.Controller);
                 Assert.DoesNotContain(problems, p => p.Controller == right.Object);
             }
+        }
+
+        /// <summary>
+        /// The snapshot of a QNX controller's helper in its /ram/current.data (dir: the controller's file system):
+        /// generation 42 of all the data, taken at 10:00 UTC on 1 March 2026, with no records.
+        /// </summary>
+        internal static void PutCurrentDataSnapshot(string dir)
+        {
+            var time = new DateTime(2026, 3, 1, 10, 0, 0, DateTimeKind.Utc);
+            var snapshot = new List<byte> { 1 };                                // version
+            snapshot.AddRange(BitConverter.GetBytes(42u));                      // generation
+            snapshot.AddRange(new byte[] { 1, 0xFF, 0xFF });                    // all data, not a channel's, all groups
+            snapshot.AddRange(BitConverter.GetBytes((int)(time - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds));
+            snapshot.AddRange(BitConverter.GetBytes(0u));                       // records
+            Directory.CreateDirectory(Path.Combine(dir, "ram"));
+            File.WriteAllBytes(Path.Combine(dir, "ram", "current.data"), snapshot.ToArray());
         }
 
         /// <summary> A sampled oscillogram as a KPR records it: the 116-byte header, then per sample a record of floats. </summary>
@@ -376,14 +377,7 @@ namespace Melnoro.Tests.Services
         [Fact]
         public void CurrentDataSnapshotOfAQnxControllerIsCollected()
         {
-            var time = new DateTime(2026, 3, 1, 10, 0, 0, DateTimeKind.Utc);
-            var snapshot = new List<byte> { 1 };                                // version
-            snapshot.AddRange(BitConverter.GetBytes(42u));                      // generation
-            snapshot.AddRange(new byte[] { 1, 0xFF, 0xFF });                    // all data, not a channel's, all groups
-            snapshot.AddRange(BitConverter.GetBytes((int)(time - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds));
-            snapshot.AddRange(BitConverter.GetBytes(0u));                       // records
-            Directory.CreateDirectory(Path.Combine(_dir, "ram"));
-            File.WriteAllBytes(Path.Combine(_dir, "ram", "current.data"), snapshot.ToArray());
+            PutCurrentDataSnapshot(_dir);
             using (NewQnxModel(out var kp))
             {
                 var service = new CurrentDataService(ServiceLocator.Current.GetInstance<IAddressSpace>(), ServiceLocator.Current.GetInstance<ICommandManager>());
@@ -410,8 +404,21 @@ namespace Melnoro.Tests.Services
         [Fact]
         public void LinuxControllerIsIdentifiedFromItsDeviceType()
         {
+            IdentifyKpr(1, (kp, agent) =>
+            {
+                Assert.Equal(KP_Modif.KPR_01M_v5, kp.ModificationType);
+                Assert.Equal(KP_Software.Version_2xx_3xx_15xx, kp.SoftwareType);
+            });
+        }
+
+        /// <summary>
+        /// A KPR-01M of the model identified over IEC 60870-5-104 (ConfigReaderWriter IdentificateCP), the controller
+        /// reporting the device type given; check then looks at the model's controller.
+        /// </summary>
+        private void IdentifyKpr(ushort deviceType, Action<Melnoro.Model.KP.Controller, AgentControllerIEC> check)
+        {
             int port = _controller.StartIec104(0, 1, "000000");
-            SetParameter(InfoType.TypeDeviceControllerKPR, (ushort)1);
+            SetParameter(InfoType.TypeDeviceControllerKPR, deviceType);
             using (var model = NewModel())
             {
                 var space = ServiceLocator.Current.GetInstance<IAddressSpace>();
@@ -422,8 +429,7 @@ namespace Melnoro.Tests.Services
                 var identify = new ConfigReaderWriter(agent, KP_HotReserveType.MainController, 1, "127.0.0.1", port, _dir,
                     ServiceLocator.Current, ConfigOperationType.IdentificateCP);
                 Assert.True(Run(identify), identify.ErrorMessage);
-                Assert.Equal(KP_Modif.KPR_01M_v5, kp.ModificationType);
-                Assert.Equal(KP_Software.Version_2xx_3xx_15xx, kp.SoftwareType);
+                check(kp, agent);
             }
         }
 

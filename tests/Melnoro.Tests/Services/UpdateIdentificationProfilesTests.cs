@@ -116,25 +116,13 @@ namespace Melnoro.Tests.Services
         [Fact]
         public void KprV7IsIdentifiedAsALinuxController()
         {
-            int port = _controller.StartIec104(0, 1, "000000");
-            var type = new ParamVariant();
-            type.SetValue((ushort)ETypeDevice.KPR_01M_KSZ8795);
-            _controller.State.Set((int)ServiceDeviceInfo.DeviceInfoIECAddresses[InfoType.TypeDeviceControllerKPR], type);
-            using (var model = NewModel())
+            IdentifyKpr((ushort)ETypeDevice.KPR_01M_KSZ8795, (kp, agent) =>
             {
-                var space = ServiceLocator.Current.GetInstance<IAddressSpace>();
-                var kp = model.AddController(ObjectConsts.MelnoroControllerKPR01M, space.AddObject(model.Root, 239850));
-                var agent = (AgentControllerIEC)kp.Agent;
-
-                var identify = new ConfigReaderWriter(agent, KP_HotReserveType.MainController, 1, "127.0.0.1", port, _dir,
-                    ServiceLocator.Current, ConfigOperationType.IdentificateCP);
-                Assert.True(Run(identify), identify.ErrorMessage);
-
                 Assert.Equal(KP_Modif.KPR_01M_v7, kp.ModificationType);
                 Assert.Equal(KP_Software.Version_2xx_3xx_15xx, kp.SoftwareType);
                 Assert.Equal(KP_System.Linux4_xx, kp.System);
                 Assert.True(agent.OnLinux());
-            }
+            });
         }
     }
 }

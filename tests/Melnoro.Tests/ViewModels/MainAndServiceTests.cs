@@ -657,27 +657,37 @@ namespace Melnoro.Tests.ViewModels
         [Fact]
         public void FactoryConfigurationIsSentToTheController()
         {
+            var dir = RunOnQnxController(ServiceVM.FactoryConfigCommand);
+
+            // The post script has put the settings in /TM and removed itself; its report came back to the cache.
+            Assert.Contains("NumeroChannels=2", File.ReadAllText(Path.Combine(dir, "TM", "link.ini")));
+            Assert.Contains("[Main]", File.ReadAllText(Path.Combine(dir, "TM", "hilink.ini")));
+            Assert.Empty(Directory.GetFiles(Path.Combine(dir, "tmp", "MelnoroCfg")));
+            Assert.False(File.Exists(Path.Combine(dir, "tmp", "ph_factoryFinish.cmd")));
+            Assert.True(Melnoro.Model.Services.FileCache.FileExists(TheController.ControllerAgent.Physical, "/tmp/MelnoroRep/factoryConfig.txt", out var report));
+            Assert.Contains("link.ini", File.ReadAllText(report));
+        }
+
+        /// <summary>
+        /// A Service-tab command run on the QNX controller, its file system (with its /TM) in the folder returned: its
+        /// progress window closes once the service has completed.
+        /// </summary>
+        private string RunOnQnxController(System.Windows.Input.ICommand command)
+        {
             var dir = Path.Combine(_shipped.Folder, "kp");
             Directory.CreateDirectory(Path.Combine(dir, "TM"));
             StartQnxController(dir, out var restore);
             try
             {
                 _windows = msg => WaitCompleted((ServiceWorkProgressViewModel)msg.DataContext);
-                Assert.True(ServiceVM.FactoryConfigCommand.CanExecute(null));
-                ServiceVM.FactoryConfigCommand.Execute(null);
-
-                // The post script has put the settings in /TM and removed itself; its report came back to the cache.
-                Assert.Contains("NumeroChannels=2", File.ReadAllText(Path.Combine(dir, "TM", "link.ini")));
-                Assert.Contains("[Main]", File.ReadAllText(Path.Combine(dir, "TM", "hilink.ini")));
-                Assert.Empty(Directory.GetFiles(Path.Combine(dir, "tmp", "MelnoroCfg")));
-                Assert.False(File.Exists(Path.Combine(dir, "tmp", "ph_factoryFinish.cmd")));
-                Assert.True(Melnoro.Model.Services.FileCache.FileExists(TheController.ControllerAgent.Physical, "/tmp/MelnoroRep/factoryConfig.txt", out var report));
-                Assert.Contains("link.ini", File.ReadAllText(report));
+                Assert.True(command.CanExecute(null));
+                command.Execute(null);
             }
             finally
             {
                 restore();
             }
+            return dir;
         }
 
         /// <summary>
@@ -687,24 +697,12 @@ namespace Melnoro.Tests.ViewModels
         [Fact]
         public void DefaultConfigurationIsInstalledOnTheController()
         {
-            var dir = Path.Combine(_shipped.Folder, "kp");
-            Directory.CreateDirectory(Path.Combine(dir, "TM"));
-            StartQnxController(dir, out var restore);
-            try
-            {
-                _windows = msg => WaitCompleted((ServiceWorkProgressViewModel)msg.DataContext);
-                Assert.True(ServiceVM.DefaultConfigCommand.CanExecute(null));
-                ServiceVM.DefaultConfigCommand.Execute(null);
+            var dir = RunOnQnxController(ServiceVM.DefaultConfigCommand);
 
-                Assert.Contains("stacan", File.ReadAllLines(Path.Combine(dir, "TM", "godbless.ini")));
-                Assert.Contains("StructPO=2", File.ReadAllLines(Path.Combine(dir, "TM", "uspd.ini")));
-                Assert.Contains("NumeroChannels=2", File.ReadAllLines(Path.Combine(dir, "TM", "link.ini")));
-                Assert.Contains("Конфигурация по умолчанию", SimpleIoc.Default.GetInstance<Melnoro.Model.Services.Audit.IAudit>().ToString());
-            }
-            finally
-            {
-                restore();
-            }
+            Assert.Contains("stacan", File.ReadAllLines(Path.Combine(dir, "TM", "godbless.ini")));
+            Assert.Contains("StructPO=2", File.ReadAllLines(Path.Combine(dir, "TM", "uspd.ini")));
+            Assert.Contains("NumeroChannels=2", File.ReadAllLines(Path.Combine(dir, "TM", "link.ini")));
+            Assert.Contains("Конфигурация по умолчанию", SimpleIoc.Default.GetInstance<Melnoro.Model.Services.Audit.IAudit>().ToString());
         }
 
         /// <summary>

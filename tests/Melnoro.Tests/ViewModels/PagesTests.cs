@@ -68,14 +68,7 @@ namespace Melnoro.Tests.ViewModels
         [Fact]
         public void CurrentDataOfAQnxControllerIsShownOnItsPage()
         {
-            var time = new DateTime(2026, 3, 1, 10, 0, 0, DateTimeKind.Utc);
-            var snapshot = new List<byte> { 1 };                                // version
-            snapshot.AddRange(BitConverter.GetBytes(42u));                      // generation
-            snapshot.AddRange(new byte[] { 1, 0xFF, 0xFF });                    // all data, not a channel's, all groups
-            snapshot.AddRange(BitConverter.GetBytes((int)(time - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds));
-            snapshot.AddRange(BitConverter.GetBytes(0u));                       // records
-            Directory.CreateDirectory(Path.Combine(_dir, "ram"));
-            File.WriteAllBytes(Path.Combine(_dir, "ram", "current.data"), snapshot.ToArray());
+            Services.ServicesJobsTests.PutCurrentDataSnapshot(_dir);
 
             var ribbon = OpenControllerWindow(Qnx);
             ribbon.SelectedTab = ribbon.Tabs.OfType<CurrentDataTabViewModel>().Single();
