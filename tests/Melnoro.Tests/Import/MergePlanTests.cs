@@ -204,7 +204,8 @@ namespace Melnoro.Tests.Import
                     // Once applied, the same config has no changes for this centre: marked processed, not reported.
                     Assert.True(new MergePlanProcessor(CancellationToken.None, new Listener()).ApplyPlan(Build(config, dictionary, space), config.ChannelItemId));
                     notify.Invoke(engine.Monitor, new object[] { this, new NewConfigEventArgs(new NewConfigDescriptor("Канал_1.КП_07", "Подстанция", "КП Север", archive, 1)) });
-                    Assert.True(SpinWait.SpinUntil(() => File.Exists(archive + ".processed"), 30000), "the unchanged config was not marked processed");
+                    // the mark is read once written (the file shows before its checksum is in it)
+                    Assert.True(SpinWait.SpinUntil(() => File.Exists(archive + ".processed") && new FileInfo(archive + ".processed").Length >= 4, 30000), "the unchanged config was not marked processed");
                     Assert.Equal(Force.Crc32.Crc32Algorithm.Compute(File.ReadAllBytes(archive)), BitConverter.ToUInt32(File.ReadAllBytes(archive + ".processed"), 0));
                     Assert.Empty(changed);
                 }
