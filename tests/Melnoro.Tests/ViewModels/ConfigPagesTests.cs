@@ -15,6 +15,7 @@ using Melnoro.ViewModel.PageViewModels;
 using Melnoro.ViewModel.PageViewModels.Addressing;
 using Melnoro.IKPBasis.KP;
 using Melnoro.IKPBasis.TM;
+using Melnoro.IKPBasis.ObjId;
 using Xunit;
 using PropId = Melnoro.IKPBasis.ObjId.PropId;
 
@@ -256,6 +257,38 @@ namespace Melnoro.Tests.ViewModels
                 AppDomain.CurrentDomain.SetData("Microsoft.Win32.FileDialog", null);
                 using (var key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(features)) key.DeleteValue("AddressingTableRetransmissionEnabled", false);
             }
+        }
+
+        /// <summary>
+        /// Row 40: telecontrol from the I/O page's TU grid. A TU module on the МП-04; the page, sent to the module's
+        /// output (its NavigateTo, as a search result is shown), shows the TU grid with the output; its on/off
+        /// command, confirmed, prepares the controller, asks on or off (on) and runs the controller's melnoro
+        /// utility with the output's object id; the controller's answer is reported done. (Picked by hand with the
+        /// controller selected, the page's telemechanics tab stops on MP04TelemechanicsConfigViewModel: the
+        /// shipped dictionary gives the МП-04 no Input_MeterTI input (200444) for its TI meter address row.)
+        /// </summary>
+        [Fact]
+        public void TuGridTurnsAModuleOutputOnOnTheController()
+        {
+            var space = SimpleIoc.Default.GetInstance<IAddressSpace>();
+            var module = space.AddObject(Kp.EquipmentSetObject(), space.Dictionary.GetObjectByID(239613), "Модуль ТУ 1", new PropertyValue(PropertyType.ObjectNumber, 1));
+            var outputObject = space.AddObject(module, space.Dictionary.GetObjectByID(239633), "Выход ТУ 1", new PropertyValue(PropertyType.ObjectNumber, 1));
+            space.AddLink(space.AddObject(Kp.Object, space.Dictionary.GetObjectByID(239623), "Модуль ТУ 1", new PropertyValue(PropertyType.ObjectNumber, 1)), module, Relation.Attach);
+            SimpleIoc.Default.GetInstance<Workspace>().RefreshController(Kp);
+            OpenControllerWindow();
+            var page = Config.Tabs.OfType<InOutPutViewModel>().Single();
+            page.NavigateTo(outputObject);
+            var grid = Assert.IsType<Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.ModOutputsTuViewModel>(page.SelectedTab);
+            var output = Assert.Single(grid.Input);
+            Assert.False(grid.TurnOnOffCommandIsHidden);
+
+            output.TurnOnOffCommand.Execute(null);
+            var pin = ((InputOutput)SimpleIoc.Default.GetInstance<Workspace>().ModelByObject(outputObject)).GetToiCommand();
+            var id = new TOI(pin.Module, pin.Devnum, ETypePin.OutputTU, pin.Pinnum).ToStringNumericTObjId();
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => _controller.State.TuCommands.ContainsKey(id), 30000), string.Join("\n", _dialogs));
+            Assert.Equal(1, _controller.State.TuCommands[id]);
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => _dialogs.Count == 4, 30000), string.Join("\n", _dialogs));
+            Assert.Equal("SimpleDialogViewModel:  " + Melnoro.Strings.Properties.Resources.CommandCompleted, _dialogs[3]);
         }
     }
 }
