@@ -2721,6 +2721,14 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (9570, 963, 3),
   (9571, 976, 3),
   (9572, 969, 3),
+  -- a meter's serial channel: the switched baud rate and the busy channel check (ChannelIU_RS; its communication page)
+  (9575, 3111, 11),
+  (9576, 3105, 11),
+  -- a meter's transformer ratios as numerator and denominator (its accounting page's coefficients, e.g. 600 / 5)
+  (9577, 1355, 5),
+  (9578, 1356, 5),
+  (9579, 1357, 5),
+  (9580, 1358, 5),
   -- the controller's state mask (Controller.States, KP_States flags: KP_NoInit offers the system settings update)
   (9960, 2596, 3),
   -- a LAN interface's DHCP: on/off and the host name it gives (InterfaceLAN.DhcpProperty/DhcpNameProperty; netstart DHCP_LANn)
@@ -2950,7 +2958,7 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (1605, 239880, 1604, 'N', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1606, 239880, 1605, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1607, 239880, 1606, '2', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (1608, 239880, 1607, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1608, 239880, 1607, '0', '0[1..3]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1609, 3000033, 1608, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1610, 3000033, 1609, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1611, 3000033, 1610, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
@@ -3022,6 +3030,14 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   -- interrogation, bit n group n), the general one as the getter gives without it
   (9573, 239631, 1656, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (9574, 239632, 1656, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the meter's serial channel: no switched baud rate, no busy channel check (ChannelIU_RS's getters' defaults)
+  (9575, 239880, 9575, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9576, 239880, 9576, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the IU device's (meter's) transformer ratios' numerators and denominators, 1 / 1 when connected directly
+  (9577, 3000033, 9577, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9578, 3000033, 9578, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9579, 3000033, 9579, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9580, 3000033, 9580, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the MP-04's state mask, Undef (64) as Controller.States gives without it
   (9960, 200020, 9960, '64', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the LAN interfaces' DHCP and DHCP host name, and those of their second-kit settings (InterfaceLAN.HotReserveObject)

@@ -290,5 +290,51 @@ namespace Melnoro.Tests.ViewModels
             Assert.True(System.Threading.SpinWait.SpinUntil(() => _dialogs.Count == 4, 30000), string.Join("\n", _dialogs));
             Assert.Equal("SimpleDialogViewModel:  " + Melnoro.Strings.Properties.Resources.CommandCompleted, _dialogs[3]);
         }
+
+        /// <summary>
+        /// Row 41, a meter's accounting page (MeterAccountingConfigViewModel, as ConfigAccountingViewModel makes it
+        /// for a meter): its accounting id changed in the dialog is taken; one another meter has is refused with a
+        /// warning; cleared, the id is given anew, a free one. The meter picked in the component tree, the window's
+        /// communication tab shows the meter's serial channel page. (The window offers no accounting tab for the
+        /// МП-04: the shipped dictionary gives it no accounting support; its DLMS tab finds no DLMS properties or
+        /// route interfaces on it, so its passwords and device lists have nothing to work on.)
+        /// </summary>
+        [Fact]
+        public void MeterAccountingIdIsChangedRefusedWhenTakenAndCleared()
+        {
+            AddMeterFromTemplate();
+            var node = PortNodes("Интерфейс RS485-2").Single();
+            node.IsChecked = true;
+            node.DuplicateCommand.Execute(null);
+            var meters = Kp.Agents<AgentMeter>().ToArray();
+            foreach (var meter in meters) ((Meter)meter.Device).UseAccounting = true;
+            meters[1].ID_CEE = 5;
+            var page = new Melnoro.ViewModel.PageViewModels.Accounting.MeterAccountingConfigViewModel(meters[0]);
+            var wanted = 12;
+            var dialog = new object();
+            Messenger.Default.Register<ShowDialogMessage>(dialog, m => { if (m.DataContext is ChangeIntValueViewModel change) change.Value = wanted; });
+            try
+            {
+                page.ChangeCommand.Execute(null);
+                Assert.Equal(12, meters[0].ID_CEE);
+                wanted = 5;
+                page.ChangeCommand.Execute(null);
+                Assert.Equal(12, meters[0].ID_CEE);
+                Assert.Equal("SimpleDialogViewModel: " + global::Common.Strings.Properties.Resources.Change + " " + string.Format(Melnoro.Strings.Properties.Resources.IdChangingAlreadyUse, 5), _dialogs.Last());
+            }
+            finally
+            {
+                Messenger.Default.Unregister<ShowDialogMessage>(dialog);
+            }
+            page.ClearCommand.Execute(null);
+            Assert.NotEqual(12, meters[0].ID_CEE);
+            Assert.NotEqual(5, meters[0].ID_CEE);
+            Assert.True(meters[0].ID_CEE > 0);
+
+            node = PortNodes("Интерфейс RS485-2").First(n => n.BaseObject == meters[0]);
+            node.IsChecked = true;
+            var communication = (Melnoro.ViewModel.PageViewModels.Communication.ElectricityMeterCommunicationConfigViewModel)Config.Tabs.OfType<Melnoro.ViewModel.PageViewModels.Communication.CommunicationConfigViewModel>().Single().Content;
+            Assert.IsType<Melnoro.ViewModel.PageViewModels.Communication.IU.RSIUCommunicationConfigViewModel>(communication.Channel);
+        }
     }
 }
