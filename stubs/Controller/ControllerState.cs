@@ -292,14 +292,14 @@ namespace Controller
                         foreach (var script in new[] { "/tmp/script.run", "/script.run" })
                         {
                             string[] lines;
-                            try { lines = File.Exists(Local(script)) ? File.ReadAllLines(Local(script)) : new string[0]; }
+                            try { lines = File.Exists(Local(script)) ? ReadScript(Local(script)) : new string[0]; }
                             catch (IOException) { continue; }
                             // still being written: run when it is whole
                             if (lines.Length == 0) continue;
                             try
                             {
                                 foreach (var line in lines) Shell(line.Replace("$0", script));
-                                if (File.Exists(Local(script)) && File.ReadAllLines(Local(script)).SequenceEqual(lines)) File.Delete(Local(script));
+                                if (File.Exists(Local(script)) && ReadScript(Local(script)).SequenceEqual(lines)) File.Delete(Local(script));
                             }
                             catch (Exception)
                             {
@@ -312,6 +312,18 @@ namespace Controller
                 }) { IsBackground = true, Name = "runcmd" };
                 _runcmd.Start();
             }
+        }
+
+        /// <summary>
+        /// A script's lines, read while the FTP server may be storing the next one (a plain read would make that store
+        /// fail, or fail itself and so remove the new script as a failed one).
+        /// </summary>
+        private static string[] ReadScript(string path)
+        {
+            var lines = new List<string>();
+            using (var reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete)))
+                for (string line; (line = reader.ReadLine()) != null;) lines.Add(line);
+            return lines.ToArray();
         }
 
         /// <summary>Stops its services (the runcmd service).</summary>

@@ -133,7 +133,10 @@ namespace Controller
                             {
                                 var f = Local(Combine(cwd, arg));
                                 if (!File.Exists(f)) { w.WriteLine("550 No such file"); break; }
-                                Data(w, pasv, File.ReadAllBytes(f), null);
+                                byte[] bytes;
+                                using (var fs = Open(f, FileMode.Open, FileAccess.Read))
+                                using (var ms = new MemoryStream()) { fs.CopyTo(ms); bytes = ms.ToArray(); }
+                                Data(w, pasv, bytes, null);
                                 break;
                             }
                             case "STOR":
@@ -143,8 +146,7 @@ namespace Controller
                                 Directory.CreateDirectory(Path.GetDirectoryName(f));
                                 Data(w, pasv, null, data =>
                                 {
-                                    if (cmd == "APPE" && File.Exists(f)) File.WriteAllBytes(f, File.ReadAllBytes(f).Concat(data).ToArray());
-                                    else File.WriteAllBytes(f, data);
+                                    using (var fs = Open(f, cmd == "APPE" ? FileMode.Append : FileMode.Create, FileAccess.Write)) fs.Write(data, 0, data.Length);
                                 });
                                 break;
                             }
@@ -216,6 +218,16 @@ namespace Controller
             }
             pasv.Stop();
             w.WriteLine("226 Transfer complete");
+        }
+
+        /// <summary>
+        /// A file opened as the controller's own file system has it: its shell (the runcmd service's script on another
+        /// thread) may write, replace or remove the file meanwhile. (Mono checks share modes inside one process: a
+        /// plain read would make the script's write of the same file fail.)
+        /// </summary>
+        private static FileStream Open(string path, FileMode mode, FileAccess access)
+        {
+            return new FileStream(path, mode, access, FileShare.ReadWrite | FileShare.Delete);
         }
 
         private static string ListLine(string path)

@@ -67,9 +67,9 @@ namespace Melnoro.Model.Services.Utils
       string ipAddress = string.Empty;
       // Host may carry a port; only the address part is pinged.
       NetworkExtensions.ParseHostString( host, ref ipAddress, ref port );
+      pinger.PingCompleted += pingStateHandler;
       // The Ping instance goes as user state, so the handler can reach it.
       pinger.SendAsync( ipAddress, PingTimeout, pinger );
-      pinger.PingCompleted += pingStateHandler;
     }
   }
 }

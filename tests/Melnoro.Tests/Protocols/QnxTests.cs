@@ -21,9 +21,6 @@ namespace Melnoro.Tests.Protocols
 
         public QnxTests()
         {
-            // FluentFTP waits for each socket read on a thread-pool wait handle; under Mono a pool starved by
-            // earlier tests delays those reads past the answer timeout
-            ThreadPool.SetMinThreads(32, 32);
             _controller = new Controller.StandIn(new Controller.ControllerState(_dir));
         }
 

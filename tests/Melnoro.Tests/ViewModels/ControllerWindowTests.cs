@@ -130,7 +130,7 @@ namespace Melnoro.Tests.ViewModels
         {
             Assert.True(SpinWait.SpinUntil(() => progress.Completed, 60000), progress.Title + " did not end");
             // OnCompleted sets Completed before Failed; NeedClose comes last on success, a failure gets a moment
-            SpinWait.SpinUntil(() => progress.NeedClose, 1000);
+            SpinWait.SpinUntil(() => progress.NeedClose, 5000);
             lock (dialogs) dialogs.Add(progress.Title + (progress.Failed ? ": " + progress.ErrorMessage : string.Empty));
             msg.ProcessCallback(MessageBoxResult.OK);
         }

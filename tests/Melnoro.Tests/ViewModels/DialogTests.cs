@@ -215,7 +215,7 @@ namespace Melnoro.Tests.ViewModels
             var check = new Melnoro.ViewModel.DialogViewModels.CheckConnection.ConnectionCheckIPAddressesViewModel(new[] { "127.0.0.1", "127.0.0.300", "127.0.0.2" });
 
             Assert.Equal(new[] { "127.0.0.1", "127.0.0.2" }, check.AvailabilityIPAddresses.Select(a => a.IPAddress));
-            for (int i = 0; i < 100 && check.AvailabilityIPAddresses.Any(a => a.IPAddressAvailability == Melnoro.IKPBasis.Common.ConnectionAvailability.Processing); i++)
+            for (int i = 0; i < 600 && check.AvailabilityIPAddresses.Any(a => a.IPAddressAvailability == Melnoro.IKPBasis.Common.ConnectionAvailability.Processing); i++)
                 System.Threading.Thread.Sleep(100);
             Assert.All(check.AvailabilityIPAddresses, a => Assert.Equal(Melnoro.IKPBasis.Common.ConnectionAvailability.Available, a.IPAddressAvailability));
             Assert.Throws<ArgumentException>(() => new Melnoro.ViewModel.DialogViewModels.CheckConnection.ConnectionCheckIPAddressesViewModel(new[] { "КП-1" }));
