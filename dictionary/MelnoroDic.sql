@@ -2705,7 +2705,10 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   -- the controller agent's exchange protocol (AgentController.TypeProtocol, KP_Connect)
   (9780, 3775, 206),
   -- the controller's state mask (Controller.States, KP_States flags: KP_NoInit offers the system settings update)
-  (9960, 2596, 3);
+  (9960, 2596, 3),
+  -- a LAN interface's DHCP switch and DHCP host name (InterfaceLAN.DhcpActive, DhcpName), written to netstart as LANn_DHCP
+  (9962, 3081, 11),
+  (9963, 3190, 8);
 
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (1, 200000, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, 2641, NULL),
@@ -2982,8 +2985,19 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   -- and its Ethernet connection type, which that test finds (NotConnected until then)
   (9780, 200023, 9780, '2', NULL, NULL, 9780, 3, NULL, NULL, NULL, NULL, NULL),
   (9781, 200023, 1190, '10', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the MP-04 agent's MAC (AgentController.MACAddress), which the IP change over the UDP service addresses
+  (9961, 200023, 11, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the MP-04's state mask, Undef (64) as Controller.States gives without it
-  (9960, 200020, 9960, '64', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (9960, 200020, 9960, '64', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the LAN interfaces' DHCP switch (off) and DHCP host name
+  (9964, 239501, 9962, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9965, 239501, 9963, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9966, 239502, 9962, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9967, 239502, 9963, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9968, 239503, 9962, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9969, 239503, 9963, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9970, 239504, 9962, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9971, 239504, 9963, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
 -- Relations: OwnerID holds ParentID. RelType: 0 Contains, 1 Joint (created with the owner, MinNum of them), 3 Attach (agent to its device).
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES

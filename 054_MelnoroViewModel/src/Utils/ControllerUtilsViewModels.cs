@@ -288,7 +288,7 @@ namespace Melnoro.ViewModel.Utils
                 enable ? PrepareType.ServiceModeActivate : PrepareType.ServiceModeDeactivate);
 
             var vm = new ServiceWorkProgressViewModel(
-                string.Format(Melnoro.Strings.Properties.Resources.OperationWithServiceModeTemplate, enable ? Melnoro.Strings.Properties.Resources.Enabling : Melnoro.Strings.Properties.Resources.Disabling),
+                string.Format(Melnoro.Strings.Properties.Resources.OperationWithServiceModeTemplate, enable ? Melnoro.Strings.Properties.Resources.Enabling : Melnoro.Strings.Properties.Resources.Disabling, connectionString),
                 connectionString,
                 serviceModeService,
                 isSilent);
@@ -315,7 +315,7 @@ namespace Melnoro.ViewModel.Utils
                 role.IsReserveController() ? PrepareType.HotStandbySetRoleReserve : PrepareType.HotStandbySetRoleMain);
             
             var vm = new ServiceWorkProgressViewModel(
-                string.Format(Melnoro.Strings.Properties.Resources.OperationWithSetRoleInHSTemplate, role.IsMainController() ? Melnoro.Strings.Properties.Resources.MainRole : Melnoro.Strings.Properties.Resources.ReserveRole),
+                string.Format(Melnoro.Strings.Properties.Resources.OperationWithSetRoleInHSTemplate, role.IsMainController() ? Melnoro.Strings.Properties.Resources.MainRole : Melnoro.Strings.Properties.Resources.ReserveRole, connectionString),
                 connectionString,
                 hotStandbySetRoleService,
                 isSilent);

@@ -1,9 +1,20 @@
 using System.IO;
 using System.Linq;
 using System.Text;
+using GalaSoft.MvvmLight.Ioc;
+using lib60870;
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.ASUTP;
+using Melnoro.IKPBasis.Common;
+using Melnoro.IKPBasis.Identification;
+using Melnoro.IKPBasis.KP;
+using Melnoro.Logic.KP;
+using Melnoro.Model.Services.IEC60870;
+using Melnoro.ViewModel.DialogViewModels.HotStandby;
+using Melnoro.ViewModel.DialogViewModels.NetworkSettings;
+using Melnoro.ViewModel.PageViewModels.Service;
 using Xunit;
+using ModelSettings = Melnoro.Model.Properties.Settings;
 
 namespace Melnoro.Tests.ViewModels
 {
@@ -26,9 +37,11 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Rows 18/19: the accounting settings are written to the controller (link.ini carries the controller's log size; the accounting write sends only the accounting files, no accsrv.ini) and read back (the size the
+        /// Rows 18/19: the accounting settings are written to the controller (link.ini carries the controller's log
+        /// size; the accounting write sends only the accounting files, no accsrv.ini) and read back (the size the
         /// controller's file now holds comes into the model); the selected controller's write then sends the whole
-        /// configuration with the size read.
+        /// configuration with the size read. (The hot-standby write of an МП-04 goes to both kits: without a reserve
+        /// kit its second writer has no agent object and its progress never ends, so it is not run here.)
         /// </summary>
         [Fact]
         public void AccountingSettingsAreWrittenAndReadBackAndTheSelectedWriteSendsTheWholeConfiguration()
@@ -101,6 +114,105 @@ namespace Melnoro.Tests.ViewModels
             Assert.Contains("#### Version: 2", sysinit);
             Assert.Equal(Sysinit, File.ReadAllText(ControllerFile("etc/config/sysinit.bak")));
             Assert.Equal(1, _controller.State.Restarts);
+        }
+
+        /// <summary>
+        /// Row 15: the network settings dialog (ServiceViewModel.NetworkSettingsCommand) checks the connection (read and
+        /// write are offered only then), writes DHCP on LAN1 into the controller's netstart, reads the settings back
+        /// (DHCP switched off on the controller comes into the dialog) and changes the controller's IP address over
+        /// the UDP service (KPUDPService on the stand-in's port; the address is then pinged).
+        /// </summary>
+        [Fact]
+        public void NetworkSettingsDialogWritesAndReadsDhcpAndChangesTheControllersAddress()
+        {
+            OpenControllerWindow();
+            PutSysinit();
+            ModelSettings.Default.UdpPort = _controller.StartUdp(0);
+            ModelSettings.Default.UdpBroadcastAddress = "127.0.0.1";
+            try
+            {
+                Kp.Agent.MACAddress = "020000004801";
+                SimpleIoc.Default.GetInstance<ServiceViewModel>().NetworkSettingsCommand.Execute(null);
+                var dialog = _shown.OfType<NetworkSettingsViewModel>().Single();
+                Assert.False(dialog.WriteNetworkSettingsCommand.CanExecute(null));
+                dialog.CheckConnectionCommand.Execute(null);
+                Assert.True(dialog.ConnectionExists, string.Join("\n", _dialogs));
+
+                var lan1 = dialog.LanInterfaces.First();
+                lan1.DhcpActive = true;
+                lan1.DhcpName = "kp-south";
+                dialog.WriteNetworkSettingsCommand.Execute(null);
+                var netstart = File.ReadAllText(ControllerFile("etc/netstart"));
+                Assert.Contains("\nEnable_DHCP=1\n", netstart);
+                Assert.Contains("\nLAN1_DHCP=kp-south\n", netstart);
+
+                File.WriteAllText(ControllerFile("etc/netstart"), netstart.Replace("Enable_DHCP=1", "Enable_DHCP=0").Replace("LAN1_DHCP=kp-south", "LAN1_DHCP="));
+                dialog.ReadNetworkSettingsCommand.Execute(null);
+                Assert.False(lan1.DhcpActive);
+
+                _dialogs.Clear();
+                // the controller's address (the agent's host) set on every interface of the controller with that MAC
+                dialog.ChangeIpCommand.Execute(null);
+                Assert.Equal(new[] { "127.0.0.1", "127.0.0.1", "127.0.0.1" }, _controller.State.Addresses);
+                Assert.Contains(_dialogs, d => d.EndsWith(Melnoro.Strings.Properties.Resources.PingSuccess));
+            }
+            finally
+            {
+                ModelSettings.Default.UdpBroadcastAddress = "255.255.255.255";
+                ModelSettings.Default.UdpPort = 4800;
+            }
+        }
+
+        /// <summary>
+        /// Row 16: the hot-standby dialog of a КПР-01М (Linux, over IEC 60870-5-104) queries the first kit's status
+        /// (the custom parameters: hot standby off, main role, both links up), switches hot standby on (the model's
+        /// hot reserve follows), switches the service mode on and sets the reserve role, each written to the controller.
+        /// </summary>
+        [Fact]
+        public void HotStandbyDialogQueriesTheStatusAndSwitchesHotStandbyServiceModeAndRole()
+        {
+            var kpr = AddLinuxController(_controller.StartIec104(0, 1, null));
+            var functions = new ParamVariant();
+            functions.SetValue((uint)ESWFunctions.HOT_STANDBY);
+            _controller.State.Set((int)ServiceDeviceInfo.DeviceInfoIECAddresses[ServiceDeviceInfo.DeviceInfo.DeviceInfoValueType.FirmwareFunctionsKPR], functions);
+            // the controller reports hot standby off (3961), the main role (8744), both links up (8746), no service mode (8749)
+            var activity = new ParamVariant();
+            activity.SetValue((ushort)0);
+            _controller.State.Set(3961, activity);
+            var common = new ParamVariant();
+            common.SetValue(0u);
+            _controller.State.Set(8744, common);
+            var status = new ParamVariant();
+            status.SetValue(3u);
+            _controller.State.Set(8746, status);
+            var serviceMode = new ParamVariant();
+            serviceMode.SetValue(false);
+            _controller.State.Set(8749, serviceMode);
+
+            SimpleIoc.Default.GetInstance<ServiceViewModel>().HotStandbySettingsCommand.Execute(null);
+            var dialog = _shown.OfType<HotStandbySettingsViewModel>().Single();
+            Assert.True(dialog.FirstControllerHotStandbyStatusQueryCommand.CanExecute(null));
+            dialog.FirstControllerHotStandbyStatusQueryCommand.Execute(null);
+            Assert.True(HotReserveState.Disabled == dialog.FirstControllerHotReserveState, string.Join("\n", _dialogs));
+            Assert.True(dialog.FirstControllerIsMainRole);
+            Assert.Equal(ConnectionAvailability.Ok, dialog.FirstControllerStateByLANOfHotStandby);
+
+            Assert.True(dialog.FirstControllerHotStandbyActivityNextActionValue);
+            dialog.FirstControllerApplyHotStandbyActivityNextActionCommand.Execute(null);
+            Assert.Equal(1, _controller.State.Get(3961).ToInt());
+            Assert.Equal(HotReserveState.Enabled, dialog.FirstControllerHotReserveState);
+            Assert.True(kpr.HotReserveActive);
+
+            Assert.True(dialog.FirstControllerServiceModeNextActionValue);
+            dialog.FirstControllerApplyServiceModeNextActionCommand.Execute(null);
+            Assert.True(_controller.State.Get(8749).ToBool());
+            Assert.True(dialog.FirstControllerServiceModeEnabled);
+
+            Assert.False(dialog.FirstControllerSetRoleNextActionValue);
+            dialog.FirstControllerApplySetRoleNextActionCommand.Execute(null);
+            Assert.False(_controller.State.Get(8748).ToBool());
+            // the progress dialogs after the hot-standby dialog itself ended without a failure
+            Assert.True(_dialogs.Skip(1).All(d => !d.Contains(": ")), string.Join("\n", _dialogs));
         }
     }
 }

@@ -698,7 +698,7 @@ namespace Melnoro.ViewModel.DialogViewModels.HotStandby
             var curOperationName = string.Format(Resources.OperationWithServiceModeTemplate, 
                                                  enable
                                                     ? Resources.Enabling
-                                                    : Resources.Disabling
+                                                    : Resources.Disabling, connection_string
             );
 
             var vmTime = new ServiceWorkProgressViewModel(curOperationName, connection_string, vmRW, false);
@@ -796,7 +796,7 @@ namespace Melnoro.ViewModel.DialogViewModels.HotStandby
             var curOperationName = string.Format(Resources.OperationWithSetRoleInHSTemplate, 
                                                  isMainRole
                                                     ? Resources.MainRole
-                                                    : Resources.ReserveRole
+                                                    : Resources.ReserveRole, connection_string
             );
 
             var vmSetRole = new ServiceWorkProgressViewModel(curOperationName,
@@ -1247,7 +1247,7 @@ namespace Melnoro.ViewModel.DialogViewModels.HotStandby
                                   : Resources.ReserveRole) + " " +
                               Resources.ForMainController;
 
-            string opeation_name = string.Format(Resources.OperationWithSetRoleInHSTemplate, role_name);
+            string opeation_name = string.Format(Resources.OperationWithSetRoleInHSTemplate, role_name, FirstControllerDeviceName);
 
             string curOppeation = string.Format(
                 OperationFullNameTemplate, 
@@ -1631,7 +1631,7 @@ namespace Melnoro.ViewModel.DialogViewModels.HotStandby
 
             string opeation_name = 
                             string.Format(Resources.OperationWithSetRoleInHSTemplate, 
-                            role_name);
+                            role_name, SecondControllerDeviceName);
 
             string curOppeation = string.Format(OperationFullNameTemplate,
                        Resources.HotStandbySettings,
