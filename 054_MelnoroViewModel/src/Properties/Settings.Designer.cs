@@ -264,5 +264,17 @@ namespace Melnoro.ViewModel.Properties
                 this["DlmsTestPort"] = value;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("10.0.0.10")]
+        public string FactoryIPAddress {
+            get {
+                return ((string)(this["FactoryIPAddress"]));
+            }
+            set {
+                this["FactoryIPAddress"] = value;
+            }
+        }
     }
 }

@@ -119,8 +119,8 @@ namespace Melnoro.Tests.ViewModels
         /// <summary>
         /// Row 15: the network settings dialog (ServiceViewModel.NetworkSettingsCommand) checks the connection (read and
         /// write are offered only then), writes DHCP on LAN1 into the controller's netstart, reads the settings back
-        /// (DHCP switched off on the controller comes into the dialog) and changes the controller's IP address over
-        /// the UDP service (KPUDPService on the stand-in's port; the address is then pinged).
+        /// (DHCP switched off on the controller comes into the dialog) and changes the controller's IP address to the
+        /// factory one and back over the UDP service (KPUDPService on the stand-in's port; each address is then pinged).
         /// </summary>
         [Fact]
         public void NetworkSettingsDialogWritesAndReadsDhcpAndChangesTheControllersAddress()
@@ -151,15 +151,20 @@ namespace Melnoro.Tests.ViewModels
                 Assert.False(lan1.DhcpActive);
 
                 _dialogs.Clear();
-                // the controller's address (the agent's host) set on every interface of the controller with that MAC
+                // the factory address (its setting points it at the loopback), then the agent's host, set on every
+                // interface of the controller with that MAC
+                Melnoro.ViewModel.Properties.Settings.Default.FactoryIPAddress = "127.0.0.7";
+                dialog.FactoryIpCommand.Execute(null);
+                Assert.Equal(new[] { "127.0.0.7", "127.0.0.7", "127.0.0.7" }, _controller.State.Addresses);
                 dialog.ChangeIpCommand.Execute(null);
                 Assert.Equal(new[] { "127.0.0.1", "127.0.0.1", "127.0.0.1" }, _controller.State.Addresses);
-                Assert.Contains(_dialogs, d => d.EndsWith(Melnoro.Strings.Properties.Resources.PingSuccess));
+                Assert.Equal(2, _dialogs.Count(d => d.EndsWith(Melnoro.Strings.Properties.Resources.PingSuccess)));
             }
             finally
             {
                 ModelSettings.Default.UdpBroadcastAddress = "255.255.255.255";
                 ModelSettings.Default.UdpPort = 4800;
+                Melnoro.ViewModel.Properties.Settings.Default.FactoryIPAddress = "10.0.0.10";
             }
         }
 

@@ -1495,7 +1495,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
         {
             get
             {
-                return string.Format(Strings.Properties.Resources.IPAddressFormat, "10.0.0.10");
+                return string.Format(Strings.Properties.Resources.IPAddressFormat, Melnoro.ViewModel.Properties.Settings.Default.FactoryIPAddress);
             }
         }
 
@@ -1597,7 +1597,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
         /// </summary>
         private void FactoryIpAction()
         {
-            ChangeIpAction("10.0.0.10");
+            ChangeIpAction(Melnoro.ViewModel.Properties.Settings.Default.FactoryIPAddress);
         }
 
         private void ChangeIpAction(string newHost)
