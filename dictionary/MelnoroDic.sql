@@ -2704,8 +2704,28 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (9950, 3364, 8),
   -- the controller agent's exchange protocol (AgentController.TypeProtocol, KP_Connect)
   (9780, 3775, 206),
+  -- a meter's voltage and current transformer ratios (Meter.KoefficientU/KoefficientI, its info panel's rows)
+  (9560, 1428, 5),
+  (9561, 1429, 5),
+  -- the controller's storage (StorageConfig, its archive tab and StorageCalculate): the queues' base sizes
+  -- QE0, QE1, QM0, QM1, the event and time sync log records, the diagnostic logs' size, the archive records,
+  -- the data, system and application volumes (KB)
+  (9562, 952, 3),
+  (9563, 953, 3),
+  (9564, 950, 3),
+  (9565, 951, 3),
+  (9566, 280, 3),
+  (9567, 3736, 3),
+  (9568, 1781, 3),
+  (9569, 956, 3),
+  (9570, 963, 3),
+  (9571, 976, 3),
+  (9572, 969, 3),
   -- the controller's state mask (Controller.States, KP_States flags: KP_NoInit offers the system settings update)
-  (9960, 2596, 3);
+  (9960, 2596, 3),
+  -- a LAN interface's DHCP: on/off and the host name it gives (InterfaceLAN.DhcpProperty/DhcpNameProperty; netstart DHCP_LANn)
+  (9961, 3081, 11),
+  (9962, 3190, 8);
 
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (1, 200000, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, 2641, NULL),
@@ -2982,8 +3002,41 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   -- and its Ethernet connection type, which that test finds (NotConnected until then)
   (9780, 200023, 9780, '2', NULL, NULL, 9780, 3, NULL, NULL, NULL, NULL, NULL),
   (9781, 200023, 1190, '10', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the MP-04 agent's MAC (AgentController.MACAddress), which the IP change over the UDP service addresses
+  (9980, 200023, 11, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the IU device's (meter's) transformer ratios, 1 when the meter is connected directly
+  (9560, 3000033, 9560, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9561, 3000033, 9561, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the MP-04's storage, the defaults StorageConfig's getters give; the records and the diagnostic logs'
+  -- size unbounded (StorageCalculate cuts its results at a property's maximum)
+  (9562, 200020, 9562, '100', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9563, 200020, 9563, '100', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9564, 200020, 9564, '100', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9565, 200020, 9565, '100', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9566, 200020, 9566, '0', '[0..2147483647]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9567, 200020, 9567, '0', '[0..2147483647]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9568, 200020, 9568, '50', '[0..2147483647]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9569, 200020, 9569, '0', '[0..2147483647]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9570, 200020, 9570, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9571, 200020, 9571, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9572, 200020, 9572, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the TS and TIT inputs' IEC 60870-5 interrogation groups (InputOutput.MaskGroups: bit 0 the general
+  -- interrogation, bit n group n), the general one as the getter gives without it
+  (9573, 239631, 1656, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9574, 239632, 1656, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the MP-04's state mask, Undef (64) as Controller.States gives without it
-  (9960, 200020, 9960, '64', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (9960, 200020, 9960, '64', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the LAN interfaces' DHCP and DHCP host name, and those of their second-kit settings (InterfaceLAN.HotReserveObject)
+  (9961, 239501, 9961, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9962, 239501, 9962, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9963, 239502, 9961, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9964, 239502, 9962, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9965, 239503, 9961, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9966, 239503, 9962, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9967, 239504, 9961, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9968, 239504, 9962, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9969, 239520, 9961, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9970, 239520, 9962, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
 -- Relations: OwnerID holds ParentID. RelType: 0 Contains, 1 Joint (created with the owner, MinNum of them), 3 Attach (agent to its device).
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES

@@ -1,0 +1,261 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using GalaSoft.MvvmLight.Ioc;
+using GalaSoft.MvvmLight.Messaging;
+using Dialogs;
+using Grid;
+using Melnoro.Model.KP;
+using Melnoro.Model.KP.Objects;
+using Melnoro.Model.KP.Task;
+using Melnoro.ViewModel;
+using Melnoro.ViewModel.DialogViewModels;
+using Melnoro.ViewModel.PageViewModels;
+using Melnoro.ViewModel.PageViewModels.Addressing;
+using Melnoro.IKPBasis.KP;
+using Melnoro.IKPBasis.TM;
+using Xunit;
+using PropId = Melnoro.IKPBasis.ObjId.PropId;
+
+namespace Melnoro.Tests.ViewModels
+{
+    /// <summary>
+    /// The controller window's configuration pages and their commands (survey A §2 rows 27, 35, 38-41) in the
+    /// started program of ControllerWindowTests: the МП-04 of the direct channel, its window opened, its component
+    /// tree (ComponentsConfigViewModel) as the window's left pane shows it.
+    /// </summary>
+    public partial class ControllerWindowTests
+    {
+        /// <summary>
+        /// A meter on the МП-04's second RS-485 port, made from an IU template of the template library's IU group (as
+        /// the module add makes it); the controller window opened.
+        /// </summary>
+        private IObjectBase AddMeterFromTemplate()
+        {
+            var space = SimpleIoc.Default.GetInstance<IAddressSpace>();
+            var template = space.AddObject(space.AddObject(space.MelnoroTemplates(), 200172), ObjectConsts.DeviceIU);
+            template.Set(PropertyType.TemplateCsv, "SET4TM03");
+            var port = Kp.Interfaces().OfType<Melnoro.Model.KP.Interfaces.InterfaceRS485>().ElementAt(1);
+            SimpleIoc.Default.GetInstance<Workspace>().AddObjectAsTemplate(Kp.Object, template, template, port);
+            OpenControllerWindow();
+            return template;
+        }
+
+        /// <summary> The component tree's nodes on a port of the controller, the controller's own node unchecked. </summary>
+        private IList<ComponentConfigViewModel> PortNodes(string port)
+        {
+            var root = SimpleIoc.Default.GetInstance<ComponentsConfigViewModel>().ControllerModules.Single();
+            root.IsChecked = false;
+            return root.Childs.Single(c => c.Name == port).Childs;
+        }
+
+        /// <summary>
+        /// Row 27: a meter picked in the component tree is duplicated (a second meter of the same template on its
+        /// port) and re-given its IU template (a value changed in the template since comes to the picked meter only);
+        /// removal is offered for a meter, not for the controller. (The module add stops before its work: the shipped
+        /// dictionary offers no module for the port, and the add runs through CommandViewModel.RunSlowOperation's
+        /// DispatcherHelper.UIDispatcher.Invoke(Action), which Mono's WindowsBase lacks.)
+        /// </summary>
+        [Fact]
+        public void ModulesAreDuplicatedAndReloadedFromTheirTemplate()
+        {
+            var template = AddMeterFromTemplate();
+            var meter = PortNodes("Интерфейс RS485-2").Single();
+            meter.IsChecked = true;
+            Assert.True(meter.DuplicateCommand.CanExecute(null));
+            meter.DuplicateCommand.Execute(null);
+            var meters = Kp.Agents<AgentMeter>().Select(a => (Meter)a.Device).ToArray();
+            Assert.Equal(2, meters.Length);
+            Assert.All(meters, m => Assert.Equal("SET4TM03", m.TemplateCsv));
+
+            template.Set(PropId.KU_IED, 40.0);
+            var nodes = PortNodes("Интерфейс RS485-2");
+            var first = nodes.Single(n => n.BaseObject == meters[0].Agent);
+            first.IsChecked = true;
+            Assert.True(first.ReloadTemplateIU.CanExecute(null));
+            first.ReloadTemplateIU.Execute(null);
+            Assert.Equal(40.0, meters[0].KoefficientU);
+            Assert.Equal(1.0, meters[1].KoefficientU);
+
+            // the removal is offered for the meters, not for the controller; it runs up to the tree's
+            // ComponentConfigViewModel.DeleteChild, whose DispatcherHelper.UIDispatcher.Invoke(Action) Mono lacks
+            Assert.True(first.RemoveCommand.CanExecute(null));
+            first.IsChecked = false;
+            SimpleIoc.Default.GetInstance<ComponentsConfigViewModel>().ControllerModules.Single().IsChecked = true;
+            Assert.False(first.RemoveCommand.CanExecute(null));
+            Assert.Empty(_dialogs);
+        }
+
+        /// <summary>
+        /// Row 38: a meter's commands in the component tree. Without accounting only the time sync is offered; with
+        /// accounting the profile and event log resets too. The event log reset and the time sync run the
+        /// controller's spvis for the meter's accounting id in its shell (Telnet, through CommandLineService's
+        /// commands dialog). (The profile reset, ElectricityMetersCommands.ResetProfileQuery, ends with WPF's
+        /// System.Windows.MessageBox.Show(string, string), which Mono lacks, so the method does not run here; its
+        /// Linux branch, IECConnectionService.WriteParameters, with it.)
+        /// </summary>
+        [Fact]
+        public void MeterCommandsResetItsEventLogAndSyncItsTimeOnTheController()
+        {
+            AddMeterFromTemplate();
+            var meter = (Meter)Kp.Agents<AgentMeter>().Single().Device;
+            var node = PortNodes("Интерфейс RS485-2").Single();
+            node.IsChecked = true;
+            Assert.Equal(new[] { Melnoro.Strings.Properties.Resources.TimeSyncCommand }, node.ModuleCommands.Select(c => c.Title));
+
+            meter.UseAccounting = true;
+            ((AgentMeter)meter.Agent).ID_CEE = 7;
+            var commands = node.ModuleCommands.ToDictionary(c => c.Title);
+            Assert.Equal(3, commands.Count);
+            Assert.Contains(Melnoro.Strings.Properties.Resources.ResetProfileQuery, commands.Keys);
+            commands[Melnoro.Strings.Properties.Resources.ResetEventLogQuery].Command.Execute(null);
+            commands[Melnoro.Strings.Properties.Resources.TimeSyncCommand].Command.Execute(null);
+            Assert.Equal(new[] { "(cd /TM;/TM/spvis -i7 -j1)", "(cd /TM;/TM/spvis -s7)" }, _controller.TelnetReceived.Where(l => l.Contains("spvis")));
+        }
+
+        /// <summary> The controller window's tab of the given type, picked (shown) as the window's tab strip picks it. </summary>
+        private T ShowTab<T>() where T : PageViewModel
+        {
+            var tab = Config.Tabs.OfType<T>().Single();
+            Config.SelectedTab = tab;
+            return tab;
+        }
+
+        /// <summary>
+        /// Row 39: the archive tab's storage calculation runs the metrics script in the controller's shell (its
+        /// description, then the disk use of its folders) and takes the answer into the model: the disk's size and
+        /// free space, the data (/InDev/tmp, /TM/base) and application (the rest of /TM, /InDev, /home, /Rescue)
+        /// volumes in KB, the system's the rest of what is used; the stores are recalculated on the disk's size and
+        /// the page stamps the time of the answer.
+        /// </summary>
+        [Fact]
+        public void StorageCapacityIsCalculatedFromTheControllersDiskUse()
+        {
+            File.WriteAllText(Path.Combine(_dir, "melnoro.ini"), "[Main]\nName=КП Южная\nDisk=524288/1048576\n");
+            foreach (var file in new[] { "TM/base/queue.dat:102400", "TM/accsrv:51200", "InDev/tmp/data:20480", "InDev/sav/old:10240" })
+            {
+                var path = Path.Combine(_dir, file.Split(':')[0]);
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                File.WriteAllBytes(path, new byte[int.Parse(file.Split(':')[1])]);
+            }
+            OpenControllerWindow();
+            var page = (Melnoro.ViewModel.PageViewModels.Storage.ControllerStorageConfigViewModel)ShowTab<Melnoro.ViewModel.PageViewModels.Storage.StorageConfigViewModel>().Content;
+
+            page.CalculateCommand.Execute(null);
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => page.Timestamp != null, 30000), "no answer");
+            Assert.Equal(1048576, Kp.Storage.MemoryTotal);
+            Assert.Equal(524288, Kp.Storage.MemoryFree);
+            Assert.Equal(120, Kp.Storage.SizeData);
+            Assert.Equal(60, Kp.Storage.SizeApplicationPO);
+            Assert.Equal(524288 - 180, Kp.Storage.SizeSystemPO);
+            // the stores recalculated on the disk's size: 40% of it for the archive, 6.4 records a KB, by 10000; the
+            // queues' 3% shared by their weights, by 50, at most 2000 each
+            Assert.Equal(2680000, Kp.Storage.MaxArchiveRecordCount);
+            Assert.Equal(2000, Kp.Storage.BaseSizeQE0);
+        }
+
+        /// <summary>
+        /// Row 35, the "Data broadcast" page's addressing tab (as ConfigViewModel makes it, on the window's
+        /// components) for the МП-04 with a TS module and a user table: it lists a row for each input; activated for
+        /// the table, the inputs enter it numbered from the table's first default address; "default value" numbers a
+        /// changed address again; deactivated, they leave it.
+        /// </summary>
+        [Fact]
+        public void AddressingTabActivatesNumbersAndDeactivatesATablesRows()
+        {
+            var inputs = AddTsModule().ToArray();
+            var table = Kp.Addressing.AddTable();
+            OpenControllerWindow();
+            var page = new DataBroadcastMainViewModel(SimpleIoc.Default.GetInstance<ComponentsConfigViewModel>()).Tabs.OfType<AddressingTablesConfigViewModel>().Single();
+            page.Show();
+            Assert.Equal(2, page.MeasurementAddressing.Count);
+
+            page.ActivateForTableCommand.Execute(new SelectedSourceForTable(null, 100));
+            Assert.Equal(inputs.Select(i => i.GetToi()), table.Inputs.Select(r => r.UniqueTOI));
+            Assert.Equal(new uint[] { 4096, 4097 }, table.Inputs.Select(r => r.AddressObjInf));
+            table.Inputs.First().AddressObjInf = 1;
+            page.SetDefaultValueForTableCommand.Execute(new SelectedSourceForTable(null, 100));
+            Assert.Equal(new uint[] { 4096, 4097 }, table.Inputs.Select(r => r.AddressObjInf));
+
+            page.DeactivateForTableCommand.Execute(new SelectedSourceForTable(null, 100));
+            Assert.Empty(table.Inputs);
+        }
+
+        /// <summary>
+        /// Row 35, the window's IEC 60870 tab: the controller's inputs are listed; one put into group 1 gets that
+        /// group's bit in its mask (beside the general interrogation's) and the tab, made again, shows it in the
+        /// group; taken out of it, its mask is the general interrogation's alone.
+        /// </summary>
+        [Fact]
+        public void Iec104TabPutsInputsIntoInterrogationGroups()
+        {
+            var inputs = AddTsModule().ToArray();
+            OpenControllerWindow();
+            var tab = Config.Tabs.OfType<Melnoro.ViewModel.PageViewModels.Addressing.Protocols.IEC60870ProtocolConfigViewModel>().Single();
+            Assert.Equal(inputs, tab.Measurements);
+            tab.SelectedGroup = GroupsSurvey.GROUP1;
+            tab.SelectedMeasurements.Add(inputs[1]);
+            tab.AddMeasurementToSelectedGroupCommand.Execute(null);
+            Assert.Equal(3u, inputs[1].MaskGroups);
+            Assert.Equal(1u, inputs[0].MaskGroups);
+
+            var again = new Melnoro.ViewModel.PageViewModels.Addressing.Protocols.IEC60870ProtocolConfigViewModel(SimpleIoc.Default.GetInstance<ComponentsConfigViewModel>()) { SelectedGroup = GroupsSurvey.GROUP1 };
+            Assert.Same(inputs[1], Assert.Single(again.Group1Measurements));
+            again.SelectedGroupMeasurements.Add(inputs[1]);
+            again.RemoveMeasurementFromSelectedGroupCommand.Execute(null);
+            Assert.Equal(1u, inputs[1].MaskGroups);
+            Assert.Empty(again.Group1Measurements);
+        }
+
+        /// <summary>
+        /// Row 35, the "Data broadcast" page's relay tab, offered (with the user's switch for it on) for a КПР-01М
+        /// that reports addressing tables: a relay object added enters every table; exported to a .taddr file by the
+        /// addressing tab with its address in the user table, removed, and imported from the file's user table, it is
+        /// back at that address in the IEC table the controller's channel uses (AddressingTableXml asked for tables of
+        /// a protocol no table has, IEC870_104, a second spelling of IEC60870: pointed at IEC60870). (The import from another
+        /// controller of the address space takes the same AddressingTableXml.LoadRetransmissionObjects.)
+        /// </summary>
+        [Fact]
+        public void RelayObjectsAreAddedRemovedAndImportedFromATaddrFile()
+        {
+            const string features = @"SOFTWARE\VALNEVIA\Melnoro\Features";
+            using (var key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(features)) key.SetValue("AddressingTableRetransmissionEnabled", 1);
+            var file = Path.Combine(_dir, "relay.taddr");
+            AppDomain.CurrentDomain.SetData("Microsoft.Win32.FileDialog", (Func<object, bool>)(dialog => { ((Microsoft.Win32.FileDialog)dialog).FileName = file; return true; }));
+            try
+            {
+                var kpr = AddLinuxController(2404);
+                kpr.SetStoredCapabilities(true, KP_Capabilities.ADDRESSING_TABLE);
+                var table = kpr.Addressing.AddTable();
+                OpenControllerWindow();
+                var broadcast = new DataBroadcastMainViewModel(SimpleIoc.Default.GetInstance<ComponentsConfigViewModel>());
+                var relay = broadcast.Tabs.OfType<DataRelayConfigViewModel>().Single();
+                relay.AddRelayAddressingCommand.Execute(null);
+                var oid = Assert.Single(relay.RelayAddressingObjects).Retransmission.UniqueOID;
+                Assert.All(kpr.Addressing.Tables.Concat(kpr.Addressing.DefaultTables), t => Assert.Equal(oid, Assert.Single(t.RetransmissionInputs).UniqueOID));
+                // its address in the user table, as typed in the grid
+                table.RetransmissionInputs.Single().AddressObjInf = 5000;
+
+                broadcast.Tabs.OfType<AddressingTablesConfigViewModel>().Single().SaveAddressingToCommand.Execute(null);
+                relay.SelectedRelayAddressingObject = relay.RelayAddressingObjects.Single();
+                relay.RemoveRelayAddressingCommand.Execute(null);
+                Assert.Empty(relay.RelayAddressingObjects);
+                Assert.Empty(table.RetransmissionInputs);
+
+                relay.LoadAddressingFromFileCommand.Execute(null);
+                // the file's table picked in the dialog (its first); the relay object comes back at its address, in the
+                // IEC table the controller's channel uses
+                Assert.IsType<SelectObjectViewModel>(Assert.Single(_shown));
+                Assert.Single(relay.RelayAddressingObjects);
+                var used = kpr.AddressingTablesByProtocol(KP_AddresingProtocol.IEC60870, true).Single();
+                Assert.Equal(5000u, Assert.Single(used.RetransmissionInputs).AddressObjInf);
+            }
+            finally
+            {
+                AppDomain.CurrentDomain.SetData("Microsoft.Win32.FileDialog", null);
+                using (var key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(features)) key.DeleteValue("AddressingTableRetransmissionEnabled", false);
+            }
+        }
+    }
+}
