@@ -3010,6 +3010,8 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   -- and its Ethernet connection type, which that test finds (NotConnected until then)
   (9780, 200023, 9780, '2', NULL, NULL, 9780, 3, NULL, NULL, NULL, NULL, NULL),
   (9781, 200023, 1190, '10', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the MP-04 agent's MAC (AgentController.MACAddress), which the IP change over the UDP service addresses
+  (9980, 200023, 11, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the IU device's (meter's) transformer ratios, 1 when the meter is connected directly
   (9560, 3000033, 9560, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (9561, 3000033, 9561, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
