@@ -2506,7 +2506,9 @@ INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [I
   -- the IU channel of a meter on an RS-485 port (Workspace.CreateChannelByParams: IsChannelDevice, RSMeterChannel; IsChannelIU)
   (239880, 'Канал ИУ RS-485', 11, 2004, 'Канал ИУ RS-485', NULL, 'Канал ИУ RS-485', NULL, NULL, NULL, NULL),
   -- a meter's measurement in the IU task (Workspace.AddInOutToDevice: ObjectConsts.DeviceIUAnalogInput makes an IuAnalogInput)
-  (3000034, 'Измерение ИУ', 5018, 31087, 'Измерение ИУ', NULL, 'Аналоговое измерение устройства ИУ', NULL, NULL, NULL, NULL);
+  (3000034, 'Измерение ИУ', 5018, 31087, 'Измерение ИУ', NULL, 'Аналоговое измерение устройства ИУ', NULL, NULL, NULL, NULL),
+  -- the MP-04's TI meter address (Workspace.CreateModelInOutController: StatusOfAutomation 200444 makes an Input_MeterTI)
+  (200444, 'ТИ счетчика', 5018, 31070, 'ТИ счетчика', NULL, 'Адрес приема ТИ счетчика', NULL, NULL, NULL, NULL);
 
 -- The controller's link to its control centre, which the OPC import reads (TransportLevel, GRP_Server) and the centre.
 INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [ImageFile], [Description], [DicObject], [ParentDicObject], [ObjectNumberOPC], [SortGroup]) VALUES
@@ -2733,7 +2735,9 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (9960, 2596, 3),
   -- a LAN interface's DHCP: on/off and the host name it gives (InterfaceLAN.DhcpProperty/DhcpNameProperty; netstart DHCP_LANn)
   (9961, 3081, 11),
-  (9962, 3190, 8);
+  (9962, 3190, 8),
+  -- the TI meter address's information object address (Input_MeterTI.AddressObjectInfo)
+  (4440, 3264, 3);
 
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (1, 200000, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, 2641, NULL),
@@ -3052,7 +3056,9 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (9967, 239504, 9961, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (9968, 239504, 9962, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (9969, 239520, 9961, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (9970, 239520, 9962, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (9970, 239520, 9962, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the MP-04's TI meter address: its information object address (ControllerMP04.AddressMeterTIProperty)
+  (4440, 200444, 4440, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
 -- Relations: OwnerID holds ParentID. RelType: 0 Contains, 1 Joint (created with the owner, MinNum of them), 3 Attach (agent to its device).
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
@@ -3201,6 +3207,8 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (9750, 200020, 200507, 0, 255, '1..255', 0, 0, 0),
   (9751, 200487, 200507, 0, 255, '1..255', 0, 0, 0),
   (9752, 200507, 200508, 0, 65535, '1..65535', 0, 0, 0),
-  (9753, 200507, 200509, 0, 65535, '1..65535', 0, 0, 0);
+  (9753, 200507, 200509, 0, 65535, '1..65535', 0, 0, 0),
+  -- the MP-04's TI meter address, made with the controller (its telemechanics page's TI meter address row)
+  (4440, 200020, 200444, 1, 1, NULL, 1, 1, 0);
 
 -- no property tags

@@ -263,9 +263,9 @@ namespace Melnoro.Tests.ViewModels
         /// Row 40: telecontrol from the I/O page's TU grid. A TU module on the МП-04; the page, sent to the module's
         /// output (its NavigateTo, as a search result is shown), shows the TU grid with the output; its on/off
         /// command, confirmed, prepares the controller, asks on or off (on) and runs the controller's melnoro
-        /// utility with the output's object id; the controller's answer is reported done. (Picked by hand with the
-        /// controller selected, the page's telemechanics tab stops on MP04TelemechanicsConfigViewModel: the
-        /// shipped dictionary gives the МП-04 no Input_MeterTI input (200444) for its TI meter address row.)
+        /// utility with the output's object id; the controller's answer is reported done. Picked by hand with the
+        /// controller selected, the page opens on the controller's telemechanics settings: the МП-04's TI meter
+        /// address row, on the information object address of its Input_MeterTI.
         /// </summary>
         [Fact]
         public void TuGridTurnsAModuleOutputOnOnTheController()
@@ -276,7 +276,12 @@ namespace Melnoro.Tests.ViewModels
             space.AddLink(space.AddObject(Kp.Object, space.Dictionary.GetObjectByID(239623), "Модуль ТУ 1", new PropertyValue(PropertyType.ObjectNumber, 1)), module, Relation.Attach);
             SimpleIoc.Default.GetInstance<Workspace>().RefreshController(Kp);
             OpenControllerWindow();
-            var page = Config.Tabs.OfType<InOutPutViewModel>().Single();
+            var page = ShowTab<InOutPutViewModel>();
+            var settings = (Melnoro.ViewModel.PageViewModels.Telemechanics.ControllerTelemechanicsConfigViewModel)Assert.IsType<Melnoro.ViewModel.PageViewModels.Telemechanics.TelemechanicsConfigViewModel>(page.Tabs.First()).Content;
+            var mp04 = Assert.IsType<Melnoro.ViewModel.PageViewModels.Telemechanics.MP04TelemechanicsConfigViewModel>(settings.Content);
+            var row = Assert.Single(((PropertyListViewModel)mp04.Content).Properties);
+            Assert.Equal(Melnoro.Strings.Properties.Resources.TISecMeterAddress, row.Name);
+            Assert.Same(Kp.InputOutputs<Input_MeterTI>().Single().AddressObjectInfo(), row.Property);
             page.NavigateTo(outputObject);
             var grid = Assert.IsType<Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.ModOutputsTuViewModel>(page.SelectedTab);
             var output = Assert.Single(grid.Input);
