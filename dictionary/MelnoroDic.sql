@@ -2519,7 +2519,10 @@ INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [I
 INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [ImageFile], [Description], [DicObject], [ParentDicObject], [ObjectNumberOPC], [SortGroup]) VALUES
   (200507, 'Таблица адресации', 5032, 0, 'Таблица адресации', NULL, 'Таблица адресации', NULL, NULL, NULL, NULL),
   (200508, 'Адресация измерения', 5032, 0, 'Адресация измерения', NULL, 'Адресация измерения', NULL, NULL, NULL, NULL),
-  (200509, 'Адресация ретрансляции', 5032, 0, 'Адресация ретрансляции', NULL, 'Адресация ретрансляции', NULL, NULL, NULL, NULL);
+  (200509, 'Адресация ретрансляции', 5032, 0, 'Адресация ретрансляции', NULL, 'Адресация ретрансляции', NULL, NULL, NULL, NULL),
+  -- the МП-04's hot reserve group, its second kit (HotReserveConfig: ObjectType.CONFIG, ObjectSubtype.Measures; Workspace adds it
+  -- to an МП-04 that supports hot reserve, AddIfNotExistObjectKPFromGroup(kp, 200208), as it is Available)
+  (200208, 'Горячий резерв', 5005, 31041, 'Горячий резерв', NULL, 'Горячий резерв', NULL, NULL, NULL, NULL);
 
 INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
   (13001, 2000001),
@@ -2553,7 +2556,9 @@ INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
   (20045, 200487),
   -- controllers whose name the configuration archive carries (TreeConverter writes it as idTemplateObjectName)
   (32222, 200020),
-  (32222, 200487);
+  (32222, 200487),
+  -- the МП-04's hot reserve group is added to it (Workspace.AddIfNotExistObjectKPFromGroup adds Available groups)
+  (32111, 200208);
 
 INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (1, 3079, 11),
@@ -2725,7 +2730,9 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (9960, 2596, 3),
   -- a LAN interface's DHCP: on/off and the host name it gives (InterfaceLAN.DhcpProperty/DhcpNameProperty; netstart DHCP_LANn)
   (9961, 3081, 11),
-  (9962, 3190, 8);
+  (9962, 3190, 8),
+  -- the second kit's address (AgentController.HostMP2)
+  (9990, 3218, 8);
 
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (1, 200000, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, 2641, NULL),
@@ -3036,7 +3043,8 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (9967, 239504, 9961, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (9968, 239504, 9962, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (9969, 239520, 9961, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (9970, 239520, 9962, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (9970, 239520, 9962, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9990, 200023, 9990, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
 -- Relations: OwnerID holds ParentID. RelType: 0 Contains, 1 Joint (created with the owner, MinNum of them), 3 Attach (agent to its device).
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
@@ -3185,6 +3193,8 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (9750, 200020, 200507, 0, 255, '1..255', 0, 0, 0),
   (9751, 200487, 200507, 0, 255, '1..255', 0, 0, 0),
   (9752, 200507, 200508, 0, 65535, '1..65535', 0, 0, 0),
-  (9753, 200507, 200509, 0, 65535, '1..65535', 0, 0, 0);
+  (9753, 200507, 200509, 0, 65535, '1..65535', 0, 0, 0),
+  -- the МП-04's hot reserve group
+  (9990, 200020, 200208, 0, 1, NULL, 0, 0, 0);
 
 -- no property tags

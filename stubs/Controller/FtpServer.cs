@@ -26,9 +26,9 @@ namespace Controller
             _password = password;
         }
 
-        public int Start(int port)
+        public int Start(int port, IPAddress address = null)
         {
-            _listener = SessionListener.Start(port, "ftp accept", Session);
+            _listener = SessionListener.Start(port, "ftp accept", Session, address);
             return ((IPEndPoint)_listener.LocalEndpoint).Port;
         }
 
@@ -94,16 +94,16 @@ namespace Controller
                             case "PASV":
                             {
                                 pasv?.Stop();
-                                pasv = new TcpListener(IPAddress.Loopback, 0);
+                                pasv = new TcpListener(((IPEndPoint)_listener.LocalEndpoint).Address, 0);
                                 pasv.Start();
                                 int port = ((IPEndPoint)pasv.LocalEndpoint).Port;
-                                w.WriteLine($"227 Entering Passive Mode (127,0,0,1,{port >> 8},{port & 0xff})");
+                                w.WriteLine($"227 Entering Passive Mode ({((IPEndPoint)_listener.LocalEndpoint).Address.ToString().Replace('.', ',')},{port >> 8},{port & 0xff})");
                                 break;
                             }
                             case "EPSV":
                             {
                                 pasv?.Stop();
-                                pasv = new TcpListener(IPAddress.Loopback, 0);
+                                pasv = new TcpListener(((IPEndPoint)_listener.LocalEndpoint).Address, 0);
                                 pasv.Start();
                                 w.WriteLine($"229 Entering Extended Passive Mode (|||{((IPEndPoint)pasv.LocalEndpoint).Port}|)");
                                 break;

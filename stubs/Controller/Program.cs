@@ -1,4 +1,5 @@
-// Stand-in for a telemechanics controller (KP): starts the servers named by the arguments, all on 127.0.0.1.
+// Stand-in for a telemechanics controller (KP): starts the servers named by the arguments, all on 127.0.0.1 (a StandIn built
+// with another loopback address, e.g. 127.0.0.2 for a second kit, listens there with FTP and Telnet).
 //   ControllerStandIn.exe --iec104 2404 [--ca 1] [--ftp 2121] [--telnet 2323] [--udp 4800] [--dir PATH] [--user root] [--password PW] [--linux 1]
 // Every server is optional; a port of 0 takes a free one. The ports taken are printed, one line each.
 using System;
@@ -44,12 +45,17 @@ namespace Controller
     {
         private readonly List<IDisposable> _servers = new List<IDisposable>();
 
-        public StandIn(ControllerState state)
+        public StandIn(ControllerState state, System.Net.IPAddress address = null)
         {
             State = state;
+            Address = address;
         }
 
         public ControllerState State { get; }
+
+        /// <summary>The loopback address its FTP and Telnet servers listen on (null: 127.0.0.1), e.g. 127.0.0.2 for a
+        /// controller's second kit.</summary>
+        public System.Net.IPAddress Address { get; }
 
         public int StartIec104(int port, int ca, string password)
         {
@@ -62,7 +68,7 @@ namespace Controller
         {
             var s = new FtpServer(State.Directory, user, password);
             _servers.Add(s);
-            return s.Start(port);
+            return s.Start(port, Address);
         }
 
         public int StartTelnet(int port, string user, string password, bool linux = false)
@@ -70,7 +76,7 @@ namespace Controller
             var s = new TelnetServer(State, user, password, linux);
             _servers.Add(s);
             TelnetReceived = s.Received;
-            return s.Start(port);
+            return s.Start(port, Address);
         }
 
         /// <summary>Lines the Telnet server's shell received, in order.</summary>

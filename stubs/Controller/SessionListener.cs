@@ -8,11 +8,11 @@ namespace Controller
 {
     internal static class SessionListener
     {
-        /// <summary>Listens on 127.0.0.1:port (0: a free port) and runs each client's session on a background
-        /// thread until the listener is stopped.</summary>
-        public static TcpListener Start(int port, string name, Action<TcpClient> session)
+        /// <summary>Listens on address:port (127.0.0.1 unless another loopback address is given; 0: a free port) and
+        /// runs each client's session on a background thread until the listener is stopped.</summary>
+        public static TcpListener Start(int port, string name, Action<TcpClient> session, IPAddress address = null)
         {
-            var listener = new TcpListener(IPAddress.Loopback, port);
+            var listener = new TcpListener(address ?? IPAddress.Loopback, port);
             listener.Start();
             new Thread(() =>
             {

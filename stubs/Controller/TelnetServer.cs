@@ -30,9 +30,9 @@ namespace Controller
         /// <summary>Command lines the controller received, in order.</summary>
         public System.Collections.Concurrent.ConcurrentQueue<string> Received { get; } = new System.Collections.Concurrent.ConcurrentQueue<string>();
 
-        public int Start(int port)
+        public int Start(int port, System.Net.IPAddress address = null)
         {
-            _listener = SessionListener.Start(port, "telnet accept", Session);
+            _listener = SessionListener.Start(port, "telnet accept", Session, address);
             return ((IPEndPoint)_listener.LocalEndpoint).Port;
         }
 

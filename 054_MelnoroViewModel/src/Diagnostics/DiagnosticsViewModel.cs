@@ -329,8 +329,8 @@ namespace Melnoro.ViewModel.Diagnostics
 		}
 
 		/// <summary>
-		/// Only rebuilds when the problem belongs to the displayed controller. It assumes _problems
-		/// already has an entry for that controller.
+		/// Only rebuilds when the problem belongs to the displayed controller and _problems has an
+		/// entry for it (a problem found before this view model subscribed has none).
 		/// </summary>
 		private void UpdateCurrentProblemsFor(Problem problem)
 		{
@@ -339,7 +339,7 @@ namespace Melnoro.ViewModel.Diagnostics
 
 			lock (_guard)
 			{
-				if (problem.Controller != _currentController)
+				if (problem.Controller != _currentController || !_problems.ContainsKey(_currentController))
 					return;
 
 				UpdateCurrentProblems(Group(_problems[_currentController].Select(p => new ProblemViewModel(p, FixesFor(p))).ToList()));

@@ -40,8 +40,8 @@ namespace Melnoro.Tests.ViewModels
         /// Rows 18/19: the accounting settings are written to the controller (link.ini carries the controller's log
         /// size; the accounting write sends only the accounting files, no accsrv.ini) and read back (the size the
         /// controller's file now holds comes into the model); the selected controller's write then sends the whole
-        /// configuration with the size read. (The hot-standby write of an МП-04 goes to both kits: without a reserve
-        /// kit its second writer has no agent object and its progress never ends, so it is not run here.)
+        /// configuration with the size read. (The hot-standby write, which goes to both kits of an МП-04, is
+        /// HotStandbyConfigurationIsWrittenToBothKits.)
         /// </summary>
         [Fact]
         public void AccountingSettingsAreWrittenAndReadBackAndTheSelectedWriteSendsTheWholeConfiguration()
