@@ -21,6 +21,25 @@ namespace Melnoro.Tests.Model
     public class CfgRoundTripTests
     {
         /// <summary>
+        /// The facades save each package's view (Extract) on a background task (PackageSaveToView), which may still be
+        /// writing into the directory when the test is done with it: the removal is tried again for a while.
+        /// </summary>
+        private static void RemoveDirectory(string dir)
+        {
+            for (var attempt = 0; Directory.Exists(dir); attempt++)
+            {
+                try
+                {
+                    Directory.Delete(dir, true);
+                }
+                catch (IOException) when (attempt < 50)
+                {
+                    System.Threading.Thread.Sleep(100);
+                }
+            }
+        }
+
+        /// <summary>
         /// A QNX controller (MP-04 on its software line V14, the one the device info gives an MP) written to its files
         /// (ModelConverterQnx.FromModel) and read back from them into a second MP-04 (ModelConverterQnx.ToModel): the
         /// controller holds the uploaded files under their controller names and has unpacked udiu.uf into /TM/*.1.csv (as
@@ -122,8 +141,8 @@ namespace Melnoro.Tests.Model
             }
             finally
             {
-                if (Directory.Exists(dir)) Directory.Delete(dir, true);
-                if (Directory.Exists(controllerDir)) Directory.Delete(controllerDir, true);
+                RemoveDirectory(dir);
+                RemoveDirectory(controllerDir);
             }
         }
 
@@ -224,7 +243,7 @@ namespace Melnoro.Tests.Model
             }
             finally
             {
-                if (Directory.Exists(dir)) Directory.Delete(dir, true);
+                RemoveDirectory(dir);
             }
         }
     }
