@@ -1,0 +1,88 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows;
+using Dialogs;
+using GalaSoft.MvvmLight.Ioc;
+using Grid;
+using Melnoro.IKPBasis.KP;
+using Melnoro.Model.KP;
+using Melnoro.ViewModel.DialogViewModels;
+using Melnoro.ViewModel.Main;
+using Xunit;
+
+namespace Melnoro.Tests.ViewModels
+{
+    /// <summary>
+    /// The Service tab's reports, disk manager and configuration diagnostics, and the communication test, in the
+    /// configurator of MainAndServiceTests.
+    /// </summary>
+    public partial class MainAndServiceTests
+    {
+        /// <summary>
+        /// The addressing and measures reports (Service tab, Reports; survey A row 53): the ribbon's command makes the
+        /// selected КПР-01М's addressing (a block a centre), the report window builds its report from it, and its
+        /// export writes the workbook to the file picked, xlsx or csv by the filter picked. The addressing report lists
+        /// both centres of the controller on its first sheet and gives the second its own sheet; the measures report,
+        /// exported as CSV, lists them too. (The shipped dictionary gives the КПР's measurements no address for a
+        /// centre, so each centre's block holds only its start row.)
+        /// </summary>
+        [Fact]
+        public void AddressingAndMeasuresReportsOfTheSelectedControllerAreExported()
+        {
+            var kp = AddIecController(2404).Physical;
+            var second = kp.Channels.CreateChannelMain(Workspace, ProtocolChannelQnx.IEC);
+            second.Name = "Резервный ДП";
+            var names = kp.Channels.Centers.OrderBy(c => c.NumberSection).Select(c => c.NameView).ToArray();
+            Assert.Equal(2, names.Length);
+            var reports = new List<ReportLibrary.ViewModel.ReportDialogViewModel>();
+            _windows = msg =>
+            {
+                if (msg.DataContext is ServiceWorkProgressViewModel progress)
+                    return WaitCompleted(progress);
+                reports.Add((ReportLibrary.ViewModel.ReportDialogViewModel)msg.DataContext);
+                return MessageBoxResult.OK;
+            };
+            var ribbon = new Melnoro.ViewModel.Main.Ribbon.Groups.ReportServiceViewModel();
+            Assert.True(ribbon.ReportAddressCommand.CanExecute(null));
+            ribbon.ReportAddressCommand.Execute(null);
+            _pickedFile = Path.Combine(_shipped.Folder, "addressing.xlsx");
+            Assert.Single(reports).ExportReportCommand.Execute(null);
+
+            using (var document = DocumentFormat.OpenXml.Packaging.SpreadsheetDocument.Open(_pickedFile, false))
+            {
+                var part = document.WorkbookPart;
+                Func<string, Dictionary<string, string>> cells = name =>
+                {
+                    var sheet = part.Workbook.Descendants<DocumentFormat.OpenXml.Spreadsheet.Sheet>().Single(x => x.Name == name);
+                    return ((DocumentFormat.OpenXml.Packaging.WorksheetPart)part.GetPartById(sheet.Id)).Worksheet
+                        .Descendants<DocumentFormat.OpenXml.Spreadsheet.Cell>()
+                        .ToDictionary(c => c.CellReference.Value, c => c.InlineString != null ? c.InlineString.InnerText : c.CellValue?.Text);
+                };
+                var start = cells("Адреса объектов информации");
+                Assert.Equal(new[] { "Имена каналов", names[0], names[1] }, new[] { start["A4"], start["A5"], start["A6"] });
+                // the first centre takes the passport sheet, the second a sheet of its own (its name made valid)
+                Assert.Equal(names[0], cells(names[0])["A9"]);
+                Assert.Equal("Адрес МЭК", cells("РезервныйДПК2")["A5"]);
+            }
+
+            // the measures report, exported with the CSV filter picked
+            reports.Clear();
+            Assert.True(ribbon.ReportMeasuresCommand.CanExecute(null));
+            ribbon.ReportMeasuresCommand.Execute(null);
+            var csv = Path.Combine(_shipped.Folder, "measures.csv");
+            AppDomain.CurrentDomain.SetData("Microsoft.Win32.FileDialog", (Func<object, bool>)(dialog =>
+            {
+                ((Microsoft.Win32.FileDialog)dialog).FileName = csv;
+                ((Microsoft.Win32.FileDialog)dialog).FilterIndex = 2;
+                return true;
+            }));
+            Assert.Single(reports).ExportReportCommand.Execute(null);
+            var lines = File.ReadAllLines(csv);
+            Assert.Contains(lines, l => l.StartsWith("Имена каналов"));
+            Assert.Contains(lines, l => l.StartsWith(names[0]));
+            Assert.Contains(lines, l => l.StartsWith(names[1]));
+        }
+    }
+}
