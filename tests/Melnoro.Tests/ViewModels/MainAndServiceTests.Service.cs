@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using System.Windows;
 using Dialogs;
 using GalaSoft.MvvmLight.Ioc;
@@ -83,6 +85,50 @@ namespace Melnoro.Tests.ViewModels
             Assert.Contains(lines, l => l.StartsWith("Имена каналов"));
             Assert.Contains(lines, l => l.StartsWith(names[0]));
             Assert.Contains(lines, l => l.StartsWith(names[1]));
+        }
+
+        /// <summary>
+        /// Configuration diagnostics (Service tab, DiagnosticsButton; survey A row 28): with a value out of its range
+        /// on the selected controller (its day archive depth), the diagnostics window lists the problem on the
+        /// controller's object and property, its object is shown in the controller window's configuration on a
+        /// click, and the fix offered puts the default value back, after which the problem is gone.
+        /// </summary>
+        [Fact]
+        public void ConfigurationFaultIsListedShownAndFixed()
+        {
+            var controller = TheController;
+            Select(controller);
+            var kp = controller.ControllerAgent.Physical;
+            var deep = kp.Object[PropertyType.DayStorageDeep];
+            deep.Set(100000);
+            Melnoro.ViewModel.Diagnostics.DiagnosticsViewModel diagnostics = null;
+            _windows = msg =>
+            {
+                diagnostics = (Melnoro.ViewModel.Diagnostics.DiagnosticsViewModel)msg.DataContext;
+                return MessageBoxResult.OK;
+            };
+            Assert.True(ServiceVM.ConfigurationDiagnosticsCommand.CanExecute(null));
+            ServiceVM.ConfigurationDiagnosticsCommand.Execute(null);
+            Assert.NotNull(diagnostics);
+            Assert.True(SpinWait.SpinUntil(() => diagnostics.CurrentProblems.Any(p => p.AffectedProperty == PropertyType.DayStorageDeep), 30000), "no problem listed: " + diagnostics.MessageView);
+            var problem = diagnostics.CurrentProblems.Single(p => p.AffectedProperty == PropertyType.DayStorageDeep);
+            Assert.Equal(Melnoro.Model.Services.Diagnostics.ProblemType.OutOfRange, problem.Type);
+            Assert.Same(kp.Object, problem.AffectedObject);
+
+            // a click on the object: the controller window (opened, on its service tab) turns to its configuration, on the
+            // problem's controller (the page within it follows the property's tags, which the shipped dictionary has none of)
+            typeof(Melnoro.ViewModel.ViewModelState).GetField("ContenControllerOpen", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(_locator.State, null);
+            Main.ViewControllerContentCommand.Execute(null);
+            var ribbon = _locator.MainDetail.Ribbon;
+            ribbon.SelectedTab = ribbon.Tabs.OfType<Melnoro.ViewModel.Main.Ribbon.Tabs.ServiceTabViewModel>().Single();
+            problem.FocusOnObjectCommand.Execute(null);
+            Assert.Equal(TagID.ConfigurationTab, ribbon.SelectedTab.Function);
+            Assert.Same(kp, SimpleIoc.Default.GetInstance<Melnoro.ViewModel.PageViewModels.ConfigViewModel>().SelectedController);
+
+            Assert.True(problem.FixAvailable);
+            problem.DefaultFix.FixCommand.Execute(null);
+            Assert.Equal(deep.Definition.DefaultValue, deep.Value);
+            Assert.True(SpinWait.SpinUntil(() => diagnostics.CurrentProblems.All(p => p.AffectedProperty != PropertyType.DayStorageDeep), 30000), diagnostics.MessageView);
         }
     }
 }

@@ -314,10 +314,16 @@ namespace Melnoro.ViewModel.PageViewModels.Service
 
 		private void ConfigurationDiagnostics()
 		{
+			// Окно получает проблемы, найденные после его создания: оно создается до проверки.
+			var diagnosticsVm = Locator.GetInstance<DiagnosticsViewModel>();
 			var diagnostics = Diagnostics;
+			// Окно следит за изменениями модели: идущая или законченная проверка останавливается,
+			// и сканирование запускается заново в фоне (закрытие окна его останавливает).
+			diagnostics.Stop(false);
 			diagnostics.UnlockStart();
+			diagnostics.Start();
 			diagnostics.ForceScan(SelectedController.Object);
-			Dialogs.Service.ShowWindowWithoutButtons(ViewModelLocator.Instance.CurrentMainVM, Locator.GetInstance<DiagnosticsViewModel>(), Strings.Properties.Resources.ConfigurationDiagnostics);
+			Dialogs.Service.ShowWindowWithoutButtons(ViewModelLocator.Instance.CurrentMainVM, diagnosticsVm, Strings.Properties.Resources.ConfigurationDiagnostics);
 		}
 
 		private void OpenDiskManager()

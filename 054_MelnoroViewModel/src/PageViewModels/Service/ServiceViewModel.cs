@@ -215,6 +215,10 @@ namespace Melnoro.ViewModel.PageViewModels.Service
 			var diagnostics = Diagnostics;
 			if (diagnostics == null || _diagnosticsSuspended)
 				return;
+			// Законченная разовая проверка оставляет свою задачу, и сервис не запустился бы снова:
+			// он сначала останавливается.
+			if (!diagnostics.IsStopped() && diagnostics.State != DiagnosticState.Started)
+				diagnostics.Stop(false);
 			diagnostics.UnlockStart();
 			diagnostics.Start(oneCheck);
 		}
