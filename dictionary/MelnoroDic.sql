@@ -2703,7 +2703,11 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   -- the controller agent's login password (AgentController.Password; changed by the settings password dialog)
   (9950, 3364, 8),
   -- the controller agent's exchange protocol (AgentController.TypeProtocol, KP_Connect)
-  (9780, 3775, 206);
+  (9780, 3775, 206),
+  -- a LAN interface's DHCP (InterfaceLAN.DhcpActive: AutomaticTcpSettings) and the network name the controller takes from it
+  -- (InterfaceLAN.DhcpName: DhcpProcessingNameNetwork), which the DHCP reachability check resolves (CheckDHCPConnectionService)
+  (1910, 3081, 11),
+  (1911, 3190, 8);
 
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (1, 200000, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, 2641, NULL),
@@ -2979,7 +2983,18 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   -- the MP-04 agent's exchange protocol, TCP as the agent has without it (the communication test then tries its sockets),
   -- and its Ethernet connection type, which that test finds (NotConnected until then)
   (9780, 200023, 9780, '2', NULL, NULL, 9780, 3, NULL, NULL, NULL, NULL, NULL),
-  (9781, 200023, 1190, '10', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (9781, 200023, 1190, '10', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the LAN interfaces' DHCP and network name, on each interface and on its second kit's settings (InterfaceLAN.DhcpActiveMP2, DhcpNameMP2)
+  (1910, 239501, 1910, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1911, 239501, 1911, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1912, 239502, 1910, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1913, 239502, 1911, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1914, 239503, 1910, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1915, 239503, 1911, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1916, 239504, 1910, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1917, 239504, 1911, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1918, 239520, 1910, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1919, 239520, 1911, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
 -- Relations: OwnerID holds ParentID. RelType: 0 Contains, 1 Joint (created with the owner, MinNum of them), 3 Attach (agent to its device).
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES

@@ -204,18 +204,18 @@ namespace Melnoro.Model.KP.Controllers
             {
                 switch (@interface)
                 {
-                    case KP_Interface.LAN1_IP: return _dhcpIPAddressLAN1_SecondDevice;
-                    case KP_Interface.LAN2_IP: return _dhcpIPAddressLAN2_SecondDevice;
-                    case KP_Interface.LAN3_IP: return _dhcpIPAddressLAN3_SecondDevice;
+                    case KP_Interface.LAN1: return _dhcpIPAddressLAN1_SecondDevice;
+                    case KP_Interface.LAN2: return _dhcpIPAddressLAN2_SecondDevice;
+                    case KP_Interface.LAN3: return _dhcpIPAddressLAN3_SecondDevice;
                 }
             }
             else
             {
                 switch (@interface)
                 {
-                    case KP_Interface.LAN1_IP: return _dhcpIPAddressLAN1;
-                    case KP_Interface.LAN2_IP: return _dhcpIPAddressLAN2;
-                    case KP_Interface.LAN3_IP: return _dhcpIPAddressLAN3;
+                    case KP_Interface.LAN1: return _dhcpIPAddressLAN1;
+                    case KP_Interface.LAN2: return _dhcpIPAddressLAN2;
+                    case KP_Interface.LAN3: return _dhcpIPAddressLAN3;
                 }
             }
             // Also returned for interfaces other than LAN1 to LAN3. Slots never set return null,
@@ -236,18 +236,18 @@ namespace Melnoro.Model.KP.Controllers
             {
                 switch (@interface)
                 {
-                    case KP_Interface.LAN1_IP: _dhcpIPAddressLAN1_SecondDevice = ipAddress; break;
-                    case KP_Interface.LAN2_IP: _dhcpIPAddressLAN2_SecondDevice = ipAddress; break;
-                    case KP_Interface.LAN3_IP: _dhcpIPAddressLAN3_SecondDevice = ipAddress; break;
+                    case KP_Interface.LAN1: _dhcpIPAddressLAN1_SecondDevice = ipAddress; break;
+                    case KP_Interface.LAN2: _dhcpIPAddressLAN2_SecondDevice = ipAddress; break;
+                    case KP_Interface.LAN3: _dhcpIPAddressLAN3_SecondDevice = ipAddress; break;
                 }
             }
             else
             {
                 switch (@interface)
                 {
-                    case KP_Interface.LAN1_IP: _dhcpIPAddressLAN1 = ipAddress; break;
-                    case KP_Interface.LAN2_IP: _dhcpIPAddressLAN2 = ipAddress; break;
-                    case KP_Interface.LAN3_IP: _dhcpIPAddressLAN3 = ipAddress; break;
+                    case KP_Interface.LAN1: _dhcpIPAddressLAN1 = ipAddress; break;
+                    case KP_Interface.LAN2: _dhcpIPAddressLAN2 = ipAddress; break;
+                    case KP_Interface.LAN3: _dhcpIPAddressLAN3 = ipAddress; break;
                 }
             }
         }

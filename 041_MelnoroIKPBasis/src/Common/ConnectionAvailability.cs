@@ -14,7 +14,6 @@ namespace Melnoro.IKPBasis.Common
         Available = 0,
         Unavailable = 1,
         CheckingConnection = 2,
-        Connected = 4,
         Fail = 5,
         NoConnection = 6,
         None = 8,

@@ -8,6 +8,7 @@ using System.Windows;
 using Dialogs;
 using GalaSoft.MvvmLight.Ioc;
 using Grid;
+using Melnoro.IKPBasis.Common;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP;
 using Melnoro.ViewModel.DialogViewModels;
@@ -129,6 +130,47 @@ namespace Melnoro.Tests.ViewModels
             problem.DefaultFix.FixCommand.Execute(null);
             Assert.Equal(deep.Definition.DefaultValue, deep.Value);
             Assert.True(SpinWait.SpinUntil(() => diagnostics.CurrentProblems.All(p => p.AffectedProperty != PropertyType.DayStorageDeep), 30000), diagnostics.MessageView);
+        }
+
+        /// <summary>
+        /// The DHCP reachability check (Service tab, network settings, survey A row 21): with DHCP on the MP-04's first
+        /// LAN under a network name, the dialog's communication test reaches the controller (the stand-in on 127.0.0.1)
+        /// and then resolves the name (localhost: no lookup leaves the machine) to the address the dialog shows for LAN1.
+        /// </summary>
+        [Fact]
+        public void DhcpNameOfTheControllersLanIsResolvedAfterTheCommunicationTest()
+        {
+            StartQnxController(Path.Combine(_shipped.Folder, "kp"), out var restore);
+            try
+            {
+                var kp = TheController.ControllerAgent.Physical;
+                var lan = kp.InterfacesLan().Single(i => i.SelectInterface == KP_Interface.LAN1);
+                lan.DhcpActive = true;
+                lan.DhcpName = "localhost";
+                Melnoro.ViewModel.DialogViewModels.NetworkSettings.NetworkSettingsViewModel settings = null;
+                _windows = msg =>
+                {
+                    if (msg.DataContext is ServiceWorkProgressViewModel progress)
+                        return WaitCompleted(progress);
+                    if (settings == null)
+                    {
+                        settings = (Melnoro.ViewModel.DialogViewModels.NetworkSettings.NetworkSettingsViewModel)msg.DataContext;
+                        settings.CheckConnectionCommand.Execute(null);
+                    }
+                    return MessageBoxResult.OK;
+                };
+                Assert.True(ServiceVM.NetworkSettingsCommand.CanExecute(null));
+                ServiceVM.NetworkSettingsCommand.Execute(null);
+                Assert.Equal(ConnectionAvailability.Available, settings.ConnectionStatus);
+                Assert.Equal("127.0.0.1", settings.DhcpIPAddressLan1);
+                Assert.True(settings.DhcpIPAddressLan1Activity);
+                // LAN2 without DHCP gets no address
+                Assert.Equal(string.Empty, settings.DhcpIPAddressLan2);
+            }
+            finally
+            {
+                restore();
+            }
         }
     }
 }

@@ -245,7 +245,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
         {
             get
             {
-                return this.ConnectionStatus == ConnectionAvailability.Connected;
+                return this.ConnectionStatus == ConnectionAvailability.Available;
             }
         }
 
