@@ -2704,6 +2704,8 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (9950, 3364, 8),
   -- the controller agent's exchange protocol (AgentController.TypeProtocol, KP_Connect)
   (9780, 3775, 206),
+  -- the controller's state mask (Controller.States, KP_States flags: KP_NoInit offers the system settings update)
+  (9960, 2596, 3),
   -- a LAN interface's DHCP (InterfaceLAN.DhcpActive: AutomaticTcpSettings) and the network name the controller takes from it
   -- (InterfaceLAN.DhcpName: DhcpProcessingNameNetwork), which the DHCP reachability check resolves (CheckDHCPConnectionService)
   (1910, 3081, 11),
@@ -2984,6 +2986,8 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   -- and its Ethernet connection type, which that test finds (NotConnected until then)
   (9780, 200023, 9780, '2', NULL, NULL, 9780, 3, NULL, NULL, NULL, NULL, NULL),
   (9781, 200023, 1190, '10', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the MP-04's state mask, Undef (64) as Controller.States gives without it
+  (9960, 200020, 9960, '64', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the LAN interfaces' DHCP and network name, on each interface and on its second kit's settings (InterfaceLAN.DhcpActiveMP2, DhcpNameMP2)
   (1910, 239501, 1910, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1911, 239501, 1911, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
