@@ -15,6 +15,7 @@ using Melnoro.ViewModel.PageViewModels;
 using Melnoro.ViewModel.PageViewModels.Addressing;
 using Melnoro.IKPBasis.KP;
 using Melnoro.IKPBasis.TM;
+using Melnoro.IKPBasis.ObjId;
 using Xunit;
 using PropId = Melnoro.IKPBasis.ObjId.PropId;
 
@@ -256,6 +257,84 @@ namespace Melnoro.Tests.ViewModels
                 AppDomain.CurrentDomain.SetData("Microsoft.Win32.FileDialog", null);
                 using (var key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(features)) key.DeleteValue("AddressingTableRetransmissionEnabled", false);
             }
+        }
+
+        /// <summary>
+        /// Row 40: telecontrol from the I/O page's TU grid. A TU module on the МП-04; the page, sent to the module's
+        /// output (its NavigateTo, as a search result is shown), shows the TU grid with the output; its on/off
+        /// command, confirmed, prepares the controller, asks on or off (on) and runs the controller's melnoro
+        /// utility with the output's object id; the controller's answer is reported done. (Picked by hand with the
+        /// controller selected, the page's telemechanics tab stops on MP04TelemechanicsConfigViewModel: the
+        /// shipped dictionary gives the МП-04 no Input_MeterTI input (200444) for its TI meter address row.)
+        /// </summary>
+        [Fact]
+        public void TuGridTurnsAModuleOutputOnOnTheController()
+        {
+            var space = SimpleIoc.Default.GetInstance<IAddressSpace>();
+            var module = space.AddObject(Kp.EquipmentSetObject(), space.Dictionary.GetObjectByID(239613), "Модуль ТУ 1", new PropertyValue(PropertyType.ObjectNumber, 1));
+            var outputObject = space.AddObject(module, space.Dictionary.GetObjectByID(239633), "Выход ТУ 1", new PropertyValue(PropertyType.ObjectNumber, 1));
+            space.AddLink(space.AddObject(Kp.Object, space.Dictionary.GetObjectByID(239623), "Модуль ТУ 1", new PropertyValue(PropertyType.ObjectNumber, 1)), module, Relation.Attach);
+            SimpleIoc.Default.GetInstance<Workspace>().RefreshController(Kp);
+            OpenControllerWindow();
+            var page = Config.Tabs.OfType<InOutPutViewModel>().Single();
+            page.NavigateTo(outputObject);
+            var grid = Assert.IsType<Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.ModOutputsTuViewModel>(page.SelectedTab);
+            var output = Assert.Single(grid.Input);
+            Assert.False(grid.TurnOnOffCommandIsHidden);
+
+            output.TurnOnOffCommand.Execute(null);
+            var pin = ((InputOutput)SimpleIoc.Default.GetInstance<Workspace>().ModelByObject(outputObject)).GetToiCommand();
+            var id = new TOI(pin.Module, pin.Devnum, ETypePin.OutputTU, pin.Pinnum).ToStringNumericTObjId();
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => _controller.State.TuCommands.ContainsKey(id), 30000), string.Join("\n", _dialogs));
+            Assert.Equal(1, _controller.State.TuCommands[id]);
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => _dialogs.Count == 4, 30000), string.Join("\n", _dialogs));
+            Assert.Equal("SimpleDialogViewModel:  " + Melnoro.Strings.Properties.Resources.CommandCompleted, _dialogs[3]);
+        }
+
+        /// <summary>
+        /// Row 41, a meter's accounting page (MeterAccountingConfigViewModel, as ConfigAccountingViewModel makes it
+        /// for a meter): its accounting id changed in the dialog is taken; one another meter has is refused with a
+        /// warning; cleared, the id is given anew, a free one. The meter picked in the component tree, the window's
+        /// communication tab shows the meter's serial channel page. (The window offers no accounting tab for the
+        /// МП-04: the shipped dictionary gives it no accounting support; its DLMS tab finds no DLMS properties or
+        /// route interfaces on it, so its passwords and device lists have nothing to work on.)
+        /// </summary>
+        [Fact]
+        public void MeterAccountingIdIsChangedRefusedWhenTakenAndCleared()
+        {
+            AddMeterFromTemplate();
+            var node = PortNodes("Интерфейс RS485-2").Single();
+            node.IsChecked = true;
+            node.DuplicateCommand.Execute(null);
+            var meters = Kp.Agents<AgentMeter>().ToArray();
+            foreach (var meter in meters) ((Meter)meter.Device).UseAccounting = true;
+            meters[1].ID_CEE = 5;
+            var page = new Melnoro.ViewModel.PageViewModels.Accounting.MeterAccountingConfigViewModel(meters[0]);
+            var wanted = 12;
+            var dialog = new object();
+            Messenger.Default.Register<ShowDialogMessage>(dialog, m => { if (m.DataContext is ChangeIntValueViewModel change) change.Value = wanted; });
+            try
+            {
+                page.ChangeCommand.Execute(null);
+                Assert.Equal(12, meters[0].ID_CEE);
+                wanted = 5;
+                page.ChangeCommand.Execute(null);
+                Assert.Equal(12, meters[0].ID_CEE);
+                Assert.Equal("SimpleDialogViewModel: " + global::Common.Strings.Properties.Resources.Change + " " + string.Format(Melnoro.Strings.Properties.Resources.IdChangingAlreadyUse, 5), _dialogs.Last());
+            }
+            finally
+            {
+                Messenger.Default.Unregister<ShowDialogMessage>(dialog);
+            }
+            page.ClearCommand.Execute(null);
+            Assert.NotEqual(12, meters[0].ID_CEE);
+            Assert.NotEqual(5, meters[0].ID_CEE);
+            Assert.True(meters[0].ID_CEE > 0);
+
+            node = PortNodes("Интерфейс RS485-2").First(n => n.BaseObject == meters[0]);
+            node.IsChecked = true;
+            var communication = (Melnoro.ViewModel.PageViewModels.Communication.ElectricityMeterCommunicationConfigViewModel)Config.Tabs.OfType<Melnoro.ViewModel.PageViewModels.Communication.CommunicationConfigViewModel>().Single().Content;
+            Assert.IsType<Melnoro.ViewModel.PageViewModels.Communication.IU.RSIUCommunicationConfigViewModel>(communication.Channel);
         }
     }
 }
