@@ -14,9 +14,9 @@ namespace Melnoro.Tests
     /// <summary>
     /// Room in the thread pool for the whole test run, set as the test assembly loads. Under Mono a socket's async read
     /// (FluentFTP waits on each one, Ping, WCF) completes on a pool worker, and Mono's WCF keeps one worker looping
-    /// for every duplex client channel that was aborted rather than closed, so the WCF tests leave some 25 workers
-    /// busy for good. Once every worker is busy, Mono adds one only after about a second per worker when the machine
-    /// is loaded: reads then wait past their timeouts (FluentFTP's greeting on connect). A minimum set only when those
+    /// for every duplex client channel left open once its service is gone (the WCF tests end theirs: MonoChannels),
+    /// and a busy suite keeps many workers busy at once. Once every worker is busy, Mono adds one only after about a
+    /// second per worker when the machine is loaded: reads then wait past their timeouts (FluentFTP's greeting on connect). A minimum set only when those
     /// workers are already busy comes too late (the pool raises its limit to it as work items complete), so it is set
     /// here, before any test runs, whatever order the collections run in.
     /// </summary>

@@ -28,7 +28,7 @@ namespace Melnoro.Tests.OpcCore
 
             protected override ValneviaDrvServiceClient CreateChannel()
             {
-                return new ValneviaDrvServiceClient(new InstanceContext(this), MonoChannels.Binding(), new EndpointAddress(ServiceAddress + ContractAddress()));
+                return MonoChannels.Keep(new ValneviaDrvServiceClient(new InstanceContext(this), MonoChannels.Binding(), new EndpointAddress(ServiceAddress + ContractAddress())));
             }
         }
 
@@ -103,6 +103,7 @@ namespace Melnoro.Tests.OpcCore
             finally
             {
                 client?.Disconnect();
+                MonoChannels.EndAll();
                 parent.Stop();
                 if (!host.HasExited) host.Kill();
             }

@@ -27,6 +27,7 @@ namespace Melnoro.Tests.OpcCore
 
         public void Dispose()
         {
+            MonoChannels.EndAll();
             try { _service.Close(TimeSpan.FromSeconds(2)); } catch { _service.Abort(); }
         }
 

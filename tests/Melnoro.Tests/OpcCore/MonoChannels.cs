@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.ServiceModel;
@@ -38,13 +39,38 @@ namespace Melnoro.Tests.OpcCore
             l.Stop();
             return port;
         }
+
+        /// <summary>
+        /// The duplex channels the test clients made. .NET closes a client's channel after the reply of an
+        /// IsTerminating operation (the programs' Disconnect); Mono leaves it open, and once the service is
+        /// gone its receive loop keeps a pool worker for good. The tests end them (Abort ends the loop at once)
+        /// before they stop the service; the test classes of these channels run one at a time.
+        /// </summary>
+        static readonly List<ICommunicationObject> Made = new List<ICommunicationObject>();
+
+        public static T Keep<T>(T channel) where T : ICommunicationObject
+        {
+            lock (Made) Made.Add(channel);
+            return channel;
+        }
+
+        public static void EndAll()
+        {
+            ICommunicationObject[] made;
+            lock (Made) { made = Made.ToArray(); Made.Clear(); }
+            foreach (var channel in made)
+            {
+                // One whose service never answered throws here: it made no channel to end.
+                try { channel.Abort(); } catch { }
+            }
+        }
     }
 
     class TestCoreClient : CoreClient
     {
         protected override ServiceClient CreateChannel()
         {
-            return new ServiceClient(new InstanceContext(this), MonoChannels.Binding(), new EndpointAddress(ServiceAddress + ContractAddress()));
+            return MonoChannels.Keep(new ServiceClient(new InstanceContext(this), MonoChannels.Binding(), new EndpointAddress(ServiceAddress + ContractAddress())));
         }
     }
 
@@ -52,7 +78,7 @@ namespace Melnoro.Tests.OpcCore
     {
         protected override ServiceConfigClient CreateChannel()
         {
-            return new ServiceConfigClient(new InstanceContext(this), MonoChannels.Binding(), new EndpointAddress(ServiceAddress + ContractAddress()));
+            return MonoChannels.Keep(new ServiceConfigClient(new InstanceContext(this), MonoChannels.Binding(), new EndpointAddress(ServiceAddress + ContractAddress())));
         }
     }
 
@@ -63,7 +89,7 @@ namespace Melnoro.Tests.OpcCore
 
         protected override Valnevia.Journal.JournalService.JournalClient CreateChannel()
         {
-            return new Valnevia.Journal.JournalService.JournalClient(new InstanceContext(this), MonoChannels.Binding(), new EndpointAddress(ServiceAddress + ContractAddress()));
+            return MonoChannels.Keep(new Valnevia.Journal.JournalService.JournalClient(new InstanceContext(this), MonoChannels.Binding(), new EndpointAddress(ServiceAddress + ContractAddress())));
         }
     }
 }

@@ -47,6 +47,7 @@ namespace Melnoro.Tests.OpcCore
         public void Dispose()
         {
             _dispatcher?.Dispose();
+            MonoChannels.EndAll();
             _server.Dispose();
         }
 

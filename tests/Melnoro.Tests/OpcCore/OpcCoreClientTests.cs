@@ -33,6 +33,7 @@ namespace Melnoro.Tests.OpcCore
 
         public void Dispose()
         {
+            MonoChannels.EndAll();
             _server?.Dispose();
         }
 
