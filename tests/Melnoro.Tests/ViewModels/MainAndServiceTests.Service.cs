@@ -172,5 +172,58 @@ namespace Melnoro.Tests.ViewModels
                 restore();
             }
         }
+
+        /// <summary>
+        /// The disk manager (Service tab, OpenDiskManagerCommand; survey A row 56): the replacement wizard of the
+        /// selected MP-04 asks the controller (the stand-in) for its hardware: the detector, not on the controller, is
+        /// sent to /tmp (FileWriter), made executable and run (ControllerCommandLineService), and its answer is shown;
+        /// the wizard's first step then reads the controller's configuration and turns to the disk's replacement.
+        /// </summary>
+        [Fact]
+        public void DiskManagerShowsTheControllersHardwareAndReadsItsConfiguration()
+        {
+            var dir = Path.Combine(_shipped.Folder, "kp");
+            Directory.CreateDirectory(Path.Combine(dir, "TM"));
+            File.WriteAllText(Path.Combine(dir, "TM", "melnoro"), "#!/bin/sh\n# Version: 4.8.2\n");
+            File.WriteAllText(Path.Combine(dir, "detect.txt"), "DETECT\n\"MP-04.02\"\nBoard:\nCPU=2|RAM=256\n");
+            var servicePath = Melnoro.Model.Properties.Settings.Default.MelnoroServiceFilePath;
+            Melnoro.Model.Properties.Settings.Default["MelnoroServiceFilePath"] = Path.Combine(dir, "TM", "melnoro");
+            var detectPath = Melnoro.Model.Properties.Settings.Default.DetectServiceFilePath;
+            var detect = Path.Combine(_shipped.Folder, "detect");
+            File.WriteAllText(detect, "#!/bin/sh\n");
+            Melnoro.Model.Properties.Settings.Default["DetectServiceFilePath"] = detect;
+            var controller = StartQnxController(dir, out var restore);
+            try
+            {
+                Melnoro.ViewModel.DialogViewModels.DiskManager.DiskReplacementWizardViewModel wizard = null;
+                string hardware = null;
+                _windows = msg =>
+                {
+                    if (msg.DataContext is ServiceWorkProgressViewModel progress)
+                        return WaitCompleted(progress);
+                    wizard = (Melnoro.ViewModel.DialogViewModels.DiskManager.DiskReplacementWizardViewModel)msg.DataContext;
+                    wizard.RequestExtendedInfoOnProduct.Execute(null);
+                    hardware = wizard.ExtendedInfoOnCommand;
+                    wizard.SelectedPageIndex = 1;
+                    return MessageBoxResult.OK;
+                };
+                Assert.True(ServiceVM.OpenDiskManagerCommand.CanExecute(null));
+                ServiceVM.OpenDiskManagerCommand.Execute(null);
+
+                Assert.Contains("CPU=2|RAM=256", hardware);
+                Assert.True(File.Exists(Path.Combine(dir, "tmp", "detect")));
+                Assert.Equal(new[] { "ls /test/detect", "chmod -v 777 '/tmp/detect'", "/tmp/detect" }, controller.TelnetReceived.Take(3));
+                Assert.Equal(1, wizard.SelectedPageIndex);
+                Assert.Equal(Melnoro.Strings.Properties.Resources.StepReplacingFlash, wizard.Title);
+                Assert.True(wizard.CanMoveNext);
+                Assert.Contains(Melnoro.Strings.Properties.Resources.PhysicalReplacingFlashDisk, SimpleIoc.Default.GetInstance<Melnoro.Model.Services.Audit.IAudit>().ToString());
+            }
+            finally
+            {
+                restore();
+                Melnoro.Model.Properties.Settings.Default["DetectServiceFilePath"] = detectPath;
+                Melnoro.Model.Properties.Settings.Default["MelnoroServiceFilePath"] = servicePath;
+            }
+        }
     }
 }
