@@ -44,7 +44,7 @@ namespace Melnoro.IKPBasis.ObjId
         {
             var strArray = numericToi.Split(new[] {'.'});
             if (((strArray.Length == 4) && ushort.TryParse(strArray[1], out var num)) &&
-                (uint.TryParse(strArray[3], out var num2) && byte.TryParse(strArray[0], out var num3)) &&
+                (uint.TryParse(strArray[3], out var num2) && ushort.TryParse(strArray[0], out var num3)) &&
                 byte.TryParse(strArray[2], out var num4))
             {
                 Module = (EModule) num3;

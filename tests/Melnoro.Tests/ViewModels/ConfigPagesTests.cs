@@ -170,7 +170,8 @@ namespace Melnoro.Tests.ViewModels
             OpenControllerWindow();
             var page = new DataBroadcastMainViewModel(SimpleIoc.Default.GetInstance<ComponentsConfigViewModel>()).Tabs.OfType<AddressingTablesConfigViewModel>().Single();
             page.Show();
-            Assert.Equal(2, page.MeasurementAddressing.Count);
+            // the page lists the controller's TI meter address too; published to Cees centres only, the IEC table takes it not
+            Assert.Equal(3, page.MeasurementAddressing.Count);
 
             page.ActivateForTableCommand.Execute(new SelectedSourceForTable(null, 100));
             Assert.Equal(inputs.Select(i => i.GetToi()), table.Inputs.Select(r => r.UniqueTOI));

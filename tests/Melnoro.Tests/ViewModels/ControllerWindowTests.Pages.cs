@@ -119,7 +119,8 @@ namespace Melnoro.Tests.ViewModels
         [Fact]
         public void AddressingTablesAreAddedDuplicatedAndRemoved()
         {
-            var inputs = AddTsModule().ToArray();
+            // the controller's own TI meter address (Input_MeterTI) is addressed too, before the module's inputs
+            var inputs = Kp.InputOutputs<Input_MeterTI>().Concat(AddTsModule()).ToArray();
             var list = new ControllerAddressingTablesConfigViewModel(Kp);
             Assert.True(list.AddNewTableCommand.CanExecute(null));
             list.AddNewTableCommand.Execute(null);
