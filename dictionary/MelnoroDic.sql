@@ -2553,7 +2553,9 @@ INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
   (20045, 200487),
   -- controllers whose name the configuration archive carries (TreeConverter writes it as idTemplateObjectName)
   (32222, 200020),
-  (32222, 200487);
+  (32222, 200487),
+  -- the МП-04 keeps the accounting of its meters (accsrv.ini): SupportAccountingForKP offers its accounting page
+  (1300, 200020);
 
 INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (1, 3079, 11),
@@ -2725,7 +2727,9 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (9960, 2596, 3),
   -- a LAN interface's DHCP: on/off and the host name it gives (InterfaceLAN.DhcpProperty/DhcpNameProperty; netstart DHCP_LANn)
   (9961, 3081, 11),
-  (9962, 3190, 8);
+  (9962, 3190, 8),
+  -- the controller's main accounting (CEE) settings, where CurrentDataMainViewModel.CeeMainSettingsCommand navigates
+  (9985, 3100, 8);
 
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (1, 200000, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, 2641, NULL),
@@ -3030,7 +3034,8 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (9967, 239504, 9961, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (9968, 239504, 9962, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (9969, 239520, 9961, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (9970, 239520, 9962, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (9970, 239520, 9962, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9985, 200020, 9985, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
 -- Relations: OwnerID holds ParentID. RelType: 0 Contains, 1 Joint (created with the owner, MinNum of them), 3 Attach (agent to its device).
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
@@ -3181,4 +3186,7 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (9752, 200507, 200508, 0, 65535, '1..65535', 0, 0, 0),
   (9753, 200507, 200509, 0, 65535, '1..65535', 0, 0, 0);
 
--- no property tags
+-- Property tags: FunctionID (TagID) of the page that shows the property (ConfigViewModel.GetFunction), PropertyID (CfgRelPropertyObject).
+INSERT INTO [CfgRelTagsProperty] ([FunctionID], [PropertyID]) VALUES
+  -- the МП-04's main accounting settings: the accounting page (ConfigAccountingViewModel, TrpFndAccountingConfig)
+  (32225, 9985);
