@@ -2729,7 +2729,12 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (9961, 3081, 11),
   (9962, 3190, 8),
   -- the controller's main accounting (CEE) settings, where CurrentDataMainViewModel.CeeMainSettingsCommand navigates
-  (9985, 3100, 8);
+  (9985, 3100, 8),
+  -- a controller agent's state, OPC item id and name: the OPC search (CommandViewModel.SearchControllerOpc) sets them
+  -- on the type picked for a controller found behind the OPC server (the state to its default)
+  (9986, 646, 3),
+  (9987, 3596, 8),
+  (9988, 3192, 8);
 
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (1, 200000, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, 2641, NULL),
@@ -3035,7 +3040,10 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (9968, 239504, 9962, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (9969, 239520, 9961, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (9970, 239520, 9962, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (9985, 200020, 9985, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (9985, 200020, 9985, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9986, 200023, 9986, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9987, 200023, 9987, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9988, 200023, 9988, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
 -- Relations: OwnerID holds ParentID. RelType: 0 Contains, 1 Joint (created with the owner, MinNum of them), 3 Attach (agent to its device).
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
@@ -3189,4 +3197,9 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
 -- Property tags: FunctionID (TagID) of the page that shows the property (ConfigViewModel.GetFunction), PropertyID (CfgRelPropertyObject).
 INSERT INTO [CfgRelTagsProperty] ([FunctionID], [PropertyID]) VALUES
   -- the МП-04's main accounting settings: the accounting page (ConfigAccountingViewModel, TrpFndAccountingConfig)
-  (32225, 9985);
+  (32225, 9985),
+  -- the controller agent's state, OPC item id and name shown in templates: what the OPC search sets on the type picked
+  -- goes to the controller added from it (RightLogic.VisibleTemplateProperty, Workspace.AddObjectAsTemplate)
+  (30001, 9986),
+  (30001, 9987),
+  (30001, 9988);

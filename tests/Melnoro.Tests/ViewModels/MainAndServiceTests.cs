@@ -33,7 +33,7 @@ namespace Melnoro.Tests.ViewModels
     /// (ShowDialogMessage) and the file dialogs (the answer the PresentationFramework stand-in asks for).
     /// </summary>
     [Collection("SimpleIoc")]
-    public class MainAndServiceTests : IDisposable
+    public partial class MainAndServiceTests : IDisposable
     {
         private readonly ShippedDictionary _shipped = new ShippedDictionary();
         private readonly object _window = new object();
