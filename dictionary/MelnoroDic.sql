@@ -2519,7 +2519,10 @@ INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [I
 INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [ImageFile], [Description], [DicObject], [ParentDicObject], [ObjectNumberOPC], [SortGroup]) VALUES
   (200507, 'Таблица адресации', 5032, 0, 'Таблица адресации', NULL, 'Таблица адресации', NULL, NULL, NULL, NULL),
   (200508, 'Адресация измерения', 5032, 0, 'Адресация измерения', NULL, 'Адресация измерения', NULL, NULL, NULL, NULL),
-  (200509, 'Адресация ретрансляции', 5032, 0, 'Адресация ретрансляции', NULL, 'Адресация ретрансляции', NULL, NULL, NULL, NULL);
+  (200509, 'Адресация ретрансляции', 5032, 0, 'Адресация ретрансляции', NULL, 'Адресация ретрансляции', NULL, NULL, NULL, NULL),
+  -- the МП-04's hot reserve group, its second kit (HotReserveConfig: ObjectType.CONFIG, ObjectSubtype.Measures; Workspace adds it
+  -- to an МП-04 that supports hot reserve, AddIfNotExistObjectKPFromGroup(kp, 200208), as it is Available)
+  (200208, 'Горячий резерв', 5005, 31041, 'Горячий резерв', NULL, 'Горячий резерв', NULL, NULL, NULL, NULL);
 
 INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
   (13001, 2000001),
@@ -2555,7 +2558,9 @@ INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
   (32222, 200020),
   (32222, 200487),
   -- the МП-04 keeps the accounting of its meters (accsrv.ini): SupportAccountingForKP offers its accounting page
-  (1300, 200020);
+  (1300, 200020),
+  -- the МП-04's hot reserve group is added to it (Workspace.AddIfNotExistObjectKPFromGroup adds Available groups)
+  (32111, 200208);
 
 INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (1, 3079, 11),
@@ -2723,6 +2728,14 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (9570, 963, 3),
   (9571, 976, 3),
   (9572, 969, 3),
+  -- a meter's serial channel: the switched baud rate and the busy channel check (ChannelIU_RS; its communication page)
+  (9575, 3111, 11),
+  (9576, 3105, 11),
+  -- a meter's transformer ratios as numerator and denominator (its accounting page's coefficients, e.g. 600 / 5)
+  (9577, 1355, 5),
+  (9578, 1356, 5),
+  (9579, 1357, 5),
+  (9580, 1358, 5),
   -- the controller's state mask (Controller.States, KP_States flags: KP_NoInit offers the system settings update)
   (9960, 2596, 3),
   -- a LAN interface's DHCP: on/off and the host name it gives (InterfaceLAN.DhcpProperty/DhcpNameProperty; netstart DHCP_LANn)
@@ -2734,7 +2747,9 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   -- on the type picked for a controller found behind the OPC server (the state to its default)
   (9986, 646, 3),
   (9987, 3596, 8),
-  (9988, 3192, 8);
+  (9988, 3192, 8),
+  -- the second kit's address (AgentController.HostMP2)
+  (9990, 3218, 8);
 
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (1, 200000, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, 2641, NULL),
@@ -2959,7 +2974,7 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (1605, 239880, 1604, 'N', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1606, 239880, 1605, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1607, 239880, 1606, '2', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (1608, 239880, 1607, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1608, 239880, 1607, '0', '0[1..3]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1609, 3000033, 1608, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1610, 3000033, 1609, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1611, 3000033, 1610, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
@@ -3033,6 +3048,14 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   -- interrogation, bit n group n), the general one as the getter gives without it
   (9573, 239631, 1656, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (9574, 239632, 1656, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the meter's serial channel: no switched baud rate, no busy channel check (ChannelIU_RS's getters' defaults)
+  (9575, 239880, 9575, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9576, 239880, 9576, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the IU device's (meter's) transformer ratios' numerators and denominators, 1 / 1 when connected directly
+  (9577, 3000033, 9577, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9578, 3000033, 9578, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9579, 3000033, 9579, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9580, 3000033, 9580, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the MP-04's state mask, Undef (64) as Controller.States gives without it
   (9960, 200020, 9960, '64', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the LAN interfaces' DHCP and DHCP host name, and those of their second-kit settings (InterfaceLAN.HotReserveObject)
@@ -3049,7 +3072,8 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (9985, 200020, 9985, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (9986, 200023, 9986, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (9987, 200023, 9987, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (9988, 200023, 9988, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (9988, 200023, 9988, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9990, 200023, 9990, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
 -- Relations: OwnerID holds ParentID. RelType: 0 Contains, 1 Joint (created with the owner, MinNum of them), 3 Attach (agent to its device).
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
@@ -3198,7 +3222,9 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (9750, 200020, 200507, 0, 255, '1..255', 0, 0, 0),
   (9751, 200487, 200507, 0, 255, '1..255', 0, 0, 0),
   (9752, 200507, 200508, 0, 65535, '1..65535', 0, 0, 0),
-  (9753, 200507, 200509, 0, 65535, '1..65535', 0, 0, 0);
+  (9753, 200507, 200509, 0, 65535, '1..65535', 0, 0, 0),
+  -- the МП-04's hot reserve group
+  (9990, 200020, 200208, 0, 1, NULL, 0, 0, 0);
 
 -- Property tags: FunctionID (TagID) of the page that shows the property (ConfigViewModel.GetFunction), PropertyID (CfgRelPropertyObject).
 INSERT INTO [CfgRelTagsProperty] ([FunctionID], [PropertyID]) VALUES
