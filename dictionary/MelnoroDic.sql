@@ -2559,6 +2559,8 @@ INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
   -- controllers whose name the configuration archive carries (TreeConverter writes it as idTemplateObjectName)
   (32222, 200020),
   (32222, 200487),
+  -- the МП-04 keeps the accounting of its meters (accsrv.ini): SupportAccountingForKP offers its accounting page
+  (1300, 200020),
   -- the МП-04's hot reserve group is added to it (Workspace.AddIfNotExistObjectKPFromGroup adds Available groups)
   (32111, 200208);
 
@@ -2743,6 +2745,13 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (9962, 3190, 8),
   -- the TI meter address's information object address (Input_MeterTI.AddressObjectInfo)
   (4440, 3264, 3),
+  -- the controller's main accounting (CEE) settings, where CurrentDataMainViewModel.CeeMainSettingsCommand navigates
+  (9985, 3100, 8),
+  -- a controller agent's state, OPC item id and name: the OPC search (CommandViewModel.SearchControllerOpc) sets them
+  -- on the type picked for a controller found behind the OPC server (the state to its default)
+  (9986, 646, 3),
+  (9987, 3596, 8),
+  (9988, 3192, 8),
   -- the second kit's address (AgentController.HostMP2)
   (9990, 3218, 8);
 
@@ -3066,6 +3075,10 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (9970, 239520, 9962, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the MP-04's TI meter address: its information object address (ControllerMP04.AddressMeterTIProperty)
   (4440, 200444, 4440, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9985, 200020, 9985, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9986, 200023, 9986, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9987, 200023, 9987, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (9988, 200023, 9988, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (9990, 200023, 9990, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
 -- Relations: OwnerID holds ParentID. RelType: 0 Contains, 1 Joint (created with the owner, MinNum of them), 3 Attach (agent to its device).
@@ -3221,4 +3234,12 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   -- the МП-04's hot reserve group
   (9990, 200020, 200208, 0, 1, NULL, 0, 0, 0);
 
--- no property tags
+-- Property tags: FunctionID (TagID) of the page that shows the property (ConfigViewModel.GetFunction), PropertyID (CfgRelPropertyObject).
+INSERT INTO [CfgRelTagsProperty] ([FunctionID], [PropertyID]) VALUES
+  -- the МП-04's main accounting settings: the accounting page (ConfigAccountingViewModel, TrpFndAccountingConfig)
+  (32225, 9985),
+  -- the controller agent's state, OPC item id and name shown in templates: what the OPC search sets on the type picked
+  -- goes to the controller added from it (RightLogic.VisibleTemplateProperty, Workspace.AddObjectAsTemplate)
+  (30001, 9986),
+  (30001, 9987),
+  (30001, 9988);
