@@ -37,14 +37,13 @@ namespace Melnoro.Tests.Start
             {
                 var settings = ViewModelSettings.Default;
                 var melnoroPath = settings["MelnoroPath"];
-                var iv = Secrets.AccessLevelStorageIV;
                 // MelnoroPath points the dictionary (%ProgramData%), the address space and the
-                // documents (%PUBLIC%\Documents) at the test's folder; the storage's vector is a setting.
+                // documents (%PUBLIC%\Documents) at the test's folder; the storage's vector comes from the
+                // program's config (027 App.config, the tests' config).
                 settings["MelnoroPath"] = shipped.Folder;
                 // ViewModelLocator.Init upgrades (reloads) the settings: the value is given again.
                 System.Configuration.SettingsLoadedEventHandler reloaded = (s, e) => settings["MelnoroPath"] = shipped.Folder;
                 settings.SettingsLoaded += reloaded;
-                Secrets.AccessLevelStorageIV = Encoding.ASCII.GetBytes("0123456789abcdef");
                 File.Copy(ShippedDictionary.FindSql(), shipped.SdfPath);
                 MakeAddressSpace(shipped);
                 var window = new object();
@@ -105,7 +104,6 @@ namespace Melnoro.Tests.Start
                     }
                     settings.SettingsLoaded -= reloaded;
                     settings["MelnoroPath"] = melnoroPath;
-                    Secrets.AccessLevelStorageIV = iv;
                     SimpleIoc.Default.Reset();
                 }
             }

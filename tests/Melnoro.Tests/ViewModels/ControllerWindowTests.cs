@@ -43,7 +43,6 @@ namespace Melnoro.Tests.ViewModels
         private readonly Controller.StandIn _controller;
         private readonly object _window = new object();
         private readonly string _melnoroPath;
-        private readonly byte[] _iv;
         private readonly string _servicePath;
         private readonly System.Configuration.SettingsLoadedEventHandler _reloaded;
 
@@ -65,11 +64,9 @@ namespace Melnoro.Tests.ViewModels
 
             var settings = ViewModelSettings.Default;
             _melnoroPath = settings["MelnoroPath"] as string;
-            _iv = Secrets.AccessLevelStorageIV;
             settings["MelnoroPath"] = _shipped.Folder;
             _reloaded = (s, e) => settings["MelnoroPath"] = _shipped.Folder;
             settings.SettingsLoaded += _reloaded;
-            Secrets.AccessLevelStorageIV = Encoding.ASCII.GetBytes("0123456789abcdef");
             File.Copy(ShippedDictionary.FindSql(), _shipped.SdfPath);
             // the service program the configurator sends to a QNX controller (not in the tree): a file with its version line
             _servicePath = Melnoro.Model.Properties.Settings.Default.MelnoroServiceFilePath;
@@ -117,7 +114,6 @@ namespace Melnoro.Tests.ViewModels
             var settings = ViewModelSettings.Default;
             settings.SettingsLoaded -= _reloaded;
             settings["MelnoroPath"] = _melnoroPath;
-            Secrets.AccessLevelStorageIV = _iv;
             Melnoro.Model.Properties.Settings.Default["MelnoroServiceFilePath"] = _servicePath;
             SimpleIoc.Default.Reset();
             _controller.Stop();

@@ -38,7 +38,6 @@ namespace Melnoro.Tests.ViewModels
         private readonly ShippedDictionary _shipped = new ShippedDictionary();
         private readonly object _window = new object();
         private readonly object _melnoroPath;
-        private readonly byte[] _iv;
         private readonly System.Configuration.SettingsLoadedEventHandler _reloaded;
         private readonly ViewModelLocator _locator;
 
@@ -52,11 +51,9 @@ namespace Melnoro.Tests.ViewModels
         {
             var settings = ViewModelSettings.Default;
             _melnoroPath = settings["MelnoroPath"];
-            _iv = Secrets.AccessLevelStorageIV;
             settings["MelnoroPath"] = _shipped.Folder;
             _reloaded = (s, e) => settings["MelnoroPath"] = _shipped.Folder;
             settings.SettingsLoaded += _reloaded;
-            Secrets.AccessLevelStorageIV = Encoding.ASCII.GetBytes("0123456789abcdef");
             File.Copy(ShippedDictionary.FindSql(), _shipped.SdfPath);
             MakeAddressSpace(_shipped);
 
@@ -103,7 +100,6 @@ namespace Melnoro.Tests.ViewModels
             var settings = ViewModelSettings.Default;
             settings.SettingsLoaded -= _reloaded;
             settings["MelnoroPath"] = _melnoroPath;
-            Secrets.AccessLevelStorageIV = _iv;
             SimpleIoc.Default.Reset();
             NewLocator();
             _shipped.Dispose();
@@ -382,11 +378,7 @@ namespace Melnoro.Tests.ViewModels
         [Fact]
         public void ResetTokenMadeForThePersonalTokenRemovesTheAdministrator()
         {
-            var key = Secrets.ResetPasswordKey;
-            var iv = Secrets.ResetPasswordIV;
-            // The recovery key stays redacted in the code; the run supplies its own (appSettings on a real install).
-            Secrets.ResetPasswordKey = "test-reset-key";
-            Secrets.ResetPasswordIV = Encoding.ASCII.GetBytes("fedcba9876543210");
+            // The recovery key and vector: the program's config (027 App.config, the tests' config).
             string personal = null, reset = null, notice = null;
             _windows = msg =>
             {
@@ -425,8 +417,6 @@ namespace Melnoro.Tests.ViewModels
             }
             finally
             {
-                Secrets.ResetPasswordKey = key;
-                Secrets.ResetPasswordIV = iv;
                 SimpleIoc.Default.GetInstance<IsolatedStorageService>().DeleteFile("ResetPassword");
             }
             Assert.NotNull(reset);
