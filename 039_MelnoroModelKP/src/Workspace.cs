@@ -2413,7 +2413,10 @@ namespace Melnoro.Model.KP
 
         protected internal override void RemoveChild(Base model)
         {
-            UnsubscribeModel(model);
+            if (model is ChannelServer channel)
+                RemoveChannelServer(channel);
+            else
+                UnsubscribeModel(model);
         }
 
         private void SubscribeAddressingConfig(AddressingTablesConfig addressingTablesConfig)

@@ -603,12 +603,13 @@ namespace Melnoro.ViewModel
           CleanCache(obj);
 
           Workspace.RemoveObject(obj);
-          var mes = "Удален объект " + parentController.NameTypeConnectInfo;
+          var mes = "Удален объект " + (parentController?.NameTypeConnectInfo ?? obj.Name);
           audit.AddRecord(mes, parentName);
         }
         var controllers = Locator.GetInstance<ControllersListViewModel>();
         if (controllers != null)
         {
+          controllers.ReloadChannels();
           controllers.CheckFirstChannel();
         }
       }

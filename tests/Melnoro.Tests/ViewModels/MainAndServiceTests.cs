@@ -197,6 +197,26 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
+        /// Deleting a channel from the Main tab: the channel (no controller of its own) leaves the tree, the first channel
+        /// is selected, and the audit records the deletion by the channel's name.
+        /// </summary>
+        [Fact]
+        public void ChannelIsDeletedFromTheTreeAndTheAudit()
+        {
+            var channelObject = SimpleIoc.Default.GetInstance<IRightLogic>().AddObject(Workspace.Object, SimpleIoc.Default.GetInstance<IAddressSpace>().Dictionary.GetObjectByID((int)ObjectConsts.MelnoroOpc3Connect), 1);
+            Workspace.Refresh(false);
+            Main.ReloadChannels();
+            Select(Main.Channels.Single(c => c.BaseObject.Object == channelObject));
+            Assert.True(Main.DeleteCommand.CanExecute(null));
+            Main.DeleteCommand.Execute(null);
+
+            Assert.DoesNotContain(Main.Channels, c => c.BaseObject.Object == channelObject);
+            Assert.True(Main.Channels.First().IsChecked);
+            Assert.DoesNotContain(Workspace.Channels(), c => c.Object == channelObject);
+            Assert.Contains("Удален объект " + channelObject.Name, SimpleIoc.Default.GetInstance<Melnoro.Model.Services.Audit.IAudit>().ToString());
+        }
+
+        /// <summary>
         /// The IU template editor (Main tab): a new group, a user template added from its file (copied to the
         /// user's template folder and loaded), shown with the names the loader gave it; the long name and the CSV
         /// template edited in the dialog are written back into the template's file by Update.
