@@ -120,12 +120,11 @@ namespace Melnoro.ViewModel.DialogViewModels
 		#region Methods
 
 		/// <summary>
-		/// Called by the command on every requery, so it also refreshes the error text; it throws
-		/// if NewPassword is null.
+		/// Called by the command on every requery, so it also refreshes the error text.
 		/// </summary>
 		bool CanChangePassword()
 		{
-			if (NewPassword.Equals(RepeatPassword) && !string.IsNullOrEmpty(NewPassword) && !string.IsNullOrEmpty(RepeatPassword) && !string.IsNullOrEmpty(OldPassword))
+			if (string.Equals(NewPassword, RepeatPassword) && !string.IsNullOrEmpty(NewPassword) && !string.IsNullOrEmpty(RepeatPassword) && !string.IsNullOrEmpty(OldPassword))
 			{
 				ErrorMessage = string.Empty;
 				return true;

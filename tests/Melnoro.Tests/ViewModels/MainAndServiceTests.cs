@@ -726,7 +726,8 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Changing a channel's password (Service tab, ChangePasswordChannelCommand): the dialog's command line goes to
+        /// Changing a channel's password (Service tab, ChangePasswordChannelCommand): the dialog opens with its button
+        /// off until the passwords are typed; its command line goes to
         /// the controller, which takes the new password and level for the channel picked when the old one is right;
         /// with a wrong old password the controller refuses, nothing changes and the failure is shown.
         /// </summary>
