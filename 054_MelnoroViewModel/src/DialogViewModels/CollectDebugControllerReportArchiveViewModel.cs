@@ -115,9 +115,7 @@ namespace Melnoro.ViewModel.DialogViewModels
 
         private Func<System.Collections.Generic.IDictionary<string, byte[]>>[] InitializeSteps(Func<System.Collections.Generic.IDictionary<string, byte[]>>[] funcs)
         {
-            // This is integer division. With one step, 1/1 gives 1, but with two or more steps the
-            // result is 0, so Progress stops advancing.
-            _percentStep = 1/funcs.Length;
+            _percentStep = 1.0/funcs.Length;
             return funcs;
         }
 

@@ -225,9 +225,7 @@ namespace Melnoro.ViewModel.DialogViewModels
 
         private Func<string>[] InitializeSteps(Func<string>[] funcs)
         {
-            // This is integer division. With the 8 default steps, 1/8 gives 0, so Progress stays
-            // 0.
-            _percentStep = 1/funcs.Length;
+            _percentStep = 1.0/funcs.Length;
             return funcs;
         }
 

@@ -174,6 +174,36 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
+        /// The diagnostics (Service tab, CollectDiagnosticsInfoCommand) of the selected MP-04: the dialog runs its command
+        /// lines on the controller one after the other, its progress a step further with each, whole once all have run.
+        /// </summary>
+        [Fact]
+        public void DiagnosticsProgressIsWholeOnceEveryCommandHasRun()
+        {
+            var controller = StartQnxController(Path.Combine(_shipped.Folder, "kp"), out var restore);
+            try
+            {
+                CollectDiagnosticsInfoViewModel diagnostics = null;
+                _windows = msg =>
+                {
+                    if (msg.DataContext is Valnevia.Controls.ViewModel.CommandsViewModel commands)
+                        WaitClosed(commands);
+                    diagnostics = diagnostics ?? msg.DataContext as CollectDiagnosticsInfoViewModel;
+                    return MessageBoxResult.OK;
+                };
+                Assert.True(ServiceVM.CollectDiagnosticsInfoCommand.CanExecute(null));
+                ServiceVM.CollectDiagnosticsInfoCommand.Execute(null);
+
+                Assert.Equal(new[] { "df -h", "sin info", "sin version", "sin", "/test/detect", "sin rt", "/TM/melnoro -dud/", "netstat -a" }, controller.TelnetReceived);
+                Assert.Equal(1.0, diagnostics.Progress, 6);
+            }
+            finally
+            {
+                restore();
+            }
+        }
+
+        /// <summary>
         /// The disk manager (Service tab, OpenDiskManagerCommand; survey A row 56): the replacement wizard of the
         /// selected MP-04 asks the controller (the stand-in) for its hardware: the detector, not on the controller, is
         /// sent to /tmp (FileWriter), made executable and run (ControllerCommandLineService), and its answer is shown;
