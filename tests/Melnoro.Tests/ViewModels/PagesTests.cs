@@ -166,7 +166,7 @@ namespace Melnoro.Tests.ViewModels
         /// Oscillograms (survey A row 64): the oscillograms tab's function shows its page (the tab itself is offered
         /// only where the registry's OscillogramInComtradeEnabled switch is on); for a КПР-01М with the oscillography
         /// option (K in the modification code identification gives it) the page lists the recordings the controller keeps (its list file,
-        /// number 100), and the one picked is read and saved as COMTRADE (.cfg and .dat) beside its raw file.
+        /// number 100), and the one picked is read (its window names its size) and saved as COMTRADE (.cfg and .dat) beside its raw file.
         /// </summary>
         [Fact]
         public void OscillogramListedByThePageIsReadToComtrade()
@@ -207,6 +207,8 @@ namespace Melnoro.Tests.ViewModels
             Assert.True(page.RecieveSelectedOsсCommand.CanExecute(null));
             page.RecieveSelectedOsсCommand.Execute(null);
 
+            // the read's window names the size of what it reads
+            Assert.Contains("Чтение осциллограмм выбранных в списке (1024 байт)", _dialogs);
             Assert.True(File.Exists(osc.CfgComtradeFilePath), string.Join("\n", _dialogs));
             Assert.StartsWith(folder, osc.CfgComtradeFilePath);
             Assert.StartsWith("Bay 1,", File.ReadAllLines(osc.CfgComtradeFilePath)[0]);

@@ -457,7 +457,7 @@ namespace Melnoro.ViewModel.PageViewModels.Oscillograms
             bool blockedIfBackup = false;
             string connectionString = agentControllerIEC.GetConnectionString(blockedIfBackup);
 
-            ServiceWorkProgressViewModel vm = new ServiceWorkProgressViewModel(Resources.ReadingSelectedWaveform, connectionString, svc);
+            ServiceWorkProgressViewModel vm = new ServiceWorkProgressViewModel(string.Format(Resources.ReadingSelectedWaveform, SelectedOscillograms.Take(listOscID.Count).Sum(osc => (long)osc.FileSize)), connectionString, svc);
 
             bool isCanceled = Dialogs.Service.ShowModal(ViewModelLocator.Instance.CurrentMainVM, vm,
                 vm.Title, MessageBoxButton.OK, new Config()
