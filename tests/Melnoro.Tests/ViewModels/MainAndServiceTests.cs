@@ -740,6 +740,8 @@ namespace Melnoro.Tests.ViewModels
                 var notices = new List<string>();
                 Func<string, Func<ShowDialogMessage, MessageBoxResult>> dialog = old => CommandLineWindows<Melnoro.ViewModel.DialogViewModels.ChangePasswordChannelCpViewModel>(change =>
                 {
+                    // as the dialog opens (nothing typed yet) its button is off
+                    Assert.False(change.ChangePasswordCommand.CanExecute(null));
                     change.SelectedUserName = 1;
                     change.SelectedLevel = 1;
                     change.OldPassword = old;
