@@ -27,6 +27,8 @@ namespace System.Windows.Media
         public static Color DarkGray { get { return Color.FromRgb(0xA9, 0xA9, 0xA9); } }
         public static Color DarkRed { get { return Color.FromRgb(0x8B, 0x00, 0x00); } }
         public static Color DimGray { get { return Color.FromRgb(0x69, 0x69, 0x69); } }
+        public static Color LightGray { get { return Color.FromRgb(0xD3, 0xD3, 0xD3); } }
+        public static Color PaleGreen { get { return Color.FromRgb(0x98, 0xFB, 0x98); } }
         public static Color Red { get { return Color.FromRgb(0xFF, 0x00, 0x00); } }
         public static Color Transparent { get { return Color.FromArgb(0x00, 0xFF, 0xFF, 0xFF); } }
     }

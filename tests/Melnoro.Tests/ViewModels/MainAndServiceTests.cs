@@ -476,6 +476,37 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
+        /// The users-and-rights dialog (the ribbon's Users button, AccessLevelCommand): the administrator's password is refused with a
+        /// wrong old one (the notice in red), changed with the right one (in green), then reset; the users are kept.
+        /// </summary>
+        [Fact]
+        public void PasswordIsChangedAndResetInTheRightsDialog()
+        {
+            var notices = new List<string>();
+            _windows = msg =>
+            {
+                var rights = (AccessLevelViewModel)msg.DataContext;
+                foreach (var old in new[] { "wrong", "secret" })
+                {
+                    rights.PasswordOld = old;
+                    rights.PasswordNew = rights.PasswordRepeat = "K2pass";
+                    rights.ChangeCommand.Execute(null);
+                    notices.Add(rights.Message + (rights.ForegroundMessage == System.Windows.Media.Brushes.Green ? " (green)" : rights.ForegroundMessage == System.Windows.Media.Brushes.Red ? " (red)" : ""));
+                }
+                Assert.Equal("K2pass", SimpleIoc.Default.GetInstance<IAccessLevel>().Users.Single().Password);
+                rights.ResetPasswordCommand.Execute(null);
+                notices.Add(rights.Message);
+                return MessageBoxResult.OK;
+            };
+            var users = new Melnoro.ViewModel.Main.Ribbon.Groups.AccessGroupViewModel().AccessLevel;
+            Assert.True(users.CanExecute(null));
+            users.Execute(null);
+
+            Assert.Equal(new[] { "Старый пароль введен неверно (red)", "Пароль изменен (green)", "Пароль удалён." }, notices);
+            Assert.Equal("", SimpleIoc.Default.GetInstance<IAccessLevel>().Users.Single().Password);
+        }
+
+        /// <summary>
         /// Viewing the PKE journals (Journals tab, PkeJournalViewModel.View): each ticked journal is read from the
         /// controller as its file and its records shown.
         /// </summary>
