@@ -651,7 +651,7 @@ namespace Melnoro.Model.KP
             channel = channel ?? Object.ChildOfType(ObjectConsts.MelnoroDirectConnect);
 
             Controller firstController = null;
-            var devices = Object.GetExternalDevices().Links.Where(o => o.To.Definition.Type == ObjectType.Controller);
+            var devices = Object.GetExternalDevicesForServer().Links.Where(o => o.To.Definition.Type == ObjectType.Controller);
             // Throws when info.ParamIP is empty; the first entry's MAC identifies the controller.
             var mac = info.ParamIP[0].MAC.Trim().ToUpper();
 

@@ -1,12 +1,20 @@
+using System;
+using System.IO;
 using System.Linq;
+using System.Net;
 using System.Windows;
+using System.Windows.Media;
 using GalaSoft.MvvmLight.Ioc;
 using Grid;
+using Melnoro.IKPBasis;
+using Melnoro.Logic.KP;
 using Melnoro.Model.Services.Audit;
+using Melnoro.UDPclient;
 using Melnoro.ViewModel.DialogViewModels.ControllerSearch;
 using OPC;
 using ValneviaControllerType = OPCBase.ValneviaControllerType;
 using Xunit;
+using ModelSettings = Melnoro.Model.Properties.Settings;
 
 namespace Melnoro.Tests.ViewModels
 {
@@ -62,6 +70,58 @@ namespace Melnoro.Tests.ViewModels
             finally
             {
                 OpcDaSpace.Clear();
+            }
+        }
+
+        /// <summary>
+        /// The LAN search (Main tab, SearchControllerCommand on the direct channel → ControllerSearchViewModel), its steps
+        /// as the dialog takes them (the dialog writes its log through WPF's dispatcher, which Mono's WindowsBase cannot
+        /// run): KPUDPService finds the controller stand-in (the broadcast address and port settings at the loopback), each
+        /// controller found is listed by a FoundedDeviceViewModel against the configured ones (a new one green), and the
+        /// one ticked is added by the program's Workspace as SearchControllerDirect adds it: on the direct channel, under
+        /// the name it gave, with the MAC and the addresses of its LAN1; found again it is listed as known (grey), and
+        /// adding it again gives the same controller, not a second one.
+        /// </summary>
+        [Fact]
+        public void ControllerFoundByTheLanSearchIsAddedOnceByItsMac()
+        {
+            var dir = Path.Combine(_shipped.Folder, "kp");
+            var controller = new Controller.StandIn(new Controller.ControllerState(dir));
+            File.WriteAllText(Path.Combine(dir, "melnoro.ini"), "[Main]\nName=КП Север\n");
+            ModelSettings.Default.UdpPort = controller.StartUdp(0);
+            ModelSettings.Default.UdpBroadcastAddress = "127.0.0.1";
+            try
+            {
+                var channel = Main.Channels.Single(c => c.Name.StartsWith("Прямое подключение")).BaseObject.Object;
+                Func<FoundedDeviceViewModel> search = () =>
+                {
+                    var udp = new KPUDPService();
+                    var info = udp.FindAllKP().Single();
+                    udp.StopService();
+                    return new FoundedDeviceViewModel(info, Dns.GetHostEntry(Dns.GetHostName()).AddressList, Workspace.ModelsOfType<Melnoro.Model.KP.Controller>().ToList());
+                };
+                var found = search();
+                Assert.True(found.IsNew);
+                Assert.Equal(Colors.PaleGreen, found.Background.Color);
+                found.IsChecked = true;
+                var added = Workspace.AddDetectedController(channel, found.Info, found.CurrentInterface.IPSection);
+
+                Assert.Same(channel, added.Agent.Object.Parent());
+                Assert.Equal(new[] { "КП Север", "020000004801" }, new[] { added.Name, added.Config.MACAddress });
+                var lan1 = LogicNetwork.GetInterfaces(added.InterfacesLan().First(), KitNumber.FirstDevice);
+                Assert.Contains(lan1.Settings, ip => ip.Host == "127.0.0.1");
+
+                var again = search();
+                Assert.False(again.IsNew);
+                Assert.Equal(Colors.LightGray, again.Background.Color);
+                Assert.Same(added, Workspace.AddDetectedController(channel, again.Info, again.CurrentInterface.IPSection));
+                Assert.Single(Workspace.Controllers(), c => c.Name == "КП Север");
+            }
+            finally
+            {
+                controller.Stop();
+                ModelSettings.Default.UdpBroadcastAddress = "255.255.255.255";
+                ModelSettings.Default.UdpPort = 4800;
             }
         }
     }
