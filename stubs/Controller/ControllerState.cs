@@ -629,14 +629,15 @@ namespace Controller
                     return !File.Exists(Local("/tmp/detect")) ? "sh: /tmp/detect: not found\n"
                         : File.Exists(hardware) ? File.ReadAllText(hardware) : "detect: unknown board\n";
                 case "/TM/melnoro":
-                    // -set_time yyyyMMddTHHmmss+zz:zz sets the clock
+                    // -set_time yyyyMMddTHHmmss+zz:zz sets the clock and answers Result=OK, as the service program
+                    // answers a command it has carried out
                     if (arg.StartsWith("-set_time "))
                     {
                         DateTimeOffset time;
                         if (!DateTimeOffset.TryParseExact(arg.Substring(10).Trim(), "yyyyMMdd'T'HHmmsszzz", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out time))
                             return "melnoro: bad time\n";
                         SetClock(time.LocalDateTime);
-                        return string.Empty;
+                        return "Result=OK\n";
                     }
                     // -uname'USER' -pc:'PC' -cmd_tu'OBJID'=STATE sends a TU command to the object
                     var tu = System.Text.RegularExpressions.Regex.Match(arg, @"-cmd_tu'([^']*)'=([01])");

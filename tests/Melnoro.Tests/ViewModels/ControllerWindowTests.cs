@@ -266,7 +266,7 @@ namespace Melnoro.Tests.ViewModels
 
         /// <summary>
         /// Rows 45-47 (Service tab): the controller is restarted, its clock set from the PC, and a line typed in the
-        /// terminal runs in its shell with the answer shown.
+        /// terminal runs in its shell with the answer shown; a Linux controller's clock is set too.
         /// </summary>
         [Fact]
         public void ServiceTabRestartsSetsTheClockAndRunsTerminalLines()
@@ -288,6 +288,15 @@ namespace Melnoro.Tests.ViewModels
             // is not implemented)
             Assert.True(SpinWait.SpinUntil(() => _controller.TelnetReceived.Contains("echo ready"), 30000));
             Assert.Equal(new[] { "echo ready" }, terminal.PrevCommands);
+
+            // a Linux controller's clock: the command line goes over IEC 60870-5-104 (file 250), the controller's answer
+            // (file 251) completes it and its window closes by itself
+            var kpr = AddIecController(_controller.StartIec104(0, 1, "000000"));
+            kpr.IsChecked = true;
+            _controller.State.SetClock(new DateTime(2020, 1, 1));
+            service.SetTimeCommand.Execute(null);
+            Assert.InRange((_controller.State.Now - DateTime.Now).Duration().TotalSeconds, 0, 60);
+            Assert.True(_shown.OfType<Valnevia.Controls.ViewModel.CommandsViewModel>().Last().NeedClose, string.Join("\n", _dialogs));
         }
 
         /// <summary>
