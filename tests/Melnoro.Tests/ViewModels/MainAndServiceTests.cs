@@ -193,6 +193,26 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
+        /// Deleting a channel from the Main tab: the channel (no controller of its own) leaves the tree, the first channel
+        /// is selected, and the audit records the deletion by the channel's name.
+        /// </summary>
+        [Fact]
+        public void ChannelIsDeletedFromTheTreeAndTheAudit()
+        {
+            var channelObject = SimpleIoc.Default.GetInstance<IRightLogic>().AddObject(Workspace.Object, SimpleIoc.Default.GetInstance<IAddressSpace>().Dictionary.GetObjectByID((int)ObjectConsts.MelnoroOpc3Connect), 1);
+            Workspace.Refresh(false);
+            Main.ReloadChannels();
+            Select(Main.Channels.Single(c => c.BaseObject.Object == channelObject));
+            Assert.True(Main.DeleteCommand.CanExecute(null));
+            Main.DeleteCommand.Execute(null);
+
+            Assert.DoesNotContain(Main.Channels, c => c.BaseObject.Object == channelObject);
+            Assert.True(Main.Channels.First().IsChecked);
+            Assert.DoesNotContain(Workspace.Channels(), c => c.Object == channelObject);
+            Assert.Contains("Удален объект " + channelObject.Name, SimpleIoc.Default.GetInstance<Melnoro.Model.Services.Audit.IAudit>().ToString());
+        }
+
+        /// <summary>
         /// The IU template editor (Main tab): a new group, a user template added from its file (copied to the
         /// user's template folder and loaded), shown with the names the loader gave it; the long name and the CSV
         /// template edited in the dialog are written back into the template's file by Update.
@@ -446,6 +466,37 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
+        /// The users-and-rights dialog (the ribbon's Users button, AccessLevelCommand): the administrator's password is refused with a
+        /// wrong old one (the notice in red), changed with the right one (in green), then reset; the users are kept.
+        /// </summary>
+        [Fact]
+        public void PasswordIsChangedAndResetInTheRightsDialog()
+        {
+            var notices = new List<string>();
+            _windows = msg =>
+            {
+                var rights = (AccessLevelViewModel)msg.DataContext;
+                foreach (var old in new[] { "wrong", "secret" })
+                {
+                    rights.PasswordOld = old;
+                    rights.PasswordNew = rights.PasswordRepeat = "K2pass";
+                    rights.ChangeCommand.Execute(null);
+                    notices.Add(rights.Message + (rights.ForegroundMessage == System.Windows.Media.Brushes.Green ? " (green)" : rights.ForegroundMessage == System.Windows.Media.Brushes.Red ? " (red)" : ""));
+                }
+                Assert.Equal("K2pass", SimpleIoc.Default.GetInstance<IAccessLevel>().Users.Single().Password);
+                rights.ResetPasswordCommand.Execute(null);
+                notices.Add(rights.Message);
+                return MessageBoxResult.OK;
+            };
+            var users = new Melnoro.ViewModel.Main.Ribbon.Groups.AccessGroupViewModel().AccessLevel;
+            Assert.True(users.CanExecute(null));
+            users.Execute(null);
+
+            Assert.Equal(new[] { "Старый пароль введен неверно (red)", "Пароль изменен (green)", "Пароль удалён." }, notices);
+            Assert.Equal("", SimpleIoc.Default.GetInstance<IAccessLevel>().Users.Single().Password);
+        }
+
+        /// <summary>
         /// Viewing the PKE journals (Journals tab, PkeJournalViewModel.View): each ticked journal is read from the
         /// controller as its file and its records shown.
         /// </summary>
@@ -696,7 +747,8 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Changing a channel's password (Service tab, ChangePasswordChannelCommand): the dialog's command line goes to
+        /// Changing a channel's password (Service tab, ChangePasswordChannelCommand): the dialog opens with its button
+        /// off until the passwords are typed; its command line goes to
         /// the controller, which takes the new password and level for the channel picked when the old one is right;
         /// with a wrong old password the controller refuses, nothing changes and the failure is shown.
         /// </summary>
@@ -709,6 +761,8 @@ namespace Melnoro.Tests.ViewModels
                 var notices = new List<string>();
                 Func<string, Func<ShowDialogMessage, MessageBoxResult>> dialog = old => CommandLineWindows<Melnoro.ViewModel.DialogViewModels.ChangePasswordChannelCpViewModel>(change =>
                 {
+                    // as the dialog opens (nothing typed yet) its button is off
+                    Assert.False(change.ChangePasswordCommand.CanExecute(null));
                     change.SelectedUserName = 1;
                     change.SelectedLevel = 1;
                     change.OldPassword = old;
