@@ -3081,6 +3081,34 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (9988, 200023, 9988, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (9990, 200023, 9990, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
+-- What a port offers to the module add (CommandViewModel.AddModule: AddObjectViewModel lists the port definition's
+-- relations; Workspace.AddObjectAsTemplate puts the device in the module set or among the external devices, its agent
+-- on the port): the TM modules on CAN (as TaskModTM adds them on CAN1), a meter (IU device) on RS-232 and RS-485
+INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
+  (20000, 239101, 239611, 0, 16, '1..16', 0, 0, 0),
+  (20001, 239101, 239612, 0, 16, '1..16', 0, 0, 0),
+  (20002, 239101, 239613, 0, 16, '1..16', 0, 0, 0),
+  (20003, 239102, 239611, 0, 16, '1..16', 0, 0, 0),
+  (20004, 239102, 239612, 0, 16, '1..16', 0, 0, 0),
+  (20005, 239102, 239613, 0, 16, '1..16', 0, 0, 0),
+  (20006, 239201, 3000033, 0, 1024, '1..1024', 0, 0, 0),
+  (20007, 239202, 3000033, 0, 1024, '1..1024', 0, 0, 0),
+  (20008, 239203, 3000033, 0, 1024, '1..1024', 0, 0, 0),
+  (20009, 239401, 3000033, 0, 1024, '1..1024', 0, 0, 0),
+  (20010, 239402, 3000033, 0, 1024, '1..1024', 0, 0, 0),
+  (20011, 239403, 3000033, 0, 1024, '1..1024', 0, 0, 0),
+  (20012, 239404, 3000033, 0, 1024, '1..1024', 0, 0, 0),
+  (20013, 239405, 3000033, 0, 1024, '1..1024', 0, 0, 0),
+  (20014, 239406, 3000033, 0, 1024, '1..1024', 0, 0, 0),
+  (20015, 239407, 3000033, 0, 1024, '1..1024', 0, 0, 0),
+  (20016, 239408, 3000033, 0, 1024, '1..1024', 0, 0, 0),
+  (20017, 239409, 3000033, 0, 1024, '1..1024', 0, 0, 0),
+  (20018, 239410, 3000033, 0, 1024, '1..1024', 0, 0, 0),
+  -- the template library holds the TM modules offered (RightLogic.GetAvaibleObjects makes their templates there)
+  (20019, 200032, 239611, 0, 16, '1..16', 0, 0, 0),
+  (20020, 200032, 239612, 0, 16, '1..16', 0, 0, 0),
+  (20021, 200032, 239613, 0, 16, '1..16', 0, 0, 0);
+
 -- Relations: OwnerID holds ParentID. RelType: 0 Contains, 1 Joint (created with the owner, MinNum of them), 3 Attach (agent to its device).
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
   (1, 200000, 2000001, 1, 1, NULL, 1, 0, 0),

@@ -54,9 +54,7 @@ namespace Melnoro.Tests.ViewModels
         /// <summary>
         /// Row 27: a meter picked in the component tree is duplicated (a second meter of the same template on its
         /// port) and re-given its IU template (a value changed in the template since comes to the picked meter only);
-        /// removal is offered for a meter, not for the controller. (The module add stops before its work: the shipped
-        /// dictionary offers no module for the port, and the add runs through CommandViewModel.RunSlowOperation's
-        /// DispatcherHelper.UIDispatcher.Invoke(Action), which Mono's WindowsBase lacks.)
+        /// removal is offered for a meter, not for the controller.
         /// </summary>
         [Fact]
         public void ModulesAreDuplicatedAndReloadedFromTheirTemplate()
@@ -85,6 +83,35 @@ namespace Melnoro.Tests.ViewModels
             first.IsChecked = false;
             SimpleIoc.Default.GetInstance<ComponentsConfigViewModel>().ControllerModules.Single().IsChecked = true;
             Assert.False(first.RemoveCommand.CanExecute(null));
+            Assert.Empty(_dialogs);
+        }
+
+        /// <summary>
+        /// Row 27, the module add: a port picked in the component tree, the add dialog offers what the port holds (the
+        /// TM modules on CAN, a meter on RS-232 and RS-485) and the one picked is added with its agent on that port.
+        /// (The dialog's OK runs the add through CommandViewModel.RunSlowOperation's DispatcherHelper.UIDispatcher.Invoke(Action),
+        /// which Mono's WindowsBase lacks: the dialog is closed and the add made as AddSelectedModule makes it.)
+        /// </summary>
+        [Fact]
+        public void ModuleAddOffersThePortsModulesAndAddsThePickedOneThere()
+        {
+            OpenControllerWindow();
+            foreach (var port in new[] { "Интерфейс CAN1", "Интерфейс CAN2", "Интерфейс RS232-1", "Интерфейс RS232-2", "Интерфейс RS485-1", "Интерфейс RS485-2" })
+            {
+                var root = SimpleIoc.Default.GetInstance<ComponentsConfigViewModel>().ControllerModules.Single();
+                root.IsChecked = false;
+                var node = root.Childs.Single(c => c.Name == port);
+                node.IsChecked = true;
+                node.AddCommand.Execute(null);
+                var add = _shown.OfType<AddObjectViewModel>().Last();
+                Assert.Equal(port.Contains("CAN") ? new[] { "Модуль ТИТ", "Модуль ТС", "Модуль ТУ" } : new[] { "Устройство ИУ" },
+                    add.AllTypes.Select(t => t.TemplateObject.Name));
+
+                SimpleIoc.Default.GetInstance<Workspace>().AddObjectAsTemplate(Kp.Object, add.SelectedObject, add.SelectedSubType, node.BaseObject);
+                var agent = Kp.Agents<AgentDevice>().Single(a => a.Interface == node.BaseObject);
+                Assert.Equal(add.SelectedSubType.Definition, agent.Device.Object.Definition);
+                node.IsChecked = false;
+            }
             Assert.Empty(_dialogs);
         }
 

@@ -151,6 +151,12 @@ namespace Melnoro.Tests.ViewModels
                 return;
             }
             lock (_dialogs) _shown.Add(msg.DataContext);
+            // the module add's dialog is closed: its OK runs the add where Mono's WindowsBase can not (RunSlowOperation)
+            if (msg.DataContext is AddObjectViewModel)
+            {
+                msg.ProcessCallback(MessageBoxResult.Cancel);
+                return;
+            }
             // a dialog that closes itself (its AutoClosePropertyName turns true) is answered then
             var autoClose = string.IsNullOrEmpty(msg.AutoClosePropertyName) ? null : msg.DataContext?.GetType().GetProperty(msg.AutoClosePropertyName);
             if (msg.IsModal && autoClose != null)
