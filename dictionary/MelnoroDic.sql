@@ -3109,6 +3109,11 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (20020, 200032, 239612, 0, 16, '1..16', 0, 0, 0),
   (20021, 200032, 239613, 0, 16, '1..16', 0, 0, 0);
 
+-- The IEC channel offers the KPR-01M as the direct channel does (its agent template, tagged to be created from the list);
+-- the controller made there gets the channel's IEC agent (RightLogic.AddObject: the channel's first agent relation to it)
+INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
+  (20022, 239850, 200488, 0, 255, '1..255', 0, 1, 0);
+
 -- Relations: OwnerID holds ParentID. RelType: 0 Contains, 1 Joint (created with the owner, MinNum of them), 3 Attach (agent to its device).
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
   (1, 200000, 2000001, 1, 1, NULL, 1, 0, 0),

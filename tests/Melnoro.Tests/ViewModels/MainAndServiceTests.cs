@@ -197,6 +197,33 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
+        /// Adding a controller on an IEC channel: the add dialog offers the КПР-01М, which is made under the channel with
+        /// the channel's IEC agent (AgentControllerIEC).
+        /// </summary>
+        [Fact]
+        public void KprIsAddedOnAnIecChannelFromTheAddDialog()
+        {
+            var iec = SimpleIoc.Default.GetInstance<IAddressSpace>().AddObject(Workspace.Object, 239850);
+            Workspace.Refresh(false);
+            Main.ReloadChannels();
+            var channel = Main.Channels.Single(c => c.BaseObject.Object == iec);
+            Select(channel);
+            Assert.True(Main.AddDeviceCommand.CanExecute(null));
+            string[] offered = null;
+            _windows = msg =>
+            {
+                offered = ((AddObjectViewModel)msg.DataContext).AllTypes.Select(t => t.TemplateObject.Name).ToArray();
+                return MessageBoxResult.OK;
+            };
+            Main.AddDeviceCommand.Execute(null);
+
+            Assert.Equal(new[] { "КПР-01М" }, offered);
+            var added = Workspace.Controllers().Single(c => c.Agent.Object.Parent() == iec);
+            Assert.IsType<Melnoro.Model.KP.ControllerKPR01M>(added);
+            Assert.IsType<Melnoro.Model.KP.Objects.AgentControllerIEC>(added.Agent);
+        }
+
+        /// <summary>
         /// The IU template editor (Main tab): a new group, a user template added from its file (copied to the
         /// user's template folder and loaded), shown with the names the loader gave it; the long name and the CSV
         /// template edited in the dialog are written back into the template's file by Update.
