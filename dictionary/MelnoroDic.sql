@@ -3081,6 +3081,13 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (9988, 200023, 9988, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (9990, 200023, 9990, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
+-- The meter's password level (MeterProperties.ModePassword, PropertyType.ModePassword, CEE_Access), which the QNX
+-- writer's cnt.cfg carries (CntCfg.FromModel; 0 when it does not parse)
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
+  (20000, 3901, 3);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
+  (20000, 3000033, 20000, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+
 -- What a port offers to the module add (CommandViewModel.AddModule: AddObjectViewModel lists the port definition's
 -- relations; Workspace.AddObjectAsTemplate puts the device in the module set or among the external devices, its agent
 -- on the port): the TM modules on CAN (as TaskModTM adds them on CAN1), a meter (IU device) on RS-232 and RS-485

@@ -47,7 +47,8 @@ namespace Melnoro.Tests.Model
         /// problem, and the values the files carry come back: accsrv.ini storage depths and sizes, link.ini log size,
         /// hilink.ini monitored addresses; /etc/netstart (ModelConverterQnx.ToModelNetwork) LAN1's DHCP host name, its two
         /// addresses and masks and the default gateway; the meter from the template library (devs.1.csv, chans.1.csv) with its IU id, template,
-        /// device type and modification, address and port, in the IU task, with its TIT and TS ranges (/TM/addrconv.ini) and its measurement's pin; no unknown device
+        /// device type and modification, address and port, in the IU task, with its TIT and TS ranges (/TM/addrconv.ini) and its measurement's pin, and a second
+        /// one on the second RS-485 port in the accounting task too (cnt.cfg) with its port, address and accounting id; no unknown device
         /// is offered to the user.
         /// </summary>
         [Fact]
@@ -85,6 +86,13 @@ namespace Melnoro.Tests.Model
                     meter.DeviceAddress = "17";
                     meter.IED.BaseAddressTIT = 50000;
                     meter.IED.BaseAddressTS = 50100;
+                    // a second meter of the template on the second RS-485 port, in the IU and accounting tasks (cnt.cfg)
+                    model.Workspace.AddObjectAsTemplate(kp.Object, template, template, kp.Interfaces().OfType<Melnoro.Model.KP.Interfaces.InterfaceRS485>().ElementAt(1));
+                    var agent2 = kp.Agents<AgentMeter>().Single(a => a != agent);
+                    var meter2 = (Melnoro.Model.KP.Task.Meter)agent2.Device;
+                    meter2.UseTelemechanics = true;
+                    meter2.UseAccounting = true;
+                    meter2.DeviceAddress = "18";
                     // LAN1: DHCP with the host name it asks for, and two static addresses
                     var lan1 = LogicNetwork.GetInterfaces(kp.InterfacesLan().First(), KitNumber.FirstDevice);
                     lan1.DhcpActive = true;
@@ -131,12 +139,17 @@ namespace Melnoro.Tests.Model
                     Assert.Equal(new object[] { true, "mp-substation-7" }, new object[] { readLan1.DhcpActive, readLan1.DhcpHostname });
                     Assert.Equal(new[] { "192.0.2.17|255.255.255.0", "198.51.100.5|255.255.0.0" },
                         readLan1.Settings.Where(ip => !FunctionNetwork.IsSkipIp(ip.Host)).Select(ip => ip.Host + "|" + ip.Netmask).ToArray());
-                    var readAgent = Assert.Single(read.Agents<AgentMeter>());
+                    var readAgent = read.Agents<AgentMeter>().Single(a => a.ID_IED == agent.ID_IED);
                     var readMeter = (Melnoro.Model.KP.Task.Meter)readAgent.Device;
                     Assert.Equal(new object[] { agent.ID_IED, "SET4TM03", Melnoro.IKPBasis.ASUTP.TypeIU.SetTM, 2, "17", agent.SelectInterface, true, 50000, 50100 },
                         new object[] { readAgent.ID_IED, readMeter.IED.TemplateCsv, readMeter.IED.TypeBMRZ, readMeter.IED.ModificationIU, readMeter.DeviceAddress, readAgent.SelectInterface, readMeter.UseTaskIU(), readMeter.IED.BaseAddressTIT, readMeter.IED.BaseAddressTS });
                     // the template's measurement on its pin, so its IEC address (TIT start + pinnum) is the one it had
                     Assert.Equal(30, Assert.Single(readMeter.Children.OfType<Melnoro.Model.KP.Task.IU.IuAnalogInput>()).Pinnum);
+                    // the second meter with its port, address and accounting id, in the accounting task (cnt.cfg written and read)
+                    var readAgent2 = read.Agents<AgentMeter>().Single(a => a != readAgent);
+                    var readMeter2 = (Melnoro.Model.KP.Task.Meter)readAgent2.Device;
+                    Assert.Equal(new object[] { agent2.SelectInterface, "18", agent2.ID_CEE, true },
+                        new object[] { readAgent2.SelectInterface, readMeter2.DeviceAddress, readAgent2.ID_CEE, readMeter2.UseAccounting });
                 }
             }
             finally
