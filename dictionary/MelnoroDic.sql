@@ -3088,6 +3088,90 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (20000, 3000033, 20000, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
+-- The МП-04's debug and time pages (ControllerDebugConfigViewModel, ControllerTimeConfigViewModel.InitForQnx), offered
+-- by its tags FunctionDebug (ExtensionsModel.SupportDebug) and Time (ConfigViewModel.LoadTabs)
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
+  -- the debug page's log settings (LogConfigProperties; the log path is property 1038)
+  (20001, 441, 11),
+  (20002, 3172, 3),
+  (20003, 3293, 3),
+  (20004, 1783, 3),
+  (20005, 2269, 3),
+  (20006, 2272, 3),
+  (20007, 3645, 3),
+  (20008, 1844, 3),
+  (20009, 560, 3),
+  (20010, 561, 3),
+  (20011, 565, 3),
+  (20012, 1449, 3),
+  (20013, 3723, 11),
+  (20014, 3658, 11),
+  (20015, 3682, 11),
+  (20016, 3670, 11),
+  (20017, 3308, 11),
+  (20018, 563, 3),
+  (20019, 564, 3),
+  (20020, 555, 3),
+  (20021, 566, 3),
+  (20022, 959, 3),
+  (20023, 562, 3),
+  -- the time page's QNX settings (SOEVConfig)
+  (20024, 3179, 11),
+  (20025, 3689, 11),
+  (20026, 3087, 3),
+  (20027, 3686, 13),
+  (20028, 3687, 13),
+  (20029, 3313, 3),
+  (20030, 3164, 3),
+  (20031, 3343, 11),
+  (20032, 1821, 8),
+  (20033, 3376, 3),
+  (20034, 3342, 3),
+  (20035, 3344, 3);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
+  -- the debug page's log settings (LogConfigProperties), each with LogConfig's value for an absent one
+  (20100, 200020, 1038, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (20001, 200020, 20001, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (20002, 200020, 20002, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (20003, 200020, 20003, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (20004, 200020, 20004, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (20005, 200020, 20005, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (20006, 200020, 20006, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (20007, 200020, 20007, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (20008, 200020, 20008, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (20009, 200020, 20009, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (20010, 200020, 20010, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (20011, 200020, 20011, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (20012, 200020, 20012, '300', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (20013, 200020, 20013, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (20014, 200020, 20014, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (20015, 200020, 20015, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (20016, 200020, 20016, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (20017, 200020, 20017, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (20018, 200020, 20018, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (20019, 200020, 20019, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (20020, 200020, 20020, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (20021, 200020, 20021, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (20022, 200020, 20022, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (20023, 200020, 20023, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the time page's QNX settings (SOEVConfig), each with SOEVConfig's value for an absent one (the RTC's threshold and
+  -- period: LinkIni's hilink.ini defaults, 2 and 60; the synchronisation zone: none)
+  (20024, 200020, 20024, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (20025, 200020, 20025, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (20026, 200020, 20026, '5000', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (20027, 200020, 20027, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (20028, 200020, 20028, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (20029, 200020, 20029, '2', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (20030, 200020, 20030, '60', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (20031, 200020, 20031, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (20032, 200020, 20032, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (20033, 200020, 20033, '1800', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (20034, 200020, 20034, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (20035, 200020, 20035, '6', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
+  (30, 200020),
+  (32223, 200020);
+
 -- What a port offers to the module add (CommandViewModel.AddModule: AddObjectViewModel lists the port definition's
 -- relations; Workspace.AddObjectAsTemplate puts the device in the module set or among the external devices, its agent
 -- on the port): the TM modules on CAN (as TaskModTM adds them on CAN1), a meter (IU device) on RS-232 and RS-485

@@ -151,6 +151,23 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
+        /// The МП-04's debug and time tabs: each shows its page for the controller, the debug page over its log settings
+        /// (common, telemechanics, accounting), the time page over its QNX time settings (events, clock, NTP).
+        /// </summary>
+        [Fact]
+        public void DebugAndTimePagesOfTheMp04AreShown()
+        {
+            OpenControllerWindow();
+            var debug = Assert.IsType<Melnoro.ViewModel.PageViewModels.Debug.ControllerDebugConfigViewModel>(ShowTab<Melnoro.ViewModel.PageViewModels.Debug.DebugConfigViewModel>().Content);
+            Assert.Equal(new[] { 13, 6, 6 }, new[] { debug.CommonProperties, debug.TelemechanicsProperties, debug.AccountingProperties }.Select(l => l.Properties.Count()));
+            Assert.Same(Kp.Log.Properties.Path, debug.CommonProperties.Properties.First().Property);
+
+            var time = Assert.IsType<Melnoro.ViewModel.PageViewModels.Time.ControllerTimeConfigViewModel>(ShowTab<Melnoro.ViewModel.PageViewModels.Time.TimeConfigViewModel>().Content);
+            Assert.Equal(new[] { 2, 3, 2, 5 }, new[] { time.CommonProperties, time.CEEProperties, time.RTCProperties, time.NTPProperties }.Select(l => l.Properties.Count()));
+            Assert.Same(Kp.SOEV.NTPTimezoneProp, time.NTPProperties.Properties.Last().Property);
+        }
+
+        /// <summary>
         /// Row 39: the archive tab's storage calculation runs the metrics script in the controller's shell (its
         /// description, then the disk use of its folders) and takes the answer into the model: the disk's size and
         /// free space, the data (/InDev/tmp, /TM/base) and application (the rest of /TM, /InDev, /home, /Rescue)
