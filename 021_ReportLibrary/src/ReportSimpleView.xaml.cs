@@ -8,7 +8,7 @@ namespace ReportLibrary
     public partial class ReportSimpleView : UserControl
     {
         /// <summary>
-        /// A view with no content of its own.
+        /// The view of the report window's view model (ReportDialogViewModel) in the dialog window.
         /// </summary>
         public ReportSimpleView()
         {

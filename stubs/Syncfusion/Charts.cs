@@ -1,7 +1,8 @@
-// Stand-in for Syncfusion WPF (SfChart): line and step-line series with their adornments and the series
-// collection, kept as data (the chart is not drawn here).
+// Stand-in for Syncfusion WPF (SfChart): the chart with its series and its two axes, line and step-line
+// series with their adornments and the series collection, kept as data (the chart is not drawn here).
 using System.Collections.ObjectModel;
 using System.Windows;
+using System.Windows.Controls;
 
 namespace Syncfusion.UI.Xaml.Charts
 {
@@ -72,5 +73,40 @@ namespace Syncfusion.UI.Xaml.Charts
 
     public class ChartSeriesCollection : ObservableCollection<ChartSeries>
     {
+    }
+
+    public abstract class ChartAxis : Control
+    {
+    }
+
+    public abstract class ChartAxisBase2D : ChartAxis
+    {
+    }
+
+    public abstract class RangeAxisBase : ChartAxisBase2D
+    {
+    }
+
+    public class DateTimeAxis : RangeAxisBase
+    {
+    }
+
+    public class NumericalAxis : RangeAxisBase
+    {
+    }
+
+    public class SfChart : Control
+    {
+        public static readonly DependencyProperty SeriesProperty =
+            DependencyProperty.Register("Series", typeof(ChartSeriesCollection), typeof(SfChart), new PropertyMetadata(null));
+
+        public ChartSeriesCollection Series
+        {
+            get { return (ChartSeriesCollection)GetValue(SeriesProperty); }
+            set { SetValue(SeriesProperty, value); }
+        }
+
+        public ChartAxisBase2D PrimaryAxis { get; set; }
+        public RangeAxisBase SecondaryAxis { get; set; }
     }
 }
