@@ -15,6 +15,9 @@ namespace Telerik.Windows.Controls
         public static readonly DependencyProperty IsEditableProperty =
             DependencyProperty.Register("IsEditable", typeof(bool), typeof(RadTreeView), new PropertyMetadata(false));
 
+        public static readonly DependencyProperty ItemEditTemplateProperty =
+            DependencyProperty.Register("ItemEditTemplate", typeof(DataTemplate), typeof(RadTreeView), new PropertyMetadata(null));
+
         public static readonly RoutedEvent PreviewEditStartedEvent =
             EventManager.RegisterRoutedEvent("PreviewEditStarted", RoutingStrategy.Tunnel,
                 typeof(RadTreeViewItemEditedEventHandler), typeof(RadTreeView));
@@ -29,6 +32,13 @@ namespace Telerik.Windows.Controls
         {
             get { return (bool)GetValue(IsEditableProperty); }
             set { SetValue(IsEditableProperty, value); }
+        }
+
+        /// <summary>The template of an item in edit mode (its editor, bound to what the edit changes).</summary>
+        public DataTemplate ItemEditTemplate
+        {
+            get { return (DataTemplate)GetValue(ItemEditTemplateProperty); }
+            set { SetValue(ItemEditTemplateProperty, value); }
         }
 
         public event RadTreeViewItemEditedEventHandler PreviewEditStarted

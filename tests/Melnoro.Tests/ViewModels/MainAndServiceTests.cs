@@ -197,6 +197,51 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
+        /// Renaming a controller in the tree: the rename command puts the selected controller's item into edit mode
+        /// (ViewModelState.ControllersListEditName, which the list window answers with StartEditNameSelectedItem), and
+        /// the text typed goes where the tree's edit template binds it (ControllersListView.xaml, read here as WPF
+        /// reads it): the name the model keeps, which the item shows.
+        /// </summary>
+        [Fact]
+        public void RenamedControllerKeepsItsNewName()
+        {
+            var controller = TheController;
+            Select(controller);
+            // The list window's answer (StartViewModel.State_ControllersListEditName, a WPF window) is played here.
+            object editing = null;
+            typeof(ViewModelState).GetField("ControllersListEditName", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(_locator.State, null);
+            _locator.State.ControllersListEditName += (s, e) => editing = s;
+            Assert.True(Main.RenameCommand.CanExecute(null));
+            Main.RenameCommand.Execute(null);
+            Assert.Same(controller, editing);
+
+            var changed = new List<string>();
+            controller.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+            var path = TreeEditBindingPath().Split('.');
+            object target = controller;
+            foreach (var step in path.Take(path.Length - 1))
+                target = target.GetType().GetProperty(step).GetValue(target);
+            target.GetType().GetProperty(path.Last()).SetValue(target, "КП Южная");
+
+            Assert.Equal(new[] { "КП Южная" }, Workspace.Controllers().Select(c => c.Name));
+            Assert.StartsWith("КП Южная ", controller.Name);
+            Assert.Contains("Name", changed);
+        }
+
+        /// <summary> The binding path of the text box in the controller tree's edit template (ControllersListView.xaml). </summary>
+        private static string TreeEditBindingPath()
+        {
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "052_MelnoroView", "src", "ControllersListView.xaml")))
+                dir = dir.Parent;
+            var xaml = System.Xml.Linq.XDocument.Load(Path.Combine(dir.FullName, "052_MelnoroView", "src", "ControllersListView.xaml"));
+            System.Xml.Linq.XNamespace telerik = "http://schemas.telerik.com/2008/xaml/presentation";
+            System.Xml.Linq.XNamespace wpf = "http://schemas.microsoft.com/winfx/2006/xaml/presentation";
+            var box = xaml.Descendants(telerik + "RadTreeView.ItemEditTemplate").Single().Descendants(wpf + "TextBox").Single();
+            return System.Text.RegularExpressions.Regex.Match((string)box.Attribute("Text"), @"^\{Binding (?:Path=)?([\w.]+)").Groups[1].Value;
+        }
+
+        /// <summary>
         /// The IU template editor (Main tab): a new group, a user template added from its file (copied to the
         /// user's template folder and loaded), shown with the names the loader gave it; the long name and the CSV
         /// template edited in the dialog are written back into the template's file by Update.
