@@ -16,6 +16,7 @@ namespace Melnoro.Tests.Views
     /// view: a DataTemplate for its type in 052's DialogsResources/Dialogs.xaml. The types are read from the
     /// compiled calls (the library and the views): the value handed in as the dialog's data context is traced back
     /// to the local, field, parameter, constructor or call that gives it, whose declared type is the dialog's.
+    /// The OPC import tool's (025) own dialog view models are mapped in its App.xaml's Application resources.
     /// </summary>
     public class DialogsMappingTests
     {
@@ -36,7 +37,8 @@ namespace Melnoro.Tests.Views
 
             var shown = new HashSet<Type>();
             var untraced = new List<string>();
-            foreach (var assembly in new[] { library, Assembly.Load("Melnoro.View") })
+            var importTool = Assembly.Load("Melnoro.Import.OPC");
+            foreach (var assembly in new[] { library, Assembly.Load("Melnoro.View"), importTool })
                 foreach (var method in Types(assembly).SelectMany(Methods))
                     Trace(method, shows, shown, untraced);
 
@@ -47,16 +49,26 @@ namespace Melnoro.Tests.Views
             Assert.Contains(typeof(RegisterDialogViewModel), shown);
             Assert.Contains(typeof(LogonDialogViewModel), shown);
 
-            var xaml = XDocument.Load(Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
-                "../../../../../052_MelnoroView/DialogsResources/Dialogs.xaml")));
+            Assert.Contains(importTool.GetType("Melnoro.Import.OPC.ViewModel.Dialogs.MergePlanViewModel"), shown);
+
+            var mapped = Mapped("052_MelnoroView/DialogsResources/Dialogs.xaml");
+            var importToolMapped = Mapped("025_MelnoroImportOPC/src/App.xaml");
+            var unmapped = shown.Where(t => !(t.Assembly == importTool ? importToolMapped : mapped).Contains(t.FullName))
+                .Select(t => t.FullName).OrderBy(n => n).ToArray();
+            Assert.True(unmapped.Length == 0, "No view in Dialogs.xaml (025's in its App.xaml): " + string.Join(", ", unmapped));
+        }
+
+        /// <summary>The full names of the types the resources in the XAML file at <paramref name="path"/> map to a view.</summary>
+        static List<string> Mapped(string path)
+        {
+            var xaml = XDocument.Load(Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../" + path)));
             var namespaces = xaml.Root.DescendantsAndSelf().Attributes().Where(a => a.IsNamespaceDeclaration && a.Value.StartsWith("clr-namespace:"))
                 .GroupBy(a => a.Name.LocalName).ToDictionary(g => g.Key, g => g.First().Value.Substring("clr-namespace:".Length).Split(';')[0]);
-            var mapped = xaml.Root.Elements().Select(e => (string)e.Attribute("DataType")).Where(d => d != null)
+            // Dialogs.xaml holds its templates at the root, App.xaml in its Application.Resources.
+            var resources = xaml.Root.Elements().Where(e => e.Name.LocalName.EndsWith(".Resources")).SelectMany(e => e.Elements());
+            return xaml.Root.Elements().Concat(resources).Select(e => (string)e.Attribute("DataType")).Where(d => d != null)
                 .Select(d => d.Trim('{', '}').Substring("x:Type ".Length).Split(':'))
                 .Select(p => namespaces[p[0]] + "." + p[1]).ToList();
-
-            var unmapped = shown.Select(t => t.FullName).Where(n => !mapped.Contains(n)).OrderBy(n => n).ToArray();
-            Assert.True(unmapped.Length == 0, "No view in Dialogs.xaml: " + string.Join(", ", unmapped));
         }
 
         const BindingFlags All = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static | BindingFlags.DeclaredOnly;
