@@ -2,9 +2,6 @@ namespace Melnoro.Model.Services.ConfigurationController
 {
     /// <summary>
     /// Операция чтения/записи конфигурации контроллера.
-    /// Службы (ConfigReaderWriter, IEC60870.ConfigReaderWriter, ConfigWriter) различают операции по
-    /// первым именам; окна программы называют те же операции вторыми именами (буква и действие),
-    /// которые равны операции, выполняемой службой.
     /// </summary>
     public enum ConfigOperationType
     {
@@ -58,28 +55,5 @@ namespace Melnoro.Model.Services.ConfigurationController
         HotReserveEnable,
         /// <summary>Состояние горячего резерва</summary>
         HotReserveInfo,
-
-        A_ReadConfigSOEV = ReadControllerTimeInfo,
-        C_ReadConfigNetwork = ReadOnlyNetworkConfig,
-        D_ReadConfigMain = ReadConfig,
-        E_WriteConfigMain = WriteConfig,
-        F_ReadConfigAccounting = ReadControllerAccountingInfo,
-        F_WriteOnlyNetworkConfig = WriteNetworkConfig,
-        G_ReadConfigHotStandby = ReadOnlyHotStandbyConfig,
-        H_WriteConfigMainAll = WriteConfigToAllDevices,
-        I_WriteAccountingConfig = WriteAccountingConfig,
-        J_WriteLogRDU = WriteRDULog,
-        K_WriteHotStandbyConfig = WriteHotStandbyConfig,
-        L_WriteHotStandbyConfigToAll = WriteHotStandbyConfigToAllDevices,
-        M_ExecuteCommand = RunCommand,
-        N_WriteFileUpdateDom = UpdateSystemSettings,
-        S_Identification = IdentificateCP,
-        Y_ReadConfigActualStatus = StatusPoll,
-        CustomParametersRead = ReadCustomParameters,
-        CustomParametersWrite = WriteCustomParameters,
-        NetworkRead = ReadOnlyNetworkConfig,
-        NetworkWrite = WriteNetworkConfig,
-        EnableHostStandby = HotReserveEnable,
-        DisableHostStandby = HotReserveDisable,
     }
 }

@@ -195,7 +195,7 @@ namespace Melnoro.Model.Services.IEC60870
         public static bool ReadParameters(AgentController controller, IDictionary<int, TypeSurvey> parameters, CommandPriority priority,
             CancellationToken token, out IDictionary<int, ParamVariant> values, out string error)
         {
-            return ReadParameters(controller, parameters, priority, token, KP_HotReserveType.Main, out values, out error);
+            return ReadParameters(controller, parameters, priority, token, KP_HotReserveType.MainController, out values, out error);
         }
 
         private static bool ReadParameters(AgentController controller, IDictionary<int, TypeSurvey> parameters, CommandPriority priority,
@@ -459,7 +459,7 @@ namespace Melnoro.Model.Services.IEC60870
         public static bool ReadFile(AgentControllerIEC controller, string fileName, IServiceLocator services, out byte[] data)
         {
             data = null;
-            if (!ReadFiles(controller, new[] { fileName }, out var statuses, out var datas, null, KP_HotReserveType.Main, CancellationToken.None, out var failCause))
+            if (!ReadFiles(controller, new[] { fileName }, out var statuses, out var datas, null, KP_HotReserveType.MainController, CancellationToken.None, out var failCause))
             {
                 _logger.Error("Не удалось прочитать файл {0}: {1}", fileName, failCause);
                 return false;

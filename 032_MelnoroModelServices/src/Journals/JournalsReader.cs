@@ -53,7 +53,7 @@ namespace Melnoro.Model.Services.Journals
         public override void Run()
         {
             base.Run();
-            if (_readJournalsType == JournalsReadType.PKE)
+            if (_readJournalsType == JournalsReadType.PKEJournalsLinux)
             {
                 ReadPKEJournalsLinux();
             }
@@ -215,7 +215,7 @@ namespace Melnoro.Model.Services.Journals
         {
             switch (type)
             {
-                case JournalsReadType.PKE:
+                case JournalsReadType.PKEJournalsLinux:
                     return PKEJournalsLinuxStagesCount;
                 default:
                     return 0;

@@ -53,10 +53,6 @@ namespace Melnoro.Model.Services.Journals
     /// </summary>
     public enum JournalsReadType
     {
-        PKEJournalsLinux = 0,
-
-        // Имена, под которыми чтение журналов ПКЭ (Linux) заказывают службы и окна программы
-        PKE = PKEJournalsLinux,
-        StandartFunctions = PKEJournalsLinux
+        PKEJournalsLinux = 0
     }
 }

@@ -378,10 +378,10 @@ namespace Melnoro.Model.Services.OPC
                 case KPCommandState.Ready:
                 case KPCommandState.WaitingInQueue:
                 case KPCommandState.ReturnedToQueue:
-                    OperationState = OperationState.Waiting;
+                    OperationState = OperationState.Queued;
                     break;
                 case KPCommandState.Executing:
-                    OperationState = OperationState.InProgress;
+                    OperationState = OperationState.InWork;
                     break;
                 // A cancel of any single command stops the whole service and reports success; the
                 // other commands stay in _commands.
@@ -409,7 +409,7 @@ namespace Melnoro.Model.Services.OPC
                     // With _completeOnFail the error is recorded as Completed, so
                     // UpdateDataInCache treats it as success; content is still empty, so the cache
                     // entry is removed rather than saved.
-                    OperationState = _completeOnFail ? OperationState.Completed : OperationState.Failed;
+                    OperationState = _completeOnFail ? OperationState.Completed : OperationState.Error;
                     SaveResult(e.Command, OperationState);
                     Remove(cmdId);
                     if (AllCommandsCompleted())

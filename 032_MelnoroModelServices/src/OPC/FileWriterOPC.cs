@@ -285,7 +285,7 @@ namespace Melnoro.Model.Services.OPC
 
                 // Команда выполняется
                 case KPCommandState.Executing:
-                    OperationState = OperationState.InProgress;
+                    OperationState = OperationState.InWork;
                     break;
 
                 // Команда не выполнена
@@ -311,7 +311,7 @@ namespace Melnoro.Model.Services.OPC
                 case KPCommandState.CompletedOnError:
                     // When _completeOnFail is true, a command that ends on error still counts
                     // toward overall success.
-                    OperationState = _completeOnFail ? OperationState.Completed : OperationState.Failed;
+                    OperationState = _completeOnFail ? OperationState.Completed : OperationState.Error;
                     Remove(cmdId);
                     if (AllCommandsCompleted())
                     {

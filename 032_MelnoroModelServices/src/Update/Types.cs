@@ -38,20 +38,7 @@ namespace Melnoro.Model.Services.Update
         HotStandbySetReserveRole,
 
         ServiceModeEnable , // режим обновления: запретить опрос и диагностику.
-        ServiceModeDisable,
-
-        // Имена, под которыми окна программы передают те же подготовки
-        Full = PrepareMelnoroService,
-        Partial = PrepareMelnoroService,
-        Device = PrepareMelnoroService,
-        FromBrowser = PrepareMelnoroService,
-        Identification = IdentificationKP,
-        StatusPoll = StatusPollKP,
-        HotStandbyStatusPoll = HotStandbyStatusKP,
-        HotStandbySetRoleMain = HotStandbySetMainRoleKP,
-        HotStandbySetRoleReserve = HotStandbySetReserveRole,
-        ServiceModeActivate = ServiceModeEnable,
-        ServiceModeDeactivate = ServiceModeDisable
+        ServiceModeDisable
     }
 
 

@@ -28,17 +28,6 @@ namespace Melnoro.IKPBasis.ICommand
         /// <summary>
         /// Операция отменяется (канал прерывает её)
         /// </summary>
-        Cancelling,
-
-        // Имена, под которыми состояния операций пишут каналы и читают исполнители команд (032)
-        Waiting = Queued,
-        Started = InWork,
-        InProgress = InWork,
-        Success = Completed,
-        Failed = Error,
-        Cancelled = Cancelling,
-        C_COMMAND_EXECUTING = InWork,
-        C_COMMAND_EXECUTED = Completed,
-        C_COMMAND_FAILED = Error
+        Cancelling
     }
 }

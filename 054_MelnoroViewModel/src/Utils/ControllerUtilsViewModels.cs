@@ -238,7 +238,7 @@ namespace Melnoro.ViewModel.Utils
             bool isBackupKit = hotReserveType.IsReserveController();
             string connectionString = controllerAgent.GetConnectionString(isBackupKit, true);
 
-            var preparer = new Preparer(controllerAgent, _serviceLocator, hotReserveType, PrepareType.Identification);
+            var preparer = new Preparer(controllerAgent, _serviceLocator, hotReserveType, PrepareType.IdentificationKP);
             var vm = new ServiceWorkProgressViewModel(Melnoro.Strings.Properties.Resources.Identification, connectionString, preparer, false);
             MessageBoxResult messageBoxResult = Dialogs.Service.ShowModal(ViewModelLocator.Instance.CurrentMainVM, vm, vm.Title, MessageBoxButton.OK,
                 new Config
@@ -285,7 +285,7 @@ namespace Melnoro.ViewModel.Utils
                 agent,
                 _serviceLocator,
                 hotReserveType,
-                enable ? PrepareType.ServiceModeActivate : PrepareType.ServiceModeDeactivate);
+                enable ? PrepareType.ServiceModeEnable : PrepareType.ServiceModeDisable);
 
             var vm = new ServiceWorkProgressViewModel(
                 string.Format(Melnoro.Strings.Properties.Resources.OperationWithServiceModeTemplate, enable ? Melnoro.Strings.Properties.Resources.Enabling : Melnoro.Strings.Properties.Resources.Disabling, connectionString),
@@ -312,7 +312,7 @@ namespace Melnoro.ViewModel.Utils
                 agent,
                 _serviceLocator,
                 hotReserveType,
-                role.IsReserveController() ? PrepareType.HotStandbySetRoleReserve : PrepareType.HotStandbySetRoleMain);
+                role.IsReserveController() ? PrepareType.HotStandbySetReserveRole : PrepareType.HotStandbySetMainRoleKP);
             
             var vm = new ServiceWorkProgressViewModel(
                 string.Format(Melnoro.Strings.Properties.Resources.OperationWithSetRoleInHSTemplate, role.IsMainController() ? Melnoro.Strings.Properties.Resources.MainRole : Melnoro.Strings.Properties.Resources.ReserveRole, connectionString),
@@ -342,7 +342,7 @@ namespace Melnoro.ViewModel.Utils
             bool isBackupKit = hotReserveType.IsReserveController();
             string connectionString = agent.GetConnectionString(isBackupKit, true);
 
-            var statusPollService = new Preparer(agent, _serviceLocator, hotReserveType, PrepareType.HotStandbyStatusPoll);
+            var statusPollService = new Preparer(agent, _serviceLocator, hotReserveType, PrepareType.HotStandbyStatusKP);
             var vm = new ServiceWorkProgressViewModel(Melnoro.Strings.Properties.Resources.Identification, connectionString, statusPollService, isSilent);
             MessageBoxResult messageBoxResult = Dialogs.Service.ShowModal(ViewModelLocator.Instance.CurrentMainVM, vm, vm.Title, MessageBoxButton.OK,
                 new Config
@@ -367,7 +367,7 @@ namespace Melnoro.ViewModel.Utils
             KP_HotReserveType hotReserveType = isBackupKit ? KP_HotReserveType.Reserve : KP_HotReserveType.MainController;
             string connectionString = controllerAgent.GetConnectionString(isBackupKit, true);
 
-            var preparer = new Preparer(controllerAgent, _serviceLocator, hotReserveType, PrepareType.StatusPoll);
+            var preparer = new Preparer(controllerAgent, _serviceLocator, hotReserveType, PrepareType.StatusPollKP);
             var vm = new ServiceWorkProgressViewModel(Melnoro.Strings.Properties.Resources.StatusPoll, connectionString, preparer, false);
             MessageBoxResult messageBoxResult = Dialogs.Service.ShowModal(ViewModelLocator.Instance.CurrentMainVM, vm, vm.Title, MessageBoxButton.OK,
                 new Config
@@ -467,7 +467,7 @@ namespace Melnoro.ViewModel.Utils
             string connectionString = controllerAgent.GetConnectionString(isBackupKit, true);
             string title = string.Format(Melnoro.Strings.Properties.Resources.PreparingControllerTitle, controllerAgent.Physical.Name);
 
-            var preparer = new Preparer(controllerAgent, _serviceLocator, hotReserveType, PrepareType.Full);
+            var preparer = new Preparer(controllerAgent, _serviceLocator, hotReserveType, PrepareType.PrepareMelnoroService);
             var vm = new ServiceWorkProgressViewModel(title, connectionString, preparer, false);
             MessageBoxResult messageBoxResult = Dialogs.Service.ShowModal(ViewModelLocator.Instance.CurrentMainVM, vm, vm.Title, MessageBoxButton.OK,
                 new Config
@@ -720,7 +720,7 @@ namespace Melnoro.ViewModel.Utils
                 // others the call is logged and returns false.
                 if (agent.OnLinux())
                 {
-                    var cr = new ConfigReaderWriter(agent, ConfigOperationType.CustomParametersWrite, _serviceLocator, null, customParameters: parameters, hotReserveType: hotReserveType);
+                    var cr = new ConfigReaderWriter(agent, ConfigOperationType.WriteCustomParameters, _serviceLocator, null, customParameters: parameters, hotReserveType: hotReserveType);
                     cr.SetIecConnection(connectedChannel);
                     cr.SetCancellation(cancellationToken);
 
@@ -757,7 +757,7 @@ namespace Melnoro.ViewModel.Utils
             {
                 if (agent.OnLinux())
                 {
-                    var cr = new ConfigReaderWriter(agent, ConfigOperationType.CustomParametersRead, _serviceLocator, null, hotReserveType: hotReserveType, addresses: parameters);
+                    var cr = new ConfigReaderWriter(agent, ConfigOperationType.ReadCustomParameters, _serviceLocator, null, hotReserveType: hotReserveType, addresses: parameters);
                     cr.SetIecConnection(connectedChannel);
                     cr.SetCancellation(cancellationToken);
 
@@ -816,7 +816,7 @@ namespace Melnoro.ViewModel.Utils
                     }
                 }
 
-                var cr = new ConfigReaderWriter(agent, ConfigOperationType.CustomParametersRead, _serviceLocator, null, hotReserveType: kit.ToReserveType(), addresses: customParameters);
+                var cr = new ConfigReaderWriter(agent, ConfigOperationType.ReadCustomParameters, _serviceLocator, null, hotReserveType: kit.ToReserveType(), addresses: customParameters);
 
                 string connectionString = agent.GetConnectionString(kit.IsSecond(), true);
                 var vm = new ServiceWorkProgressViewModel("Чтение выданных IP-адресов", connectionString, cr, false);
@@ -892,7 +892,7 @@ namespace Melnoro.ViewModel.Utils
                 // The same parameter key is read as the controller number here and written by
                 // SetControllerNumberSuccessfully.
                 var customParameters = new Dictionary<int, TypeSurvey>() { { 3960, TypeSurvey.Read } };
-                var cr = new ConfigReaderWriter(address, hostName, tcpPort, string.Empty, _serviceLocator, ConfigOperationType.CustomParametersRead, addresses: customParameters);
+                var cr = new ConfigReaderWriter(address, hostName, tcpPort, string.Empty, _serviceLocator, ConfigOperationType.ReadCustomParameters, addresses: customParameters);
 
                 string connectionString = cr.FullAgentName;
                 var vm = new ServiceWorkProgressViewModel("Чтение номера в горячем резерве.", connectionString, cr, false);
@@ -939,7 +939,7 @@ namespace Melnoro.ViewModel.Utils
                 if (agent.OnLinux())
                 {
                     var customParameters = new Dictionary<int, TypeSurvey>() { { 3960, TypeSurvey.Read } };
-                    var cr = new ConfigReaderWriter(agent, ConfigOperationType.CustomParametersRead, _serviceLocator, null, hotReserveType: hotReserveType, addresses: customParameters);
+                    var cr = new ConfigReaderWriter(agent, ConfigOperationType.ReadCustomParameters, _serviceLocator, null, hotReserveType: hotReserveType, addresses: customParameters);
 
                     string connectionString = agent.GetConnectionString(isBackupKit, true);
                     var vm = new ServiceWorkProgressViewModel("Чтение номера в горячем резерве.", connectionString, cr, false);
@@ -988,7 +988,7 @@ namespace Melnoro.ViewModel.Utils
                 // values of KP_HotReserveType.
                 paramVariant.SetValue((ushort)hotReserveType + 1);
                 customParameters.Add(3960, paramVariant);
-                var cr = new ConfigReaderWriter(address, hostName, tcpPort, string.Empty, _serviceLocator, ConfigOperationType.CustomParametersWrite, customParameters: customParameters);
+                var cr = new ConfigReaderWriter(address, hostName, tcpPort, string.Empty, _serviceLocator, ConfigOperationType.WriteCustomParameters, customParameters: customParameters);
 
                 string connectionString = cr.FullAgentName;
                 var vm = new ServiceWorkProgressViewModel(Melnoro.Strings.Properties.Resources.HotReserveNumberSetting, connectionString, cr, false);
@@ -1030,7 +1030,7 @@ namespace Melnoro.ViewModel.Utils
                     var paramVariant = new ParamVariant();
                     paramVariant.SetValue((ushort)hotReserveType + 1);
                     customParameters.Add(3960, paramVariant);
-                    var cr = new ConfigReaderWriter(agent, ConfigOperationType.CustomParametersWrite, _serviceLocator, null, customParameters: customParameters, hotReserveType: hotReserveType);
+                    var cr = new ConfigReaderWriter(agent, ConfigOperationType.WriteCustomParameters, _serviceLocator, null, customParameters: customParameters, hotReserveType: hotReserveType);
 
                     string connectionString = cr.FullAgentName;
                     var vm = new ServiceWorkProgressViewModel(Melnoro.Strings.Properties.Resources.HotReserveNumberSetting, connectionString, cr, false);
@@ -1103,7 +1103,7 @@ namespace Melnoro.ViewModel.Utils
             {
                 // The first selected object is used, or the server object of the source root when
                 // nothing is selected.
-                IObjectBase serverObject = _serviceLocator.GetInstance<ViewModelState>().SelectedObjects.FirstOrDefault() ?? addressSpace.Root(ObjectConsts.Source, false).ServerObject();
+                IObjectBase serverObject = _serviceLocator.GetInstance<ViewModelState>().SelectedObjects.FirstOrDefault() ?? addressSpace.Root(ObjectConsts.MelnoroRoot, false).ServerObject();
                 controller = _serviceLocator.GetInstance<Workspace>().ControllerByObject(serverObject);
 
                 AgentController agent = controller.Agent;
@@ -1157,7 +1157,7 @@ namespace Melnoro.ViewModel.Utils
                 paramVariant.SetValue(true);
                 customParameters.Add(1600, paramVariant);
                 var cr = new ConfigReaderWriter(address, hostName, tcpPort, string.Empty, _serviceLocator,
-                    ConfigOperationType.CustomParametersWrite, customParameters: customParameters);
+                    ConfigOperationType.WriteCustomParameters, customParameters: customParameters);
 
                 string connectionString = cr.FullAgentName;
                 var vmTUWriter = new ServiceWorkProgressViewModel(Melnoro.Strings.Properties.Resources.RestartCommandTitle, connectionString, cr, false);
@@ -1209,7 +1209,7 @@ namespace Melnoro.ViewModel.Utils
                 connectionString = ExtensionsAgent.GetEthernetConnectionString(hostName, tcpPort);
                 auditService.AddRecord("Запись настроек сети в контроллер", connectionString);
 
-                var cr = new ConfigReaderWriter(kp.Agent, hotReserveType, address, hostName, tcpPort, kp.SettingsFolder, _serviceLocator, ConfigOperationType.NetworkWrite);
+                var cr = new ConfigReaderWriter(kp.Agent, hotReserveType, address, hostName, tcpPort, kp.SettingsFolder, _serviceLocator, ConfigOperationType.WriteNetworkConfig);
                 var vm = new ServiceWorkProgressViewModel("Запись настроек сети в контроллер", connectionString, cr, false);
                 // wasUserCancel is set only by the dialog result; a failed write that was not
                 // cancelled adds no cancel record.
@@ -1270,7 +1270,7 @@ namespace Melnoro.ViewModel.Utils
 
             try
             {
-                IObjectBase serverObject = _serviceLocator.GetInstance<ViewModelState>().SelectedObjects.FirstOrDefault() ?? addressSpace.Root(ObjectConsts.Source, false).ServerObject();
+                IObjectBase serverObject = _serviceLocator.GetInstance<ViewModelState>().SelectedObjects.FirstOrDefault() ?? addressSpace.Root(ObjectConsts.MelnoroRoot, false).ServerObject();
                 controller = _serviceLocator.GetInstance<Workspace>().ControllerByObject(serverObject);
                 // ReadStartedMessage is always paired with ReadCompletedMessage in finally, even
                 // if the read fails or throws.
@@ -1279,7 +1279,7 @@ namespace Melnoro.ViewModel.Utils
                 connectionString = ExtensionsAgent.GetEthernetConnectionString(hostName, tcpPort);
                 auditService.AddRecord("Чтение настроек сети из контроллера", connectionString);
 
-                var cr = new ConfigReaderWriter(address, hostName, tcpPort, controller.SettingsFolder, _serviceLocator, ConfigOperationType.NetworkRead);
+                var cr = new ConfigReaderWriter(address, hostName, tcpPort, controller.SettingsFolder, _serviceLocator, ConfigOperationType.ReadOnlyNetworkConfig);
                 var vm = new ServiceWorkProgressViewModel("Чтение настроек сети из контроллер", connectionString, cr, false);
                 wasUserCancel = Dialogs.Service.ShowModal(ViewModelLocator.Instance.CurrentMainVM, vm, vm.Title, MessageBoxButton.OK,
                     new Config
@@ -1339,7 +1339,7 @@ namespace Melnoro.ViewModel.Utils
 
             try
             {
-                IObjectBase serverObject = _serviceLocator.GetInstance<ViewModelState>().SelectedObjects.FirstOrDefault() ?? addressSpace.Root(ObjectConsts.Source, false).ServerObject();
+                IObjectBase serverObject = _serviceLocator.GetInstance<ViewModelState>().SelectedObjects.FirstOrDefault() ?? addressSpace.Root(ObjectConsts.MelnoroRoot, false).ServerObject();
                 controller = _serviceLocator.GetInstance<Workspace>().ControllerByObject(serverObject);
 
                 string cacheFolder = FileCache.CachePath(controller);
@@ -1411,7 +1411,7 @@ namespace Melnoro.ViewModel.Utils
 
             try
             {
-                IObjectBase serverObject = _serviceLocator.GetInstance<ViewModelState>().SelectedObjects.FirstOrDefault() ?? addressSpace.Root(ObjectConsts.Source, false).ServerObject();
+                IObjectBase serverObject = _serviceLocator.GetInstance<ViewModelState>().SelectedObjects.FirstOrDefault() ?? addressSpace.Root(ObjectConsts.MelnoroRoot, false).ServerObject();
                 controller = _serviceLocator.GetInstance<Workspace>().ControllerByObject(serverObject);
 
                 // Confirmation is asked before the audit record, so a refused confirmation leaves

@@ -113,7 +113,7 @@ namespace Melnoro.ViewModel.Utils
         if (agentController  is AgentControllerIEC)
         {
           // Чтение конфигурации (СОЕВ)
-          var configReader = new Melnoro.Model.Services.IEC60870.ConfigReaderWriter(agentController, ConfigOperationType.A_ReadConfigSOEV, _serviceLocator, KP_HotReserveType.MainController);
+          var configReader = new Melnoro.Model.Services.IEC60870.ConfigReaderWriter(agentController, ConfigOperationType.ReadControllerTimeInfo, _serviceLocator, KP_HotReserveType.MainController);
           var isReserve = _serviceLocator.GetInstance<ControllersListViewModel>().IsSelectedReserveController(agentController);
           var strConnection = agentController.GetConnectionString(isReserve);
 
@@ -131,7 +131,7 @@ namespace Melnoro.ViewModel.Utils
           if (!readResult)
             return readResult;
           // Чтение конфигурации (СЧЕТЧИКИ)
-          var configReaderAccounting = new Melnoro.Model.Services.IEC60870.ConfigReaderWriter(agentController, ConfigOperationType.F_ReadConfigAccounting, _serviceLocator, KP_HotReserveType.MainController);
+          var configReaderAccounting = new Melnoro.Model.Services.IEC60870.ConfigReaderWriter(agentController, ConfigOperationType.ReadControllerAccountingInfo, _serviceLocator, KP_HotReserveType.MainController);
           var vmAccounting = new ServiceWorkProgressViewModel(Melnoro.Strings.Properties.Resources.ReadingConfig, strConnection, configReaderAccounting, false);
           showModal = Dialogs.Service.ShowModal(ViewModelLocator.Instance.CurrentMainVM, vmAccounting, vmAccounting.Title, MessageBoxButton.OK, new Config()
           {
@@ -270,7 +270,7 @@ namespace Melnoro.ViewModel.Utils
         {
 
           var aConfigRW = new ConfigReaderWriter(agentController,
-            ConfigOperationType.C_ReadConfigNetwork,
+            ConfigOperationType.ReadOnlyNetworkConfig,
             _serviceLocator, SelectDeviceTypeByUser, null, type);
 
 
@@ -359,7 +359,7 @@ namespace Melnoro.ViewModel.Utils
             ? KP_HotReserveType.Reserve
             : KP_HotReserveType.MainController;
 
-          var configReader = new ConfigReaderWriter(agent, ConfigOperationType.Y_ReadConfigActualStatus, _serviceLocator, null, null, type);
+          var configReader = new ConfigReaderWriter(agent, ConfigOperationType.StatusPoll, _serviceLocator, null, null, type);
 
           var strConnection = agent.GetConnectionString(isReserve);
           ServiceWorkProgressViewModel vm = new ServiceWorkProgressViewModel(Melnoro.Strings.Properties.Resources.StatusPoll, strConnection, configReader, false);
@@ -410,7 +410,7 @@ namespace Melnoro.ViewModel.Utils
 
         if (agentController.OnLinux())
         {
-          var identificationReader = new ConfigReaderWriter(agentController, ConfigOperationType.S_Identification, _serviceLocator, SelectDeviceTypeByUser, null, type);
+          var identificationReader = new ConfigReaderWriter(agentController, ConfigOperationType.IdentificateCP, _serviceLocator, SelectDeviceTypeByUser, null, type);
           var strConnection = agentController.GetConnectionString(isReserve);
           ServiceWorkProgressViewModel vm = new ServiceWorkProgressViewModel(Melnoro.Strings.Properties.Resources.Identification, strConnection, identificationReader, false);
           var showModal = Dialogs.Service.ShowModal(ViewModelLocator.Instance.CurrentMainVM, vm, vm.Title, MessageBoxButton.OK, new Config()
@@ -458,7 +458,7 @@ namespace Melnoro.ViewModel.Utils
 
         if (agentController.OnLinux())
         {
-          var configOperationType = ConfigOperationType.G_ReadConfigHotStandby;
+          var configOperationType = ConfigOperationType.ReadOnlyHotStandbyConfig;
           var aConfigRW = new ConfigReaderWriter(agentController, configOperationType, _serviceLocator, SelectDeviceTypeByUser, null, hotReserveType);
           var isReserve = hotReserveType.IsReserveController();
           var strConnection = agentController.GetConnectionString(isReserve);
@@ -548,7 +548,7 @@ namespace Melnoro.ViewModel.Utils
         // returns from inside the try block, and finally still runs.
         if (agentController is AgentControllerIEC_OLD)
         {
-          var configReader = new ConfigReaderWriter(agentController, ConfigOperationType.D_ReadConfigMain, _serviceLocator, SelectDeviceTypeByUser, null);
+          var configReader = new ConfigReaderWriter(agentController, ConfigOperationType.ReadConfig, _serviceLocator, SelectDeviceTypeByUser, null);
           ControllersListViewModel controllersListViewModel = _serviceLocator.GetInstance<ControllersListViewModel>();
           bool isReserve = false;
           var strConnection = agentController.GetConnectionString(isReserve);
@@ -575,7 +575,7 @@ namespace Melnoro.ViewModel.Utils
             ? KP_HotReserveType.Reserve
             : KP_HotReserveType.MainController;
 
-          aConfigReader = new ConfigReaderWriter(agentController, ConfigOperationType.D_ReadConfigMain, _serviceLocator, SelectDeviceTypeByUser, null, hotReserveType);
+          aConfigReader = new ConfigReaderWriter(agentController, ConfigOperationType.ReadConfig, _serviceLocator, SelectDeviceTypeByUser, null, hotReserveType);
 
           var strConnection = agentController.GetConnectionString(isReserve);
 
@@ -738,13 +738,13 @@ namespace Melnoro.ViewModel.Utils
 
         if (agentController.OnLinux(out agentControllerIec) && agentControllerIec != null)
         {
-          var configReaderWriter = new ConfigReaderWriter(agentController, ConfigOperationType.I_WriteAccountingConfig, _serviceLocator, SelectDeviceTypeByUser, null, v);
+          var configReaderWriter = new ConfigReaderWriter(agentController, ConfigOperationType.WriteAccountingConfig, _serviceLocator, SelectDeviceTypeByUser, null, v);
           // Keys are hostnames, so if Host and HostMP2 are equal, Add throws on the second entry.
           writers.Add(hostname, configReaderWriter);
         }
         else
         {
-          var configWriter = new ConfigWriter(agentController, _serviceLocator, ConfigOperationType.I_WriteAccountingConfig, v);
+          var configWriter = new ConfigWriter(agentController, _serviceLocator, ConfigOperationType.WriteAccountingConfig, v);
           writers.Add(hostname, configWriter);
         }
       }
@@ -774,7 +774,7 @@ namespace Melnoro.ViewModel.Utils
         AgentControllerIEC agentControllerIec;
         if (agentController.OnLinux(out agentControllerIec) && agentControllerIec != null)
         {
-          ConfigOperationType operationType = writeToAll ? ConfigOperationType.L_WriteHotStandbyConfigToAll : ConfigOperationType.K_WriteHotStandbyConfig;
+          ConfigOperationType operationType = writeToAll ? ConfigOperationType.WriteHotStandbyConfigToAllDevices : ConfigOperationType.WriteHotStandbyConfig;
           writer = new ConfigReaderWriter(agentController, operationType, _serviceLocator,
             SelectDeviceTypeByUser, null, v);
         }
@@ -797,7 +797,7 @@ namespace Melnoro.ViewModel.Utils
           }
 
           writer = new ConfigWriter(agentController, _serviceLocator,
-            ConfigOperationType.K_WriteHotStandbyConfig, writableType);
+            ConfigOperationType.WriteHotStandbyConfig, writableType);
         }
 
         writers.Add(hostname, writer);
@@ -855,7 +855,7 @@ namespace Melnoro.ViewModel.Utils
         AgentControllerIEC agentControllerIec;
         if (agentController.OnLinux(out agentControllerIec) && agentControllerIec != null)
         {
-          ConfigOperationType operationType = writeToAll ? ConfigOperationType.H_WriteConfigMainAll : ConfigOperationType.E_WriteConfigMain;
+          ConfigOperationType operationType = writeToAll ? ConfigOperationType.WriteConfigToAllDevices : ConfigOperationType.WriteConfig;
           writer = new ConfigReaderWriter(agentController, operationType, _serviceLocator, SelectDeviceTypeByUser, null, v);
         }
         else
@@ -874,7 +874,7 @@ namespace Melnoro.ViewModel.Utils
           }
 
           writer = new ConfigWriter(agentController, _serviceLocator,
-            ConfigOperationType.E_WriteConfigMain, writableType);
+            ConfigOperationType.WriteConfig, writableType);
         }
 
         writers.Add(hostname, writer);
@@ -889,7 +889,7 @@ namespace Melnoro.ViewModel.Utils
       var writers = new Dictionary<string, ControllerServiceBase>();
 
       var writer = new ConfigWriter(agentController, _serviceLocator,
-        ConfigOperationType.E_WriteConfigMain, hotReserveType);
+        ConfigOperationType.WriteConfig, hotReserveType);
       // This overload skips CanWrite and always uses the legacy ConfigWriter for the given side.
       writers.Add(hotReserveType == KP_HotReserveType.MainController ? agentController.Host : agentController.HostMP2, writer);
 
@@ -908,7 +908,7 @@ namespace Melnoro.ViewModel.Utils
       var writers = new Dictionary<string, ControllerServiceBase>();
 
       var writer = new ConfigWriter(agentController, _serviceLocator,
-        ConfigOperationType.F_WriteOnlyNetworkConfig, hotReserveType);
+        ConfigOperationType.WriteNetworkConfig, hotReserveType);
       writers.Add(hotReserveType == KP_HotReserveType.MainController ? agentController.Host : agentController.HostMP2, writer);
 
       bool isCancelled;
@@ -924,7 +924,7 @@ namespace Melnoro.ViewModel.Utils
         : KP_HotReserveType.MainController;
 
       var hostname = type.IsReserveController() ? agentController.HostMP2 : agentController.Host;
-      var writer = new ConfigWriter(agentController, _serviceLocator, ConfigOperationType.J_WriteLogRDU, type);
+      var writer = new ConfigWriter(agentController, _serviceLocator, ConfigOperationType.WriteRDULog, type);
       writers.Add(hostname, writer);
 
       bool isCancelled;
@@ -1178,7 +1178,7 @@ namespace Melnoro.ViewModel.Utils
           paramVariantRestarController.SetValue(true);
           var dictionary = new Dictionary<int, ParamVariant>() { { 1600, paramVariantRestarController } };
 
-          ConfigOperationType operationType = ConfigOperationType.M_ExecuteCommand;
+          ConfigOperationType operationType = ConfigOperationType.RunCommand;
           var configReaderWriter = new ConfigReaderWriter(agentController, operationType, _serviceLocator,
             null, dictionary, hotReserveType);
           ServiceWorkProgressViewModel vmTUWriter = new ServiceWorkProgressViewModel(Melnoro.Strings.Properties.Resources.RestartCommandTitle, strConnection, configReaderWriter, false);
@@ -1230,7 +1230,7 @@ namespace Melnoro.ViewModel.Utils
       // returns false, but a restart may still be offered.
       if (agentController.OnQNX())
       {
-        var writer = new ConfigWriter(agentController, _serviceLocator, ConfigOperationType.N_WriteFileUpdateDom, hotReserveType);
+        var writer = new ConfigWriter(agentController, _serviceLocator, ConfigOperationType.UpdateSystemSettings, hotReserveType);
         writers.Add(host, writer);
       }
 
@@ -1260,7 +1260,7 @@ namespace Melnoro.ViewModel.Utils
       if (agentController.OnLinux(out agentControllerIec) && agentControllerIec != null)
       {
         ControllerServiceBase writer = new ConfigReaderWriter(agentController,
-          ConfigOperationType.F_WriteOnlyNetworkConfig, _serviceLocator, SelectDeviceTypeByUser,
+          ConfigOperationType.WriteNetworkConfig, _serviceLocator, SelectDeviceTypeByUser,
             null, hotReserveType);
         writers.Add(host, writer);
       }
@@ -1268,7 +1268,7 @@ namespace Melnoro.ViewModel.Utils
       {
 
         var writer = new ConfigWriter(agentController, _serviceLocator,
-          ConfigOperationType.F_WriteOnlyNetworkConfig, hotReserveType);
+          ConfigOperationType.WriteNetworkConfig, hotReserveType);
         writers.Add(host, writer);
 
         // For legacy controllers, the caller's forceRestart is overridden. The restart is forced

@@ -81,7 +81,7 @@ namespace Melnoro.Tests.CfgFiles
                 using (var model = new Model())
                 {
                     var kp = model.AddMp04();
-                    var files = new ModelConverterQnx().FromModel(dir, kp, KP_HotReserveType.None, out var pred, out var post, FilterConfigurationAddresses.All);
+                    var files = new ModelConverterQnx().FromModel(dir, kp, KP_HotReserveType.MainController, out var pred, out var post, FilterConfigurationAddresses.All);
 
                     Assert.Empty(kp.CfgSaveProblems);
                     Assert.NotNull(post);

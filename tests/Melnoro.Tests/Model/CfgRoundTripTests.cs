@@ -92,7 +92,7 @@ namespace Melnoro.Tests.Model
                     lan1.RemoveAllHosts(KitNumber.FirstDevice);
                     lan1.AddHost(KitNumber.FirstDevice, "192.0.2.17", "255.255.255.0");
                     lan1.AddHost(KitNumber.FirstDevice, "198.51.100.5", "255.255.0.0");
-                    var files = new ModelConverterQnx().FromModel(dir, kp, KP_HotReserveType.None, out _, out _, FilterConfigurationAddresses.All);
+                    var files = new ModelConverterQnx().FromModel(dir, kp, KP_HotReserveType.MainController, out _, out _, FilterConfigurationAddresses.All);
                     Assert.Empty(kp.CfgSaveProblems);
                     Assert.Contains(files, f => f.CacheName == "/TM/rducfg.ini");
                     // asutp.ini where the QNX reader asks for it (FacadeReadCfgQnx.AddDependencyASUTP)

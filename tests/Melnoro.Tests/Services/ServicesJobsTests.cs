@@ -507,7 +507,7 @@ namespace Melnoro.Tests.Services
                 var kp = NewLinuxController(model, port);
                 var start = new DateTime(2026, 12, 1, 0, 0, 0, DateTimeKind.Utc);
                 var mask = JournalsReader.GetMask(true);
-                var reader = new JournalsReader(kp.Agent, JournalsReadType.StandartFunctions, new[] { @"/KPR/BASE/JRN/freq.bin" },
+                var reader = new JournalsReader(kp.Agent, JournalsReadType.PKEJournalsLinux, new[] { @"/KPR/BASE/JRN/freq.bin" },
                     start, start.AddDays(1), mask, ServiceLocator.Current);
                 Assert.True(Run(reader), reader.ErrorMessage);
                 Assert.Equal(freq, FileCache.ReadFile(kp.Object, @"/KPR/BASE/JRN/freq.bin"));

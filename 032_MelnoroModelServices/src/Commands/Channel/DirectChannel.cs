@@ -76,7 +76,7 @@ namespace Melnoro.Model.Services.Commands.Channel
             catch (SocketException ex)
             {
                 if (ctx?.Operation != null)
-                    ctx.Operation.State = IKPBasis.ICommand.OperationState.Failed;
+                    ctx.Operation.State = IKPBasis.ICommand.OperationState.Error;
                 EndOperation(ctx);
                 return ctx.Operation;
             }
@@ -105,7 +105,7 @@ namespace Melnoro.Model.Services.Commands.Channel
             catch (SocketException ex)
             {
                 if (ctx?.Operation != null)
-                    ctx.Operation.State = IKPBasis.ICommand.OperationState.Failed;
+                    ctx.Operation.State = IKPBasis.ICommand.OperationState.Error;
                 EndOperation(ctx);
                 return ctx.Operation;
             }
@@ -144,7 +144,7 @@ namespace Melnoro.Model.Services.Commands.Channel
             catch (SocketException ex)
             {
                 if (ctx?.Operation != null)
-                    ctx.Operation.State = IKPBasis.ICommand.OperationState.Failed;
+                    ctx.Operation.State = IKPBasis.ICommand.OperationState.Error;
                 EndOperation(ctx);
                 return ctx.Operation;
             }
@@ -209,7 +209,7 @@ namespace Melnoro.Model.Services.Commands.Channel
             // ignored.
             if (!(operation is Operation op))
                 return;
-            op.State = IKPBasis.ICommand.OperationState.Cancelled;
+            op.State = IKPBasis.ICommand.OperationState.Cancelling;
             // Cancelling drops the whole Telnet session, so any other command running on it is
             // interrupted as well; FTP transfers are not touched.
             _telnet?.Cancel();
@@ -363,7 +363,7 @@ namespace Melnoro.Model.Services.Commands.Channel
                     ctx.RetryCount++;
                     if (ctx.FailIsFine || ctx.RetryCount > MaxRetryCount)
                     {
-                        ctx.Operation.State = IKPBasis.ICommand.OperationState.Failed;
+                        ctx.Operation.State = IKPBasis.ICommand.OperationState.Error;
                         EndOperation(ctx);
                     }
                     else
@@ -380,7 +380,7 @@ namespace Melnoro.Model.Services.Commands.Channel
                         catch (SocketException ex)
                         {
                             if (ctx?.Operation != null)
-                                ctx.Operation.State = IKPBasis.ICommand.OperationState.Failed;
+                                ctx.Operation.State = IKPBasis.ICommand.OperationState.Error;
                             EndOperation(ctx);
                             return;
                         }
@@ -393,13 +393,13 @@ namespace Melnoro.Model.Services.Commands.Channel
                     // both; setting Success also forces progress to 1.
                     ctx.Operation.Progress = operation.Progress;
                     ctx.Operation.ResultData = operation.FileContent;
-                    ctx.Operation.State = IKPBasis.ICommand.OperationState.Success;
+                    ctx.Operation.State = IKPBasis.ICommand.OperationState.Completed;
                     EndOperation(ctx);
                     break;
 
                 case OperationState.Work:
                     ctx.Operation.Progress = operation.Progress;
-                    ctx.Operation.State = IKPBasis.ICommand.OperationState.InProgress;
+                    ctx.Operation.State = IKPBasis.ICommand.OperationState.InWork;
                     break;
             }
         }
@@ -423,7 +423,7 @@ namespace Melnoro.Model.Services.Commands.Channel
                     ctx.RetryCount++;
                     if (ctx.FailIsFine || ctx.RetryCount > MaxRetryCount)
                     {
-                        ctx.Operation.State = IKPBasis.ICommand.OperationState.Failed;
+                        ctx.Operation.State = IKPBasis.ICommand.OperationState.Error;
                         EndOperation(ctx);
                     }
                     else
@@ -436,13 +436,13 @@ namespace Melnoro.Model.Services.Commands.Channel
 
                 case OperationState.Done:
                     ctx.Operation.Progress = operation.Progress;
-                    ctx.Operation.State = IKPBasis.ICommand.OperationState.Success;
+                    ctx.Operation.State = IKPBasis.ICommand.OperationState.Completed;
                     EndOperation(ctx);
                     break;
 
                 case OperationState.Work:
                     ctx.Operation.Progress = operation.Progress;
-                    ctx.Operation.State = IKPBasis.ICommand.OperationState.InProgress;
+                    ctx.Operation.State = IKPBasis.ICommand.OperationState.InWork;
                     break;
             }
         }
@@ -465,7 +465,7 @@ namespace Melnoro.Model.Services.Commands.Channel
                     ctx.RetryCount++;
                     if (ctx.FailIsFine || ctx.RetryCount > MaxRetryCount)
                     {
-                        ctx.Operation.State = IKPBasis.ICommand.OperationState.Failed;
+                        ctx.Operation.State = IKPBasis.ICommand.OperationState.Error;
                         EndOperation(ctx);
                     }
                     else
@@ -485,7 +485,7 @@ namespace Melnoro.Model.Services.Commands.Channel
                         catch (SocketException ex)
                         {
                             if (ctx?.Operation != null)
-                                ctx.Operation.State = IKPBasis.ICommand.OperationState.Failed;
+                                ctx.Operation.State = IKPBasis.ICommand.OperationState.Error;
                             EndOperation(ctx);
                             return;
                         }
@@ -495,13 +495,13 @@ namespace Melnoro.Model.Services.Commands.Channel
 
                 case OperationState.Done:
                     ctx.Operation.Progress = operation.Progress;
-                    ctx.Operation.State = IKPBasis.ICommand.OperationState.Success;
+                    ctx.Operation.State = IKPBasis.ICommand.OperationState.Completed;
                     EndOperation(ctx);
                     break;
 
                 case OperationState.Work:
                     ctx.Operation.Progress = operation.Progress;
-                    ctx.Operation.State = IKPBasis.ICommand.OperationState.InProgress;
+                    ctx.Operation.State = IKPBasis.ICommand.OperationState.InWork;
                     break;
             }
         }
@@ -527,10 +527,10 @@ namespace Melnoro.Model.Services.Commands.Channel
                 case OperationState.Failed:
                     ctx.RetryCount++;
                     //При нажатии кнопки "Cancel" - сокет и так уже не работает - а мы еще и ненужные errors не возвращаем
-                    if (ctx.FailIsFine || ctx.RetryCount > MaxRetryCount || ctx.Operation.State == IKPBasis.ICommand.OperationState.Cancelled)
+                    if (ctx.FailIsFine || ctx.RetryCount > MaxRetryCount || ctx.Operation.State == IKPBasis.ICommand.OperationState.Cancelling)
                     {
                         // A FailIsFine command is ended as Success even after an error.
-                        ctx.Operation.State = ctx.FailIsFine ? IKPBasis.ICommand.OperationState.Success : IKPBasis.ICommand.OperationState.Failed;
+                        ctx.Operation.State = ctx.FailIsFine ? IKPBasis.ICommand.OperationState.Completed : IKPBasis.ICommand.OperationState.Error;
                         EndOperation(ctx.Id);
                         var controller = Controller;
                         if (controller != null)
@@ -550,13 +550,13 @@ namespace Melnoro.Model.Services.Commands.Channel
                     // The answer text is returned only when the caller asked for output.
                     if (operation.Context.WaitAnswer)
                         ctx.Operation.ResultData = operation.Context.Answer;
-                    ctx.Operation.State = IKPBasis.ICommand.OperationState.Success;
+                    ctx.Operation.State = IKPBasis.ICommand.OperationState.Completed;
                     EndOperation(ctx);
                     break;
 
                 case OperationState.Work:
                     ctx.Operation.Progress = operation.Progress;
-                    ctx.Operation.State = IKPBasis.ICommand.OperationState.InProgress;
+                    ctx.Operation.State = IKPBasis.ICommand.OperationState.InWork;
                     break;
             }
         }
@@ -617,7 +617,7 @@ namespace Melnoro.Model.Services.Commands.Channel
                 _state = value;
                 // Any final state (success, failure or cancel) sets progress to 1 directly without
                 // a separate progress event; the state event carries the new value.
-                if (value == IKPBasis.ICommand.OperationState.Success || value == IKPBasis.ICommand.OperationState.Failed || value == IKPBasis.ICommand.OperationState.Cancelled)
+                if (value == IKPBasis.ICommand.OperationState.Completed || value == IKPBasis.ICommand.OperationState.Error || value == IKPBasis.ICommand.OperationState.Cancelling)
                     _progress = 1;
                 if (StateChanged != null)
                     new OperationStateChangedArgs(this).Raise(this, ref StateChanged);

@@ -130,7 +130,7 @@ namespace Melnoro.Model.Services.Commands.Channel
         {
             if (!(operation is Operation op))
                 return;
-            op.State = ICommand.OperationState.Cancelled;
+            op.State = ICommand.OperationState.Cancelling;
             // The running exchange is interrupted through the connection's token; the connection is
             // opened again by the next operation.
             lock (_guard)
@@ -154,7 +154,7 @@ namespace Melnoro.Model.Services.Commands.Channel
         protected IOperation Start(EventHandler<OperationStateChangedArgs> handler, KP_HotReserveType hotReserveType,
             Func<Iec10X, Operation, bool> work)
         {
-            _secondChannel = hotReserveType == KP_HotReserveType.Second;
+            _secondChannel = hotReserveType == KP_HotReserveType.Reserve;
             var operation = new Operation();
             operation.StateChanged += handler;
             Task.Factory.StartNew(() => Execute(operation, work));
@@ -167,30 +167,30 @@ namespace Melnoro.Model.Services.Commands.Channel
             {
                 lock (_guard)
                 {
-                    if (operation.State == ICommand.OperationState.Cancelled)
+                    if (operation.State == ICommand.OperationState.Cancelling)
                         return;
-                    operation.State = ICommand.OperationState.Started;
+                    operation.State = ICommand.OperationState.InWork;
                     var connection = Connection(out var failCause);
                     if (connection == null)
                     {
                         Fail(operation, failCause);
-                        operation.State = ICommand.OperationState.Failed;
+                        operation.State = ICommand.OperationState.Error;
                         return;
                     }
 
                     var success = work(connection, operation);
-                    if (operation.State == ICommand.OperationState.Cancelled)
+                    if (operation.State == ICommand.OperationState.Cancelling)
                         return;
                     if (!success && string.IsNullOrEmpty(operation.StateMessage))
                         operation.StateMessage = connection.ErrorMessage();
-                    operation.State = success ? ICommand.OperationState.Success : ICommand.OperationState.Failed;
+                    operation.State = success ? ICommand.OperationState.Completed : ICommand.OperationState.Error;
                 }
             }
             catch (Exception ex)
             {
                 LogManager.GetCurrentClassLogger().Error(ex);
                 operation.StateMessage = ex.Message;
-                operation.State = ICommand.OperationState.Failed;
+                operation.State = ICommand.OperationState.Error;
             }
         }
 
@@ -200,7 +200,7 @@ namespace Melnoro.Model.Services.Commands.Channel
             if (_connection != null && _connection.IsSafetyConnected())
                 return _connection;
 
-            var hotReserveType = _secondChannel ? KP_HotReserveType.Second : KP_HotReserveType.Main;
+            var hotReserveType = _secondChannel ? KP_HotReserveType.Reserve : KP_HotReserveType.MainController;
             _connection = Connect(hotReserveType, out failCause);
             if (_connection == null)
                 return null;

@@ -209,7 +209,7 @@ namespace Melnoro.Model.Services.Commands.Channel
                     }
                 case KPCommandState.Canceled:
                     {
-                        context.Operation.State = OperationState.Failed;
+                        context.Operation.State = OperationState.Error;
                         Remove(e.Command.ID);
                         CheckAndClose();
                         break;
@@ -335,7 +335,7 @@ namespace Melnoro.Model.Services.Commands.Channel
                     }
                 case KPCommandState.Canceled:
                     {
-                        context.Operation.State = OperationState.Failed;
+                        context.Operation.State = OperationState.Error;
                         Remove(e.Command.ID);
                         break;
                     }
@@ -386,7 +386,7 @@ namespace Melnoro.Model.Services.Commands.Channel
                     }
                 case KPCommandState.Canceled:
                     {
-                        context.Operation.State = OperationState.Failed;
+                        context.Operation.State = OperationState.Error;
                         Remove(e.Command.ID);
                         break;
                     }
@@ -449,7 +449,7 @@ namespace Melnoro.Model.Services.Commands.Channel
                     }
                 case KPCommandState.Canceled:
                     {
-                        context.Operation.State = OperationState.Failed;
+                        context.Operation.State = OperationState.Error;
                         Remove(e.Command.ID);
                         break;
                     }
@@ -501,7 +501,7 @@ namespace Melnoro.Model.Services.Commands.Channel
                     }
                 case KPCommandState.Canceled:
                     {
-                        context.Operation.State = OperationState.Failed;
+                        context.Operation.State = OperationState.Error;
                         Remove(e.Command.ID);
                         break;
                     }

@@ -21,7 +21,7 @@ namespace Melnoro.Model.Services.Commands.Executor
             // Maps each known operation state onto a command result.
             switch (state)
             {
-                case ICommand.OperationState.Started:
+                case ICommand.OperationState.InWork:
                     return CommandResult.Processing;
                 // Cancelling is already reported as Cancelled, which is a final state, so Complete
                 // fires before the channel finishes cancelling.
@@ -29,9 +29,9 @@ namespace Melnoro.Model.Services.Commands.Executor
                     return CommandResult.Canceled;
                 case ICommand.OperationState.Completed:
                     return CommandResult.Successed;
-                case ICommand.OperationState.Failed:
+                case ICommand.OperationState.Error:
                     return CommandResult.Failed;
-                case ICommand.OperationState.Waiting:
+                case ICommand.OperationState.Queued:
                     return CommandResult.Queued;
             }
             // Any state not listed above throws.

@@ -77,13 +77,13 @@ namespace Melnoro.Model.Services.Commands.Executor
             if (!string.IsNullOrWhiteSpace(result)) return result;
             switch (args.Operation.State)
             {
-                case ICommand.OperationState.Started:
+                case ICommand.OperationState.InWork:
                     result = string.Format(Resources.ReadingConfig, _parameterAddress);
                     break;
                 case ICommand.OperationState.Completed:
                     result = string.Format(Resources.ReadingConfig, _parameterAddress);
                     break;
-                case ICommand.OperationState.Failed:
+                case ICommand.OperationState.Error:
                     result = string.Format(Resources.ReadingConfig, _parameterAddress);
                     break;
                 default:

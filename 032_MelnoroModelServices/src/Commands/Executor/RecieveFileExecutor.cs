@@ -63,13 +63,13 @@ namespace Melnoro.Model.Services.Commands.Executor
             if (!string.IsNullOrWhiteSpace(result)) return result;
             switch (args.Operation.State)
             {
-                case ICommand.OperationState.Started:
+                case ICommand.OperationState.InWork:
                     result = string.Format(Resources.RecievingFile, _fileName);
                     break;
                 case ICommand.OperationState.Completed:
                 result = string.Format(Resources.FileRecieved, _fileName);
                     break;
-                case ICommand.OperationState.Failed:
+                case ICommand.OperationState.Error:
                     result = string.Format(Resources.FileRecievingFailed, _fileName);
                     break;
                 default:

@@ -67,13 +67,13 @@ namespace Melnoro.Model.Services.Commands.Executor
             if (!string.IsNullOrWhiteSpace(result)) return result;
             switch (args.Operation.State)
             {
-                case ICommand.OperationState.Started:
+                case ICommand.OperationState.InWork:
                     result = string.Format(Resources.SendCommandTU, _addressTU);
                     break;
                 case ICommand.OperationState.Completed:
                     result = string.Format(Resources.SendCommandTUCompleted, _addressTU);
                     break;
-                case ICommand.OperationState.Failed:
+                case ICommand.OperationState.Error:
                     result = string.Format(Resources.SendCommandTUFailed, _addressTU);
                     break;
                 default:

@@ -67,13 +67,13 @@ namespace Melnoro.Model.Services.Commands.Executor
             }
             switch (args.Operation.State)
             {
-                case ICommand.OperationState.C_COMMAND_EXECUTING:
+                case ICommand.OperationState.InWork:
                     return Resources.CommandLineIsExecuting;
 
-                case ICommand.OperationState.C_COMMAND_EXECUTED:
+                case ICommand.OperationState.Completed:
                     return Resources.CommandLineExecuted;
 
-                case ICommand.OperationState.C_COMMAND_FAILED:
+                case ICommand.OperationState.Error:
                     return Resources.CommandLineFailed;
             }
             return string.Empty;

@@ -61,13 +61,13 @@ namespace Melnoro.Model.Services.Commands.Executor
             if (!string.IsNullOrWhiteSpace(result)) return result;
             switch (args.Operation.State)
             {
-                case ICommand.OperationState.Started:
+                case ICommand.OperationState.InWork:
                     result = string.Format(Resources.WritingParameter, _parameterAddress);
                     break;
                 case ICommand.OperationState.Completed:
                     result = string.Format(Resources.WritingParameterCompleted, _parameterAddress);
                     break;
-                case ICommand.OperationState.Failed:
+                case ICommand.OperationState.Error:
                     result = string.Format(Resources.WritingParameterFailed, _parameterAddress);
                     break;
                 default:

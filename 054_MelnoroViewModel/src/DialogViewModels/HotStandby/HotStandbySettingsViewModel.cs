@@ -844,8 +844,8 @@ namespace Melnoro.ViewModel.DialogViewModels.HotStandby
             HotReserveState = HotReserveState.Unknown;
 
             ConfigOperationType configOperationType = enable
-                                                          ? ConfigOperationType.EnableHostStandby
-                                                          : ConfigOperationType.DisableHostStandby;
+                                                          ? ConfigOperationType.HotReserveEnable
+                                                          : ConfigOperationType.HotReserveDisable;
 
             // Получить адрес папки, в котором хранятся настройки КП
             string settingFolderName = agent?.Physical != null

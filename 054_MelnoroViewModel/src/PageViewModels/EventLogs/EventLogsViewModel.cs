@@ -1125,7 +1125,7 @@ namespace Melnoro.ViewModel.PageViewModels.EventLogs
 
             // The date range is passed as is, so reading uses JournalStart and JournalEnd exactly
             // as the user left them.
-            var service = new JournalsReader(ctrl, JournalsReadType.StandartFunctions, files, JournalStart, JournalEnd, mask, Locator());
+            var service = new JournalsReader(ctrl, JournalsReadType.PKEJournalsLinux, files, JournalStart, JournalEnd, mask, Locator());
 
             var isReservController = Locator().GetInstance<ControllersListViewModel>().IsSelectedReserveController(ctrl);
             var connectingTitle = ctrl.GetConnectionString(isReservController);

@@ -97,7 +97,7 @@ namespace Melnoro.ViewModel.PageViewModels.Journals
 		private void View()
 		{
 			var controller = Locator().GetInstance<ViewModelState>().GetFirstSelectedAgentController();
-			var hot = Locator().GetInstance<ControllersListViewModel>().IsSelectedReserveController(controller) ? KP_HotReserveType.Second : KP_HotReserveType.Master;
+			var hot = Locator().GetInstance<ControllersListViewModel>().IsSelectedReserveController(controller) ? KP_HotReserveType.Reserve : KP_HotReserveType.MainController;
 			var records = new List<object>();
 			foreach (var type in SelectedJournals)
 			{

@@ -120,7 +120,7 @@ namespace Melnoro.ViewModel.PageViewModels.Service
 		{
 			return Locator.GetInstance<ControllersListViewModel>().IsSelectedReserveController(agent)
 				? KP_HotReserveType.Reserve
-				: KP_HotReserveType.Main;
+				: KP_HotReserveType.MainController;
 		}
 
 		#endregion

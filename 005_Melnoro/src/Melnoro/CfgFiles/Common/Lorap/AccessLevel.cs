@@ -11,13 +11,6 @@ namespace Melnoro.CfgFiles.Common.Lorap
         /// </summary>
         Low = 0,
         Medium = 1,
-        High = 16,
-
-        /// <summary> Уровень "Низкий" пароля канала (инженер) </summary>
-        EngineerLevel = Low,
-        /// <summary> Уровень "Высокий" пароля канала (суперпользователь) </summary>
-        SuperUserLevel = Medium,
-        /// <summary> Уровень "Полный" пароля канала (root) </summary>
-        RootLevel = High
+        High = 16
     }
 }

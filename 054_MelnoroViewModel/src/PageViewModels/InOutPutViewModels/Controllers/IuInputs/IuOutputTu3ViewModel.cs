@@ -161,7 +161,7 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.IuInpu
             // and must match the one used when the command is sent.
             KP_HotReserveType hotReserveType = Service.GetInstance<ControllersListViewModel>().IsSelectedReserveController(controller.Agent) ? KP_HotReserveType.Reserve : KP_HotReserveType.MainController;
             string connectionString = controller.Agent.GetConnectionString(hotReserveType == KP_HotReserveType.Reserve, true, true);
-            PrepareType prepareType = PrepareType.Partial;
+            PrepareType prepareType = PrepareType.PrepareMelnoroService;
             var preparer = new Preparer(Input.Controller.Agent, ServiceLocator.Current, hotReserveType, prepareType);
 
             // The OK button acts as Cancel, so a Cancel result means the operator stopped the

@@ -242,7 +242,7 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.ModInp
             // connection string follows the same choice.
             newHotReserveType = Service.GetInstance<ControllersListViewModel>().IsSelectedReserveController(controller.Agent) ? KP_HotReserveType.Reserve : KP_HotReserveType.MainController;
             connStr = controller.Agent.GetConnectionString(newHotReserveType == KP_HotReserveType.Reserve, true, true);
-            prepareType = PrepareType.Device;
+            prepareType = PrepareType.PrepareMelnoroService;
 
             Preparer prep = new Preparer(_input.Controller.Agent, CommonServiceLocator.ServiceLocator.Current, newHotReserveType, prepareType);
             ServiceWorkProgressViewModel vm = new ServiceWorkProgressViewModel(title, connStr, prep, false);

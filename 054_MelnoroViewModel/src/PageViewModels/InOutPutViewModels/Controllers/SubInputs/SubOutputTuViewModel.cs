@@ -111,7 +111,7 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.SubInp
       // the connection string and the preparer mode.
       var kpType = Service.GetInstance<ControllersListViewModel>().IsSelectedReserveController(controller.Agent) ? KP_HotReserveType.Reserve : KP_HotReserveType.MainController;
       var withTest = controller.Agent.GetConnectionString(kpType == KP_HotReserveType.Reserve, true, true);
-      var service = new Preparer(Input.Controller.Agent, ServiceLocator.Current, kpType, PrepareType.FromBrowser);
+      var service = new Preparer(Input.Controller.Agent, ServiceLocator.Current, kpType, PrepareType.PrepareMelnoroService);
       var prepareVm = new ServiceWorkProgressViewModel(title, withTest, service, false);
       // The OK button acts as Cancel, so a Cancel result means the user stopped preparation.
       var result = Dialogs.Service.ShowModal(ViewModelLocator.Instance.CurrentMainVM, prepareVm, prepareVm.Title, MessageBoxButton.OK,
