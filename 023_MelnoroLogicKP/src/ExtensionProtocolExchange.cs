@@ -164,7 +164,7 @@ namespace Melnoro.Logic.KP
 
                 var paramValue = new ParamVariant();
                 paramValue.SetValue(Convert.ToInt16(isActiveChannels[i]));
-                var paramAddress = (int)GetDefaultChannelAddress(i, IoaKpr.SW_exchNumberAddress);
+                var paramAddress = (int)GetDefaultChannelAddress(i, IoaKpr.Channel1_Active);
 
                 if (!result.TryGetValue(paramAddress, out ParamVariant _))
                 {
@@ -191,7 +191,7 @@ namespace Melnoro.Logic.KP
 
                         var paramProtocol = new ParamVariant();
                         paramProtocol.SetValue((int)protocols[i]);
-                        var paramAddressProtocol = (int)GetDefaultChannelAddress(i, IoaKpr.SW_exchProtocolAddress);
+                        var paramAddressProtocol = (int)GetDefaultChannelAddress(i, IoaKpr.Channel1_TypeProtocol);
                         if (!result.TryGetValue(paramAddressProtocol, out ParamVariant _))
                         {
                             result.Add(paramAddressProtocol, paramProtocol);
@@ -202,7 +202,7 @@ namespace Melnoro.Logic.KP
                         var paramNumberInterfaceMain = new ParamVariant();
                         int numberInterfaceMain = GetNumberInterfaceInCenter(interfacesKpMain[i]);
                         paramNumberInterfaceMain.SetValue(numberInterfaceMain);
-                        var paramAddressNumberInterfaceMain = (int)GetDefaultChannelAddress(i, IoaKpr.SW_exch_NI_MAIN_no_0_Address);
+                        var paramAddressNumberInterfaceMain = (int)GetDefaultChannelAddress(i, IoaKpr.Channel1_InterfaceRS);
                         if (!result.TryGetValue(paramAddressNumberInterfaceMain, out ParamVariant _))
                         {
                             result.Add(paramAddressNumberInterfaceMain, paramNumberInterfaceMain);
@@ -234,7 +234,7 @@ namespace Melnoro.Logic.KP
             {
                 ParamVariant paramValue = new ParamVariant();
                 paramValue.SetValue((short)0);
-                result.Add((int)IoaKpr.SW_exchSDH_sync_Mode_Address, paramValue);
+                result.Add((int)IoaKpr.SOEV_RC_Enable, paramValue);
             }
 
             if (controller.SupportEventsIVKEOnLinux())
@@ -245,21 +245,21 @@ namespace Melnoro.Logic.KP
                     {
                         ParamVariant paramValue = new ParamVariant();
                         paramValue.SetValue(currentKPR.ReserveModule.Value);
-                        result.Add((int)IoaKpr.SW_exchMrezIndAddress, paramValue);
+                        result.Add((int)IoaKpr.TmReservePowerModule, paramValue);
 
                         ParamVariant paramValueReservePowerTc = new ParamVariant();
                         paramValueReservePowerTc.SetValue(currentKPR.Config.ReservePowerTC);
-                        result.Add((int)IoaKpr.SW_exchMrezTcPerAddress, paramValueReservePowerTc);
+                        result.Add((int)IoaKpr.TmReservePowerInput, paramValueReservePowerTc);
 
                         ParamVariant paramValueReserveInverse = new ParamVariant();
                         paramValueReserveInverse.SetValue(currentKPR.ReserveInverse);
-                        result.Add((int)IoaKpr.SW_exchMrezInvertAddress, paramValueReserveInverse);
+                        result.Add((int)IoaKpr.TmReservePowerInverse, paramValueReserveInverse);
                     }
                     else
                     {
                         ParamVariant paramValueReservePowerTc = new ParamVariant();
                         paramValueReservePowerTc.SetValue(0);
-                        result.Add((int)IoaKpr.SW_exchMrezTcPerAddress, paramValueReservePowerTc);
+                        result.Add((int)IoaKpr.TmReservePowerInput, paramValueReservePowerTc);
                     }
 
                     var inputsKpr = currentKPR.InputsTS_KP().ToArray();
@@ -270,11 +270,11 @@ namespace Melnoro.Logic.KP
                     {
                         ParamVariant paramValue = new ParamVariant();
                         paramValue.SetValue(lid.Number);
-                        result.Add((int)IoaKpr.SW_exchLidNoAddress, paramValue);
+                        result.Add((int)IoaKpr.TmOpenLidInput, paramValue);
 
                         ParamVariant paramValueInverse = new ParamVariant();
                         paramValueInverse.SetValue(lid.Inversion);
-                        result.Add((int)IoaKpr.SW_exchLidInvertAddress, paramValueInverse);
+                        result.Add((int)IoaKpr.TmOpenLidInverse, paramValueInverse);
                     }
                     else
                     {
@@ -282,7 +282,7 @@ namespace Melnoro.Logic.KP
                         // write side then needs both parameters and clears the lid role.
                         ParamVariant paramValue = new ParamVariant();
                         paramValue.SetValue(0);
-                        result.Add((int)IoaKpr.SW_exchLidNoAddress, paramValue);
+                        result.Add((int)IoaKpr.TmOpenLidInput, paramValue);
                     }
 
                     var doorSensor = inputsKpr.FirstOrDefault(i => i.TypeEvent == 2);
@@ -290,17 +290,17 @@ namespace Melnoro.Logic.KP
                     {
                         ParamVariant paramValue = new ParamVariant();
                         paramValue.SetValue(doorSensor.Number);
-                        result.Add((int)IoaKpr.SW_exchDoorNoAddress, paramValue);
+                        result.Add((int)IoaKpr.TmOpenDoorInput, paramValue);
 
                         ParamVariant paramValueInverse = new ParamVariant();
                         paramValueInverse.SetValue(doorSensor.Inversion);
-                        result.Add((int)IoaKpr.SW_exchDoorInvertAddress, paramValueInverse);
+                        result.Add((int)IoaKpr.TmOpenDoorInverse, paramValueInverse);
                     }
                     else
                     {
                         ParamVariant paramValue = new ParamVariant();
                         paramValue.SetValue(0);
-                        result.Add((int)IoaKpr.SW_exchDoorNoAddress, paramValue);
+                        result.Add((int)IoaKpr.TmOpenDoorInput, paramValue);
                     }
                 }
 
@@ -310,21 +310,21 @@ namespace Melnoro.Logic.KP
                     {
                         ParamVariant paramValue = new ParamVariant();
                         paramValue.SetValue(currentMP.ReserveModule.Value);
-                        result.Add((int)IoaKpr.SW_exchMrezIndAddress, paramValue);
+                        result.Add((int)IoaKpr.TmReservePowerModule, paramValue);
 
                         ParamVariant paramValueReservePowerTc = new ParamVariant();
                         paramValueReservePowerTc.SetValue(currentMP.Config.ReservePowerTC);
-                        result.Add((int)IoaKpr.SW_exchMrezTcPerAddress, paramValueReservePowerTc);
+                        result.Add((int)IoaKpr.TmReservePowerInput, paramValueReservePowerTc);
 
                         ParamVariant paramValueReserveInverse = new ParamVariant();
                         paramValueReserveInverse.SetValue(currentMP.ReserveInverse);
-                        result.Add((int)IoaKpr.SW_exchMrezInvertAddress, paramValueReserveInverse);
+                        result.Add((int)IoaKpr.TmReservePowerInverse, paramValueReserveInverse);
                     }
                     else
                     {
                         ParamVariant paramValueReservePowerTc = new ParamVariant();
                         paramValueReservePowerTc.SetValue(0);
-                        result.Add((int)IoaKpr.SW_exchMrezTcPerAddress, paramValueReservePowerTc);
+                        result.Add((int)IoaKpr.TmReservePowerInput, paramValueReservePowerTc);
                     }
 
                     var inputsMp = currentMP.InputsTS_KP().ToArray();
@@ -334,11 +334,11 @@ namespace Melnoro.Logic.KP
                     {
                         ParamVariant paramValue = new ParamVariant();
                         paramValue.SetValue(lid.Number);
-                        result.Add((int)IoaKpr.SW_exchLidNoAddress, paramValue);
+                        result.Add((int)IoaKpr.TmOpenLidInput, paramValue);
 
                         ParamVariant paramValueInverse = new ParamVariant();
                         paramValueInverse.SetValue(lid.Inversion);
-                        result.Add((int)IoaKpr.SW_exchLidInvertAddress, paramValueInverse);
+                        result.Add((int)IoaKpr.TmOpenLidInverse, paramValueInverse);
                     }
 
                     var doorSensor = inputsMp.FirstOrDefault(i => i.TypeEvent == 2);
@@ -346,17 +346,17 @@ namespace Melnoro.Logic.KP
                     {
                         ParamVariant paramValue = new ParamVariant();
                         paramValue.SetValue(doorSensor.Number);
-                        result.Add((int)IoaKpr.SW_exchDoorNoAddress, paramValue);
+                        result.Add((int)IoaKpr.TmOpenDoorInput, paramValue);
 
                         ParamVariant paramValueInverse = new ParamVariant();
                         paramValueInverse.SetValue(doorSensor.Inversion);
-                        result.Add((int)IoaKpr.SW_exchDoorInvertAddress, paramValueInverse);
+                        result.Add((int)IoaKpr.TmOpenDoorInverse, paramValueInverse);
                     }
                     else
                     {
                         ParamVariant paramValue = new ParamVariant();
                         paramValue.SetValue(0);
-                        result.Add((int)IoaKpr.SW_exchDoorNoAddress, paramValue);
+                        result.Add((int)IoaKpr.TmOpenDoorInput, paramValue);
                     }
                 }
             }
@@ -481,7 +481,7 @@ namespace Melnoro.Logic.KP
                 }
 
                 paramDhcpName.SetValue(hostsName);
-                result.Add((int)IoaKpr.SW_exchHostNameAddress, paramDhcpName);
+                result.Add((int)IoaKpr.StrIP_netname, paramDhcpName);
             }
             else
             {
@@ -499,7 +499,7 @@ namespace Melnoro.Logic.KP
                 var paramDhcpActive = new ParamVariant();
                 // Inverted encoding: 1 means DHCP is off.
                 paramDhcpActive.SetValue((short)(!mainLANInterface.DhcpActive ? 1 : 0));
-                result.Add((int)IoaKpr.SW_exchDhcpActiveAddress, paramDhcpActive);
+                result.Add((int)IoaKpr.IpAddressMethod, paramDhcpActive);
 
                 if (encoding != null)
                 {
@@ -507,7 +507,7 @@ namespace Melnoro.Logic.KP
                     // The name is padded or truncated to 24 bytes, i.e. six parameters; a longer
                     // name is cut and trailing bytes are zero.
                     var sizeDataDhcpName = 24;
-                    LoadArrayDataInUInt32Parameters((int)IoaKpr.SW_exchDhcpNameAddress, arrayDataDhcpName, sizeDataDhcpName, ref result);
+                    LoadArrayDataInUInt32Parameters((int)IoaKpr.Hostname1, arrayDataDhcpName, sizeDataDhcpName, ref result);
                 }
 
                 var passedIps = new InterfaceSettings.IpSettings[2];
@@ -533,23 +533,23 @@ namespace Melnoro.Logic.KP
                 paramAddressIp.SetValue(passedIps[0] == null ? 0 : passedIps[0].Host.GetIPData(true));
                 paramMaskIp.SetValue(passedIps[0] == null ? 0 : passedIps[0].Netmask.GetIPData(true));
 
-                result.Add((int)IoaKpr.SW_exchIpAdrAddress, paramAddressIp);
+                result.Add((int)IoaKpr.IpAddressRead, paramAddressIp);
 
-                result.Add((int)IoaKpr.SW_exchMaskIpAddress, paramMaskIp);
+                result.Add((int)IoaKpr.IpMask, paramMaskIp);
 
                 var hasTwoIpActive = passedIps[1] != null;
                 var paramDhcpActive2 = new ParamVariant();
                 paramDhcpActive2.SetValue((short)(hasTwoIpActive ? 1 : 0));
-                result.Add((int)IoaKpr.SW_exchActive2IpAddress, paramDhcpActive2);
+                result.Add((int)IoaKpr.AliasEnable, paramDhcpActive2);
 
                 var paramAddressIp2 = new ParamVariant();
                 var paramMaskIp2 = new ParamVariant();
                 paramAddressIp2.SetValue(passedIps[1] == null ? 0 : passedIps[1].Host.GetIPData(true));
                 paramMaskIp2.SetValue(passedIps[1] == null ? 0 : passedIps[1].Netmask.GetIPData(true));
 
-                result.Add((int)IoaKpr.SW_exchAdr2IpAddress, paramAddressIp2);
+                result.Add((int)IoaKpr.AliasIpAddress, paramAddressIp2);
 
-                result.Add((int)IoaKpr.SW_exchMaskIp2Address, paramMaskIp2);
+                result.Add((int)IoaKpr.AliasIpMask, paramMaskIp2);
 
                 var mainLANInterfaceGateways = LogicNetwork.GetRoutes(controller);
                 var mainLANInterfaceGateway = mainLANInterfaceGateways.
@@ -559,7 +559,7 @@ namespace Melnoro.Logic.KP
                 // A gateway is reported only without DHCP; otherwise 0 is sent.
                 paramGatewayIp.SetValue((!mainLANInterface.DhcpActive && mainLANInterfaceGateway != null) ? mainLANInterfaceGateway.Gateway.GetIPData(true) : 0);
 
-                result.Add((int)IoaKpr.SW_exchGatewayIpAddress, paramGatewayIp);
+                result.Add((int)IoaKpr.IpGateway, paramGatewayIp);
             }
         }
 
@@ -596,56 +596,56 @@ namespace Melnoro.Logic.KP
         {
             switch (firstAddr)
             {
-                case IoaKpr.SW_exchNumberAddress:
+                case IoaKpr.Channel1_Active:
                     switch (numChannel)
                     {
-                        case 0: return IoaKpr.SW_exchNumberAddress;
-                        case 1: return IoaKpr.SW_exch_NKAN2_no_1_Address;
-                        case 2: return IoaKpr.SW_exch_NKAN3_no_2_Address;
-                        case 3: return IoaKpr.SW_exch_NKAN4_no_3_Address;
-                        case 4: return IoaKpr.SW_exch_NKAN5_no_4_Address;
-                        case 5: return IoaKpr.SW_exch_NKAN6_no_5_Address;
-                        case 6: return IoaKpr.SW_exch_NKAN7_no_6_Address;
-                        case 7: return IoaKpr.SW_exch_NKAN8_no_7_Address;
+                        case 0: return IoaKpr.Channel1_Active;
+                        case 1: return IoaKpr.Channel2_Active;
+                        case 2: return IoaKpr.Channel3_Active;
+                        case 3: return IoaKpr.Channel4_Active;
+                        case 4: return IoaKpr.Channel5_Active;
+                        case 5: return IoaKpr.Channel6_Active;
+                        case 6: return IoaKpr.Channel7_Active;
+                        case 7: return IoaKpr.Channel8_Active;
                     }
                     break;
-                case IoaKpr.SW_exchProtocolAddress:
+                case IoaKpr.Channel1_TypeProtocol:
                     switch (numChannel)
                     {
-                        case 0: return IoaKpr.SW_exchProtocolAddress;
-                        case 1: return IoaKpr.SW_exchProtocolAddress + 20;
-                        case 2: return IoaKpr.SW_exchProtocolAddress + 40;
-                        case 3: return IoaKpr.SW_exchProtocolAddress + 60;
-                        case 4: return IoaKpr.SW_exchProtocolAddress + 80;
-                        case 5: return IoaKpr.SW_exchProtocolAddress + 120;
-                        case 6: return IoaKpr.SW_exchProtocolAddress + 140;
-                        case 7: return IoaKpr.SW_exchProtocolAddress + 160;
+                        case 0: return IoaKpr.Channel1_TypeProtocol;
+                        case 1: return IoaKpr.Channel1_TypeProtocol + 20;
+                        case 2: return IoaKpr.Channel1_TypeProtocol + 40;
+                        case 3: return IoaKpr.Channel1_TypeProtocol + 60;
+                        case 4: return IoaKpr.Channel1_TypeProtocol + 80;
+                        case 5: return IoaKpr.Channel1_TypeProtocol + 120;
+                        case 6: return IoaKpr.Channel1_TypeProtocol + 140;
+                        case 7: return IoaKpr.Channel1_TypeProtocol + 160;
                     }
                     break;
-                case IoaKpr.SW_exch_NI_MAIN_no_0_Address:
+                case IoaKpr.Channel1_InterfaceRS:
                     switch (numChannel)
                     {
-                        case 0: return IoaKpr.SW_exch_NI_MAIN_no_0_Address;
-                        case 1: return IoaKpr.SW_exch_NI_MAIN_no_0_Address + 20;
-                        case 2: return IoaKpr.SW_exch_NI_MAIN_no_0_Address + 40;
-                        case 3: return IoaKpr.SW_exch_NI_MAIN_no_0_Address + 60;
-                        case 4: return IoaKpr.SW_exch_NI_MAIN_no_0_Address + 80;
-                        case 5: return IoaKpr.SW_exch_NI_MAIN_no_0_Address + 120;
-                        case 6: return IoaKpr.SW_exch_NI_MAIN_no_0_Address + 140;
-                        case 7: return IoaKpr.SW_exch_NI_MAIN_no_0_Address + 160;
+                        case 0: return IoaKpr.Channel1_InterfaceRS;
+                        case 1: return IoaKpr.Channel1_InterfaceRS + 20;
+                        case 2: return IoaKpr.Channel1_InterfaceRS + 40;
+                        case 3: return IoaKpr.Channel1_InterfaceRS + 60;
+                        case 4: return IoaKpr.Channel1_InterfaceRS + 80;
+                        case 5: return IoaKpr.Channel1_InterfaceRS + 120;
+                        case 6: return IoaKpr.Channel1_InterfaceRS + 140;
+                        case 7: return IoaKpr.Channel1_InterfaceRS + 160;
                     }
                     break;
-                case IoaKpr.SW_exchKAN_0_InterfaceAddress:
+                case IoaKpr.Channel1_InterfaceEth:
                     switch (numChannel)
                     {
-                        case 0: return IoaKpr.SW_exchKAN_0_InterfaceAddress;
-                        case 1: return IoaKpr.SW_exchKAN_0_InterfaceAddress + 20;
-                        case 2: return IoaKpr.SW_exchKAN_0_InterfaceAddress + 40;
-                        case 3: return IoaKpr.SW_exchKAN_0_InterfaceAddress + 60;
-                        case 4: return IoaKpr.SW_exchKAN_0_InterfaceAddress + 80;
-                        case 5: return IoaKpr.SW_exchKAN_0_InterfaceAddress + 120;
-                        case 6: return IoaKpr.SW_exchKAN_0_InterfaceAddress + 140;
-                        case 7: return IoaKpr.SW_exchKAN_0_InterfaceAddress + 160;
+                        case 0: return IoaKpr.Channel1_InterfaceEth;
+                        case 1: return IoaKpr.Channel1_InterfaceEth + 20;
+                        case 2: return IoaKpr.Channel1_InterfaceEth + 40;
+                        case 3: return IoaKpr.Channel1_InterfaceEth + 60;
+                        case 4: return IoaKpr.Channel1_InterfaceEth + 80;
+                        case 5: return IoaKpr.Channel1_InterfaceEth + 120;
+                        case 6: return IoaKpr.Channel1_InterfaceEth + 140;
+                        case 7: return IoaKpr.Channel1_InterfaceEth + 160;
                     }
                     break;
             }
@@ -660,41 +660,41 @@ namespace Melnoro.Logic.KP
             Dictionary<int, TypeSurvey> keyValuePairs = new Dictionary<int, TypeSurvey>();
             if (controller.OnLinux())
             {
-                keyValuePairs.Add((int)IoaKpr.SW_exchNumberAddress, TypeSurvey.FLOAT);
-                keyValuePairs.Add((int)IoaKpr.SW_exch_NKAN2_no_1_Address, TypeSurvey.FLOAT);
-                keyValuePairs.Add((int)IoaKpr.SW_exch_NKAN3_no_2_Address, TypeSurvey.FLOAT);
-                keyValuePairs.Add((int)IoaKpr.SW_exch_NKAN4_no_3_Address, TypeSurvey.FLOAT);
-                keyValuePairs.Add((int)IoaKpr.SW_exch_NKAN5_no_4_Address, TypeSurvey.FLOAT);
-                keyValuePairs.Add((int)IoaKpr.SW_exch_NKAN6_no_5_Address, TypeSurvey.FLOAT);
-                keyValuePairs.Add((int)IoaKpr.SW_exch_NKAN7_no_6_Address, TypeSurvey.FLOAT);
-                keyValuePairs.Add((int)IoaKpr.SW_exch_NKAN8_no_7_Address, TypeSurvey.FLOAT);
+                keyValuePairs.Add((int)IoaKpr.Channel1_Active, TypeSurvey.FLOAT);
+                keyValuePairs.Add((int)IoaKpr.Channel2_Active, TypeSurvey.FLOAT);
+                keyValuePairs.Add((int)IoaKpr.Channel3_Active, TypeSurvey.FLOAT);
+                keyValuePairs.Add((int)IoaKpr.Channel4_Active, TypeSurvey.FLOAT);
+                keyValuePairs.Add((int)IoaKpr.Channel5_Active, TypeSurvey.FLOAT);
+                keyValuePairs.Add((int)IoaKpr.Channel6_Active, TypeSurvey.FLOAT);
+                keyValuePairs.Add((int)IoaKpr.Channel7_Active, TypeSurvey.FLOAT);
+                keyValuePairs.Add((int)IoaKpr.Channel8_Active, TypeSurvey.FLOAT);
 
-                keyValuePairs.Add((int)IoaKpr.SW_exchProtocolAddress, TypeSurvey.FLOAT);
-                keyValuePairs.Add((int)IoaKpr.SW_exchProtocolAddress + 20, TypeSurvey.FLOAT);
-                keyValuePairs.Add((int)IoaKpr.SW_exchProtocolAddress + 40, TypeSurvey.FLOAT);
-                keyValuePairs.Add((int)IoaKpr.SW_exchProtocolAddress + 60, TypeSurvey.FLOAT);
-                keyValuePairs.Add((int)IoaKpr.SW_exchProtocolAddress + 80, TypeSurvey.FLOAT);
-                keyValuePairs.Add((int)IoaKpr.SW_exchProtocolAddress + 120, TypeSurvey.FLOAT);
-                keyValuePairs.Add((int)IoaKpr.SW_exchProtocolAddress + 140, TypeSurvey.FLOAT);
-                keyValuePairs.Add((int)IoaKpr.SW_exchProtocolAddress + 160, TypeSurvey.FLOAT);
+                keyValuePairs.Add((int)IoaKpr.Channel1_TypeProtocol, TypeSurvey.FLOAT);
+                keyValuePairs.Add((int)IoaKpr.Channel1_TypeProtocol + 20, TypeSurvey.FLOAT);
+                keyValuePairs.Add((int)IoaKpr.Channel1_TypeProtocol + 40, TypeSurvey.FLOAT);
+                keyValuePairs.Add((int)IoaKpr.Channel1_TypeProtocol + 60, TypeSurvey.FLOAT);
+                keyValuePairs.Add((int)IoaKpr.Channel1_TypeProtocol + 80, TypeSurvey.FLOAT);
+                keyValuePairs.Add((int)IoaKpr.Channel1_TypeProtocol + 120, TypeSurvey.FLOAT);
+                keyValuePairs.Add((int)IoaKpr.Channel1_TypeProtocol + 140, TypeSurvey.FLOAT);
+                keyValuePairs.Add((int)IoaKpr.Channel1_TypeProtocol + 160, TypeSurvey.FLOAT);
 
-                keyValuePairs.Add((int)IoaKpr.SW_exch_NI_MAIN_no_0_Address, TypeSurvey.FLOAT);
-                keyValuePairs.Add((int)IoaKpr.SW_exch_NI_MAIN_no_0_Address + 20, TypeSurvey.FLOAT);
-                keyValuePairs.Add((int)IoaKpr.SW_exch_NI_MAIN_no_0_Address + 40, TypeSurvey.FLOAT);
-                keyValuePairs.Add((int)IoaKpr.SW_exch_NI_MAIN_no_0_Address + 60, TypeSurvey.FLOAT);
-                keyValuePairs.Add((int)IoaKpr.SW_exch_NI_MAIN_no_0_Address + 80, TypeSurvey.FLOAT);
-                keyValuePairs.Add((int)IoaKpr.SW_exch_NI_MAIN_no_0_Address + 120, TypeSurvey.FLOAT);
-                keyValuePairs.Add((int)IoaKpr.SW_exch_NI_MAIN_no_0_Address + 140, TypeSurvey.FLOAT);
-                keyValuePairs.Add((int)IoaKpr.SW_exch_NI_MAIN_no_0_Address + 160, TypeSurvey.FLOAT);
+                keyValuePairs.Add((int)IoaKpr.Channel1_InterfaceRS, TypeSurvey.FLOAT);
+                keyValuePairs.Add((int)IoaKpr.Channel1_InterfaceRS + 20, TypeSurvey.FLOAT);
+                keyValuePairs.Add((int)IoaKpr.Channel1_InterfaceRS + 40, TypeSurvey.FLOAT);
+                keyValuePairs.Add((int)IoaKpr.Channel1_InterfaceRS + 60, TypeSurvey.FLOAT);
+                keyValuePairs.Add((int)IoaKpr.Channel1_InterfaceRS + 80, TypeSurvey.FLOAT);
+                keyValuePairs.Add((int)IoaKpr.Channel1_InterfaceRS + 120, TypeSurvey.FLOAT);
+                keyValuePairs.Add((int)IoaKpr.Channel1_InterfaceRS + 140, TypeSurvey.FLOAT);
+                keyValuePairs.Add((int)IoaKpr.Channel1_InterfaceRS + 160, TypeSurvey.FLOAT);
 
-                keyValuePairs.Add((int)IoaKpr.SW_exchKAN_0_InterfaceAddress, TypeSurvey.FLOAT);
-                keyValuePairs.Add((int)IoaKpr.SW_exchKAN_0_InterfaceAddress + 20, TypeSurvey.FLOAT);
-                keyValuePairs.Add((int)IoaKpr.SW_exchKAN_0_InterfaceAddress + 40, TypeSurvey.FLOAT);
-                keyValuePairs.Add((int)IoaKpr.SW_exchKAN_0_InterfaceAddress + 60, TypeSurvey.FLOAT);
-                keyValuePairs.Add((int)IoaKpr.SW_exchKAN_0_InterfaceAddress + 80, TypeSurvey.FLOAT);
-                keyValuePairs.Add((int)IoaKpr.SW_exchKAN_0_InterfaceAddress + 120, TypeSurvey.FLOAT);
-                keyValuePairs.Add((int)IoaKpr.SW_exchKAN_0_InterfaceAddress + 140, TypeSurvey.FLOAT);
-                keyValuePairs.Add((int)IoaKpr.SW_exchKAN_0_InterfaceAddress + 160, TypeSurvey.FLOAT);
+                keyValuePairs.Add((int)IoaKpr.Channel1_InterfaceEth, TypeSurvey.FLOAT);
+                keyValuePairs.Add((int)IoaKpr.Channel1_InterfaceEth + 20, TypeSurvey.FLOAT);
+                keyValuePairs.Add((int)IoaKpr.Channel1_InterfaceEth + 40, TypeSurvey.FLOAT);
+                keyValuePairs.Add((int)IoaKpr.Channel1_InterfaceEth + 60, TypeSurvey.FLOAT);
+                keyValuePairs.Add((int)IoaKpr.Channel1_InterfaceEth + 80, TypeSurvey.FLOAT);
+                keyValuePairs.Add((int)IoaKpr.Channel1_InterfaceEth + 120, TypeSurvey.FLOAT);
+                keyValuePairs.Add((int)IoaKpr.Channel1_InterfaceEth + 140, TypeSurvey.FLOAT);
+                keyValuePairs.Add((int)IoaKpr.Channel1_InterfaceEth + 160, TypeSurvey.FLOAT);
             }
             return keyValuePairs;
         }
@@ -706,12 +706,12 @@ namespace Melnoro.Logic.KP
         {
             switch (protocol)
             {
-                case ProtocolChannelCommon.cm18_102: return channel is ChannelPU_101;
-                case ProtocolChannelCommon.cm18_104: return channel is ChannelPU_104;
-                case ProtocolChannelCommon.cm18_DLMS_COSEM: return channel is ChannelPU_DLMS_TCP;
-                case ProtocolChannelCommon.cm18_Modbus: return channel is ChannelPU_Modbus;
-                case ProtocolChannelCommon.cm18_MI120:
-                case ProtocolChannelCommon.cm18_MI160: return channel is ChannelPU_MI120;
+                case ProtocolChannelCommon.IEC101: return channel is ChannelPU_101;
+                case ProtocolChannelCommon.IEC104: return channel is ChannelPU_104;
+                case ProtocolChannelCommon.Dlms: return channel is ChannelPU_DLMS_TCP;
+                case ProtocolChannelCommon.MODBUS_RTU: return channel is ChannelPU_Modbus;
+                case ProtocolChannelCommon.MI_120_1:
+                case ProtocolChannelCommon.MI_120_3: return channel is ChannelPU_MI120;
                 default: return false;
             }
         }
@@ -771,7 +771,7 @@ namespace Melnoro.Logic.KP
                 int address = item.Key;
                 switch (address)
                 {
-                    case (int)IoaKpr.SW_exchSDH_sync_Mode_Address:
+                    case (int)IoaKpr.SOEV_RC_Enable:
                         var radioWatchChannels = agent?.GetRadioWatchChannels().ToArray();
 
                         // A zero sync mode removes every radio-watch channel; a non-zero one
@@ -808,168 +808,168 @@ namespace Melnoro.Logic.KP
                         }
                         break;
                     //NI2 MAIN
-                    case (int)(IoaKpr.SW_exch_NI_MAIN_no_0_Address + 20):
+                    case (int)(IoaKpr.Channel1_InterfaceRS + 20):
                         interfacesKpMain.SetValueForChannelNumber(1, GetInterfaceByNumberInterfaceInCenter(item.Value.ToInt()));
                         break;
                     //NI3 MAIN
-                    case (int)(IoaKpr.SW_exch_NI_MAIN_no_0_Address + 40):
+                    case (int)(IoaKpr.Channel1_InterfaceRS + 40):
                         interfacesKpMain.SetValueForChannelNumber(2, GetInterfaceByNumberInterfaceInCenter(item.Value.ToInt()));
                         break;
                     //NI4 MAIN
-                    case (int)(IoaKpr.SW_exch_NI_MAIN_no_0_Address + 60):
+                    case (int)(IoaKpr.Channel1_InterfaceRS + 60):
                         interfacesKpMain.SetValueForChannelNumber(3, GetInterfaceByNumberInterfaceInCenter(item.Value.ToInt()));
                         break;
                     //NI5 MAIN
-                    case (int)(IoaKpr.SW_exch_NI_MAIN_no_0_Address + 80):
+                    case (int)(IoaKpr.Channel1_InterfaceRS + 80):
                         interfacesKpMain.SetValueForChannelNumber(4, GetInterfaceByNumberInterfaceInCenter(item.Value.ToInt()));
                         break;
                     //NI6 MAIN
-                    case (int)(IoaKpr.SW_exch_NI_MAIN_no_0_Address + 120):
+                    case (int)(IoaKpr.Channel1_InterfaceRS + 120):
                         interfacesKpMain.SetValueForChannelNumber(5, GetInterfaceByNumberInterfaceInCenter(item.Value.ToInt()));
                         break;
                     //NI7 MAIN
-                    case (int)(IoaKpr.SW_exch_NI_MAIN_no_0_Address + 140):
+                    case (int)(IoaKpr.Channel1_InterfaceRS + 140):
                         interfacesKpMain.SetValueForChannelNumber(6, GetInterfaceByNumberInterfaceInCenter(item.Value.ToInt()));
                         break;
                     //NI8 MAIN
-                    case (int)(IoaKpr.SW_exch_NI_MAIN_no_0_Address + 160):
+                    case (int)(IoaKpr.Channel1_InterfaceRS + 160):
                         interfacesKpMain.SetValueForChannelNumber(7, GetInterfaceByNumberInterfaceInCenter(item.Value.ToInt()));
                         break;
 
                     //NI1 MAIN
-                    case (int)IoaKpr.SW_exch_NI_MAIN_no_0_Address:
+                    case (int)IoaKpr.Channel1_InterfaceRS:
                         interfacesKpMain.SetValueForChannelNumber(0, GetInterfaceByNumberInterfaceInCenter(item.Value.ToInt()));
                         break;
 
                     //LAN КАНАЛА 1
-                    case (int)IoaKpr.SW_exchKAN_0_InterfaceAddress:
+                    case (int)IoaKpr.Channel1_InterfaceEth:
                         interfacesKpReserve.SetValueForChannelNumber(0, GetLANInterfaceByNumber(item.Value.ToInt()));
                         break;
                     //LAN КАНАЛА 2
-                    case (int)(IoaKpr.SW_exchKAN_0_InterfaceAddress + 20):
+                    case (int)(IoaKpr.Channel1_InterfaceEth + 20):
                         interfacesKpReserve.SetValueForChannelNumber(1, GetLANInterfaceByNumber(item.Value.ToInt()));
                         break;
                     //LAN КАНАЛА 3
-                    case (int)(IoaKpr.SW_exchKAN_0_InterfaceAddress + 40):
+                    case (int)(IoaKpr.Channel1_InterfaceEth + 40):
                         interfacesKpReserve.SetValueForChannelNumber(2, GetLANInterfaceByNumber(item.Value.ToInt()));
                         break;
                     //LAN КАНАЛА 4
-                    case (int)(IoaKpr.SW_exchKAN_0_InterfaceAddress + 60):
+                    case (int)(IoaKpr.Channel1_InterfaceEth + 60):
                         interfacesKpReserve.SetValueForChannelNumber(3, GetLANInterfaceByNumber(item.Value.ToInt()));
                         break;
                     //LAN КАНАЛА 5
-                    case (int)(IoaKpr.SW_exchKAN_0_InterfaceAddress + 80):
+                    case (int)(IoaKpr.Channel1_InterfaceEth + 80):
                         interfacesKpReserve.SetValueForChannelNumber(4, GetLANInterfaceByNumber(item.Value.ToInt()));
                         break;
                     //LAN КАНАЛА 6
-                    case (int)(IoaKpr.SW_exchKAN_0_InterfaceAddress + 120):
+                    case (int)(IoaKpr.Channel1_InterfaceEth + 120):
                         interfacesKpReserve.SetValueForChannelNumber(5, GetLANInterfaceByNumber(item.Value.ToInt()));
                         break;
                     //LAN КАНАЛА 7
-                    case (int)(IoaKpr.SW_exchKAN_0_InterfaceAddress + 140):
+                    case (int)(IoaKpr.Channel1_InterfaceEth + 140):
                         interfacesKpReserve.SetValueForChannelNumber(6, GetLANInterfaceByNumber(item.Value.ToInt()));
                         break;
                     //LAN КАНАЛА 8
-                    case (int)(IoaKpr.SW_exchKAN_0_InterfaceAddress + 160):
+                    case (int)(IoaKpr.Channel1_InterfaceEth + 160):
                         interfacesKpReserve.SetValueForChannelNumber(7, GetLANInterfaceByNumber(item.Value.ToInt()));
                         break;
 
                     //ПРОТОКОЛ 1
-                    case (int)IoaKpr.SW_exchProtocolAddress:
+                    case (int)IoaKpr.Channel1_TypeProtocol:
                         protocols.SetValueForChannelNumber(0, (IEC_ChannelProtocol)item.Value.ToInt());
                         break;
                     //ПРОТОКОЛ 2
-                    case (int)(IoaKpr.SW_exchProtocolAddress + 20):
+                    case (int)(IoaKpr.Channel1_TypeProtocol + 20):
                         protocols.SetValueForChannelNumber(1, (IEC_ChannelProtocol)item.Value.ToInt());
                         break;
                     //ПРОТОКОЛ 3
-                    case (int)(IoaKpr.SW_exchProtocolAddress + 40):
+                    case (int)(IoaKpr.Channel1_TypeProtocol + 40):
                         protocols.SetValueForChannelNumber(2, (IEC_ChannelProtocol)item.Value.ToInt());
                         break;
                     //ПРОТОКОЛ 4
-                    case (int)(IoaKpr.SW_exchProtocolAddress + 60):
+                    case (int)(IoaKpr.Channel1_TypeProtocol + 60):
                         protocols.SetValueForChannelNumber(3, (IEC_ChannelProtocol)item.Value.ToInt());
                         break;
                     //ПРОТОКОЛ 5
-                    case (int)(IoaKpr.SW_exchProtocolAddress + 80):
+                    case (int)(IoaKpr.Channel1_TypeProtocol + 80):
                         protocols.SetValueForChannelNumber(4, (IEC_ChannelProtocol)item.Value.ToInt());
                         break;
                     //ПРОТОКОЛ 6
-                    case (int)(IoaKpr.SW_exchProtocolAddress + 120):
+                    case (int)(IoaKpr.Channel1_TypeProtocol + 120):
                         protocols.SetValueForChannelNumber(5, (IEC_ChannelProtocol)item.Value.ToInt());
                         break;
                     //ПРОТОКОЛ 7
-                    case (int)(IoaKpr.SW_exchProtocolAddress + 140):
+                    case (int)(IoaKpr.Channel1_TypeProtocol + 140):
                         protocols.SetValueForChannelNumber(6, (IEC_ChannelProtocol)item.Value.ToInt());
                         break;
                     //ПРОТОКОЛ 8
-                    case (int)(IoaKpr.SW_exchProtocolAddress + 160):
+                    case (int)(IoaKpr.Channel1_TypeProtocol + 160):
                         protocols.SetValueForChannelNumber(7, (IEC_ChannelProtocol)item.Value.ToInt());
                         break;
 
                     //НОМЕР КАНАЛА 1
-                    case (int)IoaKpr.SW_exchNumberAddress:
+                    case (int)IoaKpr.Channel1_Active:
                         isActiveChannels.SetValueForChannelNumber(0, item.Value.ToBool());
                         break;
                     //НОМЕР КАНАЛА 2
-                    case (int)IoaKpr.SW_exch_NKAN2_no_1_Address:
+                    case (int)IoaKpr.Channel2_Active:
                         isActiveChannels.SetValueForChannelNumber(1, item.Value.ToBool());
                         break;
                     //НОМЕР КАНАЛА 3
-                    case (int)IoaKpr.SW_exch_NKAN3_no_2_Address:
+                    case (int)IoaKpr.Channel3_Active:
                         isActiveChannels.SetValueForChannelNumber(2, item.Value.ToBool());
                         break;
                     //НОМЕР КАНАЛА 4
-                    case (int)IoaKpr.SW_exch_NKAN4_no_3_Address:
+                    case (int)IoaKpr.Channel4_Active:
                         isActiveChannels.SetValueForChannelNumber(3, item.Value.ToBool());
                         break;
                     //НОМЕР КАНАЛА 5
-                    case (int)IoaKpr.SW_exch_NKAN5_no_4_Address:
+                    case (int)IoaKpr.Channel5_Active:
                         isActiveChannels.SetValueForChannelNumber(4, item.Value.ToBool());
                         break;
                     //НОМЕР КАНАЛА 6
-                    case (int)IoaKpr.SW_exch_NKAN6_no_5_Address:
+                    case (int)IoaKpr.Channel6_Active:
                         isActiveChannels.SetValueForChannelNumber(5, item.Value.ToBool());
                         break;
                     //НОМЕР КАНАЛА 7
-                    case (int)IoaKpr.SW_exch_NKAN7_no_6_Address:
+                    case (int)IoaKpr.Channel7_Active:
                         isActiveChannels.SetValueForChannelNumber(6, item.Value.ToBool());
                         break;
                     //НОМЕР КАНАЛА 8
-                    case (int)IoaKpr.SW_exch_NKAN8_no_7_Address:
+                    case (int)IoaKpr.Channel8_Active:
                         isActiveChannels.SetValueForChannelNumber(7, item.Value.ToBool());
                         break;
 
                     //ТС1 Активность
-                    case (int)IoaKpr.SW_exchKAN_0_OutputBinaryAddress:
+                    case (int)IoaKpr.TS1_Activity:
                         touTSisActive.SetValueForChannelNumber(0, item.Value.ToBool());
                         break;
                     //ТС2 Активность
-                    case (int)IoaKpr.SW_exchKAN_0_OutputBinaryAddress + 10:
+                    case (int)IoaKpr.TS1_Activity + 10:
                         touTSisActive.SetValueForChannelNumber(1, item.Value.ToBool());
                         break;
                     //ТС3 Активность
-                    case (int)IoaKpr.SW_exchKAN_0_OutputBinaryAddress + 20:
+                    case (int)IoaKpr.TS1_Activity + 20:
                         touTSisActive.SetValueForChannelNumber(2, item.Value.ToBool());
                         break;
                     //ТС4 Активность
-                    case (int)IoaKpr.SW_exchKAN_0_OutputBinaryAddress + 30:
+                    case (int)IoaKpr.TS1_Activity + 30:
                         touTSisActive.SetValueForChannelNumber(3, item.Value.ToBool());
                         break;
                     //ТС5 Активность
-                    case (int)IoaKpr.SW_exchKAN_0_OutputBinaryAddress + 40:
+                    case (int)IoaKpr.TS1_Activity + 40:
                         touTSisActive.SetValueForChannelNumber(4, item.Value.ToBool());
                         break;
                     //ТС6 Активность
-                    case (int)IoaKpr.SW_exchKAN_0_OutputBinaryAddress + 50:
+                    case (int)IoaKpr.TS1_Activity + 50:
                         touTSisActive.SetValueForChannelNumber(5, item.Value.ToBool());
                         break;
                     //ТС7 Активность
-                    case (int)IoaKpr.SW_exchKAN_0_OutputBinaryAddress + 60:
+                    case (int)IoaKpr.TS1_Activity + 60:
                         touTSisActive.SetValueForChannelNumber(6, item.Value.ToBool());
                         break;
                     //ТС8 Активность
-                    case (int)IoaKpr.SW_exchKAN_0_OutputBinaryAddress + 70:
+                    case (int)IoaKpr.TS1_Activity + 70:
                         touTSisActive.SetValueForChannelNumber(7, item.Value.ToBool());
                         break;
                 }
@@ -980,7 +980,7 @@ namespace Melnoro.Logic.KP
             // untouched.
             if (handleMissedParams)
             {
-                if (paramData.Keys.All(k => k != (int)IoaKpr.SW_exchSDH_sync_Mode_Address))
+                if (paramData.Keys.All(k => k != (int)IoaKpr.SOEV_RC_Enable))
                 {
                     var radioWatchChannels = agent?.GetRadioWatchChannels().ToArray();
                     if (!radioWatchChannels.IsNullOrEmpty())
@@ -1031,14 +1031,14 @@ namespace Melnoro.Logic.KP
                 var protocolChannel = protocols[i].GetChannelProtocol();
                 // Any protocol not in this supported set is created as a cm18_102 channel, so an
                 // unknown code still yields a channel.
-                if (protocolChannel != ProtocolChannelCommon.cm18_Modbus &&
-                    protocolChannel != ProtocolChannelCommon.cm18_102 &&
-                    protocolChannel != ProtocolChannelCommon.cm18_104 &&
-                    protocolChannel != ProtocolChannelCommon.cm18_DLMS_COSEM &&
-                    protocolChannel != ProtocolChannelCommon.cm18_MI120 &&
-                    protocolChannel != ProtocolChannelCommon.cm18_MI160)
+                if (protocolChannel != ProtocolChannelCommon.MODBUS_RTU &&
+                    protocolChannel != ProtocolChannelCommon.IEC101 &&
+                    protocolChannel != ProtocolChannelCommon.IEC104 &&
+                    protocolChannel != ProtocolChannelCommon.Dlms &&
+                    protocolChannel != ProtocolChannelCommon.MI_120_1 &&
+                    protocolChannel != ProtocolChannelCommon.MI_120_3)
                 {
-                    protocolChannel = ProtocolChannelCommon.cm18_102;
+                    protocolChannel = ProtocolChannelCommon.IEC101;
                 }
 
                 var currentKpChannel = allKPChannelsArr.Where(channelKp => channelKp is ChannelPU && channelKp.NumberSection == i).Select(channelKP => channelKP as ChannelPU);
@@ -1083,9 +1083,9 @@ namespace Melnoro.Logic.KP
 
                     // Backup power settings are applied only when all three parameters are
                     // present; a partial set changes nothing.
-                    if (paramData.TryGetValue((int)IoaKpr.SW_exchMrezIndAddress, out ParamVariant reservePower) &&
-                        paramData.TryGetValue((int)IoaKpr.SW_exchMrezTcPerAddress, out ParamVariant reserveTC) &&
-                        paramData.TryGetValue((int)IoaKpr.SW_exchMrezInvertAddress, out ParamVariant reverseReserve))
+                    if (paramData.TryGetValue((int)IoaKpr.TmReservePowerModule, out ParamVariant reservePower) &&
+                        paramData.TryGetValue((int)IoaKpr.TmReservePowerInput, out ParamVariant reserveTC) &&
+                        paramData.TryGetValue((int)IoaKpr.TmReservePowerInverse, out ParamVariant reverseReserve))
                     {
                         currentKPR.ReserveModule = reservePower.ToInt();
                         currentKPR.Config.ReservePowerTC = reserveTC.ToInt();
@@ -1102,8 +1102,8 @@ namespace Melnoro.Logic.KP
                         input.TypeEvent = 0;
                     }
 
-                    if (paramData.TryGetValue((int)IoaKpr.SW_exchLidNoAddress, out ParamVariant numberLidParam) &&
-                        paramData.TryGetValue((int)IoaKpr.SW_exchLidInvertAddress, out ParamVariant inverLidParam))
+                    if (paramData.TryGetValue((int)IoaKpr.TmOpenLidInput, out ParamVariant numberLidParam) &&
+                        paramData.TryGetValue((int)IoaKpr.TmOpenLidInverse, out ParamVariant inverLidParam))
                     {
                         // The input is matched by its Number, the same value written out by
                         // LoadCommonDefaultIECAddrAndValues; no match leaves the role unassigned.
@@ -1115,8 +1115,8 @@ namespace Melnoro.Logic.KP
                         }
                     }
 
-                    if (paramData.TryGetValue((int)IoaKpr.SW_exchDoorNoAddress, out ParamVariant numberDoorParam) &&
-                        paramData.TryGetValue((int)IoaKpr.SW_exchDoorInvertAddress, out ParamVariant inverDoorParam))
+                    if (paramData.TryGetValue((int)IoaKpr.TmOpenDoorInput, out ParamVariant numberDoorParam) &&
+                        paramData.TryGetValue((int)IoaKpr.TmOpenDoorInverse, out ParamVariant inverDoorParam))
                     {
                         var doorSensor = inputsKpr.FirstOrDefault(i => i.Number == numberDoorParam.ToInt());
                         if (doorSensor != null)
@@ -1129,9 +1129,9 @@ namespace Melnoro.Logic.KP
 
                 if (controller.IsMPControllerType(out ControllerMP04 currentMP))
                 {
-                    if (paramData.TryGetValue((int)IoaKpr.SW_exchMrezIndAddress, out ParamVariant reservePower) &&
-                        paramData.TryGetValue((int)IoaKpr.SW_exchMrezTcPerAddress, out ParamVariant reserveTC) &&
-                        paramData.TryGetValue((int)IoaKpr.SW_exchMrezInvertAddress, out ParamVariant reverseReserve))
+                    if (paramData.TryGetValue((int)IoaKpr.TmReservePowerModule, out ParamVariant reservePower) &&
+                        paramData.TryGetValue((int)IoaKpr.TmReservePowerInput, out ParamVariant reserveTC) &&
+                        paramData.TryGetValue((int)IoaKpr.TmReservePowerInverse, out ParamVariant reverseReserve))
                     {
                         currentMP.ReserveModule = reservePower.ToInt();
                         currentMP.Config.ReservePowerTC = reserveTC.ToInt();
@@ -1145,8 +1145,8 @@ namespace Melnoro.Logic.KP
                         input.TypeEvent = 0;
                     }
 
-                    if (paramData.TryGetValue((int)IoaKpr.SW_exchLidNoAddress, out ParamVariant numberLidParam) &&
-                        paramData.TryGetValue((int)IoaKpr.SW_exchLidInvertAddress, out ParamVariant inverLidParam))
+                    if (paramData.TryGetValue((int)IoaKpr.TmOpenLidInput, out ParamVariant numberLidParam) &&
+                        paramData.TryGetValue((int)IoaKpr.TmOpenLidInverse, out ParamVariant inverLidParam))
                     {
                         var lid = inputsMp.FirstOrDefault(i => i.Number == numberLidParam.ToInt());
                         if (lid != null)
@@ -1156,8 +1156,8 @@ namespace Melnoro.Logic.KP
                         }
                     }
 
-                    if (paramData.TryGetValue((int)IoaKpr.SW_exchDoorNoAddress, out ParamVariant numberDoorParam) &&
-                        paramData.TryGetValue((int)IoaKpr.SW_exchDoorInvertAddress, out ParamVariant inverDoorParam))
+                    if (paramData.TryGetValue((int)IoaKpr.TmOpenDoorInput, out ParamVariant numberDoorParam) &&
+                        paramData.TryGetValue((int)IoaKpr.TmOpenDoorInverse, out ParamVariant inverDoorParam))
                     {
                         var doorSensor = inputsMp.FirstOrDefault(i => i.Number == numberDoorParam.ToInt());
                         if (doorSensor != null)
@@ -1205,14 +1205,14 @@ namespace Melnoro.Logic.KP
 
                     var selectedGateway = lans.FirstOrDefault(r => r.Iface == mainLANInterface);
 
-                    if (selectedGateway != null && paramData.TryGetValue((int)IoaKpr.SW_exchGatewayIpAddress, out ParamVariant gatewayAddr))
+                    if (selectedGateway != null && paramData.TryGetValue((int)IoaKpr.IpGateway, out ParamVariant gatewayAddr))
                     {
                         // Addresses arrive as 32-bit values with their bytes inverted, as
                         // LoadNetworkDefaultIECAddrAndValues packs them.
                         selectedGateway.Gateway = gatewayAddr.ToUInt().GetIPString(true);
                     }
 
-                    if (paramData.TryGetValue((int)IoaKpr.SW_exchDhcpActiveAddress, out ParamVariant dhcpActive))
+                    if (paramData.TryGetValue((int)IoaKpr.IpAddressMethod, out ParamVariant dhcpActive))
                     {
                         // The stored flag is inverted: a parameter value of 1 means DHCP is off,
                         // matching the 1-when-inactive encoding in
@@ -1221,29 +1221,29 @@ namespace Melnoro.Logic.KP
                         mainDhcpActive = !dhcpActive.ToBool();
                     }
 
-                    if (paramData.TryGetValue((int)IoaKpr.SW_exchDhcpNameAddress, out ParamVariant dhcpName))
+                    if (paramData.TryGetValue((int)IoaKpr.Hostname1, out ParamVariant dhcpName))
                     {
                         // The host name spans six consecutive 4-byte parameters, 24 bytes in all,
                         // the same size written by LoadArrayDataInUInt32Parameters.
-                        controller.Config.DhcpName = GetStringValue(IoaKpr.SW_exchDhcpNameAddress, IoaKpr.SW_exchDhcpNameAddress + 5, paramData, encoding);
+                        controller.Config.DhcpName = GetStringValue(IoaKpr.Hostname1, IoaKpr.Hostname1 + 5, paramData, encoding);
                     }
 
                     // Static addresses are applied only without DHCP; the second address also
                     // needs its activity flag set to true.
                     if (!mainLANInterfaceSettings.DhcpActive)
                     {
-                        if (paramData.TryGetValue((int)IoaKpr.SW_exchIpAdrAddress, out ParamVariant ipAdr) &&
-                            paramData.TryGetValue((int)IoaKpr.SW_exchMaskIpAddress, out ParamVariant maskIp))
+                        if (paramData.TryGetValue((int)IoaKpr.IpAddressRead, out ParamVariant ipAdr) &&
+                            paramData.TryGetValue((int)IoaKpr.IpMask, out ParamVariant maskIp))
                         {
                             var mainIpAdr = ipAdr.ToUInt().GetIPString(true);
                             var mainMaskAdr = maskIp.ToUInt().GetIPString(true);
                             mainLANInterfaceSettings.AddHost(kit, mainIpAdr, mainMaskAdr);
                         }
 
-                        if (paramData.TryGetValue((int)IoaKpr.SW_exchActive2IpAddress, out ParamVariant has2IpActive) &&
+                        if (paramData.TryGetValue((int)IoaKpr.AliasEnable, out ParamVariant has2IpActive) &&
                             has2IpActive.ToBool() &&
-                            paramData.TryGetValue((int)IoaKpr.SW_exchAdr2IpAddress, out ParamVariant ipAdr2) &&
-                            paramData.TryGetValue((int)IoaKpr.SW_exchMaskIp2Address, out ParamVariant maskIp2))
+                            paramData.TryGetValue((int)IoaKpr.AliasIpAddress, out ParamVariant ipAdr2) &&
+                            paramData.TryGetValue((int)IoaKpr.AliasIpMask, out ParamVariant maskIp2))
                         {
                             var mainIpAdr = ipAdr2.ToUInt().GetIPString(true);
                             var mainMaskAdr = maskIp2.ToUInt().GetIPString(true);
@@ -1262,7 +1262,7 @@ namespace Melnoro.Logic.KP
                         {
                             continue;
                         }
-                        var startIPaddr = item.SelectInterface == KP_Interface.LAN3 ? IoaKpr.SW_exchKAN_2_IpAdrAddress : IoaKpr.SW_exchKAN_1_IpAdrAddress;
+                        var startIPaddr = item.SelectInterface == KP_Interface.LAN3 ? IoaKpr.IpAddressEth3 : IoaKpr.IpAddressEth2;
                         item.RemoveAllHosts(kit);
 
                         var gateway = LogicNetwork.GetInterfaces(item, kit);
