@@ -894,11 +894,6 @@ namespace Grid
 		Addr = 3052,
 		Address = 3053,
 		AddressDevValue = 3054,
-		/// <summary>
-		/// The addressing table's identifier (AddressingTablesConfig), which the table itself keeps as Identifier
-		/// (TableAddressingProperies): one property.
-		/// </summary>
-		AddressingTableIdentifier = Identifier,
 		AddressIP = 3056,
 		AddrIO1 = 3057,
 		AddrIO8 = 3058,
@@ -1017,11 +1012,6 @@ namespace Grid
 		CurrentRange2 = 3171,
 		CutPeriod = 3172,
 		DataBlock = 3173,
-		/// <summary>
-		/// The IEC 60870-5 data types offered for an addressing row (AddressingTablesConfig.DataTypeIEC60870): the
-		/// enumeration of the row's data type, P_HARD_NORM_DATATYPE (InputOutputAddressingProperties.DataType).
-		/// </summary>
-		DataTypeIEC60870 = P_HARD_NORM_DATATYPE,
 		DateAndTimeToolManufacture = 3175,
 		DayStorageDeep = 3176,
 		DECC_IED_CAPABILITIES = 3177,
@@ -2099,11 +2089,6 @@ PEEnergy				= 1200001,	///<summary>Активная прямая</summary>
 		DS = 5012,
 		DSObject = 5013,
 		ExemplarTypeRule = 5014,
-		/// <summary>
-		/// The agent of a device under its controller: the model loads agents as ServerSite children and tells their kind
-		/// by IsExhibitor(subtype), so both names are one type.
-		/// </summary>
-		Exhibitor = ServerSite,
 		GroupOfDevices = 5016,
 		InformationCenter = 5017,
 		INOUT = 5018,
@@ -2111,12 +2096,6 @@ PEEnergy				= 1200001,	///<summary>Активная прямая</summary>
 		IOGROUP = 5020,
 		KP_Interface = 5022,
 		Log = 5023,
-		/// <summary>
-		/// The channel under a device's agent that carries its interface (Prop_Interface): the model finds it by this
-		/// type (IsChannelDevice, InterfaceForAgent) and makes it a ChannelIU by ControllerLogicChannel (IsChannelIU),
-		/// so both names are one type.
-		/// </summary>
-		ManualDevice = ControllerLogicChannel,
 		Measure = 5025,
 		MELNORO_SERVER = 5026,
 		Module = 5027,

@@ -1600,8 +1600,6 @@ namespace Grid
 		LogicalChannelsBranch = 3000050,
 		LSV = 3000051,
 		mboController = 3000052,
-		/// <summary> The root the configurator's server object hangs under (Root(...).ServerObject()): MelnoroRoot </summary>
-		MELNORO = MelnoroRoot,
 		MelnoroSystem = 3000054,
 		Meter = 3000055,
 		MeterCommon = 3000056,
@@ -1619,8 +1617,6 @@ namespace Grid
 		OBJTYPE_OSCILLOGRAMS = 3000068,
 		OBJTYPE_OSCILLOGRAMS_JOURNAL = 3000069,
 		OBJTYPE_POWER_SUBGROUP_1 = 3000070,
-		/// <summary> The software complex's root, as ViewModelLocator finds the Workspace's server under it: MelnoroRoot </summary>
-		OBJTYPE_SOFTWARE_COMPLEX = MelnoroRoot,
 		OBJTYPE_SOFTWARE_CONFIGURATION = 3000072,
 		OPC = 3000073,
 		OPC_ADAPTER = 3000074,
@@ -1649,8 +1645,6 @@ namespace Grid
 		Signal_Journal = 3000097,
 		Signal_Telecommand = 3000098,
 		SIGNALIZATION_GROUP = 3000099,
-		/// <summary> The root the import tool finds the server under (Root(Source).ServerObject()): MelnoroRoot </summary>
-		Source = MelnoroRoot,
 		Street = 3000101,
 		Subdivision = 3000102,
 		TEMPLATE_RZA_AGAT_2000 = 3000103,
@@ -1671,8 +1665,6 @@ namespace Grid
 		Unit103IED = 3000118,
 		UserTemplateCustom = 3000119,
 		UserTemplateGosts = 3000120,
-		/// <summary> The root ConfigViewModel falls back to (Root(ZeroId).ServerObject()): MelnoroRoot </summary>
-		ZeroId = MelnoroRoot,
 		/// <summary> Группа шаблонов счетчиков (УСО) в библиотеке шаблонов; создается при отсутствии (код из свободного диапазона) </summary>
 		GroupUso = 3000122,
     }

@@ -179,11 +179,6 @@ namespace Grid
 		INPUT_TIT = 31024,
 		INPUT_TY = 31025,
 		InputUSO = 31026,
-		/// <summary>
-		/// Other spellings of the interface subtypes (100, 500) and the server-channel subtypes (93-99)
-		/// that the dictionary gives and Controller/FnController read.
-		/// </summary>
-		InterfaceCAN = ChannelCAN,
 		iu_input_dts = 31028,
 		iu_output_dtu = 31029,
 		KP400_12 = 31030,
@@ -192,7 +187,6 @@ namespace Grid
 		KP_CP_IU_MULTICEE = 31033,
 		KP_CP_Simple = 31034,
 		KPR = 31035,
-		LANInterface = ChannelEthernet,
 		LINK_PD = 31037,
 		LINK_TELE = 31038,
 		LINK_TELE1 = 31039,
@@ -211,13 +205,6 @@ namespace Grid
 		OutputTU = 31052,
 		PanelOperator = 31053,
 		programStartRecording = 31054,
-		ProtCheanel101Server = ChannelIEC101,
-		ProtCheanel104Server = ChannelIEC104,
-		ProtCheanelDLMS_TCP = ChannelDLMS_TCP_HDLC,
-		ProtCheanelMIC5101 = ChannelMI_120_3,
-		ProtCheanelMICKolombus = ChannelMI_120_1,
-		ProtCheanelModbus = ChannelModbusRTU,
-		ProtCheanelOM = ChannelHDLC,
 		ReadUSPD = 31062,
 		SB_TII2 = 31063,
 		SB_TIT = 31064,

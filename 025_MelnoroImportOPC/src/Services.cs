@@ -85,7 +85,7 @@ namespace Melnoro.Import.OPC
 
          var rightLogic = ioc.GetInstance<IRightLogic>();
 
-         var rootObject = massc.Root(Grid.ObjectConsts.Source, false).ServerObject();
+         var rootObject = massc.Root(Grid.ObjectConsts.MelnoroRoot, false).ServerObject();
 
          var repDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), Properties.Settings.Default.MelnoroPath);
 

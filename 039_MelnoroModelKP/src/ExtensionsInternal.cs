@@ -134,7 +134,7 @@ namespace Melnoro.Model.KP
 
         internal static bool IsChannelDevice(this IObjectDefinition definition, IObjectBase device)
         {
-            return definition.Type == ObjectType.ManualDevice &&
+            return definition.Type == ObjectType.ControllerLogicChannel &&
                    definition.Relations.Any(r => r.Object == device.Definition);
         }
 
@@ -230,7 +230,7 @@ namespace Melnoro.Model.KP
             if (kpInterface == KP_Interface.Unknown)
             {
                 IPropertyBase prop = null;
-                var deviceHydrant = agentObj.ChildOfType(ObjectType.ManualDevice);
+                var deviceHydrant = agentObj.ChildOfType(ObjectType.ControllerLogicChannel);
 
                 if (deviceHydrant != null)
                 {

@@ -1181,7 +1181,7 @@ namespace Melnoro.Model.KP
             if (kp == null || !(kp is ControllerKPR01M) || kp.Channels.Centers != null && kp.Channels.Centers.Count() > 0)
                 return;
 
-            var channelPU = kp.Channels.CreateChannelMain(this, ProtocolChannelQnx.IEC);
+            var channelPU = kp.Channels.CreateChannelMain(this, ProtocolChannelQnx.IEC104);
             if (channelPU == null) return;
             channelPU.Name = channelPU.Object.Definition.Name;
         }
@@ -1733,9 +1733,9 @@ namespace Melnoro.Model.KP
             {
                 if (deviceObj.Definition.SubType.ID == ObjectSubtype.MeterAgent)
                 {
-                    if (interfaceKp.Definition.SubType.ID == ObjectSubtype.LANInterface)
+                    if (interfaceKp.Definition.SubType.ID == ObjectSubtype.ChannelEthernet)
                         predicate = def => def.IsChannelDevice(deviceObj) && def.CheckTag(TagID.LAN);
-                    else if (interfaceKp.Definition.SubType.ID == ObjectSubtype.InterfaceCAN)
+                    else if (interfaceKp.Definition.SubType.ID == ObjectSubtype.ChannelCAN)
                         predicate = def => def.IsChannelDevice(deviceObj) && def.CheckTag(TagID.CanMeterChannel);
                     else
                         predicate = def => def.IsChannelDevice(deviceObj) && def.CheckTag(TagID.RSMeterChannel);
@@ -1745,12 +1745,12 @@ namespace Melnoro.Model.KP
             }
             else if (deviceObj.Definition.SubType.ID == ObjectSubtype.ServersiteAgent)
             {
-                var channelSubtype = interfaceKp.Definition.SubType.ID == ObjectSubtype.LANInterface
-                                         ? ObjectSubtype.ProtCheanel104Server
+                var channelSubtype = interfaceKp.Definition.SubType.ID == ObjectSubtype.ChannelEthernet
+                                         ? ObjectSubtype.ChannelIEC104
                                          : (template.Get(PropertyType.ProtocolChannelNumber, default(ProtocolChannelQnx)) ==
                                             default(ProtocolChannelQnx)
-                                                ? ObjectSubtype.ProtCheanelOM
-                                                : ObjectSubtype.ProtCheanel101Server);
+                                                ? ObjectSubtype.ChannelHDLC
+                                                : ObjectSubtype.ChannelIEC101);
                 predicate = def => def.Type == ObjectType.LogicChannel && def.SubType.ID == channelSubtype;
             }
             else
@@ -1812,17 +1812,17 @@ namespace Melnoro.Model.KP
             if (model != null)
                 return model;
 
-            if (channel.Definition.SubType.ID == ObjectSubtype.ProtCheanelOM)
+            if (channel.Definition.SubType.ID == ObjectSubtype.ChannelHDLC)
                 model = new ChannelPU_OM(controller, channel);
-            else if (channel.Definition.SubType.ID == ObjectSubtype.ProtCheanel104Server)
+            else if (channel.Definition.SubType.ID == ObjectSubtype.ChannelIEC104)
                 model = new ChannelPU_104(controller, channel);
-            else if (channel.Definition.SubType.ID == ObjectSubtype.ProtCheanel101Server)
+            else if (channel.Definition.SubType.ID == ObjectSubtype.ChannelIEC101)
                 model = new ChannelPU_101(controller, channel);
-            else if (channel.Definition.SubType.ID == ObjectSubtype.ProtCheanelModbus)
+            else if (channel.Definition.SubType.ID == ObjectSubtype.ChannelModbusRTU)
                 model = new ChannelPU_Modbus(controller, channel);
-            else if (channel.Definition.SubType.ID == ObjectSubtype.ProtCheanelMICKolombus || channel.Definition.SubType.ID == ObjectSubtype.ProtCheanelMIC5101)
+            else if (channel.Definition.SubType.ID == ObjectSubtype.ChannelMI_120_1 || channel.Definition.SubType.ID == ObjectSubtype.ChannelMI_120_3)
                 model = new ChannelPU_MI120(controller, channel);
-            else if (channel.Definition.SubType.ID == ObjectSubtype.ProtCheanelDLMS_TCP)
+            else if (channel.Definition.SubType.ID == ObjectSubtype.ChannelDLMS_TCP_HDLC)
                 model = new ChannelPU_DLMS_TCP(controller, channel);
             else if (FnController.IsRadiowatchChannelKP(channel))
                 model = new ChannelRCH(controller, agent, channel);

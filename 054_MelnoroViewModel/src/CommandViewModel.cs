@@ -449,7 +449,7 @@ namespace Melnoro.ViewModel
       var selectedObject = StateVM.SelectedObjects.FirstOrDefault();
       if (selectedObject == null) return;
 
-      var pixav = StateVM.SelectedObjects.FirstOrDefault() ?? AddressSpace.Root(ObjectConsts.MELNORO).ServerObject();
+      var pixav = StateVM.SelectedObjects.FirstOrDefault() ?? AddressSpace.Root(ObjectConsts.MelnoroRoot).ServerObject();
       Locator.GetInstance<IAudit>().AddRecord("Запущен поиск контроллеров", pixav.Name);
 
       switch ((ObjectConsts)selectedObject.Definition.ID)
@@ -516,7 +516,7 @@ namespace Melnoro.ViewModel
           if (!Locator.GetInstance<IAccessLevel>().AllowedFunction(FuncAccessUser.AddingDeletingObject))  // отсутсвует уровень доступа
             return;
 
-          var pixav = StateVM.SelectedObjects.FirstOrDefault() ?? AddressSpace.Root(ObjectConsts.MELNORO).ServerObject();
+          var pixav = StateVM.SelectedObjects.FirstOrDefault() ?? AddressSpace.Root(ObjectConsts.MelnoroRoot).ServerObject();
 
           var checkedControllers = vmodel.ControllerList.Where(controller => controller.IsChecked).ToList();
 
@@ -668,7 +668,7 @@ namespace Melnoro.ViewModel
       if (deviceToAdd == null) return;
 
       var audit = Locator.GetInstance<IAudit>();
-      var parent = StateVM.SelectedObjects.FirstOrDefault() ?? AddressSpace.Root(ObjectConsts.MELNORO).ServerObject();
+      var parent = StateVM.SelectedObjects.FirstOrDefault() ?? AddressSpace.Root(ObjectConsts.MelnoroRoot).ServerObject();
 
       var deviceToAddName = deviceToAdd.Definition.Description;
       var addedMessage = string.Format(Melnoro.Strings.Properties.Resources.AddedControllerTemplate, deviceToAddName);
@@ -783,7 +783,7 @@ namespace Melnoro.ViewModel
     private void AddSelectedModule(Base selectedInterface, IObjectBase selectedObject, IObjectBase selectedSubType)
     {
       if (selectedObject == null || selectedSubType == null) return;
-      var parentObject = StateVM.SelectedObjects.FirstOrDefault() ?? AddressSpace.Root(ObjectConsts.MELNORO).ServerObject();
+      var parentObject = StateVM.SelectedObjects.FirstOrDefault() ?? AddressSpace.Root(ObjectConsts.MelnoroRoot).ServerObject();
       var controller = Locator.GetInstance<ComponentsConfigViewModel>().SelectedController;
       if (Workspace.CheckedFreeNumberFor(controller, selectedSubType.Definition))
       {
@@ -950,7 +950,7 @@ namespace Melnoro.ViewModel
 
     private void CredentialArchive()
     {
-      var pixav = Locator.GetInstance<ViewModelState>().SelectedObjects.FirstOrDefault() ?? AddressSpace.Root(ObjectConsts.MELNORO).ServerObject();
+      var pixav = Locator.GetInstance<ViewModelState>().SelectedObjects.FirstOrDefault() ?? AddressSpace.Root(ObjectConsts.MelnoroRoot).ServerObject();
       var controller = Locator.GetInstance<Workspace>().ControllerByObject(pixav);
 
       if (controller == null || controller.Agent == null) return;
@@ -969,7 +969,7 @@ namespace Melnoro.ViewModel
 
     private void TuneDialog()
     {
-      var pixav = StateVM.SelectedObjects.FirstOrDefault() ?? AddressSpace.Root(ObjectConsts.MELNORO).ServerObject();
+      var pixav = StateVM.SelectedObjects.FirstOrDefault() ?? AddressSpace.Root(ObjectConsts.MelnoroRoot).ServerObject();
       Service.ShowModal(ViewModelLocator.Instance.CurrentMainVM, new TuneViewModel(AddressSpace, Workspace, pixav), "Tune develop");
     }
 

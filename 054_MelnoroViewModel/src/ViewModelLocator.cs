@@ -116,7 +116,7 @@ namespace Melnoro.ViewModel
 			IoC.Register<Workspace>(() =>
 			{
                 addrSpace.DebugInFile = Melnoro.CfgFiles.Common.Extensions.Settings().AppConfig_LogAddressSpace;
-				var controllerCommon = addrSpace.Root(ObjectConsts.OBJTYPE_SOFTWARE_COMPLEX).ServerObject();
+				var controllerCommon = addrSpace.Root(ObjectConsts.MelnoroRoot).ServerObject();
 				var right = IoC.GetInstance<IRightLogic>();
 				var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), Properties.Settings.Default.MelnoroPath);
 				var workspace = new Workspace(addrSpace, controllerCommon, right, folder);
@@ -285,7 +285,7 @@ namespace Melnoro.ViewModel
 			    // a reload.
 			    var addrSpace = RegisterAddressSpace(IoC);
                 addrSpace.DebugInFile = Melnoro.CfgFiles.Common.Extensions.Settings().AppConfig_LogAddressSpace;
-				var root = addrSpace.Root(ObjectConsts.OBJTYPE_SOFTWARE_COMPLEX).ServerObject();
+				var root = addrSpace.Root(ObjectConsts.MelnoroRoot).ServerObject();
 
 				var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), Properties.Settings.Default.MelnoroPath);
 				var workspace = IoC.GetInstance<Workspace>();

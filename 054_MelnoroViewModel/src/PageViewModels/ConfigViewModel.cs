@@ -932,7 +932,7 @@ namespace Melnoro.ViewModel.PageViewModels
 			Service.GetInstance<ServiceViewModel>().BeforeReadConfig(out breakAction);
 			if (breakAction)
 				return;
-			var selectedItem = Service.GetInstance<ViewModelState>().SelectedObjects.FirstOrDefault() ?? AddressSpace.Root(ObjectConsts.ZeroId).ServerObject();
+			var selectedItem = Service.GetInstance<ViewModelState>().SelectedObjects.FirstOrDefault() ?? AddressSpace.Root(ObjectConsts.MelnoroRoot).ServerObject();
 			var kp = Service.GetInstance<Workspace>().ControllerByObject(selectedItem);
 			var path = FileCache.CachePath(kp);
 			var agent = kp.Agent;
@@ -998,7 +998,7 @@ namespace Melnoro.ViewModel.PageViewModels
 		/// </summary>
 		private void UpdateSystemSettings()
 		{
-			var selectedItem = Service.GetInstance<ViewModelState>().SelectedObjects.FirstOrDefault() ?? AddressSpace.Root(ObjectConsts.ZeroId).ServerObject();
+			var selectedItem = Service.GetInstance<ViewModelState>().SelectedObjects.FirstOrDefault() ?? AddressSpace.Root(ObjectConsts.MelnoroRoot).ServerObject();
 			var agent = Service.GetInstance<Workspace>().ControllerByObject(selectedItem).Agent;
 			ControllerUtilsViewModels.UpdateSystemSettingsFor(Service.GetInstance<ControllersListViewModel>().IsSelectedReserveController(agent) ? KitNumber.SecondDevice : KitNumber.FirstDevice);
 		}
@@ -1021,7 +1021,7 @@ namespace Melnoro.ViewModel.PageViewModels
 		/// </summary>
 		private void ReadConfigFromCache()
 		{
-			var selectedItem = Service.GetInstance<ViewModelState>().SelectedObjects.FirstOrDefault() ?? AddressSpace.Root(ObjectConsts.ZeroId).ServerObject();
+			var selectedItem = Service.GetInstance<ViewModelState>().SelectedObjects.FirstOrDefault() ?? AddressSpace.Root(ObjectConsts.MelnoroRoot).ServerObject();
 			var workspace = Service.GetInstance<Workspace>();
 			var kp = workspace.ControllerByObject(selectedItem);
 			var cachePath = FileCache.CachePath(kp);
@@ -1188,7 +1188,7 @@ namespace Melnoro.ViewModel.PageViewModels
 		{
 			try
 			{
-				var selectedItem = Service.GetInstance<ViewModelState>().SelectedObjects.FirstOrDefault() ?? AddressSpace.Root(ObjectConsts.ZeroId).ServerObject();
+				var selectedItem = Service.GetInstance<ViewModelState>().SelectedObjects.FirstOrDefault() ?? AddressSpace.Root(ObjectConsts.MelnoroRoot).ServerObject();
 				var kp = Service.GetInstance<Workspace>().ControllerByObject(selectedItem);
 				var outPath = CreateOutSettingsPath(kp);
 				var agent = kp.Agent;
@@ -1232,7 +1232,7 @@ namespace Melnoro.ViewModel.PageViewModels
 		{
 			try
 			{
-				var selectedItem = Service.GetInstance<ViewModelState>().SelectedObjects.FirstOrDefault() ?? AddressSpace.Root(ObjectConsts.ZeroId).ServerObject();
+				var selectedItem = Service.GetInstance<ViewModelState>().SelectedObjects.FirstOrDefault() ?? AddressSpace.Root(ObjectConsts.MelnoroRoot).ServerObject();
 				var controller = Service.GetInstance<Workspace>().ControllerByObject(selectedItem);
 				var kp = controller;
 				var agent = kp.Agent;
@@ -1391,7 +1391,7 @@ namespace Melnoro.ViewModel.PageViewModels
 		{
 			try
 			{
-				var selectedItem = Service.GetInstance<ViewModelState>().SelectedObjects.FirstOrDefault() ?? AddressSpace.Root(ObjectConsts.ZeroId).ServerObject();
+				var selectedItem = Service.GetInstance<ViewModelState>().SelectedObjects.FirstOrDefault() ?? AddressSpace.Root(ObjectConsts.MelnoroRoot).ServerObject();
 				var controller = Service.GetInstance<Workspace>().ControllerByObject(selectedItem);
 				var kp = controller;
 				var agent = kp.Agent;
@@ -1465,7 +1465,7 @@ namespace Melnoro.ViewModel.PageViewModels
 		{
 			try
 			{
-				var selectedItem = Service.GetInstance<ViewModelState>().SelectedObjects.FirstOrDefault() ?? AddressSpace.Root(ObjectConsts.ZeroId).ServerObject();
+				var selectedItem = Service.GetInstance<ViewModelState>().SelectedObjects.FirstOrDefault() ?? AddressSpace.Root(ObjectConsts.MelnoroRoot).ServerObject();
 				var controller = Service.GetInstance<Workspace>().ControllerByObject(selectedItem);
 				var kp = controller;
 				var agent = kp.Agent;
@@ -1524,7 +1524,7 @@ namespace Melnoro.ViewModel.PageViewModels
 		{
 			try
 			{
-				var selectedItem = Service.GetInstance<ViewModelState>().SelectedObjects.FirstOrDefault() ?? AddressSpace.Root(ObjectConsts.ZeroId).ServerObject();
+				var selectedItem = Service.GetInstance<ViewModelState>().SelectedObjects.FirstOrDefault() ?? AddressSpace.Root(ObjectConsts.MelnoroRoot).ServerObject();
 				var agent = Service.GetInstance<Workspace>().ControllerByObject(selectedItem)?.Agent;
 				var audit = Service.GetInstance<IAudit>();
 				var controllersVM = Service.GetInstance<ControllersListViewModel>();
@@ -2537,7 +2537,7 @@ namespace Melnoro.ViewModel.PageViewModels
 		/// <returns></returns>
 		private AgentController GetSelectedAgent()
 		{
-			var selectedItem = Service.GetInstance<ViewModelState>().SelectedObjects.FirstOrDefault() ?? AddressSpace.Root(ObjectConsts.ZeroId).ServerObject();
+			var selectedItem = Service.GetInstance<ViewModelState>().SelectedObjects.FirstOrDefault() ?? AddressSpace.Root(ObjectConsts.MelnoroRoot).ServerObject();
 			// Returns null unless the selected object, or the server root when nothing is
 			// selected, maps to a controller agent.
 			var kp = Service.GetInstance<Workspace>().ModelByObject(selectedItem) as AgentController;

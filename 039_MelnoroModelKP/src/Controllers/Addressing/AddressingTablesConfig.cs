@@ -122,7 +122,7 @@ namespace Melnoro.Model.KP.Controllers.Addressing
                 if (anRelation == null || anRelation.Object == null)
                     return null;
 
-                var anProperty = anRelation.Object.GetProperty(PropertyType.DataTypeIEC60870);
+                var anProperty = anRelation.Object.GetProperty(PropertyType.P_HARD_NORM_DATATYPE);
                 if (anProperty == null || anProperty.ValueEnum == null)
                     return null;
 
@@ -379,7 +379,7 @@ namespace Melnoro.Model.KP.Controllers.Addressing
             if (relation == null || relation.Object == null)
                 return null;
 
-            return relation.Object.GetProperty(PropertyType.AddressingTableIdentifier);
+            return relation.Object.GetProperty(PropertyType.Identifier);
         }
 
         private void LoadExistTables()
@@ -394,7 +394,7 @@ namespace Melnoro.Model.KP.Controllers.Addressing
             // range.
             foreach (var table in _controller.Object.ChildrenOfType((ObjectConsts) ObjectType.SettingsAddressingTable))
             {
-                var prop = table[PropertyType.AddressingTableIdentifier];
+                var prop = table[PropertyType.Identifier];
                 if (prop == null)
                     continue;
 
@@ -443,7 +443,7 @@ namespace Melnoro.Model.KP.Controllers.Addressing
             {
                 // Only ApolloManual IOAs count. The long cast lets the comparison use the wider
                 // type; Ioa()+1 is truncated to uint.
-                if (retransmissionObject.UniqueOID.Module == module_t.ApolloManual &&
+                if (retransmissionObject.UniqueOID.Module == module_t.IoaIec &&
                     (long)result <= retransmissionObject.UniqueOID.Ioa())
                 {
                     result = (uint)(retransmissionObject.UniqueOID.Ioa() + 1);

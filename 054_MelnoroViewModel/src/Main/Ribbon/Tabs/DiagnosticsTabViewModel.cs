@@ -43,7 +43,7 @@ namespace Melnoro.ViewModel.Main.Ribbon.Tabs
         {
             // Falls back to the server object of the address space root when nothing is selected.
             var selectedBase = Service.GetInstance<ViewModelState>().SelectedObjects.FirstOrDefault() ??
-                               Service.GetInstance<IAddressSpace>().Root(ObjectConsts.MELNORO).ServerObject();
+                               Service.GetInstance<IAddressSpace>().Root(ObjectConsts.MelnoroRoot).ServerObject();
 
             return Service.GetInstance<Workspace>().ControllerByObject(selectedBase);
         }
