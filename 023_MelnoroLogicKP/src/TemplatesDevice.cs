@@ -45,7 +45,7 @@ namespace Melnoro.Logic.KP
       if (agent != null) return agent;
 
       // Определить agent по имеющемуся шаблону
-      agent = kp.IU.AddMeterByTemplateDevice(device.TemplateDevice, device.Cee != null, KP_Interface.Serial1);
+      agent = kp.IU.AddMeterByTemplateDevice(device.TemplateDevice, device.Cee != null, KP_Interface.RS485_1);
       // When a template object already exists, it is used before any CSV-based creation; the
       // interface is always Serial1 here.
       if (agent != null) return agent;

@@ -1798,7 +1798,7 @@ namespace Melnoro.Model.KP
                 // exact multiple still gets one extra block.
                 busyAdrRanges.Add(new BusyAddress { Agent = agent, Address = titAddress, Pinnums = pinnums,
                     AllocatedAddresses = pinnums + allocationGranularity - (pinnums % allocationGranularity),
-                    Range = KP_BusyAddress.TypeRange.range_tit });
+                    Range = KP_BusyAddress.TypeRange.AI });
                 // Начальный адрес ТС+кол-во
                 int tsAddress = meter.IED.BaseAddressTS;
                 // A TS or TU range gets its own entry only when it has a non-zero start and
@@ -1807,14 +1807,14 @@ namespace Melnoro.Model.KP
                 if (tsAddress != 0 && tsAddress != titAddress)
                     busyAdrRanges.Add(new BusyAddress { Agent = agent, Address = tsAddress, Pinnums = pinnums,
                         AllocatedAddresses = pinnums + allocationGranularity - (pinnums % allocationGranularity),
-                        Range = KP_BusyAddress.TypeRange.range_ts });
+                        Range = KP_BusyAddress.TypeRange.TS });
                 // Начальный адрес ТУ+кол-во
                 int tuAddress = meter.IED.BaseAddressTU;
                 // alwaysTu forces a TU entry even when it shares the TIT start address.
                 if (tuAddress != 0 && (alwaysTu || tuAddress != titAddress))
                     busyAdrRanges.Add(new BusyAddress { Agent = agent, Address = tuAddress, Pinnums = pinnums,
                         AllocatedAddresses = pinnums + allocationGranularity - (pinnums % allocationGranularity), 
-                        Range = KP_BusyAddress.TypeRange.range_tu });
+                        Range = KP_BusyAddress.TypeRange.TU });
             }
             return busyAdrRanges;
         }
@@ -2012,7 +2012,7 @@ namespace Melnoro.Model.KP
                 meter.ReallocPinnumsIED(false);
                 //получение свободных адресов кол-во устройств
                 List<BusyAddress> busyAddreses = BusyAddressMeters(onlyThisAgent ? meter : null);
-                InitAddressIu(meter, KP_BusyAddress.TypeRange.range_tit, busyAddreses, 45088);
+                InitAddressIu(meter, KP_BusyAddress.TypeRange.AI, busyAddreses, 45088);
             }
             else if (agent is AgentModule)
                 InitAddressDTS(agent.Device as ModuleBase);
@@ -2074,13 +2074,13 @@ namespace Melnoro.Model.KP
                     {
                         switch (type)
                         {
-                            case KP_BusyAddress.TypeRange.range_tit:
+                            case KP_BusyAddress.TypeRange.AI:
                                 meter.IED.BaseAddressTIT = beginAdr;
                                 break;
-                            case KP_BusyAddress.TypeRange.range_ts:
+                            case KP_BusyAddress.TypeRange.TS:
                                 meter.IED.BaseAddressTS = beginAdr;
                                 break;
-                            case KP_BusyAddress.TypeRange.range_tu:
+                            case KP_BusyAddress.TypeRange.TU:
                                 meter.IED.BaseAddressTU = beginAdr;
                                 break;
                             default:

@@ -30,19 +30,19 @@ namespace Melnoro.Model.KP
         public static EModule Module(this Device device)
         {
             if (device.IsMPControllerType()) return EModule.INTERNAL;
-            if (device is ModuleUSO) return EModule.UO;
-            if (device is ModuleTS) return EModule.TS;
-            if (device is ModuleTIT) return EModule.TV;
-            if (device is ModuleTU) return EModule.TU;
-            if (device is ControllerCP2) return EModule.CP;
-            if (device is SubblocTS2) return EModule.TS2;
-            if (device is SubblocTU) return EModule.TU2;
-            if (device is SubblocTIT) return EModule.TV2;
-            if (device is SubblocTII2) return EModule.TII2;
-            if (device is SubblocTS3) return EModule.TS3;
-            if (device is SubblocTI) return EModule.TI;
+            if (device is ModuleUSO) return EModule.ModuleUSO;
+            if (device is ModuleTS) return EModule.ModuleTS;
+            if (device is ModuleTIT) return EModule.ModuleTIT;
+            if (device is ModuleTU) return EModule.ModuleTU;
+            if (device is ControllerCP2) return EModule.SubblocCP2;
+            if (device is SubblocTS2) return EModule.SubblocTS2;
+            if (device is SubblocTU) return EModule.SubblocTU;
+            if (device is SubblocTIT) return EModule.SubblocTIT;
+            if (device is SubblocTII2) return EModule.SubblocTII2;
+            if (device is SubblocTS3) return EModule.SubblocTS3;
+            if (device is SubblocTI) return EModule.SubblocTI;
             if (device is ControllerKPR01M) return EModule.PV;
-            return EModule.UNKNOWN;
+            return EModule.None;
         }
         /// <summary>
         /// Begin aliases Common, so loops can run from Begin to End over Common and Command.

@@ -10,7 +10,6 @@ namespace Melnoro.IKPBasis
         ASDU,
         SPARK,
         AIIS = 3,
-        AS = TypeAccounting,
         ASUTP_Only = 5,
         ActiveCanal = 6,
         CEE = 7,
@@ -30,15 +29,7 @@ namespace Melnoro.IKPBasis
         Reserve = 21,
         SEE = 22,
         SLAVE = 23,
-        SOEI = TypeBoth,
         Standart = 25,
-        Street = TypeBoth,
         Undefined = 27,
-        /// <summary>
-        /// Meter station types (Meter.TypeStation): accounting only (UchetXml writes it as AIIS,
-        /// HelperTasks as AS) and accounting with IU telemechanics (ASDU: SetsIUcsv sets SOEI, HelperTasks Street).
-        /// </summary>
-        TypeAccounting = AIIS,
-        TypeBoth = ASDU,
     }
 }

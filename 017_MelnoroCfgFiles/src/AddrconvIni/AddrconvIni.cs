@@ -152,9 +152,9 @@ namespace Melnoro.CfgFiles.AddrconvIni
 					}
 					// The key's last field is the number of allocated addresses. For example,
 					// device 5 with 32 addresses gives "bmrz.0.5.dtall.0.32".
-					if (item.Range == KP_BusyAddress.TypeRange.TIT)
+					if (item.Range == KP_BusyAddress.TypeRange.AI)
 						iniKp.WriteValueAndComment<int>("Main", BmrzTObjId(agent.ID_IED, "dtall", item.AllocatedAddresses), item.Address, agent.NameView);
-					else if (item.Range == KP_BusyAddress.TypeRange.Analog)
+					else if (item.Range == KP_BusyAddress.TypeRange.TS)
 						iniKp.WriteValueAndComment<int>("Main", BmrzTObjId(agent.ID_IED, "dtbool", item.AllocatedAddresses), item.Address, agent.NameView);
 					else if (item.Range == KP_BusyAddress.TypeRange.TU)
 						iniKp.WriteValueAndComment<int>("Main", BmrzTObjId(agent.ID_IED, "dtcmdbool", item.AllocatedAddresses), item.Address, agent.NameView);

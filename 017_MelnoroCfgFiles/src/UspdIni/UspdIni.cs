@@ -139,7 +139,7 @@ namespace Melnoro.CfgFiles.UspdIni
             {
                 var prdata = iniFile.ReadValue(SectionKp, "prdata", false);
                 UchetSpace = std_format >= 1
-                    ? prdata ? UchetSpace.Ext2 : UchetSpace.Zc
+                    ? prdata ? UchetSpace.DlmsComm : UchetSpace.GOST_31819_21
                     : UchetSpace.GOST;
             }
 
@@ -247,7 +247,7 @@ namespace Melnoro.CfgFiles.UspdIni
             // ToModel decodes std_format and prdata together into UchetSpace, so these two keys
             // have to stay consistent with that mapping.
             iniFile.WriteValue(SectionKp, "std_format", kp.Accounting.GOST(), false);
-            iniFile.WriteValue(SectionKp, "prdata", kp.Accounting.UchetSpace == UchetSpace.Ext2, false);
+            iniFile.WriteValue(SectionKp, "prdata", kp.Accounting.UchetSpace == UchetSpace.DlmsComm, false);
 
             iniFile.WriteValue(SectionKp, "Current_mA", false);
 

@@ -43,7 +43,7 @@ namespace Melnoro.Logic.KP.Interfaces
       }
       // On Linux controllers, Serial1–Serial3 are fixed only when at least one child agent server
       // uses an RS485 Universal or MODBUS channel; this relies on the enum order of KP_Interface.
-      if (@interface.Controller.OnLinux() && interfaceType >= KP_Interface.Serial1 && interfaceType <= KP_Interface.Serial3)
+      if (@interface.Controller.OnLinux() && interfaceType >= KP_Interface.RS485_1 && interfaceType <= KP_Interface.RS485_3)
       {
         // Интерфейсы на последовательных каналов  (МАРС-400)
         var agentServers = @interface.ChildrenOfType<AgentServer>();
@@ -81,7 +81,7 @@ namespace Melnoro.Logic.KP.Interfaces
 
       // This follows the same rule as the stop-bit check: a single matching RS485 agent server is
       // enough to fix the value.
-      if (@interface.Controller.OnLinux() && interfaceType >= KP_Interface.Serial1 && interfaceType <= KP_Interface.Serial3)
+      if (@interface.Controller.OnLinux() && interfaceType >= KP_Interface.RS485_1 && interfaceType <= KP_Interface.RS485_3)
       {
         // Интерфейсы на последовательных каналов  (МАРС-400)
         var agentServers = @interface.ChildrenOfType<AgentServer>();

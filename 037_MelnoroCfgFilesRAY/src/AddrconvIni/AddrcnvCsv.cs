@@ -135,9 +135,9 @@ namespace Melnoro.CfgFiles.RAY.AddrconvIni
                     continue;
 
                 string dtype;
-                if (item.Range == KP_BusyAddress.TypeRange.TIT)
+                if (item.Range == KP_BusyAddress.TypeRange.AI)
                     dtype = "dtall";
-                else if (item.Range == KP_BusyAddress.TypeRange.Analog)
+                else if (item.Range == KP_BusyAddress.TypeRange.TS)
                     dtype = "dtbool";
                 else if (item.Range == KP_BusyAddress.TypeRange.TU)
                     dtype = "dtcmdbool";

@@ -86,9 +86,9 @@ namespace Melnoro.Model.KP.Task
                     .CreateModelAgentOnAdd(Controller.InterfaceByIndex(iface), meterObject, meterObject, meterObject.Properties) as AgentDevice;
             var meter = agent?.Device as Meter;
             if (meter == null) return null;
-            // Accounting devices get station type AS, all others Street. Telemechanics is always
+            // Accounting devices get station type AIIS, all others ASDU. Telemechanics is always
             // switched on.
-            meter.TypeStation = useAccounting ? No.AS : No.Street;
+            meter.TypeStation = useAccounting ? No.AIIS : No.ASDU;
             meter.UseAccounting = useAccounting;
             meter.UseTelemechanics = true;
             return agent;
@@ -100,7 +100,7 @@ namespace Melnoro.Model.KP.Task
         /// </summary>
         private static KP_Interface SelectFirstInterfaceByGroup(IEnumerable<KP_InterfaceGroup> supportedInterfaces)
         {
-            switch (supportedInterfaces.IsNullOrEmpty() ? KP_InterfaceGroup.EGSM : supportedInterfaces.First())
+            switch (supportedInterfaces.IsNullOrEmpty() ? KP_InterfaceGroup.RS485 : supportedInterfaces.First())
             {
                 case KP_InterfaceGroup.MasterScada:
                     return KP_Interface.KP_INTERFACE_SCADA_SERIAL_MD;
@@ -122,7 +122,7 @@ namespace Melnoro.Model.KP.Task
             if (meter.Definition.CheckTag(TagId.SUPPORTED_INTERFACE_SCADA_MD))
                 yield return KP_InterfaceGroup.MasterScada;
             if (meter.Definition.CheckTag(TagId.SUPPORTED_INTERFACE_SERIAL))
-                yield return KP_InterfaceGroup.EGSM;
+                yield return KP_InterfaceGroup.RS485;
             if (meter.Definition.CheckTag(TagId.SUPPORTED_INTERFACE_SCADA))
                 yield return KP_InterfaceGroup.SlaveScada;
             if (meter.Definition.CheckTag(TagId.SUPPORTED_INTERFACE_TCP))

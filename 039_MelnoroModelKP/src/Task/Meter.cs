@@ -727,19 +727,19 @@ namespace Melnoro.Model.KP.Task
                 // station, whatever is stored.
                 if (SupportAccounting && !SupportIU)
                 {
-                    return TypeStation.TypeAccounting;
+                    return TypeStation.AIIS;
                 }
 
                 // This getter has a side effect. When accounting is not enabled for the
                 // controller, a stored TypeAccounting is rewritten to TypeBoth.
-                if (_properties.TypeStationParameter.Get((TypeStation)(-1)) == TypeStation.TypeAccounting && !ExtensionsModel.AccountingForKPEnabled(Controller))
+                if (_properties.TypeStationParameter.Get((TypeStation)(-1)) == TypeStation.AIIS && !ExtensionsModel.AccountingForKPEnabled(Controller))
                 {
-                    _properties.TypeStationParameter.Set(TypeStation.TypeBoth);
+                    _properties.TypeStationParameter.Set(TypeStation.ASDU);
                 }
 
                 if (_properties.TypeStationParameter == null && SupportIU && !SupportAccounting)
                 {
-                    return TypeStation.TypeBoth;
+                    return TypeStation.ASDU;
                 }
 
                 // A value of -1 stands for "not set" and is checked for explicitly in
@@ -906,7 +906,7 @@ namespace Melnoro.Model.KP.Task
         {
             // Without a telemechanics block, polling is always accounting; with both blocks, only
             // the TypeAccounting station type selects it.
-            return (IED == null) || ((CEE != null) && (TypeStation == TypeStation.TypeAccounting));
+            return (IED == null) || ((CEE != null) && (TypeStation == TypeStation.AIIS));
         }
 
         public bool UseTelemechanicsCEE()
@@ -925,7 +925,7 @@ namespace Melnoro.Model.KP.Task
                 return true;
             }
 
-            return ((TypeStation == TypeStation.TypeAccounting) && UseTelemechanics) || ((isMeterFromGroupCEE) && UseTelemechanics);
+            return ((TypeStation == TypeStation.AIIS) && UseTelemechanics) || ((isMeterFromGroupCEE) && UseTelemechanics);
         }
 
         public bool UseTelemechanicsIU(bool howCEEExtensionData = false)
@@ -944,7 +944,7 @@ namespace Melnoro.Model.KP.Task
 
             // An unset station type (-1) still counts as telemechanics polling when the meter is
             // outside an accounting group.
-            return (TypeStation == TypeStation.TypeBoth) || (TypeStation == (TypeStation)(-1) && SupportIU && !isMeterFromGroupCEE);
+            return (TypeStation == TypeStation.ASDU) || (TypeStation == (TypeStation)(-1) && SupportIU && !isMeterFromGroupCEE);
         }
 
         public bool UseAnyTask()
@@ -1070,7 +1070,7 @@ namespace Melnoro.Model.KP.Task
             
             // This is the same condition as SelectTaskAccounting: accounting polling exposes only
             // IO that has a metering pin number (PinnumUchet >= 0).
-            if (IED == null || ((CEE != null) && (TypeStation == TypeStation.TypeAccounting)))
+            if (IED == null || ((CEE != null) && (TypeStation == TypeStation.AIIS)))
             {
                 return Children.Where(o => (o is InputOutput) && ((InputOutput)o).PinnumUchet >= 0).OfType<T>();
             }

@@ -26,14 +26,6 @@ namespace Melnoro.IKPBasis.KP
         Common = 256,
         Iec870 = 257,
         KPDefaultAddresing = 258,
-        /// <summary>
-        /// The controllers' default tables (ExtensionsAddressing.GetAvailableDefaultAddressingTables), kept as
-        /// default tables (AddresingTable.IsDefaultTableID, 0..99) and named by GetName: the four named ones in turn.
-        /// </summary>
-        Table1 = KPR,
-        Table2 = USPD,
-        Table3 = Pyramid,
-        Table4 = Energosphere,
         UspdIec104 = 263,
     }
 }

@@ -6,14 +6,7 @@ namespace Melnoro.IKPBasis.KP
         {
             AI = 0,
             TS = 1,
-            TU = 2,
-            // The IU ranges under the names their callers give them: measurements (the address writers' TIT,
-            // Controller.BusyAddressMeters' range_tit), signals (Analog, written as dtbool; range_ts), commands (range_tu).
-            TIT = AI,
-            Analog = TS,
-            range_tit = AI,
-            range_ts = TS,
-            range_tu = TU,
+            TU = 2
         }
 
         public TypeRange Range;

@@ -119,10 +119,6 @@ namespace Melnoro.IKPBasis.KP
         RESERVED_K3 = 660,
         RK47_CAN = 661,
         RMS = 662,
-        // The serial ports of a Linux controller (ExtensionInterfaces: Serial1..Serial3) and the port a meter read from
-        // the controller's files is first put on (TemplatesDevice): its RS-485 ports 1 to 3.
-        Serial1 = RS485_1,
-        Serial3 = RS485_1 + 2,
         Server = 665,
         UDP = 666,
         UNKNOWN = 667,
@@ -130,13 +126,6 @@ namespace Melnoro.IKPBasis.KP
         USMTUIRPEthernetIB = 669,
         Undefined = 670,
         Unknown = 671,
-        // The ports the IU channel file reader names by their codes (SetsIUcsv: the setup and IPR CAN lines found
-        // with InterfaceByIndex as InterfaceCAN, an IED's RS-485 port, the LAN group of an RZA terminal and its LAN1).
-        _101_Can_Setup = CAN1,
-        _102_Can_Ipr = CAN2,
-        _401_Com_IED = RS485_1,
-        _500_Com_Can_RZA_Terminal = Ethernet,
-        _501_Com_Can_RZA_Terminal = LAN1,
         none = 677,
         rsNone = 678,
         sserialm1 = 679,

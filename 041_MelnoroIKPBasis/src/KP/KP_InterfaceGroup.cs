@@ -15,8 +15,6 @@ namespace Melnoro.IKPBasis.KP
         RS485 = 400,
         LAN = 500,
         I41 = 41,
-        // The serial ports a device supports (HelperTasks: SUPPORTED_INTERFACE_SERIAL), the group of KP_Interface.Serial1.
-        EGSM = RS485,
         ETHERNET = 502,
         GOOSE = 503,
         IEC870 = 504,
@@ -30,9 +28,6 @@ namespace Melnoro.IKPBasis.KP
         KP_CAN485 = 512,
         KP_InterfaceGroupLAN = 513,
         MasterScada = 514,
-        // The port kinds of the IU channel files (CSVSets.TypeChannel writes them, GetInterface reads them back as
-        // 100+n, 200+n, 400+n): the CAN, RS-232 and RS-485 groups.
-        OpcPort = CAN,
         POI41 = 516,
         Primary = 517,
         Reserv = 518,
@@ -41,10 +36,8 @@ namespace Melnoro.IKPBasis.KP
         SlaveScada = 521,
         Tcp = 522,
         Time = 523,
-        TsKanal = RS232,
         USMTUEthernet = 525,
         Undefined = 526,
-        WaitPort = RS485,
         control = 528,
         eIEC101Client = 529,
         eIEC101Server = 530,

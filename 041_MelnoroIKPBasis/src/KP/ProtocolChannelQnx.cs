@@ -36,8 +36,6 @@ namespace Melnoro.IKPBasis.KP
         /// Here Max is 9, not 13, because this list stops at Radiowatch.
         /// </summary>
         Max,
-        /// <summary> Канал МЭК 60870-5-104 центра по умолчанию КПР (Workspace.AddDefaultChannelIfNeed) </summary>
-        IEC = IEC104,
         TCP118 = 11,
     }
 }

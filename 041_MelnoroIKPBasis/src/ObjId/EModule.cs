@@ -119,14 +119,11 @@ namespace Melnoro.IKPBasis.ObjId
         Melnoro = 208  // Сервис конфигурирования
         ,
         /// <summary>
-        /// From Adci on: module names the code uses that the list lacked. UO, TS, TU, TV, CP, TS2, TU2,
-        /// TV2, TII2, TS3, TI and UNKNOWN are the device modules ExtensionsIoa.Module gives (the
-        /// module TOIs and IOA allocators use ModuleUSO ... SubblocTI), so they stand for those.
+        /// From Adci on: module names the code uses that the list lacked.
         /// </summary>
         Adci = 256,
         Adcp = 257,
         Analog = 258,
-        CP = SubblocCP2,
         CurrentAccounting = 260,
         DI = 261,
         DiscreteSignal = 262,
@@ -157,25 +154,14 @@ namespace Melnoro.IKPBasis.ObjId
         SubblokTS = 287,
         SubblokTS3 = 288,
         SubblokTU = 289,
-        TI = SubblocTI,
-        TII2 = SubblocTII2,
         TIT = 292,
         TM_ALGORITM = 293,
         TM_DTS = 294,
         TM_DTU = 295,
         TM_TI = 296,
         TM_USO = 297,
-        TS = ModuleTS,
-        TS2 = SubblocTS2,
-        TS3 = SubblocTS3,
-        TU = ModuleTU,
-        TU2 = SubblocTU,
-        TV = ModuleTIT,
-        TV2 = SubblocTIT,
         ToProgBit = 305,
         Tu = 306,
-        UNKNOWN = None,
-        UO = ModuleUSO,
         _10X_Union = 309,
         _10X_Union_ARMArcFlashProtection_v1_3_1 = 310,
         cp56time2a = 311,

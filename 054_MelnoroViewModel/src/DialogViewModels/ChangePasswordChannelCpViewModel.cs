@@ -65,9 +65,9 @@ namespace Melnoro.ViewModel.DialogViewModels
 
 			_levels = new Dictionary<string, AccessLevel>
 			{
-				{"Низкий", AccessLevel.EngineerLevel},
-				{"Высокий", AccessLevel.SuperUserLevel},
-				{"Полный", AccessLevel.RootLevel},
+				{"Низкий", AccessLevel.Low},
+				{"Высокий", AccessLevel.Medium},
+				{"Полный", AccessLevel.High},
 			};
 
 			// Dictionary order is relied upon: the last entry maps to the highest level here.

@@ -354,7 +354,7 @@ namespace Melnoro.ViewModel.PageViewModels
             IEnumerable<Base> agentDevices = LogicGetModule.GetModule(_selectedModules).Where(ag => ag is AgentDevice);
             IEnumerable<Base> agentMeters = agentDevices.IsNullOrEmpty() ? null : agentDevices.Where(ag => ag is AgentMeter);
             bool isCEE = !agentMeters.IsNullOrEmpty() && agentMeters.Any(agMeter => agMeter.GetTypeStation() == TypeStation.CEE);
-            bool isIUCOM = !agentMeters.IsNullOrEmpty() && agentMeters.Any(agMeter => agMeter.GetTypeStation() == TypeStation.AS || agMeter.GetTypeStation() == TypeStation.GSM);
+            bool isIUCOM = !agentMeters.IsNullOrEmpty() && agentMeters.Any(agMeter => agMeter.GetTypeStation() == TypeStation.AIIS || agMeter.GetTypeStation() == TypeStation.GSM);
 
 
 

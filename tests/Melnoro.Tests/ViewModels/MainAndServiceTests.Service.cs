@@ -35,7 +35,7 @@ namespace Melnoro.Tests.ViewModels
         public void AddressingAndMeasuresReportsOfTheSelectedControllerAreExported()
         {
             var kp = AddIecController(2404).Physical;
-            var second = kp.Channels.CreateChannelMain(Workspace, ProtocolChannelQnx.IEC);
+            var second = kp.Channels.CreateChannelMain(Workspace, ProtocolChannelQnx.IEC104);
             second.Name = "Резервный ДП";
             var names = kp.Channels.Centers.OrderBy(c => c.NumberSection).Select(c => c.NameView).ToArray();
             Assert.Equal(2, names.Length);

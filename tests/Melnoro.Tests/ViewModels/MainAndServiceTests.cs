@@ -735,7 +735,7 @@ namespace Melnoro.Tests.ViewModels
                 ServiceVM.ChangePasswordChannelCommand.Execute(null);
                 var set = controller.State.ChannelPasswords[2];
                 Assert.Equal("K2'pass", set.Key);
-                Assert.Equal((int)Melnoro.CfgFiles.Common.Lorap.AccessLevel.SuperUserLevel, set.Value);
+                Assert.Equal((int)Melnoro.CfgFiles.Common.Lorap.AccessLevel.Medium, set.Value);
                 Assert.Equal(new[] { "PasswordChangingFailed", "PasswordChanged" }, notices);
             }
             finally

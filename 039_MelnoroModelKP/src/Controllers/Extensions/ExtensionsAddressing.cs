@@ -60,7 +60,7 @@ namespace Melnoro.Model.KP.Controllers.Extensions
             // to defaultValue.
             if (channel.TypeChannel == ProtocolChannelCommon.Radio1TT)
             {
-                return (int)KP_AddresingTable.Table3;
+                return (int)KP_AddresingTable.Pyramid;
             }
 
             return defaultValue;
@@ -78,15 +78,15 @@ namespace Melnoro.Model.KP.Controllers.Extensions
             var tables = new List<KP_AddresingTable>();
             if (controller.IsKPRControllerType())
             {
-                tables.Add(KP_AddresingTable.Table1);
-                tables.Add(KP_AddresingTable.Table3);
-                tables.Add(KP_AddresingTable.Table4);
+                tables.Add(KP_AddresingTable.KPR);
+                tables.Add(KP_AddresingTable.Pyramid);
+                tables.Add(KP_AddresingTable.Energosphere);
             }
             else if (controller.IsMPControllerType())
             {
-                tables.Add(KP_AddresingTable.Table2);
-                tables.Add(KP_AddresingTable.Table3);
-                tables.Add(KP_AddresingTable.Table4);
+                tables.Add(KP_AddresingTable.USPD);
+                tables.Add(KP_AddresingTable.Pyramid);
+                tables.Add(KP_AddresingTable.Energosphere);
             }
 
             return tables;

@@ -56,10 +56,5 @@ namespace Melnoro.IKPBasis.ObjId.Linux
         /// <summary> Задача Учет ЭЭ </summary>        
         [Description("Задача Учет ЭЭ")]
         Uchet = 10,
-        // Retransmission objects: their OIDs are made by OID.FromIoa, so these names stand for the
-        // IoaIec module (GetUniqueOIDFromRelayObjects reads their Ioa(), defined only for IoaIec/IoaKpr).
-        ApolloManual = IoaIec,
-        M_CTRL = IoaIec,
-        Net = IoaIec,
     }
 }

@@ -265,7 +265,7 @@ namespace Melnoro.ViewModel.PageViewModels.Addressing
 				OID newValue = OID.FromOidString(value.Trim());
 				// Only OIDs with the Net module and Devnum 0 are accepted; anything else is
 				// silently dropped.
-				if (newValue == null || newValue.Module != IKPBasis.ObjId.Linux.module_t.Net || newValue.Devnum != 0)
+				if (newValue == null || newValue.Module != IKPBasis.ObjId.Linux.module_t.IoaIec || newValue.Devnum != 0)
 				{
 					return;
 				}

@@ -122,7 +122,7 @@ namespace Melnoro.ViewModel.PageViewModels.Addressing.Components
                 // Only an OID on module M_CTRL with device number 0 is accepted as an identifier.
                 // Anything else is ignored.
                 if (newOid == null ||
-                    newOid.Module != IKPBasis.ObjId.Linux.module_t.M_CTRL ||
+                    newOid.Module != IKPBasis.ObjId.Linux.module_t.IoaIec ||
                     newOid.Devnum != 0)
                     return;
 

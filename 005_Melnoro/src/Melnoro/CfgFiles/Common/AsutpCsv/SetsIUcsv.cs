@@ -227,7 +227,7 @@ namespace Melnoro.CfgFiles.Common.AsutpCsv
                 if (comIdInterface.TryGetValue(iedDevice.ComID, out interf))
                     iedDevice.SelectInterface = interf;
                 else
-                    iedDevice.SelectInterface = KP_Interface._401_Com_IED;
+                    iedDevice.SelectInterface = KP_Interface.RS485_1;
 
                 KP_Interface interfRes;
                 if (comIdReserveInterface.TryGetValue(iedDevice.ComID, out interfRes))
@@ -1531,7 +1531,7 @@ namespace Melnoro.CfgFiles.Common.AsutpCsv
                 foreach (var device in coll)
                 {
                     if (!device.UseTelemechanicsCEE()) device.UseTelemechanics = false;
-                    device.TypeStation = TypeStation.SOEI;
+                    device.TypeStation = TypeStation.ASDU;
                 }
                 var devicesByAgents = new Dictionary<InfoDevice, AgentDevice>();
 
@@ -1602,11 +1602,11 @@ namespace Melnoro.CfgFiles.Common.AsutpCsv
                         // channel row uses them, and switched off otherwise.
                         if (active)
                         {
-                            if (selectInterface == KP_Interface._101_Can_Setup)
+                            if (selectInterface == KP_Interface.CAN1)
                             {
                                 haveDevPcDbUstanovka = true;
                             }
-                            else if (selectInterface == KP_Interface._102_Can_Ipr)
+                            else if (selectInterface == KP_Interface.CAN2)
                             {
                                 haveDevControllerDbUstanovka = true;
                             }
@@ -1642,7 +1642,7 @@ namespace Melnoro.CfgFiles.Common.AsutpCsv
                                         // Because of this condition, the interface is reassigned
                                         // unless the group is the RZA terminal group and the group
                                         // the agent already has is that same group.
-                                        if (fromGroupSelectInterfaceR != ExtensionsKP.Group(KP_Interface._500_Com_Can_RZA_Terminal) || fromGroupSelectInterfaceR != agentReserve.SelectInterface.Group())
+                                        if (fromGroupSelectInterfaceR != ExtensionsKP.Group(KP_Interface.Ethernet) || fromGroupSelectInterfaceR != agentReserve.SelectInterface.Group())
                                         {
                                             agentReserve.SelectInterface = selectInterfaceR;
                                         }
@@ -1677,7 +1677,7 @@ namespace Melnoro.CfgFiles.Common.AsutpCsv
                                 // The same rule as for the reserve: the interface is switched
                                 // unless both the new group and the current group are the RZA
                                 // terminal group.
-                                if (fromGroupSelectInterface != ExtensionsKP.Group(KP_Interface._500_Com_Can_RZA_Terminal) ||
+                                if (fromGroupSelectInterface != ExtensionsKP.Group(KP_Interface.Ethernet) ||
                                     fromGroupSelectInterface != ExtensionsKP.Group(agent.SelectInterface))
                                 {
                                     agent.SelectInterface = selectInterface;
@@ -1737,12 +1737,12 @@ namespace Melnoro.CfgFiles.Common.AsutpCsv
                     }
                 }
 
-                var interfaceSetup = kp.InterfaceByIndex(KP_Interface._101_Can_Setup) as InterfaceCAN;
+                var interfaceSetup = kp.InterfaceByIndex(KP_Interface.CAN1) as InterfaceCAN;
                 if (interfaceSetup != null)
                 {
                     interfaceSetup.Activity = haveDevPcDbUstanovka;
                 }
-                var interfaceIpr = kp.InterfaceByIndex(KP_Interface._102_Can_Ipr) as InterfaceCAN;
+                var interfaceIpr = kp.InterfaceByIndex(KP_Interface.CAN2) as InterfaceCAN;
                 if (interfaceIpr != null)
                 {
                     interfaceIpr.Activity = haveDevControllerDbUstanovka;
@@ -1765,10 +1765,10 @@ namespace Melnoro.CfgFiles.Common.AsutpCsv
             // Old CEE packages: when no LAN interface on the controller ranks at or above this
             // one, the port is mapped to 501 on the assumption that no other LAN interface is
             // present.
-            if (selectInterface.Group() == ExtensionsKP.Group(KP_Interface._500_Com_Can_RZA_Terminal))
+            if (selectInterface.Group() == ExtensionsKP.Group(KP_Interface.Ethernet))
             {
                 if (kp.InterfacesLan().All(lan => lan.SelectInterface < selectInterface)) //старый сет ЦЭЕ, с каналом ЛВС, не понятно какой тип порта указывать. предпологаем что ни один другой интерфейс ЛВС более не представлен. 
-                    selectInterface = KP_Interface._501_Com_Can_RZA_Terminal;
+                    selectInterface = KP_Interface.LAN1;
             }
             return selectInterface;
         }

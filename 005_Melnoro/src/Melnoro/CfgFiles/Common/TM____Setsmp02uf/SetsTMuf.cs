@@ -91,7 +91,7 @@ namespace Melnoro.CfgFiles.Common.TM_МП_Setsmp02uf
                     {
                         if (d.Devnum == orderItem.Devnum)
                         {
-                            if (d.Type == ModuleType.TS && orderItem.Devtype == ObjId.EModule.TS)
+                            if (d.Type == ModuleType.TS && orderItem.Devtype == ObjId.EModule.ModuleTS)
                             {
                                 return true;
                             }
@@ -101,7 +101,7 @@ namespace Melnoro.CfgFiles.Common.TM_МП_Setsmp02uf
                                 return true;
                             }
 
-                            if (d.Type == ModuleType.TU && orderItem.Devtype == ObjId.EModule.TU)
+                            if (d.Type == ModuleType.TU && orderItem.Devtype == ObjId.EModule.ModuleTU)
                             {
                                 return true;
                             }

@@ -144,9 +144,9 @@ namespace Melnoro.CfgFiles.Common.Wrappers.Csv
         {
             switch (interfaceKP.Group())
             {
-                case KP_InterfaceGroup.OpcPort: return (int)ETmType.Opc;
-                case KP_InterfaceGroup.TsKanal: return (int)ETmType.Ts;
-                case KP_InterfaceGroup.WaitPort: return (int)ETmType.WaiT;
+                case KP_InterfaceGroup.CAN: return (int)ETmType.Opc;
+                case KP_InterfaceGroup.RS232: return (int)ETmType.Ts;
+                case KP_InterfaceGroup.RS485: return (int)ETmType.WaiT;
                 case KP_InterfaceGroup.SerialPort: return (int)ETmType.Tit;
                 default: return (int)ETmType.None;
             }
