@@ -360,7 +360,7 @@ namespace Grid
         /// <seealso cref="Grid.IProperty.Value"/>
         /// <seealso cref="Grid.IProperty.Timestamp"/>
         /// <seealso cref="Grid.IProperty.Quality"/>
-        public void Set(object value, DateTime? timestamp=null, Quality quality=Quality.GoodNoData)
+        public void Set(object value, DateTime? timestamp=null, Quality quality=Quality.Good)
         {
             // With a null timestamp the current one is kept. Quality defaults to GoodNoData, so a
             // call without a quality overwrites whatever quality was set before.
@@ -377,7 +377,7 @@ namespace Grid
         /// <seealso cref="Grid.IProperty.Value"/>
         /// <seealso cref="Grid.IProperty.Timestamp"/>
         /// <seealso cref="Grid.IProperty.Quality"/>
-        public void Set(object source, object value, DateTime? timestamp = null, Quality quality = Quality.GoodNoData)
+        public void Set(object source, object value, DateTime? timestamp = null, Quality quality = Quality.Good)
         {
             Set(source, value, timestamp, quality, save: true, notify: true);
         }
@@ -464,7 +464,7 @@ namespace Grid
         /// <seealso cref="Grid.IProperty.Value"/>
         /// <seealso cref="Grid.IProperty.Timestamp"/>
         /// <seealso cref="Grid.IProperty.Quality"/>
-        public void SetSilent(object value, DateTime? timestamp = null, Quality quality = Quality.GoodNoData)
+        public void SetSilent(object value, DateTime? timestamp = null, Quality quality = Quality.Good)
         {
             // Neither saves nor raises the change events. When something differs, PropertyChanged
             // is still raised for the field names, because Set raises those before it checks
@@ -723,7 +723,7 @@ namespace Grid
                         return;
                     // This goes through the Quality setter, not the field, so a differing quality
                     // is notified by that setter before the value notifications below.
-                    Quality = Quality.GoodNoData;
+                    Quality = Quality.Good;
                     oldValue = _value;
                     _value = newValue;
                     oldTimestamp = _timestamp;

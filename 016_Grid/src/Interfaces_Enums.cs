@@ -835,56 +835,9 @@ namespace Grid
 		#endregion
 
 		/// <summary>
-		/// Members the code uses that the list lacked. Those named _NNN_Name are the property code NNN their name
-		/// gives (e.g. _701_ModemType is ModemType = 701); the others have codes from 3046 on, clear of the codes
+		/// Members the code uses that the list lacked. Their codes start at 3046, clear of the codes
 		/// above, and are the ids the shipped dictionary (dictionary/MelnoroDic.sql) gives them.
 		/// </summary>
-		_101_ModemResetDuration = 101,
-		_158_DevName = 158,
-		_160_TerminateIC = 160,
-		_161_FormEI = 161,
-		_162_ConfirmIC = 162,
-		_163_ConfirmCS = 163,
-		_165_TimestampCurr = 165,
-		_1754_MaxMessageSize = 1754,
-		_176_ExitOnFirstAnswer = 176,
-		_1832_PrimaryTaskName = 1832,
-		_2366_TS3SP = 2366,
-		_268_IECGOSTCOTs = 268,
-		_302_Parity = 302,
-		_334_MaximumTransmitedK = 334,
-		_335_MaximumAcceptedW = 335,
-		_347_ThreeWiredModem = 347,
-		_365_NotResetFargo = 365,
-		_367_NotifyDataQueue = 367,
-		_394_ModemResetPort = 394,
-		_398_ModemResetActivity = 398,
-		_402_Allow2BytedAnswer = 402,
-		_443_ClearBufferData = 443,
-		_470_TOAnswBegEnd = 470,
-		_471_MinCycCycle = 471,
-		_474_TOWaitCarrier = 474,
-		_484_RTSPause = 484,
-		_485_TOPauseCycATA = 485,
-		_486_TOOffHookCycATA = 486,
-		_508_SqueezeLength = 508,
-		_528_EnableSqueeze = 528,
-		_547_BkScanCot = 547,
-		_557_IECObjAddrSize = 557,
-		_558_WinSize = 558,
-		_593_CP24 = 593,
-		_595_LogicalSubtype = 595,
-		_597_IECTitSVA = 597,
-		_599_IECPrioPolicy = 599,
-		_632_Baudrate = 632,
-		_671_ModemResetTimeout = 671,
-		_67_SuicideTimeoutAfter = 67,
-		_69_SuicideTimeoutBefore = 69,
-		_701_ModemType = 701,
-		_704_TypeStation = 704,
-		_716_EDT = 716,
-		_745_ModemCommandFile = 745,
-		_754_IECAckFormat = 754,
 		ACCESS_MASK_LINES_TU = 3046,
 		Active = 3047,
 		ActiveBitMask = 3048,
@@ -1849,11 +1802,6 @@ namespace Grid
         /// unused under Uncertain, so it masks to Uncertain.
         /// </summary>
         Initial = 0x48,
-        /// <summary>
-        /// GoodNoData is Good with no substatus and no limit bits, the same code as Good; it is the
-        /// quality a value set without one gets.
-        /// </summary>
-        GoodNoData = 0xC0,
         /// <summary>
         /// 0x20 is a Bad substatus that OPC leaves unused; stored values with it are read back as
         /// OutOfService.

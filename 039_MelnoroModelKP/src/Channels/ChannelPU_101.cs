@@ -54,7 +54,7 @@ namespace Melnoro.Model.KP.Channels
             set { MaximumTransmitedKProp.Set(value); }
         }
 
-        public IPropertyBase MaximumTransmitedKProp { get { return Object[PropertyType._334_MaximumTransmitedK]; } }
+        public IPropertyBase MaximumTransmitedKProp { get { return Object[PropertyType.MaximumTransmitedK]; } }
 
         /// <summary>
         /// Максимальное число принимаемых I-кадров (w)
@@ -72,17 +72,17 @@ namespace Melnoro.Model.KP.Channels
             set { MaximumAcceptedWProp.Set(value); }
         }
 
-        public IPropertyBase MaximumAcceptedWProp { get { return Object[PropertyType._335_MaximumAcceptedW]; } }
+        public IPropertyBase MaximumAcceptedWProp { get { return Object[PropertyType.MaximumAcceptedW]; } }
 
         /// <summary>
         /// Идентификатор Формат передачи ACK (ASDU, отдельный кадр)
         /// </summary>
-        public IPropertyBase IECAckFormatProp { get { return Object[PropertyType._754_IECAckFormat]; } }
+        public IPropertyBase IECAckFormatProp { get { return Object[PropertyType.IECAckFormat]; } }
 
         /// <summary>
         /// Идентификатор - Размер адреса информационного объекта
         /// </summary>
-        public IPropertyBase IECObjAddrSizeProp { get { return Object[PropertyType._557_IECObjAddrSize]; } }
+        public IPropertyBase IECObjAddrSizeProp { get { return Object[PropertyType.IECObjAddrSize]; } }
 
         /// <summary>
         /// Субтип интерфейса
@@ -96,7 +96,7 @@ namespace Melnoro.Model.KP.Channels
             get { return LogicalSubtypeProp.Get(0); }
             set { LogicalSubtypeProp.Set(value); }
         }
-        public IPropertyBase LogicalSubtypeProp { get { return Object[PropertyType._595_LogicalSubtype]; } }
+        public IPropertyBase LogicalSubtypeProp { get { return Object[PropertyType.LogicalSubtype]; } }
 
         /// <summary>
         /// Кадр адаптера интерфейса ТС1/ТС3/СП
@@ -112,7 +112,7 @@ namespace Melnoro.Model.KP.Channels
             get { return TS3SPProp.Get(default(FrameType_TS3)); }
             set { TS3SPProp.Set(value); }
         }
-        public IPropertyBase TS3SPProp { get { return Object[PropertyType._2366_TS3SP]; } }
+        public IPropertyBase TS3SPProp { get { return Object[PropertyType.FrameTypeTS3]; } }
 
         /// <summary>
         /// Ставить текущее время к моменнту опроса.
@@ -127,8 +127,8 @@ namespace Melnoro.Model.KP.Channels
             // These boolean settings are written straight through Object.Set with no timestamp and
             // Good_Use quality. The getter default of true must stay in step with the
             // DefaultValue(true) attribute, or the grid will show a non-default value as default.
-            get { return Object.Get<bool>(PropertyType._165_TimestampCurr, true); }
-            set { Object.Set(PropertyType._165_TimestampCurr, value, default(DateTime?), Quality.Good); }
+            get { return Object.Get<bool>(PropertyType.TimestampCurr, true); }
+            set { Object.Set(PropertyType.TimestampCurr, value, default(DateTime?), Quality.Good); }
         }
 
         /// <summary>
@@ -143,7 +143,7 @@ namespace Melnoro.Model.KP.Channels
             set { IECTitSVAProp.Set(value); }
         }
 
-        public IPropertyBase IECTitSVAProp { get { return Object[PropertyType._597_IECTitSVA]; } }
+        public IPropertyBase IECTitSVAProp { get { return Object[PropertyType.IECTitSVA]; } }
 
         /// <summary>
         /// Подтверждать квитирование общего опроса
@@ -155,8 +155,8 @@ namespace Melnoro.Model.KP.Channels
         [DecimalValue(EnableZero = false)]
         public bool ConfirmIC
         {
-            get { return Object.Get<bool>(PropertyType._162_ConfirmIC, true); }
-            set { Object.Set(PropertyType._162_ConfirmIC, value, default(DateTime?), Quality.Good); }
+            get { return Object.Get<bool>(PropertyType.ConfirmIC, true); }
+            set { Object.Set(PropertyType.ConfirmIC, value, default(DateTime?), Quality.Good); }
         }
 
         /// <summary>
@@ -169,8 +169,8 @@ namespace Melnoro.Model.KP.Channels
         [DecimalValue(EnableZero = false)]
         public bool ConfirmCS
         {
-            get { return Object.Get<bool>(PropertyType._163_ConfirmCS, true); }
-            set { Object.Set(PropertyType._163_ConfirmCS, value, default(DateTime?), Quality.Good); }
+            get { return Object.Get<bool>(PropertyType.ConfirmCS, true); }
+            set { Object.Set(PropertyType.ConfirmCS, value, default(DateTime?), Quality.Good); }
         }
 
         /// <summary>
@@ -183,8 +183,8 @@ namespace Melnoro.Model.KP.Channels
         [DecimalValue(EnableZero = false)]
         public bool TerminateIC
         {
-            get { return Object.Get<bool>(PropertyType._160_TerminateIC, true); }
-            set { Object.Set(PropertyType._160_TerminateIC, value, default(DateTime?), Quality.Good); }
+            get { return Object.Get<bool>(PropertyType.TerminateIC, true); }
+            set { Object.Set(PropertyType.TerminateIC, value, default(DateTime?), Quality.Good); }
         }
 
         /// <summary>
@@ -197,8 +197,8 @@ namespace Melnoro.Model.KP.Channels
         [DecimalValue(EnableZero = false)]
         public bool FormEI
         {
-            get { return Object.Get<bool>(PropertyType._161_FormEI, true); }
-            set { Object.Set(PropertyType._161_FormEI, value, default(DateTime?), Quality.Good); }
+            get { return Object.Get<bool>(PropertyType.FormEI, true); }
+            set { Object.Set(PropertyType.FormEI, value, default(DateTime?), Quality.Good); }
         }
 
         /// <summary>
@@ -214,14 +214,14 @@ namespace Melnoro.Model.KP.Channels
         {
             // Unlike the neighbouring flags, this defaults to false, meaning lower-priority tasks
             // are not suspended unless the user enables it.
-            get { return Object.Get<bool>(PropertyType._599_IECPrioPolicy, false); }
-            set { Object.Set(PropertyType._599_IECPrioPolicy, value, default(DateTime?), Quality.Good); }
+            get { return Object.Get<bool>(PropertyType.IECPrioPolicy, false); }
+            set { Object.Set(PropertyType.IECPrioPolicy, value, default(DateTime?), Quality.Good); }
         }
 
         /// <summary>
         /// Минимальный период цикл. опроса (DTG)(с)
         /// </summary>
-        public IPropertyBase MinCycCycleProp { get { return Object[PropertyType._471_MinCycCycle]; } }
+        public IPropertyBase MinCycCycleProp { get { return Object[PropertyType.MinCycCycle]; } }
 
         /// <summary>
         /// ClearBufferData - Сбрасывать буфер интерфейса перед запросом состояния ТС
@@ -233,8 +233,8 @@ namespace Melnoro.Model.KP.Channels
         [DecimalValue(EnableZero = false)]
         public bool ClearBufferData
         {
-            get { return Object.Get<bool>(PropertyType._443_ClearBufferData, true); }
-            set { Object.Set(PropertyType._443_ClearBufferData, value, default(DateTime?), Quality.Good); }
+            get { return Object.Get<bool>(PropertyType.ClearBufferData, true); }
+            set { Object.Set(PropertyType.ClearBufferData, value, default(DateTime?), Quality.Good); }
         }
 
         /// <summary>
@@ -249,7 +249,7 @@ namespace Melnoro.Model.KP.Channels
             set { IECGOSTCOTsProp.Set(value); }
         }
 
-        public IPropertyBase IECGOSTCOTsProp { get { return Object[PropertyType._268_IECGOSTCOTs]; } }
+        public IPropertyBase IECGOSTCOTsProp { get { return Object[PropertyType.IECGOSTCOTs]; } }
 
         //CatAdvanced 
         public IPropertyBase EDTProp { get { return Object[PropertyType.EDT]; } }
@@ -269,7 +269,7 @@ namespace Melnoro.Model.KP.Channels
             get { return BkScanCotProp.Get(2); }
             set { BkScanCotProp.Set(value); }
         }
-        public IPropertyBase BkScanCotProp { get { return Object[PropertyType._547_BkScanCot]; } }
+        public IPropertyBase BkScanCotProp { get { return Object[PropertyType.BkScanCOT]; } }
 
         /// <summary>
         /// Формат меток времени - CP24
@@ -279,8 +279,8 @@ namespace Melnoro.Model.KP.Channels
         public bool CP24
         {
             // This has no Category attribute, so the grid lists it outside the IEC groups.
-            get { return Object.Get<bool>(PropertyType._593_CP24, false); }
-            set { Object.Set(PropertyType._593_CP24, value, default(DateTime?), Quality.Good); }
+            get { return Object.Get<bool>(PropertyType.CP24, false); }
+            set { Object.Set(PropertyType.CP24, value, default(DateTime?), Quality.Good); }
         }
         #endregion Properties &  Fields
 

@@ -46,7 +46,7 @@ namespace Melnoro.Model.KP.Channels
         /// <summary>
         /// Ключ словаря свойства Тип замещающей станции
         /// </summary>
-        public IPropertyBase TypeStationProp { get { return Object[PropertyType._704_TypeStation]; } }
+        public IPropertyBase TypeStationProp { get { return Object[PropertyType.TypeStation]; } }
 
         /// <summary>
         /// Перезапуск задачи в Первичной станции
@@ -65,7 +65,7 @@ namespace Melnoro.Model.KP.Channels
         /// <summary>
         /// Ключ словаря свойства Перезапуск задачи в Первичной станции
         /// </summary>
-        public IPropertyBase PrimaryTaskNameProp { get { return Object[PropertyType._1832_PrimaryTaskName]; } }
+        public IPropertyBase PrimaryTaskNameProp { get { return Object[PropertyType.Task]; } }
 
         /// <summary>
         /// Размер окна кадра в канале связи 0- 7 I кадров = 7 bytes
@@ -75,7 +75,7 @@ namespace Melnoro.Model.KP.Channels
         [Description("DataProtocol.Prop.Property_558_Desc")]
         [RangeDefinition("Range0-7")]
         [DefaultValue(7)]
-        public IPropertyBase WinSize { get { return Object[PropertyType._558_WinSize]; } }
+        public IPropertyBase WinSize { get { return Object[PropertyType.WinSize]; } }
 
         /// <summary>
         /// Максимально возможный размер сообщений от ПУ (байт)
@@ -85,7 +85,7 @@ namespace Melnoro.Model.KP.Channels
         [Description("DataProtocol.Prop.Property_1754_Desc")]
         [DecimalValue(EnableZero = false)]
         [DefaultValue(1400)]
-        public IPropertyBase MaxMessageSize { get { return Object[PropertyType._1754_MaxMessageSize]; } }
+        public IPropertyBase MaxMessageSize { get { return Object[PropertyType.MaxMessageSize]; } }
 
         /// <summary>
         /// Предупреждать о невозможности приема сообщений от ПУ в очередь в связи с их большим размером
@@ -97,8 +97,8 @@ namespace Melnoro.Model.KP.Channels
         [DecimalValue(EnableZero = false)]
         public bool NotifyDataQueue
         {
-            get { return Object.Get(PropertyType._367_NotifyDataQueue, true); }
-            set { Object.Set(PropertyType._367_NotifyDataQueue, value, default(System.DateTime?), Quality.Good); }
+            get { return Object.Get(PropertyType.NotifyDataQueue, true); }
+            set { Object.Set(PropertyType.NotifyDataQueue, value, default(System.DateTime?), Quality.Good); }
         }
         #endregion Properties &  Fields
 

@@ -86,12 +86,12 @@ namespace Melnoro.Model.KP.Channels
         /// <summary>
         /// Ключ словаря Свойство - Сжимать команды
         /// </summary>
-        public IPropertyBase EnableSqueezeProperty { get { return Object[PropertyType._528_EnableSqueeze]; } }
+        public IPropertyBase EnableSqueezeProperty { get { return Object[PropertyType.EnableSqueeze]; } }
 
         /// <summary>
         /// Ключ словаря Свойство - Модем
         /// </summary>
-        public IPropertyBase ModemTypeProperty { get { return Object[PropertyType._701_ModemType]; } }
+        public IPropertyBase ModemTypeProperty { get { return Object[PropertyType.ModemType]; } }
 
         /// <summary>
         /// Скорость передачи - делегат, на ноль показывает свое свойство, на 1 - свойство интерфейса
@@ -110,7 +110,7 @@ namespace Melnoro.Model.KP.Channels
                 // baud rate instead of its own. Both therefore always refer to the same property.
                 if (this.Controller.OnLinux() && Interface != null)//Применение скорости только для Цепи, под linux устройства открытые в линейном порту (/dev/ttyS0), запрещается изменить его скорость
                     return Interface.BaudRateProperty;
-                return Object[PropertyType._632_Baudrate]; 
+                return Object[PropertyType.BaudRate]; 
             }
         }
 
@@ -129,7 +129,7 @@ namespace Melnoro.Model.KP.Channels
                 // when an RS interface exists.
                 if (this.Controller.OnLinux() && Interface != null)//Применение скорости только для Цепи, под linux устройства открытые в линейном порту (/dev/ttyS0), запрещается изменить его контроль четности
                     return Interface.ParityProperty;
-                return Object[PropertyType._302_Parity];
+                return Object[PropertyType.Parity];
             }
         }
 
@@ -141,7 +141,7 @@ namespace Melnoro.Model.KP.Channels
         [Description("DataProtocol.Prop.Property_508_Desc")]
         [DecimalValue(EnableZero = false)]
         [DefaultValue(127)]
-        public IPropertyBase SqueezeLength { get { return Object[PropertyType._508_SqueezeLength]; } }
+        public IPropertyBase SqueezeLength { get { return Object[PropertyType.SqueezeLength]; } }
 
         /// <summary>
         /// Самоубийство: время ожидания ПОСЛЕ команды (с)
@@ -153,7 +153,7 @@ namespace Melnoro.Model.KP.Channels
         [RangeNoCheckOff]
         [iec104]
         [Range(100)]
-        public IPropertyBase SuicideTimeoutAfter { get { return Object[PropertyType._67_SuicideTimeoutAfter]; } }
+        public IPropertyBase SuicideTimeoutAfter { get { return Object[PropertyType.SuicideTimeoutAfter]; } }
         
         /// <summary>
         /// Самоубийство: время ожидания ПЕРЕД командой (с)
@@ -165,7 +165,7 @@ namespace Melnoro.Model.KP.Channels
         [RangeNoCheckOff]
         [iec104]
         [Range(100)]
-        public IPropertyBase SuicideTimeoutBefore { get { return Object[PropertyType._69_SuicideTimeoutBefore]; } }
+        public IPropertyBase SuicideTimeoutBefore { get { return Object[PropertyType.SuicideTimeoutBefore]; } }
         #endregion Properties & Fields
 
         #region Modem

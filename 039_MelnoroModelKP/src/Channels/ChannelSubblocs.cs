@@ -30,7 +30,7 @@ namespace Melnoro.Model.KP.Channels
         {
             // The device name is read from the controller's static DevName property, not from the
             // channel object.
-            get { return PropertyBaseExtensions.GetValueController(ControllerObject().PropertyStaticByType(PropertyType._158_DevName)); }
+            get { return PropertyBaseExtensions.GetValueController(ControllerObject().PropertyStaticByType(PropertyType.SelectedCommunicationInterface)); }
         }
 
         /// <summary>

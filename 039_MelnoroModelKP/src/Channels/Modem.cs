@@ -62,50 +62,50 @@ namespace Melnoro.Model.KP.Channels
         /// <summary>
         /// RTS Пауза время б/у
         /// </summary>
-        public IPropertyBase RTSPause { get { return Object[PropertyType._484_RTSPause]; } }
+        public IPropertyBase RTSPause { get { return Object[PropertyType.RTSPause]; } }
         /// <summary>
         /// Время сброса раз ____ сек
         /// </summary>
-        public IPropertyBase ModemResetTimeout { get { return Object[PropertyType._671_ModemResetTimeout]; } }
+        public IPropertyBase ModemResetTimeout { get { return Object[PropertyType.ModemResetTimeout]; } }
         /// <summary>
         /// Пин (pin) reset модема на порту ___ (0-нет, 1-8,911) 
         /// </summary>
-        public IPropertyBase ModemResetPort { get { return Object[PropertyType._394_ModemResetPort]; } }
+        public IPropertyBase ModemResetPort { get { return Object[PropertyType.NumberInput]; } }
         /// <summary>
         /// Длительность сброса модема (с)
         /// </summary>
-        public IPropertyBase ModemResetDuration { get { return Object[PropertyType._101_ModemResetDuration]; } }
+        public IPropertyBase ModemResetDuration { get { return Object[PropertyType.TimeRetention]; } }
         /// <summary>
         /// Уровень сигнала, чтобы включить модем (0-нет, 1-DTR, 2 -RTS, 3 - TxD, 4 -Break)
         /// </summary>
-        public IPropertyBase ModemResetActivity { get { return Object[PropertyType._398_ModemResetActivity]; } }
+        public IPropertyBase ModemResetActivity { get { return Object[PropertyType.ModemResetActivity]; } }
         /// <summary>
         /// Команда файла командд модема (.mdm ext)
         /// </summary>
-        public IPropertyBase ModemCommandFile { get { return Object[PropertyType._745_ModemCommandFile]; } }
+        public IPropertyBase ModemCommandFile { get { return Object[PropertyType.ModemCommandFile]; } }
         /// <summary>
         /// Медленный трехпроводной модем на ____ бит/с
         /// </summary>
-        public IPropertyBase ThreeWiredModem { get { return Object[PropertyType._347_ThreeWiredModem]; } }
+        public IPropertyBase ThreeWiredModem { get { return Object[PropertyType.ThreeWiredModem]; } }
         /// <summary>
         /// В цикле ATA: тайм-аут  выключенного состояния (с) | -Т
         /// </summary>
-        public IPropertyBase TOPauseCycATA { get { return Object[PropertyType._485_TOPauseCycATA]; } }
+        public IPropertyBase TOPauseCycATA { get { return Object[PropertyType.TOPauseCycATA]; } }
         /// <summary>
         /// В цикле ATA: тайм-аут включенного состояния (с)  | -П
         /// </summary>
-        public IPropertyBase TOOffHookCycATA { get { return Object[PropertyType._486_TOOffHookCycATA]; } }
+        public IPropertyBase TOOffHookCycATA { get { return Object[PropertyType.TOOffHookCycATA]; } }
         /// <summary>
         /// Ответ: тайм-аут после команды Начальная и конечная последовательность (с)
         /// </summary>
-        public IPropertyBase TOAnswBegEnd { get { return Object[PropertyType._470_TOAnswBegEnd]; } }
+        public IPropertyBase TOAnswBegEnd { get { return Object[PropertyType.TOAnswBegEnd]; } }
         /// <summary>
         /// Выход: тайм-аут перед увеличением контроля адаптера M2M модема (с)
         /// </summary>
-        public IPropertyBase TOWaitCarrier { get { return Object[PropertyType._474_TOWaitCarrier]; } }
-        public IPropertyBase ExitOnFirstAnswer { get { return Object[PropertyType._176_ExitOnFirstAnswer]; } }
-        public IPropertyBase Allow2BytedAnswer { get { return Object[PropertyType._402_Allow2BytedAnswer]; } }
-        public IPropertyBase NotResetFargo { get { return Object[PropertyType._365_NotResetFargo]; } }
+        public IPropertyBase TOWaitCarrier { get { return Object[PropertyType.TOWaitCarrier]; } }
+        public IPropertyBase ExitOnFirstAnswer { get { return Object[PropertyType.ExitOnFirstAnswer]; } }
+        public IPropertyBase Allow2BytedAnswer { get { return Object[PropertyType.Allow2BytedAnswer]; } }
+        public IPropertyBase NotResetFargo { get { return Object[PropertyType.NotResetFargo]; } }
         #endregion PropertyDescriptor
 
         /// <summary>
