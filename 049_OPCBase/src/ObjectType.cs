@@ -31,10 +31,6 @@ namespace OPCBase
 		/// and are the ids the shipped dictionary (dictionary/MelnoroDic.sql) gives them.
 		/// </summary>
 		Device = 7,
-		eChannel = 8,
-		eDevice = 9,
-		eDeviceAgent = 10,
-		eMeasurement = 11,
 		GO = 12,
 		Hardware = 13,
 		IObject = 14,

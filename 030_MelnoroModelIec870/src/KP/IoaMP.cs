@@ -8,7 +8,6 @@ namespace Melnoro.Model.Iec870.KP
     /// </summary>
     public enum IoaMP
     {
-        SW_exchProtocolAddress = (int)Melnoro.Model.Iec870.KPR.IoaKpr.Channel1_TypeProtocol,
         SW_exchNTPportAddress = (int)Melnoro.Model.Iec870.KPR.IoaKpr.SOEV_NTP_TCP_Port,
         SW_exchVSAddress = (int)Melnoro.Model.Iec870.KPR.IoaKpr.HS_EthIpMp1,
         SW_exchLanAddressMainAddress = (int)Melnoro.Model.Iec870.KPR.IoaKpr.HS_LinkIpMp1,

@@ -107,8 +107,6 @@ namespace Melnoro.IKPBasis.CEE
         Energomera_CE303 = 36,
         Energomera_CE303_3V = 37,
         Energomera_CE6850M = 38,
-        M2Type00 = 39,
-        M2Type24 = 40,
         Mercury_230 = 41,
         NP = 42,
         OTAN = 43,

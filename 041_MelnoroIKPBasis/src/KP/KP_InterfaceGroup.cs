@@ -28,7 +28,6 @@ namespace Melnoro.IKPBasis.KP
         KP_CAN485 = 512,
         KP_InterfaceGroupLAN = 513,
         MasterScada = 514,
-        POI41 = 516,
         Primary = 517,
         Reserv = 518,
         SPODESUSMTU = 519,
@@ -46,10 +45,6 @@ namespace Melnoro.IKPBasis.KP
         g200 = 533,
         g400 = 534,
         g500 = 535,
-        ИнтерфейсыCAN = 536,
-        ИнтерфейсыLAN = 537,
-        ИнтерфейсыRS232 = 538,
-        ИнтерфейсыRS485 = 539,
         ИнтерфейсыVipNet = 540,
         Archive = 541,
     }

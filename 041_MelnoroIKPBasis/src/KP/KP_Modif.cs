@@ -136,7 +136,6 @@ namespace Melnoro.IKPBasis.KP
         None = 13,
         PROMELECTRO = 14,
         Primary = 15,
-        QNX14 = 16,
         QNX6_64bit = 17,
         RAY = 18,
         SP72 = 20,
@@ -145,9 +144,6 @@ namespace Melnoro.IKPBasis.KP
         Telemax = 23,
         UNDEF = 24,
         USPD = 25,
-        V0_7_V0_9 = 26,
-        V14_xx = 27,
-        V15_xx = 28,
     };
 
     /// <summary> Программа </summary>

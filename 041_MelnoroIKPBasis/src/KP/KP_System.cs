@@ -19,8 +19,5 @@ namespace Melnoro.IKPBasis.KP
         KP2 = 7,
         KP3 = 8,
         Mastak = 9,
-        OLD = 10,
-        QNX = 11,
-        TOR01 = 12,
     };   
 }

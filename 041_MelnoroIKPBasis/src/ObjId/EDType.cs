@@ -167,11 +167,5 @@ namespace Melnoro.IKPBasis.ObjId
         /// range.
         /// </summary>
         EndEnum = 40,
-        MSTX = 41,
-        TIT = 42,
-        TS_MS_IEC104 = 43,
-        TU = 44,
-        TU_MS_IEC104 = 46,
-        T_MS_IEC104 = 47,
     }
 }

@@ -21,9 +21,5 @@ namespace Melnoro.IKPBasis.Journals.Pke
         PKE_Type_Compatibility_KU2 = 10,
         PKE_Type_Compatibility_UrmsV1 = 11,
         PKE_Type_Compatibility_dU = 12,
-        diff_u = 13,
-        fluctuations = 14,
-        u_rms = 15,
-        un_sin = 16,
     }
 }
