@@ -221,7 +221,7 @@ namespace Melnoro.Logic.KP
                     {
                         ParamVariant paramValue = new ParamVariant();
                         paramValue.SetValue(123);
-                        result.Add((int)IoaMP.SW_exchNTPportAddress, paramValue);
+                        result.Add((int)IoaKpr.SOEV_NTP_TCP_Port, paramValue);
                     }
                 }
             }
@@ -365,9 +365,9 @@ namespace Melnoro.Logic.KP
             // SW_exchVSAddress, each with bytes inverted.
             if (isMP && currentMP.HotReserveActive && currentMP.Agent != null)
             {
-                AddIPTo4ByteDataParam((int)IoaMP.SW_exchVSAddress, currentMP.Agent.Host, true, ref result);
+                AddIPTo4ByteDataParam((int)IoaKpr.HS_EthIpMp1, currentMP.Agent.Host, true, ref result);
 
-                AddIPTo4ByteDataParam((int)(IoaMP.SW_exchVSAddress + 1), currentMP.Agent.HostMP2, true, ref result);
+                AddIPTo4ByteDataParam((int)(IoaKpr.HS_EthIpMp1 + 1), currentMP.Agent.HostMP2, true, ref result);
             }
         }
 
@@ -456,10 +456,10 @@ namespace Melnoro.Logic.KP
                     if (currentMP.HotReserveActive)
                     {
                         var hostStr = "10.98.76.1";
-                        AddIPTo4ByteDataParam((int)IoaMP.SW_exchLanAddressMainAddress, hostStr, true, ref result);
+                        AddIPTo4ByteDataParam((int)IoaKpr.HS_LinkIpMp1, hostStr, true, ref result);
 
                         var hostStr2 = "10.98.76.2";
-                        AddIPTo4ByteDataParam((int)IoaMP.SW_exchLanAddressReserveAddress, hostStr2, true, ref result);
+                        AddIPTo4ByteDataParam((int)IoaKpr.HS_LinkIpMp2, hostStr2, true, ref result);
                     }
                 }
 
