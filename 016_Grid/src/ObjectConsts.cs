@@ -1573,7 +1573,6 @@ namespace Grid
 		cn_subscribers = 3000023,
 		cn_supply_monitoring_object = 3000024,
 		cn_users = 3000025,
-		COMMPORT = 3000026,
 		CONN = 3000027,
 		ConnectionPoint = 3000028,
 		Controller60870 = 3000029,
@@ -1590,9 +1589,6 @@ namespace Grid
 		House = 3000040,
 		Integration_Params = 3000041,
 		ITEM_TII = 30042,
-		KP_DirectExchangePluginObject = 3000043,
-		KP_OPCChannelPluginObject = 3000044,
-		KP_OPCChannelV5PluginObject = 3000045,
 		Kvartira = 3000046,
 		LinesNode = 3000047,
 		LODevice = 3000048,
@@ -1600,9 +1596,6 @@ namespace Grid
 		LogicalChannelsBranch = 3000050,
 		LSV = 3000051,
 		mboController = 3000052,
-		/// <summary> The root the configurator's server object hangs under (Root(...).ServerObject()): MelnoroRoot </summary>
-		MELNORO = MelnoroRoot,
-		MelnoroSystem = 3000054,
 		Meter = 3000055,
 		MeterCommon = 3000056,
 		MeterEmulated = 3000057,
@@ -1619,11 +1612,7 @@ namespace Grid
 		OBJTYPE_OSCILLOGRAMS = 3000068,
 		OBJTYPE_OSCILLOGRAMS_JOURNAL = 3000069,
 		OBJTYPE_POWER_SUBGROUP_1 = 3000070,
-		/// <summary> The software complex's root, as ViewModelLocator finds the Workspace's server under it: MelnoroRoot </summary>
-		OBJTYPE_SOFTWARE_COMPLEX = MelnoroRoot,
 		OBJTYPE_SOFTWARE_CONFIGURATION = 3000072,
-		OPC = 3000073,
-		OPC_ADAPTER = 3000074,
 		OPCServer = 3000075,
 		Oscillogram = 3000076,
 		Oscillography_Params = 3000077,
@@ -1649,8 +1638,6 @@ namespace Grid
 		Signal_Journal = 3000097,
 		Signal_Telecommand = 3000098,
 		SIGNALIZATION_GROUP = 3000099,
-		/// <summary> The root the import tool finds the server under (Root(Source).ServerObject()): MelnoroRoot </summary>
-		Source = MelnoroRoot,
 		Street = 3000101,
 		Subdivision = 3000102,
 		TEMPLATE_RZA_AGAT_2000 = 3000103,
@@ -1671,8 +1658,6 @@ namespace Grid
 		Unit103IED = 3000118,
 		UserTemplateCustom = 3000119,
 		UserTemplateGosts = 3000120,
-		/// <summary> The root ConfigViewModel falls back to (Root(ZeroId).ServerObject()): MelnoroRoot </summary>
-		ZeroId = MelnoroRoot,
 		/// <summary> Группа шаблонов счетчиков (УСО) в библиотеке шаблонов; создается при отсутствии (код из свободного диапазона) </summary>
 		GroupUso = 3000122,
     }
