@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace Melnoro.View.Pages.ContentB
+{
+    /// <summary>
+    /// Interaction logic for CP2TelemechanicsConfigView.xaml
+    /// </summary>
+    public partial class CP2TelemechanicsConfigView : UserControl
+    {
+        public CP2TelemechanicsConfigView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace Melnoro.View.Pages.ContentB
+{
+    /// <summary>
+    /// Interaction logic for ControllerDebugConfigView.xaml
+    /// </summary>
+    public partial class ControllerDebugConfigView : UserControl
+    {
+        public ControllerDebugConfigView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace Melnoro.View.Pages.ContentB
+{
+    /// <summary>
+    /// Interaction logic for DeviceTelemechanicsConfigView.xaml
+    /// </summary>
+    public partial class DeviceTelemechanicsConfigView : UserControl
+    {
+        public DeviceTelemechanicsConfigView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace Melnoro.View.Pages.ContentB
+{
+    /// <summary>
+    /// Interaction logic for KPR01TelemechanicsConfigView.xaml
+    /// </summary>
+    public partial class KPR01TelemechanicsConfigView : UserControl
+    {
+        public KPR01TelemechanicsConfigView()
+        {
+            InitializeComponent();
+        }
+    }
+}

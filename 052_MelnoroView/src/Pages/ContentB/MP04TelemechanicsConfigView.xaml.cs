@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace Melnoro.View.Pages.ContentB
+{
+    /// <summary>
+    /// Interaction logic for MP04TelemechanicsConfigView.xaml
+    /// </summary>
+    public partial class MP04TelemechanicsConfigView : UserControl
+    {
+        public MP04TelemechanicsConfigView()
+        {
+            InitializeComponent();
+        }
+    }
+}

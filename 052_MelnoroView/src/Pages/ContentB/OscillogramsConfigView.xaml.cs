@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace Melnoro.View.Pages.ContentB
+{
+    /// <summary>
+    /// Interaction logic for OscillogramsConfigView.xaml
+    /// </summary>
+    public partial class OscillogramsConfigView : UserControl
+    {
+        public OscillogramsConfigView()
+        {
+            InitializeComponent();
+        }
+    }
+}
