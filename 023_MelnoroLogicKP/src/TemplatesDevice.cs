@@ -111,11 +111,13 @@ namespace Melnoro.Logic.KP
         result.Add(element);
       }
 
-      // Every unpaired CEE is unlinked before output. Result order is: lone IEDs, then pairs, then
+      // An unpaired CEE naming the IED of a pair is unlinked; one naming no IED keeps its IED id (cnt.cfg
+      // carries it for a meter only in the accounting task). Result order is: lone IEDs, then pairs, then
       // lone CEEs.
       foreach (var cee in cees)
       {
-        cee.ID_IED = 0;
+        if (willMoveIeds.Any(ied => ied.ID_IED == cee.ID_IED))
+          cee.ID_IED = 0;
         InfoDeviceBase element = new InfoDeviceBase() { Cee = cee };
         result.Add(element);
       }

@@ -423,8 +423,8 @@ namespace Melnoro.CfgFiles.CntCfg
 
 				switch (info.SelectInterface.Group())
 				{
-					case KP_InterfaceGroup.g200:
-					case KP_InterfaceGroup.g400:
+					case KP_InterfaceGroup.RS232:
+					case KP_InterfaceGroup.RS485:
 						{
 							info.Channel.CheckBusyChannel = this.GetChannelCheck(section);
 							info.Channel.CountRepeats = this.GetCountRepeats(section);
@@ -436,7 +436,7 @@ namespace Melnoro.CfgFiles.CntCfg
 							info.Channel.TimeOut = this.GetTimeOut(section);
 						}
 						break;
-					case KP_InterfaceGroup.g500:
+					case KP_InterfaceGroup.LAN:
 						{
 							info.Channel.CountRepeats = this.GetCountRepeats(section);
 							info.Channel.TimeOut = this.GetTimeOut(section);
@@ -681,19 +681,19 @@ namespace Melnoro.CfgFiles.CntCfg
 						int chanNum = this.GetChannelNum(section);
 						if (chanNum >= 2)
 						{
-							// Channel numbers from 2 upward map to the g400 group and 0 and 1 to
-							// g200, both offset by one: number 0 gives g200+1, number 2 gives
-							// g400+1. SetChannel applies the inverse mapping.
-							return (KP_Interface)((int)KP_InterfaceGroup.g400 + 1 + chanNum - 2);
+							// Channel numbers from 2 upward map to the RS485 group and 0 and 1 to
+							// RS232, both offset by one: number 0 gives RS232+1, number 2 gives
+							// RS485+1. SetChannel applies the inverse mapping.
+							return (KP_Interface)((int)KP_InterfaceGroup.RS485 + 1 + chanNum - 2);
 						}
-						return (KP_Interface)((int)KP_InterfaceGroup.g200 + 1 + chanNum);
+						return (KP_Interface)((int)KP_InterfaceGroup.RS232 + 1 + chanNum);
 					}
 				case ChannelType.ETHERNET:
-					return (KP_Interface)((int)KP_InterfaceGroup.g500 + this.GetChannelNum(section));
+					return (KP_Interface)((int)KP_InterfaceGroup.LAN + this.GetChannelNum(section));
 				case ChannelType.INDEV:
 					return KP_Interface.KP_NONE;
 				case ChannelType.CAN:
-					return (KP_Interface)((int)KP_InterfaceGroup.KP_CAN485 + 1 + this.GetChannelNum(section));
+					return (KP_Interface)((int)KP_InterfaceGroup.CAN + 1 + this.GetChannelNum(section));
 			}
 		}
 
@@ -1221,24 +1221,24 @@ namespace Melnoro.CfgFiles.CntCfg
 			int channel = port.Number();
 			switch (port.Group())
 			{
-				case KP_InterfaceGroup.KP_CAN485:
+				case KP_InterfaceGroup.CAN:
 					type = ChannelType.CAN;
 					break;
-				case KP_InterfaceGroup.g200:
+				case KP_InterfaceGroup.RS232:
 					type = ChannelType.RS232_RS485_ZILOG;
-					// For g200 ports the number is reduced by one, except 0, which stays 0.
+					// For RS232 ports the number is reduced by one, except 0, which stays 0.
 					if (channel > 0)
 					{
 						channel -= 1;
 					}
 					break;
-				case KP_InterfaceGroup.g400:
+				case KP_InterfaceGroup.RS485:
 					type = ChannelType.RS232_RS485_ZILOG;
-					// g400 ports are shifted up by one, so port number 1 is stored as channel 2,
+					// RS485 ports are shifted up by one, so port number 1 is stored as channel 2,
 					// matching the read side's chanNum - 2 + 1.
 					channel += 1;
 					break;
-				case KP_InterfaceGroup.g500:
+				case KP_InterfaceGroup.LAN:
 					type = ChannelType.ETHERNET;
 					break;
 				default:
@@ -2223,8 +2223,8 @@ namespace Melnoro.CfgFiles.CntCfg
 				this.SetAddres(dir, addr);
 				this.SetActiveCounter(dir, cee.Activity);
 
-				if (channel.SelectInterface.Group() == KP_InterfaceGroup.g400 ||
-					channel.SelectInterface.Group() == KP_InterfaceGroup.g200)
+				if (channel.SelectInterface.Group() == KP_InterfaceGroup.RS485 ||
+					channel.SelectInterface.Group() == KP_InterfaceGroup.RS232)
 				{
 					SetChannelCheck(dir, channel.CheckBusyChannel);
 					SetSwitchSpeed(dir, channel.SwitchSpeed);
@@ -2279,7 +2279,7 @@ namespace Melnoro.CfgFiles.CntCfg
 				
 
 				// Only Ethernet meters get an Extra section with host and port.
-				if (channel.SelectInterface.Group() == KP_InterfaceGroup.g500)
+				if (channel.SelectInterface.Group() == KP_InterfaceGroup.LAN)
 				{
 					int extra = this.GenSection(SectionGroup.Extra, cee.ID_CEE);
 					this.SetChannelUnknown(extra);

@@ -27,7 +27,6 @@ namespace Melnoro.IKPBasis.KP
         InterfaceRS485 = 509,
         Interface_Green_Chanel = 510,
         Interface_Red_Chanel = 511,
-        KP_CAN485 = 512,
         KP_InterfaceGroupLAN = 513,
         MasterScada = 514,
         // The port kinds of the IU channel files (CSVSets.TypeChannel writes them, GetInterface reads them back as
@@ -50,9 +49,6 @@ namespace Melnoro.IKPBasis.KP
         eIEC101Server = 530,
         eIEC104 = 531,
         eSerial = 532,
-        g200 = 533,
-        g400 = 534,
-        g500 = 535,
         ИнтерфейсыCAN = 536,
         ИнтерфейсыLAN = 537,
         ИнтерфейсыRS232 = 538,

@@ -48,7 +48,7 @@ namespace Melnoro.Tests.Model
         /// hilink.ini monitored addresses; /etc/netstart (ModelConverterQnx.ToModelNetwork) LAN1's DHCP host name, its two
         /// addresses and masks and the default gateway; the meter from the template library (devs.1.csv, chans.1.csv) with its IU id, template,
         /// device type and modification, address and port, in the IU task, with its TIT and TS ranges (/TM/addrconv.ini) and its measurement's pin, and a second
-        /// one on the second RS-485 port in the accounting task too (cnt.cfg) with its port, address and accounting id; no unknown device
+        /// one on the second RS-485 port in the accounting task only (cnt.cfg) with its port, IU id and accounting id; no unknown device
         /// is offered to the user.
         /// </summary>
         [Fact]
@@ -86,13 +86,12 @@ namespace Melnoro.Tests.Model
                     meter.DeviceAddress = "17";
                     meter.IED.BaseAddressTIT = 50000;
                     meter.IED.BaseAddressTS = 50100;
-                    // a second meter of the template on the second RS-485 port, in the IU and accounting tasks (cnt.cfg)
+                    // a second meter of the template on the second RS-485 port, in the accounting task only (cnt.cfg)
                     model.Workspace.AddObjectAsTemplate(kp.Object, template, template, kp.Interfaces().OfType<Melnoro.Model.KP.Interfaces.InterfaceRS485>().ElementAt(1));
                     var agent2 = kp.Agents<AgentMeter>().Single(a => a != agent);
                     var meter2 = (Melnoro.Model.KP.Task.Meter)agent2.Device;
-                    meter2.UseTelemechanics = true;
+                    meter2.UseTelemechanics = false;
                     meter2.UseAccounting = true;
-                    meter2.DeviceAddress = "18";
                     // LAN1: DHCP with the host name it asks for, and two static addresses
                     var lan1 = LogicNetwork.GetInterfaces(kp.InterfacesLan().First(), KitNumber.FirstDevice);
                     lan1.DhcpActive = true;
@@ -145,11 +144,11 @@ namespace Melnoro.Tests.Model
                         new object[] { readAgent.ID_IED, readMeter.IED.TemplateCsv, readMeter.IED.TypeBMRZ, readMeter.IED.ModificationIU, readMeter.DeviceAddress, readAgent.SelectInterface, readMeter.UseTaskIU(), readMeter.IED.BaseAddressTIT, readMeter.IED.BaseAddressTS });
                     // the template's measurement on its pin, so its IEC address (TIT start + pinnum) is the one it had
                     Assert.Equal(30, Assert.Single(readMeter.Children.OfType<Melnoro.Model.KP.Task.IU.IuAnalogInput>()).Pinnum);
-                    // the second meter with its port, address and accounting id, in the accounting task (cnt.cfg written and read)
+                    // the second meter with its port, IU id and accounting id, in the accounting task only (cnt.cfg written and read)
                     var readAgent2 = read.Agents<AgentMeter>().Single(a => a != readAgent);
                     var readMeter2 = (Melnoro.Model.KP.Task.Meter)readAgent2.Device;
-                    Assert.Equal(new object[] { agent2.SelectInterface, "18", agent2.ID_CEE, true },
-                        new object[] { readAgent2.SelectInterface, readMeter2.DeviceAddress, readAgent2.ID_CEE, readMeter2.UseAccounting });
+                    Assert.Equal(new object[] { agent2.SelectInterface, agent2.ID_IED, agent2.ID_CEE, true, false },
+                        new object[] { readAgent2.SelectInterface, readAgent2.ID_IED, readAgent2.ID_CEE, readMeter2.UseAccounting, readMeter2.UseTaskIU() });
                 }
             }
             finally
