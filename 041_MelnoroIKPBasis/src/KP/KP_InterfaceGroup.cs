@@ -25,7 +25,6 @@ namespace Melnoro.IKPBasis.KP
         InterfaceRS485 = 509,
         Interface_Green_Chanel = 510,
         Interface_Red_Chanel = 511,
-        KP_CAN485 = 512,
         KP_InterfaceGroupLAN = 513,
         MasterScada = 514,
         Primary = 517,
@@ -42,9 +41,6 @@ namespace Melnoro.IKPBasis.KP
         eIEC101Server = 530,
         eIEC104 = 531,
         eSerial = 532,
-        g200 = 533,
-        g400 = 534,
-        g500 = 535,
         ИнтерфейсыVipNet = 540,
         Archive = 541,
     }
