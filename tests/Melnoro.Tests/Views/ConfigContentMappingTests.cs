@@ -46,6 +46,9 @@ namespace Melnoro.Tests.Views
                 typeof(TrafficConfigViewModel),
                 typeof(ConfigAccountingViewModel),
                 typeof(DataBroadcastMainViewModel),
+                typeof(Melnoro.ViewModel.PageViewModels.Debug.DebugConfigViewModel),
+                typeof(Melnoro.ViewModel.PageViewModels.Telemechanics.TelemechanicsConfigViewModel),
+                typeof(Melnoro.ViewModel.PageViewModels.Oscillograms.Configuration.OscillographyViewModel),
             };
             var mappedOwn = new HashSet<Type>(wrappers.Concat(new[] { typeof(DataRelayConfigViewModel) }));
 

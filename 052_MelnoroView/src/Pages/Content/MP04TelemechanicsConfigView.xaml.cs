@@ -1,6 +1,6 @@
 using System.Windows.Controls;
 
-namespace Melnoro.View.Pages.ContentB
+namespace Melnoro.View.Pages.Content
 {
     /// <summary>
     /// Interaction logic for MP04TelemechanicsConfigView.xaml
