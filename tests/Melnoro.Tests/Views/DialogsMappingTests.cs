@@ -1,11 +1,21 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Reflection.Emit;
+using System.Reflection;
 using System.Xml.Linq;
+using System;
 using Melnoro.ViewModel.DialogViewModels;
+using Melnoro.ViewModel.PageViewModels.Accounting;
+using Melnoro.ViewModel.PageViewModels.Addressing;
+using Melnoro.ViewModel.PageViewModels.CommonSettings;
+using Melnoro.ViewModel.PageViewModels.Communication.IU;
+using Melnoro.ViewModel.PageViewModels.Communication;
+using Melnoro.ViewModel.PageViewModels.Measurer;
+using Melnoro.ViewModel.PageViewModels.Storage;
+using Melnoro.ViewModel.PageViewModels.Time;
+using Melnoro.ViewModel.PageViewModels.Traffic;
+using Melnoro.ViewModel.PageViewModels;
 using Xunit;
 
 namespace Melnoro.Tests.Views
@@ -17,6 +27,8 @@ namespace Melnoro.Tests.Views
     /// compiled calls (the library and the views): the value handed in as the dialog's data context is traced back
     /// to the local, field, parameter, constructor or call that gives it, whose declared type is the dialog's.
     /// The OPC import tool's (025) own dialog view models are mapped in its App.xaml's Application resources.
+    /// The views' code-behind is not read: under Mono its WPF types do not load, and a type that fails to load while
+    /// the code is read stays failed for the whole process (the views' grids in CopyPasteLogicTests).
     /// </summary>
     public class DialogsMappingTests
     {
@@ -38,7 +50,7 @@ namespace Melnoro.Tests.Views
             var shown = new HashSet<Type>();
             var untraced = new List<string>();
             var importTool = Assembly.Load("Melnoro.Import.OPC");
-            foreach (var assembly in new[] { library, Assembly.Load("Melnoro.View"), importTool })
+            foreach (var assembly in new[] { library, importTool })
                 foreach (var method in Types(assembly).SelectMany(Methods))
                     Trace(method, shows, shown, untraced);
 
@@ -56,6 +68,82 @@ namespace Melnoro.Tests.Views
             var unmapped = shown.Where(t => !(t.Assembly == importTool ? importToolMapped : mapped).Contains(t.FullName))
                 .Select(t => t.FullName).OrderBy(n => n).ToArray();
             Assert.True(unmapped.Length == 0, "No view in Dialogs.xaml (025's in its App.xaml): " + string.Join(", ", unmapped));
+        }
+
+        /// <summary>
+        /// The settings content that the configuration page's wrapping tabs (common, communication, time, measurer,
+        /// storage, traffic, accounting, the addressing tables of the data broadcast, debug, telemechanics, oscillography)
+        /// show has a view: every page view model and property row those tabs create, and in turn their contents create,
+        /// is mapped (it or a base type) by a DataTemplate in 052's configpageview.xaml. The types are read from the
+        /// compiled constructions (newobj).
+        /// </summary>
+        [Fact]
+        public void EverySettingsContentTheWrappingTabsCreateIsMappedInTheConfigurationPage()
+        {
+            var wrappers = new[]
+            {
+                typeof(CommonConfigViewModel),
+                typeof(CommunicationConfigViewModel),
+                typeof(TimeConfigViewModel),
+                typeof(MeasurerConfigViewModel),
+                typeof(StorageConfigViewModel),
+                typeof(TrafficConfigViewModel),
+                typeof(ConfigAccountingViewModel),
+                typeof(DataBroadcastMainViewModel),
+                typeof(Melnoro.ViewModel.PageViewModels.Debug.DebugConfigViewModel),
+                typeof(Melnoro.ViewModel.PageViewModels.Telemechanics.TelemechanicsConfigViewModel),
+                typeof(Melnoro.ViewModel.PageViewModels.Oscillograms.Configuration.OscillographyViewModel),
+            };
+            var mappedOwn = new HashSet<Type>(wrappers.Concat(new[] { typeof(DataRelayConfigViewModel) }));
+
+            // The wrappers' contents, and the contents and rows those create, down to the last.
+            var created = new HashSet<Type>();
+            var queue = new Queue<Type>(wrappers);
+            while (queue.Count > 0)
+                foreach (var type in Constructed(queue.Dequeue()))
+                    if (!mappedOwn.Contains(type) && created.Add(type))
+                        queue.Enqueue(type);
+
+            Assert.Contains(typeof(ControllerCommonConfigViewModel), created);
+            Assert.Contains(typeof(IUReserveCommunicationConfigViewModel), created);
+            Assert.Contains(typeof(ControllerAddressingTablesConfigViewModel), created);
+            Assert.Contains(typeof(PropertyViewModel), created);
+
+            var mapped = Mapped("052_MelnoroView/src/Pages/configpageview.xaml");
+            var unmapped = created.Where(t => !Bases(t).Any(b => mapped.Contains(b.FullName)))
+                .Select(t => t.FullName).OrderBy(n => n).ToArray();
+            Assert.True(unmapped.Length == 0, "No view in configpageview.xaml: " + string.Join(", ", unmapped));
+        }
+
+        /// <summary>The page view models and property rows the methods of <paramref name="type"/> (and its lambdas) create.</summary>
+        static IEnumerable<Type> Constructed(Type type)
+        {
+            var methods = new[] { type }.Concat(type.GetNestedTypes(All))
+                .SelectMany(t => t.GetMethods(All).Cast<MethodBase>().Concat(t.GetConstructors(All)));
+            foreach (var method in methods)
+            {
+                var il = method.GetMethodBody()?.GetILAsByteArray();
+                if (il == null)
+                    continue;
+                for (int i = 0; i < il.Length;)
+                {
+                    var op = il[i] == 0xFE ? OpCodesByValue[(short)(0xFE00 | il[i + 1])] : OpCodesByValue[il[i]];
+                    i += op.Size;
+                    if (op == OpCodes.Newobj)
+                    {
+                        var created = Resolve(method, BitConverter.ToInt32(il, i))?.DeclaringType;
+                        if (created != null && (typeof(PageViewModel).IsAssignableFrom(created) || typeof(PropertyViewModel).IsAssignableFrom(created)))
+                            yield return created;
+                    }
+                    i += OperandSize(op.OperandType, il, i);
+                }
+            }
+        }
+
+        static IEnumerable<Type> Bases(Type type)
+        {
+            for (; type != null; type = type.BaseType)
+                yield return type;
         }
 
         /// <summary>The full names of the types the resources in the XAML file at <paramref name="path"/> map to a view.</summary>
@@ -81,10 +169,14 @@ namespace Melnoro.Tests.Views
 
         /// <summary>
         /// Under Mono the members of a type derived from a WPF class (a window, a view's code-behind) can not be
-        /// listed: those are left out, the view models and services are all read.
+        /// listed, and trying leaves the type failed for the process: those are left out, the view models and services
+        /// are all read.
         /// </summary>
         static IEnumerable<MethodBase> Methods(Type type)
         {
+            for (var wpf = type.BaseType; wpf != null; wpf = wpf.BaseType)
+                if (wpf.Assembly.GetName().Name == "PresentationFramework")
+                    return new MethodBase[0];
             try { return type.GetMethods(All).Cast<MethodBase>().Concat(type.GetConstructors(All)).ToList(); }
             catch (TypeLoadException) { return new MethodBase[0]; }
         }
