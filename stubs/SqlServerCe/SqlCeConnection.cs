@@ -89,7 +89,11 @@ namespace System.Data.SqlServerCe
             var inner = new SqliteConnection(script == null
                 ? "Data Source=" + path + ";Version=3;"
                 : "Data Source=:memory:;Version=3;");
-            inner.Open();
+            // SQLite's Open reads Transaction.Current, which Mono's WCF leaves set on each thread that opened a net.tcp
+            // service or client (a TransactionScope of its own, complete, so that Current throws, once that one closes).
+            // The program makes no transaction of its own: the database takes part in none.
+            using (new System.Transactions.TransactionScope(System.Transactions.TransactionScopeOption.Suppress))
+                inner.Open();
             try
             {
                 if (script != null)

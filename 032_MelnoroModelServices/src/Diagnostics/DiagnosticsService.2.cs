@@ -108,14 +108,16 @@ namespace Melnoro.Model.Services.Diagnostics
             {
                 if (IsStopped())
                     return;
-                try
-                {
-                    PushRescanWithParents(@object);
-                }
-                catch (Exception ex)
-                {
-                    _logger.Error(ex, string.Format("Сбой при форсировании сканирования {0}", @object.Name));
-                }
+            }
+            // The walk runs outside the lock, as in RescanThreadProc: it loads links under the address space's lock,
+            // and the scan loop, loading links under that lock, raises LinkCreated, whose handler takes this one.
+            try
+            {
+                PushRescanWithParents(@object);
+            }
+            catch (Exception ex)
+            {
+                _logger.Error(ex, string.Format("Сбой при форсировании сканирования {0}", @object.Name));
             }
         }
 

@@ -168,6 +168,25 @@ namespace Melnoro.Tests.OpcCore
             config.Disconnect();
         }
 
+        /// <summary>
+        /// Mono's WCF leaves a transaction scope of its own on the thread that opened a service or client, complete once
+        /// that one closes: the dictionary read on that thread afterwards (the configurator reads it on a pool thread, and
+        /// the journal writer opens its client on pool threads) still loads.
+        /// </summary>
+        [Fact]
+        public void TheDictionaryLoadsOnAThreadThatRanTheService()
+        {
+            var server = new Server("127.0.0.1", MonoChannels.FreePort());
+            server.Open();
+            server.Dispose();
+            using (var shipped = new Melnoro.Tests.Dictionaries.ShippedDictionary())
+            {
+                var dictionary = new Grid.DictionaryMelnoro { ConnectionString = shipped.ConnectionString };
+                dictionary.Load();
+                Assert.NotEmpty(dictionary.Objects);
+            }
+        }
+
         [Fact]
         public void ACallWithNoServiceFailsInsteadOfRetryingForever()
         {
