@@ -323,6 +323,9 @@ namespace Grid
             {
                 _syncIncomingLinks.SafeEndRead();
             }
+            // The space's lock is taken before this object's, in the order of the space's own work: a load under the space's
+            // lock adds links to other objects, and MelnoroObject.IncProblemsCount walks up incoming links under it.
+            using (new WriteSync(_addressSpaceInternals as ISynchronizable))
             try
             {
                 _syncIncomingLinks.SafeBeginWrite();
@@ -355,6 +358,8 @@ namespace Grid
             {
                 _syncLinks.SafeEndRead();
             }
+            // The space's lock before this object's, as in GetIncomingLinks.
+            using (new WriteSync(_addressSpaceInternals as ISynchronizable))
             try
             {
                 _syncLinks.SafeBeginWrite();
