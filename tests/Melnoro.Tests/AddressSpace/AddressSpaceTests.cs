@@ -91,5 +91,46 @@ namespace Melnoro.Tests.Dictionaries
                 storage2.Close();
             }
         }
+
+        /// <summary>
+        /// A stored object's incoming links loaded on one thread while another holds the space's lock and reads them (as
+        /// the diagnostics counts a problem up through the incoming links under the space's lock): both get them.
+        /// </summary>
+        [Fact]
+        public void IncomingLinksAreLoadedWhileAnotherThreadHoldsTheSpace()
+        {
+            using (var shipped = new ShippedDictionary())
+            {
+                var dictionary = new DictionaryMelnoro { ConnectionString = shipped.ConnectionString };
+                dictionary.Load();
+                var xml = Path.Combine(shipped.Folder, "AddressSpaceNG.xml");
+                var space = Open(dictionary, xml, out var storage);
+                var root = space.AddObject(null, ObjectConsts.MelnoroRoot);
+                var channel = root.Links.Single(l => l.To.Definition.ID == (int)ObjectConsts.MelnoroDirectConnect).To;
+                var devices = root.Links.Single(l => l.To.Definition.ID == (int)ObjectConsts.OutsideDevices).To;
+                var agent = space.AddObject(channel, ObjectConsts.MelnoroControllerMP04_Agent);
+                var controller = space.AddObject(devices, ObjectConsts.MelnoroControllerMP04);
+                space.AddLink(agent, controller, Relation.Attach);
+                storage.Close();
+
+                var loaded = Open(dictionary, xml, out var storage2);
+                var controller2 = loaded.ObjectById(controller.Id);
+                var spaceLock = (System.Threading.ReaderWriterLockSlim)typeof(global::Thread.Utils.SlimSync)
+                    .GetField("FSync", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(loaded);
+                var holder = System.Threading.Tasks.Task.Run(() =>
+                {
+                    using (new global::Thread.Utils.WriteSync(loaded))
+                    {
+                        var loader = System.Threading.Tasks.Task.Run(() => controller2.IncomingLinks.Count());
+                        // the loading thread waits for the space's lock
+                        Assert.True(System.Threading.SpinWait.SpinUntil(() => spaceLock.WaitingWriteCount > 0, 10000));
+                        return controller2.IncomingLinks.Count();
+                    }
+                });
+                Assert.True(holder.Wait(10000), "the two threads wait for each other");
+                Assert.Equal(2, holder.Result);
+                storage2.Close();
+            }
+        }
     }
 }
