@@ -9,7 +9,7 @@ namespace Melnoro.Tests.CfgFiles
 {
     public class JournalsTests
     {
-        private static byte[] KpJournalBytes()
+        internal static byte[] KpJournalBytes()
         {
             var ms = new MemoryStream();
             var w = new BinaryWriter(ms);

@@ -492,6 +492,56 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
+        /// Viewing the controller's journals (Journals tab, UspdJournalViewModel.Upload): the IVKE event journal (its
+        /// file as the controller keeps it) and the KP event journal (a gzipped tar) are read from the controller and
+        /// their records shown with the time of day on the 24-hour clock.
+        /// </summary>
+        [Fact]
+        public void UploadedJournalsShowTheirRecordsOnTheTwentyFourHourClock()
+        {
+            var dir = Path.Combine(_shipped.Folder, "kp");
+            var controller = new Controller.StandIn(new Controller.ControllerState(dir));
+            try
+            {
+                AddIecController(controller.StartIec104(2404, 1, "000000"));
+                // an IVKE journal with one event: 2024-05-17 13:45:30
+                var ms = new MemoryStream();
+                var w = new BinaryWriter(ms);
+                w.Write(new byte[] { 1, 2, 3, 4 }); w.Write(0u); w.Write((ushort)64);
+                w.Write((ushort)6); w.Write((ushort)11); w.Write((ushort)11); w.Write(10u); w.Write(1u); w.Write(0u);
+                for (var i = 0; i < 8; i++) w.Write(0u);
+                w.Write(new byte[3]); w.Write((byte)0);
+                w.Write((byte)0x5A); w.Write((ushort)0x0102); w.Write((ushort)9);
+                w.Write(30u | (45u << 6) | (13u << 12) | (17u << 17) | (5u << 22) | (24u << 26));
+                w.Write((ushort)250);
+                controller.State.PutFile(38, ms.ToArray());
+                // the KP event journal as the controller hands it: its file in a gzipped tar
+                // its first record made at 17:46:40.5
+                var kpJournal = Melnoro.Tests.CfgFiles.JournalsTests.KpJournalBytes();
+                BitConverter.GetBytes(1600019200u).CopyTo(kpJournal, 68);
+                var tgz = new MemoryStream();
+                using (var writer = SharpCompress.Writers.WriterFactory.Open(tgz, SharpCompress.Common.ArchiveType.Tar, new SharpCompress.Writers.WriterOptions(SharpCompress.Common.CompressionType.GZip)))
+                    writer.Write("events.bin", new MemoryStream(kpJournal), null);
+                controller.State.PutFile(151, tgz.ToArray());
+                var uspd = SimpleIoc.Default.GetInstance<Melnoro.ViewModel.PageViewModels.Journals.JournalsViewModel>().Uspd;
+
+                uspd.Upload.Execute("ivke_event");
+                Assert.True(SpinWait.SpinUntil(() => uspd.Records != null, 30000), "the IVKE journal was not shown");
+                var ivke = Assert.IsType<Melnoro.CfgFiles.Common.Journals.Wrappers.IvkeEvent>(Assert.Single(uspd.Records.Cast<object>()));
+                Assert.Equal("2024.05.17 13:45:30.000", ivke.Time);
+                uspd.Records = null;
+                uspd.Upload.Execute("kp_event");
+                Assert.True(SpinWait.SpinUntil(() => uspd.Records != null, 30000), "the KP journal was not shown");
+                var kp = uspd.Records.Cast<Melnoro.CfgFiles.Common.Journals.Wrappers.KpEvent>().First();
+                Assert.Equal("2020.09.13 17:46:40.500", kp.Time);
+            }
+            finally
+            {
+                controller.Stop();
+            }
+        }
+
+        /// <summary>
         /// The system passport report (Service tab, Reports): the ribbon command's input table for the selected
         /// controller, given to the passport report and exported to xlsx as the report window exports it, puts the
         /// controller's name, type and address in the passport's place. (The report window itself, ReportStorage's

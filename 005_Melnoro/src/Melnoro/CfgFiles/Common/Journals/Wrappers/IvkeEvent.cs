@@ -26,7 +26,7 @@ namespace Melnoro.CfgFiles.Common.Journals.Wrappers
         /// <summary>
         /// Время события
         /// </summary>
-        public string Time { get { return TimeX.Parse4b(item.Time4b).ToString("yyyy.MM.dd hh:mm:ss.fff"); } }
+        public string Time { get { return TimeX.Parse4b(item.Time4b).ToString("yyyy.MM.dd HH:mm:ss.fff"); } }
         /// <summary>
         /// Источник
         /// </summary>

@@ -33,7 +33,7 @@ namespace Melnoro.CfgFiles.Common.Journals.Wrappers
         /// <summary>
         /// Время
         /// </summary>
-        public string Time { get { return TimeX.Parse4b(item.TimeOld).ToString("yyyy.MM.dd hh:mm:ss.fff"); } }
+        public string Time { get { return TimeX.Parse4b(item.TimeOld).ToString("yyyy.MM.dd HH:mm:ss.fff"); } }
         /// <summary>
         /// Дельта
         /// </summary>
@@ -41,11 +41,11 @@ namespace Melnoro.CfgFiles.Common.Journals.Wrappers
         /// <summary>
         /// Время в модуле или контроллере
         /// </summary>
-        public string TimeCEE { get { return IsKp ? "---" : TimeX.Parse4b(item.Cee.TimeCee).ToString("yyyy.MM.dd hh:mm:ss.fff"); } }
+        public string TimeCEE { get { return IsKp ? "---" : TimeX.Parse4b(item.Cee.TimeCee).ToString("yyyy.MM.dd HH:mm:ss.fff"); } }
         /// <summary>
         /// Время в контроллере
         /// </summary>
-        public string TimeKP { get { return IsKp ? "---" : TimeX.Parse4b(item.Cee.TimeMark).ToString("yyyy.MM.dd hh:mm:ss.fff"); } }
+        public string TimeKP { get { return IsKp ? "---" : TimeX.Parse4b(item.Cee.TimeMark).ToString("yyyy.MM.dd HH:mm:ss.fff"); } }
         /// <summary>
         /// Разница по времени контроллер-модуль
         /// </summary>

@@ -30,7 +30,7 @@ namespace Melnoro.CfgFiles.Common.Journals.Wrappers
         /// <summary>
         /// Время
         /// </summary>
-        public string Time { get { return TimeX.Parse4ms(item.TimeRecord).ToString("yyyy.MM.dd hh:mm:ss.fff"); } }
+        public string Time { get { return TimeX.Parse4ms(item.TimeRecord).ToString("yyyy.MM.dd HH:mm:ss.fff"); } }
         /// <summary>
         /// Источник
         /// </summary>
