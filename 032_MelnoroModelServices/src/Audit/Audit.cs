@@ -140,7 +140,7 @@ namespace Melnoro.Model.Services.Audit
                 var username = string.Empty;
                 if (!string.IsNullOrEmpty(record.Username))
                 {
-                    // Example: user "op" gives " <op>", then "dd/MM/yyyy h:mm:ss.fff <op>:".
+                    // Example: user "op" gives " <op>", then "dd/MM/yyyy H:mm:ss.fff <op>:".
                     username += string.Format(TemplateUserName, record.Username);
                 }
                 var timestamp = TimestampToString(record.Timestamp);
@@ -239,8 +239,8 @@ namespace Melnoro.Model.Services.Audit
 
         private string TimestampToString(DateTime dateTime)
         {
-            // Hour is 12-hour without AM/PM, and separators are fixed, not culture-dependent.
-            return dateTime.ToString("dd'/'MM'/'yyyy h':'mm':'ss'.'fff");
+            // Hour is 24-hour (ParseDateTime reads it back with H), and separators are fixed, not culture-dependent.
+            return dateTime.ToString("dd'/'MM'/'yyyy H':'mm':'ss'.'fff");
         }
         #endregion
     }

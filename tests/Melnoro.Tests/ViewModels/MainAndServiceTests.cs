@@ -1032,6 +1032,37 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
+        /// Row 6, the audit journal over a restart: the journal an earlier run left (a record made at 18:47) is written
+        /// again with this run's start record, and the next run's start (the journal loaded as the locator loads it)
+        /// reads both back with the times they were made at.
+        /// </summary>
+        [Fact]
+        public void AuditJournalKeepsTheTimesOfItsRecordsOverARestart()
+        {
+            var storage = SimpleIoc.Default.GetInstance<IsolatedStorageService>();
+            var earlier = storage.ReadFile("audit");
+            try
+            {
+                storage.WriteFile(Encoding.UTF8.GetBytes("<Audit><Record ID=\"1\" Text=\"Запуск программы\" Time=\"12/03/2026 18:47:05.250\" /></Audit>"), "audit", "audit.new");
+                // a start as the locator's makes the journal: loaded, its start record added (the journal written again)
+                var second = new Melnoro.Model.Services.Audit.Audit();
+                Assert.True(second.Load());
+                second.AddRecord("Запуск программы", null);
+                var records = second.Records().Select(r => r.Timestamp.ToString("dd.MM.yyyy HH:mm:ss.fff")).ToList();
+                Assert.Equal("12.03.2026 18:47:05.250", records[0]);
+
+                var next = new Melnoro.Model.Services.Audit.Audit();
+                Assert.True(next.Load());
+                Assert.Equal(records, next.Records().Select(r => r.Timestamp.ToString("dd.MM.yyyy HH:mm:ss.fff")));
+            }
+            finally
+            {
+                if (earlier != null) storage.WriteFile(earlier, "audit", "audit.new");
+                else storage.DeleteFile("audit");
+            }
+        }
+
+        /// <summary>
         /// Row 6, the operator's audit journal (Main tab): a change of user cancelled at the log-on dialog is journalled
         /// after the program's start record; the journal window lists the records newest first, and its save writes the
         /// journal to the text file picked (nothing when the file dialog is cancelled).
