@@ -497,7 +497,7 @@ namespace OPCBase
           {
             if (descirptionObj.GetAttribute(PropertyTypeAttr, string.Empty).Equals(strDescription))
             {
-              description = descirptionObj.GetAttribute(PropertyValueAttr, string.Empty);
+              description = XmlUnescape(descirptionObj.GetAttribute(PropertyValueAttr, string.Empty));
               break;
             }
           } while (descirptionObj.MoveToNext());
@@ -598,7 +598,7 @@ namespace OPCBase
         string sId = property.GetAttribute(PropertyIdAttr, string.Empty);
         long id = string.IsNullOrEmpty(sId) ? -1 : long.Parse(sId);
 
-        string valueString = property.GetAttribute(PropertyValueAttr, string.Empty);
+        string valueString = XmlUnescape(property.GetAttribute(PropertyValueAttr, string.Empty));
 
         // A missing or unparsable quality is treated as ConfigError.
         QualityType quality = QualityType.ConfigError;
@@ -679,7 +679,7 @@ namespace OPCBase
       var node = doc.CreateElement("root");
       node.InnerText = unescaped;
       // WriteAttributeString escapes again, so the file stores the value double-escaped;
-      // XmlUnescape undoes one level.
+      // the reader undoes the inner level with XmlUnescape.
       return node.InnerXml;
     }
 
@@ -798,7 +798,7 @@ namespace OPCBase
 
       try
       {
-        // The value is escaped by XmlEscape and then again by the writer. See XmlEscape.
+        // The value is escaped by XmlEscape and then again by the writer; the reader unescapes it. See XmlEscape.
         writer.WriteAttributeString(PropertyValueAttr, XmlEscape(GetValueProperty(property)));
       }
       catch (Exception)

@@ -22,7 +22,7 @@ namespace Melnoro.Tests.Dictionaries
                 var channel = new OPCBase.Object(2, 1, "Канал_1", "Прямой канал", null, new List<IProperty>(), dictionary.GetObjectByType(ObjectType.Channel, 1), root);
                 var kp = new OPCBase.Object(3, 7, "КП_7", "", null, new List<IProperty>(), dictionary.GetObjectByType(ObjectType.KP, 1), channel);
                 new OPCBase.Property(10, kp, dictionary.GetPropertyByID((int)PropertyType.Address), 42, new DateTime(2026, 1, 2, 3, 4, 5), QualityType.Good);
-                new OPCBase.Property(11, kp, dictionary.GetPropertyByID((int)PropertyType.Description), "Подстанция", new DateTime(2026, 1, 2, 3, 4, 5), QualityType.ConfigError);
+                new OPCBase.Property(11, kp, dictionary.GetPropertyByID((int)PropertyType.Description), "Ввод <1> & секция 2", new DateTime(2026, 1, 2, 3, 4, 5), QualityType.ConfigError);
 
                 var stream = new MemoryStream();
                 new OpcXml().Save(stream, root, new OpcXml.SettingsSave { SaveDescription = true });
@@ -37,7 +37,9 @@ namespace Melnoro.Tests.Dictionaries
                 Assert.Equal(7, kp2.Number);
                 Assert.Equal("Адресное пространство.Канал_1.КП_7", kp2.FullName);
                 Assert.Equal(42, kp2.Get((int)PropertyType.Address, 0));
-                Assert.Equal("Подстанция", kp2.PropertyByID((int)PropertyType.Description).Value);
+                // a value with XML's special characters comes back as it was written (the file keeps it escaped twice)
+                Assert.Equal("Ввод <1> & секция 2", kp2.PropertyByID((int)PropertyType.Description).Value);
+                Assert.Equal("Ввод <1> & секция 2", kp2.Description);
                 Assert.Equal(QualityType.ConfigError, kp2.PropertyByID((int)PropertyType.Description).Quality.Type);
             }
         }
