@@ -727,24 +727,15 @@ namespace Melnoro.Model.KP.Channels
             get
             {
                 var val = this.MaskAccessChannelProperty.GetValueAsObject();
-                // These three permission indexes are read and written as one setting for TU
-                // execution.
                 return val.GetItemValueFromMasks(
-                    CH_PERMISSIONS_MASK_INDEX.CH_PERMISS_MASK_INDEX_EXEC_COM_TU_ON_KPND_KPNV_IND_TECH_NEED,
-                    CH_PERMISSIONS_MASK_INDEX.CH_PERMISS_MASK_INDEX_EXEC_COM_TZU_IND_TECH_NEED_ON_KPU_ON_KP10,
-                    CH_PERMISSIONS_MASK_INDEX.CH_PERMISS_MASK_INDEX_EXEC_COM_TZU_IND_TECH_NEED_ON_EXT_MOD);
+                    CH_PERMISSIONS_MASK_INDEX.PermitCmdTU);
             }
             set
             {
                 var val = this.MaskAccessChannelProperty.GetValueAsObject();
-                // The same value is written to all three TU indexes so that they stay in step. If
-                // they were set apart elsewhere, the getter's result depends on how
-                // GetItemValueFromMasks combines them.
                 var maskValue = val.GetUpdatedMasks(
                     value,
-                    CH_PERMISSIONS_MASK_INDEX.CH_PERMISS_MASK_INDEX_EXEC_COM_TU_ON_KPND_KPNV_IND_TECH_NEED,
-                    CH_PERMISSIONS_MASK_INDEX.CH_PERMISS_MASK_INDEX_EXEC_COM_TZU_IND_TECH_NEED_ON_KPU_ON_KP10,
-                    CH_PERMISSIONS_MASK_INDEX.CH_PERMISS_MASK_INDEX_EXEC_COM_TZU_IND_TECH_NEED_ON_EXT_MOD);
+                    CH_PERMISSIONS_MASK_INDEX.PermitCmdTU);
                 this.MaskAccessChannelProperty.Set(maskValue);
             }
         }
@@ -755,14 +746,14 @@ namespace Melnoro.Model.KP.Channels
             {
                 var val = this.MaskAccessChannelProperty.GetValueAsObject();
                 return val.GetItemValueFromMasks(
-                    CH_PERMISSIONS_MASK_INDEX.CH_PERMISSIONS_MASK_INDEX_EXEC_COM_AUGM_UPSR);
+                    CH_PERMISSIONS_MASK_INDEX.PermitSetPoint);
             }
             set
             {
                 var val = this.MaskAccessChannelProperty.GetValueAsObject();
                 var maskValue = val.GetUpdatedMasks(
                     value,
-                    CH_PERMISSIONS_MASK_INDEX.CH_PERMISSIONS_MASK_INDEX_EXEC_COM_AUGM_UPSR);
+                    CH_PERMISSIONS_MASK_INDEX.PermitSetPoint);
                 this.MaskAccessChannelProperty.Set(maskValue);
             }
         }
@@ -773,14 +764,14 @@ namespace Melnoro.Model.KP.Channels
             {
                 var val = this.MaskAccessChannelProperty.GetValueAsObject();
                 return val.GetItemValueFromMasks(
-                    CH_PERMISSIONS_MASK_INDEX.CH_PERMISS_MASK_INDEX_EXEC_COM_REC_FILE_BIN_DIAG_INF_ABOUT_SC);
+                    CH_PERMISSIONS_MASK_INDEX.PermitFileT);
             }
             set
             {
                 var val = this.MaskAccessChannelProperty.GetValueAsObject();
                 var maskValue = val.GetUpdatedMasks(
                     value,
-                    CH_PERMISSIONS_MASK_INDEX.CH_PERMISS_MASK_INDEX_EXEC_COM_REC_FILE_BIN_DIAG_INF_ABOUT_SC);
+                    CH_PERMISSIONS_MASK_INDEX.PermitFileT);
                 this.MaskAccessChannelProperty.Set(maskValue);
             }
         }
@@ -791,14 +782,14 @@ namespace Melnoro.Model.KP.Channels
             {
                 var val = this.MaskAccessChannelProperty.GetValueAsObject();
                 return val.GetItemValueFromMasks(
-                    CH_PERMISSIONS_MASK_INDEX.CH_PERMISS_MASK_INDEX_EXEC_COM_READ_FILE_BIN_DIAG_INF_ABOUT_SC);
+                    CH_PERMISSIONS_MASK_INDEX.PermitFileR);
             }
             set
             {
                 var val = this.MaskAccessChannelProperty.GetValueAsObject();
                 var maskValue = val.GetUpdatedMasks(
                     value,
-                    CH_PERMISSIONS_MASK_INDEX.CH_PERMISS_MASK_INDEX_EXEC_COM_READ_FILE_BIN_DIAG_INF_ABOUT_SC);
+                    CH_PERMISSIONS_MASK_INDEX.PermitFileR);
                 this.MaskAccessChannelProperty.Set(maskValue);
             }
         }

@@ -39,12 +39,6 @@ namespace Melnoro.IKPBasis.PU
         /// End is one past the highest index and can serve as a count of entries.
         /// </summary>
         End = 10,
-        CH_PERMISSIONS_MASK_INDEX_EXEC_COM_AUGM_UPSR = 11,
-        CH_PERMISS_MASK_INDEX_EXEC_COM_READ_FILE_BIN_DIAG_INF_ABOUT_SC = 12,
-        CH_PERMISS_MASK_INDEX_EXEC_COM_REC_FILE_BIN_DIAG_INF_ABOUT_SC = 13,
-        CH_PERMISS_MASK_INDEX_EXEC_COM_TU_ON_KPND_KPNV_IND_TECH_NEED = 14,
-        CH_PERMISS_MASK_INDEX_EXEC_COM_TZU_IND_TECH_NEED_ON_EXT_MOD = 15,
-        CH_PERMISS_MASK_INDEX_EXEC_COM_TZU_IND_TECH_NEED_ON_KPU_ON_KP10 = 16,
         CSD_GPRS = 17,
         ETHERNET = 18,
         GSM = 19,
