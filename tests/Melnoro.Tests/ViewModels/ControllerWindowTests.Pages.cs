@@ -36,6 +36,23 @@ namespace Melnoro.Tests.ViewModels
             return kpr.ControllerAgent.Physical;
         }
 
+        /// <summary>
+        /// Rows 17/18 for a Linux controller: the configuration of a КПР-01М just added (its IEC-104 centre made with it)
+        /// is written from the window: the write is not refused for want of a centre, the centre's channel access is set
+        /// (PrepareToSave) without a fault, and the files land in the controller's file system.
+        /// </summary>
+        [Fact]
+        public void ConfigurationOfAJustAddedKprIsWrittenWithItsCentre()
+        {
+            var kpr = AddLinuxController(_controller.StartIec104(0, 1, null));
+            Assert.IsType<Melnoro.Model.KP.Channels.ChannelPU_104>(Assert.Single(kpr.Centers));
+            OpenControllerWindow();
+
+            Config.WriteCommand.Execute(null);
+            Assert.Equal(new[] { global::Common.Strings.Properties.Resources.SendingFilesTitle + " 127.0.0.1" }, _dialogs);
+            Assert.True(File.Exists(Path.Combine(_dir, "KPR", "BASE", "CFG", "iecsets.bin")));
+        }
+
         /// <summary> A TS module with two inputs on the МП-04, as the module page adds it. </summary>
         private IEnumerable<InputOutput> AddTsModule()
         {
