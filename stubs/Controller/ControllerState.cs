@@ -1,7 +1,7 @@
 // Stand-in for a telemechanics controller (KP): what the controller keeps: its parameters by IOA, its clock (read as
 // parameter 1305, set by clock sync or '/TM/melnoro -set_time'), its
 // files by number (journals, configuration files, the update, the command and its answer, in its file system as the
-// program's filesrv.ini numbers them; an update part applied as
+// program's filesrv.ini numbers them; the settings sent in iecsets.bin applied over those it holds; an update part applied as
 // it comes, announced and reported by parameter 4431), the TU states (by IOA, and by object id from '/TM/melnoro -cmd_tu'), its channel users' passwords, its system passwords, the last authorisation, its meters' clocks (/TM/usettime), its network interfaces (MAC, address) and routes, all set
 // from what it is sent.
 using System;
@@ -122,11 +122,37 @@ namespace Controller
 
         public const int UpdateFile = 200;
 
+        /// <summary>The settings file iecsets.bin: a 16-byte header, 8-byte records (IOA, type, value), a CRC-16.</summary>
+        public const int SettingsFile = 50;
+
+        /// <summary>
+        /// The settings sent (iecsets.bin, a part of them: common, network or hot-standby settings) are applied over the
+        /// ones the controller holds, record by IOA, the sent one winning; the file read back carries them all.
+        /// </summary>
+        private static byte[] ApplySettings(byte[] held, byte[] sent)
+        {
+            const int header = 16, record = 8;
+            var records = new Dictionary<ushort, byte[]>();
+            foreach (var file in new[] { held, sent })
+                for (var i = header; i + record <= file.Length - 2; i += record)
+                    records[BitConverter.ToUInt16(file, i)] = file.Skip(i).Take(record).ToArray();
+            var result = sent.Take(header).Concat(records.Values.SelectMany(r => r)).ToList();
+            ushort crc = 0xFFFF;
+            foreach (var b in result)
+            {
+                crc ^= b;
+                for (var k = 0; k < 8; k++) crc = (ushort)((crc & 1) != 0 ? (crc >> 1) ^ 0xA001 : crc >> 1);
+            }
+            result.AddRange(BitConverter.GetBytes(crc));
+            return result.ToArray();
+        }
+
         public void PutFile(int number, byte[] data)
         {
             if (NumberedFiles.TryGetValue(number, out var path))
             {
                 System.IO.Directory.CreateDirectory(Path.GetDirectoryName(Local(path)));
+                if (number == SettingsFile && File.Exists(Local(path))) data = ApplySettings(File.ReadAllBytes(Local(path)), data);
                 File.WriteAllBytes(Local(path), data);
             }
             else

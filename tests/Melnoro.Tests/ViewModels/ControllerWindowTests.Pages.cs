@@ -8,6 +8,7 @@ using Grid.Logic;
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.Common;
 using Melnoro.IKPBasis.KP;
+using Melnoro.Logic.KP;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Objects;
 using Melnoro.ViewModel.PageViewModels;
@@ -51,6 +52,35 @@ namespace Melnoro.Tests.ViewModels
             Config.WriteCommand.Execute(null);
             Assert.Equal(new[] { global::Common.Strings.Properties.Resources.SendingFilesTitle + " 127.0.0.1" }, _dialogs);
             Assert.True(File.Exists(Path.Combine(_dir, "KPR", "BASE", "CFG", "iecsets.bin")));
+        }
+
+        /// <summary>
+        /// Rows 17-19 for a Linux controller: the network settings of a КПР-01М (LAN1 static, its DHCP name) are written
+        /// from the window, then its configuration (the common settings, without the network ones); the full read brings
+        /// back what the controller holds, the network settings written first among them.
+        /// </summary>
+        [Fact]
+        public void KprNetworkSettingsWrittenBeforeTheConfigurationAreReadBack()
+        {
+            var kpr = AddLinuxController(_controller.StartIec104(0, 1, null));
+            var lan1 = LogicNetwork.GetInterfaces(kpr.InterfacesLan().Single(l => l.SelectInterface == KP_Interface.LAN1), KitNumber.FirstDevice);
+            lan1.DhcpActive = false;
+            lan1.RemoveAllHosts(KitNumber.FirstDevice);
+            lan1.AddHost(KitNumber.FirstDevice, "192.0.2.17", "255.255.255.0");
+            kpr.Config.DhcpName = "kpr-substation-7";
+            OpenControllerWindow();
+            Config.WriteNetworkConfigCommand.Execute(null);
+            Config.WriteCommand.Execute(null);
+
+            kpr.Config.DhcpName = "другое";
+            lan1.RemoveAllHosts(KitNumber.FirstDevice);
+            _dialogs.Clear();
+            Config.ReadCommandFiles.Execute(null);
+            Assert.Empty(kpr.CfgLoadProblems);
+            Assert.Equal("kpr-substation-7", kpr.Config.DhcpName);
+            lan1 = LogicNetwork.GetInterfaces(kpr.InterfacesLan().Single(l => l.SelectInterface == KP_Interface.LAN1), KitNumber.FirstDevice);
+            Assert.False(lan1.DhcpActive);
+            Assert.Equal(new[] { "192.0.2.17|255.255.255.0" }, lan1.Settings.Where(ip => !Melnoro.Function.KP.FunctionNetwork.IsSkipIp(ip.Host)).Select(ip => ip.Host + "|" + ip.Netmask));
         }
 
         /// <summary> A TS module with two inputs on the МП-04, as the module page adds it. </summary>
