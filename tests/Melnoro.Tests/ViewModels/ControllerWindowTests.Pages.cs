@@ -46,12 +46,12 @@ namespace Melnoro.Tests.ViewModels
         public void ConfigurationOfAJustAddedKprIsWrittenWithItsCentre()
         {
             var kpr = AddLinuxController(_controller.StartIec104(0, 1, null));
-            Assert.IsType<Melnoro.Model.KP.Channels.ChannelPU_104>(Assert.Single(kpr.Centers));
             OpenControllerWindow();
 
             Config.WriteCommand.Execute(null);
             Assert.Equal(new[] { global::Common.Strings.Properties.Resources.SendingFilesTitle + " 127.0.0.1" }, _dialogs);
             Assert.True(File.Exists(Path.Combine(_dir, "KPR", "BASE", "CFG", "iecsets.bin")));
+            Assert.IsType<Melnoro.Model.KP.Channels.ChannelPU_104>(Assert.Single(kpr.Centers));
         }
 
         /// <summary>
