@@ -3243,3 +3243,61 @@ INSERT INTO [CfgRelTagsProperty] ([FunctionID], [PropertyID]) VALUES
   (30001, 9986),
   (30001, 9987),
   (30001, 9988);
+
+-- Issue 21, items 5-8: the monitoring tab, a centre's data-exchange log, an IEC agent's common address,
+-- the TM modules' inputs in the current data and a meter's phasor diagram.
+-- the МП-04 offers the monitoring tab (DiagnosticsTabViewModel.Function: TagID.FunctionDiagnostics, 32)
+INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
+  (32, 200020);
+
+-- a centre's data-exchange log switch (ChannelPU.LogServerData: RJOURNAL_ON, 3660) and the fixed accounting
+-- number (a static property of its definition, id from 2000000000 on: IuAnalogInput.FixedPinnumCEE, NumberInputAccounting,
+-- 2602) and the data type of a meter's measurement (Workspace.AddInOutToDevice: TypeIU, 3779)
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
+  (21000, 3660, 11),
+  (2000021001, 2602, 3),
+  (21002, 3779, 3);
+
+-- a meter's phase voltages and currents (PinnumUchet UL1..UL3, IL1..IL3 of the phasor diagram, VectorDiagramViewModel),
+-- measurements an IU template holds and a meter made from it copies
+INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [ImageFile], [Description], [DicObject], [ParentDicObject], [ObjectNumberOPC], [SortGroup]) VALUES
+  (21001, 'Ua', 5018, 31087, 'Ua', NULL, 'Напряжение фазы A', NULL, NULL, NULL, NULL),
+  (21002, 'Ub', 5018, 31087, 'Ub', NULL, 'Напряжение фазы B', NULL, NULL, NULL, NULL),
+  (21003, 'Uc', 5018, 31087, 'Uc', NULL, 'Напряжение фазы C', NULL, NULL, NULL, NULL),
+  (21004, 'Ia', 5018, 31087, 'Ia', NULL, 'Ток фазы A', NULL, NULL, NULL, NULL),
+  (21005, 'Ib', 5018, 31087, 'Ib', NULL, 'Ток фазы B', NULL, NULL, NULL, NULL),
+  (21006, 'Ic', 5018, 31087, 'Ic', NULL, 'Ток фазы C', NULL, NULL, NULL, NULL);
+
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
+  -- the IEC-104 centre's data-exchange log, off as the getter gives without it
+  (21000, 239872, 21000, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the IEC agent's common address (AgentControllerIEC.AddressIEC: ParameterIEC104.AddressIEC, ASDU), 1 as its default
+  (21001, 3000029, 1015, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the МП-04's TS and TIT modules use telemechanics (Device.UseTelemechanics: their inputs are active, InputOutput.IsActive)
+  (21002, 239611, 1608, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (21003, 239612, 1608, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the phase measurements' accounting numbers (PinnumUchet: UL1 158, UL2 160, UL3 162, IL1 121, IL2 122, IL3 123)
+  (21004, 21001, 2000021001, '158', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (21005, 21002, 2000021001, '160', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (21006, 21003, 2000021001, '162', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (21007, 21004, 2000021001, '121', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (21008, 21005, 2000021001, '122', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (21009, 21006, 2000021001, '123', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- their data type, Float (IU_TData 0: an analog measurement, IuAnalogInput)
+  (21010, 21001, 21002, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (21011, 21002, 21002, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (21012, 21003, 21002, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (21013, 21004, 21002, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (21014, 21005, 21002, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (21015, 21006, 21002, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+
+INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
+  -- the МП-04's centre channels, as the КПР-01М's (TaskChannels.CreateChannelMain(ProtocolChannelQnx.IEC))
+  (21000, 200020, 239870, 0, 8, '1..8', 0, 1, 0),
+  -- the IU device's phase measurements, one each (aggregated as its measurements: copied from its template, CopyObjects.AllowedChildDefinition)
+  (21001, 3000033, 21001, 1, 1, NULL, 7, 1, 0),
+  (21002, 3000033, 21002, 1, 1, NULL, 7, 1, 0),
+  (21003, 3000033, 21003, 1, 1, NULL, 7, 1, 0),
+  (21004, 3000033, 21004, 1, 1, NULL, 7, 1, 0),
+  (21005, 3000033, 21005, 1, 1, NULL, 7, 1, 0),
+  (21006, 3000033, 21006, 1, 1, NULL, 7, 1, 0);

@@ -1,0 +1,215 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using GalaSoft.MvvmLight.Ioc;
+using Grid;
+using Melnoro.IKPBasis;
+using Melnoro.IKPBasis.Common;
+using Melnoro.IKPBasis.Identification;
+using Melnoro.Model.Services.IEC60870;
+using Melnoro.IKPBasis.KP;
+using Melnoro.IKPBasis.ObjId;
+using Melnoro.Model.KP;
+using Melnoro.Model.Services.Data;
+using Melnoro.ViewModel.DialogViewModels.HotStandby;
+using Melnoro.ViewModel.Main.Ribbon.Tabs;
+using Melnoro.ViewModel.PageViewModels.CurrentData;
+using Melnoro.ViewModel.PageViewModels.CurrentMeterings;
+using Melnoro.ViewModel.PageViewModels.Diagnostics;
+using Melnoro.ViewModel.PageViewModels.Diagnostics.DataMonitoring;
+using Melnoro.ViewModel.PageViewModels.Service;
+using Xunit;
+
+namespace Melnoro.Tests.ViewModels
+{
+    /// <summary>
+    /// The controller window's monitoring and current data jobs on the shipped dictionary's rows: the data-exchange
+    /// monitor of an МП-04's centre, its TM modules' values in the current data, a meter's phasor diagram, and a
+    /// КПР-01М reached at a common address other than 1.
+    /// </summary>
+    public partial class ControllerWindowTests
+    {
+        /// <summary>
+        /// The data-exchange monitor (survey A, Monitoring tab): the МП-04 offers the monitoring tab; its page lists the
+        /// controller's IEC 104 centre, whose exchange log is off, and the page's prompt switches it on (the
+        /// configuration is written to the controller) and shows the monitor. (The monitor's rows are added through
+        /// Dispatcher.Invoke(Action), which Mono's WindowsBase lacks: not run here.)
+        /// </summary>
+        [Fact]
+        public void DataExchangeMonitorOfAnMp04CentreSwitchesItsLogOn()
+        {
+            var centre = Kp.Channels.CreateChannelMain(SimpleIoc.Default.GetInstance<Workspace>(), ProtocolChannelQnx.IEC);
+            Assert.False(centre.LogServerData);
+
+            var ribbon = OpenControllerWindow(Qnx);
+            ribbon.SelectedTab = ribbon.Tabs.OfType<DiagnosticsTabViewModel>().Single();
+            var page = SimpleIoc.Default.GetInstance<DiagnosticsPageViewModel>();
+            Assert.True(page.IsSelected);
+            var list = Assert.IsType<CentersDataMonitorListViewModel>(page.SelectedType.Content);
+            Assert.Same(centre, Assert.Single(Kp.Channels.Centers));
+            var prompt = Assert.IsType<CentersDataExchangeLogDisabledViewModel>(list.SelectedCenter.Content);
+
+            prompt.SwitchOnCommand.Execute(null);
+
+            Assert.True(centre.LogServerData);
+            Assert.True(centre.LogServerDataProp.Get(false));
+            Assert.IsType<DataMonitorViewModel>(list.SelectedCenter.Content);
+            Assert.True(_dialogs.All(d => !d.Contains(": ")), string.Join("\n", _dialogs));
+        }
+
+        /// <summary> A current data record as the controller's helper writes it: its object id, no time, the value. </summary>
+        private static IEnumerable<byte> CurrentDataRecord(TOI toi, byte value)
+        {
+            var record = new List<byte> { (byte)TObjId.GetTask(toi.Module), (byte)TObjId.GetOType(toi.Module) };
+            record.AddRange(BitConverter.GetBytes((short)toi.Devnum));
+            record.AddRange(BitConverter.GetBytes((ushort)toi.Pinnum));
+            record.Add((byte)(((int)TObjId.GetDType(toi.TypePin) << 2) | (int)TObjId.GetDGroup(toi.TypePin)));
+            record.Add(20);                                                     // interrogated by station
+            record.AddRange(new byte[8]);                                       // no time: its tag and seven bytes
+            record.Add(value);
+            return record;
+        }
+
+        /// <summary> The current data page of the МП-04 with its original data collected (the snapshot of generation 42). </summary>
+        private CurrentMeteringsExViewModel CollectCurrentData()
+        {
+            var ribbon = OpenControllerWindow(Qnx);
+            ribbon.SelectedTab = ribbon.Tabs.OfType<CurrentDataTabViewModel>().Single();
+            var meterings = Assert.IsType<CurrentMeteringsMainViewModel>(SimpleIoc.Default.GetInstance<CurrentDataMainViewModel>().SelectedData);
+            var origin = meterings.Centers.OfType<CurrentMeteringsExViewModel>().Single(c => c.CenterNumber == -1);
+            meterings.SelectedCenter = origin;
+            if (meterings.StartCollectingCommand.CanExecute(null))
+                meterings.StartCollectingCommand.Execute(null);
+            Assert.True(SpinWait.SpinUntil(() => origin.State != null && origin.State.Contains("42"), 30000), origin.State + "\n" + string.Join("\n", _dialogs));
+            return origin;
+        }
+
+        /// <summary>
+        /// Current data (survey A row 42) of an МП-04 with a TS module: the module's inputs are the page's rows, and the
+        /// values of the controller's snapshot (/ram/current.data) are shown in them.
+        /// </summary>
+        [Fact]
+        public void CurrentDataOfTheTsModuleInputsIsShownInTheirRows()
+        {
+            var inputs = AddTsModule().ToArray();
+            Services.ServicesJobsTests.PutCurrentDataSnapshot(_dir);
+            var file = Path.Combine(_dir, "ram", "current.data");
+            var snapshot = File.ReadAllBytes(file).Take(12).ToList();            // the head up to its record count
+            snapshot.AddRange(BitConverter.GetBytes(2u));
+            snapshot.AddRange(CurrentDataRecord(inputs[0].GetToi(), 1));
+            snapshot.AddRange(CurrentDataRecord(inputs[1].GetToi(), 0));
+            File.WriteAllBytes(file, snapshot.ToArray());
+
+            var origin = CollectCurrentData();
+            try
+            {
+                var rows = inputs.Select(i => origin.Meterings.SingleOrDefault(m => m.Id.Equals(i.GetToi()))).ToArray();
+                Assert.All(rows, Assert.NotNull);
+                Assert.True(SpinWait.SpinUntil(() => rows[0].Value == "1" && rows[1].Value == "0", 10000), string.Join(", ", rows.Select(r => r.Value)));
+                Assert.False(origin.HaveError);
+            }
+            finally
+            {
+                SimpleIoc.Default.GetInstance<CurrentMeteringsMainViewModel>().StopCollectingCommand.Execute(null);
+            }
+        }
+
+        /// <summary>
+        /// The phasor diagram of a meter (the current data page's ShowPhasorCommand): a meter added on an МП-04's port
+        /// from an IU template that holds the phase voltages and currents has them as its measurements; with its
+        /// telemechanics on they are the page's rows, the diagram is offered for a row of the meter and shows the
+        /// meter's voltages and currents as the collector puts them in the page's data (the МП-04's snapshot can not
+        /// carry them: their module, ReadG_CenterPU, is above what a record's task and type encode), through 007's
+        /// phasor calculator.
+        /// </summary>
+        [Fact]
+        public void PhasorDiagramOfAMeterShowsItsVoltagesAndCurrents()
+        {
+            var space = SimpleIoc.Default.GetInstance<IAddressSpace>();
+            space.TemplatesMeters(true).ToArray();
+            var template = space.AddObject(space.MelnoroTemplates().Child(ObjectConsts.GroupUso), ObjectConsts.DeviceIU);
+            template.Set(PropertyType.TemplateCsv, "SET4TM03");
+            // the phase voltages and currents Ua, Ub, Uc, Ia, Ib, Ic
+            foreach (var id in new[] { 21001, 21002, 21003, 21004, 21005, 21006 })
+                space.AddObject(template, space.Dictionary.GetObjectByID(id));
+            var port = Kp.Interfaces().OfType<Melnoro.Model.KP.Interfaces.InterfaceRS485>().ElementAt(1);
+            SimpleIoc.Default.GetInstance<Workspace>().AddObjectAsTemplate(Kp.Object, template, template, port);
+            var meter = Kp.Agents<AgentMeter>().Single().Device;
+            meter.UseTelemechanics = true;
+            Assert.Equal(6, meter.InputOutputs().Count());
+            Services.ServicesJobsTests.PutCurrentDataSnapshot(_dir);
+
+            var origin = CollectCurrentData();
+            try
+            {
+                origin.SelectedMetering = origin.Meterings.First(m => m.Device == meter);
+                Assert.True(origin.ShowPhasorCommand.CanExecute(null));
+                origin.ShowPhasorCommand.Execute(null);
+                var diagram = _shown.OfType<VectorDiagramViewModel>().Single();
+                Assert.Equal(new[] { "Ua", "Ub", "Uc", "Ia", "Ib", "Ic" }, diagram.Measures.Select(m => m.Type.ToString()));
+
+                using (var phasor = new global::Diagrams.Phasor.Calculator(diagram.Measures))
+                {
+                    var cache = SimpleIoc.Default.GetInstance<CurrentDataService>().GetCache(Kp, -1);
+                    // the meter's measurements in the diagram's order: Ua, Ub, Uc, Ia, Ib, Ic
+                    var values = new[] { 230.5, 229, 231, 5, 2.5, 4 };
+                    var measurements = meter.InputOutputs().ToArray();
+                    for (var i = 0; i < values.Length; i++)
+                        cache.Set(measurements[i].GetToi(), values[i], DateTime.Now, false, true, Melnoro.IKPBasis.IEC60870.Qualities.None, Melnoro.IKPBasis.IEC60870.TransferReason.InterrogatedByStation);
+
+                    Assert.Equal(230.5, phasor.Ua);
+                    Assert.Equal(231, phasor.Uc);
+                    Assert.Equal(1, phasor.IaFactor);
+                    Assert.Equal(0.5, phasor.IbFactor);
+                    Assert.Equal(0.8, phasor.IcFactor);
+                }
+            }
+            finally
+            {
+                SimpleIoc.Default.GetInstance<CurrentMeteringsMainViewModel>().StopCollectingCommand.Execute(null);
+            }
+        }
+
+        /// <summary>
+        /// A КПР-01М at common address 7 (its IEC agent's ASDU property set to it): the communication test reaches it
+        /// over IEC 60870-5-104 and records it as available, and the hot-standby dialog reads its status (hot standby
+        /// off, main role).
+        /// </summary>
+        [Fact]
+        public void KprAtCommonAddress7IsTestedAndItsHotStandbyStatusRead()
+        {
+            var kpr = AddLinuxController(_controller.StartIec104(0, 7, null));
+            var agent = (Melnoro.Model.KP.Objects.AgentControllerIEC)kpr.Agent;
+            Assert.Equal(1, agent.AddressIEC);
+            agent.AddressIECParam.SetValue(7);
+            Assert.Equal(7, agent.AddressIEC);
+
+            Config.TestConnectionCommand.Execute(null);
+            Assert.True(_dialogs.SequenceEqual(new[] { Melnoro.Strings.Properties.Resources.CommunicationTest }), string.Join("\n", _dialogs));
+            Assert.Equal(ConnectionAvailability.Available, kpr.TMPData.ConnectionAvailabilityFor(KitNumber.FirstDevice));
+
+            var functions = new lib60870.ParamVariant();
+            functions.SetValue((uint)ESWFunctions.HOT_STANDBY);
+            _controller.State.Set((int)Melnoro.Logic.KP.ServiceDeviceInfo.DeviceInfoIECAddresses[Melnoro.Logic.KP.ServiceDeviceInfo.DeviceInfo.DeviceInfoValueType.FirmwareFunctionsKPR], functions);
+            var activity = new lib60870.ParamVariant();
+            activity.SetValue((ushort)0);
+            _controller.State.Set(3961, activity);
+            var common = new lib60870.ParamVariant();
+            common.SetValue(0u);
+            _controller.State.Set(8744, common);
+            var status = new lib60870.ParamVariant();
+            status.SetValue(3u);
+            _controller.State.Set(8746, status);
+            var serviceMode = new lib60870.ParamVariant();
+            serviceMode.SetValue(false);
+            _controller.State.Set(8749, serviceMode);
+            SimpleIoc.Default.GetInstance<ServiceViewModel>().HotStandbySettingsCommand.Execute(null);
+            var dialog = _shown.OfType<HotStandbySettingsViewModel>().Single();
+            dialog.FirstControllerHotStandbyStatusQueryCommand.Execute(null);
+            Assert.True(HotReserveState.Disabled == dialog.FirstControllerHotReserveState, string.Join("\n", _dialogs));
+            Assert.True(dialog.FirstControllerIsMainRole);
+        }
+    }
+}
