@@ -323,8 +323,12 @@ namespace Grid
             {
                 _syncIncomingLinks.SafeEndRead();
             }
+            // The address space's lock is taken before the object's, as the load takes them (LoadObjectLinks holds
+            // the address space's while it adds a child's incoming link): the other order deadlocks two loading threads.
+            var space = _addressSpaceInternals as ISynchronizable;
             try
             {
+                space.SafeBeginWrite();
                 _syncIncomingLinks.SafeBeginWrite();
                 if (!_needLoadIncomingLinks) return _incomingLinks;
                 // With no address space attached, the flag stays set, so the first call after
@@ -338,6 +342,7 @@ namespace Grid
             finally
             {
                 _syncIncomingLinks.SafeEndWrite();
+                space.SafeEndWrite();
             }
         }
         /// <summary>
@@ -355,8 +360,12 @@ namespace Grid
             {
                 _syncLinks.SafeEndRead();
             }
+            // The address space's lock is taken before the object's, as the load takes them (LoadObjectLinks holds
+            // the address space's while it adds a child's incoming link): the other order deadlocks two loading threads.
+            var space = _addressSpaceInternals as ISynchronizable;
             try
             {
+                space.SafeBeginWrite();
                 _syncLinks.SafeBeginWrite();
                 if (!_needLoadLinks) return _links;
                 if (_addressSpaceInternals == null) return _links;
@@ -367,6 +376,7 @@ namespace Grid
             finally
             {
                 _syncLinks.SafeEndWrite();
+                space.SafeEndWrite();
             }
         }
         private IPropertyBase GetProperty(PropertyType propertyType)

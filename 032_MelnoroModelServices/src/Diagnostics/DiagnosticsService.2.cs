@@ -108,6 +108,10 @@ namespace Melnoro.Model.Services.Diagnostics
             {
                 if (IsStopped())
                     return;
+            }
+            // The ancestor walk runs outside the lock, as in RescanThreadProc: it may load links under the address
+            // space's lock, which the scanning thread holds while it waits for this one in OnLinkCreated.
+            {
                 try
                 {
                     PushRescanWithParents(@object);
