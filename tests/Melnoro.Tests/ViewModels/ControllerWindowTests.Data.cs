@@ -40,7 +40,7 @@ namespace Melnoro.Tests.ViewModels
         [Fact]
         public void DataExchangeMonitorOfAnMp04CentreSwitchesItsLogOn()
         {
-            var centre = Kp.Channels.CreateChannelMain(SimpleIoc.Default.GetInstance<Workspace>(), ProtocolChannelQnx.IEC);
+            var centre = Kp.Channels.CreateChannelMain(SimpleIoc.Default.GetInstance<Workspace>(), ProtocolChannelQnx.IEC104);
             Assert.False(centre.LogServerData);
 
             var ribbon = OpenControllerWindow(Qnx);
