@@ -1054,6 +1054,9 @@ namespace Melnoro.Tests.ViewModels
                 var next = new Melnoro.Model.Services.Audit.Audit();
                 Assert.True(next.Load());
                 Assert.Equal(records, next.Records().Select(r => r.Timestamp.ToString("dd.MM.yyyy HH:mm:ss.fff")));
+                // these runs end here: no closing record of theirs goes into the journal later
+                GC.SuppressFinalize(second);
+                GC.SuppressFinalize(next);
             }
             finally
             {
