@@ -22,7 +22,7 @@ namespace Melnoro.Model.KP.Channels
     /// </summary>
     private const int MaxChannelAnalyse = 8;
 
-    public static void SortChannelsKP( Controller kp, ChannelKP newChannel = null )
+    public static void SortChannelsKP( this Controller kp, ChannelKP newChannel = null )
     {
       var newChannels = new Dictionary<object, KP_Channel>();
       if ( newChannel != null )

@@ -132,6 +132,7 @@ namespace Melnoro.Model.KP.Channels
             }
             // Re-sorted after numbering, because ordering depends on the section number just set.
             Controller.SortChannelsKP(channel);
+            Controller.SortCenters();
             return channel;
         }
 
@@ -149,6 +150,7 @@ namespace Melnoro.Model.KP.Channels
                 pu.BaseNumberChannel = numberSectionReserve >= 0 ? numberSectionReserve : numberSection;
             }
             Controller.SortChannelsKP(channel);
+            Controller.SortCenters();
             return channel;
         }
     }
