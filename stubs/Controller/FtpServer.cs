@@ -134,8 +134,13 @@ namespace Controller
                                 var f = Local(Combine(cwd, arg));
                                 if (!File.Exists(f)) { w.WriteLine("550 No such file"); break; }
                                 byte[] bytes;
-                                using (var fs = Open(f, FileMode.Open, FileAccess.Read))
-                                using (var ms = new MemoryStream()) { fs.CopyTo(ms); bytes = ms.ToArray(); }
+                                // the shell may remove the file meanwhile (the runcmd service its script): then it is not there
+                                try
+                                {
+                                    using (var fs = Open(f, FileMode.Open, FileAccess.Read))
+                                    using (var ms = new MemoryStream()) { fs.CopyTo(ms); bytes = ms.ToArray(); }
+                                }
+                                catch (Exception e) when (e is FileNotFoundException || e is DirectoryNotFoundException) { w.WriteLine("550 No such file"); break; }
                                 Data(w, pasv, bytes, null);
                                 break;
                             }
