@@ -580,7 +580,7 @@ namespace Melnoro.CfgFiles.RAY.UchetXml
                 //заглушка поскольку не пришло
                 if (infoDevice.Ied == null)
                 {
-                    meterAgent.TypeStation = TypeStation.AIIS;
+                    meterAgent.TypeStation = TypeStation.ASCUE;
                 }
                 
 
@@ -835,7 +835,7 @@ namespace Melnoro.CfgFiles.RAY.UchetXml
                 {
                     // A meter with no IED is always AIIS, whatever the Station attribute says.
                     meterAgent.TypeStation = station == "AIIS" || infoDevice.Ied == null ? 
-                        TypeStation.AIIS : TypeStation.ASDU;
+                        TypeStation.ASCUE : TypeStation.ASDU;
                 }
                 // The regular and off measure lists are read in turn; ReadMeasureNodes sets
                 // Activity from the element name and treats an element that has only OffN1 as
@@ -1265,7 +1265,7 @@ namespace Melnoro.CfgFiles.RAY.UchetXml
             {
                
                 xDestMeter.SetAttributeValue("Station",
-                    meterAgent.TypeStation == TypeStation.AIIS ? "AIIS" : "ASDU");
+                    meterAgent.TypeStation == TypeStation.ASCUE ? "AIIS" : "ASDU");
             }
 
             // ProtocolType and SpecificParams are written only for these meter types and

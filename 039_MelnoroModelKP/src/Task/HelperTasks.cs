@@ -86,9 +86,9 @@ namespace Melnoro.Model.KP.Task
                     .CreateModelAgentOnAdd(Controller.InterfaceByIndex(iface), meterObject, meterObject, meterObject.Properties) as AgentDevice;
             var meter = agent?.Device as Meter;
             if (meter == null) return null;
-            // Accounting devices get station type AIIS, all others ASDU. Telemechanics is always
+            // Accounting devices get station type ASCUE, all others ASDU. Telemechanics is always
             // switched on.
-            meter.TypeStation = useAccounting ? No.AIIS : No.ASDU;
+            meter.TypeStation = useAccounting ? No.ASCUE : No.ASDU;
             meter.UseAccounting = useAccounting;
             meter.UseTelemechanics = true;
             return agent;

@@ -727,12 +727,12 @@ namespace Melnoro.Model.KP.Task
                 // station, whatever is stored.
                 if (SupportAccounting && !SupportIU)
                 {
-                    return TypeStation.AIIS;
+                    return TypeStation.ASCUE;
                 }
 
                 // This getter has a side effect. When accounting is not enabled for the
                 // controller, a stored TypeAccounting is rewritten to TypeBoth.
-                if (_properties.TypeStationParameter.Get((TypeStation)(-1)) == TypeStation.AIIS && !ExtensionsModel.AccountingForKPEnabled(Controller))
+                if (_properties.TypeStationParameter.Get((TypeStation)(-1)) == TypeStation.ASCUE && !ExtensionsModel.AccountingForKPEnabled(Controller))
                 {
                     _properties.TypeStationParameter.Set(TypeStation.ASDU);
                 }
@@ -906,7 +906,7 @@ namespace Melnoro.Model.KP.Task
         {
             // Without a telemechanics block, polling is always accounting; with both blocks, only
             // the TypeAccounting station type selects it.
-            return (IED == null) || ((CEE != null) && (TypeStation == TypeStation.AIIS));
+            return (IED == null) || ((CEE != null) && (TypeStation == TypeStation.ASCUE));
         }
 
         public bool UseTelemechanicsCEE()
@@ -925,7 +925,7 @@ namespace Melnoro.Model.KP.Task
                 return true;
             }
 
-            return ((TypeStation == TypeStation.AIIS) && UseTelemechanics) || ((isMeterFromGroupCEE) && UseTelemechanics);
+            return ((TypeStation == TypeStation.ASCUE) && UseTelemechanics) || ((isMeterFromGroupCEE) && UseTelemechanics);
         }
 
         public bool UseTelemechanicsIU(bool howCEEExtensionData = false)
@@ -1070,7 +1070,7 @@ namespace Melnoro.Model.KP.Task
             
             // This is the same condition as SelectTaskAccounting: accounting polling exposes only
             // IO that has a metering pin number (PinnumUchet >= 0).
-            if (IED == null || ((CEE != null) && (TypeStation == TypeStation.AIIS)))
+            if (IED == null || ((CEE != null) && (TypeStation == TypeStation.ASCUE)))
             {
                 return Children.Where(o => (o is InputOutput) && ((InputOutput)o).PinnumUchet >= 0).OfType<T>();
             }

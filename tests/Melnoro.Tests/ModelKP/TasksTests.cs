@@ -161,5 +161,21 @@ namespace Melnoro.Tests.ModelKP
                 Assert.Equal(code, meter.CEEEvent);
             }
         }
+
+        /// <summary>
+        /// The meter page offers the station type (property 704) as 0..2, TypeStation's ASCUE, ASDU, SPARK: a meter set to 0
+        /// (АСКУЭ) is polled by the accounting task, its telemechanics from the accounting block, and not by the IU task.
+        /// </summary>
+        [Fact]
+        public void AMeterOfStationTypeAscueIsPolledByTheAccountingTask()
+        {
+            using (var project = new Project())
+            {
+                var meter = project.AddMeter();
+                meter.UseTelemechanics = true;
+                meter.Properties.ObjectCEE[PropertyType.TypeStation].Set(0);
+                Assert.Equal(new[] { true, true, false }, new[] { meter.SelectTaskAccounting(), meter.UseTelemechanicsCEE(), meter.UseTelemechanicsIU() });
+            }
+        }
     }
 }
