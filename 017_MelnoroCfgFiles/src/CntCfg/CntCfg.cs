@@ -1857,7 +1857,7 @@ namespace Melnoro.CfgFiles.CntCfg
 				cee.PeriodAux = infoCEE.PeriodAUX;
 				
 				if (!meter.SupportIU() || meter.IsMeterFromGroupCEE() ||
-					(meter.TypeStation != TypeStation.ASUTP_Only && !meter.IsKPR()))
+					(meter.TypeStation != TypeStation.ASDU && !meter.IsKPR()))
 				{
 					// Auxiliary telemetry is enabled only when the meter is active and at least
 					// one aux input bit is set.
@@ -1874,7 +1874,7 @@ namespace Melnoro.CfgFiles.CntCfg
 					 .SetValueController(infoCEE.ModePassword.ToString(CultureInfo.InvariantCulture));
 				meter.SerialNumber = infoCEE.SerialNumber;
 				cee.FixedImplied = infoCEE.FixedImplied;
-				meter.TypeStation = TypeStation.DataSource;
+				meter.TypeStation = TypeStation.ASCUE;
 
 				bool exProf = infoCEE.ExchangeProfile1And2;
 
