@@ -349,12 +349,12 @@ namespace Melnoro.ViewModel.PageViewModels
             listInputOutput.AddRange(listInputOutput1);
 
 
-            // The meter station type decides which analog-input tab appears: CEE meters get one
-            // view, AS or GSM meters the other.
+            // The meter station type decides which analog-input tab appears: ASCUE (accounting)
+            // meters get the CEE view, ASDU or unset (IU) meters the IU view.
             IEnumerable<Base> agentDevices = LogicGetModule.GetModule(_selectedModules).Where(ag => ag is AgentDevice);
             IEnumerable<Base> agentMeters = agentDevices.IsNullOrEmpty() ? null : agentDevices.Where(ag => ag is AgentMeter);
-            bool isCEE = !agentMeters.IsNullOrEmpty() && agentMeters.Any(agMeter => agMeter.GetTypeStation() == TypeStation.CEE);
-            bool isIUCOM = !agentMeters.IsNullOrEmpty() && agentMeters.Any(agMeter => agMeter.GetTypeStation() == TypeStation.AIIS || agMeter.GetTypeStation() == TypeStation.GSM);
+            bool isCEE = !agentMeters.IsNullOrEmpty() && agentMeters.Any(agMeter => agMeter.GetTypeStation() == TypeStation.ASCUE);
+            bool isIUCOM = !agentMeters.IsNullOrEmpty() && agentMeters.Any(agMeter => agMeter.GetTypeStation() == TypeStation.ASDU || agMeter.GetTypeStation() == TypeStation.Unknown);
 
 
 

@@ -477,8 +477,8 @@ namespace Melnoro.ViewModel.PageViewModels
             // The null guards let anyMetersCeeH and anyMetersNpoHiuHirm fall back to false when no
             // agent devices or meters are selected.
             var metersGetModule = selectGetModule.IsNullOrEmpty() ? null : selectGetModule.Where(ag => ag is AgentMeter);
-            bool anyMetersCeeH = metersGetModule.IsNullOrEmpty() ? false : metersGetModule.Any(agMeter => agMeter.GetTypeStation() == TypeStation.CET51_CeeHType);
-            bool anyMetersNpoHiuHirm = metersGetModule.IsNullOrEmpty() ? false : metersGetModule.Any(agMeter => agMeter.GetTypeStation() == TypeStation.CET51_NpoHiumType || agMeter.GetTypeStation() == TypeStation.Cknspet_HIuSetupAfterMaintType);
+            bool anyMetersCeeH = metersGetModule.IsNullOrEmpty() ? false : metersGetModule.Any(agMeter => agMeter.GetTypeStation() == TypeStation.ASCUE);
+            bool anyMetersNpoHiuHirm = metersGetModule.IsNullOrEmpty() ? false : metersGetModule.Any(agMeter => agMeter.GetTypeStation() == TypeStation.ASDU || agMeter.GetTypeStation() == TypeStation.Unknown);
 
             // USPD tabs are added whenever a USPD controller is selected, whatever inputs were
             // collected.

@@ -224,7 +224,7 @@ namespace Melnoro.ViewModel.PageViewModels.Telemechanics
                         properties.AddProperties(new PropertyViewModel(prop.TypeStation, Melnoro.Strings.Properties.Resources.TypeStation, Length.Middle, null, false, false, TypeStationRangeRange2));
                 }
                 //Цифровые счетчики ПЭ
-                if (device.SupportIU() && prop.TypeStation.Get(TypeStation.Meter) == TypeStation.Meter)
+                if (device.SupportIU() && prop.TypeStation.Get(TypeStation.ASDU) == TypeStation.ASDU)
                 {
                     properties.AddProperties(
                         new PropertyViewModel(_agent.ID_IEDProperty, Melnoro.Strings.Properties.Resources.IdentIED, Length.Middle, SetDefaultAddressCommand, false, false),
@@ -321,7 +321,7 @@ namespace Melnoro.ViewModel.PageViewModels.Telemechanics
                 }
             } 
             //Период опроса обобщенных доп.данных 
-            if (!onLinux && device.SupportAccounting() && device.TypeStation != TypeStation.Meter && prop.PeriodAux != null)
+            if (!onLinux && device.SupportAccounting() && device.TypeStation != TypeStation.ASDU && prop.PeriodAux != null)
             {
                 properties.AddProperties(new PropertyViewModel(prop.PeriodAux, Melnoro.Strings.Properties.Resources.QueryAux, Length.Middle, null, false, false));//Период опроса обобщенных доп.данных , с
             }
@@ -494,7 +494,7 @@ namespace Melnoro.ViewModel.PageViewModels.Telemechanics
                 // Base addresses are refreshed before NewListProperties runs, so the rebuilt list
                 // shows the reset ID and addresses. Switching to any other station type keeps the
                 // current addresses.
-                if ((TypeStation)e.NewValue == TypeStation.Meter)
+                if ((TypeStation)e.NewValue == TypeStation.ASDU)
                 {
                     RefreshBaseAddresses();
                 }

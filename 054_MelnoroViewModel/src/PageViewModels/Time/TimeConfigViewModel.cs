@@ -98,9 +98,9 @@ namespace Melnoro.ViewModel.PageViewModels.Time
 
                     var model = new PropertyListViewModel(agent, new PropertyViewModel[] { });
 
-                    // A master meter on a Linux controller gets the same time-sync property with a
+                    // An ASCUE (accounting) meter on a Linux controller gets the same time-sync property with a
                     // "[0..1]" range hint; all other meters get it without one.
-                    if (linux && meter.TypeStation == IKPBasis.TypeStation.MASTER)
+                    if (linux && meter.TypeStation == IKPBasis.TypeStation.ASCUE)
                     {
                         model.AddProperties(new[]
                                             {
@@ -115,10 +115,10 @@ namespace Melnoro.ViewModel.PageViewModels.Time
 
 
                     // The sync period is offered only when the meter supports it and the property
-                    // exists, and never for a master meter on Linux.
+                    // exists, and on Linux only for an ASDU meter.
                     if (meter.SupportIU && meter.Properties.TimeSyncInterval != null)
                     {
-                        if (!linux || (linux && meter.TypeStation == IKPBasis.TypeStation.SLAVE))
+                        if (!linux || (linux && meter.TypeStation == IKPBasis.TypeStation.ASDU))
                             model.AddProperties(new[]
                                                 {
                                                     new PropertyViewModel(meter.Properties.TimeSyncInterval, Resources.TimeSyncPeriod, Length.Normal, null, false, false)

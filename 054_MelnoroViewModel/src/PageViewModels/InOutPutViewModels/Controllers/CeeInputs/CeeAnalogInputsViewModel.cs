@@ -33,8 +33,8 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.CeeInp
                 sw.Start();
 
                 var list = new List<CeeAnalogInputViewModel>();
-                // Only meters of station type SEE contribute analog inputs.
-                var inputs = GetInputs(GetMeterByTypeStation(TypeStation.SEE));
+                // Only meters of station type ASCUE contribute analog inputs.
+                var inputs = GetInputs(GetMeterByTypeStation(TypeStation.ASCUE));
 
                 if (!inputs.IsNullOrEmpty())
                 {

@@ -34,9 +34,9 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.CeeInp
                 sw.Start();
 
                 var list = new List<CeeEnergyOutputViewModel>();
-                // Energy channels come from the same SEE meters as the analog inputs, split by pin
+                // Energy channels come from the same ASCUE meters as the analog inputs, split by pin
                 // kind.
-                var inputs = GetInputs(GetMeterByTypeStation(TypeStation.SEE));
+                var inputs = GetInputs(GetMeterByTypeStation(TypeStation.ASCUE));
 
                 if (!inputs.IsNullOrEmpty())
                 {

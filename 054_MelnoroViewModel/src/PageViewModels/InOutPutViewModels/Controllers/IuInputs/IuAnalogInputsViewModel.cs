@@ -66,7 +66,7 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.IuInpu
                 // Calculators are refreshed before rows are built so each row receives its meter's
                 // current calculator through GetCalc.
                 CalculatorRefresh();
-                var inputs = GetInputs(GetMeterByTypeStation(TypeStation.ActiveCanal, TypeStation.Reserve))
+                var inputs = GetInputs(GetMeterByTypeStation(TypeStation.ASDU, TypeStation.Unknown))
                     .Select(input => new IuAnalogInputViewModel(input, _currentMeterings, GetCalc(input))).ToList();
                 timerStopWatch.Stop();
                 LogManager.GetCurrentClassLogger().Info("Входа ТИТ ИУ обработаны за {0} мс, {1} шт.", timerStopWatch.ElapsedMilliseconds, inputs.Count);
