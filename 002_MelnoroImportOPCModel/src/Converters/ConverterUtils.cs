@@ -712,10 +712,10 @@ namespace Melnoro.Import.OPC.Model.Converters
         /// <summary>Возвращает признак, что переданный счетчик является счетчиком для учета</summary>
         public static bool IsAсcountingDevice(PhxSmallObject @object)
         {
-            TypeStation type = @object.Get<TypeStation>((Grid.PropertyType)704, TypeStation.Undefined);
+            TypeStation type = @object.Get<TypeStation>((Grid.PropertyType)704, TypeStation.Unknown);
             // Accounting devices must be of type Device or MTU and carry the TaskAccounting
             // capability flag; a missing type reads as Undefined and fails.
-            return (type == TypeStation.Device || type == TypeStation.MTU)
+            return (type == TypeStation.ASCUE || type == TypeStation.ASDU)
                     && @object.Get<IU_Capabilities>((Grid.PropertyType)1843, IU_Capabilities.None).HasFlag(IU_Capabilities.TaskAccounting);
         }
 
@@ -727,7 +727,7 @@ namespace Melnoro.Import.OPC.Model.Converters
         {
             // Here a missing station type defaults to MTU, so objects with no type still qualify
             // when the Asutp flag is set.
-            return @object.Get<TypeStation>((Grid.PropertyType)704, TypeStation.MTU) == TypeStation.MTU
+            return @object.Get<TypeStation>((Grid.PropertyType)704, TypeStation.ASDU) == TypeStation.ASDU
                     && @object.Get<IU_Capabilities>((Grid.PropertyType)1843, IU_Capabilities.None).HasFlag(IU_Capabilities.Asutp);
         }
 

@@ -370,12 +370,12 @@ namespace Melnoro.Import.OPC.Model.Converters
 			if (@object.DefinitionId != (int)ObjectConsts.CH_Device) return false;
 
 			var capabilities = @object.Get(PropertyType.IU_Capabilities, IU_Capabilities.None);
-			var typeController = @object.Get(PropertyType.PrtType, TypeStation.Primary);
+			var typeController = @object.Get(PropertyType.PrtType, TypeStation.ASDU);
 
 			// Request applies only to a primary station and PeriodicRequest only to a standard
 			// one.
-			return capabilities.HasFlag(IU_Capabilities.Request) && typeController == TypeStation.Primary //oDTS.oAI.oDO.nOFDO.nOREQ
-				|| capabilities.HasFlag(IU_Capabilities.PeriodicRequest) && typeController == TypeStation.Standart; //oDTS.oAI.oDO.nOFPRD.nOREQ
+			return capabilities.HasFlag(IU_Capabilities.Request) && typeController == TypeStation.ASDU //oDTS.oAI.oDO.nOFDO.nOREQ
+				|| capabilities.HasFlag(IU_Capabilities.PeriodicRequest) && typeController == TypeStation.ASCUE; //oDTS.oAI.oDO.nOFPRD.nOREQ
 		}
 
 		/// <summary>

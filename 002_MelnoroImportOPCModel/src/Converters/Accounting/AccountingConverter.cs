@@ -77,13 +77,13 @@ namespace Melnoro.Import.OPC.Model.Converters.Accounting
       var objDef = dictionary.GetObjectByID(@object.DefinitionId);
 
       var capabilities = @object.Get(PropertyHash.Capabilities, IU_Capabilities.None);
-      var type = @object.Get(PropertyHash.Typestation, TypeStation.None);
+      var type = @object.Get(PropertyHash.Typestation, TypeStation.Unknown);
 
       // A device qualifies only when it is a Reserve station of one of the two types IsKPR
       // accepts, and it must also carry the Fkp tag or DATA_CHART capability.
       if (objDef is { Type: ObjectType.Device })
         if (objDef.CheckTag(TagHash.Fkp) || capabilities.HasFlag(IU_Capabilities.DATA_CHART))
-          return type == TypeStation.Reserve && IsKPR(@object);
+          return type == TypeStation.ASDU && IsKPR(@object);
 
       return false;
     }
@@ -93,7 +93,7 @@ namespace Melnoro.Import.OPC.Model.Converters.Accounting
       var objDef = dictionary.GetObjectByID(@object.DefinitionId);
 
       var capabilities = @object.Get(PropertyHash.Capabilities, IU_Capabilities.None);
-      var type = @object.Get(PropertyHash.Typestation, TypeStation.None);
+      var type = @object.Get(PropertyHash.Typestation, TypeStation.Unknown);
       // With onlyFromBase the Fkp tag is required; without it either the tag or DATA_CHART
       // capability is enough. Only objects whose definition is a device are considered.
       if (objDef is { Type: ObjectType.Device })
@@ -103,10 +103,10 @@ namespace Melnoro.Import.OPC.Model.Converters.Accounting
                    || capabilities.HasFlag(IU_Capabilities.DATA_CHART)))
         {
           // A missing station type counts as accounting; otherwise only Main and Reserve pass.
-          if (type == TypeStation.None)
+          if (type == TypeStation.Unknown)
             return true;
           else
-            return type == TypeStation.Main || type == TypeStation.Reserve;
+            return type == TypeStation.ASCUE || type == TypeStation.ASDU;
         }
 
       return false;

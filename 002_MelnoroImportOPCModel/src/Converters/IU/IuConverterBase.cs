@@ -770,7 +770,7 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
                     deviceDefinition = dictionary.GetObjectByID(device.DefinitionId);
                     if (deviceDefinition != null && deviceDefinition.Type == ObjectType.Device && deviceDefinition.CheckTag(TagID.IecDevice)
                         && device.Get(PropertyDefinitionID.Enabled, false)
-                        && device.Get(PropertyDefinitionID.ExchangeStation, TypeStation.Primary) == TypeStation.Primary)
+                        && device.Get(PropertyDefinitionID.ExchangeStation, TypeStation.ASDU) == TypeStation.ASDU)
                     {
                         return device;
                     }
