@@ -357,39 +357,48 @@ namespace Melnoro.Channel
         /// </summary>
         private void AddFileToQueue(FtpOperation operation, object context, object callback)
         {
-            WorkFiles.Enqueue(new Tuple<FtpOperation, object, object>(operation, context, callback));
-            // Any task that has not completed counts as still running, so in that case the item is
-            // left for the current worker to pick up.
-            if ((WorkingThread != null) && (!WorkingThread.IsCompleted ||
-                                            (WorkingThread.Status == TaskStatus.Running) ||
-                                            (WorkingThread.Status == TaskStatus.WaitingToRun) ||
-                                            (WorkingThread.Status == TaskStatus.WaitingForActivation)))
+            // The queue, the check and the start are one step under the queue's lock, as the worker's last
+            // dequeue is: an item is never left behind by a worker that is just ending.
+            lock (WorkFiles)
             {
-                return;
-            }
+                WorkFiles.Enqueue(new Tuple<FtpOperation, object, object>(operation, context, callback));
+                // Any task that has not completed counts as still running, so in that case the item is
+                // left for the current worker to pick up.
+                if ((WorkingThread != null) && (!WorkingThread.IsCompleted ||
+                                                (WorkingThread.Status == TaskStatus.Running) ||
+                                                (WorkingThread.Status == TaskStatus.WaitingToRun) ||
+                                                (WorkingThread.Status == TaskStatus.WaitingForActivation)))
+                {
+                    return;
+                }
 
-            if (WorkingThread != null)
-            {
-                // The finished task is disposed before it is replaced.
-                WorkingThread.Dispose();
-            }
+                if (WorkingThread != null)
+                {
+                    // The finished task is disposed before it is replaced.
+                    WorkingThread.Dispose();
+                }
 
-            WorkingThread = System.Threading.Tasks.Task.Factory.StartNew(ExecuteThread);
+                WorkingThread = System.Threading.Tasks.Task.Factory.StartNew(ExecuteThread);
+            }
         }
 
         /// <summary>
-        /// Drains the queue and then exits. An item added just after the last dequeue is handled by
-        /// the next call to AddFileToQueue, which starts a new worker.
+        /// Drains the queue and then exits.
         /// </summary>
         private void ExecuteThread()
         {
             while (true)
             {
                 Tuple<FtpOperation, object, object> toExecuteFile;
-                // An empty queue ends the worker. It does not wait for new items.
-                if (!WorkFiles.TryDequeue(out toExecuteFile))
+                // An empty queue ends the worker. It does not wait for new items; the worker is let go
+                // under the queue's lock, so the next item added starts a new one.
+                lock (WorkFiles)
                 {
-                    break;
+                    if (!WorkFiles.TryDequeue(out toExecuteFile))
+                    {
+                        WorkingThread = null;
+                        break;
+                    }
                 }
                 // The Done and Failed results of each operation reach its callback before the next
                 // item starts.

@@ -120,5 +120,24 @@ namespace Melnoro.Tests.Protocols
             Assert.Null(got.FileContent);
             ftp.FtpClient.Disconnect();
         }
+
+        /// <summary>
+        /// QueueFtp's worker ends once its queue is empty: an operation queued by another thread just then (here each
+        /// read is queued once the last one has called back, as a service waiting for its file does) is still carried out.
+        /// (A race: on the old code about one run in three to six left a read behind.)
+        /// </summary>
+        [Fact]
+        public void EveryOperationQueuedWhileTheQueueWorkerEndsIsCarriedOut()
+        {
+            var ftp = new QueueFtp();
+            ftp.SetUp("127.0.0.1", _controller.StartFtp(0, "root", "pw"), "root", "pw", 5000);
+            var done = new AutoResetEvent(false);
+            for (int i = 0; i < 1000; i++)
+            {
+                ftp.BeginGetFile(i, "/nothing.bin", a => { if (a.State != OperationState.Work) done.Set(); });
+                Assert.True(done.WaitOne(10000), "read " + i + " was not carried out");
+            }
+            ftp.FtpClient.Disconnect();
+        }
     }
 }
