@@ -52,7 +52,7 @@ namespace Melnoro.Tests.Services
             /// <summary> An MP-04 (QNX) on the direct channel, or with iecPort a KPR-01M (Linux) on the IEC channel whose agent connects there. </summary>
             public Pipeline(int ftpPort, int telnetPort, int iecPort = 0)
             {
-                var settings = new ConfigurationProject { AppConfig_Protocol_FTP_PortNumber = ftpPort, AppConfig_Protocol_Telnet_PortNumber = telnetPort, AppConfig_Protocol_TCP_Timeout_MS = 3000 };
+                var settings = new ConfigurationProject { AppConfig_Protocol_FTP_PortNumber = ftpPort, AppConfig_Protocol_Telnet_PortNumber = telnetPort };
                 SimpleIoc.Default.Register(() => settings);
                 var manager = new CommandManager(SimpleIoc.Default.GetInstance<IAddressSpace>(), Model.Workspace);
                 SimpleIoc.Default.Register<ICommandManager>(() => manager);

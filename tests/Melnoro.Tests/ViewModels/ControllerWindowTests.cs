@@ -77,7 +77,7 @@ namespace Melnoro.Tests.ViewModels
 
             SimpleIoc.Default.Reset();
             // the configurator's options: the controller's FTP and Telnet on the stand-in's ports
-            var project = new ConfigurationProject { AppConfig_Protocol_FTP_PortNumber = ftp, AppConfig_Protocol_Telnet_PortNumber = telnet, AppConfig_Protocol_TCP_Timeout_MS = 3000 };
+            var project = new ConfigurationProject { AppConfig_Protocol_FTP_PortNumber = ftp, AppConfig_Protocol_Telnet_PortNumber = telnet };
             SimpleIoc.Default.Register(() => project);
             Messenger.Default.Register<ShowDialogMessage>(_window, Answer);
             _locator = Start();

@@ -378,6 +378,9 @@ namespace Melnoro.Tests.ViewModels
             // The settings of all ConfigurationProject objects are one (static) table, so the file is read itself.
             Func<string, string> Saved = name => System.Xml.Linq.XDocument.Parse(File.ReadAllText(path)).Root.Elements("setting").Single(e => (string)e.Attribute("name") == name).Attribute("value").Value;
             var before = File.Exists(path) ? File.ReadAllBytes(path) : null;
+            // ... and the settings the dialog sets are put back for the tests after this one
+            var project = new Melnoro.CfgFiles.Common.Wrappers.MelnoroProject.ConfigurationProject();
+            var kept = new[] { project.AppConfig_Protocol_FTP_PortNumber, project.AppConfig_Protocol_TCP_Timeout_MS };
             // The folder the installation makes (%PUBLIC%\Documents\Valnevia\Melnoro).
             var folder = Path.GetDirectoryName(Path.GetFullPath(path.Replace('\\', Path.DirectorySeparatorChar)));
             var made = new List<string>();
@@ -411,6 +414,8 @@ namespace Melnoro.Tests.ViewModels
                 if (before == null) File.Delete(path);
                 else File.WriteAllBytes(path, before);
                 if (made.Count > 0) Directory.Delete(made.Last(), true);
+                project.AppConfig_Protocol_FTP_PortNumber = kept[0];
+                project.AppConfig_Protocol_TCP_Timeout_MS = kept[1];
             }
         }
 
@@ -699,10 +704,9 @@ namespace Melnoro.Tests.ViewModels
         {
             var controller = new Controller.StandIn(new Controller.ControllerState(dir));
             var settings = new Melnoro.CfgFiles.Common.Wrappers.MelnoroProject.ConfigurationProject();
-            var ports = new[] { settings.AppConfig_Protocol_FTP_PortNumber, settings.AppConfig_Protocol_Telnet_PortNumber, settings.AppConfig_Protocol_TCP_Timeout_MS };
+            var ports = new[] { settings.AppConfig_Protocol_FTP_PortNumber, settings.AppConfig_Protocol_Telnet_PortNumber };
             settings.AppConfig_Protocol_FTP_PortNumber = controller.StartFtp(0, "root", "1");
             settings.AppConfig_Protocol_Telnet_PortNumber = controller.StartTelnet(0, "root", "1", false);
-            settings.AppConfig_Protocol_TCP_Timeout_MS = 3000;
             TheController.ControllerAgent.Physical.Agent.Host = "127.0.0.1";
             Select(TheController);
             restore = () =>
@@ -710,8 +714,7 @@ namespace Melnoro.Tests.ViewModels
                 controller.Stop();
                 settings.AppConfig_Protocol_FTP_PortNumber = ports[0];
                 settings.AppConfig_Protocol_Telnet_PortNumber = ports[1];
-                settings.AppConfig_Protocol_TCP_Timeout_MS = ports[2];
-            };
+                };
             return controller;
         }
 
