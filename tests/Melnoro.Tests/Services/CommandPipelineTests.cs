@@ -79,13 +79,14 @@ namespace Melnoro.Tests.Services
 
             public IAddressSpace Space => ServiceLocator.Current.GetInstance<IAddressSpace>();
 
+            /// <summary> Runs a command to its end (a refused log-on ends after the TCP timeout the program ships, 30 s). </summary>
             public IObjectCommand Run(IObjectCommand command)
             {
                 var done = new ManualResetEventSlim();
                 EventHandler<CommandCompletedEventArgs> handler = (s, e) => { if (e.Command == command) done.Set(); };
                 Manager.CommandCompleted += handler;
                 Assert.True(Manager.PushCommand(command));
-                Assert.True(done.Wait(30000), command.CommandData.Definition.Name + " did not complete");
+                Assert.True(done.Wait(60000), command.CommandData.Definition.Name + " did not complete");
                 Manager.CommandCompleted -= handler;
                 return command;
             }
@@ -96,7 +97,7 @@ namespace Melnoro.Tests.Services
                 var done = new ManualResetEventSlim();
                 service.Completed += (s, e) => done.Set();
                 service.Run();
-                Assert.True(done.Wait(30000), service.GetType().Name + " did not complete");
+                Assert.True(done.Wait(60000), service.GetType().Name + " did not complete");
                 return service;
             }
 
