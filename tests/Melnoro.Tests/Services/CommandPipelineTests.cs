@@ -52,7 +52,7 @@ namespace Melnoro.Tests.Services
             /// <summary> An MP-04 (QNX) on the direct channel, or with iecPort a KPR-01M (Linux) on the IEC channel whose agent connects there. </summary>
             public Pipeline(int ftpPort, int telnetPort, int iecPort = 0)
             {
-                var settings = new ConfigurationProject { AppConfig_Protocol_FTP_PortNumber = ftpPort, AppConfig_Protocol_Telnet_PortNumber = telnetPort };
+                var settings = new ConfigurationProject { AppConfig_Protocol_FTP_PortNumber = ftpPort, AppConfig_Protocol_Telnet_PortNumber = telnetPort, AppConfig_Protocol_TCP_Timeout_MS = 3000 };
                 SimpleIoc.Default.Register(() => settings);
                 var manager = new CommandManager(SimpleIoc.Default.GetInstance<IAddressSpace>(), Model.Workspace);
                 SimpleIoc.Default.Register<ICommandManager>(() => manager);
@@ -79,14 +79,13 @@ namespace Melnoro.Tests.Services
 
             public IAddressSpace Space => ServiceLocator.Current.GetInstance<IAddressSpace>();
 
-            /// <summary> Runs a command to its end (a refused log-on ends after the TCP timeout the program ships, 30 s). </summary>
             public IObjectCommand Run(IObjectCommand command)
             {
                 var done = new ManualResetEventSlim();
                 EventHandler<CommandCompletedEventArgs> handler = (s, e) => { if (e.Command == command) done.Set(); };
                 Manager.CommandCompleted += handler;
                 Assert.True(Manager.PushCommand(command));
-                Assert.True(done.Wait(60000), command.CommandData.Definition.Name + " did not complete");
+                Assert.True(done.Wait(30000), command.CommandData.Definition.Name + " did not complete");
                 Manager.CommandCompleted -= handler;
                 return command;
             }
@@ -97,7 +96,7 @@ namespace Melnoro.Tests.Services
                 var done = new ManualResetEventSlim();
                 service.Completed += (s, e) => done.Set();
                 service.Run();
-                Assert.True(done.Wait(60000), service.GetType().Name + " did not complete");
+                Assert.True(done.Wait(30000), service.GetType().Name + " did not complete");
                 return service;
             }
 

@@ -71,7 +71,7 @@ namespace Melnoro.Tests.Services
         /// <summary> The settings, the command manager over the model and the executors, registered as ViewModelLocator registers them. </summary>
         internal static CommandManager RegisterPipeline(KpModel model, int ftpPort, int telnetPort)
         {
-            var settings = new ConfigurationProject { AppConfig_Protocol_FTP_PortNumber = ftpPort, AppConfig_Protocol_Telnet_PortNumber = telnetPort };
+            var settings = new ConfigurationProject { AppConfig_Protocol_FTP_PortNumber = ftpPort, AppConfig_Protocol_Telnet_PortNumber = telnetPort, AppConfig_Protocol_TCP_Timeout_MS = 3000 };
             SimpleIoc.Default.Register(() => settings);
             var manager = new CommandManager(SimpleIoc.Default.GetInstance<IAddressSpace>(), model.Workspace);
             SimpleIoc.Default.Register<ICommandManagerTimeout>(() => manager);

@@ -77,7 +77,9 @@ namespace Melnoro.Tests.ViewModels
 
             SimpleIoc.Default.Reset();
             // the configurator's options: the controller's FTP and Telnet on the stand-in's ports
-            var project = new ConfigurationProject { AppConfig_Protocol_FTP_PortNumber = ftp, AppConfig_Protocol_Telnet_PortNumber = telnet };
+            // a short TCP timeout: under Mono an async read of the FTP client now and then never completes; the program
+            // gives the operation up after this timeout and tries it again
+            var project = new ConfigurationProject { AppConfig_Protocol_FTP_PortNumber = ftp, AppConfig_Protocol_Telnet_PortNumber = telnet, AppConfig_Protocol_TCP_Timeout_MS = 3000 };
             SimpleIoc.Default.Register(() => project);
             Messenger.Default.Register<ShowDialogMessage>(_window, Answer);
             _locator = Start();

@@ -704,9 +704,12 @@ namespace Melnoro.Tests.ViewModels
         {
             var controller = new Controller.StandIn(new Controller.ControllerState(dir));
             var settings = new Melnoro.CfgFiles.Common.Wrappers.MelnoroProject.ConfigurationProject();
-            var ports = new[] { settings.AppConfig_Protocol_FTP_PortNumber, settings.AppConfig_Protocol_Telnet_PortNumber };
+            var ports = new[] { settings.AppConfig_Protocol_FTP_PortNumber, settings.AppConfig_Protocol_Telnet_PortNumber, settings.AppConfig_Protocol_TCP_Timeout_MS };
             settings.AppConfig_Protocol_FTP_PortNumber = controller.StartFtp(0, "root", "1");
             settings.AppConfig_Protocol_Telnet_PortNumber = controller.StartTelnet(0, "root", "1", false);
+            // a short TCP timeout: under Mono an async read of the FTP client now and then never completes; the program
+            // gives the operation up after this timeout and tries it again
+            settings.AppConfig_Protocol_TCP_Timeout_MS = 3000;
             TheController.ControllerAgent.Physical.Agent.Host = "127.0.0.1";
             Select(TheController);
             restore = () =>
@@ -714,7 +717,8 @@ namespace Melnoro.Tests.ViewModels
                 controller.Stop();
                 settings.AppConfig_Protocol_FTP_PortNumber = ports[0];
                 settings.AppConfig_Protocol_Telnet_PortNumber = ports[1];
-                };
+                settings.AppConfig_Protocol_TCP_Timeout_MS = ports[2];
+            };
             return controller;
         }
 
