@@ -156,6 +156,27 @@ namespace Melnoro.Tests.Services
         }
 
         /// <summary>
+        /// An FTP server that takes the connection but does not answer: the file command ends Failed once the FTP client
+        /// gives the connection up, and the controller's next command still runs.
+        /// </summary>
+        [Fact]
+        public void AFileCommandFailsWhenTheFtpServerDoesNotAnswerAndTheNextCommandRuns()
+        {
+            var silent = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            silent.Start();
+            int telnet = _controller.StartTelnet(0, "root", "1", false);
+            using (var p = new Pipeline(((System.Net.IPEndPoint)silent.LocalEndpoint).Port, telnet))
+            {
+                var read = p.Run(CommandFactory.CreateRecieveFileCommand(p.Space, p.Agent, "/etc/cfg/link.ini"));
+                Assert.Equal(CommandResult.Failed, read.Result);
+
+                var cmd = p.Run(CommandFactory.CreateCommandLineCommand(p.Space, p.Agent, true, false, "echo x"));
+                Assert.Equal(CommandResult.Successed, cmd.Result);
+            }
+            silent.Stop();
+        }
+
+        /// <summary>
         /// A Linux controller (KPR-01M) on the IEC channel: a parameter written through the pipeline (DirectChannelIEC),
         /// read back with others by ParametersReader, a TU sent through the pipeline and one by TUWriter, all landing in
         /// the controller (the stand-in's IEC 60870-5-104 server).

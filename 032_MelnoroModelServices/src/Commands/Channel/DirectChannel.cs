@@ -69,11 +69,12 @@ namespace Melnoro.Model.Services.Commands.Channel
                 ftp = FtpConnection();
                 // A null connection is turned into a socket error so that it takes the same
                 // failure path as a refused connection: state Failed, context removed, operation
-                // still returned.
+                // still returned. A connection whose server does not answer in time (the FTP
+                // client's TimeoutException) takes it too.
                 if (ftp == null)
                     throw new SocketException(10057);
             }
-            catch (SocketException ex)
+            catch (Exception ex) when (ex is SocketException || ex is TimeoutException)
             {
                 if (ctx?.Operation != null)
                     ctx.Operation.State = IKPBasis.ICommand.OperationState.Error;
@@ -102,7 +103,7 @@ namespace Melnoro.Model.Services.Commands.Channel
                 if (ftp == null)
                     throw new SocketException(10057);
             }
-            catch (SocketException ex)
+            catch (Exception ex) when (ex is SocketException || ex is TimeoutException)
             {
                 if (ctx?.Operation != null)
                     ctx.Operation.State = IKPBasis.ICommand.OperationState.Error;
@@ -141,7 +142,7 @@ namespace Melnoro.Model.Services.Commands.Channel
                 if (ftp == null)
                     throw new SocketException(10057);
             }
-            catch (SocketException ex)
+            catch (Exception ex) when (ex is SocketException || ex is TimeoutException)
             {
                 if (ctx?.Operation != null)
                     ctx.Operation.State = IKPBasis.ICommand.OperationState.Error;
@@ -377,7 +378,7 @@ namespace Melnoro.Model.Services.Commands.Channel
                             if (ftp == null)
                                 throw new SocketException(10057);
                         }
-                        catch (SocketException ex)
+                        catch (Exception ex) when (ex is SocketException || ex is TimeoutException)
                         {
                             if (ctx?.Operation != null)
                                 ctx.Operation.State = IKPBasis.ICommand.OperationState.Error;
@@ -482,7 +483,7 @@ namespace Melnoro.Model.Services.Commands.Channel
                             if (ftp == null)
                                 throw new SocketException(10057);
                         }
-                        catch (SocketException ex)
+                        catch (Exception ex) when (ex is SocketException || ex is TimeoutException)
                         {
                             if (ctx?.Operation != null)
                                 ctx.Operation.State = IKPBasis.ICommand.OperationState.Error;
