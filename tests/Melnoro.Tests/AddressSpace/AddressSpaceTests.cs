@@ -15,6 +15,18 @@ namespace Melnoro.Tests.Dictionaries
             return new Grid.AddressSpace(dictionary, new ObjectFactory(dictionary), new PropertyFactory(), storage, new InstantStoreStrategy(storage));
         }
 
+        /// <summary>An MP-04 in the external devices group of a new root, its agent on the direct channel attached to it.</summary>
+        private static IObjectBase AddMp04(Grid.AddressSpace space, out IObjectBase agent, out IObjectBase devices)
+        {
+            var root = space.AddObject(null, ObjectConsts.MelnoroRoot);
+            var channel = root.Links.Single(l => l.To.Definition.ID == (int)ObjectConsts.MelnoroDirectConnect).To;
+            devices = root.Links.Single(l => l.To.Definition.ID == (int)ObjectConsts.OutsideDevices).To;
+            agent = space.AddObject(channel, ObjectConsts.MelnoroControllerMP04_Agent);
+            var controller = space.AddObject(devices, ObjectConsts.MelnoroControllerMP04);
+            space.AddLink(agent, controller, Relation.Attach);
+            return controller;
+        }
+
         [Fact]
         public void ObjectsPropertiesAndLinksArePersistedToTheXmlStoreAndLoadedBack()
         {
@@ -71,12 +83,7 @@ namespace Melnoro.Tests.Dictionaries
                 dictionary.Load();
                 var xml = Path.Combine(shipped.Folder, "AddressSpaceNG.xml");
                 var space = Open(dictionary, xml, out var storage);
-                var root = space.AddObject(null, ObjectConsts.MelnoroRoot);
-                var channel = root.Links.Single(l => l.To.Definition.ID == (int)ObjectConsts.MelnoroDirectConnect).To;
-                var devices = root.Links.Single(l => l.To.Definition.ID == (int)ObjectConsts.OutsideDevices).To;
-                var agent = space.AddObject(channel, ObjectConsts.MelnoroControllerMP04_Agent);
-                var controller = space.AddObject(devices, ObjectConsts.MelnoroControllerMP04);
-                space.AddLink(agent, controller, Relation.Attach);
+                var controller = AddMp04(space, out var agent, out var devices);
                 controller.Set(PropertyType.IPAddress, "127.0.0.3");
                 storage.Close();
 
@@ -105,12 +112,7 @@ namespace Melnoro.Tests.Dictionaries
                 dictionary.Load();
                 var xml = Path.Combine(shipped.Folder, "AddressSpaceNG.xml");
                 var space = Open(dictionary, xml, out var storage);
-                var root = space.AddObject(null, ObjectConsts.MelnoroRoot);
-                var channel = root.Links.Single(l => l.To.Definition.ID == (int)ObjectConsts.MelnoroDirectConnect).To;
-                var devices = root.Links.Single(l => l.To.Definition.ID == (int)ObjectConsts.OutsideDevices).To;
-                var agent = space.AddObject(channel, ObjectConsts.MelnoroControllerMP04_Agent);
-                var controller = space.AddObject(devices, ObjectConsts.MelnoroControllerMP04);
-                space.AddLink(agent, controller, Relation.Attach);
+                var controller = AddMp04(space, out _, out _);
                 storage.Close();
 
                 var loaded = Open(dictionary, xml, out var storage2);
