@@ -77,8 +77,8 @@ namespace Melnoro.Tests.ViewModels
 
             SimpleIoc.Default.Reset();
             // the configurator's options: the controller's FTP and Telnet on the stand-in's ports
-            // a short TCP timeout: under Mono an async read of the FTP client now and then never completes; the program
-            // gives the operation up after this timeout and tries it again
+            // a short TCP timeout: the program gives an operation up after it and tries again (a refused log-on three times),
+            // which with the shipped 30 s runs past the tests' waits
             var project = new ConfigurationProject { AppConfig_Protocol_FTP_PortNumber = ftp, AppConfig_Protocol_Telnet_PortNumber = telnet, AppConfig_Protocol_TCP_Timeout_MS = 3000 };
             SimpleIoc.Default.Register(() => project);
             Messenger.Default.Register<ShowDialogMessage>(_window, Answer);

@@ -707,8 +707,8 @@ namespace Melnoro.Tests.ViewModels
             var ports = new[] { settings.AppConfig_Protocol_FTP_PortNumber, settings.AppConfig_Protocol_Telnet_PortNumber, settings.AppConfig_Protocol_TCP_Timeout_MS };
             settings.AppConfig_Protocol_FTP_PortNumber = controller.StartFtp(0, "root", "1");
             settings.AppConfig_Protocol_Telnet_PortNumber = controller.StartTelnet(0, "root", "1", false);
-            // a short TCP timeout: under Mono an async read of the FTP client now and then never completes; the program
-            // gives the operation up after this timeout and tries it again
+            // a short TCP timeout: the program gives an operation up after it and tries again (a refused log-on three times),
+            // which with the shipped 30 s runs past the tests' waits
             settings.AppConfig_Protocol_TCP_Timeout_MS = 3000;
             TheController.ControllerAgent.Physical.Agent.Host = "127.0.0.1";
             Select(TheController);
