@@ -3425,3 +3425,142 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (21004, 3000033, 21004, 1, 1, NULL, 7, 1, 0),
   (21005, 3000033, 21005, 1, 1, NULL, 7, 1, 0),
   (21006, 3000033, 21006, 1, 1, NULL, 7, 1, 0);
+
+-- issue 30: the OPC import of a controller's IU devices (ports) and meters: what it reads of the IU device (Устройство ИУ)
+-- the IU device is an IEC device (IuConverterBase.GetDevice: TagID.IecDevice) and keeps metering
+-- (AccountingConverter.IsAccountingDevice: TagHash.Fkp, FunctionElectricAccount)
+INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (32154, 3000033);
+INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (12, 3000033);
+-- the OPC server's objects the OPC import builds of them for the МП-04 (OPCBase.ObjectType, user id, and their OPCBase.PropertyType)
+-- the IU group (ControllerConverter.AddIuGroup: GroupObjectConsts.GO_KEEPING_TIME_GENERIC)
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9650, 'TS_AST_KP', 'TS_AST_KP', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9308, 'NT_IU_DEVICE', 'NT_IU_DEVICE', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9658, 'TS_TMIU_OVB_TSV', 'TS_TMIU_OVB_TSV', 11, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9659, 'TS_USE_IU_FIRST_SYNC', 'TS_USE_IU_FIRST_SYNC', 11, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9309, 'NT_LVS_FIRST_SYNC', 'NT_LVS_FIRST_SYNC', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9294, 'NS_APPROVED_LVS_LIST', 'NS_APPROVED_LVS_LIST', 8, '', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicObject] ([ID], [Name], [ParentID], [UserID], [MinNum], [MaxNum], [PrintName], [UseNumber]) VALUES (23100, 'Синхронизация времени ИУ', 12, 5, 1, 1, 'Синхронизация времени ИУ', 0);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23100, 9411);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23100, 9650);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23100, 9308);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23100, 9658);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23100, 9635);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23100, 9634);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23100, 9647);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23100, 9659);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23100, 9633);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23100, 9309);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23100, 9598);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23100, 9294);
+-- the accounting group (ControllerConverter.AddAccountingGroup: GroupObjectConsts.GO_STK)
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9295, 'NS_LVS_ALT_RK', 'NS_LVS_ALT_RK', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicObject] ([ID], [Name], [ParentID], [UserID], [MinNum], [MaxNum], [PrintName], [UseNumber]) VALUES (23101, 'Учет', 12, 13, 1, 1, 'Учет', 0);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23101, 9411);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23101, 9647);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23101, 9650);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23101, 9295);
+-- an IU port (IuConverterBase.CreateChannel: Stuff, DeviceType.SetModeKzucp)
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9172, 'FieldNum', 'FieldNum', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9170, 'FieldLineType', 'FieldLineType', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9641, 'TimeCorrectionValue', 'TimeCorrectionValue', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9165, 'FieldBaudIVK', 'FieldBaudIVK', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9173, 'FieldParity', 'FieldParity', 8, '', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9166, 'FieldBitNum', 'FieldBitNum', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9177, 'FieldStopBits', 'FieldStopBits', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9256, 'Item', 'Item', 8, '', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9176, 'FieldProtocolIVK', 'FieldProtocolIVK', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9179, 'FieldTypeIVK', 'FieldTypeIVK', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9175, 'FieldPortIu', 'FieldPortIu', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9153, 'ConfigInterfacePortKP', 'ConfigInterfacePortKP', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9152, 'ConfigInterfaceNumber', 'ConfigInterfaceNumber', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9169, 'FieldIecAddress', 'FieldIecAddress', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9148, 'ConfigIecAddressMain1', 'ConfigIecAddressMain1', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9149, 'ConfigIecAddressMain2', 'ConfigIecAddressMain2', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9132, 'CenterTypeIvk', 'CenterTypeIvk', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicObject] ([ID], [Name], [ParentID], [UserID], [MinNum], [MaxNum], [PrintName], [UseNumber]) VALUES (23102, 'Порт ИУ', 20, 6, 1, 255, 'Порт_ИУ', 1);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23102, 9411);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23102, 9172);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23102, 9170);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23102, 9641);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23102, 9165);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23102, 9173);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23102, 9166);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23102, 9177);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23102, 9256);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23102, 9176);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23102, 9179);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23102, 9175);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23102, 9153);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23102, 9152);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23102, 9169);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23102, 9148);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23102, 9149);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23102, 9132);
+-- a meter (AccountingConverter.CreateCounterObject: IU, CharType.UO_UCHET_CHANNEL)
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9708, 'UO_UCHET_MSC_TIME', 'UO_UCHET_MSC_TIME', 8, '', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9707, 'UO_UCHET_MSC_DATE', 'UO_UCHET_MSC_DATE', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9694, 'UO_UCHET_DAYS_BASE', 'UO_UCHET_DAYS_BASE', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9689, 'UO_SYS_USE_TIME_CHANGE', 'UO_SYS_USE_TIME_CHANGE', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9709, 'UO_UCHET_PSW_SET_LEVEL1', 'UO_UCHET_PSW_SET_LEVEL1', 8, '', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9696, 'UO_UCHET_ERROR_COUNT', 'UO_UCHET_ERROR_COUNT', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9690, 'UO_UCHET_ADDRESS', 'UO_UCHET_ADDRESS', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9114, 'CAPTION', 'CAPTION', 8, '', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9701, 'UO_UCHET_MI_COEF_TT', 'UO_UCHET_MI_COEF_TT', 5, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9700, 'UO_UCHET_MI_COEF_TN', 'UO_UCHET_MI_COEF_TN', 5, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9282, 'MODULE_IDN', 'MODULE_IDN', 8, '', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9702, 'UO_UCHET_MI_MODEL_ID', 'UO_UCHET_MI_MODEL_ID', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9706, 'UO_UCHET_MI_TYPE', 'UO_UCHET_MI_TYPE', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9279, 'MI_MODEL_NAME', 'MI_MODEL_NAME', 8, '', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9710, 'UO_UCHET_SUP_CMI', 'UO_UCHET_SUP_CMI', 11, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9691, 'UO_UCHET_BAN_EN_BASE', 'UO_UCHET_BAN_EN_BASE', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9693, 'UO_UCHET_COEF_DIRECT', 'UO_UCHET_COEF_DIRECT', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9704, 'UO_UCHET_MI_PORT', 'UO_UCHET_MI_PORT', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9705, 'UO_UCHET_MI_SPEED', 'UO_UCHET_MI_SPEED', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9703, 'UO_UCHET_MI_PARITY', 'UO_UCHET_MI_PARITY', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicObject] ([ID], [Name], [ParentID], [UserID], [MinNum], [MaxNum], [PrintName], [UseNumber]) VALUES (23103, 'Счетчик', 15, 1, 1, 255, 'Счетчик', 1);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23103, 9411);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23103, 9708);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23103, 9707);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23103, 9694);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23103, 9689);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23103, 9709);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23103, 9696);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23103, 9690);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23103, 9114);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23103, 9701);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23103, 9700);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23103, 9282);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23103, 9702);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23103, 9706);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23103, 9279);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23103, 9710);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23103, 9691);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23103, 9693);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23103, 9704);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23103, 9705);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23103, 9703);
+-- its energy channels 1-4 (AccountingConverter.AddCounterEnergyChannel: IU, CharType.IU_UCHET_CNL_ENERGY)
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9638, 'TIME_BASE', 'TIME_BASE', 7, '2015-01-01', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9639, 'TIME_END', 'TIME_END', 7, '2015-01-01', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9640, 'TIME_INCREMENT', 'TIME_INCREMENT', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9697, 'UO_UCHET_INIT_STATE', 'UO_UCHET_INIT_STATE', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9692, 'UO_UCHET_BASE_ID', 'UO_UCHET_BASE_ID', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9698, 'UO_UCHET_INIT_VALUE', 'UO_UCHET_INIT_VALUE', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9699, 'UO_UCHET_LAST_VALUE', 'UO_UCHET_LAST_VALUE', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9695, 'UO_UCHET_DIRECT', 'UO_UCHET_DIRECT', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicObject] ([ID], [Name], [ParentID], [UserID], [MinNum], [MaxNum], [PrintName], [UseNumber]) VALUES (23104, 'Канал энергии', 15, 2, 1, 4, 'Канал_энергии', 1);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23104, 9411);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23104, 9638);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23104, 9639);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23104, 9640);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23104, 9697);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23104, 9692);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23104, 9698);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23104, 9699);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23104, 9695);
+-- the МП-04 holds the groups, the ports and the meters; a meter its energy channels
+INSERT INTO [RelObjects] ([OwnerID], [ParentID]) VALUES (7, 23100);
+INSERT INTO [RelObjects] ([OwnerID], [ParentID]) VALUES (7, 23101);
+INSERT INTO [RelObjects] ([OwnerID], [ParentID]) VALUES (7, 23102);
+INSERT INTO [RelObjects] ([OwnerID], [ParentID]) VALUES (7, 23103);
+INSERT INTO [RelObjects] ([OwnerID], [ParentID]) VALUES (23103, 23104);

@@ -1,9 +1,14 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
+using Melnoro.Import.OPC.Model;
 using Melnoro.Import.OPC.Model.Client;
 using Melnoro.Import.OPC.Model.Merging;
 using Melnoro.ImportExport;
 using Melnoro.Tests.Dictionaries;
+using Melnoro.Tests.Import;
+using OPC;
 using OPCBase;
 using Xunit;
 
@@ -14,6 +19,7 @@ namespace Melnoro.Tests.ImportOpc
     /// from lib.xml must say which control centre it serves; without it no plan is built and the
     /// reason is in Errors.
     /// </summary>
+    [Collection("OPC DA space")]
     public class ImportEngineTests
     {
         [Fact]
@@ -34,6 +40,93 @@ namespace Melnoro.Tests.ImportOpc
                 Assert.Null(plan.Plan);
                 Assert.Equal(Melnoro.Import.OPC.Model.Properties.Resources.CenterIndexDetectFailed, plan.Errors.Single());
                 Assert.StartsWith("Не удается определить номер центра", plan.Errors.Single());
+            }
+        }
+
+        /// <summary>
+        /// A controller with a meter on an RS-485 port, as the configurator exports it: the meter's agent (ИУ) links
+        /// the IU device (telemechanics and metering on) and its IU channel (port 3 and its line settings). The
+        /// engine reports the new config; its plan, applied to the OPC DA stand-in, gives the controller the IU
+        /// group and the port with its settings, the accounting group and the meter with its energy channels.
+        /// </summary>
+        [Fact]
+        public void IuPortAndMeterOfTheControllerReachTheServer()
+        {
+            using (var server = new MergePlanTests.Server())
+            {
+                var device = new SmallObject
+                {
+                    DefinitionId = (int)Grid.ObjectConsts.DeviceIU,
+                    // its phase voltage measurement (Ua)
+                    Links = new List<SmallLink> { new SmallLink { Type = Grid.Relation.Contains, To = new SmallObject { DefinitionId = 21001, Properties = new List<SmallProperty>() } } },
+                    Properties = new List<SmallProperty>
+                    {
+                        new SmallProperty { Type = Grid.PropertyType.UseTelemechanics, BoolValue = true },
+                        new SmallProperty { Type = Grid.PropertyType.UseAccounting, BoolValue = true },
+                        new SmallProperty { Type = Grid.PropertyType.KI_Numerator, IntValue = 600 },
+                        new SmallProperty { Type = Grid.PropertyType.KI_Denominator, IntValue = 5 },
+                        new SmallProperty { Type = Grid.PropertyType.KU_Numerator, IntValue = 6000 },
+                        new SmallProperty { Type = Grid.PropertyType.KU_Denominator, IntValue = 100 },
+                    },
+                };
+                var channel = new SmallObject
+                {
+                    DefinitionId = 239880,
+                    Properties = new List<SmallProperty>
+                    {
+                        new SmallProperty { Type = Grid.PropertyType.ChannelIU_ComId, IntValue = 3 },
+                        new SmallProperty { Type = Grid.PropertyType.ChannelIU_Baudrate, IntValue = 19200 },
+                        new SmallProperty { Type = Grid.PropertyType.ChannelIU_DataBits, IntValue = 8 },
+                        new SmallProperty { Type = Grid.PropertyType.ChannelIU_StopBits, IntValue = 2 },
+                        new SmallProperty { Type = Grid.PropertyType.ChannelIU_Parity, StringValue = "E" },
+                    },
+                };
+                var controller = MergePlanTests.Controller(5);
+                controller.Links.Add(new SmallLink { Type = Grid.Relation.Contains, To = new SmallObject
+                {
+                    DefinitionId = 210021,
+                    Links = new List<SmallLink> { new SmallLink { Type = Grid.Relation.Attach, To = device }, new SmallLink { Type = Grid.Relation.Contains, To = channel } },
+                    Properties = new List<SmallProperty>(),
+                } });
+                TreeConverter.SaveToArchive(controller, "config.dat", server.Archive);
+                var config = new NewConfigDescriptor("Канал_1.КП_07", "Подстанция", "КП Север", server.Archive, 1);
+
+                var engine = new Engine(server.Dictionary, server.Space);
+                var changed = new System.Collections.Concurrent.BlockingCollection<NewConfigDescriptor>();
+                engine.ConfigChanged += (o, e) => changed.Add(e.ConfigDescriptor);
+                engine.Run();
+                try
+                {
+                    // As ConfigMonitor hands a new config on to the OpcMonitor.
+                    typeof(OpcMonitor).GetMethod("OnConfigChanged", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                        .Invoke(engine.Monitor, new object[] { this, new NewConfigEventArgs(config) });
+                    Assert.True(changed.TryTake(out var rated, 30000), "the new config was not reported");
+                    Assert.Equal(ChangesLevel.UnsafeChanges, rated.Level);
+                }
+                finally
+                {
+                    engine.Stop();
+                }
+                // As the manual import applies it (ExecuteMergePlanViewModel).
+                var plan = new MergePlan(config, server.Dictionary, server.Space);
+                Assert.True(plan.BuildMergePlan());
+                Assert.True(plan.Plan != null, string.Join("\n", plan.Errors));
+                var listener = new MergePlanTests.Listener();
+                Assert.True(new MergePlanProcessor(CancellationToken.None, listener).ApplyPlan(plan, config.ChannelItemId), string.Join("\n", listener.Errors));
+
+                var kp = server.Kp;
+                Assert.Contains(kp.Children, c => c.Type == (int)ObjectType.GO && c.UserId == 5);
+                Assert.Contains(kp.Children, c => c.Type == (int)ObjectType.GO && c.UserId == 13);
+                var port = kp.Children.Single(c => c.Type == (int)ObjectType.Stuff);
+                Assert.Equal("Порт_ИУ_03", port.Name);
+                Assert.Equal(19200, Convert.ToInt32(port.Properties[(int)PropertyType.FieldBaudIVK]));
+                Assert.Equal(8, Convert.ToInt32(port.Properties[(int)PropertyType.FieldBitNum]));
+                Assert.Equal(2, Convert.ToInt32(port.Properties[(int)PropertyType.FieldStopBits]));
+                Assert.Equal("E", port.Properties[(int)PropertyType.FieldParity]);
+                var meter = kp.Children.Single(c => c.Type == (int)ObjectType.IU);
+                Assert.Equal(new[] { 1, 2, 3, 4 }, meter.Children.Select(c => c.Number));
+                Assert.Equal(120.0, Convert.ToDouble(meter.Properties[(int)PropertyType.UO_UCHET_MI_COEF_TT]));
+                Assert.Equal(60.0, Convert.ToDouble(meter.Properties[(int)PropertyType.UO_UCHET_MI_COEF_TN]));
             }
         }
     }

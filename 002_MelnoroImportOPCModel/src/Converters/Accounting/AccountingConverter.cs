@@ -53,10 +53,10 @@ namespace Melnoro.Import.OPC.Model.Converters.Accounting
 
     public static bool IsAccountingAgent(SmallObject @object, IDictionary dictionary)
     {
-      // Accepts only ASUTP groups that link to at least one accounting device, and the first such
+      // Accepts only meter agents (the IU agent) that link to at least one accounting device, and the first such
       // device must itself be used.
       var objDef = dictionary.GetObjectByID(@object.DefinitionId);
-      if (objDef is null || objDef.Type != ObjectType.Group)
+      if (objDef is null || objDef.Type != ObjectType.ExhibitorDevice)
         return false;
 
       if (objDef.SubType.ID != (ObjectSubtype) GroupType.Asutp)

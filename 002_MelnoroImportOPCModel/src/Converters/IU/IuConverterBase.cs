@@ -162,7 +162,7 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
         public static bool IsIuDevice(SmallObject @object, IDictionary dictionary)
         {
             var definition = dictionary.GetObjectByID(@object.DefinitionId);
-            if (definition == null || definition.Type != ObjectType.AgentDevice)
+            if (definition == null || definition.Type != ObjectType.ExhibitorDevice)
                 return false;
             // ReSharper disable RedundantCast
             if ((int) definition.SubType.ID != (int) DeviceSubtype.ModeSetter)
@@ -941,8 +941,8 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
                 {
                     var obj = link.To;
                     var definition = Dictionary.GetObjectByID(obj.DefinitionId);
-                    // The first linked object of Connection type is taken as the device's channel.
-                    if (definition != null && definition.Type == ObjectType.Connection)
+                    // The first linked IU channel (a controller logic channel) is taken as the device's channel.
+                    if (definition != null && definition.Type == ObjectType.ControllerLogicChannel)
                     {
                         return obj;
                     }

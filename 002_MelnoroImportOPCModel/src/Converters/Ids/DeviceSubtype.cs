@@ -5,6 +5,6 @@ namespace Melnoro.Import.OPC.Model.Converters
     /// </summary>
     internal enum DeviceSubtype
     {
-        ModeSetter = 31102,
+        ModeSetter = (int)Grid.ObjectSubtype.MeterAgent,
     }
 }

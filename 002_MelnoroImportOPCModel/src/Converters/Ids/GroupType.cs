@@ -3,10 +3,10 @@ using Grid;
 namespace Melnoro.Import.OPC.Model.Converters
 {
     /// <summary>
-    /// Групповые подтипы устройств: АСУТП - группа устройств ИУ.
+    /// Подтипы агентов устройств: АСУТП - агент прибора ИУ (MeterAgent), через который КП связан с прибором.
     /// </summary>
     internal enum GroupType : short
     {
-        Asutp = (short)ObjectSubtype.GRP_DeviceIU,
+        Asutp = (short)ObjectSubtype.MeterAgent,
     }
 }

@@ -26,20 +26,20 @@ namespace Melnoro.Import.OPC.Model.Converters
         public const PropertyType ApparentPower = (PropertyType)9003;
         public const PropertyType CosPhi = (PropertyType)9004;
         public const PropertyType StepValue = (PropertyType)9005;
-        public const PropertyType Enabled = (PropertyType)9006;
+        public const PropertyType Enabled = PropertyType.UseTelemechanics;
         public const PropertyType Item = (PropertyType)9007;
         public const PropertyType ItemName = (PropertyType)9008;
         public const PropertyType WinCCItem = (PropertyType)9009;
         public const PropertyType WinCCNode = (PropertyType)9010;
-        public const PropertyType OutputBranch = (PropertyType)9011;
-        public const PropertyType InterfaceSpeed = (PropertyType)9012;
-        public const PropertyType InterfaceParity = (PropertyType)9013;
-        public const PropertyType InterfaceDataBits = (PropertyType)9014;
-        public const PropertyType InterfaceStopBits = (PropertyType)9015;
-        public const PropertyType InterfaceProtocol = (PropertyType)9016;
+        public const PropertyType OutputBranch = PropertyType.ChannelIU_ComId;
+        public const PropertyType InterfaceSpeed = PropertyType.ChannelIU_Baudrate;
+        public const PropertyType InterfaceParity = PropertyType.ChannelIU_Parity;
+        public const PropertyType InterfaceDataBits = PropertyType.ChannelIU_DataBits;
+        public const PropertyType InterfaceStopBits = PropertyType.ChannelIU_StopBits;
+        public const PropertyType InterfaceProtocol = PropertyType.TypeProtocol;
         public const PropertyType ProtocolVariant = (PropertyType)9017;
         public const PropertyType InterfaceIecAddress = (PropertyType)9018;
         public const PropertyType Unit = (PropertyType)9019;
-        public const PropertyType EC0 = (PropertyType)9020; // EC0...EC7: 9020...9027
+        public const PropertyType EC0 = PropertyType.IOA_START; // EC0...EC7: IOA_START...IOA_START + 7 (InputOutput.AddressByNumber)
     }
 }

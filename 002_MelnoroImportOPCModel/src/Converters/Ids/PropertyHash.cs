@@ -13,15 +13,15 @@ namespace Melnoro.Import.OPC.Model.Converters
         public const PropertyType SerialNum = PropertyType.SerialNumber;
 
         public const PropertyType Nonprod = (PropertyType)9030;
-        public const PropertyType Tip = (PropertyType)9031;
+        public const PropertyType Tip = PropertyType.TypeBMRZ;
         public const PropertyType NoImp = (PropertyType)9032;
-        public const PropertyType Used = (PropertyType)9033;
-        public const PropertyType PinNumUchet = (PropertyType)9034;
+        public const PropertyType Used = PropertyType.UseAccounting;
+        public const PropertyType PinNumUchet = PropertyType.NumberInputAccounting;
         public const PropertyType Place = (PropertyType)9035;
-        public const PropertyType PickupNum = (PropertyType)9036;
-        public const PropertyType Iminld = (PropertyType)9037;
-        public const PropertyType Uminld = (PropertyType)9038;
-        public const PropertyType I = (PropertyType)9039;
-        public const PropertyType U = (PropertyType)9040;
+        public const PropertyType PickupNum = PropertyType.PASSWORD;
+        public const PropertyType Iminld = PropertyType.KI_Numerator;
+        public const PropertyType Uminld = PropertyType.KI_Denominator;
+        public const PropertyType I = PropertyType.KU_Numerator;
+        public const PropertyType U = PropertyType.KU_Denominator;
     }
 }
