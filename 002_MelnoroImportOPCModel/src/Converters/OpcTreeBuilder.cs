@@ -369,8 +369,8 @@ namespace Melnoro.Import.OPC.Model.Converters
 		private bool IsTemplateDeviceWithAnyTask(SmallObject @object) {
 			if (@object.DefinitionId != (int)ObjectConsts.CH_Device) return false;
 
-			var capabilities = @object.Get(PropertyType.IU_Capabilities, IU_Capabilities.None);
-			var typeController = @object.Get(PropertyType.PrtType, TypeStation.ASDU);
+			var capabilities = @object.Get(PropertyType.Capabilities, IU_Capabilities.None);
+			var typeController = @object.Get(PropertyType.TypeStation, TypeStation.ASDU);
 
 			// Request applies only to a primary station and PeriodicRequest only to a standard
 			// one.

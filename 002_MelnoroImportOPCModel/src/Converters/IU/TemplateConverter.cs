@@ -200,7 +200,7 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
             }
 
             // Устройства ИУ (TagID.UnitInput) как сейчас можно проверить, есть ли галочка "Свойство устройства <usedInput>" остальные TagID.UnitInput - это не входные и выходные ИУ, а другой сценарий
-            return device.Get(PropertyType.usedInput, false) && device.Get(PropertyType.CenterNumber, TypeStation.ASDU) == TypeStation.ASDU;
+            return device.Get(PropertyType.UseTelemechanics, false) && device.Get(PropertyType.TypeStation, TypeStation.ASDU) == TypeStation.ASDU;
 
          }
 
