@@ -220,7 +220,7 @@ namespace Melnoro.ViewModel.DialogViewModels
                     continue;
                 }
                 // отсечение групп
-                if(string.IsNullOrWhiteSpace(obj.TemplateObject.Get(PropertyType.ShortName, string.Empty)))
+                if(string.IsNullOrWhiteSpace(obj.TemplateObject.Get(PropertyType.TemplateCsv, string.Empty)))
                     continue;
                 if (obj.TemplateObject.Get(PropertyType.NameGroup, string.Empty) == DefStringGrpValnevia)
                 {
@@ -245,9 +245,9 @@ namespace Melnoro.ViewModel.DialogViewModels
                 }
                 // When the property is missing, UNKNOWN is used, so only the tag checks can place
                 // the object.
-                IU_Capabilities capabilities = obj.TemplateObject.Get(PropertyType.IU_Capabilities, IU_Capabilities.None);
+                IU_Capabilities capabilities = obj.TemplateObject.Get(PropertyType.Capabilities, IU_Capabilities.None);
 
-                if (obj.TemplateObject.CheckTag(TagConstants.MODBUS_VALNEVIA_DEVICE) || capabilities.HasFlag(IU_Capabilities.IEC104))
+                if (obj.TemplateObject.CheckTag(TagConstants.MODBUS_VALNEVIA_DEVICE) || capabilities.HasFlag(IU_Capabilities.CanIU))
                 {
 
                     var selectedNameGroup = DefStringIU;
@@ -266,7 +266,7 @@ namespace Melnoro.ViewModel.DialogViewModels
                         g.Add(obj);
                     }
                 }
-                if (obj.TemplateObject.CheckTag(TagConstants.ASUTP) || capabilities.HasFlag(IU_Capabilities.ASKUE))
+                if (obj.TemplateObject.CheckTag(TagConstants.ASUTP) || capabilities.HasFlag(IU_Capabilities.CanAccounting))
                 {
 
                     var selectedNameGroup = DefStringCEE;

@@ -129,6 +129,27 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
+        /// The add dialog's grouping by kind of device, for an IU template of the template library's IU group (a typed
+        /// template, its CSV template named): it is offered in the groups of the tasks its IU device has (the tags
+        /// SoftwareIU and SoftwareAccounting of the shipped Устройство ИУ): ИУ and СЭЭ.
+        /// </summary>
+        [Fact]
+        public void ByKindOfDeviceAnIuTemplateIsInTheGroupsOfItsTasks()
+        {
+            var group = Template(200172, "Группа ИУ");
+            var meter = Template((int)ObjectConsts.DeviceIU, "СЭТ-4ТМ.03");
+            meter.Set(PropertyType.TemplateCsv, "SET4TM03");
+            var source = new[] { Of(group, meter) };
+
+            var grouping = new GroupsOnProperties(() => source, _workspace.DirectChannel().Object, GroupsOnProperties.FilteredGroupProperty);
+            grouping.UpdateGroups();
+
+            Assert.Equal(new[] { GroupsOnProperties.DefStringIU, GroupsOnProperties.DefStringCEE }, grouping.Groups.Keys);
+            Assert.Same(meter, grouping.Groups[GroupsOnProperties.DefStringIU].Single().TemplateObject);
+            Assert.Same(meter, grouping.Groups[GroupsOnProperties.DefStringCEE].Single().TemplateObject);
+        }
+
+        /// <summary>
         /// Adding a controller under the direct channel (CommandViewModel.AddController): the shipped
         /// dictionary offers the controllers' agents there (tagged to be created from the list), grouped
         /// by kind of device as the maker's devices, the first by name picked.
