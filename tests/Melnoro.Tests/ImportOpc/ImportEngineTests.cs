@@ -8,7 +8,6 @@ using Melnoro.Import.OPC.Model.Merging;
 using Melnoro.ImportExport;
 using Melnoro.Tests.Dictionaries;
 using Melnoro.Tests.Import;
-using OPC;
 using OPCBase;
 using Xunit;
 
