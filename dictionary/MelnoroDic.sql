@@ -3425,3 +3425,29 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (21004, 3000033, 21004, 1, 1, NULL, 7, 1, 0),
   (21005, 3000033, 21005, 1, 1, NULL, 7, 1, 0),
   (21006, 3000033, 21006, 1, 1, NULL, 7, 1, 0);
+
+-- issue 32: tags that offer the pages' tabs and the ribbon's buttons, properties the model reads and writes.
+-- the ribbon's "Запрос данных" group (CurrentDataGroupViewModel): offered for a controller tagged mbR_Job_CP
+INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (32170, 200020);
+INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (32170, 200487);
+-- its Start/Stop/Charts/Phasors (mboAdapter_CP_XIP): the current meterings, which the МП-04 has (FunctionCurrentData)
+INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (32169, 200020);
+-- its power profiles button (mboAdapter_CP_EnergyProfile) and the profiles page (ProfileMeas, CurrentDataMainViewModel):
+-- the profiles are read from an IEC controller (FileService.ReadPowerProfilesByRange: AgentControllerIEC), the КПР-01М
+INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (32168, 200487);
+INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (32204, 200487);
+-- the telemechanics tab (InOutPutViewModel, ExtensionsModel.SupportTM: FunctionTM on a device with UseTelemechanics)
+-- of a meter and of the TS and TIT modules
+INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (1, 3000033);
+INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (1, 239611);
+INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (1, 239612);
+-- its device page (DeviceTelemechanicsConfigViewModel.SelectContentForDevice: Work) for the same devices
+INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (32235, 3000033);
+INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (32235, 239611);
+INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (32235, 239612);
+-- the meter's debug tab (ExtensionsModel.SupportDebug: FunctionDebug on an AgentMeter's device)
+INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (30, 3000033);
+-- the КПР-01М keeps the accounting of its meters (uchet.xml): SupportAccountingForKP offers its accounting page
+INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (1300, 200487);
+-- a centre's Traffic tab (ExtensionsModel.SupportFunctionTraffic: FunctionTraffic on the centre's agent, on QNX)
+INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (29, 239870);

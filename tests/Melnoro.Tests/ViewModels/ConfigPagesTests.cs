@@ -342,6 +342,30 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
+        /// A meter picked in the component tree: the window offers its telemechanics tab, whose settings page is the
+        /// meter's, and its debug tab.
+        /// </summary>
+        [Fact]
+        public void MeterOffersItsTelemechanicsAndDebugTabs()
+        {
+            AddMeterFromTemplate();
+            PortNodes("Интерфейс RS485-2").Single().IsChecked = true;
+            var page = ShowTab<InOutPutViewModel>();
+            var settings = Assert.IsType<Melnoro.ViewModel.PageViewModels.Telemechanics.TelemechanicsConfigViewModel>(page.Tabs.First()).Content;
+            Assert.IsType<Melnoro.ViewModel.PageViewModels.Telemechanics.MeterTelemechanicsConfigViewModel>(((Melnoro.ViewModel.PageViewModels.Telemechanics.DeviceTelemechanicsConfigViewModel)settings).Content);
+            Assert.Single(Config.Tabs.OfType<Melnoro.ViewModel.PageViewModels.Debug.DebugConfigViewModel>());
+        }
+
+        /// <summary> The КПР-01М's window offers its accounting tab (its common accounting settings). </summary>
+        [Fact]
+        public void KprOffersItsAccountingTab()
+        {
+            OpenControllerWindow(AddIecController(2404));
+            var accounting = ShowTab<Melnoro.ViewModel.PageViewModels.Accounting.ConfigAccountingViewModel>();
+            Assert.IsType<Melnoro.ViewModel.PageViewModels.Accounting.CommonAccountingConfigViewModel>(accounting.Content);
+        }
+
+        /// <summary>
         /// Row 41, a meter's accounting page (MeterAccountingConfigViewModel, as ConfigAccountingViewModel makes it
         /// for a meter): its accounting id changed in the dialog is taken; one another meter has is refused with a
         /// warning; cleared, the id is given anew, a free one. The meter picked in the component tree, the window's

@@ -93,6 +93,29 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
+        /// The current data tab's "Запрос данных" group: for the МП-04 its Start, Stop, Charts and Phasors, on the current
+        /// meterings' commands (no page binds them: the ribbon is the way in); the power profiles button, whose read takes
+        /// an IEC controller, is the КПР-01М's (the group the tab builds for its selection).
+        /// </summary>
+        [Fact]
+        public void CurrentDataGroupOffersTheMp04sCollectingAndTheKprsProfiles()
+        {
+            var ribbon = OpenControllerWindow(Qnx);
+            var tab = ribbon.Tabs.OfType<CurrentDataTabViewModel>().Single();
+            ribbon.SelectedTab = tab;
+            var meterings = SimpleIoc.Default.GetInstance<CurrentMeteringsMainViewModel>();
+            var buttons = ((Melnoro.ViewModel.Main.Ribbon.Groups.GroupViewModelBase)tab.Groups.Single()).Items.Cast<ButtonViewModel>().ToArray();
+            var strings = typeof(global::Common.Strings.Properties.Resources);
+            Assert.Equal(new[] { "Start", "Stop", "Charts", "Phasors" }.Select(n => (string)strings.GetProperty(n).GetValue(null)), buttons.Select(b => b.Text));
+            Assert.Equal(new[] { meterings.StartCollectingCommand, meterings.StopCollectingCommand, meterings.ShowChartCommand, meterings.ShowPhasorCommand }, buttons.Select(b => b.Command));
+
+            OpenControllerWindow(AddIecController(2404));
+            var profiles = Assert.IsType<SplitButtonViewModel>(Assert.Single(new Melnoro.ViewModel.Main.Ribbon.Groups.CurrentDataGroupViewModel().Items));
+            Assert.Equal("Профили мощности", profiles.Text);
+            Assert.Same(SimpleIoc.Default.GetInstance<Melnoro.ViewModel.PageViewModels.CurrentData.PowerProfiles.PowerProfilesMainViewModel>().QueryPowerProfilesByDay, profiles.Command);
+        }
+
+        /// <summary>
         /// Event logs (survey A rows 60/61): the event logs tab shows its page; with only the self-diagnostics journal
         /// ticked in the filter, reading fetches that journal (current and archived) from the QNX controller and the
         /// page shows its records, the current file's above the archive's; the time-sync journal that the
