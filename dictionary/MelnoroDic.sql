@@ -3451,3 +3451,54 @@ INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (30, 3000033);
 INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (1300, 200487);
 -- a centre's Traffic tab (ExtensionsModel.SupportFunctionTraffic: FunctionTraffic on the centre's agent, on QNX)
 INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (29, 239870);
+-- the settings the model reads and writes (ControllerConfig, ControllerMP04, ControllerKPR01M, StorageConfig,
+-- AccountingConfig), each on the controller the files that carry it are written for, with the getter's default
+-- the МП-04's link.ini/hilink.ini (LinkIni): NeedWDT, WriteOffFileInterval, TaskSendTimeout, AckEnabled,
+-- AllowTUDefaultConv, RemoteControlKeyEnabled, TUHoldTime
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25000, 2270, 11);
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25001, 3800, 3);
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25002, 3699, 3);
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25003, 1219, 11);
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25004, 3074, 11);
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25005, 2260, 11);
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25006, 93, 3);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25000, 200020, 25000, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25001, 200020, 25001, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25002, 200020, 25002, '1000', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25003, 200020, 25003, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25004, 200020, 25004, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25005, 200020, 25005, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25006, 200020, 25006, '1000', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+-- the reserve-power input: the МП-04's module, input and inverse (in_event.ini, tm_mp.xml), the КПР-01М's input and
+-- inverse (tm_mp.xml)
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25007, 105, 3);
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25008, 3654, 3);
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25009, 248, 11);
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25010, 3741, 3);
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25011, 3742, 11);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25007, 200020, 25007, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25008, 200020, 25008, '24', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25009, 200020, 25009, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25010, 200487, 25010, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25011, 200487, 25011, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+-- the QNX events.ini (EventsIni): PathEvent, BaseSize, MAX_MEM_ALLOC, FilesystemDisabled
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25012, 947, 8);
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25013, 948, 3);
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25014, 949, 3);
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25015, 2317, 3);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25012, 200020, 25012, 'base/', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25013, 200020, 25013, '100', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25014, 200020, 25014, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25015, 200020, 25015, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+-- godbless.ini's Teplo2 (ControllerConfig.TeploEnergetic), /etc/userinit (UserinitCommands), the accounting data
+-- format (AccountingConfig.UchetSpace, GOST_31819_21 as its getter gives; hilink.ini DefRangeUchot) and the event
+-- log query period (uchet.xml's EventLogQueryPeriod, on Linux: the КПР-01М, and an МП-04 on Linux)
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25016, 1835, 11);
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25017, 3787, 8);
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25018, 3494, 3);
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25019, 3496, 3);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25016, 200020, 25016, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25017, 200020, 25017, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25018, 200020, 25018, '21', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25019, 200487, 25019, '240', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25020, 200020, 25019, '240', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);

@@ -6,6 +6,7 @@ using CommonServiceLocator;
 using Grid;
 using Melnoro.CfgFiles;
 using Melnoro.CfgFiles.Common.Wrappers;
+using Melnoro.CfgFiles.Common.Wrappers.Ini;
 using Melnoro.CfgFiles.RAY;
 using Melnoro.Function.KP;
 using Melnoro.IKPBasis;
@@ -149,6 +150,84 @@ namespace Melnoro.Tests.Model
                     var readMeter2 = (Melnoro.Model.KP.Task.Meter)readAgent2.Device;
                     Assert.Equal(new object[] { agent2.SelectInterface, agent2.ID_IED, agent2.ID_CEE, true, false },
                         new object[] { readAgent2.SelectInterface, readAgent2.ID_IED, readAgent2.ID_CEE, readMeter2.UseAccounting, readMeter2.UseTaskIU() });
+                }
+            }
+            finally
+            {
+                RemoveDirectory(dir);
+                RemoveDirectory(controllerDir);
+            }
+        }
+
+        /// <summary>
+        /// A QNX controller (MP-04 on V14) whose files hold values other than the model's defaults for the settings kept in
+        /// properties of their own is read (ModelConverterQnx.ToModel) and written again (FromModel): link.ini's watchdog and
+        /// remote control key, hilink.ini's offline write interval, task send timeout, acknowledge queue, TU default
+        /// conversion and TU hold time, in_event.ini's reserve-power module, input and inverse, events.ini's path, sizes and
+        /// storage type, godbless.ini's Teplo2 and /etc/userinit's commands come back unchanged.
+        /// </summary>
+        [Fact]
+        public void QnxControllerSettingsComeBackUnchangedThroughReadAndWrite()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "melnoro-qnxset-" + Guid.NewGuid().ToString("N"));
+            var controllerDir = dir + "-kp";
+            // file, section, key, the controller's value, the default the reader reads the key with
+            var values = new[]
+            {
+                new[] { "TM/link.ini", "Watch", "NeedWDT", "1", "0" },
+                new[] { "TM/link.ini", "Main", "RemoteControlKeyEnabled", "1", "0" },
+                new[] { "TM/hilink.ini", "Main", "WriteOffFileInterval", "120", "0" },
+                new[] { "TM/hilink.ini", "Main", "TaskSendTimeout", "2500", "1000" },
+                new[] { "TM/hilink.ini", "Main", "AckEnabled", "0", "1" },
+                new[] { "TM/hilink.ini", "Main", "AllowTUDefaultConv", "0", "0" },
+                new[] { "TM/hilink.ini", "Main", "TUHoldTime", "1500", "1000" },
+                new[] { "TM/in_event.ini", "reserve", "module", "2", "-1" },
+                new[] { "TM/in_event.ini", "reserve", "input", "3", "1" },
+                new[] { "TM/in_event.ini", "reserve", "inverse", "0", "0" },
+                new[] { "TM/events.ini", "Main", "PathEvent", "arch/", "base/" },
+                new[] { "TM/events.ini", "Main", "BaseSize", "204800", "100000" },
+                new[] { "TM/events.ini", "Main", "MAX_MEM_ALLOC", "20480", "10000" },
+                new[] { "TM/events.ini", "QM0", "FilesystemDisabled", "1", "0" },
+                new[] { "TM/events.ini", "QM1", "FilesystemDisabled", "1", "0" },
+            };
+            try
+            {
+                using (var model = new KpModel())
+                {
+                    var kp = model.AddMp04();
+                    kp.SoftwareType = KP_Software.Version_14xx;
+                    foreach (var file in new ModelConverterQnx().FromModel(dir, kp, KP_HotReserveType.MainController, out _, out _, FilterConfigurationAddresses.All))
+                    {
+                        var path = Path.Combine(controllerDir, file.CacheName.TrimStart('/'));
+                        Directory.CreateDirectory(Path.GetDirectoryName(path));
+                        File.WriteAllBytes(path, file.Content);
+                    }
+                    // the controller's own values
+                    foreach (var file in values.GroupBy(v => v[0]))
+                    {
+                        var ini = new IniWrapper(Path.Combine(controllerDir, file.Key));
+                        Assert.True(ini.LoadFile(), file.Key);
+                        foreach (var v in file) ini.WriteValue(v[1], v[2], v[3]);
+                        ini.SaveFile();
+                    }
+                    File.AppendAllText(Path.Combine(controllerDir, "TM/godbless.ini"), "Teplo2\n");
+                    File.WriteAllText(Path.Combine(controllerDir, "etc/userinit"), "#!/bin/sh\nroute add default 192.0.2.1\n");
+
+                    var read = model.AddMp04();
+                    read.SoftwareType = KP_Software.Version_14xx;
+                    new ModelConverterQnx().ToModel(read, controllerDir);
+                    RemoveDirectory(dir);
+                    new ModelConverterQnx().FromModel(dir, read, KP_HotReserveType.MainController, out _, out _, FilterConfigurationAddresses.All);
+
+                    Func<string[], string> written = v =>
+                    {
+                        var ini = new IniWrapper(Path.Combine(dir, v[0]));
+                        Assert.True(ini.LoadFile(), v[0]);
+                        return v[2] + "=" + ini.ReadValue(v[1], v[2], v[4]);
+                    };
+                    Assert.Equal(values.Select(v => v[2] + "=" + v[3]), values.Select(written));
+                    Assert.Contains("Teplo2", File.ReadAllLines(Path.Combine(dir, "TM/godbless.ini")));
+                    Assert.Contains("route add default 192.0.2.1", File.ReadAllLines(Path.Combine(dir, "etc/userinit")));
                 }
             }
             finally
