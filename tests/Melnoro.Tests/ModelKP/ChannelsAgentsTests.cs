@@ -211,5 +211,28 @@ INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
                 Assert.Equal(7, agent.AddressIEC);
             }
         }
+
+        /// <summary>
+        /// A meter from the template library put on the МП-04's Ethernet or CAN port, on the shipped dictionary, gets the IU
+        /// channel of that port's kind (Workspace.CreateChannelByParams and CreateModelChannelIU by the LAN and
+        /// CanMeterChannel tags), as one on RS-485 gets the serial one.
+        /// </summary>
+        [Fact]
+        public void AMeterOnAnEthernetOrCanPortGetsThatPortsIuChannel()
+        {
+            using (var model = new Melnoro.Tests.CfgFiles.QnxLinuxCfgTests.Model())
+            {
+                var kp = model.AddMp04();
+                var space = ServiceLocator.Current.GetInstance<IAddressSpace>();
+                space.TemplatesMeters(true).ToArray();
+                var template = space.AddObject(space.MelnoroTemplates().Child(ObjectConsts.GroupUso), ObjectConsts.DeviceIU);
+                template.Set(PropertyType.TemplateCsv, "SET4TM03");
+                foreach (var port in new InterfaceKP[] { kp.Interfaces().OfType<InterfaceLAN>().First(), kp.InterfacesCAN().First(), kp.Interfaces().OfType<InterfaceRS485>().First() })
+                    model.Workspace.AddObjectAsTemplate(kp.Object, template, template, port);
+
+                Assert.Equal(new[] { typeof(ChannelIU_LAN), typeof(ChannelIU_CAN), typeof(ChannelIU_RS) },
+                    new[] { KP_Interface.LAN1, KP_Interface.CAN1, KP_Interface.RS485_1 }.Select(i => kp.Agents<AgentMeter>().Single(a => a.SelectInterface == i).Channel?.GetType()));
+            }
+        }
     }
 }
