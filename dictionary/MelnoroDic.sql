@@ -3469,8 +3469,8 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25004, 200020, 25004, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25005, 200020, 25005, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25006, 200020, 25006, '1000', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
--- the reserve-power input: the МП-04's module, input and inverse (in_event.ini, tm_mp.xml), the КПР-01М's input and
--- inverse (tm_mp.xml)
+-- the reserve-power input: the МП-04's module, input and inverse (in_event.ini, tm_mp.xml), the КПР-01М's module, input
+-- and inverse (TmMpXml.FromModelKPR01M)
 INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25007, 105, 3);
 INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25008, 3654, 3);
 INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25009, 248, 11);
@@ -3481,6 +3481,7 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25009, 200020, 25009, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25010, 200487, 25010, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25011, 200487, 25011, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25034, 200487, 25008, '24', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 -- the QNX events.ini (EventsIni): PathEvent, BaseSize, MAX_MEM_ALLOC, FilesystemDisabled
 INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25012, 947, 8);
 INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25013, 948, 3);

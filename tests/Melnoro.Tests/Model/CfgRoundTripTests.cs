@@ -246,7 +246,7 @@ namespace Melnoro.Tests.Model
         /// the read has no load problem, and what the files carry comes back: LAN1 static with its two addresses and
         /// masks and LAN1's default gateway (iecsets.bin), the IEC-104 centre active in its section, the meter with its IU id, template and address on
         /// the port it was on, in the IU and accounting tasks with its accounting id, its TIT and TS address ranges, so its
-        /// measurement has the IEC address it had.
+        /// measurement has the IEC address it had, and the controller's event log query period.
         /// </summary>
         [Fact]
         public void LinuxControllerFilesAreTheOnesItsReaderReadsBack()
@@ -285,6 +285,7 @@ namespace Melnoro.Tests.Model
                     lan1.AddHost(KitNumber.FirstDevice, "192.0.2.17", "255.255.255.0");
                     lan1.AddHost(KitNumber.FirstDevice, "198.51.100.5", "255.255.0.0");
                     kp.Config.DhcpName = "kpr-substation-7";
+                    kp.Accounting.EventLogQueryPeriod = 60;
                     LogicNetwork.GetCommonDefaultGateway(kp).Gateway = "192.0.2.1";
 
                     var files = new ModelConverterLinux().FromModel(kp, dir, KitNumber.FirstDevice, FilterConfigurationAddresses.All);
@@ -328,8 +329,8 @@ namespace Melnoro.Tests.Model
                     // addrcnv.1.csv: the meter's TIT and TS ranges, so its measurement has the IEC address it had (TIT start + pinnum)
                     var readMeasurement = Assert.Single(readDevice.Children.OfType<Melnoro.Model.KP.Task.IU.IuAnalogInput>());
                     Assert.Equal(new[] { 50000, 50100, 50030 }, new[] { readDevice.IED.BaseAddressTIT, readDevice.IED.BaseAddressTS, readDevice.IED.BaseAddressTIT + readMeasurement.Pinnum });
-                    // uchet_sets.tar.gz: the meter in the accounting task with its accounting id
-                    Assert.Equal(new object[] { meter.ID_CEE, true }, new object[] { readMeter.ID_CEE, readDevice.UseTaskAccounting() });
+                    // uchet_sets.tar.gz: the meter in the accounting task with its accounting id, the event log query period
+                    Assert.Equal(new object[] { meter.ID_CEE, true, 60 }, new object[] { readMeter.ID_CEE, readDevice.UseTaskAccounting(), read.Accounting.EventLogQueryPeriod });
                 }
             }
             finally
