@@ -3564,3 +3564,108 @@ INSERT INTO [RelObjects] ([OwnerID], [ParentID]) VALUES (7, 23101);
 INSERT INTO [RelObjects] ([OwnerID], [ParentID]) VALUES (7, 23102);
 INSERT INTO [RelObjects] ([OwnerID], [ParentID]) VALUES (7, 23103);
 INSERT INTO [RelObjects] ([OwnerID], [ParentID]) VALUES (23103, 23104);
+
+-- issue 32: tags that offer the pages' tabs and the ribbon's buttons, properties the model reads and writes.
+-- the ribbon's "Запрос данных" group (CurrentDataGroupViewModel): offered for a controller tagged mbR_Job_CP
+INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (32170, 200020);
+INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (32170, 200487);
+-- its Start/Stop/Charts/Phasors (mboAdapter_CP_XIP): the current meterings, which the МП-04 has (FunctionCurrentData)
+INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (32169, 200020);
+-- its power profiles button (mboAdapter_CP_EnergyProfile) and the profiles page (ProfileMeas, CurrentDataMainViewModel):
+-- the profiles are read from an IEC controller (FileService.ReadPowerProfilesByRange: AgentControllerIEC), the КПР-01М
+INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (32168, 200487);
+INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (32204, 200487);
+-- the telemechanics tab (InOutPutViewModel, ExtensionsModel.SupportTM: FunctionTM on a device with UseTelemechanics)
+-- of a meter and of the TS and TIT modules
+INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (1, 3000033);
+INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (1, 239611);
+INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (1, 239612);
+-- its device page (DeviceTelemechanicsConfigViewModel.SelectContentForDevice: Work) for the same devices
+INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (32235, 3000033);
+INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (32235, 239611);
+INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (32235, 239612);
+-- the meter's debug tab (ExtensionsModel.SupportDebug: FunctionDebug on an AgentMeter's device)
+INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (30, 3000033);
+-- the КПР-01М keeps the accounting of its meters (uchet.xml): SupportAccountingForKP offers its accounting page
+INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (1300, 200487);
+-- a centre's Traffic tab (ExtensionsModel.SupportFunctionTraffic: FunctionTraffic on the centre's agent, on QNX)
+INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (29, 239870);
+-- the settings the model reads and writes (ControllerConfig, ControllerMP04, ControllerKPR01M, StorageConfig,
+-- AccountingConfig), each on the controller the files that carry it are written for, with the getter's default
+-- the МП-04's link.ini/hilink.ini (LinkIni): NeedWDT, WriteOffFileInterval, TaskSendTimeout, AckEnabled,
+-- AllowTUDefaultConv, RemoteControlKeyEnabled, TUHoldTime
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25000, 2270, 11);
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25001, 3800, 3);
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25002, 3699, 3);
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25003, 1219, 11);
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25004, 3074, 11);
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25005, 2260, 11);
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25006, 93, 3);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25000, 200020, 25000, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25001, 200020, 25001, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25002, 200020, 25002, '1000', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25003, 200020, 25003, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25004, 200020, 25004, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25005, 200020, 25005, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25006, 200020, 25006, '1000', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+-- the reserve-power input: the МП-04's module, input and inverse (in_event.ini, tm_mp.xml), the КПР-01М's module, input
+-- and inverse (TmMpXml.FromModelKPR01M)
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25007, 105, 3);
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25008, 3654, 3);
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25009, 248, 11);
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25010, 3741, 3);
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25011, 3742, 11);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25007, 200020, 25007, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25008, 200020, 25008, '24', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25009, 200020, 25009, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25010, 200487, 25010, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25011, 200487, 25011, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25034, 200487, 25008, '24', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+-- the QNX events.ini (EventsIni): PathEvent, BaseSize, MAX_MEM_ALLOC, FilesystemDisabled
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25012, 947, 8);
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25013, 948, 3);
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25014, 949, 3);
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25015, 2317, 3);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25012, 200020, 25012, 'base/', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25013, 200020, 25013, '100', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25014, 200020, 25014, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25015, 200020, 25015, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+-- godbless.ini's Teplo2 (ControllerConfig.TeploEnergetic), /etc/userinit (UserinitCommands), the accounting data
+-- format (AccountingConfig.UchetSpace, GOST_31819_21 as its getter gives; hilink.ini DefRangeUchot) and the event
+-- log query period (uchet.xml's EventLogQueryPeriod, on Linux: the КПР-01М, and an МП-04 on Linux)
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25016, 1835, 11);
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25017, 3787, 8);
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25018, 3494, 3);
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25019, 3496, 3);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25016, 200020, 25016, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25017, 200020, 25017, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25018, 200020, 25018, '21', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25019, 200487, 25019, '240', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25020, 200020, 25019, '240', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+-- a meter's IU channel on an Ethernet or CAN port, as the RS-485 one (Workspace.CreateChannelByParams: IsChannelDevice
+-- with the LAN or CanMeterChannel tag; CreateModelChannelIU makes a ChannelIU_LAN or ChannelIU_CAN): the meter's agent
+-- holds it and it names the device it serves, with the settings ChannelIUProperties reads (the LAN one's address and
+-- port, the CAN one's baud rate as CreateModelChannelIU reads it)
+INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [ImageFile], [Description], [DicObject], [ParentDicObject], [ObjectNumberOPC], [SortGroup]) VALUES (25000, 'Канал ИУ LAN', 11, 2004, 'Канал ИУ LAN', NULL, 'Канал ИУ LAN', NULL, NULL, NULL, NULL);
+INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [ImageFile], [Description], [DicObject], [ParentDicObject], [ObjectNumberOPC], [SortGroup]) VALUES (25001, 'Канал ИУ CAN', 11, 2004, 'Канал ИУ CAN', NULL, 'Канал ИУ CAN', NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (32164, 25000);
+INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (32112, 25001);
+INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES (25000, 210021, 25000, 0, 1, NULL, 0, 0, 0);
+INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES (25001, 25000, 3000033, 0, 1, NULL, 4, 0, 0);
+INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES (25002, 210021, 25001, 0, 1, NULL, 0, 0, 0);
+INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES (25003, 25001, 3000033, 0, 1, NULL, 4, 0, 0);
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25021, 3392, 3);
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25022, 3097, 3);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25021, 25000, 1012, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25022, 25000, 1600, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25023, 25000, 1605, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25024, 25000, 1606, '2', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25025, 25000, 1607, '0', '0[1..3]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25026, 25000, 9, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25027, 25000, 25021, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25028, 25001, 1012, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25029, 25001, 1600, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25030, 25001, 1605, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25031, 25001, 1606, '2', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25032, 25001, 1607, '0', '0[1..3]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25033, 25001, 25022, '1000000', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
