@@ -3477,7 +3477,7 @@ INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValu
 INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9148, 'ConfigIecAddressMain1', 'ConfigIecAddressMain1', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
 INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9149, 'ConfigIecAddressMain2', 'ConfigIecAddressMain2', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
 INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9132, 'CenterTypeIvk', 'CenterTypeIvk', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
-INSERT INTO [DicObject] ([ID], [Name], [ParentID], [UserID], [MinNum], [MaxNum], [PrintName], [UseNumber]) VALUES (23102, 'Порт ИУ', 20, 6, 1, 255, 'Порт_ИУ', 1);
+INSERT INTO [DicObject] ([ID], [Name], [ParentID], [UserID], [MinNum], [MaxNum], [PrintName], [UseNumber]) VALUES (23102, 'Порт ИУ', 20, 158, 1, 255, 'Порт_ИУ', 1);
 INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23102, 9411);
 INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23102, 9172);
 INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23102, 9170);
@@ -3564,3 +3564,118 @@ INSERT INTO [RelObjects] ([OwnerID], [ParentID]) VALUES (7, 23101);
 INSERT INTO [RelObjects] ([OwnerID], [ParentID]) VALUES (7, 23102);
 INSERT INTO [RelObjects] ([OwnerID], [ParentID]) VALUES (7, 23103);
 INSERT INTO [RelObjects] ([OwnerID], [ParentID]) VALUES (23103, 23104);
+
+-- issue 30 (IU device): the OPC import of the IU device itself and its measurements with their IEC addresses
+-- the IU device's and its measurements' OPC type and the device's OPC name, static properties of their definitions
+-- (IuConverterBase.GetDeviceUserId, IsMeasure, AddMeasure: PropertyDefinitionID.UserID, ИДЕНТИФИКАТОР_ИУ_ОПС; CreateIu: WinCCItem, ПЕЧАТНОЕ_ИМЯ_ИУ_ОПС)
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (2000023500, 1784, 3);
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (2000023501, 1785, 8);
+-- the IU device is an IED of the OPC server (OPCBase.ObjectUserId.GroupIED, БЭ ИУ), named Устройство_ИУ_NNN
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (23500, 3000033, 2000023500, '157', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (23501, 3000033, 2000023501, 'Устройство_ИУ', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+-- its analog measurements (Измерение ИУ, the phase measurements) are analog parameters (ObjectUserId.IUParamAnalog; AddMeasureProperties case 50)
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (23502, 3000034, 2000023500, '50', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (23503, 21001, 2000023500, '50', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (23504, 21002, 2000023500, '50', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (23505, 21003, 2000023500, '50', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (23506, 21004, 2000023500, '50', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (23507, 21005, 2000023500, '50', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (23508, 21006, 2000023500, '50', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+-- the OPC server's objects the OPC import builds of them (OPCBase.ObjectType.Stuff, user id, and their OPCBase.PropertyType)
+-- the IU device (IuConverterBase.CreateIu, AddDeviceProperties)
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9717, 'ValueUnknownFree', 'ValueUnknownFree', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9186, 'IedType', 'IedType', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9185, 'IecDevice', 'IecDevice', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9160, 'DataBlockSize', 'DataBlockSize', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (710, 'Reason', 'Reason', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9163, 'EventGroup', 'EventGroup', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9182, 'FolderCsv', 'FolderCsv', 8, '', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9150, 'ConfigIecNumberObject', 'ConfigIecNumberObject', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9151, 'ConfigIedBits', 'ConfigIedBits', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicObject] ([ID], [Name], [ParentID], [UserID], [MinNum], [MaxNum], [PrintName], [UseNumber]) VALUES (23500, 'Устройство ИУ', 20, 157, 1, 255, 'Устройство_ИУ', 1);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23500, 9411);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23500, 9172);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23500, 9170);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23500, 2641);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23500, 9717);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23500, 9186);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23500, 9185);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23500, 9160);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23500, 710);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23500, 9256);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23500, 9151);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23500, 9163);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23500, 9182);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23500, 9150);
+-- its measurement groups (AddDeviceMeasures: StuffType.GroupSignal)
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9583, 'SVE2000FieldIedName', 'SVE2000FieldIedName', 8, '', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9584, 'SVE2000FieldSVE2000', 'SVE2000FieldSVE2000', 11, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicObject] ([ID], [Name], [ParentID], [UserID], [MinNum], [MaxNum], [PrintName], [UseNumber]) VALUES (23501, 'Группа измерений', 20, 25, 1, 255, 'Группа', 1);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23501, 9411);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23501, 9172);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23501, 9170);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23501, 9583);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23501, 9584);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23501, 9256);
+-- its configuration (AddConfig: StuffType.ConfigurationType5)
+INSERT INTO [DicObject] ([ID], [Name], [ParentID], [UserID], [MinNum], [MaxNum], [PrintName], [UseNumber]) VALUES (23502, 'Конфигурация ИУ', 20, 44, 1, 1, 'Конфигурация', 0);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23502, 9411);
+-- its state (AddDeviceState: StuffType.ProcessCondition)
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9274, 'Link', 'Link', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9714, 'Value', 'Value', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (8375, 'Time', 'Time', 8, '', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9161, 'Date', 'Date', 7, '2015-01-01', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9719, 'WriteErrors', 'WriteErrors', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicObject] ([ID], [Name], [ParentID], [UserID], [MinNum], [MaxNum], [PrintName], [UseNumber]) VALUES (23503, 'Состояние ИУ', 20, 108, 1, 1, 'Состояние', 0);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23503, 9411);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23503, 9274);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23503, 9714);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23503, 9717);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23503, 9256);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23503, 8375);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23503, 9161);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23503, 9719);
+-- an analog measurement (AddMeasure, AddMeasureProperties, AddAnalogMeasureProperties)
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9156, 'ConfigParamAddress', 'ConfigParamAddress', 8, '', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9157, 'ConfigParamAddressEx', 'ConfigParamAddressEx', 8, '', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9559, 'SidAddressUpc', 'SidAddressUpc', 8, '', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9184, 'IecAddressMain', 'IecAddressMain', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9101, 'AlarmCase', 'AlarmCase', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9102, 'AnalogType', 'AnalogType', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9180, 'FieldValueMin', 'FieldValueMin', 5, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9112, 'C101_COEFFICIENT', 'C101_COEFFICIENT', 8, '', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9168, 'FieldDescribeUn', 'FieldDescribeUn', 8, '', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9167, 'FieldDecNum', 'FieldDecNum', 3, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9188, 'Ig', 'Ig', 5, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9183, 'Id', 'Id', 5, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (9187, 'If', 'If', 5, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicProperty] ([ID], [Name], [Description], [DataType], [DefaultValue], [Required], [AccessRight], [EnumID], [UseMax], [MaxValue], [UseMin], [MinValue], [Editable], [Protect], [Invisible]) VALUES (726, 'Ia', 'Ia', 5, '0', 0, 3, 0, 0, 0, 0, 0, 1, 0, 0);
+INSERT INTO [DicObject] ([ID], [Name], [ParentID], [UserID], [MinNum], [MaxNum], [PrintName], [UseNumber]) VALUES (23504, 'Аналоговый параметр ИУ', 20, 50, 1, 1024, 'ТИ', 1);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23504, 9411);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23504, 9172);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23504, 9170);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23504, 9583);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23504, 9584);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23504, 9156);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23504, 9157);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23504, 9559);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23504, 9256);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23504, 9184);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23504, 9406);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23504, 9405);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23504, 9101);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23504, 9102);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23504, 9180);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23504, 9112);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23504, 9168);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23504, 9167);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23504, 9188);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23504, 9183);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23504, 9187);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES (23504, 726);
+-- the МП-04 holds the IU device; the device its measurement groups, configuration and state; a group its measurements
+INSERT INTO [RelObjects] ([OwnerID], [ParentID]) VALUES (7, 23500);
+INSERT INTO [RelObjects] ([OwnerID], [ParentID]) VALUES (23500, 23501);
+INSERT INTO [RelObjects] ([OwnerID], [ParentID]) VALUES (23500, 23502);
+INSERT INTO [RelObjects] ([OwnerID], [ParentID]) VALUES (23500, 23503);
+INSERT INTO [RelObjects] ([OwnerID], [ParentID]) VALUES (23501, 23504);

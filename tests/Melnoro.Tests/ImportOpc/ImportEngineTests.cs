@@ -44,9 +44,10 @@ namespace Melnoro.Tests.ImportOpc
 
         /// <summary>
         /// A controller with a meter on an RS-485 port, as the configurator exports it: the meter's agent (ИУ) links
-        /// the IU device (telemechanics and metering on) and its IU channel (port 3 and its line settings). The
-        /// engine reports the new config; its plan, applied to the OPC DA stand-in, gives the controller the IU
-        /// group and the port with its settings, the accounting group and the meter with its energy channels.
+        /// the IU device (telemechanics and metering on, a phase measurement with its IEC address) and its IU channel
+        /// (port 3 and its line settings). The engine reports the new config; its plan, applied to the OPC DA
+        /// stand-in, gives the controller the IU group, the port with its settings, the IU device on that port with
+        /// the measurement and its IEC address, the accounting group and the meter with its energy channels.
         /// </summary>
         [Fact]
         public void IuPortAndMeterOfTheControllerReachTheServer()
@@ -56,8 +57,12 @@ namespace Melnoro.Tests.ImportOpc
                 var device = new SmallObject
                 {
                     DefinitionId = (int)Grid.ObjectConsts.DeviceIU,
-                    // its phase voltage measurement (Ua)
-                    Links = new List<SmallLink> { new SmallLink { Type = Grid.Relation.Contains, To = new SmallObject { DefinitionId = 21001, Properties = new List<SmallProperty>() } } },
+                    // its phase voltage measurement (Ua): its IEC address for centre 0 and its address in the device
+                    Links = new List<SmallLink> { new SmallLink { Type = Grid.Relation.Contains, To = new SmallObject { DefinitionId = 21001, Properties = new List<SmallProperty>
+                    {
+                        new SmallProperty { Type = Grid.PropertyType.IOA_START, IntValue = 4101 },
+                        new SmallProperty { Type = Grid.PropertyType.IntAddrInOut, StringValue = "13|40" },
+                    } } } },
                     Properties = new List<SmallProperty>
                     {
                         new SmallProperty { Type = Grid.PropertyType.UseTelemechanics, BoolValue = true },
@@ -116,12 +121,19 @@ namespace Melnoro.Tests.ImportOpc
                 var kp = server.Kp;
                 Assert.Contains(kp.Children, c => c.Type == (int)ObjectType.GO && c.UserId == 5);
                 Assert.Contains(kp.Children, c => c.Type == (int)ObjectType.GO && c.UserId == 13);
-                var port = kp.Children.Single(c => c.Type == (int)ObjectType.Stuff);
+                var port = kp.Children.Single(c => c.Type == (int)ObjectType.Stuff && c.Name.StartsWith("Порт_ИУ"));
                 Assert.Equal("Порт_ИУ_03", port.Name);
                 Assert.Equal(19200, Convert.ToInt32(port.Properties[(int)PropertyType.FieldBaudIVK]));
                 Assert.Equal(8, Convert.ToInt32(port.Properties[(int)PropertyType.FieldBitNum]));
                 Assert.Equal(2, Convert.ToInt32(port.Properties[(int)PropertyType.FieldStopBits]));
                 Assert.Equal("E", port.Properties[(int)PropertyType.FieldParity]);
+                var iu = kp.Children.Single(c => c.Type == (int)ObjectType.Stuff && c != port);
+                Assert.Equal("Устройство_ИУ_001", iu.Name);
+                Assert.Equal(3, Convert.ToInt32(iu.Properties[(int)PropertyType.ConfigIecNumberObject]));
+                var ua = iu.Children.Single(c => c.Name == "Ua").Children.Single();
+                Assert.Equal(4101, Convert.ToInt32(ua.Properties[(int)PropertyType.IecAddressMain]));
+                Assert.Equal("40", ua.Properties[(int)PropertyType.ConfigParamAddress]);
+                Assert.Equal("13", ua.Properties[(int)PropertyType.ConfigParamAddressEx]);
                 var meter = kp.Children.Single(c => c.Type == (int)ObjectType.IU);
                 Assert.Equal(new[] { 1, 2, 3, 4 }, meter.Children.Select(c => c.Number));
                 Assert.Equal(120.0, Convert.ToDouble(meter.Properties[(int)PropertyType.UO_UCHET_MI_COEF_TT]));

@@ -165,7 +165,7 @@ namespace Melnoro.Import.OPC.Model.Converters.Accounting
       foreach (var measure in counter.Links.Select(l => l.To))
       {
         var measureDef = Dictionary.GetObjectByID(measure.DefinitionId);
-        if (measureDef is null || measureDef.Type != ObjectType.Measure)
+        if (measureDef is null || measureDef.Type != ObjectType.INOUT)
           continue;
         if (!measureDef.CheckTag(TagHash.Fkp))
           continue;

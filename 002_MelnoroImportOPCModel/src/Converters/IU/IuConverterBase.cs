@@ -626,7 +626,7 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
         {
             string paramAddress;
             string paramAddressEx;
-            GetParamAddress(measureDefinition, out paramAddress, out paramAddressEx);
+            GetParamAddress(srcMeasure, out paramAddress, out paramAddressEx);
             AddProperty(measure, paramAddress, OPCBase.PropertyType.ConfigParamAddress, ImportAction.Replace);
             AddProperty(measure, paramAddressEx, OPCBase.PropertyType.ConfigParamAddressEx, ImportAction.Replace);
             // The full dotted definition name is used, as the existing note says, not the WinCC
@@ -815,12 +815,12 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
             }
         }
 
-        private static void GetParamAddress(IObjectDefinition measureDefinition, out string paramAddress,
+        private static void GetParamAddress(SmallObject srcMeasure, out string paramAddress,
                                             out string paramAddressEx)
         {
             // Address holds comma-separated "ex|main" pairs; the first pair gives both addresses
             // and needs a '|' or ss[1] throws.
-            var addresses = measureDefinition.Get(PropertyDefinitionID.Address, String.Empty).Split(',');
+            var addresses = srcMeasure.Get(PropertyDefinitionID.Address, String.Empty).Split(',');
 
             var ss = addresses[0].Split('|');
             paramAddress = ss[1];
@@ -854,7 +854,7 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
         private bool IsMeasure(SmallObject smallObject)
         {
             var definition = Dictionary.GetObjectByID(smallObject.DefinitionId);
-            if (definition == null || definition.Type != ObjectType.Measure)
+            if (definition == null || definition.Type != ObjectType.INOUT)
                 return false;
             // Measures without an OPC user id or without an IEC address for the current centre are
             // not exported.

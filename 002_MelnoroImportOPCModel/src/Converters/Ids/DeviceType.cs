@@ -5,6 +5,6 @@ namespace Melnoro.Import.OPC.Model.Converters
     /// </summary>
     internal enum DeviceType : short
     {
-        SetModeKzucp = 6,
+        SetModeKzucp = 158, // OPCBase.ObjectUserId.IuPort
     }
 }

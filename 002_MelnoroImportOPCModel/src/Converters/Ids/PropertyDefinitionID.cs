@@ -9,7 +9,7 @@ namespace Melnoro.Import.OPC.Model.Converters
     /// </summary>
     internal static class PropertyDefinitionID
     {
-        public const PropertyType Address = PropertyType.Address;
+        public const PropertyType Address = PropertyType.IntAddrInOut; // "ex|main" of a measurement, as 056 DeviceInfoXmlReader stores it and LibXmlConverter matches it
         public const PropertyType CurrentRange = PropertyType.CurrentRange;
         public const PropertyType CurrentRange2 = PropertyType.CurrentRange2;
         public const PropertyType DataType = PropertyType.DataType;
@@ -29,7 +29,7 @@ namespace Melnoro.Import.OPC.Model.Converters
         public const PropertyType Enabled = PropertyType.UseTelemechanics;
         public const PropertyType Item = (PropertyType)9007;
         public const PropertyType ItemName = (PropertyType)9008;
-        public const PropertyType WinCCItem = (PropertyType)9009;
+        public const PropertyType WinCCItem = PropertyType.IuOpcPrintName; // as LibXmlConverter names its device
         public const PropertyType WinCCNode = (PropertyType)9010;
         public const PropertyType OutputBranch = PropertyType.ChannelIU_ComId;
         public const PropertyType InterfaceSpeed = PropertyType.ChannelIU_Baudrate;

@@ -1,14 +1,15 @@
 namespace Melnoro.Import.OPC.Model.Converters
 {
     /// <summary>
-    /// Номера определений служебных объектов (OPCBase.ObjectType.Stuff) сервера OPC.
+    /// Номера определений служебных объектов (OPCBase.ObjectType.Stuff) сервера OPC: as OPCBase.ObjectUserId names them
+    /// (IUMeasureGroup, IuOscillogramsGroup, IUConfig, IUDeviceState, IuCommands).
     /// </summary>
     internal enum StuffType : short
     {
-        GroupSignal = 1,
-        OscillogramsType5 = 2,
-        ConfigurationType5 = 3,
-        ProcessCondition = 4,
-        SmallObjects = 5,
+        GroupSignal = 25,
+        OscillogramsType5 = 39,
+        ConfigurationType5 = 44,
+        ProcessCondition = 108,
+        SmallObjects = 106,
     }
 }
