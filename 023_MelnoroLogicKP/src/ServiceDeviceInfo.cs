@@ -819,7 +819,7 @@ namespace Melnoro.Logic.KP
                         // models apart. The switch to the data channel further down runs only if
                         // that did not identify the device, and the mode is not put back
                         // afterwards.
-                        _iecClient.SetupMode(EIec870Mode.SERVICE_CHANNEL);
+                        _iecClient.SetupMode(EIec870Mode.KPR);
 
                         var ret = _iecClient.ExecuteSystemCommand("uname -a");
                         if (ret == null)
@@ -849,7 +849,7 @@ namespace Melnoro.Logic.KP
                     if (info1.TypeDevice == KP_Modif.Unknown)
                     {
                         // пробуем через обычный
-                        _iecClient.SetupMode(EIec870Mode.DATA_CHANNEL);
+                        _iecClient.SetupMode(EIec870Mode.QNX);
 
                         var ret = _iecClient.ExecuteSystemCommand("uname -a");
                         if (ret == null)

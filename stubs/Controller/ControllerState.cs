@@ -54,6 +54,10 @@ namespace Controller
             lock (_lock) return SystemPasswords.TryGetValue(login, out var changed) ? changed : initial;
         }
 
+        /// <summary>The system line 'uname -a' answers with, as the kind of controller it plays names its system (e.g.
+        /// "Linux MP04 4.9.88 armv7l" for an MP-04 on Linux, "QNX kp 4.25 ..." for a QNX one); 'uname' answers its first word.</summary>
+        public string Uname { get; set; } = "Linux";
+
         public byte[] LastPassword { get; private set; }
         public int Restarts { get; private set; }
 
@@ -544,7 +548,7 @@ namespace Controller
                 case "echo": return arg + "\n";
                 case "date": return Now.ToString("ddd MMM d HH:mm:ss yyyy", System.Globalization.CultureInfo.InvariantCulture) + "\n";
                 case "reboot": Restarts++; return string.Empty;
-                case "uname": return "Linux\n";
+                case "uname": return (options.Contains("a") ? Uname : Uname.Split(' ')[0]) + "\n";
                 case "pwd": return "/\n";
                 case "ls":
                     var lsOptions = string.Concat(arg.Split(' ').Where(a => a.StartsWith("-")).Select(a => a.Substring(1)));

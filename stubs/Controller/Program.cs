@@ -1,6 +1,6 @@
 // Stand-in for a telemechanics controller (KP): starts the servers named by the arguments, all on 127.0.0.1 (a StandIn built
 // with another loopback address, e.g. 127.0.0.2 for a second kit, listens there with FTP and Telnet).
-//   ControllerStandIn.exe --iec104 2404 [--ca 1] [--ftp 2121] [--telnet 2323] [--udp 4800] [--dir PATH] [--user root] [--password PW] [--linux 1]
+//   ControllerStandIn.exe --iec104 2404 [--ca 1] [--ftp 2121] [--telnet 2323] [--udp 4800] [--dir PATH] [--user root] [--password PW] [--linux 1] [--uname 'SYSTEM LINE']
 // Every server is optional; a port of 0 takes a free one. The ports taken are printed, one line each.
 using System;
 using System.Collections.Generic;
@@ -17,6 +17,7 @@ namespace Controller
             for (int i = 0; i + 1 < args.Length; i += 2)
                 opts[args[i].TrimStart('-').ToLowerInvariant()] = args[i + 1];
             var state = new ControllerState(opts.TryGetValue("dir", out var dir) ? dir : Path.Combine(Path.GetTempPath(), "controller-standin"));
+            if (opts.TryGetValue("uname", out var uname)) state.Uname = uname;
             var stand = new StandIn(state);
             if (opts.TryGetValue("iec104", out var p104))
                 Console.WriteLine("iec104 " + stand.StartIec104(int.Parse(p104), opts.TryGetValue("ca", out var ca) ? int.Parse(ca) : 1,

@@ -124,5 +124,16 @@ namespace Melnoro.Tests.Services
                 Assert.True(agent.OnLinux());
             });
         }
+
+        /// <summary>
+        /// Identification of a controller whose IEC answers leave its type unknown (an MP-04 on Linux): the console
+        /// fallback runs 'uname -a' through the command file (250, the answer 251) and its system line gives the MP-04.
+        /// </summary>
+        [Fact]
+        public void Mp04OnLinuxIsIdentifiedByItsUname()
+        {
+            _controller.State.Uname = "Linux MP04 4.9.88 #1 PREEMPT armv7l GNU/Linux";
+            IdentifyKpr((ushort)ETypeDevice.Unknown, (kp, agent) => Assert.Equal(KP_Modif.MP_04_00, kp.ModificationType));
+        }
     }
 }

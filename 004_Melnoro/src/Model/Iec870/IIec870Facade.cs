@@ -17,11 +17,7 @@ namespace Melnoro.Model.Iec870
         /// <summary>
         /// Работа как КПР
         /// </summary>
-        KPR,
-
-        SERVICE_CHANNEL,
-
-        DATA_CHANNEL
+        KPR
     }
 
     public interface IIec870Facade
