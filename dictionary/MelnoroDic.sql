@@ -3425,3 +3425,7 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (21004, 3000033, 21004, 1, 1, NULL, 7, 1, 0),
   (21005, 3000033, 21005, 1, 1, NULL, 7, 1, 0),
   (21006, 3000033, 21006, 1, 1, NULL, 7, 1, 0);
+
+-- issue 28: Linux controllers over IEC 104
+-- the IEC agent's second kit address (AgentControllerIEC.SecondHost: ParameterIEC104.SecondHost, HOST_MP2), which IECConnectionService.ConnectTo opens for the reserve controller
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (22000, 3000029, 9990, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);

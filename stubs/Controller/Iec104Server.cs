@@ -32,9 +32,9 @@ namespace Controller
             _password = password;
         }
 
-        public int Start(int port)
+        public int Start(int port, IPAddress address = null)
         {
-            _listener = new TcpListener(IPAddress.Loopback, port);
+            _listener = new TcpListener(address ?? IPAddress.Loopback, port);
             _listener.Start();
             _run = true;
             new Thread(Accept) { IsBackground = true, Name = "iec104 accept" }.Start();

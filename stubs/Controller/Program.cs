@@ -1,5 +1,5 @@
 // Stand-in for a telemechanics controller (KP): starts the servers named by the arguments, all on 127.0.0.1 (a StandIn built
-// with another loopback address, e.g. 127.0.0.2 for a second kit, listens there with FTP and Telnet).
+// with another loopback address, e.g. 127.0.0.2 for a second kit, listens there with IEC 60870-5-104, FTP and Telnet).
 //   ControllerStandIn.exe --iec104 2404 [--ca 1] [--ftp 2121] [--telnet 2323] [--udp 4800] [--dir PATH] [--user root] [--password PW] [--linux 1] [--uname 'SYSTEM LINE']
 // Every server is optional; a port of 0 takes a free one. The ports taken are printed, one line each.
 using System;
@@ -54,7 +54,7 @@ namespace Controller
 
         public ControllerState State { get; }
 
-        /// <summary>The loopback address its FTP and Telnet servers listen on (null: 127.0.0.1), e.g. 127.0.0.2 for a
+        /// <summary>The loopback address its IEC 60870-5-104, FTP and Telnet servers listen on (null: 127.0.0.1), e.g. 127.0.0.2 for a
         /// controller's second kit.</summary>
         public System.Net.IPAddress Address { get; }
 
@@ -62,7 +62,7 @@ namespace Controller
         {
             var s = new Iec104Server(State, ca, password);
             _servers.Add(s);
-            return s.Start(port);
+            return s.Start(port, Address);
         }
 
         public int StartFtp(int port, string user, string password)

@@ -211,6 +211,36 @@ namespace Melnoro.Tests.Services
         }
 
         /// <summary>
+        /// The reserve kit of a Linux hot-standby pair on the IEC channel: after a TU to the main controller, a TU for the
+        /// reserve one (the manager's role set to it, as the terminal and TU pages set it) reaches the reserve kit (its
+        /// stand-in on the agent's second host, 127.0.0.2), not the main one.
+        /// </summary>
+        [Fact]
+        public void AReserveKitTuAfterAMainKitOneReachesTheReserveController()
+        {
+            int iec = _controller.StartIec104(0, 1, null);
+            var reserve = new Controller.StandIn(new Controller.ControllerState(_dir + "-reserve"), System.Net.IPAddress.Parse("127.0.0.2"));
+            try
+            {
+                reserve.StartIec104(iec, 1, null);
+                using (var p = new Pipeline(0, 0, iec))
+                {
+                    ((AgentControllerIEC)p.AgentModel).SecondHostParam.Set("127.0.0.2");
+                    Assert.Equal(CommandResult.Successed, p.Run(CommandFactory.CreateSendCommandTUCommand(p.Space, p.Agent, 10950, true, false)).Result);
+                    p.Manager.SetHotReserveType(KP_HotReserveType.Reserve);
+                    Assert.Equal(CommandResult.Successed, p.Run(CommandFactory.CreateSendCommandTUCommand(p.Space, p.Agent, 10951, true, false)).Result);
+                    Assert.Null(_controller.State.Get(10951));
+                    Assert.True(reserve.State.Get(10951).ToBool());
+                }
+            }
+            finally
+            {
+                reserve.Stop();
+                Directory.Delete(reserve.State.Directory, true);
+            }
+        }
+
+        /// <summary>
         /// A parameter the controller does not have: ParametersReader still completes (it gathers what it can) but names
         /// the failure and keeps no value for it.
         /// </summary>

@@ -22,6 +22,7 @@ namespace Melnoro.Model.Services.Commands.Channel
         private readonly object _guard;
         private readonly AgentControllerIEC _agent;
         private bool _secondChannel;
+        private bool _connectedSecond;
         private Iec10X _connection;
         private CancellationTokenSource _cancellation;
 
@@ -197,9 +198,12 @@ namespace Melnoro.Model.Services.Commands.Channel
         private Iec10X Connection(out string failCause)
         {
             failCause = string.Empty;
-            if (_connection != null && _connection.IsSafetyConnected())
+            // The open connection is reused only when it is to the kit asked for; one to the other kit is closed.
+            if (_connection != null && _connectedSecond == _secondChannel && _connection.IsSafetyConnected())
                 return _connection;
+            _connection?.Disconnect();
 
+            _connectedSecond = _secondChannel;
             var hotReserveType = _secondChannel ? KP_HotReserveType.Reserve : KP_HotReserveType.MainController;
             _connection = Connect(hotReserveType, out failCause);
             if (_connection == null)
