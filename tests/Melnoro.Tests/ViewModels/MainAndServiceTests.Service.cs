@@ -255,5 +255,37 @@ namespace Melnoro.Tests.ViewModels
                 Melnoro.Model.Properties.Settings.Default["MelnoroServiceFilePath"] = servicePath;
             }
         }
+
+        /// <summary>
+        /// Setting the clock of a KPR-01M (Service tab, SetTimeCommand) whose agent's ASDU address the controller refuses:
+        /// its command line does not complete, and closing its window cancels it at once, the running exchange
+        /// interrupted and the command ended cancelled.
+        /// </summary>
+        [Fact]
+        public void ASetTimeCommandToARefusedAddressIsCancelledWhenItsWindowCloses()
+        {
+            var controller = new Controller.StandIn(new Controller.ControllerState(Path.Combine(_shipped.Folder, "kp")));
+            try
+            {
+                // the controller's common address is 2, the agent's 1
+                AddIecController(controller.StartIec104(0, 2, null)).ConnectionType = KP_EthernetConnectionType.IEC101_104;
+                Grid.Commands.IObjectCommand command = null;
+                _windows = msg =>
+                {
+                    command = ((Valnevia.Controls.ViewModel.CommandsViewModel)msg.DataContext).Commands.Single().Command;
+                    // the user closes the window while the command line runs
+                    Assert.True(SpinWait.SpinUntil(() => command.Result == Grid.Commands.CommandResult.Processing, 10000), command.Result.ToString());
+                    return MessageBoxResult.OK;
+                };
+                Assert.True(ServiceVM.SetTimeCommand.CanExecute(null));
+                var setTime = System.Threading.Tasks.Task.Run(() => ServiceVM.SetTimeCommand.Execute(null));
+                Assert.True(setTime.Wait(20000), "closing the window waited for the exchange");
+                Assert.Equal(Grid.Commands.CommandResult.Canceled, command.Result);
+            }
+            finally
+            {
+                controller.Stop();
+            }
+        }
     }
 }

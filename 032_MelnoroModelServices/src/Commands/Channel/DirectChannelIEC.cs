@@ -132,15 +132,10 @@ namespace Melnoro.Model.Services.Commands.Channel
             if (!(operation is Operation op))
                 return;
             op.State = ICommand.OperationState.Cancelling;
-            // The running exchange is interrupted through the connection's token; the connection is
-            // opened again by the next operation.
-            lock (_guard)
-            {
-                _cancellation.Cancel();
-                _cancellation = new CancellationTokenSource();
-                _connection?.Disconnect();
-                _connection = null;
-            }
+            // The running exchange is interrupted through the connection's token at once (Execute holds
+            // _guard for the whole operation); Execute then drops the connection, which the next operation
+            // opens again.
+            _cancellation.Cancel();
         }
 
         public void Close()
@@ -168,6 +163,8 @@ namespace Melnoro.Model.Services.Commands.Channel
             {
                 lock (_guard)
                 {
+                    // each operation's exchange runs under a token of its own, the one Cancel cancels
+                    _cancellation = new CancellationTokenSource();
                     if (operation.State == ICommand.OperationState.Cancelling)
                         return;
                     operation.State = ICommand.OperationState.InWork;
@@ -181,7 +178,11 @@ namespace Melnoro.Model.Services.Commands.Channel
 
                     var success = work(connection, operation);
                     if (operation.State == ICommand.OperationState.Cancelling)
+                    {
+                        _connection?.Disconnect();
+                        _connection = null;
                         return;
+                    }
                     if (!success && string.IsNullOrEmpty(operation.StateMessage))
                         operation.StateMessage = connection.ErrorMessage();
                     operation.State = success ? ICommand.OperationState.Completed : ICommand.OperationState.Error;
@@ -200,7 +201,10 @@ namespace Melnoro.Model.Services.Commands.Channel
             failCause = string.Empty;
             // The open connection is reused only when it is to the kit asked for; one to the other kit is closed.
             if (_connection != null && _connectedSecond == _secondChannel && _connection.IsSafetyConnected())
+            {
+                _connection.SetCancellation(_cancellation.Token);
                 return _connection;
+            }
             _connection?.Disconnect();
 
             _connectedSecond = _secondChannel;
