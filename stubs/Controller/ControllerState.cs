@@ -108,7 +108,8 @@ namespace Controller
 
         /// <summary>
         /// The files its file server keeps in the file system by number (the numbering of the program's Files\filesrv.ini):
-        /// journals, power-quality files, configuration files, the software update, the command and its answer.
+        /// journals, power-quality files, configuration files, the software update, the transfer file through which its shell
+        /// copies or moves a file moved by name, the command and its answer.
         /// </summary>
         private static readonly Dictionary<int, string> NumberedFiles = new Dictionary<int, string>
         {
@@ -121,7 +122,7 @@ namespace Controller
             { 53, "/KPR/BASE/CFG/writeconfig.json" }, { 55, "/KPR/BASE/CFG/iu_sets.tar.gz" }, { 60, "/KPR/BASE/CFG/uchet_sets.tar.gz" },
             { 61, "/KPR/BASE/CFG/net.conf" }, { 62, "/KPR/BASE/CFG/gsm.conf" },
             { 806, "/KPR/BASE/CFG/udmp2.uf" }, { 815, "/KPR/BASE/CFG/setsmp02.uf" },
-            { UpdateFile, "/tmp/update.tgz" }, { 250, "/tmp/cmd" }, { 251, "/tmp/cmd_result.txt" },
+            { UpdateFile, "/tmp/update.tgz" }, { 249, "/tmp/transfer.bin" }, { 250, "/tmp/cmd" }, { 251, "/tmp/cmd_result.txt" },
         };
 
         public const int UpdateFile = 200;

@@ -1126,7 +1126,8 @@ namespace Melnoro.IecLibrary
             // exists only in KPR mode.
             if (_iecMode == EIec870Mode.KPR && WriteFile(250, data) && ReadFile(251, ref data))
             {
-                return enc.GetString(data);
+                // ReadFile gives an empty answer (a command with no output) as null
+                return enc.GetString(data ?? new byte[0]);
             }
             return null;
         }

@@ -33,6 +33,12 @@ namespace Melnoro.Model.Services.IEC60870
         /// </summary>
         private const int ConnectWaitStepMs = 50;
 
+        /// <summary>
+        /// Файл обмена (filesrv.ini): файл без номера передаётся по имени через него, а переносит его командная строка
+        /// устройства (250/251): при чтении копирует файл в файл обмена, при записи переносит файл обмена на место файла.
+        /// </summary>
+        private const int TransferFile = 249;
+
         #region Подключение
 
         /// <summary>
@@ -366,7 +372,7 @@ namespace Melnoro.Model.Services.IEC60870
 
         /// <summary>
         /// Прочитать файлы по именам: имя переводится в номер файла по карте filesrv.ini;
-        /// файл без номера не читается.
+        /// файл без номера читается по имени (ReadFileByName).
         /// </summary>
         public static bool ReadFiles(Iec10X connection, AgentControllerIEC controller, IEnumerable<string> fileNames,
             out IEnumerable<bool> readStatuses, out IEnumerable<byte[]> readDatas, Action updateData, CancellationToken token)
@@ -385,9 +391,10 @@ namespace Melnoro.Model.Services.IEC60870
 
                 var number = NOF_Converter.ToNOF(name);
                 byte[] data = null;
-                var status = number != 0 && connection.ReadFile(number, ref data);
-                if (number == 0)
-                    _logger.Error("Неизвестен номер файла '{0}'", name);
+                string error = null;
+                var status = number != 0 ? connection.ReadFile(number, ref data) : ReadFileByName(connection, name, out data, out error);
+                if (!status && number == 0)
+                    _logger.Error("Не удалось прочитать файл '{0}': {1}", name, error);
                 statuses.Add(status);
                 datas.Add(data);
                 updateData?.Invoke();
@@ -514,7 +521,7 @@ namespace Melnoro.Model.Services.IEC60870
 
         /// <summary>
         /// Записать файлы по именам через открытое соединение: имя переводится в номер файла по
-        /// карте filesrv.ini; файл без номера не записывается (причина в processWriteError).
+        /// карте filesrv.ini; файл без номера записывается по имени (WriteFileByName, причина неудачи в processWriteError).
         /// </summary>
         public static bool WriteFiles(Iec10X connection, AgentControllerIEC controller, IDictionary<string, byte[]> files,
             out IDictionary<string, bool> writeResult, out IDictionary<string, string> processWriteError, Action updateData,
@@ -531,17 +538,11 @@ namespace Melnoro.Model.Services.IEC60870
                     return false;
 
                 var number = NOF_Converter.ToNOF(file.Key);
-                if (number == 0)
-                {
-                    writeResult[file.Key] = false;
-                    processWriteError[file.Key] = string.Format("Неизвестен номер файла '{0}'", file.Key);
-                    continue;
-                }
-
-                var writed = connection.WriteFile(number, file.Value);
+                string error = null;
+                var writed = number != 0 ? connection.WriteFile(number, file.Value) : WriteFileByName(connection, file.Key, file.Value, createDirectory, out error);
                 writeResult[file.Key] = writed;
                 if (!writed)
-                    processWriteError[file.Key] = connection.ErrorMessage();
+                    processWriteError[file.Key] = error ?? connection.ErrorMessage();
                 updateData?.Invoke();
             }
 
@@ -578,6 +579,48 @@ namespace Melnoro.Model.Services.IEC60870
         {
             return WriteFiles(controller, new Dictionary<int, byte[]> { { (int)fileNumber, data } }, out var writed, null, null, hotReserveType, CancellationToken.None)
                    && writed.Values.All(w => w);
+        }
+
+        /// <summary>
+        /// Прочитать файл по имени: командная строка устройства копирует его в файл обмена, который читается по номеру;
+        /// вывод команды - причина неудачи.
+        /// </summary>
+        public static bool ReadFileByName(Iec10X connection, string fileName, out byte[] data, out string error)
+        {
+            data = null;
+            error = connection.ExecuteSystemCommand(string.Format("cp {0} {1} 2>&1", fileName, FileSrv.FileName(TransferFile)));
+            if (error == null || !string.IsNullOrWhiteSpace(error))
+            {
+                error = error ?? connection.ErrorMessage();
+                return false;
+            }
+            if (connection.ReadFile(TransferFile, ref data))
+                return true;
+            error = connection.ErrorMessage();
+            return false;
+        }
+
+        /// <summary>
+        /// Записать файл по имени: он записывается в файл обмена по номеру, который командная строка устройства переносит на
+        /// место файла (создав сначала его папку, если createDirectory); вывод команды - причина неудачи.
+        /// </summary>
+        public static bool WriteFileByName(Iec10X connection, string fileName, byte[] data, bool createDirectory, out string error)
+        {
+            error = null;
+            if (!connection.WriteFile(TransferFile, data ?? new byte[0]))
+            {
+                error = connection.ErrorMessage();
+                return false;
+            }
+            var folder = fileName.Substring(0, Math.Max(fileName.LastIndexOf('/'), 0));
+            var command = string.Format("mv {0} {1} 2>&1", FileSrv.FileName(TransferFile), fileName);
+            error = connection.ExecuteSystemCommand(createDirectory && folder.Length > 0 ? string.Format("mkdir -p {0} 2>&1; {1}", folder, command) : command);
+            if (error == null)
+            {
+                error = connection.ErrorMessage();
+                return false;
+            }
+            return string.IsNullOrWhiteSpace(error);
         }
 
         /// <summary>

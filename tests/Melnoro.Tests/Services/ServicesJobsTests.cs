@@ -491,7 +491,7 @@ namespace Melnoro.Tests.Services
         /// <summary>
         /// Power-quality journals of a Linux controller (JournalsReader, as the event-logs page runs it): the window
         /// and mask are sent, the controller's ready state is polled, then the journal file is read by its number
-        /// into the cache; a name with no number is not read.
+        /// into the cache; a name with no number that the controller lacks is not read.
         /// </summary>
         [Fact]
         public void LinuxPowerQualityJournalIsRequestedAndRead()

@@ -59,6 +59,43 @@ namespace Melnoro.Tests.ViewModels
             Assert.True(_dialogs.All(d => !d.Contains(": ")), string.Join("\n", _dialogs));
         }
 
+        /// <summary>
+        /// The data-exchange monitor of a КПР-01М's IEC 104 centre, its exchange log on: the monitor reads the centre's log
+        /// (/ram/rdu0.log.txt, a name with no number) from the controller over IEC by name (the command pipeline's
+        /// DirectChannelIEC) and keeps it as the log it shows. (Its rows are added through Dispatcher.Invoke(Action), which Mono's WindowsBase lacks: not run here.)
+        /// </summary>
+        [Fact]
+        public void DataExchangeMonitorOfAKprReadsItsCentresLog()
+        {
+            var kprItem = AddIecController(_controller.StartIec104(0, 1, null));
+            var kpr = kprItem.ControllerAgent.Physical;
+            // its IEC 104 centre, made with it
+            var centre = Assert.Single(kpr.Channels.Centers);
+            centre.LogServerData = true;
+            Assert.True(centre.LogServerData);
+            var log = System.Text.Encoding.GetEncoding(1251).GetBytes("01.12.2026 10:00:00.000 TX 68 04 07 00 00 00\n");
+            Directory.CreateDirectory(Path.Combine(_dir, "ram"));
+            File.WriteAllBytes(Path.Combine(_dir, "ram", "rdu" + centre.NumberSection + ".log.txt"), log);
+
+            // the monitoring page's type, as DiagnosticsPageViewModel makes it for the controller
+            var monitors = new CentersDataMonitorViewModel(GalaSoft.MvvmLight.Messaging.Messenger.Default, kpr,
+                SimpleIoc.Default.GetInstance<Grid.Commands.ICommandManager>(), SimpleIoc.Default.GetInstance<IAddressSpace>(), SimpleIoc.Default.GetInstance<Workspace>());
+            monitors.Show();
+            try
+            {
+                var list = Assert.IsType<CentersDataMonitorListViewModel>(monitors.Content);
+                var monitor = Assert.IsType<DataMonitorViewModel>(list.SelectedCenter.Content);
+                var logName = "/ram/rdu" + centre.NumberSection + ".log.txt";
+                Assert.True(SpinWait.SpinUntil(() => Melnoro.Model.Services.FileCache.FileExists(kpr, logName, out _), 30000), "the monitor read no log");
+                Assert.Equal(log, Melnoro.Model.Services.FileCache.ReadFile(kpr, logName));
+                Assert.False(monitor.Error);
+            }
+            finally
+            {
+                monitors.Hide();
+            }
+        }
+
         /// <summary> A current data record as the controller's helper writes it: its object id, no time, the value. </summary>
         private static IEnumerable<byte> CurrentDataRecord(TOI toi, byte value)
         {

@@ -13,7 +13,7 @@ namespace Melnoro.Model.Services.Commands.Channel
 {
     /// <summary>
     /// Channel to a Linux controller over IEC 60870-5-104 (IECConnectionService over Iec10X): files
-    /// go by their number from filesrv.ini, command lines through the device's command file, and
+    /// go by their number from filesrv.ini (one with no number by name), command lines through the device's command file, and
     /// parameters and TU by their address. One connection is kept per channel and each operation
     /// runs on a worker task, reporting through the operation's StateChanged.
     /// </summary>
@@ -41,8 +41,9 @@ namespace Melnoro.Model.Services.Commands.Channel
             return Start(handler, hotReserveType, (connection, operation) =>
             {
                 var number = NOF_Converter.ToNOF(fileName);
+                // a file with no number goes by name, into its folder made first, as an FTP put makes it
                 if (number == 0)
-                    return Fail(operation, string.Format("Неизвестен номер файла '{0}'", fileName));
+                    return IECConnectionService.WriteFileByName(connection, fileName, data, true, out var error) || Fail(operation, error);
                 var size = data?.Length ?? 0;
                 return connection.WriteFile(number, data ?? new byte[0],
                     (num, sended) => { if (size > 0) operation.Progress = (double)sended / size; });
@@ -54,11 +55,10 @@ namespace Melnoro.Model.Services.Commands.Channel
             return Start(handler, hotReserveType, (connection, operation) =>
             {
                 var number = NOF_Converter.ToNOF(fileName);
-                if (number == 0)
-                    return Fail(operation, string.Format("Неизвестен номер файла '{0}'", fileName));
                 byte[] data = null;
-                if (!connection.ReadFile(number, ref data))
-                    return false;
+                string error = null;
+                if (number != 0 ? !connection.ReadFile(number, ref data) : !IECConnectionService.ReadFileByName(connection, fileName, out data, out error))
+                    return Fail(operation, error);
                 operation.ResultData = data;
                 return true;
             });
