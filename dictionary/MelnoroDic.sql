@@ -3784,3 +3784,7 @@ INSERT INTO [RelObjects] ([OwnerID], [ParentID]) VALUES (23500, 23501);
 INSERT INTO [RelObjects] ([OwnerID], [ParentID]) VALUES (23500, 23502);
 INSERT INTO [RelObjects] ([OwnerID], [ParentID]) VALUES (23500, 23503);
 INSERT INTO [RelObjects] ([OwnerID], [ParentID]) VALUES (23501, 23504);
+
+-- issue 28: Linux controllers over IEC 104
+-- the IEC agent's second kit address (AgentControllerIEC.SecondHost: ParameterIEC104.SecondHost, HOST_MP2), which IECConnectionService.ConnectTo opens for the reserve controller
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (22000, 3000029, 9990, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);

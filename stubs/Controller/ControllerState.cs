@@ -54,6 +54,10 @@ namespace Controller
             lock (_lock) return SystemPasswords.TryGetValue(login, out var changed) ? changed : initial;
         }
 
+        /// <summary>The system line 'uname -a' answers with, as the kind of controller it plays names its system (e.g.
+        /// "Linux MP04 4.9.88 armv7l" for an MP-04 on Linux, "QNX kp 4.25 ..." for a QNX one); 'uname' answers its first word.</summary>
+        public string Uname { get; set; } = "Linux";
+
         public byte[] LastPassword { get; private set; }
         public int Restarts { get; private set; }
 
@@ -104,7 +108,8 @@ namespace Controller
 
         /// <summary>
         /// The files its file server keeps in the file system by number (the numbering of the program's Files\filesrv.ini):
-        /// journals, power-quality files, configuration files, the software update, the command and its answer.
+        /// journals, power-quality files, configuration files, the software update, the transfer file through which its shell
+        /// copies or moves a file moved by name, the command and its answer.
         /// </summary>
         private static readonly Dictionary<int, string> NumberedFiles = new Dictionary<int, string>
         {
@@ -117,7 +122,7 @@ namespace Controller
             { 53, "/KPR/BASE/CFG/writeconfig.json" }, { 55, "/KPR/BASE/CFG/iu_sets.tar.gz" }, { 60, "/KPR/BASE/CFG/uchet_sets.tar.gz" },
             { 61, "/KPR/BASE/CFG/net.conf" }, { 62, "/KPR/BASE/CFG/gsm.conf" },
             { 806, "/KPR/BASE/CFG/udmp2.uf" }, { 815, "/KPR/BASE/CFG/setsmp02.uf" },
-            { UpdateFile, "/tmp/update.tgz" }, { 250, "/tmp/cmd" }, { 251, "/tmp/cmd_result.txt" },
+            { UpdateFile, "/tmp/update.tgz" }, { 249, "/tmp/transfer.bin" }, { 250, "/tmp/cmd" }, { 251, "/tmp/cmd_result.txt" },
         };
 
         public const int UpdateFile = 200;
@@ -544,7 +549,7 @@ namespace Controller
                 case "echo": return arg + "\n";
                 case "date": return Now.ToString("ddd MMM d HH:mm:ss yyyy", System.Globalization.CultureInfo.InvariantCulture) + "\n";
                 case "reboot": Restarts++; return string.Empty;
-                case "uname": return "Linux\n";
+                case "uname": return (options.Contains("a") ? Uname : Uname.Split(' ')[0]) + "\n";
                 case "pwd": return "/\n";
                 case "ls":
                     var lsOptions = string.Concat(arg.Split(' ').Where(a => a.StartsWith("-")).Select(a => a.Substring(1)));

@@ -13,7 +13,7 @@ namespace Melnoro.Model.Services.Commands.Channel
 {
     /// <summary>
     /// Channel to a Linux controller over IEC 60870-5-104 (IECConnectionService over Iec10X): files
-    /// go by their number from filesrv.ini, command lines through the device's command file, and
+    /// go by their number from filesrv.ini (one with no number by name), command lines through the device's command file, and
     /// parameters and TU by their address. One connection is kept per channel and each operation
     /// runs on a worker task, reporting through the operation's StateChanged.
     /// </summary>
@@ -22,6 +22,7 @@ namespace Melnoro.Model.Services.Commands.Channel
         private readonly object _guard;
         private readonly AgentControllerIEC _agent;
         private bool _secondChannel;
+        private bool _connectedSecond;
         private Iec10X _connection;
         private CancellationTokenSource _cancellation;
 
@@ -40,8 +41,9 @@ namespace Melnoro.Model.Services.Commands.Channel
             return Start(handler, hotReserveType, (connection, operation) =>
             {
                 var number = NOF_Converter.ToNOF(fileName);
+                // a file with no number goes by name, into its folder made first, as an FTP put makes it
                 if (number == 0)
-                    return Fail(operation, string.Format("Неизвестен номер файла '{0}'", fileName));
+                    return IECConnectionService.WriteFileByName(connection, fileName, data, true, out var error) || Fail(operation, error);
                 var size = data?.Length ?? 0;
                 return connection.WriteFile(number, data ?? new byte[0],
                     (num, sended) => { if (size > 0) operation.Progress = (double)sended / size; });
@@ -53,11 +55,10 @@ namespace Melnoro.Model.Services.Commands.Channel
             return Start(handler, hotReserveType, (connection, operation) =>
             {
                 var number = NOF_Converter.ToNOF(fileName);
-                if (number == 0)
-                    return Fail(operation, string.Format("Неизвестен номер файла '{0}'", fileName));
                 byte[] data = null;
-                if (!connection.ReadFile(number, ref data))
-                    return false;
+                string error = null;
+                if (number != 0 ? !connection.ReadFile(number, ref data) : !IECConnectionService.ReadFileByName(connection, fileName, out data, out error))
+                    return Fail(operation, error);
                 operation.ResultData = data;
                 return true;
             });
@@ -131,15 +132,10 @@ namespace Melnoro.Model.Services.Commands.Channel
             if (!(operation is Operation op))
                 return;
             op.State = ICommand.OperationState.Cancelling;
-            // The running exchange is interrupted through the connection's token; the connection is
-            // opened again by the next operation.
-            lock (_guard)
-            {
-                _cancellation.Cancel();
-                _cancellation = new CancellationTokenSource();
-                _connection?.Disconnect();
-                _connection = null;
-            }
+            // The running exchange is interrupted through the connection's token at once (Execute holds
+            // _guard for the whole operation); Execute then drops the connection, which the next operation
+            // opens again.
+            _cancellation.Cancel();
         }
 
         public void Close()
@@ -167,6 +163,8 @@ namespace Melnoro.Model.Services.Commands.Channel
             {
                 lock (_guard)
                 {
+                    // each operation's exchange runs under a token of its own, the one Cancel cancels
+                    _cancellation = new CancellationTokenSource();
                     if (operation.State == ICommand.OperationState.Cancelling)
                         return;
                     operation.State = ICommand.OperationState.InWork;
@@ -180,7 +178,11 @@ namespace Melnoro.Model.Services.Commands.Channel
 
                     var success = work(connection, operation);
                     if (operation.State == ICommand.OperationState.Cancelling)
+                    {
+                        _connection?.Disconnect();
+                        _connection = null;
                         return;
+                    }
                     if (!success && string.IsNullOrEmpty(operation.StateMessage))
                         operation.StateMessage = connection.ErrorMessage();
                     operation.State = success ? ICommand.OperationState.Completed : ICommand.OperationState.Error;
@@ -197,9 +199,15 @@ namespace Melnoro.Model.Services.Commands.Channel
         private Iec10X Connection(out string failCause)
         {
             failCause = string.Empty;
-            if (_connection != null && _connection.IsSafetyConnected())
+            // The open connection is reused only when it is to the kit asked for; one to the other kit is closed.
+            if (_connection != null && _connectedSecond == _secondChannel && _connection.IsSafetyConnected())
+            {
+                _connection.SetCancellation(_cancellation.Token);
                 return _connection;
+            }
+            _connection?.Disconnect();
 
+            _connectedSecond = _secondChannel;
             var hotReserveType = _secondChannel ? KP_HotReserveType.Reserve : KP_HotReserveType.MainController;
             _connection = Connect(hotReserveType, out failCause);
             if (_connection == null)
