@@ -3,32 +3,33 @@ namespace Melnoro.Function.KP
     /// <summary>
     /// Коды событий КЭЭ: тип события в младшем байте кода (значения 1..255), параметр события в битах выше него.
     /// Значения назначены по порядку, в котором события разбирает ExtensionsEventsCEE.
+    /// The statuses (ceErrProtIED..ceErrCounter_FmtCmd) are numbered inside the ADIDT..PP60 range.
     /// </summary>
     public enum EventsCEE
     {
-        ceErrProtIED = 1,
-        ceErrProtIED_LenAns = 2,
-        ceErrProtIED_LenData = 3,
-        ceErrProtIED_ParUnknw = 4,
-        ceErrProtIED_NoOpenSes = 5,
-        ceErrCounter = 6,
-        ceErrCounter_ParUnknw = 7,
-        ceErrNotLevelAccess = 8,
-        ceErrRecFile = 9,
-        ceErrNoAnswer = 10,
-        ceNotExecute = 11,
-        ceErrMem = 12,
-        ceErrInclusion = 13,
-        ceChannelBusy = 14,
-        ceNewUst = 15,
-        ceDelUst = 16,
-        ceErrComPort = 17,
-        ceErrProtIED_NoRun = 18,
-        ceErrProtIED_FmtAns = 19,
-        ceErrProtIED_SetPacket = 20,
-        ceErrCounter_NoSupportCmd = 21,
-        ceErrCounter_NoRun = 22,
-        ceErrCounter_FmtCmd = 23,
+        ceErrProtIED = 196,
+        ceErrProtIED_LenAns = 197,
+        ceErrProtIED_LenData = 198,
+        ceErrProtIED_ParUnknw = 199,
+        ceErrProtIED_NoOpenSes = 200,
+        ceErrCounter = 201,
+        ceErrCounter_ParUnknw = 202,
+        ceErrNotLevelAccess = 203,
+        ceErrRecFile = 204,
+        ceErrNoAnswer = 205,
+        ceNotExecute = 206,
+        ceErrMem = 207,
+        ceErrInclusion = 208,
+        ceChannelBusy = 209,
+        ceNewUst = 210,
+        ceDelUst = 211,
+        ceErrComPort = 212,
+        ceErrProtIED_NoRun = 213,
+        ceErrProtIED_FmtAns = 214,
+        ceErrProtIED_SetPacket = 215,
+        ceErrCounter_NoSupportCmd = 216,
+        ceErrCounter_NoRun = 217,
+        ceErrCounter_FmtCmd = 218,
         ceJrnCorrTime_SEC = 24,
         ceChangeID_CEE = 25,
         cePO_DiffTimeCEE = 26,
@@ -200,11 +201,12 @@ namespace Melnoro.Function.KP
         LostADSCHE = 192,
         /// <summary>
         /// The status events run from ADIDT to PP60 (Meter.IsStatusEvent takes that range, and its
-        /// switch counts LCScanActiveOff/On among them), so those two lie inside it.
+        /// switch counts LCScanActiveOff/On among them), so those two lie inside it, and so do the
+        /// statuses GetCEEStatusTextByEvent names (ceErrProtIED..ceErrCounter_FmtCmd, 196..218).
         /// </summary>
         ADIDT = 193,
         LCScanActiveOff = 194,
         LCScanActiveOn = 195,
-        PP60 = 196,
+        PP60 = 219,
     }
 }

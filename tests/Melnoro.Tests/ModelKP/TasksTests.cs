@@ -163,6 +163,28 @@ namespace Melnoro.Tests.ModelKP
         }
 
         /// <summary>
+        /// A meter's error status from its controller (UniDataPreprocessor's EventCEE), as the current data meters page
+        /// shows it (MetersViewModel: CEEConnectState, CEEStateText): ceErrNoAnswer after scanning on is the meter's
+        /// status, with its text, and its accounting link goes off; it is not kept as an event.
+        /// </summary>
+        [Fact]
+        public void AMetersErrorIsItsStatusAndSetsItsLinkOff()
+        {
+            using (var project = new Project())
+            {
+                var meter = project.AddMeter();
+                var scanning = new DateTime(2026, 3, 1, 10, 0, 0);
+                meter.SetStateOrEventData((int)EventsCEE.LCScanActiveOn, scanning);
+                Assert.Equal((int)Status.StatusReceived, meter.CEEConnectState);
+
+                var error = scanning.AddMinutes(1);
+                meter.SetStateOrEventData((int)EventsCEE.ceErrNoAnswer, error);
+                Assert.Equal(new object[] { Melnoro.Strings.Properties.Resources.EventsCEEErrNoAnswer, error, (int)Status.Off, 0 },
+                    new object[] { meter.CEEStateText, meter.CEEStateTimestamp, meter.CEEConnectState, meter.CEEEvent });
+            }
+        }
+
+        /// <summary>
         /// The meter page offers the station type (property 704) as 0..2, TypeStation's ASCUE, ASDU, SPARK: a meter set to 0
         /// (АСКУЭ) is polled by the accounting task, its telemechanics from the accounting block, and not by the IU task.
         /// </summary>
