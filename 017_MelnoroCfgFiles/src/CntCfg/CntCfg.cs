@@ -2192,7 +2192,7 @@ namespace Melnoro.CfgFiles.CntCfg
 				}
 				else
 				{
-					if (versionCenter.KPSoftware == KP_Software.PROMELECTRO && type != TypeCEE.EPQS1)
+					if (versionCenter.KPSoftware == KP_Software.Version_14xx && type != TypeCEE.EPQS1)
 					{
 						// For this software type the numeric device address is written. DLMS
 						// templates carry the object address size in the top two bits: 0x8000 for

@@ -134,7 +134,6 @@ namespace Melnoro.IKPBasis.KP
         MPEK = 11,
         NoSoftware = 12,
         None = 13,
-        PROMELECTRO = 14,
         Primary = 15,
         QNX6_64bit = 17,
         RAY = 18,

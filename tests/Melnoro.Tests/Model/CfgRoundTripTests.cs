@@ -48,7 +48,7 @@ namespace Melnoro.Tests.Model
         /// hilink.ini monitored addresses; /etc/netstart (ModelConverterQnx.ToModelNetwork) LAN1's DHCP host name, its two
         /// addresses and masks and the default gateway; the meter from the template library (devs.1.csv, chans.1.csv) with its IU id, template,
         /// device type and modification, address and port, in the IU task, with its TIT and TS ranges (/TM/addrconv.ini) and its measurement's pin, and a second
-        /// one on the second RS-485 port in the accounting task only (cnt.cfg) with its port, IU id and accounting id; no unknown device
+        /// one on the second RS-485 port in the accounting task only (cnt.cfg) with its port, IU id, accounting id and address; no unknown device
         /// is offered to the user.
         /// </summary>
         [Fact]
@@ -92,6 +92,7 @@ namespace Melnoro.Tests.Model
                     var meter2 = (Melnoro.Model.KP.Task.Meter)agent2.Device;
                     meter2.UseTelemechanics = false;
                     meter2.UseAccounting = true;
+                    meter2.DeviceAddress = "43";
                     // LAN1: DHCP with the host name it asks for, and two static addresses
                     var lan1 = LogicNetwork.GetInterfaces(kp.InterfacesLan().First(), KitNumber.FirstDevice);
                     lan1.DhcpActive = true;
@@ -147,8 +148,8 @@ namespace Melnoro.Tests.Model
                     // the second meter with its port, IU id and accounting id, in the accounting task only (cnt.cfg written and read)
                     var readAgent2 = read.Agents<AgentMeter>().Single(a => a != readAgent);
                     var readMeter2 = (Melnoro.Model.KP.Task.Meter)readAgent2.Device;
-                    Assert.Equal(new object[] { agent2.SelectInterface, agent2.ID_IED, agent2.ID_CEE, true, false },
-                        new object[] { readAgent2.SelectInterface, readAgent2.ID_IED, readAgent2.ID_CEE, readMeter2.UseAccounting, readMeter2.UseTaskIU() });
+                    Assert.Equal(new object[] { agent2.SelectInterface, agent2.ID_IED, agent2.ID_CEE, "43", true, false },
+                        new object[] { readAgent2.SelectInterface, readAgent2.ID_IED, readAgent2.ID_CEE, readMeter2.DeviceAddress, readMeter2.UseAccounting, readMeter2.UseTaskIU() });
                 }
             }
             finally
