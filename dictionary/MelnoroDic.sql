@@ -3425,3 +3425,42 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (21004, 3000033, 21004, 1, 1, NULL, 7, 1, 0),
   (21005, 3000033, 21005, 1, 1, NULL, 7, 1, 0),
   (21006, 3000033, 21006, 1, 1, NULL, 7, 1, 0);
+
+-- issue 29: a КП400 CP2 (ControllerCP2, made by Workspace for subtype ControllerCP2 31007) with its agent on the channels
+-- the CP2-01 controller (ObjectConsts.MelnoroControllerCP201) and its agent
+INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [ImageFile], [Description], [DicObject], [ParentDicObject], [ObjectNumberOPC], [SortGroup]) VALUES
+  (22500, 'КП400 CP2', 3, 31007, 'КП400 CP2', NULL, 'КП400 CP2', 3, NULL, NULL, NULL),
+  (200101, 'КП400 CP2', 2, 31007, 'КП400 CP2', NULL, 'КП400 CP2', NULL, NULL, NULL, NULL);
+-- the agent tag and the controller's, as the КПР-01М's (Workspace, TreeView)
+INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
+  (32104, 22500),
+  (32141, 22500),
+  (13000, 200101);
+-- the agent's and the controller's properties, as the КПР-01М's; its modification (property 21, Controller.ModificationType) CP2_01
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
+  (22500, 22500, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, 2641, NULL),
+  (22501, 22500, 13, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, 870, NULL),
+  (22502, 22500, 6, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, 1753, NULL),
+  (22503, 22500, 16, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (22504, 22500, 1, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (22505, 200101, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (22506, 200101, 11, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (22507, 200101, 9, '127.0.0.1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (22508, 200101, 6, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (22509, 200101, 19, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (22510, 200101, 21, '201', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (22511, 200101, 22, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+-- the agent on the OPC channel (the OPC search finds CP2 controllers there) and in the templates, the controller among
+-- the outside devices, and the ports ControllerCP2.GetCountAvailableInterfacesBy gives it (InterfaceKP: one CAN, one
+-- RS-232, two RS-485, two LAN)
+INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
+  (22501, 200018, 22500, 0, 255, '1..255', 0, 1, 0),
+  (22502, 22500, 200101, 0, 1, NULL, 3, 0, 0),
+  (22503, 2000001, 200101, 0, 1024, '1..1024', 0, 1, 0),
+  (22504, 200032, 22500, 0, 255, '1..255', 0, 0, 0),
+  (22505, 200101, 239101, 0, 1, NULL, 0, 1, 0),
+  (22506, 200101, 239201, 0, 1, NULL, 0, 1, 0),
+  (22507, 200101, 239401, 0, 1, NULL, 0, 1, 0),
+  (22508, 200101, 239402, 0, 1, NULL, 0, 1, 0),
+  (22509, 200101, 239501, 0, 1, NULL, 0, 1, 0),
+  (22510, 200101, 239502, 0, 1, NULL, 0, 1, 0);

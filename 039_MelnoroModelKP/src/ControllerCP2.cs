@@ -182,12 +182,12 @@ namespace Melnoro.Model.KP
         {
             switch (group)
             {
-                case KP_InterfaceGroup.InterfaceCAN:
-                case KP_InterfaceGroup.InterfaceRS232:
+                case KP_InterfaceGroup.CAN:
+                case KP_InterfaceGroup.RS232:
                     return 1;
-                case KP_InterfaceGroup.InterfaceEth:
+                case KP_InterfaceGroup.LAN:
                     return 2;
-                case KP_InterfaceGroup.InterfaceRS485:
+                case KP_InterfaceGroup.RS485:
                     switch (Object.Definition.SubType.ID)
                     {
                         case ObjectSubtype.KP400_12: return 4;

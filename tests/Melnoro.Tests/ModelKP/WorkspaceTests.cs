@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using AddressSpaceStorage.Xml;
 using Grid;
+using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Interfaces;
 using Melnoro.Tests.Dictionaries;
@@ -81,6 +82,36 @@ namespace Melnoro.Tests.ModelKP
                 Assert.Null(workspace.ModelByObject(controllerObj));
                 Assert.Empty(workspace.Controllers());
                 Assert.Empty(channelObj.Links);
+                storage.Close();
+            }
+        }
+
+        /// <summary>
+        /// A КП400 CP2 (CP2-01) added on an OPC channel as the configurator's model builds it: Workspace makes it a
+        /// ControllerCP2, which gets the ports of its kind (ControllerCP2.GetCountAvailableInterfacesBy by the groups
+        /// ExtensionsKP.Group gives): one CAN, one RS-232, two RS-485 and two LAN.
+        /// </summary>
+        [Fact]
+        public void ACp2GetsItsInterfaces()
+        {
+            using (var shipped = new ShippedDictionary())
+            {
+                var dictionary = new DictionaryMelnoro { ConnectionString = shipped.ConnectionString };
+                dictionary.Load();
+                var storage = StorageFactory.GetStorageInstance(Path.Combine(shipped.Folder, "AddressSpaceNG.xml"));
+                var space = new Grid.AddressSpace(dictionary, new ObjectFactory(dictionary), new PropertyFactory(), storage, new InstantStoreStrategy(storage));
+                var logic = new RightLogic.RightLogic();
+                logic.Init(space);
+                var root = space.AddObject(null, ObjectConsts.MelnoroRoot);
+                var workspace = new Workspace(space, root, logic, shipped.Folder);
+                workspace.Refresh(false);
+
+                var channel = logic.AddObject(root, dictionary.GetObjectByID((int)ObjectConsts.MelnoroOpc3Connect), 1);
+                var agent = logic.AddObject(channel, dictionary.GetObjectByID((int)ObjectConsts.MelnoroControllerCP201), 1);
+                workspace.Refresh(false);
+                var controller = Assert.IsType<ControllerCP2>(workspace.ControllerByObject(agent.Links.Single(l => l.Relation == Relation.Attach).To));
+                Assert.Equal(new[] { KP_Interface.CAN1, KP_Interface.RS232_1, KP_Interface.RS485_1, KP_Interface.RS485_2, KP_Interface.LAN1, KP_Interface.LAN2 },
+                    controller.Interfaces().Select(i => i.SelectInterface).ToArray());
                 storage.Close();
             }
         }

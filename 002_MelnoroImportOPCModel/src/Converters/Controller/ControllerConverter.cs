@@ -982,7 +982,7 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller
 			// A LAN interface on the center overrides defaultNumber with its own number, and only
 			// links that IsLAN accepts for that number are scanned.
 			var interf = center.Get(GridPropertyType.TD_INTERFACE_TYPE, KP_Interface.NoInterface);
-			if (interf.Group() == KP_InterfaceGroup.KP_InterfaceGroupLAN)
+			if (interf.Group() == KP_InterfaceGroup.LAN)
 			{
 				number = interf.Number();
 			}

@@ -83,7 +83,7 @@ namespace Melnoro.ViewModel.PageViewModels.Communication
                 () =>
                 new ObservableCollection<ControllerRouteEntryViewModel>(
                     allSettingsRoutes.Where(
-                        r => r.IPAddressProperty != null && !string.IsNullOrWhiteSpace(r.IPAddress) && !FunctionNetwork.CanIpForDefaultGateway(r.IPAddress) && !FunctionNetwork.CanIpForGatewayByInterface(r.IPAddress) && r.Iface.Group() == KP_InterfaceGroup.ETHERNET).Select(
+                        r => r.IPAddressProperty != null && !string.IsNullOrWhiteSpace(r.IPAddress) && !FunctionNetwork.CanIpForDefaultGateway(r.IPAddress) && !FunctionNetwork.CanIpForGatewayByInterface(r.IPAddress) && r.Iface.Group() == KP_InterfaceGroup.LAN).Select(
                             r => new ControllerRouteEntryViewModel(r, this._lan))));
         }
 

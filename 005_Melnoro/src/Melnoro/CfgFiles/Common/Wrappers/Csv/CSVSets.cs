@@ -147,7 +147,7 @@ namespace Melnoro.CfgFiles.Common.Wrappers.Csv
                 case KP_InterfaceGroup.CAN: return (int)ETmType.Opc;
                 case KP_InterfaceGroup.RS232: return (int)ETmType.Ts;
                 case KP_InterfaceGroup.RS485: return (int)ETmType.WaiT;
-                case KP_InterfaceGroup.SerialPort: return (int)ETmType.Tit;
+                case KP_InterfaceGroup.LAN: return (int)ETmType.Tit;
                 default: return (int)ETmType.None;
             }
         }
