@@ -3464,3 +3464,9 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (22508, 200101, 239402, 0, 1, NULL, 0, 1, 0),
   (22509, 200101, 239501, 0, 1, NULL, 0, 1, 0),
   (22510, 200101, 239502, 0, 1, NULL, 0, 1, 0);
+-- the МП-04's accounting data format (AccountingConfig.UchetSpace, PropAccountingConfigDataFormat 3494), unset: the getter's
+-- default until the files or the page set it
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
+  (22500, 3494, 3);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
+  (22512, 200020, 22500, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);

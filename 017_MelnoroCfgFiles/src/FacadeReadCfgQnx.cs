@@ -284,14 +284,14 @@ namespace Melnoro.CfgFiles {
       try {
         // A space passed in explicitly wins over cnt.cfg. When none is given, the fallback order
         // is cnt.cfg, then All if defRangeUchot, then Enabled. Kp.Accounting.UchetSpace therefore
-        // never ends up Invalid unless an exception occurs.
-        if (uchetSpace != UchetSpace.Invalid)
+        // never ends up Unknown unless an exception occurs.
+        if (uchetSpace != UchetSpace.Unknown)
           Kp.Accounting.UchetSpace = uchetSpace;
         else {
           UchetSpace spaceUchet = new CntCfg.CntCfg().GetUchetSpace(Dir);
-          if (spaceUchet == UchetSpace.Invalid && defRangeUchot)
+          if (spaceUchet == UchetSpace.Unknown && defRangeUchot)
             spaceUchet = UchetSpace.All;
-          if (spaceUchet == UchetSpace.Invalid)
+          if (spaceUchet == UchetSpace.Unknown)
             spaceUchet = UchetSpace.Enabled;
           Kp.Accounting.UchetSpace = spaceUchet;
         }

@@ -222,7 +222,7 @@ namespace Melnoro.CfgFiles.CntCfg
 
 		public UchetSpace GetUchetSpace(string dir)
 		{
-			UchetSpace res = UchetSpace.MinTable;
+			UchetSpace res = UchetSpace.Unknown;
 			if (this.LoadInfo(dir.CombineWin("/TM/cnt.cfg")))
 			{
 				int section = GenSection(SectionGroup.Main, IdVersionCenter);

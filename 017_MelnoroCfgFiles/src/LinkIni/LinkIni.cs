@@ -568,7 +568,7 @@ namespace Melnoro.CfgFiles.LinkIni
 
             iniHiLink.WriteValue(MainSection, "AllowTUDefaultConv", _kp.Config.AllowTUDefaultConv, false);
 
-            iniHiLink.WriteValue(MainSection, "DefRangeUchot", _kp.Accounting.UchetSpace == UchetSpace.Commands, false);
+            iniHiLink.WriteValue(MainSection, "DefRangeUchot", _kp.Accounting.UchetSpace == UchetSpace.All, false);
 
             iniHiLink.WriteValue(MainSection, "SmartSyncRCH", _kp.SOEV.SmartSyncRCH, false);
 

@@ -45,7 +45,7 @@ namespace Melnoro.Tests.Model
         /// controller holds the uploaded files under their controller names and has unpacked udiu.uf into /TM/*.1.csv (as
         /// the post script expects: it removes the old /TM/*.1.csv). The V14 file set (rducfg.ini, /InDev/asutp.ini), no load
         /// problem, and the values the files carry come back: accsrv.ini storage depths and sizes, link.ini log size,
-        /// hilink.ini monitored addresses; /etc/netstart (ModelConverterQnx.ToModelNetwork) LAN1's DHCP host name, its two
+        /// hilink.ini monitored addresses and default accounting range; /etc/netstart (ModelConverterQnx.ToModelNetwork) LAN1's DHCP host name, its two
         /// addresses and masks and the default gateway; the meter from the template library (devs.1.csv, chans.1.csv) with its IU id, template,
         /// device type and modification, address and port, in the IU task, with its TIT and TS ranges (/TM/addrconv.ini) and its measurement's pin, and a second
         /// one on the second RS-485 port in the accounting task only (cnt.cfg) with its port, IU id, accounting id and address; no unknown device
@@ -69,6 +69,10 @@ namespace Melnoro.Tests.Model
                     kp.Storage.LogStorageSize = 9;
                     kp.Log.MaxSize = 4;
                     kp.Addr[2].Value = 77;
+                    // the accounting space the QNX reader gives a controller without uspd.ini (ModelConverterQnx), written to
+                    // hilink.ini as its default accounting range (DefRangeUchot, which FacadeReadCfgQnx.CntCfgUchetSpace turns
+                    // back into All where cnt.cfg gives no space)
+                    kp.Accounting.UchetSpace = Melnoro.Model.Iec870.Uchet.UchetSpace.All;
                     LogicNetwork.GetCommonDefaultGateway(kp).Gateway = "192.0.2.1";
                     // a meter from the template library on an RS-485 port, in the IU task with its TIT range (/TM/addrconv.ini)
                     var space = ServiceLocator.Current.GetInstance<IAddressSpace>();
@@ -134,6 +138,8 @@ namespace Melnoro.Tests.Model
                     Assert.Equal(new[] { 45, 7, 3, 50, 9 }, new[] { read.Storage.DayStorageDeep, read.Storage.MonthStorageDeep, read.Storage.YearStorageDeep, read.Storage.ArchiveStorageSize, read.Storage.LogStorageSize });
                     Assert.Equal(4, read.Log.MaxSize);
                     Assert.Equal(77, read.Addr[2].Get(0));
+                    var link = new Melnoro.CfgFiles.LinkIni.LinkIni();
+                    Assert.True(link.ToModel(read, controllerDir) && link.DefRangeUchot);
                     Assert.Equal("192.0.2.1", LogicNetwork.GetCommonDefaultGateway(read).Gateway);
                     var readLan1 = LogicNetwork.GetInterfaces(read.InterfacesLan().First(), KitNumber.FirstDevice);
                     Assert.Equal(new object[] { true, "mp-substation-7" }, new object[] { readLan1.DhcpActive, readLan1.DhcpHostname });
