@@ -957,11 +957,11 @@ namespace Melnoro.Model.KP
                 return TemplateByManySimilarity(templatesDevice, dev => dev.Get(PropertyType.TypeBMRZ, unchecked((TypeIU)(-1))) == devType, dev => dev.Get(PropertyType.MODIFICATION, -1) == devMod, dev =>
                 {
                     IU_Capabilities capabilities = dev.Get(PropertyType.Capabilities, IU_Capabilities.None);
-                    if (countable && !capabilities.HasFlag(IU_Capabilities.CanIU))
+                    if (countable && !capabilities.HasFlag(IU_Capabilities.Asutp))
                     {
                         return false;
                     }
-                    return !cee || capabilities.HasFlag(IU_Capabilities.CanAccounting);
+                    return !cee || capabilities.HasFlag(IU_Capabilities.Accounting);
                 }, null);
             }
             // With a CSV name, the name is the first criterion, matched ignoring case, before
@@ -971,11 +971,11 @@ namespace Melnoro.Model.KP
                 StringComparison.CurrentCultureIgnoreCase), dev => dev.Get(PropertyType.TypeBMRZ, unchecked((TypeIU)(-1))) == devType, dev => dev.Get(PropertyType.MODIFICATION, -1) == devMod, dev =>
             {
                 IU_Capabilities capabilities = dev.Get(PropertyType.Capabilities, IU_Capabilities.None);
-                if (countable && !capabilities.HasFlag(IU_Capabilities.CanIU))
+                if (countable && !capabilities.HasFlag(IU_Capabilities.Asutp))
                 {
                     return false;
                 }
-                return !cee || capabilities.HasFlag(IU_Capabilities.CanAccounting);
+                return !cee || capabilities.HasFlag(IU_Capabilities.Accounting);
             });
         }
 
@@ -1001,7 +1001,7 @@ namespace Melnoro.Model.KP
                     num = dev.Get(PropertyType.TemplateCsv, string.Empty).SubTypeCeeByTemplateCsv();
                 }
                 return num == subTypeCee;
-            }, dev => dev.Get(PropertyType.Capabilities, IU_Capabilities.None).HasFlag(IU_Capabilities.CanAccounting));
+            }, dev => dev.Get(PropertyType.Capabilities, IU_Capabilities.None).HasFlag(IU_Capabilities.Accounting));
         }
 
         public static IObjectBase TemplateIUByTemplateXml(IEnumerable<IObjectBase> templatesDevice, string templateXml)
@@ -1732,7 +1732,7 @@ namespace Melnoro.Model.KP
             
             if (node is Meter meter)
             {
-                if (meter.IsSupportCapability(IU_Capabilities.CanAccounting))
+                if (meter.IsSupportCapability(IU_Capabilities.Accounting))
                 {
                     return true;
                 }
@@ -1740,7 +1740,7 @@ namespace Melnoro.Model.KP
 
             if (node is AgentMeter agentMeter && agentMeter.Device is Meter meter2)
             {
-                if (meter2.IsSupportCapability(IU_Capabilities.CanAccounting))
+                if (meter2.IsSupportCapability(IU_Capabilities.Accounting))
                 {
                     return true;
                 }
@@ -1765,7 +1765,7 @@ namespace Melnoro.Model.KP
                 return true;
             }
 
-            if (node is Meter meter && meter.IsSupportCapability(IU_Capabilities.CanIU))
+            if (node is Meter meter && meter.IsSupportCapability(IU_Capabilities.Asutp))
             {
                 return true;
             }
@@ -1774,7 +1774,7 @@ namespace Melnoro.Model.KP
             {
                 // The second check on the meter adds the SoftwareIU tag test to the capability
                 // test.
-                return meter2.IsSupportCapability(IU_Capabilities.CanIU) || meter2.SupportIU();
+                return meter2.IsSupportCapability(IU_Capabilities.Asutp) || meter2.SupportIU();
             }
 
             return false;

@@ -713,10 +713,10 @@ namespace Melnoro.Import.OPC.Model.Converters
         public static bool IsAсcountingDevice(PhxSmallObject @object)
         {
             TypeStation type = @object.Get<TypeStation>((Grid.PropertyType)704, TypeStation.Unknown);
-            // Accounting devices must be of type Device or MTU and carry the TaskAccounting
+            // Accounting devices must be of type Device or MTU and carry the Accounting
             // capability flag; a missing type reads as Undefined and fails.
             return (type == TypeStation.ASCUE || type == TypeStation.ASDU)
-                    && @object.Get<IU_Capabilities>((Grid.PropertyType)1843, IU_Capabilities.None).HasFlag(IU_Capabilities.TaskAccounting);
+                    && @object.Get<IU_Capabilities>((Grid.PropertyType)1843, IU_Capabilities.None).HasFlag(IU_Capabilities.Accounting);
         }
 
         /// <summary>Возвращает признак, что переданный счетчик является активным счетчиком для учета</summary>

@@ -84,8 +84,6 @@ namespace Melnoro.IKPBasis.ASUTP
         IEC61850 = 1 << 9,
         ASKUE = 32,
         AdrITKSN = 64,
-        CanAccounting = 1024,
-        CanIU = 2048,
         DATA_CHART = 4096,
         IEC104 = 8192,
         IU_Common = 16384,
@@ -99,12 +97,9 @@ namespace Melnoro.IKPBasis.ASUTP
         IU_Supports_TimeTransformations = 16777216,
         Measuring = 33554432,
         Metering = 67108864,
-        OSCRec = 134217728,
         PeriodicRequest = 268435456,
         RelayProtection = 536870912,
         Request = 1073741824,
         Signaling = 2147483648,
-        SupportJournals = 4294967296,
-        TaskAccounting = 8589934592,
     }
 }

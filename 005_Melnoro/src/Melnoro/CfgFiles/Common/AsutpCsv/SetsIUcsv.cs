@@ -1903,7 +1903,7 @@ namespace Melnoro.CfgFiles.Common.AsutpCsv
             if (device.IsKPR()) row = SetCellConfig(row, PinnumIU.Response850, 65504, 13, 300, 100, maskCenters);
             if (device.Properties.SerialNumber != null)
                 row = SetCellConfig(row, PinnumIU.SerialNumber, 65523, 13, 60, 100, maskCenters);
-            if (device.IsSupportCapability(IU_Capabilities.OSCRec))
+            if (device.IsSupportCapability(IU_Capabilities.OscillogramsIU))
                 row = SetCellConfig(row, PinnumIU.CounterRec, 65503, 3, 0, 0, maskCenters);
             row = SetCellConfig(row, PinnumIU.FCN, 65514, 13, 3600, 0, maskCenters);
             row = SetCellConfig(row, PinnumIU.Level1InS1, 65498, 3, 0, 0, maskCenters);
@@ -1934,7 +1934,7 @@ namespace Melnoro.CfgFiles.Common.AsutpCsv
                 }
             }
 
-            if (device.IsSupportCapability(IU_Capabilities.OSCRec))
+            if (device.IsSupportCapability(IU_Capabilities.OscillogramsIU))
             {
                 // Опрашивать ли расписание списка осциллограмм    
                 var oscListInterval = (int)device.IED.OscListInterval;
@@ -1951,7 +1951,7 @@ namespace Melnoro.CfgFiles.Common.AsutpCsv
                 row = SetCellShedulers(row, PinnumIU.EventsPollInterval, eventPollInterval, maskCenters);
             }
 
-            if (device.IsSupportCapability(IU_Capabilities.SupportJournals))
+            if (device.IsSupportCapability(IU_Capabilities.JournalsIU))
             {
                 var periodJournal = device.IED.PeriodsJournalsObject();
                 if (periodJournal != null)
@@ -2418,7 +2418,7 @@ namespace Melnoro.CfgFiles.Common.AsutpCsv
                 {
                     if (number == (int)PinnumIU.CounterRec)
                     {
-                        device.Capabilities |= IU_Capabilities.OSCRec;
+                        device.Capabilities |= IU_Capabilities.OscillogramsIU;
                     }
                     continue;
                 }
@@ -2434,7 +2434,7 @@ namespace Melnoro.CfgFiles.Common.AsutpCsv
                             device.IED.TimeSyncInterval = period <= -1 ? -1 : period / 60;
                             continue;
                         case PinnumIU.OscList:
-                            device.Capabilities |= IU_Capabilities.OSCRec;
+                            device.Capabilities |= IU_Capabilities.OscillogramsIU;
                             device.IED.OscListInterval = period <= -1 ? -1 : period / 60;
                             continue;
                         case PinnumIU.EventsPollInterval:
@@ -2455,7 +2455,7 @@ namespace Melnoro.CfgFiles.Common.AsutpCsv
                     }
                     if (number >= ConstantsPinnumsIU.POLL_JOURNAL_GROUP && number <= ConstantsPinnumsIU.POLL_JOURNAL_GROUP + 15)
                     {
-                        device.Capabilities |= IU_Capabilities.SupportJournals;
+                        device.Capabilities |= IU_Capabilities.JournalsIU;
                         if (journalList == null)
                         {
                             journalList = device.IED.PeriodsJournalsObject();
@@ -2641,7 +2641,7 @@ namespace Melnoro.CfgFiles.Common.AsutpCsv
                             device.IED.TimeSyncInterval = period <= -1 ? -1 : periodMinutes;
                             continue;
                         case PinnumIU.OscList:
-                            device.Capabilities |= IU_Capabilities.OSCRec;
+                            device.Capabilities |= IU_Capabilities.OscillogramsIU;
                             device.IED.OscListInterval = period <= -1 ? -1 : periodMinutes;
                             continue;
                         case PinnumIU.EventsPollInterval:
@@ -2661,7 +2661,7 @@ namespace Melnoro.CfgFiles.Common.AsutpCsv
                     }
                     if (number >= ConstantsPinnumsIU.POLL_JOURNAL_GROUP && number <= ConstantsPinnumsIU.POLL_JOURNAL_GROUP + 15)
                     {
-                        device.Capabilities |= IU_Capabilities.SupportJournals;
+                        device.Capabilities |= IU_Capabilities.JournalsIU;
                         if (periodsJournal == null)
                         {
                             periodsJournal = device.IED.PeriodsJournalsObject();
