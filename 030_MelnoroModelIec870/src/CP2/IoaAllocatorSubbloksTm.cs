@@ -39,7 +39,7 @@ namespace Melnoro.Model.Iec870.CP2
 
                     return toi.Pinnum;
                 }
-                case EModule.SubblokTS: // Подблок ТС
+                case EModule.SubblocTS2: // Подблок ТС
                 {
                     if (toi.TypePin == T.FailTM)
                         return IoaErrorsTm(IoaCp2.SubblokTS);       // Ошибки ТС
@@ -48,7 +48,7 @@ namespace Melnoro.Model.Iec870.CP2
                     else
                         return IoaDataTm(IoaCp2.SubblokTS);         // Данные ТС
                 }
-                case EModule.SubblokTU: // Подблок ТУ
+                case EModule.SubblocTU: // Подблок ТУ
                 {
                     if (toi.TypePin == T.FailTM)
                         return IoaErrorsTm(IoaCp2.SubblokTU);       // Ошибки ТУ
@@ -63,7 +63,7 @@ namespace Melnoro.Model.Iec870.CP2
                     else
                         return IoaDataTm(IoaCp2.SubblokTU) + OffsetStateOutTU; // Состояние ТУ Открыть
                 }
-                case EModule.SubblokTIT: // Подблок ТИТ
+                case EModule.SubblocTIT: // Подблок ТИТ
                 {
                     if (toi.TypePin == T.FailTM)
                         return IoaErrorsTm(IoaCp2.SubblokTIT);      // Ошибки ТИТ
@@ -72,7 +72,7 @@ namespace Melnoro.Model.Iec870.CP2
                     else
                         return IoaDataTm(IoaCp2.SubblokTIT);        // Данные результатов измерения ТИТ
                 }
-                case EModule.SubblokTII: // Подблок ТИИ
+                case EModule.SubblocTII2: // Подблок ТИИ
                 {
                     if (toi.TypePin == T.FailTM)
                         return IoaErrorsTm(IoaCp2.SubblokTII);      // Ошибки ТИИ
@@ -81,7 +81,7 @@ namespace Melnoro.Model.Iec870.CP2
                     else
                         return IoaDataTm(IoaCp2.SubblokTII);        // Данные результатов измерения ТИИ
                 }
-                case EModule.SubblokTS3: // Подблок ТС3
+                case EModule.SubblocTS3: // Подблок ТС3
                 {
                     if (toi.TypePin == T.FailTM)
                         return IoaErrorsTm(IoaCp2.SubblokTS3);      // Ошибки ТС3
@@ -90,7 +90,7 @@ namespace Melnoro.Model.Iec870.CP2
                     else
                         return IoaDataTm(IoaCp2.SubblokTS3);        // Данные ТС3
                 }
-                case EModule.SubblokTI: // Подблок ТИ
+                case EModule.SubblocTI: // Подблок ТИ
                 {
                     if (toi.TypePin == T.FailTM)
                         return IoaErrorsTm(IoaCp2.SubblokTI);       // Ошибки ТИ

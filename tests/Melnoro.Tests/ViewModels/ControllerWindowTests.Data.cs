@@ -117,12 +117,54 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
+        /// Current data of a meter on an МП-04's port: the value the controller's snapshot (/ram/current.data) records for
+        /// the meter's measurement (the IU task's module, IED, the meter's IU number and the measurement's pin, a float) is
+        /// shown in the measurement's row of the page.
+        /// </summary>
+        [Fact]
+        public void CurrentDataOfAMetersMeasurementIsShownInItsRow()
+        {
+            var space = SimpleIoc.Default.GetInstance<IAddressSpace>();
+            space.TemplatesMeters(true).ToArray();
+            var template = space.AddObject(space.MelnoroTemplates().Child(ObjectConsts.GroupUso), ObjectConsts.DeviceIU);
+            template.Set(PropertyType.TemplateCsv, "SET4TM03");
+            space.AddObject(template, space.Dictionary.GetObjectByID(21001));   // Ua
+            var port = Kp.Interfaces().OfType<Melnoro.Model.KP.Interfaces.InterfaceRS485>().ElementAt(1);
+            SimpleIoc.Default.GetInstance<Workspace>().AddObjectAsTemplate(Kp.Object, template, template, port);
+            var meter = Kp.Agents<AgentMeter>().Single().Device;
+            meter.UseTelemechanics = true;
+            var toi = meter.InputOutputs().Single().GetToi();
+            Services.ServicesJobsTests.PutCurrentDataSnapshot(_dir);
+            var file = Path.Combine(_dir, "ram", "current.data");
+            var snapshot = File.ReadAllBytes(file).Take(12).ToList();            // the head up to its record count
+            snapshot.AddRange(BitConverter.GetBytes(1u));
+            snapshot.AddRange(new byte[] { (byte)TObjId.GetTask(toi.Module), (byte)TObjId.GetOType(toi.Module) });
+            snapshot.AddRange(BitConverter.GetBytes((short)toi.Devnum));
+            snapshot.AddRange(BitConverter.GetBytes((ushort)toi.Pinnum));
+            snapshot.Add((byte)(((int)EDType.Float << 2) | (int)EDGroup.Mesuare));
+            snapshot.Add(20);                                                   // interrogated by station
+            snapshot.AddRange(new byte[8]);                                     // no time: its tag and seven bytes
+            snapshot.AddRange(BitConverter.GetBytes(231f));
+            File.WriteAllBytes(file, snapshot.ToArray());
+
+            var origin = CollectCurrentData();
+            try
+            {
+                var row = origin.Meterings.SingleOrDefault(m => m.Id.Equals(toi));
+                Assert.NotNull(row);
+                Assert.True(SpinWait.SpinUntil(() => row.Value == "231", 10000), row.Value);
+            }
+            finally
+            {
+                SimpleIoc.Default.GetInstance<CurrentMeteringsMainViewModel>().StopCollectingCommand.Execute(null);
+            }
+        }
+
+        /// <summary>
         /// The phasor diagram of a meter (the current data page's ShowPhasorCommand): a meter added on an МП-04's port
         /// from an IU template that holds the phase voltages and currents has them as its measurements; with its
         /// telemechanics on they are the page's rows, the diagram is offered for a row of the meter and shows the
-        /// meter's voltages and currents as the collector puts them in the page's data (the МП-04's snapshot can not
-        /// carry them: their module, ReadG_CenterPU, is above what a record's task and type encode), through 007's
-        /// phasor calculator.
+        /// meter's voltages and currents as the collector puts them in the page's data, through 007's phasor calculator.
         /// </summary>
         [Fact]
         public void PhasorDiagramOfAMeterShowsItsVoltagesAndCurrents()

@@ -313,7 +313,7 @@ namespace Melnoro.Model.KP.Task.IU
             } 
             else
             {
-                Toi.Set(EModule.ReadG_CenterPU, meter.DevnumIU());
+                Toi.Set(EModule.IED, meter.DevnumIU());
                 Toi.SetPinnum(Pinnum);
             }
 

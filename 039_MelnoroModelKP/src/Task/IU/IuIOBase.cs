@@ -31,7 +31,7 @@ namespace Melnoro.Model.KP.Task.IU
         /// </summary>
         public override TOI GetToi()
         {
-            Toi.Set(EModule.ReadG_CenterPU, Meter().DevnumIU());
+            Toi.Set(EModule.IED, Meter().DevnumIU());
             Toi.SetPinnum(Pinnum);
             return Toi;
         }

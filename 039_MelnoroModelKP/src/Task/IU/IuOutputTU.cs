@@ -53,7 +53,7 @@ namespace Melnoro.Model.KP.Task.IU
 
         public override TOI GetToi()
         {
-            Toi.Set(EModule.ReadG_CenterPU, Meter().DevnumIU());
+            Toi.Set(EModule.IED, Meter().DevnumIU());
             Toi.SetPinnum(Pinnum);
             return Toi;
         }

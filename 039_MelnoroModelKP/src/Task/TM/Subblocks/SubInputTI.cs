@@ -20,7 +20,7 @@ namespace Melnoro.Model.KP.Task.TM.Subblocks
             : base(module, inputOutput)
         {
             // The module goes into the TOI before the zero-based input number is applied.
-            this.Toi.Set(EModule.Adci, (short)0);
+            this.Toi.Set(EModule.SubblocTI, (short)0);
             this.SetToiInputZeroNumber(ETypePin.NumberInputZeroAnalog);
         }
 

@@ -19,7 +19,7 @@ namespace Melnoro.Model.KP.Task.TM.Subblocks
         {
             // Unlike the other inputs, the pin number is set straight from Number rather than
             // through SetToiInputZeroNumber.
-            this.Toi.Set(EModule.Adcp, (short)0);
+            this.Toi.Set(EModule.SubblocTII2, (short)0);
             this.Toi.Set(ETypePin.Pinnum, this.Number);
         }
 

@@ -21,7 +21,7 @@ namespace Melnoro.Model.KP.Task.TM.Subblocks
 		internal SubInputTIT(SubblocBase module, IObjectBase inputOutput) : base(module, inputOutput)
 		{
 			Properties.OutputRangeOfSensor.Ranges = Subbloc.OutputRangeOfSensor().Ranges;
-			Toi.Set(EModule.TIT, (short)0);
+			Toi.Set(EModule.SubblocTIT, (short)0);
 			SetToiInputZeroNumber(ETypePin.TITt);
 		}
 

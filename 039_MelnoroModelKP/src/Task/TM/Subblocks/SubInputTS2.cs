@@ -20,8 +20,8 @@ namespace Melnoro.Model.KP.Task.TM.Subblocks
         internal SubInputTS2(SubblocBase module, IObjectBase inputOutput)
             : base(module, inputOutput)
         {
-            // The TS2 input uses the Dsip module; TS3 uses DI.
-            this.Toi.Set(EModule.Dsip, (short)0);
+            // The TS2 input uses the SubblocTS2 module; TS3 uses SubblocTS3.
+            this.Toi.Set(EModule.SubblocTS2, (short)0);
             this.SetToiInputZeroNumber(ETypePin.NumberInputZeroDiscretInTS2);
         }
 

@@ -18,7 +18,7 @@ namespace Melnoro.Model.KP.Task.TM.Subblocks
         internal SubInputTS3(SubblocBase module, IObjectBase inputOutput)
             : base(module, inputOutput)
         {
-            this.Toi.Set(EModule.DI, (short)0);
+            this.Toi.Set(EModule.SubblocTS3, (short)0);
             this.SetToiInputZeroNumber(ETypePin.NumberInputZeroDiscretInTS3);
         }
 

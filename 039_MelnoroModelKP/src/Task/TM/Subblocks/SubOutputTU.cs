@@ -22,7 +22,7 @@ namespace Melnoro.Model.KP.Task.TM.Subblocks
         internal SubOutputTU(SubblocBase module, IObjectBase inputOutput)
             : base(module, inputOutput)
         {
-            Toi.Set(EModule.Tu, (short)0);
+            Toi.Set(EModule.SubblocTU, (short)0);
             SetToiInputZeroNumber(ETypePin.NumberInputZeroOutputTU);
             // The command TOI is cloned after the pin is set, so it starts with the same pin as
             // the state TOI.

@@ -17,9 +17,9 @@ namespace Melnoro.Model.KP.Task.TM.Subblocks
         internal SubStateTU(SubblocBase module, IObjectBase inputOutput)
             : base(module, inputOutput)
         {
-            // The state input shares the Tu module with SubOutputTU and differs only in its
+            // The state input shares the SubblocTU module with SubOutputTU and differs only in its
             // zero-based input type.
-            this.Toi.Set(EModule.Tu, (short)0);
+            this.Toi.Set(EModule.SubblocTU, (short)0);
             this.SetToiInputZeroNumber(ETypePin.NumberInputZeroStateTU);
         }
 

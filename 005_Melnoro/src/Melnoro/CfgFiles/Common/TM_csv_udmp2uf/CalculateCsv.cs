@@ -144,7 +144,7 @@ namespace Melnoro.CfgFiles.Common.TM_csv_udmp2uf
                             {
                                 // A TS3 destination must be an algorithm pin; any other module
                                 // type skips the row.
-                                if (toiDest.Module != EModule.TM_ALGORITM)
+                                if (toiDest.Module != EModule.Algorithm)
                                 {
                                     continue;
                                 }
@@ -156,12 +156,12 @@ namespace Melnoro.CfgFiles.Common.TM_csv_udmp2uf
                                 {
                                     if (ts.PrdataPinnum == pinnum)
                                     {
-                                        if (devTDevice == EModule.TM_TI && ts.Parent is ModuleTIT) return true;
-                                        if (devTDevice == EModule.TM_DTS && ts.Parent is ModuleTS) return true;
-                                        if (devTDevice == EModule.TM_DTU && ts.Parent is ModuleTU) return true;
-                                        if (devTDevice == EModule.TM_USO && ts.Parent is ModuleUSO) return true;
-                                        return devTDevice != EModule.TM_USO && devTDevice != EModule.TM_DTU &&
-                                               devTDevice != EModule.TM_DTS && devTDevice != EModule.TM_TI;
+                                        if (devTDevice == EModule.ModuleTIT && ts.Parent is ModuleTIT) return true;
+                                        if (devTDevice == EModule.ModuleTS && ts.Parent is ModuleTS) return true;
+                                        if (devTDevice == EModule.ModuleTU && ts.Parent is ModuleTU) return true;
+                                        if (devTDevice == EModule.ModuleUSO && ts.Parent is ModuleUSO) return true;
+                                        return devTDevice != EModule.ModuleUSO && devTDevice != EModule.ModuleTU &&
+                                               devTDevice != EModule.ModuleTS && devTDevice != EModule.ModuleTIT;
                                     }
                                     return false;
                                 });
@@ -174,7 +174,7 @@ namespace Melnoro.CfgFiles.Common.TM_csv_udmp2uf
 
                                     // A missing pin match triggers the input-number search only
                                     // for device types outside the four known kinds.
-                                    if (devTDevice != EModule.TM_USO && devTDevice != EModule.TM_DTU && devTDevice != EModule.TM_DTS && devTDevice != EModule.TM_TI)
+                                    if (devTDevice != EModule.ModuleUSO && devTDevice != EModule.ModuleTU && devTDevice != EModule.ModuleTS && devTDevice != EModule.ModuleTIT)
                                     {
                                         needLookForObj = true;
                                     }
