@@ -1020,11 +1020,11 @@ namespace Melnoro.Logic.KP
             {
                 bool isExist = isActiveChannels[i];
                 var protocol = protocols[i];
-                // Ethernet and Hartack channels take the LAN interface; every other protocol takes
-                // the centre interface number.
+                // Protocols over TCP take the LAN interface; every other protocol takes the centre
+                // interface number.
                 KP_Interface mainInterface = protocol switch
                 {
-                    IEC_ChannelProtocol.EthernetChannel or IEC_ChannelProtocol.HartackChannel => interfacesKpReserve[i],
+                    IEC_ChannelProtocol.IEC104 or IEC_ChannelProtocol.MODBUS_TCP or IEC_ChannelProtocol.DLMS_TCP_HDLC => interfacesKpReserve[i],
                     _ => interfacesKpMain[i],
                 };
 

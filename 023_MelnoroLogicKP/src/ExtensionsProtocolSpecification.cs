@@ -2200,7 +2200,7 @@ namespace Melnoro.Logic.KP
         }
 
         /// <summary>
-        /// Returns true only for ModifNormalLocal and ModifAutomaticLocal, which are replaced by
+        /// Returns true only for KPR_01M_v5 and KPR_01M_v7, which are replaced by KP_Modif's
         /// 105 and 107. Every other modification returns false, and the property is then not
         /// updated. Enum.Parse throws for text that names no member.
         /// </summary>
@@ -2211,10 +2211,10 @@ namespace Melnoro.Logic.KP
             IEC_KP_Modif dev = (IEC_KP_Modif)Enum.Parse(typeof(IEC_KP_Modif), modification.ToString());
             switch (dev)
             {
-                case IEC_KP_Modif.ModifNormalLocal:
+                case IEC_KP_Modif.KPR_01M_v5:
                     modification.SetValue(105u);
                     break;
-                case IEC_KP_Modif.ModifAutomaticLocal:
+                case IEC_KP_Modif.KPR_01M_v7:
                     modification.SetValue(107u);
                     break;
                 default:

@@ -22,7 +22,5 @@ namespace Melnoro.Model.Iec870.KP
         DLMS_TCP_HDLC = 6, // ASKUE (NOT IEC)
 
         DLMS_HDLC = 7, // ASKUE (NOT IEC)
-        EthernetChannel = 8,
-        HartackChannel = 9,
     }
 }

@@ -14,7 +14,5 @@ namespace Melnoro.Model.Iec870.KP
         [Description("КПР-01М v5")] KPR_01M_v5 = 1,
 
         [Description("КПР-01М v7")] KPR_01M_v7 = 2,
-        ModifAutomaticLocal = 3,
-        ModifNormalLocal = 4,
     }
 }
