@@ -24,9 +24,9 @@ namespace Melnoro.Logic.KP
         /// <returns></returns>
         public int UchetIoaCeeById(ushort idCee, PinnumUchet pinnum = PinnumUchet.Pinnum)
         {
-            // The IOA depends on the subsystem: only UchetSystem is passed as true, so every other
-            // space uses the same second layout.
-            return IoaAllocatorUchet.IoaCeeById(idCee, uchetSpace == UchetSpace.UchetSystem, pinnum);
+            // The IOA depends on the subsystem: only DOS is passed as true (dosFormat), so every
+            // other space uses the same second layout.
+            return IoaAllocatorUchet.IoaCeeById(idCee, uchetSpace == UchetSpace.DOS, pinnum);
         }
 
         /// <summary>
@@ -40,7 +40,7 @@ namespace Melnoro.Logic.KP
             // any other IOA is treated as a Ceei address.
             return IoaAllocatorUchet.HasRangeTii(ioa, uchetSpace)
                 ? IoaAllocatorUchet.PinnumTiiByIoa(ioa)
-                : IoaAllocatorUchet.PinnumByIoa(ioa, uchetSpace == UchetSpace.UchetSystem);
+                : IoaAllocatorUchet.PinnumByIoa(ioa, uchetSpace == UchetSpace.DOS);
         }
 
         /// <summary>
@@ -52,7 +52,7 @@ namespace Melnoro.Logic.KP
         {
             // This always decodes by the Ceei rule, even when the IOA lies in a TII range, so
             // callers should check HasUchetRangeTii first.
-            return IoaAllocatorUchet.IdCeeByIoa(ioa, uchetSpace == UchetSpace.UchetSystem);
+            return IoaAllocatorUchet.IdCeeByIoa(ioa, uchetSpace == UchetSpace.DOS);
         }
 
         /// <summary>
@@ -76,7 +76,7 @@ namespace Melnoro.Logic.KP
             // TII addresses exist only for the spaces ordered before UchetMarshEnergo. From that
             // space on, 0 is returned, so 0 means "no address" and the enum order must be kept.
             return uchetSpace < UchetSpace.UchetMarshEnergo
-            ? IoaAllocatorUchet.IoaTiiById(idCeeTii, uchetSpace == UchetSpace.UchetSystem, pinnum)
+            ? IoaAllocatorUchet.IoaTiiById(idCeeTii, uchetSpace == UchetSpace.DOS, pinnum)
             : 0;
         }
 
@@ -90,7 +90,7 @@ namespace Melnoro.Logic.KP
             // Same limit as UchetIoaTiiById: from UchetMarshEnergo on, 0 is returned instead of an
             // id.
             return uchetSpace < UchetSpace.UchetMarshEnergo
-                ? IoaAllocatorUchet.IdTiiByIoa(ioa, uchetSpace == UchetSpace.UchetSystem)
+                ? IoaAllocatorUchet.IdTiiByIoa(ioa, uchetSpace == UchetSpace.DOS)
                 : 0;
         }
     }

@@ -366,7 +366,7 @@ namespace Melnoro.Model.KP
 		private static void AccountWriteIni(Controller kp, ChannelPU[] centers, Dictionary<int, List<object>>[] mapIOAByCenters, IEnumerable<Device> devices)
 		{
 			var parameter = kp.GetParameter(Grid.PropertyType.TimeOfDay).SourceProperty;
-			var isModeSummer = kp.Accounting.UchetSpace == UchetSpace.Reduced;
+			var isModeSummer = kp.Accounting.UchetSpace == UchetSpace.DOS;
 			var isGost = kp.Accounting.GOST();
 			foreach (Meter device in devices.OfType<Meter>())
 			{

@@ -35,9 +35,7 @@ namespace Melnoro.Model.Iec870.Uchet {
         LVSFirst = 13,
         Medium = 14,
         Quality_1 = 16,
-        Reduced = 17,
         UchetMarshEnergo = 18,
-        UchetSystem = 19,
         UseFinalEnergy = 20,
         /// <summary>
         /// Формат ГОСТ 31819.21 и DLMS (AccountingConfig.GOST() true for both; UspdIni writes them as

@@ -10,6 +10,8 @@ using Melnoro.IKPBasis.KP;
 using Melnoro.IKPBasis.ObjId;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Task.TM.Modules;
+using Melnoro.Model.Iec870.Uchet;
+using Melnoro.IKPBasis.CEE;
 using Melnoro.Tests.Dictionaries;
 using Xunit;
 
@@ -181,6 +183,30 @@ namespace Melnoro.Tests.ModelKP
                 meter.SetStateOrEventData((int)EventsCEE.ceErrNoAnswer, error);
                 Assert.Equal(new object[] { Melnoro.Strings.Properties.Resources.EventsCEEErrNoAnswer, error, (int)Status.Off, 0 },
                     new object[] { meter.CEEStateText, meter.CEEStateTimestamp, meter.CEEConnectState, meter.CEEEvent });
+            }
+        }
+
+        /// <summary>
+        /// A meter in the accounting task of an МП-04 whose accounting data format is DOS: its accounting addresses in the
+        /// IEC 104 centre's map (IoaStorage.GetMapIoaIec870, which the centre's address files and the addressing page use)
+        /// take IoaAllocatorUchet's DOS layout, e.g. its events at the DOS address of its accounting id.
+        /// </summary>
+        [Fact]
+        public void AMetersAccountingAddressesTakeTheDosLayoutOfItsController()
+        {
+            using (var project = new Project())
+            {
+                var meter = project.AddMeter();
+                meter.UseTelemechanics = false;
+                meter.UseAccounting = true;
+                var centre = project.Controller.Channels.CreateChannelMain(project.Workspace, ProtocolChannelQnx.IEC104);
+                project.Controller.Accounting.UchetSpace = Melnoro.Model.Iec870.Uchet.UchetSpace.DOS;
+
+                var map = project.Controller.GetMapIoaIec870(IoaStorage.ModeMap.FullMap)[centre.NumberSection];
+
+                var events = IoaAllocatorUchet.IoaCeeById((ushort)meter.CEE.ID_CEE, true, PinnumUchet.EventsAndInfo);
+                Assert.True(map.ContainsKey(events), string.Join(", ", map.Keys));
+                Assert.Equal(Melnoro.Strings.Properties.Resources.Events, ((IoaStorage.IoaMapRecord)map[events].Single()).Name);
             }
         }
 
