@@ -114,7 +114,7 @@ namespace Melnoro.Model.KP
         }
 
         /// <summary>
-        /// Only meter IU measurements on a PK module with IU support get a task-based address: base
+        /// Only meter IU measurements on the IED module with IU support get a task-based address: base
         /// plus pin number.
         /// </summary>
         public static bool TryGetIoaFromTaskIUDefault(this InputOutput io, ExtensionsIoa.TOIType type, int indexCenter, out int ioa)
@@ -122,7 +122,7 @@ namespace Melnoro.Model.KP
             ioa = 0;
             int baseAddress = 0;
             var container = io.GetToiBy(type);
-            if (!io.IsIUMeasurement() || container == null || container.Module != EModule.PK)
+            if (!io.IsIUMeasurement() || container == null || container.Module != EModule.IED)
             {
                 return false;
             }
@@ -295,12 +295,12 @@ namespace Melnoro.Model.KP
             {
                 return 0;
             }
-            if (toi.Module == EModule.PK)
+            if (toi.Module == EModule.IED)
             {
                 var meterTask = inputOutput.Parent as Meter;
                 if (meterTask != null && meterTask.SupportIU)
                 {
-                    // Meter PK inputs take the TIT base plus pin number regardless of table.
+                    // Meter IU inputs take the TIT base plus pin number regardless of table.
                     return meterTask.IED.BaseAddressTIT + inputOutput.Pinnum;
                 }
             }

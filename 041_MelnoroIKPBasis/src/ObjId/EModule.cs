@@ -140,7 +140,6 @@ namespace Melnoro.IKPBasis.ObjId
         MODULE_DIG_EXTENDED = 277,
         MODULE_DIG_IN = 278,
         OUTMSTREE1 = 279,
-        PK = 280,
         PV = 281,
         RemoteControl = 283,
         ToProgBit = 305,

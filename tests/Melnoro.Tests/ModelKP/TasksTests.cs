@@ -211,6 +211,29 @@ namespace Melnoro.Tests.ModelKP
         }
 
         /// <summary>
+        /// A meter's measurement in the IU task (a phase voltage its template holds) takes the IEC address of the meter's TIT
+        /// range: its TIT base plus its pin (ExtensionsIoa.GetIoaCommonDefault, as the centre's address files take it).
+        /// </summary>
+        [Fact]
+        public void AMetersMeasurementTakesTheAddressOfItsTitRange()
+        {
+            using (var project = new Project())
+            {
+                project.Space.AddObject(null, ObjectConsts.TemplateRoot);
+                var template = project.Space.AddObject(project.Space.MelnoroTemplates(), ObjectConsts.DeviceIU);
+                template.Set(PropertyType.TemplateCsv, "SET4TM03");
+                project.Space.AddObject(template, project.Space.Dictionary.GetObjectByID(21001));   // Ua
+                var iface = project.Controller.Interfaces().OfType<Melnoro.Model.KP.Interfaces.InterfaceRS485>().First();
+                var meter = (Melnoro.Model.KP.Task.Meter)project.Workspace.ModelByObject(project.Workspace.AddObjectAsTemplate(project.Controller.Object, template, template, iface));
+                meter.UseTelemechanics = true;
+                meter.IED.BaseAddressTIT = 50000;
+
+                var measurement = meter.InputOutputs().Single();
+                Assert.Equal(50000 + measurement.Pinnum, measurement.GetIoaCommonDefault());
+            }
+        }
+
+        /// <summary>
         /// The meter page offers the station type (property 704) as 0..2, TypeStation's ASCUE, ASDU, SPARK: a meter set to 0
         /// (АСКУЭ) is polled by the accounting task, its telemechanics from the accounting block, and not by the IU task.
         /// </summary>
