@@ -58,7 +58,7 @@ namespace Melnoro.Model.Services.Data
 		{
 			var utd = UTD.Unknown;
 
-			if ( item.Module == EModule.module_counter )
+			if ( item.Module == EModule.CEE )
 			{
 				if ( item.Pinnum == 16 )
 					utd = UTD.SerialNumber;
@@ -75,7 +75,7 @@ namespace Melnoro.Model.Services.Data
 				else if ( item.Pinnum == 0 )
 					utd = UTD.EventCEE;
 			}
-			else if ( item.Module == EModule.module_8AI )
+			else if ( item.Module == EModule.IED )
 			{
 				if ( item.Pinnum == 15 )
 					utd = UTD.SerialNumber;
@@ -252,7 +252,7 @@ namespace Melnoro.Model.Services.Data
 					}
 				}
 			}
-			else if ( toi.Module == EModule.module_counter || toi.Module == EModule.module_8DI20DO )
+			else if ( toi.Module == EModule.CEE || toi.Module == EModule.module_8DI20DO )
 			{
 				switch ( toi.Pinnum )
 				{

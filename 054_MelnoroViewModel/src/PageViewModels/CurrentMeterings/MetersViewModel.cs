@@ -176,12 +176,12 @@ namespace Melnoro.ViewModel.PageViewModels.CurrentMeterings
 
         public bool IsEventTypeId(TOI toi)
         {
-            return (toi != null && toi.Module == EModule.module_meter && toi.Pinnum == 0);
+            return (toi != null && toi.Module == EModule.CEE && toi.Pinnum == 0);
         }
 
         public bool IsTimestampCEEId(TOI toi)
         {
-            return (toi != null && toi.Module == EModule.module_meter && toi.Pinnum == 5);
+            return (toi != null && toi.Module == EModule.CEE && toi.Pinnum == 5);
         }
 
         /// <summary>
