@@ -3630,16 +3630,13 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25013, 200020, 25013, '100', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25014, 200020, 25014, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25015, 200020, 25015, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
--- godbless.ini's Teplo2 (ControllerConfig.TeploEnergetic), /etc/userinit (UserinitCommands), the accounting data
--- format (AccountingConfig.UchetSpace, GOST_31819_21 as its getter gives; hilink.ini DefRangeUchot) and the event
+-- godbless.ini's Teplo2 (ControllerConfig.TeploEnergetic), /etc/userinit (UserinitCommands) and the event
 -- log query period (uchet.xml's EventLogQueryPeriod, on Linux: the КПР-01М, and an МП-04 on Linux)
 INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25016, 1835, 11);
 INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25017, 3787, 8);
-INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25018, 3494, 3);
 INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25019, 3496, 3);
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25016, 200020, 25016, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25017, 200020, 25017, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
-INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25018, 200020, 25018, '21', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25019, 200487, 25019, '240', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25020, 200020, 25019, '240', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 -- a meter's IU channel on an Ethernet or CAN port, as the RS-485 one (Workspace.CreateChannelByParams: IsChannelDevice
@@ -3788,3 +3785,48 @@ INSERT INTO [RelObjects] ([OwnerID], [ParentID]) VALUES (23501, 23504);
 -- issue 28: Linux controllers over IEC 104
 -- the IEC agent's second kit address (AgentControllerIEC.SecondHost: ParameterIEC104.SecondHost, HOST_MP2), which IECConnectionService.ConnectTo opens for the reserve controller
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (22000, 3000029, 9990, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+
+-- issue 29: a КП400 CP2 (ControllerCP2, made by Workspace for subtype ControllerCP2 31007) with its agent on the channels
+-- the CP2-01 controller (ObjectConsts.MelnoroControllerCP201) and its agent
+INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [ImageFile], [Description], [DicObject], [ParentDicObject], [ObjectNumberOPC], [SortGroup]) VALUES
+  (22500, 'КП400 CP2', 3, 31007, 'КП400 CP2', NULL, 'КП400 CP2', 3, NULL, NULL, NULL),
+  (200101, 'КП400 CP2', 2, 31007, 'КП400 CP2', NULL, 'КП400 CP2', NULL, NULL, NULL, NULL);
+-- the agent tag and the controller's, as the КПР-01М's (Workspace, TreeView)
+INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
+  (32104, 22500),
+  (32141, 22500),
+  (13000, 200101);
+-- the agent's and the controller's properties, as the КПР-01М's; its modification (property 21, Controller.ModificationType) CP2_01
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
+  (22500, 22500, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, 2641, NULL),
+  (22501, 22500, 13, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, 870, NULL),
+  (22502, 22500, 6, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, 1753, NULL),
+  (22503, 22500, 16, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (22504, 22500, 1, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (22505, 200101, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (22506, 200101, 11, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (22507, 200101, 9, '127.0.0.1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (22508, 200101, 6, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (22509, 200101, 19, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (22510, 200101, 21, '201', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (22511, 200101, 22, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+-- the agent on the OPC channel (the OPC search finds CP2 controllers there) and in the templates, the controller among
+-- the outside devices, and the ports ControllerCP2.GetCountAvailableInterfacesBy gives it (InterfaceKP: one CAN, one
+-- RS-232, two RS-485, two LAN)
+INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
+  (22501, 200018, 22500, 0, 255, '1..255', 0, 1, 0),
+  (22502, 22500, 200101, 0, 1, NULL, 3, 0, 0),
+  (22503, 2000001, 200101, 0, 1024, '1..1024', 0, 1, 0),
+  (22504, 200032, 22500, 0, 255, '1..255', 0, 0, 0),
+  (22505, 200101, 239101, 0, 1, NULL, 0, 1, 0),
+  (22506, 200101, 239201, 0, 1, NULL, 0, 1, 0),
+  (22507, 200101, 239401, 0, 1, NULL, 0, 1, 0),
+  (22508, 200101, 239402, 0, 1, NULL, 0, 1, 0),
+  (22509, 200101, 239501, 0, 1, NULL, 0, 1, 0),
+  (22510, 200101, 239502, 0, 1, NULL, 0, 1, 0);
+-- the МП-04's accounting data format (AccountingConfig.UchetSpace, PropAccountingConfigDataFormat 3494), unset: the getter's
+-- default until the files or the page set it
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
+  (22500, 3494, 3);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
+  (22512, 200020, 22500, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);

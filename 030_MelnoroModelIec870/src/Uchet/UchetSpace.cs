@@ -29,18 +29,13 @@ namespace Melnoro.Model.Iec870.Uchet {
         GOST_PRDATA,
         All = 6,
         Basic = 7,
-        Commands = 8,
         CustomStep = 9,
         Enabled = 10,
-        Invalid = 11,
         KP = 12,
         LVSFirst = 13,
         Medium = 14,
-        MinTable = 15,
         Quality_1 = 16,
-        Reduced = 17,
         UchetMarshEnergo = 18,
-        UchetSystem = 19,
         UseFinalEnergy = 20,
         /// <summary>
         /// Формат ГОСТ 31819.21 и DLMS (AccountingConfig.GOST() true for both; UspdIni writes them as

@@ -10,6 +10,8 @@ using Melnoro.IKPBasis.KP;
 using Melnoro.IKPBasis.ObjId;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Task.TM.Modules;
+using Melnoro.Model.Iec870.Uchet;
+using Melnoro.IKPBasis.CEE;
 using Melnoro.Tests.Dictionaries;
 using Xunit;
 
@@ -159,6 +161,75 @@ namespace Melnoro.Tests.ModelKP
                 Assert.Equal((int)EventsCEE.LCScanActiveOn, meter.CEEState);
                 Assert.Equal(scanning, meter.CEEStateTimestamp);
                 Assert.Equal(code, meter.CEEEvent);
+            }
+        }
+
+        /// <summary>
+        /// A meter's error status from its controller (UniDataPreprocessor's EventCEE), as the current data meters page
+        /// shows it (MetersViewModel: CEEConnectState, CEEStateText): ceErrNoAnswer after scanning on is the meter's
+        /// status, with its text, and its accounting link goes off; it is not kept as an event.
+        /// </summary>
+        [Fact]
+        public void AMetersErrorIsItsStatusAndSetsItsLinkOff()
+        {
+            using (var project = new Project())
+            {
+                var meter = project.AddMeter();
+                var scanning = new DateTime(2026, 3, 1, 10, 0, 0);
+                meter.SetStateOrEventData((int)EventsCEE.LCScanActiveOn, scanning);
+                Assert.Equal((int)Status.StatusReceived, meter.CEEConnectState);
+
+                var error = scanning.AddMinutes(1);
+                meter.SetStateOrEventData((int)EventsCEE.ceErrNoAnswer, error);
+                Assert.Equal(new object[] { Melnoro.Strings.Properties.Resources.EventsCEEErrNoAnswer, error, (int)Status.Off, 0 },
+                    new object[] { meter.CEEStateText, meter.CEEStateTimestamp, meter.CEEConnectState, meter.CEEEvent });
+            }
+        }
+
+        /// <summary>
+        /// A meter in the accounting task of an МП-04 whose accounting data format is DOS: its accounting addresses in the
+        /// IEC 104 centre's map (IoaStorage.GetMapIoaIec870, which the centre's address files and the addressing page use)
+        /// take IoaAllocatorUchet's DOS layout, e.g. its events at the DOS address of its accounting id.
+        /// </summary>
+        [Fact]
+        public void AMetersAccountingAddressesTakeTheDosLayoutOfItsController()
+        {
+            using (var project = new Project())
+            {
+                var meter = project.AddMeter();
+                meter.UseTelemechanics = false;
+                meter.UseAccounting = true;
+                var centre = project.Controller.Channels.CreateChannelMain(project.Workspace, ProtocolChannelQnx.IEC104);
+                project.Controller.Accounting.UchetSpace = Melnoro.Model.Iec870.Uchet.UchetSpace.DOS;
+
+                var map = project.Controller.GetMapIoaIec870(IoaStorage.ModeMap.FullMap)[centre.NumberSection];
+
+                var events = IoaAllocatorUchet.IoaCeeById((ushort)meter.CEE.ID_CEE, true, PinnumUchet.EventsAndInfo);
+                Assert.True(map.ContainsKey(events), string.Join(", ", map.Keys));
+                Assert.Equal(Melnoro.Strings.Properties.Resources.Events, ((IoaStorage.IoaMapRecord)map[events].Single()).Name);
+            }
+        }
+
+        /// <summary>
+        /// A meter's measurement in the IU task (a phase voltage its template holds) takes the IEC address of the meter's TIT
+        /// range: its TIT base plus its pin (ExtensionsIoa.GetIoaCommonDefault, as the centre's address files take it).
+        /// </summary>
+        [Fact]
+        public void AMetersMeasurementTakesTheAddressOfItsTitRange()
+        {
+            using (var project = new Project())
+            {
+                project.Space.AddObject(null, ObjectConsts.TemplateRoot);
+                var template = project.Space.AddObject(project.Space.MelnoroTemplates(), ObjectConsts.DeviceIU);
+                template.Set(PropertyType.TemplateCsv, "SET4TM03");
+                project.Space.AddObject(template, project.Space.Dictionary.GetObjectByID(21001));   // Ua
+                var iface = project.Controller.Interfaces().OfType<Melnoro.Model.KP.Interfaces.InterfaceRS485>().First();
+                var meter = (Melnoro.Model.KP.Task.Meter)project.Workspace.ModelByObject(project.Workspace.AddObjectAsTemplate(project.Controller.Object, template, template, iface));
+                meter.UseTelemechanics = true;
+                meter.IED.BaseAddressTIT = 50000;
+
+                var measurement = meter.InputOutputs().Single();
+                Assert.Equal(50000 + measurement.Pinnum, measurement.GetIoaCommonDefault());
             }
         }
 
