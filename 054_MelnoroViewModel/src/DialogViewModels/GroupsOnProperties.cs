@@ -247,7 +247,7 @@ namespace Melnoro.ViewModel.DialogViewModels
                 // the object.
                 IU_Capabilities capabilities = obj.TemplateObject.Get(PropertyType.Capabilities, IU_Capabilities.None);
 
-                if (obj.TemplateObject.CheckTag(TagConstants.MODBUS_VALNEVIA_DEVICE) || capabilities.HasFlag(IU_Capabilities.CanIU))
+                if (obj.TemplateObject.CheckTag(TagConstants.MODBUS_VALNEVIA_DEVICE) || capabilities.HasFlag(IU_Capabilities.Asutp))
                 {
 
                     var selectedNameGroup = DefStringIU;
@@ -266,7 +266,7 @@ namespace Melnoro.ViewModel.DialogViewModels
                         g.Add(obj);
                     }
                 }
-                if (obj.TemplateObject.CheckTag(TagConstants.ASUTP) || capabilities.HasFlag(IU_Capabilities.CanAccounting))
+                if (obj.TemplateObject.CheckTag(TagConstants.ASUTP) || capabilities.HasFlag(IU_Capabilities.Accounting))
                 {
 
                     var selectedNameGroup = DefStringCEE;
