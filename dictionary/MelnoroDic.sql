@@ -3425,3 +3425,16 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (21004, 3000033, 21004, 1, 1, NULL, 7, 1, 0),
   (21005, 3000033, 21005, 1, 1, NULL, 7, 1, 0),
   (21006, 3000033, 21006, 1, 1, NULL, 7, 1, 0);
+
+-- issue 33: the IEC parameter path, the time page, the agent's network fields, hot standby and the GSM module
+-- the МП-04 agent's network fields: the IP change mode (AgentController.ModeChangeIP: the network dialog's ModeConnect,
+-- the IP change before identification and update, Preparer) and the zip and CRC transfers (UseFileZip/UseFileCRC:
+-- the extended connection settings, FileWriter, FileReader)
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
+  (26000, 3321, 3),
+  (26001, 3785, 11),
+  (26002, 3784, 11);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
+  (26000, 200023, 26000, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26001, 200023, 26001, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26002, 200023, 26002, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);

@@ -475,6 +475,9 @@ namespace Controller
                 return Usettime(arg.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
             switch (parts[0])
             {
+                case "nice":
+                    // nice -nN CMD: the command run (the stand-in keeps no priorities)
+                    return Shell(System.Text.RegularExpressions.Regex.Replace(arg, @"^-n\s*-?\d+\s+", string.Empty));
                 case "sh":
                     // a script: its lines in turn, $0 its own name
                     if (operands.Length == 0) return string.Empty;
@@ -514,7 +517,8 @@ namespace Controller
                     System.IO.Directory.CreateDirectory(Path.GetDirectoryName(to));
                     File.Copy(Local(operands[0]), to, true);
                     if (parts[0] == "mv") File.Delete(Local(operands[0]));
-                    return arg.Contains("-v") ? operands[0] + " -> " + operands[1] + "\n" : string.Empty;
+                    // -v: QNX's mv tells each move as "mv: Moving SRC to DST" (the CRC calculation checks for it)
+                    return arg.Contains("-v") ? (parts[0] == "mv" ? "mv: Moving " + operands[0] + " to " + operands[1] : operands[0] + " -> " + operands[1]) + "\n" : string.Empty;
                 case "rm":
                     var removed = new System.Text.StringBuilder();
                     foreach (var name in operands)

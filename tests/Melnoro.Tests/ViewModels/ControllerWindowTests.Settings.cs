@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using GalaSoft.MvvmLight.Ioc;
+using Grid;
 using lib60870;
 using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.ASUTP;
@@ -166,6 +167,58 @@ namespace Melnoro.Tests.ViewModels
                 ModelSettings.Default.UdpPort = 4800;
                 Melnoro.ViewModel.Properties.Settings.Default.FactoryIPAddress = "10.0.0.10";
             }
+        }
+
+        /// <summary>
+        /// Row 15: the network dialog's IP change mode (the agent's MODE_CONNECT) switched on: the identification then
+        /// first sets the controller's address to the agent's host over the UDP service (Preparer), every interface
+        /// with the agent's MAC.
+        /// </summary>
+        [Fact]
+        public void NetworkDialogsIpChangeModeSetsTheControllersAddressBeforeIdentification()
+        {
+            OpenControllerWindow();
+            ModelSettings.Default.UdpPort = _controller.StartUdp(0);
+            ModelSettings.Default.UdpBroadcastAddress = "127.0.0.1";
+            try
+            {
+                Kp.Agent.MACAddress = "020000004801";
+                SimpleIoc.Default.GetInstance<ServiceViewModel>().NetworkSettingsCommand.Execute(null);
+                _shown.OfType<NetworkSettingsViewModel>().Single().ModeConnect.Set(1);
+                for (int i = 0; i < 3; i++) _controller.State.Addresses[i] = "127.0.0.7";
+
+                File.WriteAllText(ControllerFile("melnoro.ini"), "[Main]\nName=КП Южная\nSData=1\nFID=MP04-2.1.7\nMD5=0123456789abcdef0123456789abcdef\nDisk=786432/1048576\n[en0]\nMAC=020000004801\n");
+                Config.IdentificationCommand.Execute(null);
+                Assert.Equal(new[] { "127.0.0.1", "127.0.0.1", "127.0.0.1" }, _controller.State.Addresses);
+                Assert.True("MP04-2.1.7" == Kp.Config.FactoryID, string.Join("\n", _dialogs));
+            }
+            finally
+            {
+                ModelSettings.Default.UdpBroadcastAddress = "255.255.255.255";
+                ModelSettings.Default.UdpPort = 4800;
+            }
+        }
+
+        /// <summary>
+        /// Row 15, the extended connection settings of the network dialog: file compression and the CRC check chosen,
+        /// the configuration write reads the controller's checksums first (the CRC script's result) and sends the
+        /// files in one archive that the controller unpacks.
+        /// </summary>
+        [Fact]
+        public void ZipAndCrcChosenInTheConnectionSettingsAreUsedByTheConfigurationWrite()
+        {
+            var settings = new ExtendedConnectionSettingsViewModel(Kp, KitNumber.FirstDevice);
+            settings.UseCompression.Set(true);
+            settings.UseControlCRC.Set(true);
+            Kp.Storage.DayStorageDeep = 45;
+
+            Config.WriteCommand.Execute(null);
+            Assert.True(File.Exists(ControllerFile("TM/accsrv.ini")), string.Join("\n", _dialogs));
+            Assert.Contains("DemandDays=45", File.ReadAllText(ControllerFile("TM/accsrv.ini")));
+            Assert.True(File.Exists(ControllerFile("tmp/MelnoroCRC/crc_calc.res")));
+            // the archive unpacked: the transfer waited for its .gz and .tar to go
+            Assert.Contains(_controller.TelnetReceived, l => l.Contains("ls /ram/cffp.tar.gz /ram/cffp.tar"));
+            Assert.False(File.Exists(ControllerFile("ram/cffp.tar.gz")));
         }
 
         /// <summary>
