@@ -3438,3 +3438,52 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (26000, 200023, 26000, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (26001, 200023, 26001, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (26002, 200023, 26002, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+-- the МП-04's hot reserve group (HotReserveConfigProperties: the hot-standby dialog, hotserver.ini, the reserve kit's
+-- log-on, AgentController.UserNameReserveProp/PasswordReserveProp), each with HotReserveConfig's value for an absent one
+-- (the kit number FirstDevice, the RS-232 port RS232_1, the centre control on, the reserve kit's password the agent's 1);
+-- the kits' address IPAddress is the dictionary's property 9
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
+  (26010, 3655, 3),
+  (26011, 3261, 3),
+  (26012, 2194, 8),
+  (26013, 2230, 8),
+  (26014, 2231, 8),
+  (26015, 3706, 3),
+  (26016, 2195, 3),
+  (26017, 632, 3),
+  (26018, 1868, 3),
+  (26019, 3302, 3),
+  (26020, 3303, 3),
+  (26021, 3299, 3),
+  (26022, 3298, 3),
+  (26023, 3306, 3),
+  (26024, 3181, 3),
+  (26025, 3161, 11),
+  (26026, 3304, 11),
+  (26027, 1383, 8),
+  (26028, 3788, 8);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
+  (26010, 200208, 26010, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26011, 200208, 26011, '201', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26029, 200208, 9, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26012, 200208, 26012, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26013, 200208, 26013, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26014, 200208, 26014, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26015, 200208, 26015, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26016, 200208, 26016, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26017, 200208, 26017, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26018, 200208, 26018, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26019, 200208, 26019, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26020, 200208, 26020, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26021, 200208, 26021, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26022, 200208, 26022, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26023, 200208, 26023, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26024, 200208, 26024, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26025, 200208, 26025, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26026, 200208, 26026, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26027, 200208, 26027, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26028, 200208, 26028, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+-- the МП-04's software (Controller.SoftwareType, TypeStructPO, the dictionary's property 1022): a V14 МП-04 keeps its hot
+-- standby settings in hotserver.ini (ModelConverterQnx: IsNewQnxVersion14); None, as the code has without it
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
+  (26030, 200020, 1022, '13', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);

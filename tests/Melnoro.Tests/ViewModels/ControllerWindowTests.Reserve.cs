@@ -4,7 +4,11 @@ using System.Net;
 using GalaSoft.MvvmLight.Ioc;
 using Melnoro.CfgFiles.Common.Wrappers.MelnoroProject;
 using Melnoro.IKPBasis;
+using Grid;
+using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP;
+using Melnoro.ViewModel.DialogViewModels.HotStandby;
+using Melnoro.ViewModel.PageViewModels.Service;
 using Xunit;
 
 namespace Melnoro.Tests.ViewModels
@@ -102,6 +106,48 @@ namespace Melnoro.Tests.ViewModels
                 Assert.Contains("\nLAN1_IP=192.168.77.6\n", File.ReadAllText(ReserveFile(reserve, "etc/netstart")));
                 Assert.Equal(1, reserve.State.Restarts);
                 Assert.Equal(0, _controller.State.Restarts);
+            }
+            finally
+            {
+                StopReserveKit(reserve);
+            }
+        }
+
+        /// <summary>
+        /// Row 16, the hot-standby dialog of a V14 МП-04 (its hot reserve group): the RS-232 port, the first kit's address
+        /// and the centre control set there are written in hotserver.ini (to both kits) and read back from the main
+        /// kit's file.
+        /// </summary>
+        [Fact]
+        public void HotStandbyDialogsSettingsAreWrittenToHotserverIniAndReadBack()
+        {
+            var reserve = StartReserveKit();
+            try
+            {
+                PutSysinit();
+                // a V14 МП-04 (its hot standby settings are in hotserver.ini) with hot standby on
+                Kp.SoftwareType = KP_Software.Version_14xx;
+                Kp.HotReserveActive = true;
+                SimpleIoc.Default.GetInstance<ServiceViewModel>().HotStandbySettingsCommand.Execute(null);
+                var dialog = _shown.OfType<HotStandbySettingsViewModel>().Single();
+                dialog.InterfacesRs.Set(KP_Interface.RS232_2);
+                dialog.FirstControllerIpAddressInHotStandby.Set("192.168.77.5");
+                dialog.HotReserveControl.Set(false);
+
+                dialog.WriteHotStandbySettingsCommand.Execute(null);
+                var hotserver = ControllerFile("TM/hotserver.ini");
+                Assert.True(File.Exists(hotserver), string.Join("\n", _dialogs));
+                var ini = File.ReadAllText(hotserver);
+                Assert.Contains("LAN_IP_MP1=192.168.77.5", ini);
+                Assert.Contains("RS232_PORT=2", ini);
+                Assert.True(File.Exists(ReserveFile(reserve, "TM/hotserver.ini")));
+
+                File.WriteAllText(hotserver, ini.Replace("RS232_PORT=2", "RS232_PORT=3"));
+                _dialogs.Clear();
+                dialog.ReadHotStandbySettingsCommand.Execute(null);
+                Assert.True(KP_Interface.RS232_3 == Kp.HotReserve().RS232, string.Join("\n", _dialogs));
+                Assert.Equal("192.168.77.5", Kp.HotReserve().IP_MP1);
+                Assert.False(Kp.HotReserve().ControlPU);
             }
             finally
             {
