@@ -3487,3 +3487,79 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
 -- standby settings in hotserver.ini (ModelConverterQnx: IsNewQnxVersion14); None, as the code has without it
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (26030, 200020, 1022, '13', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+-- the time page (ControllerTimeConfigViewModel, SOEVConfig): the КПР-01М's settings as the МП-04's (its Linux branch:
+-- the synchronisation permission, the events' threshold and zone, the NTP settings and time zone), and on both the
+-- time setting permission, the synchronisation interval, the second NTP server and its port, and the time sources'
+-- priorities (radio clock, PTP, NTP, hot standby, configurator, CAN, web, centre channels 1-8; the page's "default
+-- priorities" sets each to its default), each with SOEVConfig's value for an absent one
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
+  (26040, 3671, 11),
+  (26041, 3688, 3),
+  (26042, 2594, 8),
+  (26043, 2595, 3),
+  (26044, 2275, 3),
+  (26045, 2276, 3),
+  (26046, 2277, 3),
+  (26047, 2278, 3),
+  (26048, 2279, 3),
+  (26049, 2280, 3),
+  (26050, 2281, 3),
+  (26051, 2282, 3),
+  (26052, 2283, 3),
+  (26053, 2284, 3),
+  (26054, 2285, 3),
+  (26055, 2286, 3),
+  (26056, 2287, 3),
+  (26057, 2288, 3),
+  (26058, 2289, 3);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
+  (26100, 200487, 20025, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26101, 200487, 20026, '5000', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26102, 200487, 20027, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26103, 200487, 20028, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26104, 200487, 20031, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26105, 200487, 20032, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26106, 200487, 20033, '1800', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26107, 200487, 20034, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26108, 200487, 20035, '6', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26109, 200487, 26040, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26110, 200487, 26041, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26111, 200487, 26042, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26112, 200487, 26043, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26113, 200487, 26044, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26114, 200487, 26045, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26115, 200487, 26046, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26116, 200487, 26047, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26117, 200487, 26048, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26118, 200487, 26049, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26119, 200487, 26050, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26120, 200487, 26051, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26121, 200487, 26052, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26122, 200487, 26053, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26123, 200487, 26054, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26124, 200487, 26055, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26125, 200487, 26056, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26126, 200487, 26057, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26127, 200487, 26058, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26130, 200020, 26040, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26131, 200020, 26041, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26132, 200020, 26042, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26133, 200020, 26043, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26134, 200020, 26044, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26135, 200020, 26045, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26136, 200020, 26046, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26137, 200020, 26047, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26138, 200020, 26048, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26139, 200020, 26049, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26140, 200020, 26050, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26141, 200020, 26051, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26142, 200020, 26052, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26143, 200020, 26053, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26144, 200020, 26054, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26145, 200020, 26055, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26146, 200020, 26056, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26147, 200020, 26057, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26148, 200020, 26058, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+-- the КПР-01М offers the time page (ConfigViewModel.LoadTabs: TimeConfigViewModel by its Time tag; the page's Linux branch)
+INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
+  (32223, 200487);

@@ -13,6 +13,7 @@ using Melnoro.Model.KP;
 using Melnoro.Model.KP.Objects;
 using Melnoro.ViewModel.PageViewModels;
 using Melnoro.ViewModel.PageViewModels.Addressing;
+using Melnoro.ViewModel.PageViewModels.Time;
 using Xunit;
 
 namespace Melnoro.Tests.ViewModels
@@ -81,6 +82,31 @@ namespace Melnoro.Tests.ViewModels
             lan1 = LogicNetwork.GetInterfaces(kpr.InterfacesLan().Single(l => l.SelectInterface == KP_Interface.LAN1), KitNumber.FirstDevice);
             Assert.False(lan1.DhcpActive);
             Assert.Equal(new[] { "192.0.2.17|255.255.255.0" }, lan1.Settings.Where(ip => !Melnoro.Function.KP.FunctionNetwork.IsSkipIp(ip.Host)).Select(ip => ip.Host + "|" + ip.Netmask));
+        }
+
+        /// <summary>
+        /// Rows 17-19 and the time page of a КПР-01М (Linux; offered by its Time tag): the synchronisation zone edited on
+        /// the page is written with the configuration (uchet.xml) and read back.
+        /// </summary>
+        [Fact]
+        public void KprTimePageEditsAreWrittenAndReadBack()
+        {
+            var kpr = AddLinuxController(_controller.StartIec104(0, 1, null));
+            OpenControllerWindow();
+            var time = Config.Tabs.OfType<TimeConfigViewModel>().Single();
+            Config.SelectedTab = time;
+            var page = Assert.IsType<ControllerTimeConfigViewModel>(time.Content);
+            Assert.Contains(kpr.SOEV.TimeSyncZoneBeginProperty, page.CEEProperties.Properties.Select(p => p.Property));
+            kpr.SOEV.TimeSyncZoneBegin = DateTime.MinValue.AddHours(1);
+            kpr.SOEV.TimeSyncZoneEnd = DateTime.MinValue.AddHours(23);
+            Config.WriteCommand.Execute(null);
+
+            kpr.SOEV.TimeSyncZoneBegin = DateTime.MinValue;
+            kpr.SOEV.TimeSyncZoneEnd = DateTime.MinValue;
+            _dialogs.Clear();
+            Config.ReadCommandFiles.Execute(null);
+            Assert.True(TimeSpan.FromHours(1) == kpr.SOEV.TimeSyncZoneBegin.TimeOfDay, string.Join("\n", _dialogs));
+            Assert.Equal(TimeSpan.FromHours(23), kpr.SOEV.TimeSyncZoneEnd.TimeOfDay);
         }
 
         /// <summary> A TS module with two inputs on the МП-04, as the module page adds it. </summary>
