@@ -922,8 +922,8 @@ INSERT INTO [CfgDicTags] ([ID], [Name], [Description]) VALUES
   (32224, 'TransparentModeConfig', NULL),
   (32225, 'TrpFndAccountingConfig', NULL),
   (32226, 'TrpFndCEEMetering', NULL),
-  (32227, 'TSurvey104SetCommonData', NULL),
-  (32228, 'TSurvey104SetValueCommonData', NULL),
+  (32183, 'TSurvey104SetCommonData', NULL),
+  (32208, 'TSurvey104SetValueCommonData', NULL),
   (32229, 'Undefined', NULL),
   (32230, 'UnitInput', NULL),
   (32231, 'Unknown', NULL),
@@ -3563,3 +3563,30 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
 -- the КПР-01М offers the time page (ConfigViewModel.LoadTabs: TimeConfigViewModel by its Time tag; the page's Linux branch)
 INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
   (32223, 200487);
+-- the IEC agent's exchange protocol (AgentController.TypeProtocol): IEC 60870-5-104 as the agent of a Linux controller,
+-- whose properties the IEC jobs then take by their МЭК specifications (ConstsDictionary.GetSpecificationByTypeConnect:
+-- ON_IEC_104, ON_IEC_101)
+INSERT INTO [Enums] ([ID], [ParentID], [Name], [Value], [ValueEnum], [ValueKP]) VALUES
+  (26000, 9780, 'МЭК 60870-5-101 (Linux)', 82, '82', '82'),
+  (26001, 9780, 'МЭК 60870-5-104 (Linux)', 83, '83', '83');
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
+  (26200, 3000029, 9780, '83', NULL, NULL, 9780, 3, NULL, NULL, NULL, NULL, NULL);
+-- the КПР-01М's parameters that the power profiles' read asks over IEC first (ConfigReaderWriter ReadControllerTimeInfo:
+-- RTU_TIME, the clock SOEV_NowTime 1305; ReadControllerAccountingInfo: RTU_Volume_Accounted/Counted, the accounting
+-- depths Uchet_LenProf 4700 and Uchet_LenPokaz 4701), each read as an unsigned value, tagged with the read's survey tag
+-- (TSurvey104SetCommonData) and its poll type (POLL_TI)
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
+  (26210, 3661, 19),
+  (26211, 3662, 19),
+  (26212, 3663, 19);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
+  (26210, 200487, 26210, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, 'МЭК(1305,IDT33)'),
+  (26211, 200487, 26211, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, 'МЭК(4700,IDT33)'),
+  (26212, 200487, 26212, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, 'МЭК(4701,IDT33)');
+INSERT INTO [CfgRelTagsProperty] ([FunctionID], [PropertyID]) VALUES
+  (32183, 26210),
+  (32201, 26210),
+  (32183, 26211),
+  (32201, 26211),
+  (32183, 26212),
+  (32201, 26212);

@@ -1027,8 +1027,10 @@ namespace Grid
 		TransparentModeConfig = 32224,
 		TrpFndAccountingConfig = 32225,
 		TrpFndCEEMetering = 32226,
-		TSurvey104SetCommonData = 32227,
-		TSurvey104SetValueCommonData = 32228,
+		// the IEC read takes every tag from TSurvey104SetCommonData to TSurvey104SetValueCommonData (ConfigReaderWriter.GetTypeSurveyTags),
+		// and a property it reads is eligible by its poll tag among them (POLL_IND..POLL_TI): the two bound the poll tags
+		TSurvey104SetCommonData = 32183,
+		TSurvey104SetValueCommonData = 32208,
 		Undefined = 32229,
 		UnitInput = 32230,
 		Unknown = 32231,

@@ -211,5 +211,31 @@ namespace Melnoro.Tests.ViewModels
             Assert.True(HotReserveState.Disabled == dialog.FirstControllerHotReserveState, string.Join("\n", _dialogs));
             Assert.True(dialog.FirstControllerIsMainRole);
         }
+
+        /// <summary>
+        /// The power profiles' read of a КПР-01М (Linux, its IEC agent on IEC 60870-5-104) first reads the controller's
+        /// time and accounting parameters over IEC into the model: its clock and the accounting depths the controller
+        /// holds. (The day's profile files themselves are moved by name, which the IEC file service does not do yet.)
+        /// </summary>
+        [Fact]
+        public void PowerProfilesReadOfAKprReadsItsTimeAndAccountingParametersOverIec()
+        {
+            var kpr = AddLinuxController(_controller.StartIec104(0, 1, null));
+            _controller.State.SetClock(new DateTime(2024, 3, 5, 10, 0, 0, DateTimeKind.Utc).ToLocalTime());
+            var depth = new lib60870.ParamVariant();
+            depth.SetValue(45u);
+            _controller.State.Set((int)Melnoro.Model.Iec870.KPR.IoaKpr.Uchet_LenProf, depth);
+            var readings = new lib60870.ParamVariant();
+            readings.SetValue(90u);
+            _controller.State.Set((int)Melnoro.Model.Iec870.KPR.IoaKpr.Uchet_LenPokaz, readings);
+
+            Melnoro.ViewModel.Utils.FileService.ReadPowerProfilesByRange(kpr.Agent, DateTime.Today, DateTime.Today.AddDays(1));
+            // the time and the accounting reads ended without a failure
+            Assert.True(_dialogs.Count >= 2 && _dialogs.Take(2).All(d => !d.Contains(": ")), string.Join("\n", _dialogs));
+            var clock = kpr.Object.Get(PropertyType.RTU_TIME, 0u);
+            Assert.InRange(clock, 1709632800u, 1709632800u + 60);
+            Assert.Equal(45u, kpr.Object.Get(PropertyType.RTU_Volume_Accounted, 0u));
+            Assert.Equal(90u, kpr.Object.Get(PropertyType.RTU_Volume_Counted, 0u));
+        }
     }
 }
