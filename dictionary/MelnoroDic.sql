@@ -3590,3 +3590,112 @@ INSERT INTO [CfgRelTagsProperty] ([FunctionID], [PropertyID]) VALUES
   (32201, 26211),
   (32183, 26212),
   (32201, 26212);
+-- the GSM module of a КПР-01М with the ModuleGSM capability (Workspace.UpdateMeasurementsKPR01MWithMeter adds it,
+-- AddIfNotExistObjectKPFromGroup(kp, 200474), as it is Available; GSMModuleConfig, gsm.conf: GSMConf) with its SIM cards,
+-- server and clients (ObjectType.CONFIG; the module ObjectSubtype.Measures, as CreateModelConfigurationController makes
+-- its model), made with it
+INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [ImageFile], [Description], [DicObject], [ParentDicObject], [ObjectNumberOPC], [SortGroup]) VALUES
+  (200474, 'Модуль GSM', 5005, 31041, 'Модуль GSM', NULL, 'Модуль GSM', NULL, NULL, NULL, NULL),
+  (200475, 'SIM-карта 1', 5005, 0, 'SIM-карта 1', NULL, 'SIM-карта 1', NULL, NULL, NULL, NULL),
+  (200476, 'SIM-карта 2', 5005, 0, 'SIM-карта 2', NULL, 'SIM-карта 2', NULL, NULL, NULL, NULL),
+  (200492, 'Сервер GSM', 5005, 0, 'Сервер GSM', NULL, 'Сервер GSM', NULL, NULL, NULL, NULL),
+  (200493, 'Клиент GSM 1', 5005, 0, 'Клиент GSM 1', NULL, 'Клиент GSM 1', NULL, NULL, NULL, NULL),
+  (200494, 'Клиент GSM 2', 5005, 0, 'Клиент GSM 2', NULL, 'Клиент GSM 2', NULL, NULL, NULL, NULL),
+  (200495, 'Клиент GSM 3', 5005, 0, 'Клиент GSM 3', NULL, 'Клиент GSM 3', NULL, NULL, NULL, NULL),
+  (200496, 'Клиент GSM 4', 5005, 0, 'Клиент GSM 4', NULL, 'Клиент GSM 4', NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
+  (32111, 200474);
+INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
+  (26000, 200487, 200474, 0, 1, NULL, 0, 0, 0),
+  (26001, 200474, 200475, 1, 1, NULL, 1, 0, 0),
+  (26002, 200474, 200476, 1, 1, NULL, 1, 0, 0),
+  (26003, 200474, 200492, 1, 1, NULL, 1, 0, 0),
+  (26004, 200474, 200493, 1, 1, NULL, 1, 0, 0),
+  (26005, 200474, 200494, 1, 1, NULL, 1, 0, 0),
+  (26006, 200474, 200495, 1, 1, NULL, 1, 0, 0),
+  (26007, 200474, 200496, 1, 1, NULL, 1, 0, 0);
+-- their properties (GSMModuleConfigProperties, SimCardConfigProperties, ServerConfigProperties, ClientConfigProperties),
+-- each with its accessor's value for an absent one (a server's mode None 7, a client's Client 2); the address IPAddress is
+-- the dictionary's property 9, IPAddress2-4 those of the hot reserve group, the port TCPIPPort property 15, UserName and
+-- PASSWORD those of the reserve kit and the agent
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
+  (26300, 3047, 11),
+  (26301, 1494, 3),
+  (26302, 3674, 8),
+  (26303, 2225, 3),
+  (26304, 2135, 8),
+  (26305, 2218, 3),
+  (26306, 3734, 3),
+  (26307, 1382, 8),
+  (26308, 591, 3),
+  (26309, 2232, 8),
+  (26310, 2233, 8),
+  (26311, 2234, 8),
+  (26312, 2235, 8),
+  (26313, 2173, 3),
+  (26314, 2174, 3),
+  (26315, 2175, 3),
+  (26316, 3275, 8),
+  (26317, 3676, 3),
+  (26318, 3320, 3);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
+  (26300, 200474, 26300, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26301, 200474, 26301, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26302, 200474, 26302, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26303, 200474, 26303, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26304, 200474, 9, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26305, 200474, 26304, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26306, 200474, 26305, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26307, 200474, 26306, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26308, 200475, 26307, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26309, 200475, 26027, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26310, 200475, 9950, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26311, 200476, 26307, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26312, 200476, 26027, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26313, 200476, 9950, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26314, 200492, 26308, '7', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26315, 200492, 9, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26316, 200492, 26012, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26317, 200492, 26013, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26318, 200492, 26014, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26319, 200492, 26309, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26320, 200492, 26310, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26321, 200492, 26311, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26322, 200492, 26312, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26323, 200492, 15, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26324, 200492, 26313, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26325, 200492, 26314, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26326, 200492, 26315, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26327, 200493, 26318, '2', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26328, 200493, 26316, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26329, 200493, 26317, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26330, 200494, 26318, '2', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26331, 200494, 26316, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26332, 200494, 26317, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26333, 200495, 26318, '2', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26334, 200495, 26316, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26335, 200495, 26317, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26336, 200496, 26318, '2', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26337, 200496, 26316, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26338, 200496, 26317, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+-- the КПР-01М's integration parameters with its two transparent modes (RoutingParametersConfig, made with the controller;
+-- gsm.conf carries their interfaces and the idle restart period: GSMConf), the interfaces Disabled as the gsm.conf read
+-- resets them, the period RoutingParametersConfig's 60
+INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [ImageFile], [Description], [DicObject], [ParentDicObject], [ObjectNumberOPC], [SortGroup]) VALUES
+  (3000041, 'Параметры интеграции', 5005, 0, 'Параметры интеграции', NULL, 'Параметры интеграции', NULL, NULL, NULL, NULL),
+  (200498, 'Прозрачный режим 1', 5005, 0, 'Прозрачный режим 1', NULL, 'Прозрачный режим 1', NULL, NULL, NULL, NULL),
+  (200499, 'Прозрачный режим 2', 5005, 0, 'Прозрачный режим 2', NULL, 'Прозрачный режим 2', NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
+  (26010, 200487, 3000041, 1, 1, NULL, 1, 0, 0),
+  (26011, 3000041, 200498, 1, 1, NULL, 1, 0, 0),
+  (26012, 3000041, 200499, 1, 1, NULL, 1, 0, 0);
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
+  (26320, 3257, 3),
+  (26321, 3750, 3),
+  (26322, 3751, 3);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
+  (26340, 3000041, 26320, '60', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26341, 200498, 26321, '146', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26342, 200498, 26322, '146', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26343, 200499, 26321, '146', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26344, 200499, 26322, '146', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);

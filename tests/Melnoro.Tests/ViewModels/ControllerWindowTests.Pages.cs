@@ -109,6 +109,34 @@ namespace Melnoro.Tests.ViewModels
             Assert.Equal(TimeSpan.FromHours(23), kpr.SOEV.TimeSyncZoneEnd.TimeOfDay);
         }
 
+        /// <summary>
+        /// Rows 17-19 for a КПР-01М with a GSM module (its modification code names one, its capability stored as the
+        /// identification stores it): the workspace gives it the module, whose settings are written with the network
+        /// settings in gsm.conf and read back from it with the configuration.
+        /// </summary>
+        [Fact]
+        public void KprGsmModuleSettingsAreWrittenToGsmConfAndReadBack()
+        {
+            var kpr = (ControllerKPR01M)AddLinuxController(_controller.StartIec104(0, 1, null));
+            kpr.SetStoredCapabilities(true, KP_Capabilities.ModuleGSM);
+            kpr.Type = "КПР-01М-5(10)-230-3R2EG-ИП220";
+            var gsm = kpr.GSMModule;
+            Assert.NotNull(gsm);
+            gsm.Active = true;
+            gsm.SIM1.APN = "internet.kp";
+            OpenControllerWindow();
+            Config.WriteNetworkConfigCommand.Execute(null);
+            var conf = Path.Combine(_dir, "KPR", "BASE", "CFG", "gsm.conf");
+            Assert.True(File.Exists(conf), string.Join("\n", _dialogs));
+            Assert.Contains("internet.kp", File.ReadAllText(conf));
+
+            File.WriteAllText(conf, File.ReadAllText(conf).Replace("internet.kp", "m2m.kp"));
+            _dialogs.Clear();
+            Config.ReadCommandFiles.Execute(null);
+            Assert.True("m2m.kp" == kpr.GSMModule.SIM1.APN, string.Join("\n", _dialogs));
+            Assert.True(kpr.GSMModule.Active);
+        }
+
         /// <summary> A TS module with two inputs on the МП-04, as the module page adds it. </summary>
         private IEnumerable<InputOutput> AddTsModule()
         {
