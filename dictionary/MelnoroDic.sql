@@ -3699,3 +3699,54 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (26342, 200498, 26322, '146', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (26343, 200499, 26321, '146', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (26344, 200499, 26322, '146', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+-- the centres a Linux controller's settings may name besides IEC 104 (ExtensionProtocolExchange: TaskChannels.CreateChannelMain
+-- by the protocol, Logic.CreateAgentServerByType takes the centre port's channel whose static TypeChannel is it): IEC 101
+-- (also for MI-120 (1)), Modbus RTU, MI-120 (3) and DLMS, each with the centre settings of the IEC 104 one (ChannelPU) and
+-- its subtype's model (Workspace.CreateModelAnyChannel: ChannelPU_101, _Modbus, _MI120, _DLMS_TCP)
+INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [ImageFile], [Description], [DicObject], [ParentDicObject], [ObjectNumberOPC], [SortGroup]) VALUES
+  (239931, 'Канал МЭК 101', 0, 94, 'Канал МЭК 101', NULL, 'Канал МЭК 101', NULL, NULL, NULL, NULL),
+  (239932, 'Канал Modbus RTU', 0, 96, 'Канал Modbus RTU', NULL, 'Канал Modbus RTU', NULL, NULL, NULL, NULL),
+  (239933, 'Канал МИ-120', 0, 98, 'Канал МИ-120', NULL, 'Канал МИ-120', NULL, NULL, NULL, NULL),
+  (239934, 'Канал DLMS', 0, 99, 'Канал DLMS', NULL, 'Канал DLMS', NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
+  (26020, 239870, 239931, 0, 1, NULL, 0, 1, 0),
+  (26021, 239870, 239932, 0, 1, NULL, 0, 1, 0),
+  (26022, 239870, 239933, 0, 1, NULL, 0, 1, 0),
+  (26023, 239870, 239934, 0, 1, NULL, 0, 1, 0);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
+  (26400, 239931, 2000000910, '4', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26401, 239931, 1012, '501', '[201..203][401..410][501..504]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26402, 239931, 1013, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26403, 239931, 1014, '24', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26404, 239931, 1015, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26405, 239931, 1016, '10', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26406, 239931, 1017, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26407, 239931, 1018, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26408, 239931, 21000, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26409, 239932, 2000000910, '9', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26410, 239932, 1012, '501', '[201..203][401..410][501..504]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26411, 239932, 1013, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26412, 239932, 1014, '24', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26413, 239932, 1015, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26414, 239932, 1016, '10', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26415, 239932, 1017, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26416, 239932, 1018, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26417, 239932, 21000, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26418, 239933, 2000000910, '11', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26419, 239933, 1012, '501', '[201..203][401..410][501..504]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26420, 239933, 1013, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26421, 239933, 1014, '24', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26422, 239933, 1015, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26423, 239933, 1016, '10', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26424, 239933, 1017, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26425, 239933, 1018, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26426, 239933, 21000, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26427, 239934, 2000000910, '19', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26428, 239934, 1012, '501', '[201..203][401..410][501..504]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26429, 239934, 1013, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26430, 239934, 1014, '24', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26431, 239934, 1015, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26432, 239934, 1016, '10', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26433, 239934, 1017, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26434, 239934, 1018, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26435, 239934, 21000, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);

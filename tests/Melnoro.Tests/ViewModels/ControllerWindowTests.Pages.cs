@@ -9,6 +9,9 @@ using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.Common;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Logic.KP;
+using Melnoro.Model.Iec870;
+using Melnoro.Model.Iec870.KPR;
+using Melnoro.Model.Iec870.KP;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Objects;
 using Melnoro.ViewModel.PageViewModels;
@@ -135,6 +138,32 @@ namespace Melnoro.Tests.ViewModels
             Config.ReadCommandFiles.Execute(null);
             Assert.True("m2m.kp" == kpr.GSMModule.SIM1.APN, string.Join("\n", _dialogs));
             Assert.True(kpr.GSMModule.Active);
+        }
+
+        /// <summary>
+        /// Rows 17-19 for a КПР-01М whose settings (iecsets.bin) name a second centre, of IEC 60870-5-101 on the first
+        /// RS-485 port: the configuration read makes that centre (TaskChannels.CreateChannelMain by its protocol) beside
+        /// the IEC 104 one.
+        /// </summary>
+        [Fact]
+        public void KprCentreOfIec101IsReadFromTheControllersSettings()
+        {
+            var kpr = AddLinuxController(_controller.StartIec104(0, 1, null));
+            OpenControllerWindow();
+            Config.WriteCommand.Execute(null);
+            var held = File.ReadAllBytes(Path.Combine(_dir, "KPR", "BASE", "CFG", "iecsets.bin"));
+            // records as the file holds them (IOA shifted, type, value), the type of the first centre's protocol record
+            var protocol1 = (ushort)IoaCommonLinux.ToShifted((int)IoaKpr.Channel1_TypeProtocol);
+            var at = Enumerable.Range(0, (held.Length - 18) / 8).Select(i => 16 + i * 8).First(i => BitConverter.ToUInt16(held, i) == protocol1);
+            Func<IoaKpr, int, IEnumerable<byte>> record = (ioa, value) => BitConverter.GetBytes((ushort)IoaCommonLinux.ToShifted((int)ioa))
+                .Concat(held.Skip(at + 2).Take(2)).Concat(BitConverter.GetBytes(value));
+            _controller.State.PutFile(Controller.ControllerState.SettingsFile, held.Take(16).Concat(record(IoaKpr.Channel2_Active, 1))
+                .Concat(record(IoaKpr.Channel2_TypeProtocol, (int)IEC_ChannelProtocol.IEC101)).Concat(record(IoaKpr.Channel2_InterfaceRS, 0)).Concat(new byte[2]).ToArray());
+
+            _dialogs.Clear();
+            Config.ReadCommandFiles.Execute(null);
+            Assert.True(2 == kpr.Centers.Count(), string.Join("\n", _dialogs.Concat(kpr.CfgLoadProblems)));
+            Assert.IsType<Melnoro.Model.KP.Channels.ChannelPU_101>(kpr.Centers.Single(c => c.NumberSection == 1));
         }
 
         /// <summary> A TS module with two inputs on the МП-04, as the module page adds it. </summary>
