@@ -88,8 +88,9 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Rows 17-19 and the time page of a КПР-01М (Linux; offered by its Time tag): the synchronisation zone edited on
-        /// the page is written with the configuration (uchet.xml) and read back.
+        /// Rows 17-19 and the time page of a КПР-01М (Linux; offered by its Time tag): its priorities are set back to their
+        /// defaults, and the synchronisation zone edited on the page is written with the configuration (uchet.xml) and
+        /// read back.
         /// </summary>
         [Fact]
         public void KprTimePageEditsAreWrittenAndReadBack()
@@ -100,6 +101,10 @@ namespace Melnoro.Tests.ViewModels
             Config.SelectedTab = time;
             var page = Assert.IsType<ControllerTimeConfigViewModel>(time.Content);
             Assert.Contains(kpr.SOEV.TimeSyncZoneBeginProperty, page.CEEProperties.Properties.Select(p => p.Property));
+            // the time sources' priorities back to their defaults
+            kpr.SOEV.CANPriority = 3;
+            page.SetDefaultPrioritiesCommand.Execute(null);
+            Assert.Equal(0, kpr.SOEV.CANPriority);
             kpr.SOEV.TimeSyncZoneBegin = DateTime.MinValue.AddHours(1);
             kpr.SOEV.TimeSyncZoneEnd = DateTime.MinValue.AddHours(23);
             Config.WriteCommand.Execute(null);
