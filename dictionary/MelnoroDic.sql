@@ -922,8 +922,8 @@ INSERT INTO [CfgDicTags] ([ID], [Name], [Description]) VALUES
   (32224, 'TransparentModeConfig', NULL),
   (32225, 'TrpFndAccountingConfig', NULL),
   (32226, 'TrpFndCEEMetering', NULL),
-  (32227, 'TSurvey104SetCommonData', NULL),
-  (32228, 'TSurvey104SetValueCommonData', NULL),
+  (32183, 'TSurvey104SetCommonData', NULL),
+  (32208, 'TSurvey104SetValueCommonData', NULL),
   (32229, 'Undefined', NULL),
   (32230, 'UnitInput', NULL),
   (32231, 'Unknown', NULL),
@@ -3830,3 +3830,324 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (22500, 3494, 3);
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (22512, 200020, 22500, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+
+-- issue 33: the IEC parameter path, the time page, the agent's network fields, hot standby and the GSM module
+-- the МП-04 agent's network fields: the IP change mode (AgentController.ModeChangeIP: the network dialog's ModeConnect,
+-- the IP change before identification and update, Preparer) and the zip and CRC transfers (UseFileZip/UseFileCRC:
+-- the extended connection settings, FileWriter, FileReader)
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
+  (26000, 3321, 3),
+  (26001, 3785, 11),
+  (26002, 3784, 11);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
+  (26000, 200023, 26000, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26001, 200023, 26001, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26002, 200023, 26002, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+-- the МП-04's hot reserve group (HotReserveConfigProperties: the hot-standby dialog, hotserver.ini, the reserve kit's
+-- log-on, AgentController.UserNameReserveProp/PasswordReserveProp), each with HotReserveConfig's value for an absent one
+-- (the kit number FirstDevice, the RS-232 port RS232_1, the centre control on, the reserve kit's password the agent's 1);
+-- the kits' address IPAddress is the dictionary's property 9
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
+  (26010, 3655, 3),
+  (26011, 3261, 3),
+  (26012, 2194, 8),
+  (26013, 2230, 8),
+  (26014, 2231, 8),
+  (26015, 3706, 3),
+  (26016, 2195, 3),
+  (26017, 632, 3),
+  (26018, 1868, 3),
+  (26019, 3302, 3),
+  (26020, 3303, 3),
+  (26021, 3299, 3),
+  (26022, 3298, 3),
+  (26023, 3306, 3),
+  (26024, 3181, 3),
+  (26025, 3161, 11),
+  (26026, 3304, 11),
+  (26027, 1383, 8),
+  (26028, 3788, 8);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
+  (26010, 200208, 26010, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26011, 200208, 26011, '201', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26029, 200208, 9, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26012, 200208, 26012, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26013, 200208, 26013, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26014, 200208, 26014, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26015, 200208, 26015, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26016, 200208, 26016, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26017, 200208, 26017, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26018, 200208, 26018, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26019, 200208, 26019, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26020, 200208, 26020, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26021, 200208, 26021, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26022, 200208, 26022, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26023, 200208, 26023, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26024, 200208, 26024, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26025, 200208, 26025, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26026, 200208, 26026, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26027, 200208, 26027, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26028, 200208, 26028, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+-- the time page (ControllerTimeConfigViewModel, SOEVConfig): the КПР-01М's settings as the МП-04's (its Linux branch:
+-- the synchronisation permission, the events' threshold and zone, the NTP settings and time zone), and on both the
+-- time setting permission, the synchronisation interval, the second NTP server and its port, and the time sources'
+-- priorities (radio clock, PTP, NTP, hot standby, configurator, CAN, web, centre channels 1-8; the page's "default
+-- priorities" sets each to its default), each with SOEVConfig's value for an absent one
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
+  (26040, 3671, 11),
+  (26041, 3688, 3),
+  (26042, 2594, 8),
+  (26043, 2595, 3),
+  (26044, 2275, 3),
+  (26045, 2276, 3),
+  (26046, 2277, 3),
+  (26047, 2278, 3),
+  (26048, 2279, 3),
+  (26049, 2280, 3),
+  (26050, 2281, 3),
+  (26051, 2282, 3),
+  (26052, 2283, 3),
+  (26053, 2284, 3),
+  (26054, 2285, 3),
+  (26055, 2286, 3),
+  (26056, 2287, 3),
+  (26057, 2288, 3),
+  (26058, 2289, 3);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
+  (26100, 200487, 20025, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26101, 200487, 20026, '5000', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26102, 200487, 20027, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26103, 200487, 20028, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26104, 200487, 20031, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26105, 200487, 20032, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26106, 200487, 20033, '1800', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26107, 200487, 20034, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26108, 200487, 20035, '6', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26109, 200487, 26040, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26110, 200487, 26041, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26111, 200487, 26042, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26112, 200487, 26043, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26113, 200487, 26044, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26114, 200487, 26045, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26115, 200487, 26046, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26116, 200487, 26047, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26117, 200487, 26048, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26118, 200487, 26049, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26119, 200487, 26050, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26120, 200487, 26051, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26121, 200487, 26052, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26122, 200487, 26053, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26123, 200487, 26054, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26124, 200487, 26055, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26125, 200487, 26056, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26126, 200487, 26057, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26127, 200487, 26058, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26130, 200020, 26040, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26131, 200020, 26041, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26132, 200020, 26042, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26133, 200020, 26043, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26134, 200020, 26044, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26135, 200020, 26045, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26136, 200020, 26046, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26137, 200020, 26047, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26138, 200020, 26048, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26139, 200020, 26049, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26140, 200020, 26050, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26141, 200020, 26051, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26142, 200020, 26052, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26143, 200020, 26053, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26144, 200020, 26054, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26145, 200020, 26055, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26146, 200020, 26056, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26147, 200020, 26057, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26148, 200020, 26058, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+-- the КПР-01М offers the time page (ConfigViewModel.LoadTabs: TimeConfigViewModel by its Time tag; the page's Linux branch)
+INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
+  (32223, 200487);
+-- the IEC agent's exchange protocol (AgentController.TypeProtocol): IEC 60870-5-104 as the agent of a Linux controller,
+-- whose properties the IEC jobs then take by their МЭК specifications (ConstsDictionary.GetSpecificationByTypeConnect:
+-- ON_IEC_104, ON_IEC_101)
+INSERT INTO [Enums] ([ID], [ParentID], [Name], [Value], [ValueEnum], [ValueKP]) VALUES
+  (26000, 9780, 'МЭК 60870-5-101 (Linux)', 82, '82', '82'),
+  (26001, 9780, 'МЭК 60870-5-104 (Linux)', 83, '83', '83');
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
+  (26200, 3000029, 9780, '83', NULL, NULL, 9780, 3, NULL, NULL, NULL, NULL, NULL);
+-- the КПР-01М's parameters that the power profiles' read asks over IEC first (ConfigReaderWriter ReadControllerTimeInfo:
+-- RTU_TIME, the clock SOEV_NowTime 1305; ReadControllerAccountingInfo: RTU_Volume_Accounted/Counted, the accounting
+-- depths Uchet_LenProf 4700 and Uchet_LenPokaz 4701), each read as an unsigned value, tagged with the read's survey tag
+-- (TSurvey104SetCommonData) and its poll type (POLL_TI)
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
+  (26210, 3661, 19),
+  (26211, 3662, 19),
+  (26212, 3663, 19);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
+  (26210, 200487, 26210, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, 'МЭК(1305,IDT33)'),
+  (26211, 200487, 26211, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, 'МЭК(4700,IDT33)'),
+  (26212, 200487, 26212, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, 'МЭК(4701,IDT33)');
+INSERT INTO [CfgRelTagsProperty] ([FunctionID], [PropertyID]) VALUES
+  (32183, 26210),
+  (32201, 26210),
+  (32183, 26211),
+  (32201, 26211),
+  (32183, 26212),
+  (32201, 26212);
+-- the GSM module of a КПР-01М with the ModuleGSM capability (Workspace.UpdateMeasurementsKPR01MWithMeter adds it,
+-- AddIfNotExistObjectKPFromGroup(kp, 200474), as it is Available; GSMModuleConfig, gsm.conf: GSMConf) with its SIM cards,
+-- server and clients (ObjectType.CONFIG; the module ObjectSubtype.Measures, as CreateModelConfigurationController makes
+-- its model), made with it
+INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [ImageFile], [Description], [DicObject], [ParentDicObject], [ObjectNumberOPC], [SortGroup]) VALUES
+  (200474, 'Модуль GSM', 5005, 31041, 'Модуль GSM', NULL, 'Модуль GSM', NULL, NULL, NULL, NULL),
+  (200475, 'SIM-карта 1', 5005, 0, 'SIM-карта 1', NULL, 'SIM-карта 1', NULL, NULL, NULL, NULL),
+  (200476, 'SIM-карта 2', 5005, 0, 'SIM-карта 2', NULL, 'SIM-карта 2', NULL, NULL, NULL, NULL),
+  (200492, 'Сервер GSM', 5005, 0, 'Сервер GSM', NULL, 'Сервер GSM', NULL, NULL, NULL, NULL),
+  (200493, 'Клиент GSM 1', 5005, 0, 'Клиент GSM 1', NULL, 'Клиент GSM 1', NULL, NULL, NULL, NULL),
+  (200494, 'Клиент GSM 2', 5005, 0, 'Клиент GSM 2', NULL, 'Клиент GSM 2', NULL, NULL, NULL, NULL),
+  (200495, 'Клиент GSM 3', 5005, 0, 'Клиент GSM 3', NULL, 'Клиент GSM 3', NULL, NULL, NULL, NULL),
+  (200496, 'Клиент GSM 4', 5005, 0, 'Клиент GSM 4', NULL, 'Клиент GSM 4', NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
+  (32111, 200474);
+INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
+  (26000, 200487, 200474, 0, 1, NULL, 0, 0, 0),
+  (26001, 200474, 200475, 1, 1, NULL, 1, 0, 0),
+  (26002, 200474, 200476, 1, 1, NULL, 1, 0, 0),
+  (26003, 200474, 200492, 1, 1, NULL, 1, 0, 0),
+  (26004, 200474, 200493, 1, 1, NULL, 1, 0, 0),
+  (26005, 200474, 200494, 1, 1, NULL, 1, 0, 0),
+  (26006, 200474, 200495, 1, 1, NULL, 1, 0, 0),
+  (26007, 200474, 200496, 1, 1, NULL, 1, 0, 0);
+-- their properties (GSMModuleConfigProperties, SimCardConfigProperties, ServerConfigProperties, ClientConfigProperties),
+-- each with its accessor's value for an absent one (a server's mode None 7, a client's Client 2); the address IPAddress is
+-- the dictionary's property 9, IPAddress2-4 those of the hot reserve group, the port TCPIPPort property 15, UserName and
+-- PASSWORD those of the reserve kit and the agent
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
+  (26300, 3047, 11),
+  (26301, 1494, 3),
+  (26302, 3674, 8),
+  (26303, 2225, 3),
+  (26304, 2135, 8),
+  (26305, 2218, 3),
+  (26306, 3734, 3),
+  (26307, 1382, 8),
+  (26308, 591, 3),
+  (26309, 2232, 8),
+  (26310, 2233, 8),
+  (26311, 2234, 8),
+  (26312, 2235, 8),
+  (26313, 2173, 3),
+  (26314, 2174, 3),
+  (26315, 2175, 3),
+  (26316, 3275, 8),
+  (26317, 3676, 3),
+  (26318, 3320, 3);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
+  (26300, 200474, 26300, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26301, 200474, 26301, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26302, 200474, 26302, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26303, 200474, 26303, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26304, 200474, 9, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26305, 200474, 26304, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26306, 200474, 26305, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26307, 200474, 26306, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26308, 200475, 26307, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26309, 200475, 26027, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26310, 200475, 9950, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26311, 200476, 26307, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26312, 200476, 26027, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26313, 200476, 9950, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26314, 200492, 26308, '7', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26315, 200492, 9, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26316, 200492, 26012, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26317, 200492, 26013, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26318, 200492, 26014, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26319, 200492, 26309, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26320, 200492, 26310, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26321, 200492, 26311, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26322, 200492, 26312, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26323, 200492, 15, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26324, 200492, 26313, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26325, 200492, 26314, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26326, 200492, 26315, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26327, 200493, 26318, '2', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26328, 200493, 26316, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26329, 200493, 26317, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26330, 200494, 26318, '2', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26331, 200494, 26316, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26332, 200494, 26317, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26333, 200495, 26318, '2', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26334, 200495, 26316, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26335, 200495, 26317, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26336, 200496, 26318, '2', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26337, 200496, 26316, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26338, 200496, 26317, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+-- the КПР-01М's integration parameters with its two transparent modes (RoutingParametersConfig, made with the controller;
+-- gsm.conf carries their interfaces and the idle restart period: GSMConf), the interfaces Disabled as the gsm.conf read
+-- resets them, the period RoutingParametersConfig's 60
+INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [ImageFile], [Description], [DicObject], [ParentDicObject], [ObjectNumberOPC], [SortGroup]) VALUES
+  (3000041, 'Параметры интеграции', 5005, 0, 'Параметры интеграции', NULL, 'Параметры интеграции', NULL, NULL, NULL, NULL),
+  (200498, 'Прозрачный режим 1', 5005, 0, 'Прозрачный режим 1', NULL, 'Прозрачный режим 1', NULL, NULL, NULL, NULL),
+  (200499, 'Прозрачный режим 2', 5005, 0, 'Прозрачный режим 2', NULL, 'Прозрачный режим 2', NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
+  (26010, 200487, 3000041, 1, 1, NULL, 1, 0, 0),
+  (26011, 3000041, 200498, 1, 1, NULL, 1, 0, 0),
+  (26012, 3000041, 200499, 1, 1, NULL, 1, 0, 0);
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
+  (26320, 3257, 3),
+  (26321, 3750, 3),
+  (26322, 3751, 3);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
+  (26340, 3000041, 26320, '60', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26341, 200498, 26321, '146', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26342, 200498, 26322, '146', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26343, 200499, 26321, '146', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26344, 200499, 26322, '146', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+-- the centres a Linux controller's settings may name besides IEC 104 (ExtensionProtocolExchange: TaskChannels.CreateChannelMain
+-- by the protocol, Logic.CreateAgentServerByType takes the centre port's channel whose static TypeChannel is it): IEC 101
+-- (also for MI-120 (1)), Modbus RTU, MI-120 (3) and DLMS, each with the centre settings of the IEC 104 one (ChannelPU) and
+-- its subtype's model (Workspace.CreateModelAnyChannel: ChannelPU_101, _Modbus, _MI120, _DLMS_TCP)
+INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [ImageFile], [Description], [DicObject], [ParentDicObject], [ObjectNumberOPC], [SortGroup]) VALUES
+  (239931, 'Канал МЭК 101', 0, 94, 'Канал МЭК 101', NULL, 'Канал МЭК 101', NULL, NULL, NULL, NULL),
+  (239932, 'Канал Modbus RTU', 0, 96, 'Канал Modbus RTU', NULL, 'Канал Modbus RTU', NULL, NULL, NULL, NULL),
+  (239933, 'Канал МИ-120', 0, 98, 'Канал МИ-120', NULL, 'Канал МИ-120', NULL, NULL, NULL, NULL),
+  (239934, 'Канал DLMS', 0, 99, 'Канал DLMS', NULL, 'Канал DLMS', NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
+  (26020, 239870, 239931, 0, 1, NULL, 0, 1, 0),
+  (26021, 239870, 239932, 0, 1, NULL, 0, 1, 0),
+  (26022, 239870, 239933, 0, 1, NULL, 0, 1, 0),
+  (26023, 239870, 239934, 0, 1, NULL, 0, 1, 0);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
+  (26400, 239931, 2000000910, '4', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26401, 239931, 1012, '501', '[201..203][401..410][501..504]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26402, 239931, 1013, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26403, 239931, 1014, '24', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26404, 239931, 1015, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26405, 239931, 1016, '10', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26406, 239931, 1017, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26407, 239931, 1018, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26408, 239931, 21000, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26409, 239932, 2000000910, '9', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26410, 239932, 1012, '501', '[201..203][401..410][501..504]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26411, 239932, 1013, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26412, 239932, 1014, '24', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26413, 239932, 1015, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26414, 239932, 1016, '10', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26415, 239932, 1017, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26416, 239932, 1018, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26417, 239932, 21000, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26418, 239933, 2000000910, '11', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26419, 239933, 1012, '501', '[201..203][401..410][501..504]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26420, 239933, 1013, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26421, 239933, 1014, '24', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26422, 239933, 1015, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26423, 239933, 1016, '10', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26424, 239933, 1017, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26425, 239933, 1018, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26426, 239933, 21000, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26427, 239934, 2000000910, '19', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26428, 239934, 1012, '501', '[201..203][401..410][501..504]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26429, 239934, 1013, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26430, 239934, 1014, '24', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26431, 239934, 1015, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26432, 239934, 1016, '10', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26433, 239934, 1017, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26434, 239934, 1018, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26435, 239934, 21000, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);

@@ -9,10 +9,14 @@ using Melnoro.IKPBasis;
 using Melnoro.IKPBasis.Common;
 using Melnoro.IKPBasis.KP;
 using Melnoro.Logic.KP;
+using Melnoro.Model.Iec870;
+using Melnoro.Model.Iec870.KPR;
+using Melnoro.Model.Iec870.KP;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Objects;
 using Melnoro.ViewModel.PageViewModels;
 using Melnoro.ViewModel.PageViewModels.Addressing;
+using Melnoro.ViewModel.PageViewModels.Time;
 using Xunit;
 
 namespace Melnoro.Tests.ViewModels
@@ -81,6 +85,90 @@ namespace Melnoro.Tests.ViewModels
             lan1 = LogicNetwork.GetInterfaces(kpr.InterfacesLan().Single(l => l.SelectInterface == KP_Interface.LAN1), KitNumber.FirstDevice);
             Assert.False(lan1.DhcpActive);
             Assert.Equal(new[] { "192.0.2.17|255.255.255.0" }, lan1.Settings.Where(ip => !Melnoro.Function.KP.FunctionNetwork.IsSkipIp(ip.Host)).Select(ip => ip.Host + "|" + ip.Netmask));
+        }
+
+        /// <summary>
+        /// Rows 17-19 and the time page of a КПР-01М (Linux; offered by its Time tag): its priorities are set back to their
+        /// defaults, and the synchronisation zone edited on the page is written with the configuration (uchet.xml) and
+        /// read back.
+        /// </summary>
+        [Fact]
+        public void KprTimePageEditsAreWrittenAndReadBack()
+        {
+            var kpr = AddLinuxController(_controller.StartIec104(0, 1, null));
+            OpenControllerWindow();
+            var time = Config.Tabs.OfType<TimeConfigViewModel>().Single();
+            Config.SelectedTab = time;
+            var page = Assert.IsType<ControllerTimeConfigViewModel>(time.Content);
+            Assert.Contains(kpr.SOEV.TimeSyncZoneBeginProperty, page.CEEProperties.Properties.Select(p => p.Property));
+            // the time sources' priorities back to their defaults
+            kpr.SOEV.CANPriority = 3;
+            page.SetDefaultPrioritiesCommand.Execute(null);
+            Assert.Equal(0, kpr.SOEV.CANPriority);
+            kpr.SOEV.TimeSyncZoneBegin = DateTime.MinValue.AddHours(1);
+            kpr.SOEV.TimeSyncZoneEnd = DateTime.MinValue.AddHours(23);
+            Config.WriteCommand.Execute(null);
+
+            kpr.SOEV.TimeSyncZoneBegin = DateTime.MinValue;
+            kpr.SOEV.TimeSyncZoneEnd = DateTime.MinValue;
+            _dialogs.Clear();
+            Config.ReadCommandFiles.Execute(null);
+            Assert.True(TimeSpan.FromHours(1) == kpr.SOEV.TimeSyncZoneBegin.TimeOfDay, string.Join("\n", _dialogs));
+            Assert.Equal(TimeSpan.FromHours(23), kpr.SOEV.TimeSyncZoneEnd.TimeOfDay);
+        }
+
+        /// <summary>
+        /// Rows 17-19 for a КПР-01М with a GSM module (its modification code names one, its capability stored as the
+        /// identification stores it): the workspace gives it the module, whose settings are written with the network
+        /// settings in gsm.conf and read back from it with the configuration.
+        /// </summary>
+        [Fact]
+        public void KprGsmModuleSettingsAreWrittenToGsmConfAndReadBack()
+        {
+            var kpr = (ControllerKPR01M)AddLinuxController(_controller.StartIec104(0, 1, null));
+            kpr.SetStoredCapabilities(true, KP_Capabilities.ModuleGSM);
+            kpr.Type = "КПР-01М-5(10)-230-3R2EG-ИП220";
+            var gsm = kpr.GSMModule;
+            Assert.NotNull(gsm);
+            gsm.Active = true;
+            gsm.SIM1.APN = "internet.kp";
+            OpenControllerWindow();
+            Config.WriteNetworkConfigCommand.Execute(null);
+            var conf = Path.Combine(_dir, "KPR", "BASE", "CFG", "gsm.conf");
+            Assert.True(File.Exists(conf), string.Join("\n", _dialogs));
+            Assert.Contains("internet.kp", File.ReadAllText(conf));
+
+            File.WriteAllText(conf, File.ReadAllText(conf).Replace("internet.kp", "m2m.kp"));
+            _dialogs.Clear();
+            Config.ReadCommandFiles.Execute(null);
+            Assert.True("m2m.kp" == kpr.GSMModule.SIM1.APN, string.Join("\n", _dialogs));
+            Assert.True(kpr.GSMModule.Active);
+        }
+
+        /// <summary>
+        /// Rows 17-19 for a КПР-01М whose settings (iecsets.bin) name a second centre, of IEC 60870-5-101 on the first
+        /// RS-485 port: the configuration read makes that centre (TaskChannels.CreateChannelMain by its protocol) beside
+        /// the IEC 104 one.
+        /// </summary>
+        [Fact]
+        public void KprCentreOfIec101IsReadFromTheControllersSettings()
+        {
+            var kpr = AddLinuxController(_controller.StartIec104(0, 1, null));
+            OpenControllerWindow();
+            Config.WriteCommand.Execute(null);
+            var held = File.ReadAllBytes(Path.Combine(_dir, "KPR", "BASE", "CFG", "iecsets.bin"));
+            // records as the file holds them (IOA shifted, type, value), the type of the first centre's protocol record
+            var protocol1 = (ushort)IoaCommonLinux.ToShifted((int)IoaKpr.Channel1_TypeProtocol);
+            var at = Enumerable.Range(0, (held.Length - 18) / 8).Select(i => 16 + i * 8).First(i => BitConverter.ToUInt16(held, i) == protocol1);
+            Func<IoaKpr, int, IEnumerable<byte>> record = (ioa, value) => BitConverter.GetBytes((ushort)IoaCommonLinux.ToShifted((int)ioa))
+                .Concat(held.Skip(at + 2).Take(2)).Concat(BitConverter.GetBytes(value));
+            _controller.State.PutFile(Controller.ControllerState.SettingsFile, held.Take(16).Concat(record(IoaKpr.Channel2_Active, 1))
+                .Concat(record(IoaKpr.Channel2_TypeProtocol, (int)IEC_ChannelProtocol.IEC101)).Concat(record(IoaKpr.Channel2_InterfaceRS, 0)).Concat(new byte[2]).ToArray());
+
+            _dialogs.Clear();
+            Config.ReadCommandFiles.Execute(null);
+            Assert.True(2 == kpr.Centers.Count(), string.Join("\n", _dialogs.Concat(kpr.CfgLoadProblems)));
+            Assert.IsType<Melnoro.Model.KP.Channels.ChannelPU_101>(kpr.Centers.Single(c => c.NumberSection == 1));
         }
 
         /// <summary> A TS module with two inputs on the МП-04, as the module page adds it. </summary>
