@@ -3425,3 +3425,9 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (21004, 3000033, 21004, 1, 1, NULL, 7, 1, 0),
   (21005, 3000033, 21005, 1, 1, NULL, 7, 1, 0),
   (21006, 3000033, 21006, 1, 1, NULL, 7, 1, 0);
+
+-- issue 31: a found controller's UID, the МП-04's Timemon, an МП-04's centre from the diagnostics fix, added modules' and meters' inputs
+-- the controller's identifier (Controller.UID: property 818, kept from the LAN search, Workspace.AddDetectedController)
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (24000, 818, 3);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (24000, 200020, 24000, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (24001, 200487, 24000, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);

@@ -79,15 +79,15 @@ namespace Melnoro.Tests.ViewModels
         /// run): KPUDPService finds the controller stand-in (the broadcast address and port settings at the loopback), each
         /// controller found is listed by a FoundedDeviceViewModel against the configured ones (a new one green), and the
         /// one ticked is added by the program's Workspace as SearchControllerDirect adds it: on the direct channel, under
-        /// the name it gave, with the MAC and the addresses of its LAN1; found again it is listed as known (grey), and
-        /// adding it again gives the same controller, not a second one.
+        /// the name it gave, with the MAC and the addresses of its LAN1 and the UID it reports; found again it is listed as
+        /// known (grey), and adding it again gives the same controller, not a second one.
         /// </summary>
         [Fact]
         public void ControllerFoundByTheLanSearchIsAddedOnceByItsMac()
         {
             var dir = Path.Combine(_shipped.Folder, "kp");
             var controller = new Controller.StandIn(new Controller.ControllerState(dir));
-            File.WriteAllText(Path.Combine(dir, "melnoro.ini"), "[Main]\nName=КП Север\n");
+            File.WriteAllText(Path.Combine(dir, "melnoro.ini"), "[Main]\nName=КП Север\nUID=41\n");
             ModelSettings.Default.UdpPort = controller.StartUdp(0);
             ModelSettings.Default.UdpBroadcastAddress = "127.0.0.1";
             try
@@ -110,6 +110,7 @@ namespace Melnoro.Tests.ViewModels
                 Assert.Equal(new[] { "КП Север", "020000004801" }, new[] { added.Name, added.Config.MACAddress });
                 var lan1 = LogicNetwork.GetInterfaces(added.InterfacesLan().First(), KitNumber.FirstDevice);
                 Assert.Contains(lan1.Settings, ip => ip.Host == "127.0.0.1");
+                Assert.Equal(41, added.UID);
 
                 var again = search();
                 Assert.False(again.IsNew);
