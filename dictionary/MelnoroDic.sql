@@ -3431,3 +3431,6 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
 INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (24000, 818, 3);
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (24000, 200020, 24000, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (24001, 200487, 24000, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+-- the МП-04's Timemon log switch (LogConfig.Timemon, hilink.ini's Timemon: LinkIni), on as its getter gives without it
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (24001, 3732, 11);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (24002, 200020, 24001, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);

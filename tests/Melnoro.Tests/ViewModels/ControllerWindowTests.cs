@@ -252,6 +252,24 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
+        /// Rows 17/19: an МП-04 on its software line V14 (hilink.ini carries its Timemon switch) whose Timemon log is off
+        /// (Timemon=0) keeps it off: the read takes it into the model and the next write does not turn it back on.
+        /// </summary>
+        [Fact]
+        public void TimemonOffIsKeptThroughReadAndWrite()
+        {
+            Kp.SoftwareType = Melnoro.IKPBasis.KP.KP_Software.Version_14xx;
+            Config.WriteCommand.Execute(null);
+            var hilink = Path.Combine(_dir, "TM", "hilink.ini");
+            File.WriteAllText(hilink, File.ReadAllText(hilink).Replace("Timemon=1", "Timemon=0"));
+
+            Config.ReadCommandFiles.Execute(null);
+            Assert.False(Kp.Log.Timemon, string.Join("\n", _dialogs));
+            Config.WriteCommand.Execute(null);
+            Assert.DoesNotContain("Timemon=1", File.ReadAllText(hilink));
+        }
+
+        /// <summary>
         /// Row 20: identification reads the controller's description (its service program's answer) into the model:
         /// software designation and checksum, disk size, the LAN interfaces' MACs.
         /// </summary>
