@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using GalaSoft.MvvmLight.Ioc;
 using Grid;
@@ -57,6 +58,42 @@ namespace Melnoro.Tests.ViewModels
             Assert.True(centre.LogServerDataProp.Get(false));
             Assert.IsType<DataMonitorViewModel>(list.SelectedCenter.Content);
             Assert.True(_dialogs.All(d => !d.Contains(": ")), string.Join("\n", _dialogs));
+        }
+
+        /// <summary>
+        /// Configuration diagnostics (Service tab) of the МП-04, which has no centre: the problem "no channels" is listed
+        /// and its fix, confirmed, gives the controller a centre over TCP; the centre's data-exchange monitor, its log
+        /// switched on, reads the centre's log from the controller (/ram/rduN.log.txt, kept in the controller's file cache).
+        /// </summary>
+        [Fact]
+        public void DiagnosticsFixGivesAnMp04ACentreWhoseMonitorReadsItsLog()
+        {
+            SimpleIoc.Default.GetInstance<ServiceViewModel>().ConfigurationDiagnosticsCommand.Execute(null);
+            var diagnostics = _shown.OfType<Melnoro.ViewModel.Diagnostics.DiagnosticsViewModel>().Single();
+            Assert.True(SpinWait.SpinUntil(() => diagnostics.CurrentProblems.Any(p => p.Type == Melnoro.Model.Services.Diagnostics.ProblemType.NoChannels), 30000), diagnostics.MessageView);
+            diagnostics.CurrentProblems.Single(p => p.Type == Melnoro.Model.Services.Diagnostics.ProblemType.NoChannels).DefaultFix.FixCommand.Execute(null);
+            var centre = Assert.Single(Kp.Channels.Centers);
+            _dialogs.Clear();
+
+            var ribbon = OpenControllerWindow(Qnx);
+            ribbon.SelectedTab = ribbon.Tabs.OfType<DiagnosticsTabViewModel>().Single();
+            var list = Assert.IsType<CentersDataMonitorListViewModel>(SimpleIoc.Default.GetInstance<DiagnosticsPageViewModel>().SelectedType.Content);
+            var log = "/ram/rdu" + centre.NumberSection + ".log.txt";
+            Directory.CreateDirectory(Path.Combine(_dir, "ram"));
+            File.WriteAllText(Path.Combine(_dir, log.TrimStart('/')), "log of the centre\n");
+            Assert.IsType<CentersDataExchangeLogDisabledViewModel>(list.SelectedCenter.Content).SwitchOnCommand.Execute(null);
+            var monitor = Assert.IsType<DataMonitorViewModel>(list.SelectedCenter.Content);
+            try
+            {
+                monitor.Show();
+                Assert.True(SpinWait.SpinUntil(() => Melnoro.Model.Services.FileCache.ReadFile(Kp, log) != null, 30000), string.Join("\n", _dialogs));
+                Assert.Equal("log of the centre\n", Encoding.ASCII.GetString(Melnoro.Model.Services.FileCache.ReadFile(Kp, log)));
+                Assert.True(_dialogs.All(d => !d.Contains(": ")), string.Join("\n", _dialogs));
+            }
+            finally
+            {
+                monitor.Hide();
+            }
         }
 
         /// <summary> A current data record as the controller's helper writes it: its object id, no time, the value. </summary>
