@@ -3305,15 +3305,17 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (920, 239600, 239611, 1, 16, '1..16', 3, 1, 0),
   (921, 200020, 239621, 1, 16, '1..16', 0, 1, 0),
   (922, 239621, 239611, 0, 1, NULL, 3, 1, 0),
-  (923, 239611, 239631, 1, 32, '1..32', 7, 1, 0),
+  -- a module's inputs and outputs, joined: made with the module (AddressSpace.CheckAndAddNewRequiredObjects), as many as its
+  -- settings file holds (SetsTMuf: 24 TS inputs, 24 TIT inputs, 12 TU outputs)
+  (923, 239611, 239631, 24, 24, '1..24', 1, 1, 0),
   (924, 239600, 239612, 1, 16, '1..16', 3, 1, 0),
   (925, 200020, 239622, 1, 16, '1..16', 0, 1, 0),
   (926, 239622, 239612, 0, 1, NULL, 3, 1, 0),
-  (927, 239612, 239632, 1, 16, '1..16', 7, 1, 0),
+  (927, 239612, 239632, 24, 24, '1..24', 1, 1, 0),
   (928, 239600, 239613, 1, 16, '1..16', 3, 1, 0),
   (929, 200020, 239623, 1, 16, '1..16', 0, 1, 0),
   (930, 239623, 239613, 0, 1, NULL, 3, 1, 0),
-  (931, 239613, 239633, 1, 16, '1..16', 7, 1, 0),
+  (931, 239613, 239633, 12, 12, '1..12', 1, 1, 0),
   -- a command's results: the command state (which ObjectCommandFactory skips) and the result it fills
   (1047, 700023, 700002, 0, 1, NULL, 0, 0, 0),
   (1048, 700024, 700002, 0, 1, NULL, 0, 0, 0),

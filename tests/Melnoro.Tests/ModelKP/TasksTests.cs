@@ -17,7 +17,7 @@ namespace Melnoro.Tests.ModelKP
 {
     /// <summary>
     /// The controller's tasks (TM modules and their inputs) on a model the program builds: the shipped
-    /// dictionary, an MP-04 on the direct channel and a TS module with four inputs as a saved project
+    /// dictionary, an MP-04 on the direct channel and a TS module (its 24 inputs come with it) as a saved project
     /// holds them, then Workspace.Refresh as at the start.
     /// </summary>
     [Collection("SimpleIoc")]
@@ -25,7 +25,6 @@ namespace Melnoro.Tests.ModelKP
     {
         private const int ModuleTsDevice = 239611;
         private const int ModuleTsAgent = 239621;
-        private const int InputTs = 239631;
 
         internal sealed class Project : IDisposable
         {
@@ -40,6 +39,7 @@ namespace Melnoro.Tests.ModelKP
                 Space = new Grid.AddressSpace(dictionary, new ObjectFactory(dictionary), new PropertyFactory(), _storage, new InstantStoreStrategy(_storage));
                 var logic = new RightLogic.RightLogic();
                 logic.Init(Space);
+                Space.SetLogic(logic.GetTLogic(), logic.Policy);
                 var root = Space.AddObject(null, ObjectConsts.MelnoroRoot);
                 var ioc = new SimpleIoc();
                 ioc.Register<IAddressSpace>(() => Space);
@@ -56,8 +56,6 @@ namespace Melnoro.Tests.ModelKP
                 Controller = (ControllerMP04)Workspace.ControllerByObject(controllerObj);
 
                 var module = Space.AddObject(Controller.EquipmentSetObject(), dictionary.GetObjectByID(ModuleTsDevice), "Модуль ТС 1", new PropertyValue(PropertyType.ObjectNumber, 1));
-                for (var n = 1; n <= 4; n++)
-                    Space.AddObject(module, dictionary.GetObjectByID(InputTs), "Вход ТС " + n, new PropertyValue(PropertyType.ObjectNumber, n));
                 var moduleAgent = Space.AddObject(controllerObj, dictionary.GetObjectByID(ModuleTsAgent), "Модуль ТС 1", new PropertyValue(PropertyType.ObjectNumber, 1));
                 Space.AddLink(moduleAgent, module, Relation.Attach);
                 Workspace.RefreshController(Controller);
@@ -98,10 +96,10 @@ namespace Melnoro.Tests.ModelKP
                 Assert.Same(module, project.Controller.TM.ModuleTSbyDevnum(0, false));
 
                 var inputs = module.InputsTS().OrderBy(i => i.Number).ToArray();
-                Assert.Equal(new[] { 1, 2, 3, 4 }, inputs.Select(i => i.Number));
+                Assert.Equal(Enumerable.Range(1, 24), inputs.Select(i => i.Number));
                 Assert.All(inputs, i => Assert.Equal(EModule.ModuleTS, i.GetToi().Module));
                 Assert.All(inputs, i => Assert.Equal(ETypePin.InputTS, i.GetToi().TypePin));
-                Assert.Equal(new[] { 0, 1, 2, 3 }, inputs.Select(i => i.GetToi().Pinnum));
+                Assert.Equal(Enumerable.Range(0, 24), inputs.Select(i => i.GetToi().Pinnum));
 
                 // The polling period is the module's: set through one input, read through another.
                 inputs[0].PeriodPollingTS = 5;
@@ -126,7 +124,7 @@ namespace Melnoro.Tests.ModelKP
                 Assert.Same(agent.Interface, copy.Interface);
                 Assert.Equal(2, project.Controller.Devices<ModuleTS>().Length);
                 var inputs = module.InputsTS().OrderBy(i => i.Number).ToArray();
-                Assert.Equal(new[] { "Вход ТС 1", "Вход ТС 2", "Вход ТС 3", "Вход ТС 4" }, inputs.Select(i => i.Object.Name));
+                Assert.Equal(Enumerable.Range(1, 24).Select(n => "Вход ТС " + n), inputs.Select(i => i.Object.Name));
 
                 // Addresses of the module table: a step of 24 for each module, the input's pin within it.
                 var first = original.InputsTS().Single(i => i.Number == 1);

@@ -215,14 +215,15 @@ namespace Melnoro.Tests.ViewModels
             var page = new DataBroadcastMainViewModel(SimpleIoc.Default.GetInstance<ComponentsConfigViewModel>()).Tabs.OfType<AddressingTablesConfigViewModel>().Single();
             page.Show();
             // the page lists the controller's TI meter address too; published to Cees centres only, the IEC table takes it not
-            Assert.Equal(3, page.MeasurementAddressing.Count);
+            Assert.Equal(inputs.Length + 1, page.MeasurementAddressing.Count);
 
             page.ActivateForTableCommand.Execute(new SelectedSourceForTable(null, 100));
             Assert.Equal(inputs.Select(i => i.GetToi()), table.Inputs.Select(r => r.UniqueTOI));
-            Assert.Equal(new uint[] { 4096, 4097 }, table.Inputs.Select(r => r.AddressObjInf));
+            var numbered = Enumerable.Range(4096, inputs.Length).Select(a => (uint)a);
+            Assert.Equal(numbered, table.Inputs.Select(r => r.AddressObjInf));
             table.Inputs.First().AddressObjInf = 1;
             page.SetDefaultValueForTableCommand.Execute(new SelectedSourceForTable(null, 100));
-            Assert.Equal(new uint[] { 4096, 4097 }, table.Inputs.Select(r => r.AddressObjInf));
+            Assert.Equal(numbered, table.Inputs.Select(r => r.AddressObjInf));
 
             page.DeactivateForTableCommand.Execute(new SelectedSourceForTable(null, 100));
             Assert.Empty(table.Inputs);
@@ -315,11 +316,7 @@ namespace Melnoro.Tests.ViewModels
         [Fact]
         public void TuGridTurnsAModuleOutputOnOnTheController()
         {
-            var space = SimpleIoc.Default.GetInstance<IAddressSpace>();
-            var module = space.AddObject(Kp.EquipmentSetObject(), space.Dictionary.GetObjectByID(239613), "Модуль ТУ 1", new PropertyValue(PropertyType.ObjectNumber, 1));
-            var outputObject = space.AddObject(module, space.Dictionary.GetObjectByID(239633), "Выход ТУ 1", new PropertyValue(PropertyType.ObjectNumber, 1));
-            space.AddLink(space.AddObject(Kp.Object, space.Dictionary.GetObjectByID(239623), "Модуль ТУ 1", new PropertyValue(PropertyType.ObjectNumber, 1)), module, Relation.Attach);
-            SimpleIoc.Default.GetInstance<Workspace>().RefreshController(Kp);
+            var outputObject = ((Melnoro.Model.KP.Task.TM.Modules.ModuleTU)AddFromPort("Интерфейс CAN1", "Модуль ТУ")).OutputTUByNumber(1).Object;
             OpenControllerWindow();
             var page = ShowTab<InOutPutViewModel>();
             var settings = (Melnoro.ViewModel.PageViewModels.Telemechanics.ControllerTelemechanicsConfigViewModel)Assert.IsType<Melnoro.ViewModel.PageViewModels.Telemechanics.TelemechanicsConfigViewModel>(page.Tabs.First()).Content;
@@ -329,7 +326,7 @@ namespace Melnoro.Tests.ViewModels
             Assert.Same(Kp.InputOutputs<Input_MeterTI>().Single().AddressObjectInfo(), row.Property);
             page.NavigateTo(outputObject);
             var grid = Assert.IsType<Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.ModOutputsTuViewModel>(page.SelectedTab);
-            var output = Assert.Single(grid.Input);
+            var output = grid.Input.Single(i => i.Toi.Equals(((InputOutput)SimpleIoc.Default.GetInstance<Workspace>().ModelByObject(outputObject)).GetToi()));
             Assert.False(grid.TurnOnOffCommandIsHidden);
 
             output.TurnOnOffCommand.Execute(null);

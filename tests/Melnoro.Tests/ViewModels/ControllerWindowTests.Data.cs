@@ -124,8 +124,8 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Current data (survey A row 42) of an МП-04 with a TS module: the module's inputs are the page's rows, and the
-        /// values of the controller's snapshot (/ram/current.data) are shown in them.
+        /// Current data (survey A row 42) of an МП-04 with a TS module added from CAN1's add dialog: the inputs the module
+        /// comes with are the page's rows, and the values of the controller's snapshot (/ram/current.data) are shown in them.
         /// </summary>
         [Fact]
         public void CurrentDataOfTheTsModuleInputsIsShownInTheirRows()

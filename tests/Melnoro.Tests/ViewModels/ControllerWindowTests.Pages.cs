@@ -83,16 +83,32 @@ namespace Melnoro.Tests.ViewModels
             Assert.Equal(new[] { "192.0.2.17|255.255.255.0" }, lan1.Settings.Where(ip => !Melnoro.Function.KP.FunctionNetwork.IsSkipIp(ip.Host)).Select(ip => ip.Host + "|" + ip.Netmask));
         }
 
-        /// <summary> A TS module with two inputs on the МП-04, as the module page adds it. </summary>
+        /// <summary>
+        /// Row 27, the module add: a port of the МП-04 picked in the component tree and the type its add dialog offers
+        /// added there as AddSelectedModule adds it (the dialog's OK runs the add through RunSlowOperation's
+        /// DispatcherHelper.UIDispatcher.Invoke(Action), which Mono's WindowsBase lacks: the dialog is closed and the
+        /// add made here); the device added.
+        /// </summary>
+        private Melnoro.Model.KP.Device AddFromPort(string port, string type)
+        {
+            OpenControllerWindow();
+            var root = SimpleIoc.Default.GetInstance<ComponentsConfigViewModel>().ControllerModules.Single();
+            root.IsChecked = false;
+            var node = root.Childs.Single(c => c.Name == port);
+            node.IsChecked = true;
+            node.AddCommand.Execute(null);
+            var offered = _shown.OfType<Melnoro.ViewModel.DialogViewModels.AddObjectViewModel>().Last().AllTypes.Single(t => t.TemplateObject.Name == type);
+            var workspace = SimpleIoc.Default.GetInstance<Workspace>();
+            var added = workspace.ModelByObject(workspace.AddObjectAsTemplate(Kp.Object, offered.TemplateGroupObject, offered.TemplateObject, node.BaseObject));
+            node.IsChecked = false;
+            root.IsChecked = true;
+            return (added as AgentDevice)?.Device ?? (Melnoro.Model.KP.Device)added;
+        }
+
+        /// <summary> A TS module on the МП-04's CAN1 from the module add: the inputs it comes with. </summary>
         private IEnumerable<InputOutput> AddTsModule()
         {
-            var space = SimpleIoc.Default.GetInstance<IAddressSpace>();
-            var module = space.AddObject(Kp.EquipmentSetObject(), space.Dictionary.GetObjectByID(239611), "Модуль ТС 1", new PropertyValue(PropertyType.ObjectNumber, 1));
-            for (var n = 1; n <= 2; n++)
-                space.AddObject(module, space.Dictionary.GetObjectByID(239631), "Вход ТС " + n, new PropertyValue(PropertyType.ObjectNumber, n));
-            space.AddLink(space.AddObject(Kp.Object, space.Dictionary.GetObjectByID(239621), "Модуль ТС 1", new PropertyValue(PropertyType.ObjectNumber, 1)), module, Relation.Attach);
-            SimpleIoc.Default.GetInstance<Workspace>().RefreshController(Kp);
-            return ((Melnoro.Model.KP.Task.TM.Modules.ModuleTS)((ControllerMP04)Kp).TM.ModuleTSbyDevnum(0, false)).InputsTS();
+            return ((Melnoro.Model.KP.Task.TM.Modules.ModuleTS)AddFromPort("Интерфейс CAN1", "Модуль ТС")).InputsTS();
         }
 
         /// <summary>
