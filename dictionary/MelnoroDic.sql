@@ -3420,13 +3420,14 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
   -- the МП-04's centre channels, as the КПР-01М's (TaskChannels.CreateChannelMain(ProtocolChannelQnx.IEC))
   (21000, 200020, 239870, 0, 8, '1..8', 0, 1, 0),
-  -- the IU device's phase measurements, one each (aggregated as its measurements: copied from its template, CopyObjects.AllowedChildDefinition)
-  (21001, 3000033, 21001, 1, 1, NULL, 7, 1, 0),
-  (21002, 3000033, 21002, 1, 1, NULL, 7, 1, 0),
-  (21003, 3000033, 21003, 1, 1, NULL, 7, 1, 0),
-  (21004, 3000033, 21004, 1, 1, NULL, 7, 1, 0),
-  (21005, 3000033, 21005, 1, 1, NULL, 7, 1, 0),
-  (21006, 3000033, 21006, 1, 1, NULL, 7, 1, 0);
+  -- the IU device's phase measurements, one each, joined: made with the device (AddressSpace.CheckAndAddNewRequiredObjects; a template's
+  -- are matched by name, CopyObjects.CopyFullObject)
+  (21001, 3000033, 21001, 1, 1, NULL, 1, 1, 0),
+  (21002, 3000033, 21002, 1, 1, NULL, 1, 1, 0),
+  (21003, 3000033, 21003, 1, 1, NULL, 1, 1, 0),
+  (21004, 3000033, 21004, 1, 1, NULL, 1, 1, 0),
+  (21005, 3000033, 21005, 1, 1, NULL, 1, 1, 0),
+  (21006, 3000033, 21006, 1, 1, NULL, 1, 1, 0);
 
 -- issue 31: a found controller's UID, the МП-04's Timemon, an МП-04's centre from the diagnostics fix, added modules' and meters' inputs
 -- the controller's identifier (Controller.UID: property 818, kept from the LAN search, Workspace.AddDetectedController)
@@ -3451,3 +3452,83 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (24010, 24000, 1018, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (24011, 24000, 8801, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (24012, 24000, 21000, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+-- the phase measurements' settings, as an IU measurement's (3000034) but its pin (their fixed accounting number stands for it):
+-- the IU settings writer reads them (SetsIUcsv.SetDev)
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
+  (24014, 21001, 1651, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24015, 21001, 1652, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24016, 21001, 1653, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24017, 21001, 1654, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24018, 21001, 1655, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24019, 21001, 1656, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24020, 21001, 1657, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24021, 21001, 1658, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24022, 21001, 1659, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24023, 21001, 1660, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24024, 21001, 1661, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24025, 21001, 1662, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
+  (24027, 21002, 1651, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24028, 21002, 1652, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24029, 21002, 1653, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24030, 21002, 1654, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24031, 21002, 1655, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24032, 21002, 1656, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24033, 21002, 1657, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24034, 21002, 1658, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24035, 21002, 1659, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24036, 21002, 1660, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24037, 21002, 1661, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24038, 21002, 1662, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
+  (24040, 21003, 1651, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24041, 21003, 1652, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24042, 21003, 1653, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24043, 21003, 1654, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24044, 21003, 1655, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24045, 21003, 1656, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24046, 21003, 1657, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24047, 21003, 1658, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24048, 21003, 1659, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24049, 21003, 1660, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24050, 21003, 1661, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24051, 21003, 1662, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
+  (24053, 21004, 1651, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24054, 21004, 1652, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24055, 21004, 1653, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24056, 21004, 1654, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24057, 21004, 1655, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24058, 21004, 1656, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24059, 21004, 1657, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24060, 21004, 1658, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24061, 21004, 1659, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24062, 21004, 1660, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24063, 21004, 1661, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24064, 21004, 1662, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
+  (24066, 21005, 1651, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24067, 21005, 1652, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24068, 21005, 1653, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24069, 21005, 1654, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24070, 21005, 1655, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24071, 21005, 1656, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24072, 21005, 1657, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24073, 21005, 1658, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24074, 21005, 1659, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24075, 21005, 1660, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24076, 21005, 1661, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24077, 21005, 1662, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
+  (24079, 21006, 1651, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24080, 21006, 1652, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24081, 21006, 1653, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24082, 21006, 1654, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24083, 21006, 1655, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24084, 21006, 1656, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24085, 21006, 1657, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24086, 21006, 1658, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24087, 21006, 1659, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24088, 21006, 1660, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24089, 21006, 1661, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (24090, 21006, 1662, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);

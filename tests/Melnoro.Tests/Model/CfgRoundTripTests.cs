@@ -142,8 +142,8 @@ namespace Melnoro.Tests.Model
                     var readMeter = (Melnoro.Model.KP.Task.Meter)readAgent.Device;
                     Assert.Equal(new object[] { agent.ID_IED, "SET4TM03", Melnoro.IKPBasis.ASUTP.TypeIU.SetTM, 2, "17", agent.SelectInterface, true, 50000, 50100 },
                         new object[] { readAgent.ID_IED, readMeter.IED.TemplateCsv, readMeter.IED.TypeBMRZ, readMeter.IED.ModificationIU, readMeter.DeviceAddress, readAgent.SelectInterface, readMeter.UseTaskIU(), readMeter.IED.BaseAddressTIT, readMeter.IED.BaseAddressTS });
-                    // the template's measurement on its pin, so its IEC address (TIT start + pinnum) is the one it had
-                    Assert.Equal(30, Assert.Single(readMeter.Children.OfType<Melnoro.Model.KP.Task.IU.IuAnalogInput>()).Pinnum);
+                    // the template's measurement (beside the phase measurements a meter comes with) on its pin, so its IEC address (TIT start + pinnum) is the one it had
+                    Assert.Equal(30, Assert.Single(readMeter.Children.OfType<Melnoro.Model.KP.Task.IU.IuAnalogInput>(), m => m.Object.Definition.Is(ObjectConsts.DeviceIUAnalogInput)).Pinnum);
                     // the second meter with its port, IU id and accounting id, in the accounting task only (cnt.cfg written and read)
                     var readAgent2 = read.Agents<AgentMeter>().Single(a => a != readAgent);
                     var readMeter2 = (Melnoro.Model.KP.Task.Meter)readAgent2.Device;
@@ -196,7 +196,7 @@ namespace Melnoro.Tests.Model
                     meterDevice.UseTelemechanics = true;
                     meterDevice.UseAccounting = true;
                     meterDevice.DeviceAddress = "17";
-                    var measurement = Assert.Single(meterDevice.Children.OfType<Melnoro.Model.KP.Task.IU.IuAnalogInput>());
+                    var measurement = Assert.Single(meterDevice.Children.OfType<Melnoro.Model.KP.Task.IU.IuAnalogInput>(), m => m.Object.Definition.Is(ObjectConsts.DeviceIUAnalogInput));
                     Assert.Equal(30, measurement.Pinnum);
                     meterDevice.IED.BaseAddressTIT = 50000;
                     meterDevice.IED.BaseAddressTS = 50100;
@@ -224,7 +224,8 @@ namespace Melnoro.Tests.Model
                     var iu = new TgzPackage("/KPR/BASE/CFG/iu_sets.tar.gz");
                     Assert.True(iu.LoadPackage(Path.Combine(dir, "KPR/BASE/CFG/iu_sets.tar.gz")));
                     Assert.True(iu.CheckFile("addrcnv.1.csv"));
-                    Assert.Equal($"bmrz.0.{meter.ID_IED}.dtall.0.32=50000\nbmrz.0.{meter.ID_IED}.dtbool.0.32=50100\n", Encoding.GetEncoding(1251).GetString(iu.GetFile("addrcnv.1.csv")));
+                    // the ranges take the meter's pins up to its phase measurements' (UL3, 162)
+                    Assert.Equal($"bmrz.0.{meter.ID_IED}.dtall.0.192=50000\nbmrz.0.{meter.ID_IED}.dtbool.0.192=50100\n", Encoding.GetEncoding(1251).GetString(iu.GetFile("addrcnv.1.csv")));
 
                     var read = model.AddController(ObjectConsts.MelnoroControllerKPR01M, iecChannel);
                     var converter = new ModelConverterLinux();
@@ -247,7 +248,7 @@ namespace Melnoro.Tests.Model
                     Assert.Equal(new object[] { meter.ID_IED, "SET4TM03", "17", port.SelectInterface, true },
                         new object[] { readMeter.ID_IED, readDevice.IED.TemplateCsv, readDevice.DeviceAddress, readMeter.SelectInterface, readDevice.UseTaskIU() });
                     // addrcnv.1.csv: the meter's TIT and TS ranges, so its measurement has the IEC address it had (TIT start + pinnum)
-                    var readMeasurement = Assert.Single(readDevice.Children.OfType<Melnoro.Model.KP.Task.IU.IuAnalogInput>());
+                    var readMeasurement = Assert.Single(readDevice.Children.OfType<Melnoro.Model.KP.Task.IU.IuAnalogInput>(), m => m.Object.Definition.Is(ObjectConsts.DeviceIUAnalogInput));
                     Assert.Equal(new[] { 50000, 50100, 50030 }, new[] { readDevice.IED.BaseAddressTIT, readDevice.IED.BaseAddressTS, readDevice.IED.BaseAddressTIT + readMeasurement.Pinnum });
                     // uchet_sets.tar.gz: the meter in the accounting task with its accounting id
                     Assert.Equal(new object[] { meter.ID_CEE, true }, new object[] { readMeter.ID_CEE, readDevice.UseTaskAccounting() });

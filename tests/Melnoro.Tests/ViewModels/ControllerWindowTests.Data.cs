@@ -154,8 +154,8 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// The phasor diagram of a meter (the current data page's ShowPhasorCommand): a meter added on an МП-04's port
-        /// from an IU template that holds the phase voltages and currents has them as its measurements; with its
+        /// The phasor diagram of a meter (the current data page's ShowPhasorCommand): a meter added from the add dialog
+        /// of an МП-04's RS-485 port comes with the phase voltages and currents as its measurements; with its
         /// telemechanics on they are the page's rows, the diagram is offered for a row of the meter and shows the
         /// meter's voltages and currents as the collector puts them in the page's data (the МП-04's snapshot can not
         /// carry them: their module, ReadG_CenterPU, is above what a record's task and type encode), through 007's
@@ -164,16 +164,7 @@ namespace Melnoro.Tests.ViewModels
         [Fact]
         public void PhasorDiagramOfAMeterShowsItsVoltagesAndCurrents()
         {
-            var space = SimpleIoc.Default.GetInstance<IAddressSpace>();
-            space.TemplatesMeters(true).ToArray();
-            var template = space.AddObject(space.MelnoroTemplates().Child(ObjectConsts.GroupUso), ObjectConsts.DeviceIU);
-            template.Set(PropertyType.TemplateCsv, "SET4TM03");
-            // the phase voltages and currents Ua, Ub, Uc, Ia, Ib, Ic
-            foreach (var id in new[] { 21001, 21002, 21003, 21004, 21005, 21006 })
-                space.AddObject(template, space.Dictionary.GetObjectByID(id));
-            var port = Kp.Interfaces().OfType<Melnoro.Model.KP.Interfaces.InterfaceRS485>().ElementAt(1);
-            SimpleIoc.Default.GetInstance<Workspace>().AddObjectAsTemplate(Kp.Object, template, template, port);
-            var meter = Kp.Agents<AgentMeter>().Single().Device;
+            var meter = AddFromPort("Интерфейс RS485-2", "Устройство ИУ");
             meter.UseTelemechanics = true;
             Assert.Equal(6, meter.InputOutputs().Count());
             Services.ServicesJobsTests.PutCurrentDataSnapshot(_dir);
@@ -190,11 +181,10 @@ namespace Melnoro.Tests.ViewModels
                 using (var phasor = new global::Diagrams.Phasor.Calculator(diagram.Measures))
                 {
                     var cache = SimpleIoc.Default.GetInstance<CurrentDataService>().GetCache(Kp, -1);
-                    // the meter's measurements in the diagram's order: Ua, Ub, Uc, Ia, Ib, Ic
-                    var values = new[] { 230.5, 229, 231, 5, 2.5, 4 };
-                    var measurements = meter.InputOutputs().ToArray();
-                    for (var i = 0; i < values.Length; i++)
-                        cache.Set(measurements[i].GetToi(), values[i], DateTime.Now, false, true, Melnoro.IKPBasis.IEC60870.Qualities.None, Melnoro.IKPBasis.IEC60870.TransferReason.InterrogatedByStation);
+                    // the meter's measurements by name
+                    var values = new Dictionary<string, double> { { "Ua", 230.5 }, { "Ub", 229 }, { "Uc", 231 }, { "Ia", 5 }, { "Ib", 2.5 }, { "Ic", 4 } };
+                    foreach (var measurement in meter.InputOutputs())
+                        cache.Set(measurement.GetToi(), values[measurement.Object.Definition.Name], DateTime.Now, false, true, Melnoro.IKPBasis.IEC60870.Qualities.None, Melnoro.IKPBasis.IEC60870.TransferReason.InterrogatedByStation);
 
                     Assert.Equal(230.5, phasor.Ua);
                     Assert.Equal(231, phasor.Uc);
