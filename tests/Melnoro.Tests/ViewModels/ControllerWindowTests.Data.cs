@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using GalaSoft.MvvmLight.Ioc;
 using Grid;
@@ -96,6 +97,42 @@ namespace Melnoro.Tests.ViewModels
             }
         }
 
+        /// <summary>
+        /// Configuration diagnostics (Service tab) of the МП-04, which has no centre: the problem "no channels" is listed
+        /// and its fix, confirmed, gives the controller a centre over TCP; the centre's data-exchange monitor, its log
+        /// switched on, reads the centre's log from the controller (/ram/rduN.log.txt, kept in the controller's file cache).
+        /// </summary>
+        [Fact]
+        public void DiagnosticsFixGivesAnMp04ACentreWhoseMonitorReadsItsLog()
+        {
+            SimpleIoc.Default.GetInstance<ServiceViewModel>().ConfigurationDiagnosticsCommand.Execute(null);
+            var diagnostics = _shown.OfType<Melnoro.ViewModel.Diagnostics.DiagnosticsViewModel>().Single();
+            Assert.True(SpinWait.SpinUntil(() => diagnostics.CurrentProblems.Any(p => p.Type == Melnoro.Model.Services.Diagnostics.ProblemType.NoChannels), 30000), diagnostics.MessageView);
+            diagnostics.CurrentProblems.Single(p => p.Type == Melnoro.Model.Services.Diagnostics.ProblemType.NoChannels).DefaultFix.FixCommand.Execute(null);
+            var centre = Assert.Single(Kp.Channels.Centers);
+            _dialogs.Clear();
+
+            var ribbon = OpenControllerWindow(Qnx);
+            ribbon.SelectedTab = ribbon.Tabs.OfType<DiagnosticsTabViewModel>().Single();
+            var list = Assert.IsType<CentersDataMonitorListViewModel>(SimpleIoc.Default.GetInstance<DiagnosticsPageViewModel>().SelectedType.Content);
+            var log = "/ram/rdu" + centre.NumberSection + ".log.txt";
+            Directory.CreateDirectory(Path.Combine(_dir, "ram"));
+            File.WriteAllText(Path.Combine(_dir, log.TrimStart('/')), "log of the centre\n");
+            Assert.IsType<CentersDataExchangeLogDisabledViewModel>(list.SelectedCenter.Content).SwitchOnCommand.Execute(null);
+            var monitor = Assert.IsType<DataMonitorViewModel>(list.SelectedCenter.Content);
+            try
+            {
+                monitor.Show();
+                Assert.True(SpinWait.SpinUntil(() => Melnoro.Model.Services.FileCache.ReadFile(Kp, log) != null, 30000), string.Join("\n", _dialogs));
+                Assert.Equal("log of the centre\n", Encoding.ASCII.GetString(Melnoro.Model.Services.FileCache.ReadFile(Kp, log)));
+                Assert.True(_dialogs.All(d => !d.Contains(": ")), string.Join("\n", _dialogs));
+            }
+            finally
+            {
+                monitor.Hide();
+            }
+        }
+
         /// <summary> A current data record as the controller's helper writes it: its object id, no time, the value. </summary>
         private static IEnumerable<byte> CurrentDataRecord(TOI toi, byte value)
         {
@@ -124,8 +161,8 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Current data (survey A row 42) of an МП-04 with a TS module: the module's inputs are the page's rows, and the
-        /// values of the controller's snapshot (/ram/current.data) are shown in them.
+        /// Current data (survey A row 42) of an МП-04 with a TS module added from CAN1's add dialog: the inputs the module
+        /// comes with are the page's rows, and the values of the controller's snapshot (/ram/current.data) are shown in them.
         /// </summary>
         [Fact]
         public void CurrentDataOfTheTsModuleInputsIsShownInTheirRows()
@@ -198,24 +235,15 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// The phasor diagram of a meter (the current data page's ShowPhasorCommand): a meter added on an МП-04's port
-        /// from an IU template that holds the phase voltages and currents has them as its measurements; with its
+        /// The phasor diagram of a meter (the current data page's ShowPhasorCommand): a meter added from the add dialog
+        /// of an МП-04's RS-485 port comes with the phase voltages and currents as its measurements; with its
         /// telemechanics on they are the page's rows, the diagram is offered for a row of the meter and shows the
         /// meter's voltages and currents as the collector puts them in the page's data, through 007's phasor calculator.
         /// </summary>
         [Fact]
         public void PhasorDiagramOfAMeterShowsItsVoltagesAndCurrents()
         {
-            var space = SimpleIoc.Default.GetInstance<IAddressSpace>();
-            space.TemplatesMeters(true).ToArray();
-            var template = space.AddObject(space.MelnoroTemplates().Child(ObjectConsts.GroupUso), ObjectConsts.DeviceIU);
-            template.Set(PropertyType.TemplateCsv, "SET4TM03");
-            // the phase voltages and currents Ua, Ub, Uc, Ia, Ib, Ic
-            foreach (var id in new[] { 21001, 21002, 21003, 21004, 21005, 21006 })
-                space.AddObject(template, space.Dictionary.GetObjectByID(id));
-            var port = Kp.Interfaces().OfType<Melnoro.Model.KP.Interfaces.InterfaceRS485>().ElementAt(1);
-            SimpleIoc.Default.GetInstance<Workspace>().AddObjectAsTemplate(Kp.Object, template, template, port);
-            var meter = Kp.Agents<AgentMeter>().Single().Device;
+            var meter = AddFromPort("Интерфейс RS485-2", "Устройство ИУ");
             meter.UseTelemechanics = true;
             Assert.Equal(6, meter.InputOutputs().Count());
             Services.ServicesJobsTests.PutCurrentDataSnapshot(_dir);
@@ -232,11 +260,10 @@ namespace Melnoro.Tests.ViewModels
                 using (var phasor = new global::Diagrams.Phasor.Calculator(diagram.Measures))
                 {
                     var cache = SimpleIoc.Default.GetInstance<CurrentDataService>().GetCache(Kp, -1);
-                    // the meter's measurements in the diagram's order: Ua, Ub, Uc, Ia, Ib, Ic
-                    var values = new[] { 230.5, 229, 231, 5, 2.5, 4 };
-                    var measurements = meter.InputOutputs().ToArray();
-                    for (var i = 0; i < values.Length; i++)
-                        cache.Set(measurements[i].GetToi(), values[i], DateTime.Now, false, true, Melnoro.IKPBasis.IEC60870.Qualities.None, Melnoro.IKPBasis.IEC60870.TransferReason.InterrogatedByStation);
+                    // the meter's measurements by name
+                    var values = new Dictionary<string, double> { { "Ua", 230.5 }, { "Ub", 229 }, { "Uc", 231 }, { "Ia", 5 }, { "Ib", 2.5 }, { "Ic", 4 } };
+                    foreach (var measurement in meter.InputOutputs())
+                        cache.Set(measurement.GetToi(), values[measurement.Object.Definition.Name], DateTime.Now, false, true, Melnoro.IKPBasis.IEC60870.Qualities.None, Melnoro.IKPBasis.IEC60870.TransferReason.InterrogatedByStation);
 
                     Assert.Equal(230.5, phasor.Ua);
                     Assert.Equal(231, phasor.Uc);
