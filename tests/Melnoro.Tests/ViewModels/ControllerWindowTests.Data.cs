@@ -207,7 +207,7 @@ namespace Melnoro.Tests.ViewModels
             SimpleIoc.Default.GetInstance<Workspace>().AddObjectAsTemplate(Kp.Object, template, template, port);
             var meter = Kp.Agents<AgentMeter>().Single().Device;
             meter.UseTelemechanics = true;
-            var toi = meter.InputOutputs().Single().GetToi();
+            var toi = meter.InputOutputs().First().GetToi();
             Services.ServicesJobsTests.PutCurrentDataSnapshot(_dir);
             var file = Path.Combine(_dir, "ram", "current.data");
             var snapshot = File.ReadAllBytes(file).Take(12).ToList();            // the head up to its record count
