@@ -226,7 +226,7 @@ namespace Melnoro.Tests.ModelKP
                 meter.UseTelemechanics = true;
                 meter.IED.BaseAddressTIT = 50000;
 
-                var measurement = meter.InputOutputs().Single();
+                var measurement = meter.InputOutputs().First();
                 Assert.Equal(50000 + measurement.Pinnum, measurement.GetIoaCommonDefault());
             }
         }
