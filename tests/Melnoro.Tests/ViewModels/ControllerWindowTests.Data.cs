@@ -316,5 +316,46 @@ namespace Melnoro.Tests.ViewModels
             Assert.Equal(45u, kpr.Object.Get(PropertyType.RTU_Volume_Accounted, 0u));
             Assert.Equal(90u, kpr.Object.Get(PropertyType.RTU_Volume_Counted, 0u));
         }
+
+        /// <summary>
+        /// Power profiles of a day read from a КПР-01М by the current data group's "Профили мощности" button (its
+        /// split button's click, the power profiles page's read by day; the group is built for the controller window's
+        /// selection, its tab not being offered on Linux): the controller's time and accounting parameters are read over
+        /// IEC, then the day's file /KPR/BASE/ARCHyyyyMMdd.tbl by name, and the page's two profiles show its minutes'
+        /// energies at the controller's local time (the file's minutes are UTC, its time zone the model's).
+        /// </summary>
+        [Fact]
+        public void PowerProfilesOfADayAreReadFromAKprByItsButton()
+        {
+            var kprItem = AddIecController(_controller.StartIec104(0, 1, "000000"));
+            var kpr = kprItem.ControllerAgent.Physical;
+            foreach (var ioa in new[] { Melnoro.Model.Iec870.KPR.IoaKpr.Uchet_LenProf, Melnoro.Model.Iec870.KPR.IoaKpr.Uchet_LenPokaz })
+            {
+                var depth = new lib60870.ParamVariant();
+                depth.SetValue(45u);
+                _controller.State.Set((int)ioa, depth);
+            }
+            // today's file: the header (the day: year from 2000, month 0-11, day), three tables of a byte a minute, the
+            // day's totals, then 24 bytes a minute from 00:01: A+ of 5000 impulses (1 kWh) times the minute of the day
+            var day = DateTime.Today;
+            var file = new byte[4 + 3 * 1440 + 20 + 1440 * 24];
+            file[1] = (byte)(day.Year - 2000); file[2] = (byte)(day.Month - 1); file[3] = (byte)day.Day;
+            for (int minute = 1; minute < 1440; minute++)
+                BitConverter.GetBytes(5000u * (uint)minute).CopyTo(file, 4 + 3 * 1440 + 20 + (minute - 1) * 24 + 4);
+            Directory.CreateDirectory(Path.Combine(_dir, "KPR", "BASE"));
+            File.WriteAllBytes(Path.Combine(_dir, "KPR", "BASE", "ARCH" + day.ToString("yyyyMMdd") + ".tbl"), file);
+
+            OpenControllerWindow(kprItem);
+            var button = Assert.IsType<Melnoro.ViewModel.Main.Ribbon.SplitButtonViewModel>(Assert.Single(new Melnoro.ViewModel.Main.Ribbon.Groups.CurrentDataGroupViewModel().Items));
+            button.Command.Execute(null);
+
+            var profiles = SimpleIoc.Default.GetInstance<Melnoro.ViewModel.PageViewModels.CurrentData.PowerProfiles.PowerProfilesMainViewModel>().Profiles
+                .Cast<Melnoro.ViewModel.PageViewModels.CurrentData.PowerProfiles.PowerProfileViewModel>().ToArray();
+            Assert.Equal(new[] { "Профиль 1", "Профиль 2" }, profiles.Select(p => p.Title));
+            // 01:00 UTC, the file's minute 60
+            var oneAm = day.AddHours(1 + kpr.SOEV.NTPTimezone);
+            foreach (var profile in profiles)
+                Assert.True(60.0 == profile.Powers.SingleOrDefault(p => p.Time == oneAm)?.PowerActiveDirect, string.Join("\n", _dialogs));
+        }
     }
 }
