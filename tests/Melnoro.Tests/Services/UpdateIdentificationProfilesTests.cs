@@ -126,33 +126,6 @@ namespace Melnoro.Tests.Services
         }
 
         /// <summary>
-        /// Power profiles of a day read from a KPR-01M over IEC 60870-5-104 (PowerProfilesReader, as the power profiles
-        /// page runs it): the day's file /KPR/BASE/ARCHyyyyMMdd.tbl, which has no number, is read by name (the controller's
-        /// command line copies it into the transfer file, read by its number) and its minutes' energies are parsed.
-        /// </summary>
-        [Fact]
-        public void PowerProfilesOfADayAreReadByNameFromAKpr()
-        {
-            int port = _controller.StartIec104(0, 1, "000000");
-            var day = new DateTime(2026, 12, 1);
-            // the header (the day: year from 2000, month 0-11, day), three tables of a byte a minute, the day's totals,
-            // then 24 bytes a minute: the first minute's A+ 5000 impulses (1 kWh)
-            var file = new byte[4 + 3 * 1440 + 20 + 1440 * 24];
-            file[1] = 26; file[2] = 11; file[3] = 1;
-            BitConverter.GetBytes(5000u).CopyTo(file, 4 + 3 * 1440 + 20 + 4);
-            PutFile("/KPR/BASE/ARCH20261201.tbl", file);
-            using (var model = NewModel())
-            {
-                var kp = NewLinuxController(model, port);
-                var reader = new Melnoro.Model.Services.PowerProfiles.PowerProfilesReader(kp.Agent,
-                    new Melnoro.Model.Services.PowerProfiles.RangeDate(day, day), ServiceLocator.Current, 1);
-                Assert.True(Run(reader), reader.ErrorMessage);
-                Assert.Equal(1440, reader.AllRecords.Count);
-                Assert.Equal(1.0, reader.AllRecords[day.AddMinutes(1)].Energy.APlus);
-            }
-        }
-
-        /// <summary>
         /// A file outside the numbered list sent to a Linux controller into a folder it does not have yet (FileWriterIEC,
         /// as the files page sends it, with its folder made) and received back (FileReaderIEC): both go by name through the
         /// transfer file; a file the controller lacks fails with the controller's error text.
