@@ -45,11 +45,12 @@ namespace Melnoro.Model.Services.Commands.Executor
 
                 // Only the head of the queue is started. Later executors wait until earlier ones
                 // complete.
-                if (_queue.Count == 1)
-                {
-                    executor.Run();
-                }
+                if (_queue.Count != 1)
+                    return;
             }
+            // Run goes outside the lock: a cancel completes its command under the executor's lock and then
+            // takes this one, so a Run under it (this lock, then the executor's) deadlocked with the cancel.
+            executor.Run();
         }
 
         /// <summary>
@@ -64,6 +65,7 @@ namespace Melnoro.Model.Services.Commands.Executor
         /// <param name="e"></param>
         private void executor_Completed(object sender, ExecutorCompletedArgs e)
         {
+            IExecutor next;
             lock (_guard)
             {
                 // A completion that arrives after the queue is empty is ignored.
@@ -71,10 +73,11 @@ namespace Melnoro.Model.Services.Commands.Executor
                 _queue.Remove(e.Executor);
 
                 if (_queue.Count <= 0) return;
-                // The next head is started. Its Run does nothing if its command is no longer
-                // Waiting, for example after it was cancelled.
-                _queue[0].Run();
+                next = _queue[0];
             }
+            // The next head is started (outside the lock, as in Push). Its Run does nothing if its command is
+            // no longer Waiting, for example after it was cancelled.
+            next.Run();
         }
     }
 }
