@@ -2827,7 +2827,7 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (1036, 3000033, 1020, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1037, 3000033, 1021, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1027, 239872, 2000000910, '5', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (1028, 239872, 1012, '501', '[201..203][401..410][501..504]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1028, 239872, 1012, '501', '[201..203][401..410][501..504]', NULL, 27000, 3, NULL, NULL, NULL, NULL, NULL),
   (1029, 239872, 1013, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1030, 239872, 1014, '24', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1031, 239872, 1015, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
@@ -2970,7 +2970,7 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (1907, 239504, 1902, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1908, 200020, 1903, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1909, 200020, 1904, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (1600, 239880, 1012, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1600, 239880, 1012, '0', NULL, NULL, 27000, 3, NULL, NULL, NULL, NULL, NULL),
   (1601, 239880, 1600, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1602, 239880, 1601, '9600', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1603, 239880, 1602, '8', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
@@ -2982,7 +2982,7 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (1609, 3000033, 1608, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1610, 3000033, 1609, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1611, 3000033, 1610, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (1614, 3000033, 2000000914, '0', '[201..203][401..410]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (1614, 3000033, 2000000914, '0', '[201..203][401..410]', NULL, 27000, 3, NULL, NULL, NULL, NULL, NULL),
   (1650, 3000034, 1650, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1651, 3000034, 1651, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1652, 3000034, 1652, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
@@ -3656,14 +3656,14 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES (25003, 25001, 3000033, 0, 1, NULL, 4, 0, 0);
 INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25021, 3392, 3);
 INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (25022, 3097, 3);
-INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25021, 25000, 1012, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25021, 25000, 1012, '0', NULL, NULL, 27000, 3, NULL, NULL, NULL, NULL, NULL);
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25022, 25000, 1600, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25023, 25000, 1605, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25024, 25000, 1606, '2', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25025, 25000, 1607, '0', '0[1..3]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25026, 25000, 9, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25027, 25000, 25021, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
-INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25028, 25001, 1012, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25028, 25001, 1012, '0', NULL, NULL, 27000, 3, NULL, NULL, NULL, NULL, NULL);
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25029, 25001, 1600, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25030, 25001, 1605, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25031, 25001, 1606, '2', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
@@ -4119,7 +4119,7 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (26023, 239870, 239934, 0, 1, NULL, 0, 1, 0);
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (26400, 239931, 2000000910, '4', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (26401, 239931, 1012, '501', '[201..203][401..410][501..504]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26401, 239931, 1012, '501', '[201..203][401..410][501..504]', NULL, 27000, 3, NULL, NULL, NULL, NULL, NULL),
   (26402, 239931, 1013, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (26403, 239931, 1014, '24', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (26404, 239931, 1015, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
@@ -4128,7 +4128,7 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (26407, 239931, 1018, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (26408, 239931, 21000, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (26409, 239932, 2000000910, '9', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (26410, 239932, 1012, '501', '[201..203][401..410][501..504]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26410, 239932, 1012, '501', '[201..203][401..410][501..504]', NULL, 27000, 3, NULL, NULL, NULL, NULL, NULL),
   (26411, 239932, 1013, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (26412, 239932, 1014, '24', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (26413, 239932, 1015, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
@@ -4137,7 +4137,7 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (26416, 239932, 1018, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (26417, 239932, 21000, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (26418, 239933, 2000000910, '11', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (26419, 239933, 1012, '501', '[201..203][401..410][501..504]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26419, 239933, 1012, '501', '[201..203][401..410][501..504]', NULL, 27000, 3, NULL, NULL, NULL, NULL, NULL),
   (26420, 239933, 1013, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (26421, 239933, 1014, '24', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (26422, 239933, 1015, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
@@ -4146,7 +4146,7 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (26425, 239933, 1018, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (26426, 239933, 21000, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (26427, 239934, 2000000910, '19', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (26428, 239934, 1012, '501', '[201..203][401..410][501..504]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (26428, 239934, 1012, '501', '[201..203][401..410][501..504]', NULL, 27000, 3, NULL, NULL, NULL, NULL, NULL),
   (26429, 239934, 1013, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (26430, 239934, 1014, '24', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (26431, 239934, 1015, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
@@ -4169,7 +4169,7 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
 INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [ImageFile], [Description], [DicObject], [ParentDicObject], [ObjectNumberOPC], [SortGroup]) VALUES (24000, 'Канал TCP', 0, 95, 'Канал TCP', NULL, 'Канал TCP', NULL, NULL, NULL, NULL);
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES (24000, 239870, 24000, 0, 1, NULL, 0, 1, 0);
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (24003, 24000, 2000000910, '11', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
-INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (24004, 24000, 1012, '501', '[201..203][401..410][501..504]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (24004, 24000, 1012, '501', '[201..203][401..410][501..504]', NULL, 27000, 3, NULL, NULL, NULL, NULL, NULL);
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (24005, 24000, 1013, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (24006, 24000, 1014, '24', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (24007, 24000, 1015, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
@@ -4258,3 +4258,36 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (24088, 21006, 1660, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (24089, 21006, 1661, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (24090, 21006, 1662, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+
+-- issue 36: the enum of the controllers' interfaces: the KP_Interface codes of their ports (the port objects' static
+-- Prop_Interface), each with the device the controller's files name it by (link.ini's DevName, tcp2serial's -s in appinit:
+-- the serial ports in order /dev/ser1.., the LAN ports /dev/eth1.., as LinkIni and ModelConverterQnx write and read them),
+-- given to the controllers' static Prop_Interface, where ChannelKP.NameSelectInterface and InterfaceKP.NameInterface take
+-- it (the channels' Prop_Interface rows 1028, 1600, 24004, 25021, 25028, 26401-26428 name it as their EnumID, for
+-- InterfaceKP.CanPost)
+INSERT INTO [DicEnums] ([ID], [NAME]) VALUES
+  (27000, 'Интерфейсы контроллера');
+INSERT INTO [Enums] ([ID], [ParentID], [Name], [Value], [ValueEnum], [ValueKP]) VALUES
+  (27001, 27000, 'CAN1', 101, '101', '/dev/can1'),
+  (27002, 27000, 'CAN2', 102, '102', '/dev/can2'),
+  (27003, 27000, 'RS232-1', 201, '201', '/dev/ser1'),
+  (27004, 27000, 'RS232-2', 202, '202', '/dev/ser2'),
+  (27005, 27000, 'RS232-3', 203, '203', '/dev/ser3'),
+  (27006, 27000, 'RS485-1', 401, '401', '/dev/ser4'),
+  (27007, 27000, 'RS485-2', 402, '402', '/dev/ser5'),
+  (27008, 27000, 'RS485-3', 403, '403', '/dev/ser6'),
+  (27009, 27000, 'RS485-4', 404, '404', '/dev/ser7'),
+  (27010, 27000, 'RS485-5', 405, '405', '/dev/ser8'),
+  (27011, 27000, 'RS485-6', 406, '406', '/dev/ser9'),
+  (27012, 27000, 'RS485-7', 407, '407', '/dev/ser10'),
+  (27013, 27000, 'RS485-8', 408, '408', '/dev/ser11'),
+  (27014, 27000, 'RS485-9', 409, '409', '/dev/ser12'),
+  (27015, 27000, 'RS485-10', 410, '410', '/dev/ser13'),
+  (27016, 27000, 'LAN1', 501, '501', '/dev/eth1'),
+  (27017, 27000, 'LAN2', 502, '502', '/dev/eth2'),
+  (27018, 27000, 'LAN3', 503, '503', '/dev/eth3'),
+  (27019, 27000, 'LAN4', 504, '504', '/dev/eth4');
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
+  (27020, 200020, 2000000901, NULL, NULL, NULL, 27000, 3, NULL, NULL, NULL, NULL, NULL),
+  (27021, 200487, 2000000901, NULL, NULL, NULL, 27000, 3, NULL, NULL, NULL, NULL, NULL),
+  (27022, 200101, 2000000901, NULL, NULL, NULL, 27000, 3, NULL, NULL, NULL, NULL, NULL);

@@ -133,6 +133,58 @@ namespace Melnoro.Tests.ViewModels
             }
         }
 
+        /// <summary>
+        /// The centre that the configuration diagnostics' fix gives the МП-04 (IEC 104 on LAN1) is written to the
+        /// controller: link.ini (and hilink.ini) reach it, the centre's section naming its port's device, /dev/eth1;
+        /// the configuration read back keeps the centre on LAN1.
+        /// </summary>
+        [Fact]
+        public void DiagnosticsFixCentreIsWrittenToLinkIniWithItsDevNameAndReadBack()
+        {
+            SimpleIoc.Default.GetInstance<ServiceViewModel>().ConfigurationDiagnosticsCommand.Execute(null);
+            var diagnostics = _shown.OfType<Melnoro.ViewModel.Diagnostics.DiagnosticsViewModel>().Single();
+            Assert.True(SpinWait.SpinUntil(() => diagnostics.CurrentProblems.Any(p => p.Type == Melnoro.Model.Services.Diagnostics.ProblemType.NoChannels), 30000), diagnostics.MessageView);
+            diagnostics.CurrentProblems.Single(p => p.Type == Melnoro.Model.Services.Diagnostics.ProblemType.NoChannels).DefaultFix.FixCommand.Execute(null);
+            var centre = Assert.Single(Kp.Channels.Centers);
+            Assert.Equal(KP_Interface.LAN1, centre.SelectInterface);
+            _dialogs.Clear();
+
+            Config.WriteCommand.Execute(null);
+            var link = ControllerFile("TM/link.ini");
+            Assert.True(File.Exists(link), string.Join("\n", _dialogs));
+            Assert.True(File.Exists(ControllerFile("TM/hilink.ini")));
+            var section = File.ReadAllText(link, Encoding.GetEncoding(1251)).Split('[').Single(s => s.StartsWith(centre.NumberSection + "]"));
+            Assert.Contains("\nDevName=/dev/eth1", section.Replace("\r", ""));
+
+            _dialogs.Clear();
+            Config.ReadCommandFiles.Execute(null);
+            Assert.Equal(KP_Interface.LAN1, Assert.Single(Kp.Channels.Centers).SelectInterface);
+            Assert.True(_dialogs.All(d => !d.Contains(": ")), string.Join("\n", _dialogs));
+        }
+
+        /// <summary>
+        /// Configuration diagnostics list no device on a wrong interface for a meter added from the add dialog of the
+        /// МП-04's RS-485 port (the scan that lists the МП-04's "no channels") nor for a КПР-01М's default centre (the
+        /// scan that lists its two IEC 104 centres, the default one and one added, on one port with no client address).
+        /// </summary>
+        [Fact]
+        public void DiagnosticsListNoWrongInterfaceForAMeterOnAnRs485PortNorAKprsDefaultCentre()
+        {
+            AddFromPort("Интерфейс RS485-2", "Устройство ИУ");
+            SimpleIoc.Default.GetInstance<ServiceViewModel>().ConfigurationDiagnosticsCommand.Execute(null);
+            var diagnostics = _shown.OfType<Melnoro.ViewModel.Diagnostics.DiagnosticsViewModel>().Last();
+            Assert.True(SpinWait.SpinUntil(() => diagnostics.CurrentProblems.Any(p => p.Type == Melnoro.Model.Services.Diagnostics.ProblemType.NoChannels), 30000), diagnostics.MessageView);
+            Assert.DoesNotContain(diagnostics.CurrentProblems, p => p.Type == Melnoro.Model.Services.Diagnostics.ProblemType.WrongTypeInterface);
+
+            var kpr = AddLinuxController(_controller.StartIec104(0, 1, null));
+            Assert.Single(kpr.Channels.CentersIEC104);
+            kpr.Channels.CreateChannelMain(SimpleIoc.Default.GetInstance<Workspace>(), ProtocolChannelQnx.IEC104);
+            SimpleIoc.Default.GetInstance<ServiceViewModel>().ConfigurationDiagnosticsCommand.Execute(null);
+            diagnostics = _shown.OfType<Melnoro.ViewModel.Diagnostics.DiagnosticsViewModel>().Last();
+            Assert.True(SpinWait.SpinUntil(() => diagnostics.CurrentProblems.Any(p => p.Type == Melnoro.Model.Services.Diagnostics.ProblemType.ValueMustBeSet), 30000), diagnostics.MessageView);
+            Assert.DoesNotContain(diagnostics.CurrentProblems, p => p.Type == Melnoro.Model.Services.Diagnostics.ProblemType.WrongTypeInterface);
+        }
+
         /// <summary> A current data record as the controller's helper writes it: its object id, no time, the value. </summary>
         private static IEnumerable<byte> CurrentDataRecord(TOI toi, byte value)
         {
