@@ -871,7 +871,7 @@ namespace Melnoro.CfgFiles.LinkIni
                     var channel104 = channelKp as ChannelPU_104;
                     if (channel104 != null)
                     {
-                        iniLink.WriteValue(sectionLink, "LogicalType", (int)ProtocolChannelCommon.IEC870_5_104);
+                        iniLink.WriteValue(sectionLink, "LogicalType", (int)ProtocolChannelCommon.IEC104);
 
                         iniLink.WriteValue(sectionLink, "ClientIP", channel104.Host, string.Empty);
 
@@ -1365,7 +1365,7 @@ namespace Melnoro.CfgFiles.LinkIni
             {
                 case ProtocolChannelCommon.None:
                 case ProtocolChannelCommon.ModbusRS:
-                case ProtocolChannelCommon.IEC870_5_104:
+                case ProtocolChannelCommon.IEC104:
                     // Reserves are skipped in the main-only pass because their base channel may
                     // not exist yet; the second pass creates them.
                     if (isMainOnly && chInLinkIni.IsReserve)
@@ -1420,7 +1420,7 @@ namespace Melnoro.CfgFiles.LinkIni
             ch.UID = chModel.UID;
 
             if (ch.LogicalType == ProtocolChannelCommon.None || ch.LogicalType == ProtocolChannelCommon.ModbusRS ||
-                ch.LogicalType == ProtocolChannelCommon.IEC870_5_104)
+                ch.LogicalType == ProtocolChannelCommon.IEC104)
             {
                 var chPU = chModel as ChannelPU;
                 if (chPU != null)
@@ -1517,7 +1517,7 @@ namespace Melnoro.CfgFiles.LinkIni
                         }
                     }
                 }
-                else if (ch.LogicalType == ProtocolChannelCommon.IEC870_5_104)
+                else if (ch.LogicalType == ProtocolChannelCommon.IEC104)
                 {
                     var cm = chModel as ChannelPU_104;
 
@@ -1565,7 +1565,7 @@ namespace Melnoro.CfgFiles.LinkIni
             {
                 if (ch.LogicalType == ProtocolChannelCommon.None ||
                     ch.LogicalType == ProtocolChannelCommon.ModbusRS ||
-                    ch.LogicalType == ProtocolChannelCommon.IEC870_5_104)
+                    ch.LogicalType == ProtocolChannelCommon.IEC104)
                 {
                     var cm = chModel as ChannelPU;
                     if (cm != null)
@@ -1656,7 +1656,7 @@ namespace Melnoro.CfgFiles.LinkIni
                             }
                         }
                     }
-                    else if (ch.LogicalType == ProtocolChannelCommon.IEC870_5_104)
+                    else if (ch.LogicalType == ProtocolChannelCommon.IEC104)
                     {
                         var cp = chModel as ChannelPU_104;
 
@@ -1711,7 +1711,7 @@ namespace Melnoro.CfgFiles.LinkIni
             {
                 if (ch.LogicalType == ProtocolChannelCommon.None ||
                     ch.LogicalType == ProtocolChannelCommon.ModbusRS ||
-                    ch.LogicalType == ProtocolChannelCommon.IEC870_5_104)
+                    ch.LogicalType == ProtocolChannelCommon.IEC104)
                 {
                     var chPU = chModel as ChannelPU;
                     if (chPU != null)
@@ -1729,7 +1729,7 @@ namespace Melnoro.CfgFiles.LinkIni
                         {
                             _kp.Log.Manager = true;
                         }
-                        if (ch.LogicalType == ProtocolChannelCommon.IEC870_5_104)
+                        if (ch.LogicalType == ProtocolChannelCommon.IEC104)
                         {
                             var cp = chModel as ChannelPU_104;
 
@@ -1831,7 +1831,7 @@ namespace Melnoro.CfgFiles.LinkIni
 
                 Channels.Add(channel);
 
-                if (channel.LogicalType == ProtocolChannelCommon.IEC870_5_104
+                if (channel.LogicalType == ProtocolChannelCommon.IEC104
                     || channel.LogicalType == ProtocolChannelCommon.None
                     || channel.LogicalType == ProtocolChannelCommon.ModbusRS)
                 {
@@ -1846,7 +1846,7 @@ namespace Melnoro.CfgFiles.LinkIni
         {
             var section = ch.ToString(CultureInfo.InvariantCulture);
 
-            if (chm.LogicalType == ProtocolChannelCommon.IEC870_5_104 || chm.LogicalType == ProtocolChannelCommon.ModbusRS)
+            if (chm.LogicalType == ProtocolChannelCommon.IEC104 || chm.LogicalType == ProtocolChannelCommon.ModbusRS)
             {
                 chm.HiLink.LogicalSubtype = hiLinkIniFile.ReadValue(section, "LogicalSubtype", 0);
                 chm.HiLink.ConfirmIC = hiLinkIniFile.ReadValue(section, "ConfirmIC", true);
@@ -1889,10 +1889,10 @@ namespace Melnoro.CfgFiles.LinkIni
             chm.HiLink.PermitSetting = hiLinkIniFile.ReadValue(section, "PermitSetting", true);
             chm.HiLink.IVKE = hiLinkIniFile.ReadValue(section, "IVKE", 1);
 
-            if (chm.LogicalType == ProtocolChannelCommon.IEC870_5_104 || chm.LogicalType == ProtocolChannelCommon.ModbusRS)
+            if (chm.LogicalType == ProtocolChannelCommon.IEC104 || chm.LogicalType == ProtocolChannelCommon.ModbusRS)
             {
                 chm.HiLink.IECObjAddrSize = hiLinkIniFile.ReadValue(section, "IECObjAddrSize",
-                    chm.LogicalType == ProtocolChannelCommon.IEC870_5_104 ? 3 : 2);
+                    chm.LogicalType == ProtocolChannelCommon.IEC104 ? 3 : 2);
                 chm.HiLink.IECTitSVA = hiLinkIniFile.ReadValue(section, "IECTitSVA", false);
                 chm.HiLink.IECPrioPolicy = hiLinkIniFile.ReadValue(section, "IECPrioPolicy", false);
                 chm.HiLink.MinCycCycle = hiLinkIniFile.ReadValue(section, "MinCycCycle", 0);
@@ -2066,7 +2066,7 @@ namespace Melnoro.CfgFiles.LinkIni
                 }
             }
 
-            if (channel.LogicalType == ProtocolChannelCommon.IEC870_5_104)
+            if (channel.LogicalType == ProtocolChannelCommon.IEC104)
             {
                 channel.MaximumTransmitedK = ini.ReadValue(section, "K", 12);
                 channel.MaximumAcceptedW = ini.ReadValue(section, "W", 8);

@@ -54,7 +54,6 @@ namespace Melnoro.IKPBasis.KP
         DCPSM = 17,
         DLMS = 18,
         Dlms = 19,
-        IEC870_5_104 = 20,
         Iec103 = 21,
         Melnoro = 22,
         MelnoroOverLAN = 23,
