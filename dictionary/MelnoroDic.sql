@@ -4263,8 +4263,9 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
 -- Prop_Interface), each with the device the controller's files name it by (link.ini's DevName, tcp2serial's -s in appinit:
 -- the serial ports in order /dev/ser1.., the LAN ports /dev/eth1.., as LinkIni and ModelConverterQnx write and read them),
 -- given to the controllers' static Prop_Interface, where ChannelKP.NameSelectInterface and InterfaceKP.NameInterface take
--- it (the channels' Prop_Interface rows 1028, 1600, 24004, 25021, 25028, 26401-26428 name it as their EnumID, for
--- InterfaceKP.CanPost)
+-- it (the channels' Prop_Interface rows 1028, 1600, 24004, 25021, 25028, 26401-26428 and the IU device's allowed interfaces
+-- 1614, which Controller.SetInterfacesRanges offers a meter's channel from, name it as their EnumID, for InterfaceKP.CanPost);
+-- the CAN ports, which no file names, by the same scheme, /dev/can1..
 INSERT INTO [DicEnums] ([ID], [NAME]) VALUES
   (27000, 'Интерфейсы контроллера');
 INSERT INTO [Enums] ([ID], [ParentID], [Name], [Value], [ValueEnum], [ValueKP]) VALUES
