@@ -4258,3 +4258,15 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (24088, 21006, 1660, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (24089, 21006, 1661, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (24090, 21006, 1662, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+
+-- issue 38: a meter's debug tab (ElectricityMeterDebugConfigViewModel) and a КП400 CP2 found by the LAN search
+-- the IU device's log switches (MeterProperties: LogTelemechanics, PropId.LOG_TM, read from the IU settings' debug option,
+-- SetsIUcsv; LogQuery and LogLevelAccounting of its accounting object, the device itself, written and read as cnt.cfg's
+-- binary log and log level 0..5, CntCfg), off as their getters give without them
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
+  (27500, 3902, 3),
+  (27501, 3903, 11);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
+  (27500, 3000033, 20013, '0', NULL, 'Ведение журнала телемеханики', 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (27501, 3000033, 27500, '0', '[0..5]', 'Детальный уровень журнала учета', 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (27502, 3000033, 27501, '0', NULL, 'Уровень журнала обмена', 0, 3, NULL, NULL, NULL, NULL, NULL);

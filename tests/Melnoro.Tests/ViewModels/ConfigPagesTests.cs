@@ -340,17 +340,30 @@ namespace Melnoro.Tests.ViewModels
 
         /// <summary>
         /// A meter picked in the component tree: the window offers its telemechanics tab, whose settings page is the
-        /// meter's, and its debug tab.
+        /// meter's, and its debug tab, which shows its log switches (telemechanics log, accounting log level, exchange
+        /// log); the exchange log of a meter in the accounting task switched on there is written to the controller
+        /// (cnt.cfg) and read back.
         /// </summary>
         [Fact]
         public void MeterOffersItsTelemechanicsAndDebugTabs()
         {
             AddMeterFromTemplate();
+            var meter = (Meter)Kp.Agents<AgentMeter>().Single().Device;
+            meter.UseAccounting = true;
             PortNodes("Интерфейс RS485-2").Single().IsChecked = true;
             var page = ShowTab<InOutPutViewModel>();
             var settings = Assert.IsType<Melnoro.ViewModel.PageViewModels.Telemechanics.TelemechanicsConfigViewModel>(page.Tabs.First()).Content;
             Assert.IsType<Melnoro.ViewModel.PageViewModels.Telemechanics.MeterTelemechanicsConfigViewModel>(((Melnoro.ViewModel.PageViewModels.Telemechanics.DeviceTelemechanicsConfigViewModel)settings).Content);
-            Assert.Single(Config.Tabs.OfType<Melnoro.ViewModel.PageViewModels.Debug.DebugConfigViewModel>());
+            var debug = Assert.IsType<Melnoro.ViewModel.PageViewModels.Debug.ElectricityMeterDebugConfigViewModel>(ShowTab<Melnoro.ViewModel.PageViewModels.Debug.DebugConfigViewModel>().Content);
+            var rows = debug.Properties.Properties.ToArray();
+            Assert.Equal(new[] { meter.Properties.LogTelemechanics, meter.Properties.LogLevelAccounting, meter.Properties.LogQuery }, rows.Select(r => r.Property));
+            Assert.All(rows, r => Assert.NotEmpty(r.Name));
+
+            rows[2].Value = true;
+            Config.WriteCommand.Execute(null);
+            meter.CEE.LogQuery = false;
+            Config.ReadCommandFiles.Execute(null);
+            Assert.True(((Meter)Kp.Agents<AgentMeter>().Single().Device).CEE.LogQuery, string.Join("\n", _dialogs));
         }
 
         /// <summary> The КПР-01М's window offers its accounting tab (its common accounting settings). </summary>
