@@ -4270,3 +4270,12 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (27500, 3000033, 20013, '0', NULL, 'Ведение журнала телемеханики', 0, 3, NULL, NULL, NULL, NULL, NULL),
   (27501, 3000033, 27500, '0', '[0..5]', 'Детальный уровень журнала учета', 0, 3, NULL, NULL, NULL, NULL, NULL),
   (27502, 3000033, 27501, '0', NULL, 'Уровень журнала обмена', 0, 3, NULL, NULL, NULL, NULL, NULL);
+-- the КП400 CP2's agent on the direct channel, as the МП-04's (the LAN search adds a CP2 there, Workspace.AddDetectedController),
+-- with what the add keeps of the controller found, as the МП-04's: the agent's address and MAC (Host, MACAddress), the
+-- controller's identifier (UID, property 818)
+INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
+  (27500, 200017, 22500, 0, 255, '1..255', 0, 1, 0);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
+  (27503, 22500, 1033, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (27504, 22500, 11, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (27505, 200101, 24000, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);

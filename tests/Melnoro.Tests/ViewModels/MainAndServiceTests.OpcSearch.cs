@@ -125,5 +125,41 @@ namespace Melnoro.Tests.ViewModels
                 ModelSettings.Default.UdpPort = 4800;
             }
         }
+
+        /// <summary>
+        /// The LAN search finds a КП400 CP2 (its melnoro.ini THard=CP2.01): listed as new, it is added as SearchControllerDirect
+        /// adds it, a КП400 CP2 on the direct channel under the name it gave, with its MAC.
+        /// </summary>
+        [Fact]
+        public void Cp2FoundByTheLanSearchIsAddedOnTheDirectChannel()
+        {
+            var dir = Path.Combine(_shipped.Folder, "kp");
+            var controller = new Controller.StandIn(new Controller.ControllerState(dir));
+            File.WriteAllText(Path.Combine(dir, "melnoro.ini"), "[Main]\nName=КП Восток\nTHard=CP2.01\nUID=42\n");
+            ModelSettings.Default.UdpPort = controller.StartUdp(0);
+            ModelSettings.Default.UdpBroadcastAddress = "127.0.0.1";
+            try
+            {
+                var channel = Main.Channels.Single(c => c.Name.StartsWith("Прямое подключение")).BaseObject.Object;
+                var udp = new KPUDPService();
+                var info = udp.FindAllKP().Single();
+                udp.StopService();
+                var found = new FoundedDeviceViewModel(info, Dns.GetHostEntry(Dns.GetHostName()).AddressList, Workspace.ModelsOfType<Melnoro.Model.KP.Controller>().ToList());
+                Assert.True(found.IsNew);
+                var added = Workspace.AddDetectedController(channel, found.Info, found.CurrentInterface.IPSection);
+
+                Assert.IsType<Melnoro.Model.KP.ControllerCP2>(added);
+                Assert.Same(channel, added.Agent.Object.Parent());
+                Assert.Equal(new[] { "КП Восток", "020000004801", "020000004801" }, new[] { added.Name, added.Config.MACAddress, added.Agent.MACAddress });
+                Assert.Equal(42, added.UID);
+                Assert.StartsWith("КП Восток [КП400 CP2]", added.NameTypeConnectInfo);
+            }
+            finally
+            {
+                controller.Stop();
+                ModelSettings.Default.UdpBroadcastAddress = "255.255.255.255";
+                ModelSettings.Default.UdpPort = 4800;
+            }
+        }
     }
 }

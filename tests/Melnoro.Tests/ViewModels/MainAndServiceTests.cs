@@ -168,7 +168,8 @@ namespace Melnoro.Tests.ViewModels
             {
                 var add = (AddObjectViewModel)msg.DataContext;
                 offered = add.ObjectsNames;
-                Assert.Equal("КПР-01М", add.SelectedObject.Name);
+                Assert.Equal(new[] { "КП400 CP2", "КПР-01М", "МП-04" }, add.AllTypes.Select(t => t.TemplateObject.Name));
+                add.SelectedSubType = add.AllTypes.Single(t => t.TemplateObject.Name == "КПР-01М").TemplateObject;
                 return MessageBoxResult.OK;
             };
             Main.AddDeviceCommand.Execute(null);
