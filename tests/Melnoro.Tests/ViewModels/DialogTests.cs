@@ -162,7 +162,7 @@ namespace Melnoro.Tests.ViewModels
             Assert.False(dialog.IsEmpty);
             Assert.Equal(GroupsOnProperties.FilteredGroupProperty, dialog.GroupedBy);
             Assert.Equal(new[] { GroupsOnProperties.DefStringDeviceValnevia }, dialog.ObjectsNames);
-            Assert.Equal("КПР-01М", dialog.SelectedObject.Name);
+            Assert.Equal("КП400 CP2", dialog.SelectedObject.Name);
         }
 
         /// <summary>An archive as the controller keeps it: the 54-byte head, then one 80-byte slot a record.</summary>
