@@ -761,9 +761,9 @@ namespace Melnoro.Model.KP
 
         private IPropertyBase BaseAddressByNumber(int indexCenter)
         {
-            // Address slots are consecutive property types from IOA_START. Example: centre 3 reads
-            // IOA_START + 3.
-            return Object[(PropertyType)((int)PropertyType.IOA_START + indexCenter)];
+            // Address slots are consecutive property types from AddressObjInf1. Example: centre 3 reads
+            // AddressObjInf1 + 3.
+            return Object[(PropertyType)((int)PropertyType.AddressObjInf1 + indexCenter)];
         }
 
 		protected IObjectBase CenterObject(int indexCenter, out IObjectDefinition definition)

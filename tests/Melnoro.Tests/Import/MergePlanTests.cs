@@ -279,22 +279,22 @@ namespace Melnoro.Tests.Import
         }
 
         /// <summary>
-        /// A controller МП-04 as the configurator exports it: linked to its control centre 0 (in use,
-        /// KPZT code <paramref name="kpzt"/>).
+        /// A controller МП-04 as the configurator exports it: its centre port holding its control centre 0 (an
+        /// IEC 104 server, its common address, the KPZT code, <paramref name="kpzt"/>).
         /// </summary>
         internal static SmallObject Controller(int kpzt)
         {
             var center = new SmallObject
             {
-                DefinitionId = (int)ObjectConsts.MelnoroCenterMP_CP_USPD,
+                DefinitionId = 24000,
                 Properties = new List<SmallProperty>
                 {
-                    new SmallProperty { Type = PropertyType.NA_SS, IntValue = 0 },
-                    new SmallProperty { Type = PropertyType.TI_SERVER_USING, IntValue = 0 },
-                    new SmallProperty { Type = PropertyType.TPARAM_NOM_HVCODE, IntValue = kpzt },
+                    new SmallProperty { Type = PropertyType.PROP_Number, IntValue = 0 },
+                    new SmallProperty { Type = PropertyType.TYPE_PU, IntValue = 24 },
+                    new SmallProperty { Type = PropertyType.ASDU, IntValue = kpzt },
                 },
             };
-            var toCenter = new SmallObject { DefinitionId = 200146, Links = new List<SmallLink> { new SmallLink { Type = Relation.Contains, To = center } } };
+            var toCenter = new SmallObject { DefinitionId = 239870, Links = new List<SmallLink> { new SmallLink { Type = Relation.Contains, To = center } } };
             return new SmallObject
             {
                 DefinitionId = (int)ObjectConsts.MelnoroControllerMP04,

@@ -60,7 +60,7 @@ namespace Melnoro.Tests.ImportOpc
                     // its phase voltage measurement (Ua): its IEC address for centre 0 and its address in the device
                     Links = new List<SmallLink> { new SmallLink { Type = Grid.Relation.Contains, To = new SmallObject { DefinitionId = 21001, Properties = new List<SmallProperty>
                     {
-                        new SmallProperty { Type = Grid.PropertyType.IOA_START, IntValue = 4101 },
+                        new SmallProperty { Type = Grid.PropertyType.AddressObjInf1, IntValue = 4101 },
                         new SmallProperty { Type = Grid.PropertyType.IntAddrInOut, StringValue = "13|40" },
                     } } } },
                     Properties = new List<SmallProperty>

@@ -196,7 +196,7 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller
 			var center = GetCenter(kpSrc);
 
 			// 743 КПЗТ.
-			AddProperty(processedKP, PropertyType.TD_KPZT, center[GridPropertyType.TPARAM_NOM_HVCODE], ImportAction.Replace);
+			AddProperty(processedKP, PropertyType.TD_KPZT, center[GridPropertyType.ASDU], ImportAction.Replace);
 
 			var ipAddresses = GetIPAddress(kpSrc, center);
 			if (ipAddresses.Any())
@@ -439,12 +439,12 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller
 			var lvsList = string.Empty;
 			var centers = GetCenters(kpSrc);
 
-			foreach (var server in centers.Where(s => s.Get(GridPropertyType.TI_SERVER_USING, TypeServer.Nothing) != TypeServer.Nothing))
+			foreach (var server in centers.Where(s => s.Get(GridPropertyType.TYPE_PU, TypeServer.Nothing) != TypeServer.Nothing))
 			{
-				// Each server in use adds its NA_SS number plus one, so servers with numbers 0 and
+				// Each server in use adds its number plus one, so servers with numbers 0 and
 				// 2 give ",1,3", and the leading comma is trimmed below to give "1,3"; with no
 				// servers the list stays empty.
-				lvsList = string.Format("{0},{1}", lvsList, (server.Get(GridPropertyType.NA_SS, 0) + 1));
+				lvsList = string.Format("{0},{1}", lvsList, (server.Get(GridPropertyType.PROP_Number, 0) + 1));
 			}
 
 			lvsList = lvsList.TrimStart(',');
@@ -778,7 +778,7 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller
 		
 		private void AddMp04Properties(OpcObject kp, SmallObject kpSrc)
 		{
-			var kpCenters = GetCenters(kpSrc).Where(s => s.Get(GridPropertyType.TI_SERVER_USING, TypeServer.Nothing) != TypeServer.Nothing);
+			var kpCenters = GetCenters(kpSrc).Where(s => s.Get(GridPropertyType.TYPE_PU, TypeServer.Nothing) != TypeServer.Nothing);
 
 			AddPropertiesController(kp, kpSrc);
 
@@ -821,7 +821,7 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller
 
 			AddProperty(kp, PropertyType.TD_SSI, center[GridPropertyType.TPARAM_NOM_RRASCOD], ImportAction.Replace);
 			AddProperty(kp, PropertyType.TD_SINHRO, center[GridPropertyType.TD_USE_SHIFR], ImportAction.Replace);
-			AddProperty(kp, PropertyType.TD_KPZT, center[GridPropertyType.TPARAM_NOM_HVCODE], ImportAction.Replace);
+			AddProperty(kp, PropertyType.TD_KPZT, center[GridPropertyType.ASDU], ImportAction.Replace);
 
 			var ipAddresses = GetIPAddress(kpSrc, center, 1);
 			if (ipAddresses.Any())
@@ -897,7 +897,7 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller
 			AddProperty(kp, PropertyType.TD_SSI_MELNORO, center[GridPropertyType.TPARAM_NOM_RRASCOD_MELNORO], ImportAction.Replace);
 			AddProperty(kp, PropertyType.TD_SSI, center[GridPropertyType.TPARAM_NOM_RRASCOD], ImportAction.Replace);
 			AddProperty(kp, PropertyType.TD_SINHRO, center[GridPropertyType.TD_USE_SHIFR], ImportAction.Replace);
-			AddProperty(kp, PropertyType.TD_KPZT, center[GridPropertyType.TPARAM_NOM_HVCODE], ImportAction.Replace);
+			AddProperty(kp, PropertyType.TD_KPZT, center[GridPropertyType.ASDU], ImportAction.Replace);
 
 			var ipAddresses = GetIPAddress(kpSrc, center);
 			if (ipAddresses.Any())
@@ -1105,12 +1105,12 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller
 			foreach (var link in kp.Links)
 			{
 				var definition = Dictionary.GetObjectByID(link.To.DefinitionId);
-				if (definition == null || definition.Type != Grid.ObjectType.TransportLevel || definition.SubType.ID != (ObjectSubtype)2005)
+				if (definition == null || definition.Type != Grid.ObjectType.COM_Port)
 				{
 					continue;
 				}
 
-				// Each matching transport-level link is expected to have at least one onward link,
+				// Each centre port (Channels.Logic.CreateAgentServerByType) is expected to have at least one onward link,
 				// and its first target is taken as the center; an empty Links list on that node
 				// throws rather than being skipped.
 				yield return link.To.Links[0].To;
@@ -1118,14 +1118,14 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller
 		}
 
 		/// <summary>
-		/// Returns the linked center whose NA_SS equals this converter's center number; when none
+		/// Returns the linked center whose number equals this converter's center number; when none
 		/// matches it throws, so every caller needs a matching center.
 		/// </summary>
 		private SmallObject GetCenter(SmallObject kp)
 		{
 			foreach (var center in GetCenters(kp))
 			{
-				if (center.Get(GridPropertyType.NA_SS, 0) == _centerNumber)
+				if (center.Get(GridPropertyType.PROP_Number, 0) == _centerNumber)
 				{
 					return center;
 				}

@@ -762,7 +762,7 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
         internal static SmallObject GetDevice(SmallObject @object, IDictionary dictionary, out IObjectDefinition deviceDefinition)
         {
             // Returns the first linked enabled IEC device whose exchange station is primary (or
-            // unset, which defaults to primary); reserve-station devices are never chosen.
+            // unset, absent or Unknown, which defaults to primary); reserve-station devices are never chosen.
             if (@object.Links != null)
                 foreach (var link in @object.Links)
                 {
@@ -770,7 +770,7 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
                     deviceDefinition = dictionary.GetObjectByID(device.DefinitionId);
                     if (deviceDefinition != null && deviceDefinition.Type == ObjectType.Device && deviceDefinition.CheckTag(TagID.IecDevice)
                         && device.Get(PropertyDefinitionID.Enabled, false)
-                        && device.Get(PropertyDefinitionID.ExchangeStation, TypeStation.ASDU) == TypeStation.ASDU)
+                        && new[] { TypeStation.ASDU, TypeStation.Unknown }.Contains(device.Get(PropertyDefinitionID.ExchangeStation, TypeStation.ASDU)))
                     {
                         return device;
                     }
@@ -819,11 +819,11 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
                                             out string paramAddressEx)
         {
             // Address holds comma-separated "ex|main" pairs; the first pair gives both addresses
-            // and needs a '|' or ss[1] throws.
+            // (a measurement without one, as the configurator's own IU device has, gives empty ones).
             var addresses = srcMeasure.Get(PropertyDefinitionID.Address, String.Empty).Split(',');
 
             var ss = addresses[0].Split('|');
-            paramAddress = ss[1];
+            paramAddress = ss.Last();
             paramAddressEx = ss[0]; 
   
             if (addresses.Length >= 2)

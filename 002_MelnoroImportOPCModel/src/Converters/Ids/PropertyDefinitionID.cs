@@ -40,6 +40,6 @@ namespace Melnoro.Import.OPC.Model.Converters
         public const PropertyType ProtocolVariant = (PropertyType)9017;
         public const PropertyType InterfaceIecAddress = (PropertyType)9018;
         public const PropertyType Unit = (PropertyType)9019;
-        public const PropertyType EC0 = PropertyType.IOA_START; // EC0...EC7: IOA_START...IOA_START + 7 (InputOutput.AddressByNumber)
+        public const PropertyType EC0 = PropertyType.AddressObjInf1; // EC0...EC7: AddressObjInf1...AddressObjInf8 (InputOutput.AddressByNumber)
     }
 }
