@@ -34,7 +34,7 @@ namespace Melnoro.Tests.ViewModels
             meter.UseAccounting = true;
             meter.KI_CFG = 120;
             meter.KU_CFG = 60;
-            var ua = Convert.ToInt32(meter.InputOutputs().Single(io => io.Object.Definition.Name == "Ua").AddressByNumber(0).Value);
+            var ua = Convert.ToInt32(meter.InputOutputs().Single(io => io.Object.Definition.Name == "Ua").AddressByNumber(0)?.Value);
             var archive = Path.Combine(_dir, "kp");
             AppDomain.CurrentDomain.SetData("Microsoft.Win32.FileDialog", (Func<object, bool>)(dialog =>
             {
