@@ -762,7 +762,7 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
         internal static SmallObject GetDevice(SmallObject @object, IDictionary dictionary, out IObjectDefinition deviceDefinition)
         {
             // Returns the first linked enabled IEC device whose exchange station is primary (or
-            // unset, absent or Unknown, which defaults to primary); reserve-station devices are never chosen.
+            // unset: absent, or Unknown as the configurator leaves it; which defaults to primary); reserve-station devices are never chosen.
             if (@object.Links != null)
                 foreach (var link in @object.Links)
                 {
