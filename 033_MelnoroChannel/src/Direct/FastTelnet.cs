@@ -379,8 +379,18 @@ namespace Melnoro.Channel.Direct
                 }
                 catch (OperationCanceledException)
                 {
-                    this.OnStopProcessing();
-                    break;
+                    // The cancelled command has been ended by its canceller (DirectChannel.Cancel), and its channel's
+                    // next command may stand queued behind it already: the session is dropped, but the commands
+                    // queued go on in a new one (cleared with it, they were never answered, and the channel's
+                    // command queue waited on them for good).
+                    lock (this._commandsQueueGuard)
+                    {
+                        this._tcpSocket?.Close();
+                        this._tcpSocket = null;
+                        this._cancellationTokenSource?.Dispose();
+                        this._cancellationTokenSource = null;
+                    }
+                    continue;
                 }
                 catch (Exception ex)
                 {
