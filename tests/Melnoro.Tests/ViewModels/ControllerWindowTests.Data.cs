@@ -235,6 +235,33 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
+        /// Two pages on one controller's centre share its collector: with collecting on, as the program ships, the meters
+        /// page collects as the current data opens; the original data page, chosen once that collector holds the data
+        /// (for which it raises no StateChanged any more), shows the data's state, not "waiting for data".
+        /// </summary>
+        [Fact]
+        public void CurrentDataOriginalPageChosenAfterTheMetersPageCollectedShowsItsState()
+        {
+            Services.ServicesJobsTests.PutCurrentDataSnapshot(_dir);
+            Melnoro.ViewModel.Properties.Settings.Default.RunDataCollectors = true;
+            var ribbon = OpenControllerWindow(Qnx);
+            ribbon.SelectedTab = ribbon.Tabs.OfType<CurrentDataTabViewModel>().Single();
+            var meterings = Assert.IsType<CurrentMeteringsMainViewModel>(SimpleIoc.Default.GetInstance<CurrentDataMainViewModel>().SelectedData);
+            try
+            {
+                var meters = Assert.IsType<MetersViewModel>(meterings.SelectedCenter);
+                Assert.True(SpinWait.SpinUntil(() => meters.State != null && meters.State.Contains("42"), 30000), meters.State);
+                var origin = meterings.Centers.OfType<CurrentMeteringsExViewModel>().Single(c => c.CenterNumber == -1);
+                meterings.SelectedCenter = origin;
+                Assert.Contains("42", origin.State);
+            }
+            finally
+            {
+                meterings.StopCollectingCommand.Execute(null);
+            }
+        }
+
+        /// <summary>
         /// The phasor diagram of a meter (the current data page's ShowPhasorCommand): a meter added from the add dialog
         /// of an МП-04's RS-485 port comes with the phase voltages and currents as its measurements; with its
         /// telemechanics on they are the page's rows, the diagram is offered for a row of the meter and shows the

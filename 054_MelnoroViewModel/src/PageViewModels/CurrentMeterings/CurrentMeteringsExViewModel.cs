@@ -355,7 +355,12 @@ namespace Melnoro.ViewModel.PageViewModels.CurrentMeterings
                 // StartCollecting is also used to get the collector object. Stop calls it again to
                 // unsubscribe, which relies on it returning the same collector for the same
                 // controller and center.
-                _dataService.StartCollecting(_currentController, _centerNumber).StateChanged += OnCollectorStateChanged;
+                var collector = _dataService.StartCollecting(_currentController, _centerNumber);
+                collector.StateChanged += OnCollectorStateChanged;
+                // A collector that has surveyed already (before the subscription, or started by
+                // another page) raises no StateChanged for what it holds: its state is taken here.
+                if (collector.Error || collector.DataGeneration != 0 || collector.ControllerTimestamp != default(System.DateTime))
+                    OnCollectorStateChanged(collector, new CurrentDataCollectorEventArgs(collector));
                 // Meterings are rebuilt only when a new controller is taken, and the view is
                 // notified afterwards.
                 CreateMeterings();

@@ -330,6 +330,10 @@ namespace Melnoro.ViewModel.PageViewModels.CurrentMeterings
                 State = Resources.WaitingData;
                 var collector = _dataService.StartCollecting(_currentController, _centerNumber);
                 collector.StateChanged += OnCollectorStateChanged;
+                // A collector that has surveyed already (before the subscription, or started by
+                // another page) raises no StateChanged for what it holds: its state is taken here.
+                if (collector.Error || collector.DataGeneration != 0 || collector.ControllerTimestamp != default(DateTime))
+                    OnCollectorStateChanged(collector, new CurrentDataCollectorEventArgs(collector));
             }
         }
 
