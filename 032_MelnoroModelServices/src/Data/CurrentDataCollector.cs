@@ -235,8 +235,9 @@ namespace Melnoro.Model.Services.Data
 
             Logger.Info(string.Format(Melnoro.Strings.Properties.Resources.CreatedDataCollectorFromControllerCenterTemplate,
                 _id, _controllerAgent.Name, _centerNumber));
-            // Collection starts from inside the constructor, so StateChanged handlers added
-            // afterwards can miss the first notifications.
+            // Collection starts from inside the constructor: a StateChanged handler added afterwards
+            // takes the state reached so far from Error, DataGeneration and ControllerTimestamp, as
+            // the current data pages do.
             Start();
         }
 
