@@ -4440,3 +4440,6 @@ INSERT INTO [CfgRelTagsProperty] ([FunctionID], [PropertyID]) VALUES
   (20015, 28063),
   (20015, 28064),
   (20015, 28065);
+-- issue 40: the IEC 101 centre's logical subtype (ChannelPU_101.LogicalSubtypeProp, which link.ini's hilink.ini section writes), as the IEC 104 centre's
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
+  (28500, 239931, 8801, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);

@@ -834,7 +834,7 @@ namespace Melnoro.CfgFiles.LinkIni
 
                 iniLink.WriteValue(sectionLink, "LogicalType", (int)chrs.TypeChannel);
                 iniLink.WriteValue(sectionLink, "BaudRate", chrs.Baudrate, 9600);
-                iniLink.WriteValue(sectionLink, "Parity", chrs.Parity, chrs.TypeChannel == ProtocolChannelCommon.ModbusRS ? "E" : "N");
+                iniLink.WriteValue(sectionLink, "Parity", chrs.Parity, chrs.TypeChannel == ProtocolChannelCommon.IEC101 ? "E" : "N");
                 iniLink.WriteValue(sectionLink, "HFlow", RelPortTypeHFlow(port));
                 iniLink.WriteValue(sectionLink, "HardType", RelPortTypeHardType(port));
                 iniLink.WriteValue(sectionLink, "Tx485Activity", RelPortTypeTx485Activity(port));
@@ -1164,7 +1164,7 @@ namespace Melnoro.CfgFiles.LinkIni
                 var section = SectionRadioClock;
 
                 iniLink.WriteValue(section, "UID", chm.UID);
-                iniLink.WriteValue(section, "LogicalType", (int)ProtocolChannelCommon.RADIO_CLOCK);
+                iniLink.WriteValue(section, "LogicalType", (int)ProtocolChannelCommon.Radiowatch);
                 iniLink.WriteValue(section, "DevName", chm.NameSelectInterface);
 
                 iniLink.WriteValue(section, "Baudrate", chm.Baudrate, -1);
@@ -1364,7 +1364,7 @@ namespace Melnoro.CfgFiles.LinkIni
             switch (chInLinkIni.LogicalType)
             {
                 case ProtocolChannelCommon.None:
-                case ProtocolChannelCommon.ModbusRS:
+                case ProtocolChannelCommon.IEC101:
                 case ProtocolChannelCommon.IEC104:
                     // Reserves are skipped in the main-only pass because their base channel may
                     // not exist yet; the second pass creates them.
@@ -1384,7 +1384,7 @@ namespace Melnoro.CfgFiles.LinkIni
                     // interface assignment below.
                     return kp.Channels.CreateChannelSubbloks(section);
 
-                case ProtocolChannelCommon.RADIO_CLOCK:
+                case ProtocolChannelCommon.Radiowatch:
                     return kp.Channels.CreateChannelRadiowatch(section);
 
                 default:
@@ -1419,7 +1419,7 @@ namespace Melnoro.CfgFiles.LinkIni
             chModel.NumberSection = ch.NumberSection;
             ch.UID = chModel.UID;
 
-            if (ch.LogicalType == ProtocolChannelCommon.None || ch.LogicalType == ProtocolChannelCommon.ModbusRS ||
+            if (ch.LogicalType == ProtocolChannelCommon.None || ch.LogicalType == ProtocolChannelCommon.IEC101 ||
                 ch.LogicalType == ProtocolChannelCommon.IEC104)
             {
                 var chPU = chModel as ChannelPU;
@@ -1444,7 +1444,7 @@ namespace Melnoro.CfgFiles.LinkIni
                     chPU.RemoteControlPUType = ch.RemoteControlPUType;
                 }
 
-                if (ch.LogicalType == ProtocolChannelCommon.None || ch.LogicalType == ProtocolChannelCommon.ModbusRS)
+                if (ch.LogicalType == ProtocolChannelCommon.None || ch.LogicalType == ProtocolChannelCommon.IEC101)
                 {
                     ChannelPU_RS chRs = chModel as ChannelPU_RS;
                     if (chRs != null)
@@ -1495,7 +1495,7 @@ namespace Melnoro.CfgFiles.LinkIni
                             chMO.TypeStationProp.Set(ch.TypeSt);
                         }
                     }
-                    else if (ch.LogicalType == ProtocolChannelCommon.ModbusRS)
+                    else if (ch.LogicalType == ProtocolChannelCommon.IEC101)
                     {
                         var cm = chModel as ChannelPU_101;
 
@@ -1564,7 +1564,7 @@ namespace Melnoro.CfgFiles.LinkIni
             if (_kp.IsNewQnxVersion14())
             {
                 if (ch.LogicalType == ProtocolChannelCommon.None ||
-                    ch.LogicalType == ProtocolChannelCommon.ModbusRS ||
+                    ch.LogicalType == ProtocolChannelCommon.IEC101 ||
                     ch.LogicalType == ProtocolChannelCommon.IEC104)
                 {
                     var cm = chModel as ChannelPU;
@@ -1598,7 +1598,7 @@ namespace Melnoro.CfgFiles.LinkIni
                         cm.RemoteControlPUType = ch.RemoteControlPUType;
                     }
 
-                    if (ch.LogicalType == ProtocolChannelCommon.None || ch.LogicalType == ProtocolChannelCommon.ModbusRS)
+                    if (ch.LogicalType == ProtocolChannelCommon.None || ch.LogicalType == ProtocolChannelCommon.IEC101)
                     {
                         if (chModel is ChannelPU_RS chRs)
                         {
@@ -1619,7 +1619,7 @@ namespace Melnoro.CfgFiles.LinkIni
                                 chMO.NotifyDataQueue = !ch.HiLink.NoQueueInfo;
                             }
                         }
-                        else if (ch.LogicalType == ProtocolChannelCommon.ModbusRS)
+                        else if (ch.LogicalType == ProtocolChannelCommon.IEC101)
                         {
                             ChannelPU_101 cp = chModel as ChannelPU_101;
 
@@ -1689,7 +1689,7 @@ namespace Melnoro.CfgFiles.LinkIni
                         }
                     }
                 }
-                else if (ch.LogicalType == ProtocolChannelCommon.RADIO_CLOCK)
+                else if (ch.LogicalType == ProtocolChannelCommon.Radiowatch)
                 {
                     var cp = chModel as ChannelRCH;
 
@@ -1710,7 +1710,7 @@ namespace Melnoro.CfgFiles.LinkIni
             else
             {
                 if (ch.LogicalType == ProtocolChannelCommon.None ||
-                    ch.LogicalType == ProtocolChannelCommon.ModbusRS ||
+                    ch.LogicalType == ProtocolChannelCommon.IEC101 ||
                     ch.LogicalType == ProtocolChannelCommon.IEC104)
                 {
                     var chPU = chModel as ChannelPU;
@@ -1738,7 +1738,7 @@ namespace Melnoro.CfgFiles.LinkIni
                                 SetLogicalSubtype(cp.LogicalSubtypeProp, ch.HiLink.LogicalSubtype, false);
                             }
                         }
-                        else if (ch.LogicalType == ProtocolChannelCommon.ModbusRS)
+                        else if (ch.LogicalType == ProtocolChannelCommon.IEC101)
                         {
                             var cp = chModel as ChannelPU_101;
 
@@ -1809,7 +1809,7 @@ namespace Melnoro.CfgFiles.LinkIni
                 {
                     EnExistInModel = enTypeExistInModel.NoneInModel,
                     NumberSection = MaxChannels - 1,
-                    LogicalType = ProtocolChannelCommon.RADIO_CLOCK,
+                    LogicalType = ProtocolChannelCommon.Radiowatch,
                     UID = linkIniFile.ReadValue(SectionRadioClock, "UID", -1)
                 };
 
@@ -1826,14 +1826,14 @@ namespace Melnoro.CfgFiles.LinkIni
                 if (channel == null)
                     continue;
 
-                if (channel.LogicalType == ProtocolChannelCommon.RADIO_CLOCK && radioClock != null)
+                if (channel.LogicalType == ProtocolChannelCommon.Radiowatch && radioClock != null)
                     continue;
 
                 Channels.Add(channel);
 
                 if (channel.LogicalType == ProtocolChannelCommon.IEC104
                     || channel.LogicalType == ProtocolChannelCommon.None
-                    || channel.LogicalType == ProtocolChannelCommon.ModbusRS)
+                    || channel.LogicalType == ProtocolChannelCommon.IEC101)
                 {
                     LoadHiLinkIniSection(hiLinkIniFile, ch, channel, _kp.IsNewQnxVersion14());
                 }
@@ -1846,7 +1846,7 @@ namespace Melnoro.CfgFiles.LinkIni
         {
             var section = ch.ToString(CultureInfo.InvariantCulture);
 
-            if (chm.LogicalType == ProtocolChannelCommon.IEC104 || chm.LogicalType == ProtocolChannelCommon.ModbusRS)
+            if (chm.LogicalType == ProtocolChannelCommon.IEC104 || chm.LogicalType == ProtocolChannelCommon.IEC101)
             {
                 chm.HiLink.LogicalSubtype = hiLinkIniFile.ReadValue(section, "LogicalSubtype", 0);
                 chm.HiLink.ConfirmIC = hiLinkIniFile.ReadValue(section, "ConfirmIC", true);
@@ -1889,7 +1889,7 @@ namespace Melnoro.CfgFiles.LinkIni
             chm.HiLink.PermitSetting = hiLinkIniFile.ReadValue(section, "PermitSetting", true);
             chm.HiLink.IVKE = hiLinkIniFile.ReadValue(section, "IVKE", 1);
 
-            if (chm.LogicalType == ProtocolChannelCommon.IEC104 || chm.LogicalType == ProtocolChannelCommon.ModbusRS)
+            if (chm.LogicalType == ProtocolChannelCommon.IEC104 || chm.LogicalType == ProtocolChannelCommon.IEC101)
             {
                 chm.HiLink.IECObjAddrSize = hiLinkIniFile.ReadValue(section, "IECObjAddrSize",
                     chm.LogicalType == ProtocolChannelCommon.IEC104 ? 3 : 2);
@@ -2021,9 +2021,9 @@ namespace Melnoro.CfgFiles.LinkIni
                 RemoteControlPUType = ini.ReadValue(section, "RemoteControlPUType", -1)
             };
 
-            if (channel.LogicalType == ProtocolChannelCommon.None || channel.LogicalType == ProtocolChannelCommon.ModbusRS)
+            if (channel.LogicalType == ProtocolChannelCommon.None || channel.LogicalType == ProtocolChannelCommon.IEC101)
             {
-                if (channel.LogicalType == ProtocolChannelCommon.ModbusRS)
+                if (channel.LogicalType == ProtocolChannelCommon.IEC101)
                 {
                     channel.MaximumTransmitedK = ini.ReadValue(section, "K", 12);
                     channel.MaximumAcceptedW = ini.ReadValue(section, "W", 8);
@@ -2037,10 +2037,10 @@ namespace Melnoro.CfgFiles.LinkIni
 
                 channel.SelectIterface = ini.ReadValue(section, "DevName", "/dev/ser1");
                 channel.MaxFrameSize = ini.ReadValue(section, "MaxFrameSize",
-                    channel.LogicalType == ProtocolChannelCommon.ModbusRS ? 230 : 200);
+                    channel.LogicalType == ProtocolChannelCommon.IEC101 ? 230 : 200);
                 channel.Baudrate = ini.ReadValue(section, "BaudRate", 9600);
                 channel.Parity = ini.ReadValue(section, "Parity",
-                    channel.LogicalType == ProtocolChannelCommon.ModbusRS ? "E" : "N");
+                    channel.LogicalType == ProtocolChannelCommon.IEC101 ? "E" : "N");
                 channel.Logs = ini.ReadValue(section, "Logs", 0);
                 channel.EnableSqueeze = ini.ReadValue(section, "EnableSqueeze", true);
                 channel.SqueezeLength = ini.ReadValue(section, "SqueezeLength", 80);
@@ -2098,7 +2098,7 @@ namespace Melnoro.CfgFiles.LinkIni
             {
                 channel.Baudrate = ini.ReadValue(section, "BaudRate", 10472);
             }
-            else if (isNewStructPo && channel.LogicalType == ProtocolChannelCommon.RADIO_CLOCK)
+            else if (isNewStructPo && channel.LogicalType == ProtocolChannelCommon.Radiowatch)
             {
                 LoadLinkIniRadioClock(ini, channel, section);
             }

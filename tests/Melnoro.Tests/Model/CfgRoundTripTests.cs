@@ -245,6 +245,46 @@ namespace Melnoro.Tests.Model
         }
 
         /// <summary>
+        /// A QNX controller (MP-04 on V14) with an IEC 101 centre (TaskChannels.CreateChannelMain), written (link.ini with
+        /// the centre's LogicalType IEC101 (4) and its hilink.ini section with its logical subtype) and read back
+        /// (ModelConverterQnx.ToModel) into a second MP-04: that centre comes back with its name and ASDU address.
+        /// </summary>
+        [Fact]
+        public void QnxControllerIec101CentreComesBackFromLinkIni()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "melnoro-qnx101-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                using (var model = new KpModel())
+                {
+                    var kp = model.AddMp04();
+                    kp.SoftwareType = KP_Software.Version_14xx;
+                    var centre = kp.Channels.CreateChannelMain(model.Workspace, ProtocolChannelQnx.IEC101);
+                    centre.Name = "ИВК 101";
+                    centre.ASDU = 23;
+                    foreach (var file in new ModelConverterQnx().FromModel(dir + "-cache", kp, KP_HotReserveType.MainController, out _, out _, FilterConfigurationAddresses.All))
+                    {
+                        var path = Path.Combine(dir, file.CacheName.TrimStart('/'));
+                        Directory.CreateDirectory(Path.GetDirectoryName(path));
+                        File.WriteAllBytes(path, file.Content);
+                    }
+
+                    var read = model.AddMp04();
+                    read.SoftwareType = KP_Software.Version_14xx;
+                    new ModelConverterQnx().ToModel(read, dir);
+
+                    var readCentre = Assert.Single(read.Channels.Centers.OfType<Melnoro.Model.KP.Channels.ChannelPU_101>());
+                    Assert.Equal(new object[] { "ИВК 101", 23 }, new object[] { readCentre.Name, readCentre.ASDU });
+                }
+            }
+            finally
+            {
+                RemoveDirectory(dir);
+                RemoveDirectory(dir + "-cache");
+            }
+        }
+
+        /// <summary>
         /// A Linux controller (KPR-01M) reached over the IEC channel, with a meter from the template library on its
         /// second RS-485 port (one measurement from its template), written by ModelConverterLinux.FromModel (FacadeWriteCfgLinux) and read back by
         /// ToModelPhase1/ToModelPhase2 into a second KPR-01M: the files it writes are the files the reader asks
