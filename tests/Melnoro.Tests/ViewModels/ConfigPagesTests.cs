@@ -342,7 +342,9 @@ namespace Melnoro.Tests.ViewModels
         /// A meter picked in the component tree: the window offers its telemechanics tab, whose settings page is the
         /// meter's, and its debug tab, which shows its log switches (telemechanics log, accounting log level, exchange
         /// log); the exchange log of a meter in the accounting task switched on there is written to the controller
-        /// (cnt.cfg) and read back.
+        /// (cnt.cfg) and read back, so is the telemechanics log of a meter in the IU task (its devs.1.csv row's DevOptions
+        /// "debug"; the МП-04 on its software line V14, which writes udiu.uf, unpacked on the controller into /TM/*.1.csv
+        /// as CfgRoundTripTests unpacks it: the stand-in does not).
         /// </summary>
         [Fact]
         public void MeterOffersItsTelemechanicsAndDebugTabs()
@@ -350,6 +352,7 @@ namespace Melnoro.Tests.ViewModels
             AddMeterFromTemplate();
             var meter = (Meter)Kp.Agents<AgentMeter>().Single().Device;
             meter.UseAccounting = true;
+            meter.UseTelemechanics = true;
             PortNodes("Интерфейс RS485-2").Single().IsChecked = true;
             var page = ShowTab<InOutPutViewModel>();
             var settings = Assert.IsType<Melnoro.ViewModel.PageViewModels.Telemechanics.TelemechanicsConfigViewModel>(page.Tabs.First()).Content;
@@ -359,11 +362,18 @@ namespace Melnoro.Tests.ViewModels
             Assert.Equal(new[] { meter.Properties.LogTelemechanics, meter.Properties.LogLevelAccounting, meter.Properties.LogQuery }, rows.Select(r => r.Property));
             Assert.All(rows, r => Assert.NotEmpty(r.Name));
 
+            rows[0].Value = true;
             rows[2].Value = true;
+            Kp.SoftwareType = KP_Software.Version_14xx;
             Config.WriteCommand.Execute(null);
             meter.CEE.LogQuery = false;
+            meter.LogTelemechanics = false;
+            var udiu = new Melnoro.CfgFiles.Common.AsutpCsv.UfAsutp("/TM/udiu.uf");
+            Assert.True(udiu.LoadPackage(Path.Combine(_dir, "TM/udiu.uf")));
+            udiu.SaveFilesTo(_dir, "/TM");
             Config.ReadCommandFiles.Execute(null);
             Assert.True(((Meter)Kp.Agents<AgentMeter>().Single().Device).CEE.LogQuery, string.Join("\n", _dialogs));
+            Assert.True(((Meter)Kp.Agents<AgentMeter>().Single().Device).LogTelemechanics);
         }
 
         /// <summary> The КПР-01М's window offers its accounting tab (its common accounting settings). </summary>

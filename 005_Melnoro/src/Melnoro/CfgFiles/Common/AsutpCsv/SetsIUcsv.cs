@@ -864,6 +864,10 @@ namespace Melnoro.CfgFiles.Common.AsutpCsv
                     {
                         devOptions.Set("SelectBeforeExecute", "1");
                     }
+                    if (device.LogTelemechanics)
+                    {
+                        devOptions.Set("debug", "1");
+                    }
                     if (device.IoaSize != 2)
                     {
                         devOptions.Set("IoaSize", device.IoaSize);
