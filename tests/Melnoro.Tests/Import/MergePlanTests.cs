@@ -261,7 +261,7 @@ namespace Melnoro.Tests.Import
             return kp;
         }
 
-        static MergePlan Build(NewConfigDescriptor config, IDictionary dictionary, IAddressSpace space)
+        internal static MergePlan Build(NewConfigDescriptor config, IDictionary dictionary, IAddressSpace space)
         {
             var plan = new MergePlan(config, dictionary, space);
             Assert.True(plan.BuildMergePlan());

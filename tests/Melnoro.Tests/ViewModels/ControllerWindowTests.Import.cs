@@ -55,9 +55,7 @@ namespace Melnoro.Tests.ViewModels
             {
                 File.Copy(archive + ".pcca", server.Archive, true);
                 var config = new NewConfigDescriptor("Канал_1.КП_07", "Подстанция", "КП Север", server.Archive, 1);
-                var plan = new MergePlan(config, server.Dictionary, server.Space);
-                Assert.True(plan.BuildMergePlan());
-                Assert.True(plan.Plan != null, string.Join("\n", plan.Errors));
+                var plan = MergePlanTests.Build(config, server.Dictionary, server.Space);
                 var listener = new MergePlanTests.Listener();
                 Assert.True(new MergePlanProcessor(CancellationToken.None, listener).ApplyPlan(plan, config.ChannelItemId), string.Join("\n", listener.Errors));
 

@@ -85,21 +85,8 @@ namespace Melnoro.Tests.ViewModels
         [Fact]
         public void ControllerFoundByTheLanSearchIsAddedOnceByItsMac()
         {
-            var dir = Path.Combine(_shipped.Folder, "kp");
-            var controller = new Controller.StandIn(new Controller.ControllerState(dir));
-            File.WriteAllText(Path.Combine(dir, "melnoro.ini"), "[Main]\nName=КП Север\nUID=41\n");
-            ModelSettings.Default.UdpPort = controller.StartUdp(0);
-            ModelSettings.Default.UdpBroadcastAddress = "127.0.0.1";
-            try
+            OnLanSearch("[Main]\nName=КП Север\nUID=41\n", (channel, search) =>
             {
-                var channel = Main.Channels.Single(c => c.Name.StartsWith("Прямое подключение")).BaseObject.Object;
-                Func<FoundedDeviceViewModel> search = () =>
-                {
-                    var udp = new KPUDPService();
-                    var info = udp.FindAllKP().Single();
-                    udp.StopService();
-                    return new FoundedDeviceViewModel(info, Dns.GetHostEntry(Dns.GetHostName()).AddressList, Workspace.ModelsOfType<Melnoro.Model.KP.Controller>().ToList());
-                };
                 var found = search();
                 Assert.True(found.IsNew);
                 Assert.Equal(Colors.PaleGreen, found.Background.Color);
@@ -117,13 +104,7 @@ namespace Melnoro.Tests.ViewModels
                 Assert.Equal(Colors.LightGray, again.Background.Color);
                 Assert.Same(added, Workspace.AddDetectedController(channel, again.Info, again.CurrentInterface.IPSection));
                 Assert.Single(Workspace.Controllers(), c => c.Name == "КП Север");
-            }
-            finally
-            {
-                controller.Stop();
-                ModelSettings.Default.UdpBroadcastAddress = "255.255.255.255";
-                ModelSettings.Default.UdpPort = 4800;
-            }
+            });
         }
 
         /// <summary>
@@ -133,18 +114,9 @@ namespace Melnoro.Tests.ViewModels
         [Fact]
         public void Cp2FoundByTheLanSearchIsAddedOnTheDirectChannel()
         {
-            var dir = Path.Combine(_shipped.Folder, "kp");
-            var controller = new Controller.StandIn(new Controller.ControllerState(dir));
-            File.WriteAllText(Path.Combine(dir, "melnoro.ini"), "[Main]\nName=КП Восток\nTHard=CP2.01\nUID=42\n");
-            ModelSettings.Default.UdpPort = controller.StartUdp(0);
-            ModelSettings.Default.UdpBroadcastAddress = "127.0.0.1";
-            try
+            OnLanSearch("[Main]\nName=КП Восток\nTHard=CP2.01\nUID=42\n", (channel, search) =>
             {
-                var channel = Main.Channels.Single(c => c.Name.StartsWith("Прямое подключение")).BaseObject.Object;
-                var udp = new KPUDPService();
-                var info = udp.FindAllKP().Single();
-                udp.StopService();
-                var found = new FoundedDeviceViewModel(info, Dns.GetHostEntry(Dns.GetHostName()).AddressList, Workspace.ModelsOfType<Melnoro.Model.KP.Controller>().ToList());
+                var found = search();
                 Assert.True(found.IsNew);
                 var added = Workspace.AddDetectedController(channel, found.Info, found.CurrentInterface.IPSection);
 
@@ -153,6 +125,30 @@ namespace Melnoro.Tests.ViewModels
                 Assert.Equal(new[] { "КП Восток", "020000004801", "020000004801" }, new[] { added.Name, added.Config.MACAddress, added.Agent.MACAddress });
                 Assert.Equal(42, added.UID);
                 Assert.StartsWith("КП Восток [КП400 CP2]", added.NameTypeConnectInfo);
+            });
+        }
+
+        /// <summary>
+        /// The controller stand-in with the melnoro.ini given answers the LAN search on 127.0.0.1; the body gets the direct
+        /// channel and the search, which lists the one controller found by a FoundedDeviceViewModel against the configured ones.
+        /// </summary>
+        private void OnLanSearch(string melnoroIni, Action<IObjectBase, Func<FoundedDeviceViewModel>> body)
+        {
+            var dir = Path.Combine(_shipped.Folder, "kp");
+            var controller = new Controller.StandIn(new Controller.ControllerState(dir));
+            File.WriteAllText(Path.Combine(dir, "melnoro.ini"), melnoroIni);
+            ModelSettings.Default.UdpPort = controller.StartUdp(0);
+            ModelSettings.Default.UdpBroadcastAddress = "127.0.0.1";
+            try
+            {
+                var channel = Main.Channels.Single(c => c.Name.StartsWith("Прямое подключение")).BaseObject.Object;
+                body(channel, () =>
+                {
+                    var udp = new KPUDPService();
+                    var info = udp.FindAllKP().Single();
+                    udp.StopService();
+                    return new FoundedDeviceViewModel(info, Dns.GetHostEntry(Dns.GetHostName()).AddressList, Workspace.ModelsOfType<Melnoro.Model.KP.Controller>().ToList());
+                });
             }
             finally
             {
