@@ -793,10 +793,15 @@ namespace Grid
                         NotifyPropertyCreated(property, source);
 
                     bool added;
+                    ILinkBase link;
                     // The link is made after the object-created event, and the object is pushed to
-                    // storage before the link event fires.
-                    var link = AddLink(owner, newInstance, finalRelationType, source, out added);
-                    _storageStrategy.PushAddObject(newInstance);
+                    // storage before the link event fires. Both run under the write lock, as for a
+                    // root, so another thread finds the linked object only once it is stored.
+                    using (new WriteSync(this))
+                    {
+                        link = AddLink(owner, newInstance, finalRelationType, source, out added);
+                        _storageStrategy.PushAddObject(newInstance);
+                    }
 
                     NotifyLinkCreated(link, source);
                     return newInstance;
@@ -874,9 +879,13 @@ namespace Grid
                         NotifyPropertyCreated(property, source);
 
                     bool added;
+                    ILinkBase link;
 
-                    var link = AddLink2(owner, newInstance, finalRelationType, coef, linkInstallTime, linkUninstallTime, source, out added);
-                    _storageStrategy.PushAddObject(newInstance);
+                    using (new WriteSync(this))
+                    {
+                        link = AddLink2(owner, newInstance, finalRelationType, coef, linkInstallTime, linkUninstallTime, source, out added);
+                        _storageStrategy.PushAddObject(newInstance);
+                    }
 
                     NotifyLinkCreated(link, source);
                     return newInstance;
