@@ -40,6 +40,17 @@ namespace Melnoro.Tests.Model
             }
         }
 
+        /// <summary> The controller after the upload: each file under its controller name in the controller's folder. </summary>
+        private static void PutOnController(string controllerDir, System.Collections.Generic.IEnumerable<Melnoro.CfgFiles.Common.FileData> files)
+        {
+            foreach (var file in files)
+            {
+                var path = Path.Combine(controllerDir, file.CacheName.TrimStart('/'));
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                File.WriteAllBytes(path, file.Content);
+            }
+        }
+
         /// <summary>
         /// A QNX controller (MP-04 on its software line V14, the one the device info gives an MP) written to its files
         /// (ModelConverterQnx.FromModel) and read back from them into a second MP-04 (ModelConverterQnx.ToModel): the
@@ -112,13 +123,8 @@ namespace Melnoro.Tests.Model
                     Assert.Contains(files, f => f.CacheName == "/InDev/asutp.ini");
                     // /etc/netstart, as FacadeWriteCfgQnx.Netstart writes it into the shipped template (Files\netstart)
                     Assert.Contains(files, f => f.CacheName == "/etc/netstart");
-                    // the controller after the upload: each file under its controller name, udiu.uf unpacked into /TM
-                    foreach (var file in files)
-                    {
-                        var path = Path.Combine(controllerDir, file.CacheName.TrimStart('/'));
-                        Directory.CreateDirectory(Path.GetDirectoryName(path));
-                        File.WriteAllBytes(path, file.Content);
-                    }
+                    // the controller after the upload, udiu.uf unpacked into /TM
+                    PutOnController(controllerDir, files);
                     var udiu = new Melnoro.CfgFiles.Common.AsutpCsv.UfAsutp("/TM/udiu.uf");
                     Assert.True(udiu.LoadPackage(Path.Combine(controllerDir, "TM/udiu.uf")));
                     udiu.SaveFilesTo(controllerDir, "/TM");
@@ -203,12 +209,7 @@ namespace Melnoro.Tests.Model
                 {
                     var kp = model.AddMp04();
                     kp.SoftwareType = KP_Software.Version_14xx;
-                    foreach (var file in new ModelConverterQnx().FromModel(dir, kp, KP_HotReserveType.MainController, out _, out _, FilterConfigurationAddresses.All))
-                    {
-                        var path = Path.Combine(controllerDir, file.CacheName.TrimStart('/'));
-                        Directory.CreateDirectory(Path.GetDirectoryName(path));
-                        File.WriteAllBytes(path, file.Content);
-                    }
+                    PutOnController(controllerDir, new ModelConverterQnx().FromModel(dir, kp, KP_HotReserveType.MainController, out _, out _, FilterConfigurationAddresses.All));
                     // the controller's own values
                     foreach (var file in values.GroupBy(v => v[0]))
                     {
@@ -262,12 +263,7 @@ namespace Melnoro.Tests.Model
                     var centre = kp.Channels.CreateChannelMain(model.Workspace, ProtocolChannelQnx.IEC101);
                     centre.Name = "ИВК 101";
                     centre.ASDU = 23;
-                    foreach (var file in new ModelConverterQnx().FromModel(dir + "-cache", kp, KP_HotReserveType.MainController, out _, out _, FilterConfigurationAddresses.All))
-                    {
-                        var path = Path.Combine(dir, file.CacheName.TrimStart('/'));
-                        Directory.CreateDirectory(Path.GetDirectoryName(path));
-                        File.WriteAllBytes(path, file.Content);
-                    }
+                    PutOnController(dir, new ModelConverterQnx().FromModel(dir + "-cache", kp, KP_HotReserveType.MainController, out _, out _, FilterConfigurationAddresses.All));
 
                     var read = model.AddMp04();
                     read.SoftwareType = KP_Software.Version_14xx;
