@@ -52,6 +52,9 @@ namespace Melnoro.Tests.ViewModels
         /// <summary> The view models of the other dialogs shown, in turn. </summary>
         private readonly List<object> _shown = new List<object>();
 
+        /// <summary> The add dialog shown is a controller's, answered with what it picks (AddCp2). </summary>
+        private bool _addController;
+
         private readonly ViewModelLocator _locator;
         private readonly ControllerMainViewModel _kp;
 
@@ -149,10 +152,11 @@ namespace Melnoro.Tests.ViewModels
                 return;
             }
             lock (_dialogs) _shown.Add(msg.DataContext);
-            // the module add's dialog is closed: its OK runs the add where Mono's WindowsBase can not (RunSlowOperation)
+            // the module add's dialog is closed: its OK runs the add where Mono's WindowsBase can not (RunSlowOperation);
+            // a controller's add (the Main tab's, AddCp2) takes what the dialog picks
             if (msg.DataContext is AddObjectViewModel)
             {
-                msg.ProcessCallback(MessageBoxResult.Cancel);
+                msg.ProcessCallback(_addController ? MessageBoxResult.OK : MessageBoxResult.Cancel);
                 return;
             }
             // a dialog that closes itself (its AutoClosePropertyName turns true) is answered then
