@@ -1,0 +1,124 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using GalaSoft.MvvmLight.Ioc;
+using Melnoro.Import.OPC.Model;
+using Melnoro.Import.OPC.Model.Client;
+using Melnoro.Import.OPC.Model.Merging;
+using Melnoro.ImportExport;
+using Melnoro.Model.KP;
+using Melnoro.Model.KP.Task;
+using Melnoro.Tests.Import;
+using Melnoro.ViewModel.PageViewModels;
+using Xunit;
+
+namespace Melnoro.Tests.ViewModels
+{
+    /// <summary> A КП400 CP2's meter (AddCp2) and the OPC import of its config archive. </summary>
+    public partial class ControllerWindowTests
+    {
+        /// <summary>
+        /// The CP2's second RS-485 port picked in its window's component tree and the IU device its add dialog offers
+        /// added there as AddSelectedModule adds it (as AddFromPort does on the МП-04), with the ratios KI 60, KU 110.
+        /// </summary>
+        private Meter AddMeterToCp2()
+        {
+            AddCp2();
+            var root = SimpleIoc.Default.GetInstance<ComponentsConfigViewModel>().ControllerModules.Single();
+            root.IsChecked = false;
+            var node = root.Childs.Single(c => c.Name == "Интерфейс RS485-2");
+            node.IsChecked = true;
+            node.AddCommand.Execute(null);
+            var offered = _shown.OfType<Melnoro.ViewModel.DialogViewModels.AddObjectViewModel>().Last().AllTypes.Single(t => t.TemplateObject.Name == "Устройство ИУ");
+            var workspace = SimpleIoc.Default.GetInstance<Workspace>();
+            var meter = Assert.IsType<Meter>(workspace.ModelByObject(workspace.AddObjectAsTemplate(_locator.State.SelectedObjects.First(), offered.TemplateGroupObject, offered.TemplateObject, node.BaseObject)));
+            node.IsChecked = false;
+            root.IsChecked = true;
+            meter.KI_CFG = 60;
+            meter.KU_CFG = 110;
+            return meter;
+        }
+
+        /// <summary> The window's controller exported to a config archive (.pcca) as ConfigArchiveIsExportedAsTheImportReadsIt exports it. </summary>
+        private string ExportArchive()
+        {
+            var archive = Path.Combine(_dir, "cp2");
+            AppDomain.CurrentDomain.SetData("Microsoft.Win32.FileDialog", (Func<object, bool>)(dialog =>
+            {
+                ((Microsoft.Win32.FileDialog)dialog).FilterIndex = 1;
+                ((Microsoft.Win32.FileDialog)dialog).FileName = archive;
+                return true;
+            }));
+            try
+            {
+                Config.ExportCommand.Execute(null);
+            }
+            finally
+            {
+                AppDomain.CurrentDomain.SetData("Microsoft.Win32.FileDialog", null);
+            }
+            return archive + ".pcca";
+        }
+
+        /// <summary>
+        /// A meter put on the CP2's RS-485 port from its add dialog is a meter (its IU agent, AgentMeter) with its ratios
+        /// and its phase measurements, and the CP2's config archive holds it with them.
+        /// </summary>
+        [Fact]
+        public void MeterPutOnACp2sRs485PortIsAMeterInItsArchive()
+        {
+            var meter = AddMeterToCp2();
+            Assert.IsType<AgentMeter>(meter.Agent);
+            Assert.Equal(new[] { "Ua", "Ub", "Uc", "Ia", "Ib", "Ic" }, meter.InputOutputs().Select(io => io.Object.Definition.Name));
+
+            var read = TreeConverter.LoadFromArchiveFile(ExportArchive(), out _, false);
+            Assert.Equal((int)Grid.ObjectConsts.MelnoroControllerCP201, read.DefinitionId);
+            Func<SmallObject, IEnumerable<SmallObject>> tree = null;
+            tree = o => new[] { o }.Concat((o.Links ?? new List<SmallLink>()).SelectMany(l => tree(l.To)));
+            var device = tree(read).Single(o => o.DefinitionId == (int)Grid.ObjectConsts.DeviceIU);
+            Assert.Equal(60, device.Get(Grid.PropertyType.KI_Numerator, 0));
+            Assert.Equal(110, device.Get(Grid.PropertyType.KU_Numerator, 0));
+            Assert.Equal(6, device.Links.Count(l => l.To.DefinitionId >= 21001 && l.To.DefinitionId <= 21006));
+            Assert.Contains(tree(read), o => o.Links != null && o.Links.Any(l => l.To == device) && o.DefinitionId == 210021);
+        }
+
+        /// <summary>
+        /// The config archive of a named CP2 with a TCP centre (ASDU 12) and a meter with telemechanics and metering on,
+        /// imported by the import tool's plan into a server whose КП is of the CP2's type (TMIU_CP2): the КП gets the
+        /// centre's ASDU (KPZT) and the meter with its ratios; a second import finds no changes.
+        /// </summary>
+        [Fact]
+        public void ArchiveOfACp2WithItsCentreAndMeterIsImportedIntoTheOpcServersCp2()
+        {
+            var meter = AddMeterToCp2();
+            meter.UseTelemechanics = true;
+            meter.UseAccounting = true;
+            var cp2 = Config.SelectedController;
+            cp2.Name = "КП400 Сосновка";
+            cp2.Channels.CreateChannelMain(SimpleIoc.Default.GetInstance<Workspace>(), Melnoro.IKPBasis.KP.ProtocolChannelQnx.TCP118);
+            Assert.Single(cp2.Channels.Centers).ASDU = 12;
+            var archive = ExportArchive();
+
+            using (var server = new MergePlanTests.Server())
+            {
+                server.Kp.UserId = (int)Grid.ObjectConsts.TMIU_CP2;
+                File.Copy(archive, server.Archive, true);
+                var config = new NewConfigDescriptor("Канал_1.КП_07", "Подстанция", "КП Север", server.Archive, 1);
+                var plan = MergePlanTests.Build(config, server.Dictionary, server.Space);
+                var listener = new MergePlanTests.Listener();
+                Assert.True(new MergePlanProcessor(CancellationToken.None, listener).ApplyPlan(plan, config.ChannelItemId), string.Join("\n", listener.Errors));
+
+                Assert.Equal(12, Convert.ToInt32(server.Kp.Properties[(int)OPCBase.PropertyType.TD_KPZT]));
+                var opcMeter = server.Kp.Children.Single(c => c.Type == (int)OPCBase.ObjectType.IU);
+                Assert.Equal(60.0, Convert.ToDouble(opcMeter.Properties[(int)OPCBase.PropertyType.UO_UCHET_MI_COEF_TT]));
+                Assert.Equal(110.0, Convert.ToDouble(opcMeter.Properties[(int)OPCBase.PropertyType.UO_UCHET_MI_COEF_TN]));
+
+                plan = new MergePlan(config, server.Dictionary, server.Space);
+                Assert.True(plan.BuildMergePlan());
+                Assert.Equal(ChangesLevel.NoChanges, plan.Level);
+            }
+        }
+    }
+}
