@@ -1621,7 +1621,6 @@ namespace Grid
 		pdPollSpecificAsutp = 3000080,
 		PetrusOPCServer = 3000081,
 		PlusBalance = 3000082,
-		prmKP_CP2 = 3000083,
 		prmKP_IEC870_5 = 3000084,
 		prmMP = 3000085,
 		prmMR_UPTZP_CP2 = 3000086,

@@ -26,7 +26,7 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller.CP2
         protected bool ValidDefinition(SmallObject controller, SmallObject srcSubblock, ObjectSubtype typeSubblock)
         {
             var kpDefinition = (ObjectConsts)controller.DefinitionId;
-            if (kpDefinition != ObjectConsts.prmKP_CP2 && 
+            if (kpDefinition != ObjectConsts.MelnoroControllerCP201 && 
                 kpDefinition != ObjectConsts.prmMR_UPTZP_CP2 &&
                 kpDefinition != ObjectConsts.prmMP)
                 return false;
