@@ -359,11 +359,10 @@ namespace Melnoro.Model.KP.Controllers
         /// <returns>Настройки интерфейса</returns>
         protected internal Interfaces.InterfaceLAN LAN2()
         {
-            // LAN2 is found by the RESERVED_K2 interface value, not by a LAN2 value.
             return !this._controller.InterfacesLan().Any()
                 ? null
                 : this._controller.InterfacesLan()
-                    .FirstOrDefault(i => i.SelectInterface == IKPBasis.KP.KP_Interface.RESERVED_K2);
+                    .FirstOrDefault(i => i.SelectInterface == IKPBasis.KP.KP_Interface.LAN2);
         }
 
         /// <summary>
@@ -372,11 +371,10 @@ namespace Melnoro.Model.KP.Controllers
         /// <returns>Настройки интерфейса</returns>
         protected internal Interfaces.InterfaceLAN LAN3()
         {
-            // LAN3 is found by the RESERVED_K3 interface value.
             return !this._controller.InterfacesLan().Any()
                 ? null
                 : this._controller.InterfacesLan()
-                    .FirstOrDefault(i => i.SelectInterface == IKPBasis.KP.KP_Interface.RESERVED_K3);
+                    .FirstOrDefault(i => i.SelectInterface == IKPBasis.KP.KP_Interface.LAN3);
         }
 
         #endregion

@@ -108,8 +108,6 @@ namespace Melnoro.IKPBasis.KP
         PC_2N = 655,
         RCOM_30220 = 657,
         RCOM_SLAVE = 658,
-        RESERVED_K2 = 659,
-        RESERVED_K3 = 660,
         RK47_CAN = 661,
         RMS = 662,
         Server = 665,
