@@ -90,7 +90,7 @@ namespace Melnoro.Logic.KP
             // 0 is returned for a null identifier, another module, an unlisted pin, or a missing
             // required setting.
             var range = 0.0;
-            if (toi == null || toi.Module != EModule.IEC870Kpr)
+            if (toi == null || toi.Module != EModule.KPR)
             {
                 return range;
             }
@@ -99,13 +99,13 @@ namespace Melnoro.Logic.KP
             // numbering is specific to that module.
             switch ((IoaKpr)toi.Pinnum)
             {
-                case IoaKpr.IAPhase:
-                case IoaKpr.IBPhase:
-                case IoaKpr.ICPhase:
+                case IoaKpr.Ia:
+                case IoaKpr.Ib:
+                case IoaKpr.Ic:
                 case IoaKpr.ICable1APhase:
                 case IoaKpr.ICable1BPhase:
                 case IoaKpr.ICable1CPhase:
-                case IoaKpr.ZeroSequenceCurrent:
+                case IoaKpr.I0:
                     double iPrimary;
                     if (values.TryGetValue(TemplateNameIPrimary, out iPrimary))
                     {
@@ -114,12 +114,12 @@ namespace Melnoro.Logic.KP
                     }
 
                     break;
-                case IoaKpr.UABPhase:
-                case IoaKpr.UBCPhase:
-                case IoaKpr.UCAPhase:
-                case IoaKpr.UAPhase:
-                case IoaKpr.UBPhase:
-                case IoaKpr.UCPhase:
+                case IoaKpr.Uab:
+                case IoaKpr.Ubc:
+                case IoaKpr.Uca:
+                case IoaKpr.Ua:
+                case IoaKpr.Ub:
+                case IoaKpr.Uc:
                     double uPrimary;
                     if (values.TryGetValue(TemplateNameUPrimary, out uPrimary))
                     {
@@ -127,9 +127,9 @@ namespace Melnoro.Logic.KP
                     }
 
                     break;
-                case IoaKpr.Active:
-                case IoaKpr.Reactive:
-                case IoaKpr.Full:
+                case IoaKpr.Psum:
+                case IoaKpr.Qsum:
+                case IoaKpr.Ssum:
                 case IoaKpr.ActiveEnergyFromCollector:
                 case IoaKpr.ReactiveEnergyFromCollector:
                 case IoaKpr.FullEnergyFromCollector:
@@ -169,16 +169,16 @@ namespace Melnoro.Logic.KP
                     }
 
                     break;
-                case IoaKpr.CosA:
-                case IoaKpr.CosB:
-                case IoaKpr.CosC:
-                case IoaKpr.Cos:
+                case IoaKpr.CosFa:
+                case IoaKpr.CosFb:
+                case IoaKpr.CosFc:
+                case IoaKpr.CosFsum:
                     // Fixed ranges below need no settings and are returned even when the
                     // dictionary is empty.
                     return CosMax;
-                case IoaKpr.Frequency:
+                case IoaKpr.F:
                     return FrequencyMax;
-                case IoaKpr.AirTemperature:
+                case IoaKpr.T:
                     return TemperatureMax;
             }
 

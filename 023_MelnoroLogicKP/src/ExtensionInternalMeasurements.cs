@@ -78,7 +78,7 @@ namespace Melnoro.Logic.KP
 
             // Outside this module the value is passed through unchanged, with no lower limit
             // applied.
-            if (toi == null || toi.Module != EModule.IEC870Kpr)
+            if (toi == null || toi.Module != EModule.KPR)
             {
                 return percentageValue;
             }
@@ -87,26 +87,26 @@ namespace Melnoro.Logic.KP
             var constPercentage = MinPercent0;
             switch ((IoaKpr)toi.Pinnum)
             {
-                case IoaKpr.IAPhase:
-                case IoaKpr.IBPhase:
-                case IoaKpr.ICPhase:
-                case IoaKpr.ZeroSequenceCurrent:
+                case IoaKpr.Ia:
+                case IoaKpr.Ib:
+                case IoaKpr.Ic:
+                case IoaKpr.I0:
 
                     // minDeviations picks the first constant; for several groups it is not the
                     // smaller one (e.g. 1 against 0.01 for power).
                     constPercentage = minDeviations ? MinPercent_05 : MinPercent1;
                     break;
-                case IoaKpr.UAPhase:
-                case IoaKpr.UBPhase:
-                case IoaKpr.UCPhase:
+                case IoaKpr.Ua:
+                case IoaKpr.Ub:
+                case IoaKpr.Uc:
                 case IoaKpr.Ls2ComponentOfZeroSequenceVoltage:
                 case IoaKpr.Ls3ForZeroSequenceVoltage:
                 case IoaKpr.UCollector:
                     constPercentage = minDeviations ? MinPercent_05 : MinPercent_2;
                     break;
-                case IoaKpr.Active:
-                case IoaKpr.Reactive:
-                case IoaKpr.Full:
+                case IoaKpr.Psum:
+                case IoaKpr.Qsum:
+                case IoaKpr.Ssum:
                 case IoaKpr.ActiveEnergyFromCollector:
                 case IoaKpr.ReactiveEnergyFromCollector:
                 case IoaKpr.FullEnergyFromCollector:
@@ -122,20 +122,20 @@ namespace Melnoro.Logic.KP
                 case IoaKpr.ICable1BPhase:
                 case IoaKpr.ICable1CPhase:
 
-                case IoaKpr.UABPhase:
-                case IoaKpr.UBCPhase:
-                case IoaKpr.UCAPhase:
+                case IoaKpr.Uab:
+                case IoaKpr.Ubc:
+                case IoaKpr.Uca:
                     constPercentage = minDeviations ? MinPercent_4 : MinPercent_05;
                     break;
-                case IoaKpr.Frequency:
+                case IoaKpr.F:
 
                     constPercentage = minDeviations ? MinPercent_02 : MinPercent_002;
                     break;
-                case IoaKpr.CosA:
-                case IoaKpr.CosB:
-                case IoaKpr.CosC:
-                case IoaKpr.Cos:
-                case IoaKpr.AirTemperature:
+                case IoaKpr.CosFa:
+                case IoaKpr.CosFb:
+                case IoaKpr.CosFc:
+                case IoaKpr.CosFsum:
+                case IoaKpr.T:
                     // These pins snap to the fixed step set 1, 2, 3, 5, 10, 15, 20 instead of
                     // using a lower limit.
                     if (CosPercentValues.Contains(percentageValue))

@@ -34,9 +34,9 @@ namespace Melnoro.Logic.KP
             switch ((IoaKpr)toi.Pinnum)
             {
                 //Ток
-                case IoaKpr.CurrentA:
-                case IoaKpr.CurrentB:
-                case IoaKpr.CurrentC:
+                case IoaKpr.Ia:
+                case IoaKpr.Ib:
+                case IoaKpr.Ic:
                 case IoaKpr.CurrentMinValue_Hour:
                 case IoaKpr.CurrentMaxValue_Hour:
                 case IoaKpr.CurrentValue_Percentile:
@@ -44,9 +44,9 @@ namespace Melnoro.Logic.KP
                     return UnitCurrent_RU;
 
                 //Напряжение
-                case IoaKpr.VoltageAB:
-                case IoaKpr.VoltageBC:
-                case IoaKpr.VoltageCA:
+                case IoaKpr.Uab:
+                case IoaKpr.Ubc:
+                case IoaKpr.Uca:
                 case IoaKpr.VoltageMinValue_Hour:
                 case IoaKpr.VoltageMaxValue_Hour:
                 case IoaKpr.VoltageAverageValue95_Percentile:
@@ -56,35 +56,35 @@ namespace Melnoro.Logic.KP
                     return UnitVoltage_RU;
 
                 //Полная мощность
-                case IoaKpr.FullPowerA:
-                case IoaKpr.FullPowerB:
-                case IoaKpr.FullPowerC:
+                case IoaKpr.Sa:
+                case IoaKpr.Sb:
+                case IoaKpr.Sc:
                 case IoaKpr.FullPowerMax_Hour:
                     return UnitFullPower_RU;
 
                 //Активная мощность
-                case IoaKpr.ActiveApparentPowerA:
-                case IoaKpr.ActiveApparentPowerB:
-                case IoaKpr.ActiveApparentPowerC:
+                case IoaKpr.Pa:
+                case IoaKpr.Pb:
+                case IoaKpr.Pc:
                 // CalcParamPower3X is labelled in watts along with the per-phase active power
                 // values.
                 case IoaKpr.CalcParamPower3X:
                     return UnitActivePower_RU;
 
                 //Реактивная мощность
-                case IoaKpr.ReactiveApparentPowerA:
-                case IoaKpr.ReactiveApparentPowerB:
-                case IoaKpr.ReactiveApparentPowerC:
+                case IoaKpr.Qa:
+                case IoaKpr.Qb:
+                case IoaKpr.Qc:
                 // CalcParamPower3F is labelled in volt-amperes reactive along with the per-phase
                 // reactive power values.
                 case IoaKpr.CalcParamPower3F:
                     return UnitReactivePower_RU;
 
-                case IoaKpr.FrequencyValue:
+                case IoaKpr.F:
                     return UnitFrequency_RU;
 
                 //Температура контакта
-                case IoaKpr.TemperaturePoint:
+                case IoaKpr.T:
                     return UnitTemperature_RU;
 
                 // Any new IoaKpr measurement needs its own case here, otherwise it is shown

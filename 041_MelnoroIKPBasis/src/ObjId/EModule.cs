@@ -119,14 +119,12 @@ namespace Melnoro.IKPBasis.ObjId
         Melnoro = 208  // Сервис конфигурирования
         ,
         /// <summary>
-        /// From Analog on: module names the code uses that the list lacked.
+        /// From CurrentAccounting on: module names the code uses that the list lacked.
         /// </summary>
-        Analog = 258,
         CurrentAccounting = 260,
         DiscreteSignal = 262,
         GenericTI = 264,
         GenericTIT = 265,
-        IEC870Kpr = 266,
         INPUT_OUTPUT = 267,
         INTERNAL = 268,
         IO_CENTER_BASE = 269,

@@ -14,8 +14,8 @@ namespace Melnoro.Model.KP.Controllers.InternalMeasurements
         public InputTIT_KPR(Device device, IObjectBase inputOutput)
             : base(device, inputOutput)
         {
-            // Every instance starts as an analog module with a zero second argument.
-            this.Toi.Set(EModule.Analog, (short)0);
+            // Every instance starts on the KPR module (its own IOAs as pins) with a zero second argument.
+            this.Toi.Set(EModule.KPR, (short)0);
         }
 
         public override int Pinnum

@@ -12,12 +12,12 @@ namespace Melnoro.Model.KP.Controllers.InternalMeasurements
     public class InputTITNumbered_KPR : InputOutputPU8<IO_CenterBase>
     {
         /// <summary>
-        /// Every instance starts as an analog module with a zero second argument; the pin number is
+        /// Every instance starts on the KPR module (its own IOAs as pins) with a zero second argument; the pin number is
         /// set later, in GetToi.
         /// </summary>
         public InputTITNumbered_KPR(Device device, IObjectBase inputOutput) : base(device, inputOutput)
         {
-            this.Toi.Set(EModule.Analog, (short)0);
+            this.Toi.Set(EModule.KPR, (short)0);
         }
 
         /// <summary>

@@ -12,8 +12,8 @@ namespace Melnoro.Model.KP.Controllers.InternalMeasurements
         public OutputTU_KPR(Device device, IObjectBase inputOutput)
             : base(device, inputOutput)
         {
-            // The KPR output is typed as an analog module with a zero second argument.
-            this.Toi.Set(EModule.Analog, (short)0);
+            // The KPR output is on the KPR module (its own IOAs as pins) with a zero second argument.
+            this.Toi.Set(EModule.KPR, (short)0);
         }
 
         public override int Pinnum
