@@ -4583,25 +4583,41 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
 -- adds to a КПР-01М with the ConfigCommon capability: InternalTITGroupsKPRWithMeter, offered by its Available tag), its
 -- phase A current (MelnoroInputMeasurementIa 200719: subtype Measures, an InputTIT_KPR, InternalTITRangesKPOnLinux) on its
 -- own IOA as pin (DicPinnum, a static property of its definition: IoaKpr.Ia 1015), with the settings its page shows
--- (InputTitViewModel: the relative deviation, averaging time and priority); the КПР-01М's primary current (AccessionConfig.PrimaryCurrent), which a phase
--- current's aperture range is (ExtensionDeltaRanges.GetConstants), 0 as its getter gives without it
+-- (InputTitViewModel: the relative deviation, averaging time and priority); the КПР-01М's primary current
+-- (AccessionConfig.PrimaryCurrent), which a phase current's aperture range is (ExtensionDeltaRanges.GetConstants), 0 as
+-- its getter gives without it; the IEC 101 centre's
+-- remote control type (ChannelPU.RemoteControlPUType: GENERAL_TK_KPU_DKU_EVM, which link.ini's read sets, -1 as its getter
+-- gives) and its modem (ChannelPU_RS.ConnectToModem adds the channel's Configuration/Modem object, ObjectConsts
+-- ModemParameters, for a modem type other than none) with the settings link.ini carries (Modem: the command file, RTS
+-- pause, slow three-wire modem, reset pin)
 INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [ImageFile], [Description], [DicObject], [ParentDicObject], [ObjectNumberOPC], [SortGroup]) VALUES
   (200718, 'Измерения ТИТ', 5020, 0, 'Измерения ТИТ', NULL, 'Измерения ТИТ', NULL, NULL, NULL, NULL),
-  (200719, 'Ia', 5018, 31041, 'Ia', NULL, 'Ток фазы A', NULL, NULL, NULL, NULL);
+  (200719, 'Ia', 5018, 31041, 'Ia', NULL, 'Ток фазы A', NULL, NULL, NULL, NULL),
+  (3186, 'Параметры модема', 23, 32, 'Параметры модема', NULL, 'Параметры модема', NULL, NULL, NULL, NULL);
 INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
   (32111, 200718);
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
   (34000, 200487, 200718, 0, 1, NULL, 0, 0, 0),
-  (34001, 200718, 200719, 1, 1, NULL, 1, 0, 0);
+  (34001, 200718, 200719, 1, 1, NULL, 1, 0, 0),
+  (34002, 239931, 3186, 0, 1, NULL, 0, 0, 0);
 INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (2000034000, 3191, 3),
   (34001, 3519, 5),
   (34002, 3513, 3),
   (34003, 3556, 3),
-  (34004, 3454, 19);
+  (34004, 3454, 19),
+  (34005, 3211, 3),
+  (34006, 745, 8),
+  (34007, 484, 3),
+  (34008, 347, 3);
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (34000, 200719, 2000034000, '1015', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (34001, 200719, 34001, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (34002, 200719, 34002, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (34003, 200719, 34003, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (34004, 200487, 34004, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (34004, 200487, 34004, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (34005, 239931, 34005, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (34006, 3186, 34006, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (34007, 3186, 34007, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (34008, 3186, 34008, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (34009, 3186, 1650, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);

@@ -30,8 +30,17 @@ namespace Melnoro.CfgFiles
         {
             switch (modemType)
             {
-                // None, ELFU and Gsm deliberately get no initialisation lines.
-                case ModemType.None:
+                // No modem, the modems of their own .mdm files, RG500, ELFU and Gsm deliberately get no initialisation lines.
+                case ModemType.NoModem:
+                case ModemType.RadioLine:
+                case ModemType.DedicatedLine:
+                case ModemType.DialupLine:
+                case ModemType.ZyXEL_U_336E:
+                case ModemType.GSP_Qualcomm1620:
+                case ModemType.GPRS_FargoMaestro100:
+                case ModemType.GPRS_Wavecom:
+                case ModemType.TransparentMode:
+                case ModemType.RG500:
                     break;
 
                 case ModemType.ELFU:

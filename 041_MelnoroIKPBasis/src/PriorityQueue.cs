@@ -65,8 +65,6 @@ namespace Melnoro.IKPBasis
         UserSet = 100,
         ELFU = 101,
         Gsm = 102,
-        NONE = 103,
-        None = 104,
         RG500 = 105,
         Simple = 106,
         TrimtabTT_56000 = 107,
@@ -74,6 +72,5 @@ namespace Melnoro.IKPBasis
         TrimtabTT_56000_v92 = 109,
         USR_5610 = 110,
         USR_904 = 111,
-        User = 112,
     }
 }

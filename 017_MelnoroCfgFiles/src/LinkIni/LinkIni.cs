@@ -1014,7 +1014,7 @@ namespace Melnoro.CfgFiles.LinkIni
                     if (chRs != null)
                     {
                         var modif = chRs.Modem;
-                        if (modif != null && chRs.ModemType != ModemType.None)
+                        if (modif != null && chRs.ModemType != ModemType.NoModem)
                         {
                             modemTuneFiles.Add(LinkIniModem(_dir, chRs, section));
 
@@ -1131,7 +1131,7 @@ namespace Melnoro.CfgFiles.LinkIni
                     if (ch is ChannelPU_RS chRs)
                     {
                         var modif = chRs.Modem;
-                        if (modif != null && chRs.ModemType != ModemType.None)
+                        if (modif != null && chRs.ModemType != ModemType.NoModem)
                         {
                             modemTuneFiles.Add(LinkIniModem(_dir, chRs, section));
 
@@ -1464,7 +1464,7 @@ namespace Melnoro.CfgFiles.LinkIni
                             var modif = chRs.Modem;
                             if (modif != null)
                             {
-                                if (type == ModemType.User)
+                                if (type == ModemType.UserSet)
                                 {
                                     var iniModem = new IniWrapper(ExtensionsPath.CombineWin(_dir, "/TM", ch.ModemCommandFile));
                                     iniModem.LoadFile();
@@ -1474,6 +1474,7 @@ namespace Melnoro.CfgFiles.LinkIni
                                     {
                                         dictionary.Add(key, dictionarySection[key].Item1);
                                     }
+                                    chRs.Modem.GetCommandList(ModemCommandFile.SelectModem, type);
                                     ModemCommandFile.ToListForUserSet(chRs.Modem.SelectModem, dictionary);
                                 }
                                 modif.ThreeWiredModem.Set(ch.ThreeWiredModem);

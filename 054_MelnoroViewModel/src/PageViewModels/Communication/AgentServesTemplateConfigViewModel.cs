@@ -254,7 +254,7 @@ namespace Melnoro.ViewModel.PageViewModels.Communication
         {
             get
             {
-                return ModemTypeVal != Melnoro.IKPBasis.ModemType.NONE;
+                return ModemTypeVal != Melnoro.IKPBasis.ModemType.NoModem;
             }
         }
 
@@ -309,9 +309,9 @@ namespace Melnoro.ViewModel.PageViewModels.Communication
         {
             get
             {
-                // Despite its name, this is true for every type except User. In that case the
+                // Despite its name, this is true for every type except UserSet. In that case the
                 // extended parameters caption is marked as read-only.
-                return ModemTypeVal != Melnoro.IKPBasis.ModemType.User;
+                return ModemTypeVal != Melnoro.IKPBasis.ModemType.UserSet;
             }
         }
 
@@ -889,10 +889,10 @@ namespace Melnoro.ViewModel.PageViewModels.Communication
         }
 
         /// <summary>
-        /// If the channel is not RS, or the property holds no value, the modem type is NONE. That
+        /// If the channel is not RS, or the property holds no value, the modem type is NoModem. That
         /// hides all the modem groups.
         /// </summary>
-        private ModemType ModemTypeVal { get { return ModemType.Get(Melnoro.IKPBasis.ModemType.NONE); } }
+        private ModemType ModemTypeVal { get { return ModemType.Get(Melnoro.IKPBasis.ModemType.NoModem); } }
         private void EventChannel()
         {
             if (ModemType != null)
