@@ -1885,17 +1885,17 @@ namespace Melnoro.Model.KP
 
         private SubblocBase CreateModelSubbloc(Controller controller, IObjectBase deviceObj)
         {
-            if (controller.ModificationType.GroupOnly() != KP_Group.SCM200)
+            if (controller.ModificationType.GroupOnly() != KP_Group.CP2)
                 return null;
 
             switch (deviceObj.Definition.SubType.ID)
             {
                 case ObjectSubtype.Module_TIT: return new SubblocTIT(controller, deviceObj);
                 case ObjectSubtype.Module_TS: return new SubblocTS2(controller, deviceObj);
-                case ObjectSubtype.DIS: return new SubblocTS3(controller, deviceObj);
+                case ObjectSubtype.Module_TS3: return new SubblocTS3(controller, deviceObj);
                 case ObjectSubtype.Module_TU: return new SubblocTU(controller, deviceObj);
-                case ObjectSubtype.TII_SUBTYPE: return new SubblocTII2(controller, deviceObj);
-                case ObjectSubtype.VI_SUBTYPE: return new SubblocTI(controller, deviceObj);
+                case ObjectSubtype.Module_TII: return new SubblocTII2(controller, deviceObj);
+                case ObjectSubtype.Module_TI: return new SubblocTI(controller, deviceObj);
                 default:
                     return null;
             }
@@ -1954,7 +1954,7 @@ namespace Melnoro.Model.KP
 
                 if (deviceObj.Definition.SubType.ID == ObjectSubtype.MeterAgent)
                     model = new Meter(controller, deviceObj);
-                else if (controller.ModificationType.GroupOnly() == KP_Group.SCM200)
+                else if (controller.ModificationType.GroupOnly() == KP_Group.CP2)
                     model = CreateModelSubbloc(controller, deviceObj);
                 else
                     model = CreateModelModule(controller, deviceObj);

@@ -4,12 +4,12 @@ using Melnoro.CfgFiles.Common.Wrappers.Uf;
 namespace Melnoro.CfgFiles.TM_csv_udcp2uf
 {
 	/// <summary>
-	/// Package with no fixed setting-file type, opened by file name.
+	/// The CP2's telemechanics settings package (udcp2.uf), of type TM_CP2.
 	/// </summary>
 	public class Ufcp2 : UfPackage
 	{
 		public Ufcp2(string filename)
-			: base(TypeUf.Invalid, filename)
+			: base(TypeUf.TM_CP2, filename)
 		{
 		}
 	}

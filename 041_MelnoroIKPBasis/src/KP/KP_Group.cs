@@ -22,6 +22,5 @@ namespace Melnoro.IKPBasis.KP
         MNEMOFDR = 507,
         MODBUS_KITS = 508,
         MODBUS_SKSN = 509,
-        SCM200 = 511,
     }
 }

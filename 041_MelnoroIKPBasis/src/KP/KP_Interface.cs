@@ -111,7 +111,6 @@ namespace Melnoro.IKPBasis.KP
         RESERVED_K2 = 659,
         RESERVED_K3 = 660,
         RK47_CAN = 661,
-        RMS = 662,
         Server = 665,
         UDP = 666,
         UNKNOWN = 667,

@@ -14,7 +14,7 @@ using IObjectDefinition = Grid.IObjectDefinition;
 namespace Melnoro.Import.OPC.Model.Converters.Controller.CP2
 {
     /// <summary>
-    /// Builds a control-command subblock of subtype SB_TU from linked INPUT_TY objects.
+    /// Builds a control-command subblock of subtype Module_TU from linked INPUT_TY objects.
     /// </summary>
     class SubblockTUConverter : SubblockConverterBase, IObjectConverter
     {
@@ -26,7 +26,7 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller.CP2
 
         public IEnumerable<OpcObject> Convert(SmallObject controller, SmallObject srcSubblock)
         {
-            if (!ValidDefinition(controller, srcSubblock, ObjectSubtype.SB_TU))
+            if (!ValidDefinition(controller, srcSubblock, ObjectSubtype.Module_TU))
             {
                 return null;
             }

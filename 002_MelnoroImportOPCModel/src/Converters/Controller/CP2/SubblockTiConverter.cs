@@ -22,7 +22,7 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller.CP2
 
         public IEnumerable<OpcObject> Convert(SmallObject controller, SmallObject srcSubblock)
         {
-            if (!ValidDefinition(controller, srcSubblock, ObjectSubtype.SubblockAnalog))
+            if (!ValidDefinition(controller, srcSubblock, ObjectSubtype.Module_TI))
                 return null;
             // The node number comes from prpDesc_GroupItemRelay, not from the position; a missing
             // value gives 0.
@@ -64,9 +64,9 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller.CP2
                 if (define == null || define.Type != Grid.ObjectType.Input)
                     continue;
 
-                // The input must carry the SubblockAnalog subtype itself, the same subtype value
-                // the subblock is checked against.
-                if (define.SubType.ID != ObjectSubtype.SubblockAnalog)
+                // The input must carry the TI subblock input subtype (VI_SUBTYPE, as Workspace makes a
+                // SubInputTI of it).
+                if (define.SubType.ID != ObjectSubtype.VI_SUBTYPE)
                     continue;
                 
                 // The source position is one-based and the node number is zero-based; a missing

@@ -17,7 +17,7 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller.CP2
 {
     /// <summary>
     /// Builds one integrated-measurement subblock with its inputs from a configuration subblock of
-    /// subtype SB_TII2.
+    /// subtype Module_TII.
     /// </summary>
     class SubblockTii2Converter : SubblockConverterBase, IObjectConverter
     {
@@ -28,7 +28,7 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller.CP2
 
         public IEnumerable<OpcObject> Convert(SmallObject controller, SmallObject srcSubblock)
         {
-            if (!ValidDefinition(controller, srcSubblock, ObjectSubtype.SB_TII2))
+            if (!ValidDefinition(controller, srcSubblock, ObjectSubtype.Module_TII))
             {
                 // Null rather than an empty sequence means the source object is not one this
                 // converter handles.

@@ -28,7 +28,7 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller.CP2
 
         public IEnumerable<OpcObject> Convert(SmallObject controller, SmallObject srcSubblock)
         {
-            if (!ValidDefinition(controller, srcSubblock, ObjectSubtype.SB_TIT))
+            if (!ValidDefinition(controller, srcSubblock, ObjectSubtype.Module_TIT))
             {
                 return null;
             }

@@ -14,7 +14,7 @@ using IObjectDefinition = Grid.IObjectDefinition;
 namespace Melnoro.Import.OPC.Model.Converters.Controller.CP2
 {
     /// <summary>
-    /// Builds a discrete-input subblock of subtype SB_TS2; only linked INPUT_DS objects become
+    /// Builds a discrete-input subblock of subtype Module_TS; only linked INPUT_DS objects become
     /// inputs.
     /// </summary>
     class SubblockTs2Converter : SubblockConverterBase, IObjectConverter
@@ -26,7 +26,7 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller.CP2
 
         public IEnumerable<OpcObject> Convert(SmallObject controller, SmallObject srcSubblock)
         {
-            if (!ValidDefinition(controller, srcSubblock, ObjectSubtype.SB_TS2))
+            if (!ValidDefinition(controller, srcSubblock, ObjectSubtype.Module_TS))
             {
                 return null;
             }

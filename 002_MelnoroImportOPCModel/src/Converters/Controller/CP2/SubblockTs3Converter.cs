@@ -14,7 +14,7 @@ using IObjectDefinition = Grid.IObjectDefinition;
 namespace Melnoro.Import.OPC.Model.Converters.Controller.CP2
 {
     /// <summary>
-    /// Builds a discrete-input subblock of subtype SB_TS3 from linked INPUT_DZ objects.
+    /// Builds a discrete-input subblock of subtype Module_TS3 from linked INPUT_DZ objects.
     /// </summary>
     class SubblockTs3Converter : SubblockConverterBase, IObjectConverter
     {
@@ -25,7 +25,7 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller.CP2
 
         public IEnumerable<OpcObject> Convert(SmallObject controller, SmallObject srcSubblock)
         {
-            if (!ValidDefinition(controller, srcSubblock, ObjectSubtype.SB_TS3))
+            if (!ValidDefinition(controller, srcSubblock, ObjectSubtype.Module_TS3))
             {
                 return null;
             }

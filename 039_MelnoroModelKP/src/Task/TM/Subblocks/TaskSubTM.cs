@@ -31,62 +31,62 @@ namespace Melnoro.Model.KP.Task.TM.Subblocks
 		/// </summary>
 		public SubblocTIT SubblocTITbyAdr(int adr)
 		{
-			return ModuleByAdr<SubblocTIT>(ObjectSubtype.SUBBLOC_RMS_TIT, adr);
+			return ModuleByAdr<SubblocTIT>(ObjectSubtype.Module_TIT, adr);
 		}
 
 		public SubblocTII2 SubblocTII2byAdr(int adr)
 		{
-			return ModuleByAdr<SubblocTII2>(ObjectSubtype.SUBBLOC_RMS_KII, adr);
+			return ModuleByAdr<SubblocTII2>(ObjectSubtype.Module_TII, adr);
 		}
 
 		public SubblocTI SubblocTIbyAdr(int adr)
 		{
-			return ModuleByAdr<SubblocTI>(ObjectSubtype.SUBBLOC_TM_TI, adr);
+			return ModuleByAdr<SubblocTI>(ObjectSubtype.Module_TI, adr);
 		}
 
 		public SubblocTU SubblocTUbyAdr(int adr)
 		{
-			return ModuleByAdr<SubblocTU>(ObjectSubtype.SUBBLOC_TM_TU, adr);
+			return ModuleByAdr<SubblocTU>(ObjectSubtype.Module_TU, adr);
 		}
 
 		public SubblocTS2 SubblocTS2byAdr(int adr)
 		{
-			return ModuleByAdr<SubblocTS2>(ObjectSubtype.SUBBLOC_TM_TS, adr);
+			return ModuleByAdr<SubblocTS2>(ObjectSubtype.Module_TS, adr);
 		}
 
 		public SubblocTS3 SubblocTS3byAdr(int adr)
 		{
-			return ModuleByAdr<SubblocTS3>(ObjectSubtype.SUBBLOC_TM_TS3, adr);
+			return ModuleByAdr<SubblocTS3>(ObjectSubtype.Module_TS3, adr);
 		}
 
 		public SubblocTIT AddSubblocTIT(int adr)
 		{
-			return AddModuleByType<SubblocTIT>(ObjectSubtype.SUBBLOC_RMS_TIT, adr);
+			return AddModuleByType<SubblocTIT>(ObjectSubtype.Module_TIT, adr);
 		}
 
 		public SubblocTII2 AddSubblocTII2(int adr)
 		{
-			return AddModuleByType<SubblocTII2>(ObjectSubtype.SUBBLOC_RMS_KII, adr);
+			return AddModuleByType<SubblocTII2>(ObjectSubtype.Module_TII, adr);
 		}
 
 		public SubblocTI AddSubblocTI(int adr)
 		{
-			return AddModuleByType<SubblocTI>(ObjectSubtype.SUBBLOC_TM_TI, adr);
+			return AddModuleByType<SubblocTI>(ObjectSubtype.Module_TI, adr);
 		}
 
 		public SubblocTU AddSubblocTU(int adr)
 		{
-			return AddModuleByType<SubblocTU>(ObjectSubtype.SUBBLOC_TM_TU, adr);
+			return AddModuleByType<SubblocTU>(ObjectSubtype.Module_TU, adr);
 		}
 
 		public SubblocTS2 AddSubblocTS2(int adr)
 		{
-			return AddModuleByType<SubblocTS2>(ObjectSubtype.SUBBLOC_TM_TS, adr);
+			return AddModuleByType<SubblocTS2>(ObjectSubtype.Module_TS, adr);
 		}
 
 		public SubblocTS3 AddSubblocTS3(int adr)
 		{
-			return AddModuleByType<SubblocTS3>(ObjectSubtype.SUBBLOC_TM_TS3, adr);
+			return AddModuleByType<SubblocTS3>(ObjectSubtype.Module_TS3, adr);
 		}
 
 		/// <summary>
@@ -95,7 +95,7 @@ namespace Melnoro.Model.KP.Task.TM.Subblocks
 		/// </summary>
 		private AgentDevice AddModuleByType(ObjectSubtype type, int adr)
 		{
-			var module = ExtensionsModel.Workspace().AddModuleByType<AgentDevice>(Controller, type, adr, KP_Interface.RMS);
+			var module = ExtensionsModel.Workspace().AddModuleByType<AgentDevice>(Controller, type, adr, KP_Interface.I41);
 			module.DeviceAddress.Set(adr);
 			return module;
 		}
