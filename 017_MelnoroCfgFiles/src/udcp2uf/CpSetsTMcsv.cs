@@ -180,13 +180,13 @@ namespace Melnoro.CfgFiles.udcp2uf
 
                 switch (file.Value.Devtype)
                 {
-                    case EOType.None:
+                    case EOType.Sbor:
                         module = null;
                         break;
                     case EOType.TIT:
                         module = tm.SubblocTITbyAdr(file.Value.Address);
                         break;
-                    case EOType.Ts2:
+                    case EOType.TS:
                         module = tm.SubblocTS2byAdr(file.Value.Address);
                         break;
                     case EOType.TS3:
@@ -198,17 +198,17 @@ namespace Melnoro.CfgFiles.udcp2uf
                     case EOType.TI:
                         module = tm.SubblocTIbyAdr(file.Value.Address);
                         break;
-                    case EOType.Tii2:
+                    case EOType.TII:
                         module = tm.SubblocTII2byAdr(file.Value.Address);
                         break;
                     default:
                         continue;
                 }
 
-                // A None device has no subblock and stands for the controller's own inputs, so a
+                // A Sbor device has no subblock and stands for the controller's own inputs, so a
                 // null module is allowed only for it; any other type with no subblock at that
                 // address is skipped.
-                if (module == null && file.Value.Devtype != EOType.None) continue;
+                if (module == null && file.Value.Devtype != EOType.Sbor) continue;
 
                 retLoad = _csv.LoadFile(Path.Combine(dir, file.Key));
                 if (!retLoad) retLoad = _csv.LoadFile(dirOld.CombineWin("/Extract/", file.Key));
@@ -216,14 +216,14 @@ namespace Melnoro.CfgFiles.udcp2uf
 
                 switch (file.Value.Devtype)
                 {
-                    case EOType.None:
+                    case EOType.Sbor:
                         GetInputsCP02(cp2, file.Value);
                         break;
                     case EOType.TIT:
                         GetInfoTit(module, listSensors, file.Value);
                         break;
-                    case EOType.Ts2:
-                        GetInfoModule<SubInputTS2>(module, EOType.Ts2, file.Value);
+                    case EOType.TS:
+                        GetInfoModule<SubInputTS2>(module, EOType.TS, file.Value);
                         break;
                     case EOType.TS3:
                         GetInfoModule<SubInputTS3>(module, EOType.TS3, file.Value);
@@ -239,8 +239,8 @@ namespace Melnoro.CfgFiles.udcp2uf
                     case EOType.TI:
                         GetInfoTi(module, listSensors, file.Value);
                         break;
-                    case EOType.Tii2:
-                        GetInfoModule<SubInputTII>(module, EOType.Tii2, file.Value);
+                    case EOType.TII:
+                        GetInfoModule<SubInputTII>(module, EOType.TII, file.Value);
                         break;
                     default:
                         continue;
@@ -257,7 +257,7 @@ namespace Melnoro.CfgFiles.udcp2uf
             for (var row = 1; row <= _csv.CountRows(); row++)
             {
                 var type = _csv.GetCellValue(row, "NumType", EOType.None);
-                if (type == EOType.Ts2)
+                if (type == EOType.TS)
                 {
                     var pinnum = _csv.GetCellValue<int>(row, "Number");
 
@@ -517,7 +517,7 @@ namespace Melnoro.CfgFiles.udcp2uf
                 rowNum++;
             }
             // The controller's own file is listed last with DevID and DevType 0; on load, DevType
-            // 0 is read as None and sent to GetInputsCP02.
+            // 0 is read as Sbor and sent to GetInputsCP02.
             if (!string.IsNullOrWhiteSpace(filenameCp02))
             {
                 _csv.SetCellValue(rowNum, "DevID", "0");

@@ -98,8 +98,6 @@ namespace Melnoro.IKPBasis.ObjId
         TelemetryRemoteWork = 273,
         TelemetryRemoteWorkStates = 274,
         TelemetryStrings = 275,
-        Tii2 = 276,
-        Ts2 = 277,
         aisp = 278,
         dir = 279,
         disp = 280,

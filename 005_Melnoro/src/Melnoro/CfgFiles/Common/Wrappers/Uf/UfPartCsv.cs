@@ -95,7 +95,7 @@ namespace Melnoro.CfgFiles.Common.Wrappers.Uf
 				logger.Trace("Секция {0}: позиция={1} длина={2} заголовок={3} данных={4}", lst.Count, posOffset, length, namelength, lengthData);
 				if (lengthData >= 0)
 				{
-					var s1 = new UfPartCsv();
+					var s1 = new UfPartCsv { FileData = new byte[0] };
 
 					s1.Ident = (ETypeFile)bw.ReadByte();
 					// Name padding is trimmed before the type extension is appended.
