@@ -174,7 +174,7 @@ namespace Melnoro.Model.KP
         }
 
         /// <summary>
-        /// Fixed interface counts for CP2: one CAN, one RS-232 and two Ethernet. RS-485 is 4 for
+        /// Fixed interface counts for CP2: one I41, one CAN, one RS-232 and two Ethernet. RS-485 is 4 for
         /// KP400_12, 6 for KP400_13, and 2 otherwise. Any other group gives 0, and defaultCount
         /// does not change the result.
         /// </summary>
@@ -182,6 +182,7 @@ namespace Melnoro.Model.KP
         {
             switch (group)
             {
+                case KP_InterfaceGroup.I41:
                 case KP_InterfaceGroup.CAN:
                 case KP_InterfaceGroup.RS232:
                     return 1;

@@ -1,0 +1,71 @@
+using System.IO;
+using System.Linq;
+using GalaSoft.MvvmLight.Ioc;
+using Melnoro.Model.KP;
+using Melnoro.Model.KP.Task.TM.Subblocks;
+using Melnoro.ViewModel.DialogViewModels;
+using Melnoro.ViewModel.PageViewModels;
+using Melnoro.ViewModel.PageViewModels.InOutPutViewModels;
+using Melnoro.ViewModel.PageViewModels.Telemechanics;
+using Xunit;
+
+namespace Melnoro.Tests.ViewModels
+{
+    /// <summary>
+    /// The telemechanics subblocks of a КП400 CP2 (ControllerWindowTests.Cp2.cs): added on its I41 interface from the
+    /// port's add dialog, their pages, and their files (udcp2.uf, the setpoint packages) written and read back.
+    /// </summary>
+    public partial class ControllerWindowTests
+    {
+        private static readonly string[] SubblockKinds = { "Субблок ТС2", "Субблок ТС3", "Субблок ТИТ", "Субблок ТУ", "Субблок ТИИ2", "Субблок ТИ" };
+
+        /// <summary> The CP2's I41 interface picked in the component tree: the kinds its add dialog offers, each added as AddFromPort adds. </summary>
+        private Device[] AddSubblocks(ControllerCP2 cp2, params string[] kinds)
+        {
+            var root = SimpleIoc.Default.GetInstance<ComponentsConfigViewModel>().ControllerModules.Single();
+            root.IsChecked = false;
+            var node = root.Childs.Single(c => c.Name == "Интерфейс I41");
+            node.IsChecked = true;
+            node.AddCommand.Execute(null);
+            var offered = _shown.OfType<AddObjectViewModel>().Last().AllTypes;
+            Assert.Equal(SubblockKinds.OrderBy(k => k), offered.Select(t => t.TemplateObject.Name).OrderBy(k => k));
+            var workspace = SimpleIoc.Default.GetInstance<Workspace>();
+            var added = kinds.Select(k => offered.Single(t => t.TemplateObject.Name == k))
+                .Select(t => workspace.ModelByObject(workspace.AddObjectAsTemplate(cp2.Object, t.TemplateGroupObject, t.TemplateObject, node.BaseObject)))
+                .Select(m => (m as AgentDevice)?.Device ?? (Device)m).ToArray();
+            node.IsChecked = false;
+            return added;
+        }
+
+        /// <summary>
+        /// On a CP2 added through the program, each of the six subblock kinds is offered on the I41 interface and added
+        /// as its Subbloc* model; a TU subblock picked in the tree shows its page with its outputs and settings; the CP2's
+        /// telemechanics tab opens on its TI meter address.
+        /// </summary>
+        [Fact]
+        public void Cp2OffersItsSixSubblocksOnI41AndShowsTheirPages()
+        {
+            var cp2 = (ControllerCP2)AddCp2().ControllerAgent.Physical;
+            var added = AddSubblocks(cp2, SubblockKinds);
+            Assert.Equal(new[] { typeof(SubblocTS2), typeof(SubblocTS3), typeof(SubblocTIT), typeof(SubblocTU), typeof(SubblocTII2), typeof(SubblocTI) }, added.Select(d => d.GetType()));
+            Assert.Equal(added, cp2.TM.GetSubblocs());
+
+            var root = SimpleIoc.Default.GetInstance<ComponentsConfigViewModel>().ControllerModules.Single();
+            var tuNode = root.Childs.Single(c => c.Name == "Интерфейс I41").Childs.Single(c => c.BaseObject is AgentDevice a && a.Device is SubblocTU);
+            tuNode.IsChecked = true;
+            var page = ShowTab<InOutPutViewModel>();
+            var settings = Assert.IsType<DeviceTelemechanicsConfigViewModel>(Assert.IsType<TelemechanicsConfigViewModel>(page.Tabs.First()).Content);
+            Assert.Contains(Assert.IsType<PropertyListViewModel>(settings.Content).Properties, p => p.Property == ((SubblocTU)added[3]).DeviceAddressProperty);
+            Assert.NotEmpty(((SubblocTU)added[3]).OutputsTU());
+            Assert.True(page.Tabs.Count() > 1);
+
+            tuNode.IsChecked = false;
+            root.IsChecked = true;
+            var cp2Page = Assert.IsType<ControllerTelemechanicsConfigViewModel>(Assert.IsType<TelemechanicsConfigViewModel>(ShowTab<InOutPutViewModel>().Tabs.First()).Content);
+            var row = Assert.Single(Assert.IsType<PropertyListViewModel>(Assert.IsType<CP2TelemechanicsConfigViewModel>(cp2Page.Content).Content).Properties);
+            Assert.Same(cp2.AddressMeterTIProperty, row.Property);
+            Assert.NotNull(row.Property);
+            Assert.Empty(_dialogs);
+        }
+    }
+}
