@@ -67,5 +67,64 @@ namespace Melnoro.Tests.ViewModels
             Assert.NotNull(row.Property);
             Assert.Empty(_dialogs);
         }
+
+        /// <summary>
+        /// A CP2 with a TS2, a TU and a TIT subblock (an address and a setting changed on each, a description on one of the
+        /// CP2's own TS inputs) and a TU subblock with no active output, written to the controller (udcp2.uf of type TM_CP2)
+        /// and read back by the full read, gets its subblocks and settings back, with no load problem; so it does after its
+        /// first TU subblock was removed here.
+        /// </summary>
+        [Fact]
+        public void Cp2SubblocksWrittenComeBackByTheFullRead()
+        {
+            var item = AddCp2();
+            var cp2 = (ControllerCP2)item.ControllerAgent.Physical;
+            var added = AddSubblocks(cp2, "Субблок ТС2", "Субблок ТУ", "Субблок ТИТ", "Субблок ТУ");
+            var ts = (SubblocTS2)added[0];
+            var tu = (SubblocTU)added[1];
+            var tit = (SubblocTIT)added[2];
+            for (int i = 0; i < 4; i++)
+                ((SubblocBase)added[i]).DeviceAddress = i + 2;
+            // the second TU subblock has no active output: its file in udcp2.uf is empty
+            foreach (var output in ((SubblocTU)added[3]).OutputsTU())
+                output.Activity = false;
+            ts.InputsTS().First().TimeSwitching = 7;
+            cp2.InputsTS_CP2().First().Description = "Ввод 1";
+            tu.OutputsTU().First().HoldTime = 200;
+            tit.PeriodMeasure = 5;
+            Config.WriteCommand.Execute(null);
+            var udcp2 = new Melnoro.CfgFiles.TM_csv_udcp2uf.Ufcp2("/TM/udcp2.uf");
+            Assert.True(udcp2.LoadPackage(Path.Combine(_dir, "TM", "udcp2.uf")), string.Join("\n", _dialogs));
+            ts.InputsTS().First().TimeSwitching = 0;
+            cp2.InputsTS_CP2().First().Description = "";
+            tu.OutputsTU().First().HoldTime = 40;
+            tit.PeriodMeasure = 0;
+
+            for (int removed = 0; removed < 2; removed++)
+            {
+                cp2 = (ControllerCP2)item.ControllerAgent.Physical;
+                if (removed == 1)
+                {
+                    var root = SimpleIoc.Default.GetInstance<ComponentsConfigViewModel>().ControllerModules.Single();
+                    TakeOffTreeHandlers(root);
+                    root.IsChecked = false;
+                    var tuNode = root.Childs.Single(c => c.Name == "Интерфейс I41").Childs.Single(c => c.BaseObject is AgentDevice a && a.Device == cp2.TM.SubblocTUbyAdr(3));
+                    tuNode.IsChecked = true;
+                    tuNode.RemoveCommand.Execute(null);
+                    Assert.Equal(3, cp2.TM.GetSubblocs().Count());
+                }
+                _dialogs.Clear();
+                Config.ReadCommandFiles.Execute(null);
+                cp2 = (ControllerCP2)item.ControllerAgent.Physical;
+                Assert.Empty(cp2.CfgLoadProblems);
+                var subblocks = cp2.TM.GetSubblocs().ToArray();
+                Assert.Equal(new[] { 2, 3, 4, 5 }, subblocks.Select(d => d.DeviceAddress).OrderBy(a => a));
+                var input = subblocks.OfType<SubblocTS2>().Single().InputsTS().First();
+                Assert.Equal((byte)7, input.TimeSwitching);
+                Assert.Equal("Ввод 1", cp2.InputsTS_CP2().First().Description);
+                Assert.Equal(200, cp2.TM.SubblocTUbyAdr(3).OutputsTU().First().HoldTime);
+                Assert.Equal(5u, subblocks.OfType<SubblocTIT>().Single().PeriodMeasure);
+            }
+        }
     }
 }

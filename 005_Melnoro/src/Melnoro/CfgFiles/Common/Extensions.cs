@@ -78,8 +78,9 @@ namespace Melnoro.CfgFiles.Common
         }
 
         /// <summary>
-        /// Saving runs on a background task and returns at once; any failure inside it is
-        /// swallowed, so the caller never learns whether the files were written.
+        /// Saving runs as a task that has ended when this returns (the CP2's read takes the subblocks'
+        /// CSV files from Extract next); any failure inside it is swallowed, so the caller never
+        /// learns whether the files were written.
         /// </summary>
         public static void PackageSaveToView(this IPackage package, String dirOutput)
         {
@@ -95,7 +96,7 @@ namespace Melnoro.CfgFiles.Common
                 }
             }
             );
-            task.Start();
+            task.RunSynchronously();
         }
         #endregion IPackage
 
