@@ -89,7 +89,7 @@ namespace Melnoro.Tests.ModelKP
         /// <summary>
         /// A КП400 CP2 (CP2-01) added on an OPC channel as the configurator's model builds it: Workspace makes it a
         /// ControllerCP2, which gets the ports of its kind (ControllerCP2.GetCountAvailableInterfacesBy by the groups
-        /// ExtensionsKP.Group gives): one CAN, one RS-232, two RS-485 and two LAN.
+        /// ExtensionsKP.Group gives): one I41 (its subblocks' port), one CAN, one RS-232, two RS-485 and two LAN.
         /// </summary>
         [Fact]
         public void ACp2GetsItsInterfaces()
@@ -110,7 +110,7 @@ namespace Melnoro.Tests.ModelKP
                 var agent = logic.AddObject(channel, dictionary.GetObjectByID((int)ObjectConsts.MelnoroControllerCP201), 1);
                 workspace.Refresh(false);
                 var controller = Assert.IsType<ControllerCP2>(workspace.ControllerByObject(agent.Links.Single(l => l.Relation == Relation.Attach).To));
-                Assert.Equal(new[] { KP_Interface.CAN1, KP_Interface.RS232_1, KP_Interface.RS485_1, KP_Interface.RS485_2, KP_Interface.LAN1, KP_Interface.LAN2 },
+                Assert.Equal(new[] { KP_Interface.I41, KP_Interface.CAN1, KP_Interface.RS232_1, KP_Interface.RS485_1, KP_Interface.RS485_2, KP_Interface.LAN1, KP_Interface.LAN2 },
                     controller.Interfaces().Select(i => i.SelectInterface).ToArray());
                 storage.Close();
             }
