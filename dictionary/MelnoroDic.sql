@@ -4572,8 +4572,8 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
 -- МП-04's modules are on CAN1; their agents; their inputs and outputs (Workspace.CreateInOutSubbloc: TS_SUBTYPE, DIS,
 -- TIT_SUBTYPE, TU_SUBTYPE, TII_SUBTYPE, VI_SUBTYPE; as many as udcp2uf's SubbloksLimits); the subblocks channel
 -- (TaskChannels.CreateChannelSubbloks: ControllerLogicChannel, subtype Subbloks); the CP2's own CAN1 port, which offers
--- no МП-04 module, and its module set (a CP2 makes no ModuleBase: Workspace.CreateModelDevice); the CP2's own TS inputs (Workspace:
--- definition 200081 makes an InputTS_CP2; SubbloksLimits.CP2_TC of them), which m_cp_0.8.csv carries
+-- no МП-04 module (a CP2 makes no ModuleBase: Workspace.CreateModelDevice), and its own module set; the CP2's own TS
+-- inputs (Workspace: definition 200081 makes an InputTS_CP2; SubbloksLimits.CP2_TC of them), which m_cp_0.8.csv carries
 INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [ImageFile], [Description], [DicObject], [ParentDicObject], [ObjectNumberOPC], [SortGroup]) VALUES
   (3000200, 'Интерфейс I41', 6, 1041, 'Интерфейс I41', NULL, 'Интерфейс I41', NULL, NULL, NULL, NULL),
   (3000201, 'Интерфейс CAN1', 6, 100, 'Интерфейс CAN1', NULL, 'Интерфейс CAN1', NULL, NULL, NULL, NULL),
@@ -4601,8 +4601,8 @@ INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [I
 -- the I41 port's rack type (InterfaceI41.TypeRack); the TS input's switching time and the TU output's hold time
 -- (IO_Properties.TimeSwitching, HoldTime), which uts.uf and utu.uf write; the TIT subblock's modification, software version
 -- and measure period, the TI subblock's measure period, their sensor ranges (static: SubblocTIT.OutputRangeOfSensor) and
--- their inputs' range and deviation (IO_Properties.OutputRangeOfSensor, Deviation, which utit.uf writes); an input's description (Base.Description: Comment), which
--- m_cp_0.8.csv writes
+-- their inputs' range and deviation (IO_Properties.OutputRangeOfSensor, Deviation, which utit.uf writes); an input's
+-- description (Base.Description: Comment), which m_cp_0.8.csv writes
 INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (30000, 3908, 3),
   (30001, 3576, 3),
@@ -4714,8 +4714,9 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (30093, 3000207, 2000030000, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (30094, 3000219, 30007, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (30095, 3000219, 30009, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
--- the subblocks' tags, as the МП-04 modules': put in the module set (LocateToComplectKP), devices, their telemechanics
--- tab and page (FunctionTM, Work)
+-- the CP2's module set (Controller.EquipmentSetObject: ExternalTM), from which TaskSubTM adds a subblock by its
+-- subtype; the subblocks' tags, as the МП-04 modules': put in the module set (LocateToComplectKP), devices, their
+-- telemechanics tab and page (FunctionTM, Work)
 INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
   (13003, 3000221),
   (13002, 3000202),
@@ -4743,9 +4744,9 @@ INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
   (1, 3000207),
   (32235, 3000207);
 -- the CP2 holds the I41 port, its own CAN1 (row 22505 above names it), the module set, the subblocks' agents, the TI
--- meter address (CP2TelemechanicsConfigViewModel: AddressMeterTIProperty), the subblocks channel and its TS inputs; the I41 port offers
--- the subblocks, the module set holds them, an agent attaches its subblock, a subblock joins its inputs; the template
--- library holds them (RightLogic.GetAvaibleObjects)
+-- meter address (CP2TelemechanicsConfigViewModel: AddressMeterTIProperty), the subblocks channel and its TS inputs;
+-- the I41 port offers the subblocks, the module set holds them, an agent attaches its subblock, a subblock joins its
+-- inputs; the template library holds them (RightLogic.GetAvaibleObjects)
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
   (30000, 200101, 3000200, 0, 1, NULL, 0, 1, 0),
   (30001, 200101, 3000221, 1, 1, NULL, 1, 1, 0),
