@@ -38,14 +38,20 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// On a CP2 added through the program, each of the six subblock kinds is offered on the I41 interface and added
-        /// as its Subbloc* model; a TU subblock picked in the tree shows its page with its outputs and settings; the CP2's
-        /// telemechanics tab opens on its TI meter address.
+        /// On a CP2 added through the program, its CAN1 port offers nothing to add; each of the six subblock kinds is offered
+        /// on the I41 interface and added as its Subbloc* model; a TU subblock picked in the tree shows its page with its
+        /// outputs and settings; the CP2's telemechanics tab opens on its TI meter address.
         /// </summary>
         [Fact]
         public void Cp2OffersItsSixSubblocksOnI41AndShowsTheirPages()
         {
             var cp2 = (ControllerCP2)AddCp2().ControllerAgent.Physical;
+            // its CAN1 port offers no МП-04 module (a CP2 holds none)
+            var can = SimpleIoc.Default.GetInstance<ComponentsConfigViewModel>().ControllerModules.Single().Childs.Single(c => c.Name == "Интерфейс CAN1");
+            can.IsChecked = true;
+            can.AddCommand.Execute(null);
+            Assert.Single(_shown);
+            can.IsChecked = false;
             var added = AddSubblocks(cp2, SubblockKinds);
             Assert.Equal(new[] { typeof(SubblocTS2), typeof(SubblocTS3), typeof(SubblocTIT), typeof(SubblocTU), typeof(SubblocTII2), typeof(SubblocTI) }, added.Select(d => d.GetType()));
             Assert.Equal(added, cp2.TM.GetSubblocs());
