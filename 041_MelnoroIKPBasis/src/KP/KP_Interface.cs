@@ -109,7 +109,6 @@ namespace Melnoro.IKPBasis.KP
         RCOM_30220 = 657,
         RCOM_SLAVE = 658,
         RK47_CAN = 661,
-        RMS = 662,
         Server = 665,
         UDP = 666,
         UNKNOWN = 667,
