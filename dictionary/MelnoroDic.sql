@@ -4578,3 +4578,88 @@ INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
   (29000, 200101, 239510, 0, 32, '1..32', 22, 1, 0),
   (29001, 200101, 239870, 0, 8, '1..8', 0, 1, 0);
+
+-- issue 46: the controllers' built-in inputs and outputs (Workspace.CreateModelInOutController), made with their controller
+-- (joined, AddressSpace.CheckAndAddNewRequiredObjects) as many as the controller has (MP_04.Limits, KPR_01M.Limits and
+-- CP_02.Limits MAX_INT_TS/MAX_INT_TU, the КПР-01М's MAX_TSx2 double inputs): the МП-04's own TS inputs (InputTS_MP, m_mp_0.0.csv)
+-- and TU outputs (OutputTU_MP), the КПР-01М's TS inputs (InputTS_KPR), TU outputs (OutputTU_KPR) and DTS inputs
+-- (InputDTS_KPR), the CP2's TS inputs (InputTS_CP2); each with the properties of a module's input (number, activity, masks)
+-- and those its model, its page and its files read (inversion, measuring period, priorities, switching and hold times,
+-- event type, the DTS' two inputs), these unset: the getters' defaults until a file or a page sets them
+INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [ImageFile], [Description], [DicObject], [ParentDicObject], [ObjectNumberOPC], [SortGroup]) VALUES
+  (200080, 'Вход ТС МП', 5018, 31088, 'Вход ТС МП', NULL, 'Встроенный вход ТС МП-04', NULL, NULL, NULL, NULL),
+  (210506, 'Выход ТУ МП', 5018, 31089, 'Выход ТУ МП', NULL, 'Встроенный выход ТУ МП-04', NULL, NULL, NULL, NULL),
+  (200715, 'Вход ТС КПР', 5018, 31088, 'Вход ТС КПР', NULL, 'Встроенный вход ТС КПР-01М', NULL, NULL, NULL, NULL),
+  (200765, 'Выход ТУ КПР', 5018, 31089, 'Выход ТУ КПР', NULL, 'Встроенный выход ТУ КПР-01М', NULL, NULL, NULL, NULL),
+  (200717, 'Вход ДТС КПР', 5018, 31015, 'Вход ДТС КПР', NULL, 'Встроенный вход ДТС КПР-01М', NULL, NULL, NULL, NULL),
+  (200081, 'Вход ТС CP2', 5018, 31088, 'Вход ТС CP2', NULL, 'Встроенный вход ТС КП400 CP2', NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
+  (33000, 200020, 200080, 2, 2, '1..2', 1, 1, 0),
+  (33001, 200020, 210506, 2, 2, '1..2', 1, 1, 0),
+  (33002, 200487, 200715, 8, 8, '1..8', 1, 1, 0),
+  (33003, 200487, 200765, 2, 2, '1..2', 1, 1, 0),
+  (33004, 200487, 200717, 4, 4, '1..4', 1, 1, 0),
+  (33005, 200101, 200081, 3, 3, '1..3', 1, 1, 0);
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
+  (33000, 3533, 11),
+  (33001, 3554, 3),
+  (33002, 3556, 3),
+  (33003, 3551, 3),
+  (33004, 3576, 3),
+  (33005, 3572, 3),
+  (33006, 3579, 3),
+  (33007, 3547, 3),
+  (33008, 3548, 3);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
+  (33000, 200080, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33001, 200080, 900, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33002, 200080, 902, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33003, 200080, 903, '255', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33004, 200080, 1656, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33005, 200080, 33000, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33006, 200080, 33001, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33007, 200080, 33002, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33008, 200080, 33003, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33009, 200080, 33004, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33010, 200080, 33005, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33011, 200080, 33006, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33012, 210506, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33013, 210506, 900, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33014, 210506, 902, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33015, 210506, 903, '255', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33016, 210506, 1656, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33017, 210506, 33003, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33018, 210506, 33005, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33019, 200715, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33020, 200715, 900, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33021, 200715, 902, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33022, 200715, 903, '255', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33023, 200715, 1656, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33024, 200715, 33000, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33025, 200715, 33001, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33026, 200715, 33002, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33027, 200715, 33003, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33028, 200715, 33004, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33029, 200715, 33005, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33030, 200715, 33006, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33031, 200765, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33032, 200765, 900, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33033, 200765, 902, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33034, 200765, 903, '255', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33035, 200765, 1656, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33036, 200765, 33003, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33037, 200765, 33005, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33038, 200717, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33039, 200717, 900, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33040, 200717, 902, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33041, 200717, 903, '255', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33042, 200717, 1656, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33043, 200717, 33003, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33044, 200717, 33007, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33045, 200717, 33008, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33046, 200081, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33047, 200081, 900, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33048, 200081, 902, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33049, 200081, 903, '255', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33050, 200081, 1656, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33051, 200081, 33000, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
