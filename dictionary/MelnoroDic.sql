@@ -4579,7 +4579,7 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (29000, 200101, 239510, 0, 32, '1..32', 22, 1, 0),
   (29001, 200101, 239870, 0, 8, '1..8', 0, 1, 0);
 
--- issue 46: the controllers' built-in inputs and outputs (Workspace.CreateModelInOutController), made with their controller
+-- issue 46 (and issue 47, item 1): the controllers' built-in inputs and outputs (Workspace.CreateModelInOutController), made with their controller
 -- (joined, AddressSpace.CheckAndAddNewRequiredObjects) as many as the controller has (MP_04.Limits, KPR_01M.Limits and
 -- CP_02.Limits MAX_INT_TS/MAX_INT_TU, the КПР-01М's MAX_TSx2 double inputs): the МП-04's own TS inputs (InputTS_MP, m_mp_0.0.csv)
 -- and TU outputs (OutputTU_MP), the КПР-01М's TS inputs (InputTS_KPR), TU outputs (OutputTU_KPR) and DTS inputs
@@ -4609,7 +4609,18 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (33005, 3572, 3),
   (33006, 3579, 3),
   (33007, 3547, 3),
-  (33008, 3548, 3);
+  (33008, 3548, 3),
+  (33009, 3550, 3),
+  (33010, 3558, 5),
+  (33011, 3559, 5),
+  (33012, 3560, 5),
+  (33013, 3561, 5),
+  (33014, 1749, 8),
+  (33015, 3639, 3),
+  (33016, 3522, 3),
+  (33017, 3574, 3),
+  (33018, 3575, 3),
+  (33019, 3513, 3);
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (33000, 200080, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33001, 200080, 900, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
@@ -4662,4 +4673,35 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (33048, 200081, 902, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33049, 200081, 903, '255', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33050, 200081, 1656, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (33051, 200081, 33000, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (33051, 200081, 33000, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- issue 47: a TS module's input keeps its inversion and measuring period, a TIT module's input its sensor type and its
+  -- four thresholds, which the writer asks whether they are set (ModInputTS.Inversion/PeriodMeasure,
+  -- ModInputTIT.OutputRangeOfSensor and Threshold1..4: the m_ts/m_ti files of udmp2.uf), unset as above
+  (33052, 239631, 33000, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33053, 239631, 33001, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33054, 239632, 33009, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33055, 239632, 33010, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33056, 239632, 33011, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33057, 239632, 33012, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33058, 239632, 33013, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the built-in inputs' and outputs' description (Base.Description: the comment, m_mp_0.0.csv's Memo)
+  (33059, 200080, 33014, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33060, 210506, 33014, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33061, 200715, 33014, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33062, 200765, 33014, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33063, 200717, 33014, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33064, 200081, 33014, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- a TM module's CAN line (ModuleBase.SelectInterface, which setsmp02.uf's part carries: its reader skips a part off
+  -- CAN1/CAN2 and removes the module) and the lines it may take (Controller.SetInterfacesRanges), CAN1 where it is made (TaskModTM)
+  (33065, 239611, 33015, '101', NULL, NULL, 27000, 3, NULL, NULL, NULL, NULL, NULL),
+  (33066, 239611, 2000000914, '0', '[101..102]', NULL, 27000, 3, NULL, NULL, NULL, NULL, NULL),
+  (33067, 239612, 33015, '101', NULL, NULL, 27000, 3, NULL, NULL, NULL, NULL, NULL),
+  (33068, 239612, 2000000914, '0', '[101..102]', NULL, 27000, 3, NULL, NULL, NULL, NULL, NULL),
+  (33069, 239613, 33015, '101', NULL, NULL, 27000, 3, NULL, NULL, NULL, NULL, NULL),
+  (33070, 239613, 2000000914, '0', '[101..102]', NULL, 27000, 3, NULL, NULL, NULL, NULL, NULL),
+  -- a TIT module input's filter, rejection and threshold suppression and averaging times (setsmp02.uf: SetsTMuf bounds
+  -- what it reads by their ranges, ObjId.P), unset, any non-negative count
+  (33071, 239632, 33016, NULL, '[0..2147483647]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33072, 239632, 33017, NULL, '[0..2147483647]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33073, 239632, 33018, NULL, '[0..2147483647]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33074, 239632, 33019, NULL, '[0..2147483647]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);

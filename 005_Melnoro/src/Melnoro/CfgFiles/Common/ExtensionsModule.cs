@@ -22,37 +22,37 @@ namespace Melnoro.CfgFiles.Common
                 switch (pin.GetToi().TypePin)
                 {
                     case ETypePin.Ai:
-                        return EOType.aisp;
+                        return EOType.TIT;
                     case ETypePin.Ao:
                     case ETypePin.Do:
-                    // Ao, Do and Dio all share the otd type.
+                    // Ao, Do and Dio all share the TU type.
                     case ETypePin.Dio:
-                        return EOType.otd;
+                        return EOType.TU;
                     case ETypePin.Di:
-                        return EOType.disp;
+                        return EOType.TS;
                     case ETypePin.SP:
                         return EOType.iv;
                     case ETypePin.Vpo:
                     // Di2 is grouped with Vpo, not with Di.
                     case ETypePin.Di2:
-                        return EOType.vpo;
+                        return EOType.TS3;
                     case ETypePin.Zdu:
-                        return EOType.zdu;
+                        return EOType.TI;
                     case ETypePin.Vs:
                         return EOType.ome;
                     case ETypePin.Se:
-                        return EOType.sen;
+                        return EOType.TII;
                     case ETypePin.Le:
                         return EOType.led;
                 }
             }
-            if (model is ModuleTIT || model is SubblocTIT) return EOType.aisp;
-            if (model is ModuleTS || model is SubblocTS2) return EOType.disp;
-            if (model is ModuleTU || model is SubblocTU) return EOType.otd;
-            if (model is ModuleUSO) return EOType.dir;
-            if (model is SubblocTS3) return EOType.vpo;
-            if (model is SubblocTI) return EOType.zdu;
-            if (model is SubblocTII2) return EOType.sen;
+            if (model is ModuleTIT || model is SubblocTIT) return EOType.TIT;
+            if (model is ModuleTS || model is SubblocTS2) return EOType.TS;
+            if (model is ModuleTU || model is SubblocTU) return EOType.TU;
+            if (model is ModuleUSO) return EOType.USO;
+            if (model is SubblocTS3) return EOType.TS3;
+            if (model is SubblocTI) return EOType.TI;
+            if (model is SubblocTII2) return EOType.TII;
             return EOType.None;
         }
 

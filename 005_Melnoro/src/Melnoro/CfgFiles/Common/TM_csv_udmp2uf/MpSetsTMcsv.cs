@@ -88,10 +88,10 @@ namespace Melnoro.CfgFiles.Common.TM_csv_udmp2uf
                     else fixProblem(", отсутствие типов датчиков ТИТ. Обновите OPC Сервер до V3.3.0.54 или выше");
                     for (int i = 1; i <= _csv.CountRows(); i++)
                     {
-                        // A missing NumType defaults to DeviceMP04, which never equals
-                        // TelemetryAnalog, so rows without a type are skipped.
-                        var numType = _csv.GetCellValue(i, nameof(DevState.NumType), EOType.DeviceMP04);
-                        if (numType == EOType.TelemetryAnalog)
+                        // A missing NumType defaults to Any, which never equals
+                        // TIT, so rows without a type are skipped.
+                        var numType = _csv.GetCellValue(i, nameof(DevState.NumType), EOType.Any);
+                        if (numType == EOType.TIT)
                         {
                             var sensor = new Sensor() { Devnum = device.Value.Devnum, Devtype = device.Value.Devtype };
                             LoadSensor(_csv, sensor, i);
@@ -126,22 +126,22 @@ namespace Melnoro.CfgFiles.Common.TM_csv_udmp2uf
                 ModuleBase module;
                 switch (info.Devtype)
                 {
-                    case EOType.DeviceMP04:
+                    case EOType.Sbor:
                         // The MP04 file is parsed here, before GetInputsMp04, because that method
                         // reads the shared _csv instance and has no parsing of its own.
                         if (!_csv.FromArray(package.GetFile(device.Key))) continue;
                         GetInputsMp04(mp04, info);
                         continue;
-                    case EOType.DeviceTIT:
+                    case EOType.TIT:
                         module = tm.ModuleTITbyDevnum(info.Devnum, createModules);
                         break;
-                    case EOType.DeviceTS:
+                    case EOType.TS:
                         module = tm.ModuleTSbyDevnum(info.Devnum, createModules);
                         break;
-                    case EOType.DeviceTU:
+                    case EOType.TU:
                         module = tm.ModuleTUbyDevnum(info.Devnum, createModules);
                         break;
-                    case EOType.DeviceUSO:
+                    case EOType.USO:
                         module = tm.ModuleUSObyDevnum(info.Devnum, createModules);
                         break;
                     default:
@@ -173,16 +173,16 @@ namespace Melnoro.CfgFiles.Common.TM_csv_udmp2uf
                     var existCentersSets = dataCenters != null;
                     switch (info.Devtype)
                     {
-                        case EOType.DeviceTS:
+                        case EOType.TS:
                             GetInfoTs(module, existCentersSets, info);
                             break;
-                        case EOType.DeviceTU:
+                        case EOType.TU:
                             GetInfoTu(module, existCentersSets, info);
                             break;
-                        case EOType.DeviceUSO:
+                        case EOType.USO:
                             GetInfoUso(module, existCentersSets, info, typeSensors);
                             break;
-                        case EOType.DeviceTIT:
+                        case EOType.TIT:
                             GetInfoTit(module, existCentersSets, info, typeSensors);
                             break;
                     }
@@ -197,16 +197,16 @@ namespace Melnoro.CfgFiles.Common.TM_csv_udmp2uf
                         {
                             switch (info.Devtype)
                             {
-                                case EOType.DeviceTIT:
+                                case EOType.TIT:
                                     GetInfoCentersTit(module, ios);
                                     break;
-                                case EOType.DeviceTS:
+                                case EOType.TS:
                                     GetInfoCentersTs(module, ios);
                                     break;
-                                case EOType.DeviceTU:
+                                case EOType.TU:
                                     GetInfoCentersTu(module, ios);
                                     break;
-                                case EOType.DeviceUSO:
+                                case EOType.USO:
                                     GetInfoCentersUso(module, ios);
                                     break;
                             }
@@ -235,7 +235,7 @@ namespace Melnoro.CfgFiles.Common.TM_csv_udmp2uf
             for (int i = 1; i <= _csv.CountRows(); i++)
             {
                 var devtype = _csv.GetCellValue<EOType>(i, "DevType");
-                if (onlyTit && devtype != EOType.DeviceTIT && devtype != EOType.DeviceUSO) continue;
+                if (onlyTit && devtype != EOType.TIT && devtype != EOType.USO) continue;
                 var filename = _csv.GetCellValue(i, "DevFileParam", string.Empty);
                 if (string.IsNullOrWhiteSpace(filename)) continue;
                 devices.Add(AddFileExtension(filename), new InfoModule
@@ -258,7 +258,7 @@ namespace Melnoro.CfgFiles.Common.TM_csv_udmp2uf
             for (int i = 1; i <= _csv.CountRows(); i++)
             {
                 var numType = _csv.GetCellValue<EOType>(i, nameof(DevState.NumType));
-                if (numType != EOType.TelemetryDiskrete) continue;
+                if (numType != EOType.TS) continue;
                 // Pin numbers in the file are zero-based and the model's are one-based, so file
                 // pin 0 is input 1. FromModel writes Pinnum without subtracting, so Pinnum is
                 // assumed to be zero-based.
@@ -553,7 +553,7 @@ namespace Melnoro.CfgFiles.Common.TM_csv_udmp2uf
                 // MaskTII 0.
                 _csv.SetCellValue(row, "DevID", "0");
                 _csv.SetCellValue(row, "DevAdr", "0");
-                _csv.SetCellValue(row, "DevType", (int)EOType.DeviceMP04);
+                _csv.SetCellValue(row, "DevType", (int)EOType.Sbor);
                 _csv.SetCellValue(row, "ComID", "0");
                 var filename = System.IO.Path.GetFileNameWithoutExtension(System.IO.Path.GetFileNameWithoutExtension(filenameMp04));
                 _csv.SetCellValue(row, "DevFileParam", filename);
@@ -684,7 +684,7 @@ namespace Melnoro.CfgFiles.Common.TM_csv_udmp2uf
                 var type = _csv.GetCellValue<EOType>(i, nameof(DevState.NumType));
                 switch (type)
                 {
-                    case EOType.TelemetryAnalog:
+                    case EOType.TIT:
                         var analog = moduleTit.AnalogInputByNumber(num + 1);
                         GetValueTit(analog, i, existCentersSets, typeSensors, module, info);
                         break;
@@ -707,7 +707,7 @@ namespace Melnoro.CfgFiles.Common.TM_csv_udmp2uf
                 var type = _csv.GetCellValue<EOType>(i, nameof(DevState.NumType));
                 switch (type)
                 {
-                    case EOType.TelemetryDiskrete:
+                    case EOType.TS:
                         var input = moduleTs.InputsTSByNumber(num + 1);
                         GetValueTs(input, i, existCentersSets, info);
                         break;
@@ -731,15 +731,15 @@ namespace Melnoro.CfgFiles.Common.TM_csv_udmp2uf
                 var type = _csv.GetCellValue<EOType>(i, nameof(DevState.NumType));
                 switch (type)
                 {
-                    case EOType.TelemetryDiskrete:
+                    case EOType.TS:
                         var input = moduleTu.InputsTSByNumber(num + 1);
                         GetValueTs(input, i, existCentersSets, info);
                         break;
-                    case EOType.TelemetryRemoteWork:
+                    case EOType.TU:
                         var output = moduleTu.OutputTUByNumber(num + 1);
                         GetValueTu(output, i, existCentersSets, info);
                         break;
-                    case EOType.TelemetryRemoteWorkStates:
+                    case EOType.StateTU:
                         var stateTu = moduleTu.StateTUByNumber(num + 1);
                         GetValueTu(stateTu, i, existCentersSets, info);
                         break;
@@ -764,19 +764,19 @@ namespace Melnoro.CfgFiles.Common.TM_csv_udmp2uf
                 var type = _csv.GetCellValue<EOType>(i, nameof(DevState.NumType));
                 switch (type)
                 {
-                    case EOType.TelemetryAnalog:
+                    case EOType.TIT:
                         var analog = moduleUso.AnalogInputByNumber(num + 1);
                         GetValueTit(analog, i, existCentersSets, typeSensors, module, info);
                         break;
-                    case EOType.TelemetryDiskrete:
+                    case EOType.TS:
                         var input = moduleUso.InputsTSByNumber(num + 1);
                         GetValueTs(input, i, existCentersSets, info);
                         break;
-                    case EOType.TelemetryRemoteWork:
+                    case EOType.TU:
                         var output = moduleUso.OutputTUByNumber(num + 1);
                         GetValueTu(output, i, existCentersSets, info);
                         break;
-                    case EOType.TelemetryRemoteWorkStates:
+                    case EOType.StateTU:
                         var stateTu = moduleUso.StateTUByNumber(num + 1);
                         GetValueTu(stateTu, i, existCentersSets, info);
                         break;
@@ -805,8 +805,8 @@ namespace Melnoro.CfgFiles.Common.TM_csv_udmp2uf
             io.InversionOPC = _csv.GetCellValue(row, "CInverse", -1);
 
             EOType typeDevice = EOType.None;
-            if (module is ModuleTIT) typeDevice = EOType.DeviceTIT;
-            else if (module is ModuleUSO) typeDevice = EOType.DeviceUSO;
+            if (module is ModuleTIT) typeDevice = EOType.TIT;
+            else if (module is ModuleUSO) typeDevice = EOType.USO;
             // Sensor numbers are zero-based, so io.Number 1 is sensor 0.
             var sensor = Sensor.FindSensor(typeSensors, module.Devnum, typeDevice, io.Number - 1);
             int xmax = 0;
@@ -981,7 +981,7 @@ namespace Melnoro.CfgFiles.Common.TM_csv_udmp2uf
             {
                 var num = _csv.GetCellValue(i, "Number", 0);
                 var type = _csv.GetCellValue<EOType>(i, nameof(DevState.NumType));
-                if (type == EOType.TelemetryAnalog)
+                if (type == EOType.TIT)
                 {
                     var analog = moduleTit.AnalogInputByNumber(num + 1);
                     GetValuesCentersTit(analog, i);
@@ -997,7 +997,7 @@ namespace Melnoro.CfgFiles.Common.TM_csv_udmp2uf
             {
                 var num = _csv.GetCellValue(i, "Number", 0);
                 var type = _csv.GetCellValue<EOType>(i, nameof(DevState.NumType));
-                if (type == EOType.TelemetryDiskrete)
+                if (type == EOType.TS)
                 {
                     var input = moduleTs.InputsTSByNumber(num + 1);
                     GetValuesCentersTs(input, i);
@@ -1013,7 +1013,7 @@ namespace Melnoro.CfgFiles.Common.TM_csv_udmp2uf
             {
                 var num = _csv.GetCellValue(i, "Number", 0);
                 var type = _csv.GetCellValue<EOType>(i, nameof(DevState.NumType));
-                if (type == EOType.TelemetryDiskrete)
+                if (type == EOType.TS)
                 {
                     var input = moduleTu.InputsTSByNumber(num + 1);
                     GetValuesCentersTs(input, i);
@@ -1029,13 +1029,13 @@ namespace Melnoro.CfgFiles.Common.TM_csv_udmp2uf
             {
                 var num = _csv.GetCellValue(i, "Number", 0);
                 var type = _csv.GetCellValue<EOType>(i, nameof(DevState.NumType));
-                if (type == EOType.TelemetryDiskrete)
+                if (type == EOType.TS)
                 {
                     var input = moduleUso.InputsTSByNumber(num + 1);
                     GetValuesCentersTs(input, i);
                     iosNotUniqueSets.Remove(input);
                 }
-                else if (type == EOType.TelemetryAnalog)
+                else if (type == EOType.TIT)
                 {
                     var input = moduleUso.AnalogInputByNumber(num + 1);
                     GetValuesCentersTit(input, i);

@@ -124,18 +124,18 @@ namespace Melnoro.CfgFiles.Common.Wrappers.Csv
         }
 
         /// <summary>
-        /// Only SI, SIT and CTRL devices load settings; other device types leave the sensor
+        /// Only USO, TIT and TI devices load settings; other device types leave the sensor
         /// untouched.
         /// </summary>
         protected void LoadSensor(CsvSets csv, Sensor sensor, int row)
         {
             switch (sensor.Devtype)
             {
-                case EOType.SI:
-                case EOType.SIT:
+                case EOType.USO:
+                case EOType.TIT:
                     LoadSensorTIT(csv, sensor, row);
                     break;
-                case EOType.CTRL:
+                case EOType.TI:
                     LoadSensorTI(csv, sensor, row);
                     break;
             }
