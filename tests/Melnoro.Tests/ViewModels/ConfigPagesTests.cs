@@ -214,8 +214,8 @@ namespace Melnoro.Tests.ViewModels
             OpenControllerWindow();
             var page = new DataBroadcastMainViewModel(SimpleIoc.Default.GetInstance<ComponentsConfigViewModel>()).Tabs.OfType<AddressingTablesConfigViewModel>().Single();
             page.Show();
-            // the page lists the controller's TI meter address too; published to Cees centres only, the IEC table takes it not
-            Assert.Equal(inputs.Length + 1, page.MeasurementAddressing.Count);
+            // the page lists the controller's own inputs and outputs and its TI meter address too; the IEC table takes the module's
+            Assert.Equal(OwnInputsAnd(inputs).Count() + 1, page.MeasurementAddressing.Count);
 
             page.ActivateForTableCommand.Execute(new SelectedSourceForTable(null, 100));
             Assert.Equal(inputs.Select(i => i.GetToi()), table.Inputs.Select(r => r.UniqueTOI));
@@ -237,7 +237,7 @@ namespace Melnoro.Tests.ViewModels
         [Fact]
         public void Iec104TabPutsInputsIntoInterrogationGroups()
         {
-            var inputs = AddTsModule().ToArray();
+            var inputs = OwnInputsAnd(AddTsModule()).ToArray();
             OpenControllerWindow();
             var tab = Config.Tabs.OfType<Melnoro.ViewModel.PageViewModels.Addressing.Protocols.IEC60870ProtocolConfigViewModel>().Single();
             Assert.Equal(inputs, tab.Measurements);

@@ -29,6 +29,13 @@ namespace Melnoro.Tests.ViewModels
             return kp;
         }
 
+        /// <summary> The МП-04's own TS inputs and TU outputs, then the given inputs (a module's). </summary>
+        private System.Collections.Generic.IEnumerable<InputOutput> OwnInputsAnd(System.Collections.Generic.IEnumerable<InputOutput> inputs)
+        {
+            var mp = (ControllerMP04)Kp;
+            return mp.InputsTS_KP().Concat<InputOutput>(mp.InputsTU()).Concat(inputs);
+        }
+
         /// <summary> The address space as the next start loads it from its store (ViewModelLocator): its workspace. </summary>
         private static Workspace Reloaded()
         {

@@ -271,7 +271,7 @@ namespace Melnoro.Tests.ViewModels
         public void AddressingTablesAreAddedDuplicatedAndRemoved()
         {
             // the controller's own TI meter address (Input_MeterTI) is addressed too, before the module's inputs
-            var inputs = Kp.InputOutputs<Input_MeterTI>().Concat(AddTsModule()).ToArray();
+            var inputs = Kp.InputOutputs<Input_MeterTI>().Concat(OwnInputsAnd(AddTsModule())).ToArray();
             var list = new ControllerAddressingTablesConfigViewModel(Kp);
             Assert.True(list.AddNewTableCommand.CanExecute(null));
             list.AddNewTableCommand.Execute(null);
