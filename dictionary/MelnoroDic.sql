@@ -4579,9 +4579,10 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (29000, 200101, 239510, 0, 32, '1..32', 22, 1, 0),
   (29001, 200101, 239870, 0, 8, '1..8', 0, 1, 0);
 
--- issue 46 (and issue 47, item 1): the controllers' built-in inputs and outputs (Workspace.CreateModelInOutController), made with their controller
--- (joined, AddressSpace.CheckAndAddNewRequiredObjects) as many as the controller has (MP_04.Limits, KPR_01M.Limits and
--- CP_02.Limits MAX_INT_TS/MAX_INT_TU, the КПР-01М's MAX_TSx2 double inputs): the МП-04's own TS inputs (InputTS_MP, m_mp_0.0.csv)
+-- issue 46 (and issue 47, item 1): the controllers' built-in inputs and outputs (Workspace.CreateModelInOutController), as many
+-- as the controller has (MP_04.Limits, KPR_01M.Limits and CP_02.Limits MAX_INT_TS/MAX_INT_TU, the КПР-01М's MAX_TSx2 double
+-- inputs): the МП-04's and the КПР-01М's made by the workspace up to their relation's limit (UpdateParameters), the CP2's,
+-- which nothing makes, joined (AddressSpace.CheckAndAddNewRequiredObjects): the МП-04's own TS inputs (InputTS_MP, m_mp_0.0.csv)
 -- and TU outputs (OutputTU_MP), the КПР-01М's TS inputs (InputTS_KPR), TU outputs (OutputTU_KPR) and DTS inputs
 -- (InputDTS_KPR), the CP2's TS inputs (InputTS_CP2); each with the properties of a module's input (number, activity, masks)
 -- and those its model, its page and its files read (inversion, measuring period, priorities, switching and hold times,
@@ -4594,11 +4595,11 @@ INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [I
   (200717, 'Вход ДТС КПР', 5018, 31015, 'Вход ДТС КПР', NULL, 'Встроенный вход ДТС КПР-01М', NULL, NULL, NULL, NULL),
   (200081, 'Вход ТС CP2', 5018, 31088, 'Вход ТС CP2', NULL, 'Встроенный вход ТС КП400 CP2', NULL, NULL, NULL, NULL);
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
-  (33000, 200020, 200080, 2, 2, '1..2', 1, 1, 0),
-  (33001, 200020, 210506, 2, 2, '1..2', 1, 1, 0),
-  (33002, 200487, 200715, 8, 8, '1..8', 1, 1, 0),
-  (33003, 200487, 200765, 2, 2, '1..2', 1, 1, 0),
-  (33004, 200487, 200717, 4, 4, '1..4', 1, 1, 0),
+  (33000, 200020, 200080, 0, 2, '1..2', 0, 1, 0),
+  (33001, 200020, 210506, 0, 2, '1..2', 0, 1, 0),
+  (33002, 200487, 200715, 0, 8, '1..8', 0, 1, 0),
+  (33003, 200487, 200765, 0, 2, '1..2', 0, 1, 0),
+  (33004, 200487, 200717, 0, 4, '1..4', 0, 1, 0),
   (33005, 200101, 200081, 3, 3, '1..3', 1, 1, 0);
 INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (33000, 3533, 11),
@@ -4705,3 +4706,77 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (33072, 239632, 33017, NULL, '[0..2147483647]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33073, 239632, 33018, NULL, '[0..2147483647]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33074, 239632, 33019, NULL, '[0..2147483647]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+-- the КПР-01М's configuration objects (Workspace.CreateModelConfigurationController: CONFIG, Measures), made with it: its
+-- accounting settings (AccountingKPConfig: the storage page's integration periods and depths), its IEC 60870 settings
+-- (IEC60870Config: the IEC 60870 tab's address size and RAM queue), its object model (ObjectModelConfig: the object model
+-- page) and its DLMS channel (CommunicationChannelDLMSConfig: the DLMS page, a DLMS centre's ASDU), which a Linux МП-04 is
+-- given too (UpdateMeasurementsMP04 adds it as it is Available), with the page's defaults
+INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [ImageFile], [Description], [DicObject], [ParentDicObject], [ObjectNumberOPC], [SortGroup]) VALUES
+  (200769, 'Настройки учета', 5005, 31041, 'Настройки учета', NULL, 'Настройки учета электроэнергии КПР-01М', NULL, NULL, NULL, NULL),
+  (200937, 'Настройки МЭК 60870', 5005, 31041, 'Настройки МЭК 60870', NULL, 'Настройки протокола МЭК 60870', NULL, NULL, NULL, NULL),
+  (200770, 'Объектная модель', 5005, 31041, 'Объектная модель', NULL, 'Настройки объектной модели', NULL, NULL, NULL, NULL),
+  (200758, 'Канал связи DLMS', 5005, 31041, 'Канал связи DLMS', NULL, 'Настройки канала связи DLMS', NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
+  (32111, 200758);
+INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
+  (33006, 200487, 200769, 1, 1, NULL, 1, 0, 0),
+  (33007, 200487, 200937, 1, 1, NULL, 1, 0, 0),
+  (33008, 200487, 200770, 1, 1, NULL, 1, 0, 0),
+  (33009, 200487, 200758, 1, 1, NULL, 1, 0, 0),
+  (33010, 200020, 200758, 0, 1, NULL, 0, 0, 0);
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
+  (33020, 2148, 3),
+  (33021, 2149, 3),
+  (33022, 966, 3),
+  (33023, 968, 3),
+  (33024, 557, 3),
+  (33025, 2603, 11),
+  (33026, 2445, 19),
+  (33027, 2446, 19),
+  (33028, 2448, 11),
+  (33029, 453, 8),
+  (33030, 454, 8),
+  (33031, 2363, 3);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
+  (33080, 200769, 33020, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33081, 200769, 33021, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33082, 200769, 33022, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33083, 200769, 33023, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33084, 200937, 33024, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33085, 200937, 33025, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33086, 200770, 2, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33087, 200770, 33026, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33088, 200770, 33027, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33089, 200770, 33028, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33090, 200758, 6, '16', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33091, 200758, 33029, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33092, 200758, 33030, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33093, 200758, 33031, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+-- the КПР-01М's storage page (ControllerStorageConfigViewModel, where its accounting settings are shown) reads the
+-- controller's storage properties (StorageConfigProperties), as the МП-04's, with the МП-04's defaults
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
+  (33100, 200487, 1003, '40', '[1..1000]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33101, 200487, 25013, '100', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33102, 200487, 9562, '100', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33103, 200487, 9563, '100', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33104, 200487, 9564, '100', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33105, 200487, 9565, '100', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33106, 200487, 1004, '3', '[1..1000]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33107, 200487, 1000, '64', '[1..365]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33108, 200487, 9568, '50', '[0..2147483647]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33109, 200487, 9566, '0', '[0..2147483647]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33110, 200487, 1005, '1', '[1..1000]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33111, 200487, 1006, '5', '[1..1000]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33112, 200487, 1007, '5', '[1..1000]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33113, 200487, 9569, '0', '[0..2147483647]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33114, 200487, 25014, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33115, 200487, 25015, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33116, 200487, 1904, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33117, 200487, 1903, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33118, 200487, 1001, '13', '[1..120]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33119, 200487, 25012, 'base/', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33120, 200487, 9572, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33121, 200487, 9570, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33122, 200487, 9571, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33123, 200487, 9567, '0', '[0..2147483647]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33124, 200487, 1002, '2', '[1..10]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);

@@ -15,16 +15,25 @@ namespace Melnoro.Tests.ViewModels
     /// <summary> The controllers' built-in inputs and outputs and their configuration objects (issue 46). </summary>
     public partial class ControllerWindowTests
     {
-        /// <summary> A controller of the given type on an IEC channel (a Linux one), its window opened. </summary>
-        private Melnoro.Model.KP.Controller AddIecControllerOf(ObjectConsts type)
+        /// <summary>
+        /// A controller of the given type on an IEC channel (a Linux one; an МП-04 on its Linux software line), at the
+        /// stand-in's IEC-104 port as AddIecController puts it, its window opened.
+        /// </summary>
+        private Melnoro.Model.KP.Controller AddIecControllerOf(ObjectConsts type, int port = 2404)
         {
             var workspace = SimpleIoc.Default.GetInstance<Workspace>();
             var channel = SimpleIoc.Default.GetInstance<IAddressSpace>().AddObject(workspace.Object, 239850);
             SimpleIoc.Default.GetInstance<IRightLogic>().AddObject(channel, SimpleIoc.Default.GetInstance<Grid.IDictionary>().GetObjectByID((int)type), 1);
             workspace.Refresh(false);
+            var kp = workspace.Controllers().Single(c => c.Agent.Object.Parent() == channel);
+            kp.SoftwareType = Melnoro.IKPBasis.KP.KP_Software.Version_2xx_3xx_15xx;
+            workspace.RefreshController(kp);
+            var agent = (Melnoro.Model.KP.Objects.AgentControllerIEC)kp.Agent;
+            agent.HostParam.SetValue("127.0.0.1");
+            agent.ConnectionType = Melnoro.IKPBasis.KP.KP_EthernetConnectionType.IEC101_104;
+            agent.TCPIPPortParam.SetValue((ushort)port);
             _locator.Main.UncheckAll();
             _locator.Main.ReloadChannels();
-            var kp = workspace.Controllers().Single(c => c.Agent.Object.Parent() == channel);
             OpenControllerWindow(_locator.Main.Channels.SelectMany(c => c.Controllers).Single(c => c.ControllerAgent == kp.Agent));
             return kp;
         }
@@ -64,8 +73,6 @@ namespace Melnoro.Tests.ViewModels
             {
                 var kp = AddIecControllerOf(type);
                 kp.Name = type.ToString();
-                // the МП-04 on its Linux software line (the TU tab is a Linux controller's)
-                kp.SoftwareType = Melnoro.IKPBasis.KP.KP_Software.Version_2xx_3xx_15xx;
                 var tabs = ShowTab<InOutPutViewModel>().Tabs.ToList();
                 var rows = tabs.OfType<InputsTsKPViewModel>().Single().Input.Cast<BaseInputViewModel>()
                     .Concat(tabs.OfType<InputsTuKPViewModel>().Single().Input)
@@ -79,6 +86,23 @@ namespace Melnoro.Tests.ViewModels
             var reloaded = Reloaded();
             foreach (var name in new[] { "MelnoroControllerMP04", "MelnoroControllerKPR01M" })
                 Assert.Equal(new[] { 1 }, reloaded.Controllers().Single(c => c.Name == name).Children.OfType<InputOutput>().Where(i => !i.Activity).GroupBy(i => i.GetType()).Select(g => g.Count()).Distinct());
+        }
+
+        /// <summary>
+        /// A КПР-01М's accounting settings, IEC 60870 settings and DLMS channel (its configuration objects) are the objects its
+        /// storage, IEC 60870 and DLMS pages show.
+        /// </summary>
+        [Fact]
+        public void KprConfigurationObjectsAreShownOnTheirPages()
+        {
+            var kpr = (ControllerKPR01M)AddIecControllerOf(ObjectConsts.MelnoroControllerKPR01M);
+            var storage = (Melnoro.ViewModel.PageViewModels.Storage.ControllerStorageConfigViewModel)ShowTab<Melnoro.ViewModel.PageViewModels.Storage.StorageConfigViewModel>().Content;
+            var accounting = kpr.AccountingKP.Properties;
+            Assert.Equal(new[] { accounting.PeriodIntegrationCommercialAccounting, accounting.PeriodIntegrationTechnicalAccounting, accounting.DayDataStorageDeep, accounting.YearDataStorageDeep },
+                storage.AccountingKPProperties.Properties.Select(p => p.Property).Where(p => p?.Owner == accounting.ConfigObject));
+            var iec = ShowTab<Melnoro.ViewModel.PageViewModels.Addressing.Protocols.IEC60870ProtocolConfigViewModel>();
+            Assert.Equal(new[] { kpr.IEC60870.Object, kpr.IEC60870.Object }, new[] { iec.IECObjAddrSize.Owner, iec.UseRAMQueue.Owner });
+            Assert.Same(kpr.DLMS.Object, ShowTab<Melnoro.ViewModel.PageViewModels.Communication.CommunicationChannelDLMSConfigViewModel>().DLMSAddress.Owner);
         }
     }
 }
