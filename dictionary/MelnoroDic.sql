@@ -4780,3 +4780,24 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (33122, 200487, 9571, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33123, 200487, 9567, '0', '[0..2147483647]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33124, 200487, 1002, '2', '[1..10]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+-- the hot standby kits' own settings (HotReserveMainConfig: the hot-standby dialog's kit rows, by their Identifier 1 and 2:
+-- address and mask, the LAN channel), made with the МП-04's hot reserve group; unset but the identifier
+INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [ImageFile], [Description], [DicObject], [ParentDicObject], [ObjectNumberOPC], [SortGroup]) VALUES
+  (200779, 'Комплект 1', 5005, 31041, 'Комплект 1', NULL, 'Настройки первого комплекта горячего резерва', NULL, NULL, NULL, NULL),
+  (200780, 'Комплект 2', 5005, 31041, 'Комплект 2', NULL, 'Настройки второго комплекта горячего резерва', NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
+  (33011, 200208, 200779, 1, 1, NULL, 1, 0, 0),
+  (33012, 200208, 200780, 1, 1, NULL, 1, 0, 0);
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
+  (33032, 3219, 8),
+  (33033, 3222, 8),
+  (33034, 2344, 3);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
+  (33125, 200779, 9750, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33126, 200779, 33032, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33127, 200779, 33033, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33128, 200779, 33034, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33129, 200780, 9750, '2', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33130, 200780, 33032, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33131, 200780, 33033, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33132, 200780, 33034, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);

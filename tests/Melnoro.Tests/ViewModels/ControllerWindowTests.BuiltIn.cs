@@ -104,5 +104,23 @@ namespace Melnoro.Tests.ViewModels
             Assert.Equal(new[] { kpr.IEC60870.Object, kpr.IEC60870.Object }, new[] { iec.IECObjAddrSize.Owner, iec.UseRAMQueue.Owner });
             Assert.Same(kpr.DLMS.Object, ShowTab<Melnoro.ViewModel.PageViewModels.Communication.CommunicationChannelDLMSConfigViewModel>().DLMSAddress.Owner);
         }
+
+        /// <summary>
+        /// The hot standby dialog of a V14 МП-04 with hot standby on lists its two kits' own settings (by their identifiers);
+        /// the address given to the second kit there is kept in the address space loaded again from its store.
+        /// </summary>
+        [Fact]
+        public void HotStandbyDialogsKitSettingsAreKept()
+        {
+            Kp.SoftwareType = Melnoro.IKPBasis.KP.KP_Software.Version_14xx;
+            Kp.HotReserveActive = true;
+            SimpleIoc.Default.GetInstance<Melnoro.ViewModel.PageViewModels.Service.ServiceViewModel>().HotStandbySettingsCommand.Execute(null);
+            var kits = _shown.OfType<Melnoro.ViewModel.DialogViewModels.HotStandby.HotStandbySettingsViewModel>().Single().HotReserveMainConfig.ToArray();
+            Assert.Equal(new[] { 1, 2 }, kits.Select(k => k.Identifier));
+            kits[1].IpAddressWithMask = "192.0.2.9/24";
+
+            var kit = Reloaded().Controllers().Single(c => c.Name == Kp.Name).HotReserve().ChildrenOfType<Melnoro.Model.KP.Controllers.HotReserveMainConfig>().Single(c => c.Identifier == 2);
+            Assert.Equal(new[] { "192.0.2.9", "24" }, new[] { kit.Host, kit.Mask });
+        }
     }
 }
