@@ -2447,10 +2447,12 @@ namespace Melnoro.Model.KP
 
             lock (_guard)
             {
-                // Every cached model needs an object, since the cache is keyed by object.
+                // Every cached model needs an object, since the cache is keyed by object. A model on
+                // its parent's object (the МП-04's module agent of its own inputs) leaves the parent there.
                 if (item.Object == null)
                     throw new NullReferenceException($"NullObject {item.Name}");
-                _objectToModelCache[item.Object] = item;
+                if (!(_objectToModelCache.TryGetValue(item.Object, out var owner) && owner.Children.Contains(item)))
+                    _objectToModelCache[item.Object] = item;
             }
 
             if (ObjectAdded != null)
@@ -2473,7 +2475,8 @@ namespace Melnoro.Model.KP
 
             lock (_guard)
             {
-                _objectToModelCache.Remove(item.Object);
+                if (ModelByObject(item.Object) == item)
+                    _objectToModelCache.Remove(item.Object);
             }
         }
 
