@@ -98,11 +98,11 @@ namespace Melnoro.Model.KP
         public int TotalFRAM()
         {
             KP_Modif modif = _kp.ModificationType;
-            // Every KP400-group device reports 1, whatever its modification. Only outside that
+            // Every MP-group device reports 1, whatever its modification. Only outside that
             // group do KP1_05 and KP1_07 get 8 and 4; everything else gets 0.
             switch (modif.Group())
             {
-                case KP_Group.KP400: return 1;
+                case KP_Group.MP: return 1;
                 default:
                     switch(modif)
                     {
@@ -131,9 +131,9 @@ namespace Melnoro.Model.KP
         }
         public int TypeModuleADE()
         {
-            // The ADE module is reported only for the KP500 group. Other groups give 0 even when
+            // The ADE module is reported only for the KPR group. Other groups give 0 even when
             // the modification code allows ADE.
-            return (_kp.ModificationType.Group() == KP_Group.KP500) ? _wrapper.AllowModuleADE.ToInt() : 0;
+            return (_kp.ModificationType.Group() == KP_Group.KPR) ? _wrapper.AllowModuleADE.ToInt() : 0;
         }
         public int TypeModuleGSM()
         {

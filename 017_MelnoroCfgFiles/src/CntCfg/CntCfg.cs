@@ -2134,8 +2134,8 @@ namespace Melnoro.CfgFiles.CntCfg
 													 cee.DeliveryPowerProfile2.HasFlag(CEE_Delivery.AXat_R));
 				infoCEE.PowerProfile2 = acitvity && (cee.DeliveryPowerProfile1.HasFlag(CEE_Delivery.Реверс) ||
 													 cee.DeliveryPowerProfile2.HasFlag(CEE_Delivery.Реверс));
-				infoCEE.ConsumptionPerDay = acitvity && (cee.DeliveryDayProfile != CEE_Delivery.NoDelivery);
-				infoCEE.ConsumptionPerMonth = acitvity && (cee.DeliveryMonthProfile != CEE_Delivery.NoDelivery);
+				infoCEE.ConsumptionPerDay = acitvity && (cee.DeliveryDayProfile != CEE_Delivery.None);
+				infoCEE.ConsumptionPerMonth = acitvity && (cee.DeliveryMonthProfile != CEE_Delivery.None);
 				infoCEE.PeriodAUX = cee.PeriodAux;
 				infoCEE.MaskAUX = upit ? CntCfg.GetAuxMask(agent) : 0;
 

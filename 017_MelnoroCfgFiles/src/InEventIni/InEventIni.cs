@@ -48,15 +48,15 @@ namespace Melnoro.CfgFiles.InEventIni
                 // Every input's event type is cleared first so only the lid and door sections from
                 // this file stay assigned.
                 Reset();
-                ReadSection(SectionLid, ETypeEvent.LidOpening);
-                ReadSection(SectionDoor, ETypeEvent.DoorOpening);
+                ReadSection(SectionLid, ETypeEvent.Lid);
+                ReadSection(SectionDoor, ETypeEvent.Door);
                 return true;
 
                 void Reset()
                 {
                     foreach (var ts1 in ts)
                     {
-                        ts1.TypeEvent= (int) ETypeEvent.NoNTypeEvent;
+                        ts1.TypeEvent= (int) ETypeEvent.None;
                     }
                 }
 
@@ -115,7 +115,7 @@ namespace Melnoro.CfgFiles.InEventIni
                 ini.WriteValue(SectionReserve, ParamInput, kpMp.Config.ReservePowerTC);
                 ini.WriteValue(SectionReserve, ParamInverse, kpMp.ReserveInverse);
                 // If several inputs share an event type, only the first one is written.
-                var inLid = ts.FirstOrDefault(i => i.TypeEvent == (int)ETypeEvent.LidOpening);
+                var inLid = ts.FirstOrDefault(i => i.TypeEvent == (int)ETypeEvent.Lid);
                 if (inLid != null)
                 {
                     ini.WriteValueAndComment(SectionLid, ParamInput, inLid.Number, inLid.NameFully());
@@ -129,7 +129,7 @@ namespace Melnoro.CfgFiles.InEventIni
                     ini.WriteValue(SectionLid, ParamInverse, false);
                 }
 
-                var inDoor = ts.FirstOrDefault(i => i.TypeEvent == (int)ETypeEvent.DoorOpening);
+                var inDoor = ts.FirstOrDefault(i => i.TypeEvent == (int)ETypeEvent.Door);
                 if (inDoor != null)
                 {
                     ini.WriteValueAndComment(SectionDoor, ParamInput, inDoor.Number, inDoor.NameFully());

@@ -252,13 +252,13 @@ namespace Melnoro.CfgFiles.LinkIni
             var typePort = TypePortProperty(selectPort);
             var modif = _kp.ModificationType;
 
-            // Order matters here: the KP201 RS485 case must be tested before the generic RS485
+            // Order matters here: the CP2_01 RS485 case must be tested before the generic RS485
             // rule, otherwise it would return true.
-            if (modif == KP_Modif.KP201 && typePort == ELocalDefine.RS485)
+            if (modif == KP_Modif.CP2_01 && typePort == ELocalDefine.RS485)
             {
                 value = false;
             }
-            else if (modif.GroupOnly() == KP_Group.KP100 && typePort == ELocalDefine.Optoport)
+            else if (modif.GroupOnly() == KP_Group.USPD && typePort == ELocalDefine.Optoport)
             {
                 value = true;
             }
@@ -279,7 +279,7 @@ namespace Melnoro.CfgFiles.LinkIni
             {
                 value = true;
             }
-            else if (_kp.ModificationType.GroupOnly() == KP_Group.KP100 && typePort == ELocalDefine.Optoport)
+            else if (_kp.ModificationType.GroupOnly() == KP_Group.USPD && typePort == ELocalDefine.Optoport)
             {
                 value = true;
             }
@@ -299,15 +299,15 @@ namespace Melnoro.CfgFiles.LinkIni
             var modif = _kp.ModificationType;
             var group = modif.GroupOnly();
 
-            if (group == KP_Group.KP100 && typePort == ELocalDefine.Optoport)
+            if (group == KP_Group.USPD && typePort == ELocalDefine.Optoport)
             {
                 value = 1;
             }
-            else if (modif == KP_Modif.KP203 && IsPort5_6())
+            else if (modif == KP_Modif.CP2_03 && IsPort5_6())
             {
                 value = 1;
             }
-            else if (group == KP_Group.KP400 && IsPort5_6())
+            else if (group == KP_Group.MP && IsPort5_6())
             {
                 value = 1;
             }
@@ -321,12 +321,12 @@ namespace Melnoro.CfgFiles.LinkIni
             var typePort = TypePortProperty(selectPort);
             var modif = _kp.ModificationType;
 
-            // KP201 disables TX activity for every port type, not only RS232.
-            if (typePort == ELocalDefine.RS232 || modif == KP_Modif.KP201)
+            // CP2_01 disables TX activity for every port type, not only RS232.
+            if (typePort == ELocalDefine.RS232 || modif == KP_Modif.CP2_01)
             {
                 value = false;
             }
-            else if (modif.GroupOnly() == KP_Group.KP100 && typePort == ELocalDefine.Optoport)
+            else if (modif.GroupOnly() == KP_Group.USPD && typePort == ELocalDefine.Optoport)
             {
                 value = false;
             }
@@ -784,8 +784,8 @@ namespace Melnoro.CfgFiles.LinkIni
             }
 
             iniLink.WriteValue(MainSection, "UID", _kp.UID);
-            // KP202 gets format version 2 and every other modification gets 1.
-            iniLink.WriteValue(MainSection, "Versio", _kp.ModificationType == KP_Modif.KP202 ? 2 : 1);
+            // CP2_02 gets format version 2 and every other modification gets 1.
+            iniLink.WriteValue(MainSection, "Versio", _kp.ModificationType == KP_Modif.CP2_02 ? 2 : 1);
 
             iniLink.WriteValue(MainSection, "RemoteControlKeyEnabled", _kp.RemoteControlKey.ToInt(), 0);
 

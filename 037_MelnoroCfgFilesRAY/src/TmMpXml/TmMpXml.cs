@@ -78,7 +78,7 @@ namespace Melnoro.CfgFiles.RAY.TmMpXml
             }
 
             AddToXml(NodeOpenDoor, ETypeEvent.Door);
-            AddToXml(NodeOpenLid, ETypeEvent.OpeningBox);
+            AddToXml(NodeOpenLid, ETypeEvent.Lid);
 
             using (var ms = new MemoryStream())
             {
@@ -125,7 +125,7 @@ namespace Melnoro.CfgFiles.RAY.TmMpXml
             }
 
             AddToXml(NodeOpenDoor, ETypeEvent.Door);
-            AddToXml(NodeOpenLid, ETypeEvent.OpeningBox);
+            AddToXml(NodeOpenLid, ETypeEvent.Lid);
 
             using (var ms = new MemoryStream())
             {
@@ -201,12 +201,12 @@ namespace Melnoro.CfgFiles.RAY.TmMpXml
             }
 
             // Every input is cleared before assignment, so an input absent from the XML ends up
-            // Unknown, and if door and lid name the same input the lid wins because it is applied
+            // None, and if door and lid name the same input the lid wins because it is applied
             // last.
             foreach (var ts in inputTsMp) //сбрасываем
-                ts.TypeEvent = (int)ETypeEvent.Unknown;
+                ts.TypeEvent = (int)ETypeEvent.None;
             GetSpecialTs(NodeOpenDoor, ETypeEvent.Door);
-            GetSpecialTs(NodeOpenLid, ETypeEvent.OpeningBox);
+            GetSpecialTs(NodeOpenLid, ETypeEvent.Lid);
             return true;
         }
         # endregion -- Methods ---

@@ -505,9 +505,9 @@ namespace Melnoro.Model.KP.Interfaces
 			var group = ExtensionsKP.GroupOnly(this.Controller.ModificationType);
 			var isKpr = ExtensionsModel.IsKPRControllerType(this.Controller);
 
-			// Only KP400 or KP500 controllers that are not KPR keep the definition name. All
+			// Only MP or KPR controllers that are not KPR keep the definition name. All
 			// others show "LAN".
-			if ((group != KP_Group.KP400 && group != KP_Group.KP500) || isKpr)
+			if ((group != KP_Group.MP && group != KP_Group.KPR) || isKpr)
 				return "LAN";
 
 			return Object.Definition.Name;

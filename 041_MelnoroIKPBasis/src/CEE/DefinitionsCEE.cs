@@ -239,7 +239,6 @@ namespace Melnoro.IKPBasis.CEE
         DayCum = 16384,
         Month = 32768,
         MonthCum = 65536,
-        NoDelivery = 131072,
         Profile30MinCEE1 = 262144,
         Profile30MinCEE2 = 524288,
         Реверс = 1048576,

@@ -11,12 +11,5 @@ namespace Melnoro.IKPBasis.TM
         None = 0,
         Lid = 1,
         Door = 2,
-        CabinetDoors = 3,
-        DoorOpening = 4,
-        LidOpening = 5,
-        NoNTypeEvent = 6,
-        OpeningBox = 7,
-        TerminalBox = 8,
-        Unknown = 9,
     }
 }

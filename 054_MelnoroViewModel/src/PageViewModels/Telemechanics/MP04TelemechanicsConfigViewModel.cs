@@ -184,11 +184,11 @@ namespace Melnoro.ViewModel.PageViewModels.Telemechanics
         }
         /// <summary>
         /// There is no separate storage: the door input is whichever TS input carries the
-        /// CabinetDoors event type. Setting null clears that type from every input that has it.
+        /// Door event type. Setting null clears that type from every input that has it.
         /// </summary>
         public InputTS_MP CabinetDoorInput
         {
-            get { return GetInputTSFor(ETypeEvent.CabinetDoors); }
+            get { return GetInputTSFor(ETypeEvent.Door); }
             set
             {
                 if (value != null)
@@ -196,7 +196,7 @@ namespace Melnoro.ViewModel.PageViewModels.Telemechanics
                     if(value.IsEqual(Input, false)||value.IsEqual(TerminalCoverInput, false))
                         return;
                 }
-                SetInputTSFor(value, ETypeEvent.CabinetDoors);
+                SetInputTSFor(value, ETypeEvent.Door);
                 RaisePropertyChanged(() => CabinetDoorInput);
                 RaisePropertyChanged(() => CabinetDoorInputInverse);
                 RaisePropertyChanged(() => CabinetDoorInputInverseEnabled);
@@ -247,13 +247,13 @@ namespace Melnoro.ViewModel.PageViewModels.Telemechanics
             get { return TerminalCoverInput!=null; }
         }
         /// <summary>
-        /// The cover input is the TS input whose TypeEvent is TerminalBox. Assigning it changes
-        /// only that input's type, so an input that held TerminalBox before keeps it. The getter
+        /// The cover input is the TS input whose TypeEvent is Lid. Assigning it changes
+        /// only that input's type, so an input that held Lid before keeps it. The getter
         /// returns the first match.
         /// </summary>
         public InputTS_MP TerminalCoverInput
         {
-            get { return GetInputTSFor(ETypeEvent.TerminalBox); }
+            get { return GetInputTSFor(ETypeEvent.Lid); }
             set
             {
                 if (value != null)
@@ -261,7 +261,7 @@ namespace Melnoro.ViewModel.PageViewModels.Telemechanics
                     if(value.IsEqual(CabinetDoorInput, false) || value.IsEqual(Input, false))
                         return;
                 }
-                SetInputTSFor(value, ETypeEvent.TerminalBox);
+                SetInputTSFor(value, ETypeEvent.Lid);
                 RaisePropertyChanged(() => TerminalCoverInput);
                 RaisePropertyChanged(() => TerminalCoverInputInverse);
                 RaisePropertyChanged(() => TerminalCoverInputInverseEnabled);
