@@ -27,6 +27,7 @@ namespace Melnoro.Tests.ViewModels
         [Fact]
         public void Mp04PagesDoorAndLidInputsFollowTheControllers()
         {
+            Kp.SoftwareType = KP_Software.Version_14xx;
             OpenControllerWindow();
             var settings = (ControllerTelemechanicsConfigViewModel)ShowTab<Melnoro.ViewModel.PageViewModels.InOutPutViewModel>().Tabs.OfType<TelemechanicsConfigViewModel>().First().Content;
             var page = (MP04TelemechanicsConfigViewModel)settings.Content;
@@ -38,7 +39,7 @@ namespace Melnoro.Tests.ViewModels
             page.TerminalCoverActivity = false;
 
             Config.ReadCommandFiles.Execute(null);
-            Assert.True(page.CabinetDoorActivity && page.TerminalCoverActivity, string.Join("\n", _dialogs));
+            Assert.True(page.CabinetDoorActivity && page.TerminalCoverActivity, File.ReadAllText(ControllerFile("TM/in_event.ini")) + string.Join("\n", _dialogs));
             Assert.Equal(numbers, new[] { page.CabinetDoorInput.Number, page.TerminalCoverInput.Number });
         }
 
