@@ -87,16 +87,21 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// A КПР-01М whose identification gives a modification code with a nominal voltage (ИП230) has the ADE module
-        /// (TypeModuleADE of the КПР-01М's group): its window offers the measurer and object model pages.
+        /// The controller groups by their numbers (MP 400, KPR 500): the МП-04's LAN port is named in its window's component
+        /// tree by its definition, as its other ports are; a КПР-01М whose identification gives a modification code with a
+        /// nominal voltage (ИП230) has the ADE module (TypeModuleADE of the КПР-01М's group): its window offers the measurer page.
         /// </summary>
         [Fact]
-        public void KprIdentifiedWithAnAdeModuleOffersItsPages()
+        public void Mp04sLanIsNamedByItsDefinitionAndAKprHasItsAdeModule()
         {
+            OpenControllerWindow();
+            var root = SimpleIoc.Default.GetInstance<Melnoro.ViewModel.PageViewModels.ComponentsConfigViewModel>().ControllerModules.Single();
+            Assert.Equal("Интерфейс LAN1", root.Childs.Last().Name);
+
             var kpr = AddOscillographKpr();
             OpenControllerWindow(kpr);
             Config.IdentificationCommand.Execute(null);
-            var root = SimpleIoc.Default.GetInstance<Melnoro.ViewModel.PageViewModels.ComponentsConfigViewModel>().ControllerModules.Single();
+            root = SimpleIoc.Default.GetInstance<Melnoro.ViewModel.PageViewModels.ComponentsConfigViewModel>().ControllerModules.Single();
             root.IsChecked = false;
             root.IsChecked = true;
             Assert.True(kpr.ControllerAgent.Physical.SupportModuleADE(), string.Join("\n", _dialogs));
