@@ -31,11 +31,11 @@ CREATE TABLE [CfgRelTagsProperty] ([FunctionID] INTEGER NOT NULL, [PropertyID] I
 
 INSERT INTO [DicEnums] ([ID], [NAME]) VALUES
   (0, 'Пусто'),
-  (1, 'Количество');
+  (1, 'Количество'),
   -- the addressing rows' IEC 60870-5 data type (TableAddressing's 200508/200509, AddressingTablesConfig.DataTypeIEC60870)
   -- and the addressing table's protocol (TableAddressing.TypeProtocol, KP_AddresingProtocol)
   (9750, 'Тип данных МЭК 60870-5'),
-  (9751, 'Протокол адресации');
+  (9751, 'Протокол адресации'),
   -- the controller agent's exchange protocol (AgentController.TypeProtocol, KP_Connect): an MP-04 takes the codes up to TcpConnect (UpdateProtocolType)
   (9780, 'Протокол обмена с КП');
 
@@ -2473,7 +2473,7 @@ INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [I
   (239633, 'Выход ТУ', 5018, 31089, 'Выход ТУ', NULL, 'Выход ТУ', NULL, NULL, NULL, NULL),
   (3000122, 'Группа УСО', 8, 0, 'Группа УСО', NULL, 'Группа шаблонов приборов учёта (ExtensionsModel.TemplatesMeters)', NULL, NULL, NULL, NULL),
   (200172, 'Группа ИУ', 8, 0, 'Группа ИУ', NULL, 'Группа шаблонов устройств ИУ (ExtensionsModel.TemplatesDeviceIU)', NULL, NULL, NULL, NULL),
-  (-1, 'Шаблон контроллера', 60, 0, 'Шаблон контроллера', NULL, 'Обёртка дерева контроллера в архиве конфигурации (TreeConverter)', NULL, NULL, NULL, NULL);
+  (-1, 'Шаблон контроллера', 60, 0, 'Шаблон контроллера', NULL, 'Обёртка дерева контроллера в архиве конфигурации (TreeConverter)', NULL, NULL, NULL, NULL),
   -- the commands that CommandFactory (032) creates (Grid.Commands.CommandType) and their results (ResultType)
   (700023, 'Передать файл', 16, 0, 'Передать файл', NULL, 'Передать файл', NULL, NULL, NULL, NULL),
   (700024, 'Принять файл', 16, 0, 'Принять файл', NULL, 'Принять файл', NULL, NULL, NULL, NULL),
@@ -2490,11 +2490,11 @@ INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [I
   (3000120, 'Группа ИУ', 8, 0, 'Группа ИУ', NULL, 'Группа шаблонов ИУ, создаваемая в редакторе шаблонов ИУ (TemplateDeviceViewModel.AddGroup)', NULL, NULL, NULL, NULL),
   (3000078, 'Опрос ОТМ', 5, 0, 'Опрос ОТМ', NULL, 'Задержки опроса каналов устройства ИУ (DeviceXml.LoadPropertiesFromDeviceNodeOpc)', NULL, NULL, NULL, NULL),
   (3000079, 'Опрос группы', 5, 0, 'Опрос группы', NULL, 'Период опроса группы измерений устройства ИУ (DeviceXml.LoadPropertiesFromDeviceNodeOpc)', NULL, NULL, NULL, NULL),
-  (3000080, 'Опрос группы АСУТП', 5, 0, 'Опрос группы АСУТП', NULL, 'Интервалы опроса групп АСУТП устройства ИУ (DeviceXml.LoadPropertiesFromDeviceNodeOpc)', NULL, NULL, NULL, NULL);
+  (3000080, 'Опрос группы АСУТП', 5, 0, 'Опрос группы АСУТП', NULL, 'Интервалы опроса групп АСУТП устройства ИУ (DeviceXml.LoadPropertiesFromDeviceNodeOpc)', NULL, NULL, NULL, NULL),
   -- the IU channel of a meter on an RS-485 port (Workspace.CreateChannelByParams: IsChannelDevice, RSMeterChannel; IsChannelIU)
-  (239880, 'Канал ИУ RS-485', 11, 2004, 'Канал ИУ RS-485', NULL, 'Канал ИУ RS-485', NULL, NULL, NULL, NULL);
+  (239880, 'Канал ИУ RS-485', 11, 2004, 'Канал ИУ RS-485', NULL, 'Канал ИУ RS-485', NULL, NULL, NULL, NULL),
   -- a meter's measurement in the IU task (Workspace.AddInOutToDevice: ObjectConsts.DeviceIUAnalogInput makes an IuAnalogInput)
-  (3000034, 'Измерение ИУ', 5018, 31087, 'Измерение ИУ', NULL, 'Аналоговое измерение устройства ИУ', NULL, NULL, NULL, NULL);
+  (3000034, 'Измерение ИУ', 5018, 31087, 'Измерение ИУ', NULL, 'Аналоговое измерение устройства ИУ', NULL, NULL, NULL, NULL),
   -- the MP-04's TI meter address (Workspace.CreateModelInOutController: StatusOfAutomation 200444 makes an Input_MeterTI)
   (200444, 'ТИ счетчика', 5018, 31070, 'ТИ счетчика', NULL, 'Адрес приема ТИ счетчика', NULL, NULL, NULL, NULL);
 
@@ -2509,7 +2509,7 @@ INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [I
 INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [ImageFile], [Description], [DicObject], [ParentDicObject], [ObjectNumberOPC], [SortGroup]) VALUES
   (200507, 'Таблица адресации', 5032, 0, 'Таблица адресации', NULL, 'Таблица адресации', NULL, NULL, NULL, NULL),
   (200508, 'Адресация измерения', 5032, 0, 'Адресация измерения', NULL, 'Адресация измерения', NULL, NULL, NULL, NULL),
-  (200509, 'Адресация ретрансляции', 5032, 0, 'Адресация ретрансляции', NULL, 'Адресация ретрансляции', NULL, NULL, NULL, NULL);
+  (200509, 'Адресация ретрансляции', 5032, 0, 'Адресация ретрансляции', NULL, 'Адресация ретрансляции', NULL, NULL, NULL, NULL),
   -- the МП-04's hot reserve group, its second kit (HotReserveConfig: ObjectType.CONFIG, ObjectSubtype.Measures; Workspace adds it
   -- to an МП-04 that supports hot reserve, AddIfNotExistObjectKPFromGroup(kp, 200208), as it is Available)
   (200208, 'Горячий резерв', 5005, 31041, 'Горячий резерв', NULL, 'Горячий резерв', NULL, NULL, NULL, NULL);
@@ -2543,12 +2543,12 @@ INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
   (32302, 3000033),
   (33, 200020),
   (32129, 200020),
-  (20045, 200487);
+  (20045, 200487),
   -- controllers whose name the configuration archive carries (TreeConverter writes it as idTemplateObjectName)
   (32222, 200020),
-  (32222, 200487);
+  (32222, 200487),
   -- the МП-04 keeps the accounting of its meters (accsrv.ini): SupportAccountingForKP offers its accounting page
-  (1300, 200020);
+  (1300, 200020),
   -- the МП-04's hot reserve group is added to it (Workspace.AddIfNotExistObjectKPFromGroup adds Available groups)
   (32111, 200208);
 
@@ -2586,7 +2586,7 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (904, 3591, 3),
   (905, 3590, 3),
   (906, 3593, 3),
-  (24, 3238, 209);
+  (24, 3238, 209),
   -- the MP-04's storage depths and sizes (accsrv.ini [Main]) and log size (link.ini CutLength)
   (1000, 3176, 3),
   (1001, 3327, 3),
@@ -2596,11 +2596,11 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (1005, 962, 3),
   (1006, 964, 3),
   (1007, 965, 3),
-  (1008, 3314, 3);
+  (1008, 3314, 3),
   -- the IP settings' gateway, metric and interface (IpRoute)
   (1009, 1459, 8),
   (1010, 2220, 3),
-  (1011, 2060, 3);
+  (1011, 2060, 3),
   -- a control-centre channel's settings (ChannelPU)
   (1012, 3436, 3),
   (1013, 3452, 3),
@@ -2608,13 +2608,13 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (1015, 3078, 3),
   (1016, 3478, 3),
   (1017, 701, 3),
-  (1018, 1832, 3);
+  (1018, 1832, 3),
   -- a meter's numbers in the IU and accounting tasks (AgentMeter.ID_IED, ID_CEE) and their fixing
   (1019, 1718, 3),
   (1020, 3900, 3),
-  (1021, 2338, 11);
+  (1021, 2338, 11),
   -- the controller's software line (Controller.SoftwareType, KP_Software)
-  (1022, 1375, 3);
+  (1022, 1375, 3),
   -- the controller's monitored addresses (Controller.Addr, hilink.ini 0Addr..9Addr)
   (1023, 1010, 3),
   (1024, 1011, 3),
@@ -2626,7 +2626,7 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (1030, 1017, 3),
   (1031, 1018, 3),
   (1032, 1019, 3),
-  (1033, 247, 8);
+  (1033, 247, 8),
   -- the commands' data and results (CommandFactory, executors of 032)
   (1034, 184, 201),
   (1035, 3153, 8),
@@ -2635,18 +2635,18 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (1038, 3366, 8),
   (1039, 3668, 200),
   (1040, 3136, 8),
-  (1041, 3092, 201);
+  (1041, 3092, 201),
   -- the agent's Ethernet connection type (KP_EthernetConnectionType), which tells whether a KPR's IEC agent connects on its own TCPIPPort (IEC101_104) or on 2404
-  (1190, 3196, 3);
+  (1190, 3196, 3),
   -- a controller's capabilities (KP_Capabilities, Controller.GetStoredCapabilities): flags up to bit 46 (TerminalCommandsSend), kept as a 64-bit float, which holds them exactly
-  (1191, 1843, 5);
+  (1191, 1843, 5),
   -- the controller's identification (Controller.Config: FactoryID factory_id, MD5_PO sumprog; the LAN1 interface's MAC LAN__MAC), shown in the controller window's information panel
   (1900, 3205, 8),
   (1901, 3684, 8),
-  (1902, 3291, 8);
+  (1902, 3291, 8),
   -- the controller's disk as identification reports it (StorageConfig.MemoryTotal, MemoryFree)
   (1903, 450, 3),
-  (1904, 451, 3);
+  (1904, 451, 3),
   -- the IU channel's settings (ChannelIUProperties)
   (1600, 3106, 3),
   (1601, 3104, 3),
@@ -2655,11 +2655,11 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (1604, 3109, 8),
   (1605, 3112, 3),
   (1606, 3107, 3),
-  (1607, 3113, 3);
+  (1607, 3113, 3),
   -- the meter's tasks (Meter.UseTaskIU, UseTaskAccounting)
   (1608, 746, 11),
   (1609, 704, 3),
-  (1610, 1172, 11);
+  (1610, 1172, 11),
   -- the IU measurement's settings (IuAnalogInput: its pinnum NumberInput, IO_Properties read by SetsIUcsv)
   (1650, 394, 3),
   (1651, 3509, 11),
@@ -2673,17 +2673,17 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (1659, 3559, 5),
   (1660, 3560, 5),
   (1661, 3561, 5),
-  (1662, 3580, 3);
+  (1662, 3580, 3),
   -- the meter's IU address ranges (IEDevice.BaseAddressTIT/TS/TU: StartAddressTIT/TS/TU, given by Controller.InitAddressIu, written to addrcnv.1.csv)
   (1663, 362, 3),
   (1664, 363, 3),
-  (1665, 364, 3);
+  (1665, 364, 3),
   -- the meter's allowed communication interfaces (SupportedInterfaces), which bound its IU channel's port (Controller.SetInterfacesRanges)
-  (2000000914, 157, 3);
+  (2000000914, 157, 3),
   -- the IEC-104 channel's logical subtype (ChannelPU_104.LogicalSubtype, kept in range on a software change)
-  (8801, 595, 3);
+  (8801, 595, 3),
   -- the controller's LAN1 host name (ControllerConfig.DhcpName), carried in iecsets.bin's Hostname cells
-  (1612, 3187, 8);
+  (1612, 3187, 8),
   -- the addressing tables' properties (TableAddressingProperies, InputOutputAddressingProperties, RetransmissionInputOutputAddressingProperties)
   (9750, 1903, 3),
   (9751, 702, 206),
@@ -2692,18 +2692,18 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (9754, 3359, 206),
   (9755, 2308, 19),
   (9756, 3361, 8),
-  (9757, 2347, 8);
+  (9757, 2347, 8),
   -- the controller's modification code (Controller.Type): identification stores it, the capabilities are parsed from it
-  (9900, 2170, 8);
+  (9900, 2170, 8),
   -- the controller's time of day, the parameter the addressing's accounting and diagnostics records name (IoaStorage)
-  (9901, 3733, 13);
+  (9901, 3733, 13),
   -- the controller agent's login password (AgentController.Password; changed by the settings password dialog)
-  (9950, 3364, 8);
+  (9950, 3364, 8),
   -- the controller agent's exchange protocol (AgentController.TypeProtocol, KP_Connect)
-  (9780, 3775, 206);
+  (9780, 3775, 206),
   -- a meter's voltage and current transformer ratios (Meter.KoefficientU/KoefficientI, its info panel's rows)
   (9560, 1428, 5),
-  (9561, 1429, 5);
+  (9561, 1429, 5),
   -- the controller's storage (StorageConfig, its archive tab and StorageCalculate): the queues' base sizes
   -- QE0, QE1, QM0, QM1, the event and time sync log records, the diagnostic logs' size, the archive records,
   -- the data, system and application volumes (KB)
@@ -2717,29 +2717,29 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (9569, 956, 3),
   (9570, 963, 3),
   (9571, 976, 3),
-  (9572, 969, 3);
+  (9572, 969, 3),
   -- a meter's serial channel: the switched baud rate and the busy channel check (ChannelIU_RS; its communication page)
   (9575, 3111, 11),
-  (9576, 3105, 11);
+  (9576, 3105, 11),
   -- a meter's transformer ratios as numerator and denominator (its accounting page's coefficients, e.g. 600 / 5)
   (9577, 1355, 5),
   (9578, 1356, 5),
   (9579, 1357, 5),
-  (9580, 1358, 5);
+  (9580, 1358, 5),
   -- the controller's state mask (Controller.States, KP_States flags: KP_NoInit offers the system settings update)
-  (9960, 2596, 3);
+  (9960, 2596, 3),
   -- a LAN interface's DHCP: on/off and the host name it gives (InterfaceLAN.DhcpProperty/DhcpNameProperty; netstart DHCP_LANn)
   (9961, 3081, 11),
-  (9962, 3190, 8);
+  (9962, 3190, 8),
   -- the TI meter address's information object address (Input_MeterTI.AddressObjectInfo)
-  (4440, 3264, 3);
+  (4440, 3264, 3),
   -- the controller's main accounting (CEE) settings, where CurrentDataMainViewModel.CeeMainSettingsCommand navigates
-  (9985, 3100, 8);
+  (9985, 3100, 8),
   -- a controller agent's state, OPC item id and name: the OPC search (CommandViewModel.SearchControllerOpc) sets them
   -- on the type picked for a controller found behind the OPC server (the state to its default)
   (9986, 646, 3),
   (9987, 3596, 8),
-  (9988, 3192, 8);
+  (9988, 3192, 8),
   -- the second kit's address (AgentController.HostMP2)
   (9990, 3218, 8);
 
@@ -2897,7 +2897,7 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (970, 239612, 905, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (971, 239613, 904, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (972, 239613, 906, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (53, -1, 24, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (53, -1, 24, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the MP-04's storage (StorageConfig) and log (LogConfig.MaxSize) properties, defaults as their getters give
   (1000, 200020, 1000, '64', '[1..365]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1001, 200020, 1001, '13', '[1..120]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
@@ -2921,7 +2921,7 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (1058, 200020, 1031, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1059, 200020, 1032, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1060, 3000029, 1033, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (1061, 3000029, 15, '2404', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (1061, 3000029, 15, '2404', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the commands' data (FileName, Data, CommandLine, Int, MelnoroAddr, Path, SelectAcceptCommandTU), their results' data (C_PropType_Configuration_Data, CMD_STR_STDOUT) and the agent's Host, which the direct channel connects to
   (1062, 700023, 7, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1063, 700023, 1034, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
@@ -2941,12 +2941,12 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (1077, 700038, 1039, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1078, 700019, 1041, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1079, 700028, 1040, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (1080, 200023, 1033, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (1080, 200023, 1033, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the IEC agent's Ethernet connection type, Server (12) as the agent has without it
-  (1190, 3000029, 1190, '12', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (1190, 3000029, 1190, '12', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the capabilities of the MP-04 and the KPR-01M (none until the controller's identification sets them)
   (1191, 200020, 1191, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (1192, 200487, 1191, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (1192, 200487, 1191, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the controllers' identification as the controller reports it (ConfigIni, ServiceDeviceInfo): software designation and checksum of the MP-04 and KPR-01M, MAC of the LAN interfaces
   (1900, 200020, 1900, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1901, 200020, 1901, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
@@ -2986,43 +2986,43 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (1662, 3000034, 1662, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1663, 3000033, 1663, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (1664, 3000033, 1664, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (1665, 3000033, 1665, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (1665, 3000033, 1665, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the IEC-104 channel's logical subtype (ChannelPU_104.LogicalSubtype, kept in range on a software change)
   (8801, 239872, 8801, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (1613, 200487, 1612, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (1613, 200487, 1612, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the addressing table: its identifier (user tables 100..254, the controller's own 0..99), name and protocol
   (9750, 200507, 9750, '100', '[0..254]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (9751, 200507, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (9752, 200507, 9751, '0', NULL, NULL, 9751, 3, NULL, NULL, NULL, NULL, NULL);
+  (9752, 200507, 9751, '0', NULL, NULL, 9751, 3, NULL, NULL, NULL, NULL, NULL),
   -- a measurement's addressing: its TOI, information object address, data type (0: the measurement's own) and mask
   (9753, 200508, 9752, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (9754, 200508, 9753, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (9755, 200508, 9754, '0', NULL, NULL, 9750, 3, NULL, NULL, NULL, NULL, NULL),
-  (9756, 200508, 9755, '7', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (9756, 200508, 9755, '7', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- a retransmitted object's addressing: the same and its source's TOI and name
   (9757, 200509, 9752, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (9758, 200509, 9753, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (9759, 200509, 9754, '0', NULL, NULL, 9750, 3, NULL, NULL, NULL, NULL, NULL),
   (9760, 200509, 9755, '7', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (9761, 200509, 9756, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (9762, 200509, 9757, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (9762, 200509, 9757, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the KPR-01M's modification code
-  (9900, 200487, 9900, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (9900, 200487, 9900, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the KPR-01M's time of day
-  (9901, 200487, 9901, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (9901, 200487, 9901, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the MP-04's time of day (its addressing, rducfg.ini, names it for the diagnostics records)
-  (9902, 200020, 9901, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (9902, 200020, 9901, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the MP-04 agent's login password (the code's default, AgentController.Password: 1)
-  (9950, 200023, 9950, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
-  -- the MP-04 agent's exchange protocol, TCP as the agent has without it (the communication test then tries its sockets);
+  (9950, 200023, 9950, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  -- the MP-04 agent's exchange protocol, TCP as the agent has without it (the communication test then tries its sockets),
   -- and its Ethernet connection type, which that test finds (NotConnected until then)
   (9780, 200023, 9780, '2', NULL, NULL, 9780, 3, NULL, NULL, NULL, NULL, NULL),
-  (9781, 200023, 1190, '10', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (9781, 200023, 1190, '10', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the MP-04 agent's MAC (AgentController.MACAddress), which the IP change over the UDP service addresses
-  (9980, 200023, 11, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (9980, 200023, 11, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the IU device's (meter's) transformer ratios, 1 when the meter is connected directly
   (9560, 3000033, 9560, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (9561, 3000033, 9561, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (9561, 3000033, 9561, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the MP-04's storage, the defaults StorageConfig's getters give; the records and the diagnostic logs'
   -- size unbounded (StorageCalculate cuts its results at a property's maximum)
   (9562, 200020, 9562, '100', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
@@ -3035,21 +3035,21 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (9569, 200020, 9569, '0', '[0..2147483647]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (9570, 200020, 9570, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (9571, 200020, 9571, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (9572, 200020, 9572, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (9572, 200020, 9572, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the TS and TIT inputs' IEC 60870-5 interrogation groups (InputOutput.MaskGroups: bit 0 the general
   -- interrogation, bit n group n), the general one as the getter gives without it
   (9573, 239631, 1656, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (9574, 239632, 1656, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (9574, 239632, 1656, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the meter's serial channel: no switched baud rate, no busy channel check (ChannelIU_RS's getters' defaults)
   (9575, 239880, 9575, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (9576, 239880, 9576, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (9576, 239880, 9576, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the IU device's (meter's) transformer ratios' numerators and denominators, 1 / 1 when connected directly
   (9577, 3000033, 9577, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (9578, 3000033, 9578, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (9579, 3000033, 9579, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (9580, 3000033, 9580, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (9580, 3000033, 9580, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the MP-04's state mask, Undef (64) as Controller.States gives without it
-  (9960, 200020, 9960, '64', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (9960, 200020, 9960, '64', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the LAN interfaces' DHCP and DHCP host name, and those of their second-kit settings (InterfaceLAN.HotReserveObject)
   (9961, 239501, 9961, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (9962, 239501, 9962, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
@@ -3060,7 +3060,7 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (9967, 239504, 9961, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (9968, 239504, 9962, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (9969, 239520, 9961, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (9970, 239520, 9962, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (9970, 239520, 9962, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the MP-04's TI meter address: its information object address (ControllerMP04.AddressMeterTIProperty)
   (4440, 200444, 4440, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (9985, 200020, 9985, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
@@ -3102,7 +3102,7 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (20020, 555, 3),
   (20021, 566, 3),
   (20022, 959, 3),
-  (20023, 562, 3);
+  (20023, 562, 3),
   -- the time page's QNX settings (SOEVConfig)
   (20024, 3179, 11),
   (20025, 3689, 11),
@@ -3141,7 +3141,7 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (20020, 200020, 20020, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (20021, 200020, 20021, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (20022, 200020, 20022, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (20023, 200020, 20023, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (20023, 200020, 20023, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the time page's QNX settings (SOEVConfig), each with SOEVConfig's value for an absent one (the RTC's threshold and
   -- period: LinkIni's hilink.ini defaults, 2 and 60; the synchronisation zone: none)
   (20024, 200020, 20024, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
@@ -3182,7 +3182,7 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (20015, 239407, 3000033, 0, 1024, '1..1024', 0, 0, 0),
   (20016, 239408, 3000033, 0, 1024, '1..1024', 0, 0, 0),
   (20017, 239409, 3000033, 0, 1024, '1..1024', 0, 0, 0),
-  (20018, 239410, 3000033, 0, 1024, '1..1024', 0, 0, 0);
+  (20018, 239410, 3000033, 0, 1024, '1..1024', 0, 0, 0),
   -- the template library holds the TM modules offered (RightLogic.GetAvaibleObjects makes their templates there)
   (20019, 200032, 239611, 0, 16, '1..16', 0, 0, 0),
   (20020, 200032, 239612, 0, 16, '1..16', 0, 0, 0),
@@ -3201,31 +3201,31 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (4, 200017, 200023, 0, 255, '1..255', 0, 1, 0),
   (5, 200018, 200023, 0, 255, '1..255', 0, 1, 0),
   (6, 200023, 200020, 0, 1, NULL, 3, 0, 0),
-  (7, 2000001, 200020, 0, 1024, '1..1024', 0, 1, 0);
+  (7, 2000001, 200020, 0, 1024, '1..1024', 0, 1, 0),
   -- the KPR-01M (Linux, KPR_01M_v5): its agent in the direct and OPC channels, attached to the controller among the external devices
   (1000, 200017, 200488, 0, 255, '1..255', 0, 1, 0),
   (1001, 200018, 200488, 0, 255, '1..255', 0, 1, 0),
   (1002, 200488, 200487, 0, 1, NULL, 3, 0, 0),
   (1003, 2000001, 200487, 0, 1024, '1..1024', 0, 1, 0),
   (1004, 200487, 210021, 0, 32, '1..32', 0, 1, 0),
-  (1005, 200032, 200488, 0, 255, '1..255', 0, 0, 0);
+  (1005, 200032, 200488, 0, 255, '1..255', 0, 0, 0),
   -- the IEC 60870-5 channel and its controller agent (AgentControllerIEC), through which the configurator reaches an MP-04 or a KPR-01M
   (987, 200000, 239850, 0, 16, '1..16', 0, 1, 0),
   (988, 239850, 3000029, 0, 255, '1..255', 0, 1, 0),
   (989, 3000029, 200020, 0, 1, NULL, 3, 0, 0),
-  (1006, 3000029, 200487, 0, 1, NULL, 3, 0, 0);
+  (1006, 3000029, 200487, 0, 1, NULL, 3, 0, 0),
   -- its default control-centre channel (IEC 104 on LAN1: TaskChannels.CreateChannelMain(ProtocolChannelQnx.IEC))
   (1044, 200487, 239870, 0, 8, '1..8', 0, 1, 0),
   (1045, 239870, 239871, 0, 1, NULL, 0, 1, 0),
-  (1046, 239870, 239872, 0, 1, NULL, 0, 1, 0);
+  (1046, 239870, 239872, 0, 1, NULL, 0, 1, 0),
   -- the controller's routes (main links: ControllerConfig.GetAllRoutesIp, InitRoutes) and the LAN interfaces' addresses (Include links: InterfaceLAN): IP settings
   (1039, 200487, 239510, 0, 32, '1..32', 22, 1, 0),
   (1040, 239501, 239510, 0, 4, '1..4', 14, 1, 0),
   (1041, 239502, 239510, 0, 4, '1..4', 14, 1, 0),
   (1042, 239503, 239510, 0, 4, '1..4', 14, 1, 0),
-  (1043, 239504, 239510, 0, 4, '1..4', 14, 1, 0);
+  (1043, 239504, 239510, 0, 4, '1..4', 14, 1, 0),
   -- the MP-04's routes, as the KPR-01M's (ControllerConfig.MaxCountRoutes reads the relation's limit)
-  (1900, 200020, 239510, 0, 32, '1..32', 22, 1, 0);
+  (1900, 200020, 239510, 0, 32, '1..32', 22, 1, 0),
   -- its communication interfaces, as the MP-04's
   (1010, 200487, 239101, 0, 1, NULL, 0, 1, 0),
   (1011, 200487, 239102, 0, 1, NULL, 0, 1, 0),
@@ -3254,7 +3254,7 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (13, 210003, 210013, 0, 16, '1..16', 0, 1, 0),
   (14, 200020, 210021, 0, 32, '1..32', 0, 1, 0),
   (15, 210021, 3000033, 0, 1, NULL, 3, 0, 0),
-  (16, 2000001, 3000033, 0, 1024, '1..1024', 0, 1, 0);
+  (16, 2000001, 3000033, 0, 1024, '1..1024', 0, 1, 0),
   -- the server object under the root (ObjectBaseExtentions.ServerObject): the configurator's Workspace and its channels
   (17, 200000, 500, 1, 1, NULL, 1, 0, 0),
   (18, 500, 200017, 1, 1, NULL, 1, 0, 0),
@@ -3277,7 +3277,7 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (915, 200020, 239501, 0, 1, NULL, 0, 1, 0),
   (916, 200020, 239502, 0, 1, NULL, 0, 1, 0),
   (917, 200020, 239503, 0, 1, NULL, 0, 1, 0),
-  (918, 200020, 239504, 0, 1, NULL, 0, 1, 0);
+  (918, 200020, 239504, 0, 1, NULL, 0, 1, 0),
   -- the template library (ExtensionsModel.MelnoroTemplates): Шаблоны > Шаблоны Мелноро > the types the configurator adds from,
   (950, 2, 200032, 1, 1, NULL, 1, 0, 0),
   (951, 200032, 200018, 0, 16, '1..16', 0, 0, 0),
@@ -3292,7 +3292,7 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (919, 200020, 239600, 1, 1, NULL, 1, 1, 0),
   (920, 239600, 239611, 1, 16, '1..16', 3, 1, 0),
   (921, 200020, 239621, 1, 16, '1..16', 0, 1, 0),
-  (922, 239621, 239611, 0, 1, NULL, 3, 1, 0);
+  (922, 239621, 239611, 0, 1, NULL, 3, 1, 0),
   -- a module's inputs and outputs, joined: made with the module (AddressSpace.CheckAndAddNewRequiredObjects), as many as its
   -- settings file holds (SetsTMuf: 24 TS inputs, 24 TIT inputs, 12 TU outputs)
   (923, 239611, 239631, 24, 24, '1..24', 1, 1, 0),
@@ -3303,7 +3303,7 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (928, 239600, 239613, 1, 16, '1..16', 3, 1, 0),
   (929, 200020, 239623, 1, 16, '1..16', 0, 1, 0),
   (930, 239623, 239613, 0, 1, NULL, 3, 1, 0),
-  (931, 239613, 239633, 12, 12, '1..12', 1, 1, 0);
+  (931, 239613, 239633, 12, 12, '1..12', 1, 1, 0),
   -- a command's results: the command state (which ObjectCommandFactory skips) and the result it fills
   (1047, 700023, 700002, 0, 1, NULL, 0, 0, 0),
   (1048, 700024, 700002, 0, 1, NULL, 0, 0, 0),
@@ -3322,36 +3322,36 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (1464, 3000033, 3000078, 0, 1, NULL, 0, 0, 0),
   (1465, 3000033, 3000079, 0, 1, NULL, 0, 0, 0),
   (1466, 3000033, 3000080, 0, 1, NULL, 0, 0, 0),
-  (1467, 500, 239850, 0, 16, '1..16', 0, 1, 0);
+  (1467, 500, 239850, 0, 16, '1..16', 0, 1, 0),
   -- the meter's agent holds its IU channel, and the channel names the device it serves (IsChannelDevice)
   (1600, 210021, 239880, 0, 1, NULL, 0, 0, 0),
-  (1601, 239880, 3000033, 0, 1, NULL, 4, 0, 0);
+  (1601, 239880, 3000033, 0, 1, NULL, 4, 0, 0),
   -- the KPR-01M's equipment set (Controller.EquipmentSetObject, as the MP-04's), where the reader of its
   -- configuration makes the meters it finds (HelperTasks.CreateAgentDevice)
   (1602, 200487, 239600, 1, 1, NULL, 1, 1, 0),
-  (1603, 239600, 3000033, 0, 1024, '1..1024', 0, 0, 0);
+  (1603, 239600, 3000033, 0, 1024, '1..1024', 0, 0, 0),
   -- the IU device's measurements (its template's, copied to the meter made from it; Controller.CountPinsMeter counts them)
-  (1604, 3000033, 3000034, 1, 1024, '1..1024', 7, 1, 0);
+  (1604, 3000033, 3000034, 1, 1024, '1..1024', 7, 1, 0),
   -- each LAN interface's second-kit settings (InterfaceLAN.HotReserveObject) with its own addresses, made with the interface
   (1605, 239501, 239520, 1, 1, NULL, 1, 1, 0),
   (1606, 239502, 239520, 1, 1, NULL, 1, 1, 0),
   (1607, 239503, 239520, 1, 1, NULL, 1, 1, 0),
   (1608, 239504, 239520, 1, 1, NULL, 1, 1, 0),
-  (1609, 239520, 239510, 0, 4, '1..4', 14, 1, 0);
+  (1609, 239520, 239510, 0, 4, '1..4', 14, 1, 0),
   -- the controllers' addressing tables and their rows (AddressingTablesConfig.CreateTableObject, TableAddressing.AddInputOutput)
   (9750, 200020, 200507, 0, 255, '1..255', 0, 0, 0),
   (9751, 200487, 200507, 0, 255, '1..255', 0, 0, 0),
   (9752, 200507, 200508, 0, 65535, '1..65535', 0, 0, 0),
-  (9753, 200507, 200509, 0, 65535, '1..65535', 0, 0, 0);
+  (9753, 200507, 200509, 0, 65535, '1..65535', 0, 0, 0),
   -- the MP-04's TI meter address, made with the controller (its telemechanics page's TI meter address row)
-  (4440, 200020, 200444, 1, 1, NULL, 1, 1, 0);
+  (4440, 200020, 200444, 1, 1, NULL, 1, 1, 0),
   -- the МП-04's hot reserve group
   (9990, 200020, 200208, 0, 1, NULL, 0, 0, 0);
 
 -- Property tags: FunctionID (TagID) of the page that shows the property (ConfigViewModel.GetFunction), PropertyID (CfgRelPropertyObject).
 INSERT INTO [CfgRelTagsProperty] ([FunctionID], [PropertyID]) VALUES
   -- the МП-04's main accounting settings: the accounting page (ConfigAccountingViewModel, TrpFndAccountingConfig)
-  (32225, 9985);
+  (32225, 9985),
   -- the controller agent's state, OPC item id and name shown in templates: what the OPC search sets on the type picked
   -- goes to the controller added from it (RightLogic.VisibleTemplateProperty, Workspace.AddObjectAsTemplate)
   (30001, 9986),
@@ -3372,7 +3372,7 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (2000021001, 2602, 3),
   (21002, 3779, 3);
 
--- a meter's phase voltages and currents (PinnumUchet UL1..UL3, IL1..IL3 of the phasor diagram, VectorDiagramViewModel);
+-- a meter's phase voltages and currents (PinnumUchet UL1..UL3, IL1..IL3 of the phasor diagram, VectorDiagramViewModel),
 -- measurements an IU template holds and a meter made from it copies
 INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [ImageFile], [Description], [DicObject], [ParentDicObject], [ObjectNumberOPC], [SortGroup]) VALUES
   (21001, 'Ua', 5018, 31087, 'Ua', NULL, 'Напряжение фазы A', NULL, NULL, NULL, NULL),
@@ -3384,19 +3384,19 @@ INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [I
 
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   -- the IEC-104 centre's data-exchange log, off as the getter gives without it
-  (21000, 239872, 21000, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (21000, 239872, 21000, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the IEC agent's common address (AgentControllerIEC.AddressIEC: ParameterIEC104.AddressIEC, ASDU), 1 as its default
-  (21001, 3000029, 1015, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (21001, 3000029, 1015, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the МП-04's TS and TIT modules use telemechanics (Device.UseTelemechanics: their inputs are active, InputOutput.IsActive)
   (21002, 239611, 1608, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (21003, 239612, 1608, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (21003, 239612, 1608, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the phase measurements' accounting numbers (PinnumUchet: UL1 158, UL2 160, UL3 162, IL1 121, IL2 122, IL3 123)
   (21004, 21001, 2000021001, '158', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (21005, 21002, 2000021001, '160', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (21006, 21003, 2000021001, '162', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (21007, 21004, 2000021001, '121', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (21008, 21005, 2000021001, '122', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (21009, 21006, 2000021001, '123', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (21009, 21006, 2000021001, '123', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- their data type, Float (IU_TData 0: an analog measurement, IuAnalogInput)
   (21010, 21001, 21002, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (21011, 21002, 21002, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
@@ -3407,7 +3407,7 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
 
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
   -- the МП-04's centre channels, as the КПР-01М's (TaskChannels.CreateChannelMain(ProtocolChannelQnx.IEC))
-  (21000, 200020, 239870, 0, 8, '1..8', 0, 1, 0);
+  (21000, 200020, 239870, 0, 8, '1..8', 0, 1, 0),
   -- the IU device's phase measurements, one each, joined: made with the device (AddressSpace.CheckAndAddNewRequiredObjects; a template's
   -- are matched by name, CopyObjects.CopyFullObject)
   (21001, 3000033, 21001, 1, 1, NULL, 1, 1, 0),
@@ -4006,7 +4006,7 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (26005, 200474, 200494, 1, 1, NULL, 1, 0, 0),
   (26006, 200474, 200495, 1, 1, NULL, 1, 0, 0),
   (26007, 200474, 200496, 1, 1, NULL, 1, 0, 0);
--- their properties (GSMModuleConfigProperties, SimCardConfigProperties, ServerConfigProperties, ClientConfigProperties);
+-- their properties (GSMModuleConfigProperties, SimCardConfigProperties, ServerConfigProperties, ClientConfigProperties),
 -- each with its accessor's value for an absent one (a server's mode None 7, a client's Client 2); the address IPAddress is
 -- the dictionary's property 9, IPAddress2-4 those of the hot reserve group, the port TCPIPPort property 15, UserName and
 -- PASSWORD those of the reserve kit and the agent
@@ -4249,7 +4249,7 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
 
 -- issue 36: the enum of the controllers' interfaces: the KP_Interface codes of their ports (the port objects' static
 -- Prop_Interface), each with the device the controller's files name it by (link.ini's DevName, tcp2serial's -s in appinit:
--- the serial ports in order /dev/ser1.., the LAN ports /dev/eth1.., as LinkIni and ModelConverterQnx write and read them);
+-- the serial ports in order /dev/ser1.., the LAN ports /dev/eth1.., as LinkIni and ModelConverterQnx write and read them),
 -- given to the controllers' static Prop_Interface, where ChannelKP.NameSelectInterface and InterfaceKP.NameInterface take
 -- it (the channels' Prop_Interface rows 1028, 1600, 24004, 25021, 25028, 26401-26428 and the IU device's allowed interfaces
 -- 1614, which Controller.SetInterfacesRanges offers a meter's channel from, name it as their EnumID, for InterfaceKP.CanPost);
@@ -4292,7 +4292,7 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (27500, 3000033, 20013, '0', NULL, 'Ведение журнала телемеханики', 0, 3, NULL, NULL, NULL, NULL, NULL),
   (27501, 3000033, 27500, '0', '[0..5]', 'Детальный уровень журнала учета', 0, 3, NULL, NULL, NULL, NULL, NULL),
   (27502, 3000033, 27501, '0', NULL, 'Уровень журнала обмена', 0, 3, NULL, NULL, NULL, NULL, NULL);
--- the КП400 CP2's agent on the direct channel, as the МП-04's (the LAN search adds a CP2 there, Workspace.AddDetectedController);
+-- the КП400 CP2's agent on the direct channel, as the МП-04's (the LAN search adds a CP2 there, Workspace.AddDetectedController),
 -- with what the add keeps of the controller found, as the МП-04's: the agent's address and MAC (Host, MACAddress), the
 -- controller's identifier (UID, property 818)
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
@@ -5340,7 +5340,7 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (33042, 200717, 1656, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33043, 200717, 33003, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33044, 200717, 33007, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (33045, 200717, 33008, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (33045, 200717, 33008, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- issue 47: a TS module's input keeps its inversion and measuring period, a TIT module's input its sensor type and its
   -- four thresholds, which the writer asks whether they are set (ModInputTS.Inversion/PeriodMeasure,
   -- ModInputTIT.OutputRangeOfSensor and Threshold1..4: the m_ts/m_ti files of udmp2.uf), unset as above
@@ -5350,13 +5350,13 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (33055, 239632, 33010, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33056, 239632, 33011, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33057, 239632, 33012, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (33058, 239632, 33013, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (33058, 239632, 33013, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the built-in inputs' and outputs' description (Base.Description: the comment, m_mp_0.0.csv's Memo)
   (33059, 200080, 33014, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33060, 210506, 33014, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33061, 200715, 33014, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33062, 200765, 33014, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (33063, 200717, 33014, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (33063, 200717, 33014, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- a TM module's CAN line (ModuleBase.SelectInterface, which setsmp02.uf's part carries: its reader skips a part off
   -- CAN1/CAN2 and removes the module) and the lines it may take (Controller.SetInterfacesRanges), CAN1 where it is made (TaskModTM)
   (33065, 239611, 33015, '101', NULL, NULL, 27000, 3, NULL, NULL, NULL, NULL, NULL),
@@ -5364,7 +5364,7 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (33067, 239612, 33015, '101', NULL, NULL, 27000, 3, NULL, NULL, NULL, NULL, NULL),
   (33068, 239612, 2000000914, '0', '[101..102]', NULL, 27000, 3, NULL, NULL, NULL, NULL, NULL),
   (33069, 239613, 33015, '101', NULL, NULL, 27000, 3, NULL, NULL, NULL, NULL, NULL),
-  (33070, 239613, 2000000914, '0', '[101..102]', NULL, 27000, 3, NULL, NULL, NULL, NULL, NULL);
+  (33070, 239613, 2000000914, '0', '[101..102]', NULL, 27000, 3, NULL, NULL, NULL, NULL, NULL),
   -- a TIT module input's filter, rejection and threshold suppression and averaging times (setsmp02.uf: SetsTMuf bounds
   -- what it reads by their ranges, ObjId.P), unset, any non-negative count
   (33071, 239632, 33016, NULL, '[0..2147483647]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
