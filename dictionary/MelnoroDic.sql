@@ -5466,3 +5466,17 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (33130, 200780, 33032, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33131, 200780, 33033, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33132, 200780, 33034, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+-- issue 47 (item 7): a meter's delivery of its power profiles and its day, month and year readings (Electricity.Delivery*Profile,
+-- CEE_Delivery flags: its accounting page sets them, cnt.cfg's writer and reader carry them), none as the getters give
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
+  (34500, 1345, 3),
+  (34501, 1376, 3),
+  (34502, 1344, 3),
+  (34503, 1343, 3),
+  (34504, 2237, 3);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
+  (34500, 3000033, 34500, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (34501, 3000033, 34501, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (34502, 3000033, 34502, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (34503, 3000033, 34503, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (34504, 3000033, 34504, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);

@@ -108,6 +108,8 @@ namespace Melnoro.Tests.Model
                     var meter2 = (Melnoro.Model.KP.Task.Meter)agent2.Device;
                     meter2.UseTelemechanics = false;
                     meter2.UseAccounting = true;
+                    // its day readings delivered, as its accounting page's switch sets them (a meter that delivers nothing leaves accounting)
+                    meter2.CEE.DeliveryDayProfile = Melnoro.IKPBasis.CEE.CEE_Delivery.DayCum;
                     meter2.DeviceAddress = "43";
                     // LAN1: DHCP with the host name it asks for, and two static addresses
                     var lan1 = LogicNetwork.GetInterfaces(kp.InterfacesLan().First(), KitNumber.FirstDevice);
@@ -158,11 +160,10 @@ namespace Melnoro.Tests.Model
                         new object[] { readAgent.ID_IED, readMeter.IED.TemplateCsv, readMeter.IED.TypeBMRZ, readMeter.IED.ModificationIU, readMeter.DeviceAddress, readAgent.SelectInterface, readMeter.UseTaskIU(), readMeter.IED.BaseAddressTIT, readMeter.IED.BaseAddressTS });
                     // the template's measurement (beside the phase measurements a meter comes with) on its pin, so its IEC address (TIT start + pinnum) is the one it had
                     Assert.Equal(30, Assert.Single(readMeter.Children.OfType<Melnoro.Model.KP.Task.IU.IuAnalogInput>(), m => m.Object.Definition.Is(ObjectConsts.DeviceIUAnalogInput)).Pinnum);
-                    // the second meter with its port, IU id and accounting id, in the accounting task only (cnt.cfg written and read);
-                    // it delivers nothing (the dictionary's meter holds no delivery), so the reader leaves it out of accounting
+                    // the second meter with its port, IU id and accounting id, in the accounting task only (cnt.cfg written and read)
                     var readAgent2 = read.Agents<AgentMeter>().Single(a => a != readAgent);
                     var readMeter2 = (Melnoro.Model.KP.Task.Meter)readAgent2.Device;
-                    Assert.Equal(new object[] { agent2.SelectInterface, agent2.ID_IED, agent2.ID_CEE, "43", false, false },
+                    Assert.Equal(new object[] { agent2.SelectInterface, agent2.ID_IED, agent2.ID_CEE, "43", true, false },
                         new object[] { readAgent2.SelectInterface, readAgent2.ID_IED, readAgent2.ID_CEE, readMeter2.DeviceAddress, readMeter2.UseAccounting, readMeter2.UseTaskIU() });
                 }
             }
