@@ -5466,3 +5466,19 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (33130, 200780, 33032, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33131, 200780, 33033, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33132, 200780, 33034, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+-- issue 45: the OPC server's КП CP2 (31000) holds the CP2's own TS inputs (200081) as ControllerConverter.AddBuiltInCp2Ts
+-- builds them: the reserve signals group (OPCBase.ObjectType.GO, GroupObjectConsts.GO_RESERV_SIGNALS 11) and in it one
+-- group per input (GO_RESERV_SIGNALS_DESCRIPTION 12) with the properties it writes
+INSERT INTO [DicObject] ([ID], [Name], [ParentID], [UserID], [MinNum], [MaxNum], [PrintName], [UseNumber]) VALUES
+  (31100, 'Резервные сигналы', 12, 11, 1, 1, 'Резервные сигналы', 0),
+  (31101, 'Резервный сигнал', 12, 12, 0, 255, 'Резервный_сигнал', 1);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES
+  (31100, 9411),
+  (31101, 9411),
+  (31101, 9619),
+  (31101, 9408),
+  (31101, 9615),
+  (31101, 9310);
+INSERT INTO [RelObjects] ([OwnerID], [ParentID]) VALUES
+  (31000, 31100),
+  (31100, 31101);
