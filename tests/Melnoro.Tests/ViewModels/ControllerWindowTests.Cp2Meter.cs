@@ -10,6 +10,7 @@ using Melnoro.Import.OPC.Model.Merging;
 using Melnoro.ImportExport;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Task;
+using Melnoro.Model.KP.Task.TM.Subblocks;
 using Melnoro.Tests.Import;
 using Melnoro.ViewModel.PageViewModels;
 using Xunit;
@@ -86,8 +87,9 @@ namespace Melnoro.Tests.ViewModels
 
         /// <summary>
         /// The config archive of a named CP2 with a TCP centre (ASDU 12) and a meter with telemechanics and metering on,
-        /// imported by the import tool's plan into a server whose КП is of the CP2's type (TMIU_CP2): the КП gets the
-        /// centre's ASDU (KPZT) and the meter with its ratios; a second import finds no changes.
+        /// and a TS2, a TU and a TIT subblock (the TIT2 subblock's software version set to 72), imported by the import tool's
+        /// plan into a server whose КП is of the CP2's type (TMIU_CP2): the КП gets the centre's ASDU (KPZT), the meter with its ratios
+        /// and the subblocks with their inputs and outputs (002's CP2 converters); a second import finds no changes.
         /// </summary>
         [Fact]
         public void ArchiveOfACp2WithItsCentreAndMeterIsImportedIntoTheOpcServersCp2()
@@ -99,6 +101,8 @@ namespace Melnoro.Tests.ViewModels
             cp2.Name = "КП400 Сосновка";
             cp2.Channels.CreateChannelMain(SimpleIoc.Default.GetInstance<Workspace>(), Melnoro.IKPBasis.KP.ProtocolChannelQnx.TCP118);
             Assert.Single(cp2.Channels.Centers).ASDU = 12;
+            var added = AddSubblocks((ControllerCP2)cp2, "Субблок ТС2", "Субблок ТУ", "Субблок ТИТ");
+            ((SubblocTIT)added[2]).Version = 72;
             var archive = ExportArchive();
 
             using (var server = new MergePlanTests.Server())
@@ -114,6 +118,12 @@ namespace Melnoro.Tests.ViewModels
                 var opcMeter = server.Kp.Children.Single(c => c.Type == (int)OPCBase.ObjectType.IU);
                 Assert.Equal(60.0, Convert.ToDouble(opcMeter.Properties[(int)OPCBase.PropertyType.UO_UCHET_MI_COEF_TT]));
                 Assert.Equal(110.0, Convert.ToDouble(opcMeter.Properties[(int)OPCBase.PropertyType.UO_UCHET_MI_COEF_TN]));
+                var subblocks = server.Kp.Children.Where(c => c.Type == (int)OPCBase.ObjectType.TASK_CP2_SUBBLOCK).ToDictionary(c => c.UserId);
+                // their user ids (002 GblclsNode): TU 1, TS2 2, TIT2 5; version 72 turns the TIT2's form N on, BOARD_U not
+                Assert.Equal(new[] { 1, 2, 5 }, subblocks.Keys.OrderBy(k => k));
+                Assert.Equal(new[] { 64, 6, 48 }, new[] { 2, 1, 5 }.Select(k => subblocks[k].Children.Count));
+                Assert.Equal(1, Convert.ToInt32(subblocks[5].Properties[(int)OPCBase.PropertyType.SUBBLOCK_CONVERTION_FORM_N]));
+                Assert.Equal(0, Convert.ToInt32(subblocks[5].Properties[(int)OPCBase.PropertyType.SUBBLOCK_CONVERTION_FORM_BOARD_U]));
 
                 plan = new MergePlan(config, server.Dictionary, server.Space);
                 Assert.True(plan.BuildMergePlan());

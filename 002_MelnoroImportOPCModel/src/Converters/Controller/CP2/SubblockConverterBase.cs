@@ -32,7 +32,7 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller.CP2
                 return false;
 
             var subblock = this.Dictionary.GetObjectByID(srcSubblock.DefinitionId);
-            if (subblock == null || subblock.Type != Grid.ObjectType.Subblock)
+            if (subblock == null || subblock.Type != Grid.ObjectType.Device)
                 return false;
             return subblock.SubType.ID == typeSubblock;
         }

@@ -36,15 +36,15 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller.CP2
             OpcObject subblock;
             // Any value other than TIT, including a missing property read as 0, takes the TIT2
             // branch.
-            if (srcSubblock.Get(PropertyType.TIT_MODIFICATION, (TITModification)0) == TITModification.TIT)
+            if (srcSubblock.Get(Grid.PropertyType.TIT_Modification, (TITModification)0) == TITModification.TIT)
             {
-                subblock = CreateObject(ObjectType.TASK_CP2_SUBBLOCK, (short)GblclsNode.TitUser, (short)srcSubblock.Get(PropertyType.OBJECT_NUM, 0));
+                subblock = CreateObject(ObjectType.TASK_CP2_SUBBLOCK, (short)GblclsNode.TitUser, (short)srcSubblock.Get(Grid.PropertyType.ObjectNumber, 0));
                 AddTitProperties(subblock, srcSubblock);
                 AddTitInputs(subblock, srcSubblock, (short)GblclsInput.TitUser);
             }
             else
             {
-                subblock = CreateObject(ObjectType.TASK_CP2_SUBBLOCK, (short)GblclsNode.Tit2User, (short)srcSubblock.Get(PropertyType.OBJECT_NUM, 0));
+                subblock = CreateObject(ObjectType.TASK_CP2_SUBBLOCK, (short)GblclsNode.Tit2User, (short)srcSubblock.Get(Grid.PropertyType.ObjectNumber, 0));
                 AddTit2Properties(subblock, srcSubblock);
                 AddTitInputs(subblock, srcSubblock, (short)GblclsInput.Tit2User);
             }
@@ -61,11 +61,11 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller.CP2
             foreach (var input in srcSubblock.Links.Select(l => l.To))
             {
                 IObjectDefinition def = Dictionary.GetObjectByID(input.DefinitionId);
-                if (def != null && def.Type == Grid.ObjectType.Input && def.SubType.ID == ObjectSubtype.INPUT_TIT)
+                if (def != null && def.Type == Grid.ObjectType.INOUT && def.SubType.ID == ObjectSubtype.TIT_SUBTYPE)
                 {
                     // The word number is used as the input number unchanged, defaulting to 0 when
                     // absent.
-                    var objectNum = (short)input.Get(PropertyType.INPUT_WORD_TIX_NUM, 0);
+                    var objectNum = (short)input.Get(Grid.PropertyType.ObjectNumber, 0);
                     var objDefinition = Dictionary.PluginsDictionary.GetObjectByType(ObjectType.TASK_CP2_INPUT, titUserId);
                     // Inputs whose number exceeds the plugin's maximum for this class, or whose
                     // class is unknown, are dropped instead of producing an object the target
@@ -136,7 +136,7 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller.CP2
         {
             AddTitProperties(subblock, srcSubblock);
             // A missing version reads as 0, which turns every flag below off.
-            int ver = srcSubblock.Get(PropertyType.SUBBLOCK_VERSION, 0);
+            int ver = srcSubblock.Get(Grid.PropertyType.VersionTIT, 0);
             AddProperty(subblock, (ver >= 71).ToInt(), PropertyType.SUBBLOCK_CONVERTION_FORM_U, ImportAction.Replace);
             AddProperty(subblock, (ver >= 71).ToInt(), PropertyType.SUBBLOCK_CONVERTION_FORM_E, ImportAction.Replace);
             AddProperty(subblock, (ver >= 72).ToInt(), PropertyType.SUBBLOCK_CONVERTION_FORM_N, ImportAction.Replace);

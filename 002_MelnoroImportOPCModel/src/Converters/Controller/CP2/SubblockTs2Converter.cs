@@ -14,7 +14,7 @@ using IObjectDefinition = Grid.IObjectDefinition;
 namespace Melnoro.Import.OPC.Model.Converters.Controller.CP2
 {
     /// <summary>
-    /// Builds a discrete-input subblock of subtype Module_TS; only linked INPUT_DS objects become
+    /// Builds a discrete-input subblock of subtype Module_TS; only linked TS_SUBTYPE objects become
     /// inputs.
     /// </summary>
     class SubblockTs2Converter : SubblockConverterBase, IObjectConverter
@@ -31,7 +31,7 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller.CP2
                 return null;
             }
 
-            OpcObject subblock = CreateObject(ObjectType.TASK_CP2_SUBBLOCK, (short)GblclsNode.Ts2User, (short)srcSubblock.Get(PropertyType.OBJECT_NUM, 0));
+            OpcObject subblock = CreateObject(ObjectType.TASK_CP2_SUBBLOCK, (short)GblclsNode.Ts2User, (short)srcSubblock.Get(Grid.PropertyType.ObjectNumber, 0));
             AddProperties(subblock, srcSubblock);
             AddInputs(subblock, srcSubblock);
             return new [] { subblock };
@@ -42,10 +42,10 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller.CP2
             foreach (var input in srcSubblock.Links.Select(l => l.To))
             {
                 IObjectDefinition def = Dictionary.GetObjectByID(input.DefinitionId);
-                if (def != null && def.Type == Grid.ObjectType.Input && def.SubType.ID == ObjectSubtype.INPUT_DS)
+                if (def != null && def.Type == Grid.ObjectType.INOUT && def.SubType.ID == ObjectSubtype.TS_SUBTYPE)
                 {
                     OpcObject obj = CreateObject(ObjectType.TASK_CP2_INPUT, (short)GblclsInput.Ts2User,
-                        (short)input.Get(PropertyType.INPUT_WORD_TIX_NUM, 0));
+                        (short)input.Get(Grid.PropertyType.ObjectNumber, 0));
                     AddPropertiesInput(obj, input);
                     AddPropertyMaskGroup(obj, input);
                     AddPropertyMaskCenters(obj, input);
