@@ -2059,7 +2059,6 @@ PEEnergy				= 1200001,	///<summary>Активная прямая</summary>
 		/// </summary>
 		SettingsAddressingTable = (int)ObjectConsts.MelnoroAddressingTable,
 		SmallCoefCount = 5034,
-		Subblock = 5035,
 		task = 5036,
 		Transmitter = 5037,
 		TransportLevel = 5038,
