@@ -88,8 +88,9 @@ namespace Melnoro.Tests.ViewModels
         /// <summary>
         /// The config archive of a named CP2 with a TCP centre (ASDU 12) and a meter with telemechanics and metering on,
         /// and a TS2, a TU and a TIT subblock (the TIT2 subblock's software version set to 72), imported by the import tool's
-        /// plan into a server whose КП is of the CP2's type (TMIU_CP2): the КП gets the centre's ASDU (KPZT), the meter with its ratios
-        /// and the subblocks with their inputs and outputs (002's CP2 converters); a second import finds no changes.
+        /// plan into a server whose КП is of the CP2's type (TMIU_CP2): the КП gets the centre's ASDU (KPZT), the meter with its
+        /// ratios, the CP2's own TS inputs and the subblocks with their inputs and outputs (002's CP2 converters); a second
+        /// import finds no changes.
         /// </summary>
         [Fact]
         public void ArchiveOfACp2WithItsCentreAndMeterIsImportedIntoTheOpcServersCp2()
@@ -118,6 +119,8 @@ namespace Melnoro.Tests.ViewModels
                 var opcMeter = server.Kp.Children.Single(c => c.Type == (int)OPCBase.ObjectType.IU);
                 Assert.Equal(60.0, Convert.ToDouble(opcMeter.Properties[(int)OPCBase.PropertyType.UO_UCHET_MI_COEF_TT]));
                 Assert.Equal(110.0, Convert.ToDouble(opcMeter.Properties[(int)OPCBase.PropertyType.UO_UCHET_MI_COEF_TN]));
+                // the CP2's own three TS inputs, each its reserve signal (GO 12) by its number
+                Assert.Equal(new[] { 1, 2, 3 }, server.Kp.Children.Single(c => c.Type == (int)OPCBase.ObjectType.GO && c.UserId == 11).Children.Select(c => c.Number));
                 var subblocks = server.Kp.Children.Where(c => c.Type == (int)OPCBase.ObjectType.TASK_CP2_SUBBLOCK).ToDictionary(c => c.UserId);
                 // their user ids (002 GblclsNode): TU 1, TS2 2, TIT2 5; version 72 turns the TIT2's form N on, BOARD_U not
                 Assert.Equal(new[] { 1, 2, 5 }, subblocks.Keys.OrderBy(k => k));

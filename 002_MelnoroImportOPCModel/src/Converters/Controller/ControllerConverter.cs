@@ -641,7 +641,7 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller
 
 			foreach (var cp2Ts in cp2Tss)
 			{
-				var miuReserv = CreateObject(ObjectType.GO, (short)GroupObjectConsts.GO_RESERV_SIGNALS_DESCRIPTION, (short)cp2Ts.Get(GridPropertyType.TS_OUTPUT_ID, 0));
+				var miuReserv = CreateObject(ObjectType.GO, (short)GroupObjectConsts.GO_RESERV_SIGNALS_DESCRIPTION, (short)cp2Ts.Get(GridPropertyType.ObjectNumber, 0));
 
 				AddProperty(miuReserv, PropertyType.TD_SIGNAL, cp2Ts[GridPropertyType.TD_WORK], ImportAction.Replace);
 
