@@ -420,7 +420,6 @@ INSERT INTO [CfgDicType] ([ID], [Name]) VALUES
   (5031, 'SETTING'),
   (5032, 'Settings'),
   (5034, 'SmallCoefCount'),
-  (5035, 'Subblock'),
   (5036, 'task'),
   (5037, 'Transmitter'),
   (5038, 'TransportLevel'),
@@ -523,7 +522,6 @@ INSERT INTO [CfgDicObjectSubType] ([ID], [Name], [MaskOutput], [DigitsCountOPC])
   (31018, 'ECU860', NULL, 0),
   (31019, 'ECU880', NULL, 0),
   (31020, 'FRZA', NULL, 0),
-  (31021, 'INPUT_DS', NULL, 0),
   (31022, 'INPUT_DZ', NULL, 0),
   (31023, 'INPUT_TII_2', NULL, 0),
   (31024, 'INPUT_TIT', NULL, 0),
@@ -5480,3 +5478,19 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (34502, 3000033, 34502, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (34503, 3000033, 34503, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (34504, 3000033, 34504, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+-- issue 45: the OPC server's КП CP2 (31000) holds the CP2's own TS inputs (200081) as ControllerConverter.AddBuiltInCp2Ts
+-- builds them: the reserve signals group (OPCBase.ObjectType.GO, GroupObjectConsts.GO_RESERV_SIGNALS 11) and in it one
+-- group per input (GO_RESERV_SIGNALS_DESCRIPTION 12) with the properties it writes
+INSERT INTO [DicObject] ([ID], [Name], [ParentID], [UserID], [MinNum], [MaxNum], [PrintName], [UseNumber]) VALUES
+  (31100, 'Резервные сигналы', 12, 11, 1, 1, 'Резервные сигналы', 0),
+  (31101, 'Резервный сигнал', 12, 12, 0, 255, 'Резервный_сигнал', 1);
+INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES
+  (31100, 9411),
+  (31101, 9411),
+  (31101, 9619),
+  (31101, 9408),
+  (31101, 9615),
+  (31101, 9310);
+INSERT INTO [RelObjects] ([OwnerID], [ParentID]) VALUES
+  (31000, 31100),
+  (31100, 31101);
