@@ -87,7 +87,7 @@ namespace Melnoro.Tests.ViewModels
 
         /// <summary>
         /// The config archive of a named CP2 with a TCP centre (ASDU 12) and a meter with telemechanics and metering on,
-        /// and a TS2, a TU and a TIT subblock (the TIT2 subblock's software version set to 72), imported by the import tool's
+        /// and a TS2, a TU, a TIT, a TS3, a TII2 and a TI subblock (the TIT2 subblock's software version set to 72), imported by the import tool's
         /// plan into a server whose КП is of the CP2's type (TMIU_CP2): the КП gets the centre's ASDU (KPZT), the meter with its
         /// ratios, the CP2's own TS inputs and the subblocks with their inputs and outputs (002's CP2 converters); a second
         /// import finds no changes.
@@ -102,7 +102,7 @@ namespace Melnoro.Tests.ViewModels
             cp2.Name = "КП400 Сосновка";
             cp2.Channels.CreateChannelMain(SimpleIoc.Default.GetInstance<Workspace>(), Melnoro.IKPBasis.KP.ProtocolChannelQnx.TCP118);
             Assert.Single(cp2.Channels.Centers).ASDU = 12;
-            var added = AddSubblocks((ControllerCP2)cp2, "Субблок ТС2", "Субблок ТУ", "Субблок ТИТ");
+            var added = AddSubblocks((ControllerCP2)cp2, "Субблок ТС2", "Субблок ТУ", "Субблок ТИТ", "Субблок ТС3", "Субблок ТИИ2", "Субблок ТИ");
             ((SubblocTIT)added[2]).Version = 72;
             var archive = ExportArchive();
 
@@ -122,9 +122,12 @@ namespace Melnoro.Tests.ViewModels
                 // the CP2's own three TS inputs, each its reserve signal (GO 12) by its number
                 Assert.Equal(new[] { 1, 2, 3 }, server.Kp.Children.Single(c => c.Type == (int)OPCBase.ObjectType.GO && c.UserId == 11).Children.Select(c => c.Number));
                 var subblocks = server.Kp.Children.Where(c => c.Type == (int)OPCBase.ObjectType.TASK_CP2_SUBBLOCK).ToDictionary(c => c.UserId);
-                // their user ids (002 GblclsNode): TU 1, TS2 2, TIT2 5; version 72 turns the TIT2's form N on, BOARD_U not
-                Assert.Equal(new[] { 1, 2, 5 }, subblocks.Keys.OrderBy(k => k));
-                Assert.Equal(new[] { 64, 6, 48 }, new[] { 2, 1, 5 }.Select(k => subblocks[k].Children.Count));
+                // their user ids (002 GblclsNode): TU 1, TS2 2, TS3 3, TIT2 5, TII 6; version 72 turns the TIT2's form N on, BOARD_U not
+                Assert.Equal(new[] { 1, 2, 3, 5, 6 }, subblocks.Keys.OrderBy(k => k));
+                Assert.Equal(new[] { 64, 6, 64, 48, 31 }, new[] { 2, 1, 3, 5, 6 }.Select(k => subblocks[k].Children.Count));
+                // the TI subblock, a module (user id 1) numbered as the subblock, with its 64 inputs
+                var ti = server.Kp.Children.Single(c => c.Type == (int)OPCBase.ObjectType.Module && c.UserId == 1);
+                Assert.Equal(new[] { 1, 64 }, new[] { ti.Number, ti.Children.Count });
                 Assert.Equal(1, Convert.ToInt32(subblocks[5].Properties[(int)OPCBase.PropertyType.SUBBLOCK_CONVERTION_FORM_N]));
                 Assert.Equal(0, Convert.ToInt32(subblocks[5].Properties[(int)OPCBase.PropertyType.SUBBLOCK_CONVERTION_FORM_BOARD_U]));
 

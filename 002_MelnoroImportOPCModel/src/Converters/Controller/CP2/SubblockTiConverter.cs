@@ -24,9 +24,9 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller.CP2
         {
             if (!ValidDefinition(controller, srcSubblock, ObjectSubtype.Module_TI))
                 return null;
-            // The node number comes from prpDesc_GroupItemRelay, not from the position; a missing
+            // The node number is the subblock's ObjectNumber, not its position; a missing
             // value gives 0.
-            OpcObject node = CreateObject(ObjectType.Module, 1, (short)srcSubblock.Get(Grid.PropertyType.prpDesc_GroupItemRelay, 0));            
+            OpcObject node = CreateObject(ObjectType.Module, 1, (short)srcSubblock.Get(Grid.PropertyType.ObjectNumber, 0));            
             AddProperties(node, srcSubblock);
             AddInputs(node, srcSubblock);
             return new[] { node };
@@ -56,12 +56,12 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller.CP2
 
         private void AddInputs(OpcObject subblock, SmallObject srcSubblock)
         {
-            // Links whose definition is unknown or is not an Input are skipped.
+            // Links whose definition is unknown or is not an INOUT are skipped.
             var inputs = srcSubblock.Links.Select(l => l.To);
             foreach (var input in inputs)
             {
                 var define = this.Dictionary.GetObjectByID(input.DefinitionId);
-                if (define == null || define.Type != Grid.ObjectType.Input)
+                if (define == null || define.Type != Grid.ObjectType.INOUT)
                     continue;
 
                 // The input must carry the TI subblock input subtype (VI_SUBTYPE, as Workspace makes a
@@ -69,9 +69,9 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller.CP2
                 if (define.SubType.ID != ObjectSubtype.VI_SUBTYPE)
                     continue;
                 
-                // The source position is one-based and the node number is zero-based; a missing
-                // position is taken as 1 and becomes node 0.
-                OpcObject node = CreateObject(ObjectType.Input, 1, (short)(input.Get(Grid.PropertyType.prpPosition, 1) - 1));
+                // The input's ObjectNumber is one-based and the node number is zero-based; a missing
+                // number is taken as 1 and becomes node 0.
+                OpcObject node = CreateObject(ObjectType.Input, 1, (short)(input.Get(Grid.PropertyType.ObjectNumber, 1) - 1));
                 AddPropertiesInput(node, input);
                 AddPropertyMeasureUnit(node, input);
                 // Unlike MP analog inputs, this flag is always added, with the value true.

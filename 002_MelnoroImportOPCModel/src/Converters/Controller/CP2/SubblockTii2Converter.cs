@@ -35,7 +35,7 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller.CP2
                 return null;
             }
 
-            OpcObject subblock = CreateObject(ObjectType.TASK_CP2_SUBBLOCK, (short)GblclsNode.TiiUser, (short)srcSubblock.Get(PropertyType.OBJECT_NUM, 0));
+            OpcObject subblock = CreateObject(ObjectType.TASK_CP2_SUBBLOCK, (short)GblclsNode.TiiUser, (short)srcSubblock.Get(Grid.PropertyType.ObjectNumber, 0));
             AddProperties(subblock, srcSubblock);
             AddInputs(subblock, srcSubblock);
             return new[] { subblock };
@@ -65,11 +65,11 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller.CP2
             foreach (var input in srcSubblock.Links.Select(l=>l.To))
             {
                 IObjectDefinition def = Dictionary.GetObjectByID(input.DefinitionId);
-                if (def != null && def.Type == Grid.ObjectType.Input && def.SubType.ID == ObjectSubtype.INPUT_TII_2)
+                if (def != null && def.Type == Grid.ObjectType.INOUT && def.SubType.ID == ObjectSubtype.TII_SUBTYPE)
                 {
                     // The input number is shifted down by one here, unlike the other converters; a
-                    // missing word number defaults to 1 and so becomes input 0.
-                    OpcObject obj = CreateObject(ObjectType.TASK_CP2_INPUT, (short)GblclsInput.TiiUser, (short)(input.Get(PropertyType.INPUT_WORD_TIX_NUM, 1) - 1));
+                    // missing number defaults to 1 and so becomes input 0.
+                    OpcObject obj = CreateObject(ObjectType.TASK_CP2_INPUT, (short)GblclsInput.TiiUser, (short)(input.Get(Grid.PropertyType.ObjectNumber, 1) - 1));
                     AddPropertiesInput(obj, input);
                     AddPropertyMaskCenters(obj, input);
                     AddProperty(obj, PropertyType.INPUT_CONVERTION_FORM, ImportAction.Add);

@@ -14,7 +14,7 @@ using IObjectDefinition = Grid.IObjectDefinition;
 namespace Melnoro.Import.OPC.Model.Converters.Controller.CP2
 {
     /// <summary>
-    /// Builds a discrete-input subblock of subtype Module_TS3 from linked INPUT_DZ objects.
+    /// Builds a discrete-input subblock of subtype Module_TS3 from linked DIS objects.
     /// </summary>
     class SubblockTs3Converter : SubblockConverterBase, IObjectConverter
     {
@@ -30,7 +30,7 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller.CP2
                 return null;
             }
 
-            OpcObject subblock = CreateObject(ObjectType.TASK_CP2_SUBBLOCK, (short)GblclsNode.Ts3User, (short)srcSubblock.Get(PropertyType.OBJECT_NUM, 0));
+            OpcObject subblock = CreateObject(ObjectType.TASK_CP2_SUBBLOCK, (short)GblclsNode.Ts3User, (short)srcSubblock.Get(Grid.PropertyType.ObjectNumber, 0));
             AddProperties(subblock, srcSubblock);
             AddInputs(subblock, srcSubblock);
             return new[] { subblock };
@@ -50,10 +50,10 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller.CP2
             foreach (var input in srcSubblock.Links.Select(l => l.To))
             {
                 IObjectDefinition def = Dictionary.GetObjectByID(input.DefinitionId);
-                if (def != null && def.Type == Grid.ObjectType.Input && def.SubType.ID == ObjectSubtype.INPUT_DZ)
+                if (def != null && def.Type == Grid.ObjectType.INOUT && def.SubType.ID == ObjectSubtype.DIS)
                 {
                     OpcObject obj = CreateObject(ObjectType.TASK_CP2_INPUT, (short)GblclsInput.Ts3User,
-                        (short)input.Get(PropertyType.INPUT_WORD_TIX_NUM, 0));
+                        (short)input.Get(Grid.PropertyType.ObjectNumber, 0));
                     AddPropertiesInput(obj, input);
                     AddPropertyMaskGroup(obj, input);
                     AddPropertyMaskCenters(obj, input);
