@@ -522,8 +522,6 @@ INSERT INTO [CfgDicObjectSubType] ([ID], [Name], [MaskOutput], [DigitsCountOPC])
   (31018, 'ECU860', NULL, 0),
   (31019, 'ECU880', NULL, 0),
   (31020, 'FRZA', NULL, 0),
-  (31022, 'INPUT_DZ', NULL, 0),
-  (31023, 'INPUT_TII_2', NULL, 0),
   (31024, 'INPUT_TIT', NULL, 0),
   (31025, 'INPUT_TY', NULL, 0),
   (31026, 'InputUSO', NULL, 0),
