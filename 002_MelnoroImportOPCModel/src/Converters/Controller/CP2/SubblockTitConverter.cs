@@ -63,7 +63,7 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller.CP2
                 IObjectDefinition def = Dictionary.GetObjectByID(input.DefinitionId);
                 if (def != null && def.Type == Grid.ObjectType.INOUT && def.SubType.ID == ObjectSubtype.TIT_SUBTYPE)
                 {
-                    // The word number is used as the input number unchanged, defaulting to 0 when
+                    // The input's ObjectNumber is used as the input number unchanged, defaulting to 0 when
                     // absent.
                     var objectNum = (short)input.Get(Grid.PropertyType.ObjectNumber, 0);
                     var objDefinition = Dictionary.PluginsDictionary.GetObjectByType(ObjectType.TASK_CP2_INPUT, titUserId);
