@@ -5413,10 +5413,10 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (33087, 200770, 33026, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33088, 200770, 33027, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33089, 200770, 33028, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (33090, 200758, 6, '16', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33090, 200758, 6, '16', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, 'МЭК(6300,IDT33)'),
   (33091, 200758, 33029, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33092, 200758, 33030, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (33093, 200758, 33031, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (33093, 200758, 33031, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, 'МЭК(6303,IDT33)');
 -- the КПР-01М's storage page (ControllerStorageConfigViewModel, where its accounting settings are shown) reads the
 -- controller's storage properties (StorageConfigProperties), as the МП-04's, with the МП-04's defaults
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
@@ -5466,3 +5466,8 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (33130, 200780, 33032, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33131, 200780, 33033, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33132, 200780, 33034, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+-- the КПР-01М's DLMS channel settings go with its configuration: its DLMS address and routing policy by their IEC
+-- addresses (IoaKpr DlmsServerSAP 6300, DlmsRouterPolicy 6303), which iecsets.bin carries (SetsIecBin: T_Surv_SetsBin)
+INSERT INTO [CfgRelTagsProperty] ([FunctionID], [PropertyID]) VALUES
+  (32218, 33090),
+  (32218, 33093);

@@ -27,7 +27,7 @@ namespace Melnoro.Logic.KP
         }
 
         /// <summary>
-        /// Все свойства агента и контроллера (со всеми вложенными объектами), у которых есть одна из спецификаций
+        /// Все свойства агента и контроллера (со всеми вложенными и объединёнными объектами), у которых есть одна из спецификаций
         /// протокола <paramref name="protocolSpecifications"/>.
         /// </summary>
         public static List<IPropertyBase> GetAllPropertiesByProtocol(this AgentController agent, IEnumerable<string> protocolSpecifications)
@@ -45,7 +45,7 @@ namespace Melnoro.Logic.KP
         private static IEnumerable<IObjectBase> SelfAndDescendants(IObjectBase obj)
         {
             yield return obj;
-            foreach (var child in obj.Children())
+            foreach (var child in obj.Children().Concat(obj.Children(Relation.Joint)))
                 foreach (var item in SelfAndDescendants(child))
                     yield return item;
         }

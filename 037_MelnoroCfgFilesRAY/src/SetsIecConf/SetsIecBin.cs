@@ -97,7 +97,7 @@ namespace Melnoro.CfgFiles.RAY.SetsIecConf
             // update below can find them.
             ExtensionProtocolExchange.CreateOrUpdateDataIfNeed(kp, kit, Encoding(), addrAndValues, handleMissedParams: true, filter: filter);
 
-            var allProperties = kp.Agent.GetAllProperties(ExtensionsProtocolSpecification.RWModif.OnlyWrite);
+            var allProperties = kp.Agent.GetAllProperties(ExtensionsProtocolSpecification.RWModif.OnlyReadWrite);
             if (allProperties == null || allProperties.Count() == 0)
             {
                 return true;
@@ -127,7 +127,7 @@ namespace Melnoro.CfgFiles.RAY.SetsIecConf
 
             _logger.Info(@"Формируем файл /KPR/BASE/CFG/iecsets.bin");
 
-            var properties = kp.Agent.GetAllProperties(ExtensionsProtocolSpecification.RWModif.OnlyRead);
+            var properties = kp.Agent.GetAllProperties(ExtensionsProtocolSpecification.RWModif.OnlyReadWrite);
             var useDefault = ExtensionProtocolExchange.GetDefaultIECAddrAndValues(kp, Encoding(), filter);
             var addrAndValues = ExtensionsProtocolSpecification.GetAllAddrAndValuesByProtocolAndTags( agentIec, properties, ConstsDictionary.GetSpecificationByTypeConnect(agentIec.TypeProtocol), GetTypeSurveyTags(true), filter, false);
 
