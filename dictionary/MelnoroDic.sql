@@ -5403,8 +5403,8 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (33030, 454, 8),
   (33031, 2363, 3);
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
-  (33080, 200769, 33020, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (33081, 200769, 33021, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33080, 200769, 33020, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, 'МЭК(811,IDT33)'),
+  (33081, 200769, 33021, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, 'МЭК(812,IDT33)'),
   (33082, 200769, 33022, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33083, 200769, 33023, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33084, 200937, 33024, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
@@ -5466,8 +5466,11 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (33130, 200780, 33032, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33131, 200780, 33033, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33132, 200780, 33034, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
--- the КПР-01М's DLMS channel settings go with its configuration: its DLMS address and routing policy by their IEC
--- addresses (IoaKpr DlmsServerSAP 6300, DlmsRouterPolicy 6303), which iecsets.bin carries (SetsIecBin: T_Surv_SetsBin)
+-- the КПР-01М's DLMS channel settings and its accounting profiles' integration periods go with its configuration, by
+-- their IEC addresses (IoaKpr DlmsServerSAP 6300, DlmsRouterPolicy 6303; AccAverPeriod1 811, AccAverPeriod2 812), which
+-- iecsets.bin carries (SetsIecBin: T_Surv_SetsBin)
 INSERT INTO [CfgRelTagsProperty] ([FunctionID], [PropertyID]) VALUES
   (32218, 33090),
-  (32218, 33093);
+  (32218, 33093),
+  (32218, 33080),
+  (32218, 33081);
