@@ -5407,7 +5407,7 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (33081, 200769, 33021, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, 'МЭК(812,IDT33)'),
   (33082, 200769, 33022, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33083, 200769, 33023, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (33084, 200937, 33024, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33084, 200937, 33024, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, 'МЭК(4430,IDT33)'),
   (33085, 200937, 33025, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33086, 200770, 2, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33087, 200770, 33026, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
@@ -5466,11 +5466,12 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (33130, 200780, 33032, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33131, 200780, 33033, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33132, 200780, 33034, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
--- the КПР-01М's DLMS channel settings and its accounting profiles' integration periods go with its configuration, by
--- their IEC addresses (IoaKpr DlmsServerSAP 6300, DlmsRouterPolicy 6303; AccAverPeriod1 811, AccAverPeriod2 812), which
--- iecsets.bin carries (SetsIecBin: T_Surv_SetsBin)
+-- the КПР-01М's DLMS channel settings, its accounting profiles' integration periods and its IEC 60870 object address
+-- size go with its configuration, by their IEC addresses (IoaKpr DlmsServerSAP 6300, DlmsRouterPolicy 6303;
+-- AccAverPeriod1 811, AccAverPeriod2 812; IEC101AddrSize 4430), which iecsets.bin carries (SetsIecBin: T_Surv_SetsBin)
 INSERT INTO [CfgRelTagsProperty] ([FunctionID], [PropertyID]) VALUES
   (32218, 33090),
   (32218, 33093),
   (32218, 33080),
-  (32218, 33081);
+  (32218, 33081),
+  (32218, 33084);
