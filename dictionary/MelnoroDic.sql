@@ -5399,20 +5399,20 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (33030, 454, 8),
   (33031, 2363, 3);
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
-  (33080, 200769, 33020, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (33081, 200769, 33021, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33080, 200769, 33020, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, 'МЭК(811,IDT33)'),
+  (33081, 200769, 33021, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, 'МЭК(812,IDT33)'),
   (33082, 200769, 33022, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33083, 200769, 33023, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (33084, 200937, 33024, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33084, 200937, 33024, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, 'МЭК(4430,IDT33)'),
   (33085, 200937, 33025, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33086, 200770, 2, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33087, 200770, 33026, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33088, 200770, 33027, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33089, 200770, 33028, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (33090, 200758, 6, '16', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33090, 200758, 6, '16', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, 'МЭК(6300,IDT33)'),
   (33091, 200758, 33029, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33092, 200758, 33030, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (33093, 200758, 33031, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (33093, 200758, 33031, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, 'МЭК(6303,IDT33)');
 -- the КПР-01М's storage page (ControllerStorageConfigViewModel, where its accounting settings are shown) reads the
 -- controller's storage properties (StorageConfigProperties), as the МП-04's, with the МП-04's defaults
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
@@ -5462,6 +5462,15 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (33130, 200780, 33032, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33131, 200780, 33033, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33132, 200780, 33034, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+-- the КПР-01М's DLMS channel settings, its accounting profiles' integration periods and its IEC 60870 object address
+-- size go with its configuration, by their IEC addresses (IoaKpr DlmsServerSAP 6300, DlmsRouterPolicy 6303;
+-- AccAverPeriod1 811, AccAverPeriod2 812; IEC101AddrSize 4430), which iecsets.bin carries (SetsIecBin: T_Surv_SetsBin)
+INSERT INTO [CfgRelTagsProperty] ([FunctionID], [PropertyID]) VALUES
+  (32218, 33090),
+  (32218, 33093),
+  (32218, 33080),
+  (32218, 33081),
+  (32218, 33084);
 -- issue 47 (item 7): a meter's delivery of its power profiles and its day, month and year readings (Electricity.Delivery*Profile,
 -- CEE_Delivery flags: its accounting page sets them, cnt.cfg's writer and reader carry them), none as the getters give
 INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
