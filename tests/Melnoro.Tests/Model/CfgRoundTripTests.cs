@@ -22,8 +22,7 @@ namespace Melnoro.Tests.Model
     public class CfgRoundTripTests
     {
         /// <summary>
-        /// The facades save each package's view (Extract) on a background task (PackageSaveToView), which may still be
-        /// writing into the directory when the test is done with it: the removal is tried again for a while.
+        /// A file in the directory may still be held when the test is done with it: the removal is tried again for a while.
         /// </summary>
         private static void RemoveDirectory(string dir)
         {
@@ -41,7 +40,7 @@ namespace Melnoro.Tests.Model
         }
 
         /// <summary> The controller after the upload: each file under its controller name in the controller's folder. </summary>
-        private static void PutOnController(string controllerDir, System.Collections.Generic.IEnumerable<Melnoro.CfgFiles.Common.FileData> files)
+        internal static void PutOnController(string controllerDir, System.Collections.Generic.IEnumerable<Melnoro.CfgFiles.Common.FileData> files)
         {
             foreach (var file in files)
             {

@@ -38,12 +38,7 @@ namespace Melnoro.Tests.Model
                     ts.Inversion = true;
                     ts.PeriodMeasure = 7;
                     ((ModuleTIT)kp.TM.ModuleTITbyDevnum(2, true)).AnalogInputs().First().OutputRangeOfSensor = ESensor.sen_4_20;
-                    foreach (var file in new ModelConverterQnx().FromModel(dir, kp, KP_HotReserveType.MainController, out _, out _, FilterConfigurationAddresses.All))
-                    {
-                        var path = Path.Combine(dir + "-kp", file.CacheName.TrimStart('/'));
-                        Directory.CreateDirectory(Path.GetDirectoryName(path));
-                        File.WriteAllBytes(path, file.Content);
-                    }
+                    CfgRoundTripTests.PutOnController(dir + "-kp", new ModelConverterQnx().FromModel(dir, kp, KP_HotReserveType.MainController, out _, out _, FilterConfigurationAddresses.All));
 
                     Assert.Empty(kp.CfgSaveProblems);
                     var read = model.AddMp04();

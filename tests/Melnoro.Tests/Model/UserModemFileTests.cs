@@ -30,12 +30,7 @@ namespace Melnoro.Tests.Model
                     var kp = model.AddMp04();
                     kp.SoftwareType = KP_Software.Version_14xx;
                     kp.Channels.CreateChannelMain(model.Workspace, ProtocolChannelQnx.IEC101);
-                    foreach (var file in new ModelConverterQnx().FromModel(dir + "-cache", kp, KP_HotReserveType.MainController, out _, out _, FilterConfigurationAddresses.All))
-                    {
-                        var path = Path.Combine(dir, file.CacheName.TrimStart('/'));
-                        Directory.CreateDirectory(Path.GetDirectoryName(path));
-                        File.WriteAllBytes(path, file.Content);
-                    }
+                    CfgRoundTripTests.PutOnController(dir, new ModelConverterQnx().FromModel(dir + "-cache", kp, KP_HotReserveType.MainController, out _, out _, FilterConfigurationAddresses.All));
                     var link = Path.Combine(dir, "TM", "link.ini");
                     var text = File.ReadAllText(link);
                     File.WriteAllText(link, text.Insert(text.IndexOf('\n', text.IndexOf("LogicalType=4", StringComparison.Ordinal)) + 1, "ModemCommandFile=CurrentModem_1.mdm\n"));

@@ -12,7 +12,6 @@ using Melnoro.Model.KP;
 using Melnoro.Model.KP.Task;
 using Melnoro.Model.KP.Task.TM.Subblocks;
 using Melnoro.Tests.Import;
-using Melnoro.ViewModel.PageViewModels;
 using Xunit;
 
 namespace Melnoro.Tests.ViewModels
@@ -20,32 +19,19 @@ namespace Melnoro.Tests.ViewModels
     /// <summary> A КП400 CP2's meter (AddCp2) and the OPC import of its config archive. </summary>
     public partial class ControllerWindowTests
     {
-        /// <summary>
-        /// The CP2's second RS-485 port picked in its window's component tree and the IU device its add dialog offers
-        /// added there as AddSelectedModule adds it (as AddFromPort does on the МП-04), with the ratios KI 60, KU 110.
-        /// </summary>
+        /// <summary> The IU device the add dialog of the CP2's second RS-485 port offers, added there (AddFromPort), with the ratios KI 60, KU 110. </summary>
         private Meter AddMeterToCp2()
         {
-            AddCp2();
-            var root = SimpleIoc.Default.GetInstance<ComponentsConfigViewModel>().ControllerModules.Single();
-            root.IsChecked = false;
-            var node = root.Childs.Single(c => c.Name == "Интерфейс RS485-2");
-            node.IsChecked = true;
-            node.AddCommand.Execute(null);
-            var offered = _shown.OfType<Melnoro.ViewModel.DialogViewModels.AddObjectViewModel>().Last().AllTypes.Single(t => t.TemplateObject.Name == "Устройство ИУ");
-            var workspace = SimpleIoc.Default.GetInstance<Workspace>();
-            var meter = Assert.IsType<Meter>(workspace.ModelByObject(workspace.AddObjectAsTemplate(_locator.State.SelectedObjects.First(), offered.TemplateGroupObject, offered.TemplateObject, node.BaseObject)));
-            node.IsChecked = false;
-            root.IsChecked = true;
+            var meter = Assert.IsType<Meter>(AddFromPort("Интерфейс RS485-2", "Устройство ИУ", AddCp2().ControllerAgent.Physical));
             meter.KI_CFG = 60;
             meter.KU_CFG = 110;
             return meter;
         }
 
-        /// <summary> The window's controller exported to a config archive (.pcca) as ConfigArchiveIsExportedAsTheImportReadsIt exports it. </summary>
+        /// <summary> The window's controller exported to a config archive (.pcca) as ConfigArchiveIsExportedAsTheImportReadsIt exports it: the archive's path. </summary>
         private string ExportArchive()
         {
-            var archive = Path.Combine(_dir, "cp2");
+            var archive = Path.Combine(_dir, "kp");
             AppDomain.CurrentDomain.SetData("Microsoft.Win32.FileDialog", (Func<object, bool>)(dialog =>
             {
                 ((Microsoft.Win32.FileDialog)dialog).FilterIndex = 1;

@@ -35,25 +35,11 @@ namespace Melnoro.Tests.ViewModels
             meter.KI_CFG = 120;
             meter.KU_CFG = 60;
             var ua = Convert.ToInt32(meter.InputOutputs().Single(io => io.Object.Definition.Name == "Ua").AddressByNumber(0)?.Value);
-            var archive = Path.Combine(_dir, "kp");
-            AppDomain.CurrentDomain.SetData("Microsoft.Win32.FileDialog", (Func<object, bool>)(dialog =>
-            {
-                ((Microsoft.Win32.FileDialog)dialog).FilterIndex = 1;
-                ((Microsoft.Win32.FileDialog)dialog).FileName = archive;
-                return true;
-            }));
-            try
-            {
-                Config.ExportCommand.Execute(null);
-            }
-            finally
-            {
-                AppDomain.CurrentDomain.SetData("Microsoft.Win32.FileDialog", null);
-            }
+            var archive = ExportArchive();
 
             using (var server = new MergePlanTests.Server())
             {
-                File.Copy(archive + ".pcca", server.Archive, true);
+                File.Copy(archive, server.Archive, true);
                 var config = new NewConfigDescriptor("Канал_1.КП_07", "Подстанция", "КП Север", server.Archive, 1);
                 var plan = MergePlanTests.Build(config, server.Dictionary, server.Space);
                 var listener = new MergePlanTests.Listener();

@@ -175,9 +175,9 @@ namespace Melnoro.Tests.ViewModels
         /// Row 27, the module add: a port of the МП-04 picked in the component tree and the type its add dialog offers
         /// added there as AddSelectedModule adds it (the dialog's OK runs the add through RunSlowOperation's
         /// DispatcherHelper.UIDispatcher.Invoke(Action), which Mono's WindowsBase lacks: the dialog is closed and the
-        /// add made here); the device added.
+        /// add made here); the device added. On another controller than the МП-04 (its window opened): that controller's port.
         /// </summary>
-        private Melnoro.Model.KP.Device AddFromPort(string port, string type)
+        private Melnoro.Model.KP.Device AddFromPort(string port, string type, Melnoro.Model.KP.Controller controller = null)
         {
             OpenControllerWindow();
             var root = SimpleIoc.Default.GetInstance<ComponentsConfigViewModel>().ControllerModules.Single();
@@ -187,7 +187,7 @@ namespace Melnoro.Tests.ViewModels
             node.AddCommand.Execute(null);
             var offered = _shown.OfType<Melnoro.ViewModel.DialogViewModels.AddObjectViewModel>().Last().AllTypes.Single(t => t.TemplateObject.Name == type);
             var workspace = SimpleIoc.Default.GetInstance<Workspace>();
-            var added = workspace.ModelByObject(workspace.AddObjectAsTemplate(Kp.Object, offered.TemplateGroupObject, offered.TemplateObject, node.BaseObject));
+            var added = workspace.ModelByObject(workspace.AddObjectAsTemplate((controller ?? Kp).Object, offered.TemplateGroupObject, offered.TemplateObject, node.BaseObject));
             node.IsChecked = false;
             root.IsChecked = true;
             return (added as AgentDevice)?.Device ?? (Melnoro.Model.KP.Device)added;
