@@ -5272,24 +5272,15 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
 INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (33000, 3533, 11),
   (33001, 3554, 3),
-  (33002, 3556, 3),
   (33003, 3551, 3),
-  (33004, 3576, 3),
   (33005, 3572, 3),
   (33006, 3579, 3),
   (33007, 3547, 3),
   (33008, 3548, 3),
-  (33009, 3550, 3),
-  (33010, 3558, 5),
-  (33011, 3559, 5),
-  (33012, 3560, 5),
-  (33013, 3561, 5),
-  (33014, 1749, 8),
   (33015, 3639, 3),
   (33016, 3522, 3),
   (33017, 3574, 3),
-  (33018, 3575, 3),
-  (33019, 3513, 3);
+  (33018, 3575, 3);
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (33000, 200080, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33001, 200080, 900, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
@@ -5298,9 +5289,9 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (33004, 200080, 1656, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33005, 200080, 33000, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33006, 200080, 33001, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (33007, 200080, 33002, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33007, 200080, 34003, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33008, 200080, 33003, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (33009, 200080, 33004, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33009, 200080, 30001, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33010, 200080, 33005, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33011, 200080, 33006, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33012, 210506, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
@@ -5317,9 +5308,9 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (33023, 200715, 1656, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33024, 200715, 33000, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33025, 200715, 33001, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (33026, 200715, 33002, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33026, 200715, 34003, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33027, 200715, 33003, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (33028, 200715, 33004, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33028, 200715, 30001, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33029, 200715, 33005, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33030, 200715, 33006, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33031, 200765, 5, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
@@ -5342,17 +5333,17 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   -- ModInputTIT.OutputRangeOfSensor and Threshold1..4: the m_ts/m_ti files of udmp2.uf), unset as above
   (33052, 239631, 33000, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33053, 239631, 33001, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (33054, 239632, 33009, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (33055, 239632, 33010, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (33056, 239632, 33011, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (33057, 239632, 33012, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (33058, 239632, 33013, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33054, 239632, 30007, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33055, 239632, 1658, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33056, 239632, 1659, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33057, 239632, 1660, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33058, 239632, 1661, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- the built-in inputs' and outputs' description (Base.Description: the comment, m_mp_0.0.csv's Memo)
-  (33059, 200080, 33014, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (33060, 210506, 33014, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (33061, 200715, 33014, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (33062, 200765, 33014, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (33063, 200717, 33014, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33059, 200080, 30008, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33060, 210506, 30008, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33061, 200715, 30008, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33062, 200765, 30008, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33063, 200717, 30008, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   -- a TM module's CAN line (ModuleBase.SelectInterface, which setsmp02.uf's part carries: its reader skips a part off
   -- CAN1/CAN2 and removes the module) and the lines it may take (Controller.SetInterfacesRanges), CAN1 where it is made (TaskModTM)
   (33065, 239611, 33015, '101', NULL, NULL, 27000, 3, NULL, NULL, NULL, NULL, NULL),
@@ -5366,7 +5357,7 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (33071, 239632, 33016, NULL, '[0..2147483647]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33072, 239632, 33017, NULL, '[0..2147483647]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33073, 239632, 33018, NULL, '[0..2147483647]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (33074, 239632, 33019, NULL, '[0..2147483647]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (33074, 239632, 34002, NULL, '[0..2147483647]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 -- the КПР-01М's configuration objects (Workspace.CreateModelConfigurationController: CONFIG, Measures), made with it: its
 -- accounting settings (AccountingKPConfig: the storage page's integration periods and depths), its IEC 60870 settings
 -- (IEC60870Config: the IEC 60870 tab's address size and RAM queue), its object model (ObjectModelConfig: the object model
