@@ -495,7 +495,7 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller
 				foreach (var exitLine in exitLines)
 				{
 					// Исходный индекс выхода
-					var nOutput = (short)exitLine.Get(GridPropertyType.TS_OUTPUT_ID, 0);
+					var nOutput = (short)exitLine.Get(GridPropertyType.ObjectNumber, 0);
 
 					// Gives names like "Выход_03" for output 3, taken from the source output
 					// index, which is also used as the OPC id.
