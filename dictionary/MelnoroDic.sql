@@ -5128,7 +5128,7 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (30047, 3000216, 903, '255', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (30048, 3000216, 1656, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (30049, 3000204, 30003, '20', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (30050, 3000204, 30004, '65', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (30050, 3000204, 30004, '72', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (30051, 3000204, 30005, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (30052, 3000204, 2000030000, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (30053, 3000216, 30007, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
@@ -5492,3 +5492,36 @@ INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES
 INSERT INTO [RelObjects] ([OwnerID], [ParentID]) VALUES
   (31000, 31100),
   (31100, 31101);
+-- issue 50: the properties the CP2 subblocks' pages and files (udcp2.uf, link.ini) and the МП-04 modules' pages and files
+-- (udmp2.uf) read on definitions that lacked them, each with the default its getter gives: the TIT subblock's send mode
+-- (SubblocTIT.ModeSend, shown from software version 72, the TIT subblock's default version above, row 30050); a TS2
+-- input's inversion and priority, a TS3 input's inversion, loop-break control, switching and hold times and priority
+-- (SubInputTS2/TS3, uts2/uts3 and their csv); a TI and a TIT input's conversion to units and unit (their rows' columns); a TU
+-- output's command address (InputOutput.CommandTu: CE), the CP2's and the МП-04's module's; the TII2 subblocks' polling
+-- period, which SubblocTII2 keeps on its parent, the CP2; the CP2's static selected interface (ChannelSubblocs.DevName,
+-- link.ini's subblocks channel), unset as its static interface (row 27022); an МП-04 TS module input's description
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
+  (35000, 3322, 3),
+  (35001, 3516, 11),
+  (35002, 3578, 11),
+  (35003, 3543, 8),
+  (35004, 3098, 3),
+  (2000035000, 158, 3);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
+  (35000, 3000204, 35000, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (35001, 3000214, 33000, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (35002, 3000214, 34003, '2', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (35003, 3000215, 33000, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (35004, 3000215, 35001, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (35005, 3000215, 30001, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (35006, 3000215, 33005, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (35007, 3000215, 34003, '2', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (35008, 3000219, 35002, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (35009, 3000219, 35003, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (35015, 3000216, 35002, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (35016, 3000216, 35003, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (35010, 3000217, 35004, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (35011, 239633, 35004, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (35012, 200101, 30005, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (35013, 200101, 2000035000, NULL, NULL, NULL, 27000, 3, NULL, NULL, NULL, NULL, NULL),
+  (35014, 239631, 30008, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
