@@ -95,6 +95,7 @@ namespace Melnoro.Tests.ViewModels
             foreach (var output in ((SubblocTU)added[3]).OutputsTU())
                 output.Activity = false;
             ts.InputsTS().First().TimeSwitching = 7;
+            ts.InputsTS().First().PrioritySignal = DicPriority31.High;
             cp2.InputsTS_CP2().First().Description = "Ввод 1";
             tu.OutputsTU().First().HoldTime = 200;
             tit.PeriodMeasure = 5;
@@ -127,6 +128,7 @@ namespace Melnoro.Tests.ViewModels
                 Assert.Equal(new[] { 2, 3, 4, 5 }, subblocks.Select(d => d.DeviceAddress).OrderBy(a => a));
                 var input = subblocks.OfType<SubblocTS2>().Single().InputsTS().First();
                 Assert.Equal((byte)7, input.TimeSwitching);
+                Assert.Equal(DicPriority31.High, input.PrioritySignal);
                 Assert.Equal("Ввод 1", cp2.InputsTS_CP2().First().Description);
                 Assert.Equal(200, cp2.TM.SubblocTUbyAdr(3).OutputsTU().First().HoldTime);
                 Assert.Equal(5u, subblocks.OfType<SubblocTIT>().Single().PeriodMeasure);
