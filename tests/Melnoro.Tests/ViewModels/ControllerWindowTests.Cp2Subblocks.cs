@@ -76,7 +76,7 @@ namespace Melnoro.Tests.ViewModels
 
         /// <summary>
         /// A CP2 with a TS2, a TU and a TIT subblock (an address and a setting changed on each, a description on one of the
-        /// CP2's own TS inputs) and a TU subblock with no active output, written to the controller (udcp2.uf of type TM_CP2)
+        /// CP2's own TS inputs) and a TU subblock with no active output, written to the controller with no save problem (udcp2.uf of type TM_CP2)
         /// and read back by the full read, gets its subblocks and settings back, with no load problem; so it does after its
         /// first TU subblock was removed here.
         /// </summary>
@@ -100,6 +100,7 @@ namespace Melnoro.Tests.ViewModels
             tu.OutputsTU().First().HoldTime = 200;
             tit.PeriodMeasure = 5;
             Config.WriteCommand.Execute(null);
+            Assert.Empty(cp2.CfgSaveProblems);
             var udcp2 = new Melnoro.CfgFiles.TM_csv_udcp2uf.Ufcp2("/TM/udcp2.uf");
             Assert.True(udcp2.LoadPackage(Path.Combine(_dir, "TM", "udcp2.uf")), string.Join("\n", _dialogs));
             ts.InputsTS().First().TimeSwitching = 0;
