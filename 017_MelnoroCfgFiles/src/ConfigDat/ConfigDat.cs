@@ -183,7 +183,7 @@ namespace Melnoro.CfgFiles.ConfigDat
 			{
 				// В пространстве для аналоговых объектов один тип + адрес.
 				if (definition.Type != ObjectType.AddvalAddr)
-					result = owner.FindAnalog(definition, 
+					result = link.Type != Relation.Contains ? owner.Children(link.Type).FirstOrDefault(o => o.Definition == definition && !cacheObj.ContainsValue(o)) : owner.FindAnalog(definition, 
                         obj.Get(PropertyType.Addr, -1), 
                         obj.Get(PropertyType.Name, string.Empty));
 
