@@ -131,7 +131,7 @@ namespace lib60870
         private object Numeric()
         {
             if (Value == null) return 0;
-            if (Value is string s) return s.Length == 0 ? (object)0 : s;
+            if (Value is string s) return s.Length == 0 ? (object)0 : long.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out var n) ? (object)n : s;
             if (Value is byte[] b) return b.Length == 0 ? 0 : (object)b[0];
             return Value;
         }
@@ -186,6 +186,7 @@ namespace lib60870
             switch (Type)
             {
                 case PVType.None: return string.Empty;
+                case PVType.Bool: return (bool)Value ? "1" : "0";
                 case PVType.Float: return ((float)Value).ToString(CultureInfo.InvariantCulture);
                 case PVType.Double: return ((double)Value).ToString(CultureInfo.InvariantCulture);
                 case PVType.Bytes: return BitConverter.ToString((byte[])Value);

@@ -51,5 +51,26 @@ namespace Melnoro.Tests.ViewModels
             kit = ((ControllerMP04)ExportIntoAnother()).HotReserve.ChildrenOfType<HotReserveMainConfig>().Single(c => c.Identifier == 2);
             Assert.Equal(new[] { "10.61.4.12", "27" }, new[] { kit.Host, kit.Mask });
         }
+
+        /// <summary>
+        /// A КПР-01М's door input, the third TS input inverted on its telemechanics page, is written with its configuration
+        /// (iecsets.bin: TmOpenDoorInput, TmOpenDoorInverse) to the controller and read back from it by the configuration's read.
+        /// </summary>
+        [Fact]
+        public void KprsInvertedDoorInputGoesThroughTheConfigurationsWriteAndRead()
+        {
+            AddIecControllerOf(ObjectConsts.MelnoroControllerKPR01M, _controller.StartIec104(0, 1, null)).SetStoredCapabilities(true, Melnoro.IKPBasis.KP.KP_Capabilities.CAP_SUPPORT_NEW_EVENT_GENERATOR);
+            var tab = ShowTab<Melnoro.ViewModel.PageViewModels.InOutPutViewModel>().Tabs.OfType<Melnoro.ViewModel.PageViewModels.Telemechanics.TelemechanicsConfigViewModel>().Single();
+            var page = (Melnoro.ViewModel.PageViewModels.Telemechanics.KPR01TelemechanicsConfigViewModel)((Melnoro.ViewModel.PageViewModels.Telemechanics.ControllerTelemechanicsConfigViewModel)tab.Content).Content;
+            page.CabinetDoorInput = page.InputsTS.ElementAt(2);
+            page.CabinetDoorInputInverse = true;
+            Config.WriteCommand.Execute(null);
+            page.CabinetDoorInputInverse = false;
+            page.CabinetDoorInput = null;
+
+            Config.ReadCommandFiles.Execute(null);
+            Assert.True(page.CabinetDoorInputInverse, string.Join("\n", _dialogs));
+            Assert.Same(page.InputsTS.ElementAt(2), page.CabinetDoorInput);
+        }
     }
 }
