@@ -393,7 +393,6 @@ INSERT INTO [CfgDicType] ([ID], [Name]) VALUES
   (5000, 'AddvalAddr'),
   (5002, 'CEE'),
   (5003, 'Channel'),
-  (5004, 'COM_Port'),
   (5005, 'CONFIG'),
   (5006, 'Connection'),
   (5007, 'Delta'),
@@ -2451,7 +2450,7 @@ INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [I
   (239504, 'Интерфейс LAN4', 6, 500, 'Интерфейс LAN4', NULL, 'Интерфейс LAN4', NULL, NULL, NULL, NULL),
   (239510, 'Настройки IP', 5032, 500, 'Настройки IP', NULL, 'IP-адрес интерфейса LAN (InterfaceLAN.IsSettingsIp)', NULL, NULL, NULL, NULL),
   (239520, 'Комплект МП2', 5032, 0, 'Комплект МП2', NULL, 'Настройки интерфейса LAN второго комплекта (InterfaceLAN.HotReserveObject, тег MP2)', NULL, NULL, NULL, NULL),
-  (239870, 'ИВК МЭК 104', 5004, 0, 'ИВК МЭК 104', NULL, 'Канал ИВК по умолчанию КПР-01М (Workspace.AddDefaultChannelIfNeed)', NULL, NULL, NULL, NULL),
+  (239870, 'ИВК МЭК 104', 18, 31069, 'ИВК МЭК 104', NULL, 'Канал ИВК по умолчанию КПР-01М (Workspace.AddDefaultChannelIfNeed)', NULL, NULL, NULL, NULL),
   (239871, 'ИВК', 12, 0, 'ИВК', NULL, 'ИВК', NULL, NULL, NULL, NULL),
   (239872, 'Канал МЭК 104', 0, 95, 'Канал МЭК 104', NULL, 'Канал МЭК 104', NULL, NULL, NULL, NULL),
   (2, 'Шаблоны', -1, 0, 'Шаблоны', NULL, 'Шаблоны', NULL, NULL, NULL, NULL),
@@ -5492,3 +5491,20 @@ INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES
 INSERT INTO [RelObjects] ([OwnerID], [ParentID]) VALUES
   (31000, 31100),
   (31100, 31101);
+-- issue 52: the centres are AgentServer models (Workspace.CreateModelAgent: the centre port, ExhibitorDevice of subtype
+-- ServersiteAgent, which Channels.Logic.CreateAgentServerByType adds); a centre on a LAN port is OM over LAN
+-- (AgentServer.ChangedInterface: ProtocolChannelCommon.MelnoroOverLAN, ChannelPU_OM), a channel the centre port holds
+INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [ImageFile], [Description], [DicObject], [ParentDicObject], [ObjectNumberOPC], [SortGroup]) VALUES
+  (37000, 'Канал ОМЬ по LAN', 0, 93, 'Канал ОМЬ по LAN', NULL, 'Канал ОМЬ по LAN', NULL, NULL, NULL, NULL);
+INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
+  (37000, 239870, 37000, 0, 1, NULL, 0, 1, 0);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
+  (37000, 37000, 2000000910, '23', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37001, 37000, 1012, '501', '[201..203][401..410][501..504]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37002, 37000, 1013, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37003, 37000, 1014, '24', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37004, 37000, 1015, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37005, 37000, 1016, '10', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37006, 37000, 1017, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37007, 37000, 1018, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37008, 37000, 21000, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);

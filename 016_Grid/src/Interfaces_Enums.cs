@@ -2027,7 +2027,6 @@ PEEnergy				= 1200001,	///<summary>Активная прямая</summary>
 		AddvalAddr = 5000,
 		CEE = 5002,
 		Channel = 5003,
-		COM_Port = 5004,
 		CONFIG = 5005,
 		Connection = 5006,
 		Delta = 5007,

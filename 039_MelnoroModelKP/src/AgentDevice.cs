@@ -44,8 +44,8 @@ namespace Melnoro.Model.KP
                     // and interface selection below still run.
                     oldParent.RemoveChild(this);
                     Parent = value;
+                    ChangedInterface(value);
                 }
-                ChangedInterface(value);
                 Interface.RegistrateAgent(this); 
                 // A channel takes precedence: when one is attached, the device is not switched.
                 var channel = Channel;

@@ -25,7 +25,7 @@ namespace Melnoro.Model.KP.Channels
         internal static IObjectBase CreateAgentServerByType(IRightLogic logic, IObjectBase controller, ProtocolChannelQnx protocol)
         {
             var comRelations = controller.Definition.Relations
-                .Where(r => r.Object.Type == ObjectType.COM_Port
+                .Where(r => r.Object.Type == ObjectType.ExhibitorDevice
                   && r.Object.Relations.Any(r2 => r2.Object.Type == ObjectType.AgentServer));
             IObjectRelation rel = null;
             foreach (IObjectRelation comRel in comRelations)
@@ -52,7 +52,7 @@ namespace Melnoro.Model.KP.Channels
         internal static IObjectBase CreateAgentServerByType(IRightLogic logic, IObjectBase controller, ProtocolChannelCommon protocol)
         {
             var comRelations = controller.Definition.Relations
-                .Where(r => r.Object.Type == ObjectType.COM_Port
+                .Where(r => r.Object.Type == ObjectType.ExhibitorDevice
                   && r.Object.Relations.Any(r2 => r2.Object.Type == ObjectType.AgentServer));
             IObjectRelation rel = null;
             foreach (IObjectRelation comRel in comRelations)

@@ -1105,7 +1105,7 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller
 			foreach (var link in kp.Links)
 			{
 				var definition = Dictionary.GetObjectByID(link.To.DefinitionId);
-				if (definition == null || definition.Type != Grid.ObjectType.COM_Port)
+				if (definition == null || definition.Type != Grid.ObjectType.ExhibitorDevice || definition.SubType.ID != Grid.ObjectSubtype.ServersiteAgent)
 				{
 					continue;
 				}
