@@ -5492,7 +5492,7 @@ INSERT INTO [RelObjects] ([OwnerID], [ParentID]) VALUES
   (31000, 31100),
   (31100, 31101);
 -- issue 52: the centres are AgentServer models (Workspace.CreateModelAgent: the centre port, ExhibitorDevice of subtype
--- ServersiteAgent, which Channels.Logic.CreateAgentServerByType adds); a centre on a LAN port is OM over LAN
+-- ServersiteAgent, which Channels.Logic.CreateAgentServerByType adds); a centre moved onto a LAN port is OM over LAN
 -- (AgentServer.ChangedInterface: ProtocolChannelCommon.MelnoroOverLAN, ChannelPU_OM), a channel the centre port holds
 INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [ImageFile], [Description], [DicObject], [ParentDicObject], [ObjectNumberOPC], [SortGroup]) VALUES
   (37000, 'Канал ОМЬ по LAN', 0, 93, 'Канал ОМЬ по LAN', NULL, 'Канал ОМЬ по LAN', NULL, NULL, NULL, NULL);
