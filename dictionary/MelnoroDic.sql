@@ -3562,14 +3562,16 @@ INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (32169, 200020)
 INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (32168, 200487);
 INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (32204, 200487);
 -- the telemechanics tab (InOutPutViewModel, ExtensionsModel.SupportTM: FunctionTM on a device with UseTelemechanics)
--- of a meter and of the TS and TIT modules
+-- of a meter and of the TS, TIT and TU modules
 INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (1, 3000033);
 INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (1, 239611);
 INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (1, 239612);
+INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (1, 239613);
 -- its device page (DeviceTelemechanicsConfigViewModel.SelectContentForDevice: Work) for the same devices
 INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (32235, 3000033);
 INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (32235, 239611);
 INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (32235, 239612);
+INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (32235, 239613);
 -- the meter's debug tab (ExtensionsModel.SupportDebug: FunctionDebug on an AgentMeter's device)
 INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (30, 3000033);
 -- the КПР-01М keeps the accounting of its meters (uchet.xml): SupportAccountingForKP offers its accounting page
@@ -5330,7 +5332,7 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   -- issue 47: a TS module's input keeps its inversion and measuring period, a TIT module's input its sensor type and its
   -- four thresholds, which the writer asks whether they are set (ModInputTS.Inversion/PeriodMeasure,
   -- ModInputTIT.OutputRangeOfSensor and Threshold1..4: the m_ts/m_ti files of udmp2.uf), unset as above
-  (33052, 239631, 33000, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (33052, 239631, 33000, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33053, 239631, 33001, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33054, 239632, 30007, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33055, 239632, 1658, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
@@ -5727,3 +5729,20 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (37161, 3186, 37035, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (37162, 3186, 37036, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (37163, 3186, 37037, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+
+-- the МП-04 modules' number (PropertyType.Number, which the module's settings page, DeviceTelemechanicsConfigViewModel
+-- .SelectContentForModules, shows first), in the form of the other modules' rows (210001-210003); a TIT module input's
+-- conversion to units and unit (its row's columns, ModInputTitViewModel), as the CP2's TIT input's (issue 50); the TU
+-- module's control of TU execution (ModuleTU.ControlWorkTU: its page's row and udmp2.uf's DO_Mode bit 7); the TU module
+-- uses telemechanics as the TS and TIT modules do (rows 21002/21003: Device.UseTelemechanics, which SupportTM asks to
+-- offer a module's telemechanics tab)
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
+  (38005, 3592, 11);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
+  (38000, 239611, 13, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (38001, 239612, 13, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (38002, 239613, 13, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (38003, 239632, 35002, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (38004, 239632, 35003, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (38005, 239613, 38005, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (38006, 239613, 1608, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);

@@ -44,6 +44,16 @@ namespace Melnoro.Tests.ViewModels
             Assert.Empty(_dialogs);
         }
 
+        /// <summary> An МП-04's TS, TIT and TU modules: each module's page opens on its settings and each row's columns read. </summary>
+        [Fact]
+        public void Mp04ModulePagesOpenAndTheirRowsRead()
+        {
+            foreach (var kind in new[] { "Модуль ТС", "Модуль ТИТ", "Модуль ТУ" })
+                AddFromPort("Интерфейс CAN1", kind);
+            ShowDevicePages("Интерфейс CAN1");
+            Assert.Empty(_dialogs);
+        }
+
         /// <summary>
         /// A CP2 with a TS3, a TII2 and a TIT subblock whose settings were changed is written with no save problem (link.ini
         /// and hilink.ini reach the controller) and the full read gives the settings back.
