@@ -5727,3 +5727,63 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (37161, 3186, 37035, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (37162, 3186, 37036, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (37163, 3186, 37037, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+-- issue 52 (continued): the centres' page settings (AgentServesTemplateConfigViewModel) for a Linux controller's centre and
+-- for the other protocols' centres the program makes (Modbus RTU 239932, DLMS 239934 by the protocol exchange and the
+-- link.ini read, OM over LAN 37000 by a centre moved onto a LAN port), with the defaults of their getters and writers:
+-- the addressing table (ChannelPU.AddressingType, MODIBUS_TABLE_ID) of the IEC 104/101 centres whose page offers it on
+-- Linux, default table 0 (КПР; Workspace.UpdateDefaultValues gives an МП-04's centre table 1), its values set by the
+-- program (CommonConfigurationHandler.BeforeGenerate) in its own enum; the fifth client host (Host5) and the statistics
+-- period (PeriodForIssuingStatisticsProperty) the page shows on Linux; the permissions, connection monitoring, time zone
+-- shift and remote control type of each centre, the RS settings (port, baud rate, parity, frame size) of a Modbus and an
+-- OM centre (ChannelPU_RS), a Modbus centre's logical subtype, a DLMS centre's TCP port
+INSERT INTO [DicEnums] ([ID], [NAME]) VALUES
+  (37500, 'Таблица адресации');
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
+  (37500, 3324, 206),
+  (37501, 3704, 8),
+  (37502, 3678, 3);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
+  (37500, 239872, 37500, '0', NULL, NULL, 37500, 3, NULL, NULL, NULL, NULL, NULL),
+  (37501, 24000, 37500, '0', NULL, NULL, 37500, 3, NULL, NULL, NULL, NULL, NULL),
+  (37502, 239931, 37500, '0', NULL, NULL, 37500, 3, NULL, NULL, NULL, NULL, NULL),
+  (37510, 239872, 37501, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37511, 24000, 37501, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37512, 239872, 37502, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37513, 24000, 37502, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37514, 239931, 37502, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37515, 239934, 37502, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37516, 37000, 37502, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37520, 239932, 37010, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37521, 239932, 37011, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37522, 239932, 37012, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37523, 239932, 37013, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37524, 239932, 37014, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37525, 239932, 37015, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37526, 239932, 37016, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37527, 239932, 34005, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37528, 239932, 37019, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37529, 239932, 26017, '9600', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37530, 239932, 37030, 'E', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37531, 239932, 37031, '200', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37532, 239932, 8801, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37533, 239934, 37010, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37534, 239934, 37011, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37535, 239934, 37012, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37536, 239934, 37013, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37537, 239934, 37014, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37538, 239934, 37015, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37539, 239934, 37016, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37540, 239934, 34005, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37541, 239934, 25021, '2404', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37542, 37000, 37010, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37543, 37000, 37011, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37544, 37000, 37012, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37545, 37000, 37013, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37546, 37000, 37014, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37547, 37000, 37015, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37548, 37000, 37016, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37549, 37000, 34005, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37550, 37000, 37019, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37551, 37000, 26017, '9600', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37552, 37000, 37030, 'E', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37553, 37000, 37031, '200', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
