@@ -5735,13 +5735,20 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
 -- program (CommonConfigurationHandler.BeforeGenerate) in its own enum; the fifth client host (Host5) and the statistics
 -- period (PeriodForIssuingStatisticsProperty) the page shows on Linux; the permissions, connection monitoring, time zone
 -- shift and remote control type of each centre, the RS settings (port, baud rate, parity, frame size) of a Modbus and an
--- OM centre (ChannelPU_RS), a Modbus centre's logical subtype, a DLMS centre's TCP port
+-- OM centre (ChannelPU_RS), a Modbus centre's logical subtype, a DLMS centre's TCP port; the centre's debug page logs
+-- (ServerDebugConfigViewModel: LogsModem, LogsChannel, LogsMessage; link.ini's Logs bits) and the static protocol
+-- (ProtocolChannel, the channel's TypeChannel) whose value descriptions AgentServer.NameProtocolList takes (the centre's
+-- protocol list, ControllerMP04.UpdateCenters)
 INSERT INTO [DicEnums] ([ID], [NAME]) VALUES
   (37500, 'Таблица адресации');
 INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (37500, 3324, 206),
   (37501, 3704, 8),
-  (37502, 3678, 3);
+  (37502, 3678, 3),
+  (37503, 3644, 11),
+  (37504, 3305, 11),
+  (37505, 3297, 11),
+  (2000037506, 3598, 3);
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (37500, 239872, 37500, '0', NULL, NULL, 37500, 3, NULL, NULL, NULL, NULL, NULL),
   (37501, 24000, 37500, '0', NULL, NULL, 37500, 3, NULL, NULL, NULL, NULL, NULL),
@@ -5786,4 +5793,30 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (37550, 37000, 37019, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (37551, 37000, 26017, '9600', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (37552, 37000, 37030, 'E', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  (37553, 37000, 37031, '200', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+  (37553, 37000, 37031, '200', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37560, 239872, 37503, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37561, 24000, 37503, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37562, 239931, 37503, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37563, 239932, 37503, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37564, 239934, 37503, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37565, 37000, 37503, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37566, 239872, 37504, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37567, 24000, 37504, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37568, 239931, 37504, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37569, 239932, 37504, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37570, 239934, 37504, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37571, 37000, 37504, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37572, 239872, 37505, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37573, 24000, 37505, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37574, 239931, 37505, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37575, 239932, 37505, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37576, 239934, 37505, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37577, 37000, 37505, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37578, 239872, 2000037506, '5', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37579, 24000, 2000037506, '11', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37580, 239931, 2000037506, '4', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37581, 239932, 2000037506, '9', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37582, 239934, 2000037506, '19', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (37583, 37000, 2000037506, '23', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
+-- a centre's Debug tab (ExtensionsModel.SupportDebug: FunctionDebug on the centre's agent, off Linux)
+INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (30, 239870);
