@@ -1,4 +1,5 @@
 using System.IO;
+using Grid;
 using System.Linq;
 using GalaSoft.MvvmLight.Ioc;
 using Melnoro.IKPBasis;
@@ -6,7 +7,9 @@ using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Channels;
 using Melnoro.ViewModel.PageViewModels;
+using Melnoro.ViewModel.PageViewModels.Addressing;
 using Melnoro.ViewModel.PageViewModels.Communication;
+using Melnoro.ViewModel.PageViewModels.Debug;
 using Melnoro.ViewModel.PageViewModels.Traffic;
 using Xunit;
 
@@ -73,6 +76,48 @@ namespace Melnoro.Tests.ViewModels
             var read = Assert.IsType<ChannelPU_101>(Assert.Single(Kp.Agents<AgentServer>()).Channel);
             Assert.Equal(ModemType.UserSet, read.ModemType);
             Assert.Equal(new[] { "ATZ", "AT&F0" }, read.Modem.GetCommandList(Melnoro.CfgFiles.ModemCommandFile.SelectModem, ModemType.UserSet));
+        }
+
+        /// <summary>
+        /// A КПР-01М's (Linux) default centre opens its page, which offers the centre's addressing table; the table set there
+        /// goes through the configuration's write and read with the centre, still the IEC 104 AgentServer on its LAN port.
+        /// </summary>
+        [Fact]
+        public void AKprsCentrePageOpensAndItsAddressingTableGoesThroughTheWriteAndRead()
+        {
+            var kpr = AddLinuxController(_controller.StartIec104(0, 1, null));
+            OpenControllerWindow();
+            var centre = Assert.Single(kpr.Channels.Centers);
+            CentreNode(centre, "LAN").IsChecked = true;
+            var page = Assert.IsType<AgentServesTemplateConfigViewModel>(Config.Tabs.OfType<CommunicationConfigViewModel>().Single().Content);
+            page.LinkProperties.Properties.Single(p => p.Property == centre.AddressingType).Property.Set((int)KP_AddresingTable.Pyramid);
+
+            Config.WriteCommand.Execute(null);
+            Config.ReadCommandFiles.Execute(null);
+            Assert.True(_dialogs.All(d => !d.Contains(": ")), string.Join("\n", _dialogs));
+            Assert.Same(centre, Assert.Single(kpr.Agents<AgentServer>()).Channel);
+            CentreNode(centre, "LAN");
+            Assert.Equal((int)KP_AddresingTable.Pyramid, centre.AddressingTypeValue);
+        }
+
+        /// <summary>
+        /// An МП-04's TCP centre offers its Debug tab (ServerDebugConfigViewModel) and its row in the addressing by centre
+        /// (ChannelAddressingViewModel), whose protocol list is read and whose table choice goes to the centre.
+        /// </summary>
+        [Fact]
+        public void ACentresDebugPageAndAddressingByCentreOpen()
+        {
+            var centre = Kp.Channels.CreateChannelMain(SimpleIoc.Default.GetInstance<Workspace>(), ProtocolChannelQnx.TCP118);
+            OpenControllerWindow();
+            CentreNode(centre).IsChecked = true;
+            var debug = Config.Tabs.OfType<DebugConfigViewModel>().Single();
+            Config.SelectedTab = debug;
+            Assert.IsType<ServerDebugConfigViewModel>(debug.Content);
+
+            var byCentre = Assert.Single(new ControllerAddressingTablesConfigViewModel(Kp).CommunicationChannels);
+            Assert.NotEmpty(byCentre.NameProtocolList);
+            byCentre.AddressingType = (int)KP_AddresingTable.Pyramid;
+            Assert.Equal((int)KP_AddresingTable.Pyramid, centre.AddressingTypeValue);
         }
     }
 }
