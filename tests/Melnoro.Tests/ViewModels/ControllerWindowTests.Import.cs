@@ -18,7 +18,7 @@ namespace Melnoro.Tests.ViewModels
         /// The OPC import of the configurator's own archive: an МП-04 given its centre by the configuration diagnostics'
         /// fix, with a meter on RS-485 (telemechanics and metering on, its KI/KU), exported as the controller window
         /// exports it, is imported by the import tool's plan into the OPC DA stand-in: its KPZT (the centre's common
-        /// address), the meter with its energy channels and coefficients, the IU port and device with the measurements'
+        /// address), its two own TS inputs, the meter with its energy channels and coefficients, the IU port and device with the measurements'
         /// IEC addresses for the centre; a second import finds no changes.
         /// </summary>
         [Fact]
@@ -47,6 +47,7 @@ namespace Melnoro.Tests.ViewModels
 
                 var kp = server.Kp;
                 Assert.Equal(5, Convert.ToInt32(kp.Properties[(int)OPCBase.PropertyType.TD_KPZT]));
+                Assert.Equal(new[] { 1, 2 }, kp.Children.Single(c => c.Type == (int)OPCBase.ObjectType.REFERENCE).Children.Select(c => c.Number));
                 var opcMeter = kp.Children.Single(c => c.Type == (int)OPCBase.ObjectType.IU);
                 Assert.Equal(new[] { 1, 2, 3, 4 }, opcMeter.Children.Select(c => c.Number));
                 Assert.Equal(120.0, Convert.ToDouble(opcMeter.Properties[(int)OPCBase.PropertyType.UO_UCHET_MI_COEF_TT]));

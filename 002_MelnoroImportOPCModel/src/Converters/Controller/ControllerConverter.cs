@@ -707,7 +707,7 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller
 
 			foreach (var miuInCdUp in miuInCdUps)
 			{
-				var sitTii = CreateObject(ObjectType.SETTING_ITEM, (short)ObjectConsts.ITEM_TII, (short)miuInCdUp.Get(GridPropertyType.TS_OUTPUT_ID, 0));
+				var sitTii = CreateObject(ObjectType.SETTING_ITEM, (short)ObjectConsts.ITEM_TII, (short)miuInCdUp.Get(GridPropertyType.ObjectNumber, 0));
 
 				AddProperty(sitTii, PropertyType.TD_SIGNAL, miuInCdUp[GridPropertyType.TD_WORK], ImportAction.Replace);
 				AddProperty(sitTii, PropertyType.NSM1, miuInCdUp[GridPropertyType.NSM1], ImportAction.Replace);
