@@ -92,7 +92,7 @@ namespace Melnoro.Tests.Import
                     DefinitionId = 200080,
                     Properties = new List<SmallProperty>
                     {
-                        new SmallProperty { Type = PropertyType.TS_OUTPUT_ID, IntValue = 3 },
+                        new SmallProperty { Type = PropertyType.ObjectNumber, IntValue = 3 },
                         new SmallProperty { Type = PropertyType.TD_PULSE_PER_SECS, IntValue = 5 },
                         new SmallProperty { Type = PropertyType.TD_CHANNEL_NUMBER, IntValue = 2 },
                         new SmallProperty { Type = PropertyType.PK_DESCRIPTION, StringValue = "Счётчик 1" },
