@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using GalaSoft.MvvmLight.Ioc;
 using Melnoro.Import.OPC.Model;
 using Melnoro.Import.OPC.Model.Client;
-using Melnoro.Import.OPC.Model.Merging;
 using Melnoro.ImportExport;
 using Melnoro.Model.KP;
 using Melnoro.Model.KP.Task;
@@ -95,11 +93,7 @@ namespace Melnoro.Tests.ViewModels
             using (var server = new MergePlanTests.Server())
             {
                 server.Kp.UserId = (int)Grid.ObjectConsts.TMIU_CP2;
-                File.Copy(archive, server.Archive, true);
-                var config = new NewConfigDescriptor("Канал_1.КП_07", "Подстанция", "КП Север", server.Archive, 1);
-                var plan = MergePlanTests.Build(config, server.Dictionary, server.Space);
-                var listener = new MergePlanTests.Listener();
-                Assert.True(new MergePlanProcessor(CancellationToken.None, listener).ApplyPlan(plan, config.ChannelItemId), string.Join("\n", listener.Errors));
+                var config = ImportIntoOpc(server, archive);
 
                 Assert.Equal(12, Convert.ToInt32(server.Kp.Properties[(int)OPCBase.PropertyType.TD_KPZT]));
                 var opcMeter = server.Kp.Children.Single(c => c.Type == (int)OPCBase.ObjectType.IU);
@@ -117,9 +111,7 @@ namespace Melnoro.Tests.ViewModels
                 Assert.Equal(1, Convert.ToInt32(subblocks[5].Properties[(int)OPCBase.PropertyType.SUBBLOCK_CONVERTION_FORM_N]));
                 Assert.Equal(0, Convert.ToInt32(subblocks[5].Properties[(int)OPCBase.PropertyType.SUBBLOCK_CONVERTION_FORM_BOARD_U]));
 
-                plan = new MergePlan(config, server.Dictionary, server.Space);
-                Assert.True(plan.BuildMergePlan());
-                Assert.Equal(ChangesLevel.NoChanges, plan.Level);
+                AssertSecondImportFindsNoChanges(server, config);
             }
         }
     }

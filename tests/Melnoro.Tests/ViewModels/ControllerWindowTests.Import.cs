@@ -14,6 +14,25 @@ namespace Melnoro.Tests.ViewModels
 {
     public partial class ControllerWindowTests
     {
+        /// <summary> The archive imported by the import tool's plan into the OPC DA stand-in server under a new configuration. </summary>
+        private static NewConfigDescriptor ImportIntoOpc(MergePlanTests.Server server, string archive)
+        {
+            File.Copy(archive, server.Archive, true);
+            var config = new NewConfigDescriptor("Канал_1.КП_07", "Подстанция", "КП Север", server.Archive, 1);
+            var plan = MergePlanTests.Build(config, server.Dictionary, server.Space);
+            var listener = new MergePlanTests.Listener();
+            Assert.True(new MergePlanProcessor(CancellationToken.None, listener).ApplyPlan(plan, config.ChannelItemId), string.Join("\n", listener.Errors));
+            return config;
+        }
+
+        /// <summary> A second plan of the same archive finds no changes on the server. </summary>
+        private static void AssertSecondImportFindsNoChanges(MergePlanTests.Server server, NewConfigDescriptor config)
+        {
+            var plan = new MergePlan(config, server.Dictionary, server.Space);
+            Assert.True(plan.BuildMergePlan());
+            Assert.Equal(ChangesLevel.NoChanges, plan.Level);
+        }
+
         /// <summary>
         /// The OPC import of the configurator's own archive: an МП-04 given its centre by the configuration diagnostics'
         /// fix, with a meter on RS-485 (telemechanics and metering on, its KI/KU), exported as the controller window
@@ -39,11 +58,7 @@ namespace Melnoro.Tests.ViewModels
 
             using (var server = new MergePlanTests.Server())
             {
-                File.Copy(archive, server.Archive, true);
-                var config = new NewConfigDescriptor("Канал_1.КП_07", "Подстанция", "КП Север", server.Archive, 1);
-                var plan = MergePlanTests.Build(config, server.Dictionary, server.Space);
-                var listener = new MergePlanTests.Listener();
-                Assert.True(new MergePlanProcessor(CancellationToken.None, listener).ApplyPlan(plan, config.ChannelItemId), string.Join("\n", listener.Errors));
+                var config = ImportIntoOpc(server, archive);
 
                 var kp = server.Kp;
                 Assert.Equal(5, Convert.ToInt32(kp.Properties[(int)OPCBase.PropertyType.TD_KPZT]));
@@ -58,9 +73,7 @@ namespace Melnoro.Tests.ViewModels
                 Assert.NotEqual(0, ua);
                 Assert.Equal(ua, Convert.ToInt32(iu.Children.Single(c => c.Name == "Ua").Children.Single().Properties[(int)OPCBase.PropertyType.IecAddressMain]));
 
-                plan = new MergePlan(config, server.Dictionary, server.Space);
-                Assert.True(plan.BuildMergePlan());
-                Assert.Equal(ChangesLevel.NoChanges, plan.Level);
+                AssertSecondImportFindsNoChanges(server, config);
             }
         }
     }

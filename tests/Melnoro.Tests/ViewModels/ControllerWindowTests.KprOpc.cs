@@ -1,10 +1,7 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Threading;
 using Melnoro.Import.OPC.Model;
 using Melnoro.Import.OPC.Model.Client;
-using Melnoro.Import.OPC.Model.Merging;
 using Melnoro.Tests.Import;
 using Xunit;
 
@@ -32,20 +29,14 @@ namespace Melnoro.Tests.ViewModels
             using (var server = new MergePlanTests.Server())
             {
                 server.Kp.UserId = (int)Grid.ObjectConsts.TMIU_KPMR01;
-                File.Copy(archive, server.Archive, true);
-                var config = new NewConfigDescriptor("Канал_1.КП_07", "Подстанция", "КП Север", server.Archive, 1);
-                var plan = MergePlanTests.Build(config, server.Dictionary, server.Space);
-                var listener = new MergePlanTests.Listener();
-                Assert.True(new MergePlanProcessor(CancellationToken.None, listener).ApplyPlan(plan, config.ChannelItemId), string.Join("\n", listener.Errors));
+                var config = ImportIntoOpc(server, archive);
 
                 Assert.Equal(12, Convert.ToInt32(server.Kp.Properties[(int)OPCBase.PropertyType.TD_KPZT]));
                 Assert.Single(server.Kp.Children, c => c.Type == (int)OPCBase.ObjectType.IU);
                 var signals = server.Kp.Children.Single(c => c.Type == (int)OPCBase.ObjectType.GO && c.UserId == 6);
                 Assert.Equal(Enumerable.Range(1, 8), signals.Children.Select(c => c.Number));
 
-                plan = new MergePlan(config, server.Dictionary, server.Space);
-                Assert.True(plan.BuildMergePlan());
-                Assert.Equal(ChangesLevel.NoChanges, plan.Level);
+                AssertSecondImportFindsNoChanges(server, config);
             }
         }
     }
