@@ -5840,3 +5840,17 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (37583, 37000, 2000037506, '23', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 -- a centre's Debug tab (ExtensionsModel.SupportDebug: FunctionDebug on the centre's agent, off Linux)
 INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (30, 239870);
+
+-- issue 55 (item 2): a centre's main or reserve (its page's Main or reserve, AgentServer.TypeChannelSelectValue:
+-- ChannelPU.BaseNumberChannel, INDEX_S; -1 a main centre, its getter's DisableBaseChannel; a reserve holds the section of
+-- the centre it backs up), which the write carries (link.ini's ChannelSubst, V14's hilink.ini BaseChannel) and the link.ini
+-- read gives back (LinkIni.CreateChannelReserve, SetChannelModelFromLinkIni), on each centre channel whose page offers it
+INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
+  (39500, 3248, 3);
+INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
+  (39500, 239872, 39500, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (39501, 24000, 39500, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (39502, 239931, 39500, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (39503, 239932, 39500, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (39504, 239934, 39500, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
+  (39505, 37000, 39500, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
