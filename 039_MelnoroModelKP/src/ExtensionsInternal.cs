@@ -220,8 +220,8 @@ namespace Melnoro.Model.KP
         }
 
         /// <summary>
-        /// Falls back to a ManualDevice child, otherwise to a TM module child, when the agent has
-        /// no interface of its own.
+        /// Falls back to a logic channel child (a meter's or a centre's channel, which holds the
+        /// port it is on), otherwise to a TM module child, when the agent has no interface of its own.
         /// </summary>
         internal static KP_Interface InterfaceForAgent(this IObjectBase agentObj)
         {
@@ -230,7 +230,7 @@ namespace Melnoro.Model.KP
             if (kpInterface == KP_Interface.Unknown)
             {
                 IPropertyBase prop = null;
-                var deviceHydrant = agentObj.ChildOfType(ObjectType.ControllerLogicChannel);
+                var deviceHydrant = agentObj.Child(c => c.IsLogicalChannel());
 
                 if (deviceHydrant != null)
                 {
