@@ -257,6 +257,20 @@ namespace Melnoro.Tests.Services
         }
 
         /// <summary>
+        /// The command manager disposed while a file read runs on a Linux controller's IEC channel (a data-exchange monitor's
+        /// scan at the program's end): the channel's close waits for the read, which ends, and the dispose ends.
+        /// </summary>
+        [Fact]
+        public void ManagerDisposedWhileAnIecFileReadRunsEnds()
+        {
+            var p = new Pipeline(0, 0, _controller.StartIec104(0, 1, null));
+            var read = CommandFactory.CreateRecieveFileCommand(p.Space, p.Agent, "/ram/rdu0.log.txt");
+            p.Manager.PushCommand(read);
+            Assert.True(SpinWait.SpinUntil(() => read.Result == CommandResult.Processing, 30000));
+            Assert.True(System.Threading.Tasks.Task.Run(() => p.Dispose()).Wait(30000), "the dispose did not end");
+        }
+
+        /// <summary>
         /// The controller's time: a Linux controller's is set over IEC (as the time page's "set" does) and read back as
         /// parameter 1305 (as its "read" does); a QNX controller's is set by the command line the service page sends.
         /// </summary>

@@ -159,6 +159,9 @@ namespace Melnoro.Model.Services.Commands.Channel
 
         private void Execute(Operation operation, Func<Iec10X, Operation, bool> work)
         {
+            // The end state is set once _guard is left: its handlers complete the command, which takes the command
+            // manager's lock, under which the manager's Dispose (and StopFor) closes this channel, taking _guard.
+            ICommand.OperationState? end = null;
             try
             {
                 lock (_guard)
@@ -172,7 +175,7 @@ namespace Melnoro.Model.Services.Commands.Channel
                     if (connection == null)
                     {
                         Fail(operation, failCause);
-                        operation.State = ICommand.OperationState.Error;
+                        end = ICommand.OperationState.Error;
                         return;
                     }
 
@@ -185,14 +188,19 @@ namespace Melnoro.Model.Services.Commands.Channel
                     }
                     if (!success && string.IsNullOrEmpty(operation.StateMessage))
                         operation.StateMessage = connection.ErrorMessage();
-                    operation.State = success ? ICommand.OperationState.Completed : ICommand.OperationState.Error;
+                    end = success ? ICommand.OperationState.Completed : ICommand.OperationState.Error;
                 }
             }
             catch (Exception ex)
             {
                 LogManager.GetCurrentClassLogger().Error(ex);
                 operation.StateMessage = ex.Message;
-                operation.State = ICommand.OperationState.Error;
+                end = ICommand.OperationState.Error;
+            }
+            finally
+            {
+                if (end != null)
+                    operation.State = end.Value;
             }
         }
 
