@@ -183,7 +183,7 @@ namespace Melnoro.Import.OPC.Model.Client
                     return;
 
                 byte[] configChecksum;
-                using (var config = new FileStream(configFilePath, FileMode.Open))
+                using (var config = new FileStream(configFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
                     configChecksum = _crcCalculator.ComputeHash(config);
                 }
