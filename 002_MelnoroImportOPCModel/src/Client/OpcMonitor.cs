@@ -99,7 +99,8 @@ namespace Melnoro.Import.OPC.Model.Client
                     return;
 
                 _cancelationSource = new CancellationTokenSource();
-                Task.Factory.StartNew(() => { MonitorProc(_cancelationSource.Token); }, _cancelationSource.Token);
+                var token = _cancelationSource.Token;
+                Task.Factory.StartNew(() => { MonitorProc(token); });
             }
         }
 
