@@ -131,9 +131,10 @@ namespace Melnoro.Import.OPC.Model.Converters.Accounting
             SmallProperty numberProperty = tstii[PropertyType.TSTIINumber];
             // Bit _centerIndex of the TSTIIToModule mask says whether this telesignal goes to our
             // center; for example mask 5 (binary 101) reaches centers 0 and 2 but not 1. A missing
-            // TSTIIToModule property is not checked for null here, unlike the two properties
-            // below.
-            bool availabilityCenterProperty = (tstii[PropertyType.TSTIIToModule].GetValue<int>() >> _centerIndex & 1) != 0;
+            // TSTIIToModule property means the telesignal does not go to our center.
+            SmallProperty toModuleProperty = tstii[PropertyType.TSTIIToModule];
+            bool availabilityCenterProperty = toModuleProperty != null
+                && (toModuleProperty.GetValue<int>() >> _centerIndex & 1) != 0;
 
             if (boolProperty == null
                 || !boolProperty.GetValue<bool>()
