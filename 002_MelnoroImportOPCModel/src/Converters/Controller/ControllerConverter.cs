@@ -305,19 +305,21 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller
 					case PropertyType.TD_WINDOWVISIBLE:
 					case PropertyType.TD_WINDOWVISIBLE_ON_R:
 					case PropertyType.TD_UPRAVL:
-					case PropertyType.TN_STATUS_2:
-					case PropertyType.TD_KPR_ADR:
-						// When the event log is on, each of these five definitions writes true to
-						// TD_UPRAVL only and never adds its own property; when it is off, each
-						// gets its default value.
+						// When the event log is on, each of these three flags writes true to its
+						// own property; when it is off, each gets its default value.
 						if (useSoe)
 						{
-							AddProperty(soevGo, true, PropertyType.TD_UPRAVL, ImportAction.Replace);
+							AddProperty(soevGo, true, (PropertyType)propertyDefinition.ID, ImportAction.Replace);
 						}
 						else
 						{
 							AddProperty(soevGo, propertyDefinition.DefaultValue, (PropertyType)propertyDefinition.ID, ImportAction.Add);
 						}
+						break;
+					case PropertyType.TN_STATUS_2:
+					case PropertyType.TD_KPR_ADR:
+						// A status and an address, not flags: each gets its default value.
+						AddProperty(soevGo, propertyDefinition.DefaultValue, (PropertyType)propertyDefinition.ID, ImportAction.Add);
 						break;
 					case PropertyType.TD_FORMAT_TIME:
 						if (useSoe)
