@@ -465,9 +465,9 @@ namespace Melnoro.Import.OPC.Model.Converters
                     XNode xelObject = new DeviceInfoXmlReader(asutpFileName, OuterFunctions._GetModification_ForGetDeviceInfo, OuterFunctions._FilterNameFunction, ExtensionMain._GetNameFunction, OuterFunctions._GetExcludedModificationForTest).GetDeviceXelement(fileName).FirstNode;
                     if (xelObject == null)
                     {
-                        // A template file whose device element is empty ends the whole load here,
-                        // so later files in the list are not read.
-                        return dictTemplatesObjectXExElement;
+                        // A template file whose device element is empty is skipped, and the
+                        // remaining files in the list are still read.
+                        continue;
                     }
 
                     while (xelObject is XElement)
@@ -625,9 +625,9 @@ namespace Melnoro.Import.OPC.Model.Converters
                     // its own copy.
                     if (xAttrDicUserId != null && int.TryParse(xAttrDicUserId.Value, out value) && value == dicUserIDGroup)
                     {
-                        // New objects go after the group's last child node; a matching group with
-                        // no children at all makes LastNode null and the call throws.
-                        xelCurObject.LastNode.AddAfterSelf(xmlObjects);
+                        // New objects go after the group's last child node, or become its only
+                        // children when the group is empty.
+                        xelCurObject.Add(xmlObjects);
                     }
                 }
 
