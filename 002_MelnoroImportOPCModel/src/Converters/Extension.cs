@@ -67,7 +67,7 @@ namespace Melnoro.Import.OPC.Model.Converters
 			var createObjects = builder.SmallObjectsFromTemplates();
 
 			// This definition ID marks edit mode, which drops the device container's children
-			// instead of merging files and always enters the meter branch.
+			// instead of merging files and enters the meter branch whenever meter files exist.
 			var isEditMode = controller.DefinitionId == 200123;
 
 			#region AI
@@ -106,9 +106,9 @@ namespace Melnoro.Import.OPC.Model.Converters
 			//Контейнер для объектов ИУ
 			var xAccountingContainer = ConverterUtils.GetChildByDicID(xController, 392);
 
-			// Meter files are merged only when such files exist and the controller has a meter
-			// container, or in edit mode.
-			if ((aiOldOpcAccountingFiles?.Count() > 0 && xAccountingContainer != null) || isEditMode) {
+			// Meter files are merged only when such files exist and either the controller has a meter
+			// container or edit mode is on.
+			if (aiOldOpcAccountingFiles?.Count() > 0 && (xAccountingContainer != null || isEditMode)) {
 				var lastNumberAccoounting = ConverterUtils.LoadLastNumberCEEFromControllerElem(xController);
 
 				// Only the first matching meter file is used.
