@@ -260,7 +260,9 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
             if (CheckingReserv && !CheckingUniqueness) // если это прибор, который использует резервный 
             {
                 //добавление свойств "InterfacePortGroup" и "InterfaceAddress" для прибора, который использует резервный
-                var channel = StorageChannel[srcDevice];
+                OpcObject channel;
+                if (!StorageChannel.TryGetValue(srcDevice, out channel))
+                    return null;
                 var interf = srcChannel.SelectedInterface();
                 AddProperty(channel, ConvertInterface(interf.Group()), OPCBase.PropertyType.ConfigIecAddressMain1, ImportAction.Replace);
                 AddProperty(channel, interf.Number(), OPCBase.PropertyType.ConfigIecAddressMain2, ImportAction.Replace);
