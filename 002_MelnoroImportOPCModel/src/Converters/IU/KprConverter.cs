@@ -153,8 +153,8 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
                     AddProperty(measure, 8, PropertyType.PROP_TYPE_KPR, ImportAction.Add);
                     break;
                 case 29:
-                    // The source dead zone, 0.0 when absent, is written into the port property.
-                    AddProperty(measure, srcMeasure.Get<double>(Grid.PropertyType.PROP_DEADZONE, 0.0d), PropertyType.PROP_PORT, ImportAction.Replace);                                 // ПАРНАДЗН   7525     
+                    // The source dead zone, 0.0 when absent, is written into the dead-zone property.
+                    AddProperty(measure, srcMeasure.Get<double>(Grid.PropertyType.PROP_DEADZONE, 0.0d), PropertyType.AbsoluteDeviation, ImportAction.Replace);                                 // ПАРНАДЗН   7525     
                     break;
             }
         }
