@@ -46,7 +46,7 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
             // Кэшируем ?
             if ( _cache.TryGetValue( fileName, out Tuple<IEnumerable<SmallObject>, IObject> cache ) )
             {
-                _chlidren = cache.Item1;
+                _chlidren = srcDevice.Links.Select( l => l.To );
                 _opcDevice = cache.Item2;
             }
             else
@@ -89,13 +89,12 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
                 newDevice = CreateObject( OPCBase.ObjectType.Device, ( short )_opcDevice.Definition.UserID, -1, deviceName );
                 if ( _chlidren == null )
                 {
-                    // Select is lazy, so the cached sequence re-reads srcDevice.Links each time it
-                    // is enumerated, including for later devices that hit the cache.
+                    // Select is lazy, so the sequence re-reads srcDevice.Links each time it is
+                    // enumerated.
                     _chlidren = srcDevice.Links.Select( l => l.To );
                     // The cache is filled only here, after a device has loaded, so a file that
                     // fails to load is re-read on every call. Later devices sharing the same path
-                    // reuse both the loaded server object and this first device's measurement
-                    // list, not their own links.
+                    // reuse the loaded server object but take measurements from their own links.
                     _cache.Add( fileName, new Tuple<IEnumerable<SmallObject>, IObject>( _chlidren, _opcDevice ) );
                 }
                 CopyObjectRecurcive( newDevice, _opcDevice );
