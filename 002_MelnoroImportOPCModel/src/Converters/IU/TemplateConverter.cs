@@ -1707,7 +1707,7 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
 
                         // One DTS object (DicUserID 49) is created per command number, with
                         // default properties. An existing object with that number is reused.
-                        XElement addTsObject = GetChildObjectByAttributes(xElement, _nodeNameObject, _attributeNumber, cmd_dts_number, _attributeDicUserID, 49);
+                        XElement addTsObject = groupObject.FirstNode != null ? GetChildObjectByAttributes(groupObject, _nodeNameObject, _attributeNumber, cmd_dts_number, _attributeDicUserID, 49) : null;
                         if (addTsObject == null)
                         {
                             addTsObject = new XElement(_nodeNameObject);
