@@ -157,6 +157,10 @@ namespace Melnoro.Import.OPC.Model
 							MarkAsProcessed(LastViewedConfig, configOpc);
 						}
 					}
+					catch (Exception ex)
+					{
+						LogManager.GetCurrentClassLogger().Error(ex);
+					}
 					finally
 					{
 						Monitor.State = oldMonitorState;
