@@ -108,9 +108,9 @@ namespace Melnoro.Import.OPC.Model.Merging
                     SmallObject controller = ReadConfig(out crc);
                     _crc = crc;
 
-                    // Result is ignored; on failure the errors are in Errors but this method still
-                    // returns true, with Plan left null.
-                    BuildMergePlan(controller, controllerOpc);
+                    // On failure the errors are in Errors and this method returns false.
+                    if (!BuildMergePlan(controller, controllerOpc))
+                        return false;
                 }
 
                 return true;
