@@ -336,8 +336,8 @@ namespace Melnoro.Import.OPC.Model.Merging
             short number;
 
             var occupieds = new List<short>();
-            // The generated name and number replace whatever the template held. This includes a
-            // number chosen just before by the GenerateNameAndNumber of this class.
+            // A number already set, by the template or just before by the GenerateNameAndNumber of
+            // this class, is kept with its name; only a number of -1 gets a generated one.
             @object.GenerateNameAndNumber(out number, out name, occupieds);
 
             @object.Name = name;
