@@ -40,7 +40,7 @@ namespace Melnoro.Import.OPC.Model
 				{
 					var curNumber = i - obj.Definition.MinNum + number;
 					if (curNumber > obj.Definition.MaxNum)
-						curNumber = curNumber%obj.Definition.MaxNum;
+						curNumber = curNumber - (obj.Definition.MaxNum - obj.Definition.MinNum + 1);
 
 					if (obj.Parent != null && !IsFreeNumber(obj, (short) curNumber))
 						continue;
