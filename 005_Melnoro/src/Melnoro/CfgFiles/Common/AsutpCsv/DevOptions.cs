@@ -42,9 +42,9 @@ namespace Melnoro.CfgFiles.Common.AsutpCsv
 
 		public string GetString(string option)
 		{
-			// Matching is a case-insensitive prefix test, so "Ab" also matches "AbC=1", and the
-			// first such entry wins.
-			var op = _options.FirstOrDefault(op1 => op1.ToLower().StartsWith(option.ToLower()));
+			// Matching is a case-insensitive test on the whole option name, and the first such
+			// entry wins.
+			var op = _options.FirstOrDefault(op1 => IsOption(op1, option));
 			if (op != null)
 			{
 				var pos = op.IndexOf('=');
@@ -58,7 +58,7 @@ namespace Melnoro.CfgFiles.Common.AsutpCsv
 
 		public string GetStringSkip(string option)
 		{
-			return _options.Where(op => !op.ToLower().StartsWith(option.ToLower())).Aggregate(string.Empty, (s, s1) => s + s1 + ",").TrimEnd(',');
+			return _options.Where(op => !IsOption(op, option)).Aggregate(string.Empty, (s, s1) => s + s1 + ",").TrimEnd(',');
 		}
 
 		public string GetString()
@@ -81,9 +81,8 @@ namespace Melnoro.CfgFiles.Common.AsutpCsv
 		{
 			for (var i = 0; i < _options.Count; i++)
 			{
-				// Replaces only the first prefix match, which means setting "Ab" can overwrite an
-				// existing "AbC" entry.
-				if (_options[i].ToLower().StartsWith(option.ToLower()))
+				// Replaces only the first entry with the same option name.
+				if (IsOption(_options[i], option))
 				{
 					_options[i] = Format(option, val);
 					return;
@@ -97,9 +96,17 @@ namespace Melnoro.CfgFiles.Common.AsutpCsv
 			return option + "=" + (val != null ? val.ToString() : null);
 		}
 
+		private static bool IsOption(string entry, string option)
+		{
+			if (!entry.StartsWith(option, StringComparison.OrdinalIgnoreCase))
+				return false;
+			var rest = entry.Substring(option.Length).TrimStart();
+			return rest.Length == 0 || rest[0] == '=';
+		}
+
 		public bool Contains(string option)
 		{
-			return _options.Any(op => op.ToLower().StartsWith(option.ToLower()));
+			return _options.Any(op => IsOption(op, option));
 		}
 
 		public bool Any()
