@@ -505,7 +505,7 @@ namespace Melnoro.CfgFiles.Common.AsutpCsv
 
                 // The controller's own service rows and schedules go into iu_0, with the mask of
                 // every center.
-                row = SetCellConfig(row, (PinnumIU)0, 65510, 13, 60, 100, maskCenters);
+                row = SetCellConfig(1, (PinnumIU)0, 65510, 13, 60, 100, maskCenters);
                 row = SetCellConfig(row, (PinnumIU)1, 65509, 3, 10, 100, maskCenters);
                 row = SetCellConfig(row, PinnumIU.TimeDecp, 65505, 3, 60, 3600, maskCenters);
                 row = SetCellConfig(row, PinnumIU.DateTimeFix, 65506, 3, 60, 3600, maskCenters);
@@ -650,9 +650,9 @@ namespace Melnoro.CfgFiles.Common.AsutpCsv
                         if(canChannel != null)
                         {
                             baud = interfaceCAN != null ? interfaceCAN.Baudrate : canChannel.Baudrate;
-                            // interfaceCAN is used here without a null check, while the baud rate
-                            // line above allows it to be null.
-                            active = interfaceCAN.ThereAreDevicesInTaskIU() && interfaceCAN.Activity;
+                            // interfaceCAN may be null here, as the baud rate line above allows;
+                            // the channel then stays active.
+                            active = interfaceCAN == null || (interfaceCAN.ThereAreDevicesInTaskIU() && interfaceCAN.Activity);
                             comset = ComSet(channel);
                         }
                         else
@@ -1308,11 +1308,11 @@ namespace Melnoro.CfgFiles.Common.AsutpCsv
                 {
                     _logger.Info("Загрузка файла {0}", fileName);
                 }
-                // A file that fails to parse is only logged and the load carries on, so the rows
-                // read afterwards are whatever the parser holds.
+                // A file that fails to parse is logged and the device is reported as not read.
                 if (!_csv.FromArray(fileData))
                 {
                     _logger.Error("Ошибка загрузки файла: " + fileName);
+                    return false;
                 }
 
                 // The station type is forced to the value 1 while the inputs are being read, and
@@ -2878,7 +2878,7 @@ namespace Melnoro.CfgFiles.Common.AsutpCsv
                                     var number = _csv.GetCellValue(row, "Number", 0);
                                     var name = _csv.GetCellValue(row, "Title", string.Empty);
                                     var descrip = string.Empty;
-                                    ExtensionsModel.GetNameAndDescription(name, ref descrip);
+                                    name = ExtensionsModel.GetNameAndDescription(name, ref descrip);
                                     var hiAdr = _csv.GetCellValue(row, "HiAdr", -1);
                                     string refAdr = string.Empty;
                                     if (device.IsSupportCapability(IU_Capabilities.AdrITKSN))
@@ -2901,6 +2901,7 @@ namespace Melnoro.CfgFiles.Common.AsutpCsv
                                         break;
 
                                     dts.Pinnum = number;
+                                    dts.Name = name;
                                     dts.SourceOn = inputOn;
                                     dts.SourceOff = inputOff;
                                     dts.TypeParameter = typeParameter;
