@@ -93,7 +93,16 @@ namespace Melnoro.CfgFiles.Common.EcontTbl
             if (!File.Exists(filename))
                 return Enumerable.Empty<EcontRecord>();
 
-            return GetRecords(new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read));
+            return ReadFile(filename);
+        }
+
+        private IEnumerable<EcontRecord> ReadFile(string filename)
+        {
+            using (var stream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                foreach (var record in GetRecords(stream))
+                    yield return record;
+            }
         }
 
         public IEnumerable<EcontRecord> GetRecords(Stream stream)
