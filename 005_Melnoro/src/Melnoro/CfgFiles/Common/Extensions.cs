@@ -222,27 +222,29 @@ namespace Melnoro.CfgFiles.Common
             isUTC = false;
             isSummer = false;
             string str = element.GetAttributeStringValue(attributeName);
-            // Starts from defaultValue, but every parse path below overwrites dt through TryParse.
+            // Starts from defaultValue, which is returned when no parse path below succeeds.
             var dt = defaultValue ?? DateTime.MinValue;
+            DateTime parsed;
             //вначале выделяем только реальное время без параметров, пример - "2016-03-16T08:36:33.000+03:00[US/Eastern]"
             var m = Regex.Match(str, SignInTimeRegExp);
             // A match means the string has a '[' suffix; the text before it is parsed on its own.
             if (m.Success && m.Groups.Count >= 2)
             {
-                // When the part before '[' does not parse, dt is DateTime.MinValue, the flags stay
+                // When the part before '[' does not parse, dt keeps its starting value, the flags stay
                 // false and that value is returned below.
-                if (DateTime.TryParse(m.Groups[1].Value, out dt))
+                if (DateTime.TryParse(m.Groups[1].Value, out parsed))
                 {
                     isUTC = Regex.Match(str, SigntUTCInTimeRegExp).Success;
                     isSummer = Regex.Match(str, SigntSummerInTimeRegExp).Success;
-                    return dt;
+                    return parsed;
                 }
             }
             else
             {
                 // Without brackets the whole string is parsed; on failure the result is
-                // DateTime.MinValue, not defaultValue.
-                DateTime.TryParse(str, out dt);
+                // defaultValue, or DateTime.MinValue when none is given.
+                if (DateTime.TryParse(str, out parsed))
+                    return parsed;
                 return dt;
             }
             return dt;
