@@ -82,7 +82,7 @@ namespace Melnoro.CfgFiles.Common.HashAlgorithms
     /// </summary>
     class SafeProxyIEEE : SafeProxy
     {
-        private const UInt32 Poly = 0x04c11db7;
+        private const UInt32 Poly = 0xedb88320;
 
         /// <summary>
         /// Конструктор
