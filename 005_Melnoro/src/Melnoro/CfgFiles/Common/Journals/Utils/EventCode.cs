@@ -23,15 +23,15 @@ namespace Melnoro.CfgFiles.Common.Journals.Utils
 
             // Codes 0x100 through 0x10F index the peripheral table from zero, so 0x103 maps to
             // entry 3.
-            if ((int)u16 >= 0x100 && (int)u16 <= 0x10F) { return Strings.PeripheralCodes.Str[(int)u16 - 0x100]; }
+            if ((int)u16 >= 0x100 && (int)u16 <= 0x10F && (int)u16 - 0x100 < Strings.PeripheralCodes.Str.Length) { return Strings.PeripheralCodes.Str[(int)u16 - 0x100]; }
 
             // Restart and close commands share one thread-name table at offsets 0x500 and 0x520,
             // so 0x505 and 0x525 name the same process.
-            if ((int)u16 >= 0x500 && (int)u16 <= 0x513) { return "Перезапуск процесса " + Strings.ThreadCodes.Str[(int)u16 - 0x500]; }
+            if ((int)u16 >= 0x500 && (int)u16 <= 0x513 && (int)u16 - 0x500 < Strings.ThreadCodes.Str.Length) { return "Перезапуск процесса " + Strings.ThreadCodes.Str[(int)u16 - 0x500]; }
 
-            if ((int)u16 >= 0x520 && (int)u16 <= 0x533) { return "Команда закрыть процесс " + Strings.ThreadCodes.Str[(int)u16 - 0x520]; }
+            if ((int)u16 >= 0x520 && (int)u16 <= 0x533 && (int)u16 - 0x520 < Strings.ThreadCodes.Str.Length) { return "Команда закрыть процесс " + Strings.ThreadCodes.Str[(int)u16 - 0x520]; }
 
-            if ((int)u16 >= 0x300 && (int)u16 <= 0x307) { return Strings.Names.Str[(int)u16 - 0x300] + ": ошибка CRC"; }
+            if ((int)u16 >= 0x300 && (int)u16 <= 0x307 && (int)u16 - 0x300 < Strings.Names.Str.Length) { return Strings.Names.Str[(int)u16 - 0x300] + ": ошибка CRC"; }
 
             if ((int)u16 >= 0x400 && (int)u16 <= 0x405)
             {
