@@ -88,6 +88,7 @@ namespace Melnoro.CfgFiles.Common.TM_csv
                     _csv.SetCellValue(0, "DevType", "I2");
                     _csv.SetCellValue(0, "Number", "I2");
                     _csv.SetCellValue(0, "NumType", "U1");
+                    _csv.SetCellValue(0, "TypePin", "I2");
                     _csv.SetCellValue(0, "Title", "STR");
                     _csv.SetCellValue(0, "Active", "BIT");
                     _csv.SetCellValue(0, "Spec", "STR");
