@@ -445,12 +445,10 @@ namespace Melnoro.CfgFiles.Common.TM_csv_udmp2uf
 
                         //Задание межконтрольного времени начало                    
                         SetHeaderCentersTsTu();
-                        // Outputs and TU states are written starting from the same row, and
-                        // SetCellsCentersTsTu only writes pin and type cells for them. If both
-                        // sets have active points, the second call overwrites the rows written by
-                        // the first.
+                        // Outputs and TU states are written one after the other, and
+                        // SetCellsCentersTsTu only writes pin and type cells for them.
                         row = SetCellsCentersTsTu<ModInputTS>(moduleTu, 1);
-                        SetCellsCentersTsTu<ModOutputTU>(moduleTu, row);
+                        row = SetCellsCentersTsTu<ModOutputTU>(moduleTu, row);
                         SetCellsCentersTsTu<ModStateTU>(moduleTu, row);
                         var filenameCTu = CreateFilename("cm_tu_{0}.0.csv", moduleTu);
                         SaveFile(filenameCTu, package);
@@ -496,7 +494,7 @@ namespace Melnoro.CfgFiles.Common.TM_csv_udmp2uf
                         // but the discrete rows after the analog ones still write Inverse cells.
                         row = SetCellsCentersTit(moduleUso, 1);
                         row = SetCellsCentersTsTu<ModInputTS>(moduleUso, row);
-                        SetCellsCentersTsTu<ModOutputTU>(moduleUso, row);
+                        row = SetCellsCentersTsTu<ModOutputTU>(moduleUso, row);
                         SetCellsCentersTsTu<ModStateTU>(moduleUso, row);
                         var filenameCUso = CreateFilename("cm_us_{0}.0.csv", moduleUso);
                         SaveFile(filenameCUso, package);
@@ -617,7 +615,7 @@ namespace Melnoro.CfgFiles.Common.TM_csv_udmp2uf
                 // false.
                 if (!pumain.Any()) continue;
                 _csv.SetCellValue(row, "Number", input.Pinnum);
-                _csv.SetCellValue(row, "NumType", "3");
+                _csv.SetCellValue(row, "NumType", input is ModStateTU ? NumtypeStateTU : input is ModOutputTU ? "4" : "3");
                 if (input is ModInputTS)
                 {
                     foreach (var pu in pumain)
