@@ -31,7 +31,14 @@ namespace Melnoro.CfgFiles.Common.TUTbl
             if (!File.Exists(filename))
                 return System.Linq.Enumerable.Empty<KPTURecord>();
 
-            return GetRecords(new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read));
+            return ReadRecords(filename);
+        }
+
+        private IEnumerable<KPTURecord> ReadRecords(string filename)
+        {
+            using (var stream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read))
+                foreach (var record in GetRecords(stream))
+                    yield return record;
         }
 
         /// <summary>
