@@ -236,7 +236,16 @@ namespace Melnoro.CfgFiles.Common.TdiffTbl
             _logger.Info("Open journal {0}", filename);
             if (!File.Exists(filename))
                 return Enumerable.Empty<TdiffTblRecord>();
-            return GetRecords(new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read));   
+            return ReadFile(filename);
+        }
+
+        private IEnumerable<TdiffTblRecord> ReadFile(String filename)
+        {
+            using (var stream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                foreach (var record in GetRecords(stream))
+                    yield return record;
+            }
         }
 
         public IEnumerable<TdiffTblRecord> GetRecords(Stream stream)
