@@ -231,7 +231,7 @@ namespace Melnoro.CfgFiles.Common.Wrappers.Csv
             var inaccuracyPer = inaccuracyMul10 / 10.0;
             var xnull = 0;
             var inaccuracy = 0.0;
-            if ((int)sensor < sensorRanges.Length)
+            if ((int)sensor >= 0 && (int)sensor < sensorRanges.Length)
             {
                 var setRange = sensorRanges[(int)sensor];
                 xnull = setRange.xnull;
