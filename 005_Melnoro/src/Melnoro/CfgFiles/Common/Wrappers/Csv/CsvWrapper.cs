@@ -77,9 +77,10 @@ namespace Melnoro.CfgFiles.Common.Wrappers.Csv
         }
 
         /// <summary>
-        /// Empty or whitespace cells yield the default; enum columns must hold a whole number, e.g.
-        /// "2" becomes the enum member with value 2. Other types use Convert.ChangeType with the
-        /// current culture, so a value that cannot convert throws.
+        /// Empty or whitespace cells yield the default; enum columns hold a whole number or a
+        /// member name, e.g. "2" becomes the enum member with value 2 (a missing cell gives the
+        /// default's name). Other types use Convert.ChangeType with the current culture, so a
+        /// value that cannot convert throws.
         /// </summary>
         public T GetCellValue<T>(int row, string column, T defaultValue = default(T), bool toUpperColumn = false)
         {
@@ -99,7 +100,7 @@ namespace Melnoro.CfgFiles.Common.Wrappers.Csv
             var type = typeof (T);
             if (type.IsEnum)
             {
-                return (T) Enum.ToObject(type, Convert.ToInt64(str));
+                return (T) Enum.Parse(type, str);
             }
 
             return (T) Convert.ChangeType(str, typeof (T));
@@ -157,7 +158,7 @@ namespace Melnoro.CfgFiles.Common.Wrappers.Csv
             }
 
             var dir = Path.GetDirectoryName(filename);
-            if (!Directory.Exists(dir))
+            if (!String.IsNullOrEmpty(dir) && !Directory.Exists(dir))
             {
                 Directory.CreateDirectory(dir);
             }
@@ -212,10 +213,9 @@ namespace Melnoro.CfgFiles.Common.Wrappers.Csv
                         remain.Remove(cell.Key);
 
                         var val = cell.Value;
-                        // A value containing ';' is quoted so the reader does not split it; a
-                        // value already starting or ending with a quote is left as is. The check
-                        // uses ';' even when another separator was chosen.
-                        if (val.Contains(";") && !val.StartsWith("\"") && !val.EndsWith("\""))
+                        // A value containing the separator is quoted so the reader does not split
+                        // it; a value already starting or ending with a quote is left as is.
+                        if (val.IndexOf(_separator) >= 0 && !val.StartsWith("\"") && !val.EndsWith("\""))
                         {
                             val = "\"" + val + "\"";
                         }
