@@ -54,11 +54,11 @@ namespace Melnoro.CfgFiles.Common.Wrappers.Csv
                 FillLine(cells, 1, col);
                 FillLine(cells, 2, rows.ContainsKey(0) ? rows[0] : "STR");
                 FillLine(cells, 3, string.Empty);
-                foreach (var row in rows)
+                foreach (var rowKey in _cells.Values.SelectMany(r => r.Keys).Distinct())
                 {
                     // Row keys below 1 other than 0 are never written.
-                    if (row.Key > 0)
-                        FillLine(cells, 3 + row.Key, row.Value);
+                    if (rowKey > 0)
+                        FillLine(cells, 3 + rowKey, rows.ContainsKey(rowKey) ? rows[rowKey] : string.Empty);
                 }
             }
 
