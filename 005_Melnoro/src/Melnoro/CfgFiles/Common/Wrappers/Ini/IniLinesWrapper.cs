@@ -146,6 +146,11 @@ namespace Melnoro.CfgFiles.Common.Wrappers.Ini
 		/// <param name="value">Новое значение</param>
 		public void WriteValue<T>(string fieldName, T value)
 		{
+			if (value is Enum)
+			{
+				WriteValue(fieldName, Convert.ToInt64(value).ToString());
+				return;
+			}
 			WriteValue(fieldName, value.ToString());
 		}
 		/// <summary>
