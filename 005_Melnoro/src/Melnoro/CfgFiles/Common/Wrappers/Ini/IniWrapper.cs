@@ -128,7 +128,7 @@ namespace Melnoro.CfgFiles.Common.Wrappers.Ini
                 if (!File.Exists(_fileName))
                 {
                     var dir = Path.GetDirectoryName(_fileName);
-                    if (dir != null)
+                    if (!string.IsNullOrWhiteSpace(dir))
                         if (!Directory.Exists(dir))
                             Directory.CreateDirectory(dir);
                 }
@@ -907,6 +907,8 @@ namespace Melnoro.CfgFiles.Common.Wrappers.Ini
                 // Trim all leading and trailing whitespace characters from the line 
                 line = line.Trim();
                 if (string.IsNullOrEmpty(line)) break; // Get out of the while loop
+                // A line starting with a comment marker is not a parameter.
+                if (setCommentMarkers != null && setCommentMarkers.IndexOf(line[0]) >= 0) break;
                 // Find the location of the first equals sign 
                 int equals = line.IndexOf('=');
                 // A line starting with '=' (equals == 0) or with no '=' at all is not a parameter.
