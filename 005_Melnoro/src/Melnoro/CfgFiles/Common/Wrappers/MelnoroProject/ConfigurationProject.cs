@@ -363,9 +363,9 @@ namespace Melnoro.CfgFiles.Common.Wrappers.MelnoroProject
             // Rounds up to whole seconds from the millisecond getter, so the extended factor is
             // included. A value of 1500 ms reads as 2 s.
             get { return (int)Math.Ceiling((double)AppConfig_Protocol_IEC60870_T0_MS / 1000); }
-            // The setter stores value * 1000 with no division by the extended factor. In extended
-            // mode, setting 10 s stores 10000 and reads back as 30 s. Values above int.MaxValue /
-            // 1000 overflow before the range check runs.
+            // The setter passes value * 1000 to the millisecond setter, which divides by the
+            // extended factor. In extended mode, setting 30 s stores 10000 and reads back as 30 s.
+            // Values above int.MaxValue / 1000 overflow before the range check runs.
             set { AppConfig_Protocol_IEC60870_T0_MS = value * 1000; }
         }
         public int AppConfig_Protocol_IEC60870_T0_MS
@@ -374,7 +374,7 @@ namespace Melnoro.CfgFiles.Common.Wrappers.MelnoroProject
             // factor is 3. For example, 255000 * 3 = 765000, which still fits, so the IEC range
             // stays within bounds.
             get { return GetIncreaseConnectionTimeoutValue() * GetIntValue(SettingName.AppConfig_Protocol_IEC60870_T0_MS); }
-            set { SetIECTimeoutMSValue(SettingName.AppConfig_Protocol_IEC60870_T0_MS, value); }
+            set { SetIECTimeoutMSValue(SettingName.AppConfig_Protocol_IEC60870_T0_MS, value / GetIncreaseConnectionTimeoutValue()); }
         }
 
         /// <summary>
@@ -390,10 +390,10 @@ namespace Melnoro.CfgFiles.Common.Wrappers.MelnoroProject
             get { return GetIncreaseConnectionTimeoutValue() * GetIntValue(SettingName.AppConfig_Protocol_IEC60870_T1_MS); }
             set
             {
-                // T1 is kept strictly above the stored T2. Both sides are raw stored values,
-                // without the extended factor. With T2 = 10000, a request of 8000 becomes 11000.
+                // T1 is kept strictly above the stored T2. Both sides are raw stored values (the request
+                // divided by the extended factor). With T2 = 10000, a request of 8000 becomes 11000.
                 // The result then still goes through the 1000..255000 wrap rule.
-                var newTimeoutValue = value;
+                var newTimeoutValue = value / GetIncreaseConnectionTimeoutValue();
                 int compareValue = GetIntValue(SettingName.AppConfig_Protocol_IEC60870_T2_MS);
                 if (compareValue >= newTimeoutValue)
                 {
@@ -420,7 +420,7 @@ namespace Melnoro.CfgFiles.Common.Wrappers.MelnoroProject
                 // T2 is kept strictly below the stored T1. With T1 = 15000, a request of 20000
                 // becomes 14000. If the stored T1 is below 1000, the value becomes 0, which the
                 // range rule then wraps to 255000.
-                var newTimeoutValue = value;
+                var newTimeoutValue = value / GetIncreaseConnectionTimeoutValue();
                 int compareValue = GetIntValue(SettingName.AppConfig_Protocol_IEC60870_T1_MS);
                 // Only the relation to T1 is enforced here. Setting T1 afterwards may move T1
                 // again, so the order of assignments matters when both are changed.
@@ -446,7 +446,7 @@ namespace Melnoro.CfgFiles.Common.Wrappers.MelnoroProject
         public int AppConfig_Protocol_IEC60870_T3_MS
         {
             get { return GetIncreaseConnectionTimeoutValue() * GetIntValue(SettingName.AppConfig_Protocol_IEC60870_T3_MS); }
-            set { SetIECTimeoutMSValue(SettingName.AppConfig_Protocol_IEC60870_T3_MS, value); }
+            set { SetIECTimeoutMSValue(SettingName.AppConfig_Protocol_IEC60870_T3_MS, value / GetIncreaseConnectionTimeoutValue()); }
         }
 
         /// <summary>
@@ -461,7 +461,7 @@ namespace Melnoro.CfgFiles.Common.Wrappers.MelnoroProject
         {
             // The TCP timeout is scaled by the same extended factor as the IEC timers.
             get { return GetIncreaseConnectionTimeoutValue() * GetIntValue(SettingName.AppConfig_Protocol_TCP_Timeout_MS); }
-            set { SetTimeoutTCPMSValue(SettingName.AppConfig_Protocol_TCP_Timeout_MS, value); }
+            set { SetTimeoutTCPMSValue(SettingName.AppConfig_Protocol_TCP_Timeout_MS, value / GetIncreaseConnectionTimeoutValue()); }
         }
         
         public int AppConfig_Protocol_FTP_PortNumber
