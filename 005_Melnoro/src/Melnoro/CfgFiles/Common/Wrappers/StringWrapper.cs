@@ -43,6 +43,10 @@ namespace Melnoro.CfgFiles.Common.Wrappers
             {
               this._records.Add(line);
             }
+            else if (!string.IsNullOrWhiteSpace(line.Substring(0, startComment)))
+            {
+              this._records.Add(line.Substring(0, startComment).TrimEnd());
+            }
           }
         }
 			}
