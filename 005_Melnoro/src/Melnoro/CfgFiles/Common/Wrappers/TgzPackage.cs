@@ -112,7 +112,7 @@ namespace Melnoro.CfgFiles.Common.Wrappers
 
     public IDictionary<string, int> GetChmodFiles(string filename)
     {
-      this.Clear();
+      this._chmods.Clear();
       try
       {
         using (var gZipStream = new GZipInputStream(File.OpenRead(filename)))
@@ -146,7 +146,7 @@ namespace Melnoro.CfgFiles.Common.Wrappers
     public bool SavePackage(string filename, bool saveExistTarChmod = false)
     {
       var directory = Path.GetDirectoryName(filename);
-      if (!Directory.Exists(directory))
+      if (!string.IsNullOrEmpty(directory) && !Directory.Exists(directory))
       {
         Directory.CreateDirectory(directory);
       }
