@@ -117,7 +117,7 @@ namespace Melnoro.CfgFiles.Common.Wrappers.Uf
     public bool SaveFile(string filename)
     {
       var directory = Path.GetDirectoryName(filename);
-      if (!Directory.Exists(directory))
+      if (!string.IsNullOrEmpty(directory) && !Directory.Exists(directory))
       {
         Directory.CreateDirectory(directory);
       }
@@ -189,7 +189,12 @@ namespace Melnoro.CfgFiles.Common.Wrappers.Uf
       Logger logger = LogManager.GetCurrentClassLogger();
       logger.Trace("UF Загружаем {0}: размер={1}", Path.GetFileName(filename), bytesFile.Count());
       var header = new UfHeader();
-      header.Read(stream);
+      if (header.Read(stream) < 0)
+      {
+        return false;
+      }
+
+      this.TypeConfig = header.TypeConfig;
 
       this.Data.Clear();
       switch (header.TypeConfig)
