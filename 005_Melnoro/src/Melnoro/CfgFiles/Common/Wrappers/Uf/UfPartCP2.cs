@@ -54,7 +54,8 @@ namespace Melnoro.CfgFiles.Common.Wrappers.Uf
             // The count covers the count byte and address byte, the data and the two CRC bytes,
             // but not the extra two-byte length field. Example: 10 data bytes give 14, written as
             // one byte.
-            int length = 2 + FileData.Length + 2; // без размера блока!
+            byte[] data = FileData ?? new byte[0];
+            int length = 2 + data.Length + 2; // без размера блока!
 
             if (length <= 255)
             {
@@ -78,7 +79,7 @@ namespace Melnoro.CfgFiles.Common.Wrappers.Uf
             // addresses 1 to 16 survive the round trip.
             bw.Write(addr);
 
-            bw.Write(FileData);
+            bw.Write(data);
 
             // Длинна блока без CRC
             byte[] arr = ExtensionsCrc.CRC16_CCITT_X25(ms.ToArray());
