@@ -48,13 +48,14 @@ namespace Melnoro.CfgFiles.Common.Wrappers.Uf
 
 			// The size counts the 4-byte size field and the 4-byte CRC on top of the name block
 			// and the data. Example: 100 data bytes give 8 + 10 + 100 = 118.
-			int size = daltaCrc + lenBlkFlie + FileData.Count();
+			int size = daltaCrc + lenBlkFlie + (FileData == null ? 0 : FileData.Count());
 
 			bw.Write(size);
 			bw.Write((byte)lenBlkFlie);
 			bw.Write((byte)Ident);
 			bw.Write(filename);
-			bw.Write(FileData);
+			if (FileData != null)
+				bw.Write(FileData);
 
 			// Длинна блока без CRC
 			byte[] arr = ExtensionsCrc.CRC32(ms.ToArray());
