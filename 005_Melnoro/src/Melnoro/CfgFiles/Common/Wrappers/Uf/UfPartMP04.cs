@@ -47,13 +47,16 @@ namespace Melnoro.CfgFiles.Common.Wrappers.Uf
 			var ms = new MemoryStream();
 			var bw = new BinaryWriter(ms);
 			// The length is a ushort that counts its own 2 bytes plus the four id bytes. Data over
-			// 65529 bytes wraps the value.
-			bw.Write((ushort)(6 + FileData.Length)); // длинна
+			// 65529 bytes cannot be stored in one section.
+			var data = FileData ?? new byte[0];
+			if (data.Length > ushort.MaxValue - 6)
+				throw new InvalidOperationException("Module data is too large for a UF section.");
+			bw.Write((ushort)(6 + data.Length)); // длинна
 			bw.Write(Devnum);
 			bw.Write(Address);
 			bw.Write((byte)Type);
 			bw.Write(CAN);
-			bw.Write(FileData);
+			bw.Write(data);
 			return ms.ToArray();
 		}
 
