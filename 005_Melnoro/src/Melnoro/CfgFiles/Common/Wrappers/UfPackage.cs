@@ -59,7 +59,7 @@ namespace Melnoro.CfgFiles.Common.Wrappers
     public bool SavePackage(string filename)
     {
       var directory = Path.GetDirectoryName(filename);
-      if (!Directory.Exists(directory))
+      if (!string.IsNullOrEmpty(directory) && !Directory.Exists(directory))
       {
         Directory.CreateDirectory(directory);
       }
