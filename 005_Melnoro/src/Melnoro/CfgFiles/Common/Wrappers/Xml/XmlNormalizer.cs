@@ -104,16 +104,19 @@ namespace Melnoro.CfgFiles.Common.Wrappers.Xml
 
         MatchCollection splitRowValues = regexLimitLineXmlDataGroup.Matches(rowValue);
         string newRowValue = string.Empty;
+        int coveredLength = 0;
 
         for (int j = 0; j < splitRowValues.Count; j++)
         {
           Match matchformattedRow = splitRowValues[j];
 
-          if (!matchformattedRow.Success)
+          if (!matchformattedRow.Success || matchformattedRow.Index != coveredLength)
           {
             newRowValue = string.Empty;
             break;
           }
+
+          coveredLength += matchformattedRow.Length;
 
           if (j != 0)
           {
@@ -130,7 +133,7 @@ namespace Melnoro.CfgFiles.Common.Wrappers.Xml
           }
         }
 
-        if (!string.IsNullOrWhiteSpace(newRowValue))
+        if (!string.IsNullOrWhiteSpace(newRowValue) && coveredLength == rowValue.Length)
         {
           rows[countInvalid] = encoding.GetBytes(newRowValue);
         }
