@@ -10,7 +10,7 @@ namespace Valnevia.Melnoro.Journals
     /// </summary>
     public class PkeHeaderStatReport : Kaitai.KaitaiStruct
     {
-        private const int ResSize = 5;
+        private const int ResSize = 6;
 
         public static PkeHeaderStatReport FromFile(string fileName)
         {
@@ -34,7 +34,7 @@ namespace Valnevia.Melnoro.Journals
             // FromUnixTime extension.
             _startTime = m_io.ReadU4le().FromUnixTime();
             _endTime = m_io.ReadU4le().FromUnixTime();
-            // Five int32 words are read just to keep the stream aligned before the CRC.
+            // Six int32 words are read just to keep the stream aligned before the CRC.
             _res = new int[ResSize];
             for (var i = 0; i < ResSize; i++)
             {
