@@ -1194,6 +1194,8 @@ namespace Grid
                         using (new WriteSync(fromInternal))
                         {
                             fromInternal.RemoveLink(link);
+                            if (FillLinksDictionary)
+                                _links.Remove(link.Id);
                             NotifyLinkRemoved(link);
                         }
                     }
@@ -1638,7 +1640,8 @@ namespace Grid
                 _storageStrategy.PushLinkObject(result);
             }
 
-            NotifyLinkCreated(result, source);
+            if (added)
+                NotifyLinkCreated(result, source);
             return result;
         }
 
