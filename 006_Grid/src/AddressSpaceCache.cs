@@ -202,12 +202,13 @@ namespace Grid
         {
             var links = _storage.GetLinksTo(objectIdsTo, null);
 
-            foreach (var link in links)
+            foreach (var id in objectIdsTo)
             {
-                // The keys are source ids (FromId) of the links returned by storage.
-                _proccessedInLinksObjectsIds.Add(link.FromId);
+                // The keys are the requested target ids, whether or not storage returned links for them.
+                _proccessedInLinksObjectsIds.Add(id);
             }
 
+            // FromId is the requested target the link was read for; ObjectId is its source.
             var groupedLinks = links.GroupBy(l => l.FromId);
             foreach (var g in groupedLinks)
             {
