@@ -174,11 +174,11 @@ namespace Grid
         {
             if (Root != null)
             {
-                // Takes a snapshot first because RemoveChild changes Children during the loop. The
+                // Takes a snapshot first because RemoveLink changes Links during the loop. The
                 // root itself stays.
-                foreach (var child in Root.Children.ToList())
+                foreach (var link in Root.Links.ToList())
                 {
-                    Root.RemoveChild(child);
+                    RemoveLink(link);
                 }
             }
         }
@@ -366,6 +366,10 @@ namespace Grid
                 // Number 1 with InsertClone placement. Only property values are copied, matched by
                 // property type, and children are not copied here.
                 var result = AddObject(owner, child.Definition, 1, false, TLTypeInsert.InsertClone);
+                if (result == null)
+                {
+                    return null;
+                }
 
                 foreach (var property in child.Properties)
                 {
@@ -383,6 +387,10 @@ namespace Grid
             using (new WriteSync(this))
             {
                 var childObject = AddObjectClone(owner, @object);
+                if (childObject == null)
+                {
+                    return null;
+                }
                 foreach (var link in @object.Links)
                 {
                     if (link.Relation == Relation.Own)
@@ -406,6 +414,10 @@ namespace Grid
                 using (new WriteSync(this))
                 {
                     var result = AddObject(owner, objectDefinition, Source.Own, StartNumber, callSource);
+                    if (result == null)
+                    {
+                        return null;
+                    }
                     foreach (var relation in result.Definition.Relations)
                     {
                         if (relation.Type == Relation.Own)
@@ -438,7 +450,10 @@ namespace Grid
             var result = AddObjectWithSubObjects(owner, objectDefinition);
             // Set after the children are built, so this replaces the name chosen by the placement
             // rules.
-            result.Name = name;
+            if (result != null)
+            {
+                result.Name = name;
+            }
             return result;
         }
 
@@ -479,12 +494,17 @@ namespace Grid
             {
                 RemoveLink(link);
             }
-            foreach (var incomingLink in @object.IncomingLinks.ToArray())
+            var incomingLinks = @object.IncomingLinks.ToArray();
+            foreach (var incomingLink in incomingLinks)
             {
                 RemoveLink(incomingLink);
             }
-            // Raised only after all links are gone.
-            new ObjectArg(@object).Raise(this, ref ObjectRemoved);
+            // Raised only after all links are gone. With incoming links, removing the last one
+            // has already raised it.
+            if (incomingLinks.Length == 0)
+            {
+                new ObjectArg(@object).Raise(this, ref ObjectRemoved);
+            }
         }
 
         public void RemoveLink(ILink link)
