@@ -401,7 +401,7 @@ namespace Grid
             try
             {
                 _syncProperties.SafeBeginUpgradeableRead();
-                if (!_needLoadProperties || Id < 0) return _properties ?? _emptyProperties;
+                if (!_needLoadProperties || Id < 0 || _addressSpaceInternals == null) return _properties ?? _emptyProperties;
                 try
                 {
                     _syncProperties.SafeBeginWrite();
