@@ -89,7 +89,7 @@ namespace Grid
 				return true;
 			}
 			return MinValue == other.MinValue && MaxValue == other.MaxValue && IsInValidity == other.IsInValidity
-				&& (Validity?.Count() == other.Validity?.Count() || Validity.All(v => other != null && other.Validity.Contains(v)));
+				&& (Validity == null ? other.Validity == null : other.Validity != null && Validity.Length == other.Validity.Length && Validity.All(v => other.Validity.Contains(v)));
 		}
 
 		public override int GetHashCode()
@@ -100,7 +100,7 @@ namespace Grid
 				int result = MinValue.HasValue ? (int)MinValue.Value : 0;
 				result = (result*397) ^ (MaxValue.HasValue ? (int)MaxValue.Value : 0);
 				result = (result * 397) ^ IsInValidity.GetHashCode();
-				result = (result * 397) ^ (Validity != null ? Validity.GetHashCode() : 0);
+				result = (result * 397) ^ (Validity != null ? Validity.Distinct().Aggregate(0, (h, v) => h ^ System.Collections.Generic.EqualityComparer<Validity>.Default.GetHashCode(v)) : 0);
 				return result;
 			}
 		}
