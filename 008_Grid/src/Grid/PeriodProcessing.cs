@@ -87,7 +87,7 @@ namespace Grid
 			{
 				return true;
 			}
-			return Type == other.Type && Period == other.Period && Filters == other.Filters;
+			return Type == other.Type && Equals(Period, other.Period) && Equals(Filters, other.Filters);
 		}
 
 		public override int GetHashCode()
