@@ -388,7 +388,7 @@ namespace Dialogs
 
 		void DataContext_PropertyChanged(object sender, PropertyChangedEventArgs e)
 		{
-			if (e.PropertyName == _autoClosePropertyName)
+			if (_autoClosePropertyName != null && e.PropertyName == _autoClosePropertyName)
 			{
 				var propInfo = sender.GetType().GetProperty(_autoClosePropertyName);
 				if (propInfo == null) return;
@@ -401,7 +401,7 @@ namespace Dialogs
 					NeedClose = true;
 				}
 			}
-			else if (e.PropertyName == _canConfirmPropertyName)
+			else if (_canConfirmPropertyName != null && e.PropertyName == _canConfirmPropertyName)
 			{
 				var propInfo = sender.GetType().GetProperty(_canConfirmPropertyName);
 				if (propInfo == null) return;
