@@ -195,6 +195,9 @@ namespace Grid {
         /// <param name="childrenType">Тип составляющих для обработки</param>
         /// <returns>Список свойств</returns>
         public IEnumerable<IPropertyDefinition> FlatPropertyList(IObjectDefinition obj,ObjectType childrenType = ObjectType.Module|ObjectType.Detail) {
+            // ObjectType is no flags enum: the default's two types are walked one by one, as a list.
+            if (childrenType == (ObjectType.Module|ObjectType.Detail))
+                return this.FlatPropertyList(obj, new[] { ObjectType.Module, ObjectType.Detail });
             List<IPropertyDefinition> result = new List<IPropertyDefinition>(obj.Properties);
             foreach (var o in this.SupportedSubObjects(obj, childrenType)) {
                 result.AddRange(this.FlatPropertyList(o, childrenType));
