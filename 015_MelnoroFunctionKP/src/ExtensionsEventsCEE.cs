@@ -73,6 +73,7 @@ namespace Melnoro.Function.KP
                 case EventsCEE.ceJrnCorrTime_SEC:
                 case EventsCEE.ceChangeID_CEE:
                 case EventsCEE.cePO_DiffTimeCEE:
+                case EventsCEE.ceTypeAdr:
                 case EventsCEE.ceNowTimeCEE:
                 case EventsCEE.ceCurProfCEE:
                 case EventsCEE.ceJrnCorrTime_MS:
@@ -245,9 +246,8 @@ namespace Melnoro.Function.KP
                 case EventsCEE.ceGRPConfigCEE_ErrPosCRCcfg: text = Resources.EventsCEEGRPConfigCEE_ErrPosCRCcfg; break;
                 case EventsCEE.ceGRPConfigCEE_ErrPosCRCtmp: text = Resources.EventsCEEGRPConfigCEE_ErrPosCRCtmp; break;
                 case EventsCEE.ceChangeID_CEE:
-                    // ceTypeAdr also formats a parameter from the upper bits, but it is not in the
-                    // GetEventType list. It therefore only reaches this switch when those bits are
-                    // zero.
+                    // ceTypeAdr also formats a parameter from the upper bits, so it is in the
+                    // GetEventType list as well.
                     var curID = eventCode >> 8;
                     text = string.Format(Resources.EventsCEEChangeID_CEE, curID);
                     break;
