@@ -271,12 +271,12 @@ namespace Grid.Logic
 
         public static bool IsChannelToServer(IObjectDefinition definition)
         {
-            // The && binds tighter than ||, so the type check applies only to the HDLC subtype;
-            // IEC101 and IEC104 subtypes match with any type.
-            return definition.Type == ObjectType.ControllerLogicChannel &&
-                   definition.EqualSubType(ObjectSubtype.ChannelHDLC) ||
+            // The channel check applies to all of the HDLC, IEC101 and IEC104 subtypes; the
+            // dictionary types these channels as LogicChannel (see Workspace's channel search).
+            return definition.IsLogicalChannel() &&
+                   (definition.EqualSubType(ObjectSubtype.ChannelHDLC) ||
                    definition.EqualSubType(ObjectSubtype.ChannelIEC101) ||
-                   definition.EqualSubType(ObjectSubtype.ChannelIEC104);
+                   definition.EqualSubType(ObjectSubtype.ChannelIEC104));
         }
 
         public static bool IsChannelConfigModem(this IObjectBase Object)
