@@ -37,15 +37,15 @@ namespace Grid.Logic
                 var result = parent.GetParentOfType(pi.Object.Type);
 
                 // When a required device is not an ancestor, the device attached to the parent's
-                // agent is tried instead. If that agent or device is missing, the search ends at
-                // once with null, even if later entries in the list could still match.
+                // agent is tried instead. If that agent or device is missing, the search goes on
+                // with the next entry in the list.
                 if (result == null && pi.Object.IsDevice())
                 {
                     var tmp = parent.GetAgent();
-                    if (tmp == null) return null;
+                    if (tmp == null) continue;
 
                     result = tmp.DeviceForAgent();
-                    if (result == null) return null;
+                    if (result == null) continue;
                 }
 
                 if (result != null && result.Definition == pi.Object)
