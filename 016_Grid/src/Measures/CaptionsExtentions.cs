@@ -305,7 +305,7 @@ namespace Grid.Measures
             // Relies on the percentage lookup mapping a percentage type to itself:
             // PEEnergyImbalancePercentage maps to PEEnergyImbalancePercentage, so the result is
             // true, while PEEnergy and PEEnergyImbalance map to that same member and give false.
-            return type.ToImbalancePercentageType() == type;
+            return type != Type.None && type.ToImbalancePercentageType() == type;
         }
 
         /// <summary>
