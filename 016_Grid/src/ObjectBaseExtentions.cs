@@ -1133,7 +1133,7 @@ namespace Grid
         
         /// <summary>
         /// Yields parent (top) first, then for each saved level from the highest down, the first
-        /// object in that level that has an outgoing link to the object just yielded. The last item
+        /// object in that level that has an incoming link from the object just yielded. The last item
         /// yielded comes from level 0, which holds only bottom.
         /// </summary>
         static IEnumerable<IObjectBase> BuildPathDownTo(IObjectBase bottom, IObjectBase parent, List<IObjectBase[]> prevParents)
@@ -1141,7 +1141,7 @@ namespace Grid
             yield return parent;
             for (int i = prevParents.Count - 1; i >= 0; i--)
             {
-                parent = prevParents[i].First(p => p.Links.Any(l => l.To == parent));
+                parent = prevParents[i].First(p => p.IncomingLinks.Any(l => l.From == parent));
                 yield return parent;
             }
         }
