@@ -23,11 +23,11 @@ namespace Grid
         /// Group 1 matches RegExpr(...) when another Name(...) constraint follows a comma, and
         /// group 3 matches it when it stands alone. MinLength and MaxLength use the same shape.
         /// </summary>
-        private const string RegExprPattern = @"(RegExpr\(.+\))(?=(\,.+\(.*\))).*|(RegExpr\(.+\))";
+        private const string RegExprPattern = @"(RegExpr\(.+?\))(?=(\,.+\(.*\))).*|(RegExpr\(.+\))";
 
-        private const string MinLengthPattern = @"(MinLength\(.+\))(?=(\,.+\(.*\))).*|(MinLength\(.+\))";
+        private const string MinLengthPattern = @"(MinLength\(.+?\))(?=(\,.+\(.*\))).*|(MinLength\(.+\))";
 
-        private const string MaxLengthPattern = @"(MaxLength\(.+\))(?=(\,.+\(.*\))).*|(MaxLength\(.+\))";
+        private const string MaxLengthPattern = @"(MaxLength\(.+?\))(?=(\,.+\(.*\))).*|(MaxLength\(.+\))";
         #endregion
 
         #region Static Fields
