@@ -160,7 +160,7 @@ namespace Grid
         }
       }
 
-      var checkRange = (deff == null || deff.Ranges.IsNullOrEmpty());
+      var checkRange = !(deff == null || deff.Ranges.IsNullOrEmpty());
 
       if (deff != null && !deff.Ranges.IsNullOrEmpty())
       {
