@@ -137,7 +137,7 @@ namespace Grid
         /// </summary>
         private static bool IsSupportedMask(ulong bitMask, IEnumerable<OPCBase.IEnumValue> enumValues, IEnumerable<IValueRange> ranges)
         {
-            if (ranges != null)
+            if (ranges != null && ranges.Any())
             {
                 if (!ranges.Any(range => range.Min <= bitMask && bitMask <= range.Max))
                     return false;
@@ -164,7 +164,7 @@ namespace Grid
                         if (propertyDefinition.ValueType == PropertyValueType.R8)
                             return true;
                         var d = (dval / range.Step);
-                        if (d - Math.Floor(d) > 0.00005)
+                        if (Math.Abs(d - Math.Round(d)) > 0.00005)
                             return false;
                         return true;
                     })
