@@ -555,8 +555,7 @@ namespace Melnoro.CfgFiles.CntCfg
 		{
 			var result = new List<InfoDeviceBase>();
 			var main = LoadMainConfigurationFromFile(filePath, typeDevices);
-			// On a non-empty file the list returned is still empty; the loaded devices are only
-			// logged.
+			// On a non-empty file the loaded and merged devices are returned.
 			if (main == null || main.Count() == 0)
 			{
 				return result;
@@ -567,7 +566,7 @@ namespace Melnoro.CfgFiles.CntCfg
 			bool result2 = this.LoadFullConfigurationFromCacheToDevices(ceeDevices);
 
 			this._logger.Trace("Завершение обработки: Результат={0}", result2);
-			return result;
+			return ceeDevices;
 		}
 
 		public IEnumerable<string> ToFile(InfoVersionCenter versionCenter, IEnumerable<InfoDeviceBase> meters, string dir)
@@ -1817,14 +1816,13 @@ namespace Melnoro.CfgFiles.CntCfg
 				else
 				{
 					var channelLan = agent.Channel as ChannelIU_LAN;
-					if ((channelLan == null) || (infoCEE.SelectInterface == KP_Interface.KP_NONE))
+					if ((channelLan != null) && (infoCEE.SelectInterface != KP_Interface.KP_NONE))
 					{
-						continue;
+						channelLan.IpAddress = infoCEE.Channel.IpAddress;
+						channelLan.Port = infoCEE.Channel.TcpPort;
+						channelLan.CommandRepeat = infoCEE.Channel.CountRepeats;
+						channelLan.TimeOut = infoCEE.Channel.TimeOut;
 					}
-					channelLan.IpAddress = infoCEE.Channel.IpAddress;
-					channelLan.Port = infoCEE.Channel.TcpPort;
-					channelLan.CommandRepeat = infoCEE.Channel.CountRepeats;
-					channelLan.TimeOut = infoCEE.Channel.TimeOut;
 				}
 
 				bool activity = infoCEE.Activity;
