@@ -15,8 +15,26 @@ namespace Melnoro.CfgFiles.CntCfg
         public static T ReadFromMem<T>(byte[] source, int offsetBytes, int lenBytes)
         {
             //Конвертируем считанную битовую последовательность в целевой тип данных
-            T val = (T)Convert.ChangeType(ReadFromMem(source, offsetBytes, lenBytes), typeof(T));
+            T val = (T)Convert.ChangeType(BytesToValue(ReadFromMem(source, offsetBytes, lenBytes), typeof(T)), typeof(T));
             return val;
+        }
+        // Builds a value of the given type from its BitConverter byte image
+        private static object BytesToValue(byte[] bytes, Type type)
+        {
+            byte[] buf = new byte[Math.Max(bytes.Length, 8)];
+            Array.Copy(bytes, buf, bytes.Length);
+            if (type == typeof(byte)) return buf[0];
+            if (type == typeof(sbyte)) return unchecked((sbyte)buf[0]);
+            if (type == typeof(bool)) return BitConverter.ToBoolean(buf, 0);
+            if (type == typeof(short)) return BitConverter.ToInt16(buf, 0);
+            if (type == typeof(ushort)) return BitConverter.ToUInt16(buf, 0);
+            if (type == typeof(int)) return BitConverter.ToInt32(buf, 0);
+            if (type == typeof(uint)) return BitConverter.ToUInt32(buf, 0);
+            if (type == typeof(long)) return BitConverter.ToInt64(buf, 0);
+            if (type == typeof(ulong)) return BitConverter.ToUInt64(buf, 0);
+            if (type == typeof(float)) return BitConverter.ToSingle(buf, 0);
+            if (type == typeof(double)) return BitConverter.ToDouble(buf, 0);
+            return bytes;
         }
         // Считывает часть файловых данных в виде последовательности байт
         public static byte[] ReadFromMem(byte[] source, int offsetBytes, int lenBytes)
