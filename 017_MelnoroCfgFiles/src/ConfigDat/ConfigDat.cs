@@ -195,7 +195,7 @@ namespace Melnoro.CfgFiles.ConfigDat
 					// A found object is rejected if its address or input number conflicts with the
 					// archived one. A value of -1 on either side means unknown and does not
 					// conflict.
-					if (k != -1 && k != k1 || numberInput != -1 && input != -1 && numberInput != input)
+					if (k != -1 && k1 != -1 && k != k1 || numberInput != -1 && input != -1 && numberInput != input)
 						result = null;
 				}
 			}
