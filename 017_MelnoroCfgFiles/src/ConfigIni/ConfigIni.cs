@@ -126,7 +126,7 @@ namespace Melnoro.CfgFiles.ConfigIni
         }
 
         /// <summary>
-        /// Expects lines like "-du: Dir=/home=2048000" with size in bytes, giving 2000 KB; an
+        /// Expects lines like "-du: Dir=/home Size=2048000" with size in bytes, giving 2000 KB; an
         /// absent folder counts as 0, a non-numeric size throws.
         /// </summary>
         private static int DuSizeFolder(IEnumerable<string> lines, string folder)
@@ -137,7 +137,14 @@ namespace Melnoro.CfgFiles.ConfigIni
 
         private bool ToModel(Controller kp, IniWrapper ini)
         {
-            ReadConfigParams(ini);
+            try
+            {
+                ReadConfigParams(ini);
+            }
+            catch (FormatException)
+            {
+                return false;
+            }
             // A config without a positive disk total is rejected before anything in the model is
             // changed.
             if (TotalSizeKb <= 0)
