@@ -20,9 +20,17 @@ namespace Melnoro.CfgFiles.DiagCsv
                 return Enumerable.Empty<DiagCsvRecord>();
             }
 
-            // The stream is not disposed here; it stays open for as long as the lazy enumeration
-            // is being read.
-            return this.GetRecords(new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read));
+            // The stream is opened on enumeration and closed when enumeration ends.
+            return this.ReadRecordsFromFile(filename);
+        }
+
+        private IEnumerable<DiagCsvRecord> ReadRecordsFromFile(string filename)
+        {
+            using (var stream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                foreach (var record in this.GetRecords(stream))
+                    yield return record;
+            }
         }
 
         public IEnumerable<DiagCsvRecord> GetRecords(Stream stream)
@@ -76,9 +84,8 @@ namespace Melnoro.CfgFiles.DiagCsv
             // Trailing s/w season markers are stripped before the full date-time parse.
             DateTime result = ExtensionsTime.ParseDateTime(dateTime.TrimEnd('s', 'w', 'S', 'W'));
 
-            // The time-only fallback is tried on the untrimmed string, so a suffixed time-only
-            // value fails it and yields MinValue.
-            if (result == DateTime.MinValue && DateTime.TryParseExact(dateTime, TimestampFormats, CultureInfo.InvariantCulture, DateTimeStyles.None, out result))
+            // The time-only fallback is tried on the same stripped string.
+            if (result == DateTime.MinValue && DateTime.TryParseExact(dateTime.TrimEnd('s', 'w', 'S', 'W'), TimestampFormats, CultureInfo.InvariantCulture, DateTimeStyles.None, out result))
             {
                 result = lastDate.Date + result.TimeOfDay;
             }
