@@ -247,7 +247,7 @@ namespace Melnoro.CfgFiles.InfoCsv
 		    {
 				// The version of the main file (the one marked '*') takes priority. When it is
 				// missing or 0.0.0, the highest version among the package files is used.
-				var file = po.FileMain != null ? files.FirstOrDefault(f => f.Name == po.FileMain) : null;
+				var file = po.FileMain != null ? files.FirstOrDefault(f => f.Name == Path.GetFileName (po.FileMain)) : null;
 				if (file != null)
                 {
                     po.VersionSource = ParseVersion(file.Version());
@@ -312,14 +312,9 @@ namespace Melnoro.CfgFiles.InfoCsv
 		private static DateTime? ParseDateTime (string date)
 		{
 			DateTime dateTemp;
-			// Formats are tried in order: exact "dd.MM.yyyy HH:mm", then a culture-dependent
-			// parse, then with seconds, then date only. The general parse can accept input before
-			// the later exact forms are reached.
+			// Formats are tried in order: exact "dd.MM.yyyy HH:mm", then with seconds, then date
+			// only, then a culture-dependent parse.
 			if (DateTime.TryParseExact (date, "dd.MM.yyyy HH:mm", null, DateTimeStyles.None, out dateTemp))
-			{
-				return dateTemp;
-			}
-			if (DateTime.TryParse (date, out dateTemp))
 			{
 				return dateTemp;
 			}
@@ -328,6 +323,10 @@ namespace Melnoro.CfgFiles.InfoCsv
 				return dateTemp;
 			}
 			if (DateTime.TryParseExact (date, "dd.MM.yyyy", null, DateTimeStyles.None, out dateTemp))
+			{
+				return dateTemp;
+			}
+			if (DateTime.TryParse (date, out dateTemp))
 			{
 				return dateTemp;
 			}
