@@ -62,10 +62,12 @@ namespace Melnoro.CfgFiles.InfoCsv
 				{
 					var headers = headerRow.Split (';');
 					var posCol = 0;
+					var defaults = _headers.Keys.ToList ();
+					_headers.Clear ();
 					foreach (var header in headers)
 					{
 						var head = header;
-						if (head[0] == '#')
+						if (head.Length > 0 && head[0] == '#')
 						{
 							head = head.Substring (1);
 						}
@@ -73,6 +75,11 @@ namespace Melnoro.CfgFiles.InfoCsv
 						// ignore case. Header names not in the defaults are added at their
 						// position.
 						_headers[head.ToUpper ()] = posCol++;
+					}
+					// Default columns the header does not list go after its own.
+					foreach (var name in defaults.Where (n => !_headers.ContainsKey (n)))
+					{
+						_headers[name] = posCol++;
 					}
 					var rows = Rows.ToList ();
 					rows.RemoveAt (0);
@@ -141,6 +148,10 @@ namespace Melnoro.CfgFiles.InfoCsv
 
 			var row = GetRowByName (rowname);
 			var col = _headers[colname.ToUpper ()];
+			if (row == Rows.Length && col != 0)
+			{
+				SetCellValue (row, 0, rowname);
+			}
 			return SetCellValue (row, col, val);
 		}
 
