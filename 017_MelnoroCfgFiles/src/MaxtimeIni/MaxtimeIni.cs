@@ -194,9 +194,9 @@ namespace Melnoro.CfgFiles.MaxtimeIni
         /// <param name="section"></param>
         private DateTime ParseSectionToDate(string section)
         {
-            // A section such as "03.24" is read as "01.03.24" with the current culture, so its
-            // meaning as day.month.year depends on the system locale.
-            return DateTime.Parse("01." + section);
+            // A section such as "03.24" is read as "01.03.24" in day.month.year order with the
+            // invariant culture, independent of the system locale.
+            return DateTime.ParseExact("01." + section, "dd.MM.yy", CultureInfo.InvariantCulture);
         }
 
         /// <summary>
