@@ -42,10 +42,10 @@ namespace Melnoro.CfgFiles.MaxtimeIni
 			public override bool Equals (object obj)
 			{
 				var flag = Date.CompareTo (( obj as MaxTimeRange? ?? new MaxTimeRange()).Date) == 0;
-				var ranges = true;
+				var ranges = Ranges.Count == (( obj as MaxTimeRange? ?? new MaxTimeRange ()).Ranges?.Count ?? 0);
 				// Keys are read as 1..Count, so both dictionaries must hold consecutive keys
 				// starting at 1, or the indexer throws KeyNotFoundException.
-				for (int i = 1; i <= Ranges.Count; i++)
+				for (int i = 1; ranges && i <= Ranges.Count; i++)
 				{
 					if (!Ranges[i].Equals (( obj as MaxTimeRange? ?? new MaxTimeRange ()).Ranges[i]))
 						ranges = false;
