@@ -176,7 +176,7 @@ namespace Melnoro.CfgFiles.Netstart
                             // partial numbers pad as networks rather than as hosts.
                             var isNetroute = line.Contains("net");
                             var words = line.Split(' ', '\t');
-                            index = 3; //skip '/sbin/route add' 
+                            index = 2; //skip '/sbin/route add' 
                             for (; index < words.Count(); ++index)
                             {
                                 if (reNetmask3.Match(words[index]).Success)
