@@ -153,7 +153,7 @@ namespace Melnoro.CfgFiles.RducfgIni
                                                 // Matching compares object ids, so an id that
                                                 // several inputs share yields more than one match
                                                 // here.
-                                                matchingInputOutputs = baseIoAdressing.Where(io => io.Key.GetToi().Equals(toi)).ToArray();
+                                                matchingInputOutputs = baseIoAdressing.Where(io => object.Equals(io.Key.GetToi(), toi)).ToArray();
                                                 break;
 
                                             default:
@@ -326,7 +326,7 @@ namespace Melnoro.CfgFiles.RducfgIni
                                                 continue;
                                             }
 
-                                            matchingInputOutputs = baseIo.Where(io => io.Key.GetToi().Equals(toi)).ToArray();
+                                            matchingInputOutputs = baseIo.Where(io => object.Equals(io.Key.GetToi(), toi)).ToArray();
                                             break;
 
                                         default:
