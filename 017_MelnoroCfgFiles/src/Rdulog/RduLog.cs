@@ -88,7 +88,7 @@ namespace Melnoro.CfgFiles.Rdulog
         /// Two-digit year, and an optional fraction of up to three digits. For example "05/03/21
         /// 14:07:09.12" and "05/03/21 14:07:09" both parse.
         /// </summary>
-        private const string DateTimeFormat = "dd'/'MM'/'yy HH':'mm':'ss'.'FFF";
+        private const string DateTimeFormat = "dd'/'MM'/'yy HH':'mm':'ss.FFF";
 
         private static readonly Regex IecAddressRegex;
         private static readonly Regex ValueAndTimestampRegex;
