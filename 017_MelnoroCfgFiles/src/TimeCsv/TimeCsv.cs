@@ -30,8 +30,17 @@ namespace Melnoro.CfgFiles.TimeCsv
             // A missing file gives an empty sequence rather than an error.
             if (!File.Exists(filename))
                 return Enumerable.Empty<TimeCsvRecord>();
-            // The stream is opened here and never disposed by this method.
-            return GetRecords(new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read));
+            // The stream is opened on enumeration and closed when enumeration ends.
+            return ReadRecordsFromFile(filename);
+        }
+
+        private IEnumerable<TimeCsvRecord> ReadRecordsFromFile(string filename)
+        {
+            using (var stream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                foreach (var record in GetRecords(stream))
+                    yield return record;
+            }
         }
 
         public IEnumerable<TimeCsvRecord> GetRecords(Stream stream)
