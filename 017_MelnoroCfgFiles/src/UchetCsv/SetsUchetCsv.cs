@@ -281,7 +281,7 @@ namespace Melnoro.CfgFiles.UchetCsv
                                 foreach (var tit in inputsTits)
                                 {
                                     var centers = tit.PUMain;
-                                    if (centers.Any())
+                                    if (centers.Any() && (int)tit.PinnumUchet > 0)
                                     {
                                         this._csv.SetCellValue(rowCsv, "Number", (int)tit.PinnumUchet);
                                         foreach (var pu in centers)
