@@ -68,7 +68,14 @@ namespace Melnoro.CfgFiles.UchetIni
 
             if (iniWrapper.LoadFile())
             {
-                ReadParams(iniWrapper);
+                try
+                {
+                    ReadParams(iniWrapper);
+                }
+                catch (FormatException)
+                {
+                    return false;
+                }
                 // A value of -1 means the key was missing.
                 TotalMemoryKb = iniWrapper.ReadValue(SectionMain, "TotalRAM", -1);
                 TotalSizeKb = iniWrapper.ReadValue(SectionMain, "TotalDisk", -1);
