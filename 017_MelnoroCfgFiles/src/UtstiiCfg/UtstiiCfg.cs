@@ -217,12 +217,13 @@ namespace Melnoro.CfgFiles.UtstiiCfg
         }
 
         /// <summary>
-        /// Only the first 31 bytes become section 0; a shorter file leaves any earlier section in
-        /// place while still returning true.
+        /// Only the first 31 bytes become section 0; a shorter file leaves no section, so the input
+        /// is not loaded.
         /// </summary>
         private bool LoadInfo(string filepath)
         {
             var result = LoadFile(filepath);
+            _body.Clear();
             if (result && BodyFile.Count() >= SizeSection)
             {
                 _body.Clear();
