@@ -38,7 +38,8 @@ namespace Melnoro.CfgFiles.udcp2uf {
                     if (input == null) continue;
 
                     // When several tasks cover the same input, the last task read wins.
-                    input.Activity = words.Active && mask[idx];
+                    if (!words.Active || !mask[idx]) continue;
+                    input.Activity = true;
                     // The interval is stored in seconds and the model period in minutes; anything
                     // under 60 s becomes 1 minute, e.g. 300 s gives 5.
                     input.PeriodMeasure = (words.TimeInterval >= 60) ? words.TimeInterval / 60 : 1;
@@ -60,7 +61,7 @@ namespace Melnoro.CfgFiles.udcp2uf {
 
             //------- заполнение задач по интервалам опроса ТИИ -------
             var inputs = ((Device)sblk).InputOutputs<SubInputTII>().ToArray();
-            var len = Math.Min(31, inputs.Length);
+            var len = Math.Min(32, inputs.Length + 1);
             //заполнение списка уникальных интервалов опроса
             var interv = inputs.Select(i => i.PeriodMeasure).Distinct().ToArray();
             //количество задач, не больше 6.
