@@ -35,7 +35,7 @@ namespace Melnoro.CfgFiles.udcp2uf
 			if (((countThresholds++) & 1) > 0)
 			{
 				stream.Position--;
-				Value = (short)(reader.ReadInt16() >> 4);
+				Value = (short)(reader.ReadUInt16() >> 4);
 			}
 			else
 				Value = (short)(reader.ReadInt16() & 0xFFF);
