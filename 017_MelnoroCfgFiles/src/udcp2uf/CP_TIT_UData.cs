@@ -135,8 +135,8 @@ namespace Melnoro.CfgFiles.udcp2uf
         }
 
         /// <summary>
-        /// Produces a module block even for a non-TIT subblock or when the address is 0 or less,
-        /// and in that case it encodes whatever state this object already holds.
+        /// Returns null for a non-TIT subblock or when the address is 0 or less, as the other
+        /// subblocks do.
         /// </summary>
         public UfPartCP2 FromModel(KP.Task.TM.Subblocks.SubblocBase sblk)
         {
@@ -179,6 +179,10 @@ namespace Melnoro.CfgFiles.udcp2uf
                     readInputs.Remove(ri);
 
                 Inputs = readInputs.ToArray();
+            }
+            else
+            {
+                return null;
             }
             _logger.Trace("Завершение обработки");
             return new UfPartCP2
