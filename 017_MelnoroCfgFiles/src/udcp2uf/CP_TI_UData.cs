@@ -81,6 +81,10 @@ namespace Melnoro.CfgFiles.udcp2uf {
             int address = sblk.DeviceAddress;
 			if (address <= 0) return null;
 
+			Activity = new BitArray(0);
+			Thresholds = new byte[0][];
+			PeriodSec = 0;
+
 			var ti = sblk as SubblocTI;
 			if (ti != null) {
 				var tis = ti.InputOutputs<SubInputTI>().ToArray();
