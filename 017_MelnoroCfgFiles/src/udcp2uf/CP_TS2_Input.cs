@@ -23,8 +23,8 @@ namespace Melnoro.CfgFiles.udcp2uf
 				return;
 
 			Index = (byte)stream.ReadByte();
-			// Only the low 7 bits of hold time are kept on read.
-			HoldTime = (byte)(stream.ReadByte() & 0x7F);
+			// The full hold time byte is kept on read.
+			HoldTime = (byte)stream.ReadByte();
 			PrioHigh = (stream.ReadByte() & 1) > 0;
 		}
 	}
