@@ -85,8 +85,9 @@ namespace Melnoro.CfgFiles.udcp2uf {
 		}
 
         /// <summary>
-        /// Reads a block laid out as device address byte, flags byte, input count byte, input
-        /// records, then, if flag bit 0x02 is set, a ushort task count and task records.
+        /// Reads a block laid out as device address byte, flags byte, then, if flag bit 0x01 is set,
+        /// an input count byte and input records, then, if flag bit 0x02 is set, a ushort task
+        /// count and task records.
         /// </summary>
         private CP_TS3_Input[] Read(Stream stream) {
             if (stream == null) return null;
@@ -94,10 +95,11 @@ namespace Melnoro.CfgFiles.udcp2uf {
             var br = new BinaryReader(stream);
             br.ReadByte(); //адрес устройства
             var kp = br.ReadByte();
-            var rsTS3 = br.ReadByte();
+            var rsTS3 = (kp & 0x01) > 0 ? br.ReadByte() : 0;
 
             CP_TS3_Input currBlk;
             var countTS3 = 0;
+            Inputs = new CP_TS3_Input[0];
 
             if (rsTS3 > 0) {
                 Inputs = new CP_TS3_Input[rsTS3];
