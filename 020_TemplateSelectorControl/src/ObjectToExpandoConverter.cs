@@ -188,7 +188,7 @@ namespace TemplateSelectorControl
 
 
 		/// <summary>
-		/// Builds the expando from a bare property list; _objects is left unset, so edits are saved
+		/// Builds the expando from a bare property list; _objects is cleared, so edits are saved
 		/// to these properties.
 		/// </summary>
 		public ExpandoObject GetExpando(IEnumerable<IPropertyBase> properties)
@@ -206,6 +206,7 @@ namespace TemplateSelectorControl
 
 				List<IGrouping<IPropertyDefinition, IPropertyBase>> gr = properties.GroupBy(p => p.Definition).ToList();
 				_propes = properties.ToList();
+				_objects = null;
 
 				foreach (var pair in gr)
 				{
@@ -314,7 +315,7 @@ namespace TemplateSelectorControl
 			if (prop == null) return;
 
 			// Events from objects no longer shown detach all handlers on that owner.
-			if (_objects == null || !_objects.Contains(prop.Owner))
+			if (_objects == null || !IsShownOwner(prop.Owner))
 			{
 				Unsubscribe(prop.Owner);
 				return;
@@ -341,6 +342,13 @@ namespace TemplateSelectorControl
                 ((INotifyPropertyChanged)Expando).PropertyChanged += OnViewItemChanged;
 			}
 			catch { }
+		}
+
+		private bool IsShownOwner(IObjectBase owner)
+		{
+			for (var o = owner; o != null; o = _recursive ? o.Parent() : null)
+				if (_objects.Contains(o)) return true;
+			return false;
 		}
 
 		private void Unsubscribe(IObjectBase obj)
@@ -401,10 +409,15 @@ namespace TemplateSelectorControl
 					// The flag and handler removal both keep the write from echoing back into the
 					// expando.
 					_skipASPropertyChanged = true;
-					prop.Value = val;
-					_skipASPropertyChanged = false;
-
-					prop.Changed += OnASPropertyChanged;
+					try
+					{
+						prop.Value = val;
+					}
+					finally
+					{
+						_skipASPropertyChanged = false;
+						prop.Changed += OnASPropertyChanged;
+					}
 				}
 			}
 			catch (Exception e)
@@ -437,10 +450,15 @@ namespace TemplateSelectorControl
 					prop.Changed -= OnASPropertyChanged;
 
 					_skipASPropertyChanged = true;
-					prop.Value = val;
-					_skipASPropertyChanged = false;
-
-					prop.Changed += OnASPropertyChanged;
+					try
+					{
+						prop.Value = val;
+					}
+					finally
+					{
+						_skipASPropertyChanged = false;
+						prop.Changed += OnASPropertyChanged;
+					}
 				}
 			}
 			catch (Exception e)
