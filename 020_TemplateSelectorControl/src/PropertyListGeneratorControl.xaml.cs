@@ -22,11 +22,11 @@ namespace TemplateSelectorControl {
             set { SetValue(PropertiesProperty, value); }
         }
 
-        public ExpandoObject PropertyList {
+        public IEnumerable<IPropertyBase> PropertyList {
             get {
-                return (ExpandoObject)GetValue(PropertyListProperty);
+                return (IEnumerable<IPropertyBase>)GetValue(PropertyListProperty);
             }
-            set { SetValue(PropertiesProperty, value); }
+            set { SetValue(PropertyListProperty, value); }
         }
 
         /// <summary>
