@@ -71,12 +71,12 @@ namespace ReportLibrary
 				case DateIntervals.ThisWeek:
 					// Weeks start on Monday. For example, on Wednesday 10th (DayOfWeek 3) the
 					// start is the 8th and the end is the 11th.
-					_startTime = DateTime.Today.AddDays(-(int)DateTime.Today.DayOfWeek + 1);
+					_startTime = DateTime.Today.AddDays(-(((int)DateTime.Today.DayOfWeek + 6) % 7));
 					_endTime = DateTime.Today.AddDays(1);
 					break;
 				case DateIntervals.PreviousWeek:
-					_startTime = DateTime.Today.AddDays(-(int)DateTime.Today.DayOfWeek + 1 - 7);
-					_endTime = DateTime.Today.AddDays(-(int)DateTime.Today.DayOfWeek + 1);
+					_startTime = DateTime.Today.AddDays(-(((int)DateTime.Today.DayOfWeek + 6) % 7) - 7);
+					_endTime = DateTime.Today.AddDays(-(((int)DateTime.Today.DayOfWeek + 6) % 7));
 					break;
 				case DateIntervals.ThisMonth:
 					_startTime = DateTime.Today.AddDays(-DateTime.Today.Day + 1);
@@ -98,19 +98,19 @@ namespace ReportLibrary
 				case DateIntervals.FirstQuarter:
 					// Start is 1 January and end is 1 April of this year.
 					_startTime = DateTime.Today.AddMonths(-DateTime.Today.Month + 1).AddDays(-DateTime.Today.Day + 1);
-					_endTime = DateTime.Today.AddMonths(-DateTime.Today.Month + 4).AddDays(-DateTime.Today.Day + 1);
-					// Month / 3 compared with the quarter number decides whether the year moves
-					// back; e.g. in May (5 / 3 = 1), the second quarter moves to last year.
-					if (DateTime.Today.Month / 3 < 1)
+					_endTime = DateTime.Today.AddDays(-DateTime.Today.Day + 1).AddMonths(-DateTime.Today.Month + 4);
+					// (Month - 1) / 3 compared with the quarter number decides whether the year moves
+					// back; e.g. in May ((5 - 1) / 3 = 1), the second quarter moves to last year.
+					if ((DateTime.Today.Month - 1) / 3 < 1)
 					{
 						_startTime = _startTime.AddYears(-1);
 						_endTime = _endTime.AddYears(-1);
 					}
 					break;
 				case DateIntervals.SecondQuarter:
-					_startTime = DateTime.Today.AddMonths(-DateTime.Today.Month + 4).AddDays(-DateTime.Today.Day + 1);
+					_startTime = DateTime.Today.AddDays(-DateTime.Today.Day + 1).AddMonths(-DateTime.Today.Month + 4);
 					_endTime = DateTime.Today.AddMonths(-DateTime.Today.Month + 7).AddDays(-DateTime.Today.Day + 1);
-					if (DateTime.Today.Month / 3 < 2)
+					if ((DateTime.Today.Month - 1) / 3 < 2)
 					{
 						_startTime = _startTime.AddYears(-1);
 						_endTime = _endTime.AddYears(-1);
@@ -119,7 +119,7 @@ namespace ReportLibrary
 				case DateIntervals.ThirdQuarter:
 					_startTime = DateTime.Today.AddMonths(-DateTime.Today.Month + 7).AddDays(-DateTime.Today.Day + 1);
 					_endTime = DateTime.Today.AddMonths(-DateTime.Today.Month + 10).AddDays(-DateTime.Today.Day + 1);
-					if (DateTime.Today.Month / 3 < 3)
+					if ((DateTime.Today.Month - 1) / 3 < 3)
 					{
 						_startTime = _startTime.AddYears(-1);
 						_endTime = _endTime.AddYears(-1);
@@ -128,7 +128,7 @@ namespace ReportLibrary
 				case DateIntervals.FourthQuarter:
 					_startTime = DateTime.Today.AddMonths(-DateTime.Today.Month + 10).AddDays(-DateTime.Today.Day + 1);
 					_endTime = DateTime.Today.AddMonths(-DateTime.Today.Month + 13).AddDays(-DateTime.Today.Day + 1);
-					if (DateTime.Today.Month / 3 < 4)
+					if ((DateTime.Today.Month - 1) / 3 < 4)
 					{
 						_startTime = _startTime.AddYears(-1);
 						_endTime = _endTime.AddYears(-1);
@@ -152,7 +152,7 @@ namespace ReportLibrary
 			// Months since the quarter began; e.g. for May, (5 - 1) % 3 = 1, so the start is 1
 			// April and the end is tomorrow.
 			int deltaMonth = (DateTime.Today.Month - 1) % 3;
-			startTime = DateTime.Today.AddMonths(-deltaMonth).AddDays(-DateTime.Today.Day + 1);
+			startTime = DateTime.Today.AddDays(-DateTime.Today.Day + 1).AddMonths(-deltaMonth);
 			endTime = DateTime.Today.AddDays(1);
 		}
 		/// <summary>
