@@ -88,7 +88,7 @@ namespace ReportLibrary
 		/// </summary>
 		protected string ValidCell(object cell)
 		{
-			return ("=\"" + (cell != null ? cell.ToString() : null) + "\"");
+			return ("=\"" + ((cell != null ? cell.ToString() : null) ?? string.Empty).Replace("\"", "\"\"") + "\"");
 		}
 
 		protected string ValidWorksheets(string name)
