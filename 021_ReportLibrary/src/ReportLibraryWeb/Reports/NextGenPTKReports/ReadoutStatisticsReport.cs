@@ -58,7 +58,7 @@ namespace ReportLibraryWeb.Reports.NextGenPTKReports
                 var metering = ChannelMeterings.FirstOrDefault(_metering => _metering.IdObject == meter.Agent.Id);
                 // A meter with no metering is never counted as answered.
                 if (metering == null) return false;
-                return (metering.TimeInsert - DateTime.Now).TotalDays < 1.0;
+                return (DateTime.Now - metering.TimeInsert).TotalDays < 1.0;
             }
 
             public int CountAnsweredMeters()
@@ -112,7 +112,7 @@ namespace ReportLibraryWeb.Reports.NextGenPTKReports
                 // Each value is written as a text formula, for example ="0012". The cell then
                 // shows text, so meter numbers and other values keep leading zeros and are not
                 // reinterpreted as numbers.
-                workSheet.Cells[currentRow, 0].SetValue("=\"" + channelStatistic.ChannelBase.Name + "\"");
+                workSheet.Cells[currentRow, 0].SetValue(ValidCell(channelStatistic.ChannelBase.Name));
                 workSheet.Cells[currentRow, 1].SetValue("=\"" + channelStatistic.ChannelMeters.Count + "\"");
                 workSheet.Cells[currentRow, 2].SetValue("=\"" + channelStatistic.CountActiveMeters() + "\"");
                 workSheet.Cells[currentRow, 3].SetValue("=\"" + channelStatistic.CountAnsweredMeters() + "\"");
@@ -127,7 +127,7 @@ namespace ReportLibraryWeb.Reports.NextGenPTKReports
             {
                 // The channel name gets its own row. Meter rows for that channel start on the next
                 // row and leave column 0 empty.
-                workSheet.Cells[currentRow, 0].SetValue("=\"" + channelStatistic.ChannelBase.Name + "\"");
+                workSheet.Cells[currentRow, 0].SetValue(ValidCell(channelStatistic.ChannelBase.Name));
 
                 currentRow++;
                 foreach (ReportMeter meter in channelStatistic.ChannelMeters)
@@ -138,12 +138,12 @@ namespace ReportLibraryWeb.Reports.NextGenPTKReports
                     // number and answer columns filled.
                     if (meter.ConnectionPoint != null && meter.ConnectionPoint.Subscriber != null)
                     {
-                        workSheet.Cells[currentRow, 3].SetValue("=\"" + meter.ConnectionPoint.Subscriber.Contract.Name + "\"");
-                        workSheet.Cells[currentRow, 4].SetValue("=\"" + meter.ConnectionPoint.Subscriber.Settlement.Name + "\"");
-                        workSheet.Cells[currentRow, 5].SetValue("=\"" + meter.ConnectionPoint.Subscriber.Street.Name + "\"");
-                        workSheet.Cells[currentRow, 6].SetValue("=\"" + meter.ConnectionPoint.Subscriber.Building.Name + "\"");
-                        workSheet.Cells[currentRow, 7].SetValue("=\"" + meter.ConnectionPoint.Subscriber.Flat.Name + "\"");
-                        workSheet.Cells[currentRow, 8].SetValue("=\"" + meter.ConnectionPoint.Subscriber.Name + "\"");
+                        workSheet.Cells[currentRow, 3].SetValue(ValidCell(meter.ConnectionPoint.Subscriber.Contract.Name));
+                        workSheet.Cells[currentRow, 4].SetValue(ValidCell(meter.ConnectionPoint.Subscriber.Settlement.Name));
+                        workSheet.Cells[currentRow, 5].SetValue(ValidCell(meter.ConnectionPoint.Subscriber.Street.Name));
+                        workSheet.Cells[currentRow, 6].SetValue(ValidCell(meter.ConnectionPoint.Subscriber.Building.Name));
+                        workSheet.Cells[currentRow, 7].SetValue(ValidCell(meter.ConnectionPoint.Subscriber.Flat.Name));
+                        workSheet.Cells[currentRow, 8].SetValue(ValidCell(meter.ConnectionPoint.Subscriber.Name));
                     }
                     currentRow++;
                 }
