@@ -213,7 +213,7 @@ namespace ReportLibrary
                         catch (SerializationException)
                         {
                             stream.Close();
-                            ClearStorage();
+                            store.DeleteFile(fileName);
                         }
                         catch (Exception)
                         {
