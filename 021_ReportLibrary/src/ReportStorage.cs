@@ -70,8 +70,9 @@ namespace ReportLibrary
             ActiveWindow = activeWindow;
             LogManager.GetCurrentClassLogger().Info("Создание хэлпера.");
             CurrentHelper = new ReportHelper(currentApp);
-            // Registers the dialog in SimpleIoc, so a second call with the type already registered
-            // may throw.
+            // Registers the dialog in SimpleIoc anew, so each call gets a fresh window.
+            if (SimpleIoc.Default.IsRegistered<ReportViewDlg>())
+                SimpleIoc.Default.Unregister<ReportViewDlg>();
             SimpleIoc.Default.Register<ReportViewDlg>();
             var view = ServiceLocator.Current.GetInstance<ReportViewDlg>();
             ViewModelLocator locator = new ViewModelLocator();
