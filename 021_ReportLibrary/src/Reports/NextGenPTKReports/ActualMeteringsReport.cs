@@ -105,8 +105,8 @@ namespace ReportLibrary.Reports.NextGenPTKReports
                         // Writing the serial as a ="..." formula keeps it as text. This stops
                         // numeric serials from losing leading zeros or turning into numbers.
                         sheet.Cells[currentRow, 1].SetValue("=\"" + meter.Get<String>(PropertyTypes.ExternalSerialNumberGuid, string.Empty) + "\"");
-                        // A meter with no meterings writes its name and serial, but currentRow
-                        // does not advance. The next meter's row then overwrites it.
+                        // A meter with no meterings keeps its own row with its name and serial
+                        // only; currentRow advances past it.
                         var meters = metering.Where(metering1 => metering1.IdObject == meter.Id).ToList();
                         foreach (var meterReport in meters)
                         {
@@ -119,6 +119,10 @@ namespace ReportLibrary.Reports.NextGenPTKReports
                             // The value is stored as a string, so the numeric format set on this
                             // cell may not apply to it.
                             sheet.Cells[currentRow, 5].SetValue(meterReport.Value.ToString());
+                            currentRow++;
+                        }
+                        if (meters.Count == 0)
+                        {
                             currentRow++;
                         }
                     }
