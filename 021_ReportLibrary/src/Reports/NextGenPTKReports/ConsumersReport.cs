@@ -121,9 +121,8 @@ namespace ReportLibrary.Reports.NextGenPTKReports
 					foreach (ReportSubscriber subscriber in from conpoint in hashSet
 					select conpoint.Subscriber)
 					{
-						// Only a null subscriber is filtered out. Unlike the act report, a
-						// subscriber without a meter still reaches the MeterNumber access below.
-						if (subscriber != null)
+						// A null subscriber and a subscriber without a meter are filtered out.
+						if (subscriber != null && subscriber.ConnectionPoint.Meter != null)
 						{
 							// Each matching relative interval produces one row, so the row count
 							// per subscriber equals the number of intervals returned for that
@@ -134,11 +133,11 @@ namespace ReportLibrary.Reports.NextGenPTKReports
 							{
 								// The value is written as a ="..." formula so the spreadsheet
 								// keeps it as text.
-								worksheet.Cells[num, 0].SetValue("=\"" + subscriber.Contract.Name + "\"");
-								worksheet.Cells[num, 1].SetValue("=\"" + subscriber.Settlement.Name + "\"");
-								worksheet.Cells[num, 2].SetValue("=\"" + subscriber.Street.Name + "\"");
+								worksheet.Cells[num, 0].SetValue(ValidCell(subscriber.Contract.Name));
+								worksheet.Cells[num, 1].SetValue(ValidCell(subscriber.Settlement.Name));
+								worksheet.Cells[num, 2].SetValue(ValidCell(subscriber.Street.Name));
 								worksheet.Cells[num, 3].SetValue(subscriber.Building.Name);
-								worksheet.Cells[num, 4].SetValue("=\"" + subscriber.Flat.Name + "\"");
+								worksheet.Cells[num, 4].SetValue(ValidCell(subscriber.Flat.Name));
 								worksheet.Cells[num, 5].SetValue("=\"" + subscriber.ConnectionPoint.Meter.MeterNumber + "\"");
 								worksheet.Cells[num, 6].SetValue(subscriber.Name);
 								worksheet.Cells[num, 7].SetValue("=\"" + ReportsExt.Description(channel.Type) + "(" + ReportsExt.Description(channel.IntervalType) + ")\"");
@@ -147,12 +146,15 @@ namespace ReportLibrary.Reports.NextGenPTKReports
 								// the date format set on the cell has no effect on it.
 								worksheet.Cells[num, 8].SetValue("=\"" + metering.TimeEnd.ToString() + "\"");
 								worksheet.Cells[num, 9].SetFormat(format2);
-								// Single requires exactly one absolute reading with the same
-								// TimeEnd. If there is none or more than one, it throws and the
-								// whole report fails.
-								worksheet.Cells[num, 9].SetValue("=\"" + (from indication in list2
+								// The first absolute reading with the same TimeEnd is used. If
+								// there is none, the cell stays empty.
+								Metering indicationValue = (from indication in list2
 								where indication.IdObject == subscriber.ConnectionPoint.ConnectionPointObject.Id && indication.ValueInterpretation == ValueInterpretation.Absolute && indication.IntervalType == channel.IntervalType && indication.Type == channel.Type && indication.TimeEnd == metering.TimeEnd
-								select indication).Single<Metering>().Value + "\"");
+								select indication).FirstOrDefault<Metering>();
+								if (indicationValue != null)
+								{
+									worksheet.Cells[num, 9].SetValue("=\"" + indicationValue.Value + "\"");
+								}
 								worksheet.Cells[num, 10].SetFormat(format2);
 								// Written as a text formula, so the accuracy format does not round
 								// it.
