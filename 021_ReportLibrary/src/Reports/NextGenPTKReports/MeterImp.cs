@@ -213,7 +213,8 @@ namespace ReportLibrary.Reports.NextGenPTKReports
 
             double numerator = Convert.ToDouble(numeratorstr);
             double denominator = Convert.ToDouble(denominatorstr);
-            double th = Convert.ToDouble(meter.Get<string>(PropertyType.ElectricityImpulseImpule));
+            string thstr = meter.Get<string>(PropertyType.ElectricityImpulseImpule);
+            double th = thstr == string.Empty ? double.NaN : Convert.ToDouble(thstr);
 
             // Pulses = consumption / numerator / denominator × pulse constant, e.g. 120 / 2 / 1 ×
             // 1000 = 60000. A zero denominator or numerator gives infinity or NaN rather than an
