@@ -36,7 +36,7 @@ namespace ReportLibrary.Reports.VELRENIAReports
 
             var redPatternFill = new PatternFill(PatternType.Solid, System.Windows.Media.Colors.DarkRed, System.Windows.Media.Colors.Transparent);
             var greenPatternFill = new PatternFill(PatternType.Solid, System.Windows.Media.Color.FromRgb(46, 204, 113), System.Windows.Media.Colors.Transparent);
-            if (table != null && table.Rows.Count > 1)
+            if (table != null && table.Rows.Count > 0)
             {
                 foreach (DataRow row in table.Rows)
                 {
