@@ -119,7 +119,7 @@ namespace ReportLibrary.Tree
 
         /// <summary>
         /// Returns checked nodes in this subtree, children before the node itself. A node whose
-        /// children were never loaded yields nothing, even if it is checked itself.
+        /// children were never loaded yields only itself, if it is checked.
         /// </summary>
         public IEnumerable<ReportObjectWrapper> GetChecked()
         {
@@ -132,7 +132,7 @@ namespace ReportLibrary.Tree
                 return checkedChilds;
             }
 
-            return new ReportObjectWrapper[] { };
+            return IsChecked ? new[] { this } : new ReportObjectWrapper[] { };
         }
 
         /// <summary>
