@@ -220,7 +220,7 @@ namespace ReportLibrary.ViewModel
                 NotifyHandlerChanged();
                 // Setting the property to null skips tree selection, but the change notification
                 // is still raised above.
-                if (_currentHandler != null)
+                if (_currentHandler != null && TreeRoot != null)
                 {
                     SelectFromRoot(_currentHandler);         
                 }
