@@ -329,7 +329,6 @@ namespace Melnoro.Logic.KP.Commands
             RemoveIfEmpty(fileNames, script, "/TM/inout.kp.csv");
 
             RemoveIfEmpty(fileNames, script, "/TM/ieccfg.ini");
-            RemoveIfEmpty(fileNames, script, "/TM/rducfg.ini");
 
             if (settings.HasFlag(QNXConfigurationActivity.RducfgIni))
             {
@@ -806,6 +805,7 @@ namespace Melnoro.Logic.KP.Commands
             script.AppendLine("rm -r /tmp/*");
             script.AppendLine("mkdir -p /tmp");
             script.AppendLine("mkdir -p /tmp/MelnoroRep");
+            script.AppendLine("mkdir -p /tmp/MelnoroCfg");
             script.AppendLine(EchoSession(numberSession) + " Factory pred script > /tmp/MelnoroRep/factoryConfig.txt");
             script.AppendLine("mv -f /TM/filesrv.ini /tmp/MelnoroCfg/filesrv.ini");
             script.AppendLine("mv -f /TM/hardware.ini /tmp/MelnoroCfg/hardware.ini");
