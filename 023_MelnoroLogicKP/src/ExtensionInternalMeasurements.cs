@@ -171,9 +171,9 @@ namespace Melnoro.Logic.KP
                         }
                     }
 
-                    // Reached when rising past 20 (tempValue is still 1) or falling above 20
+                    // Reached when rising past 20 (the last step, 20, is returned) or falling above 20
                     // (tempValue is 20).
-                    return tempValue;
+                    return lessOldValue ? CosPercentValues.Last() : tempValue;
             }
 
             // Raise values below the type's minimum to that minimum, e.g. 0.01 for frequency with
