@@ -216,11 +216,11 @@ namespace Melnoro.Logic.KP
                 if (currentMP.PortNTP != null)
                 {
                     // The NTP port parameter is sent only when the model's port differs from 123,
-                    // and then the value sent is always 123, not the model's value.
+                    // and then the model's value is sent.
                     if (currentMP.PortNTP.Value != 123)
                     {
                         ParamVariant paramValue = new ParamVariant();
-                        paramValue.SetValue(123);
+                        paramValue.SetValue((int)currentMP.PortNTP.Value);
                         result.Add((int)IoaKpr.SOEV_NTP_TCP_Port, paramValue);
                     }
                 }
