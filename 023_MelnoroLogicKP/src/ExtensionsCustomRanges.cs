@@ -16,8 +16,8 @@ namespace Melnoro.Logic.KP
             var resul = string.Empty;
 
             var definitionInterfaces = ExtensionsModel.SupportedInterfaces(device);
-            // With both missing there is nothing to list, so the result is an empty string.
-            if (controller == null && definitionInterfaces == null)
+            // With no controller and no defined ranges there is nothing to list, so the result is an empty string.
+            if (controller == null && (definitionInterfaces == null || definitionInterfaces.Ranges == null))
                 return resul;
 
             if (controller == null)
