@@ -393,6 +393,8 @@ namespace Melnoro.Logic.KP
                                         // dropped, so no partial word is sent.
                                         if (existValue == null)
                                             values.Remove(addr);
+                                        else
+                                            values[addr] = existValue;
                                     }
                                 }
                             }
@@ -603,10 +605,10 @@ namespace Melnoro.Logic.KP
                         {
                             uint smallMask = Convert.ToUInt32(countBits & 0xFFFFFFFF);
                             u33 &= smallMask;
-                            // The value is kept to the mask width, shifted into place and then cut
-                            // to 16 bits. Example: mask 0xF0 with value 0x1F gives 0x0F, then
+                            // The value is kept to the mask width and shifted into place.
+                            // Example: mask 0xF0 with value 0x1F gives 0x0F, then
                             // 0xF0.
-                            u33 = (ushort)(u33 << numShiftBit);
+                            u33 <<= numShiftBit;
                         }
                         p33.SetValue(u33);
                         result.Add(p33);
