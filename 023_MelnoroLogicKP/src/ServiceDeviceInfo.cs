@@ -914,11 +914,10 @@ namespace Melnoro.Logic.KP
                         retVal.TypeDevice = ToTypeDevice(type);
                     }
                 }
-                // The function flags are read as a 16-bit value here, so flags above bit 15 are
-                // never set on this path.
-                ret = _iecClient.ReadUInt16FromInterrogationGroup(QualifierOfInterrogation.GROUP_16, (int)DeviceInfoIECAddresses[DeviceInfo.DeviceInfoValueType.FirmwareFunctionsKPR]);
-                if (ret != null)
-                    retVal.SWFunctions = (ESWFunctions)ret.Value;
+                // The function flags are read as a 32-bit value here, like in ReadInfoValueTo.
+                var funcRet = _iecClient.ReadUInt32FromInterrogationGroup(QualifierOfInterrogation.GROUP_16, (int)DeviceInfoIECAddresses[DeviceInfo.DeviceInfoValueType.FirmwareFunctionsKPR]);
+                if (funcRet != null)
+                    retVal.SWFunctions = (ESWFunctions)(int)funcRet.Value;
 
                 if (retVal.TypeDevice == KP_Modif.Unknown)
                 {
