@@ -137,6 +137,7 @@ namespace Melnoro.Logic.KP
       // one template object, and a null result is cached too.
       Dictionary<Tuple<string, TypeIU, int>, IObjectBase> templatesIu = new Dictionary<Tuple<string, TypeIU, int>, IObjectBase>(); // Новый Meter    
       Dictionary<Tuple<string, TypeCEE, int>, IObjectBase> templatesCee = new Dictionary<Tuple<string, TypeCEE, int>, IObjectBase>(); // Новый Meter    
+      Dictionary<Tuple<string, TypeIU, int>, IObjectBase> templatesIuCee = new Dictionary<Tuple<string, TypeIU, int>, IObjectBase>();
       foreach (var device in devices)
       {        
         // Создание объектов для типов ФЦ и ИУ
@@ -162,7 +163,7 @@ namespace Melnoro.Logic.KP
         else if (device.IsTemplateIU_CEE)
         {
           var keyTuple = new Tuple<string, TypeIU, int>(device.Ied.TemplateCsv, device.Ied.DevType, device.Ied.DevMod);;
-          if (!templatesIu.TryGetValue(keyTuple, out var template))
+          if (!templatesIuCee.TryGetValue(keyTuple, out var template))
           {
             // For an IED paired with a CEE, a CEE-capable template is required, and there is no
             // fallback by type name.
@@ -170,7 +171,7 @@ namespace Melnoro.Logic.KP
             if (template == null)
               template = templates.TemplateIUByTemplateCsv(device.Ied.TemplateCsv);
 
-            templatesIu.Add(keyTuple, template);
+            templatesIuCee.Add(keyTuple, template);
           }
           device.TemplateDevice = template;
         }
