@@ -82,14 +82,14 @@ namespace Melnoro.Import.OPC.ViewModel
             _guard = new object();
             _engine = Services.GetInstance<Engine>();
             // Handlers are attached before Run so that no change found at start-up is missed.
+            _backgroundMerge = Services.GetInstance<BackgroundMerge>();
+            _backgroundMerge.MergeStarted += OnBackgroundMergeStarted;
+            _backgroundMerge.MergeCompleted += OnBackgroundMergeCompleted;
+
             _engine.ConfigChanged += OnNewConfigDetected;
             _engine.Monitor.StateChanged += OnMonitorStateChanged;
             _engine.Monitor.ErrorsChanged += OnMonitorErrorsChanged;
             _engine.Run();
-
-            _backgroundMerge = Services.GetInstance<BackgroundMerge>();
-            _backgroundMerge.MergeStarted += OnBackgroundMergeStarted;
-            _backgroundMerge.MergeCompleted += OnBackgroundMergeCompleted;
 
             // The shutdown message comes from CloseCommand; OnShutdown stops both the engine and
             // the background merge.
@@ -296,7 +296,8 @@ namespace Melnoro.Import.OPC.ViewModel
 
         private void ImportConfigToOpc(NewConfigViewModel config, MergePlan configOpc)
         {
-            var viewModel = new ExecuteMergePlanViewModel(configOpc,config.Descriptor.ChannelItemId);
+            var descriptor = config.Descriptor;
+            var viewModel = new ExecuteMergePlanViewModel(configOpc,descriptor.ChannelItemId);
             var importResult = Service.ShowModal(null, viewModel,
                                                  String.Format(Resources.ConfigImportingTitle, config.ControllerName, config.ControllerItemId),
                                                  MessageBoxButton.OK, new Config { AutoClosePropertyName = "Done", ConfirmButtonTitle = global::Common.Strings.Properties.Resources.Cancel, UseButtonOkAsCancel = true }) ==
@@ -312,13 +313,16 @@ namespace Melnoro.Import.OPC.ViewModel
                 {
                     // Marking and removal happen together under the lock, so the list and the
                     // engine's processed state stay in step.
-                    _engine.MarkAsProcessed(config.Descriptor, configOpc);
+                    _engine.MarkAsProcessed(descriptor, configOpc);
 
                     // A new list replaces the old one rather than being edited, so readers holding
                     // the old reference never see it change.
-                    var newList = _newConfigs.Where(c => c != config).ToList();
-                    _newConfigs = newList;
-                    RaisePropertyChanged(() => NewConfigs);
+                    if (ReferenceEquals(config.Descriptor, descriptor))
+                    {
+                        var newList = _newConfigs.Where(c => c != config).ToList();
+                        _newConfigs = newList;
+                        RaisePropertyChanged(() => NewConfigs);
+                    }
                 }
             }
         }
