@@ -39,7 +39,7 @@ namespace Valnevia.Journal {
             _host = Utils.GetFullHostName();
             _journalClient = new JournalClient();
 
-            _reloadConfigTask = new Task(() => { });
+            _reloadConfigTask = Task.Factory.StartNew(() => { });
             _reloadCancellation = new CancellationTokenSource();
 
 
@@ -132,7 +132,10 @@ namespace Valnevia.Journal {
                 // -1 means the product is not registered. Module ids belong to the old product or
                 // server, so both are dropped together.
                 _productId = -1;
-                _modules.Clear();
+                // GetModuleId works on _modules under its own lock, outside _guard.
+                lock (_modules) {
+                    _modules.Clear();
+                }
             }
         }
 
@@ -243,8 +246,7 @@ namespace Valnevia.Journal {
         }
 
         private static int GetModuleId(string module) {
-            // This locks _modules, not _guard, because ProcessQueue calls it with _guard already
-            // held.
+            // This locks _modules, not _guard, so the registration call does not block Put callers.
             lock (_modules) {
                 if (_modules.TryGetValue(module, out var cachedId)) {
                     return cachedId;
@@ -283,18 +285,14 @@ namespace Valnevia.Journal {
                     }
 
 
-                    var records = new List<Record>();
+                    var pending = new List<JournalRecord>();
                     lock (_guard) {
                         // A single call to PutRecords sends at most 1000 records.
                         for (var i = 0; i < 1000; i++) {
                             if (_queue.Any()) {
                                 var r = _queue.Dequeue();
                                 r.Record.ProductId = _productId;
-                                if (r.Record.ModuleId == -1) {
-                                    r.Record.ModuleId = GetModuleId(r.Module);
-                                }
-
-                                records.Add(r.Record);
+                                pending.Add(r);
                             } else {
                                 // The task ends only when it finds the queue empty. It clears
                                 // _processingTask inside the lock so that PutRecord can start the
@@ -307,6 +305,16 @@ namespace Valnevia.Journal {
                                 break;
                             }
                         }
+                    }
+
+                    var records = new List<Record>();
+                    for (var j = 0; j < pending.Count; j++) {
+                        var r = pending[j];
+                        if (r.Record.ModuleId == -1) {
+                            r.Record.ModuleId = GetModuleId(r.Module);
+                        }
+
+                        records.Add(r.Record);
                     }
 
                     try {
