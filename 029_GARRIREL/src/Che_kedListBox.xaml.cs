@@ -123,6 +123,8 @@ namespace GARRIREL
                     return;
                 // Reparse on strings only sets checks and never clears ones already set.
                 String[] strs = value.Split(new char[] { ',' });
+                foreach (CheckBoxListItem cbli in this._items)
+                    cbli.is_checked = false;
                 this.Reparse(strs);
                 this.FillCheckListBox();
             }
