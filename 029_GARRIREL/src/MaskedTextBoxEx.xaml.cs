@@ -67,6 +67,7 @@ namespace GARRIREL
             get { return GetValue(PasswordProperty) as string; }
             set
             {
+                SetValue(PasswordProperty, value);
                 makeText(value);
                 SetView(value);
             }
@@ -106,13 +107,13 @@ namespace GARRIREL
         }
 
         /// <summary>
-        /// The view is pushed back only in password mode, and only when it differs from the stored
+        /// The view is pushed back only in password mode, and only when it differs from the given
         /// text.
         /// </summary>
         private void SetView(string text)
         {
-            if((_text != viewText.Text) && IsPassword)
-                this.viewText.Text = _text;
+            if((text != viewText.Text) && IsPassword)
+                this.viewText.Text = text;
         }
 
         /// <summary>
