@@ -24,8 +24,8 @@ namespace GARRIREL
         }
 
         /// <summary>
-        /// Reads the dependency property but writes the inner PasswordBox, so a set only reaches
-        /// the property through OnTextUpdate.
+        /// Reads the dependency property but writes the inner PasswordBox, so a set reaches
+        /// the property through the PasswordChanged handler.
         /// </summary>
         public string Password
         {
@@ -176,7 +176,7 @@ namespace GARRIREL
 
         private void viewText_PasswordChanged(object sender, RoutedEventArgs e)
         {
-
+            SetValue(TextProperty, viewText.Password);
         }
     }
 }
