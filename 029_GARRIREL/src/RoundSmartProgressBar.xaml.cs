@@ -39,22 +39,20 @@ namespace GARRIREL
         #region === Get&Set Property ===
 
         /// <summary>
-        /// The getter reads this control's dependency property, but the setter writes straight to
-        /// the indicator. The indicator value set locally then replaces the binding, and the getter
-        /// does not see it.
+        /// The getter and the setter use this control's dependency property, which reaches the
+        /// indicator through its binding.
         /// </summary>
         public Boolean IsBusy
         {
             get { return ConvertStringToBool(this.GetValue(IsBusyProperty)); }
-            set { Busyindicator.IsBusy = value; }
+            set { this.SetValue(IsBusyProperty, value); }
         }
 
         public double ProgressValue
         {
             get { return ConvertStringToDouble(this.GetValue(ProgressValueProperty)); }
-            // Writes the indicator value directly, which replaces its binding. The getter goes on
-            // returning the dependency property value.
-            set { Busyindicator.ProgressValue = value; }
+            // Writes the dependency property, which reaches the indicator through its binding.
+            set { this.SetValue(ProgressValueProperty, value); }
         }
 
         public Object BusyContent
@@ -63,18 +61,23 @@ namespace GARRIREL
             // A null value throws here when ToString is called.
             set { 
                 TtButtonTitle.Text = value.ToString(); 
-                Busyindicator.BusyContent = value; 
+                this.SetValue(BusyContentProperty, value); 
             }
         }
 
         /// <summary>
-        /// Hides the inherited DataContext. Only the caption panel receives the value, and the
-        /// getter does not return what was set.
+        /// Hides the inherited DataContext. The value is stored here, passed to the inherited
+        /// DataContext and given to the caption panel.
         /// </summary>
         public Object DataContext
         {
             get { return this.GetValue(DataContextProperty); }
-            set { ToolTipMain.DataContext = value; }
+            set
+            {
+                this.SetValue(DataContextProperty, value);
+                base.DataContext = value;
+                ToolTipMain.DataContext = value;
+            }
         }
 
         /// <summary>
