@@ -54,8 +54,8 @@ namespace GARRIREL
                 esc_sym = new List<EscSymbols>();
 
                 EscSymbols e = new EscSymbols();
-                string[] esc = { "a","b","t","r","v","f","n","e","x","c","u","d" };
-                string[] sym = { "\a", "\b", "\t", "\r", "\v", "\f", "\n", "\x1B", "", "", "", "0" };
+                string[] esc = { "a","b","t","r","v","f","n","e","x","c","u","d","s","W" };
+                string[] sym = { "\a", "\b", "\t", "\r", "\v", "\f", "\n", "\x1B", "", "", "", "0", " ", " " };
                 for (int i = 0; i < esc.Count(); i++)
                 {
                     e.esc = esc[i];e.sym = sym[i];
@@ -72,7 +72,8 @@ namespace GARRIREL
         /// <summary>
         /// Reduces a bracketed class such as "[abc]" to one sample value. A range "[a-f]" keeps the
         /// text before the dash, "a". A class beginning with "^" and a digit takes the next byte
-        /// value not listed, e.g. "[^12]" gives "3"; otherwise the first character is used.
+        /// value not listed, e.g. "[^12]" gives "3"; another "^" class takes the first character
+        /// from "0" on that is not listed; otherwise the first character is used.
         /// </summary>
         void GetValFromRegExp(ref string str)
         {
@@ -125,6 +126,13 @@ namespace GARRIREL
 
                         str = hValue.ToString();
                     }
+                    else
+                    {
+                        char cValue = '0';
+                        while (sym_curr.Contains(cValue.ToString()))
+                            cValue++;
+                        str = cValue.ToString();
+                    }
                 }
                 else
                 {
@@ -151,7 +159,7 @@ namespace GARRIREL
                 if (pos > -1)
                 {
                     // Searches for "]" from the "[" on, so the first class is replaced each pass
-                    // until none remains.
+                    // until none remains; a "[" with no "]" after it is kept as text.
                     int len = modreg.IndexOf(']', pos);
                     if (len > -1)
                     {
@@ -162,6 +170,8 @@ namespace GARRIREL
                         modreg = modreg.Remove(pos, len);
                         modreg = modreg.Insert(pos, _curr);
                     }
+                    else
+                        exitLoop = true;
                 }
                 else
                 {
@@ -181,10 +191,11 @@ namespace GARRIREL
                 _EscSymbols escsym = new _EscSymbols();
 
                 int p = -1;
+                int from = 0;
 
                 do 
                 {
-                    p = modreg.IndexOf("\\", StringComparison.Ordinal);
+                    p = modreg.IndexOf("\\", from, StringComparison.Ordinal);
                     if (p > - 1)
                     {
                         bool exit_3 = false;
@@ -197,6 +208,7 @@ namespace GARRIREL
                               exit_3 = true;
                               modreg = modreg.Remove(p, 1 + escsym.esc_sym[j].esc.Length);
                               modreg = modreg.Insert(p, escsym.esc_sym[j].sym);
+                              from = p + escsym.esc_sym[j].sym.Length;
                               break;
                            }
                         }
@@ -206,6 +218,7 @@ namespace GARRIREL
                             // An unknown escape keeps only the escaped character, so "\." becomes
                             // ".".
                             modreg = modreg.Remove(p, 1);
+                            from = p + 1;
                         }                 
                     }
 
@@ -222,15 +235,18 @@ namespace GARRIREL
                 do
                 {
                     int i = 0;
+                    int q = 0;
                     while (i < symbol.Count())
                     {
-                        p = modreg.IndexOf(symbol[i], StringComparison.Ordinal);
+                        p = modreg.IndexOf(symbol[i], q, StringComparison.Ordinal);
                         if (p > -1)
                         {
                             // Counted quantifiers repeat the preceding atom or group, e.g.
                             // "(ab){2}" becomes "abab"; the other symbols are deleted.
                             if (symbol[i] == "}" || symbol[i] == "}?" || symbol[i] == ",}")
                             {
+                              if (modreg.LastIndexOf('{', p) < 0)
+                                  q = p + 1;
                               for (int j = p; j > -1; j--)
                               {
                                 if (modreg[j].ToString() == "{")
@@ -239,10 +255,9 @@ namespace GARRIREL
                                     have_to_remove = have_to_remove.Replace("{", "");
                                     have_to_remove = have_to_remove.Replace(symbol[i], "");
                                     int x = have_to_remove.IndexOf(",", StringComparison.Ordinal);
-                                    // For "{m,n}" this keeps the text from the comma on, which
-                                    // int.TryParse rejects, so the atom is repeated zero times.
-                                    if(x > -1 && x < have_to_remove.Length-1)
-                                        have_to_remove = have_to_remove.Substring(x);
+                                    // For "{m,n}" and "{m,}" this keeps the minimum m.
+                                    if(x > -1)
+                                        have_to_remove = have_to_remove.Substring(0, x);
 
                                     int Skob2 = 0;
                                     int c = 0;
@@ -279,6 +294,14 @@ namespace GARRIREL
 
                                     }
 
+                                    // A brace with no atom before it is kept as text and
+                                    // skipped.
+                                    if (k < 0)
+                                    {
+                                        q = p + 1;
+                                        break;
+                                    }
+
                                     int _iteration = 0;
                                     string add = "";
 
@@ -303,6 +326,9 @@ namespace GARRIREL
                                     else
                                         modreg = add + modreg;
 
+                                    // The search goes on after the repeated text.
+                                    q = k + add.Length;
+                                    break;
                                 }
                               }
                             }
@@ -312,11 +338,13 @@ namespace GARRIREL
                         // After a removal the same symbol is searched again; i advances only when
                         // it is no longer found.
                         if (p > -1) continue;
+                       q = 0;
                        i++;
                      }
                 }while (p > -1);
 
             bool _ismodreg = false;
+            int at = 0;
             int pos1, pos2;
             do
             {
@@ -356,13 +384,14 @@ namespace GARRIREL
                             vsect.good_vals.Add(currsym[i]);
 
                         // When the previous pass removed an inner group, the new section goes
-                        // before the last one so its position follows the pattern.
+                        // before that group's section so its position follows the pattern.
                         if (!_ismodreg)
                         {
                             sect.Add(vsect);
+                            at = sect.Count - 1;
                         }
                         else
-                            sect.Insert(sect.Count - 1, vsect);
+                            sect.Insert(at, vsect);
                     }
 
 
@@ -390,13 +419,13 @@ namespace GARRIREL
 
                                 Section notsect = new Section();
                                 notsect.good_vals.Add(notskob);
-                                sect.Insert(sect.Count - 1, notsect);
+                                sect.Insert(at, notsect);
                                 _ismodreg = false;
                             }
                             else
                             {
                                 _ismodreg = true;
-                                modreg = modreg.Remove(pos1, 1 + pos2 - pos1);
+                                modreg = modreg.Remove(pos1, 1 + pos2 - pos1).Insert(pos1, ")(");
                             }
                         }
                         else
