@@ -297,6 +297,8 @@ namespace Melnoro.Model.Services.Addressing
                 return;
             }
             _kpAddressingComparisonData = LoadAddressingDataFromKP(_kp);
+            if (IsStopRequestedNotify())
+                return;
             if (string.IsNullOrWhiteSpace(_addressingDataFilePath))
             {
                 NotifyComplete(true);
@@ -352,7 +354,12 @@ namespace Melnoro.Model.Services.Addressing
                              select mad).ToList();
             }
             if (addresses.IsNullOrEmpty())
+            {
+                _firstBlockData.SetComparedBlock(_secondBlockData);
+                _afterCompleteComparingData?.Invoke(_firstBlockData, _secondBlockData);
+                NotifyComplete(true);
                 return;
+            }
             uint row = 0;
             foreach (UInt32 address in addresses)
             {
@@ -373,7 +380,7 @@ namespace Melnoro.Model.Services.Addressing
                 List<MeasurementAddressingData> duplicate1 = null;
                 List<MeasurementAddressingData> duplicate2 = null;
                 if ((duplicateFirstBlockData != null && duplicateFirstBlockData.TryGetValue(address, out duplicate1))
-                    || (duplicateSecondBlockData != null && duplicateSecondBlockData.TryGetValue(address, out duplicate2)))
+                    | (duplicateSecondBlockData != null && duplicateSecondBlockData.TryGetValue(address, out duplicate2)))
                 {
                     int ioa1 = duplicate1.IsNullOrEmpty() ? 0 : duplicate1.Count;
                     int ioa2 = duplicate2.IsNullOrEmpty() ? 0 : duplicate2.Count;
