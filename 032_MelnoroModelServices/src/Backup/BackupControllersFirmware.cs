@@ -601,9 +601,9 @@ namespace Melnoro.Model.Services.Backup
 
         /// <summary>
         /// Without the extra section, a path under /mnt/2/... is mapped back to its plain
-        /// directory. With it, a plain path is mapped onto /mnt/2. Only the pattern from the last
-        /// dictionary entry is used for the replacement. This is the pattern the loop variables
-        /// hold after the loop ends.
+        /// directory. With it, a plain path is mapped onto /mnt/2. The pattern from the first
+        /// matching dictionary entry is used for the replacement. This is the pattern the loop
+        /// variables hold after the loop ends.
         /// </summary>
         private BackupFileInfo GetUpdatedFileInfo(BackupFileInfo fileInfo)
         {
@@ -617,6 +617,7 @@ namespace Melnoro.Model.Services.Backup
                 if (fileInfo.Filename.StartsWith(pattern))
                 {
                     filePathContains = true;
+                    break;
                 }
             }
             if (!filePathContains)
@@ -1001,9 +1002,9 @@ namespace Melnoro.Model.Services.Backup
 
             try
             {
-                // OpenOrCreate does not truncate the file. If an existing file is larger than the
-                // new archive, bytes from the old file remain at the end.
-                using (var bos = File.Open(backupFileName, FileMode.OpenOrCreate, FileAccess.Write))
+                // Create truncates an existing file, so no bytes from an older, larger file remain
+                // at the end.
+                using (var bos = File.Open(backupFileName, FileMode.Create, FileAccess.Write))
                 {
                     BackupArchiveReaderWriter.CreateArchive(bos, backupFilesDefinitions, this._detectResultOutput, p => this.Progress += p);
                 }
