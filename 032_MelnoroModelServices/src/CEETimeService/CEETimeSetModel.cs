@@ -139,8 +139,8 @@ namespace Melnoro.Model.Services.CEETimeService
 
         public void BeginWinterSummerTransition(int[] metersIDs, int winterMonth, int winterTransition, int summerMonth, int summerTransition, Action<CommandLineCallbackArgs> callback) {
 
-            // The winter transition argument is not used; -T3 is fixed.
-            string command = string.Format("./usettime -SM{0} -S{1} -TM{2} -T3", summerMonth, summerTransition, winterMonth, winterTransition);
+            // The winter transition argument is sent with -T.
+            string command = string.Format("./usettime -SM{0} -S{1} -TM{2} -T{3}", summerMonth, summerTransition, winterMonth, winterTransition);
 
             foreach (int meterid in metersIDs) {
                 command += string.Format(" -i{0}", meterid);
