@@ -165,9 +165,10 @@ namespace Melnoro.Model.Services.Commands.Channel
             }
 
             Add(context, command);
-            // Unlike the other Begin methods, the current state is not replayed, so the
-            // operation's state changes only on the next notification.
+            // As in the other Begin methods, the current state is replayed after subscribing.
             command.OnStateChange += Command_OnStateChange;
+            Command_OnStateChange(command,
+                new CommandStateChangeArgs(command, command.State, command.StateText, command.Progress));
             return context.Operation;
         }
 
