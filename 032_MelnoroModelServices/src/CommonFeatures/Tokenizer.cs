@@ -49,7 +49,7 @@ namespace Melnoro.Model.Services.CommonFeatures
             {
                 // Only a leading quote is checked; a token with no opening quote keeps its
                 // characters unchanged.
-                if (pInputStr[newPos] == QuoteChar)
+                if (TokenSize > 0 && pInputStr[newPos] == QuoteChar)
                 {
                     newPos++;
                     if (TokenSize > 0) TokenSize--; //съели кавычку
