@@ -92,6 +92,8 @@ namespace Melnoro.Model.Services.ConfigurationController
 					{
 						if ( dict.TryGetValue( kanal.AddressingTypeValue, out int id ) )
 						{
+							while ( dict.TryGetValue( id, out int next ) )
+								id = next;
 							kanal.AddressingTypeValue = id;
 						}
 					}
