@@ -724,7 +724,7 @@ namespace Melnoro.Model.Services.ConfigurationController
 			}
 			else
 			{
-				var modbusAdresationMode = agentIEC.IsMPControllerType();
+				var modbusAdresationMode = agentIEC != null && agentIEC.IsMPControllerType();
 				var fileReaderIEC = new FileReaderIEC(agentIEC, Services,
 					readingList, readingList.Count(), modbusAdresationMode, false);
 				fileReaderIEC.SetIecConnection(GetConnection());
@@ -2612,7 +2612,7 @@ namespace Melnoro.Model.Services.ConfigurationController
 				// The second phase of a network write: files that need no confirmation are sent
 				// only after the confirmed files have been acknowledged. The field is cleared so
 				// that the next OnComplete finishes the operation instead of looping.
-				if(!IsStopRequested() && this._configOperationType == ConfigOperationType.WriteNetworkConfig && !_settingFilesWithoutConfitmation.IsNullOrEmpty())
+				if(!IsStopRequested() && success && this._configOperationType == ConfigOperationType.WriteNetworkConfig && !_settingFilesWithoutConfitmation.IsNullOrEmpty())
 				{
 					Logger.Trace("Старт записи файлов, не требующих подтверждения для применения на " + FullAgentName);
 					// OnComplete runs again for this writer. Because _needConfirmSettings is
