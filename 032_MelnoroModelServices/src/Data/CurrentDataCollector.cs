@@ -669,9 +669,9 @@ namespace Melnoro.Model.Services.Data
             }
 
             // Walks every single-bit qualifier from Station up to bit 15 (Station plus 16 groups
-            // fit below 0x10000); q++ also visits values that are not single flags, but HasFlag on
-            // them is true only when all of their bits are set.
-            for (var q = InterrogationQualifier.Station; (int)q < 0x10000; q++)
+            // fit below 0x10000); each step moves to the next single flag, so combined values are
+            // never visited.
+            for (var q = InterrogationQualifier.Station; (int)q < 0x10000; q = (InterrogationQualifier)Math.Max(1, (int)q << 1))
             {
                 if (IsStopRequestedNotify()) return;
 
