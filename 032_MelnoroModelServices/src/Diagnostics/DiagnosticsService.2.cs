@@ -223,7 +223,8 @@ namespace Melnoro.Model.Services.Diagnostics
         /// <param name="oneCheck">Единоразовая проверка выбранного объекта</param>
         private void ScanLoop(bool oneCheck)
         {
-            System.Threading.Thread.CurrentThread.Name = "DiagnosticsService";  //  для отладки
+            if (System.Threading.Thread.CurrentThread.Name == null)
+                System.Threading.Thread.CurrentThread.Name = "DiagnosticsService";  //  для отладки
 
             // A one-off check does not follow model changes, so it never subscribes to
             // address-space events.
@@ -499,7 +500,9 @@ namespace Melnoro.Model.Services.Diagnostics
                         lock (_guard)
                         {
                             _rescanSet.Add(obj);
+                            _rescanThreadRunning = false;
                         }
+                        return;
                     }
                 }
             }
