@@ -40,9 +40,8 @@ namespace Melnoro.Model.Services.Diagnostics.Scanners
             }
 
             /// <summary>
-            /// Equal items must hash alike; the hash mixes in subtype and serial-port link, so
-            /// items Equals calls equal but differing in those fall into different buckets and
-            /// Distinct keeps both.
+            /// Equal items must hash alike; the hash uses only the type and DeviceAddress, the
+            /// same members Equals compares.
             /// </summary>
             public int GetHashCode(SubblocBase product)
             {
@@ -51,11 +50,8 @@ namespace Melnoro.Model.Services.Diagnostics.Scanners
                     return 0;
                 }
 
-                var hashAddress = (product.Object != null && product.Object.Definition != null) ? (int)product.Object.Definition.SubType.ID : 0;
-
-                // Example: address 3, subtype ID 2, linked to a serial port gives 3 + 200000 +
-                // 1000000 = 1200003.
-                return product.DeviceAddress + (hashAddress * 100000) + (product.LinkToSerialPort() ? 1000000 : 0);
+                // Combines the address with the type's hash, matching what Equals compares.
+                return product.DeviceAddress ^ product.GetType().GetHashCode();
             }
         }
         /// <summary>
@@ -205,7 +201,7 @@ namespace Melnoro.Model.Services.Diagnostics.Scanners
                     }
 
                     // Every sub-module is reported once the total exceeds the limit.
-                    result.Add(new LimitProblem(this, kp.Object, Severity.Error, ProblemType.ExceededTheNumberOfSubBlock, i41.Object, modul.Object, limit));
+                    result.Add(new LimitProblem(this, kp.Object, Severity.Error, ProblemType.ExceededTheNumberOfSubBlock, i41 != null ? i41.Object : kp.Object, modul.Object, limit));
                 }
             }
         }
