@@ -79,7 +79,7 @@ namespace Melnoro.Model.Services.Diagnostics.Scanners
                         }
                         // A clash needs the same first address value on the same interface. An
                         // agent paired to cee as its SecondAgentChannel is not counted as a clash.
-                        var ListAgents = Agents.Where(m => m.DeviceAddress != null && m != cee && m.DeviceAddress.Get(0) == cee.DeviceAddress.Get(0) && m.SecondAgentChannel != cee);
+                        var ListAgents = Agents.Where(m => m.DeviceAddress != null && cee.DeviceAddress != null && m != cee && m.DeviceAddress.Get(0) == cee.DeviceAddress.Get(0) && m.SecondAgentChannel != cee);
                         if (!ListAgents.IsNullOrEmpty())
                         {
                             foreach (var m in ListAgents)
@@ -150,6 +150,7 @@ namespace Melnoro.Model.Services.Diagnostics.Scanners
                             result.Add(new Problem(this, kp.Object, Severity.Error, ProblemType.SameValues, cee.Device.Object, m.Device.Object, PropertyType.IedCeeId, null));
                         }
                     }
+                }
 
                     // The IED ID is only compared when both meters use telemechanics IU. The same
                     // baud-rate exception as above applies.
@@ -174,7 +175,6 @@ namespace Melnoro.Model.Services.Diagnostics.Scanners
                             }
                         }
                     }
-                }                
             }   
         }
     }
