@@ -135,6 +135,8 @@ namespace Melnoro.Model.Services.FileTransfer
                     SendAndRunScript(preScript, OnPreScriptSended, true);
                     return;
                 }
+
+                ReadConfig();
             }
             else
             {
