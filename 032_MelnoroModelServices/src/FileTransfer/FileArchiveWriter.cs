@@ -42,7 +42,7 @@ namespace Melnoro.Model.Services.FileTransfer
 		/// </summary>
 		private readonly System.Text.RegularExpressions.Regex FileArchiveNotExistRegex = new System.Text.RegularExpressions.Regex(FileNotExistRegex + FileArchive);
 
-		private readonly System.Text.RegularExpressions.Regex FileArchiveTarNotExistRegex = new System.Text.RegularExpressions.Regex(FileNotExistRegex + FileArchiveTar);
+		private readonly System.Text.RegularExpressions.Regex FileArchiveTarNotExistRegex = new System.Text.RegularExpressions.Regex(FileNotExistRegex + FileArchiveTar + @"(?![.\w])");
 
 
 
