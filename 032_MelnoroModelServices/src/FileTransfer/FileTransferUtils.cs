@@ -110,8 +110,9 @@ namespace Melnoro.Model.Services.FileTransfer
 				};
 			}
 
-			// This item is always yielded, but it dereferences script.Name, so a null script
-			// throws when the sequence reaches this point.
+			// This item is yielded only when a script is given, since it uses script.Name.
+			if (script == null)
+				yield break;
 			yield return new FileSendData
 			{
 				// если записали какой-либо скрипт, то запустили его в добавок (z)sh, иначе запустили как команду
@@ -139,6 +140,8 @@ namespace Melnoro.Model.Services.FileTransfer
 				};
 			}
 
+			if (script == null)
+				yield break;
 			yield return new FileSendData
 			{
 				// если записали какой-либо скрипт, то запустили его в добавок (z)sh, иначе запустили как команду
