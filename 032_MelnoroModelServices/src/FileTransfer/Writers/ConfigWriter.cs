@@ -105,10 +105,9 @@ namespace Melnoro.Model.Services.FileTransfer.Writers
                     newData = converter.FromModelNetwork(outPath, Agent.Physical, Kit);
                     break;
                 default:
-                    // After NotifyFail, execution still falls through to SendFiles with newData
-                    // still null.
+                    // After NotifyFail, the method returns without sending anything.
                     NotifyFail(string.Format(Melnoro.Strings.Properties.Resources.WriteSettingsThisFunctionalityIsNotSupportedCOTTemplate, _operationType));
-                    break;
+                    return;
             }
             SendFiles(newData);
         }
