@@ -29,6 +29,7 @@ namespace Melnoro.Model.Services.IEC60870
 
 		private readonly IEnumerable<TagID> _typeSurveyTags;
 		private readonly IEnumerable<TagID> _typeSurveyOnWriteTags;
+		private bool _configFailed;
 		public ConfigReaderWriter(AgentController controllerAgent, ConfigOperationType operationType,
 			IServiceLocator services,KP_HotReserveType hotReserveType = KP_HotReserveType.MainController)
 			: base(controllerAgent, services, StagesCountBy(operationType),hotReserveType)
@@ -417,6 +418,7 @@ namespace Melnoro.Model.Services.IEC60870
 					message += ": " + err;
 				_logger.Error(message);
 				NotifyFail(message);
+				_configFailed = true;
 				return;
 			}
 			agent104.UpdateAllProperties(allProperties, readedMeasurements, GetCancellationToken());
@@ -458,16 +460,18 @@ namespace Melnoro.Model.Services.IEC60870
 			catch (Exception)
 			{
 				string message = "Не удалось подготовить конфигурацию изменений для записи на устройство " + FullAgentName;
+				_configFailed = true;
 				_logger.Error(message);
 				NotifyFail(message);
 				return;
 			}
 
-			// A failed write is reported here, but WriteConfig then still calls NextStage and
-			// NotifyComplete(true) after this method returns.
+			// A failed write is reported here and marked, so WriteConfig does not report
+			// completion after this method returns.
 			if (!IECConnectionService.WriteParameters(agent104, fz, dictValues))
 			{
 				string message = "Не удалось записать конфигурацию на устройство " + FullAgentName;
+				_configFailed = true;
 				_logger.Error(message);
 				NotifyFail(message);
 				return;
@@ -486,11 +490,12 @@ namespace Melnoro.Model.Services.IEC60870
 			if (allProperties == null || !allProperties.Any())
 				return;
 			// Two stages are advanced before the read, for a total of 3, matching StagesCountBy. A
-			// failure inside ReadControllerConfig is followed by NotifyComplete(true) all the
-			// same.
+			// failure inside ReadControllerConfig is reported there and ends the operation.
 			NextStage();
 			NextStage();
 			ReadControllerConfig(true);
+			if (_configFailed)
+				return;
 			NextStage();
 			NotifyComplete(true);
 		}
@@ -507,6 +512,8 @@ namespace Melnoro.Model.Services.IEC60870
 			NextStage();
 			NextStage();
 			WriteControllerConfig();
+			if (_configFailed)
+				return;
 			NextStage();
 			NotifyComplete(true);
 		}
