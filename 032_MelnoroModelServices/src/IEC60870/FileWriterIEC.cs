@@ -463,7 +463,12 @@ namespace Melnoro.Model.Services.IEC60870
             if (_writeFirstWithNum)
             {
                 IDictionary<string, byte[]> ignore;
-                result = WriteFilesWithNumbers(out ignore);
+                var withNumsResult = WriteFilesWithNumbers(out ignore);
+                if (IsStopRequestedNotify())
+                    return false;
+                // Numbered files that failed are written again under their names together with
+                // the unnumbered files.
+                result = WriteFilesWithoutNumbers(ignore) && (withNumsResult || ignore.Count > 0);
             }
             else
             {
