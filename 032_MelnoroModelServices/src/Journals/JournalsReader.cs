@@ -125,8 +125,9 @@ namespace Melnoro.Model.Services.Journals
                 if (!String.IsNullOrEmpty(error))
                 {
                     _logger.Info("Запрос журналов ПКЭ(Ошибка): " + error);
-                    // A read error ends the run without NotifyComplete, unlike the timeout path
-                    // below.
+                    // A read error ends the run with a failed completion and closes the connection.
+                    NotifyComplete(false);
+                    Disconnect();
                     return;
                 }
                 ParamVariant state;
