@@ -31,15 +31,15 @@ namespace Melnoro.Model.Services.OPC
         private const int DefaultPercentage = 100;
         private const int OpcDirectV5DefinitionId = 200472;
         /// <summary>
-        /// Static: the dispatcher is shared by every instance of this service, while _kpChannel and
-        /// _guard belong to one instance, so Disconnect on one instance disposes the dispatcher
-        /// that another instance may be using.
+        /// Per instance: the dispatcher, _kpChannel and _guard belong to one instance, so
+        /// Disconnect on one instance disposes only its own dispatcher.
         /// </summary>
-        private static KPDispatcher _opcDispatcher;
+        private KPDispatcher _opcDispatcher;
         private string _lastOpcTag;
         private string _lastPassword;
         private IKP2 _kpChannel;
         private readonly object _guard;
+        private bool _awaitingCompletion;
         private readonly AgentController _agent;
 
         /// <summary>
@@ -269,6 +269,23 @@ namespace Melnoro.Model.Services.OPC
                     OnFileRecieveCmdStateChanged(command, new CommandStateChangeArgs(command, command.State, command.StateText, command.Progress));
                 }
             }
+
+            lock (_guard)
+            {
+                _awaitingCompletion = true;
+            }
+            if (AllCommandsCompleted())
+            {
+                NotifyComplete(NoFileFailed());
+            }
+        }
+
+        private bool NoFileFailed()
+        {
+            lock (_guard)
+            {
+                return _filesResult.Values.All(s => s != OperationState.Error);
+            }
         }
 
         /// <summary>
@@ -397,12 +414,12 @@ namespace Melnoro.Model.Services.OPC
                     SaveResult(e.Command, OperationState);
                     SaveDataFrom(e.Command);
                     Remove(cmdId);
-                    // Completion is signalled only when no command is left; with several files,
-                    // the last one to finish decides, and a file that finished earlier with an
-                    // error does not change the success flag passed here.
+                    // Completion is signalled only when Run has added every command and none is
+                    // left; a file that finished earlier with an error makes the success flag
+                    // false.
                     if (AllCommandsCompleted())
                     {
-                        NotifyComplete(true);
+                        NotifyComplete(NoFileFailed());
                     }
                     break;
                 case KPCommandState.Error:
@@ -711,8 +728,11 @@ namespace Melnoro.Model.Services.OPC
         {
             lock (_guard)
             {
-                // Empty also when no command was ever added.
-                return (_commands.Count == 0);
+                // True only once, after Run has added every command and none is left.
+                if (!_awaitingCompletion || _commands.Count != 0)
+                    return false;
+                _awaitingCompletion = false;
+                return true;
             }
         }
 
