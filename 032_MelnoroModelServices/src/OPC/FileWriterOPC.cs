@@ -20,15 +20,14 @@ namespace Melnoro.Model.Services.OPC
     public class FileWriterOPC : ControllerServiceBase
     {
         /// <summary>
-        /// The dispatcher is static, so every instance shares it, and Disconnect on any instance
-        /// disposes it for all of them.
+        /// Each instance owns its dispatcher, and Disconnect disposes only that one.
         /// </summary>
-        private static KPDispatcher _opcDispatcher;
+        private KPDispatcher _opcDispatcher;
         private string _lastOpcTag;
         private string _lastPassword;
         private IKP2 _kpChannel;
         /// <summary>
-        /// Guards the command maps, the channel and the shared dispatcher, because command state
+        /// Guards the command maps, the channel and the dispatcher, because command state
         /// callbacks and cancellation can arrive on other threads.
         /// </summary>
         private readonly object _guard;
@@ -43,6 +42,7 @@ namespace Melnoro.Model.Services.OPC
         private readonly Dictionary<int, ICommand> _commands;
         private readonly Dictionary<int, FileData> _filesData;
         private readonly Dictionary<int, int> _fileNumbers;
+        private bool _awaitingCompletion;
 
         #region .ctors
 
@@ -168,7 +168,8 @@ namespace Melnoro.Model.Services.OPC
                     }
 
                     // Registration has to come before the first state callback, or a command that
-                    // is already Done would find an empty map and end the service too early.
+                    // is already Completed would be handled before it is in the map, then stay
+                    // there and keep the service from ending.
                     Add(cmd, file);
 
                     cmd.OnStateChange += OnFileSendCmdStateChanged;
@@ -200,6 +201,18 @@ namespace Melnoro.Model.Services.OPC
                     cmd.OnStateChange += OnFileSendCmdStateChanged;
                     OnFileSendCmdStateChanged(cmd, new CommandStateChangeArgs(cmd, cmd.State, cmd.StateText, cmd.Progress));
                 }
+            }
+
+            lock (_guard)
+            {
+                _awaitingCompletion = true;
+            }
+
+            // Every command finished while it was being added: the last one's end decides, as in
+            // the state handler.
+            if (cmd != null && (cmd.State == KPCommandState.Completed || cmd.State == KPCommandState.CompletedOnError) && AllCommandsCompleted())
+            {
+                NotifyComplete(cmd.State == KPCommandState.Completed || _completeOnFail);
             }
         }
 
@@ -487,7 +500,11 @@ namespace Melnoro.Model.Services.OPC
         {
             lock (_guard)
             {
-                return _commands.Count == 0;
+                // True only once, after Run has added every command and none is left.
+                if (!_awaitingCompletion || _commands.Count != 0)
+                    return false;
+                _awaitingCompletion = false;
+                return true;
             }
         }
 
