@@ -434,62 +434,59 @@ namespace Melnoro.Model.Services.Oscillograms
             data2.AddRange(StrEncode(s));
             s = string.Empty;
 
-            // Channels without a name are skipped, but numbering still follows list position, so
-            // indices may have gaps.
+            // Every analog channel gets its line, a channel without a name too (an empty ch_id), as
+            // the header counts them all and the data file holds a value of each.
             for (uint iA = 1; iA <= ChannelsA.Count(); iA++)
             {
                 var channelComtrade = ChannelsA.ElementAt((int)iA - 1);
-                if (!string.IsNullOrWhiteSpace(channelComtrade.Name))
+                s += iA;
+                s += ParametersDelimeter;
+                s += channelComtrade.Name;
+                s += ParametersDelimeter;
+                s += channelComtrade.Phase;
+                s += ParametersDelimeter;
+                s += channelComtrade.Circuit;
+                s += ParametersDelimeter;
+                s += channelComtrade.Units;
+                s += ParametersDelimeter;
+                s += ToString(channelComtrade.Ka);
+                s += ParametersDelimeter;
+                s += ToString(channelComtrade.Kb);
+                s += ParametersDelimeter;
+                s += ToString(channelComtrade.Skew);
+                s += ParametersDelimeter;
+                s += channelComtrade.get_min(Traits.IsBinary).ToString();
+                s += ParametersDelimeter;
+                s += channelComtrade.get_max(Traits.IsBinary).ToString();
+
+
+                // Ratio fields exist only from the 1999 revision on.
+                if ((uint)rev_year >= (uint)comtrade_rev_year.v1999)
                 {
-                    s += iA;
-                    s += ParametersDelimeter;
-                    s += channelComtrade.Name;
-                    s += ParametersDelimeter;
-                    s += channelComtrade.Phase;
-                    s += ParametersDelimeter;
-                    s += channelComtrade.Circuit;
-                    s += ParametersDelimeter;
-                    s += channelComtrade.Units;
-                    s += ParametersDelimeter;
-                    s += ToString(channelComtrade.Ka);
-                    s += ParametersDelimeter;
-                    s += ToString(channelComtrade.Kb);
-                    s += ParametersDelimeter;
-                    s += ToString(channelComtrade.Skew);
-                    s += ParametersDelimeter;
-                    s += channelComtrade.get_min(Traits.IsBinary).ToString();
-                    s += ParametersDelimeter;
-                    s += channelComtrade.get_max(Traits.IsBinary).ToString();
-
-
-                    // Ratio fields exist only from the 1999 revision on.
-                    if ((uint)rev_year >= (uint)comtrade_rev_year.v1999)
+                    if (channelComtrade.is_undefined_prim_sec())
                     {
-                        if (channelComtrade.is_undefined_prim_sec())
+                        if (UNames.Contains(channelComtrade.Name))
                         {
-                            if (UNames.Contains(channelComtrade.Name))
-                            {
-                                s += GetPrimSecValues(DefaultKuPrim, DefaultKuSec, channelComtrade.PS);
-                            }
-                            else if (INames.Contains(channelComtrade.Name))
-                            {
-                                s += GetPrimSecValues(DefaultKiPrim, DefaultKiSec, channelComtrade.PS);
-                            }
-                            else
-                            {
-                                s += GetPrimSecValues(1, 1, channelComtrade.PS);
-                            }
+                            s += GetPrimSecValues(DefaultKuPrim, DefaultKuSec, channelComtrade.PS);
+                        }
+                        else if (INames.Contains(channelComtrade.Name))
+                        {
+                            s += GetPrimSecValues(DefaultKiPrim, DefaultKiSec, channelComtrade.PS);
                         }
                         else
                         {
-                            s += GetPrimSecValues(channelComtrade.Prim, channelComtrade.Sec, channelComtrade.PS);
+                            s += GetPrimSecValues(1, 1, channelComtrade.PS);
                         }
                     }
-                    s += EndOfLine;
-
-                    data2.AddRange(StrEncode(s));
-                    s = string.Empty;
+                    else
+                    {
+                        s += GetPrimSecValues(channelComtrade.Prim, channelComtrade.Sec, channelComtrade.PS);
+                    }
                 }
+                s += EndOfLine;
+
+                data2.AddRange(StrEncode(s));
+                s = string.Empty;
             }
 
             for (uint iD = 1; iD <= ChannelsD.Count(); iD++)
