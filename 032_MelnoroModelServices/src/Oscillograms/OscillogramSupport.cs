@@ -189,7 +189,7 @@ namespace Melnoro.Model.Services.Oscillograms
             {
                 record.type_record = data[position];
                 position++;
-                for (int k = 0; k < record.values.Length && k < maxValuesSize; k++)
+                for (int k = 0; k < record.values.Length && k < OSCIL_DMA_12BIT.SizeDependingOn(maxValuesSize) - 1; k++)
                 {
                     record.values[k] = data[position];
                     position++;
@@ -742,7 +742,7 @@ namespace Melnoro.Model.Services.Oscillograms
                         // nibble per channel rounded up to whole bytes. For example, 5 channels
                         // gives 1 + 5 + 2 + 1 = 9.
                         case 2: return (uint)(1 + NumChannelsA + (NumChannelsA / 2) + (NumChannelsA % 2));          //12bit
-                        case 3: return (uint)(1 + NumChannelsA * 2);                                                //char
+                        case 3: return (uint)(1 + NumChannelsA);                                                    //char
                         default: return 1;
                     }
                 default:
