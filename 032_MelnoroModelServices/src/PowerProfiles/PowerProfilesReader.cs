@@ -164,7 +164,7 @@ namespace Melnoro.Model.Services.PowerProfiles
                 return temp;
             }
 
-            if(startEmpty || prevRecord == null || (prevRecord != null && !prevRecord.EmptyData))
+            if(startEmpty || (EmptyData && (prevRecord == null || (prevRecord != null && !prevRecord.EmptyData))))
             {
                 temp += "начало недост. данных";
             }
