@@ -147,7 +147,7 @@ namespace Melnoro.Model.Services.Update
 
         /// <summary>
         /// Part index 0 maps to version.txt and index n to version{n}.txt, e.g. index 2 gives
-        /// /KPR/UPDATE/version2.txt; leading slashes are ignored on both sides of the match.
+        /// /KPR/UPDATE/version2.txt; a leading "./" or slashes are ignored on both sides of the match.
         /// </summary>
         bool ValidVersionFile(string updateFileName, int idxUpdateFile)
         {
@@ -171,7 +171,7 @@ namespace Melnoro.Model.Services.Update
                             using (var firstStream = firstArchive.Entries.First().OpenEntryStream())
                                 using (var firstUpdater = SharpCompress.Readers.ReaderFactory.Open(firstStream, new SharpCompress.Readers.ReaderOptions { LeaveStreamOpen = true }))
                                     while (firstUpdater.MoveToNextEntry())
-                                        if (firstUpdater.Entry.Key.Trim().TrimStart('/') == requiredPath.TrimStart('/') && ValidVersion(firstUpdater))
+                                        if (firstUpdater.Entry.Key.Trim().TrimStart('.').TrimStart('/') == requiredPath.TrimStart('/') && ValidVersion(firstUpdater))
                                         {
                                             result = true;
                                             break;
@@ -226,7 +226,7 @@ namespace Melnoro.Model.Services.Update
 
             if (_firmwareType == FirmwareType.PartsLinux)
             {
-                var key = entryItem.Key?.Trim();
+                var key = entryItem.Key?.Trim().TrimStart('.').TrimStart('/');
                 if (!string.IsNullOrWhiteSpace(key) && _partsFileName.ContainsKey(key))
                 {
                     var memStream = new MemoryStream();
