@@ -159,7 +159,7 @@ namespace Melnoro.Model.Services.Update
                     var fileInfo = new FileInfo(file);
                     sizePart += (int)fileInfo.Length;
 
-                    if (sizePart > maxArchiveSize)
+                    if (sizePart > maxArchiveSize && sizePart > (int)fileInfo.Length)
                     {
                         SavePartToFolder(countParts);
                         countParts++;
