@@ -203,8 +203,8 @@ namespace Melnoro.Model.Services.Utils
         /// <param name="e"></param>
         private void OnPingCompleted(object sender, PingCompletedEventArgs e)
         {
-            // Reply is read without a null check.
-            if (e.Reply.Status != IPStatus.Success)
+            // Reply is null when the ping completes with an error.
+            if (e.Reply == null || e.Reply.Status != IPStatus.Success)
             {
                 NotifyConnectionFailed(IpProtocolName);
             }
