@@ -52,8 +52,8 @@ namespace Melnoro.Model.Services.Utils
 
             if (lanInterFaces.IsNullOrEmpty())
             {
-                // Returns without NotifyComplete when there are no LAN interfaces, after base.Run
-                // has started.
+                // No LAN interfaces counts as a successful, empty run.
+                NotifyComplete(true);
                 return;
             }
 
