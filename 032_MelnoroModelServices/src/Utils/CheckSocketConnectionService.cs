@@ -203,6 +203,12 @@ namespace Melnoro.Model.Services.Utils
 
                             // EndConnect throws if the connect failed, which is caught below and
                             // marks the connection Unavailable.
+                            if (!connected)
+                            {
+                                // прервать ожидающее подключение, чтобы EndConnect не ждал таймаута ОС
+                                socket.Close();
+                            }
+
                             socket.EndConnect(result); // иначе будет исключение при close() при неудачном подключении
                         }
                     }
