@@ -17,6 +17,7 @@ namespace Melnoro.Channel
         /// share one control connection.
         /// </summary>
         private readonly FtpClient _ftpClient;
+        private readonly object _syncRoot = new object();
         private const int DefaultPort = 21;
 
         /// <summary>
@@ -146,8 +147,8 @@ namespace Melnoro.Channel
             Action<RemoveFileCallbackArgs> callback)
         {
             var context = new FileContext(operationId, fileName);
-            // Same connect-or-run pattern as BeginGetFile. Two removals started together may run
-            // at the same time on the shared client.
+            // Same connect-or-run pattern as BeginGetFile. Two removals started together run
+            // one after another on the shared client.
             if (_ftpClient.IsConnected)
             {
                 System.Threading.Tasks.Task.Factory.StartNew(() => RemoveFile(callback, context));
@@ -265,6 +266,7 @@ namespace Melnoro.Channel
         private void GetFile(Action<GetFileCallbackArgs> callback, FileContext ctx)
         {
             callback(new GetFileCallbackArgs(ctx, 0));
+            lock (_syncRoot)
             try
             {
                 using (Stream ftpStream = _ftpClient.OpenRead(ctx.FileName, FtpDataType.Binary))
@@ -323,6 +325,7 @@ namespace Melnoro.Channel
             // Removal reports only two points, 0 and Done. A file that is already absent still
             // counts as removed.
             callback(new RemoveFileCallbackArgs(ctx, 0));
+            lock (_syncRoot)
             try
             {
                 // The existence check means deleting a missing file is not an error. The message
@@ -353,14 +356,17 @@ namespace Melnoro.Channel
         private void PutFile(Action<PutFileCallbackArgs> callback, PutFileContext ctx)
         {
             callback(new PutFileCallbackArgs(ctx, 0));
+            lock (_syncRoot)
             try
             {
+                long startPosition = ctx.FileContent.Position;
                 try
                 {
                     OpenWriteFile(callback, ctx);
                 }
                 catch (Exception)
                 {
+                    ctx.FileContent.Position = startPosition;
                     // The folder is taken from FileName, and Windows separators become '/'. For
                     // example, "a\b\c.bin" gives "a/b".
                     string folderPath = (Path.GetDirectoryName(ctx.FileName)).Replace(@"\", @"/");
