@@ -53,8 +53,8 @@ namespace Melnoro.Channel.OPC
                 }
             }
 
-            // Init also only logs failures, leaving _opcServer null or unconnected rather than
-            // throwing from the constructor.
+            // Init also only logs failures, leaving _opcServer null rather than throwing from the
+            // constructor.
             Init("VALNEVIA.OPCServerOm3");
         }
 
@@ -204,8 +204,8 @@ namespace Melnoro.Channel.OPC
                 }
             }
 
-            // Lookup and insert use separate locks on KPMap; two concurrent opens of the same new
-            // device can both reach Add, and the second throws on the duplicate key.
+            // A new device is looked up again and inserted under one lock on KPMap, so two
+            // concurrent opens of the same new device share one KP.
             if (oldKP)
             {
                 lock (channel.KPMap)
@@ -215,9 +215,12 @@ namespace Melnoro.Channel.OPC
                 }
             }
 
-            kp = new KP(KPOPCID, ItemID, KPNumber, _opcServer, null, channel, null);
             lock (channel.KPMap)
             {
+                if (channel.KPMap.TryGetValue(KPNumber, out kp))
+                    return true;
+
+                kp = new KP(KPOPCID, ItemID, KPNumber, _opcServer, null, channel, null);
                 channel.KPMap.Add(KPNumber, kp);
             }
 
@@ -252,11 +255,12 @@ namespace Melnoro.Channel.OPC
             }
             catch(Exception ex)
             {               
-                if (_logger.IsTraceEnabled)
+                if (_logger.IsErrorEnabled)
                 {
-                    _logger.Trace("Не удалось подключиться к ОРС серверу " + ProgID + ": " + ex.Message);
+                    _logger.Error("Не удалось подключиться к ОРС серверу " + ProgID + ": " + ex.Message);
                 }
 
+                _opcServer = null;
                 return;
             }
 
