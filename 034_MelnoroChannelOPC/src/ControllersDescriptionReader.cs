@@ -98,11 +98,11 @@ namespace Melnoro.Channel.OPC
                 // A dotted name is a "channel.controller" id; a dotless one is a channel.
                 if (name.Contains('.'))
                 {
-                    this._controllersDescriptions[name] = item.Value.ToString();
+                    this._controllersDescriptions[name] = Convert.ToString(item.Value);
                 }
                 else
                 {
-                    this._channelsDescriptions[name] = item.Value.ToString();
+                    this._channelsDescriptions[name] = Convert.ToString(item.Value);
                 }
             }
             this._completed.Set();
