@@ -1723,8 +1723,11 @@ namespace Melnoro.Channel.OPC
             byte[] comand = PrepareSystemCommand(Command);
 
             byte[] ExecCommandResultBytes;
-            if (ExecuteCommand(comand, NeedResult, out ExecCommandResultBytes, out ErrMsg)
-                && NeedResult)
+            if (!ExecuteCommand(comand, NeedResult, out ExecCommandResultBytes, out ErrMsg))
+            {
+                return false;
+            }
+            if (NeedResult)
             {
                 if (!ExecCommandResultBytes.IsNullOrEmpty())
                 {
