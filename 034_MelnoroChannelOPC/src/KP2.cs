@@ -75,6 +75,7 @@ namespace Melnoro.Channel.OPC
         {            
             while (!terminated)
             {
+                Command c = null;
                 try
                 {
                     // The one-second timeout makes the loop re-check the queue even without a
@@ -87,7 +88,7 @@ namespace Melnoro.Channel.OPC
                     // set.
                     if (terminated)
                         break;
-                    Command c = GetCommand();
+                    c = GetCommand();
                     if (terminated)
                         break;
                     if (c == null)
@@ -122,8 +123,17 @@ namespace Melnoro.Channel.OPC
                         c.suspended = true;
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    _logger.Error("Ошибка выполнения команды: " + ex);
+                    if (c != null)
+                    {
+                        if (c.State != KPCommandState.Completed
+                            && c.State != KPCommandState.Canceled)
+                            c.SetState(KPCommandState.Error, 100.0D, ex.Message);
+                        c.resumeTime = DateTime.Now.AddSeconds(5);
+                        c.suspended = true;
+                    }
                 }
             }
         }       
