@@ -254,9 +254,11 @@ namespace Melnoro.Channel.OPC
             {
                 _logger.Error(ex, "Исключение при удалении каналов в UnInit()");
             }
-
-            // Runs even when there were no channels or disposal failed.
-            DisconnectOPCServer();
+            finally
+            {
+                // Runs even when there were no channels or disposal failed.
+                DisconnectOPCServer();
+            }
         }//UnInit()
 
         /// <summary>
@@ -582,10 +584,13 @@ namespace Melnoro.Channel.OPC
                 _opcCore.Init(appName, false);
                 _opcConfig.SetTcpServiceAddress(host, port);
                 _opcConfig.SetClientInfo(appName, assemble.GetType().GUID);
-                // Both clients must report a connection; otherwise false is returned and the
-                // clients created here stay assigned.
+                // Both clients must report a connection; otherwise the clients created here are
+                // released and false is returned.
                 if (!_opcCore.IsConnected || !_opcConfig.IsConnected)
+                {
+                    DisconnectOPCServer5();
                     return false;
+                }
                 _opcCore.Start();
             }
             catch (Exception ex)
