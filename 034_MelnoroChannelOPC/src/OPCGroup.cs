@@ -1061,13 +1061,12 @@ namespace Melnoro.Channel.OPC
             ObjectProperty[] objectProperties;
             opcCore.GetObjectsOrPropertiesFromFullNames(items.ToArray(), out objectProperties);
             Dictionary<long, PropertyDefinitionFull> propertyMap = new Dictionary<long, PropertyDefinitionFull>();
-            // Runs before the length check, and it dereferences each property, so an unresolved
-            // (null) entry would throw here.
-            foreach (var definition in opcCore.GetSpecificPropertyDefinitions(objectProperties.Select(p => p.DefinitionId).ToArray()))
+            // Runs before the length check. Unresolved (null) entries are skipped here.
+            foreach (var definition in opcCore.GetSpecificPropertyDefinitions(objectProperties.Where(p => p != null).Select(p => p.DefinitionId).ToArray()))
                 propertyMap[definition.Id] = definition;
 
             // Writes nothing unless every name resolved. One missing tag blocks the whole batch.
-            if (objectProperties.Length == 0 || objectProperties.Length != items.Count)
+            if (objectProperties.Length == 0 || objectProperties.Length != items.Count || objectProperties.Any(p => p == null))
             {
                 if (items.Count > 0)
                 {
@@ -1079,7 +1078,7 @@ namespace Melnoro.Channel.OPC
                         {
                             // Matching is by name suffix only, so the log lists names whose ending
                             // matches no resolved definition.
-                            if (item.EndsWith(propertyMap[property.DefinitionId].Name))
+                            if (property != null && item.EndsWith(propertyMap[property.DefinitionId].Name))
                             {
                                 found = true;
                                 break;
