@@ -402,7 +402,7 @@ namespace Melnoro.ImportExport
 		public override string ToString()
 		{
 			// With no value this prints an empty string after the equals sign.
-			return string.Format("{0} = {1}", Type, GetValue(string.Empty));
+			return string.Format("{0} = {1}", Type, GetRawValue() ?? string.Empty);
 		}
 
 		private void ClearValue()
