@@ -134,7 +134,7 @@ namespace Melnoro.UDPclient
                 // A 1000-byte file gives chunks of 482, 482 and 36 bytes.
                 int len = count - i > DATA_LENGTH_WITHOUT_OFFSET ? DATA_LENGTH_WITHOUT_OFFSET : count - i;
                 msg.dlen = (ushort)(len + 4);
-                BitConverter.GetBytes(4).CopyTo(msg.data, 0);
+                BitConverter.GetBytes(i).CopyTo(msg.data, 0);
                 Buffer.BlockCopy(ba, i, msg.data, 4, len);
                 msg.dlen = (ushort)(len + 4);
                 i += len;
