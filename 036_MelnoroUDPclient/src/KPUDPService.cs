@@ -577,7 +577,7 @@ namespace Melnoro.UDPclient
                     if (isResend)
                     {
                         var data = repliesInLoop[0].data.Take(repliesInLoop[0].dlen).Reverse().Take(repliesInLoop[0].dlen - sizeof(Int32)).Reverse().ToArray();
-                        if ((sizeOfFile - offset) <= 486)
+                        if ((sizeOfFile - offset) <= DATA_LENGTH_WITHOUT_OFFSET)
                             ended = true;
                         if (ended)
                             lastIndex = index;
