@@ -423,8 +423,8 @@ namespace Melnoro.UDPclient
         /// <param name="ip">ip-адрес</param>
         public void GetFileExEndTransactionQuery(byte[] mac, IPAddress ip)
         {
-            // cmd is not set here and keeps its previous value; Init does not reset it.
             this.Init();
+            this.cmd = 7;
             this.indx = 2;
             this.cmd_type = 0;
             this.data.Initialize();
