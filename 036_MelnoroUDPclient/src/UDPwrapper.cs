@@ -120,7 +120,11 @@ namespace Melnoro.UDPclient {
                     DataRecieved(this, new UDPDataRecievedArgs(bytes, u));
                 ReceiveMessages(u);
             }
-            catch (Exception) { }
+            catch (Exception) {
+                // after a receive or handler error, keep listening on this socket
+                if (IsConnected && u.Client != null)
+                    try { ReceiveMessages(u); } catch (Exception) { }
+            }
         }
         private void ReceiveMessages(UdpClient u) {
             var ep = new IPEndPoint(IPAddress.Any, DEF_PORT);
