@@ -216,6 +216,51 @@ namespace Melnoro.Tests.Import
             }
         }
 
+        [Fact]
+        public void AConfigWhosePlanFailsIsReportedNotMarkedProcessed()
+        {
+            using (var server = new Server())
+            {
+                var archive = server.Archive;
+                // The server's controller does not say which centre it serves: no plan can be built.
+                OpcDaSpace.SetValue(server.Kp, 9721, -1);
+                var config = new NewConfigDescriptor("Канал_1.КП_07", "Подстанция", "КП Север", archive, 1);
+                var plan = new MergePlan(config, server.Dictionary, server.Space);
+                Assert.False(plan.BuildMergePlan());
+                Assert.Equal(Melnoro.Import.OPC.Model.Properties.Resources.CenterIndexDetectFailed, plan.Errors.Single());
+
+                var engine = new Engine(server.Dictionary, server.Space);
+                var changed = new System.Collections.Concurrent.BlockingCollection<NewConfigDescriptor>();
+                engine.ConfigChanged += (o, e) => changed.Add(e.ConfigDescriptor);
+                engine.Run();
+                try
+                {
+                    typeof(OpcMonitor).GetMethod("OnConfigChanged", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                        .Invoke(engine.Monitor, new object[] { this, new NewConfigEventArgs(config) });
+                    Assert.True(changed.TryTake(out var rated, 30000), "the config was not reported");
+                    Assert.Equal(ChangesLevel.UnsafeChanges, rated.Level);
+                    Assert.False(File.Exists(archive + ".processed"));
+                }
+                finally
+                {
+                    engine.Stop();
+                }
+            }
+        }
+
+        [Fact]
+        public void TheEventLogGroupOfThePlanShowsItsWindows()
+        {
+            using (var server = new Server())
+            {
+                // The config's controller keeps the event log on (its default).
+                var plan = Build(new NewConfigDescriptor("Канал_1.КП_07", "Подстанция", "КП Север", server.Archive, 1), server.Dictionary, server.Space);
+                var soe = plan.Plan.Children.Single(c => c.Definition.Type == OPCBase.ObjectType.GO && c.Definition.UserID == 1);
+                Assert.Equal(true, soe[OPCBase.PropertyType.TD_WINDOWVISIBLE]?.Value);
+                Assert.Equal(true, soe[OPCBase.PropertyType.TD_WINDOWVISIBLE_ON_R]?.Value);
+            }
+        }
+
         /// <summary>
         /// What a merge starts from: the shipped dictionary, the address space over a new storage, the config archive
         /// КП_07.pcca of Controller(5) beside them, and the OPC DA stand-in's tree with the
