@@ -68,6 +68,31 @@ namespace Melnoro.Tests.OpcCore
         }
 
         [Fact]
+        public void ASettingsFileWrittenByAnotherProgramIsReadAgain()
+        {
+            JournalWriter.Init("Melnoro");
+            var changed = new ManualResetEventSlim();
+            EventHandler handler = (o, e) => changed.Set();
+            JournalWriter.ConfigChanged += handler;
+            try
+            {
+                // Another program writes the settings file the programs share, and the writer's
+                // watcher reports it (as its FileSystemWatcher does on Windows: under Mono the
+                // common documents folder is empty and the watch finds nothing).
+                new Config { Activity = true, Host = "localhost", Port = _port, RecordQueueSize = 100 }.Save();
+                typeof(JournalWriter).GetMethod("OnChanged", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[]
+                {
+                    null, new System.IO.FileSystemEventArgs(System.IO.WatcherChangeTypes.Changed, Config.GetFolder(), System.IO.Path.GetFileName(Config.GetFilePath())),
+                });
+                Assert.True(changed.Wait(30000), "the settings file was not read again");
+            }
+            finally
+            {
+                JournalWriter.ConfigChanged -= handler;
+            }
+        }
+
+        [Fact]
         public void RecordsPutWhileTheServiceIsDownWaitInTheQueueAndArriveOnceItAnswers()
         {
             // A plain Close right after Open can wait out Mono's whole default minute for the listener loop to stop.
