@@ -19,7 +19,16 @@ namespace Melnoro.CfgFiles.Common.CredentialArchive2arc
             if (!File.Exists(filename))
                 return Enumerable.Empty<CredentialArchiveRecord>();
 
-            return GetRecords(new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read));
+            return ReadFile(filename);
+        }
+
+        private IEnumerable<CredentialArchiveRecord> ReadFile(string filename)
+        {
+            using (var stream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                foreach (var record in GetRecords(stream))
+                    yield return record;
+            }
         }
 
         public IEnumerable<CredentialArchiveRecord> GetRecords(Stream stream)
