@@ -19,7 +19,8 @@ namespace Melnoro.CfgFiles.Common.Lorap
         {
             if (!File.Exists(filename))
                 return Enumerable.Empty<Account>();
-            return GetAccounts(new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read));
+            using (var stream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read))
+                return GetAccounts(stream);
         }
 
         // Прочитать
