@@ -9,7 +9,7 @@ namespace Melnoro.Tests.CfgFiles
 {
     public class JournalsTests
     {
-        internal static byte[] KpJournalBytes()
+        internal static byte[] KpJournalBytes(int secondEvent = 0x0202)
         {
             var ms = new MemoryStream();
             var w = new BinaryWriter(ms);
@@ -28,7 +28,7 @@ namespace Melnoro.Tests.CfgFiles
             w.Write(7); w.Write((0x0012 << 16) | 0x0101); w.Write(0xCAFEu);
             // record 2
             w.Write(1600000060u); w.Write((ushort)0); w.Write((byte)0); w.Write((byte)0);
-            w.Write(8); w.Write(0x0202); w.Write(0u);
+            w.Write(8); w.Write(secondEvent); w.Write(0u);
             return ms.ToArray();
         }
 
@@ -82,6 +82,22 @@ namespace Melnoro.Tests.CfgFiles
             Assert.Equal(new DateTime(2024, 5, 17, 13, 45, 30), TimeX.Parse4b(item.Time4b));
             Assert.Equal(250ul, item.MsAndSeason.Msec);
             Assert.True(item.MsAndSeason.Su);
+        }
+
+        /// <summary>
+        /// The journal page's text of an event (KpEvent.Event) whose code is in a named range but past the end of that
+        /// range's name table (peripheral 0x10F, the autodetect thread's restart 0x512 and close 0x532, CRC error 0x307):
+        /// the code's name is shown, the page does not fail.
+        /// </summary>
+        [Theory]
+        [InlineData(0x10F)]
+        [InlineData(0x512)]
+        [InlineData(0x532)]
+        [InlineData(0x307)]
+        public void KpEventPastItsNameTableIsShownByItsCode(int code)
+        {
+            var journal = KpJournal.FromFile(KpJournalBytes(code));
+            Assert.Equal(((Melnoro.CfgFiles.Common.Journals.Enums.EventCodes)code).ToString(), new Melnoro.CfgFiles.Common.Journals.Wrappers.KpEvent(journal.Items[1]).Event);
         }
 
         [Fact]
