@@ -383,5 +383,51 @@ namespace Melnoro.Tests.Model
                 RemoveDirectory(dir);
             }
         }
+
+        /// <summary>
+        /// A Linux controller's devs.1.csv whose meter row has an option named with "debug" in front before its "debug=1"
+        /// (DevOptions "debugMask=0,debug=1"): the read (ModelConverterLinux.ToModelPhase2, SetsIUcsv) takes the meter's
+        /// telemechanics log from "debug", so it is on.
+        /// </summary>
+        [Fact]
+        public void LinuxControllerMeterLogIsReadFromItsOwnOption()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "melnoro-devopt-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                using (var model = new KpModel())
+                {
+                    var space = ServiceLocator.Current.GetInstance<IAddressSpace>();
+                    var iecChannel = space.AddObject(model.Root, 239850);
+                    var kp = model.AddController(ObjectConsts.MelnoroControllerKPR01M, iecChannel);
+                    space.TemplatesMeters(true).ToArray();
+                    var template = space.AddObject(space.MelnoroTemplates().Child(ObjectConsts.GroupUso), ObjectConsts.DeviceIU);
+                    template.Set(PropertyType.TemplateCsv, "SET4TM03");
+                    model.Workspace.AddObjectAsTemplate(kp.Object, template, template, kp.Interfaces().OfType<Melnoro.Model.KP.Interfaces.InterfaceRS485>().First());
+                    var meter = (Melnoro.Model.KP.Task.Meter)kp.Agents<AgentMeter>().Single().Device;
+                    meter.UseTelemechanics = true;
+                    meter.LogTelemechanics = true;
+                    new ModelConverterLinux().FromModel(kp, dir, KitNumber.FirstDevice, FilterConfigurationAddresses.All);
+                    // the meter's row carries another option whose name begins with "debug" in front of its "debug=1"
+                    var path = Path.Combine(dir, "KPR/BASE/CFG/iu_sets.tar.gz");
+                    var iu = new TgzPackage("/KPR/BASE/CFG/iu_sets.tar.gz");
+                    Assert.True(iu.LoadPackage(path));
+                    var devs = Encoding.GetEncoding(1251).GetString(iu.GetFile("devs.1.csv"));
+                    Assert.Contains(";debug=1,", devs);
+                    iu.AddFile("devs.1.csv", Encoding.GetEncoding(1251).GetBytes(devs.Replace(";debug=1,", ";debugMask=0,debug=1,")));
+                    Assert.True(iu.SavePackage(path));
+
+                    var read = model.AddController(ObjectConsts.MelnoroControllerKPR01M, iecChannel);
+                    var converter = new ModelConverterLinux();
+                    converter.ToModelPhase1(read, dir);
+                    Assert.True(converter.ToModelPhase2(read, dir, null, KitNumber.FirstDevice));
+                    Assert.True(((Melnoro.Model.KP.Task.Meter)read.Agents<AgentMeter>().Single().Device).LogTelemechanics);
+                }
+            }
+            finally
+            {
+                RemoveDirectory(dir);
+            }
+        }
     }
 }
