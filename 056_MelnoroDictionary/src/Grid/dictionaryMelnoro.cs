@@ -250,6 +250,9 @@ namespace Grid
         /// <returns>список свойств обьекта-потомка в привязки к текущему обьекту</returns>
         public IEnumerable<IPropertyDefinition> FlatPropertyList(IObjectDefinition obj, ObjectType childrenType = (ObjectType.DSObject | ObjectType.Unit | ObjectType.DS))
         {
+            // ObjectType is no flags enum: the default's three types are walked one by one, as a list.
+            if (childrenType == (ObjectType.DSObject | ObjectType.Unit | ObjectType.DS))
+                return this.Adapter.FlatPropertyList(obj, new[] { ObjectType.DSObject, ObjectType.Unit, ObjectType.DS });
             return this.Adapter.FlatPropertyList(obj, childrenType);
         }
 
