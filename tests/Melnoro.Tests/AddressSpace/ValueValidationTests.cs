@@ -21,5 +21,17 @@ namespace Melnoro.Tests.Dictionaries
                 Assert.Equal(ValidationResult.Valid, ValueValidation.ValidateValue(port, null, ranges));
             }
         }
+
+        /// <summary>A string property limited by three constraints: each limit is read on its own.</summary>
+        [Fact]
+        public void AStringIsCheckedAgainstEachOfThreeConstraints()
+        {
+            var definition = new PropertyDefinition(1, 1, "Пароль", "Пароль", PropertyType.Name, typeof(string), PropertyValueType.String, string.Empty,
+                PropertyValueCategory.String, null, null, "MinLength(2),MaxLength(4),RegExpr(^[a-z]+$)", AccessRight.ReadWrite, -1, null, 0);
+
+            Assert.Equal(ValidationResult.Valid, ValueValidation.ValidateValue(definition, "abc"));
+            Assert.Equal(ValidationResult.TooShort, ValueValidation.ValidateValue(definition, "a"));
+            Assert.Equal(ValidationResult.TooLong, ValueValidation.ValidateValue(definition, "abcde"));
+        }
     }
 }
