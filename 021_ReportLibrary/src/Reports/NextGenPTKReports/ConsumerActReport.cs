@@ -132,7 +132,7 @@ namespace ReportLibrary.Reports.NextGenPTKReports
 							// The value is written as a ="..." formula so the spreadsheet keeps it
 							// as text. This preserves leading zeros and stops numeric-looking
 							// account numbers from being converted.
-							worksheet.Cells[num, 0].SetValue("=\"" + subscriber.Contract.Name + "\"");
+							worksheet.Cells[num, 0].SetValue(ValidCell(subscriber.Contract.Name));
 							worksheet.Cells[num, 1].SetValue("=\"" + ReportsExt.Description(channel.Type) + "(" + ReportsExt.Description(channel.IntervalType) + ")\"");
 							// Only a reading whose TimeEnd equals StartTime exactly counts as the
 							// start value. With no such reading the cell shows 0.
@@ -155,12 +155,12 @@ namespace ReportLibrary.Reports.NextGenPTKReports
 								// there is no agent, the cell stays empty.
 								worksheet.Cells[num, 5].SetValue("=\"" + subscriber.ConnectionPoint.Meter.Agent.Get<string>(PropertyConsts.Skzi_MTransformCoefId, "1") + "\"");
 							}
-							worksheet.Cells[num, 6].SetValue("=\"" + subscriber.Settlement.Name + "\"");
-							worksheet.Cells[num, 7].SetValue("=\"" + subscriber.Street.Name + "\"");
+							worksheet.Cells[num, 6].SetValue(ValidCell(subscriber.Settlement.Name));
+							worksheet.Cells[num, 7].SetValue(ValidCell(subscriber.Street.Name));
 							// Building and subscriber names are written as plain values, unlike
 							// the other text columns.
 							worksheet.Cells[num, 8].SetValue(subscriber.Building.Name);
-							worksheet.Cells[num, 9].SetValue("=\"" + subscriber.Flat.Name + "\"");
+							worksheet.Cells[num, 9].SetValue(ValidCell(subscriber.Flat.Name));
 							worksheet.Cells[num, 10].SetValue("=\"" + subscriber.ConnectionPoint.Meter.MeterNumber + "\"");
 							worksheet.Cells[num, 11].SetValue(subscriber.Name);
 							num++;
