@@ -142,13 +142,13 @@ namespace ReportLibrary.Reports.NextGenPTKReports
                             // literal string. Contract numbers or flat numbers with leading zeros
                             // are not turned into numbers.
                             sheet.Cells[iterator, 0].SetValue("=\"" + channel.Type.Description() + "(" + channel.IntervalType.Description() + ")\"");
-                            sheet.Cells[iterator, 1].SetValue("=\"" + subscriber.Contract.Name + "\"");
+                            sheet.Cells[iterator, 1].SetValue(ValidCell(subscriber.Contract.Name));
                             sheet.Cells[iterator, 2].SetFormat(format2);
-                            sheet.Cells[iterator, 2].SetValue("=\"" + subscriber.Name + "\"");
-                            sheet.Cells[iterator, 3].SetValue("=\"" + subscriber.Settlement.Name + "\"");
-                            sheet.Cells[iterator, 4].SetValue("=\"" + subscriber.Street.Name + "\"");
-                            sheet.Cells[iterator, 5].SetValue("=\"" + subscriber.Building.Name + "\"");
-                            sheet.Cells[iterator, 6].SetValue("=\"" + subscriber.Flat.Name + "\"");
+                            sheet.Cells[iterator, 2].SetValue(ValidCell(subscriber.Name));
+                            sheet.Cells[iterator, 3].SetValue(ValidCell(subscriber.Settlement.Name));
+                            sheet.Cells[iterator, 4].SetValue(ValidCell(subscriber.Street.Name));
+                            sheet.Cells[iterator, 5].SetValue(ValidCell(subscriber.Building.Name));
+                            sheet.Cells[iterator, 6].SetValue(ValidCell(subscriber.Flat.Name));
                             if (subscriber.ConnectionPoint.Meter.MeterObject != null)
                             {
                                 sheet.Cells[iterator, 8].SetValue("=\"" + subscriber.ConnectionPoint.Meter.MeterObject.Definition.Name + "(" + subscriber.ConnectionPoint.Meter.MeterNumber + ")\"");
@@ -161,7 +161,7 @@ namespace ReportLibrary.Reports.NextGenPTKReports
                             // A missing reading or a null value is written as 0, so the sheet
                             // cannot tell it apart from a real zero reading.
                             sheet.Cells[iterator, 13].SetValue(metering != null ? metering.Value ?? 0 : 0);
-                            sheet.Cells[iterator, 10].SetValue("=\"" + subscriber.Name + "\"");
+                            sheet.Cells[iterator, 10].SetValue(ValidCell(subscriber.Name));
                             iterator++;
                         }
                     }
