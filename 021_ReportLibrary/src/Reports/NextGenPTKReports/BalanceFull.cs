@@ -126,7 +126,7 @@ namespace ReportLibrary.Reports.NextGenPTKReports
             {
                 // The group name is written on the group's first row and shares that row with the
                 // first meter.
-                sheet.Cells[currentRow, 0].SetValue("=\"" + balanceGroup.Name + "\"");
+                sheet.Cells[currentRow, 0].SetValue(ValidCell(balanceGroup.Name));
 
                 foreach (var channel in channelDescriptions)
                 {
@@ -137,12 +137,12 @@ namespace ReportLibrary.Reports.NextGenPTKReports
                     {
                         if (meter.ConnectionPoint != null && meter.ConnectionPoint.Subscriber != null)
                         {
-                            sheet.Cells[currentRow, 3].SetValue("=\"" + meter.ConnectionPoint.Subscriber.Contract.Name + "\"");
-                            sheet.Cells[currentRow, 4].SetValue("=\"" + meter.ConnectionPoint.Subscriber.Settlement.Name + "\"");
-                            sheet.Cells[currentRow, 5].SetValue("=\"" + meter.ConnectionPoint.Subscriber.Street.Name + "\"");
-                            sheet.Cells[currentRow, 6].SetValue("=\"" + meter.ConnectionPoint.Subscriber.Building.Name + "\"");
-                            sheet.Cells[currentRow, 7].SetValue("=\"" + meter.ConnectionPoint.Subscriber.Flat.Name + "\"");
-                            sheet.Cells[currentRow, 9].SetValue("=\"" + meter.ConnectionPoint.Subscriber.Name + "\"");
+                            sheet.Cells[currentRow, 3].SetValue(ValidCell(meter.ConnectionPoint.Subscriber.Contract.Name));
+                            sheet.Cells[currentRow, 4].SetValue(ValidCell(meter.ConnectionPoint.Subscriber.Settlement.Name));
+                            sheet.Cells[currentRow, 5].SetValue(ValidCell(meter.ConnectionPoint.Subscriber.Street.Name));
+                            sheet.Cells[currentRow, 6].SetValue(ValidCell(meter.ConnectionPoint.Subscriber.Building.Name));
+                            sheet.Cells[currentRow, 7].SetValue(ValidCell(meter.ConnectionPoint.Subscriber.Flat.Name));
+                            sheet.Cells[currentRow, 9].SetValue(ValidCell(meter.ConnectionPoint.Subscriber.Name));
                         }
 
                         sheet.Cells[currentRow, 2].SetValue("=\"" + channel.Type.Description() + " (" + channel.IntervalType.Description() + ")\"");
@@ -165,12 +165,12 @@ namespace ReportLibrary.Reports.NextGenPTKReports
                     {
                         if (meter.ConnectionPoint != null && meter.ConnectionPoint.Subscriber != null)
                         {
-                            sheet.Cells[currentRow, 3].SetValue("=\"" + meter.ConnectionPoint.Subscriber.Contract.Name + "\"");
-                            sheet.Cells[currentRow, 4].SetValue("=\"" + meter.ConnectionPoint.Subscriber.Settlement.Name + "\"");
-                            sheet.Cells[currentRow, 5].SetValue("=\"" + meter.ConnectionPoint.Subscriber.Street.Name + "\"");
-                            sheet.Cells[currentRow, 6].SetValue("=\"" + meter.ConnectionPoint.Subscriber.Building.Name + "\"");
-                            sheet.Cells[currentRow, 7].SetValue("=\"" + meter.ConnectionPoint.Subscriber.Flat.Name + "\"");
-                            sheet.Cells[currentRow, 9].SetValue("=\"" + meter.ConnectionPoint.Subscriber.Name + "\"");
+                            sheet.Cells[currentRow, 3].SetValue(ValidCell(meter.ConnectionPoint.Subscriber.Contract.Name));
+                            sheet.Cells[currentRow, 4].SetValue(ValidCell(meter.ConnectionPoint.Subscriber.Settlement.Name));
+                            sheet.Cells[currentRow, 5].SetValue(ValidCell(meter.ConnectionPoint.Subscriber.Street.Name));
+                            sheet.Cells[currentRow, 6].SetValue(ValidCell(meter.ConnectionPoint.Subscriber.Building.Name));
+                            sheet.Cells[currentRow, 7].SetValue(ValidCell(meter.ConnectionPoint.Subscriber.Flat.Name));
+                            sheet.Cells[currentRow, 9].SetValue(ValidCell(meter.ConnectionPoint.Subscriber.Name));
                         }
                         sheet.Cells[currentRow, 2].SetValue("=\"" + channel.Type.Description() + " (" + channel.IntervalType.Description() + ")\"");
                         sheet.Cells[currentRow, 8].SetValue("=\"" + meter.MeterNumber + "\"");
