@@ -131,7 +131,7 @@ namespace ReportLibrary.Reports.NextGenPTKReports
                                 // Text is written as a ="..." formula so the name stays a literal
                                 // string in the cell. A double quote inside the name ends the
                                 // string literal early.
-                                worksheet.Cells[row, 0].SetValue("=\"" + balanceGroup.Name + "\"");
+                                worksheet.Cells[row, 0].SetValue(ValidCell(balanceGroup.Name));
                                 worksheet.Cells[row, 1].SetValue("=\"" + channel.Type.Description() + " (" + channel.IntervalType.Description() + ")\"");
                                 worksheet.Cells[row, 2].SetFormat(dateTimeFormat);
                                 // The time is written as text in the current culture's "G"
