@@ -111,7 +111,7 @@ namespace ReportLibrary.Reports.NextGenPTKReports
                         {
                             // Exactly one row per group and channel pair, written even when no
                             // readings match, in which case both sums are 0.
-                            worksheet.Cells[row, 0].SetValue("=\"" + balanceGroup.Name + "\"");
+                            worksheet.Cells[row, 0].SetValue(ValidCell(balanceGroup.Name));
                             worksheet.Cells[row, 1].SetValue("=\"" + channel.Type.Description() + " (" + channel.IntervalType.Description() + ")\"");
                             worksheet.Cells[row, 2].SetFormat(format);
                             var plusIDs = balanceGroup.PlusMeters.Select(meter => meter.Agent.Id);
