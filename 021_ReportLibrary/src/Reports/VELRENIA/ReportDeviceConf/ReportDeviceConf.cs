@@ -36,7 +36,7 @@ namespace ReportLibrary.reports.VELRENIA.ReportDeviceConf
                     // Each value is written as a formula returning a string, so the spreadsheet
                     // keeps it as text, for example an OBIS code or a serial number with leading
                     // zeros.
-                    worksheet.Cells[row0, 0].SetValue("=\"" + data["Name"] + "\"");
+                    worksheet.Cells[row0, 0].SetValue(ValidCell(data["Name"]));
                     worksheet.Cells[row0, 1].SetValue("=\"" + data["Obis"] + "\"");
                     worksheet.Cells[row0, 2].SetValue("=\"" + data["Value"] + "\"");
                     row0++;
