@@ -157,6 +157,16 @@ namespace Melnoro.Tests.Reports
         }
 
         [Fact]
+        public void AddressReportKeepsANameWithQuotes()
+        {
+            var result = Build(ReportsApp.Melnoro, ReportsTypes.UsingAddress, Table(ChannelColumns,
+                new[] { "192.0.2.1", "МЭК-104 ЦППС", "", "1001", "ТС 1", "", "", "", "КП 1", "ТС" },
+                new[] { "192.0.2.2", "Резерв", "", "2001", "Выключатель \"Q1\"", "", "", "", "КП 1", "ТС" }));
+
+            Assert.Equal(new[] { "2001", "Выключатель \"Q1\"", "", "КП 1", "ТС" }, Row(result.Cells["Резерв"], 6, "ABCDE"));
+        }
+
+        [Fact]
         public void MeasuresReportDropsInversionAndFactorForCommands()
         {
             var result = Build(ReportsApp.Melnoro, ReportsTypes.Measures, Table(ChannelColumns,
@@ -209,6 +219,14 @@ namespace Melnoro.Tests.Reports
             Assert.Equal(new[] { "0001", "12", "Добавлен" }, Row(sheet, 3, "ABC"));
             Assert.Equal(new[] { "0002", "13", "Ошибка" }, Row(sheet, 4, "ABC"));
             Assert.Equal("0001,12,Добавлен", plc.Csv[2]);
+        }
+
+        [Fact]
+        public void PlcImportReportWritesASingleRow()
+        {
+            var sheet = Build(ReportsApp.VELRENIA, ReportsTypes.PLCimport, Table("Serial,Address,Status",
+                new[] { "0001", "12", "Добавлен" })).Cells["Отчет импорт устройств по PLC"];
+            Assert.Equal(new[] { "0001", "12", "Добавлен" }, Row(sheet, 3, "ABC"));
         }
     }
 }
