@@ -63,5 +63,25 @@ namespace Melnoro.Tests.Protocols
             Assert.Equal(new[] { "127.0.0.5", "127.0.0.5", "127.0.0.5" }, _controller.State.Addresses);
             Assert.Equal("255.255.255.0", _controller.State.Masks[0]);
         }
+
+        /// <summary>
+        /// A file read from the controller part by part (KPUDPService.TryGetFile, the parts answered as 036's
+        /// FakeServerForTests sends them, 482 bytes of file a part) whose last part is 485 bytes long comes whole: the
+        /// 482 bytes of the second part do not end the transfer.
+        /// </summary>
+        [Fact]
+        public void AFileWhoseLastPartIsLongerThanAPartIsReadWhole()
+        {
+            var remote = Path.GetTempFileName();
+            var local = Path.GetTempFileName();
+            var content = Enumerable.Range(0, 482 + 485).Select(i => (byte)i).ToArray();
+            File.WriteAllBytes(remote, content);
+            _udp.isTest = true;
+            _udp.SetIPAddress("127.0.0.1");
+            _udp.PutRepliesForTest(FakeServerForTests.GetFileEx_ServerSendsFile(remote, new uint[0]), "0A0000000001");
+
+            Assert.True(_udp.TryGetFile("/KPR/BASE/file.bin", content.Length, local, "0A0000000001", out _, out _));
+            Assert.Equal(content, File.ReadAllBytes(local));
+        }
     }
 }
