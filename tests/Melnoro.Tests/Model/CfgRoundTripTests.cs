@@ -429,5 +429,39 @@ namespace Melnoro.Tests.Model
                 RemoveDirectory(dir);
             }
         }
+
+        /// <summary>
+        /// A Linux МП-04 (software 2xx/3xx/15xx) on the IEC channel with an NTP port of its own: its settings file
+        /// (iecsets.bin, SetsIecBin.FromModel) carries that port at SOEV_NTP_TCP_Port, not the standard 123.
+        /// </summary>
+        [Fact]
+        public void LinuxMp04SettingsCarryItsOwnNtpPort()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "melnoro-mpntp-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                using (var model = new KpModel())
+                {
+                    var space = ServiceLocator.Current.GetInstance<IAddressSpace>();
+                    var kp = (ControllerMP04)model.AddController(ObjectConsts.MelnoroControllerMP04, space.AddObject(model.Root, 239850));
+                    kp.SoftwareType = KP_Software.Version_2xx_3xx_15xx;
+                    Assert.True(kp.System.IsLinuxSystem());
+                    kp.PortNTP = 1234;
+
+                    new Melnoro.CfgFiles.RAY.SetsIecConf.SetsIecBin().FromModel(kp, dir, _ => { }, _ => { }, FilterConfigurationAddresses.All);
+
+                    // records of 8 bytes (shifted address, type, value) between the 16-byte header and the CRC
+                    var file = File.ReadAllBytes(Path.Combine(dir, "KPR", "BASE", "CFG", "iecsets.bin"));
+                    var address = Melnoro.Model.Iec870.IoaCommonLinux.ToShifted((int)Melnoro.Model.Iec870.KPR.IoaKpr.SOEV_NTP_TCP_Port);
+                    var ports = Enumerable.Range(0, (file.Length - 18) / 8).Select(r => 16 + r * 8)
+                        .Where(i => BitConverter.ToUInt16(file, i) == address).Select(i => BitConverter.ToInt32(file, i + 4));
+                    Assert.Equal(1234, Assert.Single(ports));
+                }
+            }
+            finally
+            {
+                RemoveDirectory(dir);
+            }
+        }
     }
 }
