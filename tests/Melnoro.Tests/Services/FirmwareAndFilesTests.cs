@@ -233,5 +233,24 @@ namespace Melnoro.Tests.Services
             Assert.DoesNotContain(first, u => !u.IsUniq() && !u.IsEmptyData());
             Assert.Equal(2, second.Count);
         }
+
+        /// <summary>
+        /// Addressing comparison (issue 58): two units at one address on both sides keep each side's second unit
+        /// (the model's was an empty row), and two blocks with no units still complete with the compared blocks.
+        /// </summary>
+        [Fact]
+        public void AddressingComparisonKeepsBothSidesDuplicatesAndCompletesOnEmptyBlocks()
+        {
+            var controllerBlock = new BlockOfAddressingUnitsForComparisonViewModel(Block(Tuple.Create(4001u, "Ua"), Tuple.Create(4001u, "Ub")));
+            var modelBlock = new BlockOfAddressingUnitsForComparisonViewModel(Block(Tuple.Create(4001u, "Ua"), Tuple.Create(4001u, "Uc")));
+            Run(new AddressingComparisonService(null, controllerBlock, modelBlock, (a, b) => { }));
+            Assert.False(controllerBlock.GetDuplicateAddressingUnitsData()[4001].Single().IsEmptyData());
+            Assert.False(modelBlock.GetDuplicateAddressingUnitsData()[4001].Single().IsEmptyData());
+
+            IBlockOfAddressingUnitsForComparison[] compared = null;
+            Run(new AddressingComparisonService(null, new BlockOfAddressingUnitsForComparisonViewModel(Block()),
+                new BlockOfAddressingUnitsForComparisonViewModel(Block()), (a, b) => compared = new[] { a, b }));
+            Assert.NotNull(compared);
+        }
     }
 }
