@@ -182,6 +182,41 @@ namespace Melnoro.Tests.Services
         }
 
         /// <summary>
+        /// A backup saved over an older, larger archive of the same name (issue 58) is read back whole: no bytes of
+        /// the old file stay at its end.
+        /// </summary>
+        [Fact]
+        public void QnxBackupOverALargerArchiveIsReadBack()
+        {
+            Directory.CreateDirectory(Path.Combine(_dir, "TM"));
+            File.WriteAllText(Path.Combine(_dir, "TM", "uchet.ini"), "[Main]\nUID=7\n");
+            const string Hardware = "DETECT\n\"MP-04.02\"\nBoard:\nCPU=2|RAM=256\n";
+            File.WriteAllText(Path.Combine(_dir, "detect.txt"), Hardware);
+            var local = Path.Combine(_dir, "backups");
+            Directory.CreateDirectory(local);
+            var detectPath = Melnoro.Model.Properties.Settings.Default.DetectServiceFilePath;
+            var detect = Path.Combine(local, "detect");
+            File.WriteAllText(detect, "#!/bin/sh\n");
+            Melnoro.Model.Properties.Settings.Default["DetectServiceFilePath"] = detect;
+            try
+            {
+                using (NewQnxModel(out var kp))
+                {
+                    var archive = Path.Combine(local, "kp.zip");
+                    File.WriteAllBytes(archive, new byte[1 << 20]);
+                    var backup = new BackupControllersFirmware(kp.Agent, archive, ServiceLocator.Current, BackupOperation.Backup, KP_HotReserveType.MainController);
+                    Assert.True(Run(backup), backup.ErrorMessage);
+                    using (var zip = File.OpenRead(archive))
+                        Assert.Contains("/TM/uchet.ini", BackupArchiveReaderWriter.ReadBackupArchive(zip, archive, Hardware, out _).BackupFilesInfos.Select(f => f.Filename));
+                }
+            }
+            finally
+            {
+                Melnoro.Model.Properties.Settings.Default["DetectServiceFilePath"] = detectPath;
+            }
+        }
+
+        /// <summary>
         /// Configuration diagnostics (DiagnosticsService with the property validator, one check as the service page
         /// runs it): a controller's archive depth beyond its range (1..365) is reported as out of range on that
         /// controller and property; the controller without it has no problem.
