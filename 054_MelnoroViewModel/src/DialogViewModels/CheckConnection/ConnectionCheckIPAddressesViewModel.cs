@@ -100,8 +100,9 @@ namespace Melnoro.ViewModel.DialogViewModels.CheckConnection
             // The captured index is checked against the list bounds before it is used.
             if (posIP < 0 || posIP >= _availabilityIpAddresses.Count)
                 return;
-            // Any reply status other than Success counts as not available.
-            bool result = e.Reply.Status == System.Net.NetworkInformation.IPStatus.Success;
+            // Any reply status other than Success, or no reply (the ping completed with an error),
+            // counts as not available.
+            bool result = e.Reply != null && e.Reply.Status == System.Net.NetworkInformation.IPStatus.Success;
             _availabilityIpAddresses[posIP].UpdateAvailability(result ? ConnectionAvailability.Available : ConnectionAvailability.Unavailable);
         }
 
