@@ -44,14 +44,15 @@ namespace Melnoro.Tests.Services
             return Tuple.Create(key, Encoding.ASCII.GetBytes(text));
         }
 
-        // update.ini lists the parts; part n carries KPR/UPDATE/version{n}.txt (version.txt for part 0)
-        private string Package(string partVersion)
+        // update.ini lists the parts; part n carries KPR/UPDATE/version{n}.txt (version.txt for part 0);
+        // prefix "./" gives every entry's name as tar gives it when the current directory is archived
+        private string Package(string partVersion, string prefix = "")
         {
             var ini = "[Main]\nUpdateVersion=2.1.0\nDevice=kpr_armv7\nUpdateFileName0=base.tgz\nUpdateFileName1=apps.tgz\n";
-            var part0 = TarGz(Entry("KPR/UPDATE/version.txt", "2.1.0\n"), Entry("bin/kpr", "elf"));
-            var part1 = TarGz(Entry("KPR/UPDATE/version1.txt", partVersion + "\r\n"));
+            var part0 = TarGz(Entry(prefix + "KPR/UPDATE/version.txt", "2.1.0\n"), Entry(prefix + "bin/kpr", "elf"));
+            var part1 = TarGz(Entry(prefix + "KPR/UPDATE/version1.txt", partVersion + "\r\n"));
             var path = Path.Combine(_dir, "update_" + partVersion + ".tar.gz");
-            File.WriteAllBytes(path, TarGz(Entry("update.ini", ini), Tuple.Create("base.tgz", part0), Tuple.Create("apps.tgz", part1)));
+            File.WriteAllBytes(path, TarGz(Entry(prefix + "update.ini", ini), Tuple.Create(prefix + "base.tgz", part0), Tuple.Create(prefix + "apps.tgz", part1)));
             return path;
         }
 
@@ -69,6 +70,16 @@ namespace Melnoro.Tests.Services
             // The parts are sent as they stand in the package: each is itself a tar.gz
             Assert.Equal(0x1f, firmware.PartsContent["apps.tgz"][0]);
             Assert.Equal(3, firmware.RecordsCount);
+        }
+
+        [Fact]
+        public void APackageArchivedFromItsDirectoryGivesItsParts()
+        {
+            var firmware = new Firmware(Package("2.1.0", "./"));
+
+            Assert.False(firmware.HasFirmwareProblems, string.Join("; ", firmware.Problems));
+            Assert.Equal(FirmwareType.PartsLinux, firmware.Type);
+            Assert.Equal(new[] { "base.tgz", "apps.tgz" }, firmware.PartsContent.Keys.ToArray());
         }
 
         [Fact]
