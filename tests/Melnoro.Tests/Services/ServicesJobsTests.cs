@@ -553,6 +553,24 @@ namespace Melnoro.Tests.Services
         }
 
         /// <summary>
+        /// Power-quality journals whose ready state the controller does not answer (JournalsReader): the request
+        /// ends, failed, instead of leaving the page waiting.
+        /// </summary>
+        [Fact]
+        public void LinuxPowerQualityJournalWhoseStateCannotBeReadFails()
+        {
+            int port = _controller.StartIec104(0, 1, "000000");
+            using (var model = NewModel())
+            {
+                var kp = NewLinuxController(model, port);
+                var start = new DateTime(2026, 12, 1, 0, 0, 0, DateTimeKind.Utc);
+                var reader = new JournalsReader(kp.Agent, JournalsReadType.PKEJournalsLinux, new[] { @"/KPR/BASE/JRN/freq.bin" },
+                    start, start.AddDays(1), JournalsReader.GetMask(true), ServiceLocator.Current);
+                Assert.False(Run(reader));
+            }
+        }
+
+        /// <summary>
         /// A Linux configuration read over IEC 60870-5-104 into the model (ConfigReaderWriter ReadConfig: identification,
         /// then ModelConverterLinux's file set read by number through FileReader/FileReaderIEC and parsed): the
         /// controller holds the files a KPR-01M's model writes, and the read controller gets its LAN1 addresses back.
