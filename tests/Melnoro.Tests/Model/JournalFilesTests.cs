@@ -42,7 +42,7 @@ namespace Melnoro.Tests.Model
             var w = new BinaryWriter(ms);
             w.Write(1); w.Write((int)PKE_Tasks_Compatibility.Frequency); w.Write(2);
             w.Write(1600000000u); w.Write(1600086400u);
-            for (var i = 0; i < 5; i++) w.Write(0);
+            for (var i = 0; i < 6; i++) w.Write(0);
             w.Write(0xABCDu);
             // A frequency record, its body 160 bytes and 4 of padding the length covers.
             w.Write((uint)TypePKELogRecord.Normal); w.Write(164u);

@@ -592,7 +592,7 @@ namespace Melnoro.Tests.ViewModels
                 var w = new BinaryWriter(ms);
                 w.Write(1); w.Write((int)Melnoro.IKPBasis.Journals.Pke.PKE_Tasks_Compatibility.Frequency); w.Write(1);
                 w.Write(1600000000u); w.Write(1600086400u);
-                for (var i = 0; i < 5; i++) w.Write(0);
+                for (var i = 0; i < 6; i++) w.Write(0);
                 w.Write(0xABCDu);
                 w.Write((uint)Melnoro.CfgFiles.Common.Journals.Entries.TypePKELogRecord.Break); w.Write(12u);
                 w.Write(1600003600u); w.Write(1600007200u); w.Write(0x55u);
