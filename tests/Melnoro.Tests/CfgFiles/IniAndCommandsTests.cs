@@ -29,6 +29,34 @@ namespace Melnoro.Tests.CfgFiles
             Assert.Equal(new[] { "LINK", "MAIN" }, read.Sections());
         }
 
+        /// <summary>
+        /// A commented-out key of a controller's ini file is not read as a key: written back, it left a bare value line.
+        /// </summary>
+        [Fact]
+        public void ACommentedOutKeyIsNotWrittenBackAsABareValue()
+        {
+            var read = new IniWrapper(Encoding.GetEncoding(1251).GetBytes("[MAIN]\n#Port=5\nEnabled=1\n"));
+
+            var text = Encoding.GetEncoding(1251).GetString(read.GetFileData());
+            Assert.DoesNotContain("5", text);
+            Assert.Contains("Enabled=1", text);
+        }
+
+        /// <summary>
+        /// uchet.xml's long lines are split at attribute ends (XmlNormalizer, 100 characters); text or a closing tag
+        /// after the last attribute stays in the file.
+        /// </summary>
+        [Fact]
+        public void ALongXmlLineKeepsItsTextAfterTheLastAttribute()
+        {
+            var line = "<meter name=\"" + new string('a', 60) + "\" address=\"" + new string('1', 40) + "\">text</meter>";
+
+            var text = Encoding.UTF8.GetString(Melnoro.CfgFiles.Common.Wrappers.Xml.XmlNormalizer.ToNormalizedXmlData(Encoding.UTF8.GetBytes("<meters>\n" + line + "\n</meters>"), Encoding.UTF8, 100));
+
+            Assert.Contains("text</meter>", text);
+            Assert.NotNull(System.Xml.Linq.XDocument.Parse(text));
+        }
+
         [Fact]
         public void DiskInfoAndFreeSpaceAreFoundInDfOutput()
         {
