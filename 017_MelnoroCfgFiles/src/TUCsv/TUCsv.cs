@@ -18,7 +18,16 @@ namespace Melnoro.CfgFiles.TUCsv
         public IEnumerable<TUCsvRecord> GetRecords(string filename)
         {
             if (!File.Exists(filename)) return Enumerable.Empty<TUCsvRecord>();
-            return GetRecords(new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read));
+            return ReadRecordsFromFile(filename);
+        }
+
+        private IEnumerable<TUCsvRecord> ReadRecordsFromFile(string filename)
+        {
+            using (var stream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                foreach (var record in GetRecords(stream))
+                    yield return record;
+            }
         }
 
         /// <summary>
