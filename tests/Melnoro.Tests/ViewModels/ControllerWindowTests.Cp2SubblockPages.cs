@@ -86,6 +86,30 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
+        /// Issue 58: a CP2's TII2 subblock with every input active is written to its file (utii2.uf, CP_SetsUf) and read
+        /// back from it with every input active, the last one too (its bit was left out of the task's mask).
+        /// </summary>
+        [Fact]
+        public void Cp2Tii2InputsComeBackActiveFromItsFileUpToTheLast()
+        {
+            var cp2 = (ControllerCP2)AddCp2().ControllerAgent.Physical;
+            var tii2 = (SubblocTII2)AddSubblocks(cp2, "Субблок ТИИ2").Single();
+            tii2.DeviceAddress = 2;
+            foreach (var input in tii2.DiscreteInputs())
+                input.Activity = true;
+            var dir = Path.Combine(_dir, "uf");
+            var sets = new Melnoro.CfgFiles.udcp2uf.CP_SetsUf();
+            Assert.Contains("/TM/utii2.uf", sets.FromModel(cp2, dir));
+            foreach (var input in tii2.DiscreteInputs())
+                input.Activity = false;
+
+            sets.ToModel(cp2, dir, null);
+            var read = cp2.TM.SubblocTII2byAdr(2).DiscreteInputs().ToArray();
+            Assert.NotEmpty(read);
+            Assert.All(read, i => Assert.True(i.Activity, "input " + i.Number));
+        }
+
+        /// <summary>
         /// The МП-04's TU module outputs page, with the controller picked, reads each output's command address; a description
         /// set on its TS module input comes back by the full read.
         /// </summary>
