@@ -141,5 +141,29 @@ namespace Melnoro.Tests.CfgFiles
             Assert.Equal(100, records[1].data1);
             Assert.Equal(7, records[1].value);
         }
+
+        /// <summary>
+        /// Issue 58: the data monitor's log (rdulog, RduLog.Parse) gives each entry, the one whose times have no fraction
+        /// of a second too (it was dropped).
+        /// </summary>
+        [Fact]
+        public void RduLogGivesEntriesWithAndWithoutFractionOfASecond()
+        {
+            var lines = new[] { "09.123", "09" }.SelectMany(s => new[]
+            {
+                "Адрес объекта информации: 4097",
+                "Value: 1    05/03/21 14:07:" + s,
+                "Type (1): M_SP_NA_1",
+                "Reason (3): spontaneous",
+                "Size: 1",
+                "TS 1 (1.1.1.1.1.1)",
+                "Time: 05/03/21 14:07:" + s,
+                "",
+            });
+            var records = global::Melnoro.CfgFiles.Rdulog.RduLog.Parse(lines).ToList();
+            Assert.Equal(2, records.Count);
+            Assert.Equal(new DateTime(2021, 3, 5, 14, 7, 9), records[1].Timestamp);
+            Assert.Equal(new DateTime(2021, 3, 5, 14, 7, 9), records[1].ControllerTime);
+        }
     }
 }
