@@ -86,27 +86,35 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Issue 58: a CP2's TII2 subblock with every input active is written to its file (utii2.uf, CP_SetsUf) and read
-        /// back from it with every input active, the last one too (its bit was left out of the task's mask).
+        /// Issue 58: a CP2's TII2 subblock with every input active and a TS2 subblock with a hold time of 200 are written to
+        /// their files (utii2.uf, uts.uf; CP_SetsUf) and read back from them: every TII2 input active, the last one too (its
+        /// bit was left out of the task's mask), and the hold time 200 (its top bit was dropped on read).
         /// </summary>
         [Fact]
-        public void Cp2Tii2InputsComeBackActiveFromItsFileUpToTheLast()
+        public void Cp2Tii2AndTs2InputsComeBackFromTheirFiles()
         {
             var cp2 = (ControllerCP2)AddCp2().ControllerAgent.Physical;
-            var tii2 = (SubblocTII2)AddSubblocks(cp2, "Субблок ТИИ2").Single();
+            var added = AddSubblocks(cp2, "Субблок ТИИ2", "Субблок ТС2");
+            var tii2 = (SubblocTII2)added[0];
+            var ts2 = ((SubblocTS2)added[1]).InputsTS().First();
             tii2.DeviceAddress = 2;
+            ((SubblocTS2)added[1]).DeviceAddress = 3;
             foreach (var input in tii2.DiscreteInputs())
                 input.Activity = true;
+            ts2.Activity = true;
+            ts2.TimeSwitching = 200;
             var dir = Path.Combine(_dir, "uf");
             var sets = new Melnoro.CfgFiles.udcp2uf.CP_SetsUf();
             Assert.Contains("/TM/utii2.uf", sets.FromModel(cp2, dir));
             foreach (var input in tii2.DiscreteInputs())
                 input.Activity = false;
+            ts2.TimeSwitching = 0;
 
             sets.ToModel(cp2, dir, null);
             var read = cp2.TM.SubblocTII2byAdr(2).DiscreteInputs().ToArray();
             Assert.NotEmpty(read);
             Assert.All(read, i => Assert.True(i.Activity, "input " + i.Number));
+            Assert.Equal(200, cp2.TM.SubblocTS2byAdr(3).InputsTS().First().TimeSwitching);
         }
 
         /// <summary>
