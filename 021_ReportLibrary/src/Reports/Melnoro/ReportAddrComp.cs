@@ -62,9 +62,9 @@ namespace ReportLibrary.Reports.Melnoro
             int currentRow = 4; //Текущая строка
             int addrCount = 0; //Количество адресов в каждом коммуникационном порте
             string current_ip = "";
-            // The whole table is skipped when it has one row or fewer. In that case only the final
-            // summary line with a zero count and an empty IP is written.
-            if (table != null && table.Rows.Count > 1)
+            // An empty table is skipped. In that case only the final summary line with a zero
+            // count and an empty IP is written.
+            if (table != null && table.Rows.Count > 0)
             {
                 foreach (DataRow row in table.Rows)
                 {
@@ -141,7 +141,7 @@ namespace ReportLibrary.Reports.Melnoro
             // sheet starts again from row 0.
             int curr_row = sheet.UsedCellRange.RowCount;
 
-            if (table != null && table.Rows.Count > 1)
+            if (table != null && table.Rows.Count > 0)
             {
                 bool first_load_sheet = true;
 
