@@ -51,9 +51,8 @@ namespace ReportLibrary.Reports.Melnoro
             int currentRow = 4; //Текущая строка
             int addrCount = 0; //Количество адресов в каждом коммуникационном порте
             string current_ip = "";
-            // A table with one row or fewer skips both passes. Only a zero count and an empty IP
-            // are written.
-            if (table != null && table.Rows.Count > 1)
+            // An empty table skips both passes. Only a zero count and an empty IP are written.
+            if (table != null && table.Rows.Count > 0)
             {
                 foreach (DataRow row in table.Rows)
                 {
@@ -122,7 +121,7 @@ namespace ReportLibrary.Reports.Melnoro
             // The passport block is placed below the rows used on the start sheet.
             int curr_row = sheet.UsedCellRange.RowCount;
 
-            if (table != null && table.Rows.Count > 1)
+            if (table != null && table.Rows.Count > 0)
             {
                 bool first_load_sheet = true;
 
