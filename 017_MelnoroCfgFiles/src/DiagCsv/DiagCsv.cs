@@ -21,16 +21,7 @@ namespace Melnoro.CfgFiles.DiagCsv
             }
 
             // The stream is opened on enumeration and closed when enumeration ends.
-            return this.ReadRecordsFromFile(filename);
-        }
-
-        private IEnumerable<DiagCsvRecord> ReadRecordsFromFile(string filename)
-        {
-            using (var stream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read))
-            {
-                foreach (var record in this.GetRecords(stream))
-                    yield return record;
-            }
+            return global::Melnoro.CfgFiles.Common.Extensions.ReadRecordsFromFile(filename, GetRecords);
         }
 
         public IEnumerable<DiagCsvRecord> GetRecords(Stream stream)

@@ -18,16 +18,7 @@ namespace Melnoro.CfgFiles.TUCsv
         public IEnumerable<TUCsvRecord> GetRecords(string filename)
         {
             if (!File.Exists(filename)) return Enumerable.Empty<TUCsvRecord>();
-            return ReadRecordsFromFile(filename);
-        }
-
-        private IEnumerable<TUCsvRecord> ReadRecordsFromFile(string filename)
-        {
-            using (var stream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read))
-            {
-                foreach (var record in GetRecords(stream))
-                    yield return record;
-            }
+            return global::Melnoro.CfgFiles.Common.Extensions.ReadRecordsFromFile(filename, GetRecords);
         }
 
         /// <summary>

@@ -31,16 +31,7 @@ namespace Melnoro.CfgFiles.TimeCsv
             if (!File.Exists(filename))
                 return Enumerable.Empty<TimeCsvRecord>();
             // The stream is opened on enumeration and closed when enumeration ends.
-            return ReadRecordsFromFile(filename);
-        }
-
-        private IEnumerable<TimeCsvRecord> ReadRecordsFromFile(string filename)
-        {
-            using (var stream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read))
-            {
-                foreach (var record in GetRecords(stream))
-                    yield return record;
-            }
+            return global::Melnoro.CfgFiles.Common.Extensions.ReadRecordsFromFile(filename, GetRecords);
         }
 
         public IEnumerable<TimeCsvRecord> GetRecords(Stream stream)

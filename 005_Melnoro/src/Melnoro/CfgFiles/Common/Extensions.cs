@@ -26,6 +26,19 @@ namespace Melnoro.CfgFiles.Common
     public static class Extensions
     {
         /// <summary>
+        /// The records that a reader of a stream gives for a file, read as they are enumerated; the file
+        /// is closed when the enumeration ends.
+        /// </summary>
+        public static System.Collections.Generic.IEnumerable<T> ReadRecordsFromFile<T>(string filename, Func<System.IO.Stream, System.Collections.Generic.IEnumerable<T>> getRecords)
+        {
+            using (var stream = new System.IO.FileStream(filename, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read))
+            {
+                foreach (var record in getRecords(stream))
+                    yield return record;
+            }
+        }
+
+        /// <summary>
         /// Путь к компьютерной конфигурации комплекса.
         /// </summary>
         public static readonly String PathConfigProject = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), @"Valnevia\Melnoro\Project.config");

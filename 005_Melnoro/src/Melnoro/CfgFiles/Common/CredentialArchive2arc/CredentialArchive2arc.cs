@@ -19,16 +19,7 @@ namespace Melnoro.CfgFiles.Common.CredentialArchive2arc
             if (!File.Exists(filename))
                 return Enumerable.Empty<CredentialArchiveRecord>();
 
-            return ReadFile(filename);
-        }
-
-        private IEnumerable<CredentialArchiveRecord> ReadFile(string filename)
-        {
-            using (var stream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read))
-            {
-                foreach (var record in GetRecords(stream))
-                    yield return record;
-            }
+            return global::Melnoro.CfgFiles.Common.Extensions.ReadRecordsFromFile(filename, GetRecords);
         }
 
         public IEnumerable<CredentialArchiveRecord> GetRecords(Stream stream)

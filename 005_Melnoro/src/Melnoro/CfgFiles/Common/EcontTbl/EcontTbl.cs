@@ -93,16 +93,7 @@ namespace Melnoro.CfgFiles.Common.EcontTbl
             if (!File.Exists(filename))
                 return Enumerable.Empty<EcontRecord>();
 
-            return ReadFile(filename);
-        }
-
-        private IEnumerable<EcontRecord> ReadFile(string filename)
-        {
-            using (var stream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read))
-            {
-                foreach (var record in GetRecords(stream))
-                    yield return record;
-            }
+            return global::Melnoro.CfgFiles.Common.Extensions.ReadRecordsFromFile(filename, GetRecords);
         }
 
         public IEnumerable<EcontRecord> GetRecords(Stream stream)

@@ -31,14 +31,7 @@ namespace Melnoro.CfgFiles.Common.TUTbl
             if (!File.Exists(filename))
                 return System.Linq.Enumerable.Empty<KPTURecord>();
 
-            return ReadRecords(filename);
-        }
-
-        private IEnumerable<KPTURecord> ReadRecords(string filename)
-        {
-            using (var stream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read))
-                foreach (var record in GetRecords(stream))
-                    yield return record;
+            return global::Melnoro.CfgFiles.Common.Extensions.ReadRecordsFromFile(filename, GetRecords);
         }
 
         /// <summary>

@@ -236,16 +236,7 @@ namespace Melnoro.CfgFiles.Common.TdiffTbl
             _logger.Info("Open journal {0}", filename);
             if (!File.Exists(filename))
                 return Enumerable.Empty<TdiffTblRecord>();
-            return ReadFile(filename);
-        }
-
-        private IEnumerable<TdiffTblRecord> ReadFile(String filename)
-        {
-            using (var stream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read))
-            {
-                foreach (var record in GetRecords(stream))
-                    yield return record;
-            }
+            return global::Melnoro.CfgFiles.Common.Extensions.ReadRecordsFromFile(filename, GetRecords);
         }
 
         public IEnumerable<TdiffTblRecord> GetRecords(Stream stream)
