@@ -44,7 +44,7 @@ namespace Controller
             {
                 var r = new StreamReader(s, Encoding.UTF8);
                 var w = new StreamWriter(s, new UTF8Encoding(false)) { NewLine = "\r\n", AutoFlush = true };
-                string cwd = "/", user = null, renameFrom = null;
+                string cwd = "/", user = null, renameFrom = null, stored = null;
                 bool logged = false;
                 TcpListener pasv = null;
                 try
@@ -74,10 +74,11 @@ namespace Controller
                             case "OPTS": w.WriteLine("200 OK"); break;
                             case "SITE":
                             {
-                                // SITE CHMOD mode path: the stand-in's files keep no modes; the file must exist
+                                // SITE CHMOD mode path: the stand-in's files keep no modes; the file must exist, or be the one
+                                // this session has just stored (the runcmd service may have run and removed its script meanwhile)
                                 var a = arg.Split(new[] { ' ' }, 3);
                                 bool chmod = a.Length == 3 && a[0].Equals("CHMOD", StringComparison.OrdinalIgnoreCase);
-                                w.WriteLine(chmod && File.Exists(Local(Combine(cwd, a[2]))) ? "200 SITE CHMOD command successful" : "550 SITE command failed");
+                                w.WriteLine(chmod && (File.Exists(Local(Combine(cwd, a[2]))) || Combine(cwd, a[2]) == stored) ? "200 SITE CHMOD command successful" : "550 SITE command failed");
                                 break;
                             }
                             case "NOOP": w.WriteLine("200 OK"); break;
@@ -148,6 +149,7 @@ namespace Controller
                             case "APPE":
                             {
                                 var f = Local(Combine(cwd, arg));
+                                stored = Combine(cwd, arg);
                                 Directory.CreateDirectory(Path.GetDirectoryName(f));
                                 Data(w, pasv, null, data =>
                                 {
