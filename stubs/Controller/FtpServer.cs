@@ -55,6 +55,9 @@ namespace Controller
                     {
                         var sp = line.IndexOf(' ');
                         var cmd = (sp < 0 ? line : line.Substring(0, sp)).ToUpperInvariant();
+                        // the file the command before this one stored, if it was a store
+                        var justStored = stored;
+                        stored = null;
                         var arg = sp < 0 ? string.Empty : line.Substring(sp + 1);
                         if (!logged && cmd != "USER" && cmd != "PASS" && cmd != "QUIT" && cmd != "FEAT" && cmd != "AUTH" && cmd != "SYST")
                         {
@@ -78,7 +81,7 @@ namespace Controller
                                 // this session has just stored (the runcmd service may have run and removed its script meanwhile)
                                 var a = arg.Split(new[] { ' ' }, 3);
                                 bool chmod = a.Length == 3 && a[0].Equals("CHMOD", StringComparison.OrdinalIgnoreCase);
-                                w.WriteLine(chmod && (File.Exists(Local(Combine(cwd, a[2]))) || Combine(cwd, a[2]) == stored) ? "200 SITE CHMOD command successful" : "550 SITE command failed");
+                                w.WriteLine(chmod && (File.Exists(Local(Combine(cwd, a[2]))) || Combine(cwd, a[2]) == justStored) ? "200 SITE CHMOD command successful" : "550 SITE command failed");
                                 break;
                             }
                             case "NOOP": w.WriteLine("200 OK"); break;
