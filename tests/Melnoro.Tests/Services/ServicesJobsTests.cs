@@ -143,18 +143,7 @@ namespace Melnoro.Tests.Services
             File.WriteAllText(Path.Combine(files, "link.ini"), "[Main]\nCutLength=100\n");
             File.WriteAllText(Path.Combine(_dir, "TM", "uchet.ini"), "[Main]\nUID=7\n");
             File.WriteAllText(Path.Combine(_dir, "TM", "logs", "kp.log"), "log");
-            const string Hardware = "DETECT\n\"MP-04.02\"\nBoard:\nCPU=2|RAM=256\n";
-            File.WriteAllText(Path.Combine(_dir, "detect.txt"), Hardware);
-            var local = Path.Combine(_dir, "backups");
-            Directory.CreateDirectory(local);
-            // the detect program the backup sends first (not in the tree)
-            var detectPath = Melnoro.Model.Properties.Settings.Default.DetectServiceFilePath;
-            var detect = Path.Combine(local, "detect");
-            File.WriteAllText(detect, "#!/bin/sh\n");
-            Melnoro.Model.Properties.Settings.Default["DetectServiceFilePath"] = detect;
-            try
-            {
-                using (NewQnxModel(out var kp))
+            WithQnxBackup((kp, local) =>
                 {
                     var archive = Path.Combine(local, "kp.zip");
                     var backup = new BackupControllersFirmware(kp.Agent, archive, ServiceLocator.Current, BackupOperation.Backup, KP_HotReserveType.MainController);
@@ -173,12 +162,7 @@ namespace Melnoro.Tests.Services
                     Assert.Equal("[Main]\nUID=7\n", File.ReadAllText(Path.Combine(_dir, "TM", "uchet.ini")));
                     Assert.Empty(Directory.GetFiles(_dir, "*_not_confirmed", SearchOption.AllDirectories));
                     Assert.Single(Directory.GetFiles(local, "AutoBackup_*.zip"));
-                }
-            }
-            finally
-            {
-                Melnoro.Model.Properties.Settings.Default["DetectServiceFilePath"] = detectPath;
-            }
+                });
         }
 
         /// <summary>
@@ -190,7 +174,25 @@ namespace Melnoro.Tests.Services
         {
             Directory.CreateDirectory(Path.Combine(_dir, "TM"));
             File.WriteAllText(Path.Combine(_dir, "TM", "uchet.ini"), "[Main]\nUID=7\n");
-            const string Hardware = "DETECT\n\"MP-04.02\"\nBoard:\nCPU=2|RAM=256\n";
+            WithQnxBackup((kp, local) =>
+                {
+                    var archive = Path.Combine(local, "kp.zip");
+                    File.WriteAllBytes(archive, new byte[1 << 20]);
+                    var backup = new BackupControllersFirmware(kp.Agent, archive, ServiceLocator.Current, BackupOperation.Backup, KP_HotReserveType.MainController);
+                    Assert.True(Run(backup), backup.ErrorMessage);
+                    using (var zip = File.OpenRead(archive))
+                        Assert.Contains("/TM/uchet.ini", BackupArchiveReaderWriter.ReadBackupArchive(zip, archive, Hardware, out _).BackupFilesInfos.Select(f => f.Filename));
+                });
+        }
+
+        private const string Hardware = "DETECT\n\"MP-04.02\"\nBoard:\nCPU=2|RAM=256\n";
+
+        /// <summary>
+        /// Runs a backup job on a QNX controller whose detector reports <see cref="Hardware"/>, with the detect program
+        /// the backup sends first (not in the tree) set for the run; the job gets the controller and the local folder.
+        /// </summary>
+        private void WithQnxBackup(Action<Melnoro.Model.KP.Controller, string> job)
+        {
             File.WriteAllText(Path.Combine(_dir, "detect.txt"), Hardware);
             var local = Path.Combine(_dir, "backups");
             Directory.CreateDirectory(local);
@@ -201,14 +203,7 @@ namespace Melnoro.Tests.Services
             try
             {
                 using (NewQnxModel(out var kp))
-                {
-                    var archive = Path.Combine(local, "kp.zip");
-                    File.WriteAllBytes(archive, new byte[1 << 20]);
-                    var backup = new BackupControllersFirmware(kp.Agent, archive, ServiceLocator.Current, BackupOperation.Backup, KP_HotReserveType.MainController);
-                    Assert.True(Run(backup), backup.ErrorMessage);
-                    using (var zip = File.OpenRead(archive))
-                        Assert.Contains("/TM/uchet.ini", BackupArchiveReaderWriter.ReadBackupArchive(zip, archive, Hardware, out _).BackupFilesInfos.Select(f => f.Filename));
-                }
+                    job(kp, local);
             }
             finally
             {
