@@ -68,6 +68,8 @@ namespace Melnoro.CfgFiles.RAY.ConfigJson
             var asdu1 = new Dictionary<int, spec_result>();
             foreach (var item in allParametrs)
             {
+                if (item.Value == null)
+                    continue;
                 // Each code is cast straight to spec_result, so numbers with no matching enum
                 // member pass through unchanged.
                 var code = (spec_result)item.Value.ToInt();
