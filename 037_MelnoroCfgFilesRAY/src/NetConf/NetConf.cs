@@ -300,13 +300,13 @@ namespace Melnoro.CfgFiles.RAY.NetConf
 				netFile.WriteQuotesValue(ExportHostname + numberLan, lan.DhcpHostname);
 				netFile.WriteQuotesValue(ExportIpaddr + numberLan, IpAddrDhcp);
 				// With DHCP on, the alias numbering starts at IP1, because slot 0 holds "dhcp".
-				// With a static address, index stays 0, so the first alias goes to the IP0 keys,
-				// which the reader never looks at.
+				// With a static address, slot 0 holds the main address, so aliases also start at IP1.
 				index++;
 			}
 			else
 			{
 				netFile.WriteQuotesValue(ExportHostname + numberLan, string.Empty);
+				index++;
 				var mainIpConfig = lan.Lan.GetMainIpConfig(lan.Kit);
 				if (mainIpConfig != null)
 				{
