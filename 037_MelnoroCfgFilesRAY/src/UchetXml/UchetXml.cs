@@ -628,6 +628,14 @@ namespace Melnoro.CfgFiles.RAY.UchetXml
                     {
                         channelDevice.OverridedChannel = new ChannelSerial(xSerial);
                     }
+                    else
+                    {
+                        var xTcpOverride = xChannel.Element("tcp");
+                        if (xTcpOverride != null)
+                        {
+                            channelDevice.OverridedChannel = new ChannelSerial(xTcpOverride);
+                        }
+                    }
                 }
 
                 var attProtocolType = xDevice.Attribute("ProtocolType");
