@@ -372,12 +372,12 @@ namespace Melnoro.Model.KP
 		public event System.ComponentModel.PropertyChangedEventHandler ConnectionPropertyChanged;
 		/// <summary>
 		/// Any connection change except HOST_MP2 clears the first kit's cached availability.
-		/// HOST_MP2 and the types 40 and 32 clear the second kit's. Physical must be non-null here,
-		/// or this throws.
+		/// HOST_MP2 and the types 40 and 32 clear the second kit's. Nothing is cleared while
+		/// Physical is null.
 		/// </summary>
 		protected internal void RaiseConnectionPropertyChanged(string name, PropertyType type)
 		{
-			if (Physical.TMPData != null)
+			if (Physical?.TMPData != null)
 			{
 				if (PropertyType.HOST_MP2 != type) Physical.TMPData.ClearConnectionAvailabilityFor(KitNumber.FirstDevice);
 				if (PropertyType.HOST_MP2 == type || (PropertyType)40 == type || (PropertyType)32 == type)
