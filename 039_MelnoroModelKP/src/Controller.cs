@@ -565,9 +565,9 @@ namespace Melnoro.Model.KP
         /// <param name="flag"></param>
         private void OnUpdateCapability(bool clearOrSet, KP_Capabilities flag)
         {
-            // Only the DeviceParametrs flag updates the available objects. The capability event is
-            // raised for every flag.
-            if(flag == KP_Capabilities.DeviceParametrs)
+            // Only a flag set that includes DeviceParametrs updates the available objects. The
+            // capability event is raised for every flag.
+            if((flag & KP_Capabilities.DeviceParametrs) == KP_Capabilities.DeviceParametrs)
                 ExtensionsModel.UpdateAvailableObjects(this, (ObjectConsts)200474 /*ExIECConfigFolder.ID*/, clearOrSet);
             ChangedKPCapabilities?.Invoke(this, new KPCapabilityChangedEventArg(flag, clearOrSet));
         }
@@ -2351,7 +2351,7 @@ namespace Melnoro.Model.KP
                 return;
             // начальный адрес 0, если задана частичная инициализация, то первым попробуем взять
             // наименьший из уже назначенных адресов
-            int beginAdr = partial ? inputs.Min(dts => dts.PrdataPinnum) : 0;
+            int beginAdr = partial ? inputs.Select(dts => dts.PrdataPinnum).Where(p => p >= 0).DefaultIfEmpty(0).Min() : 0;
             for ( ; usedPinnums.Contains(beginAdr); beginAdr++ ) ;
             // если заданы хотя-бы I/О из дефолтного блока - выделяем такие адреса.
             // устройства с установленными адресами абонентов не трогаем вообще
@@ -2429,12 +2429,13 @@ namespace Melnoro.Model.KP
                     continue;
 
                 int endAdr = beginAdr + adr.AllocatedAddresses;
-                // A range counts as busy when either end of the candidate falls inside [Address,
+                // A range counts as busy when the candidate overlaps [Address,
                 // Address + AllocatedAddresses). Entries with Address <= 0 are ignored, so
                 // unassigned ranges never block anything. Example: an entry at 45088 with 16
                 // allocated covers 45088 to 45103.
                 if ((beginAdr <= begin && begin < endAdr) ||
-                    (beginAdr <= end && end < endAdr))
+                    (beginAdr <= end && end < endAdr) ||
+                    (begin <= beginAdr && beginAdr <= end))
                     return adr;
             }
             return null;
