@@ -61,12 +61,12 @@ namespace Melnoro.Model.KP.Controllers
 
         private void PhaseSecondaryVoltage_Changed(object sender, PropertyBaseChangedEventArg e)
         {
-            // Validation runs before the toggle, so any line voltage it writes is in place when
-            // MeterProhibition changes.
+            // Validation runs before the rewrite, so any line voltage it writes is in place when
+            // MeterProhibition is written.
             this.ValidateLinearVoltage();
-            // Toggles the flag on every secondary phase change, and the setter raises
-            // PropertiesChanged a second time.
-            MeterProhibition = !MeterProhibition; //KP-867
+            // Rewrites the flag with its current value on every secondary phase change, and the
+            // setter raises PropertiesChanged a second time.
+            MeterProhibition = MeterProhibition; //KP-867
         }
 
         /// <summary>
