@@ -79,8 +79,10 @@ namespace Melnoro.Model.KP.Controllers.Addressing
 
             // 	Загрузка информации о ретрансляционных входах
             this.RetransmissionInputs = new ObservableCollection<RetransmissionInputOutputAddressing>();
-            // This constructor loads only retransmission entries; Inputs and DicInputs are left
-            // null here, so members that dereference them directly fail on a table built this way.
+            this.DicInputs = new Dictionary<TOI, InputOutputAddressing>();
+            this.Inputs = new ObservableCollection<InputOutputAddressing>();
+            // This constructor loads only retransmission entries; Inputs and DicInputs start
+            // empty here.
             var refObjects = this.Object.ChildrenOfType((ObjectConsts)200509);
             foreach (var refObject in refObjects)
             {
