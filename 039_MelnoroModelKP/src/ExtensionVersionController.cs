@@ -59,13 +59,17 @@ namespace Melnoro.Model.KP
                     {
                         startIndex = rs485Index + 1;
                     }
-                    // Non-numeric text throws FormatException, which is not caught here.
+                    // Non-numeric text throws FormatException, which is caught below.
                     int count = Convert.ToInt32(controllerType.Substring(startIndex, lanIndex - startIndex));
                     if (count > 0)
                     {
                         result = count;
                     }
                 }
+            }
+            catch (FormatException)
+            {
+                return result;
             }
             catch (ArgumentNullException)
             {
@@ -112,6 +116,10 @@ namespace Melnoro.Model.KP
                         result = count;
                     }
                 }
+            }
+            catch (FormatException)
+            {
+                return result;
             }
             catch (ArgumentNullException)
             {
