@@ -349,7 +349,7 @@ namespace Melnoro.Model.KP
 
 			// An agent that is neither IEC nor OPC-connected fails unless the controller is a KPR
 			// type or an MP-04 running on Linux.
-			return ((agentIEC != null || agent.HasOPCConnection())
+			return agent != null && ((agentIEC != null || agent.HasOPCConnection())
 				&& (ExtensionsModel.IsKPRControllerType(agent) || ExtensionsModel.IsMPControllerType(agent, out ControllerMP04 _mp04) && _mp04.OnLinux));
 		}
 
