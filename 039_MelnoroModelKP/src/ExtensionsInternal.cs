@@ -350,11 +350,11 @@ namespace Melnoro.Model.KP
         private static void SetTextByIndex(this IObjectBase node, int index, string val)
         {
             string text = node.Get(PropertyType.Prop_Text, Resources.TextOffOn);
-            // Only the first two parts are kept; a stored text with more than two '|' parts would
-            // overrun this array.
+            // Only the first two parts are kept; any further '|' parts of the stored text are
+            // dropped.
             string[] temptext = new[] { string.Empty, string.Empty };
             var arrayOfStrings = text.Split(new[] { '|' });
-            for (int i = 0; i < arrayOfStrings.Count(); i++)
+            for (int i = 0; i < arrayOfStrings.Count() && i < temptext.Length; i++)
             {
                 temptext[i] = arrayOfStrings[i];
             }
