@@ -1305,7 +1305,7 @@ namespace Melnoro.Model.KP
             // whose IEC agent port is 2400, the same value DefaultOrSelectedTCPIPPort gives for
             // TCPIP.
             return node.IsMPControllerType() && node.OnLinux(out var agentIEC) &&
-                   agentIEC.TCPIPPort == 2400;
+                   agentIEC?.TCPIPPort == 2400;
         }
 
         public static bool IsInterfaceKP(this Base node)
