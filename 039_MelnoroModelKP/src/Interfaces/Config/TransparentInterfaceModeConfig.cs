@@ -93,7 +93,7 @@ namespace Melnoro.Model.KP.Interfaces.Config
 		{
 			get
 			{
-				return Properties.DataBits.Get(9600);
+				return Properties.DataBits.Get(8);
 			}
 			set
 			{
