@@ -230,6 +230,8 @@ namespace Melnoro.Model.KP.Interfaces
                 sb.Append(RouteMetersDelimeter);
                 sb.Append(String.Join(RouteMetersDelimeter.ToString(), ceeIds));
             }
+            else if (sb.Length > 0)
+                sb.Append(RouteMetersDelimeter);
 
             ListMeteringDevicesInRoute = sb.ToString();
         }
