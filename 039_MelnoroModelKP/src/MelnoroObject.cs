@@ -30,6 +30,7 @@ namespace Melnoro.Model.KP
             // The base link is added first, then the target's current problem count is added to
             // this object, so a parent sees problems already below the new child.
             var result = base.AddLink(link, source);
+            using(new WriteSync(_spaceGuard))
             using(new WriteSync(this))
             {
                 var toObj = (MelnoroObject)link.To;
@@ -49,6 +50,7 @@ namespace Melnoro.Model.KP
             // Mirrors AddLink: subtracts the child's whole count from this object and its
             // ancestors.
             base.RemoveLink(link);
+            using(new WriteSync(_spaceGuard))
             using(new WriteSync(this))
             {
                 var toObj = (MelnoroObject) link.To;
