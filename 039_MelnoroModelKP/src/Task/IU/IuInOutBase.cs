@@ -145,9 +145,8 @@ namespace Melnoro.Model.KP.Task.IU
         /// </summary>
         public bool Change
         {
-            // The getter reports whether PeriodMeasure is 0. It does not read property 1393, which
-            // the setter writes.
-            get { return PeriodMeasure == 0; }
+            // The getter reads property 1393, which the setter writes.
+            get { return Object.Get((PropertyType)1393, false); }
             set { Object.Set((PropertyType)1393, value); }
         }
 
