@@ -1172,9 +1172,9 @@ namespace Melnoro.Model.KP.Task
                 denominator = 1;
             }
 
-            // This returns only the whole part times the denominator, so the fractional digits are
-            // not added to the numerator. For example, 1.5 returns 10, not 15.
-            return (uint)trunkKoef * denominator;
+            // This returns the whole part and the fraction times the denominator. For example, 1.5
+            // returns 15.
+            return (uint)Math.Round((trunkKoef + secondTrunk) * denominator);
         }
 
         private void Unsubscribe()
