@@ -219,7 +219,7 @@ namespace RightLogic
         /// <summary>
         /// A device goes to the external devices, or to the module set for Module_BinOutEquipment,
         /// falling back to owner. The last line also covers a GetExternalDevices result of null by
-        /// calling it once more.
+        /// falling back to owner.
         /// </summary>
         public IObjectBase GetPhisicalLocate(IObjectBase owner, IObjectDefinition def)
         {
@@ -240,7 +240,7 @@ namespace RightLogic
                     location = GetExternalDevices(owner);
                 }
             }
-            return location ?? GetExternalDevices(owner);
+            return location ?? owner;
         }
 
         /// <summary>
@@ -376,6 +376,7 @@ namespace RightLogic
             if (definition == null) return device; //нет агента (с-мы МСДИ)
 
             var newObject = AddObjectWithSubObjects(parent, definition, null, number);
+            if (newObject == null) return null;
             if (definition.IsAgent()) AddressSpace.AddLink(newObject, device, Relation.Attach);
 
             return newObject;
