@@ -64,6 +64,8 @@ namespace Melnoro.IKPBasis.ASUTP
                     return IU_TData.UInt16;
                 case IU_Analog_TData.UInt32:
                     return IU_TData.UInt32;
+                case IU_Analog_TData.Long:
+                    return IU_TData.Int64;
                 default:
                     return IU_TData.Float;
             }
