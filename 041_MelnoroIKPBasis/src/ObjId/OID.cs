@@ -153,9 +153,9 @@ namespace Melnoro.IKPBasis.ObjId
             else if (toi.Module == EModule.SpecData)
             {
                 // Special-data pins are offset by 0x25f0, and GetModuleIoaKpr recognises that
-                // range. Note that ToToi adds 320 on the way back, so the round trip does not
-                // return the original pin number.
-                Pinnum = (ushort) (toi.Pinnum + 0x25f0);
+                // range. ToToi adds 320 on the way back, so 320 is taken off here to keep the
+                // round trip exact.
+                Pinnum = (ushort) (toi.Pinnum - 320 + 0x25f0);
             }
             else if (IsTelemechanical(Module))
             {
