@@ -149,8 +149,13 @@ namespace Melnoro.IKPBasis.ObjId
         public override int GetHashCode()
         {
             // The fields overlap: a pin number at or above 1024 reaches the type bits. Equal
-            // objects still hash the same because the masked properties are used.
-            return (((((int) Module) << 0x17) ^ (Devnum << 0x12)) ^ (((int) TypePin) << 10)) ^ Pinnum;
+            // objects still hash the same because the masked properties and canonical type are used.
+            if (Module == EModule.Algorithm)
+            {
+                return (((int) Module) << 0x17) ^ this.AlgorithmPinnum().GetHashCode();
+            }
+            var typePin = HasGrandTypePin(Module) ? TObjId.GetTypePin(Module, TypePin).GetHashCode() : 0;
+            return (((((int) Module) << 0x17) ^ (Devnum << 0x12)) ^ (typePin << 10)) ^ Pinnum;
         }
 
         public int CompareTo(object obj)
@@ -195,7 +200,7 @@ namespace Melnoro.IKPBasis.ObjId
                 return false;
             }
             // Algorithm points compare only by AlgorithmPinnum. The device number and type are
-            // ignored, so GetHashCode may differ for objects that compare equal.
+            // ignored, and GetHashCode hashes these points the same way.
             if (Module == EModule.Algorithm)
             {
                 var algorithmPinnum = this.AlgorithmPinnum();
