@@ -195,7 +195,7 @@ namespace Melnoro.IKPBasis.ObjId
                     Value = reader.ReadInt32();
                     break;
                 case EDType.SQByte:
-                    Value = reader.ReadByte();
+                    Value = reader.ReadSByte();
                     Quality = reader.ReadByte();
                     break;
                 case EDType.SQByte2:
