@@ -85,9 +85,12 @@ namespace Melnoro.IKPBasis.PU
             
             foreach (var index in indexes)
             {
-                // Each pass feeds the result back in and merges the defaults again. When
-                // itemMaskValue is false, a default bit can therefore end up set again.
-                currentMaskValue = GetUpdatedMask(currentMaskValue, index, itemMaskValue);
+                // Each pass updates the result directly, so defaults are merged only once.
+                if ((int)index >= 10)
+                {
+                    throw new ArgumentException("index out of range CH_PERMISSIONS_MASK_INDEX");
+                }
+                currentMaskValue = BitOperations.UpdatedMaskByValue(currentMaskValue, (int)index, itemMaskValue);
             }
             return currentMaskValue;
         }
