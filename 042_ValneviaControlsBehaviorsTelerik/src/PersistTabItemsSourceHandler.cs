@@ -59,6 +59,7 @@ namespace Valnevia.Controls.Behaviors.Telerik
             var itemsSource = Tab.GetValue(PersistTabBehavior.ItemsSourceProperty) as INotifyCollectionChanged;
             if (itemsSource == null) return;
 
+            itemsSource.CollectionChanged -= SourceCollectionChanged;
             itemsSource.CollectionChanged += SourceCollectionChanged;
         }
 
