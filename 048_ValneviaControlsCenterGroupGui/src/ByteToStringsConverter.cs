@@ -41,10 +41,15 @@ namespace Valnevia.Controls.CenterGroupGui
             // That resource text or null maps back to the empty mask.
             if (selVal == null || selVal.Equals(global::Melnoro.Strings.Properties.Resources.CentersDoesNotSelected))
                 return MasksCenters.MaskCentersFromArray(tempVal);
-            // Each comma part must be an index 0 to 7; Convert.ToInt32 tolerates the space after
+            // Each comma part must be an index 0 to 7; int.TryParse tolerates the space after
             // the comma. A repeated index toggles the bit off again.
             foreach (var number in selVal.Split(','))
-                tempVal[System.Convert.ToInt32(number)] = !tempVal[System.Convert.ToInt32(number)];
+            {
+                int index;
+                if (!int.TryParse(number, out index) || index < 0 || index >= tempVal.Length)
+                    return DependencyProperty.UnsetValue;
+                tempVal[index] = !tempVal[index];
+            }
             return MasksCenters.MaskCentersFromArray(tempVal);
         }
 
@@ -78,7 +83,12 @@ namespace Valnevia.Controls.CenterGroupGui
                     return MasksCenters.MaskGroupsFromArray(tempVal);
                 // Parts must be indices 0 to 16, and a repeated index cancels itself.
                 foreach (var number in selVal.Split(','))
-                    tempVal[System.Convert.ToInt32(number)] = !tempVal[System.Convert.ToInt32(number)];
+                {
+                    int index;
+                    if (!int.TryParse(number, out index) || index < 0 || index >= tempVal.Length)
+                        return DependencyProperty.UnsetValue;
+                    tempVal[index] = !tempVal[index];
+                }
                 return MasksCenters.MaskGroupsFromArray(tempVal);
             }
         }
