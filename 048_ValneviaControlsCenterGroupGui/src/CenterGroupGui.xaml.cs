@@ -86,6 +86,7 @@ namespace Valnevia.Controls.CenterGroupGui
         
         private void SetActiveCenters()
         {
+            CenGroSource = new List<CenGro>();
             if (IsGroupItem)
             {
                 // Groups are read only from a Dictionary<int, string>; any other ItemsSource type
@@ -116,7 +117,7 @@ namespace Valnevia.Controls.CenterGroupGui
                                     Value = singleItem.Value
                                 });
             }
-            // Rows are appended, not replaced, so every SelectedItem change adds another full set.
+            // Rows are rebuilt into a new list, so every SelectedItem change replaces the full set.
             RaisePropertyChanged("CenGroSource");
         }
         
