@@ -489,6 +489,7 @@ namespace OPCBase
         {
             data = null;
             lock(_readObjectDataGuard)
+            lock(_transactionGuard)
             {
                 if(!CheckConnection(_connection))
                     return 1;
@@ -832,7 +833,10 @@ namespace OPCBase
             command.Parameters[InsertPropertyPropertyIdIndex].Value = propertyType.ID;
 
             value = CheckAndFixValue(propertyType, value);
-            command.Parameters[InsertPropertyValueIndex].Value = Utils.EncodedValue(value, propertyType.ValueType);
+            string encodedValue = Utils.EncodedValue(value, propertyType.ValueType);
+            if(propertyType.Protected)
+                encodedValue = EncryptPropertyValue(encodedValue);
+            command.Parameters[InsertPropertyValueIndex].Value = encodedValue;
 
             command.Parameters[InsertPropertyTimestampIndex].Value = GetTimestamp(timestamp);
             command.Parameters[InsertPropertyQualityIndex].Value = (short)quality;
@@ -1032,7 +1036,7 @@ namespace OPCBase
                     var path = obj.Name;
                     // Builds a dotted path for the log up to, but not including, Root. For
                     // example, a pump under Line1 under Plant gives "Plant.Line1.Pump".
-                    while (o.Parent.ID != Root.ID)
+                    while (o.Parent != null && o.Parent.ID != Root.ID)
                     {
                         o = (TObject)o.Parent;
                         path = path.Insert(0, o.Name + ".");
@@ -1275,11 +1279,17 @@ namespace OPCBase
             try
             {
                 value = GetValue(property);
-                // Protected values are encrypted after truncation, so only the plain text is kept
-                // within the column width.
+                // Protected values are encrypted after truncation, and the plain text is shortened
+                // until the encrypted text fits the column width.
                 if(property.Definition.Protected)
                 {
-                    value = EncryptPropertyValue(value);
+                    string plain = value;
+                    value = EncryptPropertyValue(plain);
+                    while(_valueFieldSize != 0 && value.Length > _valueFieldSize && plain.Length > 0)
+                    {
+                        plain = plain.Substring(0, plain.Length - 1);
+                        value = EncryptPropertyValue(plain);
+                    }
                 }
                 command.Parameters[0].Value = value;
                 command.Parameters[1].Value = GetTimestamp(property);
@@ -1735,7 +1745,16 @@ namespace OPCBase
                         SetupUpdateObjectCommand(command, transaction);
                         foreach(var obj in updates)
                         {
-                            SaveObject(obj, command);
+                            try
+                            {
+                                SaveObject(obj, command);
+                            }
+                            catch(Exception)
+                            {
+                                // An object that fails to save is queued again on its own, so
+                                // the rest of the batch still commits.
+                                SaveChanges(obj);
+                            }
                         }
                         try
                         {
