@@ -80,16 +80,21 @@ namespace OPCBase
       {
         // Every property defined for the type gets its default value, Good quality and the current
         // UTC time.
-        return AddObject(Owner, Definition, Name, Number, Definition.Properties.Select(p => new ObjectPropertyArg() { PropertyDefinition = p, Value = p.DefaultValue, Quality = QualityType.Good, Timestamp = DateTime.UtcNow }));
+        return AddObject(Owner, Definition, Name, descrition, Number, Definition.Properties.Select(p => new ObjectPropertyArg() { PropertyDefinition = p, Value = p.DefaultValue, Quality = QualityType.Good, Timestamp = DateTime.UtcNow }));
       }
 
-      return AddObject(Owner, Definition, Name, Number, null);
+      return AddObject(Owner, Definition, Name, descrition, Number, null);
     }
 
     public IObject AddObject(IObject Owner, IObjectDefinition Definition, string Name, int Number, IEnumerable<ObjectPropertyArg> Properties)
     {
+      return AddObject(Owner, Definition, Name, "", Number, Properties);
+    }
+
+    private IObject AddObject(IObject Owner, IObjectDefinition Definition, string Name, string Description, int Number, IEnumerable<ObjectPropertyArg> Properties)
+    {
       // Сохраняем объект
-      Object Object = new Object(GenerateID(), (short) Number, Name, "", null, new List<IProperty>(), Definition, Owner);
+      Object Object = new Object(GenerateID(), (short) Number, Name, Description, null, new List<IProperty>(), Definition, Owner);
       // An object is registered in the map only, not as a child; the Object constructor receives
       // Owner and handles parent linking.
       FObjects[Object.ID] = Object;
