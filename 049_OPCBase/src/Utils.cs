@@ -486,9 +486,8 @@ namespace OPCBase
             }
             // D pads with zeros to the old width but never cuts: 1234 in "_05" gives "_1234".
             string numberFormat = $"D{oldNumberStr.Length}";
-            return oldName.Replace(
-                $"_{oldNumberStr}",
-                $"_{newNumber.ToString(numberFormat)}");
+            return oldName.Substring(0, separatorIndex) +
+                $"_{newNumber.ToString(numberFormat)}";
         }
 
         /// <summary>
@@ -503,7 +502,7 @@ namespace OPCBase
             }
             catch (Exception)
             {
-                return true;
+                return false;
             }
             var builder = new SqlConnectionStringBuilder(connection.ConnectionString);
             bool result = true;
