@@ -379,7 +379,7 @@ namespace Grid
             dp.IsEnabled = !property.ReadOnly();
 
             Binding tbb = GetBinding(property);
-            dp.SetBinding(DatePicker.DisplayDateProperty, tbb);
+            dp.SetBinding(DatePicker.SelectedDateProperty, tbb);
             return dp;
         }
 
@@ -795,8 +795,7 @@ namespace Grid
                     break;
             }
             // default
-            if(property.Definition.Type != PropertyType.URL) return GenerateTextBox(property, sval);
-            return GenerateDateTimePicker(property);
+            return GenerateTextBox(property, sval);
         }
 
         private Control GetBodyControlEx(IProperty property)
