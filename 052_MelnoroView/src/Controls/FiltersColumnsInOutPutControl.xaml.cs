@@ -57,12 +57,13 @@ namespace Melnoro.View.Controls
         #endregion
 
         /// <summary>
-        /// The new value must be an ObservableCollection of GridViewColumnGroup. Any other type, or
-        /// null, makes ToList throw.
+        /// The new value is expected to be a collection of GridViewColumnGroup. Any other type, or
+        /// null, leaves the group list empty.
         /// </summary>
         private static void GroupsItemPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            (d as FiltersColumnsInOutPutControl).Groups = (e.NewValue as ObservableCollection<GridViewColumnGroup>).ToList();
+            var groups = e.NewValue as IEnumerable<GridViewColumnGroup>;
+            (d as FiltersColumnsInOutPutControl).Groups = groups != null ? groups.ToList() : new List<GridViewColumnGroup>();
             (d as FiltersColumnsInOutPutControl).SetItemSource();
         }
 
