@@ -286,8 +286,8 @@ namespace Melnoro.View.Controls.InOutPut
 
         /// <summary>
         /// Runs whenever SelectedController changes. It first recreates any flag array that is
-        /// null, then unhides only the channels the new controller actually has. It never sets a
-        /// flag back to true, so channels shown for a previous controller stay shown.
+        /// null, then resets every flag to hidden and editable and unhides only the channels the
+        /// new controller actually has.
         /// </summary>
         private static void UpdateIsHiden(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -303,6 +303,9 @@ namespace Melnoro.View.Controls.InOutPut
             var controller = e.NewValue as Controller;
             // A null or non-Controller value leaves the flags as they are, with no refresh.
             if (controller == null) return;
+            baseGridInputView.IsHidden = new[] {true, true, true, true, true, true, true, true};
+            baseGridInputView.IsHiddenAddressPu = new[] {true, true, true, true, true, true, true, true};
+            baseGridInputView.IsEdit = new[] {true, true, true, true, true, true, true, true};
             controller.OnQNX();
             controller.OnLinux();
             var supportAddressingTables = controller.SupportAddressingTables();
