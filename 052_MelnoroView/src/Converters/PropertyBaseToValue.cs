@@ -27,6 +27,10 @@ namespace Melnoro.View.Converters
         {
             // Writes the edited value into the remembered property and returns the property itself
             // as the source value.
+            if (property == null)
+            {
+                return Binding.DoNothing;
+            }
             property.Value = value;
             return property;
         }
