@@ -1131,6 +1131,8 @@ namespace Melnoro.View.Pages
 
                 ClipBoardValue = currentClipboardValue;
 
+                Dispatcher.BeginInvoke(new Action(() => CopyDataStarted = false));
+
                 return;
             }
 
@@ -1308,8 +1310,8 @@ namespace Melnoro.View.Pages
             // Marks the paste as handled, so the grid does not also write the clipboard value into
             // the cell. A column that matches neither pattern ends here without changes.
             e.Handled = true;
-            // The copy sequence is only reset here. The next copy after a paste starts a new
-            // ClipBoardValue, while copies without a paste in between keep adding to the old one.
+            // The copy sequence is also reset here and after each copy operation, so the next
+            // copy starts a new ClipBoardValue.
             CopyDataStarted = false;
         }
 
