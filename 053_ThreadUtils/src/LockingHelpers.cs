@@ -41,7 +41,9 @@ namespace Thread.Utils
 
         ~WriteSync()
         {
-            Dispose();
+            // The finalizer thread does not own the lock, so releasing it from here fails.
+            try { Dispose(); }
+            catch (SynchronizationLockException) { }
         }
     }
 
