@@ -86,11 +86,11 @@ namespace Melnoro.ViewModel.Diagnostics
                 LogManager.GetCurrentClassLogger().Error(ex, "Сбой при отписке от события о смене имени объекта");
             }
 
-            // Only problems added before this instance are cleaned; the loop stops on reaching
-            // itself, which stands first in its own list.
+            // Every linked problem other than this instance is cleaned; this instance, which stands
+            // first in its own list, is skipped.
             foreach (var problem in _linkedProblems)
             {
-                if (this == problem) break;
+                if (this == problem) continue;
                 problem.Cleanup();
             }
 
@@ -158,7 +158,8 @@ namespace Melnoro.ViewModel.Diagnostics
                 if (AffectedProperty == null || AffectedObject == null)
                     return string.Empty;
 
-                return AffectedObject[AffectedProperty.Value].GetValueDescription();
+                var propertyBase = AffectedObject[AffectedProperty.Value];
+                return propertyBase == null ? string.Empty : propertyBase.GetValueDescription();
             }
         }
 
