@@ -881,7 +881,7 @@ namespace Melnoro.ViewModel.DialogViewModels
 				var sortedSubTypes = objs?.Where(o => (!useOldObject && !OldDefinitionIDInfo.IsOldKPByDefinitionID(o.Definition.ID)) || useOldObject)
 							.OrderBy(o => o.Name).ToList();
 
-				if (sortedSubTypes.Any())
+				if (sortedSubTypes != null && sortedSubTypes.Any())
 				{
 					foreach (var subType in sortedSubTypes)
 					{
