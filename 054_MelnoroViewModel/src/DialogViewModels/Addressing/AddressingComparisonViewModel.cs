@@ -294,9 +294,12 @@ namespace Melnoro.ViewModel.DialogViewModels.Addressing
 
                 RaisePropertyChanged(() => OnlyUniqAddressingUnits);
 
-                // Toggling the filter re-runs the whole comparison service rather than filtering
-                // the existing lists in place.
-                RefreshComparisonData();
+                // Toggling the filter re-runs the whole comparison service for the compared pair
+                // rather than filtering the existing lists in place.
+                if (SelectedKPBlockCompared && SelectedToCompareBlockCompared)
+                {
+                    RefreshComparisonData();
+                }
             }
         }
 
@@ -438,8 +441,8 @@ namespace Melnoro.ViewModel.DialogViewModels.Addressing
         }
 
         /// <summary>
-        /// Does nothing without both selections. It is also run on every toggle of
-        /// OnlyUniqAddressingUnits, so each toggle opens a modal progress dialog.
+        /// Does nothing without both selections. It is also run on each toggle of
+        /// OnlyUniqAddressingUnits while the compared pair is selected, opening a modal progress dialog.
         /// </summary>
         private void RefreshComparisonData()
         {
