@@ -297,9 +297,16 @@ namespace Melnoro.ViewModel.DialogViewModels
             // removed before they are fetched.
             string outputFileNames = command.Substring(command.LastIndexOf('>') + 1 , command.Length - command.LastIndexOf('>') - 1);
             bool result1 = false;
-            // When the files cannot be received, an error line is added, so the caller still gets
-            // a non-empty answer.
-            return FileService.RecieveFiles(out result1, false, outputFileNames.Replace("&", String.Empty).Trim()) ? result : result + "\r\nОшибка загрузки файла";
+            // When the files cannot be received, an error line is printed and the caller gets an
+            // empty answer.
+            if (FileService.RecieveFiles(out result1, false, outputFileNames.Replace("&", String.Empty).Trim()))
+                return result;
+            if (printResult)
+            {
+                TextBoxText = TextBoxText + "Ошибка загрузки файла" + "\n";
+                this.RaisePropertyChanged(() => TextBoxText);
+            }
+            return string.Empty;
         }
 
         /// <summary>
