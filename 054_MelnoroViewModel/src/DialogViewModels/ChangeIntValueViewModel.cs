@@ -26,10 +26,9 @@ namespace Melnoro.ViewModel.DialogViewModels
         {
             get { return _value; }
             set { 
-                // A value outside the range does not clamp. It falls back to _defaultValue, which
-                // is never assigned and so is 0. For example, with Min 5 and Max 10, setting 12
-                // gives 0.
-                _value = (value < Min || value > Max) ? _defaultValue : value; 
+                // A value outside the range is clamped to the nearest bound. For example, with
+                // Min 5 and Max 10, setting 12 gives 10.
+                _value = value < Min ? Min : (value > Max ? Max : value); 
                 RaisePropertyChanged(() => Value); 
             }
         }
