@@ -28,8 +28,8 @@ namespace Melnoro.ViewModel.DialogViewModels.ControllerSearch
             _supportedTypes = supportedTypes;
             if (_controller.Type == OPCBase.ValneviaControllerType.WinTest)
             {
-                // First throws when no supported type has this definition ID.
-                SelectedType = _supportedTypes.First(st => st.Definition.ID == 200042);
+                // No type is chosen when no supported type has this definition ID.
+                SelectedType = _supportedTypes.FirstOrDefault(st => st.Definition.ID == 200042);
             }
         }
 
