@@ -244,7 +244,7 @@ namespace Melnoro.ViewModel.DialogViewModels
 
         private void BytesTransfered(object sender, BytesTransferedArgs eventArgs)
         {
-            Dispatcher.CurrentDispatcher.BeginInvoke((Action) delegate()
+            DispatcherHelper.RunAsync((Action) delegate()
             {
                 var bytesCount = eventArgs.BytesCount;
                     
