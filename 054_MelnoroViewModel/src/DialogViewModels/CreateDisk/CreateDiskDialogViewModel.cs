@@ -427,6 +427,7 @@ namespace Melnoro.ViewModel.DialogViewModels.CreateDisk
             if (service.Succeded && result.Contains(lunBeginLine))
             {
                 result = service.ScriptOutput;
+                _usbDevicesInfo.Clear();
                 var lines = result.Split(usbDevSep);
                 foreach (var line in lines)
                 {
