@@ -510,12 +510,12 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
 
     public struct FullIPMaskInfo
     {
-        public FullIPMaskInfo(string mask)
+        public FullIPMaskInfo(string mask) : this()
         {
             ShortMask = FunctionNetwork.ShortNetmaskValueFromFullIpAddress(mask);
         }
 
-        public FullIPMaskInfo(byte mask)
+        public FullIPMaskInfo(byte mask) : this()
         {
             ShortMask = mask;
         }
