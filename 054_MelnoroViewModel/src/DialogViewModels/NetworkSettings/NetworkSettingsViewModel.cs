@@ -591,9 +591,8 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
             }
             set
             {
-                // This passes the stored full value, prefix included, rather than the address
-                // alone, as LAN 1 does.
-                var newValue = FunctionNetwork.CreateFullIpAddress(LAN2MainIpAddressProperty.Get(""), value, string.Empty);
+                // This passes the address alone, without the stored prefix, as LAN 1 does.
+                var newValue = FunctionNetwork.CreateFullIpAddress(LAN2MainIpAddress, value, string.Empty);
                 LAN2MainIpAddressProperty.Set(newValue);
                 RaisePropertyChanged(() => LAN2MainIpAddressMask);
             }
@@ -607,7 +606,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
             }
             set
             {
-                var newValue = FunctionNetwork.CreateFullIpAddress(LAN3MainIpAddressProperty.Get(""), value, string.Empty);
+                var newValue = FunctionNetwork.CreateFullIpAddress(LAN3MainIpAddress, value, string.Empty);
                 LAN3MainIpAddressProperty.Set(newValue);
                 RaisePropertyChanged(() => LAN3MainIpAddressMask);
             }
