@@ -96,15 +96,16 @@ namespace Melnoro.ViewModel.DialogViewModels
 
                         audit.AddRecord("Регистрация прошла успешно");
                         accessLevel.CurrentUser = admin;
+                        DialogResult = true;
                     }
                     catch (Exception ex)
                     {
                         audit.AddRecord("Ошибка регистрации");
                         Dialogs.Service.ShowError(ex.Message);
+                        // After an error the error is shown and the dialog stays open, so the user
+                        // can try again or cancel.
+                        DialogResult = false;
                     }
-                    // The dialog closes even after an error. In that case no user is added and the
-                    // error is shown.
-                    DialogResult = true;
                 }));
             }
         }
