@@ -26,7 +26,7 @@ namespace Melnoro.ViewModel.DialogViewModels.Ring
         private const string ProductName_KPR = "КПР-01М";
         private const string Closed = "Замкнуто";
         private const string Break = "Разрыв";
-        private const string DateTimeFormat = "d/M/y h:m:s.fff";
+        private const string DateTimeFormat = "d/M/y H:m:s.fff";
         private const string SignOfTimeOpen = "[";
         private const string SignOfTimeClose = "]";
         private const string SignOfTimeUTC = "u";
@@ -301,8 +301,8 @@ namespace Melnoro.ViewModel.DialogViewModels.Ring
         public string DateTimeText
         {
             // The "fr-fr" culture fixes the date separator to "/", independent of the user's
-            // locale. The pattern uses single-digit fields and a 12-hour clock without AM/PM, for
-            // example 5 March 2021 14:07:09.045 gives "5/3/21 2:7:9.045".
+            // locale. The pattern uses single-digit fields and a 24-hour clock, for
+            // example 5 March 2021 14:07:09.045 gives "5/3/21 14:7:9.045".
             get { return _dateTime.ToString(DateTimeFormat, new CultureInfo("fr-fr")) + SignTime(); }
         }
     }
