@@ -463,7 +463,7 @@ namespace Melnoro.ViewModel.DialogViewModels
             }
 
             // The device object is created before the file is copied. If the copy fails or the
-            // file does not load, the method returns and the created object is kept.
+            // file does not load, the created object is removed and the method returns.
             var newDevice = _workspace.AddDeviceIUfromXml(_selectedGroup.Object);
 
             if (newDevice == null)
@@ -485,6 +485,7 @@ namespace Melnoro.ViewModel.DialogViewModels
                 var text = Resources.FailedToAddNewTemplate + ". " + Resources.NotEnoughRights + ". " + Resources.TryRestartingConfiguratorWithAdministratorRights + ".";
                 MessageBox.Show(text, global::Common.Strings.Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error);
                 _logger.Error(text);
+                _addressSpace.RemoveObject(newDevice);
                 return;
             }
 
@@ -502,6 +503,7 @@ namespace Melnoro.ViewModel.DialogViewModels
                 if (File.Exists(dst))
                     File.Delete(dst);
 
+                _addressSpace.RemoveObject(newDevice);
                 return;
             }
 
@@ -615,7 +617,7 @@ namespace Melnoro.ViewModel.DialogViewModels
                 }
                 else
                 {
-                    RemoveDevice(device.Object, true);
+                    RemoveDevice(device.Object, false);
                 }
             }
 
@@ -651,7 +653,7 @@ namespace Melnoro.ViewModel.DialogViewModels
             if (_selectedGroup == null)
                 _selectedGroup = TemplateGroups.FirstOrDefault();
 
-            SelectedItem = _selectedGroup.Devices.FirstOrDefault();
+            SelectedItem = _selectedGroup.Devices.FirstOrDefault() ?? _selectedGroup;
         }
 
         private void RemoveSelectedDevice()
