@@ -84,8 +84,8 @@ namespace Melnoro.ViewModel.Main
             {
                 case NotifyCollectionChangedAction.Add:
                     // The Controllers getter builds the list on first read, so an item added
-                    // before that first read is already in it. That item is then added again by
-                    // CreateChild.
+                    // before that first read is already in it. CreateChild therefore leaves such an
+                    // item to the getter.
                     e.NewItems.Cast<Base>().ToList().ForEach(CreateChild);
                     break;
                 case NotifyCollectionChangedAction.Remove:
@@ -115,9 +115,14 @@ namespace Melnoro.ViewModel.Main
 
         private void CreateChild(Base obj)
         {
-            // A non-AgentController child gives a null agent here, and the node's constructor
-            // receives that null.
-            var controllerMainViewModel = new ControllerMainViewModel(this, obj as AgentController, _selectionCallback, MessengerInstance);
+            // Only AgentController children get a node, as in the initial build. Before the first
+            // read of Controllers there is no list yet, and the getter will include this child.
+            var agent = obj as AgentController;
+            if (agent == null || _controllers == null)
+            {
+                return;
+            }
+            var controllerMainViewModel = new ControllerMainViewModel(this, agent, _selectionCallback, MessengerInstance);
             if (Controllers == null)
             {
                 Controllers = new ObservableCollection<ControllerMainViewModel>();
