@@ -124,6 +124,7 @@ namespace Melnoro.ViewModel.Main
                 if (controller != Controller)
                 {
                     Controller.PropertyChanged -= Controller_PropertyChanged;
+                    controller.PropertyChanged -= Controller_PropertyChanged;
                     controller.PropertyChanged += Controller_PropertyChanged;
                 }
                 // The trailing device number is always the constant 2, e.g. "[Obj] Type #2".
