@@ -198,6 +198,7 @@ namespace Melnoro.ViewModel.Main
                 {
                     Controller.PropertyChanged -= Controller_PropertyChanged;
                     controller.PropertyChanged += Controller_PropertyChanged;
+                    Controller = controller;
                 }
 
                 if (!ReserveControllers.IsNullOrEmpty())
@@ -316,7 +317,7 @@ namespace Melnoro.ViewModel.Main
 
         #region fields
 
-        private readonly Melnoro.Model.KP.Controller Controller;
+        private Melnoro.Model.KP.Controller Controller;
         private readonly EventHandler _selectionCallback;
         private bool _hotReserveTreeUpdateAllowed;
 
