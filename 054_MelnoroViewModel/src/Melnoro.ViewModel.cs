@@ -69,13 +69,13 @@ namespace Melnoro.ViewModel {
                 return;
 
             var linkedObjects = BaseObject.Links
-                .Where( link => _filter.Filter(link.To) )
+                .Where( link => link.To != null && _filter.Filter(link.To) )
                 .Select( link => link.To ).ToList();
 
             // Drops children whose object is no longer linked or no longer passes the filter. The
             // list is copied first because the collection cannot be changed while it is being
             // enumerated.
-            _childs.Where( child => !linkedObjects.Contains( child.BaseObject ) ).ToList()
+            _childs.Where( child => child == null || !linkedObjects.Contains( child.BaseObject ) ).ToList()
                 .ForEach( orphan => _childs.Remove( orphan ) );
 
             // Existing children are matched by Id, while orphans above are matched with Contains
