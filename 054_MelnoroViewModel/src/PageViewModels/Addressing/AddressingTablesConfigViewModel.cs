@@ -496,10 +496,11 @@ namespace Melnoro.ViewModel.PageViewModels.Addressing
                 // The file is read before the tables are cleared, so an unreadable file leaves the
                 // current addressing as it was.
                 var bFilebuffer = System.IO.File.ReadAllBytes(unswer.FileName);
-                // The existing tables are cleared before the import; if ToModel then throws, the
-                // tables stay cleared.
-                Controller.Addressing.ClearTables();
                 var addrToml = new AddressingTableXml();
+                // The file is parsed before the existing tables are cleared, so content that cannot
+                // be parsed leaves the current addressing as it was.
+                addrToml.ToModel(bFilebuffer);
+                Controller.Addressing.ClearTables();
                 addrToml.ToModel(Controller, bFilebuffer);
                 // Same order as a ViewOnlyActive change: columns first, then rows, then the count.
                 UpdateTableColumns();
