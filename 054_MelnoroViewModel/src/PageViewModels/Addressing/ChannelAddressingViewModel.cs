@@ -157,6 +157,8 @@ namespace Melnoro.ViewModel.PageViewModels.Addressing
 					return AddressingTable.Name;
 				}
 
+				if (Channel == null) return string.Empty;
+
 				//Вернем для типа фиксированной таблицы его имя
 				if (Channel.AddressingType == null)
 				{
