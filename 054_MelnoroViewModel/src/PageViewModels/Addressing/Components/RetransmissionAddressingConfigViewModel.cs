@@ -39,9 +39,9 @@ namespace Melnoro.ViewModel.PageViewModels.Addressing.Components
 
         public string SourceName
         {
-            // The null-conditional guards only SourceOID. SourceTOI is read without a guard, so
-            // this getter can still throw when _retransmission is null.
-            get { return (_retransmission?.SourceOID + (ExtensionTOI.HaveTypeDescription(_retransmission.SourceTOI) ? " - " + ExtensionTOI.TypeDescription(_retransmission.SourceTOI) : string.Empty)); }
+            // The null-conditional guards only SourceOID. SourceTOI is read only after a separate
+            // check that _retransmission is not null.
+            get { return (_retransmission?.SourceOID + (_retransmission != null && ExtensionTOI.HaveTypeDescription(_retransmission.SourceTOI) ? " - " + ExtensionTOI.TypeDescription(_retransmission.SourceTOI) : string.Empty)); }
         }
 
         public string SourceData
