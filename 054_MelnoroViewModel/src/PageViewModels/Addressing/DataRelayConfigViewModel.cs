@@ -193,9 +193,8 @@ namespace Melnoro.ViewModel.PageViewModels.Addressing
 
         private bool CanAddRelayAddressing()
         {
-            // Adding needs at least one regular or default table. Addressing itself is not checked
-            // for null here.
-            return Controller != null && (!Controller.Addressing.Tables.IsNullOrEmpty() || !Controller.Addressing.DefaultTables.IsNullOrEmpty());
+            // Adding needs addressing with at least one regular or default table.
+            return Controller?.Addressing != null && (!Controller.Addressing.Tables.IsNullOrEmpty() || !Controller.Addressing.DefaultTables.IsNullOrEmpty());
         }
 
 
@@ -374,6 +373,7 @@ namespace Melnoro.ViewModel.PageViewModels.Addressing
         private void Table_RetransmissionInputsChanged(object sender, PropertyBaseChangedEventArg e)
         {
             InitRelayAddressing();
+            RaisePropertyChanged(() => RelayAddressingObjects);
         }
     }
 }
