@@ -487,10 +487,10 @@ namespace Melnoro.ViewModel.PageViewModels.Addressing
                     {
                         return;
                     }
-                    // Both overloads are called; the second returns the entry whose IOA is then
+                    // The entry is added once, then looked up so its IOA is
                     // seeded with the device default for this table.
                     tableAddressing.AddInputOutput(Input, TypeTOI);
-                    io = tableAddressing.AddInputOutput(Input.GetToiBy(TypeTOI));
+                    io = GetInputAddressing(idTable);
                     if (io != null)
                     {
                         io.AddressObjInf = (uint)Input.GetIoaIec870DefaultByTable(TypeTOI, (KP_AddresingTable)idTable);
