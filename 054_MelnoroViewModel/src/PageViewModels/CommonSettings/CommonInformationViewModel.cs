@@ -961,6 +961,7 @@ namespace Melnoro.ViewModel.PageViewModels.CommonSettings
       RaisePropertyChanged(() => IsCriticalFaultControllerVisible);
       RaisePropertyChanged(() => IsFaultControllerFilesVisible);
       RaisePropertyChanged(() => IsFaultControllerFunctioningVisible);
+      RaisePropertyChanged(() => IsFaultNetworkSettingsVisible);
       RaisePropertyChanged(() => IsFaultTopLevelVisible);
       RaisePropertyChanged(() => IsFaultControllerVisible);
       RaisePropertyChanged(() => IsFaultFieldLevelVisible);
