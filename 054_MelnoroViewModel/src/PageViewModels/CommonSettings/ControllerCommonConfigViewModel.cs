@@ -262,10 +262,11 @@ namespace Melnoro.ViewModel.PageViewModels.CommonSettings
         {
             // Routes are only rebuilt when the controller object has incoming links. Otherwise the
             // existing routes model is kept.
-            if (Controller.Object.IncomingLinks.Count() == 0)
-                return;
-
-            Routes = new ControllerRoutesConfigViewModel(Controller);
+            if (Controller.Object.IncomingLinks.Count() != 0)
+            {
+                Routes = new ControllerRoutesConfigViewModel(Controller);
+                Routes.PropertiesChanged += ControllerRoute_PropertiesChanged;
+            }
 
             RaisePropertyChanged(() => UserUnitCommand);
         }
