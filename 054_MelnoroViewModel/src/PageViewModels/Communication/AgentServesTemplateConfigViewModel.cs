@@ -821,6 +821,7 @@ namespace Melnoro.ViewModel.PageViewModels.Communication
 
                 // После создания объекта изменять тип канала нельзя!
                 // Иначе страницу надо заново всю пересоздавать.
+                channelPuMi120.LogicalSubtypeProp.Changed -= LogicalSubtypeChanged;
                 channelPuMi120.LogicalSubtypeProp.Changed += LogicalSubtypeChanged; 
             }
 
@@ -907,7 +908,10 @@ namespace Melnoro.ViewModel.PageViewModels.Communication
             var channelPuMi120 = Channel as ChannelPU_MI120;
 
             if (channelPuMi120 != null)
+            {
+                channelPuMi120.LogicalSubtypeProp.Changed -= LogicalSubtypeChanged;
                 channelPuMi120.LogicalSubtypeProp.Changed += LogicalSubtypeChanged;
+            }
 
             if (channelPuModbus != null)
                 channelPuModbus.LogicalSubtypeProp.Changed += LogicalSubtypeChanged;
