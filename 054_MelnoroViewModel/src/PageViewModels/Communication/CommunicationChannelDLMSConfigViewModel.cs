@@ -204,7 +204,7 @@ namespace Melnoro.ViewModel.PageViewModels.Communication
                     {
                         ChangePassword(UserPassword, Strings.Properties.Resources.UserPassword);
                     },
-                    () => PropertyExist(UserPassword)));
+                    () => CanChangePassword(UserPassword)));
             }
         }
 
@@ -218,7 +218,7 @@ namespace Melnoro.ViewModel.PageViewModels.Communication
                     {
                         ChangePassword(AdminPassword, Strings.Properties.Resources.AdministratorPassword);
                     },
-                    () => PropertyExist(AdminPassword)));
+                    () => CanChangePassword(AdminPassword)));
             }
         }
 
