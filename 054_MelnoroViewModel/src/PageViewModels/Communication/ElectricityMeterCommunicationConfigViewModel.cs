@@ -133,6 +133,7 @@ namespace Melnoro.ViewModel.PageViewModels.Communication
         public override void Cleanup()
         {
             DeviceAgent.InterfaceBeginChange -= OnBeginInterfaceChange;
+            DeviceAgent.InterfaceChanged -= OnInterfaceChanged;
             
             Meter meter = DeviceAgent.Device as Meter;
             if (meter != null)
