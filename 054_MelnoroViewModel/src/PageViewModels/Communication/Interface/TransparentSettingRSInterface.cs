@@ -29,7 +29,8 @@ namespace Melnoro.ViewModel.PageViewModels.Communication.Interface
 			base.Cleanup();
 			// Removes the handler placed in Init. Configuration is read again here, so it must
 			// still be the same object.
-			Configuration.PropertiesChanged -= Configuration_PropertiesChanged;
+			if (Configuration != null)
+				Configuration.PropertiesChanged -= Configuration_PropertiesChanged;
 		}
 
 		#endregion
@@ -45,7 +46,8 @@ namespace Melnoro.ViewModel.PageViewModels.Communication.Interface
 
 		private void Init()
 		{
-			this.Configuration.PropertiesChanged += Configuration_PropertiesChanged;
+			if (this.Configuration != null)
+				this.Configuration.PropertiesChanged += Configuration_PropertiesChanged;
 		}
 
 		private void Configuration_PropertiesChanged(object sender, EventArgs e)
