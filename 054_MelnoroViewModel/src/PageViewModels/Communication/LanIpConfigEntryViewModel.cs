@@ -46,6 +46,8 @@ namespace Melnoro.ViewModel.PageViewModels.Communication
             RaisePropertyChanged(() => IpAddressWithShortMask);
             RaisePropertyChanged(() => IpAddressWithMask);
             RaisePropertyChanged(() => IpAddressMask);
+            RaisePropertyChanged(() => IpAddress);
+            RaisePropertyChanged(() => Activity);
         }
 
         public override void Cleanup()
