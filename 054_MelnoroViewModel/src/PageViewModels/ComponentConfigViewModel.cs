@@ -70,6 +70,8 @@ namespace Melnoro.ViewModel.PageViewModels
             Unsubscribe(_childs);
             if (_childs != null)
             {
+                if (BaseObject is Controller || ExtensionsModel.IsInterfaceKP(BaseObject))
+                    BaseObject.Children.CollectionChanged -= ChildrenChanged;
                 foreach (var child in _childs)
                 {
                     child.Cleanup();
@@ -292,10 +294,11 @@ namespace Melnoro.ViewModel.PageViewModels
             InterfaceKP selectInterface;
             if (!ExtensionsModel.IsInterfaceKP(BaseObject, out selectInterface))
                 return;
-            // Every rebuild adds another ChildrenChanged handler to the same model collection. The
+            // Every rebuild keeps a single ChildrenChanged handler on the model collection. The
             // earlier children are not cleaned up or unsubscribed here.
             if(this._childs == null || createData)
             {
+                BaseObject.Children.CollectionChanged -= ChildrenChanged;
                 BaseObject.Children.CollectionChanged += ChildrenChanged;
                 this._childs = new ObservableCollection<ComponentConfigViewModel>
                     (BaseObject.Children.Select(ag => new ComponentConfigViewModel(this, ag, this._checkEventCallback, MessengerInstance)).OrderBy(o => o.BaseObject.NameView));
@@ -640,6 +643,8 @@ namespace Melnoro.ViewModel.PageViewModels
             // thread. If the removed child was checked, the check moves to this parent so that a
             // checked node is still there.
             GalaSoft.MvvmLight.Threading.DispatcherHelper.UIDispatcher.Invoke(new Action(() => Childs.Remove(child)));
+            child.BaseObject.PropertyChanged -= OnPropertiesChanged;
+            child.Cleanup();
             if (wasChecked)
             {
                 IsChecked = true;
@@ -775,7 +780,7 @@ namespace Melnoro.ViewModel.PageViewModels
 
         /// <summary>
         /// Mirrors SubscribeEvents and must be kept in step with it. The AgentControllerIEC branch
-        /// here reads Physical without a null check.
+        /// here tolerates a null Physical.
         /// </summary>
         private void UnsubscribeEvents()
         {
@@ -786,7 +791,7 @@ namespace Melnoro.ViewModel.PageViewModels
             }
             if (BaseObject is AgentControllerIEC agentControllerIEC)
             {
-                if (agentControllerIEC.Physical.Software != null) 
+                if (agentControllerIEC.Physical?.Software != null) 
                     agentControllerIEC.Physical.Software.Changed -= ControllerOnChangeOS;
             }
             if (BaseObject is AgentServer server)
