@@ -76,6 +76,7 @@ namespace Melnoro.ViewModel.PageViewModels
             if ((null == selectedObj) || (null == selectedComponentConfig))
             {
                 SelectedModules.Clear();
+                CheckSelectedModuleChange();
                 return;
             }
                 
@@ -90,6 +91,7 @@ namespace Melnoro.ViewModel.PageViewModels
             SelectedController = newController;
             SelectedComponentConfig = selectedComponentConfig;
             SelectedModules.Clear();
+            CheckSelectedModuleChange();
             if (null != SelectedController)
             {
                 // Old view models are cleaned up before they are removed, so they stop reacting to
