@@ -2485,6 +2485,11 @@ namespace Melnoro.ViewModel.PageViewModels
 										DialogServiceExtentions.MessageBox(warn, caption, MessageBoxButton.OK, MessageBoxImage.None, MessageBoxResult.OK);
 										return;
 									}
+							if (result == MessageBoxResult.Cancel)
+							{
+								log.Info("Обновление загрузчика отменено");
+								return;
+							}
 							log.Info("Запускаем команду установки загрузчика на устройстве " + nameKPForAudit);
 							// The new image is copied over the boot file and the RAM-based install
 							// is started.
