@@ -46,11 +46,11 @@ namespace Melnoro.ViewModel.PageViewModels.CurrentData
         }
 
         /// <summary>
-        /// Throws if called before any Refresh has set _currentController.
+        /// Skips the controller check if called before any Refresh has set _currentController.
         /// </summary>
         public override bool FunctionSupported(TagID tagID = TagID.DefaultBase)
         {
-            if (_currentController.OnLinux() && !_currentController.SupportQueryOnLinux())
+            if (_currentController != null && _currentController.OnLinux() && !_currentController.SupportQueryOnLinux())
                 return false;
 
             return tagID == Function;
