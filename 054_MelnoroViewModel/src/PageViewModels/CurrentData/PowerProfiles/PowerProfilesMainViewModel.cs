@@ -319,10 +319,10 @@ namespace Melnoro.ViewModel.PageViewModels.CurrentData.PowerProfiles
 
                     if (record_plus30_Comm == null)
                     {
-                        // The fallback lookup passes the local time dt2plus30 as a key, while
+                        // The fallback lookup converts dt2plus30 back to a UTC key, as
                         // profilesData is keyed by UTC minute.
                         dt2plus30 = dt2plus30.AddMinutes(-1);
-                        profilesData.TryGetValue(dt2plus30, out record_plus30_Comm);
+                        profilesData.TryGetValue(dt2plus30.AddHours(-timeZone), out record_plus30_Comm);
                     }
 										
                     // The first missing slot opens a gap and is still emitted. The slots after it
@@ -341,13 +341,13 @@ namespace Melnoro.ViewModel.PageViewModels.CurrentData.PowerProfiles
                             }
                             else
                             {
-                              continue;
+                              goto processProfile2;
                             }
                         }
                         else
                         {
                             if (showEmptyCommItemInProgress)
-                                continue;
+                                goto processProfile2;
                         }
                     }
                    
@@ -428,14 +428,14 @@ namespace Melnoro.ViewModel.PageViewModels.CurrentData.PowerProfiles
                         }
                         if (!needBreakBeforeAdded)
                         {
-                            continue;
+                            goto processProfile2;
                         }
                     }
 
                     // ситуация, когда пришел разрыв (начался неполный интервал), но это не первый интервал (ненадо обрабатывать следующие интервалы, если был неполный)
                     if (currentRecord != null && !showEmptyCommItemInProgress && !(isEmptyComm) && emptyDataCommStarted && !isEmptyItemAdded)  // если начался неполный до этого интервал, то это означает, что найдена первая пачка пустых итемов
                     {
-                        continue;
+                        goto processProfile2;
                     }
 
                     var dtPowerOnInterval = new TypeIntervalProfile(profileTitle1, period1);
@@ -471,27 +471,28 @@ namespace Melnoro.ViewModel.PageViewModels.CurrentData.PowerProfiles
                 }
 
                 // обработка Профиль2
+                processProfile2:
                 if (period2 != 0 && recordDT.Minute % period2 == 0)
                 {
-                    // Unlike profile 1, the neighbour lookups here use local times directly as
+                    // As in profile 1, the neighbour lookups convert local times back to UTC
                     // keys, and DT1/DT2/DT3 are converted afterwards.
                     var dt1minusTech = recordDT.AddMinutes(-period2);
 
                     ArchRecord record_minus30_Tech;
-                    profilesData.TryGetValue(dt1minusTech, out record_minus30_Tech);
+                    profilesData.TryGetValue(dt1minusTech.AddHours(-timeZone), out record_minus30_Tech);
                     if (!filterDate.Contains(dt1minusTech))  // вот тут происходит то, что учтено в usedProfilesData
                         record_minus30_Tech = null;
 
                     var dt2plus30 = recordDT.AddMinutes(period2);
                     ArchRecord record_plus30_Tech;
-                    profilesData.TryGetValue(dt2plus30, out record_plus30_Tech);
+                    profilesData.TryGetValue(dt2plus30.AddHours(-timeZone), out record_plus30_Tech);
                     if (!filterDate.Contains(dt2plus30))  // вот тут происходит то, что учтено в usedProfilesData
                         record_plus30_Tech = null;
 
                     if (record_plus30_Tech == null)
                     {
                         dt2plus30 = dt2plus30.AddMinutes(-1);
-                        profilesData.TryGetValue(dt2plus30, out record_plus30_Tech);
+                        profilesData.TryGetValue(dt2plus30.AddHours(-timeZone), out record_plus30_Tech);
                     }
                     var DT1 = dt1minusTech.AddHours(-timeZone);
                     var DT2 = dt2plus30.AddHours(-timeZone);
