@@ -200,7 +200,7 @@ namespace Melnoro.ViewModel.PageViewModels.CurrentMeterings
 
                             // The dialog's ClosedHandler cleans up the chart view model so its
                             // series unsubscribe from the data sources.
-                            var vm = new CurrentMeteringsGraphViewModel(SelectedMeterings.Cast<MeteringViewModel>().ToList());
+                            var vm = new CurrentMeteringsGraphViewModel(SelectedMeterings.OfType<MeteringViewModel>().ToList());
                             Dialogs.Service.Show(ViewModelLocator.Instance.CurrentMainVM, vm, title, System.Windows.MessageBoxButton.OK,
                                                  new Dialogs.Config {
                                                      ClosedHandler = () =>
