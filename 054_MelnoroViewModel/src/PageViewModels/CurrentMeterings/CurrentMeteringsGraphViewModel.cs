@@ -69,13 +69,13 @@ namespace Melnoro.ViewModel.PageViewModels.CurrentMeterings
         {
             try
             {
+                var value = System.Convert.ToDouble(e.Source.Value);
                 DispatcherHelper.RunAsync(() =>
                                           {
-                                              // Exceptions thrown here, for example when a value
-                                              // does not convert to double, happen in the
-                                              // dispatched delegate. They are not caught by the
-                                              // try block around it.
-                                              _data.Add(new DataEntity(System.Convert.ToDouble(e.Source.Value), e.Source.Timestamp));
+                                              // The value is converted before dispatching, so a
+                                              // value that does not convert to double is caught
+                                              // by the try block around it.
+                                              _data.Add(new DataEntity(value, e.Source.Timestamp));
 
                                               // Adds before trimming, so with a limit of 20 the
                                               // 21st point removes the oldest and the count
