@@ -504,8 +504,11 @@ namespace Melnoro.ViewModel.PageViewModels.CurrentMeterings
 
         private void OnShutdown(ShutdownNotifyMessage obj)
         {
-            // Shutdown stops every collector and saves the run flag as false.
+            // Shutdown stops every collector and keeps the saved run flag as it was.
+            var runDataCollectors = _needData;
             StopCollectingCommand.Execute(null);
+            Melnoro.ViewModel.Properties.Settings.Default.RunDataCollectors = runDataCollectors;
+            Melnoro.ViewModel.Properties.Settings.Default.Save();
         }
 
         private void OnConfigReaded(ReadCompletedMessage obj)
