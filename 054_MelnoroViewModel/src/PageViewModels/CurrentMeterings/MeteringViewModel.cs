@@ -32,6 +32,9 @@ namespace Melnoro.ViewModel.PageViewModels.CurrentMeterings
             _value = _dataSource.Value is null ? string.Empty : _dataSource.Value.ToString();
             _timestamp = _dataSource.Timestamp;
             _summer = _dataSource.Summer;
+            _quality = _dataSource.Quality;
+            _reason = _dataSource.Reason;
+            _isDeviceTime = _dataSource.IsDeviceTime;
             _parameter = parameter;
             // The subscription keeps this view model reachable from the data source, so Cleanup
             // must run when the row is discarded.
