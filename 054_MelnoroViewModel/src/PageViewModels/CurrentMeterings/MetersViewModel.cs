@@ -279,6 +279,7 @@ namespace Melnoro.ViewModel.PageViewModels.CurrentMeterings
         private List<MeteringViewModel> _meterings;
         private String _state;
         private System.DateTime _prev_data_collector_timestamp;
+        private Action _unsubscribe;
 
         private void Init()
         {
@@ -330,6 +331,7 @@ namespace Melnoro.ViewModel.PageViewModels.CurrentMeterings
                 State = Resources.WaitingData;
                 var collector = _dataService.StartCollecting(_currentController, _centerNumber);
                 collector.StateChanged += OnCollectorStateChanged;
+                _unsubscribe = () => { collector.StateChanged -= OnCollectorStateChanged; };
                 // A collector that has surveyed already (before the subscription, or started by
                 // another page) raises no StateChanged for what it holds: its state is taken here.
                 if (collector.Error || collector.DataGeneration != 0 || collector.ControllerTimestamp != default(DateTime))
@@ -510,10 +512,12 @@ namespace Melnoro.ViewModel.PageViewModels.CurrentMeterings
                     metering.Cleanup();
                 }
                 _dataService.StopCollecting(_currentController, _centerNumber);
-                var collector = _dataService.StartCollecting(_currentController, _centerNumber);
-                // The handler is removed from the collector StartCollecting returns for the same
-                // controller and center.
-                collector.StateChanged -= OnCollectorStateChanged;
+                // The handler is removed from the collector that Start subscribed to.
+                if (_unsubscribe != null)
+                {
+                    _unsubscribe();
+                    _unsubscribe = null;
+                }
                 // Clearing the controller lets the next Start subscribe again.
                 _currentController = null;
                 State = Resources.DataCollectionIsStoped;
