@@ -32,9 +32,9 @@ namespace Melnoro.ViewModel.PageViewModels.Diagnostics.DataMonitoring
 			_centers = _channels.Select(ch =>
 			{
 				var center = new CenterDataMonitorViewModel(MessengerInstance, controller, ch, commandManager, _addressSpace, _workspace);
-				// Every center is marked selected here; the SelectedCenter assignment below then
-				// keeps that mark only if it picks that center.
-				center.IsSelected = true;
+				// Every center starts unselected here; the SelectedCenter assignment below then
+				// marks only the center it picks.
+				center.IsSelected = false;
 				return center;
 			}).ToList();
 
