@@ -119,7 +119,7 @@ namespace Melnoro.ViewModel.PageViewModels.EventLogs
         TimeZone = SyncTimeControllerJournal.TimeZone(record.TimeZone),
         TimeAfter = record.TimeAfter,
         TimeBefore = record.TimeBefore,
-        DiffMs = (record.TimeAfter- record.TimeBefore).TotalSeconds,
+        DiffMs = (record.TimeAfter- record.TimeBefore).TotalMilliseconds,
         TimeAfterSummer = record.TimeAfterSummer ? Resources.Summer : Resources.Winter,
         TimeBeforeSummer = record.TimeBeforeSummer ? Resources.Summer : Resources.Winter
       });
