@@ -234,7 +234,7 @@ namespace Melnoro.ViewModel.PageViewModels.Iec61850
                     using (var gZipStream = new GZipStream(output, CompressionMode.Compress))
                     {
                         var tarBuffer = memoryTarStream.GetBuffer();
-                        gZipStream.Write(tarBuffer, 0, tarBuffer.Length);
+                        gZipStream.Write(tarBuffer, 0, (int)memoryTarStream.Length);
                     }
                 }
             }
