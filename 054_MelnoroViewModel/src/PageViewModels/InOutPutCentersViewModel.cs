@@ -303,6 +303,8 @@ namespace Melnoro.ViewModel.PageViewModels
                 // With no selection an empty placeholder page becomes the selected tab; the tab
                 // list itself is not cleared here.
                 SelectedTab = new EmptyPageViewModel();
+                CleanupSubscribes();
+                _selectedModules = null;
                 return;
             }
 
@@ -329,7 +331,11 @@ namespace Melnoro.ViewModel.PageViewModels
             // Tabs are rebuilt only while no long-running operation is in progress; otherwise the
             // old selection is deselected and the tab list is left as it was.
             if (!ViewModelLocator.Instance.IsStarted(RunningOperationType.Nothing))
+            {
+                CleanupSubscribes();
+                _selectedModules = null;
                 return;
+            }
 
             _tabs = new List<PageViewModel>();
 
