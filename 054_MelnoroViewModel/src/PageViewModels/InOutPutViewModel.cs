@@ -424,6 +424,7 @@ namespace Melnoro.ViewModel.PageViewModels
             if(modules == null || modules.Any() == false)
             {
                 SelectedTab = new EmptyPageViewModel();
+                CleanupSubscribes();
                 _selectedModules?.Clear();
                 return;
             }
