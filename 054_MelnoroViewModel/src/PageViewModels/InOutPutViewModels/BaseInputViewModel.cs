@@ -26,8 +26,8 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels
             // The TOI is read once here, so the Toi property keeps this value even if the input
             // changes later.
             _toi = Input.GetToi();
-            // Subscribed for the life of the view model; Cleanup does not detach this handler, so
-            // the input keeps this object reachable.
+            // Subscribed here; Cleanup detaches this handler so the input no longer keeps this
+            // object reachable.
             Input.PropertyChanged += Input_PropertyChanged;
             CurrentMetering = currentMeterings;
         }
@@ -425,6 +425,7 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels
 
         public override void Cleanup()
         {
+            if (Input != null) Input.PropertyChanged -= Input_PropertyChanged;
             base.Cleanup();
         }
         
