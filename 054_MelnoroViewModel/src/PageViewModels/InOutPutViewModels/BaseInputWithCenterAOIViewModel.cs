@@ -412,7 +412,7 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels
             {
                 if (BadAddressPu(7))
                     return;
-                _addressPu[7].ValueUnit = value;
+                _addressPu[7].Value = value;
                 RaisePropertyChanged(() => AddressPu7ValueUnit);
             }
         }
