@@ -81,7 +81,7 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers
             : base(input, currentMeterings)
         {
             // Null when the row wraps an input that is not an indication state, such as the
-            // appended metering input; the address properties then throw.
+            // appended metering input; the address properties then read as empty.
             _input = Input as IuState;
         }
 
@@ -92,12 +92,12 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers
         {
             get
             {
-                return _input.AdrMain();
+                return _input?.AdrMain();
             }
             set
             {
                 // The address setters raise no change notification.
-                _input.SetAdrMain(value);
+                _input?.SetAdrMain(value);
             }
         }
 
@@ -108,11 +108,11 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers
         {
             get
             {
-                return _input.AdrExtended();
+                return _input?.AdrExtended();
             }
             set
             {
-                _input.SetAdrExtended(value);
+                _input?.SetAdrExtended(value);
             }
         }
 
