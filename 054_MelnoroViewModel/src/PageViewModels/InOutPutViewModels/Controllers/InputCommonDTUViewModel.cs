@@ -133,6 +133,7 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers
                 // The setter compares against the model value by reference. It notifies both the
                 // Off and the On pair, because the two selections are shown together.
                 if (value == _input.SourceOff) return;
+                _input.SourceOff = value as IuOutputTU;
                 RaisePropertyChanged(() => SelectedInputOff);
                 RaisePropertyChanged(() => SelectedInputOffName);
                 RaisePropertyChanged(() => SelectedInputOn);
@@ -150,6 +151,7 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers
             set
             {
                 if (value == _input.SourceOn) return;
+                _input.SourceOn = value as IuOutputTU;
                 RaisePropertyChanged(() => SelectedInputOn);
                 RaisePropertyChanged(() => SelectedInputOnName);
                 RaisePropertyChanged(() => SelectedInputOff);
