@@ -44,12 +44,15 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.IuInpu
         }
 
         /// <summary>
-        /// Unsubscribes exactly the handlers hooked in the constructor, using the same null checks,
-        /// so a missing ApertVal or parent meter is skipped in both places.
+        /// Unsubscribes the handlers hooked in the constructor, using the same null checks,
+        /// so a missing ApertVal or parent meter is skipped in both places, and the per-centre
+        /// deadband handlers hooked by UpdateColumn.
         /// </summary>
         public override void Dispose()
         {
             base.Dispose();
+
+            UnsubscribePU();
 
             if (ApertVal != null)
                 ApertVal.Changed -= ApertVal_Changed;
