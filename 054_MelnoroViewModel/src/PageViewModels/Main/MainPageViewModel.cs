@@ -138,7 +138,7 @@ namespace Melnoro.ViewModel.PageViewModels.Main
 
         public override void Show()
         {
-            IsVisible = false;
+            IsVisible = true;
         }
 
         public override void Hide()
