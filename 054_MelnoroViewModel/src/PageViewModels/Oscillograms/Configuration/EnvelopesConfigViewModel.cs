@@ -40,9 +40,9 @@ namespace Melnoro.ViewModel.PageViewModels.Oscillograms.Configuration
         /// No null guard here, unlike Config and RmsConfig: reading this with no controller
         /// selected throws.
         /// </summary>
-        public IPropertyBase DurationProp => Controller.Oscillography.Oscillogram.Properties.DurationRecordingToFileMS;
+        public IPropertyBase DurationProp => Controller.Oscillography.Envelope.Properties.DurationRecordingToFileMS;
 
-        public IPropertyBase RollbackToStartProp => Controller.Oscillography.Oscillogram.Properties.RollbackToStartMS;
+        public IPropertyBase RollbackToStartProp => Controller.Oscillography.Envelope.Properties.RollbackToStartMS;
 
         // Запись команд от блока (передача)
         public bool UseCANAsTransmissionWriteRmsCommands
