@@ -113,11 +113,12 @@ namespace Melnoro.ViewModel.PageViewModels.Oscillograms.Configuration
 
         public bool UseChannelIa
         {
-            // OscConfig is used without a null check; with no controller selected these bindings
-            // throw.
-            get => OscConfig.OscillogramMaskChannels.IsEnabled(OscillogramMaskChannels.Ia);
+            // With no controller selected the channels read false and writes are ignored.
+            get => OscConfig != null && OscConfig.OscillogramMaskChannels.IsEnabled(OscillogramMaskChannels.Ia);
             set
             {
+                if (OscConfig == null) 
+                    return;
                 // Toggles one channel bit and keeps the rest, so zero channels selected is a value
                 // that can be stored.
                 OscConfig.OscillogramMaskChannels = OscConfig.OscillogramMaskChannels.GetUpdateValue(value, OscillogramMaskChannels.Ia);
@@ -127,9 +128,11 @@ namespace Melnoro.ViewModel.PageViewModels.Oscillograms.Configuration
 
         public bool UseChannelIb
         {
-            get => OscConfig.OscillogramMaskChannels.IsEnabled(OscillogramMaskChannels.Ib);
+            get => OscConfig != null && OscConfig.OscillogramMaskChannels.IsEnabled(OscillogramMaskChannels.Ib);
             set
             {
+                if (OscConfig == null) 
+                    return;
                 OscConfig.OscillogramMaskChannels = OscConfig.OscillogramMaskChannels.GetUpdateValue(value, OscillogramMaskChannels.Ib);
                 RaisePropertyChanged(() => UseChannelIb);
             }
@@ -137,9 +140,11 @@ namespace Melnoro.ViewModel.PageViewModels.Oscillograms.Configuration
 
         public bool UseChannelIc
         {
-            get => OscConfig.OscillogramMaskChannels.IsEnabled(OscillogramMaskChannels.Ic);
+            get => OscConfig != null && OscConfig.OscillogramMaskChannels.IsEnabled(OscillogramMaskChannels.Ic);
             set
             {
+                if (OscConfig == null) 
+                    return;
                 OscConfig.OscillogramMaskChannels = OscConfig.OscillogramMaskChannels.GetUpdateValue(value, OscillogramMaskChannels.Ic);
                 RaisePropertyChanged(() => UseChannelIc);
             }
@@ -147,9 +152,11 @@ namespace Melnoro.ViewModel.PageViewModels.Oscillograms.Configuration
 
         public bool UseChannelUa
         {
-            get => OscConfig.OscillogramMaskChannels.IsEnabled(OscillogramMaskChannels.Ua);
+            get => OscConfig != null && OscConfig.OscillogramMaskChannels.IsEnabled(OscillogramMaskChannels.Ua);
             set
             {
+                if (OscConfig == null) 
+                    return;
                 OscConfig.OscillogramMaskChannels = OscConfig.OscillogramMaskChannels.GetUpdateValue(value, OscillogramMaskChannels.Ua);
                 RaisePropertyChanged(() => UseChannelUa);
             }
@@ -157,9 +164,11 @@ namespace Melnoro.ViewModel.PageViewModels.Oscillograms.Configuration
 
         public bool UseChannelUb
         {
-            get => OscConfig.OscillogramMaskChannels.IsEnabled(OscillogramMaskChannels.Ub);
+            get => OscConfig != null && OscConfig.OscillogramMaskChannels.IsEnabled(OscillogramMaskChannels.Ub);
             set
             {
+                if (OscConfig == null) 
+                    return;
                 OscConfig.OscillogramMaskChannels = OscConfig.OscillogramMaskChannels.GetUpdateValue(value, OscillogramMaskChannels.Ub);
                 RaisePropertyChanged(() => UseChannelUb);
             }
@@ -167,21 +176,23 @@ namespace Melnoro.ViewModel.PageViewModels.Oscillograms.Configuration
 
         public bool UseChannelUc
         {
-            get => OscConfig.OscillogramMaskChannels.IsEnabled(OscillogramMaskChannels.Uc);
+            get => OscConfig != null && OscConfig.OscillogramMaskChannels.IsEnabled(OscillogramMaskChannels.Uc);
             set
             {
+                if (OscConfig == null) 
+                    return;
                 OscConfig.OscillogramMaskChannels = OscConfig.OscillogramMaskChannels.GetUpdateValue(value, OscillogramMaskChannels.Uc);
                 RaisePropertyChanged(() => UseChannelUc);
             }
         }
 
         /// <summary>
-        /// Same duration and rollback properties as on the envelope page: both pages edit the
-        /// oscillogram's settings, and this one also throws when no controller is selected.
+        /// The oscillogram's duration and rollback; the envelope page edits the envelope's own.
+        /// With no controller selected both are null.
         /// </summary>
-        public IPropertyBase DurationProp => Controller.Oscillography.Oscillogram.Properties.DurationRecordingToFileMS;
+        public IPropertyBase DurationProp => OscConfig?.Properties.DurationRecordingToFileMS;
 
-        public IPropertyBase RollbackToStartProp => Controller.Oscillography.Oscillogram.Properties.RollbackToStartMS;
+        public IPropertyBase RollbackToStartProp => OscConfig?.Properties.RollbackToStartMS;
 
         public Controller Controller => Component.SelectedController;
 
