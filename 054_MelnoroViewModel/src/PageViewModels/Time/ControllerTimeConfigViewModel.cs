@@ -340,7 +340,7 @@ namespace Melnoro.ViewModel.PageViewModels.Time
                                                 _controller.IsMPControllerType()? Resources.MPHotReservePriority: Resources.ControllersHotReservePriority, controlMode, isComboBox: true));
 
             // Raised explicitly because the property setter does not notify; the other lists set
-            // here are not announced the same way.
+            // here are announced by Refresh.
             RaisePropertyChanged(() => PriorityProperties);
 
             NTPProperties = new PropertyListViewModel(_controller,
@@ -415,6 +415,10 @@ namespace Melnoro.ViewModel.PageViewModels.Time
         {
             Cleanup();
             Init();
+            RaisePropertyChanged(() => CommonProperties);
+            RaisePropertyChanged(() => CEEProperties);
+            RaisePropertyChanged(() => RTCProperties);
+            RaisePropertyChanged(() => NTPProperties);
         }
 
         private void ActiveNTPProp_Changed(object sender, PropertyBaseChangedEventArg e)
