@@ -26,12 +26,12 @@ namespace Melnoro.ViewModel.PageViewModels
             KiDenominator = AddParameter(Device.Properties.KI_DenominatorParameter, NumeratorDenominatorDelimeter);
             KuNumerator = AddParameter(Device.Properties.KU_NumeratorParameter, string.Format(ParameterNameTemplate, Melnoro.Strings.Properties.Resources.KuName));
             KuDenominator = AddParameter(Device.Properties.KU_DenominatorParameter, NumeratorDenominatorDelimeter);
-            // AddParameter returns null when the device has no such parameter, and this line would
-            // then throw.
-            KiNumerator.ValueChanged += Ki_ValueChanged;
-            KiDenominator.ValueChanged += Ki_ValueChanged;
-            KuNumerator.ValueChanged += Ku_ValueChanged;
-            KuDenominator.ValueChanged += Ku_ValueChanged;
+            // AddParameter returns null when the device has no such parameter, so only the rows
+            // that exist are subscribed.
+            if (KiNumerator != null) KiNumerator.ValueChanged += Ki_ValueChanged;
+            if (KiDenominator != null) KiDenominator.ValueChanged += Ki_ValueChanged;
+            if (KuNumerator != null) KuNumerator.ValueChanged += Ku_ValueChanged;
+            if (KuDenominator != null) KuDenominator.ValueChanged += Ku_ValueChanged;
         }
         #endregion
 
