@@ -189,10 +189,9 @@ namespace Melnoro.ViewModel.Utils
         internal static bool Shutdown()
         {
             KP_HotReserveType hotReserveType;
-            // Throws NullReferenceException when nothing is selected, because selAg is used
-            // without a null check.
+            // When no agent is selected, the non-Linux reboot command is used.
             AgentController selAg = GetSelectedAgentController(out hotReserveType);
-            var onLinux = selAg.OnLinux();
+            var onLinux = selAg != null && selAg.OnLinux();
             // The hotReserveType worked out above is not used here; the overload called looks it
             // up again from the selection.
             return ExecuteCommandLinesWithoutResults(Resources.RestartCommandTitle, true,
@@ -207,7 +206,7 @@ namespace Melnoro.ViewModel.Utils
         {
             KP_HotReserveType hotReserveType;
             AgentController selAg = GetSelectedAgentController(out hotReserveType);
-            var onLinux = selAg.OnLinux();
+            var onLinux = selAg != null && selAg.OnLinux();
             return ExecuteCommandLinesWithoutResults(controllers, Resources.RestartCommandTitle, true, hotReserveType,
                 ControllerCommands.Reboot(onLinux));
         }
