@@ -334,8 +334,8 @@ namespace Melnoro.ViewModel.Utils
     }
     
     /// <summary>
-    /// Any exception is logged and swallowed, and the method returns false. Unlike the other
-    /// readers, this method never calls AfterReadConfig after BeforeReadConfig.
+    /// Any exception is logged and swallowed, and the method returns false. AfterReadConfig is
+    /// called through finally after BeforeReadConfig.
     /// </summary>
     public static bool ReadKPStatus(AgentController agent)
     {
@@ -385,6 +385,10 @@ namespace Melnoro.ViewModel.Utils
       catch (Exception ex)
       {
         LogManager.GetCurrentClassLogger().Error("Ошибка при чтении статуса устройства: {0}", ex.Message);
+      }
+      finally
+      {
+        _serviceLocator.GetInstance<ServiceViewModel>().AfterReadConfig(true);
       }
 
 
@@ -810,9 +814,8 @@ namespace Melnoro.ViewModel.Utils
       if (isCancelled)
         return result;
 
-      // lastType assumes that the dictionary order matches Main then Reserve. With one writer for
-      // the selected Reserve, lastType is still Main. The loop ends once the type cycles back to
-      // Main, so each side is visited at most once.
+      // The restart goes to the side each writer actually wrote. lastType only bounds the loop:
+      // it ends once the type cycles back to Main, so each side is visited at most once.
       var lastType = KP_HotReserveType.MainController;
       foreach (var v in writers)
       {
@@ -823,7 +826,7 @@ namespace Melnoro.ViewModel.Utils
           {
             // A restart is offered only on QNX, and only for writers that actually wrote network
             // settings.
-            PostProcessSendingNetstart(agentController.Physical, false, lastType);
+            PostProcessSendingNetstart(agentController.Physical, false, configWriter.HotReserveType);
           }
         }
 
@@ -1141,10 +1144,9 @@ namespace Melnoro.ViewModel.Utils
         new Config() { AutoClosePropertyName = connectionCheckIPAddressesVM.AutoClosePropertyName });
 
       var availability = connectionCheckIPAddressesVM.AvailabilityIPAddresses.FirstOrDefault();
-      // The flag is true only when the probe reports NoConnection for the chosen host, so this
-      // value marks the host as unreachable rather than reachable. If the list comes back empty,
-      // the flag stays false.
-      var connection = availability != null && availability.IPAddressAvailability == ConnectionAvailability.NoConnection;
+      // The flag is true only when the probe reports the chosen host as Available. If the list
+      // comes back empty, the flag stays false.
+      var connection = availability != null && availability.IPAddressAvailability == ConnectionAvailability.Available;
 
       var dt = DateTime.Now;
       // The new host is set even if the connection check found it unreachable, and the
