@@ -176,6 +176,10 @@ namespace Melnoro.ViewModel
 			}
 			_selectedObjects.Clear();
 			_selectedObjectsEx.Clear();
+			if (SelectedControllerChanged != null)
+			{
+				RaisePropertyChanged(() => SelectedController);
+			}
 		}
 
 		#endregion
