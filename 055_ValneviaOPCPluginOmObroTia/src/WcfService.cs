@@ -192,10 +192,8 @@ namespace Valnevia.OPC.Plugin.Om.ObroTia
       return port;
     }
 
-    private static void FixMaxItemsInObjectGraphAndOpen(List<ServiceHost> hosts, bool generatePort)
+    private static void FixMaxItemsInObjectGraph(ServiceHost host)
     {
-      foreach (var host in hosts)
-      {
         foreach (var se in host.Description.Endpoints)
         {
           // Raises MaxItemsInObjectGraph to the maximum on every operation so large object graphs
@@ -209,6 +207,14 @@ namespace Valnevia.OPC.Plugin.Om.ObroTia
             op.Behavior.MaxItemsInObjectGraph = Int32.MaxValue;
           }
         }
+    }
+
+    private static void FixMaxItemsInObjectGraphAndOpen(List<ServiceHost> hosts, bool generatePort)
+    {
+      for (int i = 0; i < hosts.Count; i++)
+      {
+        var host = hosts[i];
+        FixMaxItemsInObjectGraph(host);
 
         int attempt = 0;
         // Up to 100 tries, each with a fresh port, to get past port races. The return after the
@@ -227,8 +233,8 @@ namespace Valnevia.OPC.Plugin.Om.ObroTia
           }
           catch (Exception e)
           {
-            // A faulted host must be closed before it can be opened again; errors from closing are
-            // ignored so the next attempt still runs.
+            // A failed host is closed and replaced by a new one for the next attempt; errors from
+            // closing are ignored so the next attempt still runs.
             try
             {
               host.Close();
@@ -236,6 +242,8 @@ namespace Valnevia.OPC.Plugin.Om.ObroTia
             catch
             {         
             }
+            hosts[i] = host = new ServiceHost(host.Description.ServiceType);
+            FixMaxItemsInObjectGraph(host);
             MyLogger.Get().Error(e, "Ошибка при открытии канала: ");
             LogManager.Flush();
           }
