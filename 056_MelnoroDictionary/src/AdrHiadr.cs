@@ -84,7 +84,7 @@ namespace Melnoro.Dictionary
                 }
 
                 var externalAdrHiadr3 = GetHiadrAdr3(melnoroHiadr, nameMeas);
-                if (!string.IsNullOrEmpty(externalAdrHiadr3.Item1) && !string.IsNullOrEmpty(externalAdrHiadr3.Item2))
+                if (!string.IsNullOrEmpty(externalAdrHiadr3?.Item1) && !string.IsNullOrEmpty(externalAdrHiadr3?.Item2))
                 {
                     melnoroHiadr = $"{externalAdrHiadr3.Item1}|{externalAdrHiadr3.Item2}";
                 }
@@ -95,7 +95,7 @@ namespace Melnoro.Dictionary
                 }
 
                 var linkedAdrHiadr3 = GetHiadrAdr3(melnoroHiadrLink, nameMeas);
-                if (!string.IsNullOrEmpty(linkedAdrHiadr3.Item1) && !string.IsNullOrEmpty(linkedAdrHiadr3.Item2))
+                if (!string.IsNullOrEmpty(linkedAdrHiadr3?.Item1) && !string.IsNullOrEmpty(linkedAdrHiadr3?.Item2))
                 {
                     melnoroHiadr = $"{melnoroHiadr},{linkedAdrHiadr3.Item1}|{linkedAdrHiadr3.Item2}";
                 }
@@ -103,7 +103,7 @@ namespace Melnoro.Dictionary
             else
             {
                 var hiadrAdr3 = GetHiadrAdr3(adrHiadr, nameMeas);
-                if(!string.IsNullOrEmpty(hiadrAdr3.Item1) && !string.IsNullOrEmpty(hiadrAdr3.Item2))
+                if(!string.IsNullOrEmpty(hiadrAdr3?.Item1) && !string.IsNullOrEmpty(hiadrAdr3?.Item2))
                     melnoroHiadr = $"{hiadrAdr3.Item1}|{hiadrAdr3.Item2}";
             }
 
@@ -166,7 +166,7 @@ namespace Melnoro.Dictionary
             int newAdr;
             // Only the low address is shifted. For example, "12|100" with number 3 gives "12|103".
             // A non-numeric adr is returned unchanged.
-            if (int.TryParse(adrTosetHiadr.Item2, out newAdr))
+            if (int.TryParse(adrTosetHiadr?.Item2, out newAdr))
             {
                 var adrTmp = newAdr + number;
                 return new Tuple<string, string, string>(adrTosetHiadr.Item1, adrTmp.ToString(), adrTosetHiadr.Item3);
@@ -225,6 +225,10 @@ namespace Melnoro.Dictionary
                 {
                     result = "65530|65527";
                 }
+            }
+            if (result == null)
+            {
+                return null;
             }
             item = new Tuple<string, string, string>(GetHiAdr(result), GetAdr(result), adrHiadr3);
 
