@@ -1163,7 +1163,10 @@ namespace Melnoro.Dictionary
 
                     var fTemplatePath = SetPropertyXml(deviceId, deviceProperties, ref _nextIdProperty, 246, dfi.Filename);
                     if (fTemplatePath != null)
+                    {
 				        xProperties.Add(fTemplatePath);
+                        deviceProperties[246] = fTemplatePath;
+                    }
 
                     var fType1834 = SetPropertyXml(deviceId, deviceProperties, ref _nextIdProperty, 1834, (int)dfi.TypeBmrz);
                     if (fType1834 != null)
@@ -1197,8 +1200,8 @@ namespace Melnoro.Dictionary
                             xProperties.Add(fTemplateTitle);
                     }
 
-                    // This repeats property 246 set above. The first call adds the element but
-                    // doesn't update deviceProperties, so this call adds a second 246 element.
+                    // This repeats property 246 set above. The first call also records the element
+                    // in deviceProperties, so this call updates it in place.
                     var fTemplatePath1 = SetPropertyXml(deviceId, deviceProperties, ref _nextIdProperty, 246, dfi.Filename);
                     if (fTemplatePath1 != null)
                         xProperties.Add(fTemplatePath1);
