@@ -34,8 +34,9 @@ namespace Melnoro.Dictionary
         internal static int SecondsFromBeginTime(string strDateTime)
         {
             // Seconds since the OLE Automation base date, 30.12.1899; for example "00:01:00" gives
-            // 60.
-            return (int)((StringToDateTime(strDateTime) - (DateTime.FromOADate(0))).TotalSeconds);
+            // 60. A date too far from that base for an int gives 0, as an unreadable value does.
+            var seconds = (StringToDateTime(strDateTime) - (DateTime.FromOADate(0))).TotalSeconds;
+            return seconds > int.MaxValue || seconds < int.MinValue ? 0 : (int)seconds;
         }
         internal static DateTime StringToDateTime(string Value)
         {
