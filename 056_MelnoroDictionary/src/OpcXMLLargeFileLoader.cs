@@ -32,6 +32,11 @@ namespace Melnoro.Dictionary
         private static Dictionary<string, Dictionary<long, int>> _cacheObjectPositions;
 
         /// <summary>
+        /// Файл, для которого построен индекс позиций шаблонов
+        /// </summary>
+        private static string _cacheObjectPositionsFilename;
+
+        /// <summary>
         /// Название тега для xml - файлов .opcp
         /// </summary>
         private const string PropertyTagName = "Property";
@@ -245,11 +250,12 @@ namespace Melnoro.Dictionary
 
             var resultXmlTemplate = string.Empty;
 
-            // The index is built from the first file requested and reused for every later file
-            // name, since it is not keyed by file.
-            if (_cacheObjectPositions.IsNullOrEmpty())
+            // The index is built for the requested file and rebuilt when a different file name
+            // is requested.
+            if (_cacheObjectPositions.IsNullOrEmpty() || _cacheObjectPositionsFilename != filename)
             {
                 _cacheObjectPositions = GetTemplatePositionsFromXMLFile(filename);
+                _cacheObjectPositionsFilename = filename;
             }
 
             // Lookup is case-insensitive because keys were stored upper-case.
@@ -515,9 +521,12 @@ namespace Melnoro.Dictionary
                     {
                         int count = opcTemplates.Count;
 
-                        // All names share one forward reader, so they are found only in file
-                        // order.
-                        XElement elem = LoadTemplateElementInDocument(reader, templCsv);
+                        // Each name is searched with its own forward reader from the file start.
+                        XElement elem;
+                        using (XmlReader templReader = XmlReader.Create(filename))
+                        {
+                            elem = LoadTemplateElementInDocument(templReader, templCsv);
+                        }
                         // если шаблон не найден, пишем об этом в журнал
                         if (elem == null)
                         {
