@@ -246,5 +246,21 @@ namespace Melnoro.Tests.ModelKP
                 Assert.Equal(new[] { true, true, false }, new[] { meter.SelectTaskAccounting(), meter.UseTelemechanicsCEE(), meter.UseTelemechanicsIU() });
             }
         }
+
+        /// <summary>
+        /// A meter's voltage and current ratios with a fractional part, as typed on its page, are stored as numerator and
+        /// denominator (Meter.KU_CFG, KI_CFG) and read back whole: 1.5 and 2.25, not 1 and 2.
+        /// </summary>
+        [Fact]
+        public void AMetersFractionalRatiosAreKept()
+        {
+            using (var project = new Project())
+            {
+                var meter = project.AddMeter();
+                meter.KU_CFG = 1.5;
+                meter.KI_CFG = 2.25;
+                Assert.Equal(new[] { 1.5, 2.25 }, new[] { meter.KU_CFG, meter.KI_CFG });
+            }
+        }
     }
 }
