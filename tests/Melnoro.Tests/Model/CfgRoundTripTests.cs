@@ -463,5 +463,39 @@ namespace Melnoro.Tests.Model
                 RemoveDirectory(dir);
             }
         }
+
+        /// <summary>
+        /// A Linux controller's LAN1 with a static address and an alias written to net.conf (NetConf.FromModel) and read
+        /// back into a second controller (NetConf.ToModel): both addresses with their masks come back.
+        /// </summary>
+        [Fact]
+        public void LinuxControllerStaticAddressAndAliasComeBackFromNetConf()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "melnoro-netconf-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                using (var model = new KpModel())
+                {
+                    var iecChannel = ServiceLocator.Current.GetInstance<IAddressSpace>().AddObject(model.Root, 239850);
+                    var kp = model.AddController(ObjectConsts.MelnoroControllerKPR01M, iecChannel);
+                    var lan1 = LogicNetwork.GetInterfaces(kp.InterfacesLan().Single(l => l.SelectInterface == KP_Interface.LAN1), KitNumber.FirstDevice);
+                    lan1.DhcpActive = false;
+                    lan1.RemoveAllHosts(KitNumber.FirstDevice);
+                    lan1.AddHost(KitNumber.FirstDevice, "192.0.2.17", "255.255.255.0");
+                    lan1.AddHost(KitNumber.FirstDevice, "198.51.100.5", "255.255.0.0");
+                    new Melnoro.CfgFiles.RAY.NetConf.NetConf(true).FromModel(kp, dir, KitNumber.FirstDevice);
+
+                    var read = model.AddController(ObjectConsts.MelnoroControllerKPR01M, iecChannel);
+                    Assert.True(new Melnoro.CfgFiles.RAY.NetConf.NetConf().ToModel(read, dir, KitNumber.FirstDevice));
+                    var readLan1 = LogicNetwork.GetInterfaces(read.InterfacesLan().Single(l => l.SelectInterface == KP_Interface.LAN1), KitNumber.FirstDevice);
+                    Assert.Equal(new[] { "192.0.2.17|255.255.255.0", "198.51.100.5|255.255.0.0" },
+                        readLan1.Settings.Where(ip => !FunctionNetwork.IsSkipIp(ip.Host)).Select(ip => ip.Host + "|" + ip.Netmask).ToArray());
+                }
+            }
+            finally
+            {
+                RemoveDirectory(dir);
+            }
+        }
     }
 }
