@@ -81,7 +81,9 @@ namespace Thread.Utils
 
         ~ReadSync()
         {
-            Dispose();
+            // The finalizer thread does not own the lock, so releasing it from here fails.
+            try { Dispose(); }
+            catch (SynchronizationLockException) { }
         }
     }
 
@@ -119,7 +121,9 @@ namespace Thread.Utils
 
         ~UpgradeableReadSync()
         {
-            Dispose();
+            // The finalizer thread does not own the lock, so releasing it from here fails.
+            try { Dispose(); }
+            catch (SynchronizationLockException) { }
         }
     }
 

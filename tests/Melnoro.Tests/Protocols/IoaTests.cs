@@ -63,5 +63,14 @@ namespace Melnoro.Tests.Protocols
             Assert.True(IoaCommonLinux.InRanges(5, new[] { new RangeIecAddresses(1, 6) }));
             Assert.False(IoaCommonLinux.InRanges(6, new[] { new RangeIecAddresses(1, 6) }));
         }
+
+        [Fact]
+        public void SpecialDataPointsComeBackFromTheirAddress()
+        {
+            // special data pins 320.. take the KPR addresses from 0x25f0
+            var oid = OID.FromToi(new TOI(EModule.SpecData, 330));
+            Assert.Equal(0x25f0 + 10, oid.Ioa());
+            Assert.Equal(new TOI(EModule.SpecData, 330), oid.ToToi());
+        }
     }
 }
