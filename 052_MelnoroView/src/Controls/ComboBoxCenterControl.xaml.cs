@@ -41,12 +41,13 @@ namespace Melnoro.View.Controls
         }
 
         /// <summary>
-        /// The new value must be an ObservableCollection of GridViewColumn; it becomes the Column list
-        /// that the selection filters.
+        /// The new value is expected to be a collection of GridViewColumn; it becomes the Column list
+        /// that the selection filters. Any other type, or null, leaves the list empty.
         /// </summary>
         private static void ColumnsItemPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            (d as ComboBoxCenterControl).Column = (e.NewValue as ObservableCollection<GridViewColumn>).ToList();
+            var columns = e.NewValue as IEnumerable<GridViewColumn>;
+            (d as ComboBoxCenterControl).Column = columns != null ? columns.ToList() : new List<GridViewColumn>();
         }
 
         #endregion Fields
