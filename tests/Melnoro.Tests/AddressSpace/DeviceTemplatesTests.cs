@@ -109,6 +109,17 @@ namespace Melnoro.Tests.Dictionaries
         }
 
         [Fact]
+        public void AMeasureWithoutAnAddressIsListedWithNone()
+        {
+            var reader = new DeviceInfoXmlReader("ASUTP.xml", p => 0, OuterFunctions._FilterNameFunction, ExtensionMain._GetNameFunction, OuterFunctions._GetExcludedModification);
+            var device = System.Xml.Linq.XElement.Parse(Device.Replace("          <Property DicID=\"9806\" Value=\"0x12345678\" />\r\n", string.Empty));
+
+            var info = reader.GetFullDeviceInfo("melnoro_template_test.lib.xml", device, false);
+
+            Assert.Equal(string.Empty, info.Measurements.Single().IntAddrInOut);
+        }
+
+        [Fact]
         public void AUserTemplateFileFillsTheDeviceAndGivesItsOpcTree()
         {
             using (var shipped = new ShippedDictionary())
