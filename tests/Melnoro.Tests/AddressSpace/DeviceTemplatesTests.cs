@@ -92,6 +92,37 @@ namespace Melnoro.Tests.Dictionaries
         }
 
         [Fact]
+        public void TemplatesAreFoundByNameInAnyOrder()
+        {
+            using (var shipped = new ShippedDictionary())
+            {
+                var path = WriteTemplateSet(shipped.Folder);
+
+                // A name the set lacks, asked first, leaves the next one to be found.
+                var found = OpcXMLLargeFileLoader.ReadByCSVTemplates(path, new[] { "NONE", "set4tm.CSV" });
+
+                Assert.Equal("SET4TM", found["set4tm.CSV"]?.Attribute("Name").Value);
+            }
+        }
+
+        [Fact]
+        public void ASecondTemplateSetIsReadByItsOwnPlaces()
+        {
+            using (var shipped = new ShippedDictionary())
+            {
+                var path = WriteTemplateSet(shipped.Folder);
+                var other = Path.Combine(shipped.Folder, "other.lib.xml");
+                var device = Device.Replace("SET4TM", "PSCH4TM");
+                File.WriteAllText(other, "<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n<OPCBranchData>\r\n  <IUTemplates>\r\n" +
+                    "    <Object Name=\"_Группа_Счётчики\" DicParentID=\"24\" DicUserID=\"25\">\r\n" + device +
+                    "    </Object>\r\n  </IUTemplates>\r\n</OPCBranchData>\r\n", new UTF8Encoding(true));
+
+                Assert.Equal(Device.Trim(), OpcXMLLargeFileLoader.GetTemplateItemInFileFast(path, "set4tm"));
+                Assert.Equal(device.Trim(), OpcXMLLargeFileLoader.GetTemplateItemInFileFast(other, "psch4tm"));
+            }
+        }
+
+        [Fact]
         public void TheFullDeviceInfoListsTheMeasuresWithTheirAddresses()
         {
             var reader = new DeviceInfoXmlReader("ASUTP.xml", p => 0, OuterFunctions._FilterNameFunction, ExtensionMain._GetNameFunction, OuterFunctions._GetExcludedModification);
