@@ -200,6 +200,20 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
+        /// The МП-04 picked, its setpoints-by-centres page's state tab lists the controller's TI meter input after the
+        /// states; that row, not a state, shows no main or extended address.
+        /// </summary>
+        [Fact]
+        public void Mp04CentresStateTabShowsItsMeterInputRowWithoutAddresses()
+        {
+            OpenControllerWindow();
+            var states = ShowTab<InOutPutCentersViewModel>().Tabs.OfType<Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.IuStatesViewModel>().Single();
+            var meterRow = states.Input.Single(row => row.Input is Input_MeterTI);
+            Assert.Null(meterRow.AddressMain);
+            Assert.Null(meterRow.AddressExtended);
+        }
+
+        /// <summary>
         /// Rows 33/34: a user addressing table of the controller, with a row for an input of its TS module, is
         /// exported by the "Data broadcast" page's addressing tab to a .taddr file and imported back from it: the import
         /// clears the tables and the file's table comes back with its identifier, name and row (address, data type).
