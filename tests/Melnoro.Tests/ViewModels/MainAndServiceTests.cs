@@ -334,6 +334,49 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
+        /// The IU template editor (Main tab): a new group given two user templates is removed; its templates go
+        /// with it (their copied files deleted), as it is the group the others' templates would move to.
+        /// </summary>
+        [Fact]
+        public void UserGroupWithTwoTemplatesIsRemoved()
+        {
+            var copied = new[] { "Первый", "Второй" }.Select(n => Path.Combine(Melnoro.Dictionary.ExtensionMain.UserXmlFolder(), n + ".lib.xml")).ToArray();
+            var groups = Path.Combine(Melnoro.Dictionary.ExtensionMain.UserXmlFolder(), "base");
+            TemplateDeviceViewModel editor = null;
+            _windows = msg =>
+            {
+                editor = (TemplateDeviceViewModel)msg.DataContext;
+                editor.AddGroupCommand.Execute(null);
+                var group = editor.SelectedItem;
+                foreach (var name in new[] { "Первый", "Второй" })
+                {
+                    _pickedFile = Path.Combine(_shipped.Folder, name + ".lib.xml");
+                    File.WriteAllText(_pickedFile, "<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n<OPCBranchData>\r\n" +
+                        "      <Object Name=\"" + name + "\" DicParentID=\"1\" DicUserID=\"1\" Description=\"" + name + "\">\r\n" +
+                        "        <Property DicID=\"6010\" Value=\"SET4TM.csv\" />\r\n" +
+                        "      </Object>\r\n</OPCBranchData>\r\n", new UTF8Encoding(true));
+                    editor.SelectedItem = group;
+                    editor.AddDeviceCommand.Execute(null);
+                }
+                Assert.Equal(2, group.Devices.Count());
+                editor.SelectedItem = group;
+                editor.RemoveNodeCommand.Execute(null);
+                return MessageBoxResult.OK;
+            };
+            try
+            {
+                SimpleIoc.Default.GetInstance<CommandViewModel>().TemplatesIUCommand.Execute(null);
+                Assert.DoesNotContain(editor.TemplateGroups, g => g.Name == "Новая группа");
+                Assert.False(copied.Any(File.Exists));
+            }
+            finally
+            {
+                foreach (var file in copied) File.Delete(file);
+                if (Directory.Exists(groups)) Directory.Delete(groups, true);
+            }
+        }
+
+        /// <summary>
         /// Saving and loading the address space (Main tab): "save as" writes it to the file picked and makes that
         /// file the first recent one; a change saved after that goes to the configurator's own file; reopening
         /// the recent file loads it back (the change is gone).
