@@ -377,6 +377,38 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
+        /// The IU template editor (Main tab): a file that is no template, picked to add one, leaves no template in
+        /// the group.
+        /// </summary>
+        [Fact]
+        public void FileThatIsNoTemplateAddsNoTemplate()
+        {
+            _pickedFile = Path.Combine(_shipped.Folder, "Пустой.lib.xml");
+            File.WriteAllText(_pickedFile, "не шаблон");
+            var copied = Path.Combine(Melnoro.Dictionary.ExtensionMain.UserXmlFolder(), "Пустой.lib.xml");
+            var groups = Path.Combine(Melnoro.Dictionary.ExtensionMain.UserXmlFolder(), "base");
+            TemplateNode group = null;
+            _windows = msg =>
+            {
+                var editor = (TemplateDeviceViewModel)msg.DataContext;
+                editor.AddGroupCommand.Execute(null);
+                group = editor.SelectedItem;
+                editor.AddDeviceCommand.Execute(null);
+                return MessageBoxResult.OK;
+            };
+            try
+            {
+                SimpleIoc.Default.GetInstance<CommandViewModel>().TemplatesIUCommand.Execute(null);
+                Assert.Empty(group.Devices);
+            }
+            finally
+            {
+                File.Delete(copied);
+                if (Directory.Exists(groups)) Directory.Delete(groups, true);
+            }
+        }
+
+        /// <summary>
         /// Saving and loading the address space (Main tab): "save as" writes it to the file picked and makes that
         /// file the first recent one; a change saved after that goes to the configurator's own file; reopening
         /// the recent file loads it back (the change is gone).
