@@ -277,6 +277,41 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
+        /// Row 34 (issue 60): a .taddr file whose content is not XML is refused by the import with its message, and the
+        /// controller's addressing tables stay as they were (the file is parsed before the tables are cleared).
+        /// </summary>
+        [Fact]
+        public void AddressingImportOfAFileThatDoesNotParseKeepsTheTables()
+        {
+            var input = AddTsModule().First();
+            var table = Kp.Addressing.AddTable();
+            table.Name = "Диспетчерский пункт";
+            table.AddInputOutput(input.GetToi()).AddressObjInf = 4242;
+
+            OpenControllerWindow();
+            var broadcast = new DataBroadcastMainViewModel(SimpleIoc.Default.GetInstance<ComponentsConfigViewModel>());
+            var page = broadcast.Tabs.OfType<AddressingTablesConfigViewModel>().Single();
+            var file = Path.Combine(_dir, "broken.taddr");
+            File.WriteAllText(file, "not an addressing file");
+            AppDomain.CurrentDomain.SetData("Microsoft.Win32.FileDialog", (Func<object, bool>)(dialog =>
+            {
+                ((Microsoft.Win32.FileDialog)dialog).FileName = file;
+                return true;
+            }));
+            try
+            {
+                page.LoadAddressingFromCommand.Execute(null);
+            }
+            finally
+            {
+                AppDomain.CurrentDomain.SetData("Microsoft.Win32.FileDialog", null);
+            }
+            Assert.Contains(_dialogs, d => d.Contains("Файл адресации не был загружен"));
+            Assert.Same(table, Assert.Single(Kp.Addressing.Tables));
+            Assert.Equal(4242u, Assert.Single(table.Inputs).AddressObjInf);
+        }
+
+        /// <summary>
         /// Row 33: the controller's table list (ControllerAddressingTablesConfigViewModel, the page's content for a
         /// controller) adds a table (the first free user identifier, a row for each measurement), duplicates it (the
         /// next number in its name and identifier, its rows copied) and removes the selected one.
