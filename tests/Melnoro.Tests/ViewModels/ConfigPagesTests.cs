@@ -230,6 +230,26 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
+        /// Row 35 (issue 60): an input activated on the addressing tab for a default table that addresses it natively
+        /// enters that table once: the table's objects hold one entry for it, as its list does.
+        /// </summary>
+        [Fact]
+        public void AddressingTabActivatesAnInputInADefaultTableOnce()
+        {
+            var input = AddTsModule().First();
+            OpenControllerWindow();
+            var page = new DataBroadcastMainViewModel(SimpleIoc.Default.GetInstance<ComponentsConfigViewModel>()).Tabs.OfType<AddressingTablesConfigViewModel>().Single();
+            page.Show();
+            var row = page.MeasurementAddressing.First(r => Equals(r.CurrentTOI, input.GetToiBy(r.TypeTOI)));
+            var table = Kp.Addressing.DefaultTables.First(t => input.SupportTableAddressing(row.TypeTOI, ((KP_AddresingTable)t.Identifier).ToDefaultAddressing()));
+            row.ActivityAddressing[table.Identifier] = false;
+            row.ActivityAddressing[table.Identifier] = true;
+
+            Assert.Single(table.Inputs, e => Equals(e.UniqueTOI, row.CurrentTOI));
+            Assert.Equal(table.Inputs.Count, table.Object.ChildrenOfType(ObjectConsts.MelnoroMeasurementAddressing).Count());
+        }
+
+        /// <summary>
         /// Row 35, the window's IEC 60870 tab: the controller's inputs are listed; one put into group 1 gets that
         /// group's bit in its mask (beside the general interrogation's) and the tab, made again, shows it in the
         /// group; taken out of it, its mask is the general interrogation's alone.
