@@ -314,6 +314,29 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
+        /// Collecting stopped from the tab while the meters page collects: the current data service keeps no collector
+        /// of the controller's, so nothing surveys it any more.
+        /// </summary>
+        [Fact]
+        public void CollectingStoppedOnTheMetersPageLeavesNoCollector()
+        {
+            Services.ServicesJobsTests.PutCurrentDataSnapshot(_dir);
+            Melnoro.ViewModel.Properties.Settings.Default.RunDataCollectors = true;
+            var ribbon = OpenControllerWindow(Qnx);
+            ribbon.SelectedTab = ribbon.Tabs.OfType<CurrentDataTabViewModel>().Single();
+            var meterings = Assert.IsType<CurrentMeteringsMainViewModel>(SimpleIoc.Default.GetInstance<CurrentDataMainViewModel>().SelectedData);
+            var meters = Assert.IsType<MetersViewModel>(meterings.SelectedCenter);
+            Assert.True(SpinWait.SpinUntil(() => meters.State != null && meters.State.Contains("42"), 30000), meters.State);
+
+            meterings.StopCollectingCommand.Execute(null);
+
+            var collectors = (System.Collections.IDictionary[])typeof(CurrentDataService)
+                .GetField("_dataCollectors", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .GetValue(SimpleIoc.Default.GetInstance<CurrentDataService>());
+            Assert.All(collectors, c => Assert.Empty(c));
+        }
+
+        /// <summary>
         /// The phasor diagram of a meter (the current data page's ShowPhasorCommand): a meter added from the add dialog
         /// of an МП-04's RS-485 port comes with the phase voltages and currents as its measurements; with its
         /// telemechanics on they are the page's rows, the diagram is offered for a row of the meter and shows the
