@@ -93,6 +93,25 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
+        /// Collecting left on at the program's close: the close stops it, and the choice kept in the user's settings
+        /// stays on, so the next start collects again.
+        /// </summary>
+        [Fact]
+        public void CollectingLeftOnStaysChosenAfterTheProgramsClose()
+        {
+            var ribbon = OpenControllerWindow(Qnx);
+            ribbon.SelectedTab = ribbon.Tabs.OfType<CurrentDataTabViewModel>().Single();
+            var meterings = SimpleIoc.Default.GetInstance<CurrentMeteringsMainViewModel>();
+            if (meterings.StartCollectingCommand.CanExecute(null))
+                meterings.StartCollectingCommand.Execute(null);
+
+            Messenger.Default.Send(new Melnoro.ViewModel.Messages.ShutdownNotifyMessage());
+
+            Assert.False(meterings.NeedData);
+            Assert.True(ViewModelSettings.Default.RunDataCollectors);
+        }
+
+        /// <summary>
         /// The current data tab's "Запрос данных" group: for the МП-04 its Start, Stop, Charts and Phasors, on the current
         /// meterings' commands (no page binds them: the ribbon is the way in); the power profiles button, whose read takes
         /// an IEC controller, is the КПР-01М's (the group the tab builds for its selection).
