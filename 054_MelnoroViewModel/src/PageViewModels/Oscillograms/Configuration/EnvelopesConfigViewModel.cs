@@ -37,12 +37,11 @@ namespace Melnoro.ViewModel.PageViewModels.Oscillograms.Configuration
         public override void NavigateTo(IObjectBase @object, PropertyType? propertyType = null) { }
 
         /// <summary>
-        /// No null guard here, unlike Config and RmsConfig: reading this with no controller
-        /// selected throws.
+        /// With no controller selected both are null.
         /// </summary>
-        public IPropertyBase DurationProp => Controller.Oscillography.Envelope.Properties.DurationRecordingToFileMS;
+        public IPropertyBase DurationProp => RmsConfig?.Properties.DurationRecordingToFileMS;
 
-        public IPropertyBase RollbackToStartProp => Controller.Oscillography.Envelope.Properties.RollbackToStartMS;
+        public IPropertyBase RollbackToStartProp => RmsConfig?.Properties.RollbackToStartMS;
 
         // Запись команд от блока (передача)
         public bool UseCANAsTransmissionWriteRmsCommands
@@ -135,14 +134,15 @@ namespace Melnoro.ViewModel.PageViewModels.Oscillograms.Configuration
         }
 
         /// <summary>
-        /// Channel properties dereference RmsConfig without a null check, so binding them with no
-        /// controller selected throws; only the interface masks are guarded.
+        /// With no controller selected the channels read false and writes are ignored.
         /// </summary>
         public bool UseChannelIa
         {
-            get => RmsConfig.EnvelopeMaskChannels.IsEnabled(EnvelopeMaskChannels.Ia);
+            get => RmsConfig != null && RmsConfig.EnvelopeMaskChannels.IsEnabled(EnvelopeMaskChannels.Ia);
             set
             {
+                if (RmsConfig == null) 
+                    return;
                 // Each checkbox toggles one bit of EnvelopeMaskChannels and keeps the others, so
                 // any combination of channels can be stored, including none.
                 RmsConfig.EnvelopeMaskChannels = RmsConfig.EnvelopeMaskChannels.GetUpdateValue(value, EnvelopeMaskChannels.Ia);
@@ -152,9 +152,11 @@ namespace Melnoro.ViewModel.PageViewModels.Oscillograms.Configuration
 
         public bool UseChannelIb
         {
-            get => RmsConfig.EnvelopeMaskChannels.IsEnabled(EnvelopeMaskChannels.Ib);
+            get => RmsConfig != null && RmsConfig.EnvelopeMaskChannels.IsEnabled(EnvelopeMaskChannels.Ib);
             set
             {
+                if (RmsConfig == null) 
+                    return;
                 RmsConfig.EnvelopeMaskChannels = RmsConfig.EnvelopeMaskChannels.GetUpdateValue(value, EnvelopeMaskChannels.Ib);
                 RaisePropertyChanged(() => UseChannelIb);
             }
@@ -162,9 +164,11 @@ namespace Melnoro.ViewModel.PageViewModels.Oscillograms.Configuration
 
         public bool UseChannelIc
         {
-            get => RmsConfig.EnvelopeMaskChannels.IsEnabled(EnvelopeMaskChannels.Ic);
+            get => RmsConfig != null && RmsConfig.EnvelopeMaskChannels.IsEnabled(EnvelopeMaskChannels.Ic);
             set
             {
+                if (RmsConfig == null) 
+                    return;
                 RmsConfig.EnvelopeMaskChannels = RmsConfig.EnvelopeMaskChannels.GetUpdateValue(value, EnvelopeMaskChannels.Ic);
                 RaisePropertyChanged(() => UseChannelIc);
             }
@@ -172,9 +176,11 @@ namespace Melnoro.ViewModel.PageViewModels.Oscillograms.Configuration
 
         public bool UseChannelUa
         {
-            get => RmsConfig.EnvelopeMaskChannels.IsEnabled(EnvelopeMaskChannels.Ua);
+            get => RmsConfig != null && RmsConfig.EnvelopeMaskChannels.IsEnabled(EnvelopeMaskChannels.Ua);
             set
             {
+                if (RmsConfig == null) 
+                    return;
                 RmsConfig.EnvelopeMaskChannels = RmsConfig.EnvelopeMaskChannels.GetUpdateValue(value, EnvelopeMaskChannels.Ua);
                 RaisePropertyChanged(() => UseChannelUa);
             }
@@ -182,9 +188,11 @@ namespace Melnoro.ViewModel.PageViewModels.Oscillograms.Configuration
 
         public bool UseChannelUb
         {
-            get => RmsConfig.EnvelopeMaskChannels.IsEnabled(EnvelopeMaskChannels.Ub);
+            get => RmsConfig != null && RmsConfig.EnvelopeMaskChannels.IsEnabled(EnvelopeMaskChannels.Ub);
             set
             {
+                if (RmsConfig == null) 
+                    return;
                 RmsConfig.EnvelopeMaskChannels = RmsConfig.EnvelopeMaskChannels.GetUpdateValue(value, EnvelopeMaskChannels.Ub);
                 RaisePropertyChanged(() => UseChannelUb);
             }
@@ -192,9 +200,11 @@ namespace Melnoro.ViewModel.PageViewModels.Oscillograms.Configuration
 
         public bool UseChannelUc
         {
-            get => RmsConfig.EnvelopeMaskChannels.IsEnabled(EnvelopeMaskChannels.Uc);
+            get => RmsConfig != null && RmsConfig.EnvelopeMaskChannels.IsEnabled(EnvelopeMaskChannels.Uc);
             set
             {
+                if (RmsConfig == null) 
+                    return;
                 RmsConfig.EnvelopeMaskChannels = RmsConfig.EnvelopeMaskChannels.GetUpdateValue(value, EnvelopeMaskChannels.Uc);
                 RaisePropertyChanged(() => UseChannelUc);
             }
@@ -202,9 +212,11 @@ namespace Melnoro.ViewModel.PageViewModels.Oscillograms.Configuration
 
         public bool UseChannelUab
         {
-            get => RmsConfig.EnvelopeMaskChannels.IsEnabled(EnvelopeMaskChannels.Uab);
+            get => RmsConfig != null && RmsConfig.EnvelopeMaskChannels.IsEnabled(EnvelopeMaskChannels.Uab);
             set
             {
+                if (RmsConfig == null) 
+                    return;
                 RmsConfig.EnvelopeMaskChannels = RmsConfig.EnvelopeMaskChannels.GetUpdateValue(value, EnvelopeMaskChannels.Uab);
                 RaisePropertyChanged(() => UseChannelUab);
             }
@@ -212,9 +224,11 @@ namespace Melnoro.ViewModel.PageViewModels.Oscillograms.Configuration
 
         public bool UseChannelUbc
         {
-            get => RmsConfig.EnvelopeMaskChannels.IsEnabled(EnvelopeMaskChannels.Ubc);
+            get => RmsConfig != null && RmsConfig.EnvelopeMaskChannels.IsEnabled(EnvelopeMaskChannels.Ubc);
             set
             {
+                if (RmsConfig == null) 
+                    return;
                 RmsConfig.EnvelopeMaskChannels = RmsConfig.EnvelopeMaskChannels.GetUpdateValue(value, EnvelopeMaskChannels.Ubc);
                 RaisePropertyChanged(() => UseChannelUbc);
             }
@@ -222,9 +236,11 @@ namespace Melnoro.ViewModel.PageViewModels.Oscillograms.Configuration
 
         public bool UseChannelUca
         {
-            get => RmsConfig.EnvelopeMaskChannels.IsEnabled(EnvelopeMaskChannels.Uca);
+            get => RmsConfig != null && RmsConfig.EnvelopeMaskChannels.IsEnabled(EnvelopeMaskChannels.Uca);
             set
             {
+                if (RmsConfig == null) 
+                    return;
                 RmsConfig.EnvelopeMaskChannels = RmsConfig.EnvelopeMaskChannels.GetUpdateValue(value, EnvelopeMaskChannels.Uca);
                 RaisePropertyChanged(() => UseChannelUca);
             }
@@ -236,9 +252,11 @@ namespace Melnoro.ViewModel.PageViewModels.Oscillograms.Configuration
         /// </summary>
         public bool UseChannelI2
         {
-            get => RmsConfig.EnvelopeMaskChannels.IsEnabled(EnvelopeMaskChannels.I2);
+            get => RmsConfig != null && RmsConfig.EnvelopeMaskChannels.IsEnabled(EnvelopeMaskChannels.I2);
             set
             {
+                if (RmsConfig == null) 
+                    return;
                 RmsConfig.EnvelopeMaskChannels = RmsConfig.EnvelopeMaskChannels.GetUpdateValue(value, EnvelopeMaskChannels.I2);
                 RaisePropertyChanged(() => UseChannelI2);
             }
@@ -246,9 +264,11 @@ namespace Melnoro.ViewModel.PageViewModels.Oscillograms.Configuration
 
         public bool UseChannelI1
         {
-            get => RmsConfig.EnvelopeMaskChannels.IsEnabled(EnvelopeMaskChannels.I1);
+            get => RmsConfig != null && RmsConfig.EnvelopeMaskChannels.IsEnabled(EnvelopeMaskChannels.I1);
             set
             {
+                if (RmsConfig == null) 
+                    return;
                 RmsConfig.EnvelopeMaskChannels = RmsConfig.EnvelopeMaskChannels.GetUpdateValue(value, EnvelopeMaskChannels.I1);
                 RaisePropertyChanged(() => UseChannelI1);
             }
@@ -256,9 +276,11 @@ namespace Melnoro.ViewModel.PageViewModels.Oscillograms.Configuration
 
         public bool UseChannelI0
         {
-            get => RmsConfig.EnvelopeMaskChannels.IsEnabled(EnvelopeMaskChannels.I0);
+            get => RmsConfig != null && RmsConfig.EnvelopeMaskChannels.IsEnabled(EnvelopeMaskChannels.I0);
             set
             {
+                if (RmsConfig == null) 
+                    return;
                 RmsConfig.EnvelopeMaskChannels = RmsConfig.EnvelopeMaskChannels.GetUpdateValue(value, EnvelopeMaskChannels.I0);
                 RaisePropertyChanged(() => UseChannelI0);
             }
@@ -266,9 +288,11 @@ namespace Melnoro.ViewModel.PageViewModels.Oscillograms.Configuration
 
         public bool UseChannelU2
         {
-            get => RmsConfig.EnvelopeMaskChannels.IsEnabled(EnvelopeMaskChannels.U2);
+            get => RmsConfig != null && RmsConfig.EnvelopeMaskChannels.IsEnabled(EnvelopeMaskChannels.U2);
             set
             {
+                if (RmsConfig == null) 
+                    return;
                 RmsConfig.EnvelopeMaskChannels = RmsConfig.EnvelopeMaskChannels.GetUpdateValue(value, EnvelopeMaskChannels.U2);
                 RaisePropertyChanged(() => UseChannelU2);
             }
@@ -276,9 +300,11 @@ namespace Melnoro.ViewModel.PageViewModels.Oscillograms.Configuration
 
         public bool UseChannelU1
         {
-            get => RmsConfig.EnvelopeMaskChannels.IsEnabled(EnvelopeMaskChannels.U1);
+            get => RmsConfig != null && RmsConfig.EnvelopeMaskChannels.IsEnabled(EnvelopeMaskChannels.U1);
             set
             {
+                if (RmsConfig == null) 
+                    return;
                 RmsConfig.EnvelopeMaskChannels = RmsConfig.EnvelopeMaskChannels.GetUpdateValue(value, EnvelopeMaskChannels.U1);
                 RaisePropertyChanged(() => UseChannelU1);
             }
@@ -286,9 +312,11 @@ namespace Melnoro.ViewModel.PageViewModels.Oscillograms.Configuration
 
         public bool UseChannelU0
         {
-            get => RmsConfig.EnvelopeMaskChannels.IsEnabled(EnvelopeMaskChannels.U0);
+            get => RmsConfig != null && RmsConfig.EnvelopeMaskChannels.IsEnabled(EnvelopeMaskChannels.U0);
             set
             {
+                if (RmsConfig == null) 
+                    return;
                 RmsConfig.EnvelopeMaskChannels = RmsConfig.EnvelopeMaskChannels.GetUpdateValue(value, EnvelopeMaskChannels.U0);
                 RaisePropertyChanged(() => UseChannelU0);
             }
