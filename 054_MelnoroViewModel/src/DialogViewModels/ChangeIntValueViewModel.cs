@@ -6,7 +6,6 @@ namespace Melnoro.ViewModel.DialogViewModels
     public class ChangeIntValueViewModel : GalaSoft.MvvmLight.ViewModelBase
     {
         private int _value;
-        private readonly int _defaultValue;
 
 
         public ChangeIntValueViewModel(int value, int min, int max, string valueName)

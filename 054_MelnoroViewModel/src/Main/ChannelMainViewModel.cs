@@ -123,10 +123,6 @@ namespace Melnoro.ViewModel.Main
                 return;
             }
             var controllerMainViewModel = new ControllerMainViewModel(this, agent, _selectionCallback, MessengerInstance);
-            if (Controllers == null)
-            {
-                Controllers = new ObservableCollection<ControllerMainViewModel>();
-            }
             Controllers.Add(controllerMainViewModel);
         }
 
