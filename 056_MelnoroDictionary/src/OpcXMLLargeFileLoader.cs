@@ -514,27 +514,24 @@ namespace Melnoro.Dictionary
             try
             {
                 //находим xml-элементы объекты с iu-шаблонами
-                using (XmlReader reader = XmlReader.Create(filename))
+                //проходим по всему файлу
+                foreach (string templCsv in templatesCsv)
                 {
-                    //проходим по всему файлу
-                    foreach (string templCsv in templatesCsv)
+                    int count = opcTemplates.Count;
+
+                    // Each name is searched with its own forward reader from the file start.
+                    XElement elem;
+                    using (XmlReader templReader = XmlReader.Create(filename))
                     {
-                        int count = opcTemplates.Count;
-
-                        // Each name is searched with its own forward reader from the file start.
-                        XElement elem;
-                        using (XmlReader templReader = XmlReader.Create(filename))
-                        {
-                            elem = LoadTemplateElementInDocument(templReader, templCsv);
-                        }
-                        // если шаблон не найден, пишем об этом в журнал
-                        if (elem == null)
-                        {
-                            LogManager.GetCurrentClassLogger().Trace("Не найден шаблон для устройства " + templCsv + " в файле " + filename);
-                        }
-
-                        opcTemplates[templCsv] = elem;
+                        elem = LoadTemplateElementInDocument(templReader, templCsv);
                     }
+                    // если шаблон не найден, пишем об этом в журнал
+                    if (elem == null)
+                    {
+                        LogManager.GetCurrentClassLogger().Trace("Не найден шаблон для устройства " + templCsv + " в файле " + filename);
+                    }
+
+                    opcTemplates[templCsv] = elem;
                 }
             }
             catch (ArgumentNullException) { }
