@@ -43,14 +43,25 @@ namespace Valnevia.Controls.CenterGroupGui
                 return MasksCenters.MaskCentersFromArray(tempVal);
             // Each comma part must be an index 0 to 7; int.TryParse tolerates the space after
             // the comma. A repeated index toggles the bit off again.
+            if (!ToggleIndexes(selVal, tempVal))
+                return DependencyProperty.UnsetValue;
+            return MasksCenters.MaskCentersFromArray(tempVal);
+        }
+
+        /// <summary>
+        /// Toggles the flag of each comma part of selVal; false when a part is not an index of
+        /// tempVal.
+        /// </summary>
+        internal static bool ToggleIndexes(string selVal, bool[] tempVal)
+        {
             foreach (var number in selVal.Split(','))
             {
                 int index;
                 if (!int.TryParse(number, out index) || index < 0 || index >= tempVal.Length)
-                    return DependencyProperty.UnsetValue;
+                    return false;
                 tempVal[index] = !tempVal[index];
             }
-            return MasksCenters.MaskCentersFromArray(tempVal);
+            return true;
         }
 
     
@@ -82,13 +93,8 @@ namespace Valnevia.Controls.CenterGroupGui
                 if (selVal == null || selVal.Equals(global::Melnoro.Strings.Properties.Resources.GroupsDoesNotSelected))
                     return MasksCenters.MaskGroupsFromArray(tempVal);
                 // Parts must be indices 0 to 16, and a repeated index cancels itself.
-                foreach (var number in selVal.Split(','))
-                {
-                    int index;
-                    if (!int.TryParse(number, out index) || index < 0 || index >= tempVal.Length)
-                        return DependencyProperty.UnsetValue;
-                    tempVal[index] = !tempVal[index];
-                }
+                if (!ByteToStringsConverter.ToggleIndexes(selVal, tempVal))
+                    return DependencyProperty.UnsetValue;
                 return MasksCenters.MaskGroupsFromArray(tempVal);
             }
         }
