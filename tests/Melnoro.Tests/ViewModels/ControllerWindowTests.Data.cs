@@ -287,6 +287,19 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
+        /// The current data tab of a QNX controller window opened with collecting on, as the program ships, over the
+        /// controller stand-in's current data snapshot: its current meterings page.
+        /// </summary>
+        private CurrentMeteringsMainViewModel OpenCurrentDataCollecting()
+        {
+            Services.ServicesJobsTests.PutCurrentDataSnapshot(_dir);
+            Melnoro.ViewModel.Properties.Settings.Default.RunDataCollectors = true;
+            var ribbon = OpenControllerWindow(Qnx);
+            ribbon.SelectedTab = ribbon.Tabs.OfType<CurrentDataTabViewModel>().Single();
+            return Assert.IsType<CurrentMeteringsMainViewModel>(SimpleIoc.Default.GetInstance<CurrentDataMainViewModel>().SelectedData);
+        }
+
+        /// <summary>
         /// Two pages on one controller's centre share its collector: with collecting on, as the program ships, the meters
         /// page collects as the current data opens; the original data page, chosen once that collector holds the data
         /// (for which it raises no StateChanged any more), shows the data's state, not "waiting for data".
@@ -294,11 +307,7 @@ namespace Melnoro.Tests.ViewModels
         [Fact]
         public void CurrentDataOriginalPageChosenAfterTheMetersPageCollectedShowsItsState()
         {
-            Services.ServicesJobsTests.PutCurrentDataSnapshot(_dir);
-            Melnoro.ViewModel.Properties.Settings.Default.RunDataCollectors = true;
-            var ribbon = OpenControllerWindow(Qnx);
-            ribbon.SelectedTab = ribbon.Tabs.OfType<CurrentDataTabViewModel>().Single();
-            var meterings = Assert.IsType<CurrentMeteringsMainViewModel>(SimpleIoc.Default.GetInstance<CurrentDataMainViewModel>().SelectedData);
+            var meterings = OpenCurrentDataCollecting();
             try
             {
                 var meters = Assert.IsType<MetersViewModel>(meterings.SelectedCenter);
@@ -320,11 +329,7 @@ namespace Melnoro.Tests.ViewModels
         [Fact]
         public void CollectingStoppedOnTheMetersPageLeavesNoCollector()
         {
-            Services.ServicesJobsTests.PutCurrentDataSnapshot(_dir);
-            Melnoro.ViewModel.Properties.Settings.Default.RunDataCollectors = true;
-            var ribbon = OpenControllerWindow(Qnx);
-            ribbon.SelectedTab = ribbon.Tabs.OfType<CurrentDataTabViewModel>().Single();
-            var meterings = Assert.IsType<CurrentMeteringsMainViewModel>(SimpleIoc.Default.GetInstance<CurrentDataMainViewModel>().SelectedData);
+            var meterings = OpenCurrentDataCollecting();
             var meters = Assert.IsType<MetersViewModel>(meterings.SelectedCenter);
             Assert.True(SpinWait.SpinUntil(() => meters.State != null && meters.State.Contains("42"), 30000), meters.State);
 
