@@ -16,12 +16,12 @@ using Xunit;
 
 namespace Melnoro.Tests.OpcCore
 {
-    /// <summary>The driver host 055 started as its plug-in starts it, driven by 022's ObroTiaClnt, on the driver stand-in.</summary>
+    /// <summary>The driver host Valnevia.OPC.Plugin.Om.ObroTia started as its plug-in starts it, driven by Valnevia.OPC.Plugin.Om.QualaRa's ObroTiaClnt, on the driver stand-in.</summary>
     // One at a time: Mono's duplex channels of one process get in each other's way.
     [Collection("Duplex WCF")]
     public class DriverHostTests
     {
-        /// <summary>022's client with the binding Mono can make (see MonoChannels).</summary>
+        /// <summary>Valnevia.OPC.Plugin.Om.QualaRa's client with the binding Mono can make (see MonoChannels).</summary>
         class TestObroTiaClnt : ObroTiaClnt
         {
             public TestObroTiaClnt(int id, string hostName) : base(id, hostName) { }
@@ -33,7 +33,7 @@ namespace Melnoro.Tests.OpcCore
         }
 
         static readonly string HostExe = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
-            "../../../../../055_ValneviaOPCPluginOmObroTia/bin/Debug/net48/Valnevia.OPC.Plugin.Om.ObroTia.exe"));
+            "../../../../../Valnevia.OPC.Plugin.Om.ObroTia/bin/Debug/net48/Valnevia.OPC.Plugin.Om.ObroTia.exe"));
 
         [Fact]
         public void TheHostLoadsTheSpaceAndCallsBackPropertiesAndObjectData()

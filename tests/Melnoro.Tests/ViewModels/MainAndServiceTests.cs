@@ -276,9 +276,9 @@ namespace Melnoro.Tests.ViewModels
         private static string TreeEditBindingPath()
         {
             var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "052_MelnoroView", "src", "ControllersListView.xaml")))
+            while (!File.Exists(Path.Combine(dir.FullName, "Melnoro.View", "src", "ControllersListView.xaml")))
                 dir = dir.Parent;
-            var xaml = System.Xml.Linq.XDocument.Load(Path.Combine(dir.FullName, "052_MelnoroView", "src", "ControllersListView.xaml"));
+            var xaml = System.Xml.Linq.XDocument.Load(Path.Combine(dir.FullName, "Melnoro.View", "src", "ControllersListView.xaml"));
             System.Xml.Linq.XNamespace telerik = "http://schemas.telerik.com/2008/xaml/presentation";
             System.Xml.Linq.XNamespace wpf = "http://schemas.microsoft.com/winfx/2006/xaml/presentation";
             var box = xaml.Descendants(telerik + "RadTreeView.ItemEditTemplate").Single().Descendants(wpf + "TextBox").Single();
@@ -551,7 +551,7 @@ namespace Melnoro.Tests.ViewModels
         [Fact]
         public void ResetTokenMadeForThePersonalTokenRemovesTheAdministrator()
         {
-            // The recovery key and vector: the program's config (027 App.config, the tests' config).
+            // The recovery key and vector: the program's config (Melnoro App.config, the tests' config).
             string personal = null, reset = null, notice = null;
             _windows = msg =>
             {

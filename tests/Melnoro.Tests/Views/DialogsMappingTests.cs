@@ -21,12 +21,12 @@ using Xunit;
 namespace Melnoro.Tests.Views
 {
     /// <summary>
-    /// Every view model the configurator shows through the dialog service (012 Service.ShowModal, Show,
-    /// ShowWindowWithoutButtons, ShowWindow, 054's ShowModal extension, a ShowDialogMessage's DataContext) has a
-    /// view: a DataTemplate for its type in 052's DialogsResources/Dialogs.xaml. The types are read from the
+    /// Every view model the configurator shows through the dialog service (Dialogs Service.ShowModal, Show,
+    /// ShowWindowWithoutButtons, ShowWindow, Melnoro.ViewModel's ShowModal extension, a ShowDialogMessage's DataContext) has a
+    /// view: a DataTemplate for its type in Melnoro.View's DialogsResources/Dialogs.xaml. The types are read from the
     /// compiled calls (the library and the views): the value handed in as the dialog's data context is traced back
     /// to the local, field, parameter, constructor or call that gives it, whose declared type is the dialog's.
-    /// The OPC import tool's (025) own dialog view models are mapped in its App.xaml's Application resources.
+    /// The OPC import tool's (Melnoro.Import.OPC) own dialog view models are mapped in its App.xaml's Application resources.
     /// The views' code-behind is not read: under Mono its WPF types do not load, and a type that fails to load while
     /// the code is read stays failed for the whole process (the views' grids in CopyPasteLogicTests).
     /// </summary>
@@ -63,8 +63,8 @@ namespace Melnoro.Tests.Views
 
             Assert.Contains(importTool.GetType("Melnoro.Import.OPC.ViewModel.Dialogs.MergePlanViewModel"), shown);
 
-            var mapped = Mapped("052_MelnoroView/DialogsResources/Dialogs.xaml");
-            var importToolMapped = Mapped("025_MelnoroImportOPC/src/App.xaml");
+            var mapped = Mapped("Melnoro.View/DialogsResources/Dialogs.xaml");
+            var importToolMapped = Mapped("Melnoro.Import.OPC/src/App.xaml");
             var unmapped = shown.Where(t => !(t.Assembly == importTool ? importToolMapped : mapped).Contains(t.FullName))
                 .Select(t => t.FullName).OrderBy(n => n).ToArray();
             Assert.True(unmapped.Length == 0, "No view in Dialogs.xaml (025's in its App.xaml): " + string.Join(", ", unmapped));
@@ -74,7 +74,7 @@ namespace Melnoro.Tests.Views
         /// The settings content that the configuration page's wrapping tabs (common, communication, time, measurer,
         /// storage, traffic, accounting, the addressing tables of the data broadcast, debug, telemechanics, oscillography)
         /// show has a view: every page view model and property row those tabs create, and in turn their contents create,
-        /// is mapped (it or a base type) by a DataTemplate in 052's configpageview.xaml. The types are read from the
+        /// is mapped (it or a base type) by a DataTemplate in Melnoro.View's configpageview.xaml. The types are read from the
         /// compiled constructions (newobj).
         /// </summary>
         [Fact]
@@ -109,7 +109,7 @@ namespace Melnoro.Tests.Views
             Assert.Contains(typeof(ControllerAddressingTablesConfigViewModel), created);
             Assert.Contains(typeof(PropertyViewModel), created);
 
-            var mapped = Mapped("052_MelnoroView/src/Pages/configpageview.xaml");
+            var mapped = Mapped("Melnoro.View/src/Pages/configpageview.xaml");
             var unmapped = created.Where(t => !Bases(t).Any(b => mapped.Contains(b.FullName)))
                 .Select(t => t.FullName).OrderBy(n => n).ToArray();
             Assert.True(unmapped.Length == 0, "No view in configpageview.xaml: " + string.Join(", ", unmapped));
