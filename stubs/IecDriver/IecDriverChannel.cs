@@ -1,6 +1,6 @@
-// Stand-in for the IEC 60870-5-104 driver of the OPC server (the driver behind 024's BaseValneviaDrvChannel), which
+// Stand-in for the IEC 60870-5-104 driver of the OPC server (the driver behind Melnoro.Channel.Direct.IEC's BaseValneviaDrvChannel), which
 // can't be had. It keeps the driver's objects (a channel, its devices, their parameters and TU objects, each with
-// the properties 024 names by id) and answers the values handed to it on one worker thread, in order, by talking to
+// the properties Melnoro.Channel.Direct.IEC names by id) and answers the values handed to it on one worker thread, in order, by talking to
 // the controller through Iec10X: activity/quality open or close the link (fault, then quality), the config data
 // property carries files (2-byte file number, body; answer: number + status byte, or number + content), the request
 // property reads a parameter into its current value, the send request writes its value (status 6, then 7), the

@@ -1,4 +1,4 @@
-// Stand-in for the journal service (net.tcp://host:7082/Journal, 044's IJournal): keeps the
+// Stand-in for the journal service (net.tcp://host:7082/Journal, Valnevia.Journal's IJournal): keeps the
 // products, modules and records its clients give it, in memory, and sends each new batch of
 // records to the sessions that subscribed.
 using System;

@@ -11,7 +11,7 @@ namespace JournalService
     {
         public static bool Verbose;
 
-        /// <summary>The binding of 057's ConfigureTcpBindingForPolling, which 028's client uses (no reliable session where Mono has none).</summary>
+        /// <summary>The binding of Valnevia.Wcf's ConfigureTcpBindingForPolling, which Valnevia.Journal's client uses (no reliable session where Mono has none).</summary>
         public static NetTcpBinding Binding()
         {
             var binding = new NetTcpBinding(SecurityMode.None)

@@ -1,5 +1,5 @@
 // Stand-in for WPF's PresentationCore at run time under Mono: System.Windows.Media.Brush, SolidColorBrush and the named
-// brushes that the view models' colour properties hand to their views (054 AccessLevelViewModel.ForegroundMessage,
+// brushes that the view models' colour properties hand to their views (Melnoro.ViewModel AccessLevelViewModel.ForegroundMessage,
 // FoundedDeviceViewModel.Background), with their standard colours.
 namespace System.Windows.Media
 {

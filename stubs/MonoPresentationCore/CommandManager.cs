@@ -1,5 +1,5 @@
 // Stand-in for WPF's PresentationCore at run time under Mono: System.Windows.Input.CommandManager, whose
-// InvalidateRequerySuggested the view models call after a job with the controller (054 ServiceViewModel), and whose
+// InvalidateRequerySuggested the view models call after a job with the controller (Melnoro.ViewModel ServiceViewModel), and whose
 // RequerySuggested event the commands' CanExecuteChanged hands on to; the event goes to those subscribed.
 namespace System.Windows.Input
 {

@@ -1,5 +1,5 @@
 // Stand-in for WPF's PresentationCore at run time under Mono: the routed-event argument types that the view models'
-// drag-and-drop arguments (054 ItemsDragArgs, the configuration tree's drop command) derive from and set.
+// drag-and-drop arguments (Melnoro.ViewModel ItemsDragArgs, the configuration tree's drop command) derive from and set.
 namespace System.Windows
 {
     public sealed class RoutedEvent

@@ -1,5 +1,5 @@
 // Stand-in for WPF's PresentationCore at run time under Mono: the text wrapping modes (WPF's values) that the
-// report window's error notice (021 ReportDialogViewModel, a TextBox shown in a RadWindow alert) sets.
+// report window's error notice (ReportLibrary ReportDialogViewModel, a TextBox shown in a RadWindow alert) sets.
 namespace System.Windows
 {
     public enum TextWrapping

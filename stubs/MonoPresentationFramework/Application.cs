@@ -1,5 +1,5 @@
 // Stand-in for WPF's PresentationFramework at run time under Mono: the application object that view-model code looks
-// up (053 DispatchedObservableCollection, the dialogs) and shuts down (the restart after a password reset); no WPF
+// up (Thread.Utils DispatchedObservableCollection, the dialogs) and shuts down (the restart after a password reset); no WPF
 // application runs under Mono, so there is none current.
 using System.Windows.Threading;
 

@@ -1,5 +1,5 @@
 // Stand-in for WPF's PresentationFramework at run time under Mono: the open and save file dialogs (Microsoft.Win32)
-// that the dialog service (012 Dialogs.Service) and the reports (021) show. No window can be shown under Mono: the
+// that the dialog service (Dialogs.Service) and the reports (ReportLibrary) show. No window can be shown under Mono: the
 // dialog is handed to the operator's answer, a Func<object, bool> kept in the application domain's data under
 // "Microsoft.Win32.FileDialog" (whoever plays the operator, e.g. a test, sets it and fills FileName); without one,
 // nobody answers and the dialog is cancelled.

@@ -1,5 +1,5 @@
 // Stand-in for WPF's PresentationFramework at run time under Mono: the converter interface that the views' value
-// converters (052 Melnoro.View.Converters) implement, so that the converters load and convert outside WPF.
+// converters (Melnoro.View Melnoro.View.Converters) implement, so that the converters load and convert outside WPF.
 using System.Globalization;
 
 namespace System.Windows.Data

@@ -1,6 +1,6 @@
 // Stand-in for WPF's PresentationFramework at run time under Mono: the message-box enums with WPF's values, which
-// the dialog service (012 Dialogs.Service) takes and returns and the view models pass on, and the message box that
-// background code (032 CommandManager's command loop) shows on an error: no window can be shown under Mono, so the
+// the dialog service (Dialogs.Service) takes and returns and the view models pass on, and the message box that
+// background code (Melnoro.Model.Services CommandManager's command loop) shows on an error: no window can be shown under Mono, so the
 // message goes to standard error and nobody answers it.
 namespace System.Windows
 {

@@ -1,5 +1,5 @@
 // Stand-in for the OPC core service's configuration endpoint (net.tcp://host:port/Core/Config,
-// 058's IServiceConfig), the configuration side of Session: edits the shared AddressSpace and
+// Valnevia.OPC.Core.Service's IServiceConfig), the configuration side of Session: edits the shared AddressSpace and
 // tells every subscribed configuration session what changed. Import/export, links, search, defaults and value replacing are not
 // served by the stand-in: they fault.
 using System;

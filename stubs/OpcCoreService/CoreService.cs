@@ -1,4 +1,4 @@
-// Stand-in for the OPC core service's runtime endpoint (net.tcp://host:port/Core, 058's IService),
+// Stand-in for the OPC core service's runtime endpoint (net.tcp://host:port/Core, Valnevia.OPC.Core.Service's IService),
 // the runtime side of Session (one a client channel), reading and writing the shared AddressSpace and calling subscribed
 // sessions back with changed properties.
 using System;

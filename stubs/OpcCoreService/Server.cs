@@ -1,5 +1,5 @@
 // Stand-in for the OPC core service host: Core at net.tcp://host:port/Core, Config at /Core/Config,
-// with the binding the clients of 011 configure (057 BaseClient.ConfigureTcpBindingForPolling).
+// with the binding the clients of Valnevia.OPC.Core.Client configure (Valnevia.Wcf BaseClient.ConfigureTcpBindingForPolling).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -44,7 +44,7 @@ namespace OpcCoreService
         }
 
         /// <summary>
-        /// The binding of 057's ConfigureTcpBindingForPolling. Mono has no reliable session
+        /// The binding of Valnevia.Wcf's ConfigureTcpBindingForPolling. Mono has no reliable session
         /// (NetTcpBinding.ReliableSession is null there), so there it is left out.
         /// </summary>
         public static NetTcpBinding Binding()
@@ -74,7 +74,7 @@ namespace OpcCoreService
         }
 
         /// <summary>
-        /// 058 names no known types for its object-typed payloads; the client's contract (011) does,
+        /// Valnevia.OPC.Core.Service names no known types for its object-typed payloads; the client's contract (Valnevia.OPC.Core.Client) does,
         /// on the same operations: the service takes them from there.
         /// </summary>
         static void AddClientKnownTypes(ContractDescription contract)

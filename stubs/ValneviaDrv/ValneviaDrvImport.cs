@@ -1,11 +1,11 @@
-// Stand-in for the native driver ValneviaDrv.dll behind 055's imports (ValneviaDrvImport): keeps
+// Stand-in for the native driver ValneviaDrv.dll behind Valnevia.OPC.Plugin.Om.ObroTia's imports (ValneviaDrvImport): keeps
 // the objects and properties the host creates in it; a value written (SetDataEx) reaches the
 // device at once and comes back through the data callback, as do the values of the properties
 // prepared for polling (PrepareGroup) once the driver runs and has a callback. Each object's
 // stored data is read through the object data handler when the driver starts and written back
 // when it closes. It reports no self-diagnostics: no device hangs here. Callbacks come before
 // the call that caused them returns. The callbacks are the host's Cdecl delegates, taken as
-// Delegate (they are declared in 055, which references this stand-in).
+// Delegate (they are declared in Valnevia.OPC.Plugin.Om.ObroTia, which references this stand-in).
 using System;
 using System.Collections.Generic;
 using System.Linq;

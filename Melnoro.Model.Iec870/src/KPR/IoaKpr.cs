@@ -1703,7 +1703,7 @@ namespace Melnoro.Model.Iec870.KPR
 
 
         #endregion SpecAddresses,
-        // The callers (023, 037) use these addresses, but no value is given in the code: they take free addresses from 0xFF0000 on, where no other address lies.
+        // The callers (Melnoro.Logic.KP, Melnoro.CfgFiles.RAY) use these addresses, but no value is given in the code: they take free addresses from 0xFF0000 on, where no other address lies.
         AB_Cfg = 16711680,
         ActiveEnergyFromCollector = 16711685,
         ActiveEnergyFromLine = 16711686,

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Melnoro.Tests.Dictionaries
 {
-    /// <summary>Device (IU) templates (056): template files, their cache and reader, addresses, TemplatesIU.</summary>
+    /// <summary>Device (IU) templates (Melnoro.Dictionary): template files, their cache and reader, addresses, TemplatesIU.</summary>
     public class DeviceTemplatesTests
     {
         private const string Device =

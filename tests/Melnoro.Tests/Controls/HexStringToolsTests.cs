@@ -4,7 +4,7 @@ using Xunit;
 namespace Melnoro.Tests.Controls
 {
     /// <summary>
-    /// The hex entry boxes (029 TextBoxHex, TextBoxHexFixed, PasswordHexTextBox) accept what is typed
+    /// The hex entry boxes (GARRIREL TextBoxHex, TextBoxHexFixed, PasswordHexTextBox) accept what is typed
     /// through HexStringTools: spaced into byte pairs, upper-cased, checked.
     /// </summary>
     public class HexStringToolsTests

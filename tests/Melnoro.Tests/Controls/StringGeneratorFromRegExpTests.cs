@@ -5,7 +5,7 @@ using Xunit;
 namespace Melnoro.Tests.Controls
 {
     /// <summary>
-    /// 029 StringGeneratorFromRegExp: whether a partial input can still be completed to a match of the pattern.
+    /// GARRIREL StringGeneratorFromRegExp: whether a partial input can still be completed to a match of the pattern.
     /// </summary>
     public class StringGeneratorFromRegExpTests
     {

@@ -23,7 +23,7 @@ using ModelResources = Melnoro.Import.OPC.Model.Properties.Resources;
 namespace Melnoro.Tests.Import
 {
     /// <summary>
-    /// The OPC import tool (025) as App.OnStartup joins it: its Services, the start view model,
+    /// The OPC import tool (Melnoro.Import.OPC) as App.OnStartup joins it: its Services, the start view model,
     /// the main view model that runs the Engine, and the three dialogs of a manual import.
     /// </summary>
     [Collection("OPC DA space")]
@@ -182,7 +182,7 @@ namespace Melnoro.Tests.Import
             return target.GetType().GetProperty(property).GetValue(target);
         }
 
-        /// <summary>Gives one of the tool's (025) application settings a value for a test.</summary>
+        /// <summary>Gives one of the tool's (Melnoro.Import.OPC) application settings a value for a test.</summary>
         sealed class ToolSettings : IDisposable
         {
             readonly ApplicationSettingsBase _settings;

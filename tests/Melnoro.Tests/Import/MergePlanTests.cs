@@ -348,7 +348,7 @@ namespace Melnoro.Tests.Import
             };
         }
 
-        /// <summary>Points 002's setting OpcRuntimeType at the OPC DA stand-in; an empty server tree for a test.</summary>
+        /// <summary>Points Melnoro.Import.OPC.Model's setting OpcRuntimeType at the OPC DA stand-in; an empty server tree for a test.</summary>
         internal sealed class StandInRuntime : IDisposable
         {
             readonly ApplicationSettingsBase _settings;

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Melnoro.Tests.Metering
 {
-    /// <summary>Metering formulas (008): FollowingMetering over ExpressionEx and NCalc, with last() reading the storage.</summary>
+    /// <summary>Metering formulas (Grid): FollowingMetering over ExpressionEx and NCalc, with last() reading the storage.</summary>
     public class FormulaTests
     {
         /// <summary>A metering storage made for the test: answers with the meterings it is given and records each request.</summary>

@@ -9,7 +9,7 @@ using Record = Valnevia.Journal.Record;
 
 namespace Melnoro.Tests.OpcCore
 {
-    /// <summary>028's JournalClient against the stand-in journal service on loopback.</summary>
+    /// <summary>Valnevia.Journal's JournalClient against the stand-in journal service on loopback.</summary>
     // One at a time: Mono's duplex channels of one process get in each other's way.
     [Collection("Duplex WCF")]
     public class JournalClientTests : IDisposable

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Melnoro.Tests.OpcCore
 {
-    /// <summary>028's JournalWriter (the process-wide journal of a program) against the stand-in journal service.</summary>
+    /// <summary>Valnevia.Journal's JournalWriter (the process-wide journal of a program) against the stand-in journal service.</summary>
     [Collection("Duplex WCF")]
     public class JournalWriterTests : IDisposable
     {

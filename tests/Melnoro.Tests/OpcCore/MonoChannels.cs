@@ -10,7 +10,7 @@ using Valnevia.OPC.Core.Client.Core;
 namespace Melnoro.Tests.OpcCore
 {
     /// <summary>
-    /// The clients as the programs make them, but for the binding: 057's ConfigureTcpBindingForPolling
+    /// The clients as the programs make them, but for the binding: Valnevia.Wcf's ConfigureTcpBindingForPolling
     /// sets the reliable session, which Mono lacks (NetTcpBinding.ReliableSession is null there), so
     /// these override only CreateChannel with the same binding minus the reliable session.
     /// </summary>
@@ -82,7 +82,7 @@ namespace Melnoro.Tests.OpcCore
         }
     }
 
-    /// <summary>028's client with the binding Mono can make.</summary>
+    /// <summary>Valnevia.Journal's client with the binding Mono can make.</summary>
     class TestJournalClient : Valnevia.Journal.JournalClient
     {
         public TestJournalClient(string host, int port) : base(host, port) { }

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Melnoro.Tests.OpcCore
 {
-    /// <summary>032's OpcChannelSearch (the configurator's search of controllers behind the OPC server) on the stand-in OPC DA server.</summary>
+    /// <summary>Melnoro.Model.Services's OpcChannelSearch (the configurator's search of controllers behind the OPC server) on the stand-in OPC DA server.</summary>
     [Collection("OPC DA space")]
     public class OpcChannelSearchTests
     {

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Melnoro.Tests.OpcCore
 {
-    /// <summary>034's OPC channel (KPDispatcher, Channel2, KP2) through the stand-in OPC core service (v5).</summary>
+    /// <summary>Melnoro.Channel.OPC's OPC channel (KPDispatcher, Channel2, KP2) through the stand-in OPC core service (v5).</summary>
     [Collection("Duplex WCF")]
     public class OpcChannelTests : IDisposable
     {

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Melnoro.Tests.OpcCore
 {
-    /// <summary>026 Melnoro.OPC.Client run as its user runs it.</summary>
+    /// <summary>Melnoro.OPC.Client Melnoro.OPC.Client run as its user runs it.</summary>
     public class OpcCheckProgramTests
     {
         static int Run(string arguments)

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Melnoro.Tests.OpcCore
 {
-    /// <summary>011's CoreClient and ConfigClient against the stand-in OPC core service on loopback.</summary>
+    /// <summary>Valnevia.OPC.Core.Client's CoreClient and ConfigClient against the stand-in OPC core service on loopback.</summary>
     // One at a time: Mono's duplex channels of one process get in each other's way.
     [Collection("Duplex WCF")]
     public class OpcCoreClientTests : IDisposable

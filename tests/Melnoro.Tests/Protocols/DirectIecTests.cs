@@ -12,7 +12,7 @@ using Xunit;
 namespace Melnoro.Tests.Protocols
 {
     /// <summary>
-    /// The operations of 024 (DirectIEC: open, parameters, general request, files, system commands, TU) over a driver
+    /// The operations of Melnoro.Channel.Direct.IEC (DirectIEC: open, parameters, general request, files, system commands, TU) over a driver
     /// channel (stubs/IecDriver, which talks IEC 60870-5-104 through Iec10X) to the controller stand-in.
     /// </summary>
     [Collection("Controller stand-in")]

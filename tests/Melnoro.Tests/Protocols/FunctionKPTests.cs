@@ -5,7 +5,7 @@ using Xunit;
 namespace Melnoro.Tests.Protocols
 {
     /// <summary>
-    /// The 015 helpers the model calls: meter event texts and network addresses.
+    /// The Melnoro.Function.KP helpers the model calls: meter event texts and network addresses.
     /// </summary>
     public class FunctionKPTests
     {

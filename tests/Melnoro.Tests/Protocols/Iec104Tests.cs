@@ -11,7 +11,7 @@ using Xunit;
 namespace Melnoro.Tests.Protocols
 {
     /// <summary>
-    /// The IEC 60870-5-104 client Iec10X (004) against the controller stand-in on a free loopback port.
+    /// The IEC 60870-5-104 client Iec10X (Melnoro.IecLibrary) against the controller stand-in on a free loopback port.
     /// </summary>
     [Collection("Controller stand-in")]
     public class Iec104Tests : IDisposable

@@ -11,7 +11,7 @@ using Xunit;
 namespace Melnoro.Tests.Protocols
 {
     /// <summary>
-    /// IEC addresses (IOA) of inputs, modules, subblocks and meters (030).
+    /// IEC addresses (IOA) of inputs, modules, subblocks and meters (Melnoro.Model.Iec870).
     /// </summary>
     public class IoaTests
     {

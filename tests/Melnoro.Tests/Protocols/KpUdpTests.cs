@@ -8,7 +8,7 @@ using ModelSettings = Melnoro.Model.Properties.Settings;
 namespace Melnoro.Tests.Protocols
 {
     /// <summary>
-    /// The UDP service of the controllers (KPUDPService, 036) against the controller stand-in's UDP service on
+    /// The UDP service of the controllers (KPUDPService, Melnoro.UDPclient) against the controller stand-in's UDP service on
     /// 127.0.0.1: the broadcast address and the port are pointed at it by their settings.
     /// </summary>
     [Collection("Controller stand-in")]
@@ -65,7 +65,7 @@ namespace Melnoro.Tests.Protocols
         }
 
         /// <summary>
-        /// A file read from the controller part by part (KPUDPService.TryGetFile, the parts answered as 036's
+        /// A file read from the controller part by part (KPUDPService.TryGetFile, the parts answered as Melnoro.UDPclient's
         /// FakeServerForTests sends them, 482 bytes of file a part) whose last part is 485 bytes long comes whole: the
         /// 482 bytes of the second part do not end the transfer.
         /// </summary>

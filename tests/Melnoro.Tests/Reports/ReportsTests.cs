@@ -16,7 +16,7 @@ using X = DocumentFormat.OpenXml.Spreadsheet;
 namespace Melnoro.Tests.Reports
 {
     /// <summary>
-    /// Reports (021) built from tables made here, exported as the report dialog exports them (xlsx and csv), read back.
+    /// Reports (ReportLibrary) built from tables made here, exported as the report dialog exports them (xlsx and csv), read back.
     /// </summary>
     public class ReportsTests
     {

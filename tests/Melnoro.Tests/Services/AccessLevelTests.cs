@@ -8,7 +8,7 @@ using Xunit;
 namespace Melnoro.Tests.Services
 {
     /// <summary>
-    /// Users and access levels (032 AccessLevel) as ViewModelLocator builds them: CryptService over
+    /// Users and access levels (Melnoro.Model.Services AccessLevel) as ViewModelLocator builds them: CryptService over
     /// a test IV, XmlService, StorageService on the user's isolated storage.
     /// </summary>
     // Same collection as AccessViewModelTests: both use the assembly's isolated store, so they must not run at once.

@@ -8,7 +8,7 @@ using Xunit;
 namespace Melnoro.Tests.Services
 {
     /// <summary>
-    /// The local part of backup and restore (032 BackupArchiveReaderWriter): a controller's files
+    /// The local part of backup and restore (Melnoro.Model.Services BackupArchiveReaderWriter): a controller's files
     /// packed with their rules, the detector's answer and a checksum, then read back for restore.
     /// </summary>
     public class BackupArchiveTests

@@ -19,7 +19,7 @@ using KpModel = Melnoro.Tests.CfgFiles.QnxLinuxCfgTests.Model;
 namespace Melnoro.Tests.Services
 {
     /// <summary>
-    /// The services of 032 that talk to a Linux controller over IEC 60870-5-104, run as the configurator's hot-standby
+    /// The services of Melnoro.Model.Services that talk to a Linux controller over IEC 60870-5-104, run as the configurator's hot-standby
     /// dialog runs them (the IEC and the configuration controller's ConfigReaderWriter on a direct address), against
     /// the controller stand-in.
     /// </summary>

@@ -10,7 +10,7 @@ using Xunit;
 namespace Melnoro.Tests.Services
 {
     /// <summary>
-    /// The first step of the firmware update (032 FirmwareUpdater.MainStart on a Linux controller): the
+    /// The first step of the firmware update (Melnoro.Model.Services FirmwareUpdater.MainStart on a Linux controller): the
     /// package is read by Firmware, which decides the update type, the version and the parts to send,
     /// or stops the update with its first problem.
     /// </summary>

@@ -42,7 +42,7 @@ using InfoType = Melnoro.Logic.KP.ServiceDeviceInfo.DeviceInfo.DeviceInfoValueTy
 namespace Melnoro.Tests.Services
 {
     /// <summary>
-    /// The services of 032 that run their jobs through the command pipeline (QNX: FTP and Telnet) or over
+    /// The services of Melnoro.Model.Services that run their jobs through the command pipeline (QNX: FTP and Telnet) or over
     /// IEC 60870-5-104 (Linux), created as the configurator's windows create them, against the controller stand-in.
     /// </summary>
     [Collection("SimpleIoc")]

@@ -5,7 +5,7 @@ using Xunit;
 namespace Melnoro.Tests.Services
 {
     /// <summary>
-    /// The UDP search protocol's frame (036 Msg): queries built as KPUDPService builds them, then
+    /// The UDP search protocol's frame (Melnoro.UDPclient Msg): queries built as KPUDPService builds them, then
     /// read back as a reply would be.
     /// </summary>
     public class UdpMsgTests

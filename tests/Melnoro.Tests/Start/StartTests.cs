@@ -39,7 +39,7 @@ namespace Melnoro.Tests.Start
                 var melnoroPath = settings["MelnoroPath"];
                 // MelnoroPath points the dictionary (%ProgramData%), the address space and the
                 // documents (%PUBLIC%\Documents) at the test's folder; the storage's vector comes from the
-                // program's config (027 App.config, the tests' config).
+                // program's config (Melnoro App.config, the tests' config).
                 settings["MelnoroPath"] = shipped.Folder;
                 // ViewModelLocator.Init upgrades (reloads) the settings: the value is given again.
                 System.Configuration.SettingsLoadedEventHandler reloaded = (s, e) => settings["MelnoroPath"] = shipped.Folder;

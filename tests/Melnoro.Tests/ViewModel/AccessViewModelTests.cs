@@ -32,7 +32,7 @@ namespace Melnoro.Tests.ViewModel
 
             SimpleIoc.Default.Reset();
             CommonServiceLocator.ServiceLocator.SetLocatorProvider(() => SimpleIoc.Default);
-            // The audit journal (032 Audit) is not in the build yet: its records are kept here.
+            // The audit journal (Melnoro.Model.Services Audit) is not in the build yet: its records are kept here.
             SimpleIoc.Default.Register<IAudit>(() => new JournalRecords());
             SimpleIoc.Default.Register(() => new IsolatedStorageService(IsolatedStorageFile.GetUserStoreForAssembly()));
             SimpleIoc.Default.Register<IAccessLevel>(() =>

@@ -12,7 +12,7 @@ using Xunit;
 namespace Melnoro.Tests.ViewModel
 {
     /// <summary>
-    /// The dialog service (012): what the view models ask of it goes out as a ShowDialogMessage on the
+    /// The dialog service (Dialogs): what the view models ask of it goes out as a ShowDialogMessage on the
     /// messenger; the handler here plays the window, with the HostViewModel the real handler (Helper) builds.
     /// </summary>
     [Collection("SimpleIoc")]

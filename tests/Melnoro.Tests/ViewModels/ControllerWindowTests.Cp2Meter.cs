@@ -73,7 +73,7 @@ namespace Melnoro.Tests.ViewModels
         /// The config archive of a named CP2 with a TCP centre (ASDU 12) and a meter with telemechanics and metering on,
         /// and a TS2, a TU, a TIT, a TS3, a TII2 and a TI subblock (the TIT2 subblock's software version set to 72), imported by the import tool's
         /// plan into a server whose КП is of the CP2's type (TMIU_CP2): the КП gets the centre's ASDU (KPZT), the meter with its
-        /// ratios, the CP2's own TS inputs and the subblocks with their inputs and outputs (002's CP2 converters); a second
+        /// ratios, the CP2's own TS inputs and the subblocks with their inputs and outputs (Melnoro.Import.OPC.Model's CP2 converters); a second
         /// import finds no changes.
         /// </summary>
         [Fact]
@@ -102,7 +102,7 @@ namespace Melnoro.Tests.ViewModels
                 // the CP2's own three TS inputs, each its reserve signal (GO 12) by its number
                 Assert.Equal(new[] { 1, 2, 3 }, server.Kp.Children.Single(c => c.Type == (int)OPCBase.ObjectType.GO && c.UserId == 11).Children.Select(c => c.Number));
                 var subblocks = server.Kp.Children.Where(c => c.Type == (int)OPCBase.ObjectType.TASK_CP2_SUBBLOCK).ToDictionary(c => c.UserId);
-                // their user ids (002 GblclsNode): TU 1, TS2 2, TS3 3, TIT2 5, TII 6; version 72 turns the TIT2's form N on, BOARD_U not
+                // their user ids (Melnoro.Import.OPC.Model GblclsNode): TU 1, TS2 2, TS3 3, TIT2 5, TII 6; version 72 turns the TIT2's form N on, BOARD_U not
                 Assert.Equal(new[] { 1, 2, 3, 5, 6 }, subblocks.Keys.OrderBy(k => k));
                 Assert.Equal(new[] { 64, 6, 64, 48, 31 }, new[] { 2, 1, 3, 5, 6 }.Select(k => subblocks[k].Children.Count));
                 // the TI subblock, a module (user id 1) numbered as the subblock, with its 64 inputs

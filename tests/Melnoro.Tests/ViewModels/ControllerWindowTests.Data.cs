@@ -345,7 +345,7 @@ namespace Melnoro.Tests.ViewModels
         /// The phasor diagram of a meter (the current data page's ShowPhasorCommand): a meter added from the add dialog
         /// of an МП-04's RS-485 port comes with the phase voltages and currents as its measurements; with its
         /// telemechanics on they are the page's rows, the diagram is offered for a row of the meter and shows the
-        /// meter's voltages and currents as the collector puts them in the page's data, through 007's phasor calculator.
+        /// meter's voltages and currents as the collector puts them in the page's data, through Diagrams's phasor calculator.
         /// </summary>
         [Fact]
         public void PhasorDiagramOfAMeterShowsItsVoltagesAndCurrents()

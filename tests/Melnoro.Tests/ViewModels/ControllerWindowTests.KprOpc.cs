@@ -13,7 +13,7 @@ namespace Melnoro.Tests.ViewModels
         /// <summary>
         /// The config archive of a КПР-01М with its IEC 104 centre (ASDU 12) and a meter on its RS-485 port, imported by the
         /// import tool's plan into a server whose КП is of the КПР-01М's type (TMIU_KPMR01): the КП gets the centre's ASDU
-        /// (KPZT), the meter and the КПР-01М's own TS inputs (002 AddBuiltInKprTS: the signals group, GO 6, with an output
+        /// (KPZT), the meter and the КПР-01М's own TS inputs (Melnoro.Import.OPC.Model AddBuiltInKprTS: the signals group, GO 6, with an output
         /// group, GO 7, for each of its eight inputs by its number); a second import finds no changes.
         /// </summary>
         [Fact]

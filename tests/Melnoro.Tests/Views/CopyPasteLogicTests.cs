@@ -4,7 +4,7 @@ using Xunit;
 namespace Melnoro.Tests.Views
 {
     /// <summary>
-    /// "By default" of the input/output grids' cells (052 CopyPasteLogic, called by BaseGridInputView's
+    /// "By default" of the input/output grids' cells (Melnoro.View CopyPasteLogic, called by BaseGridInputView's
     /// context menu): a cell is named by its column's mapping name. (Copy and paste carry the grid's
     /// cells, whose Syncfusion column holds WPF templates that Mono cannot load.)
     /// </summary>

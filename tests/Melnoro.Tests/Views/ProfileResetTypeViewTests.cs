@@ -9,7 +9,7 @@ using Xunit;
 namespace Melnoro.Tests.Views
 {
     /// <summary>
-    /// The profile reset dialog (052 SelectProfileResetTypeView): its list is the view model's OnLinux through
+    /// The profile reset dialog (Melnoro.View SelectProfileResetTypeView): its list is the view model's OnLinux through
     /// SupportedProfileResetTypeConverter, each choice shown through ProfileResetTypeToStringConverter.
     /// </summary>
     public class ProfileResetTypeViewTests

@@ -9,7 +9,7 @@ namespace Melnoro.Import.OPC.Model.Converters
     /// </summary>
     internal static class PropertyDefinitionID
     {
-        public const PropertyType Address = PropertyType.IntAddrInOut; // "ex|main" of a measurement, as 056 DeviceInfoXmlReader stores it and LibXmlConverter matches it
+        public const PropertyType Address = PropertyType.IntAddrInOut; // "ex|main" of a measurement, as Melnoro.Dictionary DeviceInfoXmlReader stores it and LibXmlConverter matches it
         public const PropertyType CurrentRange = PropertyType.CurrentRange;
         public const PropertyType CurrentRange2 = PropertyType.CurrentRange2;
         public const PropertyType DataType = PropertyType.DataType;

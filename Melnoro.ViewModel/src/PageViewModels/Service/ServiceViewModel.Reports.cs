@@ -20,7 +20,7 @@ namespace Melnoro.ViewModel.PageViewModels.Service
 	/// <summary>
 	/// Отчеты сервиса: состав системы (паспорт), адреса объектов информации и информационные
 	/// каналы выбранного контроллера. Данные отчета - таблица с колонками, которые читает отчет
-	/// библиотеки отчетов (021).
+	/// библиотеки отчетов (ReportLibrary).
 	/// </summary>
 	public partial class ServiceViewModel
 	{

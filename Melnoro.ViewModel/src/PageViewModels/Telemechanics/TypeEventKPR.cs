@@ -2,7 +2,7 @@ namespace Melnoro.ViewModel.PageViewModels.Telemechanics
 {
     /// <summary>
     /// Назначение входа ТС КПР (свойство TypeEvent входа): 1 - крышка клеммника, 2 - дверь шкафа
-    /// (те же коды читает обмен протокола, 023 ExtensionProtocolExchange).
+    /// (те же коды читает обмен протокола, Melnoro.Logic.KP ExtensionProtocolExchange).
     /// </summary>
     public static class TypeEventKPR
     {
