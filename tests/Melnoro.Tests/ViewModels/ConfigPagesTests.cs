@@ -22,7 +22,7 @@ using PropId = Melnoro.IKPBasis.ObjId.PropId;
 namespace Melnoro.Tests.ViewModels
 {
     /// <summary>
-    /// The controller window's configuration pages and their commands (survey A §2 rows 27, 35, 38-41) in the
+    /// The controller window's configuration pages and their commands in the
     /// started program of ControllerWindowTests: the МП-04 of the direct channel, its window opened, its component
     /// tree (ComponentsConfigViewModel) as the window's left pane shows it.
     /// </summary>
@@ -52,7 +52,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Row 27: a meter picked in the component tree is duplicated (a second meter of the same template on its
+        /// A meter picked in the component tree is duplicated (a second meter of the same template on its
         /// port) and re-given its IU template (a value changed in the template since comes to the picked meter only);
         /// removal is offered for a meter, not for the controller.
         /// </summary>
@@ -87,7 +87,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Row 27, the module add: a port picked in the component tree, the add dialog offers what the port holds (the
+        /// Adding a module: a port picked in the component tree, the add dialog offers what the port holds (the
         /// TM modules on CAN, a meter on RS-232 and RS-485) and the one picked is added with its agent on that port.
         /// (The dialog's OK runs the add through CommandViewModel.RunSlowOperation's DispatcherHelper.UIDispatcher.Invoke(Action),
         /// which Mono's WindowsBase lacks: the dialog is closed and the add made as AddSelectedModule makes it.)
@@ -116,7 +116,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Row 38: a meter's commands in the component tree. Without accounting only the time sync is offered; with
+        /// A meter's commands in the component tree. Without accounting only the time sync is offered; with
         /// accounting the profile and event log resets too. The event log reset and the time sync run the
         /// controller's spvis for the meter's accounting id in its shell (Telnet, through CommandLineService's
         /// commands dialog). (The profile reset, ElectricityMetersCommands.ResetProfileQuery, ends with WPF's
@@ -168,7 +168,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Row 39: the archive tab's storage calculation runs the metrics script in the controller's shell (its
+        /// The archive tab's storage calculation runs the metrics script in the controller's shell (its
         /// description, then the disk use of its folders) and takes the answer into the model: the disk's size and
         /// free space, the data (/InDev/tmp, /TM/base) and application (the rest of /TM, /InDev, /home, /Rescue)
         /// volumes in KB, the system's the rest of what is used; the stores are recalculated on the disk's size and
@@ -201,7 +201,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Row 35, the "Data broadcast" page's addressing tab (as ConfigViewModel makes it, on the window's
+        /// The "Data broadcast" page's addressing tab (as ConfigViewModel makes it, on the window's
         /// components) for the МП-04 with a TS module and a user table: it lists a row for each input; activated for
         /// the table, the inputs enter it numbered from the table's first default address; "default value" numbers a
         /// changed address again; deactivated, they leave it.
@@ -230,7 +230,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Row 35 (issue 60): an input activated on the addressing tab for a default table that addresses it natively
+        /// An input activated on the addressing tab for a default table that addresses it natively
         /// enters that table once: the table's objects hold one entry for it, as its list does.
         /// </summary>
         [Fact]
@@ -250,7 +250,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Row 35, the window's IEC 60870 tab: the controller's inputs are listed; one put into group 1 gets that
+        /// The window's IEC 60870 tab: the controller's inputs are listed; one put into group 1 gets that
         /// group's bit in its mask (beside the general interrogation's) and the tab, made again, shows it in the
         /// group; taken out of it, its mask is the general interrogation's alone.
         /// </summary>
@@ -276,7 +276,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Row 35, the "Data broadcast" page's relay tab, offered (with the user's switch for it on) for a КПР-01М
+        /// The "Data broadcast" page's relay tab, offered (with the user's switch for it on) for a КПР-01М
         /// that reports addressing tables: a relay object added enters every table; exported to a .taddr file by the
         /// addressing tab with its address in the user table, removed, and imported from the file's user table, it is
         /// back at that address in the IEC table the controller's channel uses (AddressingTableXml asked for tables of
@@ -326,7 +326,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Row 40: telecontrol from the I/O page's TU grid. A TU module on the МП-04; the page, sent to the module's
+        /// Telecontrol from the I/O page's TU grid. A TU module on the МП-04; the page, sent to the module's
         /// output (its NavigateTo, as a search result is shown), shows the TU grid with the output; its on/off
         /// command, confirmed, prepares the controller, asks on or off (on) and runs the controller's melnoro
         /// utility with the output's object id; the controller's answer is reported done. Picked by hand with the
@@ -406,7 +406,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Row 41, a meter's accounting page (MeterAccountingConfigViewModel, as ConfigAccountingViewModel makes it
+        /// A meter's accounting page (MeterAccountingConfigViewModel, as ConfigAccountingViewModel makes it
         /// for a meter): its accounting id changed in the dialog is taken; one another meter has is refused with a
         /// warning; cleared, the id is given anew, a free one. The meter picked in the component tree, the window's
         /// communication tab shows the meter's serial channel page. (The window offers no accounting tab for the

@@ -11,13 +11,13 @@ using Xunit;
 namespace Melnoro.Tests.ViewModels
 {
     /// <summary>
-    /// The current data page's way to the accounting settings (survey A row 44) in the started program: the МП-04 with
+    /// The current data page's way to the accounting settings in the started program: the МП-04 with
     /// a meter that keeps accounting.
     /// </summary>
     public partial class ControllerWindowTests
     {
         /// <summary>
-        /// Row 44: with a meter of the МП-04 keeping accounting, the current data page warns of the controller's main
+        /// With a meter of the МП-04 keeping accounting, the current data page warns of the controller's main
         /// accounting settings; its Settings button (CeeMainSettingsCommand) turns the window to the configuration tab
         /// and its accounting page, which edits the controller's common accounting settings.
         /// </summary>

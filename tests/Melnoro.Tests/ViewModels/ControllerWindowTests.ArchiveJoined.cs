@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Melnoro.Tests.ViewModels
 {
-    /// <summary> Issue 51: the objects a new controller object already holds (its Joint relations) go with its archive; a КПР-01М's door inversion with its configuration. </summary>
+    /// <summary> The objects a new controller object already holds (its Joint relations) go with its archive; a КПР-01М's door inversion with its configuration. </summary>
     public partial class ControllerWindowTests
     {
         /// <summary>

@@ -12,7 +12,7 @@ using ViewModelSettings = Melnoro.ViewModel.Properties.Settings;
 
 namespace Melnoro.Tests.ViewModels
 {
-    /// <summary> The controllers' built-in inputs and outputs and their configuration objects (issue 46). </summary>
+    /// <summary> The controllers' built-in inputs and outputs and their configuration objects. </summary>
     public partial class ControllerWindowTests
     {
         /// <summary>

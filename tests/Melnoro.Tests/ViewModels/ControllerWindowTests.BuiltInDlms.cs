@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Melnoro.Tests.ViewModels
 {
-    /// <summary> A КПР-01М's DLMS channel, accounting and IEC 60870 settings go with its configuration (issue 46). </summary>
+    /// <summary> A КПР-01М's DLMS channel, accounting and IEC 60870 settings go with its configuration. </summary>
     public partial class ControllerWindowTests
     {
         /// <summary>

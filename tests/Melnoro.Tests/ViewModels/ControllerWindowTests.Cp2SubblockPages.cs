@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Melnoro.Tests.ViewModels
 {
-    /// <summary> The pages, settings and files of the CP2's subblocks and of the МП-04's TS and TU modules (issue 50). </summary>
+    /// <summary> The pages, settings and files of the CP2's subblocks and of the МП-04's TS and TU modules. </summary>
     public partial class ControllerWindowTests
     {
         /// <summary> The telemechanics page of each device on the port, picked in turn: it opens on its settings and every column of each row of its grids is read. </summary>
@@ -86,9 +86,9 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Issue 58: a CP2's TII2 subblock with every input active and a TS2 subblock with a hold time of 200 are written to
+        /// A CP2's TII2 subblock with every input active and a TS2 subblock with a hold time of 200 are written to
         /// their files (utii2.uf, uts.uf; CP_SetsUf) and read back from them: every TII2 input active, the last one too (its
-        /// bit was left out of the task's mask), and the hold time 200 (its top bit was dropped on read).
+        /// bit in the task's mask), and the hold time 200 (its top bit kept on read).
         /// </summary>
         [Fact]
         public void Cp2Tii2AndTs2InputsComeBackFromTheirFiles()

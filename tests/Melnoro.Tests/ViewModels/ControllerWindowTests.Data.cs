@@ -33,7 +33,7 @@ namespace Melnoro.Tests.ViewModels
     public partial class ControllerWindowTests
     {
         /// <summary>
-        /// The data-exchange monitor (survey A, Monitoring tab): the МП-04 offers the monitoring tab; its page lists the
+        /// The data-exchange monitor (Monitoring tab): the МП-04 offers the monitoring tab; its page lists the
         /// controller's IEC 104 centre, whose exchange log is off, and the page's prompt switches it on (the
         /// configuration is written to the controller) and shows the monitor. (The monitor's rows are added through
         /// Dispatcher.Invoke(Action), which Mono's WindowsBase lacks: not run here.)
@@ -213,7 +213,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Current data (survey A row 42) of an МП-04 with a TS module added from CAN1's add dialog: the inputs the module
+        /// Current data of an МП-04 with a TS module added from CAN1's add dialog: the inputs the module
         /// comes with are the page's rows, and the values of the controller's snapshot (/ram/current.data) are shown in them.
         /// </summary>
         [Fact]

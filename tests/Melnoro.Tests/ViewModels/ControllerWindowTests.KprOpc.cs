@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Melnoro.Tests.ViewModels
 {
-    /// <summary> The OPC import of a КПР-01М's config archive (issue 51). </summary>
+    /// <summary> The OPC import of a КПР-01М's config archive. </summary>
     public partial class ControllerWindowTests
     {
         /// <summary>

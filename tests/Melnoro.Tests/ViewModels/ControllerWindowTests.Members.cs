@@ -13,7 +13,7 @@ using Xunit;
 namespace Melnoro.Tests.ViewModels
 {
     /// <summary>
-    /// Callers of issue 47 items 6-9 pointed at the members the program sets, in the started program of
+    /// The members the program sets, read where their callers look, in the started program of
     /// ControllerWindowTests: the МП-04's door and lid inputs, a meter's delivery in cnt.cfg, a CP2's link.ini by its
     /// modification, a КПР-01М's ADE module.
     /// </summary>
@@ -22,7 +22,7 @@ namespace Melnoro.Tests.ViewModels
         /// <summary>
         /// The МП-04 telemechanics page's door and lid inputs (Door 2, Lid 1, as the controller's parameters, in_event.ini
         /// and tm_base.xml give them) switched on there are written to in_event.ini and, switched off here, come back on
-        /// the page from the controller's file. (The МП-04's own TS inputs are issue 46's built-in definitions.)
+        /// the page from the controller's file. (The МП-04's own TS inputs are its built-in definitions.)
         /// </summary>
         [Fact]
         public void Mp04PagesDoorAndLidInputsFollowTheControllers()

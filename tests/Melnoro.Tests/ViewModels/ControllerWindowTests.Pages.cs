@@ -22,8 +22,8 @@ using Xunit;
 namespace Melnoro.Tests.ViewModels
 {
     /// <summary>
-    /// The controller window's addressing tables, communication test and status poll (survey A §2 rows 21, 22, 33,
-    /// 34) in the same started program: a КПР-01М (Linux) on an IEC channel is reached over the stand-in's
+    /// The controller window's addressing tables, communication test and status poll in the same started
+    /// program: a КПР-01М (Linux) on an IEC channel is reached over the stand-in's
     /// IEC 60870-5-104 server on the loopback.
     /// </summary>
     public partial class ControllerWindowTests
@@ -42,7 +42,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Rows 17/18 for a Linux controller: the configuration of a КПР-01М just added (its IEC-104 centre made with it)
+        /// A Linux controller: the configuration of a КПР-01М just added (its IEC-104 centre made with it)
         /// is written from the window: the write is not refused for want of a centre, the centre's channel access is set
         /// (PrepareToSave) without a fault, and the files land in the controller's file system.
         /// </summary>
@@ -59,7 +59,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Rows 17-19 for a Linux controller: the network settings of a КПР-01М (LAN1 static, its DHCP name) are written
+        /// A Linux controller: the network settings of a КПР-01М (LAN1 static, its DHCP name) are written
         /// from the window, then its configuration (the common settings, without the network ones); the full read brings
         /// back what the controller holds, the network settings written first among them.
         /// </summary>
@@ -88,7 +88,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Rows 17-19 and the time page of a КПР-01М (Linux; offered by its Time tag): its priorities are set back to their
+        /// The configuration and the time page of a КПР-01М (Linux; offered by its Time tag): its priorities are set back to their
         /// defaults, and the synchronisation zone edited on the page is written with the configuration (uchet.xml) and
         /// read back.
         /// </summary>
@@ -118,7 +118,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Rows 17-19 for a КПР-01М with a GSM module (its modification code names one, its capability stored as the
+        /// A КПР-01М with a GSM module (its modification code names one, its capability stored as the
         /// identification stores it): the workspace gives it the module, whose settings are written with the network
         /// settings in gsm.conf and read back from it with the configuration.
         /// </summary>
@@ -146,7 +146,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Rows 17-19 for a КПР-01М whose settings (iecsets.bin) name a second centre, of IEC 60870-5-101 on the first
+        /// A КПР-01М whose settings (iecsets.bin) name a second centre, of IEC 60870-5-101 on the first
         /// RS-485 port: the configuration read makes that centre (TaskChannels.CreateChannelMain by its protocol) beside
         /// the IEC 104 one.
         /// </summary>
@@ -172,7 +172,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Row 27, the module add: a port of the МП-04 picked in the component tree and the type its add dialog offers
+        /// Adding a module: a port of the МП-04 picked in the component tree and the type its add dialog offers
         /// added there as AddSelectedModule adds it (the dialog's OK runs the add through RunSlowOperation's
         /// DispatcherHelper.UIDispatcher.Invoke(Action), which Mono's WindowsBase lacks: the dialog is closed and the
         /// add made here); the device added. On another controller than the МП-04 (its window opened): that controller's port.
@@ -214,7 +214,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Rows 33/34: a user addressing table of the controller, with a row for an input of its TS module, is
+        /// A user addressing table of the controller, with a row for an input of its TS module, is
         /// exported by the "Data broadcast" page's addressing tab to a .taddr file and imported back from it: the import
         /// clears the tables and the file's table comes back with its identifier, name and row (address, data type).
         /// (ConfigViewModel offers that page for Linux MP controllers, which the shipped dictionary does not place on
@@ -277,7 +277,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Row 34 (issue 60): a .taddr file whose content is not XML is refused by the import with its message, and the
+        /// A .taddr file whose content is not XML is refused by the import with its message, and the
         /// controller's addressing tables stay as they were (the file is parsed before the tables are cleared).
         /// </summary>
         [Fact]
@@ -312,7 +312,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Row 33: the controller's table list (ControllerAddressingTablesConfigViewModel, the page's content for a
+        /// The controller's table list (ControllerAddressingTablesConfigViewModel, the page's content for a
         /// controller) adds a table (the first free user identifier, a row for each measurement), duplicates it (the
         /// next number in its name and identifier, its rows copied) and removes the selected one.
         /// </summary>
@@ -342,7 +342,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Row 21, the МП-04 of the direct channel switched to TCP (the protocol an agent has by default):
+        /// The МП-04 of the direct channel switched to TCP (the protocol an agent has by default):
         /// CheckConnectionFor tries the controller's sockets (its Telnet port first: the stand-in's listener on the
         /// loopback) and finds an Ethernet connection through the Telnet port, so the controller runs QNX; it is
         /// recorded as available. (A failed check reports through Dialogs.Service.ShowError, whose
@@ -363,7 +363,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Row 21, the МП-04 of the direct channel as stored, over Ethernet with the Telnet connection type (CheckConnectionFor takes
+        /// The МП-04 of the direct channel as stored, over Ethernet with the Telnet connection type (CheckConnectionFor takes
         /// the controller check, CheckControllerConnectionService): a test command runs in the controller's shell over
         /// Telnet and a file goes over FTP; the controller is recorded as available. With the stand-in stopped the
         /// progress dialog shows the failure, the controller is recorded as not available and its connection is lost.
@@ -387,7 +387,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Row 21, a Linux controller: the communication test connects over IEC 60870-5-104 (CheckControllerConnectionService)
+        /// A Linux controller: the communication test connects over IEC 60870-5-104 (CheckControllerConnectionService)
         /// and records the controller as available; with its IEC server stopped the test fails, the progress dialog
         /// shows why and the controller is recorded as not available.
         /// </summary>
@@ -409,7 +409,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Row 22: the status poll is offered for Linux controllers only (not for the QNX МП-04); for the КПР it connects
+        /// The status poll is offered for Linux controllers only (not for the QNX МП-04); for the КПР it connects
         /// over IEC 60870-5-104 with a general interrogation and ends successfully; with the stand-in's IEC server
         /// stopped the progress dialog says the controller could not be reached.
         /// </summary>

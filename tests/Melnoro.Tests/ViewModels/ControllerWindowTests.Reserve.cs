@@ -43,7 +43,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Row 25, the reserve kit: its network settings (the second kit's LAN1 address) are written to the reserve
+        /// The reserve kit: its network settings (the second kit's LAN1 address) are written to the reserve
         /// controller's /etc/netstart, which is then restarted, and read back from it into the second kit's address;
         /// the main controller is not touched.
         /// </summary>
@@ -79,7 +79,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Row 19, the hot-standby write of an МП-04 (QNX): both kits get the hot-standby configuration, each after its
+        /// The hot-standby write of an МП-04 (QNX): both kits get the hot-standby configuration, each after its
         /// kit number is read; the main kit's netstart carries the second kit's address (MP2_), and the reserve kit,
         /// whose number was not yet the reserve's, gets its network settings updated and is restarted.
         /// </summary>
@@ -114,7 +114,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Row 16, the hot-standby dialog of a V14 МП-04 (its hot reserve group): the RS-232 port, the first kit's address
+        /// The hot-standby dialog of a V14 МП-04 (its hot reserve group): the RS-232 port, the first kit's address
         /// and the centre control set there are written in hotserver.ini (to both kits) and read back from the main
         /// kit's file.
         /// </summary>

@@ -20,7 +20,7 @@ using ModelSettings = Melnoro.Model.Properties.Settings;
 namespace Melnoro.Tests.ViewModels
 {
     /// <summary>
-    /// The controller window's settings jobs (survey A §2 rows 15, 16, 18, 25, 26) on the МП-04 of the started program,
+    /// The controller window's settings jobs on the МП-04 of the started program,
     /// against the QNX controller stand-in on the loopback.
     /// </summary>
     public partial class ControllerWindowTests
@@ -38,7 +38,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Rows 18/19: the accounting settings are written to the controller (link.ini carries the controller's log
+        /// The accounting settings are written to the controller (link.ini carries the controller's log
         /// size; the accounting write sends only the accounting files, no accsrv.ini) and read back (the size the
         /// controller's file now holds comes into the model); the selected controller's write then sends the whole
         /// configuration with the size read. (The hot-standby write, which goes to both kits of an МП-04, is
@@ -68,7 +68,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Row 25: the main kit's network settings are written (the LAN1 address in /etc/netstart, the controller's
+        /// The main kit's network settings are written (the LAN1 address in /etc/netstart, the controller's
         /// sysinit brought to the current form, the restart after netstart confirmed and run) and read back from
         /// /etc/netstart into the model (ModelConverterQnx.ToModelNetworkFor).
         /// </summary>
@@ -93,7 +93,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Row 26: the system settings update is offered only for a QNX controller that is not initialised; under remote
+        /// The system settings update is offered only for a QNX controller that is not initialised; under remote
         /// control it reads the controller's sysinit, sends it back in the current form (the old one kept as
         /// sysinit.bak) and restarts the controller without asking.
         /// </summary>
@@ -118,7 +118,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Row 15: the network settings dialog (ServiceViewModel.NetworkSettingsCommand) checks the connection (read and
+        /// The network settings dialog (ServiceViewModel.NetworkSettingsCommand) checks the connection (read and
         /// write are offered only then), writes DHCP on LAN1 into the controller's netstart, reads the settings back
         /// (DHCP switched off on the controller comes into the dialog) and changes the controller's IP address to the
         /// factory one and back over the UDP service (KPUDPService on the stand-in's port; each address is then pinged).
@@ -170,7 +170,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Row 15: the network dialog's IP change mode (the agent's MODE_CONNECT) switched on: the identification then
+        /// The network dialog's IP change mode (the agent's MODE_CONNECT) switched on: the identification then
         /// first sets the controller's address to the agent's host over the UDP service (Preparer), every interface
         /// with the agent's MAC.
         /// </summary>
@@ -200,7 +200,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Row 15, the extended connection settings of the network dialog: file compression and the CRC check chosen,
+        /// The extended connection settings of the network dialog: file compression and the CRC check chosen,
         /// the configuration write reads the controller's checksums first (the CRC script's result) and sends the
         /// files in one archive that the controller unpacks.
         /// </summary>
@@ -222,7 +222,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Row 16: the hot-standby dialog of a КПР-01М (Linux, over IEC 60870-5-104) queries the first kit's status
+        /// The hot-standby dialog of a КПР-01М (Linux, over IEC 60870-5-104) queries the first kit's status
         /// (the custom parameters: hot standby off, main role, both links up), switches hot standby on (the model's
         /// hot reserve follows), switches the service mode on and sets the reserve role, each written to the controller.
         /// </summary>

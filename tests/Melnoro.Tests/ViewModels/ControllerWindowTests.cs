@@ -29,7 +29,7 @@ using ViewModelSettings = Melnoro.ViewModel.Properties.Settings;
 namespace Melnoro.Tests.ViewModels
 {
     /// <summary>
-    /// The controller window's jobs (survey A §2) as the configurator runs them: the program started as App.OnStartup
+    /// The controller window's jobs as the configurator runs them: the program started as App.OnStartup
     /// starts it (StartViewModel, ViewModelLocator, SimpleIoc, the shipped dictionary), the administrator logged on,
     /// an МП-04 on the direct channel selected in the controller list and its window opened; the commands of
     /// ConfigViewModel and ServiceViewModel then talk FTP and Telnet to a QNX controller stand-in on the loopback.
@@ -224,7 +224,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Row 12: the controller window opened from the list, its view-model side: the WPF window the start shows on
+        /// The controller window opened from the list, its view-model side: the WPF window the start shows on
         /// ViewModelState.ContenControllerOpen is left out.
         /// </summary>
         private void OpenControllerWindow()
@@ -238,7 +238,7 @@ namespace Melnoro.Tests.ViewModels
         private Melnoro.Model.KP.Controller Kp => _kp.ControllerAgent.Physical;
 
         /// <summary>
-        /// Rows 17-19: the configuration is written to the controller (its files land in the controller's file system)
+        /// The configuration is written to the controller (its files land in the controller's file system)
         /// and read back into the model: a value changed here after the write comes back as the controller has it.
         /// </summary>
         [Fact]
@@ -256,7 +256,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Rows 17/19: an МП-04 on its software line V14 (hilink.ini carries its Timemon switch) whose Timemon log is off
+        /// An МП-04 on its software line V14 (hilink.ini carries its Timemon switch) whose Timemon log is off
         /// (Timemon=0) keeps it off: the read takes it into the model and the next write does not turn it back on.
         /// </summary>
         [Fact]
@@ -274,7 +274,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Row 20: identification reads the controller's description (its service program's answer) into the model:
+        /// Identification reads the controller's description (its service program's answer) into the model:
         /// software designation and checksum, disk size, the LAN interfaces' MACs.
         /// </summary>
         [Fact]
@@ -291,7 +291,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Rows 45-47 (Service tab): the controller is restarted, its clock set from the PC, and a line typed in the
+        /// The Service tab: the controller is restarted, its clock set from the PC, and a line typed in the
         /// terminal runs in its shell with the answer shown; a Linux controller's clock is set too.
         /// </summary>
         [Fact]
@@ -326,7 +326,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Rows 23/24: the controller window opened from the list (its command sets the window's controller) and its
+        /// The controller window opened from the list (its command sets the window's controller) and its
         /// configuration exported to a config archive (.pcca): the archive, as the import reads it
         /// (TreeConverter.LoadFromArchiveFile), is the controller with its values and its meter. The import itself
         /// (ConfigDat.ToModel) replaces the controller object, and the window's component tree removes the old one's

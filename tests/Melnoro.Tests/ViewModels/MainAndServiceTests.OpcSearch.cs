@@ -21,7 +21,7 @@ namespace Melnoro.Tests.ViewModels
     public partial class MainAndServiceTests
     {
         /// <summary>
-        /// The search behind an OPC adapter (survey A row 10, Main tab, SearchControllerCommand on an OPC v3 channel →
+        /// The search behind an OPC adapter (Main tab, SearchControllerCommand on an OPC v3 channel →
         /// OpcControllerSearchViewModel → OpcChannelSearch): the controllers the OPC server has (the OPC DA stand-in's
         /// tree) are listed with their descriptions; the one ticked, with the type picked, is added under the channel
         /// with its OPC tag and the controller's name, and the audit says so. (Only the search and the add run: a command to the added

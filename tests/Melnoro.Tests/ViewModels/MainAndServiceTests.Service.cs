@@ -24,7 +24,7 @@ namespace Melnoro.Tests.ViewModels
     public partial class MainAndServiceTests
     {
         /// <summary>
-        /// The addressing and measures reports (Service tab, Reports; survey A row 53): the ribbon's command makes the
+        /// The addressing and measures reports (Service tab, Reports): the ribbon's command makes the
         /// selected КПР-01М's addressing (a block a centre), the report window builds its report from it, and its
         /// export writes the workbook to the file picked, xlsx or csv by the filter picked. The addressing report lists
         /// both centres of the controller on its first sheet and gives the second its own sheet; the measures report,
@@ -89,7 +89,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Configuration diagnostics (Service tab, DiagnosticsButton; survey A row 28): with a value out of its range
+        /// Configuration diagnostics (Service tab, DiagnosticsButton): with a value out of its range
         /// on the selected controller (its day archive depth), the diagnostics window lists the problem on the
         /// controller's object and property, its object is shown in the controller window's configuration on a
         /// click, and the fix offered puts the default value back, after which the problem is gone.
@@ -133,7 +133,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// The DHCP reachability check (Service tab, network settings, survey A row 21): with DHCP on the MP-04's first
+        /// The DHCP reachability check (Service tab, network settings): with DHCP on the MP-04's first
         /// LAN under a network name, the dialog's communication test reaches the controller (the stand-in on 127.0.0.1)
         /// and then resolves the name (localhost: no lookup leaves the machine) to the address the dialog shows for LAN1.
         /// </summary>
@@ -204,7 +204,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// The disk manager (Service tab, OpenDiskManagerCommand; survey A row 56): the replacement wizard of the
+        /// The disk manager (Service tab, OpenDiskManagerCommand): the replacement wizard of the
         /// selected MP-04 asks the controller (the stand-in) for its hardware: the detector, not on the controller, is
         /// sent to /tmp (FileWriter), made executable and run (ControllerCommandLineService), and its answer is shown;
         /// the wizard's first step then reads the controller's configuration and turns to the disk's replacement.

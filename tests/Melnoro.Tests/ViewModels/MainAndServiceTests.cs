@@ -1231,7 +1231,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Row 6, the audit journal over a restart: the journal an earlier run left (a record made at 18:47) is written
+        /// The audit journal over a restart: the journal an earlier run left (a record made at 18:47) is written
         /// again with this run's start record, and the next run's start (the journal loaded as the locator loads it)
         /// reads both back with the times they were made at.
         /// </summary>
@@ -1265,7 +1265,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Row 6, the operator's audit journal (Main tab): a change of user cancelled at the log-on dialog is journalled
+        /// The operator's audit journal (Main tab): a change of user cancelled at the log-on dialog is journalled
         /// after the program's start record; the journal window lists the records newest first, and its save writes the
         /// journal to the text file picked (nothing when the file dialog is cancelled).
         /// </summary>

@@ -61,7 +61,7 @@ namespace Melnoro.Tests.ViewModels
         private ControllerMainViewModel Qnx => _locator.Main.Channels.SelectMany(c => c.Controllers).Single(c => c.ControllerAgent.Physical.Name == "КП Южная");
 
         /// <summary>
-        /// Current data (survey A row 42): the current data tab shows its page for an МП-04; the page lists the
+        /// Current data: the current data tab shows its page for an МП-04; the page lists the
         /// controller's current meterings, and the original data, once picked, is collected from the controller (its
         /// helper's snapshot /ram/current.data): the page's state names the snapshot's generation. Stopped from the tab, it says so.
         /// </summary>
@@ -135,7 +135,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Event logs (survey A rows 60/61): the event logs tab shows its page; with only the self-diagnostics journal
+        /// Event logs: the event logs tab shows its page; with only the self-diagnostics journal
         /// ticked in the filter, reading fetches that journal (current and archived) from the QNX controller and the
         /// page shows its records, the current file's above the archive's; the time-sync journal that the
         /// controller also keeps is neither fetched nor shown.
@@ -205,7 +205,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Oscillograms (survey A row 64): the oscillograms tab's function shows its page (the tab itself is offered
+        /// Oscillograms: the oscillograms tab's function shows its page (the tab itself is offered
         /// only where the registry's OscillogramInComtradeEnabled switch is on); for a КПР-01М with the oscillography
         /// option (K in the modification code identification gives it) the page lists the recordings the controller keeps (its list file,
         /// number 100), and the one picked is read (its window names its size) and saved as COMTRADE (.cfg and .dat) beside its raw file.
@@ -258,7 +258,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Manual start of a recording (survey A row 65): the oscillograms tab's manual-start buttons send the
+        /// Manual start of a recording: the oscillograms tab's manual-start buttons send the
         /// controller's TU 1520 (waveform) and 1521 (envelope) over IEC 60870-5-104.
         /// </summary>
         [Fact]
@@ -282,7 +282,7 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
-        /// Addressing comparison (survey A row 54, Service tab): the addressing file picked (as AddressingComparisonService
+        /// Addressing comparison (Service tab): the addressing file picked (as AddressingComparisonService
         /// saves a controller's) is compared with the addressing of the selected КПР-01М made from its configuration
         /// (its default IEC 104 centre, whose map runs through IoaStorage.AccountWriteIni); comparing the blocks shows the
         /// file's address as one the controller lacks.
