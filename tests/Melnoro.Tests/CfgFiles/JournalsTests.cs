@@ -143,8 +143,8 @@ namespace Melnoro.Tests.CfgFiles
         }
 
         /// <summary>
-        /// Issue 58: the data monitor's log (rdulog, RduLog.Parse) gives each entry, the one whose times have no fraction
-        /// of a second too (it was dropped).
+        /// The data monitor's log (rdulog, RduLog.Parse) gives each entry, the one whose times have no fraction
+        /// of a second too.
         /// </summary>
         [Fact]
         public void RduLogGivesEntriesWithAndWithoutFractionOfASecond()

@@ -13,7 +13,7 @@ namespace Melnoro.Tests.Model
         /// <summary>
         /// A TM module asked for by its number with creation (TaskModTM, as the MP-04 module readers ask for a module
         /// their files name) is made on the modules' CAN line with its inputs; and an MP-04's inputs get their
-        /// IEC 60870-5 address from the controller's default addressing (Iec870), the module table's (step 24).
+        /// IEC 60870-5 address from the controller's default addressing (Iec870), the module table's.
         /// </summary>
         [Fact]
         public void AModuleNamedByNumberIsCreatedOnCanAndAddressedByTheControllersDefault()

@@ -16,7 +16,7 @@ namespace Melnoro.Tests.Model
     {
         /// <summary>
         /// An МП-04's telemechanics files (udmp2.uf: m_mp_0.0.csv, the modules' m_ts/m_ti files and devs.0.csv, written by
-        /// ModelConverterQnx.FromModel and read back by ToModel into a fresh МП-04, issue 47): its own TS inputs, one
+        /// ModelConverterQnx.FromModel and read back by ToModel into a fresh МП-04): its own TS inputs, one
         /// active with a description and one not, a TS module's input inversion and measuring period and a TIT module
         /// input's sensor type come back.
         /// </summary>

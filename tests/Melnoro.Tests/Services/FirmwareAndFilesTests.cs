@@ -235,8 +235,8 @@ namespace Melnoro.Tests.Services
         }
 
         /// <summary>
-        /// Addressing comparison (issue 58): two units at one address on both sides keep each side's second unit
-        /// (the model's was an empty row), and two blocks with no units still complete with the compared blocks.
+        /// Addressing comparison: two units at one address on both sides keep each side's second unit
+        /// (neither is left an empty row), and two blocks with no units still complete with the compared blocks.
         /// </summary>
         [Fact]
         public void AddressingComparisonKeepsBothSidesDuplicatesAndCompletesOnEmptyBlocks()

@@ -166,7 +166,7 @@ namespace Melnoro.Tests.Services
         }
 
         /// <summary>
-        /// A backup saved over an older, larger archive of the same name (issue 58) is read back whole: no bytes of
+        /// A backup saved over an older, larger archive of the same name is read back whole: no bytes of
         /// the old file stay at its end.
         /// </summary>
         [Fact]

@@ -22,7 +22,7 @@ using ViewModelSettings = Melnoro.ViewModel.Properties.Settings;
 namespace Melnoro.Tests.Start
 {
     /// <summary>
-    /// The configurator's start (issue 3) as App.OnStartup joins it, short of showing windows: the
+    /// The configurator's start as App.OnStartup joins it, short of showing windows: the
     /// start view model loads the dictionary and the address space through ViewModelLocator, the
     /// view-model half of ShowMainViewCommand gives the two windows' view models, and FirstLogon
     /// registers the first administrator; the next logon checks the password.
