@@ -3352,7 +3352,7 @@ INSERT INTO [CfgRelTagsProperty] ([FunctionID], [PropertyID]) VALUES
   (30001, 9987),
   (30001, 9988);
 
--- Issue 21, items 5-8: the monitoring tab, a centre's data-exchange log, an IEC agent's common address,
+-- The monitoring tab, a centre's data-exchange log, an IEC agent's common address,
 -- the TM modules' inputs in the current data and a meter's phasor diagram.
 -- the МП-04 offers the monitoring tab (DiagnosticsTabViewModel.Function: TagID.FunctionDiagnostics, 32)
 INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES
@@ -3411,7 +3411,7 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (21005, 3000033, 21005, 1, 1, NULL, 1, 1, 0),
   (21006, 3000033, 21006, 1, 1, NULL, 1, 1, 0);
 
--- issue 30: the OPC import of a controller's IU devices (ports) and meters: what it reads of the IU device (Устройство ИУ)
+-- The OPC import of a controller's IU devices (ports) and meters: what it reads of the IU device (Устройство ИУ)
 -- the IU device is an IEC device (IuConverterBase.GetDevice: TagID.IecDevice) and keeps metering
 -- (AccountingConverter.IsAccountingDevice: TagHash.Fkp, FunctionElectricAccount)
 INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (32154, 3000033);
@@ -3550,7 +3550,7 @@ INSERT INTO [RelObjects] ([OwnerID], [ParentID]) VALUES (7, 23102);
 INSERT INTO [RelObjects] ([OwnerID], [ParentID]) VALUES (7, 23103);
 INSERT INTO [RelObjects] ([OwnerID], [ParentID]) VALUES (23103, 23104);
 
--- issue 32: tags that offer the pages' tabs and the ribbon's buttons, properties the model reads and writes.
+-- Tags that offer the pages' tabs and the ribbon's buttons, properties the model reads and writes.
 -- the ribbon's "Запрос данных" group (CurrentDataGroupViewModel): offered for a controller tagged mbR_Job_CP
 INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (32170, 200020);
 INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (32170, 200487);
@@ -3654,7 +3654,7 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25032, 25001, 1607, '0', '0[1..3]', NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (25033, 25001, 25022, '1000000', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
--- issue 30 (IU device): the OPC import of the IU device itself and its measurements with their IEC addresses
+-- The OPC import of the IU device itself and its measurements with their IEC addresses
 -- the IU device's and its measurements' OPC type and the device's OPC name, static properties of their definitions
 -- (IuConverterBase.GetDeviceUserId, IsMeasure, AddMeasure: PropertyDefinitionID.UserID, ИДЕНТИФИКАТОР_ИУ_ОПС; CreateIu: WinCCItem, ПЕЧАТНОЕ_ИМЯ_ИУ_ОПС)
 INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (2000023500, 1784, 3);
@@ -3769,11 +3769,11 @@ INSERT INTO [RelObjects] ([OwnerID], [ParentID]) VALUES (23500, 23502);
 INSERT INTO [RelObjects] ([OwnerID], [ParentID]) VALUES (23500, 23503);
 INSERT INTO [RelObjects] ([OwnerID], [ParentID]) VALUES (23501, 23504);
 
--- issue 28: Linux controllers over IEC 104
+-- Linux controllers over IEC 104
 -- the IEC agent's second kit address (AgentControllerIEC.SecondHost: ParameterIEC104.SecondHost, HOST_MP2), which IECConnectionService.ConnectTo opens for the reserve controller
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (22000, 3000029, 9990, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
--- issue 29: a КП400 CP2 (ControllerCP2, made by Workspace for subtype ControllerCP2 31007) with its agent on the channels
+-- A КП400 CP2 (ControllerCP2, made by Workspace for subtype ControllerCP2 31007) with its agent on the channels
 -- the CP2-01 controller (ObjectConsts.MelnoroControllerCP201) and its agent
 INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [ImageFile], [Description], [DicObject], [ParentDicObject], [ObjectNumberOPC], [SortGroup]) VALUES
   (22500, 'КП400 CP2', 3, 31007, 'КП400 CP2', NULL, 'КП400 CP2', 3, NULL, NULL, NULL),
@@ -3818,7 +3818,7 @@ INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (22512, 200020, 22500, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
--- issue 33: the IEC parameter path, the time page, the agent's network fields, hot standby and the GSM module
+-- The IEC parameter path, the time page, the agent's network fields, hot standby and the GSM module
 -- the МП-04 agent's network fields: the IP change mode (AgentController.ModeChangeIP: the network dialog's ModeConnect,
 -- the IP change before identification and update, Preparer) and the zip and CRC transfers (UseFileZip/UseFileCRC:
 -- the extended connection settings, FileWriter, FileReader)
@@ -4139,7 +4139,7 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (26434, 239934, 1018, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (26435, 239934, 21000, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
--- issue 31: a found controller's UID, the МП-04's Timemon, an МП-04's centre from the diagnostics fix, added modules' and meters' inputs
+-- A found controller's UID, the МП-04's Timemon, an МП-04's centre from the diagnostics fix, added modules' and meters' inputs
 -- the controller's identifier (Controller.UID: property 818, kept from the LAN search, Workspace.AddDetectedController)
 INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES (24000, 818, 3);
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES (24000, 200020, 24000, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
@@ -4243,7 +4243,7 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (24089, 21006, 1661, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (24090, 21006, 1662, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
--- issue 36: the enum of the controllers' interfaces: the KP_Interface codes of their ports (the port objects' static
+-- The enum of the controllers' interfaces: the KP_Interface codes of their ports (the port objects' static
 -- Prop_Interface), each with the device the controller's files name it by (link.ini's DevName, tcp2serial's -s in appinit:
 -- the serial ports in order /dev/ser1.., the LAN ports /dev/eth1.., as LinkIni and ModelConverterQnx write and read them),
 -- given to the controllers' static Prop_Interface, where ChannelKP.NameSelectInterface and InterfaceKP.NameInterface take
@@ -4277,7 +4277,7 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (27021, 200487, 2000000901, NULL, NULL, NULL, 27000, 3, NULL, NULL, NULL, NULL, NULL),
   (27022, 200101, 2000000901, NULL, NULL, NULL, 27000, 3, NULL, NULL, NULL, NULL, NULL);
 
--- issue 38: a meter's debug tab (ElectricityMeterDebugConfigViewModel) and a КП400 CP2 found by the LAN search
+-- A meter's debug tab (ElectricityMeterDebugConfigViewModel) and a КП400 CP2 found by the LAN search
 -- the IU device's log switches (MeterProperties: LogTelemechanics, PropId.LOG_TM, read from the IU settings' debug option,
 -- SetsIUcsv; LogQuery and LogLevelAccounting of its accounting object, the device itself, written and read as cnt.cfg's
 -- binary log and log level 0..5, CntCfg), off as their getters give without them
@@ -4298,7 +4298,7 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (27504, 22500, 11, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (27505, 200101, 24000, '-1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
--- issue 39: the centres' IEC addresses of the meter's measurements (InputOutput.AddressArray: AddressObjInf1..AddressObjInf8,
+-- The centres' IEC addresses of the meter's measurements (InputOutput.AddressArray: AddressObjInf1..AddressObjInf8,
 -- one a centre, CalculatedAddressProperty by the tag MelnoroCalculatedAdrIEC, computed while not set), which the controller's
 -- config archive carries for the centres of its mask (TreeConverter.IsAllowProperty) and the OPC import reads (IuConverterBase.GetIecAddress)
 INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
@@ -4424,11 +4424,11 @@ INSERT INTO [CfgRelTagsProperty] ([FunctionID], [PropertyID]) VALUES
   (20015, 28063),
   (20015, 28064),
   (20015, 28065);
--- issue 40: the IEC 101 centre's logical subtype (ChannelPU_101.LogicalSubtypeProp, which link.ini's hilink.ini section writes), as the IEC 104 centre's
+-- The IEC 101 centre's logical subtype (ChannelPU_101.LogicalSubtypeProp, which link.ini's hilink.ini section writes), as the IEC 104 centre's
 INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValue], [RangeValue], [Description], [EnumID], [AccessRight], [MeasureUnits], [ConstraintValue], [SortGroup], [DicProperty], [ProtocolSpecific]) VALUES
   (28500, 239931, 8801, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
--- issue 42: the КП400 CP2 (200101) runs through the controller window, the information panel, link.ini/hilink.ini/accsrv.ini
+-- The КП400 CP2 (200101) runs through the controller window, the information panel, link.ini/hilink.ini/accsrv.ini
 -- and the config archive that it shares with the МП-04: it holds the МП-04's controller properties (each with the МП-04's
 -- default) and its own three of hilink.ini (ControllerCP2: HashTITMode, ARK2Forever and TM_prdata, these two unset: the
 -- getters' defaults until the files or a page set them)
@@ -4563,7 +4563,7 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (29000, 200101, 239510, 0, 32, '1..32', 22, 1, 0),
   (29001, 200101, 239870, 0, 8, '1..8', 0, 1, 0);
 
--- issue 45: a КП400 CP2's meters and its OPC import
+-- A КП400 CP2's meters and its OPC import
 -- the IU agent on the CP2, as on the МП-04 and the КПР-01М (Workspace.CreateAgentByParams makes it for a meter put on
 -- the CP2's RS-485 port, CreateModelAgent an AgentMeter)
 INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [RangeNum], [RelType], [ForOPC], [GroupID]) VALUES
@@ -4985,7 +4985,7 @@ INSERT INTO [RelObjects] ([OwnerID], [ParentID]) VALUES
   (31005, 31015),
   (31006, 31016),
   (31000, 4);
--- issue 47: a КПР-01М's own TIT measurements (ObjectConsts MelnoroInputMeasurementTIT_Group 200718, which the workspace
+-- A КПР-01М's own TIT measurements (ObjectConsts MelnoroInputMeasurementTIT_Group 200718, which the workspace
 -- adds to a КПР-01М with the ConfigCommon capability: InternalTITGroupsKPRWithMeter, offered by its Available tag), its
 -- phase A current (MelnoroInputMeasurementIa 200719: subtype Measures, an InputTIT_KPR, InternalTITRangesKPOnLinux) on its
 -- own IOA as pin (DicPinnum, a static property of its definition: IoaKpr.Ia 1015), with the settings its page shows
@@ -5027,7 +5027,7 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (34007, 3186, 34007, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (34008, 3186, 34008, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (34009, 3186, 1650, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
--- issue 45: the КП400 CP2's telemechanics subblocks (039 Task/TM/Subblocks, made by Workspace.CreateModelSubbloc for the
+-- The КП400 CP2's telemechanics subblocks (039 Task/TM/Subblocks, made by Workspace.CreateModelSubbloc for the
 -- CP2 group from ObjectSubtype Module_TS/TS3/TIT/TU/TII/TI), offered on its I41 interface (InterfaceKP.CanPost) as the
 -- МП-04's modules are on CAN1; their agents; their inputs and outputs (Workspace.CreateInOutSubbloc: TS_SUBTYPE, DIS,
 -- TIT_SUBTYPE, TU_SUBTYPE, TII_SUBTYPE, VI_SUBTYPE; as many as udcp2uf's SubbloksLimits); the subblocks channel
@@ -5249,10 +5249,10 @@ INSERT INTO [CfgRelObjects] ([ID], [OwnerID], [ParentID], [MinNum], [MaxNum], [R
   (30038, 3000213, 3000207, 0, 1, NULL, 3, 1, 0),
   (30039, 3000207, 3000219, 64, 64, '1..64', 1, 1, 0),
   (30040, 200032, 3000207, 0, 31, '1..31', 0, 0, 0);
--- issue 46 (and issue 47, item 1): the controllers' built-in inputs and outputs (Workspace.CreateModelInOutController), as many
+-- The controllers' built-in inputs and outputs (Workspace.CreateModelInOutController), as many
 -- as the controller has (MP_04.Limits, KPR_01M.Limits and CP_02.Limits MAX_INT_TS/MAX_INT_TU, the КПР-01М's MAX_TSx2 double
 -- inputs): the МП-04's and the КПР-01М's made by the workspace up to their relation's limit (UpdateParameters) (the CP2's,
--- 200081, are in the issue 45 block): the МП-04's own TS inputs (InputTS_MP, m_mp_0.0.csv)
+-- 200081, are in the CP2 subblocks' block above): the МП-04's own TS inputs (InputTS_MP, m_mp_0.0.csv)
 -- and TU outputs (OutputTU_MP), the КПР-01М's TS inputs (InputTS_KPR), TU outputs (OutputTU_KPR) and DTS inputs
 -- (InputDTS_KPR); each with the properties of a module's input (number, activity, masks)
 -- and those its model, its page and its files read (inversion, measuring period, priorities, switching and hold times,
@@ -5328,7 +5328,7 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (33043, 200717, 33003, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33044, 200717, 33007, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (33045, 200717, 33008, NULL, NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
-  -- issue 47: a TS module's input keeps its inversion and measuring period, a TIT module's input its sensor type and its
+  -- A TS module's input keeps its inversion and measuring period, a TIT module's input its sensor type and its
   -- four thresholds, which the writer asks whether they are set (ModInputTS.Inversion/PeriodMeasure,
   -- ModInputTIT.OutputRangeOfSensor and Threshold1..4: the m_ts/m_ti files of udmp2.uf), unset as above
   (33052, 239631, 33000, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
@@ -5462,7 +5462,7 @@ INSERT INTO [CfgRelTagsProperty] ([FunctionID], [PropertyID]) VALUES
   (32218, 33080),
   (32218, 33081),
   (32218, 33084);
--- issue 47 (item 7): a meter's delivery of its power profiles and its day, month and year readings (Electricity.Delivery*Profile,
+-- A meter's delivery of its power profiles and its day, month and year readings (Electricity.Delivery*Profile,
 -- CEE_Delivery flags: its accounting page sets them, cnt.cfg's writer and reader carry them), none as the getters give
 INSERT INTO [CfgDicProperty] ([ID], [TypePropertyID], [Type]) VALUES
   (34500, 1345, 3),
@@ -5476,7 +5476,7 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (34502, 3000033, 34502, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (34503, 3000033, 34503, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (34504, 3000033, 34504, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
--- issue 45: the OPC server's КП CP2 (31000) holds the CP2's own TS inputs (200081) as ControllerConverter.AddBuiltInCp2Ts
+-- The OPC server's КП CP2 (31000) holds the CP2's own TS inputs (200081) as ControllerConverter.AddBuiltInCp2Ts
 -- builds them: the reserve signals group (OPCBase.ObjectType.GO, GroupObjectConsts.GO_RESERV_SIGNALS 11) and in it one
 -- group per input (GO_RESERV_SIGNALS_DESCRIPTION 12) with the properties it writes
 INSERT INTO [DicObject] ([ID], [Name], [ParentID], [UserID], [MinNum], [MaxNum], [PrintName], [UseNumber]) VALUES
@@ -5492,7 +5492,7 @@ INSERT INTO [RelPropertyObject] ([IDObject], [IDProperty]) VALUES
 INSERT INTO [RelObjects] ([OwnerID], [ParentID]) VALUES
   (31000, 31100),
   (31100, 31101);
--- issue 51 (item 2): the OPC server's КП of the КПР-01М's type (ControllerConverter.CreateKPR01M: OPCBase.ObjectType.TMIU,
+-- The OPC server's КП of the КПР-01М's type (ControllerConverter.CreateKPR01M: OPCBase.ObjectType.TMIU,
 -- user id ObjectConsts.TMIU_KPMR01) with the properties AddKPR01MProperties writes, its groups and IU objects as the CP2's
 -- (31000), and its own TS inputs as AddBuiltInKprTS builds them: the signals group (GO_MNEMOSIGNALS 6) and in it one
 -- group per input (GO_OUTPUT 7) with the properties it writes
@@ -5576,7 +5576,7 @@ INSERT INTO [RelObjects] ([OwnerID], [ParentID]) VALUES
   (36500, 23500),
   (36500, 36501),
   (36501, 36502);
--- issue 50: the properties the CP2 subblocks' pages and files (udcp2.uf, link.ini) and the МП-04 modules' pages and files
+-- The properties the CP2 subblocks' pages and files (udcp2.uf, link.ini) and the МП-04 modules' pages and files
 -- (udmp2.uf) read on definitions that lacked them, each with the default its getter gives: the TIT subblock's send mode
 -- (SubblocTIT.ModeSend, shown from software version 72, the TIT subblock's default version above, row 30050); a TS2
 -- input's inversion and priority, a TS3 input's inversion, loop-break control, switching and hold times and priority
@@ -5609,7 +5609,7 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (35012, 200101, 30005, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (35013, 200101, 2000035000, NULL, NULL, NULL, 27000, 3, NULL, NULL, NULL, NULL, NULL),
   (35014, 239631, 30008, '', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
--- issue 52: the centres are AgentServer models (Workspace.CreateModelAgent: the centre port, ExhibitorDevice of subtype
+-- The centres are AgentServer models (Workspace.CreateModelAgent: the centre port, ExhibitorDevice of subtype
 -- ServersiteAgent, which Channels.Logic.CreateAgentServerByType adds); a centre moved onto a LAN port is OM over LAN
 -- (AgentServer.ChangedInterface: ProtocolChannelCommon.MelnoroOverLAN, ChannelPU_OM), a channel the centre port holds
 INSERT INTO [CfgDicObject] ([ID], [Name], [ParentID], [SubType], [PrintName], [ImageFile], [Description], [DicObject], [ParentDicObject], [ObjectNumberOPC], [SortGroup]) VALUES
@@ -5731,7 +5731,7 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
 
 -- the МП-04 modules' number (PropertyType.Number, which the module's settings page, DeviceTelemechanicsConfigViewModel
 -- .SelectContentForModules, shows first), in the form of the other modules' rows (210001-210003); a TIT module input's
--- conversion to units and unit (its row's columns, ModInputTitViewModel), as the CP2's TIT input's (issue 50); the TU
+-- conversion to units and unit (its row's columns, ModInputTitViewModel), as the CP2's TIT input's; the TU
 -- module's control of TU execution (ModuleTU.ControlWorkTU: its page's row and udmp2.uf's DO_Mode bit 7); the TU module
 -- uses telemechanics as the TS and TIT modules do (rows 21002/21003: Device.UseTelemechanics, which SupportTM asks to
 -- offer a module's telemechanics tab)
@@ -5746,7 +5746,7 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (38005, 239613, 38005, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (38006, 239613, 1608, '1', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
--- issue 52 (continued): the centres' page settings (AgentServesTemplateConfigViewModel) for a Linux controller's centre and
+-- The centres' page settings (AgentServesTemplateConfigViewModel) for a Linux controller's centre and
 -- for the other protocols' centres the program makes (Modbus RTU 239932, DLMS 239934 by the protocol exchange and the
 -- link.ini read, OM over LAN 37000 by a centre moved onto a LAN port), with the defaults of their getters and writers:
 -- the addressing table (ChannelPU.AddressingType, MODIBUS_TABLE_ID) of the IEC 104/101 centres whose page offers it on
@@ -5840,7 +5840,7 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
 -- a centre's Debug tab (ExtensionsModel.SupportDebug: FunctionDebug on the centre's agent, off Linux)
 INSERT INTO [CfgRelTagsObject] ([IDFunction], [IDObject]) VALUES (30, 239870);
 
--- issue 55 (item 3): the centre's Traffic tab (ServerTrafficConfigViewModel) and accsrv.ini's section of each centre read
+-- The centre's Traffic tab (ServerTrafficConfigViewModel) and accsrv.ini's section of each centre read
 -- on the centre's channel (IEC 104 239872, TCP 24000, IEC 101 239931, Modbus RTU 239932, DLMS 239934, OM over LAN 37000):
 -- the queue's data kinds (QueueConfig: commercial and technical profiles, day and month data, vectogram data, events,
 -- meter parameters, overflow control (phantom) and the built-in TS of a USPD's centre; accsrv.ini's Prof, Short, Day,
@@ -5942,7 +5942,7 @@ INSERT INTO [CfgRelPropertyObject] ([ID], [IDObject], [IDProperty], [DefaultValu
   (40211, 37000, 40011, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL),
   (40212, 37000, 40012, '0', NULL, NULL, 0, 3, NULL, NULL, NULL, NULL, NULL);
 
--- issue 55 (item 2): a centre's main or reserve (its page's Main or reserve, AgentServer.TypeChannelSelectValue:
+-- A centre's main or reserve (its page's Main or reserve, AgentServer.TypeChannelSelectValue:
 -- ChannelPU.BaseNumberChannel, INDEX_S; -1 a main centre, its getter's DisableBaseChannel; a reserve holds the section of
 -- the centre it backs up), which the write carries (link.ini's ChannelSubst, V14's hilink.ini BaseChannel) and the link.ini
 -- read gives back (LinkIni.CreateChannelReserve, SetChannelModelFromLinkIni), on each centre channel whose page offers it
