@@ -1,350 +1,511 @@
-#region using
-
-using Melnoro.Function.KP;
-
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-
+using System.Threading.Tasks;
 using Grid;
-
-using Melnoro.Logic.KP;
-using Melnoro.Model.KP;
-using Melnoro.Model.Services.Diagnostics.Scanners;
-
+using CommonServiceLocator;
+using NLog;
 using Thread.Utils;
-
-#endregion
 
 namespace Melnoro.Model.Services.Diagnostics
 {
-    /// <summary>
-    /// Thread-shared state for diagnostics: a de-duplicated scan queue, the set of already-scanned
-    /// objects, and the last known problems of each object. All of it is guarded by _guard.
-    /// </summary>
-    class DiagnosticsContext
-    {
-        private readonly object _guard;
-        private readonly Queue<IObjectBase> _scanQueue;
-        private readonly HashSet<IObjectBase> _scannedObjects;
-        private readonly HashSet<IObjectBase> _inScanQueue;
 
-        readonly Dictionary<IObjectBase, List<Problem>> _objectProblemMap;
+    /// <summary>
+    /// Scans the address space on a background task, rescans changed objects together with their
+    /// ancestors, and forwards problem changes from the context as events. Base is given one stage
+    /// per scanner, and each scanner call advances one stage.
+    /// </summary>
+    public class DiagnosticsService : CancelableServiceBase
+    {
+        /// <summary>
+        /// Guards the scanner and resolver lists, the rescan set, the rescan-thread flag and the
+        /// scanning task reference.
+        /// </summary>
+        private readonly object _guard;
+        private Task _scanningTask;
+
+        private readonly DiagnosticsContext _context;
+
+        private readonly List<IProblemScanner> _scanners;
+        private readonly List<IProblemResolver> _resolvers;
+        private IAddressSpace _addressSpace;
+
+        private readonly Logger _logger;
 
         /// <summary>
-        /// Signalled on every successful Push. It is an AutoResetEvent, so several pushes before a
-        /// wait wake a single waiter only once.
+        /// Objects waiting to be pushed for rescan; being a set, repeated changes to one object
+        /// before the rescan thread reaches it collapse into one entry.
         /// </summary>
-        public AutoResetEvent HasChangesEvent;
+        private readonly HashSet<IObjectBase> _rescanSet;
+        private bool _rescanThreadRunning;
 
+        /// <summary>
+        /// Set true once a scan loop begins, so later Start calls do nothing until UnlockStart is
+        /// called; Stop can also set it.
+        /// </summary>
+        private bool _block_start = false;
+
+        private DiagnosticState _state;
+
+        public event EventHandler<EventArgs> Completed;
+        public event EventHandler<EventArgs> Stopped;
         public event EventHandler<NewProblemsEventArgs> ProblemsDetected;
         public event EventHandler<ResolvedProblemsEventArgs> ProblemsResolved;
+        public DiagnosticState State { get { return _state; } }
 
         /// <summary>
-        /// The handler is copied to a local first so that an unsubscribe between the null check and
-        /// the call cannot cause a null invocation.
+        /// Null or empty scanners give zero stages and an empty scanner list; more can be added
+        /// later through AddScanner.
         /// </summary>
-        private void RaiseProblemDetected(List<Problem> problems)
+        public DiagnosticsService(IServiceLocator locator, IEnumerable<IProblemScanner> scanners)
+            : base(locator, scanners.IsNullOrEmpty() ? 0 : scanners.Count())
         {
-            var handler = ProblemsDetected;
-            if (handler != null)
+            _scanners = new List<IProblemScanner>();
+            if (!scanners.IsNullOrEmpty())
             {
-                var args = new NewProblemsEventArgs(problems);
-                handler(this, args);
+                _scanners.InsertRange(0, scanners);
             }
-        }
-
-        /// <summary>
-        /// Вызывается из class DiagnosticsContext установке новых проблем для объекта? если проблемы для него
-        /// уже были установлены и они были разрешены.
-        /// </summary>
-        private void RaiseProblemsResolved(List<Problem> problems)
-        {
-            var handler = ProblemsResolved;
-            if (handler != null)
-            {
-                var args = new ResolvedProblemsEventArgs(problems);
-                handler(this, args);
-            }
-        }
-
-        public DiagnosticsContext()
-        {
-            HasChangesEvent = new AutoResetEvent(false);
-            
+            _resolvers = new List<IProblemResolver>();
+            _rescanSet = new HashSet<IObjectBase>();
             _guard = new object();
-            
-            _scanQueue = new Queue<IObjectBase>();
-            _scannedObjects = new HashSet<IObjectBase>();
-            _inScanQueue = new HashSet<IObjectBase>();
-            
-            _objectProblemMap = new Dictionary<IObjectBase, List<Problem>>();
+            _addressSpace = Services.GetInstance<IAddressSpace>();
+            _logger = LogManager.GetCurrentClassLogger();
+            _context = new DiagnosticsContext();
+            _context.ProblemsDetected += OnProblemsDetected;
+            _context.ProblemsResolved += OnProblemsResolved;
+            _block_start = false;
         }
 
         /// <summary>
-        /// Replaces the stored problems for the object and raises resolved, then new, events for
-        /// the difference. A null list clears the object's entry and resolves all of its previous
-        /// problems. Events are raised outside the lock.
+        /// Устанавливает новое адресное пространство в качестве целевого для диагностики
         /// </summary>
-        public void SetProblems(IObjectBase @object, List<Problem> allProblems)
+        /// <param name="addressSpace"></param>
+        public void Setup(IAddressSpace addressSpace)
         {
-            if (allProblems != null)
-            {
-                // The list is copied so that later changes by the caller do not alter the stored
-                // list.
-                allProblems = allProblems.ToList();
-            }
+            _addressSpace = addressSpace;
+        }
 
-            List<Problem> resolvedProblems = null;
-            List<Problem> newProblems = null;
+        public void AddScanner(IProblemScanner scanner)
+        {
+            lock (_guard)
+                _scanners.Add(scanner);
+        }
 
+        public void AddResolver(IProblemResolver resolver)
+        {
+            lock (_guard)
+                _resolvers.Add(resolver);
+        }
+
+        /// <summary>
+        /// Ignored while stopped. Queues the object and every ancestor reachable through incoming
+        /// links; failures are logged, not thrown.
+        /// </summary>
+        public void ForceScan(IObjectBase @object)
+        {
             lock (_guard)
             {
-                List<Problem> problems;
-                if (_objectProblemMap.TryGetValue(@object, out problems))
+                if (IsStopped())
+                    return;
+            }
+            // The walk runs outside the lock, as in RescanThreadProc: it loads links under the address space's lock,
+            // and the scan loop, loading links under that lock, raises LinkCreated, whose handler takes this one.
+            try
+            {
+                PushRescanWithParents(@object);
+            }
+            catch (Exception ex)
+            {
+                _logger.Error(ex, string.Format("Сбой при форсировании сканирования {0}", @object.Name));
+            }
+        }
+
+        /// <summary>
+        /// Collects fixes from every resolver in registration order; a resolver returning null adds
+        /// nothing, so the result is never null.
+        /// </summary>
+        public IEnumerable<Fix> FixesFor(Problem problem)
+        {
+            List<Fix> fixes = new List<Fix>();
+            lock (_guard)
+            {
+                foreach (var resolver in _resolvers)
                 {
-                    //Полученные проблемы, за исключением наруженных ранее
-                    if (allProblems == null)
-                        newProblems = null;
-                    else
-                        newProblems = allProblems.Except(problems).ToList();
-
-                    //Все ранее обнаруженные проблемы за исключением полученных.
-                    if (allProblems == null)
-                        resolvedProblems = problems;
-                    else
-                        resolvedProblems = problems.Except(allProblems).ToList();
-                    if (allProblems == null)
-                    {
-                        _objectProblemMap.Remove(@object);
-                    }
-                    else
-                    {
-                        _objectProblemMap[@object] = allProblems;
-                    }
-                }
-                else
-                {
-                    //Проблемы, обнаруженные впервые.
-                    if (allProblems != null)
-                    {
-                        _objectProblemMap[@object] = allProblems;
-                        newProblems = allProblems;
-                    }
+                    var f = resolver.FixesFor(problem);
+                    if (f != null)
+                        fixes.AddRange(f);
                 }
             }
+            return fixes;
+        }
 
-            //Удаление проблем, разрешенных ранее
-            if (resolvedProblems != null && resolvedProblems.Any())
-            {
-                RaiseProblemsResolved(resolvedProblems);
-            }
-
-            //Обнаружение новых проблем
-            if (newProblems != null && newProblems.Any())
-            {
-                RaiseProblemDetected(newProblems);
-            }
-
+        public void UnlockStart()
+        {
+            _block_start = false;
+        }
+        public bool BlockedStart()
+        {
+            return _block_start;
         }
 
         /// <summary>
-        /// Сохраняем сканируемый объект.
+        /// Only one scanning task can exist; a second call while running, or while start is
+        /// blocked, returns without effect. Run is called before those checks.
         /// </summary>
-        public void MarkAsScanned(IObjectBase @object)
+        public void Start(bool oneCheck = false)
         {
+            Run();
             lock (_guard)
             {
-                _scannedObjects.Add(@object);
-            }
-        }
-
-        /// <summary>
-        /// Получение следующего сканируемого объекта из очереди
-        /// </summary>
-        public IObjectBase Pop()
-        {
-            lock (_guard)
-            {
-                if (_scanQueue.Count == 0)
-                {
-                    return null;
-                }
-
-                var @object = _scanQueue.Dequeue();
-                _inScanQueue.Remove(@object);
-
-                return @object;
-            }
-        }
-
-        /// <summary>
-        /// Добавляем в очередь сканирования новый сканируемый объект
-        /// </summary>
-        public void Push(IObjectBase @object)
-        {
-            // An object already scanned or already queued is ignored, so every object appears in
-            // the queue at most once.
-            lock (_guard)
-            {
-                if (_scannedObjects.Contains(@object))
+                if (_scanningTask != null)
                 {
                     return;
                 }
-
-                if (_inScanQueue.Contains(@object))
+                if (_block_start)
                 {
                     return;
                 }
-
-                _scanQueue.Enqueue(@object);
-                _inScanQueue.Add(@object);
-
-                HasChangesEvent.Set();
+                _logger.Info("Запуск сервиса диагностики конфигурации...");
+                    _state = DiagnosticState.Started;
+                _scanningTask = Task.Factory.StartNew(() => ScanLoop(oneCheck), GetCancellationToken());
             }
         }
 
         /// <summary>
-        /// Добавляем в очередь сканирования сканируемый объект
+        /// The flag is stored before taking the lock, so a call that finds the service already
+        /// stopped still updates it.
         /// </summary>
-        public void PushRescan(IObjectBase @object)
+        public void Stop(bool block_start = false)
         {
-            // The lock is re-entered by Push on the same thread; Monitor allows this.
+            _block_start = block_start;
             lock (_guard)
             {
-                // The scanned mark is removed first so that Push does not reject the object.
-                _scannedObjects.Remove(@object);
-                Push(@object);
+                if (IsStopped())
+                    return;
+
+                _logger.Info("Остановка сервиса диагностики конфигурации...");
+
+                Unsubscribe();
+                // Wakes the loop if it is waiting for changes, so the task can see the stop
+                // request; the wait is capped at 500 ms and its errors ignored.
+                _context.HasChangesEvent.Set(); // прерывает вайт для флага с таймаутом
+                try { _scanningTask.Wait(500, GetCancellationToken()); } catch (Exception) { }
+                _scanningTask = null;
             }
+            // Cleared outside the lock so subscribers of the resolved-problem events are not
+            // called while holding the guard.
+            _context.CleanProblems();
+            if (Stopped != null)
+                Stopped.Invoke(this, null);
+        }
+
+        public bool IsStopped()
+        {
+            return _scanningTask == null;
+        }
+
+        private void OnProblemsResolved(object sender, ResolvedProblemsEventArgs e)
+        {
+            if (ProblemsResolved != null)
+                e.Raise(this, ref ProblemsResolved);
+        }
+
+        private void OnProblemsDetected(object sender, NewProblemsEventArgs e)
+        {
+            if (ProblemsDetected != null)
+                e.Raise(this, ref ProblemsDetected);
         }
 
         /// <summary>
-        /// Resolves every known problem and forgets the scanned set, so every object can be pushed
-        /// again. The queue itself is left as it is. The event is raised even when the list is
-        /// empty.
+        /// Рабочий цикл диагностики
         /// </summary>
-        internal void CleanProblems()
+        /// <param name="oneCheck">Единоразовая проверка выбранного объекта</param>
+        private void ScanLoop(bool oneCheck)
         {
-            List<Problem> resolvedProblems = new List<Problem>();
-            lock (_guard)
+            if (System.Threading.Thread.CurrentThread.Name == null)
+                System.Threading.Thread.CurrentThread.Name = "DiagnosticsService";  //  для отладки
+
+            // A one-off check does not follow model changes, so it never subscribes to
+            // address-space events.
+            if (!oneCheck) Subscribe();
+
+            // Blocks further starts as soon as a loop runs; only UnlockStart or Stop with false
+            // clears it.
+            _block_start = true;
+
+            foreach (var root in _addressSpace.Roots)
             {
-                foreach (List<Problem> problems in _objectProblemMap.Values)
+                _context.Push(root); // из каждого корня перечисляются иерархии
+            }
+
+            try
+            {
+                // Each pass drains the queue fully, then sleeps until the context signals new work
+                // or Stop sets the event.
+                while (!IsStopRequestedNotify())
                 {
-                    resolvedProblems.AddRange(problems);
+                    IObjectBase @object;
+                    do
+                    {
+                        if (IsStopRequestedNotify())
+                            return;
+                        @object = _context.Pop();
+                        if (@object != null)
+                        {
+                            var processed = ScanObject(@object, GetCancellationToken());
+                            if (!processed)
+                            {
+                                // A failed scan is queued again so it is retried on a later pop
+                                // within the same drain.
+                                _context.Push(@object);
+                            }
+                            // Children are queued even when the scan failed, so one failing object
+                            // does not hide its subtree.
+                            PushChildren(@object);
+                        }
+                    } while (@object != null);
+                    if (oneCheck)
+                    {
+                        break;
+                    }
+
+                    _context.HasChangesEvent.WaitOne();
                 }
-                _objectProblemMap.Clear();
-                _scannedObjects.Clear();
             }
-            RaiseProblemsResolved(resolvedProblems);
-        }
-    }
-
-    public class Fix
-    {
-        /// <summary>
-        /// Сюда передается имя резольвера модели.
-        /// </summary>
-        public readonly string Title;
-
-        /// <summary>
-        /// Here is link to resolver's method to negotiate problem. 
-        /// </summary>
-        public readonly Func<Problem, bool> Handler;
-
-        /// <summary>
-        /// A fix with no handler; Execute on it does nothing.
-        /// </summary>
-        public static readonly Fix Stub;
-
-        static Fix()
-        {
-            Stub = new Fix(String.Empty, null);
-        }
-
-        public Fix(string title, Func<Problem, bool> handler)
-        {
-            Title = title;
-            Handler = handler;
-        }
-
-        /// <summary>
-        /// The boolean result of the handler is discarded.
-        /// </summary>
-        public void Execute(Problem problem)
-        {
-            if (Handler == null)
+            finally
             {
+                // Makes sure the service is marked stopped when the loop exits on a stop request,
+                // including exits through an exception.
+                if (IsStopRequestedNotify())
+                    Stop(); // возможно, по причине исключительной ситуации в обработке итерируемых объектов
+            }
+            if (Completed != null)
+                Completed.Invoke(this, null);
+
+            _state = DiagnosticState.None;
+        }
+
+        /// <summary>
+        /// Ставит в конец очереди сканирования все дочерние элементы одного объекта
+        /// </summary>
+        /// <param name="object"></param>
+        private void PushChildren(IObjectBase @object)
+        {
+            try
+            {
+                // Links are copied first because the model can change them from other threads
+                // while children are being queued.
+                foreach (var child in @object.Links.ToList().Select(l => l.To))
+                    _context.Push(child);
+            }
+            catch (Exception ex)
+            {
+                _logger.Error(ex, "Сбой при перечислении потомков");
+            }
+        }
+
+        /// <summary>
+        /// Запускает сканирование указанного AS объекта
+        /// </summary>
+        /// <param name="object"></param>
+        /// <param name="cancellationToken"> Остановка сканера по требованию</param>
+        private bool ScanObject(IObjectBase @object, CancellationToken cancellationToken)
+        {
+            // сканируем объект всеми известными сканерами (для разных контроллеров свой состав 
+            bool complete = true;
+            // Stays null if no scanner reports anything, which SetProblems receives as the
+            // object's problem list.
+            List<Problem> problems = null;
+            foreach (var scanner in _scanners)
+            {
+                try
+                {
+                    // On stop, returns early without marking or storing results; problems from
+                    // scanners already run are discarded.
+                    if (IsStopRequestedNotify())
+                    {
+                        return complete;
+                    }
+
+                    var scannerProblems = scanner.DetectProblems(@object, cancellationToken);
+
+                    NextStage();
+                    if (scannerProblems == null)
+                    {
+                        continue;
+                    }
+
+                    if (problems == null)
+                        problems = new List<Problem>();
+
+                    problems.AddRange(scannerProblems);
+                }
+                catch (Exception ex)
+                {
+                    complete = false;
+                    _logger.Warn(ex, string.Format("Сбой при вызове сканера для объекта {0}, id={1}", @object.Name, @object.Id));
+                }
+            }
+            // Any scanner exception leaves the object unscanned and queued again; its problems
+            // from the other scanners are still stored.
+            if (complete)
+                _context.MarkAsScanned(@object);
+            else
+                _context.Push(@object);
+
+            _context.SetProblems(@object, problems);
+            return complete;
+        }
+
+        private void Subscribe()
+        {
+            _addressSpace.LinkCreated += OnLinkCreated;
+            _addressSpace.LinkRemoved += OnLinkRemoved;
+            _addressSpace.ObjectRemoved += OnObjectRemoved;
+            _addressSpace.PropertyChanged += OnPropertyChanged;
+        }
+
+        private void Unsubscribe()
+        {
+            _addressSpace.LinkCreated -= OnLinkCreated;
+            _addressSpace.LinkRemoved -= OnLinkRemoved;
+            _addressSpace.ObjectRemoved -= OnObjectRemoved;
+            _addressSpace.PropertyChanged -= OnPropertyChanged;
+        }
+
+        private void OnPropertyChanged(object sender, PropertyBaseChangedEventArg e)
+        {
+            lock (_guard)
+            {
+                if (IsStopped())
+                    return;
+
+                _rescanSet.Add(e.Property.Owner);
+                StartRescanThread();
+            }
+        }
+
+        /// <summary>
+        /// Walks up incoming links. Each branch gets a copy of the visited set, so cycles stop the
+        /// walk but an ancestor shared by two branches is queued once per branch.
+        /// </summary>
+        private void PushRescanWithParents(IObjectBase obj, HashSet<IObjectBase> processed = null)
+        {
+            if (obj == null)
                 return;
-            }
 
-            Handler.Invoke(problem);
-        }
-    }
+            if (processed == null)
+                processed = new HashSet<IObjectBase>();
 
-    /// <summary>
-    /// A problem tied to a numeric limit. It needs a linked object and accepts only the problem
-    /// types listed in CheckProblemType.
-    /// </summary>
-    public class LimitProblem : Problem
-    {
-        public readonly double Limit;
+            if (processed.Contains(obj))
+                return;
 
-        public LimitProblem(IProblemScanner scanner, 
-            IObjectBase controller, 
-            Severity severity,
-            ProblemType problemType, 
-            IObjectBase affectedObject, 
-            IObjectBase linkedObject, 
-            double limit = 0) 
-            : base(scanner, controller, severity, problemType, affectedObject, linkedObject, null, null)
-        {
-            // The check runs after the base constructor, so the base has already been built with a
-            // null value by the time this throws.
-            if (linkedObject == null)
+            _context.PushRescan(obj);
+            processed.Add(obj);
+
+            if (!obj.IncomingLinks.IsNullOrEmpty())
             {
-                throw new ArgumentNullException("linkedObject");
+                foreach (var parent in obj.IncomingLinks.ToList().Select(l => l.From)) // если объект - есть от кого-то потомок, то обратно вверх по документу
+                {
+                    PushRescanWithParents(parent, new HashSet<IObjectBase>(processed.ToArray()));
+                }
             }
-
-            CheckProblemType(problemType);
-
-            Limit = limit;
         }
 
-        private void CheckProblemType(ProblemType problemType)
+        private void OnLinkRemoved(object sender, LinkBaseRemovedEventArg e)
         {
-            switch (problemType)
+            lock (_guard)
             {
-                case ProblemType.ExceededTheNumberOfDevices:
-                case ProblemType.ExceededTheNumberOfSubBlock:
-                case ProblemType.ExceededTheNumberDevicesOfType:
-                case ProblemType.IncompatibleDevicesInInterfaces:
-                case ProblemType.TheСhannelShouldBeOnlyOneCommunicationCenter:
-                case ProblemType.TheСhannelShouldBeOnlyOneTypeDevice:
-                case ProblemType.ExceededTheNumberPollingPeriod:
-                    break;
-                default:
-                    throw new ArgumentException(String.Format("Недопустимое значение сути проблемы: {0}", problemType));
+                if (IsStopped())
+                    return;
+
+                _rescanSet.Add(e.Link.From);
+                StartRescanThread();
             }
         }
-    }
 
-    public class ResolvedProblemsEventArgs : EventArgs
-    {
-        public readonly IEnumerable<Problem> Problems;
-        public ResolvedProblemsEventArgs(IEnumerable<Problem> problems)
+        /// <summary>
+        /// A removed object cannot be rescanned, so its problems are cleared straight away instead
+        /// of going through the rescan set.
+        /// </summary>
+        private void OnObjectRemoved(object sender, ObjectBaseRemovedEventArg e)
         {
-            Problems = problems;
+            lock (_guard)
+            {
+                if (IsStopped())
+                    return;
+            }
+            _context.SetProblems(e.Object, null);
         }
-    }
 
-    public class NewProblemsEventArgs : EventArgs
-    {
-        public readonly IEnumerable<Problem> Problems;
-        public NewProblemsEventArgs(IEnumerable<Problem> problems)
+        /// <summary>
+        /// A new link changes the target's context, so the target (and through the walk, its
+        /// ancestors) is rescanned; for a removed link the source is used.
+        /// </summary>
+        private void OnLinkCreated(object sender, LinkBaseCreatedEventArg e)
         {
-            Problems = problems;
+            lock (_guard)
+            {
+                if (IsStopped())
+                    return;
+
+                _rescanSet.Add(e.Link.To);
+                StartRescanThread();
+            }
+        }
+        /// <summary>
+        /// Рестарт потока только для нужд вызывающего метода. Без участия главного потока
+        /// </summary>
+        private void StartRescanThread()
+        {
+            lock (_guard)
+            {
+                if (_rescanThreadRunning)
+                    return;
+                _rescanThreadRunning = true;
+                Task.Factory.StartNew(RescanThreadProc);
+            }
+        }
+
+        /// <summary>
+        /// Процедура потока для нужд вызывающего метода
+        /// </summary>
+        private void RescanThreadProc()
+        {
+            IObjectBase obj = null;
+            while (true)
+            {
+                lock (_guard)
+                {
+                    if (_rescanSet.Count == 0)
+                    {
+                        _rescanThreadRunning = false;
+                        break;
+                    }
+                    // Taken and removed under the lock; the slow ancestor walk runs outside it.
+                    obj = _rescanSet.First();
+                    _rescanSet.Remove(obj);
+                }
+                if (obj != null)
+                {
+                    try
+                    {
+                        PushRescanWithParents(obj);
+                    }
+                    catch (Exception ex)
+                    {
+                        LogManager.GetCurrentClassLogger().Warn(ex, "Сбой при постановке итерировании объектов для сканирования: ");
+                        // если ошибка - возвращаем данный объект в множество, чтобы он инициализировался в новой итерации работы потока
+                        lock (_guard)
+                        {
+                            _rescanSet.Add(obj);
+                            _rescanThreadRunning = false;
+                        }
+                        return;
+                    }
+                }
+            }
         }
     }
 }
