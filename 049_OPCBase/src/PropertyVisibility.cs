@@ -3,18 +3,16 @@ using System.Runtime.Serialization;
 namespace OPCBase
 {
     /// <summary>
-    /// Data contract enum serialized by member name. Values 0 to 2 are fixed.
+    /// Where a property is shown. Serialized, so the values must stay fixed.
     /// </summary>
     [DataContract]
     public enum PropertyVisibility
     {
         [EnumMember]
-        Normal = 0,
-
+        Anywhere = 0x0,
         [EnumMember]
-        UpperLevel = 1,
-
+        InClients = 0x1,
         [EnumMember]
-        Debug = 2,
+        Nowhere = 0x2,
     }
 }

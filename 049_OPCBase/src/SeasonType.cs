@@ -1,12 +1,19 @@
+using System.Runtime.Serialization;
+
 namespace OPCBase
 {
     /// <summary>
-    /// NotSet uses -1, keeping 0 and 1 for Summer and Winter.
+    /// Season used for local time. Serialized, so the values must stay fixed.
     /// </summary>
+    [DataContract]
     public enum SeasonType
     {
-        NotSet = -1,
-        Summer = 0,
-        Winter = 1
+        /// <summary>
+        /// NA and Unknown are separate values.
+        /// </summary>
+        [EnumMember] NA = 0,
+        [EnumMember] Winter = 1,
+        [EnumMember] Summer = 2,
+        [EnumMember] Unknown = 3
     }
 }

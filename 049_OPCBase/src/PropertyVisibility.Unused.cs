@@ -3,16 +3,18 @@ using System.Runtime.Serialization;
 namespace OPCBase
 {
     /// <summary>
-    /// Where a property is shown. Serialized, so the values must stay fixed.
+    /// Data contract enum serialized by member name. Values 0 to 2 are fixed.
     /// </summary>
     [DataContract]
     public enum PropertyVisibility
     {
         [EnumMember]
-        Anywhere = 0x0,
+        Normal = 0,
+
         [EnumMember]
-        InClients = 0x1,
+        UpperLevel = 1,
+
         [EnumMember]
-        Nowhere = 0x2,
+        Debug = 2,
     }
 }
