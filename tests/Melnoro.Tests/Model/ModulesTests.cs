@@ -28,7 +28,7 @@ namespace Melnoro.Tests.Model
                 var agent = project.Controller.Agents<AgentModule>().Single(a => a.Device == created);
                 Assert.Equal(KP_Interface.CAN1, agent.Interface.SelectInterface);
 
-                var first = ((ModuleTS)project.Controller.TM.ModuleTSbyDevnum(0, false)).InputsTS().Single(i => i.Number == 1);
+                var first = project.Controller.TM.ModuleTSbyDevnum(0, false).InputsTS().Single(i => i.Number == 1);
                 Assert.Equal(4096, first.GetIoaCommonDefault());
                 Assert.Equal(4096, first.GetIoaByDefaultAddressing(ExtensionsIoa.TOIType.Begin));
             }

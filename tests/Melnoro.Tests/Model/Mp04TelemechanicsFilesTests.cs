@@ -34,10 +34,10 @@ namespace Melnoro.Tests.Model
                     var own = kp.InputsTS_KP().ToArray();
                     own[0].Description = "Дверь шкафа";
                     own[1].Activity = false;
-                    var ts = ((ModuleTS)kp.TM.ModuleTSbyDevnum(1, true)).InputsTS().First();
+                    var ts = kp.TM.ModuleTSbyDevnum(1, true).InputsTS().First();
                     ts.Inversion = true;
                     ts.PeriodMeasure = 7;
-                    ((ModuleTIT)kp.TM.ModuleTITbyDevnum(2, true)).AnalogInputs().First().OutputRangeOfSensor = ESensor.sen_4_20;
+                    kp.TM.ModuleTITbyDevnum(2, true).AnalogInputs().First().OutputRangeOfSensor = ESensor.sen_4_20;
                     CfgRoundTripTests.PutOnController(dir + "-kp", new ModelConverterQnx().FromModel(dir, kp, KP_HotReserveType.MainController, out _, out _, FilterConfigurationAddresses.All));
 
                     Assert.Empty(kp.CfgSaveProblems);
@@ -46,9 +46,9 @@ namespace Melnoro.Tests.Model
                     new ModelConverterQnx().ToModel(read, dir + "-kp", _ => { });
                     Assert.Empty(read.CfgLoadProblems);
                     Assert.Equal(new object[] { true, "Дверь шкафа", false }, new object[] { read.InputsTS_KP().First().Activity, read.InputsTS_KP().First().Description, read.InputsTS_KP().Last().Activity });
-                    var readTs = ((ModuleTS)read.TM.ModuleTSbyDevnum(1, false)).InputsTS().First();
+                    var readTs = read.TM.ModuleTSbyDevnum(1, false).InputsTS().First();
                     Assert.Equal(new object[] { true, 7 }, new object[] { readTs.Inversion, readTs.PeriodMeasure });
-                    Assert.Equal(ESensor.sen_4_20, ((ModuleTIT)read.TM.ModuleTITbyDevnum(2, false)).AnalogInputs().First().OutputRangeOfSensor);
+                    Assert.Equal(ESensor.sen_4_20, read.TM.ModuleTITbyDevnum(2, false).AnalogInputs().First().OutputRangeOfSensor);
                 }
             }
             finally

@@ -59,7 +59,7 @@ namespace Melnoro.Tests.Protocols
 
             Assert.True(_iec.WriteParameter(500, 12.5f, null, 5000));
             Assert.True(_iec.WriteParameter(501, 0xDEADBEEFu, null, 5000));
-            Assert.Equal(12.5f, ((ParamVariant)_controller.State.Get(500)).Value);
+            Assert.Equal(12.5f, _controller.State.Get(500).Value);
             Assert.Equal(12.5f, _iec.ReadParameter(500, null, 5000));
 
             var polled = new ConcurrentDictionary<uint, object>();

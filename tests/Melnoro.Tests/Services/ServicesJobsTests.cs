@@ -329,7 +329,7 @@ namespace Melnoro.Tests.Services
             agent.ConnectionType = KP_EthernetConnectionType.IEC101_104;
             agent.TCPIPPortParam.Set((ushort)port);
             agent.AddressIECParam.Set(1);
-            Assert.Equal(port, (int)agent.TCPIPPort);
+            Assert.Equal(port, agent.TCPIPPort);
             return kp;
         }
 
