@@ -220,7 +220,7 @@ namespace Melnoro.Logic.KP
                     if (currentMP.PortNTP.Value != 123)
                     {
                         ParamVariant paramValue = new ParamVariant();
-                        paramValue.SetValue((int)currentMP.PortNTP.Value);
+                        paramValue.SetValue(currentMP.PortNTP.Value);
                         result.Add((int)IoaKpr.SOEV_NTP_TCP_Port, paramValue);
                     }
                 }

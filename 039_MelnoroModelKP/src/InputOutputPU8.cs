@@ -173,27 +173,27 @@ namespace Melnoro.Model.KP
                 var pu = this[i];
                 // A wrapper can exist with Properties still null (see the parameterless
                 // constructor), hence the null checks before clearing thresholds.
-                if (pu as IO_CenterBase != null &&
-                    (pu as IO_CenterBase).Properties?.Threshold1 != null)
+                if (pu != null &&
+                    pu.Properties?.Threshold1 != null)
                 {
                     pu.Properties.Threshold1.Set(null);
                 }
-                if (pu as IO_CenterBase != null && 
-                    (pu as IO_CenterBase).Properties?.Threshold2 != null)
+                if (pu != null && 
+                    pu.Properties?.Threshold2 != null)
                 {
                     pu.Properties.Threshold2.Set(null);
                 }
-                if (pu as IO_CenterBase != null && 
-                    (pu as IO_CenterBase).Properties?.Threshold3 != null)
+                if (pu != null && 
+                    pu.Properties?.Threshold3 != null)
                 {
                     pu.Properties.Threshold3.Set(null);
                 }
-                if (pu as IO_CenterBase != null && 
-                    (pu as IO_CenterBase).Properties?.Threshold4 != null)
+                if (pu != null && 
+                    pu.Properties?.Threshold4 != null)
                 {
                     pu.Properties.Threshold4.Set(null);
                 }
-                if (pu as IO_CenterBase != null && (pu as IO_CenterBase).Properties?.ApertVal != null)
+                if (pu != null && pu.Properties?.ApertVal != null)
                 {
                     pu.Properties.ApertVal.Set(null);
                 }

@@ -28,7 +28,7 @@ namespace Grid
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return value is bool ? value : (object)false;
+            return value is bool ? value : false;
         }
     }
 
@@ -69,7 +69,7 @@ namespace Grid
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             long number;
-            return long.TryParse(value as string, NumberStyles.Integer, culture, out number) ? (object)number : Binding.DoNothing;
+            return long.TryParse(value as string, NumberStyles.Integer, culture, out number) ? number : Binding.DoNothing;
         }
     }
 

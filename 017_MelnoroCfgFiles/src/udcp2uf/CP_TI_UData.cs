@@ -48,7 +48,7 @@ namespace Melnoro.CfgFiles.udcp2uf {
                 var id = inp.Number - 1;
 
                 // The sensor is attached even to inputs outside the block, before the range check.
-                var sensor = Sensor.FindSensor(sensors, (int)subTi.Devnum, ObjId.EOType.TI, id);
+                var sensor = Sensor.FindSensor(sensors, subTi.Devnum, ObjId.EOType.TI, id);
                 inp.SetSensorInput(sensor);
 
                 if (id < 0 || id >= input) { inp.Activity = false; continue; }

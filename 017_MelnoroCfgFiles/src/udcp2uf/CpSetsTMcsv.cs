@@ -573,7 +573,7 @@ namespace Melnoro.CfgFiles.udcp2uf
                         input.MaskCenters = _csv.GetMaskCenters(rowNum, info.MaskCenters);
                         input.MaskGroups = _csv.GetMaskGroups(rowNum, info.MaskGroup);
 
-                        var sens = Sensor.FindSensor(listSensors, (int)ti.Devnum, EOType.TI, pinnum);
+                        var sens = Sensor.FindSensor(listSensors, ti.Devnum, EOType.TI, pinnum);
                         input.SetSensorInput(sens);
                     }
                 }
@@ -606,7 +606,7 @@ namespace Melnoro.CfgFiles.udcp2uf
                         input.MaskCenters = _csv.GetMaskCenters(rowNum, info.MaskCenters);
                         input.MaskGroups = _csv.GetMaskGroups(rowNum, info.MaskGroup);
 
-                        var sens = Sensor.FindSensor(listSensors, (int)tit.Devnum, EOType.TIT, pinnum);
+                        var sens = Sensor.FindSensor(listSensors, tit.Devnum, EOType.TIT, pinnum);
                         // Plain TIT modules are passed false here, a flag that other modifications get
                         // as true.
                         input.SetSensorInput(tit.Modification != TITModification.TIT, sens);

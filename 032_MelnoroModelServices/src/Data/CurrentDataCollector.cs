@@ -903,7 +903,7 @@ namespace Melnoro.Model.Services.Data
 
             // _dataStub stands in when the result holds no file, so the empty check below treats a
             // missing file the same as an empty one.
-            var data = (byte[]) e.Command.ResultData.Get(PropertyType.C_PropType_Configuration_Data, _dataStub);
+            var data = e.Command.ResultData.Get(PropertyType.C_PropType_Configuration_Data, _dataStub);
             if (data == null || !data.Any())
             {
                 Logger.Trace(string.Format(Melnoro.Strings.Properties.Resources.CurrentDataTemplate,

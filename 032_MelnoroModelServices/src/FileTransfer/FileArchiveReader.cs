@@ -214,7 +214,7 @@ namespace Melnoro.Model.Services.FileTransfer
 
             // A missing result counts as an empty string, which does not contain "No such file"
             // and so moves on to reading.
-            var res = ((string)e.Command.ResultData.Get(PropertyType.CMD_STR_STDOUT, String.Empty));
+            var res = e.Command.ResultData.Get(PropertyType.CMD_STR_STDOUT, String.Empty);
             if (res.Contains("No such file"))
             {
                 // Polls again with no delay or retry limit. The loop ends only when the archive
@@ -257,7 +257,7 @@ namespace Melnoro.Model.Services.FileTransfer
                 return;
             }
 
-           _archive = (byte[])e.Command.ResultData.Get(PropertyType.C_PropType_Configuration_Data, EmptyArray);
+           _archive = e.Command.ResultData.Get(PropertyType.C_PropType_Configuration_Data, EmptyArray);
             
             NextStage();
 

@@ -195,7 +195,7 @@ namespace Melnoro.Model.Services.IEC60870
         public static bool ReadParameters(AgentControllerIEC controller, KP_HotReserveType hotReserveType, IDictionary<int, TypeSurvey> parameters,
             out IDictionary<int, ParamVariant> values, out string error)
         {
-            return ReadParameters((AgentController)controller, parameters, CommandPriority.Normal, CancellationToken.None, hotReserveType, out values, out error);
+            return ReadParameters(controller, parameters, CommandPriority.Normal, CancellationToken.None, hotReserveType, out values, out error);
         }
 
         public static bool ReadParameters(AgentController controller, IDictionary<int, TypeSurvey> parameters, CommandPriority priority,

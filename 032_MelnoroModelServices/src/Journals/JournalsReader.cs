@@ -85,8 +85,8 @@ namespace Melnoro.Model.Services.Journals
             ParamVariant jMask = new ParamVariant();
             // The window is sent as seconds since 1970 cast to int, which limits it to dates the
             // cast can hold.
-            jStart.SetValue((int)_filterStart.ToUnixTime());
-            jEnd.SetValue((int)_filterEnd.ToUnixTime());
+            jStart.SetValue(_filterStart.ToUnixTime());
+            jEnd.SetValue(_filterEnd.ToUnixTime());
             jMask.SetValue((int)_filterMask);
             var pkParameters = new Dictionary<int, ParamVariant>()
                 {

@@ -154,7 +154,7 @@ namespace Melnoro.Model.Services.Update
                 "FS/Fsys.umass fsys -m5 -n0=usb\n";
 
             var command = CommandFactory.CreateCommandLineCommand(AddressSpace,
-                                                                    HotReserveType == KP_HotReserveType.MainController ? Agent.Object : ((AgentController)Agent).Object2, true, false,
+                                                                    HotReserveType == KP_HotReserveType.MainController ? Agent.Object : Agent.Object2, true, false,
                                                                                                                                                                 commandLines);
             State = Resources.LoadUSBDeviceIdentifications;
             RunCommandWithExTimeout(command, HotReserveType, tryTime, (s, e) =>
@@ -227,7 +227,7 @@ namespace Melnoro.Model.Services.Update
             _logger.Info(Melnoro.Strings.Properties.Resources.StateCreatePartitions + "... " + _agentName + "," + _agentHost);
             var converter = new ModelConverterQnx();
             var command = CommandFactory.CreateCommandLineCommand(AddressSpace,
-                                                                    HotReserveType == KP_HotReserveType.MainController ? Agent.Object : ((AgentController)Agent).Object2, true, false,
+                                                                    HotReserveType == KP_HotReserveType.MainController ? Agent.Object : Agent.Object2, true, false,
                                                                                                                                                                 QNXCommands.GetCreatePartitionsScript(deviceCode, usb));
 			State = Melnoro.Strings.Properties.Resources.StateCreatePartitions;
             // Fake progress moves up to 0.47 while the script runs, because the command reports no
@@ -261,7 +261,7 @@ namespace Melnoro.Model.Services.Update
 
             _logger.Info(Melnoro.Strings.Properties.Resources.StateSystemFiles + "... " + _agentName + "," + _agentHost);
             var commandSysinit = CommandFactory.CreateCommandLineCommand(AddressSpace,
-                                                                    HotReserveType == KP_HotReserveType.MainController ? Agent.Object : ((AgentController)Agent).Object2, true, false,
+                                                                    HotReserveType == KP_HotReserveType.MainController ? Agent.Object : Agent.Object2, true, false,
                                                                                                                                                     ControllerCommands.ViewSysinitFile());
             State = Melnoro.Strings.Properties.Resources.StateSystemFiles;
             EmulateProgress(0.5, 1000);
@@ -299,7 +299,7 @@ namespace Melnoro.Model.Services.Update
         private void FinishCreatePartitionsOnController(bool success, string clearDataScript)
         {
             var commandClear = CommandFactory.CreateCommandLineCommand(AddressSpace,
-                                                                    HotReserveType == KP_HotReserveType.MainController ? Agent.Object : ((AgentController)Agent).Object2, false, false,
+                                                                    HotReserveType == KP_HotReserveType.MainController ? Agent.Object : Agent.Object2, false, false,
                                                                                                                                                                 clearDataScript);
             RunCommand(commandClear, HotReserveType, (senderClear, argsClear) =>
             {
@@ -459,7 +459,7 @@ namespace Melnoro.Model.Services.Update
                     NextStage();
 
                     var commandCreatePartitions = CommandFactory.CreateCommandLineCommand(AddressSpace,
-                                                                    HotReserveType == KP_HotReserveType.MainController ? Agent.Object : ((AgentController)Agent).Object2, true, false,
+                                                                    HotReserveType == KP_HotReserveType.MainController ? Agent.Object : Agent.Object2, true, false,
                                                                                                                                                                 createPartsScript);
 
                     State = Melnoro.Strings.Properties.Resources.StateCreatePartitions;
@@ -501,7 +501,7 @@ namespace Melnoro.Model.Services.Update
         {
             _logger.Info(Melnoro.Strings.Properties.Resources.InstallingNecessaryDiskPartitioningUtilities + "... " + Melnoro.Strings.Properties.Resources.StateSuccess + " " + _agentName + "," + _agentHost);
             var commandUtils = CommandFactory.CreateCommandLineCommand(AddressSpace,
-                                                                    HotReserveType == KP_HotReserveType.MainController ? Agent.Object : ((AgentController)Agent).Object2, true, false,
+                                                                    HotReserveType == KP_HotReserveType.MainController ? Agent.Object : Agent.Object2, true, false,
                                                                                                                                                                 scriptUtils);
             RunCommand(commandUtils, HotReserveType, (sender, args) =>
             {
@@ -605,7 +605,7 @@ namespace Melnoro.Model.Services.Update
         {
             _logger.Info(Melnoro.Strings.Properties.Resources.RestartCommandTitle + " " + _agentName + "," + _agentHost);
             var command = CommandFactory.CreateCommandLineCommand(AddressSpace,
-                                    HotReserveType == KP_HotReserveType.MainController ? Agent.Object : ((AgentController)Agent).Object2, false, true,
+                                    HotReserveType == KP_HotReserveType.MainController ? Agent.Object : Agent.Object2, false, true,
                                                                                                 ControllerCommands.Shutdown());
             State = Melnoro.Strings.Properties.Resources.RestartCommandTitle;
             EmulateProgress(0.97, 300);

@@ -135,7 +135,7 @@ namespace Melnoro.Model.KP.Channels
         {
             IObjectRelation rel = agentDevice?.FirstRelation(
                def => def.Type == ObjectType.AgentServer
-                        && ((KP_Interface)def.Get(PropertyType.Prop_Interface, KP_Interface.No)).Group() == typeChannel);
+                        && def.Get(PropertyType.Prop_Interface, KP_Interface.No).Group() == typeChannel);
             if (rel != null)
             {
                 IObjectBase child = agentDevice.Child(o => o.Definition == rel.Object);

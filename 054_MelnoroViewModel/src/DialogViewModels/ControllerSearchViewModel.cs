@@ -244,7 +244,7 @@ namespace Melnoro.ViewModel.DialogViewModels
 
         private void BytesTransfered(object sender, BytesTransferedArgs eventArgs)
         {
-            DispatcherHelper.RunAsync((Action) delegate()
+            DispatcherHelper.RunAsync(delegate()
             {
                 var bytesCount = eventArgs.BytesCount;
                     

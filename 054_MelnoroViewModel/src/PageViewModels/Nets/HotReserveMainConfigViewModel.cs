@@ -88,7 +88,7 @@ namespace Melnoro.ViewModel.PageViewModels.Nets
 			{
 				// The channel number is 1-based from the first LAN interface; an unset or
 				// out-of-range value falls back to the first LAN.
-				var lan = (KP_Interface)(KP_Interface.IL_LAN_FIRST - 1 + LanProperty.Get(-1));
+				var lan = KP_Interface.IL_LAN_FIRST - 1 + LanProperty.Get(-1);
 				return (KP_InterfaceConsts.IsLAN(lan)) ? lan : KP_Interface.IL_LAN_FIRST;
 			}
 		}
