@@ -183,7 +183,7 @@ namespace Valnevia.OPC.Plugin.Om.ObroTia
         /// </summary>
         public int[] SetProperties(IEnumerable<SetPropertyData> properties)
         {
-            int[] ret = Enumerable.Repeat((int)-1, properties.Count()).ToArray();
+            int[] ret = Enumerable.Repeat(-1, properties.Count()).ToArray();
             int i = 0;
             foreach (var propertyData in properties)
             {

@@ -50,7 +50,7 @@ namespace Melnoro.Model.KP.Controllers
         {
             // Defaults of 2000 and 90000 below apply only when the property is absent; nothing
             // here checks that the minimum stays below the maximum.
-            get { return ObjectBaseExtentions.Get(SyncMinProperty, (int)2000); }
+            get { return ObjectBaseExtentions.Get(SyncMinProperty, 2000); }
             set
             {
                 ObjectBaseExtentions.Set(SyncMinProperty, value);
@@ -63,7 +63,7 @@ namespace Melnoro.Model.KP.Controllers
         }
         public int SyncMax
         {
-            get { return ObjectBaseExtentions.Get(SyncMaxProperty, (int)90000); }
+            get { return ObjectBaseExtentions.Get(SyncMaxProperty, 90000); }
             set
             {
                 ObjectBaseExtentions.Set(SyncMaxProperty, value);
@@ -123,7 +123,7 @@ namespace Melnoro.Model.KP.Controllers
         /// </summary>
         public int TimeSyncEventDelta
         {
-            get { return ObjectBaseExtentions.Get(TimeSyncEventDeltaProperty, (int)5000); }
+            get { return ObjectBaseExtentions.Get(TimeSyncEventDeltaProperty, 5000); }
             set
             {
                 ObjectBaseExtentions.Set(TimeSyncEventDeltaProperty, value);

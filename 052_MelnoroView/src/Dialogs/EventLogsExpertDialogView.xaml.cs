@@ -51,40 +51,40 @@ namespace Melnoro.View.Dialogs
             // straight from the export thread.
             ButtonExport.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(delegate ()
             {
-                worksheet.Cells[(Int32)(0), (Int32)(0)].SetValue(String.Format("{0}", "Контроллер"));
-                worksheet.Cells[(Int32)(0), (Int32)(1)].SetValue(String.Format("{0}", "Устройство"));
-                worksheet.Cells[(Int32)(0), (Int32)(2)].SetValue(String.Format("{0}", "Индекс"));
-                worksheet.Cells[(Int32)(0), (Int32)(3)].SetValue(String.Format("{0}", "До"));
-                worksheet.Cells[(Int32)(0), (Int32)(4)].SetValue(String.Format("{0}", "После"));
-                worksheet.Cells[(Int32)(0), (Int32)(5)].SetValue(String.Format("{0}", "Сдвиг"));
-                worksheet.Cells[(Int32)(0), (Int32)(6)].SetValue(String.Format("{0}", "Время КП"));
-                worksheet.Cells[(Int32)(0), (Int32)(7)].SetValue(String.Format("{0}", "Время ИУ"));
-                worksheet.Cells[(Int32)(0), (Int32)(8)].SetValue(String.Format("{0}", "Разница"));
-                worksheet.Cells[(Int32)(0), (Int32)(9)].SetValue(String.Format("{0}", "Тип события"));
-                worksheet.Cells[(Int32)(0), (Int32)(10)].SetValue(String.Format("{0}", "Источник события"));
-                worksheet.Cells[(Int32)(0), (Int32)(11)].SetValue(String.Format("{0}", "Границы"));
-                worksheet.Cells[(Int32)(0), (Int32)(12)].SetValue(String.Format("{0}", "Версия"));
+                worksheet.Cells[0, 0].SetValue(String.Format("{0}", "Контроллер"));
+                worksheet.Cells[0, 1].SetValue(String.Format("{0}", "Устройство"));
+                worksheet.Cells[0, 2].SetValue(String.Format("{0}", "Индекс"));
+                worksheet.Cells[0, 3].SetValue(String.Format("{0}", "До"));
+                worksheet.Cells[0, 4].SetValue(String.Format("{0}", "После"));
+                worksheet.Cells[0, 5].SetValue(String.Format("{0}", "Сдвиг"));
+                worksheet.Cells[0, 6].SetValue(String.Format("{0}", "Время КП"));
+                worksheet.Cells[0, 7].SetValue(String.Format("{0}", "Время ИУ"));
+                worksheet.Cells[0, 8].SetValue(String.Format("{0}", "Разница"));
+                worksheet.Cells[0, 9].SetValue(String.Format("{0}", "Тип события"));
+                worksheet.Cells[0, 10].SetValue(String.Format("{0}", "Источник события"));
+                worksheet.Cells[0, 11].SetValue(String.Format("{0}", "Границы"));
+                worksheet.Cells[0, 12].SetValue(String.Format("{0}", "Версия"));
             }));
             for (int i = 0; i < records.Count; i++)
             {
                 var item = records[i];
-                worksheet.Cells[(Int32)(i + 1), (Int32)(0)].SetValue(item.SourceName);
-                worksheet.Cells[(Int32)(i + 1), (Int32)(1)].SetValue(item.Address);
-                worksheet.Cells[(Int32)(i + 1), (Int32)(2)].SetValue(item.Index);
-                worksheet.Cells[(Int32)(i + 1), (Int32)(3)].SetValue(item.Before);
-                worksheet.Cells[(Int32)(i + 1), (Int32)(4)].SetValue(item.After);
-                worksheet.Cells[(Int32)(i + 1), (Int32)(5)].SetValue(item.ShiftValue);
-                worksheet.Cells[(Int32)(i + 1), (Int32)(6)].SetValue(item.ControllerTime);
-                worksheet.Cells[(Int32)(i + 1), (Int32)(7)].SetValue(item.DeviceTime);
-                worksheet.Cells[(Int32)(i + 1), (Int32)(8)].SetValue(item.DiffTime);
-                worksheet.Cells[(Int32)(i + 1), (Int32)(9)].SetValue(item.EventType);
-                worksheet.Cells[(Int32)(i + 1), (Int32)(10)].SetValue(item.EventSource);
-                worksheet.Cells[(Int32)(i + 1), (Int32)(11)].SetValue(item.Border);
-                worksheet.Cells[(Int32)(i + 1), (Int32)(12)].SetValue(item.SoftwareVersion);
+                worksheet.Cells[i + 1, 0].SetValue(item.SourceName);
+                worksheet.Cells[i + 1, 1].SetValue(item.Address);
+                worksheet.Cells[i + 1, 2].SetValue(item.Index);
+                worksheet.Cells[i + 1, 3].SetValue(item.Before);
+                worksheet.Cells[i + 1, 4].SetValue(item.After);
+                worksheet.Cells[i + 1, 5].SetValue(item.ShiftValue);
+                worksheet.Cells[i + 1, 6].SetValue(item.ControllerTime);
+                worksheet.Cells[i + 1, 7].SetValue(item.DeviceTime);
+                worksheet.Cells[i + 1, 8].SetValue(item.DiffTime);
+                worksheet.Cells[i + 1, 9].SetValue(item.EventType);
+                worksheet.Cells[i + 1, 10].SetValue(item.EventSource);
+                worksheet.Cells[i + 1, 11].SetValue(item.Border);
+                worksheet.Cells[i + 1, 12].SetValue(item.SoftwareVersion);
                 // Sets the same width again for every record. With no records the date columns
                 // keep the default width.
-                worksheet.Columns[(Int32)(3)].SetWidth(columnWidth);
-                worksheet.Columns[(Int32)(4)].SetWidth(columnWidth);
+                worksheet.Columns[3].SetWidth(columnWidth);
+                worksheet.Columns[4].SetWidth(columnWidth);
                 // BeginInvoke queues the progress tick and does not wait, so the bar may trail
                 // behind the rows already written.
                 ButtonExport.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(delegate ()
@@ -105,26 +105,26 @@ namespace Melnoro.View.Dialogs
             ColumnWidth columnWidth = new ColumnWidth(WidthDateTime, false);
             ButtonExport.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(delegate ()
             {
-                worksheet.Cells[(Int32)(0), (Int32)(0)].SetValue(String.Format("{0}", "Контроллер"));
-                worksheet.Cells[(Int32)(0), (Int32)(1)].SetValue(String.Format("{0}", "Индекс"));
-                worksheet.Cells[(Int32)(0), (Int32)(2)].SetValue(String.Format("{0}", "До"));
-                worksheet.Cells[(Int32)(0), (Int32)(3)].SetValue(String.Format("{0}", "После"));
-                worksheet.Cells[(Int32)(0), (Int32)(4)].SetValue(String.Format("{0}", "Сдвиг"));
-                worksheet.Cells[(Int32)(0), (Int32)(5)].SetValue(String.Format("{0}", "Источник события"));
-                worksheet.Cells[(Int32)(0), (Int32)(6)].SetValue(String.Format("{0}", "Часовой пояс"));
+                worksheet.Cells[0, 0].SetValue(String.Format("{0}", "Контроллер"));
+                worksheet.Cells[0, 1].SetValue(String.Format("{0}", "Индекс"));
+                worksheet.Cells[0, 2].SetValue(String.Format("{0}", "До"));
+                worksheet.Cells[0, 3].SetValue(String.Format("{0}", "После"));
+                worksheet.Cells[0, 4].SetValue(String.Format("{0}", "Сдвиг"));
+                worksheet.Cells[0, 5].SetValue(String.Format("{0}", "Источник события"));
+                worksheet.Cells[0, 6].SetValue(String.Format("{0}", "Часовой пояс"));
             }));
             for (int i = 0; i < records.Count; i++)
             {
                 var item = records[i];
-                worksheet.Cells[(Int32)(i + 1), (Int32)(0)].SetValue(item.SourceName);
-                worksheet.Cells[(Int32)(i + 1), (Int32)(1)].SetValue(item.Index);
-                worksheet.Cells[(Int32)(i + 1), (Int32)(2)].SetValue(item.TimeBefore);
-                worksheet.Cells[(Int32)(i + 1), (Int32)(3)].SetValue(item.TimeAfter);
-                worksheet.Cells[(Int32)(i + 1), (Int32)(4)].SetValue(item.DiffMs);
-                worksheet.Cells[(Int32)(i + 1), (Int32)(5)].SetValue(item.SourceTime);
-                worksheet.Cells[(Int32)(i + 1), (Int32)(6)].SetValue(item.TimeZone);
-                worksheet.Columns[(Int32)(2)].SetWidth(columnWidth);
-                worksheet.Columns[(Int32)(3)].SetWidth(columnWidth);
+                worksheet.Cells[i + 1, 0].SetValue(item.SourceName);
+                worksheet.Cells[i + 1, 1].SetValue(item.Index);
+                worksheet.Cells[i + 1, 2].SetValue(item.TimeBefore);
+                worksheet.Cells[i + 1, 3].SetValue(item.TimeAfter);
+                worksheet.Cells[i + 1, 4].SetValue(item.DiffMs);
+                worksheet.Cells[i + 1, 5].SetValue(item.SourceTime);
+                worksheet.Cells[i + 1, 6].SetValue(item.TimeZone);
+                worksheet.Columns[2].SetWidth(columnWidth);
+                worksheet.Columns[3].SetWidth(columnWidth);
                 ButtonExport.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(delegate ()
                 {
                     BarExport.Value++;
@@ -145,22 +145,22 @@ namespace Melnoro.View.Dialogs
 
             ButtonExport.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(delegate ()
             {
-                worksheet.Cells[(Int32)(0), (Int32)(0)].SetValue(String.Format("{0}", "Контроллер"));
-                worksheet.Cells[(Int32)(0), (Int32)(1)].SetValue(String.Format("{0}", "Индекс"));
-                worksheet.Cells[(Int32)(0), (Int32)(2)].SetValue(String.Format("{0}", "Источник события"));
-                worksheet.Cells[(Int32)(0), (Int32)(3)].SetValue(String.Format("{0}", "Событие"));
-                worksheet.Cells[(Int32)(0), (Int32)(4)].SetValue(String.Format("{0}", "Код события"));
-                worksheet.Cells[(Int32)(0), (Int32)(5)].SetValue(String.Format("{0}", "Время"));
+                worksheet.Cells[0, 0].SetValue(String.Format("{0}", "Контроллер"));
+                worksheet.Cells[0, 1].SetValue(String.Format("{0}", "Индекс"));
+                worksheet.Cells[0, 2].SetValue(String.Format("{0}", "Источник события"));
+                worksheet.Cells[0, 3].SetValue(String.Format("{0}", "Событие"));
+                worksheet.Cells[0, 4].SetValue(String.Format("{0}", "Код события"));
+                worksheet.Cells[0, 5].SetValue(String.Format("{0}", "Время"));
             }));for (int i = 0; i < records.Count; i++)
             {
                 var item = records[i];
-                worksheet.Cells[(Int32)(i + 1), (Int32)(0)].SetValue(item.SourceName);
-                worksheet.Cells[(Int32)(i + 1), (Int32)(1)].SetValue(item.Index);
-                worksheet.Cells[(Int32)(i + 1), (Int32)(2)].SetValue(item.EventSource);
-                worksheet.Cells[(Int32)(i + 1), (Int32)(3)].SetValue(item.EventType);
-                worksheet.Cells[(Int32)(i + 1), (Int32)(4)].SetValue(item.EventCode);
-                worksheet.Cells[(Int32)(i + 1), (Int32)(5)].SetValue(item.Timestamp.ToString());
-                worksheet.Columns[(Int32)(5)].SetWidth(columnWidth);
+                worksheet.Cells[i + 1, 0].SetValue(item.SourceName);
+                worksheet.Cells[i + 1, 1].SetValue(item.Index);
+                worksheet.Cells[i + 1, 2].SetValue(item.EventSource);
+                worksheet.Cells[i + 1, 3].SetValue(item.EventType);
+                worksheet.Cells[i + 1, 4].SetValue(item.EventCode);
+                worksheet.Cells[i + 1, 5].SetValue(item.Timestamp.ToString());
+                worksheet.Columns[5].SetWidth(columnWidth);
                 ButtonExport.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(delegate ()
                 {
                     BarExport.Value++;
@@ -182,25 +182,25 @@ namespace Melnoro.View.Dialogs
 
             ButtonExport.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(delegate ()
             {
-                worksheet.Cells[(Int32)(0), (Int32)(0)].SetValue(String.Format("{0}", "Контроллер"));
-                worksheet.Cells[(Int32)(0), (Int32)(1)].SetValue(String.Format("{0}", "Устройство"));
-                worksheet.Cells[(Int32)(0), (Int32)(2)].SetValue(String.Format("{0}", "Индекс"));
-                worksheet.Cells[(Int32)(0), (Int32)(3)].SetValue(String.Format("{0}", "Источник события"));
-                worksheet.Cells[(Int32)(0), (Int32)(4)].SetValue(String.Format("{0}", "Событие"));
-                worksheet.Cells[(Int32)(0), (Int32)(5)].SetValue(String.Format("{0}", "Код события"));
-                worksheet.Cells[(Int32)(0), (Int32)(6)].SetValue(String.Format("{0}", "Время"));
+                worksheet.Cells[0, 0].SetValue(String.Format("{0}", "Контроллер"));
+                worksheet.Cells[0, 1].SetValue(String.Format("{0}", "Устройство"));
+                worksheet.Cells[0, 2].SetValue(String.Format("{0}", "Индекс"));
+                worksheet.Cells[0, 3].SetValue(String.Format("{0}", "Источник события"));
+                worksheet.Cells[0, 4].SetValue(String.Format("{0}", "Событие"));
+                worksheet.Cells[0, 5].SetValue(String.Format("{0}", "Код события"));
+                worksheet.Cells[0, 6].SetValue(String.Format("{0}", "Время"));
             }));for (int i = 0; i < records.Count; i++)
             {
                 var item = records[i];
-                worksheet.Cells[(Int32)(i + 1), (Int32)(0)].SetValue(item.SourceName);
-                worksheet.Cells[(Int32)(i + 1), (Int32)(1)].SetValue(item.Address);
-                worksheet.Cells[(Int32)(i + 1), (Int32)(2)].SetValue(item.Index);
-                worksheet.Cells[(Int32)(i + 1), (Int32)(3)].SetValue(item.EventSource);
+                worksheet.Cells[i + 1, 0].SetValue(item.SourceName);
+                worksheet.Cells[i + 1, 1].SetValue(item.Address);
+                worksheet.Cells[i + 1, 2].SetValue(item.Index);
+                worksheet.Cells[i + 1, 3].SetValue(item.EventSource);
 
-                worksheet.Cells[(Int32)(i + 1), (Int32)(4)].SetValue(item.EventType);
-                worksheet.Cells[(Int32)(i + 1), (Int32)(5)].SetValue(item.EventCode);
-                worksheet.Cells[(Int32)(i + 1), (Int32)(6)].SetValue(item.Timestamp);
-                worksheet.Columns[(Int32)(6)].SetWidth(columnWidth);
+                worksheet.Cells[i + 1, 4].SetValue(item.EventType);
+                worksheet.Cells[i + 1, 5].SetValue(item.EventCode);
+                worksheet.Cells[i + 1, 6].SetValue(item.Timestamp);
+                worksheet.Columns[6].SetWidth(columnWidth);
                 ButtonExport.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(delegate ()
                 {
                     BarExport.Value++;
