@@ -11,8 +11,7 @@ namespace Melnoro.Import.OPC.Model
 		public static IObject ToOpcObjects(this OpcObject smallObject, IDictionary dictionary)
 		{
 			var numList = new List<short>();
-			var opcObject = CreateOpcObject(smallObject, dictionary, numList);
-			return opcObject;
+			return CreateOpcObject(smallObject, dictionary, numList);
 		}
 
 		/// <summary>

@@ -249,9 +249,7 @@ namespace Grid
             var parent = @object.Parent();
             if (parent == null)
                 return @object.Name;
-            var name = parent.FullName() + "." + @object.Name;
-
-            return name;
+            return parent.FullName() + "." + @object.Name;
         }
 
         public static void Clear(this IAddressSpace addressSpace)

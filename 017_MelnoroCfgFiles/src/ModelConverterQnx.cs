@@ -335,8 +335,7 @@ namespace Melnoro.CfgFiles
 		public byte[] GenerateCRCScrypt(List<string> fileNames, string filePath)
 		{
 			var predScript = QNXCommands.GenerateCRCScript(fileNames, filePath, sessionConfig);
-			var data = Encoding.GetEncoding(1251).GetBytes(predScript);
-			return data;
+			return Encoding.GetEncoding(1251).GetBytes(predScript);
 		}
 
 		/// <summary>

@@ -253,8 +253,7 @@ namespace ReportLibrary
 
 		public ReportMeter GetMeter()
 		{
-			var meter = new ReportMeter(this);
-			return meter;
+			return new ReportMeter(this);
 		}
 
 		public ReportSubscriber GetSubscriber()

@@ -114,16 +114,12 @@ namespace Melnoro.Import.OPC
 
       public static string GetAddressSpaceXmlPath()
       {
-         var data = Path.Combine(GetPublicAppDataPath(), Properties.Settings.Default.AddressSpaceStoreXML);
-
-         return data;
+         return Path.Combine(GetPublicAppDataPath(), Properties.Settings.Default.AddressSpaceStoreXML);
       }
 
       public static string GetPublicAppDataPath()
       {
-         var data = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), Properties.Settings.Default.MelnoroPath);
-
-         return data;
+         return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), Properties.Settings.Default.MelnoroPath);
       }
 
       /// <summary>

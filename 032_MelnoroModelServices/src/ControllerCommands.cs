@@ -34,8 +34,7 @@ namespace Melnoro.Model.Services
             // single quotes.
             string commandFormat = "chmod -v {0} '{1}'";
             string modeStr = mode.ToString();
-            string commandS = string.Format(commandFormat, modeStr, file);
-            return commandS;
+            return string.Format(commandFormat, modeStr, file);
         }
 
         public static string CreateFolder(string folder)
@@ -59,45 +58,38 @@ namespace Melnoro.Model.Services
         #region Команды bash
         public static string Shutdown()
         {
-            string commandS = "shutdown -f";
-            return commandS;
+            return "shutdown -f";
         }
 
         public static string Reboot(bool forLinux)
         {
             // A non-Linux target gets plain "shutdown" as its reboot command.
-            string commandS = forLinux? "reboot":"shutdown";
-            return commandS;
+            return forLinux? "reboot":"shutdown";
         }
 
         public static string CheckFileExistCommand(string filePath)
         {
-            string txt = "if [ -f " + filePath +" ]; then echo exist; else echo notfound; fi";
-            return txt;
+            return "if [ -f " + filePath +" ]; then echo exist; else echo notfound; fi";
         }
 
         public static string CheckFreeSpaceCommand()
         {
-            string txt = "df";
-            return txt;
+            return "df";
         }
 
         public static string CheckStartedProcessesCommand()
         {
-            string txt = "ps";
-            return txt;
+            return "ps";
         }
 
         public static string CopyFile(string source, string destination)
         {
-            string txt = "cp -f " + source + " " + destination + "\n";
-            return txt;
+            return "cp -f " + source + " " + destination + "\n";
         }
 
         public static string EchoSession(int session)
         {
-            string txt = string.Format("echo [Session {0}, `date`]", session);
-            return txt;
+            return string.Format("echo [Session {0}, `date`]", session);
         }
 
         public static string CheckFilesInDirectory(string directoryName, bool recusive, bool exList, bool dirSlash)
@@ -111,8 +103,7 @@ namespace Melnoro.Model.Services
             if (!string.IsNullOrWhiteSpace(ks))
                 ks = "-" + ks;
 
-            string txt = "ls " + ks + " " + directoryName;
-            return txt;
+            return "ls " + ks + " " + directoryName;
         }
 
         public static string CheckFiles(IEnumerable<string> fileNames)
@@ -162,16 +153,14 @@ namespace Melnoro.Model.Services
 
         public static string ViewSysinitFile()
         {
-            string command = ViewFile(SysinitFile());
-            return command;
+            return ViewFile(SysinitFile());
         }
 
         public static string MD5Hash(string destFilePath)
         {
 
             string strPrFormat = "md5sum {0}\nls -l {0}\n";
-            string strPrCommand = string.Format(strPrFormat, destFilePath);
-            return strPrCommand;
+            return string.Format(strPrFormat, destFilePath);
         }
 
         public static string WriteCustomFile(string destFilePath, byte[] content, int encoding, bool createDirectory = true)

@@ -41,14 +41,12 @@ namespace Melnoro.Model.Services
         public static FileData GetScriptsFileData(Encoding encode, string fileName, string scriptData)
         {
             byte[] contents = GetScriptBytes(encode, scriptData);
-            FileData fileData = new FileData { Name = fileName, Content = contents };
-            return fileData;
+            return new FileData { Name = fileName, Content = contents };
         }
 
         public static byte[] GetScriptBytes(Encoding encode, string scriptData)
         {
-            byte[] content = encode.GetBytes(scriptData);
-            return content;
+            return encode.GetBytes(scriptData);
         }
     }
 }

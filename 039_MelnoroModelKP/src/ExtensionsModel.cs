@@ -311,8 +311,7 @@ namespace Melnoro.Model.KP
 
         public static IEnumerable<T> GetManyIOFromController<T>(this IEnumerable<Base> device) where T : InputOutput
         {
-            var toReturn = device.OfType<AgentController>().SelectMany(a => a.InputOutputs<T>().OrderBy(i => i.Name)).ToList();
-            return toReturn;
+            return device.OfType<AgentController>().SelectMany(a => a.InputOutputs<T>().OrderBy(i => i.Name)).ToList();
         }
 
         public static IEnumerable<InputOutput> GetAllMeasurements(this Controller kp)

@@ -748,8 +748,7 @@ namespace Valnevia.OPC.Plugin.Om.ObroTia
             {
                 // Direct children of the root are created with owner handle 0, since the root
                 // itself is never created in the driver.
-                bool res = CreateObject(obj.Owner == _root ? 0 : obj.Owner.Descriptor.Id, obj.Descriptor.Id, dopobj, obj.Descriptor.Name, props);
-                return res;
+                return CreateObject(obj.Owner == _root ? 0 : obj.Owner.Descriptor.Id, obj.Descriptor.Id, dopobj, obj.Descriptor.Name, props);
             }
             catch (Exception ex)
             {

@@ -62,9 +62,7 @@ namespace Melnoro.Dictionary
 
         public static bool TryGetTemplateDevice(Old_DefinitionIDs defId, out string templName)
         {
-            var result = DicToTemplateDevices.TryGetValue(defId, out templName);
-
-            return result;
+            return DicToTemplateDevices.TryGetValue(defId, out templName);
         }
     }
 }

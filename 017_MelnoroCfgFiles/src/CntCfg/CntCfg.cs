@@ -814,8 +814,7 @@ namespace Melnoro.CfgFiles.CntCfg
 
 		private int GetParityCheck(int section)
 		{
-			var type = ReadDigit(section, FieldPARAM, 13, 2);
-			return type;
+			return ReadDigit(section, FieldPARAM, 13, 2);
 		}
 
 		private bool GetChannelCheck(int section)

@@ -15,8 +15,7 @@ namespace Melnoro.CfgFiles.CntCfg
         public static T ReadFromMem<T>(byte[] source, int offsetBytes, int lenBytes)
         {
             //Конвертируем считанную битовую последовательность в целевой тип данных
-            T val = (T)Convert.ChangeType(BytesToValue(ReadFromMem(source, offsetBytes, lenBytes), typeof(T)), typeof(T));
-            return val;
+            return (T)Convert.ChangeType(BytesToValue(ReadFromMem(source, offsetBytes, lenBytes), typeof(T)), typeof(T));
         }
         // Builds a value of the given type from its BitConverter byte image
         private static object BytesToValue(byte[] bytes, Type type)

@@ -84,8 +84,7 @@ namespace Melnoro.Channel.Direct.IEC.Operations
         {
             uint address = Convert.ToUInt32(e.Property.Owner.PropertyByID((int)OpcPropertyId.AddressPropertyId).Value);
             object newValue = e.NewValue;
-            ParameterChanged parameterChanged = new ParameterChanged(address, newValue);
-            return parameterChanged;
+            return new ParameterChanged(address, newValue);
         }
     }
 }

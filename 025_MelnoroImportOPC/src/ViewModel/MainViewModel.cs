@@ -319,8 +319,7 @@ namespace Melnoro.Import.OPC.ViewModel
                     // the old reference never see it change.
                     if (ReferenceEquals(config.Descriptor, descriptor))
                     {
-                        var newList = _newConfigs.Where(c => c != config).ToList();
-                        _newConfigs = newList;
+                        _newConfigs = _newConfigs.Where(c => c != config).ToList();
                         RaisePropertyChanged(() => NewConfigs);
                     }
                 }

@@ -345,8 +345,7 @@ namespace Melnoro.CfgFiles.RAY.ConfigJson
         /// </summary>
         public static Encoding Encoding()
         {
-            var result = System.Text.Encoding.GetEncoding(1251);
-            return result;
+            return System.Text.Encoding.GetEncoding(1251);
         }
 
         #endregion

@@ -296,9 +296,7 @@ namespace Melnoro.ViewModel.DialogViewModels
             get
             {
                 // The CSV label is always shown in upper case, whatever case was stored.
-                var obj = _selectedDevice?.Get<string>(PropertyType.TemplateCsv, string.Empty).ToUpper() ?? string.Empty;
-
-                return obj;
+                return _selectedDevice?.Get<string>(PropertyType.TemplateCsv, string.Empty).ToUpper() ?? string.Empty;
             }
             set
             {
@@ -325,8 +323,7 @@ namespace Melnoro.ViewModel.DialogViewModels
         {
             get
             {
-                var text = _selectedDevice?.Get<string>(PropertyType.File37_Info, string.Empty) ?? string.Empty;
-                return text;
+                return _selectedDevice?.Get<string>(PropertyType.File37_Info, string.Empty) ?? string.Empty;
             }
             set
             {
@@ -728,8 +725,7 @@ namespace Melnoro.ViewModel.DialogViewModels
         private IObjectBase AddObject(IObjectBase node, int definitionId)
         {
             var objectDefinition = _addressSpace.Dictionary.GetObjectByID(definitionId);
-            var newObject = _addressSpace.AddObject(node, objectDefinition);
-            return newObject;
+            return _addressSpace.AddObject(node, objectDefinition);
         }
 
         private IPropertyBase FilenameProp()

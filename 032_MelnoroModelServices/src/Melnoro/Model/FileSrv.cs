@@ -126,22 +126,19 @@ namespace Melnoro.Model
         public static string LoacalNiceServicePath()
         {
             string executableLocation = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            string path = Path.Combine(executableLocation, Settings.Default.NiceServiceFilePath);
-            return path;
+            return Path.Combine(executableLocation, Settings.Default.NiceServiceFilePath);
         }
 
         public static string LocalMelnoroServicePath()
         {
             string executableLocation = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            string path = Path.Combine(executableLocation, Settings.Default.MelnoroServiceFilePath);
-            return path;
+            return Path.Combine(executableLocation, Settings.Default.MelnoroServiceFilePath);
         }
 
         public static string LocalDiagnosticServicePath()
         {
             string executableLocation = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            string path = Path.Combine(executableLocation, Settings.Default.DiagnosticServiceFilePath);
-            return path;
+            return Path.Combine(executableLocation, Settings.Default.DiagnosticServiceFilePath);
         }
         #endregion
         /// <summary>

@@ -45,8 +45,7 @@ namespace Melnoro.Model.KP.Controllers.InternalMeasurements
             get
             {
                 EModule module;
-                var pinNum = this.GetPinnum(out module);
-                return pinNum;
+                return this.GetPinnum(out module);
             }
         }
 

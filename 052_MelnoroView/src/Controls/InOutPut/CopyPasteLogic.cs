@@ -305,15 +305,13 @@ namespace Melnoro.View.Controls.InOutPut
             if (nameProperty.IndexOf('[') < 0 || nameProperty.IndexOf(']') < 0)
             {
                 var sss = objectProperty.GetType();
-                var slf = sss.GetProperty(nameProperty);
-                return slf;
+                return sss.GetProperty(nameProperty);
             }
 
             else
             {
                 var sss = objectProperty.GetType();
-                var slf = sss.GetProperty(GetPuPropertyName(nameProperty));
-                return slf;
+                return sss.GetProperty(GetPuPropertyName(nameProperty));
             }
         }
 

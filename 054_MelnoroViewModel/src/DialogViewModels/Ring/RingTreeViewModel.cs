@@ -94,8 +94,7 @@ namespace Melnoro.ViewModel.DialogViewModels.Ring
             var readed = FileService.RecieveFiles(out isOffline, false, _filePathsToRead);
             // A successful transfer still counts as a failure when the controller is offline,
             // which stops auto-update.
-            var result = readed && !isOffline;
-            return result;
+            return readed && !isOffline;
         }
 
         private void UpdateData()

@@ -46,8 +46,7 @@ namespace Melnoro.CfgFiles.Common
         public static byte[] CRC32_IEEE(this byte[] data,int offset,int length)
         {
             var crc = new Crc32Algorithm();
-            var iv = crc.ComputeHash(data, offset, length);
-            return iv;
+            return crc.ComputeHash(data, offset, length);
         }
         /// <summary>
         /// Uppercase hex, two characters per byte, e.g. {0x0A, 0xFF} gives "0AFF"; null or empty
