@@ -53,11 +53,11 @@ namespace Melnoro.Import.OPC.Model.Converters
               section.Definition.ID == 200172 
               || section.Definition.ID == 200248))
             {
-                foreach (Grid.IObjectBase outDevice in templateGroup.ChildrenWithTag((Grid.TagID)20017))
+                foreach (Grid.IObjectBase outDevice in templateGroup.ChildrenWithTag(Grid.TagID.MelnoroTemplateIuXml))
                 {
                     if (!outDevice.IsUserFileName())
                     {
-                        var templateCsv = outDevice.Get((Grid.PropertyType)1787, string.Empty);
+                        var templateCsv = outDevice.Get(Grid.PropertyType.TemplateCsv, string.Empty);
                         if (!string.IsNullOrWhiteSpace(templateCsv))
                         {
                             res.Add(templateCsv);
@@ -104,7 +104,7 @@ namespace Melnoro.Import.OPC.Model.Converters
             // null or whitespace.
             if (!string.IsNullOrWhiteSpace(sObj.TemplateCsv)) return sObj.TemplateCsv;
 
-            return sObj.Get((Grid.PropertyType)1787, string.Empty);
+            return sObj.Get(Grid.PropertyType.TemplateCsv, string.Empty);
         }
 
         /// <summary>
@@ -689,7 +689,7 @@ namespace Melnoro.Import.OPC.Model.Converters
                     // value equals one of the names exactly, with case significant.
                     if (meter.UseTelemechanicsCEE() || meter.UseAnyTask())
                     {
-                        Parameter par = meter.GetParameter((Grid.PropertyType)1787);
+                        Parameter par = meter.GetParameter(Grid.PropertyType.TemplateCsv);
                         if (par != null)
                         {
                             string value = par.Value.ToString();
@@ -712,27 +712,27 @@ namespace Melnoro.Import.OPC.Model.Converters
         /// <summary>Возвращает признак, что переданный счетчик является счетчиком для учета</summary>
         public static bool IsAсcountingDevice(PhxSmallObject @object)
         {
-            TypeStation type = @object.Get<TypeStation>((Grid.PropertyType)704, TypeStation.Unknown);
+            TypeStation type = @object.Get<TypeStation>(Grid.PropertyType.TypeStation, TypeStation.Unknown);
             // Accounting devices must be of type Device or MTU and carry the Accounting
             // capability flag; a missing type reads as Undefined and fails.
             return (type == TypeStation.ASCUE || type == TypeStation.ASDU)
-                    && @object.Get<IU_Capabilities>((Grid.PropertyType)1843, IU_Capabilities.None).HasFlag(IU_Capabilities.Accounting);
+                    && @object.Get<IU_Capabilities>(Grid.PropertyType.Capabilities, IU_Capabilities.None).HasFlag(IU_Capabilities.Accounting);
         }
 
         /// <summary>Возвращает признак, что переданный счетчик является активным счетчиком для учета</summary>
-        public static bool IsActiveAсcountingDevice(PhxSmallObject @object) => IsAсcountingDevice(@object) && @object.Get((Grid.PropertyType)1172, false);
+        public static bool IsActiveAсcountingDevice(PhxSmallObject @object) => IsAсcountingDevice(@object) && @object.Get(Grid.PropertyType.UseAccounting, false);
 
         /// <summary>Возвращает признак, что переданный счетчик является счетчиком для АСУТП</summary>
         public static bool IsAsutpDevice(PhxSmallObject @object)
         {
             // Here a missing station type defaults to MTU, so objects with no type still qualify
             // when the Asutp flag is set.
-            return @object.Get<TypeStation>((Grid.PropertyType)704, TypeStation.ASDU) == TypeStation.ASDU
-                    && @object.Get<IU_Capabilities>((Grid.PropertyType)1843, IU_Capabilities.None).HasFlag(IU_Capabilities.Asutp);
+            return @object.Get<TypeStation>(Grid.PropertyType.TypeStation, TypeStation.ASDU) == TypeStation.ASDU
+                    && @object.Get<IU_Capabilities>(Grid.PropertyType.Capabilities, IU_Capabilities.None).HasFlag(IU_Capabilities.Asutp);
         }
 
         /// <summary>Возвращает признак, что переданный счетчик является активным счетчиком для АСУТП</summary>
-        public static bool IsActiveAsutpDevice(PhxSmallObject @object) => IsAsutpDevice(@object) && @object.Get((Grid.PropertyType)746, false);
+        public static bool IsActiveAsutpDevice(PhxSmallObject @object) => IsAsutpDevice(@object) && @object.Get(Grid.PropertyType.UseTelemechanics, false);
 
         /// <summary>Возвращает перечень счетчиков для АСУТП</summary>
         public static IEnumerable<PhxSmallObject> GetObjectsForAsutp(IEnumerable<PhxSmallObject> devices) => devices.Where(IsActiveAsutpDevice).ToList();
@@ -793,8 +793,8 @@ namespace Melnoro.Import.OPC.Model.Converters
 
                 // With notInBase true, definitions tagged 1300 are skipped; with false, only
                 // tagged definitions are kept.
-                if (notInBase && def.CheckTag((Grid.TagID)1300)
-                    || !notInBase && !def.CheckTag((Grid.TagID)1300))
+                if (notInBase && def.CheckTag(Grid.TagID.SoftwareAccounting)
+                    || !notInBase && !def.CheckTag(Grid.TagID.SoftwareAccounting))
                     continue;
 
                 if (!UsedAccountingDevice(meter))

@@ -42,7 +42,7 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
             _chlidren = null;
             _opcDevice = null;
             // Папка \OPCServers
-            var fileName = srcDevice.Get<string>( ( Grid.PropertyType )246, string.Empty );
+            var fileName = srcDevice.Get<string>( Grid.PropertyType.FileName, string.Empty );
             // Кэшируем ?
             if ( _cache.TryGetValue( fileName, out Tuple<IEnumerable<SmallObject>, IObject> cache ) )
             {
@@ -65,7 +65,7 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
                         filePath = "*" + fileName;
                     filePath = filePath.GetFilename();
                 }
-                var protocolName = srcDevice.Get<string>( ( Grid.PropertyType )1787, string.Empty ).ToUpper();
+                var protocolName = srcDevice.Get<string>( Grid.PropertyType.TemplateCsv, string.Empty ).ToUpper();
                 // Files whose name starts with the dictionary template name are read as CSV
                 // templates using the upper-cased protocol name; any other file is parsed as XML.
                 if ( Path.GetFileNameWithoutExtension( filePath ).StartsWith( Melnoro.Dictionary.Properties.Settings.Default.DicTemplatesName ) )
@@ -85,7 +85,7 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
             {
                 // The trailing '$' characters are dropped and "_{0:D3}" is appended as a format
                 // placeholder for a three-digit number, e.g. "RTU$" becomes "RTU_{0:D3}".
-                var deviceName = Grid.ObjectDefinitionExtentions.Get<string>( deviceDefinition, ( Grid.PropertyType ) 1785, string.Empty ).TrimEnd( '$' ) + "_{0:D3}";
+                var deviceName = Grid.ObjectDefinitionExtentions.Get<string>( deviceDefinition, Grid.PropertyType.IuOpcPrintName, string.Empty ).TrimEnd( '$' ) + "_{0:D3}";
                 newDevice = CreateObject( OPCBase.ObjectType.Device, ( short )_opcDevice.Definition.UserID, -1, deviceName );
                 if ( _chlidren == null )
                 {
@@ -123,15 +123,15 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
                 {
                     var xmlObjName = TrimIuMeasureName( xmlObjChild.FullName );
                     var xmlObjHiAdr = string.Format( "{0}|{1}", xmlObjChild.PropertyByID( 7524 )?.Value, xmlObjChild.PropertyByID( 7514 )?.Value );
-                    var srcMeasures = _chlidren.Where( m => m.Get<string>( ( Grid.PropertyType ) 650, string.Empty ).Equals( xmlObjHiAdr ) );
+                    var srcMeasures = _chlidren.Where( m => m.Get<string>( Grid.PropertyType.IntAddrInOut, string.Empty ).Equals( xmlObjHiAdr ) );
                     // Address matches are "Item|Ident" strings built from properties 7524 and
                     // 7514, so "A|" arises when the second is missing. Only when several measures
                     // share one address is the name used to pick among them; with a single match
                     // the name is not checked.
-                    SmallObject third = srcMeasures.Count() > 1 ? srcMeasures.FirstOrDefault( m => m.Get<string>( ( Grid.PropertyType ) 411, string.Empty ).Equals( xmlObjName ) ) : srcMeasures.FirstOrDefault();
+                    SmallObject third = srcMeasures.Count() > 1 ? srcMeasures.FirstOrDefault( m => m.Get<string>( Grid.PropertyType.Name, string.Empty ).Equals( xmlObjName ) ) : srcMeasures.FirstOrDefault();
                     // Костыль из за проблем в данных ((
                     if ( third == null )
-                        third = _chlidren.FirstOrDefault( m => m.Get<string>( ( Grid.PropertyType ) 411, string.Empty ).Equals( xmlObjName ) );
+                        third = _chlidren.FirstOrDefault( m => m.Get<string>( Grid.PropertyType.Name, string.Empty ).Equals( xmlObjName ) );
                     if ( CheckMeasure( third ) )
                     {
                         var measure = CopyChild( @object, xmlObjChild );
@@ -148,7 +148,7 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
             // Bit _centerIndex of property 343 selects the control centre. Example: mask 5 (binary
             // 101) enables centres 0 and 2 but not 1. A null measure or a disabled property 44
             // also rejects it, and a rejected measure is not copied at all.
-            return measure != null && measure.Get<bool>( ( Grid.PropertyType ) 44, false ) && ( ( measure.Get<int>( ( Grid.PropertyType ) 343, 0 ) >> _centerIndex ) & 1 ) == 1;
+            return measure != null && measure.Get<bool>( Grid.PropertyType.Activity, false ) && ( ( measure.Get<int>( Grid.PropertyType.MaskCenters, 0 ) >> _centerIndex ) & 1 ) == 1;
         }
 
         private OpcObject CopyChild( OpcObject @object, OPCBase.IObject child )
@@ -211,18 +211,18 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
             // Параметры из таблицы typeChannel для кроссплатформенной поддержки (в фоновом режиме собираем все)
 
             // Время опроса всего цикла
-            AddProperty( device, srcDevice.Get<int>( ( Grid.PropertyType ) 775, 0 ), PropertyType.OPCD_TS870, ImportAction.None );
+            AddProperty( device, srcDevice.Get<int>( Grid.PropertyType.ObjectNumber, 0 ), PropertyType.OPCD_TS870, ImportAction.None );
             // Признак периодичности опроса параметра. Дискретные параметры опрашиваются всегда вне зависимости от значения данного поля. 
-            AddProperty( device, srcDevice.Get<int>( ( Grid.PropertyType ) 1718, 0 ), PropertyType.OPCD_TS3039, ImportAction.Add);
+            AddProperty( device, srcDevice.Get<int>( Grid.PropertyType.ID_IED, 0 ), PropertyType.OPCD_TS3039, ImportAction.Add);
             // Проверяем - загружен ли словарь OPC(Д)-сервера с параметрами
             AddProperty( device, 3039, PropertyType.OPCD_STATUS, ImportAction.None);
             // Имя
-            var name = srcDevice.Get<string>( ( Grid.PropertyType ) 411, string.Empty );
+            var name = srcDevice.Get<string>( Grid.PropertyType.Name, string.Empty );
             AddProperty( device, name, PropertyType.Name, string.IsNullOrEmpty( name ) ? ImportAction.None : ImportAction.Replace );
             // Параметры из таблицы typeChannel для OPC(Д)-сервера
-            AddProperty( device, PropertyType.OPCD_TS868, srcDevice[( Grid.PropertyType ) 40], ImportAction.Replace);
-            AddProperty( device, PropertyType.OPCD_ExchangeParams, srcDevice[( Grid.PropertyType ) 1449], ImportAction.Replace);
-            AddPropertyIfExists( device, PropertyType.OPCD_TS752, srcDevice[( Grid.PropertyType ) 453], ImportAction.Replace);
+            AddProperty( device, PropertyType.OPCD_TS868, srcDevice[Grid.PropertyType.DeviceAddress], ImportAction.Replace);
+            AddProperty( device, PropertyType.OPCD_ExchangeParams, srcDevice[Grid.PropertyType.DebugIU], ImportAction.Replace);
+            AddPropertyIfExists( device, PropertyType.OPCD_TS752, srcDevice[Grid.PropertyType.PasswordFirstLevel], ImportAction.Replace);
             AddPropertyIfExists( device, NumPortIuToWrite, PropertyType.OPCD_NumPort, ImportAction.Replace);
             // The linked channel's properties 20 and 32 are used only when no port number was
             // written. DeviceVsChannel must contain srcDevice in that case, or the indexer lookup
@@ -230,8 +230,8 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
             if ( device.Properties.FirstOrDefault( p => p.Definition.ID == ( int )PropertyType.OPCD_NumPort ) == null )
             {
                 var linkedChannel = DeviceVsChannel[ srcDevice ];
-                AddPropertyIfExists( device, PropertyType.OPCD_TS742, linkedChannel[( Grid.PropertyType ) 20], ImportAction.Replace);
-                AddPropertyIfExists( device, PropertyType.OPCD_TS743, linkedChannel[( Grid.PropertyType ) 32], ImportAction.Replace);
+                AddPropertyIfExists( device, PropertyType.OPCD_TS742, linkedChannel[Grid.PropertyType.IPAddress], ImportAction.Replace);
+                AddPropertyIfExists( device, PropertyType.OPCD_TS743, linkedChannel[Grid.PropertyType.TCPIPPort], ImportAction.Replace);
             }
         }
 
@@ -240,9 +240,9 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
             if ( config == null )
                 return;
             AddConfigProperties( srcDevice, config );
-            var capabilities = srcDevice.Get<IU_Capabilities>( ( Grid.PropertyType ) 1843, 0 );
+            var capabilities = srcDevice.Get<IU_Capabilities>( Grid.PropertyType.Capabilities, 0 );
             // Дата последнего включения по каждому резервному каналу обмена. Дата записывается в виде количества секунд начиная с 1-го января 1970 года.
-            var backupPortsOn = srcDevice.Child( ( Grid.ObjectConsts ) 200781 );
+            var backupPortsOn = srcDevice.Child( Grid.ObjectConsts.MelnoroPeriodsGroups );
             if ( backupPortsOn != null )
             {
                 var dataCh = config.Children.FirstOrDefault( c => c.Definition.UserID == 45 );
@@ -266,7 +266,7 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
                 }
             }
             // Дата последнего включения по каждому резервному каналу опроса. Дата записывается в виде количества секунд начиная с 1-го января 1970 года.
-            backupPortsOn = srcDevice.Child( ( Grid.ObjectConsts ) 200782 );
+            backupPortsOn = srcDevice.Child( Grid.ObjectConsts.MelnoroPeriodsJournals );
             if ( backupPortsOn != null )
             {
                 var commandCh = config.Children.FirstOrDefault( c => c.Definition.UserID == 53 );
@@ -287,35 +287,35 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
         private void AddConfigProperties( SmallObject srcDevice, OpcObject config )
         {
             // Номер СП с учетом КП Ufs
-            if ( srcDevice[( Grid.PropertyType ) 1355] != null && srcDevice[( Grid.PropertyType ) 1356] != null )
+            if ( srcDevice[Grid.PropertyType.KU_Numerator] != null && srcDevice[Grid.PropertyType.KU_Denominator] != null )
             {
                 // Written only when both numbers exist, as "a/b" using the current culture's
                 // number format, e.g. 3 and 1.5 give "3/1.5".
-                AddProperty( config, string.Format( "{0}/{1}", srcDevice.Get<double>( ( Grid.PropertyType ) 1355, 1.0 ), srcDevice.Get<double>( ( Grid.PropertyType ) 1356, 1.0 ) ),
+                AddProperty( config, string.Format( "{0}/{1}", srcDevice.Get<double>( Grid.PropertyType.KU_Numerator, 1.0 ), srcDevice.Get<double>( Grid.PropertyType.KU_Denominator, 1.0 ) ),
                              PropertyType.OPCD_TS862, ImportAction.Replace );
             }
             // Номер причастного к ретранслятору СП с учетом КП Ufs
-            if ( srcDevice[( Grid.PropertyType ) 1357] != null && srcDevice[( Grid.PropertyType ) 1358] != null )
+            if ( srcDevice[Grid.PropertyType.KI_Numerator] != null && srcDevice[Grid.PropertyType.KI_Denominator] != null )
             {
-                AddProperty( config, string.Format( "{0}/{1}", srcDevice.Get<double>( ( Grid.PropertyType ) 1357, 1.0 ), srcDevice.Get<double>( ( Grid.PropertyType ) 1358, 1.0 ) ),
+                AddProperty( config, string.Format( "{0}/{1}", srcDevice.Get<double>( Grid.PropertyType.KI_Numerator, 1.0 ), srcDevice.Get<double>( Grid.PropertyType.KI_Denominator, 1.0 ) ),
                              PropertyType.OPCD_TS863, ImportAction.Replace );
             }
             // Таймаут
-            AddProperty( config, PropertyType.OPCD_TS2000, srcDevice[( Grid.PropertyType ) 453], ImportAction.Replace );
+            AddProperty( config, PropertyType.OPCD_TS2000, srcDevice[Grid.PropertyType.PasswordFirstLevel], ImportAction.Replace );
             // Макс. допустимый интервал между приемом запроса связи и ответом
-            AddProperty( config, PropertyType.OPCD_TS7015, srcDevice[( Grid.PropertyType ) 500], ImportAction.Replace );
+            AddProperty( config, PropertyType.OPCD_TS7015, srcDevice[Grid.PropertyType.EventPollInterval], ImportAction.Replace );
             // Макс. допустимое время задержки ответа на запрос связи
-            AddProperty( config, PropertyType.OPCD_TS459, srcDevice[( Grid.PropertyType ) 487], ImportAction.Replace );
+            AddProperty( config, PropertyType.OPCD_TS459, srcDevice[Grid.PropertyType.TimeSyncPeriod], ImportAction.Replace );
             // Макс. кол-во циклов, допустимых для опроса КП + 1
-            AddProperty( config, PropertyType.OPCD_TS7532, srcDevice[( Grid.PropertyType ) 362], ImportAction.Replace );
+            AddProperty( config, PropertyType.OPCD_TS7532, srcDevice[Grid.PropertyType.StartAddressTIT], ImportAction.Replace );
             // Макс. кол-во циклов, допустимых для чтения группы ТИД + 1
-            AddProperty( config, PropertyType.OPCD_TS7226, srcDevice[( Grid.PropertyType ) 363], ImportAction.Replace );
+            AddProperty( config, PropertyType.OPCD_TS7226, srcDevice[Grid.PropertyType.StartAddressTS], ImportAction.Replace );
             // Макс. время, допустимое для одного цикла опроса КП
-            AddProperty( config, PropertyType.OPCD_TS858, srcDevice[( Grid.PropertyType ) 364], ImportAction.Replace );
+            AddProperty( config, PropertyType.OPCD_TS858, srcDevice[Grid.PropertyType.StartAddressTU], ImportAction.Replace );
             // Плановое время, к которому рассчитывается время опроса КП
-            if ( srcDevice[( Grid.PropertyType ) 466] != null )
+            if ( srcDevice[Grid.PropertyType.OscListInterval] != null )
             {
-                int planTime = srcDevice.Get<int>( ( Grid.PropertyType ) 466, 0 );
+                int planTime = srcDevice.Get<int>( Grid.PropertyType.OscListInterval, 0 );
                 // Negative plan times are skipped. Minutes are added to the OLE base date, so 90
                 // gives 30 Dec 1899 01:30.
                 if ( planTime >= 0 )
@@ -356,9 +356,9 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
             // Комментарий
             AddPropertyIfExists( measure, srcChild.Name, PropertyType.OPCD_Comment, ImportAction.Replace );
             // Флаг автоматической обработки
-            AddPropertyIfExists( measure, PropertyType.AutoProc, srcMeasure[( Grid.PropertyType ) 44], ImportAction.Replace );
+            AddPropertyIfExists( measure, PropertyType.AutoProc, srcMeasure[Grid.PropertyType.Activity], ImportAction.Replace );
             // Наименование
-            var name = srcMeasure.Get<string>( ( Grid.PropertyType ) 1491, string.Empty );
+            var name = srcMeasure.Get<string>( Grid.PropertyType.Description, string.Empty );
             // An empty source name falls back to the measure's own object name, which is added
             // rather than replaced.
             if ( string.IsNullOrEmpty( name ) )
@@ -393,11 +393,11 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
                     {
                         AddPropertyIfExists( measure, mnemonic, PropertyType.OPCD_TS7541, ImportAction.Replace);
                     }
-                    AddPropertyIfExists( measure, PropertyType.OPCD_TS7525, srcMeasure[( Grid.PropertyType ) 1759], ImportAction.Replace);
-                    AddPropertyIfExists( measure, PropertyType.OPCD_TS303, srcMeasure[( Grid.PropertyType ) 504], ImportAction.Replace);
-                    AddPropertyIfExists( measure, PropertyType.OPCD_TS304, srcMeasure[( Grid.PropertyType ) 505], ImportAction.Replace);
-                    AddPropertyIfExists( measure, PropertyType.OPCD_TS302, srcMeasure[( Grid.PropertyType ) 506], ImportAction.Replace);
-                    AddPropertyIfExists( measure, PropertyType.OPCD_TS305, srcMeasure[( Grid.PropertyType ) 507], ImportAction.Replace);
+                    AddPropertyIfExists( measure, PropertyType.OPCD_TS7525, srcMeasure[Grid.PropertyType.AbsoluteAperture], ImportAction.Replace);
+                    AddPropertyIfExists( measure, PropertyType.OPCD_TS303, srcMeasure[Grid.PropertyType.Threshold1], ImportAction.Replace);
+                    AddPropertyIfExists( measure, PropertyType.OPCD_TS304, srcMeasure[Grid.PropertyType.Threshold2], ImportAction.Replace);
+                    AddPropertyIfExists( measure, PropertyType.OPCD_TS302, srcMeasure[Grid.PropertyType.Threshold3], ImportAction.Replace);
+                    AddPropertyIfExists( measure, PropertyType.OPCD_TS305, srcMeasure[Grid.PropertyType.Threshold4], ImportAction.Replace);
                 } break;
                 case 29:
                 {
@@ -412,7 +412,7 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
         {
             // Requires definition 200400 and a non-empty file path in property 246, which CreateIu
             // uses as the cache key.
-            return srcDevice.DefinitionId == 200400 && srcDevice.Get<string>( ( Grid.PropertyType )246, string.Empty ) != string.Empty;
+            return srcDevice.DefinitionId == 200400 && srcDevice.Get<string>( Grid.PropertyType.FileName, string.Empty ) != string.Empty;
         }
         #endregion Methods
     }

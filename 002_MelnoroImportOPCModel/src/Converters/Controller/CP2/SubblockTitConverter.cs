@@ -36,7 +36,7 @@ namespace Melnoro.Import.OPC.Model.Converters.Controller.CP2
             OpcObject subblock;
             // Any value other than TIT, including a missing property read as 0, takes the TIT2
             // branch.
-            if (srcSubblock.Get(Grid.PropertyType.TIT_Modification, (TITModification)0) == TITModification.TIT)
+            if (srcSubblock.Get(Grid.PropertyType.TIT_Modification, TITModification.TIT) == TITModification.TIT)
             {
                 subblock = CreateObject(ObjectType.TASK_CP2_SUBBLOCK, (short)GblclsNode.TitUser, (short)srcSubblock.Get(Grid.PropertyType.ObjectNumber, 0));
                 AddTitProperties(subblock, srcSubblock);
