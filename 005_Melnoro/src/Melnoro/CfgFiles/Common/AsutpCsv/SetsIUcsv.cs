@@ -505,8 +505,8 @@ namespace Melnoro.CfgFiles.Common.AsutpCsv
 
                 // The controller's own service rows and schedules go into iu_0, with the mask of
                 // every center.
-                row = SetCellConfig(1, (PinnumIU)0, 65510, 13, 60, 100, maskCenters);
-                row = SetCellConfig(row, (PinnumIU)1, 65509, 3, 10, 100, maskCenters);
+                row = SetCellConfig(1, PinnumIU.FirmwareASUTP, 65510, 13, 60, 100, maskCenters);
+                row = SetCellConfig(row, PinnumIU.HashSets, 65509, 3, 10, 100, maskCenters);
                 row = SetCellConfig(row, PinnumIU.TimeDecp, 65505, 3, 60, 3600, maskCenters);
                 row = SetCellConfig(row, PinnumIU.DateTimeFix, 65506, 3, 60, 3600, maskCenters);
                 row = SetCellConfig(row, PinnumIU.LastErrors, 65527, 2, 0, 0, maskCenters);
