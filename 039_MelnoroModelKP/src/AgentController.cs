@@ -380,7 +380,7 @@ namespace Melnoro.Model.KP
 			if (Physical?.TMPData != null)
 			{
 				if (PropertyType.HOST_MP2 != type) Physical.TMPData.ClearConnectionAvailabilityFor(KitNumber.FirstDevice);
-				if (PropertyType.HOST_MP2 == type || (PropertyType)40 == type || (PropertyType)32 == type)
+				if (PropertyType.HOST_MP2 == type || PropertyType.DeviceAddress == type || PropertyType.TCPIPPort == type)
 					Physical.TMPData.ClearConnectionAvailabilityFor(KitNumber.SecondDevice);
 			}
 			if (ConnectionPropertyChanged != null) ConnectionPropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(name));

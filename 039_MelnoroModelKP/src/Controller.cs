@@ -144,15 +144,15 @@ namespace Melnoro.Model.KP
             CustomProblems = new HashSet<string>();
             CustomAffectedProblems = new Dictionary<string, IObjectBase>();
             CfgPropProblems = new List<Tuple<IObjectBase, PropertyType>>();
-            Children.Add(new IuIODefCommon(this, null, Melnoro.Strings.Properties.Resources.CurrentDataTransfer, new TOI((EModule)208, (ETypePin)0, 0), 1)); // Текущая передача данных
+            Children.Add(new IuIODefCommon(this, null, Melnoro.Strings.Properties.Resources.CurrentDataTransfer, new TOI(EModule.Melnoro, ETypePin.Any, 0), 1)); // Текущая передача данных
             var relations = Object.Definition.Relations.Select(r => r.Object);
-            var dictionaryAsreAllInterface = relations?.Where(r => r.Type == (ObjectType)6);
-            var dictionaryAsreI41 = dictionaryAsreAllInterface?.Where(r => r.SubType.ID == (ObjectSubtype)1041);
-            var dictionaryAsreCAN = dictionaryAsreAllInterface?.Where(r => r.SubType.ID == (ObjectSubtype)100);
-            var dictionaryAsreRS232 = dictionaryAsreAllInterface?.Where(r => r.SubType.ID == (ObjectSubtype)200);
-            var dictionaryAsreOptoport = dictionaryAsreAllInterface?.Where(r => r.SubType.ID == (ObjectSubtype)300);
-            var dictionaryAsreRS485 = dictionaryAsreAllInterface?.Where(r => r.SubType.ID == (ObjectSubtype)400);
-            var dictionaryAsreLAN = dictionaryAsreAllInterface?.Where(r => r.SubType.ID == (ObjectSubtype)500);
+            var dictionaryAsreAllInterface = relations?.Where(r => r.Type == ObjectType.CommunicationLink);
+            var dictionaryAsreI41 = dictionaryAsreAllInterface?.Where(r => r.SubType.ID == ObjectSubtype.ChannelI41);
+            var dictionaryAsreCAN = dictionaryAsreAllInterface?.Where(r => r.SubType.ID == ObjectSubtype.ChannelCAN);
+            var dictionaryAsreRS232 = dictionaryAsreAllInterface?.Where(r => r.SubType.ID == ObjectSubtype.ChannelRS232);
+            var dictionaryAsreOptoport = dictionaryAsreAllInterface?.Where(r => r.SubType.ID == ObjectSubtype.ChannelOptoport);
+            var dictionaryAsreRS485 = dictionaryAsreAllInterface?.Where(r => r.SubType.ID == ObjectSubtype.ChannelRS485);
+            var dictionaryAsreLAN = dictionaryAsreAllInterface?.Where(r => r.SubType.ID == ObjectSubtype.ChannelEthernet);
             // The maximum slot counts are read from the definition relations before
             // LoadDefaultInterfaces, because removing interfaces uses them to bound the scan. For
             // each type, an empty or null relation set gives 0.
@@ -288,7 +288,7 @@ namespace Melnoro.Model.KP
         {
             get
             {
-                return GetParameter((PropertyType)2170,
+                return GetParameter(PropertyType.Type,
                     Melnoro.Model.KP.Objects.Properties.TypeTransformOfValue.Default);
             }
         }
@@ -309,7 +309,7 @@ namespace Melnoro.Model.KP
         {
             get
             {
-                return GetParameter((PropertyType)2596,
+                return GetParameter(PropertyType.StateMask,
                     Melnoro.Model.KP.Objects.Properties.TypeTransformOfValue.Default);
             }
         }
@@ -343,7 +343,7 @@ namespace Melnoro.Model.KP
         {
             get
             {
-                return GetParameter((PropertyType)2299,
+                return GetParameter(PropertyType.DiskFull,
                     Melnoro.Model.KP.Objects.Properties.TypeTransformOfValue.Default);
             }
         }
@@ -364,7 +364,7 @@ namespace Melnoro.Model.KP
         {
             get
             {
-                return GetParameter((PropertyType)2300,
+                return GetParameter(PropertyType.DiskFree,
                     Melnoro.Model.KP.Objects.Properties.TypeTransformOfValue.Default);
             }
         }
@@ -381,7 +381,7 @@ namespace Melnoro.Model.KP
         {
             get
             {
-                return GetParameter((PropertyType)348, 
+                return GetParameter(PropertyType.ModificationDevice, 
                     Melnoro.Model.KP.Objects.Properties.TypeTransformOfValue.Default);
             }
         }
@@ -402,7 +402,7 @@ namespace Melnoro.Model.KP
         {
             get
             {
-                return GetParameter((PropertyType)2608, 
+                return GetParameter(PropertyType.VersionOSValnevia, 
                     Melnoro.Model.KP.Objects.Properties.TypeTransformOfValue.Default);
             }
         }
@@ -423,7 +423,7 @@ namespace Melnoro.Model.KP
         {
             get
             {
-                return GetParameter((PropertyType)1375, 
+                return GetParameter(PropertyType.TypeStructPO, 
                     Melnoro.Model.KP.Objects.Properties.TypeTransformOfValue.Default);
             }
         }
@@ -462,7 +462,7 @@ namespace Melnoro.Model.KP
         {
             get
             {
-                return GetParameter((PropertyType)987,
+                return GetParameter(PropertyType.SerialNumber,
                     Melnoro.Model.KP.Objects.Properties.TypeTransformOfValue.Default);
             }
         }
@@ -474,14 +474,14 @@ namespace Melnoro.Model.KP
         {
             get
             {
-                return GetParameter((PropertyType)1843,
+                return GetParameter(PropertyType.Capabilities,
                     Melnoro.Model.KP.Objects.Properties.TypeTransformOfValue.Default);
             }
         }
 
         public KP_Capabilities GetStoredCapabilities()
         {
-            return Object.Get<KP_Capabilities>((PropertyType)1843, KP_Capabilities.None); 
+            return Object.Get<KP_Capabilities>(PropertyType.Capabilities, KP_Capabilities.None); 
         }
 
         /// <summary>
@@ -535,7 +535,7 @@ namespace Melnoro.Model.KP
                 if ((oldCapabilities & flag) == flag)
                     oldCapabilities = oldCapabilities ^ flag;
             }
-            Object.Set((PropertyType) 1843, oldCapabilities);
+            Object.Set(PropertyType.Capabilities, oldCapabilities);
         }
         /// <summary>
         /// Переопредеелние всех возможностей сразу (и сохранение в связях)
@@ -543,7 +543,7 @@ namespace Melnoro.Model.KP
         /// <param name="capabilities"></param>
         private void ReDefineCapabilitiesSilent(KP_Capabilities capabilities)
         {
-            Object.Set((PropertyType)1843, capabilities);
+            Object.Set(PropertyType.Capabilities, capabilities);
         }
 
         /// <summary>
@@ -568,7 +568,7 @@ namespace Melnoro.Model.KP
             // Only a flag set that includes DeviceParametrs updates the available objects. The
             // capability event is raised for every flag.
             if((flag & KP_Capabilities.DeviceParametrs) == KP_Capabilities.DeviceParametrs)
-                ExtensionsModel.UpdateAvailableObjects(this, (ObjectConsts)200474 /*ExIECConfigFolder.ID*/, clearOrSet);
+                ExtensionsModel.UpdateAvailableObjects(this, ObjectConsts.MelnoroGSMModule /*ExIECConfigFolder.ID*/, clearOrSet);
             ChangedKPCapabilities?.Invoke(this, new KPCapabilityChangedEventArg(flag, clearOrSet));
         }
 
@@ -1084,7 +1084,7 @@ namespace Melnoro.Model.KP
                                 result += String.Format(" COM{0}:{1}", ied.SerialPortNumber.Value, ied.BaudRate.Value);
                                 break;
                             case KP_Connect.Ethernet:
-                                if (ied.ConnectionType == (KP_EthernetConnectionType)0 || ied.ConnectionType == (KP_EthernetConnectionType)1)
+                                if (ied.ConnectionType == KP_EthernetConnectionType.Unknown || ied.ConnectionType == KP_EthernetConnectionType.Telnet)
                                     result = result + " " + ied.Host;
                                 else
                                     result += String.Format(" {0}:{1}", HotReserveActive ? ied.Host + "/" + ied.SecondHost : ied.Host, ied.TCPIPPort);
@@ -1182,7 +1182,7 @@ namespace Melnoro.Model.KP
             get
             {
                 // Берем личную папку каждого контроллера
-                string folder = Object.Get<string>((PropertyType)1248, string.Empty);
+                string folder = Object.Get<string>(PropertyType.FolderFiles, string.Empty);
 
                 if (string.IsNullOrEmpty(folder))
                     folder = folder = global::Grid.Logic.FnController.GetNameDirController(Object, InstanceCasket.GetInstance().FolderDocs);
@@ -1197,7 +1197,7 @@ namespace Melnoro.Model.KP
             set
             {
                 // Берем личную папку каждого контроллера
-                Object.Set((PropertyType)1248, value);
+                Object.Set(PropertyType.FolderFiles, value);
             }
         }//--
 
@@ -1208,7 +1208,7 @@ namespace Melnoro.Model.KP
         {
             get
             {
-                int uid = Object.Get<int>((PropertyType)818, -1);
+                int uid = Object.Get<int>(PropertyType.UIDObject, -1);
                 if (uid <= 0) {
                     uid = Object.Id;
                     // A stored identifier of 0 or less is replaced with the object id and written
@@ -1220,7 +1220,7 @@ namespace Melnoro.Model.KP
             }
             set
             {
-                Object.Set((PropertyType)818, value);
+                Object.Set(PropertyType.UIDObject, value);
             }
         }
 
@@ -1263,7 +1263,7 @@ namespace Melnoro.Model.KP
         /// </summary>
         public Grid.IPropertyBase RemoteControlKeyProperty
         {
-            get { return Object[(PropertyType)2260]; }
+            get { return Object[PropertyType.RemoteControlKey]; }
         }
 
         /// <summary>
@@ -1280,7 +1280,7 @@ namespace Melnoro.Model.KP
         /// </summary>
         public Grid.IPropertyBase EventsIVKEProperty
         {
-            get { return Object[(PropertyType)2134]; }
+            get { return Object[PropertyType.EventsIVKE]; }
         }//--
         #region ---Методы---
 
@@ -1315,7 +1315,7 @@ namespace Melnoro.Model.KP
         /// </summary>
         public Grid.IPropertyBase AddresIec()
         {
-            return Object[(PropertyType)16];
+            return Object[PropertyType.BaseAddressObjInf];
         }
 
         /// <summary>
@@ -1323,7 +1323,7 @@ namespace Melnoro.Model.KP
         /// </summary>
         public IPropertyDefinition DicPropertySelectInterface()
         {
-            return Object.PropertyStaticByType((PropertyType)158);
+            return Object.PropertyStaticByType(PropertyType.SelectedCommunicationInterface);
         }
 
         /// <summary>
@@ -1523,7 +1523,7 @@ namespace Melnoro.Model.KP
         /// </summary>
         public void IncrementErrors()
         {
-            Object.Set((PropertyType)1745, Object.Get<int>((PropertyType)1745, 0) + 1);
+            Object.Set(PropertyType.ErrorCount, Object.Get<int>(PropertyType.ErrorCount, 0) + 1);
         }
 
         /// <summary>
@@ -1531,11 +1531,11 @@ namespace Melnoro.Model.KP
         /// </summary>
         private void DecrementErrors()
         {
-            int numberErrors = Object.Get<int>((PropertyType)1745, 0);
+            int numberErrors = Object.Get<int>(PropertyType.ErrorCount, 0);
             // The shared counter is never taken below 0. All four problem lists feed and reduce
             // the same stored counter.
             if (numberErrors > 0)
-                Object.Set((PropertyType)1745, numberErrors - 1);
+                Object.Set(PropertyType.ErrorCount, numberErrors - 1);
         }
 
         /// <summary>
@@ -2034,7 +2034,7 @@ namespace Melnoro.Model.KP
                 // object carries the tag. Otherwise it is deactivated. A negative section leaves
                 // the inputs untouched.
                 inputOutput.SetActive(numCenter, bactiveCenter &&
-                    inputOutput.Object.CheckTag((TagID)20001));
+                    inputOutput.Object.CheckTag(TagID.MelnoroActiveObject));
             }
         }
 

@@ -77,7 +77,7 @@ namespace Melnoro.Model.KP
             }
         }
 
-        public IPropertyBase ReserveModuleProperty { get { return Object[(PropertyType)105];} }
+        public IPropertyBase ReserveModuleProperty { get { return Object[PropertyType.ModuleReservePower];} }
 
         /// <summary>
         /// The getter always yields a value; the nullable type only lets the setter store null when
@@ -89,7 +89,7 @@ namespace Melnoro.Model.KP
             set { ReserveModuleProperty.Set(value);}
         }
 
-        public IPropertyBase TCPPortNTP { get { return Object[(PropertyType)2595];} }
+        public IPropertyBase TCPPortNTP { get { return Object[PropertyType.NTPTCPPort];} }
         public int? PortNTP {
             // 123 is returned when the property holds no value.
             get { return TCPPortNTP.Get<int>(123); }
@@ -155,7 +155,7 @@ namespace Melnoro.Model.KP
         }
 
 
-        public IPropertyBase ReserveInverseProperty { get { return Object[(PropertyType)248];} }
+        public IPropertyBase ReserveInverseProperty { get { return Object[PropertyType.Inversion];} }
         public bool ReserveInverse
         {
             // Reads true when the property holds no value.
@@ -175,7 +175,7 @@ namespace Melnoro.Model.KP
         {
             get
             {
-                return Object[(PropertyType)93];
+                return Object[PropertyType.HoldTime];
             }
         }
         
@@ -242,7 +242,7 @@ namespace Melnoro.Model.KP
         {
             // Needs a relation allowing this child type and subtype; without one, or if adding the
             // object fails, null is returned and nothing is created.
-            var relPanel = Object.FirstRelation(def => def.Type == (ObjectType)18 && def.SubType.ID == (ObjectSubtype)31);
+            var relPanel = Object.FirstRelation(def => def.Type == ObjectType.ExhibitorDevice && def.SubType.ID == ObjectSubtype.Device_OperatorPanel);
             if (relPanel != null)
             {
                 var panelOperator =

@@ -19,7 +19,7 @@ namespace Melnoro.Model.KP
         {
         }
 
-        public IPropertyBase TcFixedMinProperty { get { return Object[(PropertyType)493]; } }
+        public IPropertyBase TcFixedMinProperty { get { return Object[PropertyType.PeriodMeasureTS]; } }
         public int TcFixedMin
         {
             get { return TcFixedMinProperty.Get<int>(); }

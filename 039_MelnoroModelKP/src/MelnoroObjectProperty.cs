@@ -86,7 +86,7 @@ namespace Melnoro.Model.KP
 
     public class MelnoroPropertyFactory : IPropertyFactory
     {
-        private const TagID CalculatedAddressTag = (TagID)20015;
+        private const TagID CalculatedAddressTag = TagID.MelnoroCalculatedAdrIEC;
 
         /// <summary>
         /// One sync instance is shared by every property this factory creates.

@@ -35,54 +35,54 @@ namespace Melnoro.Model.KP
         //TIT: Процессор: ТРМ1
         public static readonly System.Collections.Generic.HashSet<ObjectConsts> InternalTITParametersMP = new System.Collections.Generic.HashSet<ObjectConsts>
         {
-            (ObjectConsts)200444,
-            (ObjectConsts)200447,
-            (ObjectConsts)200448,
-            (ObjectConsts)200446,
-            (ObjectConsts)200365,
-            (ObjectConsts)200364,
+            ObjectConsts.MelnoroMeterTI,
+            ObjectConsts.MelnoroHotReserveActiveKP1,
+            ObjectConsts.MelnoroHotReserveActiveKP2,
+            ObjectConsts.MelnoroControlSOEV,
+            ObjectConsts.MelnoroSTARTDT,
+            ObjectConsts.MelnoroConnectedPU,
         };
 
         //TIT: Процессор: QNX
         public static readonly System.Collections.Generic.HashSet<ObjectConsts> InternalTITParametersMPOnQNX = new System.Collections.Generic.HashSet<ObjectConsts>
         {
-            (ObjectConsts)200317,
+            ObjectConsts.MelnoroPowerSupply,
         };
 
         //TIT: Процессор: Linux(CP2)
         public static readonly System.Collections.Generic.HashSet<ObjectConsts> InternalTITParametersMPOnLinux = new System.Collections.Generic.HashSet<ObjectConsts>
         {
-            (ObjectConsts)200783,
-            (ObjectConsts)200784,
-            (ObjectConsts)200785,
-            (ObjectConsts)200786,
-            (ObjectConsts)200787,
-            (ObjectConsts)200788,
-            (ObjectConsts)200789,
-            (ObjectConsts)200790,
-            (ObjectConsts)200791,
-            (ObjectConsts)200792,
-            (ObjectConsts)200793,
+            ObjectConsts.MelnoroRequestSettingsIVK,
+            ObjectConsts.MelnoroDiskSize,
+            ObjectConsts.MelnoroFreeSpace,
+            ObjectConsts.MelnoroSubstationName,
+            ObjectConsts.MelnoroTemperature,
+            ObjectConsts.MelnoroCurrentCommunicationChannelNumber,
+            ObjectConsts.MelnoroNumberCommunicationChannelsIVK,
+            ObjectConsts.MelnoroHotReserveCurrentMPStatus,
+            ObjectConsts.MelnoroHotReservePartnerMPStatus,
+            ObjectConsts.MelnoroHotReserveGeneralConditions,
+            ObjectConsts.MelnoroHotReserveMalfunctionsOfMPCommunicationChannels,
         };
 
         //TIT: Внутренние для КПР
         public static readonly System.Collections.Generic.HashSet<ObjectConsts> InternalTITGroupsKPR = new System.Collections.Generic.HashSet<ObjectConsts>
         {
-            (ObjectConsts)200617,
-            (ObjectConsts)200640,
-            (ObjectConsts)200637,
+            ObjectConsts.MelnoroInputMeasurementProductIdentificationParameters_Group,
+            ObjectConsts.MelnoroInputMeasurementCommunicationStatus_Group,
+            ObjectConsts.MelnoroInputMeasurementObjectModel_Group,
         };
 
         //TIT: Внутренние для КПР (имеется счетчик)
         public static readonly System.Collections.Generic.HashSet<ObjectConsts> InternalTITGroupsKPRWithMeter = new System.Collections.Generic.HashSet<ObjectConsts>
         {
-            (ObjectConsts)200702,
-            (ObjectConsts)200718,
-            (ObjectConsts)200510,
-            (ObjectConsts)200608,
-            (ObjectConsts)200665,
-            (ObjectConsts)200557,
-            (ObjectConsts)200759,
+            ObjectConsts.MelnoroInputMeasurementHarmonicCoefficients_Group,
+            ObjectConsts.MelnoroInputMeasurementTIT_Group,
+            ObjectConsts.MelnoroInputMeasurementInstantCurrent_Group,
+            ObjectConsts.MelnoroInputMeasurementProductParameters_Group,
+            ObjectConsts.MelnoroInputMeasurementCurrentDataPKE_Group,
+            ObjectConsts.MelnoroInputMeasurementCurrentDataAverage_Group,
+            ObjectConsts.MelnoroOscillographyConfiguration,
         };
 
         /// <summary>
@@ -90,14 +90,14 @@ namespace Melnoro.Model.KP
         /// </summary>
         static readonly System.Collections.Generic.Dictionary<ObjectConsts, ObjectConsts> InternalTITRangesKPOnLinux = new System.Collections.Generic.Dictionary<ObjectConsts, ObjectConsts>
         {
-            { (ObjectConsts)200703, (ObjectConsts)200714 },
-            { (ObjectConsts)200719, (ObjectConsts)200753 },
-            { (ObjectConsts)200511, (ObjectConsts)200555 },
-            { (ObjectConsts)200609, (ObjectConsts)200616 },
-            { (ObjectConsts)200666, (ObjectConsts)200701 },
-            { (ObjectConsts)200558, (ObjectConsts)200591 },
-            { (ObjectConsts)200641, (ObjectConsts)200664 },
-            { (ObjectConsts)200618, (ObjectConsts)200636 },
+            { ObjectConsts.MelnoroInputMeasurementHarmonicCoefficients_Start, ObjectConsts.MelnoroInputMeasurementHarmonicCoefficients_End },
+            { ObjectConsts.MelnoroInputMeasurementTIT_Start, ObjectConsts.MelnoroInputMeasurementTIT_End },
+            { ObjectConsts.MelnoroInputMeasurementInstantCurrent_Start, ObjectConsts.MelnoroInputMeasurementInstantCurrent_End },
+            { ObjectConsts.MelnoroInputMeasurementProductParameters_Start, ObjectConsts.MelnoroInputMeasurementProductParameters_End },
+            { ObjectConsts.MelnoroInputMeasurementCurrentDataPKE_Start, ObjectConsts.MelnoroInputMeasurementCurrentDataPKE_End },
+            { ObjectConsts.MelnoroInputMeasurementCurrentDataAverage_Start, ObjectConsts.MelnoroInputMeasurementCurrentDataAverage_End },
+            { ObjectConsts.MelnoroInputMeasurementCommunicationStatus_Start, ObjectConsts.MelnoroInputMeasurementCommunicationStatus_End },
+            { ObjectConsts.MelnoroInputMeasurementProductIdentificationParameters_Start, ObjectConsts.MelnoroInputMeasurementProductIdentificationParameters_End },
         };
 
         /// <summary>
@@ -105,12 +105,12 @@ namespace Melnoro.Model.KP
         /// </summary>
         static readonly System.Collections.Generic.Dictionary<ObjectConsts, ObjectConsts> InternalTITRangesKP = new System.Collections.Generic.Dictionary<ObjectConsts, ObjectConsts>
         {
-            { (ObjectConsts)200783, (ObjectConsts)200789 },
-            { (ObjectConsts)200790, (ObjectConsts)200793 },
-            { (ObjectConsts)200794, (ObjectConsts)200798 },
-            { (ObjectConsts)200799, (ObjectConsts)200802 },
-            { (ObjectConsts)200803, (ObjectConsts)200813 },
-            { (ObjectConsts)200814, (ObjectConsts)200893 },
+            { ObjectConsts.MelnoroIOCommonKP_Start, ObjectConsts.MelnoroIOCommonKP_End },
+            { ObjectConsts.MelnoroIOHotReserveKP_Start, ObjectConsts.MelnoroIOHotReserveKP_End },
+            { ObjectConsts.MelnoroIOUspdKP_Start, ObjectConsts.MelnoroIOUspdKP_End },
+            { ObjectConsts.MelnoroIOSoevKP_Start, ObjectConsts.MelnoroIOSoevKP_End },
+            { ObjectConsts.MelnoroIOCommon_Start, ObjectConsts.MelnoroIOCommon_End },
+            { ObjectConsts.MelnoroIOChannelStatistics_Start, ObjectConsts.MelnoroIOChannelStatistics_End },
         };
 
         /// <summary>
@@ -118,9 +118,9 @@ namespace Melnoro.Model.KP
         /// </summary>
         static readonly System.Collections.Generic.Dictionary<ObjectConsts, ObjectConsts> IUDefaultIOEnergy = new System.Collections.Generic.Dictionary<ObjectConsts, ObjectConsts>
         {
-            { (ObjectConsts)200904, (ObjectConsts)200907 },
-            { (ObjectConsts)200925, (ObjectConsts)200936 },
-            { (ObjectConsts)200502, (ObjectConsts)200505 },
+            { ObjectConsts.MelnoroCEE_Energy_Profile1APlus, ObjectConsts.MelnoroCEE_Energy_Profile1RMinus },
+            { ObjectConsts.MelnoroCEE_Energy_Profile2APlus, ObjectConsts.MelnoroCEE_Energy_DayRMinus },
+            { ObjectConsts.MelnoroCEE_Energy_ResetReadingAPlus, ObjectConsts.MelnoroCEE_Energy_ResetReadingRMinus },
         };
 
         /// <summary>
@@ -128,8 +128,8 @@ namespace Melnoro.Model.KP
         /// </summary>
         static readonly System.Collections.Generic.Dictionary<ObjectConsts, ObjectConsts> IUDefaultIO = new System.Collections.Generic.Dictionary<ObjectConsts, ObjectConsts>
         {
-            { (ObjectConsts)200897, (ObjectConsts)200902 },
-            { (ObjectConsts)200903, (ObjectConsts)200936 },
+            { ObjectConsts.MelnoroIU_IO_Start, ObjectConsts.MelnoroIU_IO_End },
+            { ObjectConsts.MelnoroCEE_IO_Start, ObjectConsts.MelnoroCEE_IO_End },
         };
 
         /// <summary>

@@ -46,7 +46,7 @@ namespace Melnoro.Model.KP.Controllers
 		public MaskObjectModelParametersPart1 MaskParametersPart1
 		{
 			// A missing property reads as an empty mask, zero.
-			get { return Properties.MaskParameters.Get((MaskObjectModelParametersPart1)0); }
+			get { return Properties.MaskParameters.Get(MaskObjectModelParametersPart1.None); }
 			set
 			{
 				Properties.MaskParameters.Set(value);
@@ -56,7 +56,7 @@ namespace Melnoro.Model.KP.Controllers
 
 		public MaskObjectModelParametersPart2 MaskParametersPart2
 		{
-			get { return Properties.MaskParameters2.Get((MaskObjectModelParametersPart2)0); }
+			get { return Properties.MaskParameters2.Get(MaskObjectModelParametersPart2.None); }
 			set
 			{
 				Properties.MaskParameters2.Set(value); 

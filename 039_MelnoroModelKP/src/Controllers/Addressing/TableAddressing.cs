@@ -83,7 +83,7 @@ namespace Melnoro.Model.KP.Controllers.Addressing
             this.Inputs = new ObservableCollection<InputOutputAddressing>();
             // This constructor loads only retransmission entries; Inputs and DicInputs start
             // empty here.
-            var refObjects = this.Object.ChildrenOfType((ObjectConsts)200509);
+            var refObjects = this.Object.ChildrenOfType(ObjectConsts.MelnoroRetransmissionMeasurementAddressing);
             foreach (var refObject in refObjects)
             {
                 this.RetransmissionInputs.Add(new RetransmissionInputOutputAddressing(this, refObject));
@@ -123,7 +123,7 @@ namespace Melnoro.Model.KP.Controllers.Addressing
             this.Inputs = new ObservableCollection<InputOutputAddressing>();
             // Children are loaded through AddInputOutput, so a second child with a TOI already
             // present is skipped and Inputs and DicInputs keep the same entries.
-            var refObjects = this.Object.ChildrenOfType((ObjectConsts)200508);
+            var refObjects = this.Object.ChildrenOfType(ObjectConsts.MelnoroMeasurementAddressing);
             foreach (var refObject in refObjects)
             {
                 var addressingTable = new InputOutputAddressing(this, refObject);
@@ -132,7 +132,7 @@ namespace Melnoro.Model.KP.Controllers.Addressing
 
             // 	Загрузка информации о ретрансляционных входах
             this.RetransmissionInputs = new ObservableCollection<RetransmissionInputOutputAddressing>();
-            var refRetransmissionObjects = this.Object.ChildrenOfType((ObjectConsts)200509);
+            var refRetransmissionObjects = this.Object.ChildrenOfType(ObjectConsts.MelnoroRetransmissionMeasurementAddressing);
             foreach (var refObject in refRetransmissionObjects)
             {
                 this.RetransmissionInputs.Add(new RetransmissionInputOutputAddressing(this, refObject));

@@ -31,7 +31,7 @@ namespace Melnoro.Model.KP.Controllers.Addressing
             {
                 // Property types are fixed numeric codes; the same codes must be used wherever
                 // these table properties are read or written.
-                return this._object[(PropertyType)1903];
+                return this._object[PropertyType.Identifier];
             }
         }
 
@@ -42,7 +42,7 @@ namespace Melnoro.Model.KP.Controllers.Addressing
         {
             get
             {
-                return this._object[(PropertyType)1491];
+                return this._object[PropertyType.Description];
             }
         }
 
@@ -55,7 +55,7 @@ namespace Melnoro.Model.KP.Controllers.Addressing
             {
                 // The returned property may be null on objects that lack it; TableAddressing only
                 // null-checks these properties in its constructors.
-                return this._object[(PropertyType)702];
+                return this._object[PropertyType.TypeProtocol];
             }
         }
     }

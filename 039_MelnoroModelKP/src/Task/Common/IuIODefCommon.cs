@@ -83,7 +83,7 @@ namespace Melnoro.Model.KP.Task.Common
             if (AutoTOI) return base.AddressByNumber(indexCenter);
 
             // Only signals on the central board have an address property. Other modules get null.
-            return Toi.Module == EModule.IED ? Object[(PropertyType)362] : null;
+            return Toi.Module == EModule.IED ? Object[PropertyType.StartAddressTIT] : null;
         }
 
         public override TOI GetToi()

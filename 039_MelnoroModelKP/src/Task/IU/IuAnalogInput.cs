@@ -46,8 +46,8 @@ namespace Melnoro.Model.KP.Task.IU
                 // Without an IU measuring period property, the value is taken from the parent's
                 // property 477. Otherwise this signal's property 1750 is used.
                 var mPeriodIU = Properties.PeriodMeasure;
-                if (mPeriodIU == null) return Parent.GetParameter((PropertyType)477);
-                return GetParameter((PropertyType)1750);
+                if (mPeriodIU == null) return Parent.GetParameter(PropertyType.AuxQueryPeriod);
+                return GetParameter(PropertyType.PeriodMeasure);
             }
         }
 
@@ -67,10 +67,10 @@ namespace Melnoro.Model.KP.Task.IU
             get
             {
                 // When property 394 is absent, the pin falls back to the CEE number.
-                var prop = Object[(PropertyType)394];
+                var prop = Object[PropertyType.NumberInput];
                 return prop == null ? PinnumCee() : prop.Get(0);
             }
-            set { Object.Set((PropertyType)394, value); }
+            set { Object.Set(PropertyType.NumberInput, value); }
         }
 
         /// <summary>
@@ -99,8 +99,8 @@ namespace Melnoro.Model.KP.Task.IU
         /// </summary>
         public bool Change
         {
-            get { return Object.Get((PropertyType)1393, false); }
-            set { Object.Set((PropertyType)1393, value); }
+            get { return Object.Get(PropertyType.MonitoredValue, false); }
+            set { Object.Set(PropertyType.MonitoredValue, value); }
         }
 
         /// <summary>
@@ -231,7 +231,7 @@ namespace Melnoro.Model.KP.Task.IU
 
         public void SetAdrHiadr(string strHiAdr)
         {
-            Object.Set((PropertyType)650, strHiAdr);
+            Object.Set(PropertyType.IntAddrInOut, strHiAdr);
         }
 
         #endregion
@@ -262,7 +262,7 @@ namespace Melnoro.Model.KP.Task.IU
         {
             // A stored non-negative number wins. For -1, the number is looked up from the object's
             // name.
-            var pinnumUchet = Object.GetPropStatic((PropertyType)2602, (PinnumUchet)(-1));
+            var pinnumUchet = Object.GetPropStatic(PropertyType.NumberInputAccounting, (PinnumUchet)(-1));
             return (int)pinnumUchet > -1 ? pinnumUchet : PinnumUchetExtension.GetTypeByName(Object.Name, pinnumUchet);
         }
 

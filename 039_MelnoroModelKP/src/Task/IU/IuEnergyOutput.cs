@@ -22,7 +22,7 @@ namespace Melnoro.Model.KP.Task.IU
         {
             get
             {
-                var pinnumUchet = Object.GetPropStatic((PropertyType)2602, (PinnumUchet)(-1));
+                var pinnumUchet = Object.GetPropStatic(PropertyType.NumberInputAccounting, (PinnumUchet)(-1));
                 return (int)pinnumUchet > -1 ? pinnumUchet : PinnumUchetExtension.GetTypeByName(Object.Name, pinnumUchet);
             }
         }

@@ -91,12 +91,12 @@ namespace Melnoro.Model.KP.Task.IU
         public string AdrHiadr()
         {
             // The default "-1|-1" means both parts are unset.
-            return Object.Get((PropertyType)650, "-1|-1");
+            return Object.Get(PropertyType.IntAddrInOut, "-1|-1");
         }
 
         public void SetAdrHiadr(string strHiAdr)
         {
-            Object.Set((PropertyType)650, strHiAdr);
+            Object.Set(PropertyType.IntAddrInOut, strHiAdr);
         }
 
         #endregion
@@ -121,12 +121,12 @@ namespace Melnoro.Model.KP.Task.IU
         #region Переопределение свойств IO
         public override int Pinnum
         {
-            get { return Object.Get((PropertyType)394, 0); }
+            get { return Object.Get(PropertyType.NumberInput, 0); }
             set
             {
                 var old = Pinnum;
-                var prop = Object[(PropertyType)394];
-                Object.Set((PropertyType)394, value);
+                var prop = Object[PropertyType.NumberInput];
+                Object.Set(PropertyType.NumberInput, value);
                 RaiseChangedPinnum(prop, old, Pinnum);
             }
         }
@@ -146,8 +146,8 @@ namespace Melnoro.Model.KP.Task.IU
         public bool Change
         {
             // The getter reads property 1393, which the setter writes.
-            get { return Object.Get((PropertyType)1393, false); }
-            set { Object.Set((PropertyType)1393, value); }
+            get { return Object.Get(PropertyType.MonitoredValue, false); }
+            set { Object.Set(PropertyType.MonitoredValue, value); }
         }
 
         /// <summary>

@@ -123,14 +123,14 @@ namespace Melnoro.Model.KP.Task.IU
         public override int Pinnum
         {
             // Uses property 2213 rather than the base pin property 394.
-            get { return Object.Get((PropertyType)2213, 0); }
+            get { return Object.Get(PropertyType.NumberInput3, 0); }
             set
             {
                 // The old value is read before Set so the change event can carry both the old and
                 // new pin numbers.
                 var old = Pinnum;
-                var prop = Object[(PropertyType)2213];
-                Object.Set((PropertyType)2213, value);
+                var prop = Object[PropertyType.NumberInput3];
+                Object.Set(PropertyType.NumberInput3, value);
                 RaiseChangedPinnum(prop, old, Pinnum);
             }
         }

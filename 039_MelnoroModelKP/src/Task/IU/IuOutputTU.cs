@@ -23,8 +23,8 @@ namespace Melnoro.Model.KP.Task.IU
         /// </summary>
         public int TimeHold
         {
-            get { return Object.Get((PropertyType)101, 0); }
-            set { Object.Set((PropertyType)101, value); }
+            get { return Object.Get(PropertyType.TimeRetention, 0); }
+            set { Object.Set(PropertyType.TimeRetention, value); }
         }
 
         /// <summary>

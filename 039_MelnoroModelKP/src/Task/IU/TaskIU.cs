@@ -101,7 +101,7 @@ namespace Melnoro.Model.KP.Task.IU
 
         private IPropertyBase MaxIdCounterIU
         {
-            get { return Controller.Object[(PropertyType)1771]; }
+            get { return Controller.Object[PropertyType.MaxIdCounterIU]; }
         }
         #endregion
     }
