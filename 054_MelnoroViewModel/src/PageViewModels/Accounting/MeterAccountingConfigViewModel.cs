@@ -414,7 +414,7 @@ namespace Melnoro.ViewModel.PageViewModels.Accounting
             set
             {
                 // A null selection writes 0, so this channel delivers nothing.
-                CEE_Delivery cEE_Delivery = (CEE_Delivery)0;
+                CEE_Delivery cEE_Delivery = CEE_Delivery.None;
                 if (value.HasValue)
                 {
                     cEE_Delivery |= CEEDelivery.DataByDeliveryType(isConst: true, value.Value.Type);
@@ -450,7 +450,7 @@ namespace Melnoro.ViewModel.PageViewModels.Accounting
             set
             {
                 // A null selection clears the year mask to 0.
-                CEE_Delivery cEE_Delivery = (CEE_Delivery)0;
+                CEE_Delivery cEE_Delivery = CEE_Delivery.None;
                 if (value.HasValue)
                 {
                     cEE_Delivery |= CEEDelivery.DataByDeliveryType(isConst: true, value.Value.Type);
@@ -483,7 +483,7 @@ namespace Melnoro.ViewModel.PageViewModels.Accounting
             }
             set
             {
-                CEE_Delivery cEE_Delivery = (CEE_Delivery)0;
+                CEE_Delivery cEE_Delivery = CEE_Delivery.None;
                 // A null selection clears the month mask to 0.
                 if (value.HasValue)
                 {
@@ -517,7 +517,7 @@ namespace Melnoro.ViewModel.PageViewModels.Accounting
             }
             set
             {
-                CEE_Delivery cEE_Delivery = (CEE_Delivery)0;
+                CEE_Delivery cEE_Delivery = CEE_Delivery.None;
                 // A null selection clears the day mask to 0.
                 if (value.HasValue)
                 {
@@ -793,7 +793,7 @@ namespace Melnoro.ViewModel.PageViewModels.Accounting
             }
             // Profile 1 accepts several selections, and their deliveries are OR-ed into one mask.
             // An empty selection yields 0, meaning nothing is delivered on profile 1.
-            var cEE_Delivery = (CEE_Delivery)0;
+            var cEE_Delivery = CEE_Delivery.None;
             foreach (var selectedItem in Profile1_SelectedItems)
             {
                 cEE_Delivery |= CEEDelivery.DataByDeliveryType(isConst: true, selectedItem.Type);

@@ -26,7 +26,7 @@ namespace Melnoro.ViewModel.PageViewModels.Telemechanics
         }
         public override Grid.TagID Function
         {
-            get { return (Grid.TagID) 0; }
+            get { return Grid.TagID.NoTag; }
         }
         /// <summary>
         /// True only for controllers running USPD software; such controllers also get the base IEC

@@ -25,7 +25,7 @@ namespace Melnoro.ViewModel.PageViewModels.Telemechanics
         }
         public override Grid.TagID Function
         {
-            get { return (Grid.TagID) 0; }
+            get { return Grid.TagID.NoTag; }
         }
         
         /// <summary>

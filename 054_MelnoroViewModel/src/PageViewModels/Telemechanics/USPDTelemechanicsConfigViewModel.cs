@@ -43,7 +43,7 @@ namespace Melnoro.ViewModel.PageViewModels.Telemechanics
         }
         public override Grid.TagID Function
         {
-            get { return (Grid.TagID) 0; }
+            get { return Grid.TagID.NoTag; }
         }
         public bool IsOldStruct
         {

@@ -36,7 +36,7 @@ namespace Melnoro.ViewModel.Main.Ribbon.Tabs
 
         public override TagID Function
         {
-            get { return (TagID)32; }
+            get { return TagID.FunctionDiagnostics; }
         }
 
         private Controller GetSelectedController()
