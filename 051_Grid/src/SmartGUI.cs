@@ -624,7 +624,7 @@ namespace Grid
         private Control GenerateCheckBoxList(IProperty property)
         {
             Control resBody = null;
-            resBody = new CheсkedListBox();
+            resBody = new CheckedListBox();
             List<CheckBoxListItem> lst = new List<CheckBoxListItem>();
             // Each item carries its OPC value as a UInt32 bit value. A value outside the UInt32
             // range will not convert as expected.
@@ -637,8 +637,8 @@ namespace Grid
                 lst.Add(cbli);
              }
 
-            (resBody as CheсkedListBox).items = lst;
-            (resBody as CheсkedListBox).VisibleItemCount = 5;
+            (resBody as CheckedListBox).items = lst;
+            (resBody as CheckedListBox).VisibleItemCount = 5;
 
             return resBody;
         }
@@ -647,17 +647,17 @@ namespace Grid
         {
             Control resBody = GenerateCheckBoxList(property);
             Binding tbb = GetBinding(property);
-            resBody.SetBinding(CheсkedListBox.SelMaskProperty, tbb);
-            (resBody as CheсkedListBox).SelMaskValue = Value;
+            resBody.SetBinding(CheckedListBox.SelMaskProperty, tbb);
+            (resBody as CheckedListBox).SelMaskValue = Value;
             return resBody;
         }
 
         private Control GenerateCheckBoxList(IProperty property, string Value)
         {
             Control resBody = GenerateCheckBoxList(property);
-            (resBody as CheсkedListBox).SelMaskStrbits = Value;
+            (resBody as CheckedListBox).SelMaskStrbits = Value;
             Binding tbb = GetBinding(property);
-            resBody.SetBinding(CheсkedListBox.SelMaskStrbitsProperty, tbb);
+            resBody.SetBinding(CheckedListBox.SelMaskStrbitsProperty, tbb);
             return resBody;
         }
 

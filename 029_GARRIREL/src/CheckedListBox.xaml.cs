@@ -19,12 +19,12 @@ namespace GARRIREL
     }
 
     /// <summary>
-    /// Interaction logic for CheсkedListBox.xaml
+    /// Interaction logic for CheckedListBox.xaml
     /// </summary>
-    public partial class CheсkedListBox : UserControl
+    public partial class CheckedListBox : UserControl
     {
-        public readonly static DependencyProperty SelMaskProperty = DependencyProperty.Register("SelMask", typeof(UInt32), typeof(CheсkedListBox), new PropertyMetadata((UInt32)0));
-        public readonly static DependencyProperty SelMaskStrbitsProperty = DependencyProperty.Register("SelMaskStrbits", typeof(String), typeof(CheсkedListBox), new PropertyMetadata(""));
+        public readonly static DependencyProperty SelMaskProperty = DependencyProperty.Register("SelMask", typeof(UInt32), typeof(CheckedListBox), new PropertyMetadata((UInt32)0));
+        public readonly static DependencyProperty SelMaskStrbitsProperty = DependencyProperty.Register("SelMaskStrbits", typeof(String), typeof(CheckedListBox), new PropertyMetadata(""));
 
         private List<CheckBoxListItem> _items;
         public List<CheckBoxListItem> items
@@ -45,7 +45,7 @@ namespace GARRIREL
         public Int32 VisibleItemCount = 3;
         #endregion
 
-        public CheсkedListBox()
+        public CheckedListBox()
         {
             InitializeComponent();
         }
