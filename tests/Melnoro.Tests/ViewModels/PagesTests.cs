@@ -246,8 +246,8 @@ namespace Melnoro.Tests.ViewModels
             // the controller was identified first (its capabilities were unknown): its modification code is the
             // factory number's, with the option
             Assert.EndsWith("-3R2E-8ТС24-2ТУ-ИП230-K", kpr.ControllerAgent.Physical.Type);
-            Assert.True(page.RecieveSelectedOsсCommand.CanExecute(null));
-            page.RecieveSelectedOsсCommand.Execute(null);
+            Assert.True(page.RecieveSelectedOscCommand.CanExecute(null));
+            page.RecieveSelectedOscCommand.Execute(null);
 
             // the read's window names the size of what it reads
             Assert.Contains("Чтение осциллограмм выбранных в списке (1024 байт)", _dialogs);

@@ -58,7 +58,7 @@ namespace Melnoro.ViewModel.PageViewModels.Oscillograms
         #region Commands
 
         private ICommand _recieveOscListCommand;
-        private ICommand _recieveSelectedOsсCommand;
+        private ICommand _recieveSelectedOscCommand;
         private ICommand _openSelectedOscCommand;
         private ICommand _openSourceOscCommand;
         private ICommand _changeSourceOscCommand;
@@ -283,7 +283,7 @@ namespace Melnoro.ViewModel.PageViewModels.Oscillograms
         #endregion
 
 
-        #region RecieveOsсListCommand
+        #region RecieveOscListCommand
 
         public ICommand RecieveOscListCommand
         {
@@ -410,18 +410,18 @@ namespace Melnoro.ViewModel.PageViewModels.Oscillograms
         #endregion
 
 
-        #region RecieveSelectedOsсCommand
+        #region RecieveSelectedOscCommand
 
-        public ICommand RecieveSelectedOsсCommand
+        public ICommand RecieveSelectedOscCommand
         {
             get
             {
-                return _recieveSelectedOsсCommand ??
-                       (_recieveSelectedOsсCommand = new MelnoroCommand(() => RecieveSelectedOsс(), CanRecieveSelectedOsс));
+                return _recieveSelectedOscCommand ??
+                       (_recieveSelectedOscCommand = new MelnoroCommand(() => RecieveSelectedOsc(), CanRecieveSelectedOsc));
             }
         }
 
-        private bool CanRecieveSelectedOsс()
+        private bool CanRecieveSelectedOsc()
         {
             return IsSupportedOscillogramsByController() &&
                    !SelectedOscillograms.IsNullOrEmpty();
@@ -431,7 +431,7 @@ namespace Melnoro.ViewModel.PageViewModels.Oscillograms
         /// When onlyFirst is set, just the first selected recording is requested and saved, and it
         /// stays selected so it can then be opened.
         /// </summary>
-        private void RecieveSelectedOsс(bool onlyFirst = false)
+        private void RecieveSelectedOsc(bool onlyFirst = false)
         {
             AgentControllerIEC agentControllerIEC;
 
@@ -533,7 +533,7 @@ namespace Melnoro.ViewModel.PageViewModels.Oscillograms
         private void DownloadAndViewSelectedOsc()
         {
             if (!CanOpenOscillogram())
-                RecieveSelectedOsс(true);
+                RecieveSelectedOsc(true);
 
             if (CanOpenOscillogram())
                 OpenOscillogram();

@@ -29,7 +29,7 @@ namespace Melnoro.ViewModel.Main.Ribbon.Groups
 				// the icon argument slot differs accordingly.
 				group.Add(ButtonGroupViewModel.Create(
 				ButtonViewModel.Create(Resources.RequestListOscillograms, RecieveOscListCommand, null, "/Melnoro.View;component/Images/Large/Read.png", ButtonSize.Large),
-				ButtonViewModel.Create(Resources.RequestSelected, RecieveSelectedOsсCommand, null, "/Melnoro.View;component/Images/Large/Read.png", ButtonSize.Large),
+				ButtonViewModel.Create(Resources.RequestSelected, RecieveSelectedOscCommand, null, "/Melnoro.View;component/Images/Large/Read.png", ButtonSize.Large),
 				ButtonViewModel.Create(Resources.OpenSelected, OpenSelectedOscCommand, "/Melnoro.View;component/Images/Small/file_waveform.png", null, ButtonSize.Medium),
 				ButtonViewModel.Create(Resources.DiscoverLocation, OpenSourceOscCommand, "/Melnoro.View;component/Images/Small/Open.png", null, ButtonSize.Medium),
 				ButtonViewModel.Create(Resources.ChangeLocation, ChangeSourceOscCommand, "/Melnoro.View;component/Images/Small/Test.png", null, ButtonSize.Medium)
@@ -44,7 +44,7 @@ namespace Melnoro.ViewModel.Main.Ribbon.Groups
 		/// on the same state.
 		/// </summary>
 		public ICommand RecieveOscListCommand { get { return Service.GetInstance<OscillogramsViewModel>().RecieveOscListCommand; } }
-		public ICommand RecieveSelectedOsсCommand { get { return Service.GetInstance<OscillogramsViewModel>().RecieveSelectedOsсCommand; } }
+		public ICommand RecieveSelectedOscCommand { get { return Service.GetInstance<OscillogramsViewModel>().RecieveSelectedOscCommand; } }
 		public ICommand OpenSelectedOscCommand { get { return Service.GetInstance<OscillogramsViewModel>().OpenSelectedOscCommand; } }
 		public ICommand OpenSourceOscCommand { get { return Service.GetInstance<OscillogramsViewModel>().OpenSourceOscCommand; } }
 		public ICommand ChangeSourceOscCommand { get { return Service.GetInstance<OscillogramsViewModel>().ChangeSourceOscCommand; } }
