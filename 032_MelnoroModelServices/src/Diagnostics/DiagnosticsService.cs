@@ -320,8 +320,8 @@ namespace Melnoro.Model.Services.Diagnostics
                 case ProblemType.ExceededTheNumberOfSubBlock:
                 case ProblemType.ExceededTheNumberDevicesOfType:
                 case ProblemType.IncompatibleDevicesInInterfaces:
-                case ProblemType.TheСhannelShouldBeOnlyOneCommunicationCenter:
-                case ProblemType.TheСhannelShouldBeOnlyOneTypeDevice:
+                case ProblemType.TheChannelShouldBeOnlyOneCommunicationCenter:
+                case ProblemType.TheChannelShouldBeOnlyOneTypeDevice:
                 case ProblemType.ExceededTheNumberPollingPeriod:
                     break;
                 default:

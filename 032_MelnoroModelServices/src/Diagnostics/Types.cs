@@ -88,11 +88,11 @@ namespace Melnoro.Model.Services.Diagnostics
         /// <summary>
         /// На канале связи может быть только один Центр Связи
         /// </summary>
-        TheСhannelShouldBeOnlyOneCommunicationCenter = 14,
+        TheChannelShouldBeOnlyOneCommunicationCenter = 14,
         /// <summary>
         /// На канале связи может быть только один тип устройства
         /// </summary>
-        TheСhannelShouldBeOnlyOneTypeDevice = 15,
+        TheChannelShouldBeOnlyOneTypeDevice = 15,
 
         /// <summary>
         /// Превышено время опроса канала

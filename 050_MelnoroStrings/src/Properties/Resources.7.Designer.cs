@@ -968,15 +968,15 @@ namespace Melnoro.Strings.Properties {
             }
         }
 
-        public static string TheСhannelShouldBeOnlyOneCommunicationCenter {
+        public static string TheChannelShouldBeOnlyOneCommunicationCenter {
             get {
-                return ResourceManager.GetString("TheСhannelShouldBeOnlyOneCommunicationCenter", resourceCulture);
+                return ResourceManager.GetString("TheChannelShouldBeOnlyOneCommunicationCenter", resourceCulture);
             }
         }
 
-        public static string TheСhannelShouldBeOnlyOneTypeDevice {
+        public static string TheChannelShouldBeOnlyOneTypeDevice {
             get {
-                return ResourceManager.GetString("TheСhannelShouldBeOnlyOneTypeDevice", resourceCulture);
+                return ResourceManager.GetString("TheChannelShouldBeOnlyOneTypeDevice", resourceCulture);
             }
         }
 

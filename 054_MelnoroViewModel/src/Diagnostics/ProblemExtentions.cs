@@ -61,11 +61,11 @@ namespace Melnoro.ViewModel.Diagnostics
 				case ProblemType.IncompatibleDevicesInInterfaces:
 					return Resources.IncompatibleDevicesInInterfaces;
 
-				case ProblemType.TheСhannelShouldBeOnlyOneCommunicationCenter:
-					return Resources.TheСhannelShouldBeOnlyOneCommunicationCenter;
+				case ProblemType.TheChannelShouldBeOnlyOneCommunicationCenter:
+					return Resources.TheChannelShouldBeOnlyOneCommunicationCenter;
 
-				case ProblemType.TheСhannelShouldBeOnlyOneTypeDevice:
-					return Resources.TheСhannelShouldBeOnlyOneTypeDevice;
+				case ProblemType.TheChannelShouldBeOnlyOneTypeDevice:
+					return Resources.TheChannelShouldBeOnlyOneTypeDevice;
 
 				case ProblemType.WrongDTUConfig:
 					return Resources.WrongDTUConfig;
@@ -126,8 +126,8 @@ namespace Melnoro.ViewModel.Diagnostics
 				case ProblemType.ExceededTheNumberOfDevices:
 				case ProblemType.ExceededTheNumberOfSubBlock:
 				case ProblemType.ExceededTheNumberDevicesOfType:
-				case ProblemType.TheСhannelShouldBeOnlyOneCommunicationCenter:
-				case ProblemType.TheСhannelShouldBeOnlyOneTypeDevice:
+				case ProblemType.TheChannelShouldBeOnlyOneCommunicationCenter:
+				case ProblemType.TheChannelShouldBeOnlyOneTypeDevice:
 				case ProblemType.ExceededTheNumberPollingPeriod:
 					return true;
 
@@ -163,10 +163,10 @@ namespace Melnoro.ViewModel.Diagnostics
 				case ProblemType.IncompatibleDevicesInInterfaces:                           // Несовместимость приборов в интерфейсе
 					return left.AffectedObject.Handle == right.AffectedObject.Handle;
 
-				case ProblemType.TheСhannelShouldBeOnlyOneCommunicationCenter:                          //ТО_ГР Неправильное кол-во интерфейсов связи
+				case ProblemType.TheChannelShouldBeOnlyOneCommunicationCenter:                          //ТО_ГР Неправильное кол-во интерфейсов связи
 					return left.AffectedObject.Handle == right.AffectedObject.Handle;
 
-				case ProblemType.TheСhannelShouldBeOnlyOneTypeDevice:                      //ТО_ГР Есть разные типы устройств
+				case ProblemType.TheChannelShouldBeOnlyOneTypeDevice:                      //ТО_ГР Есть разные типы устройств
 					return left.AffectedObject.Handle == right.AffectedObject.Handle;
 
 				case ProblemType.ExceededTheNumberPollingPeriod:                     //Проверка числового значения

@@ -157,7 +157,7 @@ namespace Melnoro.Model.Services.Diagnostics.Scanners
                 // itself is excluded by Equals.
                 result.AddRange(interfaceKp.Agents().Where(dev => !dev.Equals(agentDevice)).Select(dev =>
                     new LimitProblem(this, kp.Object, Severity.Error,
-                        ProblemType.TheСhannelShouldBeOnlyOneCommunicationCenter, agentDevice.Object,
+                        ProblemType.TheChannelShouldBeOnlyOneCommunicationCenter, agentDevice.Object,
                         dev.Object)));
             }
         }

@@ -56,7 +56,7 @@ namespace Melnoro.Model.Services.Diagnostics.Scanners
           interfaceKp.Agents()
             .Where(dev => !dev.Equals(device))
             .Select(d => new LimitProblem(this, kp.Object, Severity.Error,
-                                          ProblemType.TheСhannelShouldBeOnlyOneTypeDevice,
+                                          ProblemType.TheChannelShouldBeOnlyOneTypeDevice,
                                           device.Object, d.Object,
                                           0)));
       }
