@@ -710,7 +710,7 @@ namespace Melnoro.Import.OPC.Model.Converters
         }
 
         /// <summary>Возвращает признак, что переданный счетчик является счетчиком для учета</summary>
-        public static bool IsAсcountingDevice(PhxSmallObject @object)
+        public static bool IsAccountingDevice(PhxSmallObject @object)
         {
             TypeStation type = @object.Get<TypeStation>((Grid.PropertyType)704, TypeStation.Unknown);
             // Accounting devices must be of type Device or MTU and carry the Accounting
@@ -720,7 +720,7 @@ namespace Melnoro.Import.OPC.Model.Converters
         }
 
         /// <summary>Возвращает признак, что переданный счетчик является активным счетчиком для учета</summary>
-        public static bool IsActiveAсcountingDevice(PhxSmallObject @object) => IsAсcountingDevice(@object) && @object.Get((Grid.PropertyType)1172, false);
+        public static bool IsActiveAccountingDevice(PhxSmallObject @object) => IsAccountingDevice(@object) && @object.Get((Grid.PropertyType)1172, false);
 
         /// <summary>Возвращает признак, что переданный счетчик является счетчиком для АСУТП</summary>
         public static bool IsAsutpDevice(PhxSmallObject @object)
@@ -758,7 +758,7 @@ namespace Melnoro.Import.OPC.Model.Converters
 
             foreach (PhxSmallObject meter in meters)
             {
-                if (!IsActiveAсcountingDevice(meter))
+                if (!IsActiveAccountingDevice(meter))
                     continue;
                 // Each meter gets a separate parsed copy; Add throws on a duplicate meter in the
                 // list.

@@ -74,7 +74,7 @@ namespace Melnoro.Import.OPC.Model.Converters.Accounting
         public static SmallObject GetMeterDevice(SmallObject agentDevice)
         {
             foreach (SmallLink item in agentDevice.TemplateLinks)
-                if (ConverterUtils.IsAсcountingDevice(item.To))
+                if (ConverterUtils.IsAccountingDevice(item.To))
                 {
                     return item.To;
                 }
