@@ -1205,7 +1205,7 @@ namespace Melnoro.Model.KP
         {
             if (kp == null || kp.TM_IU == null)
                 return;
-            kp.TM_IU.СollectionOfTM_IU = true;
+            kp.TM_IU.CollectionOfTM_IU = true;
         }
 
         private void UpdateDefaultValuesMP(ControllerMP04 mp)

@@ -53,7 +53,7 @@ namespace Melnoro.Model.KP.Controllers
         }
 
         /// <summary> Сборка ТМИ ИУ </summary>
-        public bool СollectionOfTM_IU
+        public bool CollectionOfTM_IU
         {
             get => _object[PropertyType.СollectionOfTM_IU].Get(false);
             set
