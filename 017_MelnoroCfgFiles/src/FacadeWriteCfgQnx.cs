@@ -66,9 +66,9 @@ namespace Melnoro.CfgFiles
 				TmInOutCsv tmInOutCsv = new TmInOutCsv();
 				tmInOutCsv.FromModel(base.Kp, tgzPackage);
 			}
-			catch (System.Exception value2)
+			catch (System.Exception e)
 			{
-				base.NewProblemSave(value2, "списка параметров телемеханики");
+				base.NewProblemSave(e, "списка параметров телемеханики");
 			}
 			try
 			{
@@ -76,9 +76,9 @@ namespace Melnoro.CfgFiles
 				KpInOutCsv kpInOutCsv = new KpInOutCsv();
 				kpInOutCsv.FromModel(base.Kp, tgzPackage);
 			}
-			catch (System.Exception value3)
+			catch (System.Exception e)
 			{
-				base.NewProblemSave(value3, "списка параметров контроллера");
+				base.NewProblemSave(e, "списка параметров контроллера");
 			}
 			// The package view is saved before the package file itself, and outside any try block,
 			// so it happens even if every part failed.
@@ -92,9 +92,9 @@ namespace Melnoro.CfgFiles
 					base.Files.Add(tgzPackage.Filename);
 				}
 			}
-			catch (System.Exception value4)
+			catch (System.Exception e)
 			{
-				base.NewProblemSave(value4, "пакета конфигурации ККМ");
+				base.NewProblemSave(e, "пакета конфигурации ККМ");
 			}
 		}
 
@@ -119,9 +119,9 @@ namespace Melnoro.CfgFiles
 				CpSetsTMcsv cpSetsTMcsv = new CpSetsTMcsv();
 				cpSetsTMcsv.FromModel(base.Kp, pkg);
 			}
-			catch (System.Exception value2)
+			catch (System.Exception e)
 			{
-				base.NewProblemSave(value2, "субблоков телемеханики");
+				base.NewProblemSave(e, "субблоков телемеханики");
 			}
 			pkg.PackageSaveToView(base.Dir);
 			try
@@ -131,9 +131,9 @@ namespace Melnoro.CfgFiles
 					base.Files.Add(pkg.Filename);
 				}
 			}
-			catch (System.Exception value3)
+			catch (System.Exception e)
 			{
-				base.NewProblemSave(value3, "пакета субблоков телемеханики");
+				base.NewProblemSave(e, "пакета субблоков телемеханики");
 			}
 		}
 
@@ -163,9 +163,9 @@ namespace Melnoro.CfgFiles
 				AsutpIni asutpIni = new AsutpIni();
 				base.FilesAddRange(asutpIni.FromModel(base.Kp, base.Dir));
 			}
-			catch (System.Exception value2)
+			catch (System.Exception e)
 			{
-				base.NewProblemSave(value2, "программы сбора ИУ");
+				base.NewProblemSave(e, "программы сбора ИУ");
 			}
 		}
 
@@ -198,9 +198,9 @@ namespace Melnoro.CfgFiles
 				Melnoro.CfgFiles.LogpathIni.LogpathIni logpathIni = new Melnoro.CfgFiles.LogpathIni.LogpathIni();
 				base.FilesAddRange(logpathIni.FromModel(base.Kp, base.Dir));
 			}
-			catch (System.Exception value2)
+			catch (System.Exception e)
 			{
-				base.NewProblemSave(value2, "пути отладки");
+				base.NewProblemSave(e, "пути отладки");
 			}
 		}
 
@@ -237,18 +237,18 @@ namespace Melnoro.CfgFiles
 				Melnoro.CfgFiles.CntCfg.CntCfg cntCfg = new Melnoro.CfgFiles.CntCfg.CntCfg();
 				base.FilesAddRange(cntCfg.FromModel(base.Kp, base.Dir));
 			}
-			catch (System.Exception value2)
+			catch (System.Exception e)
 			{
-				base.NewProblemSave(value2, "параметров СЭЭ");
+				base.NewProblemSave(e, "параметров СЭЭ");
 			}
 			try
 			{
 				Melnoro.CfgFiles.UspdIni.UspdIni uspdIni = new Melnoro.CfgFiles.UspdIni.UspdIni();
 				base.FilesAddRange(uspdIni.FromModel(base.Kp, base.Dir));
 			}
-			catch (System.Exception value3)
+			catch (System.Exception e)
 			{
-				base.NewProblemSave(value3, "сбора СЭЭ");
+				base.NewProblemSave(e, "сбора СЭЭ");
 			}
 		}
 
@@ -410,9 +410,9 @@ namespace Melnoro.CfgFiles
 				MpSetsTMcsv mpSetsTMcsv = new MpSetsTMcsv();
 				mpSetsTMcsv.FromModel(base.Kp, pkg);
 			}
-			catch (System.Exception value2)
+			catch (System.Exception e)
 			{
-				base.NewProblemSave(value2, "модулей телемеханики");
+				base.NewProblemSave(e, "модулей телемеханики");
 			}
 			try
 			{
@@ -421,9 +421,9 @@ namespace Melnoro.CfgFiles
 				// modules, so it has to run before pkg's view is saved.
 				CalculateCsv.FromModel(base.Kp, pkg);
 			}
-			catch (System.Exception value3)
+			catch (System.Exception e)
 			{
-				base.NewProblemSave(value3, "расчетных каналов ТМ");
+				base.NewProblemSave(e, "расчетных каналов ТМ");
 			}
 			pkg.PackageSaveToView(base.Dir);
 			try
@@ -431,9 +431,9 @@ namespace Melnoro.CfgFiles
 				Melnoro.CfgFiles.CanIni.CanIni canIni = new Melnoro.CfgFiles.CanIni.CanIni();
 				base.FilesAddRange(canIni.FromModel(base.Kp, base.Dir));
 			}
-			catch (System.Exception value4)
+			catch (System.Exception e)
 			{
-				base.NewProblemSave(value4, "каналов CAN");
+				base.NewProblemSave(e, "каналов CAN");
 			}
 			try
 			{
@@ -446,9 +446,9 @@ namespace Melnoro.CfgFiles
 					base.Files.Add("/TM/calculate.csv");
 				}
 			}
-			catch (System.Exception value5)
+			catch (System.Exception e)
 			{
-				base.NewProblemSave(value5, "конфигурации рассчетных каналов задачи ТМ");
+				base.NewProblemSave(e, "конфигурации рассчетных каналов задачи ТМ");
 			}
 			try
 			{
@@ -463,9 +463,9 @@ namespace Melnoro.CfgFiles
 					base.Files.Add(ufTmMp.Filename);
 				}
 			}
-			catch (System.Exception value6)
+			catch (System.Exception e)
 			{
-				base.NewProblemSave(value6, "пакета конфигурации задачи ТМ");
+				base.NewProblemSave(e, "пакета конфигурации задачи ТМ");
 			}
 		}
 
@@ -552,9 +552,9 @@ namespace Melnoro.CfgFiles
 					base.Files.Add(pkg.Filename);
 				}
 			}
-			catch (System.Exception value2)
+			catch (System.Exception e)
 			{
-				base.NewProblemSave(value2, "параметров пакета СЭЭ");
+				base.NewProblemSave(e, "параметров пакета СЭЭ");
 			}
 		}
 
