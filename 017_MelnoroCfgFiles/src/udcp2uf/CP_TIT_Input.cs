@@ -71,15 +71,15 @@ namespace Melnoro.CfgFiles.udcp2uf
 		/// </summary>
 		public void AddThresholds12Bit(BitArray array, CP_TIT_Threshold[] thresholds)
 		{
-			int temp1 = array.Count;
-			int temp2 = thresholds.Count();
-			array.Length = array.Length + temp2 * 12;
-			for (int i = 0; i < temp2; i++)
+			int startBit = array.Count;
+			int thresholdCount = thresholds.Count();
+			array.Length = array.Length + thresholdCount * 12;
+			for (int i = 0; i < thresholdCount; i++)
 			{
 				var bits = new BitArray(thresholds[i].GetBytes());
 				for (int j = 0; j < 12; j++)
 				{
-					array[temp1 + i * 12 + j] = bits[j];
+					array[startBit + i * 12 + j] = bits[j];
 				}
 			}
 		}
