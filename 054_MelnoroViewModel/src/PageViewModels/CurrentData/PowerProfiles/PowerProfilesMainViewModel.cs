@@ -391,18 +391,18 @@ namespace Melnoro.ViewModel.PageViewModels.CurrentData.PowerProfiles
                         {
                             emptyDataCommStarted = true;
                             isEmptyItemAdded = true;
-                            var tmp0 = currentRecord.GetChangedState(record_minus30_Comm, record_plus30_Comm, emptyDataCommStarted, isEmptyComm);
+                            var changedState = currentRecord.GetChangedState(record_minus30_Comm, record_plus30_Comm, emptyDataCommStarted, isEmptyComm);
                             // Puts the state from GetChangedState in front of the existing state,
                             // with a comma only when the existing state is not blank.
-                            commPowerOnIntervalState = (string.IsNullOrWhiteSpace(tmp0) ? string.Empty : tmp0) + (string.IsNullOrWhiteSpace(commPowerOnIntervalState) ? string.Empty : ",") + commPowerOnIntervalState; // ==> 7
+                            commPowerOnIntervalState = (string.IsNullOrWhiteSpace(changedState) ? string.Empty : changedState) + (string.IsNullOrWhiteSpace(commPowerOnIntervalState) ? string.Empty : ",") + commPowerOnIntervalState; // ==> 7
                         }
                         else
                         {
                             if (isEmptyComm)
                             {
                                 emptyDataCommStarted = false;
-                                var tmp0 = currentRecord.GetChangedState(record_minus30_Comm, record_plus30_Comm, emptyDataCommStarted, isEmptyComm);
-                                commPowerOnIntervalState = (string.IsNullOrWhiteSpace(tmp0) ? string.Empty : tmp0) + (string.IsNullOrWhiteSpace(commPowerOnIntervalState) ? string.Empty : ",") + commPowerOnIntervalState; // ==> 7
+                                var changedState = currentRecord.GetChangedState(record_minus30_Comm, record_plus30_Comm, emptyDataCommStarted, isEmptyComm);
+                                commPowerOnIntervalState = (string.IsNullOrWhiteSpace(changedState) ? string.Empty : changedState) + (string.IsNullOrWhiteSpace(commPowerOnIntervalState) ? string.Empty : ",") + commPowerOnIntervalState; // ==> 7
                             }
                         }
                     }
@@ -552,16 +552,16 @@ namespace Melnoro.ViewModel.PageViewModels.CurrentData.PowerProfiles
                         {
                             emptyDataTechStarted = true;
                             isEmptyTechAdded = true;
-                            var tmp0 = currentRecord.GetChangedState(record_minus30_Tech, record_plus30_Tech, emptyDataTechStarted, isEmptyTech);
-                            techPowerOnIntervalState = (string.IsNullOrWhiteSpace(tmp0) ? string.Empty : tmp0) + (string.IsNullOrWhiteSpace(techPowerOnIntervalState) ? string.Empty : ",") + techPowerOnIntervalState; // ==> 7
+                            var changedState = currentRecord.GetChangedState(record_minus30_Tech, record_plus30_Tech, emptyDataTechStarted, isEmptyTech);
+                            techPowerOnIntervalState = (string.IsNullOrWhiteSpace(changedState) ? string.Empty : changedState) + (string.IsNullOrWhiteSpace(techPowerOnIntervalState) ? string.Empty : ",") + techPowerOnIntervalState; // ==> 7
                         }
                         else
                         {
                             if (isEmptyTech)
                             {
                                 emptyDataTechStarted = false;
-                                var tmp0 = currentRecord.GetChangedState(record_minus30_Tech, record_plus30_Tech, emptyDataTechStarted, isEmptyTech);
-                                techPowerOnIntervalState = (string.IsNullOrWhiteSpace(tmp0) ? string.Empty : tmp0) + (string.IsNullOrWhiteSpace(techPowerOnIntervalState) ? string.Empty : ",") + techPowerOnIntervalState; // ==> 7
+                                var changedState = currentRecord.GetChangedState(record_minus30_Tech, record_plus30_Tech, emptyDataTechStarted, isEmptyTech);
+                                techPowerOnIntervalState = (string.IsNullOrWhiteSpace(changedState) ? string.Empty : changedState) + (string.IsNullOrWhiteSpace(techPowerOnIntervalState) ? string.Empty : ",") + techPowerOnIntervalState; // ==> 7
                             }
                         }
                     }
