@@ -104,21 +104,21 @@ namespace Melnoro.ViewModel.Main
                 var founds = controllers.Where(ctr => ctr.IsChecked);
                 // Checked items are copied to a list before they are changed, so that setting
                 // IsChecked does not alter the sequence that is being filtered.
-                var list = founds.IsNullOrEmpty() ? null : founds.ToList();
-                if (!list.IsNullOrEmpty())
-                    list.ForEach(ctr => { ctr.IsChecked = false; });
+                var checkedControllers = founds.IsNullOrEmpty() ? null : founds.ToList();
+                if (!checkedControllers.IsNullOrEmpty())
+                    checkedControllers.ForEach(ctr => { ctr.IsChecked = false; });
 
 
                 var controllersWithReserve = controllers.Where(ctr => ctr.ReserveControllers != null);
                 // Reserve controllers are unchecked separately, because they are not part of the
                 // Controllers collection.
-                var list2 = controllersWithReserve.IsNullOrEmpty() ? null : controllersWithReserve.SelectMany(ctr => ctr.ReserveControllers);
-                if (!list2.IsNullOrEmpty())
+                var reserveControllers = controllersWithReserve.IsNullOrEmpty() ? null : controllersWithReserve.SelectMany(ctr => ctr.ReserveControllers);
+                if (!reserveControllers.IsNullOrEmpty())
                 {
-                    var foundReserves = list2.Where(ctr => ctr.IsChecked);
-                    var list3 = foundReserves.IsNullOrEmpty() ? null : foundReserves.ToList();
-                    if (!list3.IsNullOrEmpty())
-                        list3.ForEach(ctr => { ctr.IsChecked = false; });
+                    var foundReserves = reserveControllers.Where(ctr => ctr.IsChecked);
+                    var checkedReserves = foundReserves.IsNullOrEmpty() ? null : foundReserves.ToList();
+                    if (!checkedReserves.IsNullOrEmpty())
+                        checkedReserves.ForEach(ctr => { ctr.IsChecked = false; });
                 }
             }
         }
