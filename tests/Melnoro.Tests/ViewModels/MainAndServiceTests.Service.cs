@@ -194,7 +194,8 @@ namespace Melnoro.Tests.ViewModels
                 Assert.True(ServiceVM.CollectDiagnosticsInfoCommand.CanExecute(null));
                 ServiceVM.CollectDiagnosticsInfoCommand.Execute(null);
 
-                Assert.Equal(new[] { "df -h", "sin info", "sin version", "sin", "/test/detect", "sin rt", "/TM/melnoro -dud/", "netstat -a" }, controller.TelnetReceived);
+                // the current data collector of the selected controller (on, as the program ships) polls it meanwhile
+                Assert.Equal(new[] { "df -h", "sin info", "sin version", "sin", "/test/detect", "sin rt", "/TM/melnoro -dud/", "netstat -a" }, controller.TelnetReceived.Where(l => l != "/TM/melnoro -all_data"));
                 Assert.Equal(1.0, diagnostics.Progress, 6);
             }
             finally
@@ -242,7 +243,7 @@ namespace Melnoro.Tests.ViewModels
 
                 Assert.Contains("CPU=2|RAM=256", hardware);
                 Assert.True(File.Exists(Path.Combine(dir, "tmp", "detect")));
-                Assert.Equal(new[] { "ls /test/detect", "chmod -v 777 '/tmp/detect'", "/tmp/detect" }, controller.TelnetReceived.Take(3));
+                Assert.Equal(new[] { "ls /test/detect", "chmod -v 777 '/tmp/detect'", "/tmp/detect" }, controller.TelnetReceived.Where(l => l != "/TM/melnoro -all_data").Take(3));
                 Assert.Equal(1, wizard.SelectedPageIndex);
                 Assert.Equal(Melnoro.Strings.Properties.Resources.StepReplacingFlash, wizard.Title);
                 Assert.True(wizard.CanMoveNext);
