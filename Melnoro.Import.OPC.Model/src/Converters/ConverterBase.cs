@@ -92,7 +92,7 @@ namespace Melnoro.Import.OPC.Model.Converters
 
             for (var i = 0; i < 32; i++)
             {
-                if (!((uint) mask).GetBitValueByIndex(i)) continue;
+                if (!mask.GetBitValueByIndex(i)) continue;
                 if (st.Length != 0)
                     st.Append(',');
                 st.Append(i + offset);

@@ -504,7 +504,7 @@ namespace Melnoro.Import.OPC.Model.Converters
                                                     // an independent element; a later file with the same
                                                     // template overwrites an earlier match.
                                                     dictTemplatesObjectXExElement[coincidence] = 
-                                                        new XElement(childObjectElement as XElement);
+                                                        new XElement(childObjectElement);
                                                 }
                                             }
                                         }

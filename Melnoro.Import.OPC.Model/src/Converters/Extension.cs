@@ -33,7 +33,7 @@ namespace Melnoro.Import.OPC.Model.Converters
 		/// A missing interface property falls back to the zero value of KP_Interface.
 		/// </summary>
 		public static KP_Interface SelectedInterface(this Melnoro.ImportExport.SmallObject obj) {
-			return (KP_Interface)obj.Get<KP_Interface>(PropertyType.OPL_Interface, (KP_Interface)0);
+			return obj.Get<KP_Interface>(PropertyType.OPL_Interface, (KP_Interface)0);
 		}
 
 		/// <summary>

@@ -266,7 +266,7 @@ namespace Melnoro.Import.OPC.Model.Merging
                         return opcChild;
                 }
 
-                var prop = opcChild.PropertyByID((int)key);
+                var prop = opcChild.PropertyByID(key);
                 if (prop != null && ValueEquals(obj[(PropertyType)key], prop))
                 {
                     return opcChild;

@@ -319,34 +319,34 @@ namespace Melnoro.Import.OPC.Model.Converters.Accounting
         var isValueNumber = double.TryParse(deviceProperty.GetRawValue().ToString(), out var deviceValueDouble);
         switch (deviceProperty.Type)
         {
-          case (PropertyType) PropertyHash.Addr:
+          case PropertyHash.Addr:
             AddProperty(counterObject, OPCBase.PropertyType.UO_UCHET_ADDRESS, deviceProperty,
   ImportAction.Replace);
             break;
-          case (PropertyType) PropertyHash.Place:
+          case PropertyHash.Place:
             AddProperty(counterObject, OPCBase.PropertyType.CAPTION, deviceProperty,
 ImportAction.Replace);
             break;
-          case (PropertyType) PropertyHash.PickupNum:
+          case PropertyHash.PickupNum:
             AddProperty(counterObject, OPCBase.PropertyType.UO_UCHET_PSW_SET_LEVEL1,
               deviceProperty, ImportAction.Add);
             break;
 
           // Zero or negative values are replaced by 1.0 so the later division never divides by
           // zero and never flips the sign.
-          case (PropertyType) PropertyHash.Iminld:
+          case PropertyHash.Iminld:
             if (isValueNumber)
               meterionLibraryMeter = deviceValueDouble <= 0.0 ? 1.0 : deviceValueDouble;
             break;
-          case (PropertyType) PropertyHash.Uminld:
+          case PropertyHash.Uminld:
             if (isValueNumber)
               meterionLibraryTransformation = deviceValueDouble <= 0.0 ? 1.0 : deviceValueDouble;
             break;
-          case (PropertyType) PropertyHash.I:
+          case PropertyHash.I:
             if (isValueNumber)
               importPo = deviceValueDouble <= 0.0 ? 1.0 : deviceValueDouble;
             break;
-          case (PropertyType) PropertyHash.U:
+          case PropertyHash.U:
             if (isValueNumber)
               importTt = deviceValueDouble <= 0.0 ? 1.0 : deviceValueDouble;
             break;
@@ -367,7 +367,7 @@ ImportAction.Replace);
 
       // The serial number is copied as the module identifier through a helper that handles empty
       // strings.
-      AddPropertyStringEmpty(counterObject, counter, (PropertyType) PropertyHash.SerialNum,
+      AddPropertyStringEmpty(counterObject, counter, PropertyHash.SerialNum,
         OPCBase.PropertyType.MODULE_IDN);
       AddProperty(counterObject, 5000, OPCBase.PropertyType.UO_UCHET_MI_MODEL_ID, ImportAction.Add);
       var type = ConvertTypeMeter(counter);

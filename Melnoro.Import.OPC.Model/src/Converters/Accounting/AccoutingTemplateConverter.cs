@@ -326,11 +326,11 @@ namespace Melnoro.Import.OPC.Model.Converters.Accounting
                 // The value written is 8 minus the symbol length, so 8 data bits is written as 0
                 // and 7 data bits as 1.
                 int bits = 8 - channel.Get(PropertyType.LengtSymb, 8);
-                SetValueToOPCBaseProperty(xElement, (Int32)(bits), OPCBase.PropertyType.CEECharBits);
+                SetValueToOPCBaseProperty(xElement, bits, OPCBase.PropertyType.CEECharBits);
                 // Stop bits are stored as zero-based: 1 is written as 0 and 2 as 1.
                 var stopBit = channel.Get(PropertyType.StopBits, 1) - 1;
-                SetValueToOPCBaseProperty(xElement, (Int32)(stopBit), OPCBase.PropertyType.CEECharStopBit);
-                SetValueToOPCBaseProperty(xElement, (Int32)(ConvertParity(channel)), OPCBase.PropertyType.CEECharParity);
+                SetValueToOPCBaseProperty(xElement, stopBit, OPCBase.PropertyType.CEECharStopBit);
+                SetValueToOPCBaseProperty(xElement, ConvertParity(channel), OPCBase.PropertyType.CEECharParity);
             }
 
             Int32 timeout = channel.Get(PropertyType.OBmenov, 100);

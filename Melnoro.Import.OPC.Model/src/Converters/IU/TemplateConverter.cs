@@ -1560,7 +1560,7 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
                         // can be rebuilt from those two values, so it is skipped. For example,
                         // base 100 plus group 5 skips a value of 105. A base of 0 disables the
                         // skip.
-                        if (isInt && ((int)iecAddr != 0) && ((int)iecAddr + (int)iGrNum) == (int)value)
+                        if (isInt && (iecAddr != 0) && (iecAddr + iGrNum) == value)
                             continue;
                         SetIECAddressToOPCBaseProperty(xElement, value);
                         break;
@@ -1568,49 +1568,49 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
                         // Each ADUTag_* property holds the address for one control centre. Only
                         // the property whose index equals _centerIndex (0..7, in case order) is
                         // written. The others are skipped whenever their value parses as an int.
-                        if (isInt && (_centerIndex != 0 || (((int)iecAddr != 0) && ((int)iecAddr + (int)iGrNum) == (int)value)))
+                        if (isInt && (_centerIndex != 0 || ((iecAddr != 0) && (iecAddr + iGrNum) == value)))
                             continue;
 
                         SetIECAddressToOPCBaseProperty(xElement, value);
                         break;
                     case PropertyType.ADUTag_availablebyBA:
-                        if (isInt && (_centerIndex != 1 || (((int)iecAddr != 0) && ((int)iecAddr + (int)iGrNum) == (int)value)))
+                        if (isInt && (_centerIndex != 1 || ((iecAddr != 0) && (iecAddr + iGrNum) == value)))
                             continue;
 
                         SetIECAddressToOPCBaseProperty(xElement, value);
                         break;
                     case PropertyType.ADUTag_availablebyCA:
-                        if (isInt && (_centerIndex != 2 || (((int)iecAddr != 0) && ((int)iecAddr + (int)iGrNum) == (int)value)))
+                        if (isInt && (_centerIndex != 2 || ((iecAddr != 0) && (iecAddr + iGrNum) == value)))
                             continue;
 
                         SetIECAddressToOPCBaseProperty(xElement, value);
                         break;
                     case PropertyType.ADUTag_availablebyBC:
-                        if (isInt && (_centerIndex != 3 || (((int)iecAddr != 0) && ((int)iecAddr + (int)iGrNum) == (int)value)))
+                        if (isInt && (_centerIndex != 3 || ((iecAddr != 0) && (iecAddr + iGrNum) == value)))
                             continue;
 
                         SetIECAddressToOPCBaseProperty(xElement, value);
                         break;
                     case PropertyType.ADUTag_availablebyAC:
-                        if (isInt && (_centerIndex != 4 || (((int)iecAddr != 0) && ((int)iecAddr + (int)iGrNum) == (int)value)))
+                        if (isInt && (_centerIndex != 4 || ((iecAddr != 0) && (iecAddr + iGrNum) == value)))
                             continue;
 
                         SetIECAddressToOPCBaseProperty(xElement, value);
                         break;
                     case PropertyType.ADUTag_availablebyCB:
-                        if (isInt && (_centerIndex != 5 || (((int)iecAddr != 0) && ((int)iecAddr + (int)iGrNum) == (int)value)))
+                        if (isInt && (_centerIndex != 5 || ((iecAddr != 0) && (iecAddr + iGrNum) == value)))
                             continue;
 
                         SetIECAddressToOPCBaseProperty(xElement, value);
                         break;
                     case PropertyType.ADUTag_availablebyABC:
-                        if (isInt && (_centerIndex != 6 || (((int)iecAddr != 0) && ((int)iecAddr + (int)iGrNum) == (int)value)))
+                        if (isInt && (_centerIndex != 6 || ((iecAddr != 0) && (iecAddr + iGrNum) == value)))
                             continue;
 
                         SetIECAddressToOPCBaseProperty(xElement, value);
                         break;
                     case PropertyType.ADUTag_availablebyACBA:
-                        if (isInt && (_centerIndex != 7 || (((int)iecAddr != 0) && ((int)iecAddr + (int)iGrNum) == (int)value)))
+                        if (isInt && (_centerIndex != 7 || ((iecAddr != 0) && (iecAddr + iGrNum) == value)))
                             continue;
 
                         SetIECAddressToOPCBaseProperty(xElement, value);
@@ -1678,7 +1678,7 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
                 // File-journal groups are Object elements with DicUserID 579. All other groups use
                 // 25. Only the DTS group is created when missing, under the name Группа_ДТС.
                 int dicUserId = (group_measure_name == JornalFiles) ? 579 : 25;
-                XElement groupObject = GetChildObjectByAttributes(xElement, _nodeNameObject, _attributeName, group_measure_name, _attributeDicUserID, (int)dicUserId);
+                XElement groupObject = GetChildObjectByAttributes(xElement, _nodeNameObject, _attributeName, group_measure_name, _attributeDicUserID, dicUserId);
                 if (groupObject == null)
                 {
                     if (!isDTS)
