@@ -694,7 +694,7 @@ namespace Melnoro.CfgFiles.RAY.ConfigJson
             // A StringZ value is parsed with GetIPData(true), so both stored forms end up as the
             // same UInt in the file.
             var value = keyValuePair.Type == PVType.UInt ? keyValuePair.ToUInt() : keyValuePair.ToString().GetIPData(true);
-            var item = new JsonUIntegerParameter((int) iecAddress, iecAddress.ToString(), value);
+            var item = new JsonUIntegerParameter(iecAddress, iecAddress.ToString(), value);
             iecParameters.Add(item);
         }
 

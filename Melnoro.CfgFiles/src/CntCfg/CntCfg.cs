@@ -2089,7 +2089,7 @@ namespace Melnoro.CfgFiles.CntCfg
 					channel.BaudRate = channelIu.Baudrate;
 				}
 				channel.TimeOut = channelIu.TimeOut;
-				channel.CountRepeats = (int)channelIu.CommandRepeat;
+				channel.CountRepeats = channelIu.CommandRepeat;
 				channel.StopBits = channelIu.StopBits;
 				channel.DataBits = channelIu.DataBits;
 				channel.Parity = InfoChannel.ParityToInt(channelIu.Parity);

@@ -484,7 +484,7 @@ namespace Melnoro.CfgFiles.LinkIni
         /// </summary>
         private string GetLogicalSubtype(IPropertyBase property, bool isNewStructPo)
         {
-            var subtype = (int)property.Get(0);
+            var subtype = property.Get(0);
 
             if (isNewStructPo)
             {

@@ -771,7 +771,7 @@ namespace Melnoro.CfgFiles.Netstart
         /// </summary>
         private InterfaceSettings InterfaceByNumber(Controller kp, int numLan, KitNumber kit)
         {
-            var iface = (KP_Interface)(KP_Interface.LAN1 + numLan - 1);
+            var iface = KP_Interface.LAN1 + numLan - 1;
             var inter = kit.IsSecond() ? InterfacesMP2.FirstOrDefault(l => l.Iface == iface) : InterfacesMP1.FirstOrDefault(l => l.Iface == iface);
             if (inter == null)
             {
@@ -808,11 +808,11 @@ namespace Melnoro.CfgFiles.Netstart
 
             foreach (InterfaceSettings lan in InterfacesMP1)
             {
-                WriteLAN(netFile, lan, FunctionNetwork.NameLAN(((KP_Interface)lan.Iface).Number()));
+                WriteLAN(netFile, lan, FunctionNetwork.NameLAN(lan.Iface.Number()));
             }
             foreach (InterfaceSettings lan in InterfacesMP2)
             {
-                WriteLAN(netFile, lan, PrefixMP2 + FunctionNetwork.NameLAN(((KP_Interface)lan.Iface).Number()));
+                WriteLAN(netFile, lan, PrefixMP2 + FunctionNetwork.NameLAN(lan.Iface.Number()));
             }
             netFile.SaveFile(filename, template);
         }

@@ -360,7 +360,7 @@ namespace Melnoro.CfgFiles.RducfgIni
                                         // Stores 0 when the file address equals the default
                                         // address, so only a real offset is kept as an explicit
                                         // address.
-                                        inputOutput.SetAddress(sectionItem, ioAdressing.Value == objKp ? 0 : (int)objKp);
+                                        inputOutput.SetAddress(sectionItem, ioAdressing.Value == objKp ? 0 : objKp);
                                     }
                                 }
 

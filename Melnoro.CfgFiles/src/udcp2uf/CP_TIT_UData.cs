@@ -303,7 +303,7 @@ namespace Melnoro.CfgFiles.udcp2uf
                 var time = reader.ReadInt32();
                 time.FromUnixTime();
             }
-            PeriodSec = (uint)(timestampLen >= 5 + 4 ? reader.ReadUInt32() : 0);
+            PeriodSec = timestampLen >= 5 + 4 ? reader.ReadUInt32() : 0;
             byte inputNum = reader.ReadByte();
 
             // A stored 0 means no inputs, and any other value is N+1.

@@ -164,7 +164,7 @@ namespace Melnoro.CfgFiles.udcp2uf {
 
             var ver = new BinaryReader(stream);
             var rs = ver.ReadByte();
-            PeriodSec = ((uint) (rs < 5 ? 0 : ver.ReadUInt32()));
+            PeriodSec = rs < 5 ? 0 : ver.ReadUInt32();
             var rsTi = ver.ReadByte();
             var bytes = ver.ReadBytes(rsTi - 1);
             // Each byte holds two inputs, so 3 count bytes describe 6 inputs.

@@ -1917,7 +1917,7 @@ namespace Melnoro.CfgFiles.Common.AsutpCsv
             row = SetCellConfig(row, PinnumIU.OscListOscCounter, 65497, 3, 0, 0, maskCenters);
 
             // Опрашивать ли расписание синхронизации времени
-            var synchInterval = (int)device.IED.TimeSyncInterval;
+            var synchInterval = device.IED.TimeSyncInterval;
             if (synchInterval >= 0)
             {
                 // The interval is stored in minutes and written in seconds; the readers divide by
@@ -1941,7 +1941,7 @@ namespace Melnoro.CfgFiles.Common.AsutpCsv
             if (device.IsSupportCapability(IU_Capabilities.OscillogramsIU))
             {
                 // Опрашивать ли расписание списка осциллограмм    
-                var oscListInterval = (int)device.IED.OscListInterval;
+                var oscListInterval = device.IED.OscListInterval;
                 if (oscListInterval >= 0)
                 {
                     row = SetCellShedulers(row, PinnumIU.OscList, oscListInterval * 60, maskCenters);

@@ -790,7 +790,7 @@ namespace Melnoro.CfgFiles.Common.TM_МП_Setsmp02uf
         private bool GetDevInfoTs(ModuleTS ts, UfPartMP04 dev)
         {
             ts.SelectInterface = KP_Interface.CAN1 + dev.CAN;
-            ts.DeviceAddressProperty.Set((byte)dev.Address);
+            ts.DeviceAddressProperty.Set(dev.Address);
 
             return this.GetInfoTs(ts, new MemoryStream(dev.FileData), 24);
         }
@@ -805,7 +805,7 @@ namespace Melnoro.CfgFiles.Common.TM_МП_Setsmp02uf
         {
             bool result = true;
             uso.SelectInterface = KP_Interface.CAN1 + dev.CAN;
-            uso.DeviceAddressProperty.Set((byte)dev.Address);
+            uso.DeviceAddressProperty.Set(dev.Address);
             // Reset before reading outputs so that the flag ends up true only if some output in
             // this file has bit 7 set.
             uso.ControlWorkTU = false;
@@ -853,7 +853,7 @@ namespace Melnoro.CfgFiles.Common.TM_МП_Setsmp02uf
             const int endTu = 30;
 
             tu.SelectInterface = KP_Interface.CAN1 + dev.CAN;
-            tu.DeviceAddressProperty.Set((byte)dev.Address);
+            tu.DeviceAddressProperty.Set(dev.Address);
             tu.ControlWorkTU = false;
 
             MemoryStream stream = new MemoryStream(dev.FileData);
@@ -885,7 +885,7 @@ namespace Melnoro.CfgFiles.Common.TM_МП_Setsmp02uf
         private bool GetDevInfoTit(ModuleTIT tit, UfPartMP04 dev, IList<Sensor> sensors)
         {
             tit.SelectInterface = KP_Interface.CAN1 + dev.CAN;
-            tit.DeviceAddressProperty.Set((byte)dev.Address);
+            tit.DeviceAddressProperty.Set(dev.Address);
 
             return this.GetInfoTit(tit, new MemoryStream(dev.FileData), 24, sensors);
         }

@@ -212,7 +212,7 @@ namespace Melnoro.CfgFiles.Common.TdiffTbl
             Channel = (Byte)GetBits(val8, 0, 3);                // Канал передачи
             ChannelSubst = (Byte)GetBits(val8, 3, 3);           // Канал приема
             Format = (FormatTime)GetBits(val8, 6, 2);           // Формат временных меток корректировки
-            MaskAllow = (Byte)reader.ReadByte();                // Флаги М/В маскироаки событий на выходе
+            MaskAllow = reader.ReadByte();                // Флаги М/В маскироаки событий на выходе
             SyncEventDelta = reader.ReadUInt16();               // Синхронный ТС
             SourceTime = (TimeSources)reader.ReadUInt16();      // Источник выборки времени из
             reader.ReadBytes(8);

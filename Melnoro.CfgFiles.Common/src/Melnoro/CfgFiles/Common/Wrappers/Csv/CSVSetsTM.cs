@@ -41,9 +41,9 @@ namespace Melnoro.CfgFiles.Common.Wrappers.Csv
                 {
                     Devnum = csv.GetCellValue(row, CsvSets.ColumnDevID, 0),
                     Devtype = csv.GetCellValue(row, CsvSets.ColumnDevType, default(EOType)),
-                    Pinnum = (int)csv.GetCellValue(row, CsvSets.ColumnNumber, 0),
+                    Pinnum = csv.GetCellValue(row, CsvSets.ColumnNumber, 0),
                     Type = csv.GetCellValue(row, CsvSets.ColumnTypeRange, default(ESensor)),
-                    MeasureUnit = (string)csv.GetCellValue(row, CsvSets.ColumnSpec, string.Empty)
+                    MeasureUnit = csv.GetCellValue(row, CsvSets.ColumnSpec, string.Empty)
                 };
                 // Sensors are added through Sensor.AddSensor rather than appended directly.
                 Sensor.AddSensor(sensors, sensor );
@@ -53,7 +53,7 @@ namespace Melnoro.CfgFiles.Common.Wrappers.Csv
 
         protected void LoadSensorTI (CsvSets csv, Sensor sensor, int row)
         {
-            sensor.Pinnum = (int)csv.GetCellValue(row, CsvSets.ColumnNumber, 0);
+            sensor.Pinnum = csv.GetCellValue(row, CsvSets.ColumnNumber, 0);
             sensor.MaximumInput = csv.GetCellValue(row, CsvSets.ColumnValueMax, double.NaN);
             // Without a maximum the minimum stays NaN; with a maximum the minimum defaults to 0
             // unless ValueMin is given.
@@ -95,7 +95,7 @@ namespace Melnoro.CfgFiles.Common.Wrappers.Csv
         /// </summary>
         protected void LoadSensorTIT (CsvSets csv, Sensor sensor, int row)
         {
-            sensor.Pinnum = (int)csv.GetCellValue(row, CsvSets.ColumnNumber, 0);
+            sensor.Pinnum = csv.GetCellValue(row, CsvSets.ColumnNumber, 0);
             sensor.MaximumInput = csv.GetCellValue(row, CsvSets.ColumnValueMax, double.NaN);
             sensor.MinimumInput = double.IsNaN(sensor.MaximumInput) ? double.NaN : 0.0;
             sensor.MinimumInput = csv.GetCellValue(row, CsvSets.ColumnValueMin, sensor.MinimumInput);
