@@ -486,7 +486,7 @@ namespace Melnoro.Dictionary
                         string err;
                         // A failed device is logged and the loop goes on. Edits made to the tree
                         // before the failure stay in place and are saved with the rest.
-                        if (!DicToTemplDevice(xDoc, (int)deviceId, out err))
+                        if (!DicToTemplDevice(xDoc, deviceId, out err))
                         {
                             _log.Error("Ошибка конвертирования справочных устройств АП в шаблонные: Не удалось конвертировать справочное ИУ с ID={0}, {1}", deviceId, err);
                         }

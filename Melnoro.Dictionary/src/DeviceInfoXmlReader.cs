@@ -165,7 +165,7 @@ namespace Melnoro.Dictionary
 
         public string GetLongestDescription(XElement devXElement)
         {
-            var descrFrom2641 = GetPropertyValueByID<string>(devXElement, (int)EntityParameter.ASUTP_DESCR, string.Empty);
+            var descrFrom2641 = GetPropertyValueByID<string>(devXElement, EntityParameter.ASUTP_DESCR, string.Empty);
             var blockXAttr = devXElement.Attribute(_xObjDescr);
             if (blockXAttr == null)
                 return descrFrom2641;
@@ -196,8 +196,8 @@ namespace Melnoro.Dictionary
         }
         public void LoadExtensionInfo(XElement deviceXel, bool isUserFile, ref DeviceFullInfo device)
         {
-            int _sequenceWords = GetPropertyValueByID<int>(deviceXel, (int)EntityParameter.AMOUNT_WORD_CORRECT, 0);
-            int _sequenceBytes = GetPropertyValueByID<int>(deviceXel, (int)EntityParameter.COLUMN_BYTE_INFORMATION, 0);
+            int _sequenceWords = GetPropertyValueByID<int>(deviceXel, EntityParameter.AMOUNT_WORD_CORRECT, 0);
+            int _sequenceBytes = GetPropertyValueByID<int>(deviceXel, EntityParameter.COLUMN_BYTE_INFORMATION, 0);
             device.SequenceWords = _sequenceWords;
             device.SequenceBytes = _sequenceBytes;
             IEnumerable<XElement> all = GetConfigElements(deviceXel);
@@ -207,12 +207,12 @@ namespace Melnoro.Dictionary
                 int id = GetPropertyValueByName<int>(config, _xObjDicID, -1);
                 // Only config objects whose DicUserID is CONST_ID contribute to the constant
                 // string.
-                if (id != (int)Dict.CONST_ID)
+                if (id != Dict.CONST_ID)
                 {
                     continue;
                 }
 
-                string val = GetPropertyValueByID<string>(config, (int)EntityParameter.NUMERIC_CORRECT_COMPARISON, string.Empty);
+                string val = GetPropertyValueByID<string>(config, EntityParameter.NUMERIC_CORRECT_COMPARISON, string.Empty);
                 string name = GetPropertyValueByName<string>(config, _xObjName, string.Empty);
                 // The "Константа_" prefix is 10 characters long. For example, "Константа_K1" with
                 // value 5 adds "K1=5|". The trailing separator is trimmed after the loop.
@@ -244,11 +244,11 @@ namespace Melnoro.Dictionary
 
                 var name = GetFullNameMeasure(deviceXel, meas);
                 mi.Name = name;
-                var descr = GetPropertyValueByID<string>(meas, (int)EntityParameter.ASUTP_DESCR, string.Empty);
+                var descr = GetPropertyValueByID<string>(meas, EntityParameter.ASUTP_DESCR, string.Empty);
                 mi.Description = descr;
-                mi.MeasureUnit = GetPropertyValueByID<string>(meas, (int)EntityParameter.VALUE_MEASURE, string.Empty);
+                mi.MeasureUnit = GetPropertyValueByID<string>(meas, EntityParameter.VALUE_MEASURE, string.Empty);
 
-                int typeData = GetPropertyValueByID<int>(meas, (int)EntityParameter.VALUE_FORMAT, -1);
+                int typeData = GetPropertyValueByID<int>(meas, EntityParameter.VALUE_FORMAT, -1);
                 int typeAnalog = GetPropertyValueByID<int>(meas, 873, -1);
                 int typeDiscr = GetPropertyValueByID<int>(meas, 874, -1);
 
@@ -264,7 +264,7 @@ namespace Melnoro.Dictionary
                 // 874, whichever matches.
                 if (mi.DefinitionID == CodeMeasureDefinintion.ID_истор_событие)
                 {
-                    typeData = GetPropertyValueByID<int>(meas, (int)EntityParameter.VALUE_FORMAT, -1);
+                    typeData = GetPropertyValueByID<int>(meas, EntityParameter.VALUE_FORMAT, -1);
                     if (typeData == -1)
                     {
                         typeData = (int)IU_TData.integervalue;
@@ -283,7 +283,7 @@ namespace Melnoro.Dictionary
                 {
                     // Other measurements use an explicit format first, then the analog type, then
                     // the discrete type. If none of these is present, the type stays -1.
-                    typeData = GetPropertyValueByID<int>(meas, (int)EntityParameter.VALUE_FORMAT, -1);
+                    typeData = GetPropertyValueByID<int>(meas, EntityParameter.VALUE_FORMAT, -1);
                     if (typeData == -1)
                     {
                         IU_Analog_TData anlog = (IU_Analog_TData)GetPropertyValueByID<int>(meas, 873, -1);
@@ -300,7 +300,7 @@ namespace Melnoro.Dictionary
 
                 mi.Type = typeData;
 
-                string hiAdr = GetPropertyValueByID<string>(meas, (int)EntityParameter.DEVIDEADDRESS, string.Empty);
+                string hiAdr = GetPropertyValueByID<string>(meas, EntityParameter.DEVIDEADDRESS, string.Empty);
                 string topInhAdr = GetPropertyValueByID<string>(meas, 7524, string.Empty);
                 // The address is built as "inherited|own". For example, "5" and "12" give "5|12",
                 // which the converter turns into a decimal address.
@@ -390,7 +390,7 @@ namespace Melnoro.Dictionary
             string fromFileName = Path.GetFileNameWithoutExtension(Path.GetFileNameWithoutExtension(fromFile));
             device.Filename = (isUserFile ? "*" : string.Empty) + fromFileName;
           
-            string templateName = GetPropertyValueByID<string>(deviceXel, (int)EntityParameter.DICTEMPLATENAME, string.Empty);
+            string templateName = GetPropertyValueByID<string>(deviceXel, EntityParameter.DICTEMPLATENAME, string.Empty);
             templateName = ExtensionMain.TemplateName(templateName);
             if (string.IsNullOrWhiteSpace(templateName))
                 templateName = fromFileName;
@@ -418,7 +418,7 @@ namespace Melnoro.Dictionary
             }
             else
             {
-                string type = GetPropertyValueByID<string>(deviceXel, (int)Dict.ASUTP_UNIT, string.Empty);
+                string type = GetPropertyValueByID<string>(deviceXel, Dict.ASUTP_UNIT, string.Empty);
                 if (!string.IsNullOrWhiteSpace(type))
                 {
                     if (int.TryParse(type, out typeDeviceByteCode))
@@ -431,7 +431,7 @@ namespace Melnoro.Dictionary
                 }
                 else
                 {
-                    type = GetPropertyValueByID<string>(deviceXel, (int)EntityParameter.ASUTP_TYPIED, string.Empty);
+                    type = GetPropertyValueByID<string>(deviceXel, EntityParameter.ASUTP_TYPIED, string.Empty);
                     if (type != null)
                         int.TryParse(type.ToString(), out typeDeviceByteCode);
                 }
@@ -510,20 +510,20 @@ namespace Melnoro.Dictionary
 
             device.Capabilities = ExtensionMain.SetCapabilities(device.Capabilities, device.TemplateCsv);
             var devPropsIds = deviceXel.Elements(_xProperty).Select(p => Convert.ToInt32(p.Attribute(_xPropertyAttrID).Value));
-            if (devPropsIds.Any(c => c == (int)EntityParameter.ASUTP_NAME_TS))
+            if (devPropsIds.Any(c => c == EntityParameter.ASUTP_NAME_TS))
                 device.Capabilities |= IU_Capabilities.RelayProtection;
-            if (devPropsIds.Any(c => c == (int)EntityParameter.DEVICE_CION))
+            if (devPropsIds.Any(c => c == EntityParameter.DEVICE_CION))
                 device.Capabilities |= IU_Capabilities.Metering;
-            if (devPropsIds.Any(c => c == (int)CodeMeasureDefinintion.ID_ТС))
+            if (devPropsIds.Any(c => c == CodeMeasureDefinintion.ID_ТС))
                 device.Capabilities |= IU_Capabilities.Signaling;
 
             // Every child Object must carry a numeric DicUserID; otherwise enumeration throws.
             var childrenDicUserIds = deviceXel.Elements(_xObject).Select(p => Convert.ToInt32(p.Attribute(_xObjDicID).Value));
-            if (childrenDicUserIds.Any(c => c == (int)EntityParameter.ASUTP_NAME_TS))
+            if (childrenDicUserIds.Any(c => c == EntityParameter.ASUTP_NAME_TS))
                 device.Capabilities |= IU_Capabilities.RelayProtection;
-            if (childrenDicUserIds.Any(c => c == (int)EntityParameter.DEVICE_CION))
+            if (childrenDicUserIds.Any(c => c == EntityParameter.DEVICE_CION))
                 device.Capabilities |= IU_Capabilities.Metering;
-            if (childrenDicUserIds.Any(c => c == (int)CodeMeasureDefinintion.ID_ТС))
+            if (childrenDicUserIds.Any(c => c == CodeMeasureDefinintion.ID_ТС))
                 device.Capabilities |= IU_Capabilities.Signaling;
         }
 
