@@ -761,7 +761,7 @@ namespace Melnoro.Channel.OPC
                                     int ErrInd = (int)ErrNumber;
                                     if (ErrInd < TransmitErrorTxt.Count())
                                     {
-                                        ErrNumberString += " - " + TransmitErrorTxt[(int)ErrInd];
+                                        ErrNumberString += " - " + TransmitErrorTxt[ErrInd];
                                     }
                                     // Codes 3 (no link) and 4 (no answer) are treated as transient
                                     // and retried after a 2 s pause. Every other code ends the

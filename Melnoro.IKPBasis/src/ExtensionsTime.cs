@@ -31,7 +31,7 @@ namespace Melnoro.IKPBasis
             // Values of 100 and above are returned unchanged.
             if (y < 70) return (ushort)(y + 2000);
             if (y <= 99) return (ushort)(y + 1900);
-            else return (ushort)y;
+            else return y;
         }
     }
 }

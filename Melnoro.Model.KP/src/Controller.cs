@@ -1006,7 +1006,7 @@ namespace Melnoro.Model.KP
             int maxAvailableInterfaces = GetMaxAvailableInterfaces(firstInterface);
             // The last kept interface is first + n - 1. For RS485_1 with n = 3, RS485_1 to RS485_3
             // stay; with n = 0 every interface of the group is removed.
-            KP_Interface lastAvailableInterface = (KP_Interface) (firstInterface - 1 + numberAvailableInterfaces);
+            KP_Interface lastAvailableInterface = firstInterface - 1 + numberAvailableInterfaces;
             KP_Interface numberDefaultIterface = GetDefaultStartInterfaces(group);
             // The scan covers every slot of the group up to the count of dictionary relations read
             // in the constructor, and stops early if the enum leaves the group.
@@ -1032,7 +1032,7 @@ namespace Melnoro.Model.KP
             // then 2, then 1 gives P,1,2,3. An interface that already exists is skipped.
             for (int i = numberAvailableInterfaces - 1; i >= 0; i--)
             {
-                KP_Interface @interface = (KP_Interface) (firstInterface + i);
+                KP_Interface @interface = firstInterface + i;
                 if (@interface.Group() == group)
                 {
                     if (!hasChanges)
@@ -1057,12 +1057,12 @@ namespace Melnoro.Model.KP
             // If the group is empty, new interfaces go after the last interface added by the
             // previous group. Otherwise they go after the group's current highest slot, worked out
             // as first + count - 1.
-            KP_Interface preview = count == 0 ? lastAddedInterface : (KP_Interface)(firstInterface + count - 1);
+            KP_Interface preview = count == 0 ? lastAddedInterface : firstInterface + count - 1;
             AddAvailableInterfaces(firstInterface, numberAvailableInterfaces, preview, ref hasChanges);
             // Only a group that contributes interfaces moves the anchor, so an empty group does
             // not break placement of the next one.
             if (numberAvailableInterfaces != 0)
-                lastAddedInterface = (KP_Interface) (firstInterface + numberAvailableInterfaces - 1);
+                lastAddedInterface = firstInterface + numberAvailableInterfaces - 1;
         }
 
         /// <summary>

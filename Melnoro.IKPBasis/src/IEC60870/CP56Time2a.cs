@@ -106,7 +106,7 @@ namespace Melnoro.IKPBasis.IEC60870
 
             // Only the low seven bits of the year byte (0..99) are passed on for conversion to a
             // full year.
-            Year = (ushort)ExtensionsTime.GET_YEAR_CONSIDER_1970(GetBits(dat[6], 0, 7));
+            Year = ExtensionsTime.GET_YEAR_CONSIDER_1970(GetBits(dat[6], 0, 7));
 
             return true;
         }

@@ -100,7 +100,7 @@ namespace Melnoro.Model.KP.Controllers
                 int recordTimeDiffLog = (int)((bytesJrnENP * 1024) * persBytesJrnTime - 64) / 33;
                 TruncateByMax(storage.Properties.TimeSyncEventLogRecordsCount, StepedValue(recordTimeDiffLog, 1000));
                 // Остаток занимает журнал диагностики
-                int storageBytesJrnDiag = (int)(bytesJrnENP * 1024 - GetBytesJrnEvent(storage) - GetBytesJrnTDiff(storage)) / 1024;
+                int storageBytesJrnDiag = (bytesJrnENP * 1024 - GetBytesJrnEvent(storage) - GetBytesJrnTDiff(storage)) / 1024;
                 TruncateByMax(storage.Properties.DiagEventLogStorageSize, StepedValue(storageBytesJrnDiag, 50));
             }
         }

@@ -83,7 +83,7 @@ namespace Melnoro.Model.KP.Task
             if (!supportedInterfaces.Contains(iface.Group()))
                 iface = SelectFirstInterfaceByGroup(supportedInterfaces);
             var agent = ExtensionsModel.Workspace()
-                    .CreateModelAgentOnAdd(Controller.InterfaceByIndex(iface), meterObject, meterObject, meterObject.Properties) as AgentDevice;
+                    .CreateModelAgentOnAdd(Controller.InterfaceByIndex(iface), meterObject, meterObject, meterObject.Properties);
             var meter = agent?.Device as Meter;
             if (meter == null) return null;
             // Accounting devices get station type ASCUE, all others ASDU. Telemechanics is always

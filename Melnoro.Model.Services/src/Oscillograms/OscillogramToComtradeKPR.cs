@@ -124,7 +124,7 @@ namespace Melnoro.Model.Services.Oscillograms
 
             Dictionary<uint, float> currentAnalogs = new Dictionary<uint, float>();
             List<ChannelSamples<TimedValueFloat>> analogsSamples = new List<ChannelSamples<TimedValueFloat>>();
-            for (int i = 0; i < (int) analogs_count; i++)
+            for (int i = 0; i < analogs_count; i++)
             {
                 var analogSamples = new ChannelSamples<TimedValueFloat>();
                 analogsSamples.Add(analogSamples);
@@ -135,7 +135,7 @@ namespace Melnoro.Model.Services.Oscillograms
             
             Dictionary<uint, bool> currentDiscretes = new Dictionary<uint, bool>();
             List<ChannelSamples<TimedValueBool>> discretesSamples = new List<ChannelSamples<TimedValueBool>>();
-            for (int i = 0; i < (int)discretes_count; i++)
+            for (int i = 0; i < discretes_count; i++)
             {
                 var discreteSamples = new ChannelSamples<TimedValueBool>();
                 discretesSamples.Add(discreteSamples);

@@ -104,8 +104,8 @@ namespace Melnoro.Model.KP.Controllers.Extensions
 
 		public static int NearestInt32(double x)
 		{
-			if (x <= Convert.ToDouble((int)Int32.MinValue)) return Int32.MinValue;
-			if (x >= Convert.ToDouble((int)Int32.MaxValue)) return Int32.MaxValue;
+			if (x <= Convert.ToDouble(Int32.MinValue)) return Int32.MinValue;
+			if (x >= Convert.ToDouble(Int32.MaxValue)) return Int32.MaxValue;
 
 			Int32 res = FloatToInt(x);
 			if (x < 0.0)
@@ -192,7 +192,7 @@ namespace Melnoro.Model.KP.Controllers.Extensions
 			// The tolerance is half a percent of |x|: for x 219.4 a rounded value is accepted
 			// within 1.097.
 			Double a = (Double)(delta * (Abs(x)/100.0));   // precission
-			Double y = GetAlignNearest1Percent((Int32)NearestInt32(x));
+			Double y = GetAlignNearest1Percent(NearestInt32(x));
 
 			if (Abs(x - y) <= a)
 				return y;

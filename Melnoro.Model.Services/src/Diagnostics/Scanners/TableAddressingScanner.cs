@@ -65,7 +65,7 @@ namespace Melnoro.Model.Services.Diagnostics.Scanners
       if (addressingUnits.IsNullOrEmpty()) return;
 
       // The address is cast to uint so units are grouped by numeric value.
-      var group = addressingUnits.GroupBy(a => (uint)a.AddressObjInf);
+      var group = addressingUnits.GroupBy(a => a.AddressObjInf);
       foreach (var objInfGrouping in @group)
       {
         if (cancellationToken.IsCancellationRequested) return;
