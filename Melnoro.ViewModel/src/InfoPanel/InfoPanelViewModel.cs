@@ -160,7 +160,7 @@ namespace Melnoro.ViewModel.InfoPanel
             if (agentMeter == null)
                 throw new ArgumentNullException("agentMeter");
             var properties = new PropertyListViewModel(agentMeter);
-            var meter = ((AgentMeter)agentMeter).Device as Meter;
+            var meter = agentMeter.Device as Meter;
             if (meter != null)
             {
                 // An empty serial number and "0" both count as unset, and no row is shown for

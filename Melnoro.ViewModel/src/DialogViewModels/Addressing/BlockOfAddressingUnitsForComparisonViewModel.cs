@@ -169,7 +169,7 @@ namespace Melnoro.ViewModel.DialogViewModels.Addressing
             {
                 // The cast wraps a negative address to a large uint; for example, -1 becomes
                 // 4294967295.
-                var currentAddr = (uint)(item.Address ?? 0);
+                var currentAddr = item.Address ?? 0;
                 if (result.ContainsKey(currentAddr))
                 {
                     List<MeasurementAddressingData> list;

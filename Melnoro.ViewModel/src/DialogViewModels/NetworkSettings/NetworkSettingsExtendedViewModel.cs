@@ -285,7 +285,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
                 // The serial settings are returned only for an IEC-101 connection; otherwise null,
                 // so the fields hide.
                 return _agentIEC?.SerialPortNumber != null && IsIEC101Connection
-                           ? (IPropertyBase)_agentIEC.SerialPortNumber.SourceProperty
+                           ? _agentIEC.SerialPortNumber.SourceProperty
                            : null;
             }
         }
@@ -298,7 +298,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
             get
             {
                 return _agentIEC?.BaudRate != null && IsIEC101Connection
-                           ? (IPropertyBase)_agentIEC.BaudRate.SourceProperty
+                           ? _agentIEC.BaudRate.SourceProperty
                            : null;
             }
         }
@@ -311,7 +311,7 @@ namespace Melnoro.ViewModel.DialogViewModels.NetworkSettings
             get
             {
                 return _agentIEC?.Parity != null && IsIEC101Connection
-                           ? (IPropertyBase)_agentIEC.Parity.SourceProperty
+                           ? _agentIEC.Parity.SourceProperty
                            : null;
             }
         }

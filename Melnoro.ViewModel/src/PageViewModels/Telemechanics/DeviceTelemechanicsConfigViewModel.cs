@@ -81,9 +81,9 @@ namespace Melnoro.ViewModel.PageViewModels.Telemechanics
         public bool DeviceOnLinux
             => _deviceAgent.Controller.OnLinux();
 
-        public IPropertyBase IsEnabled => _deviceAgent.Device?.UseTelemechanicsProperty as IPropertyBase;
+        public IPropertyBase IsEnabled => _deviceAgent.Device?.UseTelemechanicsProperty;
 
-        public IPropertyBase DeviceAddress => _deviceAgent.Device?.DeviceAddressProperty as IPropertyBase;
+        public IPropertyBase DeviceAddress => _deviceAgent.Device?.DeviceAddressProperty;
 		
 		/// <summary>
 		/// The address row is shown only for modules and subblocks that expose an address property.
