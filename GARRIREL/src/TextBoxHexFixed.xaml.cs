@@ -140,7 +140,7 @@ namespace GARRIREL
                 return;
             }
 
-            ModifyMask(sender as TextBoxHexFixed, (int)newnd);
+            ModifyMask(sender as TextBoxHexFixed, newnd);
         }
 
         /// <summary>

@@ -60,7 +60,7 @@ namespace Grid
         {
             if (@object == null || @object.Links == null)
                 yield break;
-            foreach (ILinkBase link in (@object.Links.Where(l => (int)l.To.Definition.ID == (int)type)))
+            foreach (ILinkBase link in (@object.Links.Where(l => l.To.Definition.ID == type)))
             {
                 yield return link.To;
             }

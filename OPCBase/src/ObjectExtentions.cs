@@ -6,7 +6,7 @@ namespace OPCBase
     {
         public static T Get<T>(this IObject @object, int propertyType, T defaultValue)
         {
-            var property = @object.PropertyByID((int)propertyType);
+            var property = @object.PropertyByID(propertyType);
 
             if (property == null)
             {

@@ -53,7 +53,7 @@ namespace ReportLibrary
             if(attributes.Length==0)
                 return value.ToString();
 
-            DescriptionAttribute description = attributes[0] as DescriptionAttribute;
+            DescriptionAttribute description = attributes[0];
 
             if (description != null) return description.Description;
             return string.Empty;
