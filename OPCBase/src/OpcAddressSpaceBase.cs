@@ -940,7 +940,7 @@ namespace OPCBase
                     {
                         LoadProperty(reader);
                         _processedRows++;
-                        _progressReport?.Invoke((double)_processedRows / (double)_totalRows);
+                        _progressReport?.Invoke((double)_processedRows / _totalRows);
                     }
                 }
             }
@@ -1082,7 +1082,7 @@ namespace OPCBase
                             Root = o;
                         }
                         _processedRows++;
-                        _progressReport?.Invoke((double)_processedRows / (double)_totalRows);
+                        _progressReport?.Invoke((double)_processedRows / _totalRows);
                     }
                 }
             }

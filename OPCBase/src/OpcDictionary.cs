@@ -238,7 +238,7 @@ namespace OPCBase
 
                         _processedRows++;
                         var progressReport = _progressReport;
-                        progressReport?.Invoke(((double)_processedRows) / ((double)_totalRows));
+                        progressReport?.Invoke(((double)_processedRows) / _totalRows);
                     }
                 }
             }
@@ -313,7 +313,7 @@ namespace OPCBase
                     while (reader.Read()) {
                         _processedRows++;
                         var progressReport5 = _progressReport;
-                        progressReport5?.Invoke(((double)_processedRows) / ((double)_totalRows));
+                        progressReport5?.Invoke(((double)_processedRows) / _totalRows);
 
                         yield return ReadRelObjectsRow(reader);
                     }
@@ -339,7 +339,7 @@ namespace OPCBase
                     while (reader.Read()) {
                         _processedRows++;
                         var progressReport4 = _progressReport;
-                        progressReport4?.Invoke(((double)_processedRows) / ((double)_totalRows));
+                        progressReport4?.Invoke(((double)_processedRows) / _totalRows);
 
                         yield return ReadRelPropertyObjectRow(reader);
                     }
@@ -365,7 +365,7 @@ namespace OPCBase
                         ReadDicPropertyRow(reader);
                         _processedRows++;
                         var progressReport3 = _progressReport;
-                        progressReport3?.Invoke(((double)_processedRows) / ((double)_totalRows));
+                        progressReport3?.Invoke(((double)_processedRows) / _totalRows);
                     }
                 }
             }
@@ -412,7 +412,7 @@ namespace OPCBase
                         ReadDicEnumsRow(reader);
                         _processedRows++;
                         var progressReport1 = _progressReport;
-                        progressReport1?.Invoke(((double)_processedRows) / ((double)_totalRows));
+                        progressReport1?.Invoke(((double)_processedRows) / _totalRows);
                     }
                 }
             }
@@ -426,7 +426,7 @@ namespace OPCBase
 
                         _processedRows++;
                         var progressReport = _progressReport;
-                        progressReport?.Invoke(((double)_processedRows) / ((double)_totalRows));
+                        progressReport?.Invoke(((double)_processedRows) / _totalRows);
                     }
                 }
             }
