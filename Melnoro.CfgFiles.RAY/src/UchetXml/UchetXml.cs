@@ -954,14 +954,14 @@ namespace Melnoro.CfgFiles.RAY.UchetXml
                 {
                     if (serialPort.Device.StartsWith("RS-485-"))
                     {
-                        // Both RS-485-N and RS-232-N map to 400 + N; "RS-485-" and "RS-232-" are
+                        // Both RS-485-N and RS-232-N map to RS485 + N; "RS-485-" and "RS-232-" are
                         // both 7 characters, so Substring(7) yields N. A non-numeric suffix makes
                         // int.Parse throw.
-                        agent.SelectInterface = (KP_Interface) 400 + int.Parse(serialPort.Device.Substring(7));
+                        agent.SelectInterface = KP_Interface.RS485 + int.Parse(serialPort.Device.Substring(7));
                     }
                     else if (serialPort.Device.StartsWith("RS-232-"))
                     {
-                        agent.SelectInterface = (KP_Interface) 400 + int.Parse(serialPort.Device.Substring(7));
+                        agent.SelectInterface = KP_Interface.RS485 + int.Parse(serialPort.Device.Substring(7));
                     }
 
                     var rsChannel = agent.Channel as ChannelIU_RS;

@@ -876,9 +876,7 @@ namespace Melnoro.CfgFiles.Common.AsutpCsv
                     var rsChannelDevice = agent.Channel as ChannelIU_RS;
                     string delayTxRxCommon = rsChannelDevice != null ? rsChannelDevice.DelayTxRxCommon : string.Empty;
                     var templateCsvUpper = templateCsv.ToUpper();
-                    // The per-template overrides below apply only when the template does not map
-                    // to type 19.
-                    if (ExtensionCee.TypeIuByTemplateCsv(templateCsvUpper) != (TypeIU)19)
+                    if (ExtensionCee.TypeIuByTemplateCsv(templateCsvUpper) != TypeIU.ValneviaC123)
                     {
                         if (templateCsvUpper.StartsWith("15141"))
                         {
@@ -1223,9 +1221,9 @@ namespace Melnoro.CfgFiles.Common.AsutpCsv
             {
                 iedAgents = new Dictionary<InfoDevice, AgentDevice>();
             }
-            // The software type with value 1 has six dispatch centers, every other type has eight;
+            // Version_07xx_09xx has six dispatch centers, every other software type has eight;
             // this is the range of center numbers scanned for override files.
-            var centersCount = kp.SoftwareType == (KP_Software)1 ? 6 : 8;
+            var centersCount = kp.SoftwareType == KP_Software.Version_07xx_09xx ? 6 : 8;
             try
             {
                 var infoIed = selectDevice.Ied;
@@ -1315,10 +1313,10 @@ namespace Melnoro.CfgFiles.Common.AsutpCsv
                     return false;
                 }
 
-                // The station type is forced to the value 1 while the inputs are being read, and
+                // The station type is forced to ASDU while the inputs are being read, and
                 // restored at the end unless the file held settings and the device row is active.
                 var typeStation = device.TypeStation;
-                device.TypeStation = (TypeStation)1;
+                device.TypeStation = TypeStation.ASDU;
                 var inputsOutputs = agent.InputOutputs().ToList();
                 // Every input starts inactive with no centers, and only rows found in the device
                 // file switch them back on.
@@ -1343,7 +1341,7 @@ namespace Melnoro.CfgFiles.Common.AsutpCsv
                     device.IED.TemplateXml = string.Empty;
                     GetFileInfoUnknownMeter(agentDevice, infoIed, out haveAnyParamsDevice);
                 }
-                device.TypeStation = haveAnyParamsDevice && infoIed.Active ? (TypeStation)1 : typeStation;
+                device.TypeStation = haveAnyParamsDevice && infoIed.Active ? TypeStation.ASDU : typeStation;
 
                 var rsChannel = agent.Channel as ChannelIU_RS;
                 // Delays from the file apply only to a serial channel, and only when both are
@@ -2454,7 +2452,7 @@ namespace Melnoro.CfgFiles.Common.AsutpCsv
                         if (periodsGroup != null)
                         {
                             // Group n is stored in property 120+n and journal n in 121+n.
-                            periodsGroup.Set((PropertyType)(120 + number - ConstantsPinnumsIU.POLL_INTERVAL_GROUP), period, null, (Quality)216);
+                            periodsGroup.Set((PropertyType)(120 + number - ConstantsPinnumsIU.POLL_INTERVAL_GROUP), period, null, Quality.LocalOverride);
                         }
                     }
                     if (number >= ConstantsPinnumsIU.POLL_JOURNAL_GROUP && number <= ConstantsPinnumsIU.POLL_JOURNAL_GROUP + 15)
@@ -2466,7 +2464,7 @@ namespace Melnoro.CfgFiles.Common.AsutpCsv
                         }
                         if (journalList != null)
                         {
-                            journalList.Set((PropertyType)(121 + number - ConstantsPinnumsIU.POLL_JOURNAL_GROUP), period, null, (Quality)216);
+                            journalList.Set((PropertyType)(121 + number - ConstantsPinnumsIU.POLL_JOURNAL_GROUP), period, null, Quality.LocalOverride);
                         }
                     }
                     continue;
@@ -2488,7 +2486,7 @@ namespace Melnoro.CfgFiles.Common.AsutpCsv
 
                 InputOutput input = null;
                 IObjectDefinition objDef;
-                var typeData = _csv.GetCellValue(row, "Type", (IU_TData)0);
+                var typeData = _csv.GetCellValue(row, "Type", IU_TData.Float);
                 var typeCode = (int)typeData;
                 InputOutput computeinput;
                 // Type codes 10 and 11 are discrete; codes 0 to 5, 8, 9 and 12 are analog;
@@ -2660,7 +2658,7 @@ namespace Melnoro.CfgFiles.Common.AsutpCsv
                         }
                         if (periodsGroup != null)
                         {
-                            periodsGroup.Set((PropertyType)(120 + number - ConstantsPinnumsIU.POLL_INTERVAL_GROUP), period, null, (Quality)216);
+                            periodsGroup.Set((PropertyType)(120 + number - ConstantsPinnumsIU.POLL_INTERVAL_GROUP), period, null, Quality.LocalOverride);
                         }
                     }
                     if (number >= ConstantsPinnumsIU.POLL_JOURNAL_GROUP && number <= ConstantsPinnumsIU.POLL_JOURNAL_GROUP + 15)
@@ -2672,7 +2670,7 @@ namespace Melnoro.CfgFiles.Common.AsutpCsv
                         }
                         if (periodsJournal != null)
                         {
-                            periodsJournal.Set((PropertyType)(121 + number - ConstantsPinnumsIU.POLL_JOURNAL_GROUP), period, null, (Quality)216);
+                            periodsJournal.Set((PropertyType)(121 + number - ConstantsPinnumsIU.POLL_JOURNAL_GROUP), period, null, Quality.LocalOverride);
                         }
                     }
                 }
