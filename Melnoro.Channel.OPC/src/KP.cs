@@ -1278,7 +1278,7 @@ namespace Melnoro.Channel.OPC
             {
                 return false;
             }
-            var FileNumber = (KP_FN_QNX)30;
+            var FileNumber = KP_FN_QNX.FilesrvIni;
             
             string CommandCheckHashResult = string.Empty;
             string ErrorString = string.Empty;

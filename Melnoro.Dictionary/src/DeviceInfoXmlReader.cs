@@ -466,8 +466,7 @@ namespace Melnoro.Dictionary
                 case TypeIU.r_08m_mvv:
                     device.Protocol = ProtocolMeter.VIP; break;
                 default:
-                    // Devices whose type has no fixed protocol fall back to property 866. An
-                    // absent or unknown value yields protocol 0.
+                    // Devices whose type has no fixed protocol fall back to property 866.
                     IU_Protocol prot = (IU_Protocol)GetPropertyValueByID<int>(deviceXel, 866, -1);
                     switch (prot)
                     {
@@ -487,7 +486,7 @@ namespace Melnoro.Dictionary
                             device.Protocol = ProtocolMeter.SET131;
                             break;
                         default:
-                            device.Protocol = (ProtocolMeter)0;
+                            device.Protocol = ProtocolMeter.Unique;
                             break;
                     }
                     break;
