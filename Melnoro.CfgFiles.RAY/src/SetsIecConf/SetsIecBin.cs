@@ -274,7 +274,7 @@ namespace Melnoro.CfgFiles.RAY.SetsIecConf
             var crcValue = crc;
             foreach (var item in data)
             {
-                crcValue = (crcValue ^= item);
+                crcValue ^= item;
                 for (var i = 0; i < 8; ++i)
                 {
                     if ((crcValue & 1) != 0)
