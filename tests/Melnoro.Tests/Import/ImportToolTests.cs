@@ -172,6 +172,25 @@ namespace Melnoro.Tests.Import
             }
         }
 
+        /// <summary>
+        /// The plan dialog's property row of a property linked with the shipped OPC enum "Протокол адресации"
+        /// (0 МЭК60870, 1 DLMS): an item's value shows its description, a value with no item (-1) itself.
+        /// </summary>
+        [Fact]
+        public void APlanPropertyShowsTheEnumItemOfItsValueOnly()
+        {
+            using (var shipped = new ShippedDictionary())
+            {
+                var dictionary = new DictionaryMelnoro { ConnectionString = shipped.ConnectionString };
+                dictionary.Load();
+                var definition = new OPCBase.PropertyDefinition(1, "Протокол", "Протокол", 0, dictionary.PluginsDictionary.EnumsDefinition[9751],
+                    default(OPCBase.PropertyAccessRight), OPCBase.PropertyValueType.I4, true, false, 0, false, 0, false, default(OPCBase.PropertyVisibility), false);
+                Func<int, object> shown = v => Get(Create("Melnoro.Import.OPC.ViewModel.Dialogs.PropertyMergePlanViewModel", new OpcProperty(definition, v, ImportAction.Replace)), "Value");
+                Assert.Equal("DLMS", shown(1));
+                Assert.Equal(-1, shown(-1));
+            }
+        }
+
         static object Create(string type, params object[] args)
         {
             return Activator.CreateInstance(Tool.GetType(type, true), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, args, null);

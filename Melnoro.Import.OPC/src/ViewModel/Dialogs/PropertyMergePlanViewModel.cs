@@ -38,11 +38,10 @@ namespace Melnoro.Import.OPC.ViewModel.Dialogs
         {
             get
             {
-                // The absolute value is matched against OPCValue, so -3 and 3 both map to the same
-                // enum item; with no match the raw value is shown.
+                // The value is matched against OPCValue; with no match the raw value is shown.
                 if (_property.Definition.LinkedWithEnum())
                 {
-                    var value = Math.Abs(Convert.ToInt32(_property.Value));
+                    var value = Convert.ToInt32(_property.Value);
                     foreach (var enumItem in _property.Definition.ValueEnum.Values)
                     {
                         if(enumItem.OPCValue == value)
