@@ -253,12 +253,12 @@ namespace ReportLibrary
         }
 
         /// <summary>
-        /// Builds "0," followed by Accuracy zeros, e.g. Accuracy 3 gives "0,000"; Accuracy 0 or
-        /// less gives "0,".
+        /// Builds "0." followed by Accuracy zeros, e.g. Accuracy 3 gives "0.000"; Accuracy 0 or
+        /// less gives "0".
         /// </summary>
         public string GetStringAccuracyFormat()
         {
-            var strAccuracy = "0,";
+            var strAccuracy = Accuracy > 0 ? "0." : "0";
             for (int i = 0; i < Accuracy; i++)
             {
                 strAccuracy += "0";

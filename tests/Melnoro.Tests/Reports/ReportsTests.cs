@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -177,6 +178,16 @@ namespace Melnoro.Tests.Reports
             Assert.Equal(new[] { "Измерения", "2", "192.0.2.1" }, Row(result.Cells["Информационные каналы"], 5, "ABC"));
             Assert.Equal(new[] { "3002", "Ib", "Ток B", "нет", "0.5", "КП 1", "ТИ" }, Row(result.Cells["Измерения"], 12, "ABCDEFG"));
             Assert.Equal(new[] { "4001", "ТУ 1", "Отключить", "КП 1", "ТУ", null }, Row(result.Cells["Команды"], 6, "ABCDEF"));
+        }
+
+        [Fact]
+        public void AccuracyFormatShowsTheChosenNumberOfDecimals()
+        {
+            // The metering reports put this format on their value cells; "." and "," read there as in .NET.
+            var handler = new ReportHandler { Accuracy = 2 };
+            Assert.Equal("1234.57", 1234.567.ToString(handler.GetStringAccuracyFormat(), CultureInfo.InvariantCulture));
+            handler.Accuracy = 0;
+            Assert.Equal("1235", 1234.567.ToString(handler.GetStringAccuracyFormat(), CultureInfo.InvariantCulture));
         }
 
         [Fact]
