@@ -173,9 +173,10 @@ namespace Melnoro.Tests.Reports
             var result = Build(ReportsApp.Melnoro, ReportsTypes.Measures, Table(ChannelColumns,
                 new[] { "192.0.2.1", "Измерения", "", "3001", "Ia", "Ток A", "нет", "0.5", "КП 1", "ТИ" },
                 new[] { null, null, "", "3002", "Ib", "Ток B", "нет", "0.5", "КП 1", "ТИ" },
-                new[] { "192.0.2.1", "Команды", "", "4001", "ТУ 1", "Отключить", "", "", "КП 1", "ТУ" }));
+                new[] { "192.0.2.2", "Команды", "", "4001", "ТУ 1", "Отключить", "", "", "КП 1", "ТУ" }));
 
             Assert.Equal(new[] { "Измерения", "2", "192.0.2.1" }, Row(result.Cells["Информационные каналы"], 5, "ABC"));
+            Assert.Equal(new[] { "Команды", "1", "192.0.2.2" }, Row(result.Cells["Информационные каналы"], 6, "ABC"));
             Assert.Equal(new[] { "3002", "Ib", "Ток B", "нет", "0.5", "КП 1", "ТИ" }, Row(result.Cells["Измерения"], 12, "ABCDEFG"));
             Assert.Equal(new[] { "4001", "ТУ 1", "Отключить", "КП 1", "ТУ", null }, Row(result.Cells["Команды"], 6, "ABCDEF"));
         }
