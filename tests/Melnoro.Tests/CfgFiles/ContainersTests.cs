@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Melnoro.CfgFiles.Common.AsutpCsv;
+using Melnoro.CfgFiles.Common.CryptoAlgorithms;
 using Melnoro.CfgFiles.Common.Lorap;
 using Melnoro.CfgFiles.Common.Wrappers;
 using Melnoro.CfgFiles.Common.Wrappers.MelnoroProject;
@@ -62,6 +63,17 @@ namespace Melnoro.Tests.CfgFiles
             // The stored password is the 32-byte expansion of the written one.
             Assert.StartsWith("87654321", read[1].Password);
             Assert.Equal("User2", read[2].Username);
+        }
+
+        /// <summary> An old lorap holds the first account's password alone (the 32 bytes SaveAccounts writes first): that account gets it. </summary>
+        [Fact]
+        public void LorapOfThePasswordAloneGivesItToTheFirstAccount()
+        {
+            var stream = new MemoryStream();
+            Assert.True(new Lorap().SaveAccounts(stream, new[] { new Account { Username = "User0", Password = "4321", Level = AccessLevel.High } }));
+
+            var read = new Lorap().GetAccounts(new MemoryStream(stream.ToArray(), 0, 32)).ToList();
+            Assert.Equal(GOSTCrypto.ExpandKey("4321"), read[0].Password);
         }
 
         [Fact]

@@ -38,6 +38,7 @@ namespace Melnoro.CfgFiles.Common.Lorap
             {
                 Account acc = accounts.First();
                 acc.Password = TrimString(crypto.Decode(binReader.ReadBytes(SizePassword), GetStorageKey(), true));
+                accounts[0] = acc;
             }
             else if (stream.Length >= SizeAccount)
             {
