@@ -76,6 +76,17 @@ namespace Melnoro.Tests.CfgFiles
             Assert.Equal(GOSTCrypto.ExpandKey("4321"), read[0].Password);
         }
 
+        /// <summary> A text through the cipher's string overloads (the cipher text carried in Base64) comes back as it was. </summary>
+        [Fact]
+        public void GostStringOverloadsGiveTheTextBack()
+        {
+            // 16 characters: the cipher's 32-byte key in UTF-16; the text a whole number of 8-byte blocks
+            const string key = "ключ хранилища 1", text = "Пароль диспетчера подстанции №7!";
+            IEncryptable encoder = new GOSTCryptoEncoder();
+            IDecryptable decoder = new GOSTCryptoDecoder();
+            Assert.Equal(text, decoder.Decode(encoder.Encode(text, key), key));
+        }
+
         [Fact]
         public void ProjectSettingsSurviveSaveAndLoad()
         {

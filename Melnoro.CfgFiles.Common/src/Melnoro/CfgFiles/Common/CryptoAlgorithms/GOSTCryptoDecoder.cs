@@ -10,7 +10,7 @@ namespace Melnoro.CfgFiles.Common.CryptoAlgorithms
 
         String IDecryptable.Decode(String data, String key, Boolean isParallel)
         {
-            var encodedBytes = Encoding.Unicode.GetBytes(data);
+            var encodedBytes = Convert.FromBase64String(data);
             var decodedBytes = ((IDecryptable)this).Decode(encodedBytes, key, isParallel);
 
             var decodedData = Encoding.Unicode.GetString(decodedBytes);

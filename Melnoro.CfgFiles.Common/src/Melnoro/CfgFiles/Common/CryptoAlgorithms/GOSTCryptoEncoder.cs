@@ -13,7 +13,7 @@ namespace Melnoro.CfgFiles.Common.CryptoAlgorithms
             var encodedBytes = Encoding.Unicode.GetBytes(data);
             var decodedBytes = ((IEncryptable)this).Encode(encodedBytes, key, isParallel);
 
-            var decodedData = Encoding.Unicode.GetString(decodedBytes);
+            var decodedData = Convert.ToBase64String(decodedBytes);
 
             return decodedData;
         }
