@@ -2043,7 +2043,7 @@ namespace Melnoro.CfgFiles.LinkIni
                 channel.Parity = ini.ReadValue(section, "Parity",
                     channel.LogicalType == ProtocolChannelCommon.IEC101 ? "E" : "N");
                 channel.Logs = ini.ReadValue(section, "Logs", 0);
-                channel.EnableSqueeze = ini.ReadValue(section, "EnableSqueeze", true);
+                channel.EnableSqueeze = ini.ReadValue(section, "EnableSqueeze", false);
                 channel.SqueezeLength = ini.ReadValue(section, "SqueezeLength", 80);
                 channel.SuicideTimeoutBefore = ini.ReadValue(section, "SuicideTimeoutBefore", 16);
                 channel.SuicideTimeoutAfter = ini.ReadValue(section, "SuicideTimeoutAfter", 16);
