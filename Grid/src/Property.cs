@@ -243,7 +243,7 @@ namespace Grid
         public int OPCValueIndex
         {
             get { return this.GetOPCValueIndex(); }
-            set { this.SetOPCEnumValue(value); }
+            set { this.SetOPCValueIndex(value); }
         }
 
         public string ValueDescription

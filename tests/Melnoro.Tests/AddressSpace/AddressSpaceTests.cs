@@ -134,5 +134,26 @@ namespace Melnoro.Tests.Dictionaries
                 storage2.Close();
             }
         }
+
+        /// <summary>
+        /// An enum property set by its position in the list takes the value at that position, whose OPC number is not
+        /// the position (the MP-04 agent's exchange protocols 0, 1, 2, 82, 83).
+        /// </summary>
+        [Fact]
+        public void AnEnumPropertySetByItsListPositionTakesTheValueThere()
+        {
+            using (var shipped = new ShippedDictionary())
+            {
+                var dictionary = new DictionaryMelnoro { ConnectionString = shipped.ConnectionString };
+                dictionary.Load();
+                var space = Open(dictionary, Path.Combine(shipped.Folder, "AddressSpaceNG.xml"), out var storage);
+                AddMp04(space, out var agent, out _);
+                var protocol = (IProperty)agent[PropertyType.TYPE_PROTOCOL_KP_EXCH];
+                protocol.OPCValueIndex = 3;
+                Assert.Equal(82, protocol.OPCEnumValue);
+                Assert.Equal(3, protocol.OPCValueIndex);
+                storage.Close();
+            }
+        }
     }
 }
