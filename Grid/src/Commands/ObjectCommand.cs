@@ -153,9 +153,8 @@ namespace Grid.Commands
             _id = CommandData.Handle;
             ResultData = resultData;
             Period = period;
-            // The field is set directly, so no PropertyChanged is raised and Progress stays 0,
-            // even though the Result setter treats Unsupported as a final result.
-            _result = CommandResult.Unsupported;
+            // The field is set directly, so no PropertyChanged is raised and Progress stays 0.
+            _result = CommandResult.Queued;
         }
 
         #region INotifyPropertyChanged impl

@@ -116,7 +116,11 @@ namespace Melnoro.Tests.Services
             using (var p = new Pipeline(ftp, telnet))
             {
                 var content = Encoding.ASCII.GetBytes("[Main]\nCutLength=100\n");
-                var send = p.Run(CommandFactory.CreateSendFileCommand(p.Space, p.Agent, "/etc/cfg/link.ini", content));
+                var send = CommandFactory.CreateSendFileCommand(p.Space, p.Agent, "/etc/cfg/link.ini", content);
+                // not run yet: queued, not completed
+                Assert.Equal(CommandResult.Queued, send.Result);
+                Assert.False(send.IsCompleted());
+                p.Run(send);
                 Assert.Equal(CommandResult.Successed, send.Result);
                 Assert.Equal(content, File.ReadAllBytes(Path.Combine(_dir, "etc", "cfg", "link.ini")));
 
