@@ -127,13 +127,14 @@ namespace Melnoro.CfgFiles.UspdIni
 			kp.Accounting.UseModules			= iniFile.ReadValue(SectionKp, "Using_modules", true);
 			kp.Accounting.UseScheduling		= iniFile.ReadValue(SectionKp, "ZoneMaxTime", false);
 
-            // The value -1 means the key is absent and selects Ext. Otherwise 0 gives Gost, and 1
-            // or more gives Ext2 when prdata is set and Zc when it is not.
+            // The value -1 means the key is absent and leaves the space Unknown, so the caller takes
+            // it from cnt.cfg. Otherwise 0 gives GOST, and 1 or more gives DlmsComm when prdata is
+            // set and GOST_31819_21 when it is not.
             var std_format			       = iniFile.ReadValue(SectionKp, "std_format", -1);
 
             if (std_format < 0)
             {
-                UchetSpace = UchetSpace.Ext;
+                UchetSpace = UchetSpace.Unknown;
             }
             else
             {

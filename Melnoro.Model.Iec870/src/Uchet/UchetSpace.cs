@@ -39,7 +39,7 @@ namespace Melnoro.Model.Iec870.Uchet {
         UseFinalEnergy = 20,
         /// <summary>
         /// Формат ГОСТ 31819.21 и DLMS (AccountingConfig.GOST() true for both; UspdIni writes them as
-        /// std_format=1, prdata telling them apart: GOST_31819_21 without, DlmsComm with). Ext: no std_format key. Values inferred.
+        /// std_format=1, prdata telling them apart: GOST_31819_21 without, DlmsComm with). Values inferred.
         /// </summary>
         GOST_31819_21 = 21,
         DlmsComm = 22,

@@ -282,6 +282,40 @@ namespace Melnoro.Tests.Model
         }
 
         /// <summary>
+        /// A QNX controller (MP-04 on V14) with an accounting space other than the GOST formats written (no std_format in
+        /// uspd.ini, the space in cnt.cfg) and read back (ModelConverterQnx.ToModel) into a second MP-04: its accounting
+        /// space comes back as it was.
+        /// </summary>
+        [Theory]
+        [InlineData(Melnoro.Model.Iec870.Uchet.UchetSpace.DOS)]
+        [InlineData(Melnoro.Model.Iec870.Uchet.UchetSpace.GOST)]
+        public void QnxControllerAccountingSpaceComesBack(Melnoro.Model.Iec870.Uchet.UchetSpace uchetSpace)
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "melnoro-qnxspace-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                using (var model = new KpModel())
+                {
+                    var kp = model.AddMp04();
+                    kp.SoftwareType = KP_Software.Version_14xx;
+                    kp.Accounting.UchetSpace = uchetSpace;
+                    PutOnController(dir, new ModelConverterQnx().FromModel(dir + "-cache", kp, KP_HotReserveType.MainController, out _, out _, FilterConfigurationAddresses.All));
+
+                    var read = model.AddMp04();
+                    read.SoftwareType = KP_Software.Version_14xx;
+                    new ModelConverterQnx().ToModel(read, dir);
+
+                    Assert.Equal(uchetSpace, read.Accounting.UchetSpace);
+                }
+            }
+            finally
+            {
+                RemoveDirectory(dir);
+                RemoveDirectory(dir + "-cache");
+            }
+        }
+
+        /// <summary>
         /// A Linux controller (KPR-01M) reached over the IEC channel, with a meter from the template library on its
         /// second RS-485 port (one measurement from its template), written by ModelConverterLinux.FromModel (FacadeWriteCfgLinux) and read back by
         /// ToModelPhase1/ToModelPhase2 into a second KPR-01M: the files it writes are the files the reader asks
