@@ -43,6 +43,5 @@ namespace Melnoro.Model.Iec870.Uchet {
         /// </summary>
         GOST_31819_21 = 21,
         DlmsComm = 22,
-        Ext = 23,
     }
 }
