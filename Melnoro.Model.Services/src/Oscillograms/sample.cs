@@ -47,7 +47,7 @@ namespace Melnoro.Model.Services.Oscillograms
         }
 
         /// <summary>
-        /// Rebuilds a 24-bit little-endian value without sign extension; a channel not yet stored
+        /// Rebuilds a 24-bit little-endian value with its sign; a channel not yet stored
         /// reads as 0.
         /// </summary>
         public int get_analog(uint iA)
@@ -55,7 +55,7 @@ namespace Melnoro.Model.Services.Oscillograms
             int result = 0;
             if (Analog.Count >= (iA * 3 + 3))
             {
-                result = Analog[(int)iA * 3] | (Analog[(int)iA * 3 + 1] << 8) | (Analog[(int)iA * 3 + 2] << 16);
+                result = Analog[(int)iA * 3] | (Analog[(int)iA * 3 + 1] << 8) | ((sbyte)Analog[(int)iA * 3 + 2] << 16);
             }
             return result;
         }

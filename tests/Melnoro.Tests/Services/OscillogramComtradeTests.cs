@@ -90,6 +90,24 @@ namespace Melnoro.Tests.Services
         }
 
         /// <summary>
+        /// Negative samples (a float recording of values below zero): each .dat value keeps its sign, and is not read
+        /// back as a 24-bit number near 16.7 million (held at the .cfg's maximum).
+        /// </summary>
+        [Fact]
+        public void NegativeSamplesKeepTheirSign()
+        {
+            var samples = new[] { new[] { -1f, -10f }, new[] { -2f, 20f }, new[] { 3f, -30f } };
+            var records = samples.SelectMany(s => new byte[] { 0 }.Concat(s.SelectMany(BitConverter.GetBytes)));
+            Convert(Oscillogram(4, 1, 2, 0x3, samples.Length, records), out var cfgLines, out var dat);
+
+            var values = AnalogValues(cfgLines, dat, 2);
+            Assert.Equal(samples.Length, values.Length);
+            for (int r = 0; r < samples.Length; r++)
+                for (int i = 0; i < 2; i++)
+                    Assert.InRange(values[r][i], samples[r][i] - Math.Abs(samples[r][i]) * 0.01 - 0.01, samples[r][i] + Math.Abs(samples[r][i]) * 0.01 + 0.01);
+        }
+
+        /// <summary>
         /// A recording of packed 12-bit values (a main byte per channel, then the channels' low nibbles two to a byte):
         /// every record is read whole, so each sample keeps its value and its low bits.
         /// </summary>
