@@ -681,7 +681,7 @@ namespace Melnoro.Model.Services.Oscillograms
         }
 
         /// <summary>
-        /// DOS uses code page 850, UTF8 uses UTF-8, anything else the system default ANSI code
+        /// DOS uses code page 866, UTF8 uses UTF-8, anything else the system default ANSI code
         /// page.
         /// </summary>
         private byte[] StrEncode(string str)
@@ -689,7 +689,7 @@ namespace Melnoro.Model.Services.Oscillograms
             byte[] result;
             if (Traits.Encoding == comtrade_encoding.encDOS)
             {
-                result = System.Text.Encoding.GetEncoding(850).GetBytes(str);
+                result = System.Text.Encoding.GetEncoding(866).GetBytes(str);
             }
             else if (Traits.Encoding == comtrade_encoding.encUTF8)
             {

@@ -108,6 +108,25 @@ namespace Melnoro.Tests.Services
         }
 
         /// <summary>
+        /// A .cfg saved in the DOS encoding: the station's and the channels' Cyrillic names and units are written in the
+        /// Cyrillic DOS page (866), not as question marks.
+        /// </summary>
+        [Fact]
+        public void DosCfgKeepsCyrillicNames()
+        {
+            var file = new ComtradeFile { station_name = "ПС Северная", rec_dev_id = "КП1" };
+            file.Traits.Encoding = comtrade_encoding.encDOS;
+            file.Traits.NamesA.Add(0, new OscillogramChannelName { Name = "Ia" });
+            file.SetNumSamples(0, 1, 0);
+            file.FillComtradeChannels(new[] { 1f }, new[] { 0f });
+            file.SaveCfg(out var cfg);
+
+            var lines = Encoding.GetEncoding(866).GetString(cfg).Split(new[] { "\r\n" }, StringSplitOptions.None);
+            Assert.StartsWith("ПС Северная,КП1,", lines[0]);
+            Assert.StartsWith("1,Ia,,,А,", lines[2]);
+        }
+
+        /// <summary>
         /// A recording of packed 12-bit values (a main byte per channel, then the channels' low nibbles two to a byte):
         /// every record is read whole, so each sample keeps its value and its low bits.
         /// </summary>
