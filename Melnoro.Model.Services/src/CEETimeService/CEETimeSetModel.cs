@@ -103,9 +103,8 @@ namespace Melnoro.Model.Services.CEETimeService
             if (dateTime.Second >= 10) second = (dateTime.Second).ToString();
             else second = "0" + (dateTime.Second).ToString();
 
-            // Format index 0 is never used; the placeholders begin at {1}, so the string is month,
-            // day, hour, minute, second and season, and the year is left out.
-            string command = string.Format("./usettime -t{1}{2}{3}{4}{5}{6}", year, month, day, hour, minute, second, winSeason);
+            // The string is year, month, day, hour, minute, second and season.
+            string command = string.Format("./usettime -t{0}{1}{2}{3}{4}{5}{6}", year, month, day, hour, minute, second, winSeason);
 
             // Each meter gets its own -i switch; an empty array sends the command with no meter
             // IDs.

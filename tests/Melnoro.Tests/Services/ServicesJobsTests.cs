@@ -356,6 +356,30 @@ namespace Melnoro.Tests.Services
         }
 
         /// <summary>
+        /// A meter's time set over Telnet (CEETimeSetModel): the controller's usettime gets the date with its year, so
+        /// the meter takes the day set, in a year not the meter's own.
+        /// </summary>
+        [Fact]
+        public void MeterTimeIsSetWithItsYear()
+        {
+            using (NewQnxModel(out var kp))
+            {
+                var model = new Melnoro.Model.Services.CEETimeService.CEETimeSetModel(kp);
+                Assert.True(model.TelnetLogIn("127.0.0.1", "root", "1"));
+                var set = new DateTime(2025, 3, 1, 10, 20, 30);
+                Melnoro.Channel.CommandLineCallbackArgs result = null;
+                var done = new ManualResetEventSlim();
+                model.BeginSetTime(new[] { 3 }, set, Season.Winter, a =>
+                {
+                    if (a.State == Melnoro.Channel.OperationState.Done || a.State == Melnoro.Channel.OperationState.Failed) { result = a; done.Set(); }
+                });
+                Assert.True(done.Wait(20000));
+                Assert.Contains("CEE_3 ERR00", result.Context.Answer);
+                Assert.InRange(_controller.State.MeterTime(3), set, set.AddMinutes(1));
+            }
+        }
+
+        /// <summary>
         /// Files read from a QNX controller (FileReader) land in the controller's file cache, where the services read
         /// them; a file the controller lacks leaves none, and cleaning the cache removes them.
         /// </summary>
