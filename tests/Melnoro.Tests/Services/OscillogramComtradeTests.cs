@@ -90,6 +90,43 @@ namespace Melnoro.Tests.Services
         }
 
         /// <summary>
+        /// Negative samples (a float recording of values below zero): each .dat value keeps its sign, and is not read
+        /// back as a 24-bit number near 16.7 million (held at the .cfg's maximum).
+        /// </summary>
+        [Fact]
+        public void NegativeSamplesKeepTheirSign()
+        {
+            var samples = new[] { new[] { -1f, -10f }, new[] { -2f, 20f }, new[] { 3f, -30f } };
+            var records = samples.SelectMany(s => new byte[] { 0 }.Concat(s.SelectMany(BitConverter.GetBytes)));
+            Convert(Oscillogram(4, 1, 2, 0x3, samples.Length, records), out var cfgLines, out var dat);
+
+            var values = AnalogValues(cfgLines, dat, 2);
+            Assert.Equal(samples.Length, values.Length);
+            for (int r = 0; r < samples.Length; r++)
+                for (int i = 0; i < 2; i++)
+                    Assert.InRange(values[r][i], samples[r][i] - Math.Abs(samples[r][i]) * 0.01 - 0.01, samples[r][i] + Math.Abs(samples[r][i]) * 0.01 + 0.01);
+        }
+
+        /// <summary>
+        /// A .cfg saved in the DOS encoding: the station's and the channels' Cyrillic names and units are written in the
+        /// Cyrillic DOS page (866), not as question marks.
+        /// </summary>
+        [Fact]
+        public void DosCfgKeepsCyrillicNames()
+        {
+            var file = new ComtradeFile { station_name = "ПС Северная", rec_dev_id = "КП1" };
+            file.Traits.Encoding = comtrade_encoding.encDOS;
+            file.Traits.NamesA.Add(0, new OscillogramChannelName { Name = "Ia" });
+            file.SetNumSamples(0, 1, 0);
+            file.FillComtradeChannels(new[] { 1f }, new[] { 0f });
+            file.SaveCfg(out var cfg);
+
+            var lines = Encoding.GetEncoding(866).GetString(cfg).Split(new[] { "\r\n" }, StringSplitOptions.None);
+            Assert.StartsWith("ПС Северная,КП1,", lines[0]);
+            Assert.StartsWith("1,Ia,,,А,", lines[2]);
+        }
+
+        /// <summary>
         /// A recording of packed 12-bit values (a main byte per channel, then the channels' low nibbles two to a byte):
         /// every record is read whole, so each sample keeps its value and its low bits.
         /// </summary>
