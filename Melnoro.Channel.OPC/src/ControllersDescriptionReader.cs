@@ -11,19 +11,21 @@ namespace Melnoro.Channel.OPC
 
     /// <summary>
     /// Reads description and processor type of each controller, plus each channel's description, in
-    /// one pass; the constructor blocks until the server's first data callback arrives.
+    /// one pass; the constructor blocks until the server's first data callback arrives, or for
+    /// FirstDataTimeout at most.
     /// </summary>
     public class ControllersDescriptionReader
     {
         private const string ControllerTypeProperty = ".Тип_ЦП";
         private const string DescriptionProperty = ".Описание";
+        private const int FirstDataTimeout = 10000;
 
         private OpcServer _server;
         private readonly string[] _controllers;
 
         /// <summary>
         /// Used only during construction and disposed once the first callback has filled the
-        /// dictionaries.
+        /// dictionaries or FirstDataTimeout has passed.
         /// </summary>
         private readonly Group _controllerGroup;
         private readonly Dictionary<string, string> _channelsDescriptions;
@@ -58,9 +60,9 @@ namespace Melnoro.Channel.OPC
 
             this._controllerGroup.AddItems(items);
 
-            // Blocks with no timeout; if the server never raises DataChanged, construction never
-            // returns.
-            this._completed.WaitOne();
+            // If the server never raises DataChanged (no items, or none it knows), construction
+            // returns after FirstDataTimeout with nothing read.
+            this._completed.WaitOne(FirstDataTimeout);
             this._controllerGroup.Dispose();
         }
 
@@ -112,7 +114,7 @@ namespace Melnoro.Channel.OPC
         {
             var name = item.ItemId.Replace(ControllerTypeProperty, string.Empty);
             // Convert.ToInt32 throws if the value is null or not numeric, which aborts the rest of
-            // this callback and leaves the constructor waiting.
+            // this callback and leaves the constructor waiting for FirstDataTimeout.
             this._controllersTypes[name] = (ValneviaControllerType)Convert.ToInt32(item.Value);
         }
     }

@@ -49,5 +49,22 @@ namespace Melnoro.Tests.OpcCore
                 OpcDaSpace.Clear();
             }
         }
+
+        [Fact]
+        public void ServerWithNoChannelsFindsNoControllers()
+        {
+            OpcDaSpace.Clear();
+            try
+            {
+                var search = new OpcChannelSearch();
+                Assert.True(System.Threading.Tasks.Task.Run(() => search.Run()).Wait(60000), "the search did not end");
+                Assert.True(search.Succeded);
+                Assert.Empty(search.Controllers);
+            }
+            finally
+            {
+                OpcDaSpace.Clear();
+            }
+        }
     }
 }
