@@ -215,6 +215,23 @@ namespace Melnoro.Tests.Services
         }
 
         /// <summary>
+        /// A TU command that carries no value (no configuration data) goes to the controller as off, the state its
+        /// executor takes for a missing value, and ends.
+        /// </summary>
+        [Fact]
+        public void ATuWithoutAValueGoesAsOff()
+        {
+            int iec = _controller.StartIec104(0, 1, null);
+            using (var p = new Pipeline(0, 0, iec))
+            {
+                var tu = ObjectCommandFactory.Create(p.Space, p.Agent, CommandType.SendCommandTu);
+                tu.CommandData.Set(PropertyType.MelnoroAddr, 10950u);
+                Assert.Equal(CommandResult.Successed, p.Run(tu).Result);
+                Assert.False(_controller.State.Get(10950).ToBool());
+            }
+        }
+
+        /// <summary>
         /// The reserve kit of a Linux hot-standby pair on the IEC channel: after a TU to the main controller, a TU for the
         /// reserve one (the manager's role set to it, as the terminal and TU pages set it) reaches the reserve kit (its
         /// stand-in on the agent's second host, 127.0.0.2), not the main one.

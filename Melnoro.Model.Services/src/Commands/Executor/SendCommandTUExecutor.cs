@@ -1,3 +1,4 @@
+using System.Linq;
 using Grid;
 using Grid.Commands;
 using Melnoro.IKPBasis;
@@ -27,8 +28,9 @@ namespace Melnoro.Model.Services.Commands.Executor
             // unsigned number.
             _addressTU = (uint)command.CommandData.Get<int>(PropertyType.MelnoroAddr);
             _selectionExecution = command.CommandData.Get(PropertyType.SelectAcceptCommandTU, false);
-            // Only the first byte of the configuration data is sent as the command state.
-            _state = command.CommandData.Get<byte[]>(PropertyType.Data, new byte[0])[0];
+            // Only the first byte of the configuration data is sent as the command state; empty
+            // data (the property's default) gives 0.
+            _state = command.CommandData.Get<byte[]>(PropertyType.Data, new byte[0]).FirstOrDefault();
         }
         #endregion
 
