@@ -171,12 +171,13 @@ namespace Melnoro.Model.Services.Commands
         {
             lock (_guard)
             {
+                // The timeout is read only when the executor is built, and only a CommandLineExecutor
+                // uses it. It is stored before the command is queued, so the processor finds it. The
+                // entry is removed when the command completes.
+                _commandsTimeoutMs[command.Id] = timeoutMs;
                 _newCommands.Enqueue(command);
             }
             _newCommandEvent.Set();
-            // The timeout is read only when the executor is built, and only a CommandLineExecutor
-            // uses it. The entry is removed when the command completes.
-            _commandsTimeoutMs[command.Id] = timeoutMs;
             return true;
         }
 
