@@ -32,10 +32,16 @@ namespace Melnoro.Model.Services.Commands.Channel
         private readonly Dictionary<int, OperationContext> _operations;
         private readonly Dictionary<int, ICommand> _commands;
         /// <summary>
-        /// Static, so one dispatcher is shared by every instance, and Close on any instance
-        /// disposes it for all of them.
+        /// Static, so one dispatcher is shared by every instance; Close disposes it only when no
+        /// other instance still has its controller channel open on it.
         /// </summary>
         private static KPDispatcher _opcDispatcher;
+        /// <summary>
+        /// Instances whose controller channel is open on the shared dispatcher. This count and the
+        /// dispatcher are guarded by DispatcherGuard, shared by every instance.
+        /// </summary>
+        private static int _dispatcherUsers;
+        private static readonly object DispatcherGuard = new object();
 
         private readonly AgentController _agent;
         private readonly OPCType _opcType;
@@ -174,7 +180,7 @@ namespace Melnoro.Model.Services.Commands.Channel
 
         /// <summary>
         /// Terminal states here also call CheckAndClose, so finishing the last pending read closes
-        /// the controller channel and the shared dispatcher.
+        /// the controller channel, and the shared dispatcher when no other instance uses it.
         /// </summary>
         private void Command_OnStateChange(object sender, CommandStateChangeArgs e)
         {
@@ -287,18 +293,21 @@ namespace Melnoro.Model.Services.Commands.Channel
         }
 
         /// <summary>
-        /// Also disposes the static dispatcher, so the next Connection call builds a new one.
+        /// Also disposes the static dispatcher when no other instance has its channel open on it,
+        /// so the next Connection call builds a new one.
         /// </summary>
         public void Close()
         {
             lock (_guard)
+            lock (DispatcherGuard)
             {
                 if (_kpChannel != null)
                 {
                     _kpChannel.Close();
                     _kpChannel = null;
+                    _dispatcherUsers--;
                 }
-                if (_opcDispatcher != null)
+                if (_opcDispatcher != null && _dispatcherUsers == 0)
                 {
                     _opcDispatcher.Dispose();
                     _opcDispatcher = null;
@@ -596,6 +605,7 @@ namespace Melnoro.Model.Services.Commands.Channel
         private IKP2 Connection()
         {
             lock (_guard)
+            lock (DispatcherGuard)
             {
                 // Reopens when either setting changed, closing the old channel first.
                 if (SameConnectionConfig() && _kpChannel != null)
@@ -630,14 +640,18 @@ namespace Melnoro.Model.Services.Commands.Channel
                 }
                 KPCommandState state = default(KPCommandState);
                 string stateText = null;
-                _kpChannel = _opcDispatcher.OpenKP(opcTag, password, KPPriority.Normal, out state, out stateText);
-                // On an open error the dispatcher is dropped so the next call builds a fresh one;
-                // the tag and password are not recorded, so that call retries the open.
+                var kpChannel = _opcDispatcher.OpenKP(opcTag, password, KPPriority.Normal, out state, out stateText);
+                // An instance that had no channel open becomes a user of the dispatcher.
+                if (_kpChannel == null)
+                    _dispatcherUsers++;
+                _kpChannel = kpChannel;
+                // On an open error the channel is closed, and the dispatcher with it unless another
+                // instance uses it, so the next call builds a fresh one; the tag and password are not
+                // recorded, so that call retries the open.
                 if (state == KPCommandState.Error)
                 {
                     LogManager.GetCurrentClassLogger().Error("Сбой при открытии канала к {0}: {1}", opcTag, stateText);
                     Close();
-                    _opcDispatcher = null;
                     // This may hold whatever OpenKP returned despite the error; the callers treat
                     // only null as a failed open.
                     return _kpChannel;
