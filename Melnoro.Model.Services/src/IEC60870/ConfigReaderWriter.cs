@@ -92,9 +92,10 @@ namespace Melnoro.Model.Services.IEC60870
 			}
 			if (!TryConnect(false, false))
 			{
-				// Only the connect attempt with the hot-reserve master flag is made here; its
-				// result is discarded and the method returns Res.ConnectionError whatever it
-				// yields.
+				// GetConnectionString only builds the kit's display text (name and address) and
+				// connects nowhere; its result is discarded. TryConnect has already tried the
+				// service's connection and notified its failure, and the method returns
+				// Res.ConnectionError.
 				Agent.GetConnectionString(fz == KP_HotReserveType.MainController, true, true);
 				err = Res.ConnectionError;
 				return false;
