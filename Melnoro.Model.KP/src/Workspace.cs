@@ -531,14 +531,13 @@ namespace Melnoro.Model.KP
             // object itself but not its children.
             if (maxDepth == 0)
                 return;
-            var parentMaxDepth = maxDepth;
-            // Children are called with the original depth, not the decremented one, so recursion
-            // does not shrink with depth; it ends only when the tree has no more children.
+            // Children get one level less, so the default depth 1 refreshes the object and its
+            // children but not theirs.
             maxDepth--;
 
             foreach (var child in objectBase.Children(Relation.Attach))
             {
-                RefreshObjectDataIfNeed(child, parentMaxDepth);
+                RefreshObjectDataIfNeed(child, maxDepth);
             }
 
             // An agent's kits are linked rather than Out children, so they and their children are
@@ -549,10 +548,10 @@ namespace Melnoro.Model.KP
                 {
                     if (link.To.Definition.Type == ObjectType.Controller)
                     {
-                        RefreshObjectDataIfNeed(link.To, parentMaxDepth);
+                        RefreshObjectDataIfNeed(link.To, maxDepth);
                         foreach (var child in link.To.Children(Relation.Attach))
                         {
-                            RefreshObjectDataIfNeed(child, parentMaxDepth);
+                            RefreshObjectDataIfNeed(child, maxDepth);
                         }
                     }
                 }
