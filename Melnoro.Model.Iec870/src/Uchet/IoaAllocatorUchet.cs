@@ -235,14 +235,14 @@ namespace Melnoro.Model.Iec870.Uchet
         {
             switch (uchetSpace)
             {
-                case UchetSpace.Basic:
+                case UchetSpace.DOS:
                     if (ioa >= (int)IoaCommon.UchetTiiDos && ioa < (int)IoaCommon.UchetTiiDosEnd)
                         return true;
 
                     if (ioa >= (int)IoaCommon.UchetCeeTii && ioa < (int)IoaCommon.UchetCeeFree)
                         return true;
                     break;
-                case UchetSpace.DOS:
+                case UchetSpace.Basic:
                 case UchetSpace.CustomStep:
                     if (ioa >= (int)IoaCommon.UchetCeeTii && ioa < (int)IoaCommon.UchetCeeFree)
                         return true;

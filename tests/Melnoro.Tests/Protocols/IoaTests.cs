@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Melnoro.IKPBasis.CEE;
 using Melnoro.IKPBasis.KP;
 using Melnoro.IKPBasis.ObjId;
+using Melnoro.Logic.KP;
 using Melnoro.Model.Iec870;
 using Melnoro.Model.Iec870.KPR;
 using Melnoro.Model.Iec870.USPD;
@@ -45,6 +46,21 @@ namespace Melnoro.Tests.Protocols
             var err = new TOI(EModule.ModuleUSO, 2, ETypePin.FailTM, 1);
             Assert.Equal((int)IoaUspd.ModuleUSO_State + 16 + 1, IoaConverter.GetIoa(err, DefaultProtoAddresing.Uspd));
             Assert.Equal(0, IoaConverter.GetIoa(null, DefaultProtoAddresing.Kpr));
+        }
+
+        /// <summary>
+        /// The DOS TII area (from 32272) is a TII range of the DOS layout; in the basic layout the same addresses
+        /// belong to meter 46, whose pin comes back by the meter rule.
+        /// </summary>
+        [Fact]
+        public void OnlyTheDosLayoutHasTheDosTiiArea()
+        {
+            var dos = new HelperUchet { uchetSpace = UchetSpace.DOS };
+            Assert.True(dos.HasUchetRangeTii(dos.UchetIoaTiiById(1, PinnumUchet.Profile1_Am)));
+            var basic = new HelperUchet { uchetSpace = UchetSpace.Basic };
+            var ioa = basic.UchetIoaCeeById(46, (PinnumUchet)15);
+            Assert.False(basic.HasUchetRangeTii(ioa));
+            Assert.Equal(15, basic.UchetPinnumByIoa(ioa));
         }
 
         [Fact]
