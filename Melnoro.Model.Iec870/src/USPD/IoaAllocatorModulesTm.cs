@@ -107,12 +107,16 @@ namespace Melnoro.Model.Iec870.USPD
         /// <returns>Номер объекта в модуле</returns>
         internal static int PinnumByIoa(int ioa)
         {
-            // At and above 20480 the slots are taken as aligned to 8 modulo 24, and below it as
-            // aligned to 2. For example, 20488 gives pin 0 and 20490 gives pin 2.
+            // The data ranges from 20480 (ТИТ) start at 8 modulo 24, those from 18432 (ТУ) at 0,
+            // and the lower ones (ТС, состояние ТУ) at 16. For example, 20480, 18432 and 4096
+            // give pin 0, and 4098 gives pin 2.
             if (ioa >= 20480)
                 return (ioa - 8) % ModuleDataStep;
 
-            return (ioa - 2) % ModuleDataStep;
+            if (ioa >= 18432)
+                return ioa % ModuleDataStep;
+
+            return (ioa - 16) % ModuleDataStep;
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Reflection;
 using Melnoro.IKPBasis.CEE;
 using Melnoro.IKPBasis.KP;
 using Melnoro.IKPBasis.ObjId;
@@ -46,6 +47,19 @@ namespace Melnoro.Tests.Protocols
             var err = new TOI(EModule.ModuleUSO, 2, ETypePin.FailTM, 1);
             Assert.Equal((int)IoaUspd.ModuleUSO_State + 16 + 1, IoaConverter.GetIoa(err, DefaultProtoAddresing.Uspd));
             Assert.Equal(0, IoaConverter.GetIoa(null, DefaultProtoAddresing.Kpr));
+        }
+
+        /// <summary>
+        /// A module pin comes back from its USPD address: TS data from 4096, TU data from 19200 and TIT data from
+        /// 20480 (IoaAllocatorModulesTm.PinnumByIoa, internal).
+        /// </summary>
+        [Fact]
+        public void ModulePinsComeBackFromTheirAddresses()
+        {
+            var pinnumByIoa = typeof(IoaConverter).Assembly.GetType("Melnoro.Model.Iec870.USPD.IoaAllocatorModulesTm")
+                .GetMethod("PinnumByIoa", BindingFlags.NonPublic | BindingFlags.Static);
+            foreach (var toi in new[] { new TOI(EModule.ModuleTS, 0, ETypePin.InputTS, 0), new TOI(EModule.ModuleUSO, 1, ETypePin.OutputTU, 5), new TOI(EModule.ModuleTIT, 2, ETypePin.InputTIT, 3) })
+                Assert.Equal(toi.Pinnum, (int)pinnumByIoa.Invoke(null, new object[] { IoaConverter.GetIoa(toi, DefaultProtoAddresing.Uspd) }));
         }
 
         /// <summary>
