@@ -83,7 +83,7 @@ namespace Melnoro.Model.KP
         /// </summary>
         public int TypeInputTS() 
         {    
-            return _wrapper.TotalTS;
+            return _wrapper.ValueVoltageTS;
         }
 
         #endregion

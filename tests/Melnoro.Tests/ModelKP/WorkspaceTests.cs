@@ -115,5 +115,36 @@ namespace Melnoro.Tests.ModelKP
                 storage.Close();
             }
         }
+
+        /// <summary>
+        /// A КПР-01М's capabilities (Controller.ProbeCapabilities) come from its modification code: "8ТС24" gives
+        /// eight input TS whose type is their 24 V.
+        /// </summary>
+        [Fact]
+        public void AKprsInputTsTypeComesFromItsModificationCode()
+        {
+            using (var shipped = new ShippedDictionary())
+            {
+                var dictionary = new DictionaryMelnoro { ConnectionString = shipped.ConnectionString };
+                dictionary.Load();
+                var storage = StorageFactory.GetStorageInstance(Path.Combine(shipped.Folder, "AddressSpaceNG.xml"));
+                var space = new Grid.AddressSpace(dictionary, new ObjectFactory(dictionary), new PropertyFactory(), storage, new InstantStoreStrategy(storage));
+                var logic = new RightLogic.RightLogic();
+                logic.Init(space);
+                var root = space.AddObject(null, ObjectConsts.MelnoroRoot);
+                var workspace = new Workspace(space, root, logic, shipped.Folder);
+                workspace.Refresh(false);
+
+                var channel = logic.AddObject(root, dictionary.GetObjectByID((int)ObjectConsts.MelnoroOpc3Connect), 1);
+                var agent = logic.AddObject(channel, dictionary.GetObjectByID((int)ObjectConsts.MelnoroControllerKPR01M), 1);
+                var device = agent.Links.Single(l => l.Relation == Relation.Attach).To;
+                device.Set(PropertyType.Type, "КПР-01М-5(10)-230-2R2EС-8ТС24-2ТУ-ИП230");
+                workspace.Refresh(false);
+                var capabilities = workspace.ControllerByObject(device).ProbeCapabilities();
+                Assert.Equal(8, capabilities.TotalInputTS());
+                Assert.Equal(24, capabilities.TypeInputTS());
+                storage.Close();
+            }
+        }
     }
 }
