@@ -38,7 +38,7 @@ namespace Melnoro.IKPBasis.CommonExtensions
       /// </summary>
       WebNoMs,
       /// <summary>
-      /// ddd MMM dd HH:mm:ss yyyyY  (Для плагинов)
+      /// ddd MMM dd HH:mm:ss yyyy  (Для плагинов)
       /// </summary>
       Plugins,
       /// <summary>
@@ -100,6 +100,19 @@ namespace Melnoro.IKPBasis.CommonExtensions
     /// </summary>
     private const string ComtradeFileFormat = "MM\\/dd\\/yy,HH:mm:ss.ffffff";
     private const string TimeFileFormat = "HH:mm:ss";
+    private const string DefaultFormat = "dd\"/\"MM\"/\"yyyy HH:mm:ss";
+    private const string LogFormat = "dd.MM.yyyy HH:mm:ss";
+    private const string LogNoMsFormat = "dd.MM.yyyy HH:mm:ssfff";
+    private const string StandardFormat = "yyyyMMdd-HHmmss";
+    private const string LogTimestampFormat = "HH:mm:ss dd\\/MM\\/yyyy";
+    private const string PluginsFormat = "ddd MMM dd HH:mm:ss yyyy";
+    private const string ForTestFormat = "yyyy-MM-dd_hh-mm-ss";
+    private const string SwVersionFormat = "yy.MM.dd.HH";
+    private const string SwVersionDateFormat = "dd MMMM yyyyг";
+    private const string CompactFormat = "yyyyMMddHHmmss";
+    private const string JrnFileNameFormat = "\"Jrnl_\"yyyyMMdd_Hmsfff";
+    private const string LogFileNameFormat = "dd_MM_yyyy";
+    private const string AsciizTimestampFormat = "yyyy.MM.dd HH:mm:ss.fff";
 
     /// <summary>
     /// Функция Для DateTime. Конвертация формата в строку
@@ -109,12 +122,53 @@ namespace Melnoro.IKPBasis.CommonExtensions
     /// <returns>Строка. Без ошибок</returns>
     public static string ToString(this DateTime dateTime, DateFormat.Type type)
     {
-      // Only OscFileName, ComtradeFile and Time set a format here. Every other Type leaves the
+      // Each Type with a pattern of its own sets it here. Custom, Extended and File leave the
       // format empty, and DateTime.ToString("") then uses the general "G" pattern of the current
       // culture.
       var format = string.Empty;
       switch (type)
       {
+        case Type.Default:
+          format = DefaultFormat;
+          break;
+        case Type.Log:
+        case Type.Web:
+          format = LogFormat;
+          break;
+        case Type.LogNoMs:
+        case Type.WebNoMs:
+          format = LogNoMsFormat;
+          break;
+        case Type.Standard:
+          format = StandardFormat;
+          break;
+        case Type.LogTimestamp:
+          format = LogTimestampFormat;
+          break;
+        case Type.Plugins:
+          format = PluginsFormat;
+          break;
+        case Type.ForTest:
+          format = ForTestFormat;
+          break;
+        case Type.SwVersion:
+          format = SwVersionFormat;
+          break;
+        case Type.SwVersionDate:
+          format = SwVersionDateFormat;
+          break;
+        case Type.Compact:
+          format = CompactFormat;
+          break;
+        case Type.JrnFileName:
+          format = JrnFileNameFormat;
+          break;
+        case Type.LogFileName:
+          format = LogFileNameFormat;
+          break;
+        case Type.AsciizTimestamp:
+          format = AsciizTimestampFormat;
+          break;
         case Type.OscFileName:
           format = OscFileNameFormat;
           break;
@@ -126,7 +180,7 @@ namespace Melnoro.IKPBasis.CommonExtensions
           break;
       }
 
-      // Culture-dependent. Month and day names and the ":" time separator in "G" follow the thread
+      // Culture-dependent. Month and day names, the ":" time separator and "G" follow the thread
       // culture.
       return dateTime.ToString(format);
     }

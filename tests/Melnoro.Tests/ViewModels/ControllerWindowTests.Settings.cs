@@ -138,6 +138,8 @@ namespace Melnoro.Tests.ViewModels
                 Assert.False(dialog.WriteNetworkSettingsCommand.CanExecute(null));
                 dialog.CheckConnectionCommand.Execute(null);
                 Assert.True(dialog.ConnectionExists, string.Join("\n", _dialogs));
+                // the time of the check, as the log pattern (DateFormat.Type.Log) writes it
+                Assert.Equal(dialog.DateTimeConnectionStatus.ToString("dd.MM.yyyy HH:mm:ss"), dialog.TimeDataConnectionStatusName);
 
                 var lan1 = dialog.LanInterfaces.First();
                 lan1.DhcpActive = true;
