@@ -78,10 +78,11 @@ namespace Melnoro.Model.Services.Update
 
       if (_agentController.ModeChangeIP)
       {
-        // A failed IP change is reported, yet the version check still runs afterwards.
+        // A failed IP change is reported and ends the run before the version check.
         if (!ControllerUtils.ChangeControllerIp(_agentController, string.Empty, HotReserveType))
         {
           NotifyFail(Properties.Resources.PingFail);
+          return;
         }
       }
       GetVersionMelnoro();

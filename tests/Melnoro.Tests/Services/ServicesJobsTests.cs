@@ -130,6 +130,23 @@ namespace Melnoro.Tests.Services
         }
 
         /// <summary>
+        /// Preparation of a QNX controller in IP-change mode whose address cannot be changed (no MAC address known):
+        /// the run fails there, and no version check of the helper follows.
+        /// </summary>
+        [Fact]
+        public void QnxControllerWhoseIpChangeFailsIsNotPrepared()
+        {
+            using (NewQnxModel(out var kp))
+            {
+                kp.Agent.ModeConnectProp.Set(1);
+                var preparer = new Preparer(kp.Agent, ServiceLocator.Current, KP_HotReserveType.MainController);
+                Assert.False(Run(preparer));
+                Assert.Equal(0, preparer.StagesComplitedCnt);
+                Assert.Null(preparer.State);
+            }
+        }
+
+        /// <summary>
         /// Backup and restore of a QNX controller (BackupControllersFirmware, as the controller window runs it): the
         /// backup lists the controller's directories, reads each file (logs left out) into a ZIP; the files then changed
         /// on the controller are put back by the restore, which first saves the current state beside the archive.
