@@ -2619,10 +2619,9 @@ namespace Melnoro.Model.Services.Update
                 else {
                     _stageIsPassed = true;
                 }
-                // True only for a recognised disk that is not the older kind. The caller reads
-                // this as isOld, so a recognised new disk selects /tmp_update/. The flag's name
-                // does not describe which case it stands for.
-                _param1Success = removableDiskData && !isOldController;
+                // True only for a recognised disk of the older kind (the one with partitions). The
+                // caller reads this as isOld, so that disk selects /tmp_update/.
+                _param1Success = removableDiskData && isOldController;
             }
             else
             {

@@ -54,8 +54,9 @@ namespace Melnoro.Tests.Services
         }
 
         /// <summary>
-        /// A QNX package sent in parts to an MP-04 on the older disk layout (no /bin/safe): the helper started, the
-        /// software structure and disk checked, virtual disks made by vdir for the script folder and /tmp_update, each
+        /// A QNX package sent in parts to an MP-04 on the older disk layout (partitioned: /bin/safe, hd0t78 in df): the
+        /// helper started, the software structure and disk checked, virtual disks made by vdir for the script folder and
+        /// /tmp_update, each
         /// part sent and unpacked by its background script, the unpacked files checked by size, then the new system
         /// copied over the root by the last script; the version it installs (/TM/ver) is the package's.
         /// </summary>
@@ -65,6 +66,7 @@ namespace Melnoro.Tests.Services
             PutFile("melnoro.ini", "[Main]\nTHard=MP-04\nModif=2\nTotalDisk=8000\nFreeDisk=5000\nFID=14.2\n");
             PutFile("/TM/melnoro", "#!/bin/sh\n# Version: 4.8.2\n");
             PutFile("/bin/vdir", "vdir");
+            PutFile("/bin/safe", "safe");
             PutFile("/TM/auth", "auth");
             PutFile("/TM/ver", "3.4.0\n");
             PutFile("/Rescue/fscn", "fscn");
@@ -98,6 +100,7 @@ namespace Melnoro.Tests.Services
                 Assert.Equal(new string('s', 200), ReadFile("/TM/sbor"));
                 Assert.False(File.Exists(Path.Combine(_dir, "bin", "iu_old")));
                 Assert.False(Directory.Exists(Path.Combine(_dir, "Rescue")));
+                Assert.Contains(_controller.TelnetReceived, l => l.EndsWith("vdir -D -m40M -n /tmp_update"));
                 Assert.False(Directory.Exists(Path.Combine(_dir, "tmp_update", "SWParts", "NS")));
                 Assert.False(File.Exists(Path.Combine(_dir, "tmp", "script.run")));
             }
