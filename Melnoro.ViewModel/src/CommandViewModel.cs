@@ -388,7 +388,6 @@ namespace Melnoro.ViewModel
       }
 
       accessLevel.CurrentUser = vmodel.CurrentUser;
-      audit.AddRecord("Отмена авторизации");
       audit.AuthorizedUser(vmodel.CurrentUser.Username);
       audit.AddRecord("Авторизация выполнена");
       var controllers = Locator.GetInstance<ControllersListViewModel>();

@@ -1294,5 +1294,23 @@ namespace Melnoro.Tests.ViewModels
             Assert.EndsWith("Смена пользователя", lines[lines.Count - 2]);
             Assert.EndsWith("Отмена авторизации", lines.Last());
         }
+
+        /// <summary>
+        /// A change of user logged on with the right password: the journal gets the change and the log-on, and no
+        /// cancelled log-on.
+        /// </summary>
+        [Fact]
+        public void ChangeOfUserLoggedOnIsJournalledWithoutACancel()
+        {
+            _windows = msg =>
+            {
+                ((LogonDialogViewModel)msg.DataContext).Password = "secret";
+                return MessageBoxResult.OK;
+            };
+            SimpleIoc.Default.GetInstance<CommandViewModel>().LogonCommand.Execute(true);
+
+            var texts = SimpleIoc.Default.GetInstance<Melnoro.Model.Services.Audit.IAudit>().Records().Select(r => r.Text).ToList();
+            Assert.Equal(new[] { "Смена пользователя", "Авторизация выполнена" }, texts.Skip(texts.Count - 2));
+        }
     }
 }
