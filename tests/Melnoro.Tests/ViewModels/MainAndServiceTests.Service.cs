@@ -258,6 +258,88 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
+        /// The disk replacement wizard's firmware step run again after its IP change failed (the user cancels it), then
+        /// through (the address set over the UDP service, the QNX package installed), and the configuration written:
+        /// the controller gets back the password the configurator held before the step (the stand-in plays the new disk,
+        /// with the default password, from the start), not the default the first run left in its place.
+        /// </summary>
+        [Fact]
+        public void DiskReplacementWizardRestoresTheUsersPasswordAfterARepeatedFirmwareStep()
+        {
+            var dir = Path.Combine(_shipped.Folder, "kp");
+            foreach (var file in new[] { "TM/auth", "bin/vdir", "etc/config/sysinit" })
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(dir, file)));
+                File.WriteAllText(Path.Combine(dir, file), file);
+            }
+            File.WriteAllText(Path.Combine(dir, "TM", "melnoro"), "#!/bin/sh\n# Version: 4.8.2\n");
+            File.WriteAllText(Path.Combine(dir, "melnoro.ini"), "[Main]\nTHard=MP-04\nModif=2\nTotalDisk=8000\nFreeDisk=5000\nFID=14.2\n[en0]\nMAC=020000004801\n");
+            var package = Path.Combine(_shipped.Folder, "mp04_3.5.0.tar.gz");
+            using (var stream = File.Create(package))
+            using (var writer = SharpCompress.Writers.WriterFactory.Open(stream, SharpCompress.Common.ArchiveType.Tar, new SharpCompress.Writers.WriterOptions(SharpCompress.Common.CompressionType.GZip)))
+            {
+                writer.Write("ver", new MemoryStream(System.Text.Encoding.ASCII.GetBytes("3.5.0\n")), DateTime.Now);
+                writer.Write("NS/TM/msgdt", new MemoryStream(System.Text.Encoding.ASCII.GetBytes("msgdt")), DateTime.Now);
+            }
+            var servicePath = Melnoro.Model.Properties.Settings.Default.MelnoroServiceFilePath;
+            Melnoro.Model.Properties.Settings.Default["MelnoroServiceFilePath"] = Path.Combine(dir, "TM", "melnoro");
+            var controller = StartQnxController(dir, out var restore);
+            Melnoro.Model.Properties.Settings.Default.UdpPort = controller.StartUdp(0);
+            Melnoro.Model.Properties.Settings.Default.UdpBroadcastAddress = "127.0.0.1";
+            try
+            {
+                var agent = TheController.ControllerAgent;
+                agent.MACAddress = "020000004801";
+                var ipChanges = 0;
+                _windows = msg =>
+                {
+                    switch (msg.DataContext)
+                    {
+                        case Melnoro.ViewModel.DialogViewModels.DiskManager.DiskReplacementWizardViewModel wizard:
+                            wizard.SelectedPageIndex = 1;
+                            wizard.SelectedPageIndex = 2;
+                            _pickedFile = package;
+                            wizard.SelectFirmwareArchivePath.Execute(null);
+                            // the operator's password the configurator holds for the controller
+                            agent.PasswordProp.Set("Us3rpw");
+                            // the IP change cancelled: the step fails and the wizard stays; then run again
+                            wizard.SelectedPageIndex = 3;
+                            Assert.Equal(2, wizard.SelectedPageIndex);
+                            wizard.SelectedPageIndex = 3;
+                            Assert.Equal(3, wizard.SelectedPageIndex);
+                            wizard.SelectedPageIndex = 4;
+                            break;
+                        case SlowOperationIndicatorViewModel _ when ipChanges++ == 0:
+                            return MessageBoxResult.Cancel;
+                        case SlowOperationIndicatorViewModel change:
+                            Assert.True(SpinWait.SpinUntil(() => change.NeedClose || change.Failed, 60000));
+                            break;
+                        case UpgradeFirmwareViewModel upgrade:
+                            Assert.True(SpinWait.SpinUntil(() => upgrade.NeedClose || upgrade.Failed, 180000));
+                            break;
+                        case ServiceWorkProgressViewModel progress:
+                            return WaitCompleted(progress);
+                        case Valnevia.Controls.ViewModel.CommandsViewModel commands:
+                            WaitClosed(commands);
+                            break;
+                    }
+                    return MessageBoxResult.OK;
+                };
+                ServiceVM.OpenDiskManagerCommand.Execute(null);
+
+                Assert.Equal("Us3rpw", agent.Password);
+                Assert.Equal("Us3rpw", controller.State.SystemPassword("root", null));
+            }
+            finally
+            {
+                restore();
+                Melnoro.Model.Properties.Settings.Default.UdpBroadcastAddress = "255.255.255.255";
+                Melnoro.Model.Properties.Settings.Default.UdpPort = 4800;
+                Melnoro.Model.Properties.Settings.Default["MelnoroServiceFilePath"] = servicePath;
+            }
+        }
+
+        /// <summary>
         /// Setting the clock of a KPR-01M (Service tab, SetTimeCommand) whose agent's ASDU address the controller refuses:
         /// its command line does not complete, and closing its window cancels it at once, the running exchange
         /// interrupted and the command ended cancelled.

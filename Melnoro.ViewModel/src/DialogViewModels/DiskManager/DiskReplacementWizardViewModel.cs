@@ -852,10 +852,10 @@ namespace Melnoro.ViewModel.DialogViewModels.DiskManager
         /// </summary>
         private bool SetIpToController()
         {
-            // The user's password is saved before it is replaced by the default. The freshly
-            // installed controller is reached with the default password, and RestorePassword
-            // writes this saved value back once the configuration has been written.
-            _userSettedPassword = _agentController.Password;
+            // The user's password is saved, on the first run only, before it is replaced by the
+            // default. The freshly installed controller is reached with the default password, and
+            // RestorePassword writes this saved value back once the configuration has been written.
+            _userSettedPassword = _userSettedPassword ?? _agentController.Password;
 
             string defaultPassword = (string)_agentController.PasswordProp.Definition.DefaultValue;
             // This must stay before SetIPController, which talks to the controller with the
