@@ -741,12 +741,11 @@ namespace Melnoro.ViewModel.DialogViewModels.DiskManager
             bool result = false;
             bool restored = false;
 
-            // The result of the main configuration write is overwritten by the network write on
-            // the next line, so only the network write decides success, the report line and
-            // whether the password is restored.
+            // Both the main configuration write and the network write must succeed; together they
+            // decide success, the report line and whether the password is restored.
             result = FileService.WriteConfig(_agentController, _hotReserveType);
 
-            result = FileService.WriteNetworkConfig(_agentController, _hotReserveType);
+            result &= FileService.WriteNetworkConfig(_agentController, _hotReserveType);
 
             if (result)
             {
