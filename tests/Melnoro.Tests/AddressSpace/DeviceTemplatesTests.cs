@@ -151,6 +151,55 @@ namespace Melnoro.Tests.Dictionaries
         }
 
         [Fact]
+        public void TheDeviceListIsSavedAsXmlUnderABareFileNameAndReadBack()
+        {
+            var current = Directory.GetCurrentDirectory();
+            using (var shipped = new ShippedDictionary())
+            {
+                var reader = new DeviceInfoXmlReader("ASUTP.xml", p => 0, OuterFunctions._FilterNameFunction, ExtensionMain._GetNameFunction, OuterFunctions._GetExcludedModification);
+                var devices = reader.GetDeviceInfoFromFile(WriteTemplateSet(shipped.Folder), false).ToList();
+                try
+                {
+                    Directory.SetCurrentDirectory(shipped.Folder);
+
+                    Assert.True(DeviceInfoSerializer.SaveListDevicesToXml(devices, "devices.xml"));
+                    Assert.Equal(new[] { "MERC230", "SET4TM" }, reader.ReadOutputDeviceList("devices.xml").Select(d => d.TemplateCsv));
+                    // The rewrite of a template file (ConverterUtils) saves its document the same way.
+                    var document = System.Xml.Linq.XDocument.Load("devices.xml");
+                    var root = document.Root;
+                    document.RemoveNodes();
+                    Assert.True(DeviceInfoSerializer.SaveToXml(document, root, "devices.xml"));
+                }
+                finally
+                {
+                    Directory.SetCurrentDirectory(current);
+                }
+            }
+        }
+
+        [Fact]
+        public void TheDeviceListIsExportedToCsvUnderABareFileName()
+        {
+            var current = Directory.GetCurrentDirectory();
+            using (var shipped = new ShippedDictionary())
+            {
+                var reader = new DeviceInfoXmlReader("ASUTP.xml", p => 0, OuterFunctions._FilterNameFunction, ExtensionMain._GetNameFunction, OuterFunctions._GetExcludedModification);
+                var devices = reader.GetDeviceInfoFromFile(WriteTemplateSet(shipped.Folder), false).ToList();
+                try
+                {
+                    Directory.SetCurrentDirectory(shipped.Folder);
+
+                    Assert.True(DeviceInfoSerializer.SaveListDevicesToCsv(devices, "devices.csv"));
+                    Assert.Equal(3, File.ReadAllLines("devices.csv").Length);
+                }
+                finally
+                {
+                    Directory.SetCurrentDirectory(current);
+                }
+            }
+        }
+
+        [Fact]
         public void AUserTemplateFileFillsTheDeviceAndGivesItsOpcTree()
         {
             using (var shipped = new ShippedDictionary())
