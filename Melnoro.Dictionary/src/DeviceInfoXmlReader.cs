@@ -483,7 +483,7 @@ namespace Melnoro.Dictionary
                              device.Protocol = ProtocolMeter.MT3000;
                              break;
                         case IU_Protocol.MT3000vip:
-                            device.Protocol = ProtocolMeter.SET131;
+                            device.Protocol = ProtocolMeter.VIP;
                             break;
                         default:
                             device.Protocol = ProtocolMeter.Unique;

@@ -151,6 +151,17 @@ namespace Melnoro.Tests.Dictionaries
         }
 
         [Fact]
+        public void ADeviceOfTheVipProtocolVariantIsReadWithTheVipProtocol()
+        {
+            var reader = new DeviceInfoXmlReader("ASUTP.xml", p => 0, OuterFunctions._FilterNameFunction, ExtensionMain._GetNameFunction, OuterFunctions._GetExcludedModification);
+            var device = System.Xml.Linq.XElement.Parse(Device.Replace("        <Property DicID=\"2641\"", "        <Property DicID=\"866\" Value=\"" + (int)IU_Protocol.MT3000vip + "\" />\r\n        <Property DicID=\"2641\""));
+
+            var info = reader.GetFullDeviceInfo("melnoro_template_test.lib.xml", device, false);
+
+            Assert.Equal(Melnoro.IKPBasis.ProtocolMeter.VIP, info.Protocol);
+        }
+
+        [Fact]
         public void TheDeviceListIsSavedAsXmlUnderABareFileNameAndReadBack()
         {
             var current = Directory.GetCurrentDirectory();
