@@ -208,7 +208,8 @@ namespace GARRIREL
             string res = curText;
             if (arr.Count() <= caretIndex)
             {
-                res = res.Remove(res.Count() - 1, 1);
+                if (res.Length > 0)
+                    res = res.Remove(res.Count() - 1, 1);
                 return res;
             }
             if (arr[caretIndex] == ' ')

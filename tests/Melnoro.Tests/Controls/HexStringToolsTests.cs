@@ -35,5 +35,15 @@ namespace Melnoro.Tests.Controls
             Assert.Equal("AB __", text);
             Assert.True(HexStringTools.CheckMask("^[0-9A-F_]{2}( [0-9A-F_]{2})*$", text));
         }
+
+        [Fact]
+        public void EmptyMaskedTextWithTheCaretAtItsStartStaysEmpty()
+        {
+            var check = typeof(HexStringTools).GetMethod("TestAndFixTextSymbolsMasked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            var args = new object[] { string.Empty, 0 };
+
+            Assert.True((bool)check.Invoke(null, args));
+            Assert.Equal(string.Empty, args[0]);
+        }
     }
 }
