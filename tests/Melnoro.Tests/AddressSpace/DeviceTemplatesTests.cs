@@ -211,6 +211,21 @@ namespace Melnoro.Tests.Dictionaries
         }
 
         [Fact]
+        public void AQuotedMakerInTheDescriptionIsExportedToCsvWithItsQuotesDoubled()
+        {
+            using (var shipped = new ShippedDictionary())
+            {
+                var reader = new DeviceInfoXmlReader("ASUTP.xml", p => 0, OuterFunctions._FilterNameFunction, ExtensionMain._GetNameFunction, OuterFunctions._GetExcludedModification);
+                var device = reader.GetDeviceInfo("melnoro_template_test.lib.xml", System.Xml.Linq.XElement.Parse(Device.Replace("(Завод Электро)", "(ООО &quot;Завод&quot;)")), false);
+                var path = Path.Combine(shipped.Folder, "devices.csv");
+
+                Assert.True(DeviceInfoSerializer.SaveListDevicesToCsv(new[] { device }, path));
+
+                Assert.EndsWith(";\"Счётчик СЭТ-4ТМ.03 (ООО \"\"Завод\"\")\";\"" + device.Capabilities + "\";", File.ReadAllLines(path)[1]);
+            }
+        }
+
+        [Fact]
         public void AUserTemplateFileFillsTheDeviceAndGivesItsOpcTree()
         {
             using (var shipped = new ShippedDictionary())
