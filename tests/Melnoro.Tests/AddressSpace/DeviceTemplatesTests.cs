@@ -151,6 +151,81 @@ namespace Melnoro.Tests.Dictionaries
         }
 
         [Fact]
+        public void ADeviceOfTheVipProtocolVariantIsReadWithTheVipProtocol()
+        {
+            var reader = new DeviceInfoXmlReader("ASUTP.xml", p => 0, OuterFunctions._FilterNameFunction, ExtensionMain._GetNameFunction, OuterFunctions._GetExcludedModification);
+            var device = System.Xml.Linq.XElement.Parse(Device.Replace("        <Property DicID=\"2641\"", "        <Property DicID=\"866\" Value=\"" + (int)IU_Protocol.MT3000vip + "\" />\r\n        <Property DicID=\"2641\""));
+
+            var info = reader.GetFullDeviceInfo("melnoro_template_test.lib.xml", device, false);
+
+            Assert.Equal(Melnoro.IKPBasis.ProtocolMeter.VIP, info.Protocol);
+        }
+
+        [Fact]
+        public void TheDeviceListIsSavedAsXmlUnderABareFileNameAndReadBack()
+        {
+            var current = Directory.GetCurrentDirectory();
+            using (var shipped = new ShippedDictionary())
+            {
+                var reader = new DeviceInfoXmlReader("ASUTP.xml", p => 0, OuterFunctions._FilterNameFunction, ExtensionMain._GetNameFunction, OuterFunctions._GetExcludedModification);
+                var devices = reader.GetDeviceInfoFromFile(WriteTemplateSet(shipped.Folder), false).ToList();
+                try
+                {
+                    Directory.SetCurrentDirectory(shipped.Folder);
+
+                    Assert.True(DeviceInfoSerializer.SaveListDevicesToXml(devices, "devices.xml"));
+                    Assert.Equal(new[] { "MERC230", "SET4TM" }, reader.ReadOutputDeviceList("devices.xml").Select(d => d.TemplateCsv));
+                    // The rewrite of a template file (ConverterUtils) saves its document the same way.
+                    var document = System.Xml.Linq.XDocument.Load("devices.xml");
+                    var root = document.Root;
+                    document.RemoveNodes();
+                    Assert.True(DeviceInfoSerializer.SaveToXml(document, root, "devices.xml"));
+                }
+                finally
+                {
+                    Directory.SetCurrentDirectory(current);
+                }
+            }
+        }
+
+        [Fact]
+        public void TheDeviceListIsExportedToCsvUnderABareFileName()
+        {
+            var current = Directory.GetCurrentDirectory();
+            using (var shipped = new ShippedDictionary())
+            {
+                var reader = new DeviceInfoXmlReader("ASUTP.xml", p => 0, OuterFunctions._FilterNameFunction, ExtensionMain._GetNameFunction, OuterFunctions._GetExcludedModification);
+                var devices = reader.GetDeviceInfoFromFile(WriteTemplateSet(shipped.Folder), false).ToList();
+                try
+                {
+                    Directory.SetCurrentDirectory(shipped.Folder);
+
+                    Assert.True(DeviceInfoSerializer.SaveListDevicesToCsv(devices, "devices.csv"));
+                    Assert.Equal(3, File.ReadAllLines("devices.csv").Length);
+                }
+                finally
+                {
+                    Directory.SetCurrentDirectory(current);
+                }
+            }
+        }
+
+        [Fact]
+        public void AQuotedMakerInTheDescriptionIsExportedToCsvWithItsQuotesDoubled()
+        {
+            using (var shipped = new ShippedDictionary())
+            {
+                var reader = new DeviceInfoXmlReader("ASUTP.xml", p => 0, OuterFunctions._FilterNameFunction, ExtensionMain._GetNameFunction, OuterFunctions._GetExcludedModification);
+                var device = reader.GetDeviceInfo("melnoro_template_test.lib.xml", System.Xml.Linq.XElement.Parse(Device.Replace("(Завод Электро)", "(ООО &quot;Завод&quot;)")), false);
+                var path = Path.Combine(shipped.Folder, "devices.csv");
+
+                Assert.True(DeviceInfoSerializer.SaveListDevicesToCsv(new[] { device }, path));
+
+                Assert.EndsWith(";\"Счётчик СЭТ-4ТМ.03 (ООО \"\"Завод\"\")\";\"" + device.Capabilities + "\";", File.ReadAllLines(path)[1]);
+            }
+        }
+
+        [Fact]
         public void AUserTemplateFileFillsTheDeviceAndGivesItsOpcTree()
         {
             using (var shipped = new ShippedDictionary())
