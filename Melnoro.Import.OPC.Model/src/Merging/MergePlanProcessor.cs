@@ -88,16 +88,20 @@ namespace Melnoro.Import.OPC.Model.Merging
                 finally
                 {
                     // вернуть драйвера
+                    int errorCode = 0;
                     if (fullPlan.Level == ChangesLevel.UnsafeChanges)
                     {
                         _progressListener.OnStateChanged(Resources.StartingOpcDrivers);
-                        int errorCode;
                         opcRuntime.StartServer(out errorCode);
                     }
 
                     // Only a COM object has a reference to release (not the type of the OpcRuntimeType setting).
                     if (Marshal.IsComObject(opcRuntime))
                         Marshal.FinalReleaseComObject(opcRuntime);
+
+                    // Drivers the server could not start again fail the import (reported below with the server's code).
+                    if (errorCode != 0)
+                        throw new COMException(Resources.StartingOpcDrivers, errorCode);
                 }
             }
             catch (Exception e)

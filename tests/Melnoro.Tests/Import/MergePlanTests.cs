@@ -177,6 +177,44 @@ namespace Melnoro.Tests.Import
             }
         }
 
+        /// <summary>
+        /// An unsafe plan applied on a server whose drivers, stopped for it, do not start again (StartServer gives
+        /// an error code): the import fails with that reported, not as completed, and the drivers stay stopped.
+        /// </summary>
+        [Fact]
+        public void AnImportWhoseDriversDoNotStartAgainFails()
+        {
+            using (var server = new Server())
+            {
+                var config = new NewConfigDescriptor("Канал_1.КП_07", "Подстанция", "КП Север", server.Archive, 1);
+                var plan = Build(config, server.Dictionary, server.Space);
+                Assert.Equal(ChangesLevel.UnsafeChanges, plan.Level);
+                var settings = (ApplicationSettingsBase)typeof(MergePlan).Assembly.GetType("Melnoro.Import.OPC.Model.Properties.Settings").GetProperty("Default").GetValue(null);
+                settings["OpcRuntimeType"] = typeof(DriversDoNotStartAgain).AssemblyQualifiedName;
+                try
+                {
+                    var listener = new Listener();
+                    Assert.False(new MergePlanProcessor(CancellationToken.None, listener).ApplyPlan(plan, config.ChannelItemId));
+                    Assert.False(OpcDaSpace.Running);
+                    Assert.StartsWith(Melnoro.Import.OPC.Model.Properties.Resources.StartingOpcDrivers, listener.Errors.Single());
+                    Assert.Equal(Melnoro.Import.OPC.Model.Properties.Resources.ImportStopped, listener.States.Last());
+                }
+                finally
+                {
+                    settings["OpcRuntimeType"] = "OPCServerEx.OPCRuntimeClass, OpcDa";
+                }
+            }
+        }
+
+        /// <summary>The OPC DA stand-in whose drivers, once stopped, do not start again: StartServer gives an error code.</summary>
+        public sealed class DriversDoNotStartAgain : OPCServerEx.OPCRuntimeClass, OPCServerEx.OPCRuntime, OPCServerEx.IOPCRuntime
+        {
+            public new void StartServer(out int pdwError)
+            {
+                pdwError = 1;
+            }
+        }
+
         [Fact]
         public void EngineRatesANewConfigAndMarksAnUnchangedOneProcessed()
         {
