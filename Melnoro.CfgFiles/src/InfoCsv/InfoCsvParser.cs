@@ -48,7 +48,8 @@ namespace Melnoro.CfgFiles.InfoCsv
 
 		/// <summary>
 		/// Loads the file and, when the first line starts with '#', takes the column positions from
-		/// it and drops that line from Rows. Returns false for an empty result.
+		/// it and drops that line from Rows. Row 0 then holds the header SetHeader writes and the
+		/// data rows follow it. Returns false for an empty result.
 		/// </summary>
 		public bool LoadFile1 (string filename)
 		{
@@ -85,8 +86,15 @@ namespace Melnoro.CfgFiles.InfoCsv
 					rows.RemoveAt (0);
 					Rows = rows.ToArray ();
 				}
+				success = Rows.Any ();
+				if (success)
+				{
+					// The header that SetCellValue keeps at row 0 goes there now, so data rows are read
+					// from 1 (as after LoadFile) and setting a cell moves none of them.
+					SetHeader ();
+				}
 			}
-			return success && Rows.Any ();
+			return success;
 		}
 
 		/// <summary>

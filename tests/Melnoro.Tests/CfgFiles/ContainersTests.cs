@@ -7,6 +7,7 @@ using Melnoro.CfgFiles.Common.CryptoAlgorithms;
 using Melnoro.CfgFiles.Common.Lorap;
 using Melnoro.CfgFiles.Common.Wrappers;
 using Melnoro.CfgFiles.Common.Wrappers.MelnoroProject;
+using Melnoro.CfgFiles.InfoCsv;
 using Xunit;
 
 namespace Melnoro.Tests.CfgFiles
@@ -138,6 +139,34 @@ namespace Melnoro.Tests.CfgFiles
             Assert.Equal(devs, loaded.GetFile("devs.1.csv"));
             Assert.Equal(pars, loaded.GetFile("chans.1.csv"));
             Assert.False(new UfAsutp("/TM/none.uf").LoadPackage(Path.Combine(_dir, "none.uf")));
+        }
+
+        /// <summary>
+        /// A software list written as SaveListPO writes it (SetCellValue by name, SaveFile) and loaded with its
+        /// header's column order (LoadFile1): a cell set by name moves no row read by index, and the file saved again
+        /// has its header once.
+        /// </summary>
+        [Fact]
+        public void SoftwareListRowsKeepTheirIndicesWhenACellIsSet()
+        {
+            var file = Path.Combine(_dir, "info.csv");
+            var written = new InfoCsvParser();
+            written.SetCellValue("mp04", InfoCsvParser.ColumnFilename, "mp04");
+            written.SetCellValue("mp04", InfoCsvParser.ColumnVersion, "14.2");
+            written.SetCellValue("link", InfoCsvParser.ColumnFilename, "link");
+            written.SetCellValue("link", InfoCsvParser.ColumnVersion, "3.1");
+            written.SaveFile(file);
+
+            var info = new InfoCsvParser();
+            Assert.True(info.LoadFile1(file));
+            Func<string[]> names = () => Enumerable.Range(0, info.CountRows()).Select(r => info.GetCellValue(r, InfoCsvParser.ColumnFilename)).ToArray();
+            var loaded = names();
+            Assert.True(info.SetCellValue("link", InfoCsvParser.ColumnVersion, "3.2"));
+            Assert.Equal(loaded, names());
+            Assert.Equal(new[] { "mp04", "link" }, loaded.Skip(1));
+            Assert.Equal("3.2", info.GetCellValue("link", InfoCsvParser.ColumnVersion));
+            info.SaveFile(file);
+            Assert.Single(File.ReadAllLines(file), l => l.StartsWith("#"));
         }
     }
 }
