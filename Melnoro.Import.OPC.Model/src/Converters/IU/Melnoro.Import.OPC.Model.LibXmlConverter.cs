@@ -258,9 +258,9 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
                         // base date.
                         if ( seconds >= 0 )
                         {
-                            // Seconds are added to the OLE Automation base date, 30 Dec 1899, not
-                            // to 1970. For example, 3600 gives 30 Dec 1899 01:00.
-                            AddProperty( dataCh, DateTime.FromOADate( 0.0 ) + TimeSpan.FromSeconds( seconds ), PropertyType.OPCD_TS7630 + i, ImportAction.Replace ) ;
+                            // Seconds are counted from 1 Jan 1970. For example, 3600 gives
+                            // 1 Jan 1970 01:00.
+                            AddProperty( dataCh, new DateTime( 1970, 1, 1 ) + TimeSpan.FromSeconds( seconds ), PropertyType.OPCD_TS7630 + i, ImportAction.Replace ) ;
                         }
                     }
                 }
@@ -277,7 +277,7 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
                         var seconds = backupPortsOn.Get<int>( ( Grid.PropertyType ) ( 121 + i ), -1 );
                         if ( seconds >= 0 )
                         {
-                            AddProperty( commandCh, DateTime.FromOADate( 0.0 ) + TimeSpan.FromSeconds( seconds ), PropertyType.OPCD_TS7189 + i, ImportAction.Replace );
+                            AddProperty( commandCh, new DateTime( 1970, 1, 1 ) + TimeSpan.FromSeconds( seconds ), PropertyType.OPCD_TS7189 + i, ImportAction.Replace );
                         }
                     }
                 }
