@@ -1052,11 +1052,10 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
             {
                 return;
             }
-            // MinIECAddress is only compared here. The value written back is the same curAdr that
-            // was read.
+            // A base above the one the device's measures imply (MinIECAddress) is lowered to it.
             if (MinIECAddress < curAdr)
             {
-                device[typeBaseIECAddress].SetValue(curAdr);
+                device[typeBaseIECAddress].SetValue(MinIECAddress);
             }           
         } 
 
@@ -1909,7 +1908,9 @@ namespace Melnoro.Import.OPC.Model.Converters.IU
             NumberChannel = srcChannel.Get(PropertyType.NumberCommunicationChannel, -1);
             
             // Measures are processed before UpdateBaseIECAddresses because
-            // SetIECAddressToOPCBaseProperty updates MinIECAddress, which that step reads.
+            // SetIECAddressToOPCBaseProperty updates MinIECAddress, which that step reads; it starts
+            // again from 0 for each device, so a device's base follows its own measures only.
+            MinIECAddress = 0;
             UpdateDeviceMeasures(srcDevice, xDevice);
 
             UpdateBaseIECAddresses(srcDevice);
