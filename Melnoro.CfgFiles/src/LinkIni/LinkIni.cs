@@ -1589,7 +1589,7 @@ namespace Melnoro.CfgFiles.LinkIni
                         cm.CurrStat = ch.HiLink.CurrStat;
                         cm.DiagChannels = ch.HiLink.DiagChannels;
                         cm.ReportTU = ch.HiLink.ReportTU;
-                        cm.AllwaysAckSync = !ch.HiLink.NoNegativeCS;
+                        cm.AllwaysAckSync = ch.HiLink.NoNegativeCS;
                         cm.NotifyAbsentTime = !ch.HiLink.NoReqTime;
 
                         cm.Numero137Buffs.Set(ch.HiLink.Numero137Buffs);
@@ -1903,7 +1903,7 @@ namespace Melnoro.CfgFiles.LinkIni
                 chm.HiLink.ApplyKf = hiLinkIniFile.ReadValue(section, "ApplyKf", false);
                 chm.HiLink.EDT = hiLinkIniFile.ReadValue(section, "EDT", 0);
                 chm.HiLink.DontClearIC = hiLinkIniFile.ReadValue(section, "DontClearIC", false);
-                chm.HiLink.NoNegativeCS = hiLinkIniFile.ReadValue(section, "NoNegativeCS", true);
+                chm.HiLink.NoNegativeCS = hiLinkIniFile.ReadValue(section, "NoNegativeCS", false);
 
                 // This default must agree with the writer, which leaves the Q keys out when their
                 // value equals the default.
@@ -2343,7 +2343,8 @@ namespace Melnoro.CfgFiles.LinkIni
 
             public bool MonState;
 
-            public bool NoNegativeCS;
+            // Read only from IEC 101/104 sections; an IVK section has none and keeps the channel's sync acknowledgement on.
+            public bool NoNegativeCS = true;
 
             public bool NoQueueInfo;
 
