@@ -330,8 +330,9 @@ namespace Melnoro.Model.Services.Commands
                 catch (Exception ex)
                 {
                     // An exception for one command is logged and shown unless in silent mode. That
-                    // command is marked Error with progress 0, and the loop keeps running: it wakes
-                    // itself again, so the commands queued behind that one are drained too.
+                    // command is marked Error with progress 0 and completed, so its owner and the
+                    // object's executor queue go on, and the loop keeps running: it wakes itself
+                    // again, so the commands queued behind that one are drained too.
                     LogManager.GetCurrentClassLogger().Error(ex);
                     if (!_silent)
                     {
@@ -341,6 +342,7 @@ namespace Melnoro.Model.Services.Commands
                     if (command != null)
                     {
                         command.SetState(CommandResult.Failed, string.Empty, 0);
+                        command.Complete();
                     }
                     _newCommandEvent.Set();
                 }
