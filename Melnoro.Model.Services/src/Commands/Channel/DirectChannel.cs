@@ -29,8 +29,9 @@ namespace Melnoro.Model.Services.Commands.Channel
         private const int MaxRetryCount = 2;
 
         /// <summary>
-        /// Guards _operations and the cached _ftp and _telnet fields; callbacks arrive from the
-        /// connection side, so every access to these goes through this lock.
+        /// Guards _operations, the cached _ftp and _telnet fields and _secondChannel, the unit they
+        /// are picked for; callbacks arrive from the connection side, so every access to these goes
+        /// through this lock.
         /// </summary>
         private readonly object _guard;
         private readonly System.Collections.Generic.Dictionary<int, OperationContext> _operations;
@@ -51,11 +52,10 @@ namespace Melnoro.Model.Services.Commands.Channel
 
         public IOperation BeginRecieveFile(string fileName, EventHandler<OperationStateChangedArgs> handler, KP_HotReserveType hotReserveType)
         {
-            // Every Begin method overwrites the shared channel selection, so the host and password
-            // picked for a connection follow the most recent request, not necessarily this one's
-            // caller.
-            _secondChannel = hotReserveType == KP_HotReserveType.Reserve;
-            var ctx = new OperationContext { Operation = new Operation() };
+            // The unit (main or reserve) is kept with the operation and handed to the connection,
+            // which selects it under the lock, so the host and password of this operation and of its
+            // retries follow its own request, not another caller's.
+            var ctx = new OperationContext { Operation = new Operation(), SecondChannel = hotReserveType == KP_HotReserveType.Reserve };
             ctx.Operation.StateChanged += handler;
 
             // The context is registered before the transfer starts so that a callback arriving
@@ -66,7 +66,7 @@ namespace Melnoro.Model.Services.Commands.Channel
             IFtp ftp;
             try
             {
-                ftp = FtpConnection();
+                ftp = FtpConnection(ctx.SecondChannel);
                 // A null connection is turned into a socket error so that it takes the same
                 // failure path as a refused connection: state Failed, context removed, operation
                 // still returned. A connection whose server does not answer in time (the FTP
@@ -90,8 +90,7 @@ namespace Melnoro.Model.Services.Commands.Channel
 
         public IOperation BeginRemoveFile(string fileName, EventHandler<OperationStateChangedArgs> handler, KP_HotReserveType hotReserveType)
         {
-            _secondChannel = hotReserveType == KP_HotReserveType.Reserve;
-            var ctx = new OperationContext { Operation = new Operation() };
+            var ctx = new OperationContext { Operation = new Operation(), SecondChannel = hotReserveType == KP_HotReserveType.Reserve };
             ctx.Operation.StateChanged += handler;
 
             StartOperation(ctx);
@@ -99,7 +98,7 @@ namespace Melnoro.Model.Services.Commands.Channel
             var dstFileName = FileSrv.GetDstFilePath(fileName);
             try
             {
-                ftp = FtpConnection();
+                ftp = FtpConnection(ctx.SecondChannel);
                 if (ftp == null)
                     throw new SocketException(10057);
             }
@@ -117,14 +116,12 @@ namespace Melnoro.Model.Services.Commands.Channel
 
         public IOperation BeginSendFile(string fileName, byte[] data, EventHandler<OperationStateChangedArgs> handler, KP_HotReserveType hotReserveType)
         {
-            _secondChannel = hotReserveType == KP_HotReserveType.Reserve;
-
             var dstFileName = FileSrv.GetDstFilePath(fileName);
             // A null data array is sent as an empty file rather than rejected.
             var content = data != null ? new System.IO.MemoryStream(data) : new System.IO.MemoryStream();
             var isExecutable = FileSrv.IsExecutable(System.IO.Path.GetFileName(fileName));
 
-            var ctx = new OperationContext { Operation = new Operation() };
+            var ctx = new OperationContext { Operation = new Operation(), SecondChannel = hotReserveType == KP_HotReserveType.Reserve };
             ctx.Operation.StateChanged += handler;
             if (FileSrv.IsUpdateSoftwarePath(fileName))
             {
@@ -138,7 +135,7 @@ namespace Melnoro.Model.Services.Commands.Channel
             IFtp ftp;
             try
             {
-                ftp = FtpConnection();
+                ftp = FtpConnection(ctx.SecondChannel);
                 if (ftp == null)
                     throw new SocketException(10057);
             }
@@ -158,8 +155,7 @@ namespace Melnoro.Model.Services.Commands.Channel
 
         public IOperation BeginExecuteCmd(string commandLine, bool getOutput, bool failIsFine, EventHandler<OperationStateChangedArgs> handler, KP_HotReserveType hotReserveType)
         {
-            _secondChannel = hotReserveType == KP_HotReserveType.Reserve;
-            var ctx = new OperationContext { Operation = new Operation() };
+            var ctx = new OperationContext { Operation = new Operation(), SecondChannel = hotReserveType == KP_HotReserveType.Reserve };
             ctx.Operation.StateChanged += handler;
             // With FailIsFine set, the first error ends the command and it is reported as Success
             // rather than Failed.
@@ -168,7 +164,7 @@ namespace Melnoro.Model.Services.Commands.Channel
             StartOperation(ctx);
             // Unlike the FTP paths, no null check or socket error handling wraps the Telnet
             // connection here.
-            TelnetConnection().BeginCommandLine(ctx.Id, commandLine, getOutput,
+            TelnetConnection(ctx.SecondChannel).BeginCommandLine(ctx.Id, commandLine, getOutput,
                 Settings().AppConfig_Protocol_TCP_Timeout_MS, OnCommandLineResult);
 
             return ctx.Operation;
@@ -177,13 +173,12 @@ namespace Melnoro.Model.Services.Commands.Channel
         public IOperation BeginExecuteCmdWithExTimeout(string commandLine, bool getOutput, bool failIsFine, long exTimeoutMs,
             EventHandler<OperationStateChangedArgs> handler, KP_HotReserveType hotReserveType)
         {
-            _secondChannel = hotReserveType == KP_HotReserveType.Reserve;
-            var ctx = new OperationContext { Operation = new Operation() };
+            var ctx = new OperationContext { Operation = new Operation(), SecondChannel = hotReserveType == KP_HotReserveType.Reserve };
             ctx.Operation.StateChanged += handler;
             ctx.FailIsFine = failIsFine;
 
             StartOperation(ctx);
-            TelnetConnection().BeginCommandLine(ctx.Id, commandLine, getOutput,
+            TelnetConnection(ctx.SecondChannel).BeginCommandLine(ctx.Id, commandLine, getOutput,
                 Settings().AppConfig_Protocol_TCP_Timeout_MS, exTimeoutMs, OnCommandLineResult);
 
             return ctx.Operation;
@@ -279,10 +274,11 @@ namespace Melnoro.Model.Services.Commands.Channel
             return _telnet.Host == host && _telnet.UserName == username && _telnet.Password == password;
         }
 
-        private IFtp FtpConnection()
+        private IFtp FtpConnection(bool secondChannel)
         {
             lock (_guard)
             {
+                _secondChannel = secondChannel;
                 if (_ftp == null)
                 {
                     _ftp = CreateFtpConnection();
@@ -311,10 +307,11 @@ namespace Melnoro.Model.Services.Commands.Channel
             return ftp;
         }
 
-        private ITelnet TelnetConnection()
+        private ITelnet TelnetConnection(bool secondChannel)
         {
             lock (_guard)
             {
+                _secondChannel = secondChannel;
                 if (_telnet == null)
                 {
                     _telnet = CreateTelnetConnection();
@@ -374,7 +371,7 @@ namespace Melnoro.Model.Services.Commands.Channel
                         IFtp ftp;
                         try
                         {
-                            ftp = FtpConnection();
+                            ftp = FtpConnection(ctx.SecondChannel);
                             if (ftp == null)
                                 throw new SocketException(10057);
                         }
@@ -431,7 +428,7 @@ namespace Melnoro.Model.Services.Commands.Channel
                     {
                         LogManager.GetCurrentClassLogger().Error(
                             $"Повторяем удаление файла '{operation.Context.FileName}'");
-                        FtpConnection().BeginRemoveFile(ctx.Id, operation.Context.FileName, OnRemoveFileResult);
+                        FtpConnection(ctx.SecondChannel).BeginRemoveFile(ctx.Id, operation.Context.FileName, OnRemoveFileResult);
                     }
                     break;
 
@@ -479,7 +476,7 @@ namespace Melnoro.Model.Services.Commands.Channel
                         IFtp ftp;
                         try
                         {
-                            ftp = FtpConnection();
+                            ftp = FtpConnection(ctx.SecondChannel);
                             if (ftp == null)
                                 throw new SocketException(10057);
                         }
@@ -542,7 +539,7 @@ namespace Melnoro.Model.Services.Commands.Channel
                         LogManager.GetCurrentClassLogger().Error(operation.Error, $"Повторяем командную строку: '{operation.Context.CommandLine}'");
                         // The retry does not pass the extended timeout, so a command started with
                         // one repeats under the default.
-                        TelnetConnection().BeginCommandLine(ctx.Id, operation.Context.CommandLine, operation.Context.WaitAnswer, OnCommandLineResult);
+                        TelnetConnection(ctx.SecondChannel).BeginCommandLine(ctx.Id, operation.Context.CommandLine, operation.Context.WaitAnswer, OnCommandLineResult);
                     }
                     break;
 

@@ -14,6 +14,10 @@ namespace Melnoro.Model.Services.Commands.Channel
         public Operation Operation;
         public bool FailIsFine;
         public int RetryCount;
+        /// <summary>
+        /// The operation is for the reserve unit; its retries go to the same unit.
+        /// </summary>
+        public bool SecondChannel;
 
         public OperationContext()
         {
