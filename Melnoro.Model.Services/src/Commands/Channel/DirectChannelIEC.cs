@@ -150,14 +150,14 @@ namespace Melnoro.Model.Services.Commands.Channel
         protected IOperation Start(EventHandler<OperationStateChangedArgs> handler, KP_HotReserveType hotReserveType,
             Func<Iec10X, Operation, bool> work)
         {
-            _secondChannel = hotReserveType == KP_HotReserveType.Reserve;
+            var secondChannel = hotReserveType == KP_HotReserveType.Reserve;
             var operation = new Operation();
             operation.StateChanged += handler;
-            Task.Factory.StartNew(() => Execute(operation, work));
+            Task.Factory.StartNew(() => Execute(operation, secondChannel, work));
             return operation;
         }
 
-        private void Execute(Operation operation, Func<Iec10X, Operation, bool> work)
+        private void Execute(Operation operation, bool secondChannel, Func<Iec10X, Operation, bool> work)
         {
             // The end state is set once _guard is left: its handlers complete the command, which takes the command
             // manager's lock, under which the manager's Dispose (and StopFor) closes this channel, taking _guard.
@@ -171,6 +171,8 @@ namespace Melnoro.Model.Services.Commands.Channel
                     if (operation.State == ICommand.OperationState.Cancelling)
                         return;
                     operation.State = ICommand.OperationState.InWork;
+                    // the kit is the one this operation was started for, taken under the lock with the connection
+                    _secondChannel = secondChannel;
                     var connection = Connection(out var failCause);
                     if (connection == null)
                     {
