@@ -493,11 +493,12 @@ namespace Valnevia.OPC.Plugin.Om.ObroTia
                 }
             }
 
-            // _canStop is reset before the wait on _canProcessCallback, so a Stop arriving after
-            // this point blocks in WaitOne until the event is raised or skipped and _canStop is
-            // set again.
-            _canStop.Reset();
+            // _canStop is reset after the wait on _canProcessCallback, so a Stop that has reset
+            // _canProcessCallback is not kept waiting by a callback held here; a Stop arriving
+            // after the reset blocks in WaitOne until the event is raised or skipped and _canStop
+            // is set again.
             _canProcessCallback.WaitOne();
+            _canStop.Reset();
             try
             {
                 // _stop is checked again after the wait because Stop may have begun while the data
