@@ -594,15 +594,15 @@ namespace Melnoro.Model.Services.Update
 
         public void Stop()
         {
-            // Cancels first, then waits for the worker to finish, and only then cancels the last
-            // command.
+            // Cancels first, then cancels the last command, so a stage waiting for it wakes, and
+            // only then waits for the worker to finish.
             if (_cancelationToken != null)
                 _cancelationToken.Cancel();
-            if (_processCompletedEvent != null)
-                _processCompletedEvent.WaitOne();
-
             if (_stageCommand != null)
                 _commandManager.CancelCommand(_stageCommand);
+
+            if (_processCompletedEvent != null)
+                _processCompletedEvent.WaitOne();
 
             // Stopping before every counted stage is done counts as a failure.
             if (_stagesCompleted < StagesCount())

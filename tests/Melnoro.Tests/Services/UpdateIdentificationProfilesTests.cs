@@ -112,6 +112,91 @@ namespace Melnoro.Tests.Services
         }
 
         /// <summary>
+        /// The user stops the QNX update of an MP-04 while a part is being sent over a slow link (the controller has not
+        /// yet answered the store): Stop cancels the send and returns at once, the update ending as failed, instead of
+        /// waiting for the send to end on its own.
+        /// </summary>
+        [Fact]
+        public void QnxUpdateStoppedDuringAPartsSendEndsAtOnce()
+        {
+            PutFile("melnoro.ini", "[Main]\nTHard=MP-04\nModif=2\nTotalDisk=8000\nFreeDisk=5000\nFID=14.2\n");
+            PutFile("/TM/melnoro", "#!/bin/sh\n# Version: 4.8.2\n");
+            PutFile("/bin/vdir", "vdir");
+            PutFile("/bin/safe", "safe");
+            PutFile("/TM/ver", "3.4.0\n");
+            var package = Path.Combine(_dir, "mp04_3.5.0.tar.gz");
+            File.WriteAllBytes(package, TarGz(Tuple.Create("ver", "3.5.0\n"), Tuple.Create("NS/TM/msgdt", new string('m', 120)), Tuple.Create("NS/bin/kp", new string('k', 150))));
+
+            // the controller's FTP behind a slow link: once a part is stored, its answers stop coming
+            var sending = new ManualResetEventSlim();
+            var relay = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            relay.Start();
+            int ftp = _controller.StartFtp(0, "root", "1");
+            var links = new System.Collections.Concurrent.ConcurrentBag<System.Net.Sockets.TcpClient>();
+            Action<System.Net.Sockets.NetworkStream, System.Net.Sockets.NetworkStream, bool> pump = (from, to, toController) =>
+                new System.Threading.Thread(() =>
+                {
+                    var buffer = new byte[65536];
+                    int n;
+                    try
+                    {
+                        while ((n = from.Read(buffer, 0, buffer.Length)) > 0)
+                        {
+                            var line = Encoding.UTF8.GetString(buffer, 0, n);
+                            if (toController && line.StartsWith("STOR") && line.Contains("SWParts")) sending.Set();
+                            if (!sending.IsSet) to.Write(buffer, 0, n);
+                        }
+                    }
+                    catch (Exception) { }
+                }) { IsBackground = true }.Start();
+            new System.Threading.Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        var user = relay.AcceptTcpClient();
+                        var controller = new System.Net.Sockets.TcpClient("127.0.0.1", ftp);
+                        links.Add(user);
+                        links.Add(controller);
+                        pump(user.GetStream(), controller.GetStream(), true);
+                        pump(controller.GetStream(), user.GetStream(), false);
+                    }
+                }
+                catch (Exception) { }
+            }) { IsBackground = true }.Start();
+
+            var servicePath = Melnoro.Model.Properties.Settings.Default.MelnoroServiceFilePath;
+            Melnoro.Model.Properties.Settings.Default["MelnoroServiceFilePath"] = Path.Combine(_dir, "TM", "melnoro");
+            try
+            {
+                using (var model = NewModel(((System.Net.IPEndPoint)relay.LocalEndpoint).Port, _controller.StartTelnet(0, "root", "1", false)))
+                {
+                    var kp = model.AddMp04();
+                    kp.Agent.Host = "127.0.0.1";
+                    var updater = new FirmwareUpdater(kp, ServiceLocator.Current, KP_HotReserveType.MainController, package);
+                    var done = new ManualResetEventSlim();
+                    updater.Completed += (s, e) => done.Set();
+                    updater.MainStart();
+                    Assert.True(sending.Wait(60000), updater.Status);
+
+                    var stop = System.Diagnostics.Stopwatch.StartNew();
+                    updater.Stop();
+
+                    Assert.InRange(stop.ElapsedMilliseconds, 0, 1000);
+                    Assert.True(done.IsSet);
+                    Assert.True(updater.Failed);
+                }
+            }
+            finally
+            {
+                Melnoro.Model.Properties.Settings.Default["MelnoroServiceFilePath"] = servicePath;
+                relay.Stop();
+                foreach (var link in links) link.Close();
+            }
+        }
+
+        /// <summary>
         /// Identification of a KPR-01M v7 over IEC 60870-5-104 (ConfigReaderWriter IdentificateCP): the device type it
         /// reports (a KPR-01M with a KSZ8795 switch) gives the modification KPR-01M v7 on its Linux 4.xx system, with
         /// the software of a Linux controller, so the jobs that need a Linux controller (the update) take it as one.
