@@ -253,13 +253,10 @@ namespace Melnoro.Model.Services.Diagnostics
                         @object = _context.Pop();
                         if (@object != null)
                         {
-                            var processed = ScanObject(@object, GetCancellationToken());
-                            if (!processed)
-                            {
-                                // A failed scan is queued again so it is retried on a later pop
-                                // within the same drain.
-                                _context.Push(@object);
-                            }
+                            // A failed scan is not queued again within the same drain: the object
+                            // stays unscanned, so it is scanned again when a change or its parent's
+                            // scan queues it.
+                            ScanObject(@object, GetCancellationToken());
                             // Children are queued even when the scan failed, so one failing object
                             // does not hide its subtree.
                             PushChildren(@object);
@@ -347,12 +344,10 @@ namespace Melnoro.Model.Services.Diagnostics
                     _logger.Warn(ex, string.Format("Сбой при вызове сканера для объекта {0}, id={1}", @object.Name, @object.Id));
                 }
             }
-            // Any scanner exception leaves the object unscanned and queued again; its problems
-            // from the other scanners are still stored.
+            // Any scanner exception leaves the object unscanned; its problems from the other
+            // scanners are still stored.
             if (complete)
                 _context.MarkAsScanned(@object);
-            else
-                _context.Push(@object);
 
             _context.SetProblems(@object, problems);
             return complete;

@@ -256,6 +256,49 @@ namespace Melnoro.Tests.Services
             }
         }
 
+        /// <summary> A scanner that fails every time on one object, as a scanner throws on an object it cannot read. </summary>
+        private class ScannerFailingOn : IProblemScanner
+        {
+            private readonly IObjectBase _object;
+            public int Calls;
+            public ScannerFailingOn(IObjectBase @object) { _object = @object; }
+            public IEnumerable<Problem> DetectProblems(IObjectBase @object, CancellationToken cancellationToken)
+            {
+                if (@object != _object) return null;
+                Interlocked.Increment(ref Calls);
+                throw new InvalidOperationException("unreadable");
+            }
+        }
+
+        /// <summary>
+        /// Configuration diagnostics, one check, with a scanner that fails on one controller every time: the check
+        /// still completes, that controller scanned no more often than the objects it hangs from queue it, and the
+        /// property validator's problem on the other controller is reported.
+        /// </summary>
+        [Fact]
+        public void DiagnosticsCompletesWhenAScannerFailsOnAnObject()
+        {
+            using (var model = NewModel())
+            {
+                var wrong = model.AddMp04();
+                var unreadable = model.AddMp04();
+                wrong.Object[PropertyType.DayStorageDeep].Value = 400;
+                var diagnostics = new DiagnosticsService(ServiceLocator.Current, new IProblemScanner[] { new PropertyValidator(model.Workspace) });
+                var failing = new ScannerFailingOn(unreadable.Object);
+                diagnostics.AddScanner(failing);
+                var problems = new System.Collections.Concurrent.ConcurrentBag<Problem>();
+                var done = new ManualResetEventSlim();
+                diagnostics.ProblemsDetected += (s, e) => { foreach (var p in e.Problems) problems.Add(p); };
+                diagnostics.Completed += (s, e) => done.Set();
+                diagnostics.Start(true);
+                Assert.True(done.Wait(60000), "the check did not complete");
+                Assert.InRange(failing.Calls, 1, unreadable.Object.IncomingLinks.Count());
+                var problem = Assert.Single(problems);
+                Assert.Equal(PropertyType.DayStorageDeep, problem.AffectedProperty);
+                Assert.Same(wrong.Object, problem.Controller);
+            }
+        }
+
         /// <summary>
         /// The snapshot of a QNX controller's helper in its /ram/current.data (dir: the controller's file system):
         /// generation 42 of all the data, taken at 10:00 UTC on 1 March 2026, with no records.
