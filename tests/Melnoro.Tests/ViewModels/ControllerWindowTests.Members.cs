@@ -44,6 +44,28 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
+        /// The МП-04 telemechanics page's door, on its first TS input, moved to its last: the page takes the picked
+        /// input and the first gives the role up, so the lid switched on then takes the first input (one role an input).
+        /// </summary>
+        [Fact]
+        public void Mp04PagesDoorMovesToThePickedInput()
+        {
+            Kp.SoftwareType = KP_Software.Version_14xx;
+            OpenControllerWindow();
+            var settings = (ControllerTelemechanicsConfigViewModel)ShowTab<Melnoro.ViewModel.PageViewModels.InOutPutViewModel>().Tabs.OfType<TelemechanicsConfigViewModel>().First().Content;
+            var page = (MP04TelemechanicsConfigViewModel)settings.Content;
+            page.CabinetDoorActivity = true;
+            var first = page.CabinetDoorInput;
+            var door = page.InputsTS.Last();
+
+            page.CabinetDoorInput = door;
+            Assert.Same(door, page.CabinetDoorInput);
+            page.TerminalCoverActivity = true;
+            Assert.Same(first, page.TerminalCoverInput);
+            Assert.Equal(new[] { first.Number, door.Number }, page.InputsTS.Where(ts => ts.TypeEvent != (int)Melnoro.IKPBasis.TM.ETypeEvent.None).Select(ts => ts.Number));
+        }
+
+        /// <summary>
         /// A meter in the accounting task whose daily and monthly deliveries are off (as the dictionary's meter holds
         /// them: none) is written to cnt.cfg with its daily and monthly consumption off, as the program's reader of the
         /// file (FacadeReadCfgQnx.LoadInfoUchet) takes them.

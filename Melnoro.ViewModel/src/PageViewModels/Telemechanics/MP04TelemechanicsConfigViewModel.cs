@@ -247,9 +247,8 @@ namespace Melnoro.ViewModel.PageViewModels.Telemechanics
             get { return TerminalCoverInput!=null; }
         }
         /// <summary>
-        /// The cover input is the TS input whose TypeEvent is Lid. Assigning it changes
-        /// only that input's type, so an input that held Lid before keeps it. The getter
-        /// returns the first match.
+        /// The cover input is the TS input whose TypeEvent is Lid. Assigning it clears Lid
+        /// from the input that held it before, so one input at a time carries it.
         /// </summary>
         public InputTS_MP TerminalCoverInput
         {
@@ -299,9 +298,9 @@ namespace Melnoro.ViewModel.PageViewModels.Telemechanics
         }
         private void SetInputTSFor(InputTS_MP ts, ETypeEvent type)
         {
+            ClearInputTSFor(type);
             if (ts != null)
                 ts.TypeEvent = (int)type;
-            else ClearInputTSFor(type);
         }
         /// <summary>
         /// Every input carrying the type is reset to None, not just the first, so duplicates are
