@@ -168,6 +168,22 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
+        /// The МП-04's debug tab shown again (the time tab picked between) makes its page anew: the page it gives up
+        /// leaves the controller's log settings, so only the page shown listens to them.
+        /// </summary>
+        [Fact]
+        public void DebugPageShownAgainLeavesTheLogToTheNewPage()
+        {
+            OpenControllerWindow();
+            var first = ShowTab<Melnoro.ViewModel.PageViewModels.Debug.DebugConfigViewModel>().Content;
+            ShowTab<Melnoro.ViewModel.PageViewModels.Time.TimeConfigViewModel>();
+            var second = ShowTab<Melnoro.ViewModel.PageViewModels.Debug.DebugConfigViewModel>().Content;
+            Assert.NotSame(first, second);
+            var handlers = (EventHandler)typeof(Melnoro.Model.KP.Controllers.LogConfig).GetField("PropertiesChanged", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Kp.Log);
+            Assert.Same(second, Assert.Single(handlers.GetInvocationList().Select(h => h.Target).OfType<Melnoro.ViewModel.PageViewModels.Debug.ControllerDebugConfigViewModel>()));
+        }
+
+        /// <summary>
         /// The archive tab's storage calculation runs the metrics script in the controller's shell (its
         /// description, then the disk use of its folders) and takes the answer into the model: the disk's size and
         /// free space, the data (/InDev/tmp, /TM/base) and application (the rest of /TM, /InDev, /home, /Rescue)

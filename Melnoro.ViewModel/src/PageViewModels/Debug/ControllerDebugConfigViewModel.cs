@@ -32,8 +32,8 @@ namespace Melnoro.ViewModel.PageViewModels.Debug
             MessengerInstance.Register<ReadCompletedMessage>(this, OnConfigReaded);
 
             #region Подключение событий об изменении конфигурации
-            // This handler is attached to the controller log and never detached here, so the log
-            // keeps this page alive as long as it lives.
+            // This handler is attached to the controller log and detached in Cleanup, when the
+            // debug page replaces this content.
             controller.Log.PropertiesChanged += LogConfig_PropertiesChanged;
 
             #endregion
@@ -94,6 +94,12 @@ namespace Melnoro.ViewModel.PageViewModels.Debug
         /// passing true.
         /// </summary>
         public void LogConfig_PropertiesChanged(object sender, EventArgs e) { this.Service.GetInstance<ServiceViewModel>().StartDiagnosticsSilence(true); }
+
+        public override void Cleanup()
+        {
+            _controller.Log.PropertiesChanged -= LogConfig_PropertiesChanged;
+            base.Cleanup();
+        }
 
         #region Overrides of ViewModelBase
         internal override PageID ID
