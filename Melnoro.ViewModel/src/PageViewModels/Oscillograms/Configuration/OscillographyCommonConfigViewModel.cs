@@ -601,10 +601,10 @@ namespace Melnoro.ViewModel.PageViewModels.Oscillograms.Configuration
 
         public bool Group16ForReception
         {
-            get { return MaskReception.HasFlag(OscillogramsNumericGroup.Group12); }
+            get { return MaskReception.HasFlag(OscillogramsNumericGroup.Group16); }
             set
             {
-                MaskReception = GetUpdatedMaskActivity(MaskReception, value, OscillogramsNumericGroup.Group12);
+                MaskReception = GetUpdatedMaskActivity(MaskReception, value, OscillogramsNumericGroup.Group16);
                 RaisePropertyChanged(() => Group16ForReception);
             }
         }
