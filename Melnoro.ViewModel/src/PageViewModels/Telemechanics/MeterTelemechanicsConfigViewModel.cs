@@ -345,12 +345,16 @@ namespace Melnoro.ViewModel.PageViewModels.Telemechanics
             JournalPollIntervalProperties = propertiesJournalPollInterval;
             RaisePropertyChanged(() => IsJournalPollIntervalPropertiesVisible);
 
-            // The ratio handlers are attached here rather than in Init, because this method also
-            // runs again on every station type change. Dispose detaches the same four handlers.
+            // This method runs again on every station type change, so the ratio handlers are
+            // detached before they are attached, once each. Dispose detaches the same four handlers.
+            KiNumerator.Changed -= Ki_ValueChanged;
             KiNumerator.Changed += Ki_ValueChanged;
+            KiDenominator.Changed -= Ki_ValueChanged;
             KiDenominator.Changed += Ki_ValueChanged;
 
+            KuNumerator.Changed -= Ku_ValueChanged;
             KuNumerator.Changed += Ku_ValueChanged;
+            KuDenominator.Changed -= Ku_ValueChanged;
             KuDenominator.Changed += Ku_ValueChanged;
         }
 
