@@ -108,9 +108,8 @@ namespace Melnoro.ViewModel.PageViewModels.InOutPutViewModels.Controllers.IuInpu
                                             {"Ku", meter.KU_CFG},
                                             {"Ki", meter.KI_CFG}
                                         };
-                    // Constants is taken from CurrentMeter, not from the meter being looped over,
-                    // so every meter receives the same extra constants.
-                    var constants = CurrentMeter?.Constants;
+                    // Each meter's calculator takes that meter's own Constants.
+                    var constants = meter.Constants;
                     if (!string.IsNullOrWhiteSpace(constants))
                         foreach (var parameterValue in constants.Split('|'))
                         {
