@@ -840,7 +840,7 @@ namespace Melnoro.CfgFiles.LinkIni
                 iniLink.WriteValue(sectionLink, "Tx485Activity", RelPortTypeTx485Activity(port));
                 iniLink.WriteValue(sectionLink, "SuicideTimeoutBefore", chrs.SuicideTimeoutBefore, 16);
                 iniLink.WriteValue(sectionLink, "SuicideTimeoutAfter", chrs.SuicideTimeoutAfter, 16);
-                iniLink.WriteValue(sectionLink, "MaxFrameSize", chrs.MaxFrameSize, 200);
+                iniLink.WriteValue(sectionLink, "MaxFrameSize", chrs.MaxFrameSize, chrs.TypeChannel == ProtocolChannelCommon.IEC101 ? 230 : 200);
                 iniLink.WriteValue(sectionLink, "Modem", chrs.ModemTypeProperty.GetValueController(), "0");
             }
 

@@ -282,6 +282,40 @@ namespace Melnoro.Tests.Model
         }
 
         /// <summary>
+        /// A QNX controller (MP-04 on V14) with an IEC 101 centre whose frame size is 200 written and read back
+        /// (ModelConverterQnx.ToModel) into a second MP-04: that centre comes back with frame size 200, not the 230 that
+        /// link.ini's reader gives an IEC 101 channel without the key.
+        /// </summary>
+        [Fact]
+        public void QnxControllerIec101CentreKeepsItsFrameSize()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "melnoro-qnx101fs-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                using (var model = new KpModel())
+                {
+                    var kp = model.AddMp04();
+                    kp.SoftwareType = KP_Software.Version_14xx;
+                    var centre = kp.Channels.CreateChannelMain(model.Workspace, ProtocolChannelQnx.IEC101);
+                    centre.MaxFrameSize.Set(200);
+                    PutOnController(dir, new ModelConverterQnx().FromModel(dir + "-cache", kp, KP_HotReserveType.MainController, out _, out _, FilterConfigurationAddresses.All));
+
+                    var read = model.AddMp04();
+                    read.SoftwareType = KP_Software.Version_14xx;
+                    new ModelConverterQnx().ToModel(read, dir);
+
+                    var readCentre = Assert.Single(read.Channels.Centers.OfType<Melnoro.Model.KP.Channels.ChannelPU_101>());
+                    Assert.Equal(200, readCentre.MaxFrameSize.Get(0));
+                }
+            }
+            finally
+            {
+                RemoveDirectory(dir);
+                RemoveDirectory(dir + "-cache");
+            }
+        }
+
+        /// <summary>
         /// A QNX controller (MP-04 on V14) with an accounting space other than the GOST formats written (no std_format in
         /// uspd.ini, the space in cnt.cfg) and read back (ModelConverterQnx.ToModel) into a second MP-04: its accounting
         /// space comes back as it was.
