@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Text;
 using Melnoro.CfgFiles.Common.Wrappers.Ini;
 using Melnoro.Logic.KP;
@@ -55,6 +56,21 @@ namespace Melnoro.Tests.CfgFiles
 
             Assert.Contains("text</meter>", text);
             Assert.NotNull(System.Xml.Linq.XDocument.Parse(text));
+        }
+
+        /// <summary>
+        /// A ring device's TIMESTAMP (RingTreeXmlParser): the time-zone name in the brackets, as in the documented
+        /// example, sets no flag; the flag letters "[us]" set both.
+        /// </summary>
+        [Fact]
+        public void RingTimestampFlagsComeFromTheFlagLettersOnly()
+        {
+            var xml = "<RING ID_RING=\"3\"><DEV ADR=\"1\" TYPE=\"m\" TIMESTAMP=\"2016-03-16T08:36:33.000+03:00[US/Eastern]\"/>"
+                + "<DEV ADR=\"2\" TYPE=\"s\" TIMESTAMP=\"2016-03-16 08:36:33[us]\"/></RING>";
+
+            var ring = Melnoro.CfgFiles.RAY.Ring.RingTreeXmlParser.LoadRingInfo(Encoding.UTF8.GetBytes(xml), out _).ToArray();
+
+            Assert.Equal(new[] { false, false, true, true }, new[] { ring[0].IsUTC, ring[0].IsSummer, ring[1].IsUTC, ring[1].IsSummer });
         }
 
         [Fact]

@@ -224,11 +224,11 @@ namespace Melnoro.CfgFiles.Common
         /// </summary>
         private const string SignInTimeRegExp = @"(.*)\[";
         /// <summary>
-        /// The flags are set when the bracketed part contains 'u' (UTC) or 's' (summer time),
-        /// anywhere inside the brackets.
+        /// The flags are set when the bracketed part holds only flag letters, among them 'u' (UTC)
+        /// or 's' (summer time); a time-zone name in the brackets sets neither.
         /// </summary>
-        private const string SigntUTCInTimeRegExp = @".*\[.*u.*\]";
-        private const string SigntSummerInTimeRegExp = @".*\[.*s.*\]";
+        private const string SigntUTCInTimeRegExp = @".*\[[su]*u[su]*\]";
+        private const string SigntSummerInTimeRegExp = @".*\[[su]*s[su]*\]";
         public static DateTime GetAttributeDateTimeValue(this XElement element, string attributeName, out bool isUTC, out bool isSummer,
             DateTime? defaultValue = default(DateTime?))
         {
