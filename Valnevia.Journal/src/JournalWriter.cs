@@ -321,6 +321,12 @@ namespace Valnevia.Journal {
                         _journalClient.PutRecords(records.ToArray());
                     } catch (Exception e) {
                         _logger.Error(e, "Ошибка в при выдаче записей сервису журналирования: ");
+                        // The batch goes back to the head of the queue and is sent again a second
+                        // later, as registration is retried, so the records are not lost.
+                        lock (_guard) {
+                            _queue = new Queue<JournalRecord>(pending.Concat(_queue));
+                        }
+                        System.Threading.Thread.Sleep(1000);
                     }
                 }
             } finally {

@@ -27,11 +27,17 @@ namespace Melnoro.Tests.OpcCore
 
         public void Dispose()
         {
+            // The writer ends its round first: a batch whose reply the ended connection cut off would go
+            // back to its queue and on to the next test's service.
+            SpinWait.SpinUntil(() => Sender.GetValue(null) == null, 20000);
             MonoChannels.EndAll();
             try { _service.Close(TimeSpan.FromSeconds(2)); } catch { _service.Abort(); }
         }
 
         static JournalService.Journal.Store Data => JournalService.Journal.Data;
+
+        /// <summary>The writer's sending task, null while it has nothing to send.</summary>
+        static readonly FieldInfo Sender = typeof(JournalWriter).GetField("_processingTask", BindingFlags.NonPublic | BindingFlags.Static);
 
         static bool WaitForRecords(int count)
         {
@@ -108,6 +114,36 @@ namespace Melnoro.Tests.OpcCore
                 Assert.True(WaitForRecords(1));
                 lock (Data.Sync)
                     Assert.Equal("Melnoro.Import.OPC", Data.Records.Single().Product);
+            }
+            finally
+            {
+                service.Close(TimeSpan.FromSeconds(2));
+            }
+        }
+
+        [Fact]
+        public void ABatchSentWhileTheServiceIsDownStaysQueuedAndArrivesOnceItAnswers()
+        {
+            JournalWriter.Init("Melnoro");
+            JournalWriter.SetConfig(new Config { Activity = true, Host = "localhost", Port = _port, RecordQueueSize = 100 });
+            JournalWriter.Put("Каналы", Code.HardStart);
+            Assert.True(WaitForRecords(1));
+            // the writer has sent its batch and found its queue empty
+            Assert.True(SpinWait.SpinUntil(() => Sender.GetValue(null) == null, 20000));
+
+            // The product and module are registered: the service goes down as the next batch is sent
+            // (its connection ended first, as a stopped service's is).
+            MonoChannels.EndAll();
+            try { _service.Close(TimeSpan.FromSeconds(2)); } catch { _service.Abort(); }
+            JournalWriter.Put("Каналы", Code.ChangeProperty, "Канал_1.Адрес", 7);
+            System.Threading.Thread.Sleep(3000);
+            var service = JournalService.Program.Open("localhost", _port);
+            try
+            {
+                Assert.True(SpinWait.SpinUntil(() => { lock (Data.Sync) return Data.Records.Any(r => r.Code == Code.ChangeProperty); }, 20000),
+                    "the record put while the service was down was lost");
+                lock (Data.Sync)
+                    Assert.Equal("Канал_1.Адрес", Data.Records.Single(r => r.Code == Code.ChangeProperty).Parameter);
             }
             finally
             {
