@@ -232,9 +232,10 @@ namespace Melnoro.Model.Services.Audit
             }
             catch (Exception)
             {
+                fileCreated = false;
             }
-            // Always returns false; callers learn nothing about success from the result.
-            return false;
+            // True only when the journal file has been replaced by the complete new one.
+            return fileCreated;
         }
 
         private string TimestampToString(DateTime dateTime)
