@@ -258,6 +258,61 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
+        /// The disk replacement wizard opened with a system archive remembered (the registry) that is still there but
+        /// does not read: on the partitions' step Next stays off, as it does for an archive picked that does not read,
+        /// since no controller variant is selected for the partitions to be made with.
+        /// </summary>
+        [Fact]
+        public void DiskReplacementWizardKeepsNextOffForARememberedArchiveThatDoesNotRead()
+        {
+            var dir = Path.Combine(_shipped.Folder, "kp");
+            Directory.CreateDirectory(Path.Combine(dir, "TM"));
+            File.WriteAllText(Path.Combine(dir, "TM", "melnoro"), "#!/bin/sh\n# Version: 4.8.2\n");
+            var servicePath = Melnoro.Model.Properties.Settings.Default.MelnoroServiceFilePath;
+            Melnoro.Model.Properties.Settings.Default["MelnoroServiceFilePath"] = Path.Combine(dir, "TM", "melnoro");
+            var archive = Path.Combine(_shipped.Folder, "system.tar.gz");
+            File.WriteAllText(archive, "not an archive");
+            var settings = Melnoro.ViewModel.Properties.Settings.Default;
+            Microsoft.Win32.Registry.SetValue(settings.RegistryDiskPartParamsPath, settings.RegistrySystemArchFileName, archive);
+            StartQnxController(dir, out var restore);
+            try
+            {
+                int page = -1;
+                bool? canMoveNext = null;
+                _windows = msg =>
+                {
+                    switch (msg.DataContext)
+                    {
+                        case SlowOperationIndicatorViewModel load:
+                            Assert.True(SpinWait.SpinUntil(() => load.NeedClose || load.Failed, 60000));
+                            break;
+                        case ServiceWorkProgressViewModel progress:
+                            return WaitCompleted(progress);
+                        case Melnoro.ViewModel.DialogViewModels.DiskManager.DiskReplacementWizardViewModel wizard:
+                            wizard.IsPhysicalReplacingFlashDiskModeMode = false;
+                            wizard.IsCreatePartitionsOnControllerMode = true;
+                            wizard.SelectedPageIndex = 1;
+                            page = wizard.SelectedPageIndex;
+                            canMoveNext = wizard.CanMoveNext;
+                            break;
+                    }
+                    return MessageBoxResult.OK;
+                };
+                ServiceVM.OpenDiskManagerCommand.Execute(null);
+
+                Assert.Equal(1, page);
+                Assert.False(canMoveNext);
+            }
+            finally
+            {
+                restore();
+                using (var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(settings.RegistryDiskPartParamsPath.Substring(settings.RegistryDiskPartParamsPath.IndexOf('\\') + 1), true))
+                    key?.DeleteValue(settings.RegistrySystemArchFileName, false);
+                Melnoro.Model.Properties.Settings.Default["MelnoroServiceFilePath"] = servicePath;
+            }
+        }
+
+        /// <summary>
         /// The disk replacement wizard's firmware step run again after its IP change failed (the user cancels it), then
         /// through (the address set over the UDP service, the QNX package installed), and the configuration written:
         /// the controller gets back the password the configurator held before the step (the stand-in plays the new disk,

@@ -702,8 +702,9 @@ namespace Melnoro.ViewModel.DialogViewModels.DiskManager
 				    {
 				        Title = Resources.StateCreatePartitions;
                         Description = "Выберите файл системного ПО и исполнение контроллера";
-                        // Next stays enabled only when the chosen archive exists on disk.
-                        CanMoveNext = File.Exists(_pathToSystemArchive);
+                        // Next stays enabled only when the chosen archive exists on disk and has
+                        // loaded, so that a controller variant is selected.
+                        CanMoveNext = File.Exists(_pathToSystemArchive) && _deviceSelectItem != null;
 				    }
                     else
 				    {
