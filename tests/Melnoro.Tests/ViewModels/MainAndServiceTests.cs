@@ -686,6 +686,35 @@ namespace Melnoro.Tests.ViewModels
         }
 
         /// <summary>
+        /// Preparing the PKE journals (Journals tab, PkeJournalViewModel.Upload): the controller is asked for the ticked
+        /// journals only, their bits in the mask as the event-logs page sets them (JournalsReader.GetMask: frequency,
+        /// voltage deviation, non-sinusoidality, symmetrical components, dips and overvoltages).
+        /// </summary>
+        [Fact]
+        public void UploadAsksTheControllerForTheTickedPkeJournalsOnly()
+        {
+            var dir = Path.Combine(_shipped.Folder, "kp");
+            var controller = new Controller.StandIn(new Controller.ControllerState(dir));
+            try
+            {
+                AddIecController(controller.StartIec104(0, 1, "000000")).ConnectionType = Melnoro.IKPBasis.KP.KP_EthernetConnectionType.IEC101_104;
+                var ready = new lib60870.ParamVariant();
+                ready.SetValue(2);
+                controller.State.Set(1553, ready);
+                var pke = SimpleIoc.Default.GetInstance<Melnoro.ViewModel.PageViewModels.Journals.JournalsViewModel>().Pke;
+                pke.IsFreq = true;
+                pke.IsSymm = true;
+
+                pke.UploadCommand.Execute(null);
+                Assert.Equal(0x09, controller.State.Get(1552).ToInt());
+            }
+            finally
+            {
+                controller.Stop();
+            }
+        }
+
+        /// <summary>
         /// Viewing the controller's journals (Journals tab, UspdJournalViewModel.Upload): the IVKE event journal (its
         /// file as the controller keeps it) and the KP event journal (a gzipped tar) are read from the controller and
         /// their records shown with the time of day on the 24-hour clock.

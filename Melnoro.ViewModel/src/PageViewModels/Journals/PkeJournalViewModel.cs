@@ -14,6 +14,7 @@ using Melnoro.IKPBasis.KP;
 using Melnoro.Model.KP.Objects;
 using Melnoro.Model.Services;
 using Melnoro.Model.Services.IEC60870;
+using Melnoro.Model.Services.Journals;
 using Melnoro.ViewModel.Main;
 using Melnoro.ViewModel.Utils;
 using Kaitai;
@@ -123,7 +124,7 @@ namespace Melnoro.ViewModel.PageViewModels.Journals
 			// example, 1970-01-02 00:00 gives 86400. The cast to int drops fractional seconds.
 			parStart.SetValue((int)_start.Subtract(new DateTime(1970, 1, 1)).TotalSeconds);
 			parEnd.SetValue((int)_end.Subtract(new DateTime(1970, 1, 1)).TotalSeconds);
-			parLog.SetValue((uint)0xFF);
+			parLog.SetValue((uint)JournalsReader.GetMask(IsFreq, IsDiff, IsSin, IsSymm, IsRms));
 
 			// The start, end and log parameters are written to the device in one request, so they
 			// arrive together.
