@@ -128,17 +128,16 @@ namespace Melnoro.ViewModel.PageViewModels.Oscillograms.Configuration
 
         public int MaxCountOscillograms
         {
-            // Count of oscillograms that fit in the storage limit, using 6 channels; integer
-            // division drops the remainder. Convert.ToInt32 rounds the KB size, so a record under
-            // 0.5 KB becomes 0 and the division throws.
-            get { return OscMaxDiskSize/Convert.ToInt32(OscSizeKb(OscBits, OscFrequency, OscDuration, 6)); }
+            // Count of oscillograms that fit in the storage limit, using 6 channels; the cast
+            // drops the remainder. The KB size is not rounded, so a record under 0.5 KB counts
+            // as its own size instead of 0.
+            get { return (int)(OscMaxDiskSize/OscSizeKb(OscBits, OscFrequency, OscDuration, 6)); }
         }
 
         public int MaxCountEnvelopes
         {
-            // Same estimate for envelopes, at 6 channels; a rounded size of 0 KB throws here as
-            // well.
-            get { return OscMaxDiskSize/Convert.ToInt32(RmsSizeKb(RmsDuration, 6)); }
+            // Same estimate for envelopes, at 6 channels, with the KB size not rounded either.
+            get { return (int)(OscMaxDiskSize/RmsSizeKb(RmsDuration, 6)); }
         }
 
         public string MaxCountOscillogramsAndEnvelopes
