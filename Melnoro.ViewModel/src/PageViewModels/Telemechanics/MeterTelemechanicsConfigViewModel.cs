@@ -216,7 +216,7 @@ namespace Melnoro.ViewModel.PageViewModels.Telemechanics
             var propertiesJournalPollInterval = new PropertyListViewModel(device);
             if (device.IsSupportCapability(IU_Capabilities.IU_Input) || device.IsSupportCapability(IU_Capabilities.IU_Common))
             {
-                if (prop.TypeStation != null || device.IsSupportCapability(IU_Capabilities.IU_Common))//Тип станции
+                if (prop.TypeStation != null)//Тип станции
                 {
                     if (onLinux)
                         properties.AddProperties(new PropertyViewModel(prop.TypeStation, Melnoro.Strings.Properties.Resources.TypeStation, Length.Middle, null, false, false, TypeStationRangeRange1)); //Только ПЭВМ
