@@ -123,8 +123,8 @@ namespace Melnoro.Import.OPC.Model.Merging
 		    {
                 LogManager.GetCurrentClassLogger().Info("Построение плана слияния для '{0}' ({1}.{2})", config.ControllerItemId, config.ChannelName, config.ControllerName);
                 mergePlan = new MergePlan(config, _dictionary, _addressSpace);
-				// Plan errors and apply errors are collected differently: apply errors go to the
-				// listener, whose messages are not added to errorMessages here.
+				// Plan errors come from the plan, apply errors from the listener; an apply that
+				// fails without a message (a cancelled one) is reported as stopped.
 				if (!mergePlan.BuildMergePlan())
 				    errorMessages.AddRange(mergePlan.Errors);
 				else
@@ -132,7 +132,8 @@ namespace Melnoro.Import.OPC.Model.Merging
 				    var progressListener = new MergeProcessListener();
 				    var merger = new MergePlanProcessor(_cancellation.Token, progressListener);
                     LogManager.GetCurrentClassLogger().Info("Запуск слияния для '{0}' ({1}.{2})", config.ControllerItemId, config.ChannelName, config.ControllerName);
-                    merger.ApplyPlan(mergePlan, config.ChannelItemId);
+                    if (!merger.ApplyPlan(mergePlan, config.ChannelItemId))
+                        errorMessages.AddRange(progressListener.ErrorMessages.DefaultIfEmpty(Resources.ImportStopped));
                 }
 
 		    }
@@ -172,8 +173,7 @@ namespace Melnoro.Import.OPC.Model.Merging
             {
                 try
                 {
-                    // Success means no error message was collected, so a failed ApplyPlan with no
-                    // exception still counts as success here.
+                    // Success means no error message was collected.
                     new MergeCompletedEventArgs(config, mergePlan, !errorMessages.Any(), errorMessages).Raise(this, ref MergeCompleted);
                 }
                 catch (Exception xcpt)

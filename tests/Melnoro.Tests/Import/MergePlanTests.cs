@@ -148,6 +148,50 @@ namespace Melnoro.Tests.Import
             }
         }
 
+        /// <summary>
+        /// A safe change the server refuses to apply (each property change gives an error code): the background
+        /// merge reports the failure with the server's refusal, not a success that marks the config processed.
+        /// </summary>
+        [Fact]
+        public void ABackgroundMergeTheServerRefusesIsReportedAsFailed()
+        {
+            using (var server = new Server())
+            {
+                var config = new NewConfigDescriptor("Канал_1.КП_07", "Подстанция", "КП Север", server.Archive, 1);
+                Assert.True(new MergePlanProcessor(CancellationToken.None, new Listener()).ApplyPlan(Build(config, server.Dictionary, server.Space), config.ChannelItemId));
+                OpcDaSpace.SetValue(server.Kp, (int)OPCBase.PropertyType.PK_IS_TEMPLATE, 0);
+                var settings = (ApplicationSettingsBase)typeof(MergePlan).Assembly.GetType("Melnoro.Import.OPC.Model.Properties.Settings").GetProperty("Default").GetValue(null);
+                settings["OpcRuntimeType"] = typeof(PropertiesAreNotChanged).AssemblyQualifiedName;
+
+                var merge = new BackgroundMerge(server.Dictionary, server.Space);
+                var completed = new System.Collections.Concurrent.BlockingCollection<MergeCompletedEventArgs>();
+                merge.MergeCompleted += (o, e) => completed.Add(e);
+                try
+                {
+                    merge.Push(config);
+                    Assert.True(completed.TryTake(out var done, 30000), "no merge completed");
+                    Assert.Equal(ChangesLevel.SafeChanges, done.MergePlan.Level);
+                    Assert.False(done.Success);
+                    Assert.Contains(Melnoro.Import.OPC.Model.Properties.Resources.PropertyChangeFail, done.ErrorMessages);
+                }
+                finally
+                {
+                    merge.Stop();
+                    settings["OpcRuntimeType"] = "OPCServerEx.OPCRuntimeClass, OpcDa";
+                }
+            }
+        }
+
+        /// <summary>The OPC DA stand-in whose server refuses every property change: SetPropertiesValueEx gives an error code for each.</summary>
+        public sealed class PropertiesAreNotChanged : OPCServerEx.OPCRuntimeClass, OPCServerEx.OPCRuntime, OPCServerEx.IOPCRuntime
+        {
+            public new void SetPropertiesValueEx(int dwObjCount, object pdwObjIDs, object pdwDicCounts, object pdwDicIDs, object pvValues, out object ppErrors, out string pszError)
+            {
+                ppErrors = Enumerable.Repeat(unchecked((int)0x80070005), ((int[])pdwDicIDs).Length).ToArray();
+                pszError = string.Empty;
+            }
+        }
+
         [Fact]
         public void AControllerOrChannelTheServerLacksIsReported()
         {
