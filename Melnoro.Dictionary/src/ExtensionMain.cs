@@ -365,7 +365,7 @@ namespace Melnoro.Dictionary
         /// <param name="descr">текст, в котором необходимо проверить кавычки</param>
         public static string MakeQuotesDouble(string descr)
         {
-            return descr.Replace(@"""", @"""""");
+            return descr?.Replace(@"""", @"""""");
         }
 
         /// <summary>

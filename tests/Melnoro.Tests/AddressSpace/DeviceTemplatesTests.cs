@@ -211,6 +211,27 @@ namespace Melnoro.Tests.Dictionaries
         }
 
         [Fact]
+        public void ADeviceTheNameFilterLeavesUnreadIsSavedInTheDeviceLists()
+        {
+            using (var shipped = new ShippedDictionary())
+            {
+                var reader = new DeviceInfoXmlReader("ASUTP.xml", p => 0, OuterFunctions._FilterNameFunction, ExtensionMain._GetNameFunction, OuterFunctions._GetExcludedModification);
+                var path = Path.Combine(shipped.Folder, "melnoro_template_test.lib.xml");
+                File.WriteAllText(path, "<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n<OPCBranchData>\r\n  <IUTemplates>\r\n" +
+                    "    <Object Name=\"_Группа_Контроллеры\" DicParentID=\"24\" DicUserID=\"25\">\r\n" +
+                    Device.Replace("СЭТ-4ТМ#@#Счётчик СЭТ-4ТМ.03 (Завод Электро)", "Контроллер КПР с разделением данных по двум каналам") +
+                    "    </Object>\r\n  </IUTemplates>\r\n</OPCBranchData>\r\n", new UTF8Encoding(true));
+                var devices = reader.GetDeviceInfoFromFile(path, false).ToList();
+                var xml = Path.Combine(shipped.Folder, "devices.xml");
+
+                // The filter's device holds only its name and group.
+                Assert.True(DeviceInfoSerializer.SaveListDevicesToXml(devices, xml));
+                Assert.Equal("Контроллер КПР с разделением данных по двум каналам", reader.ReadOutputDeviceList(xml).Single().Name);
+                Assert.True(DeviceInfoSerializer.SaveListDevicesToCsv(devices, Path.Combine(shipped.Folder, "devices.csv")));
+            }
+        }
+
+        [Fact]
         public void AQuotedMakerInTheDescriptionIsExportedToCsvWithItsQuotesDoubled()
         {
             using (var shipped = new ShippedDictionary())
