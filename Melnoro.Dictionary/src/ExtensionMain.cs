@@ -515,8 +515,8 @@ namespace Melnoro.Dictionary
                     return string.Empty;
                 }
 
-                // Returns the text of the last bracket without the brackets themselves.
-                return scFirst.Substring(1, scFirst.Length - 2);
+                // Returns the text before the last bracket, without the space before it.
+                return input.Substring(0, input.LastIndexOf("(")).Trim();
             }
 
             return string.Empty;

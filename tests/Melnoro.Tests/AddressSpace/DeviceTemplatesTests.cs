@@ -84,7 +84,7 @@ namespace Melnoro.Tests.Dictionaries
                     Assert.Equal("СЭТ-4ТМ", info.Name);
                     Assert.Equal("Счётчики", info.NameGroup);
                     Assert.Equal("melnoro_template_test", info.Filename);
-                    Assert.Equal("Завод Электро", info.CompanyName);
+                    Assert.Equal("СЭТ-4ТМ#@#Счётчик СЭТ-4ТМ.03", info.CompanyName);
                     Assert.Equal("Счётчик СЭТ-4ТМ.03 (Завод Электро)", info.Location);
                     Assert.True(info.Capabilities.HasFlag(IU_Capabilities.Metering));
                 }
@@ -211,6 +211,16 @@ namespace Melnoro.Tests.Dictionaries
         }
 
         [Fact]
+        public void TheCompanyIsTheTextBeforeTheCodeInBracketsOfTheDescription()
+        {
+            var reader = new DeviceInfoXmlReader("ASUTP.xml", p => 0, OuterFunctions._FilterNameFunction, ExtensionMain._GetNameFunction, OuterFunctions._GetExcludedModification);
+            var device = reader.GetDeviceInfo("melnoro_template_test.lib.xml", System.Xml.Linq.XElement.Parse(Device.Replace("СЭТ-4ТМ#@#Счётчик СЭТ-4ТМ.03 (Завод Электро)",
+                "Филиал АО &quot;Компания&quot; (код - A0000) непосредственное подключение через оптический порт. Прямые запросы")), false);
+
+            Assert.Equal("Филиал АО \"Компания\"", device.CompanyName);
+        }
+
+        [Fact]
         public void ADeviceTheNameFilterLeavesUnreadIsSavedInTheDeviceLists()
         {
             using (var shipped = new ShippedDictionary())
@@ -268,7 +278,7 @@ namespace Melnoro.Tests.Dictionaries
                 Assert.Equal("SET4TM", device.Get(Grid.PropertyType.TemplateCsv, string.Empty));
                 Assert.Equal("*Счётчик", device.Get(Grid.PropertyType.FileName, string.Empty));
                 Assert.Equal("СЭТ-4ТМ#@#Счётчик СЭТ-4ТМ.03 (Завод Электро)", device.Get(Grid.PropertyType.Description, string.Empty));
-                Assert.Equal("Завод Электро", device.Get(Grid.PropertyType.CompanyName, string.Empty));
+                Assert.Equal("СЭТ-4ТМ#@#Счётчик СЭТ-4ТМ.03", device.Get(Grid.PropertyType.CompanyName, string.Empty));
                 // A file that is no template gives nothing.
                 File.WriteAllText(file, "<OPCBranchData />");
                 dictionary.Templates.Clear();
