@@ -176,9 +176,9 @@ namespace AddressSpaceStorage.Xml
 			if (!File.Exists(_xmlPath))
 				return;
 
-			// Any parse or format error abandons the load and leaves the storage empty. The graph
-			// is built only after all three lists are fully materialized, so a bad record leaves
-			// no partial graph behind.
+			// Any parse or format error abandons the load and is thrown on, so the storage is not
+			// left empty for Close to write over the file. The graph is built only after all three
+			// lists are fully materialized, so a bad record leaves no partial graph behind.
 			try
 			{
 				// Обертывание в файловый поток приводит к ошибке чтения
@@ -197,8 +197,10 @@ namespace AddressSpaceStorage.Xml
 				// Строим граф
 				BuildGraph(objects, properties, links);
 			}
-			catch (Exception)
-			{ }
+			catch (Exception ex)
+			{
+				throw new InvalidOperationException(String.Format("Ошибка загрузки адресного пространства:\n{0}", ex.Message));
+			}
 		}
 
 		/// <summary>

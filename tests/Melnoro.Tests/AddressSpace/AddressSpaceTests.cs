@@ -155,5 +155,28 @@ namespace Melnoro.Tests.Dictionaries
                 storage.Close();
             }
         }
+
+        [Fact]
+        public void AStoreWithAValueThatDoesNotReadIsNotLoadedEmptyAndWrittenOver()
+        {
+            using (var shipped = new ShippedDictionary())
+            {
+                var dictionary = new DictionaryMelnoro { ConnectionString = shipped.ConnectionString };
+                dictionary.Load();
+                var xml = Path.Combine(shipped.Folder, "AddressSpaceNG.xml");
+                var space = Open(dictionary, xml, out var storage);
+                var controller = AddMp04(space, out _, out _);
+                controller.Set(PropertyType.IPAddress, "127.0.0.5");
+                storage.Close();
+                // The direct channel's port (an Int32) left empty in the file.
+                var text = File.ReadAllText(xml);
+                Assert.Contains("value=\"2404\"", text);
+                text = text.Replace("value=\"2404\"", "value=\"\"");
+                File.WriteAllText(xml, text);
+
+                Assert.Throws<System.InvalidOperationException>(() => StorageFactory.GetStorageInstance(xml));
+                Assert.Equal(text, File.ReadAllText(xml));
+            }
+        }
     }
 }
