@@ -527,6 +527,8 @@ namespace AddressSpaceStorage.Xml
 			writer.WriteAttributeString(attrOwnerId, property.OwnerId.ToString());
 			writer.WriteAttributeString(attrId, property.Id.ToString());
 			writer.WriteAttributeString(attrDefinitionId, property.TypeId.ToString());
+			writer.WriteAttributeString(attrTimespamp, property.Timestamp.ToString(System.Globalization.CultureInfo.InvariantCulture));
+			writer.WriteAttributeString(attrQuality, ((int)property.Quality).ToString());
 
 			// A value with characters that are invalid in XML is written as an empty string
 			// instead of failing the whole save.

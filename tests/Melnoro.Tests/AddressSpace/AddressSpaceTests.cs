@@ -157,6 +157,29 @@ namespace Melnoro.Tests.Dictionaries
         }
 
         [Fact]
+        public void AValueTimestampAndQualityAreStoredAndLoadedBack()
+        {
+            using (var shipped = new ShippedDictionary())
+            {
+                var dictionary = new DictionaryMelnoro { ConnectionString = shipped.ConnectionString };
+                dictionary.Load();
+                var xml = Path.Combine(shipped.Folder, "AddressSpaceNG.xml");
+                var space = Open(dictionary, xml, out var storage);
+                var controller = AddMp04(space, out _, out _);
+                var stamp = new System.DateTime(2026, 3, 4, 5, 6, 7, System.DateTimeKind.Utc);
+                controller.Set(PropertyType.IPAddress, "127.0.0.4", stamp);
+                storage.Close();
+
+                var loaded = Open(dictionary, xml, out var storage2);
+                var address = loaded.ObjectById(controller.Id)[PropertyType.IPAddress];
+                Assert.Equal("127.0.0.4", address.Value);
+                Assert.Equal(stamp, address.Timestamp);
+                Assert.Equal(Quality.LocalOverride, address.Quality);
+                storage2.Close();
+            }
+        }
+
+        [Fact]
         public void AStoreWithAValueThatDoesNotReadIsNotLoadedEmptyAndWrittenOver()
         {
             using (var shipped = new ShippedDictionary())
