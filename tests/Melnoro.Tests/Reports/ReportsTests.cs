@@ -168,6 +168,19 @@ namespace Melnoro.Tests.Reports
         }
 
         [Fact]
+        public void AddressReportGivesALaterChannelNamedAsTheFirstASheetOfItsOwn()
+        {
+            var result = Build(ReportsApp.Melnoro, ReportsTypes.UsingAddress, Table(ChannelColumns,
+                new[] { "192.0.2.1", "Резерв", "", "1001", "ТС 1", "", "", "", "КП 1", "ТС" },
+                new[] { "192.0.2.2", "ЦППС", "", "2001", "ТИ 1", "", "", "", "КП 1", "ТИ" },
+                new[] { "192.0.2.3", "Резерв", "", "3001", "ТУ 1", "", "", "", "КП 1", "ТУ" }));
+
+            Assert.Equal(new[] { "Адреса объектов информации", "Резерв", "ЦППС", "Резерв(0)" }, result.Cells.Keys);
+            Assert.Equal(new[] { "1001", "ТС 1", "", "КП 1", "ТС" }, Row(result.Cells["Резерв"], 12, "ABCDE"));
+            Assert.Equal(new[] { "3001", "ТУ 1", "", "КП 1", "ТУ" }, Row(result.Cells["Резерв(0)"], 6, "ABCDE"));
+        }
+
+        [Fact]
         public void MeasuresReportDropsInversionAndFactorForCommands()
         {
             var result = Build(ReportsApp.Melnoro, ReportsTypes.Measures, Table(ChannelColumns,

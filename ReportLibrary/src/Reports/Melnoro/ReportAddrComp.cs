@@ -93,7 +93,7 @@ namespace ReportLibrary.Reports.Melnoro
                             // starts at 0 and grows only on repeats, for example "A", "A(0)",
                             // "A(1)". The second pass rebuilds the same keys from its own counter,
                             // which also starts at 0.
-                            if (sheets.ContainsKey(name))
+                            if (sheets.ContainsKey(name) || name == passport.Name)
                             {
                                 current_sheet.Name = name + "(" + count.ToString() + ")";
                                 sheets.Add(name + "(" + (count++).ToString() + ")", current_sheet);
@@ -180,7 +180,7 @@ namespace ReportLibrary.Reports.Melnoro
                         {
                             name = ValidWorksheets(name);
 
-                            if (has_sheet.Contains(name))
+                            if (has_sheet.Contains(name) || name == passport.Name)
                             {
                                 string key = name + "(" + (count++).ToString() + ")";
                                 sheet = sheets[key];
