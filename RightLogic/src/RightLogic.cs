@@ -719,7 +719,7 @@ namespace RightLogic
 
         /// <summary>
         /// Only resolves the relation type and the name; the number is returned unchanged. An owner
-        /// without a relation to def throws. The name call still uses owner when owner is null.
+        /// without a relation to def throws. Without an owner the name comes from def alone.
         /// </summary>
         public int InsertNewNode(IObject owner, ref IObjectDefinition def, int number, TLTypeInsert typeInsert,
             out string name, out string error, out Relation relType)
@@ -733,7 +733,7 @@ namespace RightLogic
                 relType = rel.Type;
             }
             else relType = Relation.None;
-            name = _policy.NameObject(owner.Definition, def, number);
+            name = owner != null ? _policy.NameObject(owner.Definition, def, number) : _policy.NameObject(def, number);
             return number;
         }
 

@@ -32,5 +32,27 @@ namespace Melnoro.Tests.Dictionaries
                 storage.Close();
             }
         }
+
+        [Fact]
+        public void ANewNodeWithoutAnOwnerIsNamedByItsDefinition()
+        {
+            using (var shipped = new ShippedDictionary())
+            {
+                var dictionary = new DictionaryMelnoro { ConnectionString = shipped.ConnectionString };
+                dictionary.Load();
+                var storage = StorageFactory.GetStorageInstance(Path.Combine(shipped.Folder, "AddressSpaceNG.xml"));
+                var space = new Grid.AddressSpace(dictionary, new ObjectFactory(dictionary), new PropertyFactory(), storage, new InstantStoreStrategy(storage));
+                var logic = new RightLogic.RightLogic();
+                logic.Init(space);
+                var definition = dictionary.GetObjectByID((int)ObjectConsts.MelnoroRoot);
+
+                var number = logic.InsertNewNode(null, ref definition, 1, TLTypeInsert.PushBack, out var name, out var error, out var relation);
+
+                Assert.Equal(1, number);
+                Assert.Equal("Мелноро", name);
+                Assert.Equal(Relation.None, relation);
+                storage.Close();
+            }
+        }
     }
 }
