@@ -199,8 +199,8 @@ namespace GARRIREL
 
         /// <summary>
         /// A caret past the end removes the last character. A caret on a space moves the preceding
-        /// character into it and drops the one after it. Otherwise the character at the caret is
-        /// removed.
+        /// character into it and drops the one after it, if there is one. Otherwise the character at
+        /// the caret is removed.
         /// </summary>
         private static String CheckCharPosition(String curText, int caretIndex)
         {
@@ -217,7 +217,9 @@ namespace GARRIREL
                 arr[caretIndex] = arr[caretIndex - 1];
                 arr[caretIndex - 1] = ' ';
 
-                res = new string(arr).Remove(caretIndex + 1, 1);
+                res = new string(arr);
+                if (res.Length > caretIndex + 1)
+                    res = res.Remove(caretIndex + 1, 1);
             }
             else
             {

@@ -45,5 +45,15 @@ namespace Melnoro.Tests.Controls
             Assert.True((bool)check.Invoke(null, args));
             Assert.Equal(string.Empty, args[0]);
         }
+
+        [Fact]
+        public void MaskedTextWithTheCaretOnATrailingSpaceMovesTheCharacterPastIt()
+        {
+            var check = typeof(HexStringTools).GetMethod("TestAndFixTextSymbolsMasked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            var args = new object[] { "AB ", 2 };
+
+            Assert.True((bool)check.Invoke(null, args));
+            Assert.Equal("A B", args[0]);
+        }
     }
 }
