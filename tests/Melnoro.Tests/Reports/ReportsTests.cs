@@ -195,6 +195,18 @@ namespace Melnoro.Tests.Reports
         }
 
         [Fact]
+        public void MeasuresReportGivesALaterChannelNamedAsTheFirstASheetOfItsOwn()
+        {
+            var result = Build(ReportsApp.Melnoro, ReportsTypes.Measures, Table(ChannelColumns,
+                new[] { "192.0.2.1", "Измерения", "", "3001", "Ia", "Ток A", "нет", "0.5", "КП 1", "ТИ" },
+                new[] { "192.0.2.2", "Команды", "", "4001", "ТУ 1", "Отключить", "", "", "КП 1", "ТУ" },
+                new[] { "192.0.2.3", "Измерения", "", "5001", "Ib", "Ток B", "нет", "0.5", "КП 2", "ТИ" }));
+
+            Assert.Equal(new[] { "Информационные каналы", "Измерения", "Команды", "Измерения(0)" }, result.Cells.Keys);
+            Assert.Equal(new[] { "5001", "Ib", "Ток B", "нет", "0.5", "КП 2", "ТИ" }, Row(result.Cells["Измерения(0)"], 6, "ABCDEFG"));
+        }
+
+        [Fact]
         public void AccuracyFormatShowsTheChosenNumberOfDecimals()
         {
             // The metering reports put this format on their value cells; "." and "," read there as in .NET.

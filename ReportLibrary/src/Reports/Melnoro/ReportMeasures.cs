@@ -75,7 +75,7 @@ namespace ReportLibrary.Reports.Melnoro
                             name = ValidWorksheets(name);
                             // Repeats are stored as "name(count)", with count rising only on
                             // repeats. The second pass relies on producing the same sequence.
-                            if (sheets.ContainsKey(name))
+                            if (sheets.ContainsKey(name) || name == passport.Name)
                             {
                                 current_sheet.Name = name + "(" + count.ToString() + ")";
                                 sheets.Add(name + "(" + (count++).ToString() + ")", current_sheet);
@@ -161,7 +161,7 @@ namespace ReportLibrary.Reports.Melnoro
                             // fails.
                             name = ValidWorksheets(name);
 
-                            if (has_sheet.Contains(name))
+                            if (has_sheet.Contains(name) || name == passport.Name)
                             {
                                 string key = name + "(" + (count++).ToString() + ")";
                                 sheet = sheets[key];
