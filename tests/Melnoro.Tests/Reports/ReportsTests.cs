@@ -168,6 +168,19 @@ namespace Melnoro.Tests.Reports
         }
 
         [Fact]
+        public void AddressReportGivesALaterChannelNamedAsTheFirstASheetOfItsOwn()
+        {
+            var result = Build(ReportsApp.Melnoro, ReportsTypes.UsingAddress, Table(ChannelColumns,
+                new[] { "192.0.2.1", "Резерв", "", "1001", "ТС 1", "", "", "", "КП 1", "ТС" },
+                new[] { "192.0.2.2", "ЦППС", "", "2001", "ТИ 1", "", "", "", "КП 1", "ТИ" },
+                new[] { "192.0.2.3", "Резерв", "", "3001", "ТУ 1", "", "", "", "КП 1", "ТУ" }));
+
+            Assert.Equal(new[] { "Адреса объектов информации", "Резерв", "ЦППС", "Резерв(0)" }, result.Cells.Keys);
+            Assert.Equal(new[] { "1001", "ТС 1", "", "КП 1", "ТС" }, Row(result.Cells["Резерв"], 12, "ABCDE"));
+            Assert.Equal(new[] { "3001", "ТУ 1", "", "КП 1", "ТУ" }, Row(result.Cells["Резерв(0)"], 6, "ABCDE"));
+        }
+
+        [Fact]
         public void MeasuresReportDropsInversionAndFactorForCommands()
         {
             var result = Build(ReportsApp.Melnoro, ReportsTypes.Measures, Table(ChannelColumns,
@@ -179,6 +192,18 @@ namespace Melnoro.Tests.Reports
             Assert.Equal(new[] { "Команды", "1", "192.0.2.2" }, Row(result.Cells["Информационные каналы"], 6, "ABC"));
             Assert.Equal(new[] { "3002", "Ib", "Ток B", "нет", "0.5", "КП 1", "ТИ" }, Row(result.Cells["Измерения"], 12, "ABCDEFG"));
             Assert.Equal(new[] { "4001", "ТУ 1", "Отключить", "КП 1", "ТУ", null }, Row(result.Cells["Команды"], 6, "ABCDEF"));
+        }
+
+        [Fact]
+        public void MeasuresReportGivesALaterChannelNamedAsTheFirstASheetOfItsOwn()
+        {
+            var result = Build(ReportsApp.Melnoro, ReportsTypes.Measures, Table(ChannelColumns,
+                new[] { "192.0.2.1", "Измерения", "", "3001", "Ia", "Ток A", "нет", "0.5", "КП 1", "ТИ" },
+                new[] { "192.0.2.2", "Команды", "", "4001", "ТУ 1", "Отключить", "", "", "КП 1", "ТУ" },
+                new[] { "192.0.2.3", "Измерения", "", "5001", "Ib", "Ток B", "нет", "0.5", "КП 2", "ТИ" }));
+
+            Assert.Equal(new[] { "Информационные каналы", "Измерения", "Команды", "Измерения(0)" }, result.Cells.Keys);
+            Assert.Equal(new[] { "5001", "Ib", "Ток B", "нет", "0.5", "КП 2", "ТИ" }, Row(result.Cells["Измерения(0)"], 6, "ABCDEFG"));
         }
 
         [Fact]
