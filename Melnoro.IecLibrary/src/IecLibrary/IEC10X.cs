@@ -374,7 +374,8 @@ namespace Melnoro.IecLibrary
                 OnStopProcessing();
                 return false;
             }
-            catch (TimeoutException)
+            // a port that is closed or refuses the connection finds no controller there, as a timeout does
+            catch (Exception e) when (e is TimeoutException || e is SocketException)
             {
                 return false;
             }

@@ -115,5 +115,16 @@ namespace Melnoro.Tests.Protocols
             Assert.Equal("Соединение разорвано по инициативе сервера", _iec.ErrorMessage());
             Assert.False(_iec.WriteIec(500, 1f));
         }
+
+        /// <summary> A host that answers the ping but whose IEC port is closed is found without a controller, not thrown on. </summary>
+        [Fact]
+        public void AProbeOfAClosedPortFindsNoController()
+        {
+            var closed = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            closed.Start();
+            int port = ((System.Net.IPEndPoint)closed.LocalEndpoint).Port;
+            closed.Stop();
+            Assert.False(_iec.TryConnect("127.0.0.1", port));
+        }
     }
 }
