@@ -376,6 +376,9 @@ namespace Melnoro.Channel.Direct
                 catch (TimeoutException received)
                 {
                     LogManager.GetCurrentClassLogger().Error(received, received.Message);
+                    // a command with no answer in its time has failed, and its caller is told so
+                    context.Callback.Invoke(new CommandLineCallbackArgs(context, received));
+                    continue;
                 }
                 catch (OperationCanceledException)
                 {

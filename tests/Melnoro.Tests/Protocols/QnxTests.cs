@@ -91,6 +91,78 @@ namespace Melnoro.Tests.Protocols
         }
 
 
+        /// <summary>
+        /// A controller whose shell logs the user in and then does not answer the command line within its answer time
+        /// (a command that runs longer): the command ends Failed with the timeout, not Done without an answer.
+        /// </summary>
+        [Fact]
+        public void ACommandLineNotAnsweredInItsTimeFails()
+        {
+            var silent = SilentShell();
+            var telnet = new FastTelnet("127.0.0.1", ((System.Net.IPEndPoint)silent.LocalEndpoint).Port, "root", "pw", false, 3000);
+            CommandLineCallbackArgs result = null;
+            var done = new ManualResetEventSlim();
+            telnet.BeginCommandLine(1, "tar -czf /tmp/all.tgz /", true, 1000, 0, a =>
+            {
+                if (a.State == OperationState.Done || a.State == OperationState.Failed) { result = a; done.Set(); }
+            });
+            Assert.True(done.Wait(20000));
+            Assert.Equal(OperationState.Failed, result.State);
+            Assert.IsType<TimeoutException>(result.Error);
+            telnet.Dispose();
+            silent.Stop();
+        }
+
+        /// <summary>
+        /// A controller's Telnet that gives the login and password prompts and the shell prompt, and then answers no
+        /// command line (each session's reads go on until the client closes it).
+        /// </summary>
+        internal static System.Net.Sockets.TcpListener SilentShell()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            new System.Threading.Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        var client = listener.AcceptTcpClient();
+                        new System.Threading.Thread(() =>
+                        {
+                            using (client)
+                            {
+                                try
+                                {
+                                    var s = client.GetStream();
+                                    void Write(string text) { var b = Encoding.ASCII.GetBytes(text); s.Write(b, 0, b.Length); }
+                                    int lines = 0;
+                                    Write("login: ");
+                                    int b1;
+                                    while ((b1 = s.ReadByte()) >= 0)
+                                    {
+                                        if (b1 != '\n') continue;
+                                        lines++;
+                                        if (lines == 1) Write("password: ");
+                                        else if (lines == 2) Write("# ");
+                                    }
+                                }
+                                catch (Exception)
+                                {
+                                    // the client closed the session
+                                }
+                            }
+                        }) { IsBackground = true }.Start();
+                    }
+                }
+                catch (Exception)
+                {
+                    // the listener was stopped
+                }
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+
         [Fact]
         public void WrongPasswordAndMissingFileAreReported()
         {
