@@ -181,6 +181,44 @@ namespace Melnoro.Tests.Services
         }
 
         /// <summary>
+        /// A command line cancelled while the channel is still reaching the controller's Telnet (a port that takes no
+        /// connection just then: its queue of connections is full) stays Canceled when the failed attempt is reported.
+        /// </summary>
+        [Fact]
+        public void ACommandLineCancelledWhileTheControllerIsReachedStaysCanceled()
+        {
+            var busy = new System.Net.Sockets.Socket(System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
+            busy.Bind(new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, 0));
+            busy.Listen(0);
+            int port = ((System.Net.IPEndPoint)busy.LocalEndPoint).Port;
+            // connections that fill the port's queue: the last one is not taken
+            var waiting = new List<System.Net.Sockets.Socket>();
+            for (bool taken = true; taken && waiting.Count < 10;)
+            {
+                var c = new System.Net.Sockets.Socket(System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
+                taken = c.BeginConnect(System.Net.IPAddress.Loopback, port, null, null).AsyncWaitHandle.WaitOne(300);
+                waiting.Add(c);
+            }
+            using (var p = new Pipeline(0, port))
+            {
+                var cmd = CommandFactory.CreateCommandLineCommand(p.Space, p.Agent, true, false, "echo x");
+                var done = new ManualResetEventSlim();
+                EventHandler<CommandCompletedEventArgs> handler = (s, e) => { if (e.Command == cmd) done.Set(); };
+                p.Manager.CommandCompleted += handler;
+                Assert.True(p.Manager.PushCommand(cmd));
+                // the channel tries the port for half a second before it reports the attempt failed
+                System.Threading.Thread.Sleep(200);
+                p.Manager.CancelCommand(cmd);
+                Assert.True(done.Wait(5000));
+                System.Threading.Thread.Sleep(1500);
+                Assert.Equal(CommandResult.Canceled, cmd.Result);
+                p.Manager.CommandCompleted -= handler;
+            }
+            foreach (var c in waiting) c.Close();
+            busy.Close();
+        }
+
+        /// <summary>
         /// A Linux controller (KPR-01M) on the IEC channel: a parameter written through the pipeline (DirectChannelIEC),
         /// read back with others by ParametersReader, a TU sent through the pipeline and one by TUWriter, all landing in
         /// the controller (the stand-in's IEC 60870-5-104 server).

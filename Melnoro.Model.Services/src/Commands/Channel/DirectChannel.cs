@@ -527,8 +527,9 @@ namespace Melnoro.Model.Services.Commands.Channel
                     //При нажатии кнопки "Cancel" - сокет и так уже не работает - а мы еще и ненужные errors не возвращаем
                     if (ctx.FailIsFine || ctx.RetryCount > MaxRetryCount || ctx.Operation.State == IKPBasis.ICommand.OperationState.Cancelling)
                     {
-                        // A FailIsFine command is ended as Success even after an error.
-                        ctx.Operation.State = ctx.FailIsFine ? IKPBasis.ICommand.OperationState.Completed : IKPBasis.ICommand.OperationState.Error;
+                        // A FailIsFine command is ended as Success even after an error; a cancelled one stays cancelled.
+                        if (ctx.Operation.State != IKPBasis.ICommand.OperationState.Cancelling)
+                            ctx.Operation.State = ctx.FailIsFine ? IKPBasis.ICommand.OperationState.Completed : IKPBasis.ICommand.OperationState.Error;
                         EndOperation(ctx.Id);
                         var controller = Controller;
                         if (controller != null)
