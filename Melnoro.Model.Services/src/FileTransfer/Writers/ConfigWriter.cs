@@ -213,10 +213,10 @@ namespace Melnoro.Model.Services.FileTransfer.Writers
                         GenerateNetworkConfig(Agent.Physical, CreateOutSettingsPath(Agent.Physical), sysFile, out preScript, out crcScript) :
                         GenerateSystemSettings(Agent.Physical, CreateOutSettingsPath(Agent.Physical), sysFile, out preScript, out crcScript);
 
-                    // An empty result counts as success: either nothing needs changing or
-                    // generation threw (the exception is logged in the Generate methods). Either
-                    // way the service completes as successful without sending anything.
-                    if (newData.IsNullOrEmpty())
+                    // An empty result counts as success: nothing needs changing, and the service
+                    // completes without sending anything. A generation that threw (the exception
+                    // is logged in the Generate methods) gives null, which SendFiles fails.
+                    if (newData != null && !newData.Any())
                     {
                         ConfigWritedSuccessfully();
                     }
@@ -229,7 +229,7 @@ namespace Melnoro.Model.Services.FileTransfer.Writers
                         SendFiles(newData, preScript, (kp, data) => ConfigurationExtensions.GenerateScriptAfterWriteSystemSettings(kp, data, sysFile != null));
                     }
                     // Once the read has succeeded, this stays true even if the send that follows
-                    // fails; SendFiles reports that outcome through OnFilesSended.
+                    // fails; SendFiles reports that outcome (through OnFilesSended once it sends).
                     success = true;
                 }
             }
@@ -459,6 +459,12 @@ namespace Melnoro.Model.Services.FileTransfer.Writers
 
         private void SendFiles(IEnumerable<FileData> files, FileData preScript = null, FileWriter.GetPostScript getPostScript = null, FileData crcScript = null)
         {
+            // No files (null) come from a generation that threw: the write fails, nothing is sent.
+            if (files == null)
+            {
+                NotifyFail(Melnoro.Strings.Properties.Resources.ConfigGenerationFailed);
+                return;
+            }
             // Each send advances the progress stage before the file writer starts.
             NextStage();
 
@@ -478,17 +484,18 @@ namespace Melnoro.Model.Services.FileTransfer.Writers
             try
             {
                 var converter = new ModelConverterQnx();
-                // System settings are generated differently for the primary of a hot-reserve pair.
-                return converter.FromModelSystemSettings(outPath, kp, sysFile, out predScript, out postScript, (HotReserveType == KP_HotReserveType.MainController));
+                // System settings are generated differently for the primary of a hot-reserve pair;
+                // a controller not under remote control gets none (null), which is nothing to send.
+                return converter.FromModelSystemSettings(outPath, kp, sysFile, out predScript, out postScript, (HotReserveType == KP_HotReserveType.MainController)) ?? new FileData[0];
             }
             catch (Exception e)
             {
                 _logger.Error(e, "Сбой при формировании системных файлов");
                 predScript = null;
                 postScript = null;
-                // Failures return an empty set rather than throwing. Callers that check for this
-                // (the sysinit path) then treat it as nothing to send.
-                return new FileData[0];
+                // Failures return null rather than throwing, which SendFiles fails in place of
+                // taking it for nothing to send.
+                return null;
             }
         }
 
@@ -504,7 +511,7 @@ namespace Melnoro.Model.Services.FileTransfer.Writers
                 _logger.Error(e, "Сбой при формировании конфигурации");
                 predScript = null;
                 postScript = null;
-                return new FileData[0];
+                return null;
             }
         }
 
@@ -521,7 +528,7 @@ namespace Melnoro.Model.Services.FileTransfer.Writers
                 predScript = null;
                 postScript = null;
                 crcScript = null;
-                return new FileData[0];
+                return null;
             }
         }
 
@@ -538,7 +545,7 @@ namespace Melnoro.Model.Services.FileTransfer.Writers
                 predScript = null;
                 postScript = null;
                 crcScript = null;
-                return new FileData[0];
+                return null;
             }
         }
 
@@ -574,7 +581,7 @@ namespace Melnoro.Model.Services.FileTransfer.Writers
                 predScript = null;
                 postScript = null;
                 crcScript = null;
-                return new FileData[0];
+                return null;
             }
         }
 
@@ -592,7 +599,7 @@ namespace Melnoro.Model.Services.FileTransfer.Writers
             {
                 var logger = LogManager.GetCurrentClassLogger();
                 logger.Error(e, "Сбой при формировании конфигурации");
-                return new FileData[0];
+                return null;
             }
         }
 
