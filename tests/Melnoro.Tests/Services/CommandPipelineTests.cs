@@ -181,6 +181,24 @@ namespace Melnoro.Tests.Services
         }
 
         /// <summary>
+        /// A controller whose shell logs in but does not answer a command line (one that runs longer than the answer
+        /// time): the command ends Failed once it and its two repeats have each waited the answer time, and the
+        /// controller's next command runs.
+        /// </summary>
+        [Fact]
+        public void ACommandLineTheControllerDoesNotAnswerFailsAfterItsRepeats()
+        {
+            var silent = Melnoro.Tests.Protocols.QnxTests.SilentShell();
+            using (var p = new Pipeline(0, ((System.Net.IPEndPoint)silent.LocalEndpoint).Port))
+            {
+                var cmd = p.Run(CommandFactory.CreateCommandLineCommand(p.Space, p.Agent, true, false, "tar -czf /tmp/all.tgz /"));
+                Assert.Equal(CommandResult.Failed, cmd.Result);
+                Assert.Equal(string.Empty, cmd.ResultData.Get(PropertyType.CMD_STR_STDOUT, string.Empty));
+            }
+            silent.Stop();
+        }
+
+        /// <summary>
         /// A command line cancelled while the channel is still reaching the controller's Telnet (a port that takes no
         /// connection just then: its queue of connections is full) stays Canceled when the failed attempt is reported.
         /// </summary>

@@ -538,9 +538,10 @@ namespace Melnoro.Model.Services.Commands.Channel
                     else
                     {
                         LogManager.GetCurrentClassLogger().Error(operation.Error, $"Повторяем командную строку: '{operation.Context.CommandLine}'");
-                        // The retry does not pass the extended timeout, so a command started with
-                        // one repeats under the default.
-                        TelnetConnection(ctx.SecondChannel).BeginCommandLine(ctx.Id, operation.Context.CommandLine, operation.Context.WaitAnswer, OnCommandLineResult);
+                        // The retry waits for its answer as long as the command did (the default only
+                        // where the command gave no time).
+                        TelnetConnection(ctx.SecondChannel).BeginCommandLine(ctx.Id, operation.Context.CommandLine, operation.Context.WaitAnswer,
+                            operation.Context.WaitAnswerTimeMs ?? DefaultWaitAnswerTimeoutMs, operation.Context.WaitExTimeMs ?? 0, OnCommandLineResult);
                     }
                     break;
 
