@@ -527,8 +527,9 @@ namespace Melnoro.Model.Services.Commands.Channel
                     //При нажатии кнопки "Cancel" - сокет и так уже не работает - а мы еще и ненужные errors не возвращаем
                     if (ctx.FailIsFine || ctx.RetryCount > MaxRetryCount || ctx.Operation.State == IKPBasis.ICommand.OperationState.Cancelling)
                     {
-                        // A FailIsFine command is ended as Success even after an error.
-                        ctx.Operation.State = ctx.FailIsFine ? IKPBasis.ICommand.OperationState.Completed : IKPBasis.ICommand.OperationState.Error;
+                        // A FailIsFine command is ended as Success even after an error; a cancelled one stays cancelled.
+                        if (ctx.Operation.State != IKPBasis.ICommand.OperationState.Cancelling)
+                            ctx.Operation.State = ctx.FailIsFine ? IKPBasis.ICommand.OperationState.Completed : IKPBasis.ICommand.OperationState.Error;
                         EndOperation(ctx.Id);
                         var controller = Controller;
                         if (controller != null)
@@ -537,9 +538,10 @@ namespace Melnoro.Model.Services.Commands.Channel
                     else
                     {
                         LogManager.GetCurrentClassLogger().Error(operation.Error, $"Повторяем командную строку: '{operation.Context.CommandLine}'");
-                        // The retry does not pass the extended timeout, so a command started with
-                        // one repeats under the default.
-                        TelnetConnection(ctx.SecondChannel).BeginCommandLine(ctx.Id, operation.Context.CommandLine, operation.Context.WaitAnswer, OnCommandLineResult);
+                        // The retry waits for its answer as long as the command did (the default only
+                        // where the command gave no time).
+                        TelnetConnection(ctx.SecondChannel).BeginCommandLine(ctx.Id, operation.Context.CommandLine, operation.Context.WaitAnswer,
+                            operation.Context.WaitAnswerTimeMs ?? DefaultWaitAnswerTimeoutMs, operation.Context.WaitExTimeMs ?? 0, OnCommandLineResult);
                     }
                     break;
 
